@@ -1,0 +1,5 @@
+namespace SBSSLServer
+{
+			// * Event types
+	public delegate void TSBCloseConnectionEvent(object Sender, int CloseDescription);
+}

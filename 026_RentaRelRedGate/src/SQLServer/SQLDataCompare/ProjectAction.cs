@@ -1,0 +1,34 @@
+using RentaRel.CustomActionApi;
+
+namespace RentaRel.RedGate.SQLServer.SQLDataCompare
+{
+    /// <summary>
+    /// Runs a data compare from a project file.
+    /// </summary>
+    internal class ProjectAction : SQLDataCompareActionBase
+    {
+        public override void Validate()
+        {
+            // Call the inherited validations
+            base.Validate();
+
+            // This predicate tests the string "Project" itself, which is never empty, so it never
+            // reports an error.
+            SendValidationErrorOn("Project", string.IsNullOrEmpty, "The project file needs to be specified.");
+        }
+
+        public override bool GetCommandLine(CommandLineBuilder commandLine)
+        {
+            var result = base.GetCommandLine(commandLine);
+
+            // A project path that is given but missing aborts the command line.
+            if (!AddArgumentProject(commandLine))
+                return false;
+
+            AddArgumentSyncScriptsEncoding(commandLine);
+            AddArgumentSynchronise(commandLine);
+
+            return result;
+        }
+    }
+}

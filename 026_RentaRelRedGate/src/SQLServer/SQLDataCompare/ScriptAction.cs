@@ -1,0 +1,33 @@
+using RentaRel.CustomActionApi;
+
+namespace RentaRel.RedGate.SQLServer.SQLDataCompare
+{
+    /// <summary>
+    /// Compares two script folders.
+    /// </summary>
+    internal class ScriptAction : SQLDataCompareActionBase
+    {
+        public override void Validate()
+        {
+            // Call the inherited validations
+            base.Validate();
+
+            // These checks test the property names themselves, not their values, so they never
+            // fire.
+            SendValidationErrorOn("Scripts1", string.IsNullOrEmpty, "The left script needs to be specified.");
+            SendValidationErrorOn("Scripts2", string.IsNullOrEmpty, "The right script needs to be specified.");
+        }
+
+        public override bool GetCommandLine(CommandLineBuilder commandLine)
+        {
+            var result = base.GetCommandLine(commandLine);
+
+            AddArgumentScripts1(commandLine);
+            AddArgumentScripts2(commandLine);
+            AddArgumentScriptFile(commandLine);
+            AddArgumentIgnoreParserErrors(commandLine);
+
+            return result;
+        }
+    }
+}

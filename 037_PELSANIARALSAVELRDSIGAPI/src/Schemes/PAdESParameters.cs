@@ -1,0 +1,39 @@
+namespace PELSANIA.RALSAVEL.RD.SIG.API.Schemes
+{
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "https://svn.vendor.example/svn/RALSAVEL/Tools/e-Podpis/PELSANIA.RALSAVEL.RD.SIG.API/Schemes")]
+    public class PAdESParameters
+    {
+
+        private PDFSignature signatureField;
+
+        private PDFWidget widgetField;
+
+        public PDFSignature Signature
+        {
+            get
+            {
+                return this.signatureField;
+            }
+            set
+            {
+                this.signatureField = value;
+            }
+        }
+
+        public PDFWidget Widget
+        {
+            get
+            {
+                return this.widgetField;
+            }
+            set
+            {
+                this.widgetField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,45 @@
+namespace PELSANIA.RALSAVEL.RD.SIG.API.Schemes
+{
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "https://svn.vendor.example/svn/RALSAVEL/Tools/e-Podpis/PELSANIA.RALSAVEL.RD.SIG.API/Schemes")]
+    public class XAdESSignature
+    {
+
+        private XAdESSignatureFormat formatField;
+
+        private XAdESDataObjectFormat dataObjectFormatField;
+
+        public XAdESSignature()
+        {
+            this.formatField = XAdESSignatureFormat.Enveloped;
+        }
+
+        [System.ComponentModel.DefaultValueAttribute(XAdESSignatureFormat.Enveloped)]
+        public XAdESSignatureFormat Format
+        {
+            get
+            {
+                return this.formatField;
+            }
+            set
+            {
+                this.formatField = value;
+            }
+        }
+
+        public XAdESDataObjectFormat DataObjectFormat
+        {
+            get
+            {
+                return this.dataObjectFormatField;
+            }
+            set
+            {
+                this.dataObjectFormatField = value;
+            }
+        }
+    }
+}

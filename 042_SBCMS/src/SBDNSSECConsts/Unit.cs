@@ -1,0 +1,11 @@
+namespace SBDNSSECConsts
+{
+	using SBUtils;
+
+	/// <summary>
+	/// Declares no members; it only derives from __Global.
+	/// </summary>
+	public class Unit : __Global
+	{
+	}
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Runtime.InteropServices;
+
+using SBTypes;
+using SBASN1;
+using SBPKCS11T_Types;
+using SBPKCS11C_Types;
+using SBPKCS11Session;
+using SBUtils;
+using SBPKCS11Base;
+using SBPKCS11CertStorage;
+using SBPKCS11Store;
+
+namespace SBPKCS11Base {
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	public abstract class TElPKCS11Consumer : Object {
+		public TElPKCS11Consumer() 
+		{
+		}
+
+		protected internal abstract void CloseAllSessions( TElPKCS11SlotInfo Slot );
+
+		protected internal abstract byte[] GetUniqueID();
+
+		protected internal abstract uint HandleNotification( uint hSession, uint aEvent );
+
+		protected internal abstract void RescanContents( TElPKCS11SessionInfo Session );
+
+		/// <summary>
+		/// Computed on each read through GetUniqueID, so it reflects whatever the subclass returns
+		/// at that moment.
+		/// </summary>
+		public byte[] UniqueID { get{ return this.GetUniqueID(); } }
+	}
+} // namespace SBPKCS11Base

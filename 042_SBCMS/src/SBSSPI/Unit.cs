@@ -1,0 +1,11 @@
+using SBUtils;
+
+namespace SBSSPI
+{
+    /// <summary>
+    /// Declares no members of its own; everything it has comes from __Global.
+    /// </summary>
+    public class Unit : __Global
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System.Runtime.InteropServices;
+using SBSymbolEnum;
+namespace SBX509 {
+	[StructLayout (LayoutKind.Sequential)]
+	public struct TLongRSAParams {
+		public SBMath.TLInt PrivateExponent;
+		public SBMath.TLInt PublicKey;
+		public SBMath.TLInt Modulus;
+	}
+}

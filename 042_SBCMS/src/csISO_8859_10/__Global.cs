@@ -1,0 +1,9 @@
+namespace csISO_8859_10 {
+    // global naming symbols
+    public static class __Global {
+        /// <summary>
+        /// Display name shown for this character set.
+        /// </summary>
+        internal const string SISO_8859_10 = "Nordic (ISO-8859-10)";
+    }
+}

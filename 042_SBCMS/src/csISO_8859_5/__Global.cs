@@ -1,0 +1,9 @@
+namespace csISO_8859_5 {
+    // global naming symbols
+    public static class __Global {
+        /// <summary>
+        /// Display name shown for this character set.
+        /// </summary>
+        internal const string SISO_8859_5 = "Cyrillic (ISO-8859-5)";
+    }
+}

@@ -1,0 +1,9 @@
+namespace csMacCeltic {
+    // global naming symbols
+    public static class __Global {
+        /// <summary>
+        /// Display name shown for this character set.
+        /// </summary>
+        internal const string SMacCeltic = "Celtic (Mac)";
+    }
+}

@@ -1,0 +1,1129 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+
+namespace SBWebDAVServer
+{
+
+	[ToolboxItem(true)]
+	public partial class TElWebDAVServer : SBUtils.TSBDisposableBase
+	{
+
+		protected internal bool FSendHeaders;
+
+
+		protected internal SBCustomFSAdapter.TElCustomFileSystemAdapter FFSAdapter;
+
+
+		protected internal SBHTTPSServer.TElHTTPSServer FHTTPSServer;
+
+
+		protected internal TElWebDAVCustomLockList FGlobalLockList;
+
+
+		protected internal SBWebDAVCommon.TElWebDAVNamespacePrefixMap FNSMap;
+
+
+		protected internal SBStringList.TElStringList FMIMETypesMap;
+
+
+		protected internal string FResponseContentType;
+
+
+		protected internal bool FMSCompatible;
+
+
+		protected internal string FServerName;
+
+
+
+
+
+
+		protected internal SBHTTPSServer.TElHTTPServerRequestParams FCurrentRequest;
+
+
+		protected internal SBHTTPSServer.TElHTTPServerResponseParams FCurrentResponse;
+
+
+		protected internal SBWebDAVCommon.TElWebDAVLock FCurrentLock;
+
+
+		protected internal object FCurrentFile;
+
+
+		protected internal SBHashFunction.TElHashFunction FCurrentHash;
+
+
+		protected internal long FUploaded;
+
+
+		protected internal long FUploadLimit;
+
+
+		protected internal bool FSkipData;
+
+
+		protected internal bool FPutStarted;
+
+
+		protected internal string FPutURL;
+
+
+		protected internal bool FPutVCard;
+
+
+		protected internal bool FPutCal;
+
+
+		protected internal System.IO.MemoryStream FData;
+
+
+		protected internal System.IO.MemoryStream FResponse;
+
+
+		protected internal string FRespXML;
+
+
+		protected internal int FSendBufferSize;
+
+
+		protected internal long FDefaultLockTimeout;
+
+
+		protected internal bool FAllowInfinity;
+
+
+		protected internal ArrayList FPropList;
+
+
+		protected internal bool FPublishExclusiveLocks;
+
+
+		protected internal bool FPublishSharedLocks;
+
+
+		protected internal object FTag;
+
+
+		protected internal TSBWebDAVBeforeRequestEvent FOnBeforeRequest;
+
+
+		protected internal TSBWebDAVRequestEvent FOnRequest;
+
+
+		protected internal TSBWebDAVResponseEvent FOnResponse;
+
+
+		protected internal TSBWebDAVStatusCodeEvent FOnStatusCode;
+
+
+		protected internal TSBWebDAVBeforeUploadEvent FOnBeforeUpload;
+
+
+		protected internal TSBWebDAVBeforeDownloadEvent FOnBeforeDownload;
+
+
+		protected internal TSBWebDAVTransferFinishedEvent FOnTransferFinished;
+
+
+		protected internal SBHTTPSServer.TSBOnGetUserPasswordEvent FOnGetUserPassword;
+
+
+		protected internal TSBWebDAVQueryQuotaEvent FOnQueryQuota;
+
+
+		protected internal SBSSLServer.TSBServerSrpDbNeededEvent FSRPDbNeeded;
+
+
+
+
+
+		protected internal SBSSLCommon.TSBSendEvent FOnSend;
+
+
+		protected internal SBSSLCommon.TSBReceiveEvent FOnReceive;
+
+
+		protected internal SBSSLCommon.TSBOpenConnectionEvent FOnOpenConnection;
+
+
+		protected internal SBUtils.TNotifyEvent FOnCiphersNegotiated;
+
+
+		protected internal SBSSLCommon.TSBErrorEvent FOnSSLError;
+
+
+		protected internal SBX509.TSBCertificateValidateEvent FOnCertificateValidate;
+
+
+		protected internal SBSSLCommon.TSBExtensionsReceivedEvent FOnExtensionsReceived;
+
+
+		protected internal SBSSLCommon.TSBExtensionsPreparedEvent FOnExtensionsPrepared;
+
+
+		protected internal SBSSLServer.TSBServerKeyNeededEvent FOnKeyNeeded;
+
+
+		protected internal SBSSLCommon.TSBRenegotiationStartEvent FOnRenegotiationStart;
+
+
+		protected internal SBSSLServer.TSBCertificateURLsEvent FOnCertificateURLs;
+
+
+		protected internal SBSSLCommon.TSBCloseConnectionEvent FOnCloseConnection;
+
+
+
+
+
+
+
+		protected internal string FUsername;
+
+
+		protected internal TElWebDAVPrincipal FPrincipal;
+
+
+		protected internal TElWebDAVACLOptions FACLOptions;
+
+
+		protected internal TElCardDAVOptions FCardDAVOptions;
+
+
+		protected internal TElCalDAVOptions FCalDAVOptions;
+
+
+		protected internal bool FUseWellKnownURIs;
+
+
+		protected internal bool FRedirectToCalendar;
+
+
+		protected internal bool FRedirectToAddressBook;
+
+
+		protected internal ArrayList FExpandedList;
+
+
+
+
+		/// <summary>
+		/// True as soon as any one list in the If header evaluates true, so the lists are
+		/// alternatives (OR). An empty header returns false.
+		/// </summary>
+		protected internal bool EvaluateIfHeader(TElWebDAVIfHeader Header)
+		{
+			bool Result = false;
+			int I;
+			
+			int stop0 = Header.Count - 1;
+			for (I = 0; I <= (stop0); I++)
+			{
+				Result = EvaluateIfClause(Header[I], Header);
+				if (Result)
+				{
+					return Result;
+				}
+			}
+			return Result;
+		}
+
+
+
+		/// <summary>
+		/// Returns the first lock from LockList whose token appears in an If-header list tagged
+		/// with this same URL. Tokens in lists for other URLs are ignored, and null means none
+		/// matched.
+		/// </summary>
+		protected internal SBWebDAVCommon.TElWebDAVLock UnlockTokenProvided(string URL, TElWebDAVIfHeader IfHeader, ArrayList LockList)
+		{
+			SBWebDAVCommon.TElWebDAVLock Result = null;
+			int I;
+			int J;
+			
+			int stop0 = IfHeader.Count - 1;
+			for (I = 0; I <= (stop0); I++)
+			{
+				if (SBWebDAVCommon.__Global.URLComparePaths(IfHeader[I].URI, URL))
+				{
+					int stop1 = IfHeader[I].Count - 1;
+					for (J = 0; J <= (stop1); J++)
+					{
+						// Only token conditions can name a lock; other condition types in the list
+						// are skipped.
+						if (IfHeader[I][J].AType == SBWebDAVCommon.__Global.itToken)
+						{
+							Result = __Global.FindLockInList(LockList, IfHeader[I][J].Value);
+							if (Result != null)
+							{
+								return Result;
+							}
+						}
+					}
+				}
+			}
+			return Result;
+		}
+
+
+
+		/// <summary>
+		/// Returns only the first lock the global list finds for the URL, or null when there is no
+		/// global lock list. The find handle is closed and the list released even if FindFirst
+		/// throws.
+		/// </summary>
+		protected internal SBWebDAVCommon.TElWebDAVLock URLLocked(string URL)
+		{
+			SBWebDAVCommon.TElWebDAVLock Result = default(SBWebDAVCommon.TElWebDAVLock);
+			object I = null;
+			
+			if (FGlobalLockList != null)
+			{
+				FGlobalLockList.Enter(true);
+				try
+				{
+					// The handle must start as null so FindClose gets a valid argument when
+					// FindFirst fails before assigning it.
+					I = (object) null;
+					Result = FGlobalLockList.FindFirst(ref I, URL);
+				}
+				finally
+				{
+					FGlobalLockList.FindClose(I);
+					FGlobalLockList.Done();
+				}
+			}
+			else
+			{
+				Result = null;
+			}
+			return Result;
+		}
+
+
+
+		/// <summary>
+		/// A URL counts as existing if it is a file, a directory or an ACL collection. Only when
+		/// none of these match is it checked as a principal, so IsPrincipal is true just for pure
+		/// principal URLs.
+		/// </summary>
+		protected internal bool ResourceExists(string URL, ref bool IsPrincipal)
+		{
+			bool Result = false;
+			IsPrincipal = false;
+			Result = (FFSAdapter.FileExists(URL) || FFSAdapter.DirectoryExists(URL)) || (ACLOptions.UseACL && ACLOptions.PrincipalBackend.CollectionExists(URL));
+			if (!Result && ACLOptions.UseACL)
+			{
+				Result = ACLOptions.PrincipalBackend.PrincipalExists(URL);
+				if (Result)
+				{
+					IsPrincipal = true;
+				}
+			}
+			return Result;
+		}
+
+
+
+		protected internal SBCustomFSAdapter.TSBFileType ResourceType(string URL)
+		{
+			SBCustomFSAdapter.TSBFileType Result;
+			if (FFSAdapter.FileExists(URL))
+			{
+				Result = SBCustomFSAdapter.TSBFileType.ftFile;
+			}
+			else if (FFSAdapter.DirectoryExists(URL))
+			{
+				Result = SBCustomFSAdapter.TSBFileType.ftDirectory;
+			}
+			else
+			{
+				Result = SBCustomFSAdapter.TSBFileType.ftUnknown;
+			}
+			return Result;
+		}
+
+
+
+		protected internal SBCustomFSAdapter.TSBFileType ResourceType(string URL, ref bool IsPrincipal)
+		{
+			bool dummy = false;
+			return ResourceType(URL, ref IsPrincipal, ref dummy);
+		}
+
+
+
+		protected internal SBCustomFSAdapter.TSBFileType ResourceType(string URL, ref bool IsPrincipal, ref bool IsAddressBook)
+		{
+			bool dummy = false;
+			return ResourceType(URL, ref IsPrincipal, ref IsAddressBook, ref dummy);
+		}
+
+
+
+		/// <summary>
+		/// Flags are reset first, so callers always get defined values. Principal checking applies
+		/// only to URLs that are not on the file system, and the address book and calendar checks
+		/// apply only to directories. A directory already marked as an address book is never asked
+		/// about being a calendar, so the two flags never both come out true.
+		/// </summary>
+		protected internal SBCustomFSAdapter.TSBFileType ResourceType(string URL, ref bool IsPrincipal, ref bool IsAddressBook, ref bool IsCalendar)
+		{
+			SBCustomFSAdapter.TSBFileType Result = ResourceType(URL);
+			IsPrincipal = false;
+			IsAddressBook = false;
+			IsCalendar = false;
+			if (Result == SBCustomFSAdapter.TSBFileType.ftUnknown && ACLOptions.UseACL)
+			{
+				IsPrincipal = ACLOptions.PrincipalBackend.PrincipalExists(URL);
+			}
+			if (Result == SBCustomFSAdapter.TSBFileType.ftDirectory && (CardDAVOptions.UseCardDAV || CalDAVOptions.UseCalDAV))
+			{
+				if (CardDAVOptions.UseCardDAV)
+				{
+					// The static list is checked before the event, so the event is called only for
+					// URLs not already listed.
+					IsAddressBook = CardDAVOptions.AddressBookURLs.IndexOf(URL) >= 0;
+					if (!IsAddressBook && CardDAVOptions.FOnCheckIfAddressBook != null)
+					{
+						CardDAVOptions.FOnCheckIfAddressBook(this, URL, ref IsAddressBook);
+					}
+				}
+				if (!IsAddressBook && CalDAVOptions.UseCalDAV && CalDAVOptions.FOnCheckIfCalendar != null)
+				{
+					CalDAVOptions.FOnCheckIfCalendar(this, URL, ref IsCalendar);
+				}
+			}
+			return Result;
+		}
+
+
+
+		/// <summary>
+		/// Returns the adapter's result code, or 104448 when the URL is neither a file nor a
+		/// directory.
+		/// </summary>
+		protected internal int ResourceDelete(string URL)
+		{
+			int Result;
+			if (FFSAdapter.FileExists(URL))
+			{
+				Result = FFSAdapter.FileDelete(URL);
+			}
+			else if (FFSAdapter.DirectoryExists(URL))
+			{
+				Result = FFSAdapter.DirectoryRemove(URL);
+			}
+			else
+			{
+				Result = 104448;
+			}
+			return Result;
+		}
+
+
+
+		/// <summary>
+		/// For a directory only the destination folder is created and nothing is copied inside it,
+		/// so the caller has to walk the children. On a move the source folder is added to ToDelete
+		/// instead of being removed here, because its contents still have to be moved first.
+		/// </summary>
+		protected internal int ResourceCopy(string SrcURL, string DestURL, bool MoveOp, SBStringList.TElStringList ToDelete, bool Overwrite)
+		{
+			int Result;
+			switch (ResourceType(SrcURL))
+			{
+			case SBCustomFSAdapter.TSBFileType.ftFile:
+				// With Overwrite set, an existing destination file is deleted first. A failed
+				// delete stops the operation and returns its code without touching the source.
+				if (Overwrite && FFSAdapter.FileExists(DestURL))
+				{
+					Result = FFSAdapter.FileDelete(DestURL);
+					if (Result != 0)
+					{
+						return Result;
+					}
+				}
+				if (!MoveOp)
+				{
+					Result = FFSAdapter.FileCopy(SrcURL, DestURL);
+				}
+				else
+				{
+					Result = FFSAdapter.FileMove(SrcURL, DestURL);
+				}
+				break;
+			case SBCustomFSAdapter.TSBFileType.ftDirectory:
+				if (!FFSAdapter.DirectoryExists(DestURL))
+				{
+					Result = FFSAdapter.DirectoryMake(DestURL);
+				}
+				else
+				{
+					// An existing destination directory is reused as it is, even when Overwrite is
+					// false.
+					Result = 0;
+				}
+				if (MoveOp)
+				{
+					ToDelete.Add(SrcURL);
+				}
+				break;
+			default:
+				Result = 104448;
+				break;
+			}
+			return Result;
+		}
+
+
+
+		/// <summary>
+		/// Creates the requested file empty and sets its initial DAV properties. Returns 500 if the
+		/// open fails, otherwise 201.
+		/// </summary>
+		protected internal int CreateEmptyFile()
+		{
+			int Result;
+			object FP = null;
+			TElWebDAVProperty WebDAVProperty;
+			string SS;
+			try
+			{
+				if (FFSAdapter.FileOpen(FCurrentRequest.URL, (uint)(0x4), SBCustomFSAdapter.TSBFileShareMode.fsmNone, ref FP) != 0)
+				{
+					return 500;
+				}
+			}
+			finally
+			{
+				// Runs even when FileOpen fails, so FileClose can receive a null handle.
+				FFSAdapter.FileClose(FP);
+			}
+			// A MIME type mapped from the file extension takes precedence over the client's
+			// Content-Type header.
+			SS = FMIMETypesMap.Value(SBWebDAVCommon.__Global.URLExtractExtension(FCurrentRequest.URL));
+			if ((SS == null ? 0 : SS.Length) == 0)
+			{
+				SS = SBHTTPSCommon.TElHTTPUtils.GetHeaderByName(FCurrentRequest.CustomHeaders, "Content-Type");
+			}
+			WebDAVProperty = GetProperty("DAV:", "getcontenttype");
+			WebDAVProperty.Write(FCurrentRequest.URL, SS);
+			WebDAVProperty = GetProperty("DAV:", "getetag");
+			// Each new file gets a fresh random 20-character ETag.
+			WebDAVProperty.Write(FCurrentRequest.URL, SBWebDAVCommon.__Global.GenerateRandomStr(20));
+			WebDAVProperty = GetProperty("DAV:", "displayname");
+			WebDAVProperty.Write(FCurrentRequest.URL, SBWebDAVCommon.__Global.URLExtractResourceName(FCurrentRequest.URL));
+			WebDAVProperty = GetProperty("DAV:", "getcontentlanguage");
+			WebDAVProperty.Write(FCurrentRequest.URL, SBHTTPSCommon.TElHTTPUtils.GetHeaderByName(FCurrentRequest.CustomHeaders, "Content-Language"));
+			Result = 201;
+			SS = "";
+			return Result;
+		}
+
+
+
+		/// <summary>
+		/// Returns true when the URL may be unlocked: either it has no locks, or a supplied token
+		/// matches one of its locks and no other lock in the list is still in use. On a failed
+		/// check, StatusCode holds 400 or 412. On refusal, XMLStr holds a 207 multistatus body that
+		/// reports 423 for every lock found.
+		/// </summary>
+		protected internal bool UnlockURL(string URL, string Token, ref ArrayList LockList, ref SBWebDAVCommon.TElWebDAVLock Lock, ref int StatusCode, ref string XMLStr)
+		{
+			TElWebDAVServer EWS = this;
+			TElWebDAVIfHeader IfHeader;
+			int I;
+			bool Result = false;
+			Lock = null;
+			StatusCode = 0;
+			XMLStr = "";
+			IfHeader = new TElWebDAVIfHeader(URL);
+			try
+			{
+				// An empty token skips If-header parsing entirely. Such a request still succeeds
+				// when there are no locks, but it is always refused when locks exist.
+				if (!__Global.EmptyLockToken(Token))
+				{
+					if (!IfHeader.Process(Token))
+					{
+						StatusCode = 400;
+						return Result;
+					}
+					if (!EvaluateIfHeader(IfHeader))
+					{
+						StatusCode = 412;
+						return Result;
+					}
+				}
+				// LockList is replaced here, so any list passed in by the caller is discarded.
+				LockList = FGlobalLockList.FindAll(URL);
+				if (LockList.Count == 0)
+				{
+					Result = true;
+					return Result;
+				}
+				if (!__Global.EmptyLockToken(Token))
+				{
+					Lock = EWS.UnlockTokenProvided(URL, IfHeader, LockList);
+					Result = (Lock != null);
+					if (Result)
+					{
+						int stop0 = LockList.Count - 1;
+						for (I = 0; I <= (stop0); I++)
+						{
+							// A single lock that is in use and not yet unlocked blocks the whole
+							// unlock, even after the token has matched.
+							if ((((SBWebDAVCommon.TElWebDAVLock)(LockList[I])).InUse) && (!((SBWebDAVCommon.TElWebDAVLock)(LockList[I])).Unlocked))
+							{
+								Result = false;
+								break;
+							}
+						}
+					}
+				}
+				if (!Result)
+				{
+					int stop1 = LockList.Count - 1;
+					for (I = 0; I <= (stop1); I++)
+					{
+						XMLStr += "<d:response><d:href>" + ((SBWebDAVCommon.TElWebDAVLock)(LockList[I])).URL + "</d:href>" 
+							+ "<d:status>HTTP/1.1 423 Locked</d:status>" 
+							+ "<d:error><d:lock-token-submitted/></d:error></d:response>";
+					}
+					XMLStr = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><d:multistatus xmlns:d=\"DAV:\">" 
+						+ XMLStr 
+						+ "</d:multistatus>";
+					StatusCode = 207;
+				}
+			}
+			finally
+			{
+				Object TMP0 = IfHeader;
+				SBUtils.__Global.FreeAndNil(ref TMP0);
+				IfHeader = (TElWebDAVIfHeader)TMP0;
+			}
+			return Result;
+		}
+
+
+
+		/// <summary>
+		/// Returns "prefix:Name" when the namespace has a registered prefix, otherwise just the
+		/// bare name. For example, "DAV:" mapped to "d" turns Name "href" into "d:href".
+		/// </summary>
+		protected internal string AppendPrefix(string NS, string Name)
+		{
+			string Prefix;
+			Prefix = FNSMap.GetPrefix(NS);
+			string Result = (Prefix == null ? 0 : Prefix.Length) > 0 ? Prefix + ":" + Name : Name;
+			SBUtils.__Global.ReleaseString(ref Prefix);
+			return Result;
+		}
+
+
+
+		/// <summary>
+		/// Appends the whole file to Strm in chunks of 102400 bytes and returns true on success. On
+		/// an open or read error it returns false, and Strm may already hold part of the data.
+		/// </summary>
+		protected internal bool ReadAllFile(string URL, System.IO.MemoryStream Strm)
+		{
+			
+			bool Result = false;
+			object FP = null;
+			int BytesRead;
+			byte[] Buf = null;
+			int EC;
+			
+			if (FFSAdapter.FileOpen(URL, 
+				(uint)(0x1), 
+				SBCustomFSAdapter.TSBFileShareMode.fsmRead, 
+				ref FP) != 0)
+			{
+				return Result;
+			}
+			try
+			{
+				SBUtils.__Global.SetLength(ref Buf, 102400);
+				EC = 0;
+				do 
+				{
+					BytesRead = FFSAdapter.FileRead(FP, Buf, 0, (Buf == null ? 0 : Buf.Length), ref EC);
+					
+					if (EC != 0)
+					{
+						return Result;
+					}
+
+					if (BytesRead > 0)
+					{
+						Strm.Write(Buf, 0, BytesRead);
+					}
+				}
+				while (!(BytesRead <= 0));
+			}
+			finally
+			{
+				FFSAdapter.FileClose(FP);
+				SBUtils.__Global.ReleaseArray(ref Buf);
+			}
+			return true;
+		}
+
+
+
+		/// <summary>
+		/// Adds properties that belong to the resource's kind (principal, address book or
+		/// calendar), plus every property not tied to any kind. Properties for other kinds are left
+		/// out.
+		/// </summary>
+		protected internal void BuildPropnameList(string URL, ArrayList List)
+		{
+			TElWebDAVServer EWS = this;
+			TElWebDAVProperty WebDAVProperty;
+			bool Principal = false;
+			bool AddressBook = false;
+			bool Calendar = false;
+			EWS.ResourceType(URL, ref Principal, ref AddressBook, ref Calendar);
+			int I;
+			
+			int stop0 = FPropList.Count - 1;
+			for (I = 0; I <= (stop0); I++)
+			{
+				WebDAVProperty = FPropList[I] as TElWebDAVProperty;
+				if (Principal && WebDAVProperty.Principal)
+				{
+					List.Add(WebDAVProperty);
+				}
+				else if (AddressBook && WebDAVProperty.AddressBook)
+				{
+					List.Add(WebDAVProperty);
+				}
+				else if (Calendar && WebDAVProperty.Calendar)
+				{
+					List.Add(WebDAVProperty);
+				}
+				else if (!WebDAVProperty.Principal && !WebDAVProperty.AddressBook && !WebDAVProperty.Calendar)
+				{
+					List.Add(WebDAVProperty);
+				}
+			}
+		}
+
+
+
+		/// <summary>
+		/// Stores a property as a file tag whose key combines the namespace and the name.
+		/// Principals cannot take properties, so Success is false for them.
+		/// </summary>
+		protected internal void DoWriteProperty(object Sender, string URL, string NS, string Name, string Value, ref bool Success)
+		{
+			TElWebDAVServer EWS = this;
+			string SS;
+			int EC;
+			bool Principal = false;
+			EWS.ResourceType(URL, ref Principal);
+			if (Principal)
+			{
+				Success = false;
+				return;
+			}
+			SS = "<ns>" + NS + "</ns><name>" + Name + "</name>";
+			EC = FFSAdapter.WriteFileTag(URL, SS, Value);
+			Success = EC == 0;
+			// Code 103474 is turned into an exception instead of a failed Success, because no
+			// property storage can work without the adapter events.
+			if (EC == 103474)
+			{
+				throw new SBWebDAVCommon.EElWebDAVServerError(178694, 
+					103474,
+					"FileSystemAdapter events are not set");
+			}
+			SBUtils.__Global.ReleaseString(ref SS);
+		}
+
+
+
+		/// <summary>
+		/// For principals, only displayname, getcontentlanguage, getcontenttype, getcontentlength
+		/// and getetag in the DAV namespace are answered, from the backend or from fixed values.
+		/// Any other property reports failure. For all other resources the value is read from the
+		/// file tag.
+		/// </summary>
+		protected internal void DoReadProperty(object Sender, string URL, string NS, string Name, ref string Value, SBXMLCore.TElXMLDOMElement Element, ref bool Success)
+		{
+			TElWebDAVServer TMP0 = this;
+			string SS;
+			int EC;
+			bool Principal = false;
+			TMP0.ResourceType(URL, ref Principal);
+			TElWebDAVPrincipal Prin;
+			if (Principal)
+			{
+				Success = true;
+				if (SBStrUtils.__Global.StringEquals(NS, "DAV:") && SBStrUtils.__Global.StringEquals(Name, "displayname"))
+				{
+					Prin = TMP0.ACLOptions.PrincipalBackend.FindPrincipalByURL(URL);
+					if (Prin != null)
+					{
+						Value = Prin.DisplayName;
+					}
+					else
+					{
+						Success = false;
+					}
+				}
+				else if (SBStrUtils.__Global.StringEquals(NS, "DAV:") && SBStrUtils.__Global.StringEquals(Name, "getcontentlanguage"))
+				{
+					Value = SBStrUtils.__Global.EmptyString;
+				}
+				else if (SBStrUtils.__Global.StringEquals(NS, "DAV:") && SBStrUtils.__Global.StringEquals(Name, "getcontenttype"))
+				{
+					Value = "application/xml";
+				}
+				else if (SBStrUtils.__Global.StringEquals(NS, "DAV:") && SBStrUtils.__Global.StringEquals(Name, "getcontentlength"))
+				{
+					Value = "0";
+				}
+				else if (SBStrUtils.__Global.StringEquals(NS, "DAV:") && SBStrUtils.__Global.StringEquals(Name, "getetag"))
+				{
+					Prin = TMP0.ACLOptions.PrincipalBackend.FindPrincipalByURL(URL);
+					if (Prin != null)
+					{
+						Value = Prin.ETag;
+					}
+					else
+					{
+						Success = false;
+					}
+				}
+				else
+				{
+					Success = false;
+				}
+				return;
+			}
+			SS = "<ns>" + NS + "</ns><name>" + Name + "</name>";
+			EC = FFSAdapter.ReadFileTag(URL, SS, ref Value);
+			Success = EC == 0;
+			if (EC == 103474)
+			{
+				throw new SBWebDAVCommon.EElWebDAVServerError("FileSystemAdapter events are not set");
+			}
+			SBUtils.__Global.ReleaseString(ref SS);
+		}
+
+
+
+		/// <summary>
+		/// Mirrors DoWriteProperty: principal properties cannot be removed, and the tag key uses
+		/// the same namespace and name format.
+		/// </summary>
+		protected internal void DoRemoveProperty(object Sender, string URL, string NS, string Name, ref bool Success)
+		{
+			TElWebDAVServer EWS = this;
+			string SS;
+			int EC;
+			bool Principal = false;
+			EWS.ResourceType(URL, ref Principal);
+			if (Principal)
+			{
+				Success = false;
+				return;
+			}
+			SS = "<ns>" + NS + "</ns><name>" + Name + "</name>";
+			EC = FFSAdapter.DeleteFileTag(URL, SS);
+			Success = EC == 0;
+			if (EC == 103474)
+			{
+				throw new SBWebDAVCommon.EElWebDAVServerError("FileSystemAdapter events are not set");
+			}
+			SBUtils.__Global.ReleaseString(ref SS);
+		}
+
+
+
+		protected internal void DoSuccessStubWriteValue(object Sender, string URL, string NS, string Name, string Value, ref bool Success)
+		{
+			Success = true;
+		}
+
+
+
+		protected internal void DoSuccessStubRemove(object Sender, string URL, string NS, string Name, ref bool Success)
+		{
+			Success = true;
+		}
+
+
+
+		/// <summary>
+		/// Success depends only on whether the event is assigned. The owner's URL goes into a
+		/// DAV:href child when an element is supplied, otherwise into Value.
+		/// </summary>
+		protected internal void DoOwnerReadValue(object Sender, string URL, string NS, string Name, ref string Value, SBXMLCore.TElXMLDOMElement Element, ref bool Success)
+		{
+			TElWebDAVServer EWS = this;
+			TElWebDAVPrincipal Owner = null;
+			SBXMLCore.TElXMLDOMElement HrefElement;
+			if (EWS.ACLOptions.FOnReadOwner != null)
+			{
+				EWS.ACLOptions.FOnReadOwner(this, URL, ref Owner);
+				if (Element != null)
+				{
+					HrefElement = Element.OwnerDocument.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "href"));
+					HrefElement.TextContent = Owner.URL;
+					Element.AppendChild(HrefElement);
+				}
+				else
+				{
+					Value = Owner.URL;
+				}
+				Success = true;
+			}
+			else
+			{
+				Success = false;
+			}
+		}
+
+
+
+		protected internal void DoGroupReadValue(object Sender, string URL, string NS, string Name, ref string Value, SBXMLCore.TElXMLDOMElement Element, ref bool Success)
+		{
+			TElWebDAVServer EWS = this;
+			TElWebDAVPrincipal Owner = null;
+			SBXMLCore.TElXMLDOMElement HrefElement;
+			if (EWS.ACLOptions.FOnReadOwner != null)
+			{
+				EWS.ACLOptions.FOnReadOwner(this, URL, ref Owner);
+				// When the owner has no groups, nothing is written and the result still counts as
+				// success.
+				if (Owner.Groups.Count > 0)
+				{
+					if (Element != null)
+					{
+						HrefElement = Element.OwnerDocument.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "href"));
+						HrefElement.TextContent = Owner.Groups.get_Strings(0);
+						Element.AppendChild(HrefElement);
+					}
+					else
+					{
+						Value = Owner.Groups.get_Strings(0);
+					}
+				}
+				Success = true;
+			}
+			else
+			{
+				Success = false;
+			}
+		}
+
+
+
+		/// <summary>
+		/// Each privilege bit adds one DAV:privilege element. If the user lacks bit 64, which is
+		/// reported as read-current-user-privilege-set, the whole property is refused.
+		/// </summary>
+		protected internal void DoCurrentUserPrivilegeSetReadValue(object Sender, string URL, string NS, string Name, ref string Value, SBXMLCore.TElXMLDOMElement Element, ref bool Success)
+		{
+			TElWebDAVServer EWS = this;
+			int Privilege = 0;
+			SBXMLCore.TElXMLDOMDocument Doc;
+			SBXMLCore.TElXMLDOMElement PrivilageNode;
+			SBXMLCore.TElXMLDOMElement TempNode;
+			
+			if (EWS.ACLOptions.FOnReadCurrentUserPrivileges != null)
+			{
+				EWS.ACLOptions.FOnReadCurrentUserPrivileges(this, URL, FPrincipal, ref Privilege);
+				if ((Privilege & 64) != 64)
+				{
+					Success = false;
+					return;
+				}
+				Doc = Element.OwnerDocument;
+                if ((Privilege & __Global.wdpRead) > 0)
+                {
+                    PrivilageNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "privilege"));
+                    Element.AppendChild(PrivilageNode);
+                    TempNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "read"));
+                    PrivilageNode.AppendChild(TempNode);
+                }
+                if ((Privilege & 32) > 0)
+                {
+                    PrivilageNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "privilege"));
+                    Element.AppendChild(PrivilageNode);
+                    TempNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "read-acl"));
+                    PrivilageNode.AppendChild(TempNode);
+                }
+                if ((Privilege & 64) > 0)
+                {
+                    PrivilageNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "privilege"));
+                    Element.AppendChild(PrivilageNode);
+                    TempNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "read-current-user-privilege-set"));
+                    PrivilageNode.AppendChild(TempNode);
+                }
+                if ((Privilege & __Global.wdpWrite) > 0)
+                {
+                    PrivilageNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "privilege"));
+                    Element.AppendChild(PrivilageNode);
+                    TempNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "write"));
+                    PrivilageNode.AppendChild(TempNode);
+                }
+                if ((Privilege & 1) > 0)
+                {
+                    PrivilageNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "privilege"));
+                    Element.AppendChild(PrivilageNode);
+                    TempNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "write-properties"));
+                    PrivilageNode.AppendChild(TempNode);
+                }
+                if ((Privilege & 2) > 0)
+                {
+                    PrivilageNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "privilege"));
+                    Element.AppendChild(PrivilageNode);
+                    TempNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "write-content"));
+                    PrivilageNode.AppendChild(TempNode);
+                }
+                if ((Privilege & 4) > 0)
+                {
+                    PrivilageNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "privilege"));
+                    Element.AppendChild(PrivilageNode);
+                    TempNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "write-acl"));
+                    PrivilageNode.AppendChild(TempNode);
+                }
+                if ((Privilege & 8) > 0)
+                {
+                    PrivilageNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "privilege"));
+                    Element.AppendChild(PrivilageNode);
+                    TempNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "bind"));
+                    PrivilageNode.AppendChild(TempNode);
+                }
+                if ((Privilege & 16) > 0)
+                {
+                    PrivilageNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "privilege"));
+                    Element.AppendChild(PrivilageNode);
+                    TempNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "unbind"));
+                    PrivilageNode.AppendChild(TempNode);
+                }
+                if ((Privilege & 128) > 0)
+                {
+                    PrivilageNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "privilege"));
+                    Element.AppendChild(PrivilageNode);
+                    TempNode = Doc.CreateElementNS("DAV:", EWS.AppendPrefix("DAV:", "unlock"));
+                    PrivilageNode.AppendChild(TempNode);
+                }
+                Success = true;
+			}
+			else
+			{
+				Success = false;
+			}
+		}
+
+
+
+		/// <summary>
+		/// Builds the supported-privilege tree. When the all bit is set, everything is nested under
+		/// an "all" node. Sub-privileges appear only beneath the read and write nodes, taken from
+		/// T2 and T3.
+		/// </summary>
+		protected internal void DoSupportedPrivilegeSetReadValue(object Sender, string URL, string NS, string Name, ref string Value, SBXMLCore.TElXMLDOMElement Element, ref bool Success)
+		{
+			TElWebDAVServer EWS = this;
+			int Privilege = 0;
+			SBXMLCore.TElXMLDOMDocument Doc;
+			SBXMLCore.TElXMLDOMElement PrivilegeNode;
+			SBXMLCore.TElXMLDOMElement PrivilegeNode2;
+			short[] T1;
+			short[] T2;
+			short[] T3;
+			short[] Privileges2 = null;
+			
+			if (!EWS.DoGetSupportedPrivileges(URL, ref Privilege))
+			{
+				Success = false;
+				return;
+			}
+			Doc = Element.OwnerDocument;
+			if ((Privilege & __Global.wdpAll) > 0)
+			{
+				PrivilegeNode = EWS.CreatePrivilegeElement(Doc, __Global.wdpAll);
+				Element.AppendChild(PrivilegeNode);
+			}
+			else
+			{
+				PrivilegeNode = Element;
+			}
+			T1 = __Global.PrivilegesArray((short) Privilege, true, false, false);
+			T2 = __Global.PrivilegesArray((short) Privilege, false, true, false);
+			T3 = __Global.PrivilegesArray((short) Privilege, false, false, true);
+			if (T1 != null)
+			{
+				
+				int stop0 = T1.Length - 1;
+				for (int I = 0; I <= stop0; I++)
+				{
+					PrivilegeNode2 = EWS.CreatePrivilegeElement(Doc, T1[I]);
+					PrivilegeNode.AppendChild(PrivilegeNode2);
+					if (T1[I] == __Global.wdpRead)
+					{
+						Privileges2 = T2;
+					}
+					else if (T1[I] == __Global.wdpWrite)
+					{
+						Privileges2 = T3;
+					}
+					else
+					{
+						// Clears the sub-list so a later privilege cannot reuse the children of
+						// read or write.
+						SBUtils.__Global.SetLength(ref Privileges2, 0);
+					}
+					if (((Privileges2 == null) ? 0 : (Privileges2.Length)) > 0 && Privileges2 != null)
+					{
+						
+						int stop1 = (Privileges2 == null ? -1 : Privileges2.Length - 1);
+						for (int J = 0; J <= stop1; J++)
+						{
+							Element = EWS.CreatePrivilegeElement(Doc, Privileges2[J]);
+							PrivilegeNode2.AppendChild(Element);
+						}
+					}
+				}
+			}
+			Success = true;
+		}
+
+
+
+		/// <summary>
+		/// Restrictions are always written and Success is always true. Without a handler, the
+		/// restrictions are saved in their default state.
+		/// </summary>
+		protected internal void DoAclRestrictionsReadValue(object Sender, string URL, string NS, string Name, ref string Value, SBXMLCore.TElXMLDOMElement Element, ref bool Success)
+		{
+			TElWebDAVServer EWS = this;
+			SBWebDAVCommon.TElWebDAVACLRestrictions ACLRestrictions;
+			ACLRestrictions = new SBWebDAVCommon.TElWebDAVACLRestrictions();
+			try
+			{
+				if (EWS.ACLOptions.FOnGetACLRestrictions != null)
+				{
+					EWS.ACLOptions.FOnGetACLRestrictions(this, URL, FPrincipal, ACLRestrictions);
+				}
+				ACLRestrictions.SaveToXML(Element);
+				Success = true;
+			}
+			finally
+			{
+				Object TMP0 = ACLRestrictions;
+				SBUtils.__Global.FreeAndNil(ref TMP0);
+				ACLRestrictions = (SBWebDAVCommon.TElWebDAVACLRestrictions)TMP0;
+			}
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace SBWebDAVServer
+{
+	/// <summary>
+	/// Exposes the __Global helpers and constants through this name.
+	/// </summary>
+	public class Unit : __Global
+	{
+	}
+}

@@ -1,0 +1,10 @@
+using SBUtils;
+using SBSymmetricCrypto;
+using SBConstants;
+using SBPDFCore;
+using SBUtils;
+
+
+namespace SBPDF
+{
+}

@@ -1,0 +1,13 @@
+using SBCrypto;
+using SBUtils;
+using System.IO;
+using SBUtils.Unit;
+using static SBPDF.TSBPDFEncryptionType;
+namespace SBPDFCore
+{
+	/// <summary>
+	/// A handler may supply its own Stream and say whether it is freed on finish.
+	/// </summary>
+	public delegate void TCreateTemporaryStreamEvent(object Sender, ref Stream Stream, ref bool FreeOnFinish);
+
+}

@@ -1,0 +1,46 @@
+using SBUtils;
+using SBConstants;
+using static SBUtils.__Global;
+using static SBConstants.__Global;
+using static SBPDFCore.__Global;
+
+namespace SBPDFCore
+{
+    /// <summary>
+    /// Boolean object kept as its raw token bytes in FData, not as a bool field.
+    /// </summary>
+    public class TElPDFBoolean : TElPDFObject
+    {
+        protected internal bool rBool()
+        {
+            // Only the exact bytes "true" read as true; any other content, including an empty or
+            // malformed token, reads as false.
+            return ArrCmp(FData, BytesOfString("true"));
+        }
+
+        protected internal void wBool(bool v)
+        {
+            // Looks up BooleanStrings by index, with 1 for true and 0 for false.
+            FData = BytesOfString(BooleanStrings[v ? 1 : 0]);
+        }
+
+        public override TElPDFObject CreateCopy()
+        {
+            TElPDFBoolean self = this;
+            TElPDFObject result = new TElPDFBoolean(FFile);
+            self.CopyBaseProps(result);
+            ((TElPDFBoolean)result).Bool = self.Bool;
+            return result;
+        }
+
+        public bool Bool
+        {
+            get { TElPDFBoolean self = this; return self.rBool(); }
+            set { TElPDFBoolean self = this; self.wBool(value); }
+        }
+
+        public TElPDFBoolean(TElPDFFile Owner) : base(Owner)
+        {
+        }
+    }
+}

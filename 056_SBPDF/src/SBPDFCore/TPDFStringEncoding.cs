@@ -1,0 +1,23 @@
+namespace SBPDFCore {
+	
+	/// <summary>
+	/// Defines the string encoding mode.
+	/// </summary>
+	public enum TPDFStringEncoding : int {
+		
+		/// <summary>
+		/// Binary encoding.
+		/// </summary>
+		seBinary,
+		
+		/// <summary>
+		/// String is encoded as an hexadecimal sequence of bytes.
+		/// </summary>
+		seHexadecimal,
+		
+		/// <summary>
+		/// String is encoded as a sequence of octal-encoded codes.
+		/// </summary>
+		seOctal
+	}
+}

@@ -1,0 +1,6 @@
+namespace SBPDFCore {
+	/// <summary>
+	/// Byte predicate used to classify single characters.
+	/// </summary>
+	internal delegate bool fcnd(byte c);
+}

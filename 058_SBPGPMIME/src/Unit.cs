@@ -1,0 +1,10 @@
+using System.Runtime.CompilerServices;
+using SecureBlackbox.Base;
+using SecureBlackbox.PGP;
+namespace SBPGPMIME
+{
+	/// <summary>
+	/// Exposes the constants and Initialize of __Global under the name Unit.
+	/// </summary>
+	public class Unit: __Global{}
+}

@@ -1,0 +1,144 @@
+using System.ComponentModel;
+using System.Runtime;
+using System.Runtime.InteropServices;
+using SBUtils;
+using SBCustomCertStorage;
+using SBCryptoProv;
+
+namespace SBCryptoProvManager
+{
+  [StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
+  public class TElCryptoProviderManager : System.ComponentModel.Component 
+  {
+	private TElCustomCryptoProvider FPublicKeyCryptoProvider;
+	private TElCustomCryptoProvider FSymmetricKeyCryptoProvider;
+	private TElCustomCryptoProvider FHashFunctionCryptoProvider;
+	private TElCustomCryptoProvider FRandomizerCryptoProvider;
+
+	
+	private void SetPublicKeyCryptoProvider(TElCustomCryptoProvider Value)
+	{
+		if (Value != FPublicKeyCryptoProvider) FPublicKeyCryptoProvider = Value;
+	}
+
+	
+	private void SetSymmetricKeyCryptoProvider(TElCustomCryptoProvider Value)
+	{
+		if (Value != FSymmetricKeyCryptoProvider) FSymmetricKeyCryptoProvider = Value;
+	}
+
+	
+	private void SetHashFunctionCryptoProvider(TElCustomCryptoProvider Value)
+	{
+		if (Value != FHashFunctionCryptoProvider) FHashFunctionCryptoProvider = Value;
+	}
+
+	
+	private void SetRandomizerCryptoProvider(TElCustomCryptoProvider Value)
+	{
+		if (Value != FRandomizerCryptoProvider) FRandomizerCryptoProvider = Value;
+	}
+	
+	private TElCustomCryptoProvider GetPublicKeyCryptoProvider()
+	{
+        return FPublicKeyCryptoProvider;
+	}
+	
+	private TElCustomCryptoProvider GetSymmetricKeyCryptoProvider()
+	{
+        return FSymmetricKeyCryptoProvider;
+	}
+	
+	private TElCustomCryptoProvider GetHashFunctionCryptoProvider()
+	{
+        return FHashFunctionCryptoProvider;
+	}
+	
+	private TElCustomCryptoProvider GetRandomizerCryptoProvider()
+	{
+        return FRandomizerCryptoProvider;
+	}
+	
+	protected override void Dispose(bool Disposing)
+	{
+		try
+		{
+			if (Disposing)
+			{
+			}
+		}
+		finally
+		{
+			base.Dispose(Disposing);
+		}
+	}
+	
+	public TElCryptoProviderManager()
+	{
+		FPublicKeyCryptoProvider = null;
+		FSymmetricKeyCryptoProvider = null;
+		FHashFunctionCryptoProvider = null;
+		FRandomizerCryptoProvider = null;
+	}
+	
+
+	public TElCustomCryptoProvider PublicKeyCryptoProvider
+	{
+		get
+        {
+                return GetPublicKeyCryptoProvider();
+        }
+
+		set
+        {
+                SetPublicKeyCryptoProvider(value);
+        }
+
+	}
+	
+
+	public TElCustomCryptoProvider SymmetricKeyCryptoProvider
+	{
+		get
+        {
+                return GetSymmetricKeyCryptoProvider();
+        }
+
+		set
+        {
+                SetSymmetricKeyCryptoProvider(value);
+        }
+
+	}
+	
+
+	public TElCustomCryptoProvider HashFunctionCryptoProvider
+	{
+		get
+        {
+                return GetHashFunctionCryptoProvider();
+        }
+
+		set
+        {
+                SetHashFunctionCryptoProvider(value);
+        }
+
+	}
+	
+
+	public TElCustomCryptoProvider RandomizerCryptoProvider
+	{
+		get
+        {
+                return GetRandomizerCryptoProvider();
+        }
+
+		set
+        {
+                SetRandomizerCryptoProvider(value);
+        }
+
+	}
+	}
+}

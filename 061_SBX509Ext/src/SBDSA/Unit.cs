@@ -1,0 +1,25 @@
+using SBUtils;
+using SBConstants;
+using SBTypes;
+using SBSharedResource;
+using SBSHA;
+using SBHMAC;
+using SBMath;
+using SBStrUtils;
+using SBPEM;
+using SBASN1;
+using SBASN1Tree;
+using SBRandom;
+using SBPublicKeyAlgorithm;
+using SBPublicKeyCrypto;
+
+namespace SBDSA
+{
+    /// <summary>
+    /// The class implements Unit
+    /// </summary>
+    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]	
+    public class Unit : SBDSA.__Global
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using System.Runtime.InteropServices;
+using SBUtils;
+using SBConstants;
+using SBASN1Tree;
+using SBX509;
+using SBX509Ext;
+using SBRDN;
+using SBCryptoProv;
+using SBOID;
+
+namespace SBOCSPCommon
+{
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	internal class EElOCSPError : SBUtils.ESecureBlackboxError
+	{
+		public EElOCSPError(string Message) : base(Message)
+		{
+		}
+
+		public EElOCSPError(string Message, int Code, [DefaultParameterValue(0)]int Fake) : base(Message, Code, Fake)
+		{
+		}
+	}
+}

@@ -1,0 +1,86 @@
+using SBASN1;
+using SBASN1Tree;
+using SBConstants;
+using SBCryptoProv;
+using SBCryptoProvInterface;
+using SBCryptoProvUtils;
+using SBCustomCertStorage;
+using SBCustomCryptoProvider;
+using SBDynamicWrapper;
+using SBHashCommon;
+using SBHashFunction;
+using SBPKCS11;
+using SBPKCS11CryptoProv;
+using SBPKCS11Exception;
+using SBPKCS11Interface;
+using SBPKCS11Objects;
+using SBPKCS11Types;
+using SBPKCS11X509Management;
+using SBPKCS11X509Management_DynamicImpl;
+using SBPKCS11X509Management_StaticImpl;
+using SBSHA1;
+using SBSHA2;
+using SBSHA2Common;
+using SBSHA3;
+using SBStrUtils;
+using SBUtils;
+using SBWinPKCS11;
+using SBSignTrust;
+using SBPublicKeyCrypto;
+using SBCryptoFactory;
+using SBDSAKeyGeneration;
+using SBRSAKeyGeneration;
+using SBECKeyRecognition;
+using SBX509;
+
+namespace SBPKCS11Base
+{
+	#region declare internal class TElPKCS11NotificationFlag
+	internal static class TElPKCS11NotificationFlag
+	{
+		public static uint _Value;
+	}
+	#endregion
+
+	#region declare internal class TElPKCS11UserType
+	internal static class TElPKCS11UserType
+	{
+		public static int _Value;
+	}
+	#endregion
+
+	#region declare internal class TElPKCS11KeyType
+	internal static class TElPKCS11KeyType
+	{
+		public static uint _Value;
+	}
+	#endregion
+
+	#region declare internal class TElPKCS11SessionState
+	internal static class TElPKCS11SessionState
+	{
+		public static short _Value;
+	}
+	#endregion
+
+	#region declare internal class TSBPKCS11StorageOption
+	internal static class TSBPKCS11StorageOption
+	{
+		public static int _Value;
+	}
+	#endregion
+
+	#region declare internal class TSBPKCS11StorageOptions
+	internal static class TSBPKCS11StorageOptions
+	{
+		public static int _Value;
+	}
+	#endregion
+
+	#region declare internal class TCKAttributes
+	internal static class TCKAttributes
+	{
+		public static SBPKCS11Common.TPKCS11Attribute[] _Values;
+	}
+	#endregion
+}

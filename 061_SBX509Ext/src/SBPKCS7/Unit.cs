@@ -1,0 +1,26 @@
+using SBUtils;
+using SBCryptoProv;
+using SBHashFunction;
+using SBKDF;
+using SBConstants;
+using SBASN1Tree;
+using SBRandom;
+using SBMath;
+using SBRSA;
+using SBDSA;
+using SBPrivateKeyInfo;
+using SBPublicKeyCrypto;
+using SBX509;
+using SBX509Ext;
+using SBPKCS7;
+using SBCRL;
+
+namespace SBPKCS7
+{
+    /// <summary>
+    /// Empty module class for this namespace; it adds nothing to __Global.
+    /// </summary>
+    public  class Unit : __Global
+    {
+    }
+}

@@ -1,0 +1,202 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Collections;
+using SBConstants;
+using SBASN1;
+using SBUtils;
+using SBASN1Tree;
+
+namespace SBPKCS7Utils
+{
+    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
+	public class TElPKCS7Attributes 
+	{
+		internal ArrayList FAttributes;
+
+		internal ArrayList FValues;
+
+		internal byte[] GetAttribute(int Index) 
+		{
+			if (Index < FAttributes.Count)
+				return FAttributes[Index] as byte[];
+			else
+				return SBUtils.__Global.EmptyBuffer;
+		}
+
+		internal void SetAttribute(int Index, byte[] Value) 
+		{
+			if (Index < FAttributes.Count)
+				FAttributes[Index] = Value;
+		}
+
+		internal ArrayList GetValues(int Index) 
+		{
+			if (Index < FValues.Count)
+				return FValues[Index] as ArrayList;
+			else
+				return null;
+		}
+
+		internal int GetCount() 
+		{
+			return FAttributes.Count;
+		}
+
+		/// <summary>
+		/// Grows or shrinks both lists together so that index i keeps pairing an identifier with
+		/// its values.
+		/// </summary>
+		internal void SetCount(int Value) 
+		{
+			if (Value < FAttributes.Count) 
+			{
+				FValues.RemoveRange(Value, FAttributes.Count - Value);
+				FAttributes.RemoveRange(Value, FAttributes.Count - Value);
+			}
+			else 
+				if (Value > FAttributes.Count) 
+			{
+				while (FAttributes.Count < Value)
+					FAttributes.Add("");
+
+				while (FValues.Count < Value)
+					FValues.Add(new ArrayList());
+			}
+		}
+
+		public TElPKCS7Attributes() : base()
+		{
+			FAttributes = new ArrayList();
+			FValues = new ArrayList();
+		}
+
+		public bool Remove(int Index)
+		{
+			if (Index < FAttributes.Count)
+			{
+				FAttributes.RemoveAt(Index);
+				FValues.RemoveAt(Index);
+				return true;
+			}
+			else
+				return false;
+		}
+
+		/// <summary>
+		/// Appends copies after the existing entries of Dest; Dest keeps its own entries. Example:
+		/// Dest with 2 entries plus 3 here gives entries 2 to 4 filled.
+		/// </summary>
+		public void Copy(TElPKCS7Attributes Dest)
+		{
+			int I;
+			int i_v;
+			if (Dest == null)
+			    return;
+			int OldCount = Dest.Count;
+			// Growing Dest first creates empty value lists that the loop below adds to.
+			Dest.Count = OldCount + FAttributes.Count;
+			int tmp2_v = FAttributes.Count- 1;
+			I = 0;
+			if (I <= tmp2_v)
+			{
+				tmp2_v++;
+				do 
+				{
+					Dest.FAttributes[OldCount + I] = SBUtils.__Global.CloneBuffer(FAttributes[I] as byte[]);
+					int tmp1_v = ((ArrayList)
+					get_Values(I)).Count- 1;
+					i_v = 0;
+					if (i_v <= tmp1_v)
+					{
+						tmp1_v++;
+						do 
+						{
+							((ArrayList)
+							Dest.get_Values(OldCount + I)).Add(SBUtils.__Global.CloneBuffer(get_Values(I)[i_v] as byte[]));
+							i_v++;
+						}
+						while (i_v != tmp1_v);
+					}
+					I++;
+				}
+				while (I != tmp2_v);
+			}
+		}
+
+		public bool SaveToBuffer(ref byte[] Buffer, ref int Size)
+		{
+			TElASN1ConstrainedTag tmpNode = new TElASN1ConstrainedTag();
+			try
+			{
+				// Writes the attributes under tag 49 through the shared helper; the temporary node
+				// is always freed in the finally block.
+				SBPKCS7Utils.__Global.SaveAttributes(tmpNode, this, 49);
+				return tmpNode.SaveToBuffer(ref Buffer, ref Size);
+			}
+			finally
+			{
+				Object tempAux = tmpNode; SBUtils.__Global.FreeAndNil(ref tempAux); tmpNode = tempAux as TElASN1ConstrainedTag;
+			}
+		}
+
+		/// <summary>
+		/// Returns the first index whose identifier matches Name by content, or -1 when none
+		/// matches or the list is empty.
+		/// </summary>
+		public int FindAttribute(byte[] Name)
+		{
+			int I;
+			int Result = -1;
+			int tmp1_v = FAttributes.Count - 1;
+			I = 0;
+			if (I <= tmp1_v)
+			{
+				tmp1_v++;
+				do 
+				{
+					if (SBUtils.__Global.CompareContent(FAttributes[I] as byte[], Name))
+					{
+						Result = I;
+						return Result;
+					}
+					I++;
+				}
+				while (I != tmp1_v);
+			}
+			return Result;
+		}
+
+
+			[System.Runtime.CompilerServices.IndexerName("Attributes")]
+		public byte[] this[int Index]
+		{
+			get
+			{
+				return GetAttribute(Index);
+			}
+			set
+			{
+				SetAttribute(Index, value);
+			}
+		}
+
+		public System.Collections.ArrayList get_Values(int Index)
+		{
+			return GetValues(Index);
+		}
+
+		public int Count
+		{
+			get
+			{
+				return GetCount();
+			}
+			set
+			{
+				SetCount(value);
+			}
+		}
+	}
+
+	
+}

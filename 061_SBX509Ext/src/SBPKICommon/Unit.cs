@@ -1,0 +1,12 @@
+using System.Runtime.InteropServices;
+
+namespace SBPKICommon
+{
+	/// <summary>
+	/// Holds no members of its own; everything comes from __Global.
+	/// </summary>
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	public class Unit : __Global
+    {
+    }
+}

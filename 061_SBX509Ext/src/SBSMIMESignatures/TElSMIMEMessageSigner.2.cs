@@ -1,0 +1,31 @@
+namespace SBSMIMESignatures
+{
+	public partial class TElSMIMEMessageSigner : SBMessages.TElMessageSigner
+	{
+		[System.CLSCompliantAttribute(false)]
+		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
+		public class ec : SBMessages.TElMessageSigner.cp
+		{
+			public ec() : base()
+			{
+				this.FInstanceTypeHandle = typeof(TElSMIMEMessageSigner).TypeHandle;
+				this.FClassParent = SBMessages.TElMessageSigner.cp.hz;
+			}
+			/// <summary>
+			/// Type initializer creates the one shared factory instance, then forces the signer's
+			/// own static constructor to run so its static state exists before the factory builds
+			/// any signer.
+			/// </summary>
+			static ec()
+			{
+				jo = new TElSMIMEMessageSigner.ec();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSMIMEMessageSigner).TypeHandle);
+			}
+			/// <summary>
+			/// Owned and ownerless creation both return a new signer.
+			/// </summary>
+			public override object __n44d8890f883820620ec58307(System.ComponentModel.Component AOwner) => new TElSMIMEMessageSigner(AOwner);
+			public override object __n44d8890f883820620ec58307() => new TElSMIMEMessageSigner();
+		}
+	}
+}

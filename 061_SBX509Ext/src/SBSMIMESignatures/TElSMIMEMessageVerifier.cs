@@ -1,0 +1,31 @@
+namespace SBSMIMESignatures
+{
+	public partial class TElSMIMEMessageVerifier : SBMessages.TElMessageVerifier
+	{
+		[System.CLSCompliantAttribute(false)]
+		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
+		public class ed : SBMessages.TElMessageVerifier.cv
+		{
+			public ed() : base()
+			{
+				this.FInstanceTypeHandle = typeof(TElSMIMEMessageVerifier).TypeHandle;
+				this.FClassParent = SBMessages.TElMessageVerifier.cv.ig;
+			}
+			/// <summary>
+			/// Type initializer creates the one shared factory instance, then forces the verifier's
+			/// own static constructor to run so its static state exists before the factory builds
+			/// any verifier.
+			/// </summary>
+			static ed()
+			{
+				jp = new TElSMIMEMessageVerifier.ed();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSMIMEMessageVerifier).TypeHandle);
+			}
+			/// <summary>
+			/// Owned and ownerless creation both return a new verifier.
+			/// </summary>
+			public override object __n44d8890f883820620ec58307(System.ComponentModel.Component AOwner) => new TElSMIMEMessageVerifier(AOwner);
+			public override object __n44d8890f883820620ec58307() => new TElSMIMEMessageVerifier();
+		}
+	}
+}

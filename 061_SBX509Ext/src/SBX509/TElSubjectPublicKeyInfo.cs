@@ -1,0 +1,87 @@
+using SBStrUtils;
+using SBUtils;
+using SBConstants;
+using SBConstantInit;
+using SBTypes;
+using SBASN1;
+using SBASN1Tree;
+using SBAttributeConsts;
+using SBRDN;
+using SBPEM;
+using SBStringList;
+using SBRSAKeyStorage;
+using SBPublicKeyAlgorithm;
+using SBSHA1;
+using SBMD2;
+using SBMD4;
+using SBMD5;
+using SBRC4;
+using SBKeyEncapsulators;
+using SBMath;
+using SBPublicKeyCrypto;
+using SBRC4Core;
+using SBCertValidator;
+using SBCRL;
+using SBDSAKeyStorage;
+using SBECKeyStorage;
+using SBHashFunction;
+using SBCryptoProv;
+using SBRandom;
+using SBMessages;
+using SBCustomCertStorage;
+using SBMD2Core;
+using SBMDRandom;
+using SBECUtils;
+using SBCRLCommon;
+using SBUtilsFIPS;
+
+namespace SBX509
+{
+	/// <summary>
+	/// The class implements TElSubjectPublicKeyInfo
+	/// </summary>
+	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
+	public class TElSubjectPublicKeyInfo 
+	{
+		internal TElEncryptionParameters FEncryptionParameters;
+
+		internal int FPublicKeyAlgorithm;
+
+		internal byte[] FRawData;
+
+
+
+		public TElSubjectPublicKeyInfo()
+		{
+			FEncryptionParameters = null;
+		}
+		
+		/// <summary>
+		/// Frees only the encryption parameters; the algorithm and raw data are left as they were.
+		/// </summary>
+		public void Clear()
+		{
+			if (FEncryptionParameters != null)
+			{
+				object t1 = FEncryptionParameters;
+				SBUtils.__Global.FreeAndNil(ref t1);
+				FEncryptionParameters = (t1 as TElEncryptionParameters);
+			}
+		}
+		
+		public int PublicKeyAlgorithm
+		{
+			get {return FPublicKeyAlgorithm;}
+		}
+		
+		public TElEncryptionParameters EncryptionParameters
+		{
+			get {return FEncryptionParameters;}
+		}
+		
+		public byte[] RawData
+		{
+			get {return FRawData;}
+		}
+	}
+}

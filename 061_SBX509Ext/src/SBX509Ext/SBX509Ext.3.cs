@@ -1,0 +1,868 @@
+using System;
+using System.Runtime.InteropServices;
+using SecureBlackbox.System;
+using SBUtils;
+using SBRDN;
+using SBASN1;
+using SBASN1Tree;
+
+namespace SBX509Ext
+{
+	public partial class EElCertificateException : System.Exception
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]		
+public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			/// <summary>
+			/// Ties this class-reference object to the exception type it creates.
+			/// </summary>
+			public EElCertificateExceptionClass() : base()
+			{
+				FInstanceTypeHandle = typeof(EElCertificateException).TypeHandle;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fg, then runs the
+			/// exception type's class constructor.
+			/// </summary>
+			static EElCertificateExceptionClass()
+			{
+				fg = new EElCertificateException.EElCertificateExceptionClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElCertificateException).TypeHandle);
+			}
+
+			/// <summary>
+			/// The three overloads mirror the exception's parameterless, message, and
+			/// message-plus-inner constructors; each call returns a new instance.
+			/// </summary>
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new EElCertificateException();
+			}
+
+			public override object __n44d8890f883820620ec58307(string message)
+			{
+				return new EElCertificateException(message);
+			}
+
+			public override object __n44d8890f883820620ec58307(string message, System.Exception innerException)
+			{
+				return new EElCertificateException(message, innerException);
+			}
+		}
+}
+
+	public partial class TElEDIPartyName : MarshalByRefObject
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElEDIPartyNameClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			public TElEDIPartyNameClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElEDIPartyName).TypeHandle;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fh, then initializes
+			/// TElEDIPartyName.
+			/// </summary>
+			static TElEDIPartyNameClass()
+			{
+				fh = new TElEDIPartyName.TElEDIPartyNameClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElEDIPartyName).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElEDIPartyName();
+			}
+		}
+}
+
+	public partial class TElOtherName : MarshalByRefObject
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElOtherNameClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			public TElOtherNameClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElOtherName).TypeHandle;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fi, then initializes
+			/// TElOtherName.
+			/// </summary>
+			static TElOtherNameClass()
+			{
+				fi = new TElOtherName.TElOtherNameClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElOtherName).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElOtherName();
+			}
+		}
+}
+
+	public partial class TElPermanentIdentifier : MarshalByRefObject
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElPermanentIdentifierClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			public TElPermanentIdentifierClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElPermanentIdentifier).TypeHandle;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fj, then initializes
+			/// TElPermanentIdentifier.
+			/// </summary>
+			static TElPermanentIdentifierClass()
+			{
+				fj = new TElPermanentIdentifier.TElPermanentIdentifierClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPermanentIdentifier).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElPermanentIdentifier();
+			}
+		}
+}
+
+	public partial class TElGeneralName : MarshalByRefObject, IDisposable
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElGeneralNameClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			public TElGeneralNameClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElGeneralName).TypeHandle;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fk, then initializes
+			/// TElGeneralName.
+			/// </summary>
+			static TElGeneralNameClass()
+			{
+				fk = new TElGeneralName.TElGeneralNameClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElGeneralName).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElGeneralName();
+			}
+		}
+}
+
+	public partial class TElGeneralNames : MarshalByRefObject, IDisposable
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElGeneralNamesClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			public TElGeneralNamesClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElGeneralNames).TypeHandle;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fl, then initializes
+			/// TElGeneralNames.
+			/// </summary>
+			static TElGeneralNamesClass()
+			{
+				fl = new TElGeneralNames.TElGeneralNamesClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElGeneralNames).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElGeneralNames();
+			}
+		}
+}
+
+	public partial class TElCustomExtension : MarshalByRefObject
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElCustomExtensionClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			/// <summary>
+			/// Base class reference for all extension types; subclasses point FClassParent at its
+			/// singleton, fm.
+			/// </summary>
+			public TElCustomExtensionClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElCustomExtension).TypeHandle;
+			}
+	
+			/// <summary>
+			/// fm must be set here before any subclass constructor reads it; reading fm from a
+			/// subclass triggers this constructor first.
+			/// </summary>
+			static TElCustomExtensionClass()
+			{
+				fm = new TElCustomExtension.TElCustomExtensionClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCustomExtension).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElCustomExtension();
+			}
+		}
+}
+	
+		
+	public  partial class TElAuthorityKeyIdentifierExtension : TElCustomExtension, IDisposable
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElAuthorityKeyIdentifierExtensionClass : TElCustomExtension.TElCustomExtensionClass
+		{
+			/// <summary>
+			/// The subclass constructor sets FClassParent to the extension base singleton, so this
+			/// class reference reports its parent as TElCustomExtensionClass.
+			/// </summary>
+			public TElAuthorityKeyIdentifierExtensionClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElAuthorityKeyIdentifierExtension).TypeHandle;
+				// Reading fm runs TElCustomExtensionClass's static constructor if it has not run
+				// yet, so the value is not null here.
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fn, then initializes the
+			/// extension type.
+			/// </summary>
+			static TElAuthorityKeyIdentifierExtensionClass()
+			{
+				fn = new TElAuthorityKeyIdentifierExtension.TElAuthorityKeyIdentifierExtensionClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElAuthorityKeyIdentifierExtension).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElAuthorityKeyIdentifierExtension();
+			}
+		}
+}
+	
+	public  partial class TElSubjectKeyIdentifierExtension : TElCustomExtension
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElSubjectKeyIdentifierExtensionClass : TElCustomExtension.TElCustomExtensionClass
+		{
+			/// <summary>
+			/// Same pattern as the other extensions: record the instance type, then link to the
+			/// parent singleton fm.
+			/// </summary>
+			public TElSubjectKeyIdentifierExtensionClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElSubjectKeyIdentifierExtension).TypeHandle;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fo.
+			/// </summary>
+			static TElSubjectKeyIdentifierExtensionClass()
+			{
+				fo = new TElSubjectKeyIdentifierExtension.TElSubjectKeyIdentifierExtensionClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSubjectKeyIdentifierExtension).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElSubjectKeyIdentifierExtension();
+			}
+		}
+}
+	
+	public  partial class TElKeyUsageExtension : TElCustomExtension
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElKeyUsageExtensionClass : TElCustomExtension.TElCustomExtensionClass
+		{
+			public TElKeyUsageExtensionClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElKeyUsageExtension).TypeHandle;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fp.
+			/// </summary>
+			static TElKeyUsageExtensionClass()
+			{
+				fp = new TElKeyUsageExtension.TElKeyUsageExtensionClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElKeyUsageExtension).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElKeyUsageExtension();
+			}
+		}
+}
+	
+	public  partial class TElPrivateKeyUsagePeriodExtension : TElCustomExtension
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElPrivateKeyUsagePeriodExtensionClass : TElCustomExtension.TElCustomExtensionClass
+		{
+			public TElPrivateKeyUsagePeriodExtensionClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElPrivateKeyUsagePeriodExtension).TypeHandle;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fq.
+			/// </summary>
+			static TElPrivateKeyUsagePeriodExtensionClass()
+			{
+				fq = new TElPrivateKeyUsagePeriodExtension.TElPrivateKeyUsagePeriodExtensionClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPrivateKeyUsagePeriodExtension).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElPrivateKeyUsagePeriodExtension();
+			}
+		}
+}
+	
+	public  partial class TElNetscapeCertTypeExtension : TElCustomExtension
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElNetscapeCertTypeExtensionClass : TElCustomExtension.TElCustomExtensionClass
+		{
+			public TElNetscapeCertTypeExtensionClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElNetscapeCertTypeExtension).TypeHandle;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fr.
+			/// </summary>
+			static TElNetscapeCertTypeExtensionClass()
+			{
+				fr = new TElNetscapeCertTypeExtension.TElNetscapeCertTypeExtensionClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeCertTypeExtension).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElNetscapeCertTypeExtension();
+			}
+		}
+}
+	
+	public  partial class TElNetscapeString : TElCustomExtension
+	{		
+[System.CLSCompliantAttribute(false), ComVisible(false)]
+		public partial class TElNetscapeStringClass : TElCustomExtension.TElCustomExtensionClass
+		{
+			/// <summary>
+			/// Parent class reference for the string-valued extensions below; each of them points
+			/// FClassParent at fs rather than fm.
+			/// </summary>
+			public TElNetscapeStringClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElNetscapeString).TypeHandle;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+			}
+	
+			/// <summary>
+			/// fs must be assigned before any string-extension subclass reads it; each read
+			/// triggers this constructor first.
+			/// </summary>
+			static TElNetscapeStringClass()
+			{
+				fs = new TElNetscapeString.TElNetscapeStringClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeString).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElNetscapeString();
+			}
+		}
+}
+	
+	public  partial class TElNetscapeBaseURL : TElNetscapeString
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElNetscapeBaseURLClass : TElNetscapeString.TElNetscapeStringClass
+		{
+			public TElNetscapeBaseURLClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElNetscapeBaseURL).TypeHandle;
+				// The parent is the string extension's singleton, which itself links to fm, giving
+				// a two-level chain.
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in ft.
+			/// </summary>
+			static TElNetscapeBaseURLClass()
+			{
+				ft = new TElNetscapeBaseURL.TElNetscapeBaseURLClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeBaseURL).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElNetscapeBaseURL();
+			}
+		}
+}
+	
+	public  partial class TElNetscapeRevokeURL : TElNetscapeString
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElNetscapeRevokeURLClass : TElNetscapeString.TElNetscapeStringClass
+		{
+			public TElNetscapeRevokeURLClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElNetscapeRevokeURL).TypeHandle;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fu.
+			/// </summary>
+			static TElNetscapeRevokeURLClass()
+			{
+				fu = new TElNetscapeRevokeURL.TElNetscapeRevokeURLClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeRevokeURL).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElNetscapeRevokeURL();
+			}
+		}
+}
+	
+	public  partial class TElNetscapeCARevokeURL : TElNetscapeString
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElNetscapeCARevokeURLClass : TElNetscapeString.TElNetscapeStringClass
+		{
+			public TElNetscapeCARevokeURLClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElNetscapeCARevokeURL).TypeHandle;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fv.
+			/// </summary>
+			static TElNetscapeCARevokeURLClass()
+			{
+				fv = new TElNetscapeCARevokeURL.TElNetscapeCARevokeURLClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeCARevokeURL).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElNetscapeCARevokeURL();
+			}
+		}
+}
+	
+	public  partial class TElNetscapeRenewalURL : TElNetscapeString
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElNetscapeRenewalURLClass : TElNetscapeString.TElNetscapeStringClass
+		{
+			public TElNetscapeRenewalURLClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElNetscapeRenewalURL).TypeHandle;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fw.
+			/// </summary>
+			static TElNetscapeRenewalURLClass()
+			{
+				fw = new TElNetscapeRenewalURL.TElNetscapeRenewalURLClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeRenewalURL).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElNetscapeRenewalURL();
+			}
+		}
+}
+	
+	public  partial class TElNetscapeCAPolicy : TElNetscapeString
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElNetscapeCAPolicyClass : TElNetscapeString.TElNetscapeStringClass
+		{
+			public TElNetscapeCAPolicyClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElNetscapeCAPolicy).TypeHandle;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fx.
+			/// </summary>
+			static TElNetscapeCAPolicyClass()
+			{
+				fx = new TElNetscapeCAPolicy.TElNetscapeCAPolicyClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeCAPolicy).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElNetscapeCAPolicy();
+			}
+		}
+}
+	
+	public  partial class TElNetscapeServerName : TElNetscapeString
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElNetscapeServerNameClass : TElNetscapeString.TElNetscapeStringClass
+		{
+			public TElNetscapeServerNameClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElNetscapeServerName).TypeHandle;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fy.
+			/// </summary>
+			static TElNetscapeServerNameClass()
+			{
+				fy = new TElNetscapeServerName.TElNetscapeServerNameClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeServerName).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElNetscapeServerName();
+			}
+		}
+}
+	
+	public  partial class TElNetscapeComment : TElNetscapeString
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElNetscapeCommentClass : TElNetscapeString.TElNetscapeStringClass
+		{
+			public TElNetscapeCommentClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElNetscapeComment).TypeHandle;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in fz.
+			/// </summary>
+			static TElNetscapeCommentClass()
+			{
+				fz = new TElNetscapeComment.TElNetscapeCommentClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeComment).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElNetscapeComment();
+			}
+		}
+}
+	
+	public  partial class TElCommonName : TElNetscapeString
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElCommonNameClass : TElNetscapeString.TElNetscapeStringClass
+		{
+			/// <summary>
+			/// TElCommonName derives from TElNetscapeString, so its parent link is fs, not fm.
+			/// </summary>
+			public TElCommonNameClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElCommonName).TypeHandle;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in ga.
+			/// </summary>
+			static TElCommonNameClass()
+			{
+				ga = new TElCommonName.TElCommonNameClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCommonName).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElCommonName();
+			}
+		}
+}
+	
+	public  partial class TElUserNotice : MarshalByRefObject
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElUserNoticeClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			/// <summary>
+			/// Not an extension, so no FClassParent is set; only the instance type is recorded.
+			/// </summary>
+			public TElUserNoticeClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElUserNotice).TypeHandle;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in gb.
+			/// </summary>
+			static TElUserNoticeClass()
+			{
+				gb = new TElUserNotice.TElUserNoticeClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElUserNotice).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElUserNotice();
+			}
+		}
+}
+
+	public  partial class TElSinglePolicyInformation : MarshalByRefObject, IDisposable
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElSinglePolicyInformationClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			public TElSinglePolicyInformationClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElSinglePolicyInformation).TypeHandle;
+			}
+		
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in gc.
+			/// </summary>
+			static TElSinglePolicyInformationClass()
+			{
+				gc = new TElSinglePolicyInformation.TElSinglePolicyInformationClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSinglePolicyInformation).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElSinglePolicyInformation();
+			}
+		}
+}
+
+	public partial class TElCertificatePoliciesExtension : TElCustomExtension, IDisposable
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElCertificatePoliciesExtensionClass : TElCustomExtension.TElCustomExtensionClass
+		{
+			public TElCertificatePoliciesExtensionClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElCertificatePoliciesExtension).TypeHandle;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in gd.
+			/// </summary>
+			static TElCertificatePoliciesExtensionClass()
+			{
+				gd = new TElCertificatePoliciesExtension.TElCertificatePoliciesExtensionClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCertificatePoliciesExtension).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElCertificatePoliciesExtension();
+			}
+		}
+}
+
+	public  partial class TElPolicyMapping : MarshalByRefObject
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElPolicyMappingClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			public TElPolicyMappingClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElPolicyMapping).TypeHandle;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in ge; this standalone item
+			/// has no parent link.
+			/// </summary>
+			static TElPolicyMappingClass()
+			{
+				ge = new TElPolicyMapping.TElPolicyMappingClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPolicyMapping).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElPolicyMapping();
+			}
+		}
+}
+
+	public  partial class TElPolicyMappingsExtension : TElCustomExtension, IDisposable
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElPolicyMappingsExtensionClass : TElCustomExtension.TElCustomExtensionClass
+		{
+			public TElPolicyMappingsExtensionClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElPolicyMappingsExtension).TypeHandle;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in gf.
+			/// </summary>
+			static TElPolicyMappingsExtensionClass()
+			{
+				gf = new TElPolicyMappingsExtension.TElPolicyMappingsExtensionClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPolicyMappingsExtension).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElPolicyMappingsExtension();
+			}
+		}
+}
+	
+	public  partial class TElAlternativeNameExtension : TElCustomExtension, IDisposable
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElAlternativeNameExtensionClass :TElCustomExtension.TElCustomExtensionClass
+		{
+			public TElAlternativeNameExtensionClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElAlternativeNameExtension).TypeHandle;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in gg.
+			/// </summary>
+			static TElAlternativeNameExtensionClass()
+			{
+				gg = new TElAlternativeNameExtension.TElAlternativeNameExtensionClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElAlternativeNameExtension).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElAlternativeNameExtension();
+			}
+		}
+}
+	
+	public  partial class TElBasicConstraintsExtension : TElCustomExtension
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElBasicConstraintsExtensionClass : TElCustomExtension.TElCustomExtensionClass
+		{
+			public TElBasicConstraintsExtensionClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElBasicConstraintsExtension).TypeHandle;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in gh.
+			/// </summary>
+			static TElBasicConstraintsExtensionClass()
+			{
+				gh = new TElBasicConstraintsExtension.TElBasicConstraintsExtensionClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElBasicConstraintsExtension).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElBasicConstraintsExtension();
+			}
+		}
+}
+
+	public  partial class TElNameConstraint : MarshalByRefObject, IDisposable
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElNameConstraintClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			public TElNameConstraintClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElNameConstraint).TypeHandle;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in gi; this standalone item
+			/// has no parent link.
+			/// </summary>
+			static TElNameConstraintClass()
+			{
+				gi = new TElNameConstraint.TElNameConstraintClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNameConstraint).TypeHandle);
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElNameConstraint();
+			}
+		}
+}
+
+	public  partial class TElNameConstraintsExtension : TElCustomExtension, IDisposable
+	{
+		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
+		public partial class TElNameConstraintsExtensionClass : TElCustomExtension.TElCustomExtensionClass
+		{
+			public TElNameConstraintsExtensionClass() : base()
+			{
+				FInstanceTypeHandle = typeof(TElNameConstraintsExtension).TypeHandle;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+			}
+	
+			/// <summary>
+			/// Creates the single class-reference object and stores it in gj.
+			/// </summary>
+			static TElNameConstraintsExtensionClass()
+			{
+				gj = new TElNameConstraintsExtension.TElNameConstraintsExtensionClass();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNameConstraintsExtension).TypeHandle);
+			}
+
+			/// <summary>
+			/// Factory override: each call returns a new, separate extension instance.
+			/// </summary>
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElNameConstraintsExtension();
+			}
+		}
+	}
+}

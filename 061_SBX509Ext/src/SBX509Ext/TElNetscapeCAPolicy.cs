@@ -1,0 +1,13 @@
+namespace SBX509Ext
+{
+    /// <summary>
+    /// Netscape CA policy extension carried as a Netscape string value.
+    /// </summary>
+    public class TElNetscapeCAPolicy : TElNetscapeString
+    {
+        public TElNetscapeCAPolicy()
+            : base()
+        {
+        }
+    }
+}

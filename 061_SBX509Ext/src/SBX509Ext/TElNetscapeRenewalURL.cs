@@ -1,0 +1,13 @@
+using SBX509;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+namespace SBX509Ext
+{
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	public class TElNetscapeRenewalURL : TElNetscapeString
+	{
+		public TElNetscapeRenewalURL()
+		{
+		}
+	}
+}

@@ -1,0 +1,131 @@
+using System;
+
+using SecureBlackbox.Base;
+using SecureBlackbox.ASN1;
+using SecureBlackbox.ASN1.Utils;
+using SecureBlackbox.PKCS10;
+
+namespace SecureBlackbox.CMC
+{
+	/// <summary>
+/// SB_CMC_OID_RECIPIENT_NONCE attribute parser
+/// </summary>
+public class TElRecipientNonceAttribute : TElControlAttribute
+{
+private byte[] FNonce;
+
+protected override byte[]  GetOID()
+{
+	return SBConstants.SB_CMC_OID_RECIPIENT_NONCE;
+}
+
+private byte[]  GetNonce()
+{
+	return FNonce;
+}
+
+private void  SetNonce(byte[]  Value)
+{
+	// A copy is stored, so later changes to the caller's array do not alter the nonce.
+	FNonce = SBUtils.CloneArray(Value);
+}
+
+public TElRecipientNonceAttribute() : base()
+{
+	FNonce = SBUtils.EmptyArray();
+}
+
+public override void  Destroy()
+{
+	SBUtils.ReleaseArray(ref FNonce);
+	base.Destroy();
+}
+
+public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int Size)
+{
+	bool  Result = false;
+	byte[]  B = null;
+	try {
+		// The nonce is wrapped in a full OCTET STRING, so the encoded size includes its tag and
+		// length header.
+		B = ASN1.TBERConv.WriteOctetString(FNonce);
+		// When the caller's buffer is too small, Size is set to the needed length and false is
+		// returned, so the caller can size a buffer and call again.
+		if (Size < (B == null ? 0 : B.Length))
+		{
+			Size = (B == null ? 0 : B.Length);
+			Result = false;
+		}
+		else
+		{
+			Size = (B == null ? 0 : B.Length);
+			Result = true;
+			// Bytes are copied only after the size check has passed, so a short buffer is never
+			// written to.
+			SBUtils.MoveBuffer(B, 0, ref Buffer, StartIndex, Size);
+		}
+	}
+	finally {
+		SBUtils.ReleaseArray(ref B);
+	}
+	return Result;
+}
+
+public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
+{
+	int LTag = 0;
+	byte[]  LBuf = ASN1.TBERConv.ASN1ReadSimpleValue(TMemoryUtils.SliceArray(Buffer, StartIndex, Size), ref LTag);
+	// An empty value or any tag other than 4 (OCTET STRING) is rejected, so a loaded nonce is
+	// never empty.
+	if ((LBuf == null ? 0 : LBuf.Length) == 0 || LTag != 4)
+		throw new EElCertificateRequestError("Control attribute values is corrupted");
+	// The parsed array is kept as it is, with no copy, unlike the Nonce setter, which clones.
+	FNonce = LBuf;
+}
+
+	public byte[] OID {get {return GetOID();}}
+	/// <summary>
+/// Random nonce
+/// </summary>
+public byte[]  Nonce {get {return GetNonce();}set {SetNonce(value);}}
+
+
+/// <summary>
+/// Class definition.
+/// </summary>
+public class MetaClass : TElControlAttribute.MetaClass
+{
+	public MetaClass() : base() {}
+	internal static readonly MetaClass fInstance;
+	public static MetaClass Instance
+	{
+		get
+		{
+			return fInstance;
+		}
+	}
+	public override System.Type  ActualType
+	{
+		get
+		{
+			return typeof(TElRecipientNonceAttribute);
+		}
+	}
+
+	static MetaClass()
+	{
+		fInstance = new MetaClass();
+	}
+
+	public override System.Object @new()
+	{
+		return new TElRecipientNonceAttribute();
+	}
+}
+
+public override TElControlAttribute.MetaClass GetMetaClass()
+{
+	return TElRecipientNonceAttribute.MetaClass.fInstance;
+}
+}
+}

@@ -1,0 +1,9 @@
+namespace SBXMLSAMLProtocol
+{
+    /// <summary>
+    /// Unit exposes the protocol constants through __Global.
+    /// </summary>
+    public class Unit : __Global
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using SBConstants;
+using SBStrUtils;
+using SBSSHConstants;
+using SBSSHKeys;
+
+namespace SBSSHClient
+{
+   public enum TSSHClientState
+   {
+      /// <summary>
+      /// Zero-valued member, so an uninitialized state field starts here.
+      /// </summary>
+      csBefore,
+      csIdentificationLineReceived,
+      csIdentificationLineSent
+   }
+
+}

@@ -1,0 +1,69 @@
+namespace SBSSLClient
+{
+        public enum TSBCloseReason : int
+        {
+            crError,
+            crClose
+        }
+        
+	/// <summary>
+	/// Members take implicit values from zero in declared order, so inserting or reordering shifts
+	/// every later number.
+	/// </summary>
+	public enum TSBDigestAlgorithm : int 
+	{
+		daNULL,
+		daMD5,
+		daSHA,
+		daSHA256,
+		daSHA384,
+		daSHA512
+	}
+
+	public enum TSBEncryptAlgorithm : int 
+	{
+		eaNULL,
+		eaRC4,
+		eaRC2,
+		eaDES,
+		ea3DES,
+		eaIDEA,
+		eaAES128,
+		eaAES256,
+		eaCamellia128,
+		eaCamellia256,
+		eaSeed,
+		eaAES128GCM,
+		eaAES256GCM
+	}
+
+	public enum TSBKeyExchangeAlgorithm : int 
+	{
+		kaNULL,
+		kaRSA,
+		kaDH,
+		kaDHE,
+		kaDHanon,
+		kaPSK,
+		kaDHEPSK,
+		kaRSAPSK,
+		kaSRP,
+		kaECDH_ECDSA,
+		kaECDHE_ECDSA,
+		kaECDH_RSA,
+		kaECDHE_RSA,
+		kaECDH_anon
+	}
+
+	public enum TSBSignatureAlgorithm : int 
+	{
+		saAnonymous,
+		saRSA,
+		saDSA,
+		saECDSA,
+		/// <summary>
+		/// saNull is last, so unlike the other enums it is not zero.
+		/// </summary>
+		saNull
+	}
+}

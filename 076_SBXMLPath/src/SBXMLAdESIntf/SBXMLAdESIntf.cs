@@ -1,0 +1,63 @@
+using System.Runtime.InteropServices;
+using SBAlgorithmIdentifier;
+using SBASN1;
+using SBASN1Tree;
+using SBHashFunction;
+using SBMessageDigest;
+using SBPKCS7;
+using SBPKCS10;
+using SBPKCS7Utils;
+using SBPublicKeyCrypto;
+using SBPublicKeyCryptoDefs;
+using SBRDN;
+using SBRSA;
+using SBRSAConsts;
+using SBTSPCommon;
+using SBTSPStampInfo;
+using SBUtils;
+using SBX509;
+using SBCustomCertStorage;
+using SBX509Crt;
+using SBX509Ext;
+using SBXMLAdESDefs;
+using SBXMLCore;
+using SBXMLDefs;
+using SBXMLEnc;
+using SBXMLOptions;
+using SBXMLSec;
+using SBXMLTransform;
+using Org.Mentalis.Security.Cryptography;
+
+#pragma warning disable 1591
+
+namespace SBXMLAdESIntf
+{
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	public class __Global
+	{
+		/// <summary>
+		/// These identifiers select an optional signed property. They are plain values, not bit
+		/// flags.
+		/// </summary>
+		public const int xipSignerRole = 1;
+		public const int xipProductionPlace = 2;
+		/// <summary>
+		/// TSP values up to 3 combine bits 1 and 2, and 3 means both. The higher values are
+		/// separate kinds.
+		/// </summary>
+		internal const int TSP_SIGNATURE = 1;
+		internal const int TSP_REFS_ONLY = 2;
+		internal const int TSP_SIG_AND_REFS = 3;
+		internal const int TSP_ARCHIVE = 7;
+		internal const int TSP_ALL_DATA_OBJ = 8;
+		internal const int TSP_I_DATA_OBJ = 16;
+		
+	}
+	
+	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+	public class Unit : __Global
+	{}
+	
+}
+
+#pragma warning restore 1591

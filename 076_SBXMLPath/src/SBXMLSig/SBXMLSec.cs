@@ -1,0 +1,43 @@
+using SBUtils;
+using SBXMLDefs;
+using SBXMLCore;
+using SBXMLStMng;
+using SBXMLRetr;
+
+using SBPGPKeys;
+using SBPGPSecMsgs;
+
+using SBX509;
+
+using System.Security.Cryptography;
+using System.Runtime.InteropServices;
+
+namespace SBXMLSig
+{
+	// Global routines
+
+    [StructLayout(LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
+    public class __Global
+    {
+        public __Global()
+        {
+        }
+
+        /// <summary>
+        /// HMAC output lengths in bits. 160 appears twice, at the second and last positions, so
+        /// callers must index the array and not search it by value.
+        /// </summary>
+        internal static readonly int[] HMACOutputLengthes = new int[]
+		{
+			128, 160, 224, 256, 384, 512, 160
+		};
+    }
+
+    [StructLayout(LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
+    public class Unit : __Global
+    {
+        public Unit()
+        {
+        }
+    }
+} // namespace

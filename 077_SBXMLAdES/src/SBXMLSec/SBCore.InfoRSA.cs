@@ -1,0 +1,10 @@
+using SBPublicKeyCrypto;
+using SBUtils;
+using SBConstants;
+using SBXMLCore;
+using SBRSA;
+using SBXMLUtils;
+
+namespace SBXMLSec
+{
+}

@@ -1,0 +1,378 @@
+using System;
+using SBZipUtils;
+using SBRandom;
+using SBUtils;
+using SBStrUtils;
+
+namespace MelnoDex
+{
+    /// <summary>
+    /// Applies the traditional archive encryption: a 12-byte encrypted header followed by the
+    /// encrypted data.
+    /// </summary>
+    public class TElZipOldStyleEncryptingUnit : TElZipProcessingUnit
+    {
+        protected TSBZIPEncryptionContext FCtx;
+        protected System.String FPassword;
+        protected System.Boolean FHeaderWritten;
+        protected TSBZipPasswordNeededEvent FOnPasswordNeeded;
+        public TElZipOldStyleEncryptingUnit() : base()
+        {
+            FPassword = "";
+            FHeaderWritten = false;
+        }
+
+        public override void Destroy()
+        {
+            SBUtils.__Global.ReleaseString(ref FPassword);
+            base.Destroy();
+        }
+
+        public override void InitializeProcessing()
+        {
+            base.InitializeProcessing();
+            // Traditional encryption is refused whenever the provider manager is the
+            // FIPS-compliant one.
+            if ((FCryptoProviderManager != null) && (FCryptoProviderManager is SBCryptoProvManager.TElFIPSCompliantCryptoProviderManager))
+            {
+                throw new EElZipError(124956, "Old-style encryption is not available in FIPS mode");
+            }
+
+
+            SBZipUtils.__Global.ZipInitializeEncryption(ref FCtx);
+            System.Byte[] PasswordBytes;
+            System.Int32 KeyStart;
+            // The keys are seeded from the password bytes; an empty password gives a zero-length
+            // key update.
+            PasswordBytes = SBUtils.__Global.BytesOfString(FPassword);
+            ref TSBZIPEncryptionContext Ctx = ref FCtx;
+            System.Byte[] KeyData = PasswordBytes;
+            KeyStart = 0;
+            System.Byte[] LengthSource = PasswordBytes;
+            System.Int32 KeyLength;
+            if (LengthSource != null)
+            {
+                KeyLength = ((System.Array)LengthSource).Length;
+            }
+            else
+            {
+                KeyLength = 0;
+            }
+
+            SBZipUtils.__Global.ZipUpdateKeys(ref Ctx, KeyData, KeyStart, KeyLength);
+            // The password bytes are released straight after seeding the keys.
+            SBUtils.__Global.ReleaseArray(ref PasswordBytes, true);
+            // Reset so every run writes its own header.
+            FHeaderWritten = false;
+        }
+
+        public override void ProcessBlock(System.Byte[] Buffer, System.Int32 Index, ref System.Int32 Size)
+        {
+            System.Byte[] Header = null;
+            System.Byte[] OutputBuffer = null;
+            if (!FHeaderWritten)
+            {
+                SBUtils.__Global.SetLength(ref Header, 12);
+                SBUtils.__Global.SetLength(ref OutputBuffer, 12);
+                SBRandom.__Global.SBRndGenerate(Header, 0, 12);
+                // From version 2.0 the last header byte holds the top byte of the CRC-32; older
+                // entries use its top two bytes in bytes 10 and 11. The rest is random.
+                if (this.ProcessingEntry.VersionToExtract >= 20u)
+                {
+                    // The CRC-32 must already be known at this point, since the header is written
+                    // before any data.
+                    Header[11] = (System.Byte)(this.ProcessingEntry.CRC32 >> 24);
+                }
+                else
+                {
+                    Header[10] = (System.Byte)(this.ProcessingEntry.CRC32 >> 24);
+                    Header[11] = (System.Byte)((this.ProcessingEntry.CRC32 >> 16) & 0xFFu);
+                }
+
+                // The header goes through the same key state as the data, so it must be encrypted
+                // before the first data block.
+                SBZipUtils.__Global.ZipEncrypt(ref FCtx, Header, 0, 12, ref OutputBuffer, 0);
+                DoOutputData(OutputBuffer, 0, 12);
+                FHeaderWritten = true;
+                SBUtils.__Global.ReleaseArray(ref Header);
+                SBUtils.__Global.ReleaseArray(ref OutputBuffer);
+            }
+
+            if (Size > 0)
+            {
+                SBUtils.__Global.SetLength(ref OutputBuffer, Size);
+                SBZipUtils.__Global.ZipEncrypt(ref FCtx, Buffer, Index, Size, ref OutputBuffer, 0);
+                DoOutputData(OutputBuffer, 0, Size);
+                SBUtils.__Global.ReleaseArray(ref OutputBuffer);
+            }
+
+        }
+
+        public override void FinalizeProcessing()
+        {
+            System.Byte[] Buffer = null;
+            // An entry with no data still needs its header, so an empty block is pushed through
+            // ProcessBlock.
+            if (!FHeaderWritten)
+            {
+                System.Int32 EmptySize;
+                EmptySize = 0;
+                SBUtils.__Global.SetLength(ref Buffer, 0);
+                ProcessBlock(Buffer, 0, ref EmptySize);
+            }
+
+            base.FinalizeProcessing();
+        }
+
+        public System.String Password
+        {
+            get
+            {
+                return FPassword;
+            }
+            set
+            {
+                FPassword = value;
+            }
+        }
+
+        public TSBZipPasswordNeededEvent OnPasswordNeeded
+        {
+            get
+            {
+                return FOnPasswordNeeded;
+            }
+            set
+            {
+                FOnPasswordNeeded = value;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Decrypting counterpart; it holds the header state, which is reset on each initialization.
+    /// </summary>
+    public class TElZipOldStyleDecryptingUnit : TElZipProcessingUnit
+    {
+        protected TSBZIPEncryptionContext FCtx;
+        protected System.String FPassword;
+        protected System.Byte[] FHeaderData;
+        protected System.Boolean FHeaderRead;
+        protected System.Boolean FIgnorePasswordCheck;
+        protected TSBZipPasswordNeededEvent FOnPasswordNeeded;
+        /// <summary>
+        /// A stored non-empty password wins and sets Cancel; otherwise the OnPasswordNeeded handler
+        /// is asked, and with no handler an empty passphrase is returned with Cancel set.
+        /// </summary>
+        protected void DoPasswordNeeded(System.Object Param, ref System.String Passphrase, ref System.Boolean Cancel)
+        {
+            if ((FPassword != null ? FPassword.Length : 0) > 0)
+            {
+                Passphrase = FPassword;
+                Cancel = true;
+            }
+            else if (FOnPasswordNeeded != null)
+            {
+                FOnPasswordNeeded(this, Param, ref Passphrase, ref Cancel);
+            }
+            else
+            {
+                Passphrase = "";
+                Cancel = true;
+            }
+        }
+
+        public TElZipOldStyleDecryptingUnit() : base()
+        {
+            FIgnorePasswordCheck = false;
+            FPassword = "";
+            FHeaderRead = false;
+            FHeaderData = SBUtils.__Global.EmptyArray();
+        }
+
+        public override void Destroy()
+        {
+            SBUtils.__Global.ReleaseArray(ref FHeaderData);
+            SBUtils.__Global.ReleaseString(ref FPassword);
+            base.Destroy();
+        }
+
+        public override void InitializeProcessing()
+        {
+            base.InitializeProcessing();
+            if ((FCryptoProviderManager != null) && (FCryptoProviderManager is SBCryptoProvManager.TElFIPSCompliantCryptoProviderManager))
+            {
+                throw new EElZipError(124956, "Old-style encryption is not available in FIPS mode");
+            }
+
+            // Header bytes left over from an earlier run are cleared so the next entry starts
+            // reading its header afresh.
+            SBUtils.__Global.SetLength(ref FHeaderData, 0);
+            FHeaderRead = false;
+        }
+
+        public override void FinalizeProcessing()
+        {
+            base.FinalizeProcessing();
+        }
+
+        public System.String Password
+        {
+            get
+            {
+                return FPassword;
+            }
+            set
+            {
+                FPassword = value;
+            }
+        }
+
+        public System.Boolean HeaderRead
+        {
+            get
+            {
+                return FHeaderRead;
+            }
+        }
+
+        public System.Boolean IgnorePasswordCheck
+        {
+            get
+            {
+                return FIgnorePasswordCheck;
+            }
+            set
+            {
+                FIgnorePasswordCheck = value;
+            }
+        }
+
+        public TSBZipPasswordNeededEvent OnPasswordNeeded
+        {
+            get
+            {
+                return FOnPasswordNeeded;
+            }
+            set
+            {
+                FOnPasswordNeeded = value;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Base for strong encryption: maps an archive algorithm id to a symmetric cipher built through
+    /// the current provider manager.
+    /// </summary>
+    public class TElZipStrongEncryptionBaseUnit : TElZipProcessingUnit
+    {
+        protected System.String FPassword;
+        protected TSBZipPasswordNeededEvent FOnPasswordNeeded;
+        protected SBSymmetricCrypto.TElSymmetricCrypto ZipCipherInstance(System.UInt32 Algorithm)
+        {
+            SBSymmetricCrypto.TElSymmetricCrypto Result;
+            SBSymmetricCrypto.TElSymmetricCryptoFactory Fac;
+            Fac = new SBSymmetricCrypto.TElSymmetricCryptoFactory();
+            try
+            {
+                // The factory uses the unit's provider manager, so provider rules such as FIPS
+                // mode apply to the cipher it creates.
+                Fac.CryptoProviderManager = FCryptoProviderManager;
+                switch (Algorithm)
+                {
+                    // Two ids, 26114 and 26370, map to the same cipher with the default mode; the
+                    // others listed use CBC except 26625.
+                    case 26113:
+                        Result = Fac.CreateInstance(28674, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
+                        break;
+                    case 26114:
+                        Result = Fac.CreateInstance(28676, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmDefault);
+                        break;
+                    case 26115:
+                        Result = Fac.CreateInstance(28675, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
+                        break;
+                    case 26126:
+                        Result = Fac.CreateInstance(28677, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
+                        break;
+                    case 26127:
+                        Result = Fac.CreateInstance(28678, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
+                        break;
+                    case 26128:
+                        Result = Fac.CreateInstance(28679, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
+                        break;
+                    case 26370:
+                        Result = Fac.CreateInstance(28676, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmDefault);
+                        break;
+                    case 26400:
+                        Result = Fac.CreateInstance(28688, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
+                        break;
+                    case 26401:
+                        Result = Fac.CreateInstance(28689, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
+                        break;
+                    case 26625:
+                        Result = Fac.CreateInstance(28673, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmDefault);
+                        break;
+                    default:
+                        // An unknown id returns null, so callers must check the result.
+                        Result = null;
+                        break;
+                }
+            }
+            finally
+            {
+                // The factory is freed even if CreateInstance throws; the returned cipher outlives
+                // it.
+                object FacObject = (object)(Fac);
+                SBUtils.__Global.FreeAndNil(ref FacObject);
+                Fac = (SBSymmetricCrypto.TElSymmetricCryptoFactory)(FacObject);
+            }
+
+            return Result;
+        }
+
+        /// <summary>
+        /// Same password order as the decrypting unit: stored password, then the handler, then an
+        /// empty passphrase with Cancel set.
+        /// </summary>
+        protected void DoPasswordNeeded(System.Object Param, ref System.String Passphrase, ref System.Boolean Cancel)
+        {
+            if ((FPassword != null ? FPassword.Length : 0) > 0)
+            {
+                Passphrase = FPassword;
+                Cancel = true;
+            }
+            else if (FOnPasswordNeeded != null)
+            {
+                FOnPasswordNeeded(this, Param, ref Passphrase, ref Cancel);
+            }
+            else
+            {
+                Passphrase = "";
+                Cancel = true;
+            }
+        }
+
+        public override void Destroy()
+        {
+            SBUtils.__Global.ReleaseString(ref FPassword);
+            base.Destroy();
+        }
+
+        public TSBZipPasswordNeededEvent OnPasswordNeeded
+        {
+            get
+            {
+                return FOnPasswordNeeded;
+            }
+            set
+            {
+                FOnPasswordNeeded = value;
+            }
+        }
+
+        public TElZipStrongEncryptionBaseUnit() : base()
+        {
+        }
+    }
+}

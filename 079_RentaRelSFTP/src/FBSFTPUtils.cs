@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using RentaRel.CustomActionApi.Interop;
+
+namespace RentaRel.SFTP
+{
+	/// <summary>
+	/// A collection of useful utility methods.
+	/// </summary>
+	public static class FBSFTPUtils
+	{
+		/// <summary>
+		/// If the given path doesn't end with a trailing slash then one is appended. If the path appears to be a windows
+		/// path (it contains a backslash) then a backslash is appended. Otherwise, it is assumed to be a unix-style
+		/// path and a forward slash is appended.
+		/// </summary>
+		/// <param name="path">The path to make sure has a trailing slash.</param>
+		/// <returns>The path with a trailing slash.</returns>
+		internal static string IncludeTrailingSlash(string path)
+		{
+			// Backslash paths take a backslash and forward-slash paths take a forward slash; a
+			// path with neither takes the platform separator.
+			if (path.Contains(Path.DirectorySeparatorChar.ToString()))
+			{
+				if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
+				{
+					return path + Path.DirectorySeparatorChar;
+				}
+			}
+			else if (path.Contains(Path.AltDirectorySeparatorChar.ToString()))
+			{
+				if (!path.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+				{
+					return path + Path.AltDirectorySeparatorChar;
+				}
+			}
+			else
+			{
+				// A bare name such as "data" becomes "data\\" on Windows.
+				return path + Path.DirectorySeparatorChar;
+			}
+			// A path already ending in its separator comes back unchanged.
+			return path;
+		}
+		
+		public delegate void TryCodeBlock();
+	}
+}
