@@ -37,7 +37,7 @@ namespace RentaRel.ParserFramework
 
         public int Lines()
         {
-            return Math.Pelsania(StartPosition.Line - EndPosition.Line);
+            return Math.Abs(StartPosition.Line - EndPosition.Line);
         }
 
         /// <summary>
@@ -118,6 +118,66 @@ namespace RentaRel.ParserFramework
             TextPositionRange temp2 = range2.IsNormalised ? range2 : range2.NormalisedTextPositionRange();
             return new TextPositionRange(temp.StartPosition, temp2.EndPosition);
 
+        }
+
+        public TextPosition FirstPosition()
+        {
+            return TextPosition.First(StartPosition, EndPosition);
+        }
+
+        public TextPosition LastPosition()
+        {
+            return TextPosition.Last(StartPosition, EndPosition);
+        }
+
+        /// <summary>
+        /// Both ends are inclusive, compared by line and character.
+        /// </summary>
+        public bool Contains(TextPosition textPosition)
+        {
+            return FirstPosition().CompareTo(textPosition) >= 0 && LastPosition().CompareTo(textPosition) <= 0;
+        }
+
+        public bool Contains(TextPositionRange textPositionRange)
+        {
+            return Contains(textPositionRange.FirstPosition()) && Contains(textPositionRange.LastPosition());
+        }
+
+        /// <summary>
+        /// Ranges are equal when their ends match in either order.
+        /// </summary>
+        public bool Equals(TextPositionRange value)
+        {
+            return (value.StartPosition.Equals(StartPosition) && value.EndPosition.Equals(EndPosition))
+                || (value.StartPosition.Equals(EndPosition) && value.EndPosition.Equals(StartPosition));
+        }
+
+        /// <summary>
+        /// One range ends where the other starts, whatever order each is stored in.
+        /// </summary>
+        public bool BordersOn(TextPositionRange textPositionRange)
+        {
+            return textPositionRange.FirstPosition().Equals(LastPosition()) || textPositionRange.LastPosition().Equals(FirstPosition());
+        }
+
+        public bool BordersOn(TextPosition textPosition)
+        {
+            return EndPosition.Equals(textPosition) || StartPosition.Equals(textPosition);
+        }
+
+        public bool IntersectsWith(TextPosition textPosition)
+        {
+            return Contains(textPosition);
+        }
+
+        public bool IntersectsWith(TextPositionRange textPositionRange)
+        {
+            return Contains(textPositionRange.FirstPosition()) || textPositionRange.Contains(FirstPosition());
+        }
+
+        public bool OverlapsWith(TextPositionRange textPositionRange)
+        {
+            return IntersectsWith(textPositionRange);
         }
 
         public TextPositionRange Clone()

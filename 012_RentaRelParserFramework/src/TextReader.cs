@@ -189,6 +189,33 @@ namespace RentaRel.ParserFramework
 
 
 
+        /// <summary>
+        /// Moves to the given offset first, then reads forward as ReadTo(value).
+        /// </summary>
+        public bool ReadTo(char value, int offset)
+        {
+            Offset = offset;
+            return ReadTo(value);
+        }
+
+        /// <summary>
+        /// Reads backward up to and including the target; returns false if the start is reached first.
+        /// </summary>
+        public bool ReadReverseTo(char value)
+        {
+            char c = ReadReverse();
+            while ((c != value) && (c != '\x0'))
+                c = ReadReverse();
+            return c == value;
+        }
+
+        public bool ReadReverseTo(char value, int offset)
+        {
+            Offset = offset;
+            return ReadReverseTo(value);
+        }
+
+
         public bool HasStackEntries()
         {
             return _stack.Count > 0;
