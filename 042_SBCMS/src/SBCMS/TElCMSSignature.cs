@@ -45,7 +45,7 @@ namespace SBCMS
 {
 
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElCMSSignature : TSBDisposableBase
+	public partial class TElCMSSignature : TSBDisposableBase
 	{
 		protected internal TElPKCS7Signer FPKCS7Signer;
 		protected internal bool FDestroyPKCS7Signer;

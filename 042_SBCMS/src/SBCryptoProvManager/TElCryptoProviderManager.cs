@@ -24,7 +24,7 @@ namespace SBCryptoProvManager
     /// </para>
     /// </summary>
 
-	public class TElCryptoProviderManager : TSBComponentBase 
+	public partial class TElCryptoProviderManager : SBCryptoProv.TElCustomCryptoProviderManager 
 	{
 	
 		private System.Collections.ArrayList FProviders;
@@ -343,7 +343,7 @@ namespace SBCryptoProvManager
 		//
 		// returns highest priorited supported provider
 
-		public SBCryptoProv.TElCustomCryptoProvider GetSuitableProvider(
+		public override SBCryptoProv.TElCustomCryptoProvider GetSuitableProvider(
 			int Operation, int Algorithm, int Mode, 
 			SBCryptoProv.TElCustomCryptoKey Key, TElRelativeDistinguishedName Params)
 		{
@@ -391,7 +391,7 @@ namespace SBCryptoProvManager
 		//
 		// returns highest priorited supported provider
 
-		public SBCryptoProv.TElCustomCryptoProvider GetSuitableProvider(
+		public override SBCryptoProv.TElCustomCryptoProvider GetSuitableProvider(
 			int Operation, byte[] AlgOID, byte[] AlgParams, 
 			int Mode, SBCryptoProv.TElCustomCryptoKey Key, TElRelativeDistinguishedName Params)
 		{
@@ -433,7 +433,7 @@ namespace SBCryptoProvManager
 			return result;
 		}
 
-		public SBCryptoProv.TElCustomCryptoProvider GetSuitableProvider(
+		public override SBCryptoProv.TElCustomCryptoProvider GetSuitableProvider(
 			int Algorithm, int Mode)
 		{
 			SBCryptoProv.TElCustomCryptoProvider result = null;
@@ -478,7 +478,7 @@ namespace SBCryptoProvManager
 		//
 		// returns highest priorited supported provider
 
-		public SBCryptoProv.TElCustomCryptoProvider GetSuitableProvider(
+		public override SBCryptoProv.TElCustomCryptoProvider GetSuitableProvider(
 			byte[] AlgOID, byte[] AlgParams, int Mode)
 		{
 			SBCryptoProv.TElCustomCryptoProvider result = null;
@@ -523,7 +523,7 @@ namespace SBCryptoProvManager
 		// returns true if there's any provider that supports requested
 		// query
 
-		public bool IsOperationSupported(
+		public override bool IsOperationSupported(
 			int Operation, int Algorithm, int Mode, 
 			SBCryptoProv.TElCustomCryptoKey Key, TElRelativeDistinguishedName Params)
 		{
@@ -558,7 +558,7 @@ namespace SBCryptoProvManager
 		// returns true if there's any provider that supports requested
 		// query
 
-		public bool IsOperationSupported(
+		public override bool IsOperationSupported(
 			int Operation, byte[] AlgOID, byte[] AlgParams, 
 			int Mode, SBCryptoProv.TElCustomCryptoKey Key, TElRelativeDistinguishedName Params)
 		{
@@ -591,7 +591,7 @@ namespace SBCryptoProvManager
 		// returns true if there's any provider that supports requested
 		// query
 
-		public bool IsAlgorithmSupported(int Algorithm, int Mode)
+		public override bool IsAlgorithmSupported(int Algorithm, int Mode)
 		{
 			bool result = false;
 			int i;
@@ -622,7 +622,7 @@ namespace SBCryptoProvManager
 		// returns true if there's any provider that supports requested
 		// query
 
-		public bool IsAlgorithmSupported(byte[] AlgOID, byte[] AlgParams, int Mode)
+		public override bool IsAlgorithmSupported(byte[] AlgOID, byte[] AlgParams, int Mode)
 		{
 			bool result = false;
 			int i;
@@ -651,7 +651,7 @@ namespace SBCryptoProvManager
 		//
 		// returns property requested
 
-		public byte[] GetAlgorithmProperty(int Algorithm, int Mode, byte[] PropID)
+		public override byte[] GetAlgorithmProperty(int Algorithm, int Mode, byte[] PropID)
 		{
 			// When no enabled provider supports the algorithm, the result is the empty buffer
 			// rather than an exception.
@@ -684,7 +684,7 @@ namespace SBCryptoProvManager
 		//
 		// returns property requested
 
-		public byte[] GetAlgorithmProperty(byte[] AlgOID, byte[] AlgParams, int Mode, byte[] PropID)
+		public override byte[] GetAlgorithmProperty(byte[] AlgOID, byte[] AlgParams, int Mode, byte[] PropID)
 		{
 			byte[] result = SBUtils.__Global.EmptyBuffer;
 			int i;
@@ -713,7 +713,7 @@ namespace SBCryptoProvManager
 		//
 		// Returns algorithm classification enumerated as ALG_CLASS_XXX constants
 
-		public int GetAlgorithmClass(int Algorithm)
+		public override int GetAlgorithmClass(int Algorithm)
 		{
 			// A result of 0 means no enabled provider supports the algorithm.
 			int result = 0;
@@ -743,7 +743,7 @@ namespace SBCryptoProvManager
 		//
 		// Returns algorithm classification enumerated as ALG_CLASS_XXX constants
 
-		public int GetAlgorithmClass(byte[] AlgOID, byte[] AlgParams)
+		public override int GetAlgorithmClass(byte[] AlgOID, byte[] AlgParams)
 		{
 			int result = 0;
 			int i;

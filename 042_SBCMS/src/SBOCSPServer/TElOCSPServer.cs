@@ -21,7 +21,7 @@ using static SBOCSPServer.__Global;
 namespace SBOCSPServer
 {
 	[StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto), ToolboxItem(true)]
-	public class TElOCSPServer : TElOCSPClass
+	public partial class TElOCSPServer : TElOCSPClass
 	{
 		
 		private TElMemoryCertStorage FRequestCertificates;

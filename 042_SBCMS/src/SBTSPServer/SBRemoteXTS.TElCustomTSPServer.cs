@@ -15,7 +15,7 @@ using SBTSPCommon; // TSP constants
 namespace SBTSPServer
 {
 	[ToolboxItem(false)]
-    public class TElCustomTSPServer : TElTSPClass
+    public partial class TElCustomTSPServer : TElTSPClass
     {
 		protected TElMessageSigner FSigner;
 

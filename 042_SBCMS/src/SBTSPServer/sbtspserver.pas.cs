@@ -20,7 +20,7 @@ namespace SBTSPServer {
     /// </summary>
     [ToolboxItem(false)]
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public class TElServerTSPInfo : TElTSPInfo {
+    public partial class TElServerTSPInfo : TElTSPInfo {
         [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
         public new class MetaClass : TElTSPInfo.MetaClass
         {

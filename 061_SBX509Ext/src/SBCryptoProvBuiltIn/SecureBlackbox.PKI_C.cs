@@ -100,7 +100,7 @@ namespace SBOCSPClient
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	[ToolboxItem(true)]
-	public class TElFileOCSPClient : TElOCSPClient
+	public partial class TElFileOCSPClient : TElOCSPClient
 	{
 		private TSBOCSPValidationNeededEvent FOnOCSPValidationNeeded;
 
@@ -191,7 +191,7 @@ namespace SBOCSPClient
 namespace SBPublicKeyCrypto
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElPublicKeyCryptoFactory
+	public partial class TElPublicKeyCryptoFactory
 	{
 		private System.Collections.ArrayList FRegisteredClasses = null;
 		

@@ -620,7 +620,7 @@ namespace SBCryptoProvBuiltInHash
 
 namespace SBOCSPCommon
 {
-	[StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)] public class EOCSPParseError : SBUtils.ESecureBlackboxError
+	[StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)] public partial class EOCSPParseError : SBUtils.ESecureBlackboxError
 	{
 		public EOCSPParseError(string Message) : base(Message)
 		{

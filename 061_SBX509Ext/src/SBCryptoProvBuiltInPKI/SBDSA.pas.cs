@@ -666,7 +666,7 @@ namespace SBCryptoProvBuiltInSym
 namespace SBX509Ext
 {
 	[StructLayout(LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-	public class TElEDIPartyName : MarshalByRefObject
+	public partial class TElEDIPartyName : MarshalByRefObject
 	{
 		
 		internal String FNameAssigner;

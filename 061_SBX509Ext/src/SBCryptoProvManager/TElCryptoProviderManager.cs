@@ -8,7 +8,7 @@ using SBCryptoProv;
 namespace SBCryptoProvManager
 {
   [StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
-  public class TElCryptoProviderManager : System.ComponentModel.Component 
+  public partial class TElCryptoProviderManager
   {
 	private TElCustomCryptoProvider FPublicKeyCryptoProvider;
 	private TElCustomCryptoProvider FSymmetricKeyCryptoProvider;
@@ -59,29 +59,6 @@ namespace SBCryptoProvManager
         return FRandomizerCryptoProvider;
 	}
 	
-	protected override void Dispose(bool Disposing)
-	{
-		try
-		{
-			if (Disposing)
-			{
-			}
-		}
-		finally
-		{
-			base.Dispose(Disposing);
-		}
-	}
-	
-	public TElCryptoProviderManager()
-	{
-		FPublicKeyCryptoProvider = null;
-		FSymmetricKeyCryptoProvider = null;
-		FHashFunctionCryptoProvider = null;
-		FRandomizerCryptoProvider = null;
-	}
-	
-
 	public TElCustomCryptoProvider PublicKeyCryptoProvider
 	{
 		get

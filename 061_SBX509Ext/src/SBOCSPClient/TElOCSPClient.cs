@@ -20,7 +20,7 @@ using static SBPEM.__Global;
 namespace SBOCSPClient {
 
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	[System.ComponentModel.ToolboxItem(false)]public class TElOCSPClient : TElOCSPClass
+	[System.ComponentModel.ToolboxItem(false)]public partial class TElOCSPClient : TElOCSPClass
     {
     protected TElCustomCertStorage FCertStorage;
     protected TElCustomCertStorage FIssuerCertStorage;

@@ -6,7 +6,7 @@ namespace SBOCSPCommon
 {
 	  [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	[ToolboxItem(false)]
-	public class TElOCSPClass : Component
+	public partial class TElOCSPClass : Component
 	{
 		protected bool FDisposed;
 		

@@ -318,12 +318,12 @@ namespace SBX509
 namespace SBX509Ext
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElNetscapeCARevokeURL : TElNetscapeString
+	public partial class TElNetscapeCARevokeURL : TElNetscapeString
 	{
 	}
 
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElSubjectKeyIdentifierExtension : TElCustomExtension
+	public partial class TElSubjectKeyIdentifierExtension : TElCustomExtension
 	{
 		private const byte ASN1_OCTETSTRING = 4;
 

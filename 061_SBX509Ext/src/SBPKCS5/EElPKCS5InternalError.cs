@@ -6,7 +6,7 @@ using System;
 /// Exception type for internal PKCS#5 errors. The serialization constructor lets it cross
 /// serialization boundaries.
 /// </summary>
-public class EElPKCS5InternalError : EElPKCS5Error {
+public partial class EElPKCS5InternalError : EElPKCS5Error {
     public EElPKCS5InternalError():base() {
     }
     public EElPKCS5InternalError(string message):base(message) {

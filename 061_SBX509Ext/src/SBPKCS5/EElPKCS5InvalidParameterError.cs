@@ -16,7 +16,7 @@ using SBPKCS7;
 namespace SBPKCS5
 {
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-public class EElPKCS5InvalidParameterError : EElPKCS5Error
+public partial class EElPKCS5InvalidParameterError : EElPKCS5Error
 {
     public EElPKCS5InvalidParameterError() : base()
     {

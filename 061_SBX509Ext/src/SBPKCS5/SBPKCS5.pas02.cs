@@ -7,7 +7,7 @@ namespace SBPKCS5
     /// <summary>
     /// EElPKCS5InvalidPasswordError exception.
     /// </summary>
-    public class EElPKCS5InvalidPasswordError : EElPKCS5Error
+    public partial class EElPKCS5InvalidPasswordError : EElPKCS5Error
     {
         /// <summary>
         /// Raised when a PKCS#5 password is wrong. The constructors only forward to EElPKCS5Error.

@@ -7,7 +7,7 @@ namespace SBPKCS5
     /// Base error for password-based encryption, so callers can catch every PKCS#5 failure with one
     /// handler.
     /// </summary>
-    public class EElPKCS5Error : Exception
+    public partial class EElPKCS5Error : Exception
     {
         public EElPKCS5Error() 						: base() { }
         public EElPKCS5Error(string message)       : base(message) { }

@@ -9,7 +9,7 @@ using SBASN1Tree;
 namespace SBPKCS7Utils
 {
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-	public class TElPKCS7Attributes 
+	public partial class TElPKCS7Attributes 
 	{
 		internal ArrayList FAttributes;
 

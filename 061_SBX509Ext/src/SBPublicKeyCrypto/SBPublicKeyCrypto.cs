@@ -29,7 +29,7 @@ namespace SBPublicKeyCrypto
     /// ESecureBlackboxError.
     /// </summary>
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-    public class EElPublicKeyCryptoError : ESecureBlackboxError
+    public partial class EElPublicKeyCryptoError : ESecureBlackboxError
     {
 		public EElPublicKeyCryptoError(string Message) : base(Message)
 		{

@@ -437,7 +437,7 @@ using SBSignedMessages;
 using SBSessionCommon;
 
 [StructLayout(LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-public  class TElSMIMEMessageVerifier : SBMessages.TElMessageVerifier {
+public  partial class TElSMIMEMessageVerifier : SBMessages.TElMessageVerifier {
 	private DateTime FSigningTime;
 	
 	/// <summary>

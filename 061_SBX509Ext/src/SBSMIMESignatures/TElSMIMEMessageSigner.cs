@@ -12,7 +12,7 @@ using SBHashFunction;
 
 namespace SBSMIMESignatures
 {
-	public class TElSMIMEMessageSigner : TElMessageSigner
+	public partial class TElSMIMEMessageSigner : TElMessageSigner
 	{
 		private DateTime FSigningTime;
 

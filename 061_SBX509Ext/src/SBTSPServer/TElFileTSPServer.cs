@@ -13,7 +13,7 @@ using System.IO;
 namespace SBTSPServer
 {    
     [System.ComponentModel.ToolboxItem(true)]
-    public class TElFileTSPServer : TElCustomTSPServer
+    public partial class TElFileTSPServer : TElCustomTSPServer
     {
         /// <summary>
         /// Only a successful CreateReply writes to the stream; on failure nothing is written and

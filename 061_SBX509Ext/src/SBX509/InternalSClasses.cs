@@ -46,7 +46,7 @@ namespace SBJKS
 namespace SBX509Ext
 {
 	[StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
-	public class TElPermanentIdentifier : MarshalByRefObject
+	public partial class TElPermanentIdentifier : MarshalByRefObject
 	{
 		internal byte[] FPermanentIdentifier;
 		

@@ -910,7 +910,7 @@ namespace SBX509Ext
     using System.Collections;
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public class TElPolicyMapping : System.MarshalByRefObject
+    public partial class TElPolicyMapping : System.MarshalByRefObject
     {
         protected internal byte[] FIssuerDomainPolicy;
 

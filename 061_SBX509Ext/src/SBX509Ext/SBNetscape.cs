@@ -7,7 +7,7 @@ using SBASN1Tree;
 namespace SBX509Ext
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElNetscapeString : TElCustomExtension
+	public partial class TElNetscapeString : TElCustomExtension
 	{
 		private const byte SB_ASN1_IA5STRING = 22;
 		private const byte SB_ASN1_VISIBLESTRING = 26;
@@ -88,7 +88,7 @@ namespace SBX509Ext
 	}
 
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElNetscapeBaseURL : TElNetscapeString
+	public partial class TElNetscapeBaseURL : TElNetscapeString
 	{
 	}
 }

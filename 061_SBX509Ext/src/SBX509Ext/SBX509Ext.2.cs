@@ -37,7 +37,7 @@ namespace SBX509Ext
 	/// The class implements TElUserNotice
 	/// </summary>
 	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-    public class TElUserNotice : System.MarshalByRefObject
+    public partial class TElUserNotice : System.MarshalByRefObject
     {
 		//2.5.29.32 policy qualifier
 		//1.3.6.1.5.5.7.2.2
@@ -146,7 +146,7 @@ namespace SBX509Ext
 	/// The class implements TElNetscapeComment
 	/// </summary>
 	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-    public class TElNetscapeComment : TElNetscapeString
+    public partial class TElNetscapeComment : TElNetscapeString
     {
 		public TElNetscapeComment()
 		{

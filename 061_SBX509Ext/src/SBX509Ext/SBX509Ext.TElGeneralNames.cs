@@ -8,7 +8,7 @@ namespace SBX509Ext
 	/// <summary>
 	/// Ordered list of general names; each entry is owned by the list and created through Add.
 	/// </summary>
-	public class TElGeneralNames : MarshalByRefObject
+	public partial class TElGeneralNames : MarshalByRefObject
 	{
 		private ArrayList FNames;
 

@@ -8,7 +8,7 @@ namespace SBX509Ext
 	/// without validation.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElNameConstraint : System.MarshalByRefObject
+	public partial class TElNameConstraint : System.MarshalByRefObject
 	{
 		protected internal TElGeneralName FBase;
 		protected internal int FMinimum;

@@ -1,6 +1,6 @@
 namespace SBX509Ext {
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-    public class TElNetscapeServerName : TElNetscapeString {
+    public partial class TElNetscapeServerName : TElNetscapeString {
         public TElNetscapeServerName() {
         }
     }

@@ -13,7 +13,7 @@ using SBX500DN;
 namespace SBX509Ext
 {
 	/* TElKeyUsageExtension */
-	public class TElKeyUsageExtension : TElCustomExtension
+	public partial class TElKeyUsageExtension : TElCustomExtension
 	{
 		protected internal bool FDigitalSignature;
 		protected internal bool FNonRepudiation;

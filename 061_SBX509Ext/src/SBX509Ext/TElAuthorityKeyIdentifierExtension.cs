@@ -7,7 +7,7 @@ namespace SBX509Ext
   /// the issuer certificate serial.
   /// </summary>
   [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-  public class TElAuthorityKeyIdentifierExtension : TElCustomExtension
+  public partial class TElAuthorityKeyIdentifierExtension : TElCustomExtension
   {
     // Class fileds and property storage
     protected internal byte[] FKeyIdentifier;

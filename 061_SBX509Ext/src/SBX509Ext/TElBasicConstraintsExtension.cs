@@ -16,7 +16,7 @@ using System.Runtime.InteropServices;
 #pragma warning disable 1591
 
 [StructLayout(LayoutKind.Auto)]
-public class TElBasicConstraintsExtension : TElCustomExtension
+public partial class TElBasicConstraintsExtension : TElCustomExtension
 {
     protected internal bool FCA;
     protected internal int FPathLenConstraint;

@@ -16,7 +16,7 @@ namespace SBX509Ext
   
   #region Classes
   [StructLayout(LayoutKind.Auto)]
-  public class TElCertificatePoliciesExtension : TElCustomExtension
+  public partial class TElCertificatePoliciesExtension : TElCustomExtension
   {
     protected internal ArrayList FList;
     

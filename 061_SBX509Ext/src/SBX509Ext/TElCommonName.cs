@@ -12,7 +12,7 @@ namespace SBX509Ext
 /// Differs from its base class only in its type.
 /// </summary>
 [StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
-public class TElCommonName : TElNetscapeString {
+public partial class TElCommonName : TElNetscapeString {
 	public TElCommonName() {
 	}
 }

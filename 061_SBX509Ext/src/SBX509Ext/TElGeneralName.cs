@@ -12,7 +12,7 @@ using SBASN1;
 namespace SBX509Ext
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public class TElGeneralName : MarshalByRefObject
+    public partial class TElGeneralName : MarshalByRefObject
 	{
         protected internal String FRFC822Name;
         protected internal String FDNSName;

@@ -14,7 +14,7 @@ namespace SBX509Ext
 {
 /* TElNameConstraintsExtension */
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-public class TElNameConstraintsExtension : TElCustomExtension
+public partial class TElNameConstraintsExtension : TElCustomExtension
 {
 #region Properties
 /**

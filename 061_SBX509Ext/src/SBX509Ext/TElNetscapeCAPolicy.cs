@@ -3,7 +3,7 @@ namespace SBX509Ext
     /// <summary>
     /// Netscape CA policy extension carried as a Netscape string value.
     /// </summary>
-    public class TElNetscapeCAPolicy : TElNetscapeString
+    public partial class TElNetscapeCAPolicy : TElNetscapeString
     {
         public TElNetscapeCAPolicy()
             : base()

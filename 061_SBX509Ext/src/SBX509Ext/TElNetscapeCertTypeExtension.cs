@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace SBX509Ext
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElNetscapeCertTypeExtension : TElCustomExtension
+	public partial class TElNetscapeCertTypeExtension : TElCustomExtension
 	{
 		protected internal int FCertType;
 

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace SBX509Ext
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElNetscapeRenewalURL : TElNetscapeString
+	public partial class TElNetscapeRenewalURL : TElNetscapeString
 	{
 		public TElNetscapeRenewalURL()
 		{

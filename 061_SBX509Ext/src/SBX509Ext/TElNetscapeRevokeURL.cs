@@ -13,7 +13,7 @@ namespace SBX509Ext
     /// Encoding Rules (DER) format. In the HTTP content type header, expect type <i>application/x-x509-ca-cert</i>.
     /// Should this check fail, the browser will present a warning to the user.
     /// </remarks>
-    public class TElNetscapeRevokeURL : TElNetscapeString {
+    public partial class TElNetscapeRevokeURL : TElNetscapeString {
         /// <summary>
         /// Adds no behaviour of its own. The URL is handled entirely by TElNetscapeString.
         /// </summary>

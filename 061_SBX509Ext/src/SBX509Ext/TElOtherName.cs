@@ -6,7 +6,7 @@ using SBASN1Tree;
 using System.Runtime.InteropServices;
 
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-public class TElOtherName: System.MarshalByRefObject
+public partial class TElOtherName: System.MarshalByRefObject
 {
 	internal byte[] FOID;
 	internal byte[] FValue;

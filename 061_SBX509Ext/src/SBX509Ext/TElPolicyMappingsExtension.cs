@@ -20,7 +20,7 @@ namespace SBX509Ext
 	/// <summary>
 	/// Policy-mappings certificate extension: a list of issuer and subject domain policy OID pairs.
 	/// </summary>
-	public class TElPolicyMappingsExtension : TElCustomExtension
+	public partial class TElPolicyMappingsExtension : TElCustomExtension
     {
 	    protected internal ArrayList FList;
 

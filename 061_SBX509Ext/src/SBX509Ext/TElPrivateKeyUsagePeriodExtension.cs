@@ -11,7 +11,7 @@ using SBX509;
 
 namespace SBX509Ext
 {
-	public class TElPrivateKeyUsagePeriodExtension : TElCustomExtension
+	public partial class TElPrivateKeyUsagePeriodExtension : TElCustomExtension
 	{
 		protected internal DateTime FNotBefore;
 		protected internal DateTime FNotAfter;

@@ -11,7 +11,7 @@ namespace SBX509Ext
     /// One policy entry: identifier bytes, a practice-statement link string and a user notice.
     /// </summary>
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-	public class TElSinglePolicyInformation : MarshalByRefObject
+	public partial class TElSinglePolicyInformation : MarshalByRefObject
 	{
 		protected internal byte[] FPolicyIdentifier;
 

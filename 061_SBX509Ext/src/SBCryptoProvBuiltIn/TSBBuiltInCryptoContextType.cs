@@ -1,0 +1,13 @@
+namespace SBCryptoProvBuiltIn
+{
+	/// <summary>
+	/// What a built-in crypto context wraps.
+	/// </summary>
+	public enum TSBBuiltInCryptoContextType
+	{
+		cctUndefined,
+		cctSymCrypto,
+		cctHash,
+		cctPKICrypto
+	}
+}

@@ -1,0 +1,11 @@
+namespace SBCryptoProvBuiltInSym
+{
+	/// <summary>
+	/// Padding of the built-in symmetric ciphers.
+	/// </summary>
+	public enum TSBBuiltInSymmetricCipherPadding
+	{
+		cpNone,
+		cpPKCS5
+	}
+}

@@ -1,0 +1,14 @@
+namespace SBCryptoProvBuiltInSym
+{
+	/// <summary>
+	/// Cipher mode of the built-in symmetric ciphers.
+	/// </summary>
+	public enum TSBBuiltInSymmetricCryptoMode
+	{
+		cmDefault,
+		cmECB,
+		cmCBC,
+		cmCTR,
+		cmCFB8
+	}
+}

@@ -1,0 +1,10 @@
+namespace SBPublicKeyCrypto
+{
+	/// <summary>
+	/// The Diffie-Hellman key format.
+	/// </summary>
+	public enum TSBDHKeyFormat
+	{
+		dhRaw
+	}
+}

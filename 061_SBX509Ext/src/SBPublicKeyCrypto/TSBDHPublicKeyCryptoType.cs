@@ -1,0 +1,10 @@
+namespace SBPublicKeyCrypto
+{
+	/// <summary>
+	/// The Diffie-Hellman scheme.
+	/// </summary>
+	public enum TSBDHPublicKeyCryptoType
+	{
+		dhpktRaw
+	}
+}

@@ -1,0 +1,10 @@
+namespace SBPublicKeyCrypto
+{
+	/// <summary>
+	/// The DSA key format.
+	/// </summary>
+	public enum TSBDSAKeyFormat
+	{
+		dsaFIPS
+	}
+}

@@ -1,0 +1,12 @@
+namespace SBPublicKeyCrypto
+{
+	/// <summary>
+	/// The RSA scheme a key is marked for.
+	/// </summary>
+	public enum TSBRSAKeyFormat
+	{
+		rsaPKCS1,
+		rsaOAEP,
+		rsaPSS
+	}
+}
