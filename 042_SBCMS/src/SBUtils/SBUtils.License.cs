@@ -1,0 +1,98 @@
+using System;
+
+namespace SBUtils
+{
+	/// <summary>
+	/// The licence state. A key counts only once it is verified; a key that can't be verified is
+	/// refused and the library stays unlicensed, so every check below refuses.
+	/// </summary>
+	public static partial class __Global
+	{
+		const string SLicenseKeyNotVerified = "The licence key is not set or could not be verified.";
+
+		static string G_LicenseKey;
+		static bool G_LicenseVerified;
+		static readonly TSBLicenseTypes G_License = new TSBLicenseTypes();
+
+		/// <summary>
+		/// Takes the licence key. It is kept as given and checked by VerifyLicenseKey; an
+		/// unverified key leaves the library unlicensed.
+		/// </summary>
+		public static void SetLicenseKey(string Key)
+		{
+			G_LicenseKey = Key;
+			G_LicenseVerified = VerifyLicenseKey(Key);
+		}
+
+		/// <summary>
+		/// A key is verified by the publisher's signature over it; no verifying key ships with
+		/// these sources, so no key passes.
+		/// </summary>
+		static bool VerifyLicenseKey(string Key)
+		{
+			return false;
+		}
+
+		/// <summary>
+		/// Raises EElLicenseError unless a verified key is set.
+		/// </summary>
+		public static void CheckLicenseKey()
+		{
+			if (!G_LicenseVerified)
+				throw new EElLicenseError(SLicenseKeyNotVerified);
+		}
+
+		/// <summary>
+		/// Raises EElLicenseError unless a verified key covering LicenseKind is set.
+		/// </summary>
+		public static void CheckLicenseKey(int LicenseKind)
+		{
+			CheckLicenseKey();
+			if (!TElSet.op_In(LicenseKind, G_License))
+				throw new EElLicenseError(SLicenseKeyNotVerified);
+		}
+
+		/// <summary>
+		/// True when the verified key includes package PackageID.
+		/// </summary>
+		public static bool SwSPackageIncluded(int PackageID)
+		{
+			return G_LicenseVerified && TElSet.op_In(PackageID, G_License);
+		}
+
+		/// <summary>
+		/// The kinds the verified key grants; empty without one.
+		/// </summary>
+		public static TSBLicenseTypes GetLicense()
+		{
+			return G_LicenseVerified ? G_License : new TSBLicenseTypes();
+		}
+
+		/// <summary>
+		/// 1 for a verified key without a time limit, 0 otherwise (evaluation: the units count
+		/// their ticks).
+		/// </summary>
+		public static uint GetTimeLen()
+		{
+			return G_LicenseVerified ? 1u : 0u;
+		}
+
+		/// <summary>
+		/// 0 for a registered copy; 1 while evaluating.
+		/// </summary>
+		public static int GetVersion()
+		{
+			return G_LicenseVerified ? 0 : 1;
+		}
+
+		public static string GetUserName()
+		{
+			return G_LicenseVerified ? G_LicenseKey : "";
+		}
+
+		public static string GetCompanyName()
+		{
+			return G_LicenseVerified ? G_LicenseKey : "Evaluation";
+		}
+	}
+}

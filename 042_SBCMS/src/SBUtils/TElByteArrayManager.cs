@@ -1,0 +1,9 @@
+namespace SBUtils
+{
+	/// <summary>
+	/// Owner of pooled byte arrays (TElByteArrayInfo.FOwner).
+	/// </summary>
+	public partial class TElByteArrayManager : TSBDisposableBase
+	{
+	}
+}

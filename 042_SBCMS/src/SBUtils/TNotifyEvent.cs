@@ -1,0 +1,4 @@
+namespace SBUtils
+{
+	public delegate void TNotifyEvent(object Sender);
+}

@@ -1,0 +1,503 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using SBUtils;
+
+namespace SBStringList
+{
+	/// <summary>
+	/// A list of strings, each with an optional object, as Pascal's TStringList: kept in order
+	/// when Sorted (equal lines kept, in the order added), "name=value" lines read through Names and
+	/// Values, and Text joins the lines with CRLF.
+	/// </summary>
+	public partial class TElStringList : TSBDisposableBase
+	{
+		readonly List<string> FStrings = new List<string>();
+		readonly List<object> FObjects = new List<object>();
+		bool FSorted;
+		bool FCaseSensitive;
+		char FNameValueSeparator = '=';
+		char FDelimiter = ',';
+		char FQuoteChar = '"';
+		int FUpdateCount;
+		TNotifyEvent FOnChange;
+
+		public TElStringList() : base()
+		{
+		}
+
+		public override void Destroy()
+		{
+			Clear();
+			base.Destroy();
+		}
+
+		public int Count
+		{
+			get { return FStrings.Count; }
+		}
+
+		public string this[int Index]
+		{
+			get { return get_Strings(Index); }
+			set { set_Strings(Index, value); }
+		}
+
+		public string get_Strings(int Index)
+		{
+			return FStrings[Index];
+		}
+
+		public void set_Strings(int Index, string Value)
+		{
+			FStrings[Index] = Value ?? "";
+			Changed();
+		}
+
+		public object get_Objects(int Index)
+		{
+			return FObjects[Index];
+		}
+
+		public void set_Objects(int Index, object Value)
+		{
+			FObjects[Index] = Value;
+		}
+
+		/// <summary>
+		/// The name part of line Index, or "" when the line has no separator.
+		/// </summary>
+		public string get_Names(int Index)
+		{
+			string S = FStrings[Index];
+			int P = S.IndexOf(FNameValueSeparator);
+			return P < 0 ? "" : S.Substring(0, P);
+		}
+
+		/// <summary>
+		/// The value of the first line whose name is Name, or "".
+		/// </summary>
+		public string get_Values(string Name)
+		{
+			int I = IndexOfName(Name);
+			return I < 0 ? "" : ValueFromIndex(I);
+		}
+
+		/// <summary>
+		/// Sets the value of Name: an empty value removes the line, a new name adds one.
+		/// </summary>
+		public void set_Values(string Name, string Value)
+		{
+			int I = IndexOfName(Name);
+			if (string.IsNullOrEmpty(Value))
+			{
+				if (I >= 0)
+					Delete(I);
+			}
+			else if (I < 0)
+				Add(Name + FNameValueSeparator + Value);
+			else
+				set_Strings(I, Name + FNameValueSeparator + Value);
+		}
+
+		public string ValueFromIndex(int Index)
+		{
+			string S = FStrings[Index];
+			int P = S.IndexOf(FNameValueSeparator);
+			return P < 0 ? "" : S.Substring(P + 1);
+		}
+
+		public bool Sorted
+		{
+			get { return FSorted; }
+			set
+			{
+				if (FSorted == value)
+					return;
+				FSorted = value;
+				if (value)
+					Sort();
+			}
+		}
+
+		public bool CaseSensitive
+		{
+			get { return FCaseSensitive; }
+			set
+			{
+				FCaseSensitive = value;
+				if (FSorted)
+					Sort();
+			}
+		}
+
+		public char NameValueSeparator
+		{
+			get { return FNameValueSeparator; }
+			set { FNameValueSeparator = value; }
+		}
+
+		public char Delimiter
+		{
+			get { return FDelimiter; }
+			set { FDelimiter = value; }
+		}
+
+		public char QuoteChar
+		{
+			get { return FQuoteChar; }
+			set { FQuoteChar = value; }
+		}
+
+		public TNotifyEvent OnChange
+		{
+			get { return FOnChange; }
+			set { FOnChange = value; }
+		}
+
+		int CompareStrings(string S1, string S2)
+		{
+			return FCaseSensitive ? string.CompareOrdinal(S1, S2) : string.Compare(S1, S2, StringComparison.OrdinalIgnoreCase);
+		}
+
+		void Changed()
+		{
+			if (FUpdateCount == 0 && FOnChange != null)
+				FOnChange(this);
+		}
+
+		public void BeginUpdate()
+		{
+			FUpdateCount++;
+		}
+
+		public void EndUpdate()
+		{
+			if (FUpdateCount > 0 && --FUpdateCount == 0)
+				Changed();
+		}
+
+		/// <summary>
+		/// Binary search of a sorted list: true when found; Index is the first match, or where S
+		/// would go.
+		/// </summary>
+		public bool Find(string S, ref int Index)
+		{
+			int L = 0, H = FStrings.Count - 1;
+			bool Result = false;
+			while (L <= H)
+			{
+				int I = (L + H) >> 1;
+				int C = CompareStrings(FStrings[I], S);
+				if (C < 0)
+					L = I + 1;
+				else
+				{
+					H = I - 1;
+					if (C == 0)
+						Result = true;
+				}
+			}
+			Index = L;
+			return Result;
+		}
+
+		public int Add(string S)
+		{
+			return AddObject(S, null);
+		}
+
+		/// <summary>
+		/// Appends S or, when Sorted, inserts it in order after any equal lines.
+		/// </summary>
+		public int AddObject(string S, object AObject)
+		{
+			S = S ?? "";
+			int Index = FStrings.Count;
+			if (FSorted)
+			{
+				Find(S, ref Index);
+				while (Index < FStrings.Count && CompareStrings(FStrings[Index], S) == 0)
+					Index++;
+			}
+			FStrings.Insert(Index, S);
+			FObjects.Insert(Index, AObject);
+			Changed();
+			return Index;
+		}
+
+		public void AddStrings(TElStringList Strings)
+		{
+			BeginUpdate();
+			try
+			{
+				for (int i = 0; i < Strings.Count; i++)
+					AddObject(Strings.get_Strings(i), Strings.get_Objects(i));
+			}
+			finally
+			{
+				EndUpdate();
+			}
+		}
+
+		public void Assign(TElStringList Source)
+		{
+			BeginUpdate();
+			try
+			{
+				Clear();
+				if (Source != null)
+					AddStrings(Source);
+			}
+			finally
+			{
+				EndUpdate();
+			}
+		}
+
+		public void Insert(int Index, string S)
+		{
+			InsertObject(Index, S, null);
+		}
+
+		public void InsertObject(int Index, string S, object AObject)
+		{
+			if (FSorted)
+				throw new ESecureBlackboxError("Operation not allowed on sorted list");
+			FStrings.Insert(Index, S ?? "");
+			FObjects.Insert(Index, AObject);
+			Changed();
+		}
+
+		public void Delete(int Index)
+		{
+			FStrings.RemoveAt(Index);
+			FObjects.RemoveAt(Index);
+			Changed();
+		}
+
+		public void Clear()
+		{
+			if (FStrings.Count == 0)
+				return;
+			FStrings.Clear();
+			FObjects.Clear();
+			Changed();
+		}
+
+		public int IndexOf(string S)
+		{
+			if (FSorted)
+			{
+				int I = 0;
+				return Find(S ?? "", ref I) ? I : -1;
+			}
+			for (int i = 0; i < FStrings.Count; i++)
+				if (CompareStrings(FStrings[i], S ?? "") == 0)
+					return i;
+			return -1;
+		}
+
+		public int IndexOfName(string Name)
+		{
+			for (int i = 0; i < FStrings.Count; i++)
+			{
+				string S = FStrings[i];
+				int P = S.IndexOf(FNameValueSeparator);
+				if (P >= 0 && CompareStrings(S.Substring(0, P), Name ?? "") == 0)
+					return i;
+			}
+			return -1;
+		}
+
+		public int IndexOfObject(object AObject)
+		{
+			return FObjects.IndexOf(AObject);
+		}
+
+		public void Exchange(int Index1, int Index2)
+		{
+			string S = FStrings[Index1];
+			FStrings[Index1] = FStrings[Index2];
+			FStrings[Index2] = S;
+			object O = FObjects[Index1];
+			FObjects[Index1] = FObjects[Index2];
+			FObjects[Index2] = O;
+			Changed();
+		}
+
+		/// <summary>
+		/// Sorts the lines (a stable sort, objects moving with their lines).
+		/// </summary>
+		public void Sort()
+		{
+			int[] Order = new int[FStrings.Count];
+			for (int i = 0; i < Order.Length; i++)
+				Order[i] = i;
+			List<string> S = new List<string>(FStrings);
+			List<object> O = new List<object>(FObjects);
+			Array.Sort(Order, (A, B) => { int C = CompareStrings(S[A], S[B]); return C != 0 ? C : A.CompareTo(B); });
+			for (int i = 0; i < Order.Length; i++)
+			{
+				FStrings[i] = S[Order[i]];
+				FObjects[i] = O[Order[i]];
+			}
+			Changed();
+		}
+
+		/// <summary>
+		/// The lines, each ended with CRLF; setting splits at CRLF, LF or CR.
+		/// </summary>
+		public string Text
+		{
+			get
+			{
+				StringBuilder SB = new StringBuilder();
+				foreach (string S in FStrings)
+					SB.Append(S).Append("\r\n");
+				return SB.ToString();
+			}
+			set
+			{
+				BeginUpdate();
+				try
+				{
+					Clear();
+					string T = value ?? "";
+					int Start = 0;
+					while (Start < T.Length)
+					{
+						int P = Start;
+						while (P < T.Length && T[P] != '\r' && T[P] != '\n')
+							P++;
+						Add(T.Substring(Start, P - Start));
+						if (P < T.Length && T[P] == '\r')
+							P++;
+						if (P < T.Length && T[P] == '\n')
+							P++;
+						Start = P;
+					}
+				}
+				finally
+				{
+					EndUpdate();
+				}
+			}
+		}
+
+		/// <summary>
+		/// The lines joined by Delimiter, quoting those that hold the delimiter, a quote or a
+		/// space; setting parses the same form.
+		/// </summary>
+		public string DelimitedText
+		{
+			get
+			{
+				StringBuilder SB = new StringBuilder();
+				for (int i = 0; i < FStrings.Count; i++)
+				{
+					string S = FStrings[i];
+					if (i > 0)
+						SB.Append(FDelimiter);
+					if (S.Length == 0 || S.IndexOf(FDelimiter) >= 0 || S.IndexOf(FQuoteChar) >= 0 || S.IndexOf(' ') >= 0)
+						SB.Append(FQuoteChar).Append(S.Replace(FQuoteChar.ToString(), new string(FQuoteChar, 2))).Append(FQuoteChar);
+					else
+						SB.Append(S);
+				}
+				return SB.ToString();
+			}
+			set
+			{
+				BeginUpdate();
+				try
+				{
+					Clear();
+					string T = value ?? "";
+					int P = 0;
+					while (P < T.Length)
+					{
+						while (P < T.Length && T[P] == ' ')
+							P++;
+						StringBuilder SB = new StringBuilder();
+						if (P < T.Length && T[P] == FQuoteChar)
+						{
+							P++;
+							while (P < T.Length)
+							{
+								if (T[P] == FQuoteChar)
+								{
+									if (P + 1 < T.Length && T[P + 1] == FQuoteChar)
+									{
+										SB.Append(FQuoteChar);
+										P += 2;
+										continue;
+									}
+									P++;
+									break;
+								}
+								SB.Append(T[P++]);
+							}
+						}
+						else
+							while (P < T.Length && T[P] != FDelimiter && T[P] != ' ')
+								SB.Append(T[P++]);
+						Add(SB.ToString());
+						while (P < T.Length && T[P] == ' ')
+							P++;
+						if (P < T.Length && T[P] == FDelimiter)
+							P++;
+					}
+				}
+				finally
+				{
+					EndUpdate();
+				}
+			}
+		}
+
+		public string CommaText
+		{
+			get
+			{
+				char D = FDelimiter, Q = FQuoteChar;
+				FDelimiter = ',';
+				FQuoteChar = '"';
+				try { return DelimitedText; }
+				finally { FDelimiter = D; FQuoteChar = Q; }
+			}
+			set
+			{
+				char D = FDelimiter, Q = FQuoteChar;
+				FDelimiter = ',';
+				FQuoteChar = '"';
+				try { DelimitedText = value; }
+				finally { FDelimiter = D; FQuoteChar = Q; }
+			}
+		}
+
+		public void LoadFromStream(Stream Stream)
+		{
+			using (StreamReader R = new StreamReader(Stream, Encoding.UTF8, true, 4096, true))
+				Text = R.ReadToEnd();
+		}
+
+		public void SaveToStream(Stream Stream)
+		{
+			byte[] B = Encoding.UTF8.GetBytes(Text);
+			Stream.Write(B, 0, B.Length);
+		}
+
+		public void LoadFromFile(string FileName)
+		{
+			using (FileStream F = new FileStream(FileName, FileMode.Open, FileAccess.Read))
+				LoadFromStream(F);
+		}
+
+		public void SaveToFile(string FileName)
+		{
+			using (FileStream F = new FileStream(FileName, FileMode.Create, FileAccess.Write))
+				SaveToStream(F);
+		}
+	}
+}
