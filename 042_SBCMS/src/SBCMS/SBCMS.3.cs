@@ -63,6 +63,7 @@ namespace SBCMS {
 
     public enum TSBSigPolicyQualifierType {  spqtURI, spqtUserNotice, spqtCustom }
 
+#if KEPT_OUT_REPEAT // repeat of SBCMS.TElCMSContentHash; the copy built is in 061_SBX509Ext/src/SBCMS/SBCommonCMSUtils.cs
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     public class TElCMSContentHash {
         private int[] FHashAlgorithms;
@@ -118,4 +119,5 @@ namespace SBCMS {
             FHashValues[tmp] = SBUtils.__Global.CloneBuffer(Value);
         }
     }
+#endif
 }

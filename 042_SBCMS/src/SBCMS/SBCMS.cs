@@ -10,6 +10,7 @@ using SBX509;
 using SBASN1Tree;
 
 namespace SBCMS {
+#if KEPT_OUT_REPEAT // repeat of SBCMS.TElCMSProperty; the copy built is 061_SBX509Ext/src/SBCMS/TElCMSProperty.cs
 	/// <summary>
 	/// Base for a CMS signed or unsigned attribute. Included and Signed start false. Subclasses
 	/// supply the attribute OID and its DER-encoded value.
@@ -55,6 +56,7 @@ namespace SBCMS {
 			set { FSigned = value; }
 		}
 	} /* TElCMSProperty */
+#endif
 	/// <summary>
 	/// Signature policy attribute: either an implied policy, encoded as ASN.1 NULL, or an explicit
 	/// policy made of an OID, the policy hash and optional qualifiers.

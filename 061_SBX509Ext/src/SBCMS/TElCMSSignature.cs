@@ -278,6 +278,7 @@ public void UpdateCMS()
     GetSignedCMSMessage().BeforeSave();
 }
 
+#if KEPT_OUT_REPEAT // member also in 042_SBCMS/src/SBCMS/TElCMSSignature.cs, built there
 /// <summary>
 /// Used to access signed or signed/enveloped message contents.
 /// </summary>
@@ -382,6 +383,7 @@ public SBPKCS7Utils.TElPKCS7Attributes CustomUnsignedAttributes
     }
 
 }
+#endif
 
 /// <summary>
 /// Returns True if the signature contains any signed attributes.
@@ -395,6 +397,7 @@ public bool SignedAttributesPresent
 
 }
 
+#if KEPT_OUT_REPEAT // member also in 042_SBCMS/src/SBCMS/TElCMSSignature.cs, built there
 /// <summary>
 /// Returns the signature algorithm known from the PKCS#1 signature tag or from encrypted digest OID.
 /// </summary>
@@ -431,6 +434,7 @@ public TElCMSTimestamp get_Timestamps(int Index)
 {
     return GetTimestamp(Index);
 }
+#endif
 
 /// <summary>
 /// Used to access signature content timestamp present in a CAdES content timestamp attribute. 
@@ -441,6 +445,7 @@ public TElCMSTimestamp get_ContentTimestamps(int Index)
     return GetContentTimestamp(Index);
 }
 
+#if KEPT_OUT_REPEAT // member also in 042_SBCMS/src/SBCMS/TElCMSSignature.cs, built there
 /// <summary>
 /// Used to access signature validation timestamps.
 /// </summary>
@@ -473,6 +478,7 @@ public int TimestampCount
     }
 
 }
+#endif
 
 /// <summary>
 /// Returns the number of content timestamps present in the digital signature.
@@ -486,6 +492,7 @@ public int ContentTimestampCount
 
 }
 
+#if KEPT_OUT_REPEAT // member also in 042_SBCMS/src/SBCMS/TElCMSSignature.cs, built there
 /// <summary>
 /// Returns the validity code of the last certificate validation.
 /// </summary>
@@ -502,6 +509,7 @@ public SBPKICommon.TSBCMSAdvancedSignatureValidity LastValidationResult
         return FLastValidationResult;
     }
 }
+#endif
 
 /// <summary>
 /// Returns the validity code of the last certificate validation.
@@ -526,6 +534,7 @@ public int LastValidatorReason
     }
 }
 
+#if KEPT_OUT_REPEAT // member also in 042_SBCMS/src/SBCMS/TElCMSSignature.cs, built there
 /// <summary>
 /// CMSAttributeContentType.
 /// </summary>
@@ -646,6 +655,7 @@ public byte[] MessageDigest
 		return FMessageDigest;
 	}
 }
+#endif
 public string MimeType
 {
 	get
@@ -657,6 +667,7 @@ public string MimeType
 		FMimeType = value;
 	}
 }
+#if KEPT_OUT_REPEAT // member also in 042_SBCMS/src/SBCMS/TElCMSSignature.cs, built there
 /// <summary>
 /// Certificate references. Used for storing references to the certificates chains.
 /// </summary>
@@ -697,6 +708,7 @@ public TElCMSRevocationValues RevocationValues
         return FRevocationValues;
     }
 }
+#endif
 /// <summary>
 /// Signer attributes.
 /// </summary>
@@ -722,6 +734,7 @@ public TElCMSSignaturePolicyStore SignaturePolicyStore
         return FSignaturePolicyStore;
     }
 }
+#if KEPT_OUT_REPEAT // member also in 042_SBCMS/src/SBCMS/TElCMSSignature.cs, built there
 /// <summary>
 /// Returns the number of validation timestamps present in the digital signature.
 /// </summary>
@@ -795,6 +808,7 @@ public bool UseCachedDigests
         FUseCachedDigests = value;
     }
 }
+#endif
 
 
 public bool LiberalMode
@@ -812,6 +826,7 @@ public bool LiberalMode
 }
 
 
+#if KEPT_OUT_REPEAT // member also in 042_SBCMS/src/SBCMS/TElCMSSignature.cs, built there
 /// <summary>
 /// Used for applications which have to support Microsoft Authenticode
 /// signatures support.
@@ -956,6 +971,7 @@ public event TSBProgressEvent OnProgress
         FOnProgress = System.Delegate.Remove(FOnProgress, value) as TSBProgressEvent;
     }
 }
+#endif
 
 private void SaveSignedAttribute(TElCMSProperty Attribute, byte[] OID, byte[] Value, string DumpFName = "", SBHashFunction.TElHashFunction HashFunc = null, bool IncludeInBuggyHashCalculation = true, SBHashFunction.TElHashFunction Func = null, bool CalcBuggyValue = false, SBHashFunction.TElHashFunction BuggyFunc = null)
 {

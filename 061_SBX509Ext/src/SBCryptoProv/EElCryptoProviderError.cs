@@ -7,7 +7,7 @@ namespace SBCryptoProv
 	/// Error raised for crypto provider failures; both constructors pass straight to the base error
 	/// type.
 	/// </summary>
-	internal class EElCryptoProviderError : ESecureBlackboxError
+	public class EElCryptoProviderError : ESecureBlackboxError
 	{
 		public
 		 EElCryptoProviderError(string Message) : base(Message)

@@ -219,7 +219,7 @@ namespace SBCryptoProvBuiltIn
 		/// The base class Dispose runs even if freeing throws, and FDisposed makes repeated calls
 		/// do nothing.
 		/// </summary>
-		protected internal override void Dispose(bool Disposing)
+		protected override void Dispose(bool Disposing)
 		{
 			object __temp_localvar0;
 			

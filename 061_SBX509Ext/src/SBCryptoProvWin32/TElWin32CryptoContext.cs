@@ -156,7 +156,7 @@ namespace SBCryptoProvWin32 {
         /// The hash context belongs to this context and goes back to the provider. The base dispose
         /// still runs if releasing it throws.
         /// </summary>
-        protected internal override void Dispose(bool Disposing) {
+        protected override void Dispose(bool Disposing) {
             if (Disposing) {
                 try {
                     if (!FDisposed && FHashContext != null && FProvider != null)

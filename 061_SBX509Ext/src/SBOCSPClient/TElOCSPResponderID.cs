@@ -21,7 +21,7 @@ namespace SBOCSPClient
 
         protected internal byte[] FSHA1KeyHash;
 
-        protected internal override void Dispose(bool Disposing)
+        protected override void Dispose(bool Disposing)
         {
             if (!FDisposed)
             {

@@ -11,7 +11,7 @@ using SBOID;
 namespace SBOCSPCommon
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	internal partial class EElOCSPError : SBUtils.ESecureBlackboxError
+	public partial class EElOCSPError : SBUtils.ESecureBlackboxError
 	{
 		public EElOCSPError(string Message) : base(Message)
 		{

@@ -987,7 +987,6 @@ namespace SBOCSPServer
 namespace SBTSPServer
 {
     ///'  A class for constructing the timestamp info of the TElCustomTSPServer-generated timestamp tokens.<P>
-    [ToolboxItem(false)]
     public partial class TElServerTSPInfo : TElTSPInfo 
     {
 
@@ -1027,7 +1026,6 @@ namespace SBTSPServer
 namespace SBTSPServer
 {
     ///'  A class for running and operating the timestamp servers.<P>
-    [ToolboxItem(false)]
     public partial class TElCustomTSPServer : TElTSPClass 
     {
 

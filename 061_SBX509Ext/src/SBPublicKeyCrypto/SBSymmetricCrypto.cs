@@ -133,7 +133,7 @@ namespace SBPublicKeyCrypto
 			return result;
 		}
 
-		protected internal override void Dispose(bool Disposing)
+		protected override void Dispose(bool Disposing)
 		{
 			if (Disposing)
 			{

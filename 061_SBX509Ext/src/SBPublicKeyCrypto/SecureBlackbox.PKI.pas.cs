@@ -273,7 +273,7 @@ public partial class TElElGamalPublicKeyCrypto : TElPublicKeyCrypto {
 		FHashAlg = (int)28929/*CALG_SHA1*/;
 	}
 	
-	protected internal override void Dispose(bool Disposing) {
+	protected override void Dispose(bool Disposing) {
 		base.Dispose(Disposing);
 	}
 	
@@ -631,7 +631,7 @@ using System.Security;
 using System.Runtime.Serialization;
 
 [StructLayout(LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-public  class EElCertificateException : System.Exception {
+public  partial class EElCertificateException : System.Exception {
 	public EElCertificateException() {
 	}
 	

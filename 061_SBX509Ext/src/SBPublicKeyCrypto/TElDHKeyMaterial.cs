@@ -13,7 +13,7 @@ namespace SBPublicKeyCrypto
         /// <summary>
         /// Only forwards to the base; the provider key in FKey is not released here.
         /// </summary>
-        protected internal override void Dispose(bool Disposing)
+        protected override void Dispose(bool Disposing)
         {
 			base.Dispose(Disposing);
         }

@@ -158,7 +158,7 @@ namespace SBPublicKeyCrypto
 			}
 		}
 
-		protected internal override void Dispose(bool Disposing)
+		protected override void Dispose(bool Disposing)
 		{
 			base.Dispose(Disposing);
 		}

@@ -48,7 +48,7 @@ public partial class TElElGamalKeyMaterial : TElPublicKeyMaterial {
         FKey.Generate(Bits, null, null, null);
     }
 
-    protected internal override void Dispose(bool Disposing) {
+    protected override void Dispose(bool Disposing) {
         base.Dispose(Disposing);
     }
 

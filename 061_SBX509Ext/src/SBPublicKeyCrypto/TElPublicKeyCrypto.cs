@@ -767,7 +767,7 @@ namespace SBPublicKeyCrypto {
 		/// The context is released only on explicit disposal, and only once. base.Dispose runs even
 		/// if the release throws.
 		/// </summary>
-		protected internal override void Dispose(bool Disposing) {
+		protected override void Dispose(bool Disposing) {
 			if (Disposing) {
 				try {
 					if (!FDisposed) if ((FContext != null)&&(FContext.CryptoProvider != null)) FContext.CryptoProvider.ReleaseCryptoContext(ref FContext);

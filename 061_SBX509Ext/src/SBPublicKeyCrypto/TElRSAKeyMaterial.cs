@@ -169,7 +169,7 @@ public partial class TElRSAKeyMaterial : SBPublicKeyCrypto.TElPublicKeyMaterial
 		FKey.Generate(Bits, null, FWorkingThread != null ? new SBUtils.TSBProgressFunc((FWorkingThread as TElPublicKeyMaterialWorkingThread).ProgressHandler) : null, null);
 	}
 
-	protected internal override void Dispose(bool Disposing)
+	protected override void Dispose(bool Disposing)
 	{
 		base.Dispose(Disposing);
 	}

@@ -721,7 +721,7 @@ namespace SBPublicKeyCrypto
 			FMGFAlgorithm = 0;
 			FTrailerField = 0;
 		}
-		protected internal override void Dispose(bool Disposing)
+		protected override void Dispose(bool Disposing)
 		{
 			base.Dispose(Disposing);
 		}

@@ -37,7 +37,7 @@ namespace SBTSPClient {
 			return (FVerifier as TElMessageVerifier).Certificates;
 		}
 		
-		protected internal override void Dispose(bool Disposing)
+		protected override void Dispose(bool Disposing)
 		{
 			if (!FDisposed)
 			{

@@ -8,6 +8,7 @@ using SBConstants;
 using System.Security.Cryptography;
 
 namespace SBX509 {
+#if KEPT_OUT_REPEAT // repeat of SBX509.TValidity; the copy built is in 042_SBCMS/src/SBX509/SBX509.cs
 	public struct TValidity
 	{
 		// A moment when the certificate becomes valid.
@@ -16,6 +17,7 @@ namespace SBX509 {
 		// A moment when the certificate becomes invalid.
 		public System.DateTime NotAfter;
 	}
+#endif
 	
 	public struct TLongDSAParams 
 	{
@@ -99,7 +101,7 @@ namespace SBSymmetricCrypto {
       return FKey.IV;
     }
     
-    protected override int GetBits()
+    protected internal override int GetBits()
     {
       return FKey.Bits;
     }
