@@ -6,6 +6,16 @@ namespace SBUtils
 	public static partial class __Global
 	{
 		/// <summary>
+		/// Pascal's Move between arrays of other element types: Count bytes, as they lie in
+		/// memory (a DES schedule copied into words).
+		/// </summary>
+		public static void Move(byte[,] Src, int SrcIndex, uint[] Dest, int DestIndex, int Count)
+		{
+			if (Count > 0)
+				Buffer.BlockCopy(Src, SrcIndex, Dest, DestIndex, Count);
+		}
+
+		/// <summary>
 		/// The bytes of a sequential structure as they lie in memory (digests, packed records).
 		/// </summary>
 		public static byte[] StructureToByteArray(object Structure)

@@ -1,0 +1,10 @@
+namespace SBBlowfish
+{
+	/// <summary>
+	/// A Blowfish key schedule: the key it was made from, run through BouncyCastle's Blowfish.
+	/// </summary>
+	public struct TSBBlowfishContext
+	{
+		public byte[] Key;
+	}
+}
