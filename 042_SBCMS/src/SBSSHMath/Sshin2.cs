@@ -112,7 +112,7 @@ namespace SBSSHMath
 			SBMath.__Global.LAdd(Ctx.bn[0], Ctx.bn[1], ref a);
 			// N0 is the per-digit factor used by the reduction loop so that each step clears the
 			// lowest digit of the accumulator.
-			MontCtx.N0 = a.Digits[0];
+			MontCtx.N0 = Ctx.bn[0].Digits[0];
 			SBMath.__Global.LDestroy(ref a);
 			Ctx.bn[0].Digits[0] = (uint) 1;
 			Ctx.bn[0].Length = 1;

@@ -1,0 +1,11 @@
+using System;
+
+namespace SBMath
+{
+	public class EElMathException : Exception
+	{
+		public EElMathException(string Message) : base(Message)
+		{
+		}
+	}
+}
