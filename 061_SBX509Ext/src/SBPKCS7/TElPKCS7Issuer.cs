@@ -18,7 +18,7 @@ using SBPKCS8;
 using SBCryptor;
 using SBCert;
 
-namespace SBPKCS7
+namespace SBPKCS7Utils
 {
     /// <summary>
     /// Carries the IssuerAndSerialNumber pair that names one certificate by its issuer and serial

@@ -252,7 +252,7 @@ namespace SBX509Ext
     }
 }
 
-namespace SBCRL
+namespace SBCRLStorage
 {
     using System;
     using System.Runtime.InteropServices;
@@ -261,6 +261,7 @@ namespace SBCRL
     using System.Collections;
     using SBConstants;
     using SBUtils;
+    using SBCRL;
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     public class TElMemoryCRLStorage : Component

@@ -6,7 +6,7 @@ using SecureBlackbox.ASN1.Utils;
 using SBASN1Tree = SecureBlackbox.ASN1.SBASN1Tree;
 using SecureBlackbox.PKCS10;
 
-namespace SecureBlackbox.CMC
+namespace SBCMC
 {
 
 	/// <summary>

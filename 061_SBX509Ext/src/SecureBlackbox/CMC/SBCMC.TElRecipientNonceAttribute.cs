@@ -5,7 +5,7 @@ using SecureBlackbox.ASN1;
 using SecureBlackbox.ASN1.Utils;
 using SecureBlackbox.PKCS10;
 
-namespace SecureBlackbox.CMC
+namespace SBCMC
 {
 	/// <summary>
 /// SB_CMC_OID_RECIPIENT_NONCE attribute parser

@@ -1,0 +1,14 @@
+namespace SBCryptoProvCard
+{
+	/// <summary>
+	/// What a smart card crypto context wraps.
+	/// </summary>
+	public enum TSBSmartCardCryptoContextType
+	{
+		scctUndefined,
+		scctSymCrypto,
+		scctPKICrypto,
+		scctHash,
+		scctHMAC
+	}
+}

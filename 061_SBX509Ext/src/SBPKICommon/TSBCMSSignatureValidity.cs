@@ -1,0 +1,14 @@
+namespace SBPKICommon
+{
+	/// <summary>
+	/// The outcome of checking a CMS signature value.
+	/// </summary>
+	public enum TSBCMSSignatureValidity
+	{
+		csvValid,
+		csvInvalid,
+		csvSignerNotFound,
+		csvGeneralFailure,
+		csvSignatureCorrupted
+	}
+}
