@@ -3,7 +3,7 @@ namespace SBCRL {
   
   [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
   [ToolboxItem(true)]
-  public class TElCertificateRevocationList : System.ComponentModel.Component {
+  public class TElCertificateRevocationList : TElAbstractCRL {
 
     private const byte TagInteger = 0x02;
 
@@ -606,7 +606,7 @@ namespace SBCRL {
                 return false;
     }
       
-    public bool IsPresent(SBX509.TElX509Certificate Certificate) {
+    public override bool IsPresent(SBX509.TElX509Certificate Certificate) {
         return IndexOf(Certificate) >= 0;
     }
       
@@ -659,7 +659,7 @@ namespace SBCRL {
     /// Resets the version, the item list and the cached encoding before parsing, so a failed load
     /// leaves an empty list with no binary.
     /// </summary>
-    public int LoadFromBuffer(byte[] Buffer) {
+    public override int LoadFromBuffer(byte[] Buffer) {
         SBUtils.__Global.CheckLicenseKey();
         FVersion = 0;
         SBUtils.__Global.SetLength(ref FCRLBinary, 0);
@@ -913,7 +913,7 @@ namespace SBCRL {
     /// Returns the cached encoding from the last load or signing without re-signing; it fails with
     /// CRLErrNoBinary when none exists.
     /// </summary>
-    public int SaveToBuffer(ref byte[] Buffer, ref int Size) {
+    public override int SaveToBuffer(ref byte[] Buffer, ref int Size) {
         if (((FCRLBinary != null) ? FCRLBinary.Length : 0) == 0) {
             return CRLErrNoBinary;
         }
@@ -962,7 +962,7 @@ namespace SBCRL {
     /// Count 0 reads the rest of the stream; otherwise at most Count bytes are read. Only what
     /// Stream.Read returns in one call is parsed.
     /// </summary>
-    public int LoadFromStream(System.IO.Stream Stream, int Count = 0) {
+    public override int LoadFromStream(System.IO.Stream Stream, int Count = 0) {
         byte[] Buffer = default(byte[]);
         int BuffLength, Result;
         
@@ -994,7 +994,7 @@ namespace SBCRL {
         return result;
     }
       
-    public int LoadFromStreamPEM(System.IO.Stream Stream, string Passphrase = "", int Count = 0) {
+    public override int LoadFromStreamPEM(System.IO.Stream Stream, string Passphrase = "", int Count = 0) {
         if (Count == 0) {
             Count = (int)(Stream.Length - Stream.Position);
         }
@@ -1024,7 +1024,7 @@ namespace SBCRL {
     /// Checks that the certificate's subject holds this list's issuer attributes, then verifies the
     /// stored signature over the TBS bytes that were originally loaded.
     /// </summary>
-    public int Validate(SBX509.TElX509Certificate Certificate) {
+    public override int Validate(SBX509.TElX509Certificate Certificate) {
         SBUtils.__Global.CheckLicenseKey();
         int i; int n; bool S; System.Collections.ArrayList V; SBPublicKeyCrypto.TElPublicKeyCrypto k; SBCustomCrypto.TElKeyMaterial p; 
         SBPublicKeyCrypto.TElPublicKeyCryptoFactory publicKeyCryptoFactory;
@@ -1135,9 +1135,9 @@ namespace SBCRL {
         return result;
     }
     
-    public SBRDN.TElRelativeDistinguishedName Issuer => FIssuer;
+    public override SBRDN.TElRelativeDistinguishedName Issuer => FIssuer;
 
-    public System.DateTime ThisUpdate {
+    public override System.DateTime ThisUpdate {
         get {
             return FThisUpdate;
         }
@@ -1146,7 +1146,7 @@ namespace SBCRL {
         }
     }
 
-    public System.DateTime NextUpdate {
+    public override System.DateTime NextUpdate {
         get {
             return FNextUpdate;
         }

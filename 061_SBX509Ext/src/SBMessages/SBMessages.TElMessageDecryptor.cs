@@ -8,6 +8,7 @@ using SBPKCS7;
 using SBX509;
 using SBUtils;
 using SBSymmetricCrypto;
+using SBPKCS7Utils;
 namespace SBMessages
 {
 	

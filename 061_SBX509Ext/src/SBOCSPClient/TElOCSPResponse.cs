@@ -1,3 +1,4 @@
+using SBPKCS7Utils;
 namespace SBOCSPClient {
 
 using System;

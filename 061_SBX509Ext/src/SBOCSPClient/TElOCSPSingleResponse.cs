@@ -6,6 +6,7 @@ using SBASN1;
 using SBASN1Tree;
 using SBUtils;
 using SBPKCS7;
+using SBPKCS7Utils;
 
 namespace SBOCSPClient
 {

@@ -1,4 +1,5 @@
 using SBPKCS7;
+using SBPKCS7Utils;
 
 namespace SBPKCS7
 {

@@ -1,3 +1,4 @@
+using SBPKCS7Utils;
 namespace SBPKCS7 {    /* SBPKCS7 */
 #pragma warning disable 0
 	#region InteropHeader

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using SBUtils;
 using SBConstants;
 using System.Security.Cryptography;
+using SBPKCS7Utils;
 
 namespace SBX509 {
 #if KEPT_OUT_REPEAT // repeat of SBX509.TValidity; the copy built is in 042_SBCMS/src/SBX509/SBX509.cs
