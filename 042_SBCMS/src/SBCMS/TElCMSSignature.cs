@@ -28,6 +28,7 @@ using SBX509Ext;
 using SBASN1Utils;
 using SBRandom;
 using SBCRL;
+using SBCRLStorage;
 using SBMessages;
 using SBOCSPClient;
 using SBPKCS10;

@@ -21,6 +21,7 @@ using SBMemoryCertStorage;
 using SBUniThread;
 using SBInetUtils;
 using SBCRL;
+using SBCRLStorage;
 using SBTSPCommon;
 using SBTSPClient;
 using SBRevocationCommon;
