@@ -373,7 +373,7 @@ namespace SBPAdES {
 			// measure the token; if the request fails, 8192 bytes are reserved instead.
 			if (FSignatureSizeEstimationStrategy == TSBPAdESSignatureSizeEstimationStrategy.psesSmart) {
 				FTSPClient.HashAlgorithm = FHashAlgorithm;
-				SBUtils.__Global.SetLength(ref TsDigest, SBUtils.__Global.GetDigestSizeBits(FHashAlgorithm) >> 3);
+				SBUtils.__Global.SetLength(ref TsDigest, SBConstants.__Global.GetDigestSizeBits(FHashAlgorithm) >> 3);
 				try {
 					res = FTSPClient.Timestamp(TsDigest, out si, out fi, out ts);
 					if (res == 0) {

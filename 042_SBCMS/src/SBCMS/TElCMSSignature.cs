@@ -115,7 +115,7 @@ namespace SBCMS
 
 		protected internal int GetDigestAlgorithm()
 		{
-			return SBUtils.__Global.GetHashAlgorithmByOID(FPKCS7Signer.DigestAlgorithm);
+			return SBConstants.__Global.GetHashAlgorithmByOID(FPKCS7Signer.DigestAlgorithm);
 		}
 
 		protected internal byte[] GetEncryptedDigest()
@@ -125,12 +125,12 @@ namespace SBCMS
 
 		protected internal void SetDigestAlgorithm(int Value)
 		{
-			FPKCS7Signer.DigestAlgorithm = SBUtils.__Global.GetOIDByHashAlgorithm(Value);
+			FPKCS7Signer.DigestAlgorithm = SBConstants.__Global.GetOIDByHashAlgorithm(Value);
 		}
 
 		protected internal int GetSignatureAlgorithm()
 		{
-			return SBUtils.__Global.GetAlgorithmByOID(FPKCS7Signer.DigestEncryptionAlgorithm, false);
+			return SBConstants.__Global.GetAlgorithmByOID(FPKCS7Signer.DigestEncryptionAlgorithm, false);
 		}
 
 		/// <summary>
@@ -435,14 +435,14 @@ namespace SBCMS
 				// the same algorithm hash the content once. An empty cache entry falls through to
 				// a full hash, which is then stored.
 				if (FUseCachedDigests) {
-					Hash = (FSubject as TElSignedCMSMessage).FContentHash.GetHash (SBUtils.__Global.GetAlgorithmByOID (FPKCS7Signer.DigestAlgorithm, false));
+					Hash = (FSubject as TElSignedCMSMessage).FContentHash.GetHash (SBConstants.__Global.GetAlgorithmByOID (FPKCS7Signer.DigestAlgorithm, false));
 				} else {
 					SBUtils.__Global.SetLength (ref Hash, 0);
 				}
 				if ((Hash == null ? 0 : ((System.Array) Hash).Length) == 0) {
 					Hash = CalculateDigest ((FSubject as TElSignedCMSMessage).FContent);
 					if ((Hash == null ? 0 : ((System.Array) Hash).Length) > 0)
-						(FSubject as TElSignedCMSMessage).FContentHash.SetHash (SBUtils.__Global.GetAlgorithmByOID (FPKCS7Signer.DigestAlgorithm, false), Hash);
+						(FSubject as TElSignedCMSMessage).FContentHash.SetHash (SBConstants.__Global.GetAlgorithmByOID (FPKCS7Signer.DigestAlgorithm, false), Hash);
 				}
 			}
 			if ((FPKCS7Signer.AuthenticatedAttributes.Count > 0) || (1 & SigningOptions) == 1) {
@@ -505,7 +505,7 @@ namespace SBCMS
 				// For this algorithm group the key material fixes the hash, so a mismatched digest
 				// algorithm is rejected before signing. The cast assumes DSA key material whenever
 				// the normalized constant matches.
-				if ((SBUtils.__Global.NormalizeAlgorithmConstant(PKAlgorithm) == 29698) && (SBUtils.__Global.GetHashAlgorithmByOID(FPKCS7Signer.DigestAlgorithm) != (Cert.KeyMaterial as TElDSAKeyMaterial).HashAlgorithm))
+				if ((SBConstants.__Global.NormalizeAlgorithmConstant(PKAlgorithm) == 29698) && (SBConstants.__Global.GetHashAlgorithmByOID(FPKCS7Signer.DigestAlgorithm) != (Cert.KeyMaterial as TElDSAKeyMaterial).HashAlgorithm))
 					throw new EElCMSError("Invalid hash algorithm");
 				SignFunc = Factory.CreateInstance(PKAlgorithm);
 				if (SignFunc == null)
@@ -517,7 +517,7 @@ namespace SBCMS
 					UsingDefaultFormat = (SignFunc is TElRSAPublicKeyCrypto) && FUsePSS;
 					SignFunc.KeyMaterial = Cert.KeyMaterial;
 					SignFunc.InputIsHash = true;
-					SignFunc.HashAlgorithm = SBUtils.__Global.GetAlgorithmByOID(FPKCS7Signer.DigestAlgorithm, false);
+					SignFunc.HashAlgorithm = SBConstants.__Global.GetAlgorithmByOID(FPKCS7Signer.DigestAlgorithm, false);
 					if (UsingDefaultFormat) {
 						(SignFunc as TElRSAPublicKeyCrypto).CryptoType = TSBRSAPublicKeyCryptoType.rsapktPSS;
 						if ((SignFunc.KeyMaterial is TElRSAKeyMaterial) && (SignFunc.KeyMaterial as TElRSAKeyMaterial).KeyFormat == TSBRSAKeyFormat.rsaPSS) {
@@ -1090,14 +1090,14 @@ namespace SBCMS
 				Hash = CalculateDigest(FPKCS7Signer.DigestAlgorithm, (FSubject as TElCMSTimestamp).FTSTInfo);
 			} else if (FSubject is TElSignedCMSMessage) {
 				if (FUseCachedDigests) {
-					Hash = (FSubject as TElSignedCMSMessage).FContentHash.GetHash(SBUtils.__Global.GetAlgorithmByOID(FPKCS7Signer.DigestAlgorithm, false));
+					Hash = (FSubject as TElSignedCMSMessage).FContentHash.GetHash(SBConstants.__Global.GetAlgorithmByOID(FPKCS7Signer.DigestAlgorithm, false));
 				} else {
 					SBUtils.__Global.SetLength(ref Hash, 0);
 				}
 				if ((Hash == null ? 0 : ((System.Array) Hash).Length) == 0) {
 					Hash = CalculateDigest((FSubject as TElSignedCMSMessage).FContent);
 					if ((Hash == null ? 0 : ((System.Array) Hash).Length) > 0)
-						(FSubject as TElSignedCMSMessage).FContentHash.SetHash(SBUtils.__Global.GetAlgorithmByOID(FPKCS7Signer.DigestAlgorithm, false), Hash);
+						(FSubject as TElSignedCMSMessage).FContentHash.SetHash(SBConstants.__Global.GetAlgorithmByOID(FPKCS7Signer.DigestAlgorithm, false), Hash);
 				}
 			}
 			if (FPKCS7Signer.AuthenticatedAttributes.Count > 0) {
@@ -1130,11 +1130,11 @@ namespace SBCMS
 			try {
 				Crypto = Factory.CreateInstance(FPKCS7Signer.DigestEncryptionAlgorithm);
 				if (Crypto == null)
-					throw new EElCMSError(String.Format("Unsupported algorithm: {0}", new object[] {SBUtils.__Global.OIDToStr(FPKCS7Signer.DigestEncryptionAlgorithm)}));
+					throw new EElCMSError(String.Format("Unsupported algorithm: {0}", new object[] {SBStrUtils.__Global.OIDToStr(FPKCS7Signer.DigestEncryptionAlgorithm)}));
 				try {
 					Crypto.KeyMaterial = Cert.KeyMaterial;
 					Crypto.InputIsHash = true;
-					Crypto.HashAlgorithm = SBUtils.__Global.GetAlgorithmByOID(FPKCS7Signer.DigestAlgorithm, false);
+					Crypto.HashAlgorithm = SBConstants.__Global.GetAlgorithmByOID(FPKCS7Signer.DigestAlgorithm, false);
 					// In Authenticode mode the RSA digest prefix is used for the main signature
 					// but not for countersignatures.
 					if (Crypto is TElRSAPublicKeyCrypto && AuthenticodeMode)
@@ -1595,7 +1595,7 @@ namespace SBCMS
 			FInternalTrustedCertStorage = null;
 			FLastValidationResult = TSBCMSAdvancedSignatureValidity.casvUnknown;
 			FSigningOptions = 55;
-			FPublicKeyAlgorithm = SBUtils.__Global.GetPKAlgorithmByOID(FPKCS7Signer.DigestEncryptionAlgorithm);
+			FPublicKeyAlgorithm = SBConstants.__Global.GetPKAlgorithmByOID(FPKCS7Signer.DigestEncryptionAlgorithm);
 			AdjustSignerInfo();
 		}
 
@@ -1657,7 +1657,7 @@ namespace SBCMS
 			FDestroyPKCS7Signer = true;
 			FState = TSBCMSSignatureState.cssSigned;
 			FSubject = Subject;
-			FPublicKeyAlgorithm = SBUtils.__Global.GetPKAlgorithmByOID(FPKCS7Signer.DigestEncryptionAlgorithm);
+			FPublicKeyAlgorithm = SBConstants.__Global.GetPKAlgorithmByOID(FPKCS7Signer.DigestEncryptionAlgorithm);
 			AdjustSignerInfo();
 		}
 
@@ -2863,7 +2863,7 @@ namespace SBCMS
 					FPKCS7Signer.DigestEncryptionAlgorithm = (byte[]) SBConstants.__Global.SB_OID_RSAENCRYPTION;
 			}
 			else if (Crypto is SBPublicKeyCrypto.TElDSAPublicKeyCrypto) {
-				FPKCS7Signer.DigestEncryptionAlgorithm = (byte[]) SBUtils.__Global.SB_CERT_OID_DSA;
+				FPKCS7Signer.DigestEncryptionAlgorithm = (byte[]) SBConstants.__Global.SB_OID_DSA;
 			}
 			FPKCS7Signer.EncryptedDigest = EncDigest;
 		}

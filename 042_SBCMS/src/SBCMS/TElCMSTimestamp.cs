@@ -275,7 +275,7 @@ namespace SBCMS
 							}
 						}
 						Value = (FSubject as TElCMSSignature).CalculateValidationTimestampImprint(TimestampType,
-							SBUtils.__Global.GetAlgorithmByOID(DigestAlgorithm, false), timestampIndex);
+							SBConstants.__Global.GetAlgorithmByOID(DigestAlgorithm, false), timestampIndex);
 					}
 				else if (FSubject is TElCMSTimestamp)
 					Value = CalculateDigest(DigestAlgorithm, (FSubject as TElCMSTimestamp).FTSTInfo);
@@ -285,14 +285,14 @@ namespace SBCMS
 					// algorithm is used. A missing or empty cached hash falls back to hashing the
 					// content, and the result is stored back in the cache.
 					if (FUseCachedDigests)
-						Value = (FSubject as TElSignedCMSMessage).FContentHash.GetHash(SBUtils.__Global.GetAlgorithmByOID(DigestAlgorithm, false));
+						Value = (FSubject as TElSignedCMSMessage).FContentHash.GetHash(SBConstants.__Global.GetAlgorithmByOID(DigestAlgorithm, false));
 					else
 						SBUtils.__Global.SetLength(ref Value, 0);
 					if (Value == null || ((Value != null) ? Value.Length : 0) == 0)
 					{
 						Value = CalculateDigest(DigestAlgorithm, (FSubject as TElSignedCMSMessage).FContent);
 						if (((Value != null) ? Value.Length : 0) > 0)
-							(FSubject as TElSignedCMSMessage).FContentHash.SetHash(SBUtils.__Global.GetAlgorithmByOID(DigestAlgorithm, false), Value);
+							(FSubject as TElSignedCMSMessage).FContentHash.SetHash(SBConstants.__Global.GetAlgorithmByOID(DigestAlgorithm, false), Value);
 					}
 				}
 				else

@@ -24,7 +24,7 @@ namespace SBCMS {
 			// The true argument adds a constrained child, which holds the AlgorithmIdentifier
 			// sequence.
 			TElASN1ConstrainedTag aux = Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag;
-			SBPKCS7.__Global.SaveAlgorithmIdentifier(aux, SBUtils.__Global.GetOIDByAlgorithm(FHashAlgorithm), FHashAlgorithmParams, 0);
+			SBPKCS7.__Global.SaveAlgorithmIdentifier(aux, SBConstants.__Global.GetOIDByAlgorithm(FHashAlgorithm), FHashAlgorithmParams, 0);
 			TElASN1SimpleTag aux1 = Tag.GetField(Tag.AddField(false)) as TElASN1SimpleTag;
 			aux1.TagId = (int)SBASN1.__Global.SB_ASN1_OCTETSTRING;
 			aux1.Content = FHashValue;
@@ -45,7 +45,7 @@ namespace SBCMS {
 			SBPKCS7.__Global.ProcessAlgorithmIdentifier(algorithmTag, ref oid, ref FHashAlgorithmParams, false);
 			// The OID is mapped back to the library's algorithm number. The params come from the
 			// identifier as read.
-			FHashAlgorithm = SBUtils.__Global.GetAlgorithmByOID(oid, false);
+			FHashAlgorithm = SBConstants.__Global.GetAlgorithmByOID(oid, false);
 			// Copies the hash bytes so they stay valid once the tag tree is freed.
 			FHashValue = (byte[])(hashTag.Content).Clone();
 		}

@@ -427,7 +427,7 @@ namespace SBCryptoProvManager
 			if (result == null)
 				throw new EElCryptoProviderManagerError("Unsupported cryptographic operation. " + 
 				"Operation: " + Operation.ToString() + ", " + 
-				"Algorithm: " + SBUtils.__Global.OIDToStr(AlgOID) + ", " + 
+				"Algorithm: " + SBStrUtils.__Global.OIDToStr(AlgOID) + ", " + 
 				"Params: " + SBUtils.__Global.BinaryToString(AlgParams) + ", " +
 				"Mode: " + Mode.ToString() + ".");
 			return result;
@@ -512,7 +512,7 @@ namespace SBCryptoProvManager
 			if (result == null)
 				throw new EElCryptoProviderManagerError("Unsupported cryptographic operation. " + 
 				"Operation: " + "0" + ", " + 
-				"Algorithm: " + SBUtils.__Global.OIDToStr(AlgOID) + ", " + 
+				"Algorithm: " + SBStrUtils.__Global.OIDToStr(AlgOID) + ", " + 
 				"Params: " + SBUtils.__Global.BinaryToString(AlgParams) + ", " +
 				"Mode: " + Mode.ToString() + ".");
 			return result;

@@ -409,7 +409,7 @@ namespace SBCryptoProvPKCS11
 		/// <returns></returns>
 		public override bool IsAlgorithmSupported(byte[] AlgOID, byte[] AlgParams, int Mode)
 		{
-			return IsAlgorithmSupported(SBUtils.__Global.GetAlgorithmByOID(AlgOID, true), Mode);
+			return IsAlgorithmSupported(SBConstants.__Global.GetAlgorithmByOID(AlgOID, true), Mode);
 		}
 
 		/// <summary>
@@ -452,7 +452,7 @@ namespace SBCryptoProvPKCS11
 		public override bool IsOperationSupported(int Operation, byte[] AlgOID, byte[] AlgParams, int Mode, SBCryptoProv.TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params)
 		{
 			// Mode is not forwarded; the integer overload receives 0.
-			return IsOperationSupported(Operation, SBUtils.__Global.GetAlgorithmByOID(AlgOID, true), 0, Key, Params);
+			return IsOperationSupported(Operation, SBConstants.__Global.GetAlgorithmByOID(AlgOID, true), 0, Key, Params);
 		}
 
 		/// <summary>
@@ -614,7 +614,7 @@ namespace SBCryptoProvPKCS11
             if (IsAlgorithmSupported(AlgOID, AlgParams, 0))
             {
                 result = new TElPKCS11CryptoKey(this);
-                (result as TElPKCS11CryptoKey).FAlgorithm = SBUtils.__Global.GetAlgorithmByOID(AlgOID, false);
+                (result as TElPKCS11CryptoKey).FAlgorithm = SBConstants.__Global.GetAlgorithmByOID(AlgOID, false);
                 FLock.WaitToWrite();
                 try
                 {
@@ -626,7 +626,7 @@ namespace SBCryptoProvPKCS11
                 }
             }
             else
-                throw new EElPKCS11CryptoProviderError(string.Format("Unsupported algorithm ({0})", SBUtils.__Global.OIDToStr(AlgOID)));
+                throw new EElPKCS11CryptoProviderError(string.Format("Unsupported algorithm ({0})", SBStrUtils.__Global.OIDToStr(AlgOID)));
 
             return result;
         }
@@ -1505,7 +1505,7 @@ namespace SBCryptoProvPKCS11
             Pars.Add((byte[])SBCryptoProv.__Global.SB_CTXPROP_USE_ALGORITHM_PREFIX,
                 SBCryptoProvUtils.__Global.GetBufferFromBool(true), 0);
             Pars.Add((byte[])SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM,
-                SBUtils.__Global.GetOIDByAlgorithm(TokenCtx.FHashAlgorithm), 0);
+                SBConstants.__Global.GetOIDByAlgorithm(TokenCtx.FHashAlgorithm), 0);
             Pars.Add((byte[])SBCryptoProv.__Global.SB_CTXPROP_USE_ALGORITHM_PREFIX,
                 SBCryptoProvUtils.__Global.GetBufferFromBool(TokenCtx.FInputIsHash), 0);
             Pars.Add((byte[])SBCryptoProv.__Global.SB_CTXPROP_HASH_FUNC_OID, TokenCtx.FHashFuncOID, 0);
@@ -1518,7 +1518,7 @@ namespace SBCryptoProvPKCS11
             Pars.Add((byte[])SBCryptoProv.__Global.SB_CTXPROP_USE_ALGORITHM_PREFIX,
                 SBCryptoProvUtils.__Global.GetBufferFromBool(true), 0);
             Pars.Add((byte[])SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM,
-                SBUtils.__Global.GetOIDByAlgorithm(TokenCtx.FHashAlgorithm), 0);
+                SBConstants.__Global.GetOIDByAlgorithm(TokenCtx.FHashAlgorithm), 0);
             // Input is marked as a hash because SignFinal always passes a digest to SignPKI.
             Pars.Add((byte[])SBCryptoProv.__Global.SB_CTXPROP_INPUT_IS_HASH,
                 SBCryptoProvUtils.__Global.GetBufferFromBool(true), 0);

@@ -156,7 +156,7 @@ namespace SBPKCS10
 		protected byte[] WriteSignatureAlgorithm()
 		{
 			byte[][] src = new byte[2][];
-			byte[] oid = SBUtils.__Global.GetOIDByAlgorithm(FSignAlgorithm);
+			byte[] oid = SBConstants.__Global.GetOIDByAlgorithm(FSignAlgorithm);
 			src[0] = SBASN1.__Global.WriteOID(oid);
 			src[1] = SBASN1.__Global.WriteNULL();
 			return SBASN1.__Global.WriteSequence(src);
@@ -178,7 +178,7 @@ namespace SBPKCS10
 				cnt = Name.Count - 1;
 				for (i = 0; i <= cnt; i++)
 				{
-					if (SBUtils.__Global.CompareContent(Name.get_OIDs(i), SBUtils.__Global.SB_CERT_OID_EMAIL))
+					if (SBUtils.__Global.CompareContent(Name.get_OIDs(i), SBConstants.__Global.SB_CERT_OID_EMAIL))
 						Name.set_Tags(i, 22);
 					else
 						Name.set_Tags(i, 19);
@@ -243,7 +243,7 @@ namespace SBPKCS10
 				dsaPK[0] = SBASN1.__Global.WriteInteger(P, 2);
 				dsaPK[1] = SBASN1.__Global.WriteInteger(Q, 2);
 				dsaPK[2] = SBASN1.__Global.WriteInteger(G, 2);
-				dsaAlgId[0] = SBASN1.__Global.WriteOID(SBUtils.__Global.SB_CERT_OID_DSA);
+				dsaAlgId[0] = SBASN1.__Global.WriteOID(SBConstants.__Global.SB_OID_DSA);
 				dsaAlgId[1] = SBASN1.__Global.WriteSequence(dsaPK);
 				src[0] = SBASN1.__Global.WriteSequence(dsaAlgId);
 				src[1] = SBASN1.__Global.WriteBitString(SBASN1.__Global.WriteInteger(Y, 2));
@@ -300,7 +300,7 @@ namespace SBPKCS10
 		{
 			int hashAlg;
             byte[] res = null;
-			hashAlg = SBUtils.__Global.GetHashAlgorithmBySigAlgorithm(FSignAlgorithm);
+			hashAlg = SBConstants.__Global.GetHashAlgorithmBySigAlgorithm(FSignAlgorithm);
 
 #pragma warning disable 168,219
 			if (!TElHashFunction.IsAlgorithmSupported(hashAlg, (TElCustomCryptoProvider)null))
@@ -613,7 +613,7 @@ namespace SBPKCS10
 		    try
 		    {
 			    int startPos = (int)Stream.Position;
-			    SBUtils.__Global.CopyStream(Stream, ms, Stream.Length - Stream.Position);
+			    SBStreams.__Global.CopyStream(Stream, ms, Stream.Length - Stream.Position);
 			    ms.Position = 0;
 			    Stream.Position = startPos;
 			    using (TElCertificateRequest req = new TElCertificateRequest(null))
@@ -657,7 +657,7 @@ namespace SBPKCS10
 			{
 				BufferSize = (Buffer != null) ? Buffer.Length : 0;
 				SBUtils.__Global.SetLength(ref BinaryBuffer, BufferSize);
-				SBUtils.__Global.Base64Decode(Buffer, ref BinaryBuffer, ref BufferSize);
+				SBEncoding.__Global.Base64Decode(Buffer, ref BinaryBuffer, ref BufferSize);
 			}
 			else
 			{
@@ -1092,7 +1092,7 @@ namespace SBPKCS10
 		public bool ValidateSignature()
 		{
 			SBUtils.__Global.CheckLicenseKey();
-			int sigAlg = SBUtils.__Global.GetHashAlgorithmBySigAlgorithm(SignatureAlgorithm);
+			int sigAlg = SBConstants.__Global.GetHashAlgorithmBySigAlgorithm(SignatureAlgorithm);
 #pragma warning disable 168,219
 			if (!TElHashFunction.IsAlgorithmSupported(sigAlg, (TElCustomCryptoProvider)null))
 				return false;
@@ -1397,7 +1397,7 @@ namespace SBPKCS10
         {
         	byte[] retVal = null;
         	SBUtils.__Global.SetLength(ref retVal, 16);
-        	SBUtils.__Global.SBRndGenerate(ref retVal, (retVal != null) ? retVal.Length : 0);
+        	SBRandom.__Global.SBRndGenerate(ref retVal, (retVal != null) ? retVal.Length : 0);
         	return retVal;
         }
 

@@ -252,7 +252,7 @@ namespace SBPKCS11Base {
 			FSlotList = new ArrayList();
 			FSessionList = new ArrayList();
 			FUniqueID = new byte[16];
-			SBUtils.__Global.SBRndGenerate(ref FUniqueID, (FUniqueID == null ? 0 : FUniqueID.Length));
+			SBRandom.__Global.SBRndGenerate(ref FUniqueID, (FUniqueID == null ? 0 : FUniqueID.Length));
 			FDisposed = false;
 			gchSelf = GCHandle.Alloc(this);
 		}

@@ -182,9 +182,9 @@ public sealed class __Global
 			ParamsArr[2] = SBASN1.__Global.WriteInteger(((TElDSAKeyMaterial)(KeyMaterial)).G, (byte)2);
 			Header[1] = SBASN1.__Global.WriteSequence(ParamsArr);
 		}
-		else if (SBUtils.__Global.GetSigAlgorithmByOID(Hash_Oid) == 11)
+		else if (SBConstants.__Global.GetSigAlgorithmByOID(Hash_Oid) == 11)
 			Header[1] = ((TElRSAKeyMaterial.MetaClass)(((TElRSAKeyMaterial)(KeyMaterial)).GetMetaClass())).WritePSSParams(((TElRSAKeyMaterial)(KeyMaterial)).HashAlgorithm, ((TElRSAKeyMaterial)(KeyMaterial)).SaltSize, ((TElRSAKeyMaterial)(KeyMaterial)).MGFAlgorithm, ((TElRSAKeyMaterial)(KeyMaterial)).TrailerField);
-		else if (SBUtils.__Global.GetSigAlgorithmByOID(Hash_Oid) == 12)
+		else if (SBConstants.__Global.GetSigAlgorithmByOID(Hash_Oid) == 12)
 			Header[1] = ((TElRSAKeyMaterial.MetaClass)(((TElRSAKeyMaterial)(KeyMaterial)).GetMetaClass())).WriteOAEPParams(((TElRSAKeyMaterial)(KeyMaterial)).HashAlgorithm, ((TElRSAKeyMaterial)(KeyMaterial)).MGFAlgorithm, ((TElRSAKeyMaterial)(KeyMaterial)).StrLabel);
 		else 
 			Header[1] = SBASN1.__Global.WriteNULL();

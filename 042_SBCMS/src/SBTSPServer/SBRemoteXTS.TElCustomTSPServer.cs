@@ -114,7 +114,7 @@ namespace SBTSPServer
 			else if (SBPEM.__Global.IsBase64Sequence(Request))
 			{
 				SBUtils.__Global.SetLength(ref _tmpArr, (Request != null) ? Request.Length : 0);
-				SBUtils.__Global.Base64Decode(Request, ref _tmpArr, ref _tmp);
+				SBEncoding.__Global.Base64Decode(Request, ref _tmpArr, ref _tmp);
 				SBUtils.__Global.SetLength(ref _tmpArr, _tmp);
 			}
 			else
@@ -213,7 +213,7 @@ namespace SBTSPServer
 				if ((_tag == null) || _tag.IsConstrained || (_tag.TagId != 6))
 					return result;
 
-				FTSPInfo.FHashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(_tag.Content);
+				FTSPInfo.FHashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID(_tag.Content);
 
 				if (FTSPInfo.FHashAlgorithm == 0xFFFF)
 					return result;
@@ -289,7 +289,7 @@ namespace SBTSPServer
 					SBUtils.__Global.SetLength(ref Reply, 0);
 
 				if ((Reply != null) && (Reply.Length > 0))
-					Reply = SBUtils.__Global.BytesOfString(SBUtils.__Global.Base64EncodeString(SBUtils.__Global.StringOfBytes(Reply), true) + "\r\n");
+					Reply = SBUtils.__Global.BytesOfString(SBEncoding.__Global.Base64EncodeString(SBUtils.__Global.StringOfBytes(Reply), true) + "\r\n");
 
 				return true;
 			}

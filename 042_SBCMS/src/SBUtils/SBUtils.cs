@@ -48,10 +48,7 @@ namespace SBUtils
 			return new byte[0];
 		}
 
-		public static string EmptyString()
-		{
-			return "";
-		}
+		public const string EmptyString = "";
 
 		public static void SetLength<T>(ref T[] A, int Size)
 		{

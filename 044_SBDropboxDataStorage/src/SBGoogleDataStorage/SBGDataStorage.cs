@@ -298,7 +298,7 @@ public class TElGoogleBase64DecodingStream : System.IO.Stream, System.IDisposabl
         {
             l1 = 4;
             SBUtils.__Global.SetLength( ref bin, l1);
-            if ( !SBEncoding.__Global.B64FinalizeDecoding(ref FContext, ref bin, 0, ref l1) )
+            if ( !SBPEM.__Global.B64FinalizeDecoding(ref FContext, ref bin, 0, ref l1) )
             {
                 throw new EElGoogleBase64DecodingStreamError("Bad base64 data");
             }
@@ -332,7 +332,7 @@ public class TElGoogleBase64DecodingStream : System.IO.Stream, System.IDisposabl
         FReleaseDestStream = ReleaseDestStream;
         // The decoder context is started once per stream and carries partial groups from one Write
         // to the next.
-        SBEncoding.__Global.B64InitializeDecoding(ref FContext, true);
+        SBPEM.__Global.B64InitializeDecoding(ref FContext, true);
         FDisposed = false;
     }
     public System.IO.Stream DestStream
@@ -422,7 +422,7 @@ public class TElGoogleBase64DecodingStream : System.IO.Stream, System.IDisposabl
             // 0 when only part of a group has arrived.
             l1 = Count;
             SBUtils.__Global.SetLength( ref bin, l1);
-            if ( !SBEncoding.__Global.B64Decode(ref FContext, Buffer, Offset, Count, ref bin, 0, ref l1) )
+            if ( !SBPEM.__Global.B64Decode(ref FContext, Buffer, Offset, Count, ref bin, 0, ref l1) )
             {
                 throw new EElGoogleBase64DecodingStreamError("Bad base64 data");
             }

@@ -11,9 +11,8 @@ namespace SBStringList
 	/// when Sorted (equal lines kept, in the order added), "name=value" lines read through Names and
 	/// Values, and Text joins the lines with CRLF.
 	/// </summary>
-	public partial class TElStringList : TSBDisposableBase
+	public partial class TElStringList : System.Collections.ArrayList
 	{
-		readonly List<string> FStrings = new List<string>();
 		readonly List<object> FObjects = new List<object>();
 		bool FSorted;
 		bool FCaseSensitive;
@@ -27,32 +26,50 @@ namespace SBStringList
 		{
 		}
 
-		public override void Destroy()
+		string Line(int Index)
 		{
-			Clear();
-			base.Destroy();
+			return (string)base[Index];
 		}
 
-		public int Count
+		public override object this[int Index]
 		{
-			get { return FStrings.Count; }
-		}
-
-		public string this[int Index]
-		{
-			get { return get_Strings(Index); }
-			set { set_Strings(Index, value); }
+			get { return base[Index]; }
+			set { set_Strings(Index, Convert.ToString(value)); }
 		}
 
 		public string get_Strings(int Index)
 		{
-			return FStrings[Index];
+			return Line(Index);
 		}
 
 		public void set_Strings(int Index, string Value)
 		{
-			FStrings[Index] = Value ?? "";
+			base[Index] = Value ?? "";
 			Changed();
+		}
+
+		/// <summary>
+		/// The lines by index, as Pascal's Strings[] property.
+		/// </summary>
+		public TElStringListStrings Strings
+		{
+			get { return new TElStringListStrings(this); }
+		}
+
+		public struct TElStringListStrings
+		{
+			readonly TElStringList FList;
+
+			internal TElStringListStrings(TElStringList List)
+			{
+				FList = List;
+			}
+
+			public string this[int Index]
+			{
+				get { return FList.get_Strings(Index); }
+				set { FList.set_Strings(Index, value); }
+			}
 		}
 
 		public object get_Objects(int Index)
@@ -70,7 +87,7 @@ namespace SBStringList
 		/// </summary>
 		public string get_Names(int Index)
 		{
-			string S = FStrings[Index];
+			string S = Line(Index);
 			int P = S.IndexOf(FNameValueSeparator);
 			return P < 0 ? "" : S.Substring(0, P);
 		}
@@ -101,9 +118,19 @@ namespace SBStringList
 				set_Strings(I, Name + FNameValueSeparator + Value);
 		}
 
+		public string Name(int Index)
+		{
+			return get_Names(Index);
+		}
+
+		public string Value(int Index)
+		{
+			return ValueFromIndex(Index);
+		}
+
 		public string ValueFromIndex(int Index)
 		{
-			string S = FStrings[Index];
+			string S = Line(Index);
 			int P = S.IndexOf(FNameValueSeparator);
 			return P < 0 ? "" : S.Substring(P + 1);
 		}
@@ -184,12 +211,12 @@ namespace SBStringList
 		/// </summary>
 		public bool Find(string S, ref int Index)
 		{
-			int L = 0, H = FStrings.Count - 1;
+			int L = 0, H = Count - 1;
 			bool Result = false;
 			while (L <= H)
 			{
 				int I = (L + H) >> 1;
-				int C = CompareStrings(FStrings[I], S);
+				int C = CompareStrings(Line(I), S);
 				if (C < 0)
 					L = I + 1;
 				else
@@ -203,9 +230,9 @@ namespace SBStringList
 			return Result;
 		}
 
-		public int Add(string S)
+		public override int Add(object S)
 		{
-			return AddObject(S, null);
+			return AddObject(Convert.ToString(S), null);
 		}
 
 		/// <summary>
@@ -214,14 +241,14 @@ namespace SBStringList
 		public int AddObject(string S, object AObject)
 		{
 			S = S ?? "";
-			int Index = FStrings.Count;
+			int Index = Count;
 			if (FSorted)
 			{
 				Find(S, ref Index);
-				while (Index < FStrings.Count && CompareStrings(FStrings[Index], S) == 0)
+				while (Index < Count && CompareStrings(Line(Index), S) == 0)
 					Index++;
 			}
-			FStrings.Insert(Index, S);
+			base.Insert(Index, S);
 			FObjects.Insert(Index, AObject);
 			Changed();
 			return Index;
@@ -256,54 +283,63 @@ namespace SBStringList
 			}
 		}
 
-		public void Insert(int Index, string S)
+		public override void Insert(int Index, object S)
 		{
-			InsertObject(Index, S, null);
+			InsertObject(Index, Convert.ToString(S), null);
 		}
 
 		public void InsertObject(int Index, string S, object AObject)
 		{
 			if (FSorted)
 				throw new ESecureBlackboxError("Operation not allowed on sorted list");
-			FStrings.Insert(Index, S ?? "");
+			base.Insert(Index, S ?? "");
 			FObjects.Insert(Index, AObject);
 			Changed();
 		}
 
 		public void Delete(int Index)
 		{
-			FStrings.RemoveAt(Index);
+			RemoveAt(Index);
+		}
+
+		public override void RemoveAt(int Index)
+		{
+			base.RemoveAt(Index);
 			FObjects.RemoveAt(Index);
 			Changed();
 		}
 
-		public void Clear()
+		public override void Clear()
 		{
-			if (FStrings.Count == 0)
+			if (Count == 0)
 				return;
-			FStrings.Clear();
+			base.Clear();
 			FObjects.Clear();
 			Changed();
 		}
 
-		public int IndexOf(string S)
+		/// <summary>
+		/// The index of the first line equal to S (case-insensitive unless CaseSensitive), or -1.
+		/// </summary>
+		public override int IndexOf(object Value)
 		{
+			string S = Convert.ToString(Value);
 			if (FSorted)
 			{
 				int I = 0;
-				return Find(S ?? "", ref I) ? I : -1;
+				return Find(S, ref I) ? I : -1;
 			}
-			for (int i = 0; i < FStrings.Count; i++)
-				if (CompareStrings(FStrings[i], S ?? "") == 0)
+			for (int i = 0; i < Count; i++)
+				if (CompareStrings(Line(i), S) == 0)
 					return i;
 			return -1;
 		}
 
 		public int IndexOfName(string Name)
 		{
-			for (int i = 0; i < FStrings.Count; i++)
+			for (int i = 0; i < Count; i++)
 			{
-				string S = FStrings[i];
+				string S = Line(i);
 				int P = S.IndexOf(FNameValueSeparator);
 				if (P >= 0 && CompareStrings(S.Substring(0, P), Name ?? "") == 0)
 					return i;
@@ -318,9 +354,9 @@ namespace SBStringList
 
 		public void Exchange(int Index1, int Index2)
 		{
-			string S = FStrings[Index1];
-			FStrings[Index1] = FStrings[Index2];
-			FStrings[Index2] = S;
+			object S = base[Index1];
+			base[Index1] = base[Index2];
+			base[Index2] = S;
 			object O = FObjects[Index1];
 			FObjects[Index1] = FObjects[Index2];
 			FObjects[Index2] = O;
@@ -330,17 +366,19 @@ namespace SBStringList
 		/// <summary>
 		/// Sorts the lines (a stable sort, objects moving with their lines).
 		/// </summary>
-		public void Sort()
+		public override void Sort()
 		{
-			int[] Order = new int[FStrings.Count];
+			int[] Order = new int[Count];
 			for (int i = 0; i < Order.Length; i++)
 				Order[i] = i;
-			List<string> S = new List<string>(FStrings);
+			List<string> S = new List<string>();
+			for (int i = 0; i < Order.Length; i++)
+				S.Add(Line(i));
 			List<object> O = new List<object>(FObjects);
 			Array.Sort(Order, (A, B) => { int C = CompareStrings(S[A], S[B]); return C != 0 ? C : A.CompareTo(B); });
 			for (int i = 0; i < Order.Length; i++)
 			{
-				FStrings[i] = S[Order[i]];
+				base[i] = S[Order[i]];
 				FObjects[i] = O[Order[i]];
 			}
 			Changed();
@@ -354,8 +392,8 @@ namespace SBStringList
 			get
 			{
 				StringBuilder SB = new StringBuilder();
-				foreach (string S in FStrings)
-					SB.Append(S).Append("\r\n");
+				for (int i = 0; i < Count; i++)
+					SB.Append(Line(i)).Append("\r\n");
 				return SB.ToString();
 			}
 			set
@@ -395,9 +433,9 @@ namespace SBStringList
 			get
 			{
 				StringBuilder SB = new StringBuilder();
-				for (int i = 0; i < FStrings.Count; i++)
+				for (int i = 0; i < Count; i++)
 				{
-					string S = FStrings[i];
+					string S = Line(i);
 					if (i > 0)
 						SB.Append(FDelimiter);
 					if (S.Length == 0 || S.IndexOf(FDelimiter) >= 0 || S.IndexOf(FQuoteChar) >= 0 || S.IndexOf(' ') >= 0)

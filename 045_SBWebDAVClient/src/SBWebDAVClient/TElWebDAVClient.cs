@@ -73,7 +73,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 			}
 		}
@@ -90,7 +90,7 @@ namespace SBWebDAVClient
 				}
 				// A value naming "unauthenticated", or anything other than exactly one href,
 				// leaves Authenticated false and the address book list unchanged.
-				if (SBStrUtils.StringIndexOf(PI.Value, "unauthenticated") >= 0 || PI.Hrefs.Count != 1)
+				if (SBStrUtils.__Global.StringIndexOf(PI.Value, "unauthenticated") >= 0 || PI.Hrefs.Count != 1)
 				{
 					return;
 				}
@@ -111,7 +111,7 @@ namespace SBWebDAVClient
 							// Depth one lists the home set and its direct children. Passing false
 							// keeps LastListedURL unchanged.
 							this.List(URL, LST, TSBWebDAVDepth.wdOne, false);
-							SBUtils.ReleaseString(ref URL);
+							SBUtils.__Global.ReleaseString(ref URL);
 							for (var J = 0; J <= LST.Count - 1; J++)
 							{
 								var ST = LST[J];
@@ -128,7 +128,7 @@ namespace SBWebDAVClient
 						finally
 						{
 							Object TempVar_0 = LST;
-							SBUtils.FreeAndNil(ref TempVar_0);
+							SBUtils.__Global.FreeAndNil(ref TempVar_0);
 							LST = (TElWebDAVObjectList)(TempVar_0);
 						}
 					}
@@ -137,7 +137,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = P;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				P = (TElWebDAVPrincipalList)(TempVar_1);
 			}
 			// detect server features now if this has not been done yet
@@ -202,10 +202,10 @@ namespace SBWebDAVClient
 						finally
 						{
 							Object TempVar_0 = TOK;
-							SBUtils.FreeAndNil(ref TempVar_0);
+							SBUtils.__Global.FreeAndNil(ref TempVar_0);
 							TOK = (TElStringList)(TempVar_0);
 							Object TempVar_1 = TK;
-							SBUtils.FreeAndNil(ref TempVar_1);
+							SBUtils.__Global.FreeAndNil(ref TempVar_1);
 							TK = (TElStringTokenizer)(TempVar_1);
 						}
 					}
@@ -214,7 +214,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_2 = L;
-				SBUtils.FreeAndNil(ref TempVar_2);
+				SBUtils.__Global.FreeAndNil(ref TempVar_2);
 				L = (TElStringList)(TempVar_2);
 			}
 		}
@@ -249,15 +249,15 @@ namespace SBWebDAVClient
 					throw new EElWebDAVClientError(178441, VAL, "HTTP error", VAL);
 				}
 				HDR = this.FHTTPSWebDAVClient.GetHeaderByName(this.FHTTPSWebDAVClient.ResponseHeaders, "Content-Length");
-				if (!SBStrUtils.StringIsEmpty(HDR))
+				if (!SBStrUtils.__Global.StringIsEmpty(HDR))
 				{
 					try
 					{
-						Result = SBStrUtils.StrToInt64(HDR);
+						Result = SBStrUtils.__Global.StrToInt64(HDR);
 					}
 					catch (Exception E)
 					{
-						if (SBUtils.DefaultExceptionHandler(E))
+						if (SBUtils.__Global.DefaultExceptionHandler(E))
 						{
 							throw;
 						}
@@ -268,7 +268,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 				HDR = "";
 			}
@@ -348,7 +348,7 @@ namespace SBWebDAVClient
 					    (!this.FIncludeBackLinks && WDAVObj.BackLink))
 					{
 						Object TempVar_0 = WDAVObj;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						WDAVObj = (TElWebDAVStorageObject)(TempVar_0);
 					}
 					else
@@ -360,20 +360,20 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
 				Object TempVar_2 = RES;
-				SBUtils.FreeAndNil(ref TempVar_2);
+				SBUtils.__Global.FreeAndNil(ref TempVar_2);
 				RES = (TElWebDAVMultistatusResponse)(TempVar_2);
 				Object TempVar_3 = InfoList;
-				SBUtils.FreeAndNil(ref TempVar_3);
+				SBUtils.__Global.FreeAndNil(ref TempVar_3);
 				InfoList = (TElWebDAVPropertyInfoList)(TempVar_3);
 			}
 		}
 
 		public void List(TElWebDAVObjectList Objects)
 		{
-			if (SBStrUtils.StringIsEmpty(this.FLastListedURL))
+			if (SBStrUtils.__Global.StringIsEmpty(this.FLastListedURL))
 			{
 				// Before anything has been listed, the parameterless overload lists the base URL.
 				this.List(this.FBaseURL, Objects);
@@ -426,10 +426,10 @@ namespace SBWebDAVClient
 			{
 				throw new EElWebDAVClientError(178435, "You must set HTTPSWebDAVClient property first");
 			}
-			S = SBStrUtils.StringTrim(S);
+			S = SBStrUtils.__Global.StringTrim(S);
 			// check if starts with 'http', add 'http://' or 'https://' at
 			// the beginning if not
-			if (!SBStrUtils.StringStartsWith(S, "http", true))
+			if (!SBStrUtils.__Global.StringStartsWith(S, "http", true))
 			{
 				if (this.FHTTPSWebDAVClient.SSLEnabled)
 				{
@@ -447,13 +447,13 @@ namespace SBWebDAVClient
 			// as Upload does with a file name.
 			this.FBaseURL = __Global.AddSlash(S);
 			// Extract basic fields from the URL
-			SBStrUtils.ParseURL(this.FBaseURL, true, ref PROT, ref NET, ref PWD, ref HST, ref PORT, ref PATH, ref PRM, ref QURY);
+			SBStrUtils.__Global.ParseURL(this.FBaseURL, true, ref PROT, ref NET, ref PWD, ref HST, ref PORT, ref PATH, ref PRM, ref QURY);
 			this.FServerURL = PROT + "://" + HST;
 			if (PORT != 0)
 			{
-				this.FServerURL = this.FServerURL + ":" + SBStrUtils.IntToStr((int)PORT);
+				this.FServerURL = this.FServerURL + ":" + SBStrUtils.__Global.IntToStr((int)PORT);
 			}
-			else if (SBStrUtils.StringEquals(SBStrUtils.StringToLower(PROT), "https"))
+			else if (SBStrUtils.__Global.StringEquals(SBStrUtils.__Global.StringToLower(PROT), "https"))
 			{
 				this.FServerURL += ":443";
 			}
@@ -471,7 +471,7 @@ namespace SBWebDAVClient
 			}
 			catch (Exception E)
 			{
-				if (SBUtils.DefaultExceptionHandler(E))
+				if (SBUtils.__Global.DefaultExceptionHandler(E))
 				{
 					throw;
 				}
@@ -503,9 +503,9 @@ namespace SBWebDAVClient
 
 		public TElWebDAVClient()
 		{
-			this.FBaseURL = SBStrUtils.EmptyString;
-			this.FOwner = SBStrUtils.EmptyString;
-			this.FLastListedURL = SBStrUtils.EmptyString;
+			this.FBaseURL = SBStrUtils.__Global.EmptyString;
+			this.FOwner = SBStrUtils.__Global.EmptyString;
+			this.FLastListedURL = SBStrUtils.__Global.EmptyString;
 			this.FIncludeBackLinks = true;
 			this.FEncodeURL = true;
 			this.FDefaultFSAdapter = new TElDiskFileSystemAdapter();
@@ -523,16 +523,16 @@ namespace SBWebDAVClient
 		public override void Destroy()
 		{
 			Object TempVar_0 = FDefaultFSAdapter;
-			SBUtils.FreeAndNil(ref TempVar_0);
+			SBUtils.__Global.FreeAndNil(ref TempVar_0);
 			FDefaultFSAdapter = (TElCustomFileSystemAdapter)(TempVar_0);
 			Object TempVar_1 = FFileSystemAdapter;
-			SBUtils.FreeAndNil(ref TempVar_1);
+			SBUtils.__Global.FreeAndNil(ref TempVar_1);
 			FFileSystemAdapter = (TElCustomFileSystemAdapter)(TempVar_1);
-			SBUtils.ReleaseString(ref FBaseURL);
-			SBUtils.ReleaseString(ref FOwner);
-			SBUtils.ReleaseString(ref FLastListedURL);
+			SBUtils.__Global.ReleaseString(ref FBaseURL);
+			SBUtils.__Global.ReleaseString(ref FOwner);
+			SBUtils.__Global.ReleaseString(ref FLastListedURL);
 			Object TempVar_2 = FAddressBookURLs;
-			SBUtils.FreeAndNil(ref TempVar_2);
+			SBUtils.__Global.FreeAndNil(ref TempVar_2);
 			FAddressBookURLs = (TElStringList)(TempVar_2);
 			base.Destroy();
 		}
@@ -561,9 +561,9 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
-				SBUtils.ReleaseString(ref LKS);
+				SBUtils.__Global.ReleaseString(ref LKS);
 			}
 		}
 
@@ -610,7 +610,7 @@ namespace SBWebDAVClient
 					finally
 					{
 						Object TempVar_0 = RES;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						RES = (TElWebDAVMultistatusResponse)(TempVar_0);
 					}
 				}
@@ -622,7 +622,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
 				LKS = "";
 			}
@@ -669,7 +669,7 @@ namespace SBWebDAVClient
 					finally
 					{
 						Object TempVar_0 = RES;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						RES = (TElWebDAVMultistatusResponse)(TempVar_0);
 					}
 				}
@@ -681,7 +681,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
 				LKS = "";
 			}
@@ -725,7 +725,7 @@ namespace SBWebDAVClient
 					finally
 					{
 						Object TempVar_0 = RES;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						RES = (TElWebDAVMultistatusResponse)(TempVar_0);
 					}
 				}
@@ -737,7 +737,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
 				LKS = "";
 			}
@@ -756,7 +756,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = LST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				LST = (TElWebDAVLockList)(TempVar_0);
 			}
 		}
@@ -821,7 +821,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 				LKS = "";
 			}
@@ -858,10 +858,10 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 				Object TempVar_1 = LST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				LST = (TElWebDAVPropertyInfoList)(TempVar_1);
 				LKS = "";
 			}
@@ -899,10 +899,10 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 				Object TempVar_1 = LST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				LST = (TElWebDAVPropertyInfoList)(TempVar_1);
 				LKS = "";
 			}
@@ -982,10 +982,10 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 				Object TempVar_1 = RES;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				RES = (TElWebDAVMultistatusResponse)(TempVar_1);
 			}
 		}
@@ -1014,7 +1014,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = PropList;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				PropList = (TElWebDAVPropertyInfoList)(TempVar_0);
 			}
 		}
@@ -1066,10 +1066,10 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 				Object TempVar_1 = RES;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				RES = (TElWebDAVMultistatusResponse)(TempVar_1);
 			}
 		}
@@ -1161,10 +1161,10 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 				Object TempVar_1 = RES;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				RES = (TElWebDAVMultistatusResponse)(TempVar_1);
 			}
 		}
@@ -1191,12 +1191,12 @@ namespace SBWebDAVClient
 
 		public void Upload(String FilePath, String DestURL, TElWebDAVLockList Locks=null, TElWebDAVErrorList Errors=null)
 		{
-			SBUtils.CheckLicenseKey(5);
-			if (!SBUtils.SwSPackageIncluded(17) && !SBUtils.SwSPackageIncluded(18))
+			SBUtils.__Global.CheckLicenseKey(5);
+			if (!SBUtils.__Global.SwSPackageIncluded(17) && !SBUtils.__Global.SwSPackageIncluded(18))
 			{
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
-			if (1u - SBUtils.GetTimeLen() != 0u)
+			if (1u - SBUtils.__Global.GetTimeLen() != 0u)
 			{
 				__Global.TickCounter();
 			}
@@ -1238,7 +1238,7 @@ namespace SBWebDAVClient
 					finally
 					{
 						Object TempVar_0 = RES;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						RES = (TElWebDAVMultistatusResponse)(TempVar_0);
 					}
 				}
@@ -1246,10 +1246,10 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = RSTR;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				RSTR = (MemoryStream)(TempVar_1);
 				Object TempVar_2 = FSTR;
-				SBUtils.FreeAndNil(ref TempVar_2);
+				SBUtils.__Global.FreeAndNil(ref TempVar_2);
 				FSTR = (FileStream)(TempVar_2);
 				LKS = "";
 			}
@@ -1257,12 +1257,12 @@ namespace SBWebDAVClient
 
 		public void Upload(Byte[] Buffer, Int32 StartIndex, Int32 Count, String DestURL, Int64 RestartFrom=-1, TElWebDAVLockList Locks=null, TElWebDAVErrorList Errors=null)
 		{
-			SBUtils.CheckLicenseKey(5);
-			if (!SBUtils.SwSPackageIncluded(17) && !SBUtils.SwSPackageIncluded(18))
+			SBUtils.__Global.CheckLicenseKey(5);
+			if (!SBUtils.__Global.SwSPackageIncluded(17) && !SBUtils.__Global.SwSPackageIncluded(18))
 			{
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
-			if (1u - SBUtils.GetTimeLen() != 0u)
+			if (1u - SBUtils.__Global.GetTimeLen() != 0u)
 			{
 				__Global.TickCounter();
 			}
@@ -1308,7 +1308,7 @@ namespace SBWebDAVClient
 					finally
 					{
 						Object TempVar_0 = RES;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						RES = (TElWebDAVMultistatusResponse)(TempVar_0);
 					}
 				}
@@ -1320,7 +1320,7 @@ namespace SBWebDAVClient
 				this.FHTTPSWebDAVClient.RequestParameters.ContentRangeStart = -1;
 				this.FHTTPSWebDAVClient.RequestParameters.ContentRangeEnd = -1;
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
 				LKS = "";
 			}
@@ -1337,12 +1337,12 @@ namespace SBWebDAVClient
 
 		public void Upload(Stream Stream, String DestURL, Int64 RestartFrom=-1, TElWebDAVLockList Locks=null, TElWebDAVErrorList Errors=null)
 		{
-			SBUtils.CheckLicenseKey(5);
-			if (!SBUtils.SwSPackageIncluded(17) && !SBUtils.SwSPackageIncluded(18))
+			SBUtils.__Global.CheckLicenseKey(5);
+			if (!SBUtils.__Global.SwSPackageIncluded(17) && !SBUtils.__Global.SwSPackageIncluded(18))
 			{
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
-			if (1u - SBUtils.GetTimeLen() != 0u)
+			if (1u - SBUtils.__Global.GetTimeLen() != 0u)
 			{
 				__Global.TickCounter();
 			}
@@ -1394,7 +1394,7 @@ namespace SBWebDAVClient
 					finally
 					{
 						Object TempVar_0 = RES;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						RES = (TElWebDAVMultistatusResponse)(TempVar_0);
 					}
 				}
@@ -1404,7 +1404,7 @@ namespace SBWebDAVClient
 				this.FHTTPSWebDAVClient.RequestParameters.ContentRangeStart = -1;
 				this.FHTTPSWebDAVClient.RequestParameters.ContentRangeEnd = -1;
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
 				LKS = "";
 			}
@@ -1438,12 +1438,12 @@ namespace SBWebDAVClient
 
 		public void UploadDynamic(String DestURL, Int64 ContentLength, TElWebDAVLockList Locks=null, TElWebDAVErrorList Errors=null)
 		{
-			SBUtils.CheckLicenseKey(5);
-			if (!SBUtils.SwSPackageIncluded(17) && !SBUtils.SwSPackageIncluded(18))
+			SBUtils.__Global.CheckLicenseKey(5);
+			if (!SBUtils.__Global.SwSPackageIncluded(17) && !SBUtils.__Global.SwSPackageIncluded(18))
 			{
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
-			if (1u - SBUtils.GetTimeLen() != 0u)
+			if (1u - SBUtils.__Global.GetTimeLen() != 0u)
 			{
 				__Global.TickCounter();
 			}
@@ -1458,12 +1458,12 @@ namespace SBWebDAVClient
 			}
 			else
 			{
-				LKS = SBStrUtils.EmptyString;
+				LKS = SBStrUtils.__Global.EmptyString;
 			}
 			var ST = new MemoryStream();
 			try
 			{
-				if (!SBStrUtils.StringIsEmpty(LKS))
+				if (!SBStrUtils.__Global.StringIsEmpty(LKS))
 				{
 					// The dynamic PUT takes no lock argument, so the lock tokens go in as a raw If
 					// header instead.
@@ -1497,7 +1497,7 @@ namespace SBWebDAVClient
 					finally
 					{
 						Object TempVar_0 = RES;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						RES = (TElWebDAVMultistatusResponse)(TempVar_0);
 					}
 				}
@@ -1508,9 +1508,9 @@ namespace SBWebDAVClient
 				// tokens.
 				this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Clear();
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
-				SBUtils.ReleaseString(ref LKS);
+				SBUtils.__Global.ReleaseString(ref LKS);
 			}
 		}
 
@@ -1528,12 +1528,12 @@ namespace SBWebDAVClient
 
 		public void DownloadDynamic(String URL, TElWebDAVLockList Locks=null)
 		{
-			SBUtils.CheckLicenseKey(5);
-			if (!SBUtils.SwSPackageIncluded(17) && !SBUtils.SwSPackageIncluded(18))
+			SBUtils.__Global.CheckLicenseKey(5);
+			if (!SBUtils.__Global.SwSPackageIncluded(17) && !SBUtils.__Global.SwSPackageIncluded(18))
 			{
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
-			if (1u - SBUtils.GetTimeLen() != 0u)
+			if (1u - SBUtils.__Global.GetTimeLen() != 0u)
 			{
 				__Global.TickCounter();
 			}
@@ -1548,7 +1548,7 @@ namespace SBWebDAVClient
 			}
 			else
 			{
-				LKS = SBStrUtils.EmptyString;
+				LKS = SBStrUtils.__Global.EmptyString;
 			}
 			try
 			{
@@ -1557,7 +1557,7 @@ namespace SBWebDAVClient
 				this.FHTTPSWebDAVClient.OutputStream = null;
 				// The handler stays attached only for this GET.
 				this.FHTTPSWebDAVClient.OnData += this.FOnData;
-				if (!SBStrUtils.StringIsEmpty(LKS))
+				if (!SBStrUtils.__Global.StringIsEmpty(LKS))
 				{
 					this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Add("If: " + LKS);
 				}
@@ -1571,7 +1571,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Clear();
-				SBUtils.ReleaseString(ref LKS);
+				SBUtils.__Global.ReleaseString(ref LKS);
 			}
 		}
 
@@ -1589,12 +1589,12 @@ namespace SBWebDAVClient
 
 		public void Download(String URL, String FilePath, Boolean Overwrite=true)
 		{
-			SBUtils.CheckLicenseKey(5);
-			if (!SBUtils.SwSPackageIncluded(17) && !SBUtils.SwSPackageIncluded(18))
+			SBUtils.__Global.CheckLicenseKey(5);
+			if (!SBUtils.__Global.SwSPackageIncluded(17) && !SBUtils.__Global.SwSPackageIncluded(18))
 			{
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
-			if (1u - SBUtils.GetTimeLen() != 0u)
+			if (1u - SBUtils.__Global.GetTimeLen() != 0u)
 			{
 				__Global.TickCounter();
 			}
@@ -1631,7 +1631,7 @@ namespace SBWebDAVClient
 					FSTR.Close();
 				}
 				Object TempVar_0 = FSTR;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				FSTR = (FileStream)(TempVar_0);
 			}
 		}
@@ -1661,12 +1661,12 @@ namespace SBWebDAVClient
 
 		public void Download(String URL, Stream Stream, Int32 Count, Int64 RestartFrom, TElWebDAVLockList Locks)
 		{
-			SBUtils.CheckLicenseKey(5);
-			if (!SBUtils.SwSPackageIncluded(17) && !SBUtils.SwSPackageIncluded(18))
+			SBUtils.__Global.CheckLicenseKey(5);
+			if (!SBUtils.__Global.SwSPackageIncluded(17) && !SBUtils.__Global.SwSPackageIncluded(18))
 			{
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
-			if (1u - SBUtils.GetTimeLen() != 0u)
+			if (1u - SBUtils.__Global.GetTimeLen() != 0u)
 			{
 				__Global.TickCounter();
 			}
@@ -1681,7 +1681,7 @@ namespace SBWebDAVClient
 			}
 			else
 			{
-				LKS = SBStrUtils.EmptyString;
+				LKS = SBStrUtils.__Global.EmptyString;
 			}
 			// A RestartFrom of -1 sends no Range header, and the whole resource is written to
 			// Stream.
@@ -1692,17 +1692,17 @@ namespace SBWebDAVClient
 					// Count bounds the range. For example, RestartFrom 100 with Count 50 gives
 					// "bytes=100-149". A Count of 0 or less asks for everything from the offset
 					// onward.
-					this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Add("Range: bytes=" + SBStrUtils.IntToStr(RestartFrom) + "-" + SBStrUtils.IntToStr(RestartFrom + Count - 1));
+					this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Add("Range: bytes=" + SBStrUtils.__Global.IntToStr(RestartFrom) + "-" + SBStrUtils.__Global.IntToStr(RestartFrom + Count - 1));
 				}
 				else
 				{
-					this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Add("Range: bytes=" + SBStrUtils.IntToStr(RestartFrom) + "-");
+					this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Add("Range: bytes=" + SBStrUtils.__Global.IntToStr(RestartFrom) + "-");
 				}
 			}
 			try
 			{
 				this.FHTTPSWebDAVClient.OutputStream = Stream;
-				if (!SBStrUtils.StringIsEmpty(LKS))
+				if (!SBStrUtils.__Global.StringIsEmpty(LKS))
 				{
 					this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Add("If: " + LKS);
 				}
@@ -1717,7 +1717,7 @@ namespace SBWebDAVClient
 				// Clears both the Range and If headers added for this request, on success and on
 				// failure alike.
 				this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Clear();
-				SBUtils.ReleaseString(ref LKS);
+				SBUtils.__Global.ReleaseString(ref LKS);
 			}
 		}
 
@@ -1782,7 +1782,7 @@ namespace SBWebDAVClient
 				{
 					Strm.Close();
 					Object TempVar_0 = Strm;
-					SBUtils.FreeAndNil(ref TempVar_0);
+					SBUtils.__Global.FreeAndNil(ref TempVar_0);
 					Strm = (Stream)(TempVar_0);
 					throw new EElWebDAVClientError(178438, "Resume offset %d is too large", (int)(RestartFrom));
 				}
@@ -1802,7 +1802,7 @@ namespace SBWebDAVClient
 				// The stream opened above is always closed here, whatever DownloadStream does.
 				Strm.Close();
 				Object TempVar_1 = Strm;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				Strm = (Stream)(TempVar_1);
 			}
 		}
@@ -1814,12 +1814,12 @@ namespace SBWebDAVClient
 
 		public void DownloadStream(String URL, Stream LocalStream, TSBFileTransferMode Mode, Int64 RestartFrom)
 		{
-			SBUtils.CheckLicenseKey(5);
-			if (!SBUtils.SwSPackageIncluded(17) && !SBUtils.SwSPackageIncluded(18))
+			SBUtils.__Global.CheckLicenseKey(5);
+			if (!SBUtils.__Global.SwSPackageIncluded(17) && !SBUtils.__Global.SwSPackageIncluded(18))
 			{
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
-			if (1u - SBUtils.GetTimeLen() != 0u)
+			if (1u - SBUtils.__Global.GetTimeLen() != 0u)
 			{
 				__Global.TickCounter();
 			}
@@ -1873,7 +1873,7 @@ namespace SBWebDAVClient
 			{
 				// Asks for the remaining remote bytes. For example, remote size 1000 and 400 bytes
 				// held locally give "bytes=400-999".
-				this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Add("Range: bytes=" + SBStrUtils.IntToStr(FPos) + "-" + SBStrUtils.IntToStr(FSize - 1));
+				this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Add("Range: bytes=" + SBStrUtils.__Global.IntToStr(FPos) + "-" + SBStrUtils.__Global.IntToStr(FSize - 1));
 			}
 			Int32 VAL;
 			try
@@ -1920,7 +1920,7 @@ namespace SBWebDAVClient
 			{
 				Strm.Close();
 				Object TempVar_0 = Strm;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				Strm = (Stream)(TempVar_0);
 			}
 		}
@@ -1932,12 +1932,12 @@ namespace SBWebDAVClient
 
 		public void UploadStream(Stream LocalStream, String URL, TSBFileTransferMode Mode, Int64 RestartFrom, TElWebDAVLockList Locks, TElWebDAVErrorList Errors)
 		{
-			SBUtils.CheckLicenseKey(5);
-			if (!SBUtils.SwSPackageIncluded(17) && !SBUtils.SwSPackageIncluded(18))
+			SBUtils.__Global.CheckLicenseKey(5);
+			if (!SBUtils.__Global.SwSPackageIncluded(17) && !SBUtils.__Global.SwSPackageIncluded(18))
 			{
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
-			if (1u - SBUtils.GetTimeLen() != 0u)
+			if (1u - SBUtils.__Global.GetTimeLen() != 0u)
 			{
 				__Global.TickCounter();
 			}
@@ -1961,7 +1961,7 @@ namespace SBWebDAVClient
 				}
 				catch (Exception E)
 				{
-					if (SBUtils.DefaultExceptionHandler(E))
+					if (SBUtils.__Global.DefaultExceptionHandler(E))
 					{
 						throw;
 					}
@@ -2057,7 +2057,7 @@ namespace SBWebDAVClient
 					finally
 					{
 						Object TempVar_0 = RES;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						RES = (TElWebDAVMultistatusResponse)(TempVar_0);
 					}
 				}
@@ -2065,7 +2065,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
 				// The range fields live on the shared HTTP client. They are reset to -1 so that
 				// later requests do not inherit a partial-content range.
@@ -2088,7 +2088,7 @@ namespace SBWebDAVClient
 			}
 			catch (Exception E)
 			{
-				if (SBUtils.DefaultExceptionHandler(E))
+				if (SBUtils.__Global.DefaultExceptionHandler(E))
 				{
 					throw;
 				}
@@ -2098,9 +2098,9 @@ namespace SBWebDAVClient
 		// obtain complete URL from request path
 		public String GetFullURL(String URL)
 		{
-			var P = SBStrUtils.StringToLower(SBStrUtils.StringSubstring(URL, 0, 4));
+			var P = SBStrUtils.__Global.StringToLower(SBStrUtils.__Global.StringSubstring(URL, 0, 4));
 			String Result;
-			if (SBStrUtils.StringEquals(P, "http"))
+			if (SBStrUtils.__Global.StringEquals(P, "http"))
 			{
 				Result = URL;
 			}
@@ -2108,7 +2108,7 @@ namespace SBWebDAVClient
 			{
 				Result = this.FServerURL + URL;
 			}
-			SBUtils.ReleaseString(ref P);
+			SBUtils.__Global.ReleaseString(ref P);
 			return Result;
 		}
 
@@ -2134,11 +2134,11 @@ namespace SBWebDAVClient
 				}
 				try
 				{
-					Result = SBStrUtils.StrToInt64(PInfo.Value);
+					Result = SBStrUtils.__Global.StrToInt64(PInfo.Value);
 				}
 				catch (Exception E)
 				{
-					if (SBUtils.DefaultExceptionHandler(E))
+					if (SBUtils.__Global.DefaultExceptionHandler(E))
 					{
 						throw;
 					}
@@ -2148,7 +2148,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = InfoList;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				InfoList = (TElWebDAVPropertyInfoList)(TempVar_0);
 			}
 			if (Result == -1)
@@ -2185,7 +2185,7 @@ namespace SBWebDAVClient
 				}
 				// Any resourcetype value containing "collection" counts as a directory. Everything
 				// else, including an empty value, is a regular file.
-				if (SBStrUtils.StringIndexOf(PInfo.Value, "collection") >= 0)
+				if (SBStrUtils.__Global.StringIndexOf(PInfo.Value, "collection") >= 0)
 				{
 					Result = TSBFileType.ftDirectory;
 				}
@@ -2197,7 +2197,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = InfoList;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				InfoList = (TElWebDAVPropertyInfoList)(TempVar_0);
 			}
 			return Result;
@@ -2260,7 +2260,7 @@ namespace SBWebDAVClient
 			}
 			String OW;
 			// An empty Owner falls back to the component-level Owner property.
-			if (SBStrUtils.StringIsEmpty(Owner))
+			if (SBStrUtils.__Global.StringIsEmpty(Owner))
 			{
 				OW = this.FOwner;
 			}
@@ -2282,7 +2282,7 @@ namespace SBWebDAVClient
 				TK = this.FHTTPSWebDAVClient.GetHeaderByName(this.FHTTPSWebDAVClient.ResponseHeaders, "Lock-Token");
 				// The token is taken from the Lock-Token header. If that is missing, it is read
 				// from the lock response body.
-				if (SBStrUtils.StringIsEmpty(TK))
+				if (SBStrUtils.__Global.StringIsEmpty(TK))
 				{
 					ST.Position = 0;
 					TK = TElWebDAVLock.ReadTokenFromXML(ST);
@@ -2292,7 +2292,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 				OW = "";
 				TK = "";
@@ -2344,7 +2344,7 @@ namespace SBWebDAVClient
 					finally
 					{
 						Object TempVar_0 = RES;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						RES = (TElWebDAVMultistatusResponse)(TempVar_0);
 					}
 				}
@@ -2362,7 +2362,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
 			}
 		}
@@ -2388,7 +2388,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 			}
 		}
@@ -2419,7 +2419,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = Ls;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				Ls = (TElWebDAVPropertyInfoList)(TempVar_0);
 			}
 		}
@@ -2460,7 +2460,7 @@ namespace SBWebDAVClient
 					if (!P.ReadFromXML(RES[I]))
 					{
 						Object TempVar_0 = P;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						P = (TElWebDAVPrincipal)(TempVar_0);
 					}
 					else
@@ -2474,13 +2474,13 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
 				Object TempVar_2 = RES;
-				SBUtils.FreeAndNil(ref TempVar_2);
+				SBUtils.__Global.FreeAndNil(ref TempVar_2);
 				RES = (TElWebDAVMultistatusResponse)(TempVar_2);
 				Object TempVar_3 = InfoList;
-				SBUtils.FreeAndNil(ref TempVar_3);
+				SBUtils.__Global.FreeAndNil(ref TempVar_3);
 				InfoList = (TElWebDAVPropertyInfoList)(TempVar_3);
 			}
 		}
@@ -2553,9 +2553,9 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
-				SBUtils.ReleaseString(ref STAT);
+				SBUtils.__Global.ReleaseString(ref STAT);
 			}
 			return Result;
 		}
@@ -2616,9 +2616,9 @@ namespace SBWebDAVClient
 			{
 				var Context = Ctx as TElCardDavReportContext;
 				Object TempVar_0 = Context.Resp;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				Object TempVar_1 = Context;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 			}
 		}
 
@@ -2688,9 +2688,9 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
-				SBUtils.ReleaseString(ref STAT);
+				SBUtils.__Global.ReleaseString(ref STAT);
 			}
 			return Result;
 		}
@@ -2746,9 +2746,9 @@ namespace SBWebDAVClient
 			{
 				var Context = Ctx as TElCardDavReportContext;
 				Object TempVar_0 = Context.Resp;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				Object TempVar_1 = Context;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 			}
 		}
 
@@ -2779,7 +2779,7 @@ namespace SBWebDAVClient
 					if (!O.ReadFromXML(RES[I]))
 					{
 						Object TempVar_0 = O;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						O = (TElWebDAVStorageObject)(TempVar_0);
 					}
 					else
@@ -2791,7 +2791,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
 			}
 		}
@@ -2841,7 +2841,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 			}
 		}
@@ -2870,7 +2870,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = Ls;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				Ls = (TElWebDAVPropertyInfoList)(TempVar_0);
 			}
 		}
@@ -2906,14 +2906,14 @@ namespace SBWebDAVClient
 				finally
 				{
 					TempObj_0 = (Object)XD;
-					SBUtils.FreeAndNil(ref TempObj_0);
+					SBUtils.__Global.FreeAndNil(ref TempObj_0);
 					XD = (TElXMLDOMDocument)TempObj_0;
 				}
 			}
 			finally
 			{
 				Object TempVar_0 = Ls;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				Ls = (TElWebDAVPropertyInfoList)(TempVar_0);
 			}
 		}
@@ -2947,14 +2947,14 @@ namespace SBWebDAVClient
 				finally
 				{
 					TempObj_0 = (Object)XD;
-					SBUtils.FreeAndNil(ref TempObj_0);
+					SBUtils.__Global.FreeAndNil(ref TempObj_0);
 					XD = (TElXMLDOMDocument)TempObj_0;
 				}
 			}
 			finally
 			{
 				Object TempVar_0 = Ls;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				Ls = (TElWebDAVPropertyInfoList)(TempVar_0);
 			}
 		}
@@ -2991,17 +2991,17 @@ namespace SBWebDAVClient
 				finally
 				{
 					TempObj_0 = (Object)XD;
-					SBUtils.FreeAndNil(ref TempObj_0);
+					SBUtils.__Global.FreeAndNil(ref TempObj_0);
 					XD = (TElXMLDOMDocument)TempObj_0;
 				}
 			}
 			finally
 			{
 				TempObj_0 = (Object)PS;
-				SBUtils.FreeAndNil(ref TempObj_0);
+				SBUtils.__Global.FreeAndNil(ref TempObj_0);
 				PS = (TElWebDAVPrivilegeSet)TempObj_0;
 				TempObj_0 = (Object)Ls;
-				SBUtils.FreeAndNil(ref TempObj_0);
+				SBUtils.__Global.FreeAndNil(ref TempObj_0);
 				Ls = (TElWebDAVPropertyInfoList)TempObj_0;
 			}
 		}
@@ -3035,14 +3035,14 @@ namespace SBWebDAVClient
 				finally
 				{
 					TempObj_0 = (Object)XD;
-					SBUtils.FreeAndNil(ref TempObj_0);
+					SBUtils.__Global.FreeAndNil(ref TempObj_0);
 					XD = (TElXMLDOMDocument)TempObj_0;
 				}
 			}
 			finally
 			{
 				Object TempVar_0 = Ls;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				Ls = (TElWebDAVPropertyInfoList)(TempVar_0);
 			}
 		}
@@ -3081,7 +3081,7 @@ namespace SBWebDAVClient
 					finally
 					{
 						Object TempVar_0 = XD;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						XD = (TElXMLDOMDocument)(TempVar_0);
 					}
 					throw new EElWebDAVClientError(178439, "Precondition failed: %s: %s", Err.NS, Err.Value);
@@ -3090,10 +3090,10 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = Err;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				Err = (TElWebDAVError)(TempVar_1);
 				Object TempVar_2 = ST;
-				SBUtils.FreeAndNil(ref TempVar_2);
+				SBUtils.__Global.FreeAndNil(ref TempVar_2);
 				ST = (MemoryStream)(TempVar_2);
 			}
 		}
@@ -3152,7 +3152,7 @@ namespace SBWebDAVClient
 					finally
 					{
 						Object TempVar_0 = D;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						D = (TElXMLDOMDocument)(TempVar_0);
 					}
 				}
@@ -3160,9 +3160,9 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
-				SBUtils.ReleaseString(ref LKS);
+				SBUtils.__Global.ReleaseString(ref LKS);
 			}
 		}
 
@@ -3229,7 +3229,7 @@ namespace SBWebDAVClient
 					finally
 					{
 						Object TempVar_0 = RES;
-						SBUtils.FreeAndNil(ref TempVar_0);
+						SBUtils.__Global.FreeAndNil(ref TempVar_0);
 						RES = (TElWebDAVMultistatusResponse)(TempVar_0);
 					}
 				}
@@ -3244,14 +3244,14 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_1 = ST;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
 				// The conditional headers and the content type are cleared so that later requests
 				// on the shared client are not made conditional.
-				this.FHTTPSWebDAVClient.RequestParameters.IfNoneMatch = SBStrUtils.EmptyString;
-				this.FHTTPSWebDAVClient.RequestParameters.IfMatch = SBStrUtils.EmptyString;
-				this.FHTTPSWebDAVClient.RequestParameters.ContentType = SBStrUtils.EmptyString;
-				SBUtils.ReleaseString(ref LKS);
+				this.FHTTPSWebDAVClient.RequestParameters.IfNoneMatch = SBStrUtils.__Global.EmptyString;
+				this.FHTTPSWebDAVClient.RequestParameters.IfMatch = SBStrUtils.__Global.EmptyString;
+				this.FHTTPSWebDAVClient.RequestParameters.ContentType = SBStrUtils.__Global.EmptyString;
+				SBUtils.__Global.ReleaseString(ref LKS);
 			}
 		}
 
@@ -3267,7 +3267,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 			}
 		}
@@ -3289,7 +3289,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
 			}
 		}
@@ -3322,7 +3322,7 @@ namespace SBWebDAVClient
 				L = Ls.Find("urn:ietf:params:xml:ns:carddav", "max-resource-size");
 				if (SBWebDAVCommon.CheckStatusCode(L.Status))
 				{
-					Info.FMaxResourceSize = SBStrUtils.StrToInt(L.Value);
+					Info.FMaxResourceSize = SBStrUtils.__Global.StrToInt(L.Value);
 				}
 				L = Ls.Find("urn:ietf:params:xml:ns:carddav", "supported-address-data");
 				// Without a usable supported-address-data value, the method returns after filling
@@ -3341,7 +3341,7 @@ namespace SBWebDAVClient
 						{
 							// Only element nodes named address-data-type become entries. Text and
 							// other nodes between them are skipped.
-							if (LST[I].NodeType == 1 && SBStrUtils.StringEquals(LST[I].LocalName, "address-data-type"))
+							if (LST[I].NodeType == 1 && SBStrUtils.__Global.StringEquals(LST[I].LocalName, "address-data-type"))
 							{
 								SAD = new TElCardDavSupportedAddressData();
 								SAD.FContentType = (LST[I] as TElXMLDOMElement).GetAttributeNS("urn:ietf:params:xml:ns:carddav", "content-type");
@@ -3354,14 +3354,14 @@ namespace SBWebDAVClient
 				finally
 				{
 					TempObj_0 = (Object)XD;
-					SBUtils.FreeAndNil(ref TempObj_0);
+					SBUtils.__Global.FreeAndNil(ref TempObj_0);
 					XD = (TElXMLDOMDocument)TempObj_0;
 				}
 			}
 			finally
 			{
 				TempObj_0 = (Object)Ls;
-				SBUtils.FreeAndNil(ref TempObj_0);
+				SBUtils.__Global.FreeAndNil(ref TempObj_0);
 				Ls = (TElWebDAVPropertyInfoList)TempObj_0;
 			}
 		}
@@ -3423,7 +3423,7 @@ namespace SBWebDAVClient
 									__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
 								}
 							}
-							else if (SBStrUtils.StringEquals(BLN2.NamespaceURI, "urn:ietf:params:xml:ns:carddav") && SBStrUtils.StringEquals(BLN2.LocalName, "address-data"))
+							else if (SBStrUtils.__Global.StringEquals(BLN2.NamespaceURI, "urn:ietf:params:xml:ns:carddav") && SBStrUtils.__Global.StringEquals(BLN2.LocalName, "address-data"))
 							{
 								PInfo = Properties.Find(BLN2.NamespaceURI, BLN2.LocalName);
 								if (PInfo == null)
@@ -3442,9 +3442,9 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
-				SBUtils.ReleaseString(ref STAT);
+				SBUtils.__Global.ReleaseString(ref STAT);
 			}
 			return Result;
 		}
@@ -3500,9 +3500,9 @@ namespace SBWebDAVClient
 			{
 				var Context = Ctx as TElCardDavReportContext;
 				Object TempVar_0 = Context.Resp;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				Object TempVar_1 = Context;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 			}
 		}
 
@@ -3563,7 +3563,7 @@ namespace SBWebDAVClient
 									__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
 								}
 							}
-							else if (SBStrUtils.StringEquals(BLN2.NamespaceURI, "urn:ietf:params:xml:ns:carddav") && SBStrUtils.StringEquals(BLN2.LocalName, "address-data"))
+							else if (SBStrUtils.__Global.StringEquals(BLN2.NamespaceURI, "urn:ietf:params:xml:ns:carddav") && SBStrUtils.__Global.StringEquals(BLN2.LocalName, "address-data"))
 							{
 								PInfo = Properties.Find(BLN2.NamespaceURI, BLN2.LocalName);
 								if (PInfo == null)
@@ -3582,9 +3582,9 @@ namespace SBWebDAVClient
 			finally
 			{
 				Object TempVar_0 = ST;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				ST = (MemoryStream)(TempVar_0);
-				SBUtils.ReleaseString(ref STAT);
+				SBUtils.__Global.ReleaseString(ref STAT);
 			}
 			return Result;
 		}
@@ -3640,9 +3640,9 @@ namespace SBWebDAVClient
 			{
 				var Context = Ctx as TElCardDavReportContext;
 				Object TempVar_0 = Context.Resp;
-				SBUtils.FreeAndNil(ref TempVar_0);
+				SBUtils.__Global.FreeAndNil(ref TempVar_0);
 				Object TempVar_1 = Context;
-				SBUtils.FreeAndNil(ref TempVar_1);
+				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 			}
 		}
 

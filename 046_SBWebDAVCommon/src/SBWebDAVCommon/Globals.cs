@@ -190,23 +190,23 @@ namespace SBWebDAVCommon
         /// </summary>
         public static DateTime CalDAVTimeToDateTime(string Value)
         {
-            DateTime Result = SBUtils.Unit.EmptyDateTime();
+            DateTime Result = SBUtils.__Global.EmptyDateTime();
             // A value under 8 characters, or one whose fields fail to parse, returns
-            // SBUtils.Unit.EmptyDateTime() rather than throwing. For example, "20240115" has no
+            // SBUtils.__Global.EmptyDateTime() rather than throwing. For example, "20240115" has no
             // 'T' and yields midnight of that date.
             if (Value == null || Value.Length < 8)
                 return Result;
             int year = 0, month = 0, day = 0, hh = 0, hm = 0, hs = 0, m;
-            string syear = SBStrUtils.Unit.StringSubstring(Value, 0, 4);
-            string smonth = SBStrUtils.Unit.StringSubstring(Value, 4, 2);
-            string sday = SBStrUtils.Unit.StringSubstring(Value, 6, 2);
-            m = SBStrUtils.Unit.StringIndexOf(Value, 'T');
+            string syear = SBStrUtils.__Global.StringSubstring(Value, 0, 4);
+            string smonth = SBStrUtils.__Global.StringSubstring(Value, 4, 2);
+            string sday = SBStrUtils.__Global.StringSubstring(Value, 6, 2);
+            m = SBStrUtils.__Global.StringIndexOf(Value, 'T');
             if (m < 0)
             {
-                if ((SBStrUtils.Unit.TryStrToInt(syear, ref year)) && (SBStrUtils.Unit.TryStrToInt(smonth, ref month))
-                    && (SBStrUtils.Unit.TryStrToInt(sday, ref day)))
+                if ((SBStrUtils.__Global.TryStrToInt(syear, ref year)) && (SBStrUtils.__Global.TryStrToInt(smonth, ref month))
+                    && (SBStrUtils.__Global.TryStrToInt(sday, ref day)))
                 {
-                    Result = SBUtils.Unit.SBEncodeDateTime(year, month, day, 0, 0, 0, 0);
+                    Result = SBUtils.__Global.SBEncodeDateTime(year, month, day, 0, 0, 0, 0);
                 }
             }
             else
@@ -216,23 +216,23 @@ namespace SBWebDAVCommon
                 // is assumed to sit at index 8.
                 if ((Value == null) || (Value.Length < 15) || (Value.Length > 16))
                     return Result;
-                string shh = SBStrUtils.Unit.StringSubstring(Value, 9, 2);
-                string shm = SBStrUtils.Unit.StringSubstring(Value, 11, 2);
-                string shs = SBStrUtils.Unit.StringSubstring(Value, 13, 2);
+                string shh = SBStrUtils.__Global.StringSubstring(Value, 9, 2);
+                string shm = SBStrUtils.__Global.StringSubstring(Value, 11, 2);
+                string shs = SBStrUtils.__Global.StringSubstring(Value, 13, 2);
                 
-                if ((SBStrUtils.Unit.TryStrToInt(syear, ref year)) 
-                    && (SBStrUtils.Unit.TryStrToInt(smonth, ref month)) 
-                    && (SBStrUtils.Unit.TryStrToInt(sday, ref day))
-                    && (SBStrUtils.Unit.TryStrToInt(shh, ref hh))
-                    && (SBStrUtils.Unit.TryStrToInt(shm, ref hm))
-                    && (SBStrUtils.Unit.TryStrToInt(shs, ref hs)))
+                if ((SBStrUtils.__Global.TryStrToInt(syear, ref year)) 
+                    && (SBStrUtils.__Global.TryStrToInt(smonth, ref month)) 
+                    && (SBStrUtils.__Global.TryStrToInt(sday, ref day))
+                    && (SBStrUtils.__Global.TryStrToInt(shh, ref hh))
+                    && (SBStrUtils.__Global.TryStrToInt(shm, ref hm))
+                    && (SBStrUtils.__Global.TryStrToInt(shs, ref hs)))
                 {
-                    Result = SBUtils.Unit.SBEncodeDateTime(year, month, day, hh, hm, hs, 0);
+                    Result = SBUtils.__Global.SBEncodeDateTime(year, month, day, hh, hm, hs, 0);
                     // A trailing 'Z' marks the value as UTC, and the parsed time is then passed
                     // through LocalTimeToUTCTime. Without the 'Z', the value is returned exactly
                     // as parsed.
                     if (Value[Value.Length - 1] == 'Z')
-                        Result = SBUtils.Unit.LocalTimeToUTCTime(Result);
+                        Result = SBUtils.__Global.LocalTimeToUTCTime(Result);
                 }
             }
             return Result;
@@ -249,9 +249,9 @@ namespace SBWebDAVCommon
             ushort month = (ushort)DT.Month;
             ushort day = (ushort)DT.Day;
 
-            string syear = SBStrUtils.Unit.IntToStr((int)year);
-            string smonth = SBStrUtils.Unit.IntToStr((int)month);
-            string sday = SBStrUtils.Unit.IntToStr((int)day);
+            string syear = SBStrUtils.__Global.IntToStr((int)year);
+            string smonth = SBStrUtils.__Global.IntToStr((int)month);
+            string sday = SBStrUtils.__Global.IntToStr((int)day);
 
             // Years are padded up to four digits, so year 7 becomes "0007". Month, day and the
             // time fields need at most one pad digit.
@@ -311,11 +311,11 @@ namespace SBWebDAVCommon
             TSBWebDAVDepth Result;
             // "0" and "1" must match exactly, while "infinity" is matched in any letter case.
             // Anything else throws SB_WEBDAV_SERVER_ERROR_INVALID_DEPTH.
-            if (SBStrUtils.Unit.StringEquals(Depth, "0"))
+            if (SBStrUtils.__Global.StringEquals(Depth, "0"))
                 Result = TSBWebDAVDepth.wddZero;
-            else if (SBStrUtils.Unit.StringEquals(Depth, "1"))
+            else if (SBStrUtils.__Global.StringEquals(Depth, "1"))
                 Result = TSBWebDAVDepth.wddOne;
-            else if (SBStrUtils.Unit.StringEquals(SBStrUtils.Unit.LowerCase(Depth), "infinity"))
+            else if (SBStrUtils.__Global.StringEquals(SBStrUtils.__Global.LowerCase(Depth), "infinity"))
                 Result = TSBWebDAVDepth.wddInfinity;
             else
                 throw new EElWebDAVError(SB_WEBDAV_SERVER_ERROR_INVALID_DEPTH, SInvalidDepthParameter);
@@ -343,11 +343,11 @@ namespace SBWebDAVCommon
             TSBWebDAVLockScope Result;
             // The scope is accepted either as a bare word or as its empty XML element, in any
             // letter case. Anything else throws SB_WEBDAV_SERVER_ERROR_INVALID_SCOPE.
-            if ((SBStrUtils.Unit.StringEquals(SBStrUtils.Unit.LowerCase(Scope), "exclusive")) 
-                || (SBStrUtils.Unit.StringEquals(SBStrUtils.Unit.LowerCase(Scope), "<exclusive/>")))
+            if ((SBStrUtils.__Global.StringEquals(SBStrUtils.__Global.LowerCase(Scope), "exclusive")) 
+                || (SBStrUtils.__Global.StringEquals(SBStrUtils.__Global.LowerCase(Scope), "<exclusive/>")))
                 Result = TSBWebDAVLockScope.wlsExclusive;
-            else if ((SBStrUtils.Unit.StringEquals(SBStrUtils.Unit.LowerCase(Scope), "shared")) 
-                || (SBStrUtils.Unit.StringEquals(SBStrUtils.Unit.LowerCase(Scope), "<shared/>")))
+            else if ((SBStrUtils.__Global.StringEquals(SBStrUtils.__Global.LowerCase(Scope), "shared")) 
+                || (SBStrUtils.__Global.StringEquals(SBStrUtils.__Global.LowerCase(Scope), "<shared/>")))
                 Result = TSBWebDAVLockScope.wlsShared;
             else
                 throw new EElWebDAVError(SB_WEBDAV_SERVER_ERROR_INVALID_SCOPE, SInvalidScopeParameter);
@@ -402,7 +402,7 @@ namespace SBWebDAVCommon
             if ((CollectionURL(URL)) && (SubURL != "/") && (!CollectionURL(SubURL)))
                 SubURL = SubURL + "/";
 
-            return SBStrUtils.Unit.StringIndexOf(SubURL, URL) == 0;
+            return SBStrUtils.__Global.StringIndexOf(SubURL, URL) == 0;
         }
 
         /// <summary>
@@ -414,7 +414,7 @@ namespace SBWebDAVCommon
         {
             int n = s.Length - 1;
             if (s[n] == '/')
-                s = SBStrUtils.Unit.StringRemove(s, n, 1);
+                s = SBStrUtils.__Global.StringRemove(s, n, 1);
             int p = s.LastIndexOf('/') + 1;
             s = s.Remove((p), (s.Length - p));
             return s;
@@ -439,7 +439,7 @@ namespace SBWebDAVCommon
             if (s[s.Length - 1] == '/')
             {
                 n = s.Length - 1;
-                s = SBStrUtils.Unit.StringRemove(s, n, 1);
+                s = SBStrUtils.__Global.StringRemove(s, n, 1);
             }
             return s.Substring(s.LastIndexOf('/') + 1);
         }
@@ -465,7 +465,7 @@ namespace SBWebDAVCommon
             if ((URL != null) && (URL.Length > 0) && (URL[0] == '/'))
                 return URL;
 
-            SBStrUtils.Unit.ParseURL(URL, true, ref Protocol, ref Username, ref Password, ref Host, ref Port, ref Path, ref Fragment, ref Query);
+            SBStrUtils.__Global.ParseURL(URL, true, ref Protocol, ref Username, ref Password, ref Host, ref Port, ref Path, ref Fragment, ref Query);
 
             return Path;
         }
@@ -478,7 +478,7 @@ namespace SBWebDAVCommon
         public static string URLCalculateDestPath(string SrcURL, string DestURL, string URL)
         {
             int Len;
-            if (SBStrUtils.Unit.StringIndexOf(URL, SrcURL) != 0)
+            if (SBStrUtils.__Global.StringIndexOf(URL, SrcURL) != 0)
                 throw new Exception(SInternalError);
             // A trailing slash on SrcURL is kept on the remainder, so the remainder still begins
             // with '/' when it is joined to DestURL after that URL's own slash is removed.
@@ -486,9 +486,9 @@ namespace SBWebDAVCommon
                 Len = SrcURL.Length - 1;
             else
                 Len = SrcURL.Length;
-            URL = SBStrUtils.Unit.StringRemove(URL, 0, Len);
+            URL = SBStrUtils.__Global.StringRemove(URL, 0, Len);
             if (CollectionURL(DestURL))
-                DestURL = SBStrUtils.Unit.StringRemove(DestURL, (DestURL.Length - 1), 1);
+                DestURL = SBStrUtils.__Global.StringRemove(DestURL, (DestURL.Length - 1), 1);
             return DestURL + URL;
         }
 
@@ -515,7 +515,7 @@ namespace SBWebDAVCommon
             if ((URL != null) && (URL.Length > 0) && (URL != "/") && (URL[URL.Length - 1] == '/'))
             {
                 int n = URL.Length - 1;
-                return SBStrUtils.Unit.StringRemove(URL, n, 1);
+                return SBStrUtils.__Global.StringRemove(URL, n, 1);
             }
             else
                 return URL;
@@ -548,11 +548,11 @@ namespace SBWebDAVCommon
             // empty result only if StrToUTF8 returns null for it.
             if ((Data != null) && (Data.Length > 0) && (Data[0] != '/'))
             {
-                SBStrUtils.Unit.ParseURL(Data, true, ref Protocol, ref Username, ref Password, ref Host, ref Port, ref Path, ref Fragment, ref Query);
+                SBStrUtils.__Global.ParseURL(Data, true, ref Protocol, ref Username, ref Password, ref Host, ref Port, ref Path, ref Fragment, ref Query);
                 if (AllowHashSign && Fragment != null && Fragment.Length > 0)
-                    Result = SBStrUtils.Unit.ComposeURL(Protocol, Username, Password, Host, Port, URLEncodeEx_(Path + "#" + Fragment), "", "");
+                    Result = SBStrUtils.__Global.ComposeURL(Protocol, Username, Password, Host, Port, URLEncodeEx_(Path + "#" + Fragment), "", "");
                 else
-                    Result = SBStrUtils.Unit.ComposeURL(Protocol, Username, Password, Host, Port, URLEncodeEx_(Path), "", "");
+                    Result = SBStrUtils.__Global.ComposeURL(Protocol, Username, Password, Host, Port, URLEncodeEx_(Path), "", "");
             }
             else Result = URLEncodeEx_(Data);
 
@@ -561,10 +561,10 @@ namespace SBWebDAVCommon
 
         public static string URLConcat(string URL, string Path)
         {
-            if (!SBStrUtils.Unit.StringEndsWith(URL, "/"))
+            if (!SBStrUtils.__Global.StringEndsWith(URL, "/"))
                 URL = URL + "/";
-            if (SBStrUtils.Unit.StringStartsWith(Path, "/"))
-                Path = SBStrUtils.Unit.StringSubstring(Path, 1);
+            if (SBStrUtils.__Global.StringStartsWith(Path, "/"))
+                Path = SBStrUtils.__Global.StringSubstring(Path, 1);
 
             return URL + Path;
         }
@@ -573,7 +573,7 @@ namespace SBWebDAVCommon
         {
             // Matches "200 OK" anywhere in the status line. Any other status, including other 2xx
             // codes, returns false.
-            return SBStrUtils.Unit.StringIndexOf(S, "200 OK") >= 0;
+            return SBStrUtils.__Global.StringIndexOf(S, "200 OK") >= 0;
         }
 
         public static SBXMLCore.TElXMLDOMElement SingleChildElement(SBXMLCore.TElXMLDOMNode Elem)
@@ -602,18 +602,18 @@ namespace SBWebDAVCommon
         {
             byte[] b = null;
             int i;
-            string Result = SBStrUtils.Unit.EmptyString;
-            SBUtils.Unit.SetLength(ref b, Len);
+            string Result = SBStrUtils.__Global.EmptyString;
+            SBUtils.__Global.SetLength(ref b, Len);
             try
             {
-                SBRandom.Unit.SBRndGenerate(ref b, Len);
+                SBRandom.__Global.SBRndGenerate(ref b, Len);
                 int stop = Len - 1;
                 for (i = 0; i <= stop; i++)
                     Result = Result + "0123456789ABCDEF"[((int)b[i] % 16) + 0];
             }
             finally
             {
-                SBUtils.Unit.ReleaseArray(ref b);
+                SBUtils.__Global.ReleaseArray(ref b);
             }
             return Result;
         }
@@ -625,36 +625,36 @@ namespace SBWebDAVCommon
         public static Int16 StrToPrivilege(string NS, string Name)
         {
             Int16 Result;
-            if (SBStrUtils.Unit.StringEquals(NS, SB_WEBDAV_DEFAULT_PROPERTY_NAMESPACE))
+            if (SBStrUtils.__Global.StringEquals(NS, SB_WEBDAV_DEFAULT_PROPERTY_NAMESPACE))
             {
-                if (SBStrUtils.Unit.StringEquals(Name, "write-properties"))
+                if (SBStrUtils.__Global.StringEquals(Name, "write-properties"))
                     Result = wdpcWriteProps;
-                else if (SBStrUtils.Unit.StringEquals(Name, "write-content"))
+                else if (SBStrUtils.__Global.StringEquals(Name, "write-content"))
                     Result = wdpcWriteContent;
-                else if (SBStrUtils.Unit.StringEquals(Name, "write-acl"))
+                else if (SBStrUtils.__Global.StringEquals(Name, "write-acl"))
                     Result = wdpcWriteACL;
-                else if (SBStrUtils.Unit.StringEquals(Name, "bind"))
+                else if (SBStrUtils.__Global.StringEquals(Name, "bind"))
                     Result = wdpcBind;
-                else if (SBStrUtils.Unit.StringEquals(Name, "unbind"))
+                else if (SBStrUtils.__Global.StringEquals(Name, "unbind"))
                     Result = wdpcUnbind;
-                else if (SBStrUtils.Unit.StringEquals(Name, "read-acl"))
+                else if (SBStrUtils.__Global.StringEquals(Name, "read-acl"))
                     Result = wdpcReadACL;
-                else if (SBStrUtils.Unit.StringEquals(Name, "read-current-user-privilege-set"))
+                else if (SBStrUtils.__Global.StringEquals(Name, "read-current-user-privilege-set"))
                     Result = wdpcReadCurrUserPrivilegeSet;
-                else if (SBStrUtils.Unit.StringEquals(Name, "unlock"))
+                else if (SBStrUtils.__Global.StringEquals(Name, "unlock"))
                     Result = wdpcUnlock;
-                else if (SBStrUtils.Unit.StringEquals(Name, "read"))
+                else if (SBStrUtils.__Global.StringEquals(Name, "read"))
                     Result = wdpcRead;
-                else if (SBStrUtils.Unit.StringEquals(Name, "write"))
+                else if (SBStrUtils.__Global.StringEquals(Name, "write"))
                     Result = wdpcWrite;
-                else if (SBStrUtils.Unit.StringEquals(Name, "all"))
+                else if (SBStrUtils.__Global.StringEquals(Name, "all"))
                     Result = wdpcAll;
                 else
                     throw new EElWebDAVError(SInternalError);
             }
-            else if (SBStrUtils.Unit.StringEquals(NS, SB_CALDAV_DEFAULT_PROPERTY_NAMESPACE))
+            else if (SBStrUtils.__Global.StringEquals(NS, SB_CALDAV_DEFAULT_PROPERTY_NAMESPACE))
             {
-                if (SBStrUtils.Unit.StringEquals(Name, "read-free-busy"))
+                if (SBStrUtils.__Global.StringEquals(Name, "read-free-busy"))
                     Result = wdpcCalReadFreeBusy;
                 else
                     throw new EElWebDAVError(SInternalError);
@@ -712,7 +712,7 @@ namespace SBWebDAVCommon
         {
             int Index;
             Int16[] Result = default(Int16[]);
-            SBUtils.Unit.SetLength(ref Result, SB_WEBDAV_PROPERTY_LAST);
+            SBUtils.__Global.SetLength(ref Result, SB_WEBDAV_PROPERTY_LAST);
 
             Index = 0;
             if (IncludeAll)
@@ -775,7 +775,7 @@ namespace SBWebDAVCommon
                     Index = Index + 1;
                 }
             }
-            SBUtils.Unit.SetLength(ref Result, Index);
+            SBUtils.__Global.SetLength(ref Result, Index);
             return Result;
         }
 
@@ -783,8 +783,8 @@ namespace SBWebDAVCommon
         {
             // The RFC 822 form ends in "+0000", which is replaced by "GMT" to give the HTTP-date
             // style. DT is expected to be in UTC already.
-            string s = SBUtils.Unit.UniversalDateTimeToRFC822DateTimeString(DT);
-            s = SBStrUtils.Unit.StringReplace(s, "+0000", "GMT");
+            string s = SBUtils.__Global.UniversalDateTimeToRFC822DateTimeString(DT);
+            s = SBStrUtils.__Global.StringReplace(s, "+0000", "GMT");
             return s;
         }
 
@@ -798,7 +798,7 @@ namespace SBWebDAVCommon
             {
                 // The text is encoded as UTF-8 before escaping, so one non-ASCII character can
                 // expand into several %XX groups.
-                Bytes = SBStrUtils.Unit.StrToUTF8(Data);
+                Bytes = SBStrUtils.__Global.StrToUTF8(Data);
                 if (Bytes != null)
                 {
                     for (Index = 0; Index < Bytes.Length; Index++)
@@ -813,13 +813,13 @@ namespace SBWebDAVCommon
                             || ((Sym == 95) || (Sym == 126)) || (Sym == 47))
                             Result = Result + System.Convert.ToChar(Sym);
                         else
-                            Result = Result + "%" + SBUtils.Unit.IntToHex((int)Sym, 2).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+                            Result = Result + "%" + SBUtils.__Global.IntToHex((int)Sym, 2).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
             }
             finally 
             {
-                SBUtils.Unit.ReleaseArray(ref Bytes);
+                SBUtils.__Global.ReleaseArray(ref Bytes);
             }
             return Result;
         }

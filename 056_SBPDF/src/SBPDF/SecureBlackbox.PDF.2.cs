@@ -55,18 +55,18 @@ namespace SBPDF
 		/// reached through "Kids", the root first. It returns null when the root does not resolve
 		/// to a dictionary, so callers must check for null.
 		/// </summary>
-		protected internal SBUtils.ArrayList ExpandKids(SBPDFCore.TElPDFObject RootObj)
+		protected internal System.Collections.ArrayList ExpandKids(SBPDFCore.TElPDFObject RootObj)
 		{
 			SBPDFCore.TElPDFObject Item = default(SBPDFCore.TElPDFObject);
 			SBPDFCore.TElPDFObject KidObj = default(SBPDFCore.TElPDFObject);
 			int i = 0;
 			int j = 0;
-			SBUtils.ArrayList Result = default(SBUtils.ArrayList);
+			System.Collections.ArrayList Result = default(System.Collections.ArrayList);
 			if (RootObj is SBPDFCore.TElPDFRef && ((SBPDFCore.TElPDFRef)(RootObj)).Obj != null)
 				RootObj = ((SBPDFCore.TElPDFRef)(RootObj)).Obj.Obj;
 			if (!(RootObj is SBPDFCore.TElPDFDictionary))
 				return Result;
-			Result = new SBUtils.ArrayList();
+			Result = new System.Collections.ArrayList();
 			try
 			{
 				Result.Add(RootObj);
@@ -98,7 +98,7 @@ namespace SBPDF
 				{
 					object __o = Result;
 					SBUtils.__Global.FreeAndNil(ref __o);
-					Result = (SBUtils.ArrayList)__o;
+					Result = (System.Collections.ArrayList)__o;
 				}
 				throw;
 			}
@@ -110,7 +110,7 @@ namespace SBPDF
 		/// included, followed by the DigestValue strings of their signature references. List is
 		/// cleared first, so earlier entries never survive.
 		/// </summary>
-		protected internal void GetSignatureContentsObj(SBUtils.ArrayList List)
+		protected internal void GetSignatureContentsObj(System.Collections.ArrayList List)
 		{
 			TElPDFDocument self = this;
 			SBPDFCore.TElPDFObject Obj = default(SBPDFCore.TElPDFObject);
@@ -118,8 +118,8 @@ namespace SBPDF
 			SBPDFCore.TElPDFObject Root = default(SBPDFCore.TElPDFObject);
 			SBPDFCore.TElPDFObject Item = default(SBPDFCore.TElPDFObject);
 			SBPDFCore.TElPDFArray JF = default(SBPDFCore.TElPDFArray);
-			SBUtils.ArrayList Fields = default(SBUtils.ArrayList);
-			SBUtils.ArrayList Refs = default(SBUtils.ArrayList);
+			System.Collections.ArrayList Fields = default(System.Collections.ArrayList);
+			System.Collections.ArrayList Refs = default(System.Collections.ArrayList);
 			string TypeVal = null;
 			int i = 0;
 			int j = 0;
@@ -171,7 +171,7 @@ namespace SBPDF
 						if (Obj != null && Obj is SBPDFCore.TElPDFArray)
 						{
 							JF = (SBPDFCore.TElPDFArray)(Obj);
-							Fields = new SBUtils.ArrayList();
+							Fields = new System.Collections.ArrayList();
 							try
 							{
 								for (i = 0; i <= JF.Count - 1; i++)
@@ -227,7 +227,7 @@ namespace SBPDF
 								{
 									object __o = Fields;
 									SBUtils.__Global.FreeAndNil(ref __o);
-									Fields = (SBUtils.ArrayList)__o;
+									Fields = (System.Collections.ArrayList)__o;
 								}
 							}
 						}
@@ -316,7 +316,7 @@ namespace SBPDF
 			}
 			// Digests are gathered into a separate list and appended only after the loop, because
 			// appending to List inside the loop would make the loop visit the new entries as well.
-			Refs = new SBUtils.ArrayList();
+			Refs = new System.Collections.ArrayList();
 			try
 			{
 				for (i = 0; i <= List.Count - 1; i++)
@@ -359,7 +359,7 @@ namespace SBPDF
 				{
 					object __o = Refs;
 					SBUtils.__Global.FreeAndNil(ref __o);
-					Refs = (SBUtils.ArrayList)__o;
+					Refs = (System.Collections.ArrayList)__o;
 				}
 			}
 		}
@@ -536,12 +536,12 @@ namespace SBPDF
 			SBPDFCore.TElPDFObject Item = default(SBPDFCore.TElPDFObject);
 			SBPDFCore.TElPDFObject Obj = default(SBPDFCore.TElPDFObject);
 			SBPDFCore.TElPDFObject AcroForm = default(SBPDFCore.TElPDFObject);
-			SBUtils.ArrayList CommonReources = default(SBUtils.ArrayList);
+			System.Collections.ArrayList CommonReources = default(System.Collections.ArrayList);
 			int i = 0;
 			bool Found = false;
 			int RefNum = 0;
 			int RefGen = 0;
-			CommonReources = new SBUtils.ArrayList();
+			CommonReources = new System.Collections.ArrayList();
 			try
 			{
 				for (i = 0; i <= self.PageInfoCount - 1; i++)
@@ -634,7 +634,7 @@ namespace SBPDF
 				{
 					object __o = CommonReources;
 					SBUtils.__Global.FreeAndNil(ref __o);
-					CommonReources = (SBUtils.ArrayList)__o;
+					CommonReources = (System.Collections.ArrayList)__o;
 				}
 			}
 			if (FLegalContentAttestation.FInclude)

@@ -166,7 +166,7 @@ namespace SBPDFCore
                 st.SetLength(st.Position);
                 st.Position = 0;
                 fStream.SetLength(0);
-                SBUtils.__Global.CopyStream(st, fStream, 0);
+                SBStreams.__Global.CopyStream(st, fStream, 0);
                 if (tf)
                     st.Close(); //assume it's just a MemoryStream
             }

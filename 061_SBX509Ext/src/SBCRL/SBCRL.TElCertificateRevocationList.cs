@@ -680,7 +680,7 @@ namespace SBCRL {
         if (SBPEM.__Global.IsBase64UnicodeSequence(Buffer))
             SBUtils.__Global.Base64UnicodeDecode(Buffer, out buffToParse, ref buffToParseLen);
         else if (SBPEM.__Global.IsBase64Sequence(Buffer))
-            SBUtils.__Global.Base64Decode(Buffer, out buffToParse, ref buffToParseLen);
+            SBEncoding.__Global.Base64Decode(Buffer, out buffToParse, ref buffToParseLen);
 
         tag = new SBASN1Tree.TElASN1ConstrainedTag();
         int result = CRLErrInvalidFormat;
@@ -725,7 +725,7 @@ namespace SBCRL {
             return result;
         }
             
-        FSignatureAlgorithm = SBUtils.__Global.GetAlgorithmByOID(data);
+        FSignatureAlgorithm = SBConstants.__Global.GetAlgorithmByOID(data);
 
         // The algorithm in the outer signature field must match the one inside the signed TBS,
         // both OID and parameters; any mismatch rejects the list with CRLErrAlgorithmMismatch.
@@ -813,7 +813,7 @@ namespace SBCRL {
             return CRLErrUnsupportedCertificate;
         }
 
-        FSignatureAlgCertList = SBUtils.__Global.GetOIDBySigAlgorithm(alg);
+        FSignatureAlgCertList = SBConstants.__Global.GetOIDBySigAlgorithm(alg);
         FIssuer.Count = Certificate.SubjectRDN.Count;
         int _stop_ = Certificate.SubjectRDN.Count - 1;
         for (i = 0; i <= _stop_; i++) {

@@ -94,21 +94,21 @@ namespace SBCRL
 				if (i <= stop1)
 					do
 					{
-						if ((Tag.GetField(i).IsConstrained == false) || (Tag.GetField(i).TagId != ((byte)(SBUtils.__Global.SB_ASN1_SEQUENCE))))
+						if ((Tag.GetField(i).IsConstrained == false) || (Tag.GetField(i).TagId != ((byte)(SBASN1.__Global.SB_ASN1_SEQUENCE))))
 							return result;
 						tag1 = (SBASN1Tree.TElASN1ConstrainedTag)(Tag.GetField(i) as SBASN1Tree.TElASN1ConstrainedTag);
 						// Each extension is OID, optional critical flag, then octet string, so it
 						// needs at least two fields.
 						if (tag1.Count < 2)
 							return result;
-						if ((tag1.GetField(0).IsConstrained == true) || (tag1.GetField(0).TagId != ((byte)(SBUtils.__Global.SB_ASN1_OBJECT))))
+						if ((tag1.GetField(0).IsConstrained == true) || (tag1.GetField(0).TagId != ((byte)(SBASN1.__Global.SB_ASN1_OBJECT))))
 							return result;
 						OID = (byte[])(((SBASN1Tree.TElASN1SimpleTag)(tag1.GetField(0) as SBASN1Tree.TElASN1SimpleTag)).Content);
 						// Three fields means the critical boolean is present and the value moves
 						// to index 2.
 						if (tag1.Count == 3)
 						{
-							if ((tag1.GetField(1).IsConstrained == true) || (tag1.GetField(1).TagId != ((byte)(SBUtils.__Global.SB_ASN1_BOOLEAN))))
+							if ((tag1.GetField(1).IsConstrained == true) || (tag1.GetField(1).TagId != ((byte)(SBASN1.__Global.SB_ASN1_BOOLEAN))))
 								return result;
 							// An empty boolean counts as not critical, and any nonzero first byte
 							// counts as critical.
@@ -120,7 +120,7 @@ namespace SBCRL
 							Critical = false;
 							sq = 1;
 						}
-						if ((tag1.GetField(sq).IsConstrained == true) || (tag1.GetField(sq).TagId != ((byte)(SBUtils.__Global.SB_ASN1_OCTETSTRING))))
+						if ((tag1.GetField(sq).IsConstrained == true) || (tag1.GetField(sq).TagId != ((byte)(SBASN1.__Global.SB_ASN1_OCTETSTRING))))
 							return result;
 						AddExtension(OID, Critical, ((SBASN1Tree.TElASN1SimpleTag)(tag1.GetField(sq) as SBASN1Tree.TElASN1SimpleTag)).Content);
 						i++;
@@ -138,7 +138,7 @@ namespace SBCRL
 		internal void SaveToTag(SBASN1Tree.TElASN1ConstrainedTag Tag)
 		{
 			SBASN1Tree.TElASN1ConstrainedTag t;
-			Tag.TagId = (byte)(SBUtils.__Global.SB_ASN1_SEQUENCE);
+			Tag.TagId = (byte)(SBASN1.__Global.SB_ASN1_SEQUENCE);
 			if ((FIncluded & ((int)(TSBCRLExtensionMask.aki))) == ((int)(TSBCRLExtensionMask.aki)))
 			{
 				t = (SBASN1Tree.TElASN1ConstrainedTag)(Tag.GetField(Tag.AddField(true)) as SBASN1Tree.TElASN1ConstrainedTag);

@@ -50,7 +50,7 @@ namespace SBCryptoProvBuiltIn
 			FOperation = TSBBuiltInCryptoContextOperation.ccoUndefined;
 			// Exactly one branch runs. The algorithm families are tested in this order, and
 			// anything outside them is rejected before FAlgorithm is stored.
-			if (SBUtils.__Global.IsSymmetricKeyAlgorithm(Algorithm))
+			if (SBConstants.__Global.IsSymmetricKeyAlgorithm(Algorithm))
 			{
 				if (!(FProvider is TElBuiltInCryptoProvider))
 					throw new EElBuiltInCryptoProviderError("Invalid cryptographic provider");
@@ -73,7 +73,7 @@ namespace SBCryptoProvBuiltIn
 					Factory = __temp_localvar1 as TElBuiltInSymmetricCryptoFactory;
 				}
 			}
-			else if (SBUtils.__Global.IsPublicKeyAlgorithm(Algorithm))
+			else if (SBConstants.__Global.IsPublicKeyAlgorithm(Algorithm))
 			{
 				// Picks the public-key implementation class by algorithm constant. Any public-key
 				// algorithm not listed gets no implementation object.
@@ -99,13 +99,13 @@ namespace SBCryptoProvBuiltIn
 				FContextType = TSBBuiltInCryptoContextType.cctPKICrypto;
 				FPKICrypto.KeyMaterial = Key;
 			}
-			else if (SBUtils.__Global.IsHashAlgorithm(Algorithm))
+			else if (SBConstants.__Global.IsHashAlgorithm(Algorithm))
 			{
 				FHashFunction = new TElBuiltInHashFunction(Algorithm, null);
 				FContextType = TSBBuiltInCryptoContextType.cctHash;
 				FOperation = TSBBuiltInCryptoContextOperation.ccoHash;
 			}
-			else if (SBUtils.__Global.IsMACAlgorithm(Algorithm))
+			else if (SBConstants.__Global.IsMACAlgorithm(Algorithm))
 			{
 				// A MAC needs key material of the MAC key type. A plain hash is created with no
 				// key.
@@ -278,13 +278,13 @@ namespace SBCryptoProvBuiltIn
 			TElCustomCryptoProvider Prov, TElRelativeDistinguishedName Params)
 		{
 			FProvider = Prov;
-			int __tmp0 = SBUtils.__Global.GetAlgorithmByOID(AlgOID, true);
+			int __tmp0 = SBConstants.__Global.GetAlgorithmByOID(AlgOID, true);
 			if (__tmp0 != SBConstants.__Global.SB_ALGORITHM_UNKNOWN)
 			{
 				Init(__tmp0, Mode, Key, Params);
 			}
 			else
-				throw new EElBuiltInCryptoProviderError(String.Format("Unsupported algorithm ({0})", SBUtils.__Global.OIDToStr(AlgOID)));
+				throw new EElBuiltInCryptoProviderError(String.Format("Unsupported algorithm ({0})", SBStrUtils.__Global.OIDToStr(AlgOID)));
 		}
 
 		public override long EstimateOutputSize(long InSize)
@@ -399,9 +399,9 @@ namespace SBCryptoProvBuiltIn
 						if ((FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInRSAPublicKeyCrypto).CryptoType == TSBBuiltInRSAPublicKeyCryptoType.rsapktSSL3)
 							Result = (byte[])SBConstants.__Global.SB_OID_SSL3;
 						else
-							Result = SBUtils.__Global.GetOIDByHashAlgorithm((FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInRSAPublicKeyCrypto).HashAlgorithm);
+							Result = SBConstants.__Global.GetOIDByHashAlgorithm((FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInRSAPublicKeyCrypto).HashAlgorithm);
 					else if (FPKICrypto is SBCryptoProvBuiltInPKI.TElBuiltInElgamalPublicKeyCrypto)
-						Result = SBUtils.__Global.GetOIDByHashAlgorithm((FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInElgamalPublicKeyCrypto).HashAlgorithm);
+						Result = SBConstants.__Global.GetOIDByHashAlgorithm((FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInElgamalPublicKeyCrypto).HashAlgorithm);
 			}
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_CTXPROP_HASH_FUNC_OID))
 			{
@@ -452,7 +452,7 @@ namespace SBCryptoProvBuiltIn
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_CTXPROP_MGF_ALGORITHM))
 				if (FContextType == TSBBuiltInCryptoContextType.cctPKICrypto)
 					if (FPKICrypto is SBCryptoProvBuiltInPKI.TElBuiltInRSAPublicKeyCrypto)
-						Result = SBUtils.__Global.GetOIDByAlgorithm((FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInRSAPublicKeyCrypto).MGFAlgorithm);
+						Result = SBConstants.__Global.GetOIDByAlgorithm((FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInRSAPublicKeyCrypto).MGFAlgorithm);
 					else
 						throw new EElBuiltInCryptoProviderError("Not a RSA context");
 				else
@@ -521,12 +521,12 @@ namespace SBCryptoProvBuiltIn
 						else
 						{
 							(FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInRSAPublicKeyCrypto).CryptoType = TSBBuiltInRSAPublicKeyCryptoType.rsapktPKCS1;
-							(FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInRSAPublicKeyCrypto).HashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(Value);
+							(FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInRSAPublicKeyCrypto).HashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID(Value);
 						}
 					}
 					else
 					if (FPKICrypto is SBCryptoProvBuiltInPKI.TElBuiltInElgamalPublicKeyCrypto)
-						(FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInElgamalPublicKeyCrypto).HashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(Value);
+						(FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInElgamalPublicKeyCrypto).HashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID(Value);
 				}
 			}
 			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_CTXPROP_HASH_FUNC_OID))
@@ -586,7 +586,7 @@ namespace SBCryptoProvBuiltIn
 				if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_CTXPROP_MGF_ALGORITHM))
 					if (FContextType == TSBBuiltInCryptoContextType.cctPKICrypto)
 						if (FPKICrypto is SBCryptoProvBuiltInPKI.TElBuiltInRSAPublicKeyCrypto)
-							(FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInRSAPublicKeyCrypto).MGFAlgorithm = SBUtils.__Global.GetAlgorithmByOID(Value, false);
+							(FPKICrypto as SBCryptoProvBuiltInPKI.TElBuiltInRSAPublicKeyCrypto).MGFAlgorithm = SBConstants.__Global.GetAlgorithmByOID(Value, false);
 						else
 							throw new EElBuiltInCryptoProviderError("Not a RSA context");
 					else

@@ -80,7 +80,7 @@ namespace SBCryptoProvBuiltIn {
             // 0x7FFF marks "no numeric algorithm given": the algorithm is then resolved from
             // AlgOID. The OID-based CreateKey overload always passes this value.
             if ((Algorithm == 0x7FFF)) {
-                Algorithm = SBUtils.__Global.GetAlgorithmByOID(AlgOID, false);
+                Algorithm = SBConstants.__Global.GetAlgorithmByOID(AlgOID, false);
             }
             TElCustomCryptoKey Result;
             // The four public-key values match the set that IsAlgorithmSupported accepts for
@@ -105,19 +105,19 @@ namespace SBCryptoProvBuiltIn {
                             // caller-supplied non-empty OID wins; otherwise one is derived from
                             // the numeric algorithm. A null or zero-length AlgOID both count as
                             // "not given".
-                            if (SBUtils.__Global.IsSymmetricKeyAlgorithm(Algorithm)) {
+                            if (SBConstants.__Global.IsSymmetricKeyAlgorithm(Algorithm)) {
                                 byte[] OID;
                                 if (((AlgOID != null) 
                                             && (AlgOID.Length > 0))) {
                                     OID = AlgOID;
                                 }
                                 else {
-                                    OID = SBUtils.__Global.GetOIDByAlgorithm(Algorithm);
+                                    OID = SBConstants.__Global.GetOIDByAlgorithm(Algorithm);
                                 }
                                 Result = new SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoKey(this, OID, AlgParams);
                             }
                             else {
-                                if (SBUtils.__Global.IsMACAlgorithm(Algorithm)) {
+                                if (SBConstants.__Global.IsMACAlgorithm(Algorithm)) {
                                     Result = new SBCryptoProvBuiltInHash.TElBuiltInMACKey(this);
                                 }
                                 else {
@@ -329,7 +329,7 @@ namespace SBCryptoProvBuiltIn {
         /// values also handled by InternalCreateKey.
         /// </summary>
         public override bool IsAlgorithmSupported(int Algorithm, int Mode) {
-            if (SBUtils.__Global.IsSymmetricKeyAlgorithm(Algorithm)) {
+            if (SBConstants.__Global.IsSymmetricKeyAlgorithm(Algorithm)) {
                 SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoFactory Fact = ((SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoFactory)(this.CreateSymmetricCryptoFactory()));
                 try {
                     return Fact.IsAlgorithmSupported(Algorithm);
@@ -343,11 +343,11 @@ namespace SBCryptoProvBuiltIn {
                 }
             }
             else {
-                if (SBUtils.__Global.IsHashAlgorithm(Algorithm)) {
+                if (SBConstants.__Global.IsHashAlgorithm(Algorithm)) {
                     return SBCryptoProvBuiltInHash.TElBuiltInHashFunction.IsAlgorithmSupported(Algorithm);
                 }
                 else {
-                    if (SBUtils.__Global.IsPublicKeyAlgorithm(Algorithm)) {
+                    if (SBConstants.__Global.IsPublicKeyAlgorithm(Algorithm)) {
                         return ((Algorithm == 0x7401) 
                                     || ((Algorithm == 0x7402) 
                                     || ((Algorithm == 0x7403) 
@@ -365,7 +365,7 @@ namespace SBCryptoProvBuiltIn {
         /// InternalCreateKey. AlgParams and Mode play no part in the answer.
         /// </summary>
         public override bool IsAlgorithmSupported(byte[] AlgOID, byte[] AlgParams, int Mode) {
-            int Algorithm = SBUtils.__Global.GetAlgorithmByOID(AlgOID, true);
+            int Algorithm = SBConstants.__Global.GetAlgorithmByOID(AlgOID, true);
             return this.IsAlgorithmSupported(Algorithm, Mode);
         }
         
@@ -376,9 +376,9 @@ namespace SBCryptoProvBuiltIn {
         /// </summary>
         public override byte[] GetAlgorithmProperty(int Algorithm, int Mode, byte[] PropID) {
             byte[] Result = default(byte[]);
-            if (SBUtils.__Global.IsHashAlgorithm(Algorithm)) {
+            if (SBConstants.__Global.IsHashAlgorithm(Algorithm)) {
                 if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_ALGPROP_DIGEST_SIZE)) {
-                    Result = SBCryptoProvUtils.__Global.GetBufferFromInteger(SBUtils.__Global.GetDigestSizeBits(Algorithm));
+                    Result = SBCryptoProvUtils.__Global.GetBufferFromInteger(SBConstants.__Global.GetDigestSizeBits(Algorithm));
                 }
                 else {
                     // Unlike the symmetric branch, an unknown property on a hash algorithm is an
@@ -388,7 +388,7 @@ namespace SBCryptoProvBuiltIn {
                 }
             }
             else {
-                if (SBUtils.__Global.IsSymmetricKeyAlgorithm(Algorithm)) {
+                if (SBConstants.__Global.IsSymmetricKeyAlgorithm(Algorithm)) {
                     SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoFactory Fact = ((SBCryptoProvBuiltInSym.TElBuiltInSymmetricCryptoFactory)(this.CreateSymmetricCryptoFactory()));
                     try {
                         int KeySize = default(int);
@@ -422,7 +422,7 @@ namespace SBCryptoProvBuiltIn {
         }
         
         public override byte[] GetAlgorithmProperty(byte[] AlgOID, byte[] AlgParams, int Mode, byte[] PropID) {
-            int Algorithm = SBUtils.__Global.GetAlgorithmByOID(AlgOID, true);
+            int Algorithm = SBConstants.__Global.GetAlgorithmByOID(AlgOID, true);
             return this.GetAlgorithmProperty(Algorithm, Mode, PropID);
         }
         
@@ -432,7 +432,7 @@ namespace SBCryptoProvBuiltIn {
         /// before public-key, so an algorithm that matched both would report 1 or 2.
         /// </summary>
         public override int GetAlgorithmClass(int Algorithm) {
-            if (SBUtils.__Global.IsSymmetricKeyAlgorithm(Algorithm)) {
+            if (SBConstants.__Global.IsSymmetricKeyAlgorithm(Algorithm)) {
                 if (((Algorithm == 0x7001) 
                             || (Algorithm == 0x700A))) {
                     return 2;
@@ -442,11 +442,11 @@ namespace SBCryptoProvBuiltIn {
                 }
             }
             else {
-                if (SBUtils.__Global.IsPublicKeyAlgorithm(Algorithm)) {
+                if (SBConstants.__Global.IsPublicKeyAlgorithm(Algorithm)) {
                     return 3;
                 }
                 else {
-                    if (SBUtils.__Global.IsHashAlgorithm(Algorithm)) {
+                    if (SBConstants.__Global.IsHashAlgorithm(Algorithm)) {
                         return 4;
                     }
                     else {
@@ -457,7 +457,7 @@ namespace SBCryptoProvBuiltIn {
         }
         
         public override int GetAlgorithmClass(byte[] AlgOID, byte[] AlgParams) {
-            int Algorithm = SBUtils.__Global.GetAlgorithmByOID(AlgOID, true);
+            int Algorithm = SBConstants.__Global.GetAlgorithmByOID(AlgOID, true);
             return this.GetAlgorithmClass(Algorithm);
         }
         

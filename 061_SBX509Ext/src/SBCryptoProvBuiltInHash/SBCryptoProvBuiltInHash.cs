@@ -429,7 +429,7 @@ namespace SBCryptoProvBuiltInHash
 			if (IsAlgorithmSupported(Algorithm))
 			{
 				FAlgorithm = Algorithm;
-				FUseHMAC = SBUtils.__Global.IsMACAlgorithm(FAlgorithm);
+				FUseHMAC = SBConstants.__Global.IsMACAlgorithm(FAlgorithm);
 				FKeyMaterial = Key;
 				InitializeDigest();
 			}
@@ -572,7 +572,7 @@ namespace SBCryptoProvBuiltInHash
 		{
 			// An OID that is not recognised maps to ALG_UNKNOWN, and support is then decided from
 			// that value.
-			int alg = SBUtils.__Global.GetHashAlgorithmByOID(OID);
+			int alg = SBConstants.__Global.GetHashAlgorithmByOID(OID);
 			return IsAlgorithmSupported(alg);
 		}
 		
@@ -580,7 +580,7 @@ namespace SBCryptoProvBuiltInHash
 		{
 			// A negative size from the shared lookup means the algorithm is not supported, and
 			// this method throws. It never returns a negative value.
-			int digestSize = SBUtils.__Global.GetDigestSizeBits(Algorithm);
+			int digestSize = SBConstants.__Global.GetDigestSizeBits(Algorithm);
 			if (digestSize < 0)
 			{
 				throw new EElHashFunctionUnsupportedError(string.Format(
@@ -591,14 +591,14 @@ namespace SBCryptoProvBuiltInHash
 		
 		public static int GetDigestSizeBits(byte[] OID)
 		{
-			int alg = SBUtils.__Global.GetHashAlgorithmByOID(OID);
+			int alg = SBConstants.__Global.GetHashAlgorithmByOID(OID);
 			// ALG_UNKNOWN is rejected before the size lookup, so the error message can show the
 			// OID as text instead of the numeric code.
 			if ( alg != ALG_UNKNOWN )
 				return GetDigestSizeBits(alg);
 			else
 				throw new EElHashFunctionUnsupportedError(string.Format(
-					"Unsupported algorithm ({0})", SBUtils.__Global.OIDToStr(OID)));
+					"Unsupported algorithm ({0})", SBStrUtils.__Global.OIDToStr(OID)));
 		}
 		
 		public int Algorithm { get { return FAlgorithm; } }

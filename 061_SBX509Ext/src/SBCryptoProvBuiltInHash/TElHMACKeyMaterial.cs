@@ -117,7 +117,7 @@ public class TElHMACKeyMaterial : SBCryptoProvBuiltIn.TElBuiltInCryptoKey
 			SBUtils.__Global.SetLength(ref FValue, (((Bits - 1) >> 3) + 1));
 			var aLTemp = FValue;
 			int[] aTemp = {(aLTemp == null ? 0 : aLTemp.Length), 0, 0};
-			SBUtils.__Global.SBRndGenerate(FValue, 0, aTemp[0]);
+			SBRandom.__Global.SBRndGenerate(FValue, 0, aTemp[0]);
 		}
 		
 		/// <summary>

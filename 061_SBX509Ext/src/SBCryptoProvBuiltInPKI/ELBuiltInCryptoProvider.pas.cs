@@ -356,9 +356,9 @@ internal class TElBuiltInRSACryptoKey : SBCryptoProvBuiltIn.TElBuiltInCryptoKey
 			}
 		}
 		else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM))
-			result = SBUtils.__Global.GetOIDByHashAlgorithm(FHashAlgorithm);
+			result = SBConstants.__Global.GetOIDByHashAlgorithm(FHashAlgorithm);
 		else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM))
-			result = SBUtils.__Global.GetOIDByAlgorithm(FMGFAlgorithm);
+			result = SBConstants.__Global.GetOIDByAlgorithm(FMGFAlgorithm);
 		else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_TRAILER_FIELD))
 			result = SBCryptoProvUtils.__Global.GetBufferFromInteger(FTrailerField);
 		else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_SALT_SIZE))
@@ -392,9 +392,9 @@ internal class TElBuiltInRSACryptoKey : SBCryptoProvBuiltIn.TElBuiltInCryptoKey
 				FKeyFormat = TSBBuiltInRSACryptoKeyFormat.rsaPKCS1;
 		}
 		else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM))
-			FHashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(Value);
+			FHashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID(Value);
 		else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM))
-			FMGFAlgorithm = SBUtils.__Global.GetAlgorithmByOID(Value, false);
+			FMGFAlgorithm = SBConstants.__Global.GetAlgorithmByOID(Value, false);
 		else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_TRAILER_FIELD))
 			FTrailerField = SBCryptoProvUtils.__Global.GetIntegerPropFromBuffer(Value, 0);
 		else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_KEYPROP_SALT_SIZE))

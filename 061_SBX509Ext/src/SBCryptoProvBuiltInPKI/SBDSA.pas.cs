@@ -44,7 +44,7 @@ namespace SBCryptoProvBuiltInPKI
 			int i;
 			if (FKeyMaterial != null) {
 				buffer = FKeyMaterial.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM, SBUtils.__Global.EmptyBuffer);
-				i = SBUtils.__Global.GetHashAlgorithmByOID(buffer);
+				i = SBConstants.__Global.GetHashAlgorithmByOID(buffer);
 				if (i == SB_ALGORITHM_UNKNOWN) i = SB_ALGORITHM_HASH_SHA1;
 			} else {
 				i = SB_ALGORITHM_UNKNOWN;
@@ -81,7 +81,7 @@ namespace SBCryptoProvBuiltInPKI
 		public TElBuiltInDSAPublicKeyCrypto(byte[] OID) : base() {
 			FOID = OID;
 			if (!(GetMetaClass() as MetaClass).IsAlgorithmSupported(OID)) {
-				throw new EElBuiltInCryptoProviderError(String.Format("Unsupported algorithm ({0})", SBUtils.__Global.OIDToStr(OID)));
+				throw new EElBuiltInCryptoProviderError(String.Format("Unsupported algorithm ({0})", SBStrUtils.__Global.OIDToStr(OID)));
 			}
 		}
 		
@@ -93,8 +93,8 @@ namespace SBCryptoProvBuiltInPKI
 			FOID = SBUtils.__Global.EmptyBuffer;
 			
 			if ((GetMetaClass() as MetaClass).IsAlgorithmSupported(Alg)) {
-				FOID = SBUtils.__Global.GetOIDByPKAlgorithm(Alg);
-				if ((FOID == null) || (FOID.Length == 0)) FOID = SBUtils.__Global.GetOIDBySigAlgorithm(Alg);
+				FOID = SBConstants.__Global.GetOIDByPKAlgorithm(Alg);
+				if ((FOID == null) || (FOID.Length == 0)) FOID = SBConstants.__Global.GetOIDBySigAlgorithm(Alg);
 			}
 			
 			if (SBUtils.__Global.CompareContent(FOID, SBUtils.__Global.EmptyBuffer)) {
@@ -102,7 +102,7 @@ namespace SBCryptoProvBuiltInPKI
 			}
 		}
 		
-		public TElBuiltInDSAPublicKeyCrypto() : this(SBUtils.__Global.SB_CERT_OID_DSA) {
+		public TElBuiltInDSAPublicKeyCrypto() : this(SBConstants.__Global.SB_OID_DSA) {
 			;
 		}
 		
@@ -541,7 +541,7 @@ namespace SBCryptoProvBuiltInSym
 		/// </summary>
 		public TElBuiltInTwofishSymmetricCrypto(byte[] AlgOID, TSBBuiltInSymmetricCryptoMode Mode = TSBBuiltInSymmetricCryptoMode.cmDefault) : base(TSBBuiltInSymmetricCryptoMode.cmDefault)
 		{
-			throw new EElSymmetricCryptoError(String.Format("Unsupported algorithm ({0})", SBUtils.__Global.OIDToStr(AlgOID)));
+			throw new EElSymmetricCryptoError(String.Format("Unsupported algorithm ({0})", SBStrUtils.__Global.OIDToStr(AlgOID)));
 		}
 		
 		public TElBuiltInTwofishSymmetricCrypto(TSBBuiltInSymmetricCryptoMode Mode = TSBBuiltInSymmetricCryptoMode.cmDefault) : this(SB_ALGORITHM_CNT_TWOFISH, Mode) {

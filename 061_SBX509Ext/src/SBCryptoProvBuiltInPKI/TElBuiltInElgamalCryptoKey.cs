@@ -137,14 +137,14 @@ namespace SBCryptoProvBuiltInPKI
                 }
                 // Each limb of a TLInt takes 4 bytes, so the buffers are sized at Length * 4
                 // before the copy. Trimming afterwards may shorten them.
-                SBUtils.Unit.SetLength(ref FP, ep.Length * 4);
-                SBUtils.Unit.SetLength(ref FG, eg.Length * 4);
-                SBUtils.Unit.SetLength(ref FX, ex.Length * 4);
-                SBUtils.Unit.SetLength(ref FY, ey.Length * 4);
-                SBUtils.Unit.LIntToPointer(ep, ref FP);
-                SBUtils.Unit.LIntToPointer(eg, ref FG);
-                SBUtils.Unit.LIntToPointer(ey, ref FY);
-                SBUtils.Unit.LIntToPointer(ex, ref FX);
+                SBUtils.__Global.SetLength(ref FP, ep.Length * 4);
+                SBUtils.__Global.SetLength(ref FG, eg.Length * 4);
+                SBUtils.__Global.SetLength(ref FX, ex.Length * 4);
+                SBUtils.__Global.SetLength(ref FY, ey.Length * 4);
+                SBUtils.__Global.LIntToPointer(ep, ref FP);
+                SBUtils.__Global.LIntToPointer(eg, ref FG);
+                SBUtils.__Global.LIntToPointer(ey, ref FY);
+                SBUtils.__Global.LIntToPointer(ex, ref FX);
                 FSecretKey = true;
                 FPublicKey = true;
                 TrimParams();
@@ -165,10 +165,10 @@ namespace SBCryptoProvBuiltInPKI
         public override void Reset()
         {
             base.Reset();
-            SBUtils.Unit.SetLength(ref FP, 0);
-            SBUtils.Unit.SetLength(ref FG, 0);
-            SBUtils.Unit.SetLength(ref FY, 0);
-            SBUtils.Unit.SetLength(ref FX, 0);
+            SBUtils.__Global.SetLength(ref FP, 0);
+            SBUtils.__Global.SetLength(ref FG, 0);
+            SBUtils.__Global.SetLength(ref FY, 0);
+            SBUtils.__Global.SetLength(ref FX, 0);
             FPublicKey = false;
             FSecretKey = false;
         }
@@ -217,7 +217,7 @@ namespace SBCryptoProvBuiltInPKI
             TElCustomCryptoKey result;
             TElBuiltInElgamalCryptoKey Aux;
             Aux = Clone(Params) as TElBuiltInElgamalCryptoKey;
-            Aux.FX = SBUtils.Unit.EmptyArray;
+            Aux.FX = SBUtils.__Global.EmptyArray;
             Aux.FSecretKey = false;
             result = Aux;
             return result;
@@ -234,7 +234,7 @@ namespace SBCryptoProvBuiltInPKI
 
         public override void ClearSecret()
         {
-            FX = SBUtils.Unit.EmptyArray;
+            FX = SBUtils.__Global.EmptyArray;
             FSecretKey = false;
         }
 
@@ -244,25 +244,25 @@ namespace SBCryptoProvBuiltInPKI
         public override byte[] GetKeyProp(byte[] PropID, byte[] Default = null)
         {
             byte[] result;
-            if (SBUtils.Unit.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_P))
+            if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_P))
             {
                 result = FP;
             }
             else
             {
-                if (SBUtils.Unit.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_G))
+                if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_G))
                 {
                     result = FG;
                 }
                 else
                 {
-                    if (SBUtils.Unit.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_X))
+                    if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_X))
                     {
                         result = FX;
                     }
                     else
                     {
-                        if (SBUtils.Unit.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_Y))
+                        if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_Y))
                         {
                             result = FY;
                         }
@@ -282,28 +282,28 @@ namespace SBCryptoProvBuiltInPKI
         /// </summary>
         public override void SetKeyProp(byte[] PropID, byte[] Value)
         {
-            if (SBUtils.Unit.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_P))
+            if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_P))
             {
                 FP = Value;
                 UpdateState();
             }
             else
             {
-                if (SBUtils.Unit.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_G))
+                if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_G))
                 {
                     FG = Value;
                     UpdateState();
                 }
                 else
                 {
-                    if (SBUtils.Unit.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_X))
+                    if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_X))
                     {
                         FX = Value;
                         UpdateState();
                     }
                     else
                     {
-                        if (SBUtils.Unit.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_Y))
+                        if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_Y))
                         {
                             FY = Value;
                             UpdateState();
@@ -331,9 +331,9 @@ namespace SBCryptoProvBuiltInPKI
             try
             {
                 // A null parameter converts with length 0 instead of throwing.
-                SBUtils.Unit.PointerToLInt(ref p, FP, 0, FP != null ? FP.Length : 0);
-                SBUtils.Unit.PointerToLInt(ref g, FG, 0, FG != null ? FG.Length : 0);
-                SBUtils.Unit.PointerToLInt(ref y, FY, 0, FY != null ? FY.Length : 0);
+                SBUtils.__Global.PointerToLInt(ref p, FP, 0, FP != null ? FP.Length : 0);
+                SBUtils.__Global.PointerToLInt(ref g, FG, 0, FG != null ? FG.Length : 0);
+                SBUtils.__Global.PointerToLInt(ref y, FY, 0, FY != null ? FY.Length : 0);
                 FToken = SBPKIAsync.Unit.GetGlobalAsyncCalculator().BeginElgamalEncryption(p, g, y);
                 // With MultiUse false, the token is marked to be released after a single use.
                 FReleaseToken = !MultiUse;
@@ -360,8 +360,8 @@ namespace SBCryptoProvBuiltInPKI
             SBMath.Unit.LCreate(out g);
             try
             {
-                SBUtils.Unit.PointerToLInt(ref p, FP, 0, FP != null ? FP.Length : 0);
-                SBUtils.Unit.PointerToLInt(ref g, FG, 0, FG != null ? FG.Length : 0);
+                SBUtils.__Global.PointerToLInt(ref p, FP, 0, FP != null ? FP.Length : 0);
+                SBUtils.__Global.PointerToLInt(ref g, FG, 0, FG != null ? FG.Length : 0);
                 FToken = SBPKIAsync.Unit.GetGlobalAsyncCalculator().BeginElgamalSigning(p, g);
                 FReleaseToken = !MultiUse;
             }
@@ -387,7 +387,7 @@ namespace SBCryptoProvBuiltInPKI
                 finally
                 {
                     object Tmp = FToken;
-                    SBUtils.Unit.FreeAndNil(ref Tmp);
+                    SBUtils.__Global.FreeAndNil(ref Tmp);
                     FToken = Tmp as TElPublicKeyComputationToken;
                 }
             }

@@ -127,7 +127,7 @@ public class TElBuiltInSEEDSymmetricCrypto : TElBuiltInSymmetricCrypto
 		}
 		else
 		{
-			throw new EElSymmetricCryptoError(string.Format("Unsupported algorithm ({0})", SBUtils.__Global.OIDToStr(AlgOID)));
+			throw new EElSymmetricCryptoError(string.Format("Unsupported algorithm ({0})", SBStrUtils.__Global.OIDToStr(AlgOID)));
 		}
 	}
 

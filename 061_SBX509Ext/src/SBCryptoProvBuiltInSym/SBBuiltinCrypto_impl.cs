@@ -64,7 +64,7 @@ public TElBuiltInDESSymmetricCrypto(byte[] AlgOID, [System.Runtime.InteropServic
     }
     else
     {
-    	throw new EElSymmetricCryptoError(String.Format("Unsupported algorithm ({0})", SBUtils.__Global.OIDToStr(AlgOID)));
+    	throw new EElSymmetricCryptoError(String.Format("Unsupported algorithm ({0})", SBStrUtils.__Global.OIDToStr(AlgOID)));
     }
 }
 

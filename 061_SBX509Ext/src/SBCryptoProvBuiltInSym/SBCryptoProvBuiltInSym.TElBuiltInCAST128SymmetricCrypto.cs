@@ -89,7 +89,7 @@ namespace SBCryptoProvBuiltInSym
 			{
 				string message = "Unsupported algorithm ({0})";
 				object[] args = new object[1];
-				args[0] = SBUtils.__Global.OIDToStr(AlgOID);
+				args[0] = SBStrUtils.__Global.OIDToStr(AlgOID);
 				throw new EElSymmetricCryptoError(string.Format(message, args));
 			}
 		}

@@ -96,7 +96,7 @@ public class TElBuiltInIDEASymmetricCrypto : TElBuiltInSymmetricCrypto
 		{
 			var tmpVar = "Unsupported algorithm ({0})";
 			object[] tmpVar1 = new object[1];
-			tmpVar1[0] = SBUtils.__Global.OIDToStr(AlgOID);
+			tmpVar1[0] = SBStrUtils.__Global.OIDToStr(AlgOID);
 			throw new EElSymmetricCryptoError(System.String.Format(tmpVar,tmpVar1));
 		}
 		

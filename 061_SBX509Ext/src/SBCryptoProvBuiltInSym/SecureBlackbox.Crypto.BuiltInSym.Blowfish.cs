@@ -119,7 +119,7 @@ namespace SBCryptoProvBuiltInSym
 			else
 			{
 				string _s1 = "Unsupported algorithm ({0})";
-				object[] _va1 = new object[1] {(object)SBUtils.__Global.OIDToStr(AlgOID)};
+				object[] _va1 = new object[1] {(object)SBStrUtils.__Global.OIDToStr(AlgOID)};
 				if (Array.FindIndex(_va1, delegate(object o) {return o is System.Array;}) == -1)
 				_s1 = string.Format(_s1, _va1);
 				throw new EElSymmetricCryptoError(_s1);

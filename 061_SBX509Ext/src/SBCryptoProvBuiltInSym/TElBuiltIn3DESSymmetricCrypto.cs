@@ -81,7 +81,7 @@ namespace SBCryptoProvBuiltInSym
                     FKeySize = 24;
                 }
                 else
-                    throw new EElSymmetricCryptoError(string.Format("Unsupported algorithm ({0})", SBUtils.__Global.OIDToStr(AlgOID)));
+                    throw new EElSymmetricCryptoError(string.Format("Unsupported algorithm ({0})", SBStrUtils.__Global.OIDToStr(AlgOID)));
             }
 
             /// <summary>

@@ -141,7 +141,7 @@ namespace SBCryptoProvBuiltInSym
                 FKeySize = 32;
             }
             else
-                throw new EElSymmetricCryptoError(String.Format("Unsupported algorithm ({0})", new object[] { SBUtils.__Global.OIDToStr(AlgOID) }));
+                throw new EElSymmetricCryptoError(String.Format("Unsupported algorithm ({0})", new object[] { SBStrUtils.__Global.OIDToStr(AlgOID) }));
 
             FBlockSize = 16;
         }

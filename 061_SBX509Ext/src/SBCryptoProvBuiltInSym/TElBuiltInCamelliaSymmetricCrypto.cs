@@ -111,7 +111,7 @@ namespace SBCryptoProvBuiltInSym
 				FKeySize = 32;
 			}
 			else
-				throw new EElSymmetricCryptoError(string.Format("Unsupported algorithm ({0})", SBUtils.__Global.OIDToStr(AlgOID)));
+				throw new EElSymmetricCryptoError(string.Format("Unsupported algorithm ({0})", SBStrUtils.__Global.OIDToStr(AlgOID)));
 		}
 		
 		public TElBuiltInCamelliaSymmetricCrypto([System.Runtime.InteropServices.Optional, System.Runtime.InteropServices.DefaultParameterValue(TSBBuiltInSymmetricCryptoMode.cmDefault)] TSBBuiltInSymmetricCryptoMode Mode)

@@ -24,12 +24,12 @@ namespace SBCryptoProvBuiltInSym
         /// </summary>
         protected override void EncryptBlock(byte[] Buffer, int Index, ref byte[] OutBuffer, int OutIndex, int Size)
         {
-            SBUtils.Unit.Move(Buffer, Index, OutBuffer, OutIndex, Size);
+            SBUtils.__Global.Move(Buffer, Index, OutBuffer, OutIndex, Size);
         }
 
         protected override void DecryptBlock(byte[] Buffer, int Index, ref byte[] OutBuffer, int OutIndex, int Size)
         {
-            SBUtils.Unit.Move(Buffer, Index, OutBuffer, OutIndex, Size);
+            SBUtils.__Global.Move(Buffer, Index, OutBuffer, OutIndex, Size);
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace SBCryptoProvBuiltInSym
 
             protected internal override bool IsAlgorithmSupported(byte[] AlgOID)
             {
-                return SBUtils.Unit.CompareContent(AlgOID, SBConstants.Unit.SB_OID_IDENTITY);
+                return SBUtils.__Global.CompareContent(AlgOID, SBConstants.__Global.SB_OID_IDENTITY);
             }
 
             protected internal override bool IsAlgorithmSupported(int AlgID)

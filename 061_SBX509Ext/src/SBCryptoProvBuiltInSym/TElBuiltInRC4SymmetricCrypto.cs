@@ -110,7 +110,7 @@ namespace SBCryptoProvBuiltInSym
 
 			else
 				throw new EElSymmetricCryptoError(string.Format("Unsupported algorithm ({0})",	
-					new object[] { SBUtils.__Global.OIDToStr(AlgOID) }));
+					new object[] { SBStrUtils.__Global.OIDToStr(AlgOID) }));
 		}
 		
 		public TElBuiltInRC4SymmetricCrypto(

@@ -124,7 +124,7 @@ namespace SBCryptoProvBuiltInSym
                 FBlockSize = 16;
             }
             else
-                throw new EElSymmetricCryptoError(String.Format("Unsupported algorithm ({0})", new object[] { SBUtils.__Global.OIDToStr(AlgOID) }));
+                throw new EElSymmetricCryptoError(String.Format("Unsupported algorithm ({0})", new object[] { SBStrUtils.__Global.OIDToStr(AlgOID) }));
         }
 
         /// <summary>

@@ -606,7 +606,7 @@ public class TElBuiltInSymmetricCrypto
 
 	public TElBuiltInSymmetricCrypto(byte[] AlgOID, TSBBuiltInSymmetricCryptoMode Mode = TSBBuiltInSymmetricCryptoMode.cmDefault)
 	{
-		throw new EElSymmetricCryptoError("Unsupported algorithm (" + SBUtils.__Global.OIDToStr(AlgOID) + ")");
+		throw new EElSymmetricCryptoError("Unsupported algorithm (" + SBStrUtils.__Global.OIDToStr(AlgOID) + ")");
 	}
 
 	/// <summary>

@@ -54,7 +54,7 @@ public class TElBuiltInSymmetricCryptoKey : TElBuiltInCryptoKey {
 	}
 	
 	public TElBuiltInSymmetricCryptoKey(SBCryptoProv.TElCustomCryptoProvider CryptoProvider, byte[] AlgOID, byte[] AlgParams) : base(CryptoProvider) {
-		FAlgorithm = SBUtils.__Global.GetAlgorithmByOID(AlgOID, false);
+		FAlgorithm = SBConstants.__Global.GetAlgorithmByOID(AlgOID, false);
 		int Mode = 0;
 		byte[] IV = {};
 		if (SBCryptoProvUtils.__Global.ExtractSymmetricCipherParams(AlgOID, AlgParams, ref Mode, ref IV)) this.IV = IV;
@@ -67,7 +67,7 @@ public class TElBuiltInSymmetricCryptoKey : TElBuiltInCryptoKey {
 		}
 		byte[] FValue = null;
 		SBUtils.__Global.SetLength(ref FValue, (int)Bits >> 3);
-		SBUtils.__Global.SBRndGenerate(FValue, 0, Bits >> 3);
+		SBRandom.__Global.SBRndGenerate(FValue, 0, Bits >> 3);
 		Value = FValue;
 	}
 	
@@ -77,7 +77,7 @@ public class TElBuiltInSymmetricCryptoKey : TElBuiltInCryptoKey {
 		}
 		byte[] FValue = null;
 		SBUtils.__Global.SetLength(ref FValue, (int)Bits >> 3);
-		SBUtils.__Global.SBRndGenerate(FValue, 0, Bits >> 3);
+		SBRandom.__Global.SBRndGenerate(FValue, 0, Bits >> 3);
 		IV = FValue;
 	}
 	

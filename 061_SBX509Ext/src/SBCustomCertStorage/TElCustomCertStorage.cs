@@ -357,7 +357,7 @@ namespace SBCustomCertStorage {
             if (SBPEM.__Global.IsBase64UnicodeSequence(Buffer))
                 SBUtils.__Global.Base64UnicodeDecode(Buffer, ref Data, ref Result);
             else if (SBPEM.__Global.IsBase64Sequence(Buffer))
-                SBUtils.__Global.Base64Decode(Buffer, ref Data, ref Result);
+                SBEncoding.__Global.Base64Decode(Buffer, ref Data, ref Result);
             else
                 Data = Buffer;
             PKCS7 = new SBPKCS7.TElPKCS7Message();

@@ -37,7 +37,7 @@ public class TElFileCertStorage : TElCustomCertStorage {
                 // The whole file is read into one buffer, so the size is cast to int and a file
                 // over int.MaxValue bytes does not fit.
                 BufLen = (int)Stream.Length;
-                SBUtils.Unit.SetLength(ref Buf, BufLen);
+                SBUtils.__Global.SetLength(ref Buf, BufLen);
                 Stream.Read(Buf, 0, BufLen);
                 LoadFromBufferPKCS7(Buf);
             }
@@ -81,7 +81,7 @@ public class TElFileCertStorage : TElCustomCertStorage {
     /// empty at once, and in immediate mode the new file is loaded straight away.
     /// </summary>
     protected void SetFileName(string FileName) {
-        if (SBUtils.Unit.CompareStr(FileName, FFileName) != 0) {
+        if (SBUtils.__Global.CompareStr(FileName, FFileName) != 0) {
             bool B;
             // Bit 2 saves to the old file first, and only if an old name was set.
             if ((2 & FSaveOptions) == 2) {
@@ -159,7 +159,7 @@ public class TElFileCertStorage : TElCustomCertStorage {
                 FSharedResource.WaitToWrite();
                 try {
                     object TempObj = FCertificateList;
-                    SBUtils.Unit.FreeAndNil(ref TempObj);
+                    SBUtils.__Global.FreeAndNil(ref TempObj);
                     FCertificateList = TempObj as TSBDisposableObjectList;
                 } finally {
                     FSharedResource.Done();
@@ -181,7 +181,7 @@ public class TElFileCertStorage : TElCustomCertStorage {
     /// Validates a certificate.
     /// </summary>
     public override TSBCertificateValidity Validate(TElX509Certificate Certificate, ref int Reason, DateTime ValidityMoment) {
-        SBUtils.Unit.CheckLicenseKey();
+        SBUtils.__Global.CheckLicenseKey();
         TSBCertificateValidity Result = TSBCertificateValidity.cvInvalid;
         // Reason starts at 1 with cvInvalid, and that is what comes back when the storage could
         // not be loaded.
@@ -201,7 +201,7 @@ public class TElFileCertStorage : TElCustomCertStorage {
 /// <param name="X509Certificate">The certificate to add.</param>
 /// <param name="CopyPrivateKey">Specify <b>true</b> to add the key associated with the certificate.</param>
     public override void Add(TElX509Certificate X509Certificate, bool CopyPrivateKey = true) {
-        SBUtils.Unit.CheckLicenseKey();
+        SBUtils.__Global.CheckLicenseKey();
         // The base class gets the caller's certificate, while the file list gets its own clone
         // taken with its private key, so later changes to the caller's object are not written out.
         base.Add(X509Certificate, CopyPrivateKey);
@@ -265,9 +265,9 @@ public class TElFileCertStorage : TElCustomCertStorage {
         // BufferSize, and the second call fills a buffer of that size.
         int BufferSize = 0;
         byte[] Buffer = null;
-        SBUtils.Unit.SetLength(ref Buffer, BufferSize);
+        SBUtils.__Global.SetLength(ref Buffer, BufferSize);
         SaveToBufferPKCS7(ref Buffer, ref BufferSize);
-        SBUtils.Unit.SetLength(ref Buffer, BufferSize);
+        SBUtils.__Global.SetLength(ref Buffer, BufferSize);
         if (SaveToBufferPKCS7(ref Buffer, ref BufferSize)) {
             System.IO.Stream Stream = null;
             try {
@@ -287,7 +287,7 @@ public class TElFileCertStorage : TElCustomCertStorage {
     /// Reloads the storage from disk.
     /// </summary>
     public void Reload() {
-        SBUtils.Unit.CheckLicenseKey();
+        SBUtils.__Global.CheckLicenseKey();
         // Reload only clears memory when something was loaded, then reads the file again.
         if (FLoaded) {
             InternalClear();

@@ -15,7 +15,7 @@ internal static void GenerateDSAQ(ref TLInt Q, ref byte[] Seed)
 	byte[] Reg = new byte[25];
 	byte[] LastReg = new byte[20];
 	
-	SBUtils.__Global.SBRndSeedTime();
+	SBRandom.__Global.SBRndSeedTime();
 	ushort i;
 	int Upper = 24;
 	i = 0;
@@ -24,7 +24,7 @@ internal static void GenerateDSAQ(ref TLInt Q, ref byte[] Seed)
 		Upper++;
 		do
 		{
-			Reg[i] = (byte)SBUtils.__Global.SBRndGenerate(256);
+			Reg[i] = (byte)SBRandom.__Global.SBRndGenerate(256);
 	
 			i++;
 		} while (!(i == Upper));
@@ -185,7 +185,7 @@ public static bool Generate(int Bits, ref byte[] P, ref int PSize, ref byte[] Q,
 	}
 	while (!(SBMath.__Global.LGreater(LP, LTmp) && SBMath.__Global.LIsPrime(LP, null, null, false)));
 	// Generate random generator ^(p-1)/q
-	SBMath.__Global.LRandom(ref RandCtx, LH, LP.Length * 4 - (int)SBUtils.__Global.SBRndGenerate((uint)(LP.Length * 2)) - 1);
+	SBMath.__Global.LRandom(ref RandCtx, LH, LP.Length * 4 - (int)SBRandom.__Global.SBRndGenerate((uint)(LP.Length * 2)) - 1);
 	SBMath.__Global.LMModPower(LH, LB, LP, ref LG, null, null, false);
 	SBMath.__Global.LCopy(ref LTmp, LQ);
 	SBMath.__Global.LDec(ref LTmp);
@@ -276,7 +276,7 @@ public static bool Generate(int Bits, ref byte[] P, ref int PSize, ref byte[] Q,
 		}
 		while (!(SBMath.__Global.LGreater(LP, LTmp) && SBMath.__Global.LIsPrime(LP, null, null, false)));
 	    // Generate random generator ^(p-1)/q
-		SBMath.__Global.LRandom(ref RandCtx, LH, LP.Length * 4 - (int)SBUtils.__Global.SBRndGenerate((uint)(LP.Length * 2)) - 1);
+		SBMath.__Global.LRandom(ref RandCtx, LH, LP.Length * 4 - (int)SBRandom.__Global.SBRndGenerate((uint)(LP.Length * 2)) - 1);
 		try
 		{
 			SBMath.__Global.LMModPower(LH, LB, LP, ref LG, ProgressFunc, Data, true);
@@ -479,7 +479,7 @@ public static bool GenerateEx(int PBits, int QBits, ref byte[] P, ref int PSize,
         do
         {
         	SHA.Reset();
-			SBUtils.__Global.SBRndGenerate(Seed, 0, SHAReset);
+			SBRandom.__Global.SBRndGenerate(Seed, 0, SHAReset);
 			SHA.Update(Seed, 0, SHAReset);
     	    SHABuffer = SHA.Finish();
         	if ((SHAReset << 3) == QBits)

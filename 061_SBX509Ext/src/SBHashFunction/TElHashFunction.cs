@@ -68,7 +68,7 @@ public class TElHashFunction : TSBDisposableBase {
         else
             FCryptoProvider = CryptoProvider;
         FKey = null;
-        FContext = FCryptoProvider.HashInit(OID, SBUtils.Unit.EmptyBuffer, 
+        FContext = FCryptoProvider.HashInit(OID, SBUtils.__Global.EmptyBuffer, 
             (TElCustomCryptoKey)null, null, null, null);
         FDisposed = false;
     }
@@ -96,7 +96,7 @@ public class TElHashFunction : TSBDisposableBase {
     public TElHashFunction(byte[] OID, TElHMACKeyMaterial Key) {
         FCryptoProvider = Key.CryptoProvider;
         FKey = Key;
-        FContext = FCryptoProvider.HashInit(OID, SBUtils.Unit.EmptyBuffer, 
+        FContext = FCryptoProvider.HashInit(OID, SBUtils.__Global.EmptyBuffer, 
             FKey.FKey, null, null, null);
         FDisposed = false;
     }
@@ -131,13 +131,13 @@ public class TElHashFunction : TSBDisposableBase {
         if (Count == 0)
             Count = Stream.Length - Stream.Position;
         else
-            Count = SBUtils.Unit.Min(Count, Stream.Length - Stream.Position);
+            Count = SBUtils.__Global.Min(Count, Stream.Length - Stream.Position);
 
         while (Count > 0) {
 
             // A read of 0 bytes before Count reaches zero would repeat this loop forever, and a
             // non-seekable stream cannot report Length.
-            int BytesRead = Stream.Read(Buffer, 0, (int)SBUtils.Unit.Min(Count, (Buffer != null)?((System.Array)Buffer).Length:0));
+            int BytesRead = Stream.Read(Buffer, 0, (int)SBUtils.__Global.Min(Count, (Buffer != null)?((System.Array)Buffer).Length:0));
             UpdateDigest(Buffer, 0, BytesRead);
             Count -= BytesRead;
         }
@@ -167,7 +167,7 @@ public class TElHashFunction : TSBDisposableBase {
     public static bool IsAlgorithmSupported(byte[] OID, TElCustomCryptoProvider CryptoProvider = null) {
         if (CryptoProvider == null)
             CryptoProvider = SBCryptoProvDefault.Unit.DefaultCryptoProvider();
-        return CryptoProvider.IsAlgorithmSupported(OID, SBUtils.Unit.EmptyBuffer, 0);
+        return CryptoProvider.IsAlgorithmSupported(OID, SBUtils.__Global.EmptyBuffer, 0);
     }
 
     /// <summary>
@@ -184,7 +184,7 @@ public class TElHashFunction : TSBDisposableBase {
         if (CryptoProvider == null)
             CryptoProvider = SBCryptoProvDefault.Unit.DefaultCryptoProvider();
         return SBCryptoProvUtils.Unit.GetIntegerPropFromBuffer(CryptoProvider.GetAlgorithmProperty(
-            OID, SBUtils.Unit.EmptyBuffer, 0, SBCryptoProv.Unit.SB_ALGPROP_DIGEST_SIZE), 0);
+            OID, SBUtils.__Global.EmptyBuffer, 0, SBCryptoProv.Unit.SB_ALGPROP_DIGEST_SIZE), 0);
     }
 
     public int Algorithm {

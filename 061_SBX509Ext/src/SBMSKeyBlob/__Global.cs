@@ -596,7 +596,7 @@ namespace SBMSKeyBlob
 			Idx += 4;
 			for (i = 0; i <= 19; i++)
 			{
-				Dest[Idx + i] = (byte) SBUtils.__Global.SBRndGenerate(256);
+				Dest[Idx + i] = (byte) SBRandom.__Global.SBRndGenerate(256);
 			}
 			Idx += 20;
 

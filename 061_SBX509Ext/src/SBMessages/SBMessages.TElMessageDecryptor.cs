@@ -66,7 +66,7 @@ namespace SBMessages
 
 			// Despite its name, this variable holds the algorithm identifier. The identifier is
 			// compared again below to choose the IV handling.
-			nInDataLength = SBUtils.__Global.GetAlgorithmByOID(Content.ContentEncryptionAlgorithm, false);
+			nInDataLength = SBConstants.__Global.GetAlgorithmByOID(Content.ContentEncryptionAlgorithm, false);
 			FAlgorithm = nInDataLength;
 			// Counts only the raw key. When the caller passes key material with an empty Key, this
 			// reports 0; a 16-byte key gives 128.

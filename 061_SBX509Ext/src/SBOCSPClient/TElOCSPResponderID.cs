@@ -32,7 +32,7 @@ namespace SBOCSPClient
                         // FreeAndNil works on an object reference, so the field goes through a
                         // temporary and is then set back, ending up null.
                         object Tmp = FName;
-                        SBUtils.Unit.FreeAndNil(ref Tmp);
+                        SBUtils.__Global.FreeAndNil(ref Tmp);
                         FName = Tmp as TElRelativeDistinguishedName;
                     }
                 }
@@ -55,7 +55,7 @@ namespace SBOCSPClient
         /// </summary>
         public void Clear()
         {
-            FSHA1KeyHash = SBUtils.Unit.EmptyBuffer;
+            FSHA1KeyHash = SBUtils.__Global.EmptyBuffer;
             FName.Clear();
         }
 

@@ -217,7 +217,7 @@ public class TElOCSPResponse: TSBDisposableBase
 			byte[] AlgParams = null;
 			if (SBPKCS7.__Global.ProcessAlgorithmIdentifier(SigAlgID, ref AlgOID, ref AlgParams, false) != 0)
 				throw new EElOCSPError("Unsupported signature algorithm");
-			FSignatureAlgorithm = SBUtils.__Global.GetAlgorithmByOID(AlgOID, false);
+			FSignatureAlgorithm = SBConstants.__Global.GetAlgorithmByOID(AlgOID, false);
 			FSigAlg = FSignatureAlgorithm;
 			FSigAlgOID = AlgOID;
 			
@@ -396,7 +396,7 @@ public class TElOCSPResponse: TSBDisposableBase
 					{
 						PKCrypto.KeyMaterial = Signer.KeyMaterial;
 						PKCrypto.InputIsHash = false;
-						PKCrypto.HashAlgorithm = SBUtils.__Global.GetHashAlgorithmBySigAlgorithm(FSigAlg);
+						PKCrypto.HashAlgorithm = SBConstants.__Global.GetHashAlgorithmBySigAlgorithm(FSigAlg);
 						if (PKCrypto is TElRSAPublicKeyCrypto)
 							((TElRSAPublicKeyCrypto)PKCrypto).UseAlgorithmPrefix = true;
 						switch (PKCrypto.VerifyDetached(FTBS,  0, SBUtils.__Global.GetArrayLength(FTBS), FSig,  0, SBUtils.__Global.GetArrayLength(FSig)))

@@ -48,7 +48,7 @@ public class TElOCSPSingleResponse {
 		}
 		// The hash algorithm is stored so that CertMatches can recompute the issuer hashes with
 		// the same algorithm.
-		FHashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(ShaOID);
+		FHashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID(ShaOID);
 		FIssuerNameHash = ((CertID.GetField(1) as TElASN1SimpleTag)).Content;
 		FIssuerKeyHash = ((CertID.GetField(2) as TElASN1SimpleTag)).Content;
 		FSerialNumber = ((CertID.GetField(3) as TElASN1SimpleTag)).Content;

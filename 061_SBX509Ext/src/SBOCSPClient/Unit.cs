@@ -23,7 +23,7 @@ public class Unit
 	internal static byte[] SHA1Digest(byte[] d)
 	{
 		SBUtils.TMessageDigest160 dig = SBSHA.Unit.HashSHA1(d);
-		return SBUtils.Unit.DigestToBinary160(dig);
+		return SBUtils.__Global.DigestToBinary160(dig);
 	}
 
 	internal static byte[] issuerNameHash(SBX509.TElX509Certificate cert)
@@ -53,7 +53,7 @@ public class Unit
 
 	internal static byte[] WriteHashAlgorithm()
 	{
-		byte[] AlgOID = (byte[])SBUtils.Unit.SB_CERT_OID_SHA1;
+		byte[] AlgOID = (byte[])SBConstants.__Global.SB_OID_SHA1;
 		byte[][] Elements = new byte[2][];
 		Elements[0] = SBASN1.Unit.WriteOID(AlgOID);
 		Elements[1] = SBASN1.Unit.WriteNULL();

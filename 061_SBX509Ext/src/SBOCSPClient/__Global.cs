@@ -78,7 +78,7 @@ namespace SBOCSPClient
       byte[][] items;
       byte[] ret;
       
-      hashAlgoOID = (byte[])SBUtils.__Global.SB_CERT_OID_SHA1;
+      hashAlgoOID = (byte[])SBConstants.__Global.SB_OID_SHA1;
       items = new byte[2][];
       items[0] = SBASN1.__Global.WriteOID(hashAlgoOID);
       items[1] = SBASN1.__Global.WriteNULL();

@@ -122,7 +122,7 @@ public class Unit
 		byte[] Result = default(byte[]);
 		SBUtils.TMessageDigest160 dg = default(SBUtils.TMessageDigest160);
 		dg = SBSHA.Unit.HashSHA1(d);
-		Result = SBUtils.Unit.DigestToBinary160(dg);
+		Result = SBUtils.__Global.DigestToBinary160(dg);
 		return Result;
 	}
 	
@@ -135,7 +135,7 @@ public class Unit
 		byte[] Result = default(byte[]);
 		byte[][] X = default(byte[][]);
 		X = new byte[2][];
-		X[0] = SBASN1.Unit.WriteOID((byte[])SBUtils.Unit.SB_CERT_OID_SHA1_RSAENCRYPTION);
+		X[0] = SBASN1.Unit.WriteOID((byte[])SBConstants.__Global.SB_OID_SHA1_RSAENCRYPTION);
 		X[1] = SBASN1.Unit.WriteNULL();
 		Result = SBASN1.Unit.WriteSequence(X);
 		return Result;

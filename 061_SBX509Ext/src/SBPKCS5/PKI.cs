@@ -489,7 +489,7 @@ namespace SBPublicKeyCrypto
                 // the seven hash-with-RSA ones (MD2, MD5, SHA1, SHA224, SHA256, SHA384, SHA512),
                 // PSS and OAEP. The || chain stops at the first match, so reordering changes no
                 // result. Any other identifier returns false.
-                return  SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_RSAENCRYPTION)|| SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_MD2_RSAENCRYPTION)|| SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_MD5_RSAENCRYPTION)|| SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_SHA1_RSAENCRYPTION)|| SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_SHA224_RSAENCRYPTION)|| SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_SHA256_RSAENCRYPTION)|| SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_SHA384_RSAENCRYPTION)|| SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_SHA512_RSAENCRYPTION)|| SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_RSAPSS)|| SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_RSAOAEP);
+                return  SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_RSAENCRYPTION)|| SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_MD2_RSAENCRYPTION)|| SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_MD5_RSAENCRYPTION)|| SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_SHA1_RSAENCRYPTION)|| SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_SHA224_RSAENCRYPTION)|| SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_SHA256_RSAENCRYPTION)|| SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_SHA384_RSAENCRYPTION)|| SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_SHA512_RSAENCRYPTION)|| SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_RSAPSS)|| SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_RSAOAEP);
             }
 
 
@@ -608,7 +608,7 @@ namespace SBPublicKeyCrypto
             {
                 // Accepts only the plain DSA identifier and the DSA-with-SHA1 one. Every RSA
                 // identifier listed in the RSA engine returns false here.
-                return  SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_DSA)|| SBUtils.Unit.CompareContent(OID, SBConstants.Unit.SB_OID_DSA_SHA1);
+                return  SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_DSA)|| SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_DSA_SHA1);
             }
 
 

@@ -421,7 +421,7 @@ namespace SBPKCS5
 				ProcessPBKDF2Params(Params);
 			}
 			else
-				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.OIDToStr(OID)));
+				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.OIDToStr(OID)));
 		}
 
 		private void ProcessPBKDF2Params(byte[] Params)
@@ -458,7 +458,7 @@ namespace SBPKCS5
 					if (SBPKCS7.__Global.ProcessAlgorithmIdentifier(ParamsSeq.GetField(I), ref OID, ref AID, false) != 0)
 						throw new EElPKCS5InvalidParameterError("Invalid parameters");
 					if (!SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_OID_RSA_HMACSHA1))
-						throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.OIDToStr(OID)));
+						throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.OIDToStr(OID)));
 					I++;
 				}
 				else if (I >= ParamsSeq.Count)
@@ -484,9 +484,9 @@ namespace SBPKCS5
 		{
 			byte[] IV = null;
 			int KL = 0;
-			int I = SBUtils.__Global.GetAlgorithmByOID(OID, false);
+			int I = SBConstants.__Global.GetAlgorithmByOID(OID, false);
 			if (I == SECUREBLACKBOX_UNKNOWN)
-				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.OIDToStr(OID)));
+				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.OIDToStr(OID)));
 			if (I == SB_ALGORITHM_CNT_RC2)
 			{
 				if (!SBRC2.__Global.ParseASN1Params(Params, ref IV, ref KL))
@@ -519,7 +519,7 @@ namespace SBPKCS5
 					KL = 24;
 				}
 				else
-					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.OIDToStr(OID)));
+					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.OIDToStr(OID)));
 			}
 			FKeyLength = KL;
 			FIV = IV;
@@ -678,7 +678,7 @@ namespace SBPKCS5
 			FIndex = FindAlgIndexByOID(OID);
 
 			if (FIndex < 0)
-				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.OIDToStr(OID)));
+				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.OIDToStr(OID)));
 
 			FEncryptionAlgorithm = OID;
 			FEncryptionAlgorithmParams = Params;
@@ -729,7 +729,7 @@ namespace SBPKCS5
 				FPseudoRandomFunctionSize = 20;
 				FHashFunction = SB_ALGORITHM_DGST_SHA1;
 				SBUtils.__Global.SetLength(ref FIV, 8);
-				SBUtils.__Global.SBRndGenerate(FIV, 0, 8);
+				SBRandom.__Global.SBRndGenerate(FIV, 0, 8);
 				FVersion = TSBPKCS5Version.sbP5v2;
 				SBASN1Tree.TElASN1ConstrainedTag tag = new SBASN1Tree.TElASN1ConstrainedTag();
 				try
@@ -768,7 +768,7 @@ namespace SBPKCS5
 			FEncryptionAlgorithm = (byte[])__Global.SB_PKCS5_SUPPORTED_OIDs[FIndex];
 			FIterationCount = DEFAULT_ITERATION_COUNT;
 			SBUtils.__Global.SetLength(ref FSalt, SB_PKCS5_SALT_SIZE);
-			SBUtils.__Global.SBRndGenerate(FSalt, 0, SB_PKCS5_SALT_SIZE);
+			SBRandom.__Global.SBRndGenerate(FSalt, 0, SB_PKCS5_SALT_SIZE);
 			FEncryptionAlgorithmParams = WriteESParams();
 		}
 

@@ -112,11 +112,11 @@ namespace SBPKCS7
                 Tag = new TElASN1ConstrainedTag();
                 SBPKCS7Utils.Unit.SaveAttributes(Tag, FAuthenticatedAttributes, (byte)49);
                 OldLen = 0;
-                SBUtils.Unit.SetLength(ref FAuthenticatedAttributesPlain, OldLen);
+                SBUtils.__Global.SetLength(ref FAuthenticatedAttributesPlain, OldLen);
                 // The first save into a zero-length buffer only reports the needed size in OldLen.
                 // The buffer is then resized and the second save writes the bytes.
                 Tag.SaveToBuffer(ref FAuthenticatedAttributesPlain, ref OldLen);
-                SBUtils.Unit.SetLength(ref FAuthenticatedAttributesPlain, OldLen);
+                SBUtils.__Global.SetLength(ref FAuthenticatedAttributesPlain, OldLen);
                 Tag.SaveToBuffer(ref FAuthenticatedAttributesPlain, ref OldLen);
                 result = FAuthenticatedAttributesPlain;
             }
@@ -187,7 +187,7 @@ namespace SBPKCS7
         internal byte[] GetContent()
         {
             byte[] result;
-            result = SBUtils.Unit.EmptyBuffer;
+            result = SBUtils.__Global.EmptyBuffer;
             for (int i = 0; i < ContentPartCount; i++)
             {
                 byte[] Part = get_ContentParts(i).ToBuffer();
@@ -254,19 +254,19 @@ namespace SBPKCS7
                 FRecipientList.Clear();
                 ClearContentParts();
                 Tmp = FContentParts;
-                SBUtils.Unit.FreeAndNil(ref Tmp);
+                SBUtils.__Global.FreeAndNil(ref Tmp);
                 FContentParts = Tmp as ArrayList;
                 Tmp = FRecipientList;
-                SBUtils.Unit.FreeAndNil(ref Tmp);
+                SBUtils.__Global.FreeAndNil(ref Tmp);
                 FRecipientList = Tmp as ArrayList;
                 Tmp = FAuthenticatedAttributes;
-                SBUtils.Unit.FreeAndNil(ref Tmp);
+                SBUtils.__Global.FreeAndNil(ref Tmp);
                 FAuthenticatedAttributes = Tmp as TElPKCS7Attributes;
                 Tmp = FUnauthenticatedAttributes;
-                SBUtils.Unit.FreeAndNil(ref Tmp);
+                SBUtils.__Global.FreeAndNil(ref Tmp);
                 FUnauthenticatedAttributes = Tmp as TElPKCS7Attributes;
                 Tmp = FOriginatorCerts;
-                SBUtils.Unit.FreeAndNil(ref Tmp);
+                SBUtils.__Global.FreeAndNil(ref Tmp);
                 FOriginatorCerts = Tmp as TElCustomCertStorage;
                 FDisposed = true;
             }
@@ -300,7 +300,7 @@ namespace SBPKCS7
         /// </summary>
         public void RecalculateAuthenticatedAttributes()
         {
-            SBUtils.Unit.SetLength(ref FAuthenticatedAttributesPlain, 0);
+            SBUtils.__Global.SetLength(ref FAuthenticatedAttributesPlain, 0);
             GetAuthenticatedAttributesPlain();
         }
 

@@ -86,7 +86,7 @@ public class TElPKCS8PrivateKey {
             }
         }
         else {
-            int alg = SBUtils.__Global.GetAlgorithmByOID(FEncryptedKeyInfo.FEncryptionAlgorithm, false);
+            int alg = SBConstants.__Global.GetAlgorithmByOID(FEncryptedKeyInfo.FEncryptionAlgorithm, false);
             if (alg == AlgorithmRC4) {
                 byte[] digest = SBUtils.__Global.DigestToBinary128(SBMD.__Global.HashMD5(SBUtils.__Global.BytesOfString(Password)));
                 SBUtils.__Global.SetLength(ref key, 16);

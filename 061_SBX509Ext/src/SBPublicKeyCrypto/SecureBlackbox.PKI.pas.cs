@@ -23,7 +23,7 @@ public partial class TElElGamalPublicKeyCrypto : TElPublicKeyCrypto {
 		base.AdjustContextProps(Params);
 		// The hash algorithm is passed to the provider as an OID, added after the base class has
 		// set its own properties.
-		Params.Add(SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM, SBUtils.__Global.GetOIDByHashAlgorithm(FHashAlg), (byte)0);
+		Params.Add(SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM, SBConstants.__Global.GetOIDByHashAlgorithm(FHashAlg), (byte)0);
 	}
 	
 	protected internal override bool GetSupportsEncryption() {

@@ -58,14 +58,14 @@ namespace SBPublicKeyCrypto
 
 		protected internal int GetHashAlgorithm()
 		{
-			return SBUtils.__Global.GetAlgorithmByOID(FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM, null), 
+			return SBConstants.__Global.GetAlgorithmByOID(FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM, null), 
 				false);
 		}
 
 		protected internal void SetHashAlgorithm(int Value)
 		{
 			FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM,
-				SBUtils.__Global.GetOIDByHashAlgorithm(Value));
+				SBConstants.__Global.GetOIDByHashAlgorithm(Value));
 		}
 
 		protected internal void SetPassphrase(string Value)

@@ -86,10 +86,10 @@ public partial class TElElGamalKeyMaterial : TElPublicKeyMaterial {
     /// with the new public values.
     /// </summary>
     public void LoadPublic(byte[] P, int PIndex, int PSize, byte[] G, int GIndex, int GSize, byte[] Y, int YIndex, int YSize) {
-        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_P, SBUtils.Unit.CloneBuffer(P, PIndex, PSize));
-        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_G, SBUtils.Unit.CloneBuffer(G, GIndex, GSize));
-        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_Y, SBUtils.Unit.CloneBuffer(Y, YIndex, YSize));
-        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_X, SBUtils.Unit.EmptyBuffer);
+        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_P, SBUtils.__Global.CloneBuffer(P, PIndex, PSize));
+        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_G, SBUtils.__Global.CloneBuffer(G, GIndex, GSize));
+        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_Y, SBUtils.__Global.CloneBuffer(Y, YIndex, YSize));
+        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_X, SBUtils.__Global.EmptyBuffer);
     }
 
     /// <summary>
@@ -97,10 +97,10 @@ public partial class TElElGamalKeyMaterial : TElPublicKeyMaterial {
     /// key.
     /// </summary>
     public void LoadSecret(byte[] P, int PIndex, int PSize, byte[] G, int GIndex, int GSize, byte[] Y, int YIndex, int YSize, byte[] X, int XIndex, int XSize) {
-        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_P, SBUtils.Unit.CloneBuffer(P, PIndex, PSize));
-        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_G, SBUtils.Unit.CloneBuffer(G, GIndex, GSize));
-        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_Y, SBUtils.Unit.CloneBuffer(Y, YIndex, YSize));
-        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_X, SBUtils.Unit.CloneBuffer(X, XIndex, XSize));
+        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_P, SBUtils.__Global.CloneBuffer(P, PIndex, PSize));
+        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_G, SBUtils.__Global.CloneBuffer(G, GIndex, GSize));
+        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_Y, SBUtils.__Global.CloneBuffer(Y, YIndex, YSize));
+        FKey.SetKeyProp(SBCryptoProv.Unit.SB_KEYPROP_ELGAMAL_X, SBUtils.__Global.CloneBuffer(X, XIndex, XSize));
     }
 
     public override void ClearSecret() {

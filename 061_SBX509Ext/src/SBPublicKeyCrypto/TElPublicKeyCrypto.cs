@@ -800,7 +800,7 @@ namespace SBPublicKeyCrypto {
 			}
 			// Once a context exists, it is authoritative. Its OID property is mapped back to an
 			// algorithm number.
-			if (FContext != null) FResult = SBUtils.__Global.GetAlgorithmByOID(FContext.GetContextProp(SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM, null), false);
+			if (FContext != null) FResult = SBConstants.__Global.GetAlgorithmByOID(FContext.GetContextProp(SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM, null), false);
 			else FResult= FHashAlg;
 			return FResult;
 		}
@@ -810,7 +810,7 @@ namespace SBPublicKeyCrypto {
 			FHashAlg= Value;
 			// Pushes the value into a live context as an OID. Before a context exists, only
 			// FHashAlg keeps it.
-			if (FContext != null) FContext.SetContextProp(SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM, SBUtils.__Global.GetOIDByHashAlgorithm(Value));
+			if (FContext != null) FContext.SetContextProp(SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM, SBConstants.__Global.GetOIDByHashAlgorithm(Value));
 		}
 		
 		/// <summary>

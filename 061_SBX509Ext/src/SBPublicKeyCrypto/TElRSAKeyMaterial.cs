@@ -106,7 +106,7 @@ public partial class TElRSAKeyMaterial : SBPublicKeyCrypto.TElPublicKeyMaterial
 	{
 		if (FBusy)
 			return;
-		FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM, SBUtils.__Global.GetOIDByAlgorithm(Value));
+		FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM, SBConstants.__Global.GetOIDByAlgorithm(Value));
 	}
 
 	protected internal void SetTrailerField(int Value)
@@ -120,7 +120,7 @@ public partial class TElRSAKeyMaterial : SBPublicKeyCrypto.TElPublicKeyMaterial
 	{
 		if (FBusy)
 			return;
-		FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM, SBUtils.__Global.GetOIDByHashAlgorithm(Value));
+		FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM, SBConstants.__Global.GetOIDByHashAlgorithm(Value));
 	}
 
 	protected internal void SetRawPublicKey(bool Value)
@@ -142,7 +142,7 @@ public partial class TElRSAKeyMaterial : SBPublicKeyCrypto.TElPublicKeyMaterial
 
 	protected internal int GetMGFAlgorithm()
 	{
-		return SBUtils.__Global.GetAlgorithmByOID(FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM, null), false);
+		return SBConstants.__Global.GetAlgorithmByOID(FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM, null), false);
 	}
 
 	protected internal int GetTrailerField()
@@ -152,7 +152,7 @@ public partial class TElRSAKeyMaterial : SBPublicKeyCrypto.TElPublicKeyMaterial
 
 	protected internal int GetHashAlgorithm()
 	{
-		return SBUtils.__Global.GetHashAlgorithmByOID(FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM, null));
+		return SBConstants.__Global.GetHashAlgorithmByOID(FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM, null));
 	}
 
 	protected internal bool GetRawPublicKey()
@@ -307,7 +307,7 @@ public partial class TElRSAKeyMaterial : SBPublicKeyCrypto.TElPublicKeyMaterial
 			{
 				// The algorithm code is reused in r: 0, 11 and 12 are accepted here, and 11 and 12
 				// select the PSS and OAEP branches below.
-				r = SBUtils.__Global.GetPKAlgorithmByOID(t.KeyAlgorithm);
+				r = SBConstants.__Global.GetPKAlgorithmByOID(t.KeyAlgorithm);
 				if (r != 0 && r != 11 && r != 12)
 					throw new EElPublicKeyCryptoError("Unsupported algorithm: {0}");
 				sz = t.KeyMaterial != null ? t.KeyMaterial.Length : 0;

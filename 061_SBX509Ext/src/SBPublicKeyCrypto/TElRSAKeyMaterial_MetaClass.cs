@@ -98,7 +98,7 @@ public partial class TElRSAKeyMaterial
 						return res;
 					if (t.Count > 1 && !t.GetField(1).CheckType(ASN1_NULL, false))
 						return res;
-					HashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID((t.GetField(0) as TElASN1SimpleTag).Content);
+					HashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID((t.GetField(0) as TElASN1SimpleTag).Content);
 					i = 1;
 				}
 				else if (t.TagId == 0xA1)
@@ -119,7 +119,7 @@ public partial class TElRSAKeyMaterial
 						return res;
 					if (t.Count > 1 && !t.GetField(1).CheckType(ASN1_NULL, false))
 						return res;
-					MGFHashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID((t.GetField(0) as TElASN1SimpleTag).Content);
+					MGFHashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID((t.GetField(0) as TElASN1SimpleTag).Content);
 					i = 2;
 				}
 				else if (t.TagId == 0xA2)
@@ -165,7 +165,7 @@ public partial class TElRSAKeyMaterial
 				t2.TagId = ASN1_SEQ;
 				t = t2.GetField(t2.AddField(false)) as TElASN1SimpleTag;
 				t.TagId = ASN1_OBJECT;
-				t.Content = SBUtils.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
+				t.Content = SBConstants.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
 				t = t2.GetField(t2.AddField(false)) as TElASN1SimpleTag;
 				t.TagId = ASN1_NULL;
 			}
@@ -182,7 +182,7 @@ public partial class TElRSAKeyMaterial
 				t2.TagId = ASN1_SEQ;
 				t = t2.GetField(t2.AddField(false)) as TElASN1SimpleTag;
 				t.TagId = ASN1_OBJECT;
-				t.Content = SBUtils.__Global.GetOIDByHashAlgorithm(MGFHashAlgorithm);
+				t.Content = SBConstants.__Global.GetOIDByHashAlgorithm(MGFHashAlgorithm);
 				t = t2.GetField(t2.AddField(false)) as TElASN1SimpleTag;
 				t.TagId = ASN1_NULL;
 			}
@@ -269,7 +269,7 @@ public partial class TElRSAKeyMaterial
 						return res;
 					if (t.Count > 1 && !t.GetField(1).CheckType(ASN1_NULL, false))
 						return res;
-					HashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID((t.GetField(0) as TElASN1SimpleTag).Content);
+					HashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID((t.GetField(0) as TElASN1SimpleTag).Content);
 					i = 1;
 				}
 				else if (t.TagId == 0xA1)
@@ -290,7 +290,7 @@ public partial class TElRSAKeyMaterial
 						return res;
 					if (t.Count > 1 && !t.GetField(1).CheckType(ASN1_NULL, false))
 						return res;
-					MGFHashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID((t.GetField(0) as TElASN1SimpleTag).Content);
+					MGFHashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID((t.GetField(0) as TElASN1SimpleTag).Content);
 					i = 2;
 				}
 				else if (t.TagId == 0xA2)
@@ -341,7 +341,7 @@ public partial class TElRSAKeyMaterial
 				t2.TagId = ASN1_SEQ;
 				t = t2.GetField(t2.AddField(false)) as TElASN1SimpleTag;
 				t.TagId = ASN1_OBJECT;
-				t.Content = SBUtils.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
+				t.Content = SBConstants.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
 				t = t2.GetField(t2.AddField(false)) as TElASN1SimpleTag;
 				t.TagId = ASN1_NULL;
 			}
@@ -360,7 +360,7 @@ public partial class TElRSAKeyMaterial
 				t2.TagId = ASN1_SEQ;
 				t = t2.GetField(t2.AddField(false)) as TElASN1SimpleTag;
 				t.TagId = ASN1_OBJECT;
-				t.Content = SBUtils.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
+				t.Content = SBConstants.__Global.GetOIDByHashAlgorithm(HashAlgorithm);
 				t = t2.GetField(t2.AddField(false)) as TElASN1SimpleTag;
 				t.TagId = ASN1_NULL;
 			}

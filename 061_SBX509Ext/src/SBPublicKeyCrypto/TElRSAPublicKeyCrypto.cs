@@ -147,7 +147,7 @@ namespace SBPublicKeyCrypto
 			// its scheme.
 			if (FCryptoType != SBPublicKeyCrypto.TSBRSAPublicKeyCryptoType.rsapktSSL3)
 			{
-				Params.Add(SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM, SBUtils.__Global.GetOIDByHashAlgorithm(FHashAlg));
+				Params.Add(SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM, SBConstants.__Global.GetOIDByHashAlgorithm(FHashAlg));
 
 				if (FCryptoType == SBPublicKeyCrypto.TSBRSAPublicKeyCryptoType.rsapktOAEP)
 					Params.Add(SBCryptoProv.__Global.SB_CTXPROP_ALGORITHM_SCHEME, SBPublicKeyCrypto.__Global.SB_ALGSCHEME_OAEP);
@@ -162,7 +162,7 @@ namespace SBPublicKeyCrypto
 					if (FTrailerField != 0)
 						Params.Add(SBCryptoProv.__Global.SB_CTXPROP_TRAILER_FIELD, SBCryptoProvUtils.__Global.GetBufferFromInteger(FTrailerField));
 					if (FMGFAlgorithm != 0)
-						Params.Add(SBCryptoProv.__Global.SB_CTXPROP_MGF_ALGORITHM, SBUtils.__Global.GetOIDByAlgorithm(FMGFAlgorithm));
+						Params.Add(SBCryptoProv.__Global.SB_CTXPROP_MGF_ALGORITHM, SBConstants.__Global.GetOIDByAlgorithm(FMGFAlgorithm));
 				}
 				else if (FCryptoType == SBPublicKeyCrypto.TSBRSAPublicKeyCryptoType.rsapktPKCS1)
 					Params.Add(SBCryptoProv.__Global.SB_CTXPROP_ALGORITHM_SCHEME, SBPublicKeyCrypto.__Global.SB_ALGSCHEME_PKCS1);
@@ -305,7 +305,7 @@ namespace SBPublicKeyCrypto
 			{
 				// The OID read back is turned into an algorithm number, and the cached field takes
 				// that result.
-				FMGFAlgorithm = SBUtils.__Global.GetAlgorithmByOID(FContext.GetContextProp(SBCryptoProv.__Global.SB_CTXPROP_MGF_ALGORITHM), false);
+				FMGFAlgorithm = SBConstants.__Global.GetAlgorithmByOID(FContext.GetContextProp(SBCryptoProv.__Global.SB_CTXPROP_MGF_ALGORITHM), false);
 				rv = FMGFAlgorithm;
 			}
 			return rv;
@@ -316,7 +316,7 @@ namespace SBPublicKeyCrypto
 				return;
 			FMGFAlgorithm = Value;
 			if (FContext != null)
-				FContext.SetContextProp(SBCryptoProv.__Global.SB_CTXPROP_MGF_ALGORITHM, SBUtils.__Global.GetOIDByAlgorithm(FMGFAlgorithm));
+				FContext.SetContextProp(SBCryptoProv.__Global.SB_CTXPROP_MGF_ALGORITHM, SBConstants.__Global.GetOIDByAlgorithm(FMGFAlgorithm));
 		}
 		/// <summary>
 		/// Signing needs RSA material that holds the private key and a non-PSS-only setup. The
@@ -769,12 +769,12 @@ namespace SBPublicKeyCrypto
 			}
 			else
 			{
-				throw new EElPublicKeyCryptoError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.OIDToStr(OID)));
+				throw new EElPublicKeyCryptoError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.OIDToStr(OID)));
 			}
 			
 			// The hash algorithm is derived from the signature algorithm this OID names. It is
 			// what AdjustContextProps sends for every non-SSL3 type.
-			FHashAlg = SBUtils.__Global.GetHashAlgorithmBySigAlgorithm(SBUtils.__Global.GetAlgorithmByOID(OID, false));
+			FHashAlg = SBConstants.__Global.GetHashAlgorithmBySigAlgorithm(SBConstants.__Global.GetAlgorithmByOID(OID, false));
 		}
 		/// <summary>
 		/// Any number not listed leaves FOID empty, and the check after the switch then rejects it.
@@ -798,11 +798,11 @@ namespace SBPublicKeyCrypto
 				case 13:
 					FSupportsSigning = true;
 					FSupportsEncryption = true;
-					FOID = SBUtils.__Global.GetOIDByPKAlgorithm(Alg);
+					FOID = SBConstants.__Global.GetOIDByPKAlgorithm(Alg);
 					// If there is no public-key OID for this number, the signature-algorithm OID
 					// is tried instead. A value that is still empty is rejected below.
 					if (FOID == null || FOID.Length == 0)
-						FOID = SBUtils.__Global.GetOIDBySigAlgorithm(Alg);
+						FOID = SBConstants.__Global.GetOIDBySigAlgorithm(Alg);
 					FCryptoType = SBPublicKeyCrypto.TSBRSAPublicKeyCryptoType.rsapktPKCS1;
 					break;
 				case RsaPssAlgorithm:
@@ -823,7 +823,7 @@ namespace SBPublicKeyCrypto
 				throw new EElPublicKeyCryptoError(string.Format("Unsupported algorithm: {0}", Alg));
 			}
 			
-			FHashAlg = SBUtils.__Global.GetHashAlgorithmBySigAlgorithm(Alg);
+			FHashAlg = SBConstants.__Global.GetHashAlgorithmBySigAlgorithm(Alg);
 		}
 		
 		/// <summary>
@@ -844,7 +844,7 @@ namespace SBPublicKeyCrypto
 			SBCryptoProv.TElCustomCryptoProvider Provider;
 			Provider = GetSuitableCryptoProvider();
 			Key = Provider.DecryptKey(EncKey, EncKeyStartIndex, EncKeySize, EncKeyAlgOID, EncKeyAlgParams, KeyMaterial.FKey,
-				SBUtils.__Global.GetOIDByAlgorithm(KeyMaterial.FKey.Algorithm), SBUtils.__Global.EmptyBuffer, null, null, null);
+				SBConstants.__Global.GetOIDByAlgorithm(KeyMaterial.FKey.Algorithm), SBUtils.__Global.EmptyBuffer, null, null, null);
 			switch (Key.CryptoProvider.GetAlgorithmClass(Key.Algorithm))
 			{
 				case 1:

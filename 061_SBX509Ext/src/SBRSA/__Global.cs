@@ -623,7 +623,7 @@ public static bool Encrypt(byte[] InBuffer, byte[] PublicModulus, byte[] PublicE
 			{
 				i++;
 				do
-		eMessage[i] = (byte)(SBUtils.__Global.SBRndGenerate(255) + 1);
+		eMessage[i] = (byte)(SBRandom.__Global.SBRndGenerate(255) + 1);
 				while (--i != 1);
 			}
 	eMessage[eSize - size - 1] = 0;
@@ -675,7 +675,7 @@ public static bool Encrypt(byte[] InBuffer, ref byte[] OutBuffer, ref int OutSiz
 			for (i = 2; i <= count - InBufferSize - 2; i++)
 			{
 				do
-					eMessage[i] = (byte)(SBUtils.__Global.SBRndGenerate(256));
+					eMessage[i] = (byte)(SBRandom.__Global.SBRndGenerate(256));
 				while (eMessage[i] == 0);
 			}
 	eMessage[count - InBufferSize - 1] = 0;
@@ -1418,7 +1418,7 @@ public static bool EncryptOAEP(byte[] InBuffer, int InStartIndex, int InSize, by
 		int i;
 		SBHashFunction.TElHashFunction hash;
 		bool result = false;
-				hashLen = SBUtils.__Global.GetDigestSizeBits(HashAlg);
+				hashLen = SBConstants.__Global.GetDigestSizeBits(HashAlg);
 				if (hashLen == -1)
 				{
 					return result;
@@ -1452,7 +1452,7 @@ public static bool EncryptOAEP(byte[] InBuffer, int InStartIndex, int InSize, by
 
 		//2nd step
 		seed = new byte[hashLen];
-		SBUtils.__Global.SBRndGenerate(seed, 0, hashLen);
+		SBRandom.__Global.SBRndGenerate(seed, 0, hashLen);
 		//2nd & 5th sup step
 		seedMask = MGF1(seed, 0, hashLen, PublicModulusSize - hashLen - 1, HashAlg);
 				dbLen = (db == null ? 0 : db.Length) - 1;
@@ -1493,7 +1493,7 @@ public static bool EncryptOAEP(byte[] InBuffer, int InStartIndex, int InSize, by
 					byte[] emByte, em, db, dbMask, seed, seedMask, sHash;
 					SBHashFunction.TElHashFunction hash;
 					bool result = false;
-					hashLen = SBUtils.__Global.GetDigestSizeBits(HashAlg);
+					hashLen = SBConstants.__Global.GetDigestSizeBits(HashAlg);
 					if (hashLen == -1)
 					{
 						return result;
@@ -1586,7 +1586,7 @@ public static bool DecryptOAEP(byte[] InBuffer, int InStartIndex, int InSize, by
 		int PublicModulusSize, PrivateExponentSize, PublicExponentSize;
 		byte[] PublicModulus = null, PublicExponent = null, PrivateExponent = null;
 
-		hashLen = SBUtils.__Global.GetDigestSizeBits(HashAlg);
+		hashLen = SBConstants.__Global.GetDigestSizeBits(HashAlg);
 		if (hashLen == -1)
 		{
 			return result;
@@ -2123,7 +2123,7 @@ internal static bool EncodePSS(byte[] HashValue, int HashValueStart, int HashVal
 			return result;
 		salt = new byte[SaltLen];
 		if (SaltLen > 0)
-			SBUtils.__Global.SBRndGenerate(ref salt, SaltLen);
+			SBRandom.__Global.SBRndGenerate(ref salt, SaltLen);
 		emlen = (mBits + 7) / 8;
 		if (emlen > EMessageLen)
 		{

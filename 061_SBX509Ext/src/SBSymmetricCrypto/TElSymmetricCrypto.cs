@@ -225,7 +225,7 @@ namespace SBSymmetricCrypto
 		{
 			FCryptoProvider = CryptoProvider;
 			if (!GetSuitableCryptoProvider().IsAlgorithmSupported(AlgOID, SBUtils.__Global.EmptyBuffer, __Global.ConvertSymmetricCryptoMode(Mode)))
-				throw new EElSymmetricCryptoError(String.Format("Unsupported algorithm ({0})", SBUtils.__Global.OIDToStr(AlgOID)));
+				throw new EElSymmetricCryptoError(String.Format("Unsupported algorithm ({0})", SBStrUtils.__Global.OIDToStr(AlgOID)));
 
 			// 32767 marks that the algorithm is named by OID and not by numeric ID.
 			FAlgID = 32767;

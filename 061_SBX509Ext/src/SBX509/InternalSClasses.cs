@@ -180,7 +180,7 @@ namespace SBSymmetricCrypto {
 		    throw new EElSymmetricCryptoError("Invalid input block size");
 		  byte[] Buffer = null;
 		  SBUtils.__Global.SetLength(ref Buffer, Bits >> 3);
-		  SBUtils.__Global.SBRndGenerate(Buffer, 0, Bits >> 3);
+		  SBRandom.__Global.SBRndGenerate(Buffer, 0, Bits >> 3);
 		  IV = Buffer;
 		}
 

@@ -131,7 +131,7 @@ namespace SBX509
 				// The email attribute is always written as IA5String, whatever UseUTF8 says.
 				if ((FNewIssuer.EMailAddress != null ? FNewIssuer.EMailAddress.Length : 0) > 0)
 				{
-					b[0] = SBASN1.__Global.WriteOID(SBUtils.__Global.SB_CERT_OID_EMAIL.Data);
+					b[0] = SBASN1.__Global.WriteOID(SBConstants.__Global.SB_CERT_OID_EMAIL.Data);
 					b[1] = SBASN1.__Global.WriteIA5String(FNewIssuer.EMailAddress);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
@@ -157,7 +157,7 @@ namespace SBX509
 					// PrintableString per UseUTF8. A nonzero tag is written back as a primitive
 					// with that exact tag.
 					if (FIssuerRDN.get_Tags(i) == 0)
-						if (SBUtils.__Global.CompareContent(SBUtils.__Global.SB_CERT_OID_EMAIL, FIssuerRDN.get_OIDs(i)))
+						if (SBUtils.__Global.CompareContent(SBConstants.__Global.SB_CERT_OID_EMAIL, FIssuerRDN.get_OIDs(i)))
 							b[1] = SBASN1.__Global.WriteIA5String(FIssuerRDN.get_Values(i));
 						else
 							if (this.UseUTF8)
@@ -282,7 +282,7 @@ namespace SBX509
 				}
 				if ((FNewSubject.EMailAddress != null ? FNewSubject.EMailAddress.Length : 0) > 0)
 				{
-					b[0] = SBASN1.__Global.WriteOID(SBUtils.__Global.SB_CERT_OID_EMAIL.Data);
+					b[0] = SBASN1.__Global.WriteOID(SBConstants.__Global.SB_CERT_OID_EMAIL.Data);
 					b[1] = SBASN1.__Global.WriteIA5String(FNewSubject.EMailAddress);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
@@ -306,7 +306,7 @@ namespace SBX509
 					// Tag 0 selects the string type the same way as in WriteIssuer. A nonzero tag
 					// keeps the stored tag.
 					if (FSubjectRDN.get_Tags(i) == 0)
-						if (SBUtils.__Global.CompareContent(FSubjectRDN.get_OIDs(i), SBUtils.__Global.SB_CERT_OID_EMAIL))
+						if (SBUtils.__Global.CompareContent(FSubjectRDN.get_OIDs(i), SBConstants.__Global.SB_CERT_OID_EMAIL))
 							b[1] = SBASN1.__Global.WriteIA5String(FSubjectRDN.get_Values(i));
 						else
 							if (this.UseUTF8)

@@ -180,11 +180,11 @@ namespace SBX509
             if ((Tag.Count < 1) || !Tag.GetField(0).CheckType(6, false))
                 throw new SBX509Ext.EElCertificateException(SInvalidAlgorithmIdentifier);
             byte[] el1_ = ((SBASN1Tree.TElASN1SimpleTag)Tag.GetField(0)).Content;
-            int j = SBUtils.__Global.GetPKAlgorithmByOID(el1_);
+            int j = SBConstants.__Global.GetPKAlgorithmByOID(el1_);
             // 32767 means the OID is not a public-key algorithm, so it is retried as a signature
             // algorithm before the switch.
             if (j == 32767)
-                j = SBUtils.__Global.GetSigAlgorithmByOID(el1_);
+                j = SBConstants.__Global.GetSigAlgorithmByOID(el1_);
             switch (j)
             {
                 case 0:

@@ -28,7 +28,7 @@ public class TElDSAEncryptionParameters : TElEncryptionParameters
 	/// </summary>
 	protected internal override void LoadPublicKey(SBASN1Tree.TElASN1ConstrainedTag Tag)
 	{
-		if ((Tag.Count == 1) && Tag.GetField(0).CheckType(SBUtils.__Global.SB_ASN1_INTEGER, false))
+		if ((Tag.Count == 1) && Tag.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_INTEGER, false))
 			FY = (byte[])(((SBASN1Tree.TElASN1SimpleTag)(Tag.GetField(0) as SBASN1Tree.TElASN1SimpleTag)).Content);
 		else
 			throw new SBX509Ext.EElCertificateException("Invalid certificate data");

@@ -395,7 +395,7 @@ namespace SBX509
         {
             byte[] Result = default(byte[]);
             SBUtils.__Global.SetLength(ref Result, 16);
-            SBUtils.__Global.SBRndGenerate(ref Result, Result.Length);
+            SBRandom.__Global.SBRndGenerate(ref Result, Result.Length);
             return Result;
         }
 
@@ -469,7 +469,7 @@ namespace SBX509
 					// to 0. The caller's position is then restored, so the caller's stream is left
 					// where it was.
 					SavedPos = (int)Stream.Position;
-                    SBUtils.__Global.CopyStream(Stream, ms, Stream.Length - Stream.Position);
+                    SBStreams.__Global.CopyStream(Stream, ms, Stream.Length - Stream.Position);
 					ms.Position = 0;
 					Stream.Position = SavedPos;
 					C = new TElX509Certificate(null);
@@ -643,7 +643,7 @@ namespace SBX509
 				try
 				{
 					SavedPos = (int)Stream.Position;
-                    SBUtils.__Global.CopyStream(Stream, ms, Stream.Length - Stream.Position);
+                    SBStreams.__Global.CopyStream(Stream, ms, Stream.Length - Stream.Position);
 					ms.Position = 0;
 					Stream.Position = SavedPos;
 					C = new TElX509Certificate(null);

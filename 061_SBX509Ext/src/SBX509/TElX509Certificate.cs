@@ -182,7 +182,7 @@ namespace SBX509
 						if (SBUtils.__Global.CompareContent(OID, new byte[] { 0x55, 0x04, 0x0B }))
 						Name.OrganizationUnit = S;
 					else
-						if (SBUtils.__Global.CompareContent(OID, SBUtils.__Global.SB_CERT_OID_EMAIL))
+						if (SBUtils.__Global.CompareContent(OID, SBConstants.__Global.SB_CERT_OID_EMAIL))
 						Name.EMailAddress = S;
 		}
 
@@ -291,29 +291,29 @@ namespace SBX509
 			byte[] Result = null;
 
 			if (FGenSignatureAlgorithm == 2)
-				Result = WriteAlgorithmIdentifier((byte[])SBUtils.__Global.SB_CERT_OID_MD5_RSAENCRYPTION, TempParameters);
+				Result = WriteAlgorithmIdentifier((byte[])SBConstants.__Global.SB_OID_MD5_RSAENCRYPTION, TempParameters);
 			else
 				if (FGenSignatureAlgorithm == 1)
-					Result = WriteAlgorithmIdentifier((byte[])SBUtils.__Global.SB_CERT_OID_MD2_RSAENCRYPTION, TempParameters);
+					Result = WriteAlgorithmIdentifier((byte[])SBConstants.__Global.SB_OID_MD2_RSAENCRYPTION, TempParameters);
 				else
 					if (FGenSignatureAlgorithm == 3)
-						Result = WriteAlgorithmIdentifier((byte[])SBUtils.__Global.SB_CERT_OID_SHA1_RSAENCRYPTION, TempParameters);
+						Result = WriteAlgorithmIdentifier((byte[])SBConstants.__Global.SB_OID_SHA1_RSAENCRYPTION, TempParameters);
 					else
 						if (FGenSignatureAlgorithm == 7)
-							Result = WriteAlgorithmIdentifier((byte[])SBUtils.__Global.SB_CERT_OID_SHA224_RSAENCRYPTION, TempParameters);
+							Result = WriteAlgorithmIdentifier((byte[])SBConstants.__Global.SB_OID_SHA224_RSAENCRYPTION, TempParameters);
 						else
 							if (FGenSignatureAlgorithm == 8)
-								Result = WriteAlgorithmIdentifier((byte[])SBUtils.__Global.SB_CERT_OID_SHA256_RSAENCRYPTION, TempParameters);
+								Result = WriteAlgorithmIdentifier((byte[])SBConstants.__Global.SB_OID_SHA256_RSAENCRYPTION, TempParameters);
 							else
 								if (FGenSignatureAlgorithm == 9)
-									Result = WriteAlgorithmIdentifier((byte[])SBUtils.__Global.SB_CERT_OID_SHA384_RSAENCRYPTION, TempParameters);
+									Result = WriteAlgorithmIdentifier((byte[])SBConstants.__Global.SB_OID_SHA384_RSAENCRYPTION, TempParameters);
 								else
 									if (FGenSignatureAlgorithm == 10)
-										Result = WriteAlgorithmIdentifier((byte[])SBUtils.__Global.SB_CERT_OID_SHA512_RSAENCRYPTION, TempParameters);
+										Result = WriteAlgorithmIdentifier((byte[])SBConstants.__Global.SB_OID_SHA512_RSAENCRYPTION, TempParameters);
 									else
 										if (FGenSignatureAlgorithm == 5)
 										{
-											Result = WriteAlgorithmIdentifier((byte[])SBUtils.__Global.SB_CERT_OID_DSA_SHA1, TempParameters);
+											Result = WriteAlgorithmIdentifier((byte[])SBConstants.__Global.SB_OID_DSA_SHA1, TempParameters);
 										} 
 										else
 											if (FGenSignatureAlgorithm == 13)
@@ -339,7 +339,7 @@ namespace SBX509
 													TempParameters.Add(TElRSAKeyMaterial.WritePSSParams(FPSSParams.HashAlgorithm, FPSSParams.SaltSize, FPSSParams.MGF, 
 														FPSSParams.TrailerField));
 												}
-												Result = WriteAlgorithmIdentifier((byte[])SBUtils.__Global.SB_CERT_OID_RSAPSS, TempParameters);
+												Result = WriteAlgorithmIdentifier((byte[])SBConstants.__Global.SB_OID_RSAPSS, TempParameters);
 											}
 
 			return Result;
@@ -447,7 +447,7 @@ namespace SBX509
 			System.Collections.ArrayList Parameters = new System.Collections.ArrayList();
 			byte[] Algorithm;
 
-			Algorithm = SBUtils.__Global.GetOIDBySigAlgorithm(FGenSignatureAlgorithm);
+			Algorithm = SBConstants.__Global.GetOIDBySigAlgorithm(FGenSignatureAlgorithm);
 			if (FGenSignatureAlgorithm == 11)
 			{
 				if (FCAAvailable)

@@ -206,7 +206,7 @@ namespace SBX509Ext
         /// </summary>
         protected internal void TryKnownOtherNames()
         {
-            if (SBUtils.__Global.CompareContent(FOtherName.FOID, SBUtils.__Global.SB_CERT_OID_PERMANENT_IDENTIFIER))
+            if (SBUtils.__Global.CompareContent(FOtherName.FOID, SBConstants.__Global.SB_CERT_OID_PERMANENT_IDENTIFIER))
             {
                 ParsePermanentIdentifier(FOtherName.FValue, 0, ((FOtherName.FValue != null)
                     ? FOtherName.FValue.Length : 0));
@@ -341,7 +341,7 @@ namespace SBX509Ext
                     Simple.TagId = (byte)0x06;
                     Simple.Content = FPermanentIdentifier.FAssigner;
                 }
-                OID = (byte[])(SBUtils.__Global.SB_CERT_OID_PERMANENT_IDENTIFIER);
+                OID = (byte[])(SBConstants.__Global.SB_CERT_OID_PERMANENT_IDENTIFIER);
                 Len = 0;
                 // The first SaveToBuffer runs with a null buffer and Len 0 only to learn the
                 // encoded size. The buffer is then sized to that length and the second call writes

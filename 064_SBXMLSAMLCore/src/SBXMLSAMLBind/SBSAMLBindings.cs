@@ -139,7 +139,7 @@ namespace SBXMLSAMLBind
 
             Context = new TSBBase64Context();
             Context.Initialize();
-            SBEncoding.__Global.B64InitializeEncoding(ref Context, 0, TSBEOLMarker.emNone, false);
+            SBPEM.__Global.B64InitializeEncoding(ref Context, 0, TSBEOLMarker.emNone, false);
 
             SBUtils.__Global.SetLength(ref Buffer, 102400);
             do
@@ -147,10 +147,10 @@ namespace SBXMLSAMLBind
                 Len = Input.Read(Buffer, 0, Buffer != null ? Buffer.Length : 0);
                 if (Len > 0)
                 {
-                    LenMax = SBEncoding.__Global.B64EstimateEncodedSize(Context, Len);
+                    LenMax = SBPEM.__Global.B64EstimateEncodedSize(Context, Len);
                     SBUtils.__Global.SetLength(ref Buffer2, LenMax);
 
-                    SBEncoding.__Global.B64Encode(ref Context, Buffer, 0, Len, ref Buffer2, 0, ref LenMax);
+                    SBPEM.__Global.B64Encode(ref Context, Buffer, 0, Len, ref Buffer2, 0, ref LenMax);
                     Output.Write(Buffer2, 0, LenMax);
 
                     SBUtils.__Global.ReleaseArray(ref Buffer2);
@@ -163,9 +163,9 @@ namespace SBXMLSAMLBind
             // size.
             LenMax = 0;
             SBUtils.__Global.SetLength(ref Buffer2, 0);
-            SBEncoding.__Global.B64FinalizeEncoding(ref Context, ref Buffer2, 0, ref LenMax);
+            SBPEM.__Global.B64FinalizeEncoding(ref Context, ref Buffer2, 0, ref LenMax);
             SBUtils.__Global.SetLength(ref Buffer2, LenMax);
-            SBEncoding.__Global.B64FinalizeEncoding(ref Context, ref Buffer2, 0, ref LenMax);
+            SBPEM.__Global.B64FinalizeEncoding(ref Context, ref Buffer2, 0, ref LenMax);
             if (LenMax > 0)
                 Output.Write(Buffer2, 0, LenMax);
 

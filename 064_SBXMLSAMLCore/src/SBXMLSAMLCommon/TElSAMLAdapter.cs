@@ -47,15 +47,15 @@ namespace SBXMLSAMLCommon
 		public TElSAMLAdapter() : base()
 		{
 			FSAMLSettings = new TElSAMLClientSettings();
-			FSAMLBuf = SBUtils.Unit.EmptyArray();
+			FSAMLBuf = SBUtils.__Global.EmptyArray();
 		}
 
 		public override void Destroy()
 		{
 			object __temp1 = FSAMLSettings;
-			SBUtils.Unit.FreeAndNil(ref __temp1);
+			SBUtils.__Global.FreeAndNil(ref __temp1);
 			FSAMLSettings = (TElSAMLClientSettings)__temp1;
-			SBUtils.Unit.ReleaseArray(ref FSAMLBuf);
+			SBUtils.__Global.ReleaseArray(ref FSAMLBuf);
 			base.Destroy();
 		}
 
@@ -105,14 +105,14 @@ namespace SBXMLSAMLCommon
 				{
 					POST.Mode = SBXMLSAMLBind.TSBSAMLPOSTBindingMode.spmClient;
 					POST.OnParseForm += FOnSAMLParseForm;
-					Request = SBUtils.Unit.StringOfBytes(FSAMLBuf);
+					Request = SBUtils.__Global.StringOfBytes(FSAMLBuf);
 					POST.LoadRequest(Request);
-					SBUtils.Unit.ReleaseString(ref Request);
+					SBUtils.__Global.ReleaseString(ref Request);
 					// Re-serialises the parsed request for the client-mode POST binding; the
 					// result becomes the form body sent to POST.URL.
 					Request = POST.SaveRequest((SBXMLCore.TElXMLDOMDocument)null);
-					Data = SBUtils.Unit.BytesOfString(Request);
-					SBUtils.Unit.ReleaseString(ref Request);
+					Data = SBUtils.__Global.BytesOfString(Request);
+					SBUtils.__Global.ReleaseString(ref Request);
 					DoSAMLChangeState(2);
 					// The reply is redirected into a new POST to the binding's target URL with a
 					// body of unknown length, which is why ContentLength is -1.
@@ -124,7 +124,7 @@ namespace SBXMLSAMLCommon
 					Param.ContentType = "application/x-www-form-urlencoded";
 					strIn = new MemoryStream();
 					strIn.Write(Data, 0, (Data != null) ? ((System.Array)Data).Length : 0);
-					SBUtils.Unit.ReleaseArray(ref Data);
+					SBUtils.__Global.ReleaseArray(ref Data);
 					strIn.Position = 0;
 					// Old data and sent streams are dropped so only the new body is sent: an empty
 					// stream first, then the form data, both owned by the data stream wrappers.
@@ -137,7 +137,7 @@ namespace SBXMLSAMLCommon
 				finally
 				{
 					object __temp2 = POST;
-					SBUtils.Unit.FreeAndNil(ref __temp2);
+					SBUtils.__Global.FreeAndNil(ref __temp2);
 					POST = (SBXMLSAMLBind.TElSAMLPOSTBinding)__temp2;
 				}
 			}
@@ -146,7 +146,7 @@ namespace SBXMLSAMLCommon
 			{
 				// A logout round needs no credentials or response forwarding, so the adapter goes
 				// straight back to idle.
-				if (SBStrUtils.Unit.StringEquals(FSAMLSettings.Proto, "LogoutRequest"))
+				if (SBStrUtils.__Global.StringEquals(FSAMLSettings.Proto, "LogoutRequest"))
 				{
 					DoSAMLChangeState(1);
 					return;
@@ -173,11 +173,11 @@ namespace SBXMLSAMLCommon
 							FOnSAMLCredentialsChallenge(this, Param.URL, FSAMLBuf, ref FormRedirect, Params);
 							// An empty target URL is rejected because the credentials would have
 							// no destination.
-							if (SBStrUtils.Unit.SBLength(FormRedirect) == 0)
+							if (SBStrUtils.__Global.SBLength(FormRedirect) == 0)
 							{
 								throw new SBXMLSAMLCore.EElSAMLError("TargetURL parameter of OnSAMLCredentialsChallenge event handler should be set to IDP URL that accepts login credentials");
 							}
-							SBUtils.Unit.SetLength(ref Data, 0);
+							SBUtils.__Global.SetLength(ref Data, 0);
 							i = 0;
 							// Builds an urlencoded body from the caller's list: "name=value" when
 							// the entry splits, bare "name" otherwise, joined with '&'. For
@@ -188,29 +188,29 @@ namespace SBXMLSAMLCommon
 								GetNameValue(Params.get_Strings(i), ref ParamName, ref ParamValue, ref Pair);
 								if (Pair)
 								{
-									Param1 = SBEncoding.Unit.URLEncode(ParamName) + "=" + SBEncoding.Unit.URLEncode(ParamValue);
+									Param1 = SBEncoding.__Global.URLEncode(ParamName) + "=" + SBEncoding.__Global.URLEncode(ParamValue);
 								}
 								else
 								{
-									Param1 = SBEncoding.Unit.URLEncode(ParamName);
+									Param1 = SBEncoding.__Global.URLEncode(ParamName);
 								}
 								Param2 = Data;
 								if (i == 0)
 								{
-									ReqURL = SBUtils.Unit.BytesOfString(Param1);
+									ReqURL = SBUtils.__Global.BytesOfString(Param1);
 								}
 								else
 								{
-									ReqURL = SBUtils.Unit.BytesOfString("&" + Param1);
+									ReqURL = SBUtils.__Global.BytesOfString("&" + Param1);
 								}
-								Data = SBUtils.Unit.SBConcatArrays(Param2, ReqURL);
-								SBUtils.Unit.ReleaseArray(ref Param2);
-								SBUtils.Unit.ReleaseArray(ref ReqURL);
+								Data = SBUtils.__Global.SBConcatArrays(Param2, ReqURL);
+								SBUtils.__Global.ReleaseArray(ref Param2);
+								SBUtils.__Global.ReleaseArray(ref ReqURL);
 								i++;
 							}
 							strIn = new MemoryStream();
 							strIn.Write(Data, 0, (Data != null) ? ((System.Array)Data).Length : 0);
-							SBUtils.Unit.ReleaseArray(ref Data);
+							SBUtils.__Global.ReleaseArray(ref Data);
 							Param.DoReconnect = true;
 							Param.IntoDataRedirection = true;
 							Param.RelocationURL = FormRedirect;
@@ -227,7 +227,7 @@ namespace SBXMLSAMLCommon
 						finally
 						{
 							object __temp3 = Params;
-							SBUtils.Unit.FreeAndNil(ref __temp3);
+							SBUtils.__Global.FreeAndNil(ref __temp3);
 							Params = (SBStringList.TElStringList)__temp3;
 						}
 						break;
@@ -261,12 +261,12 @@ namespace SBXMLSAMLCommon
 				POST.OnParseForm += FOnSAMLParseForm;
 				MemoryStream strIn;
 				String Response;
-				Response = SBUtils.Unit.StringOfBytes(FSAMLBuf);
+				Response = SBUtils.__Global.StringOfBytes(FSAMLBuf);
 				POST.LoadResponse(Response);
-				SBUtils.Unit.ReleaseString(ref Response);
+				SBUtils.__Global.ReleaseString(ref Response);
 				Response = POST.SaveResponse((SBXMLCore.TElXMLDOMDocument)null);
-				byte[] Data = SBUtils.Unit.BytesOfString(Response);
-				SBUtils.Unit.ReleaseString(ref Response);
+				byte[] Data = SBUtils.__Global.BytesOfString(Response);
+				SBUtils.__Global.ReleaseString(ref Response);
 				DoSAMLChangeState(6);
 				Param.DoReconnect = true;
 				Param.IntoDataRedirection = true;
@@ -277,7 +277,7 @@ namespace SBXMLSAMLCommon
 
 				strIn = new MemoryStream();
 				strIn.Write(Data, 0, (Data != null) ? ((System.Array)Data).Length : 0);
-				SBUtils.Unit.ReleaseArray(ref Data);
+				SBUtils.__Global.ReleaseArray(ref Data);
 				strIn.Position = 0;
 				Param.SentStreams.Clear();
 				Param.DataStreams.Clear();
@@ -289,7 +289,7 @@ namespace SBXMLSAMLCommon
 			finally
 			{
 				object __temp4 = POST;
-				SBUtils.Unit.FreeAndNil(ref __temp4);
+				SBUtils.__Global.FreeAndNil(ref __temp4);
 				POST = (SBXMLSAMLBind.TElSAMLPOSTBinding)__temp4;
 			}
 
@@ -301,7 +301,7 @@ namespace SBXMLSAMLCommon
 		/// </summary>
 		void GetNameValue(string Param, ref string ParamName, ref string ParamValue, ref bool ValueExists)
 		{
-			ValueExists = SBStrUtils.Unit.StringSplitPV(Param, ref ParamName, ref ParamValue);
+			ValueExists = SBStrUtils.__Global.StringSplitPV(Param, ref ParamName, ref ParamValue);
 			if (!ValueExists)
 				ParamName = Param;
 
@@ -309,8 +309,8 @@ namespace SBXMLSAMLCommon
 
 		public override void Reset()
 		{
-			SBUtils.Unit.ReleaseArray(ref FSAMLBuf);
-			FSAMLBuf = SBUtils.Unit.EmptyArray();
+			SBUtils.__Global.ReleaseArray(ref FSAMLBuf);
+			FSAMLBuf = SBUtils.__Global.EmptyArray();
 		}
 
 		/// <summary>
@@ -367,8 +367,8 @@ namespace SBXMLSAMLCommon
 			{
 				int l;
                 l = (((FSAMLBuf != null) ? ((System.Array)FSAMLBuf).Length : 0));
-                SBUtils.Unit.SetLength(ref FSAMLBuf, l + (((Buf != null) ? ((System.Array)Buf).Length : 0)));
-                SBUtils.Unit.SBMove(Buf, 0, FSAMLBuf, l, (((Buf != null) ? ((System.Array)Buf).Length : 0)));
+                SBUtils.__Global.SetLength(ref FSAMLBuf, l + (((Buf != null) ? ((System.Array)Buf).Length : 0)));
+                SBUtils.__Global.SBMove(Buf, 0, FSAMLBuf, l, (((Buf != null) ? ((System.Array)Buf).Length : 0)));
 			}
 		}
 

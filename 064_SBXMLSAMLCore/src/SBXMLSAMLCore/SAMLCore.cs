@@ -89,7 +89,7 @@ namespace SBXMLSAMLCore
 			{
 				Result = Name;
 			}
-			SBUtils.Unit.ReleaseString(ref Prefix);
+			SBUtils.__Global.ReleaseString(ref Prefix);
 			return Result;
 		}
 		
@@ -108,14 +108,14 @@ namespace SBXMLSAMLCore
 			int N;
 			string Result = "";
 			
-			SBUtils.Unit.SetLength(ref Buf, BUF_SZ);
+			SBUtils.__Global.SetLength(ref Buf, BUF_SZ);
 			do
 			{
 				N = Input.Read(Buf, 0, Buf != null ? ((System.Array)Buf).Length : 0);
 				if (N > 0)
-					Result += SBUtils.Unit.StringOfBytes(Buf, 0, N);
+					Result += SBUtils.__Global.StringOfBytes(Buf, 0, N);
 			} while (N != 0);
-			SBUtils.Unit.ReleaseArray(ref Buf);
+			SBUtils.__Global.ReleaseArray(ref Buf);
 			
 			return Result;
 		}
@@ -131,7 +131,7 @@ namespace SBXMLSAMLCore
 			int N;
 			string Result = "";
 			
-			SBUtils.Unit.SetLength(ref Buf, BUF_SZ);
+			SBUtils.__Global.SetLength(ref Buf, BUF_SZ);
 			do
 			{
 				N = Input.Read(Buf, 0, Buf != null ? ((System.Array)Buf).Length : 0);
@@ -139,17 +139,17 @@ namespace SBXMLSAMLCore
 				{
 					if (N < (Buf != null ? ((System.Array)Buf).Length : 0))
 					{
-						Bytes = SBStrUtils.Unit.SBCopy(Buf, 0, N);
-						Result += SBStrUtils.Unit.UTF8ToStr(Bytes);
-						SBUtils.Unit.ReleaseArray(ref Bytes);
+						Bytes = SBStrUtils.__Global.SBCopy(Buf, 0, N);
+						Result += SBStrUtils.__Global.UTF8ToStr(Bytes);
+						SBUtils.__Global.ReleaseArray(ref Bytes);
 					}
 					else
 					{
-						Result += SBStrUtils.Unit.UTF8ToStr(Buf);
+						Result += SBStrUtils.__Global.UTF8ToStr(Buf);
 					}
 				}
 			} while (N != 0);
-			SBUtils.Unit.ReleaseArray(ref Buf);
+			SBUtils.__Global.ReleaseArray(ref Buf);
 			
 			return Result;
 		}
@@ -163,19 +163,19 @@ namespace SBXMLSAMLCore
 			byte[] Result = null;
 			int N, L;
 			
-			SBUtils.Unit.SetLength(ref Result, 0);
-			SBUtils.Unit.SetLength(ref Buf, BUF_SZ);
+			SBUtils.__Global.SetLength(ref Result, 0);
+			SBUtils.__Global.SetLength(ref Buf, BUF_SZ);
 			do
 			{
 				N = Input.Read(Buf, 0, Buf != null ? ((System.Array)Buf).Length : 0);
 				if (N > 0)
 				{
 					L = ((Result != null) ? ((System.Array)Result).Length : 0);
-					SBUtils.Unit.SetLength(ref Result, L + N);
-					SBUtils.Unit.SBMove(Buf, 0, Result, L, N);
+					SBUtils.__Global.SetLength(ref Result, L + N);
+					SBUtils.__Global.SBMove(Buf, 0, Result, L, N);
 				}
 			} while (N != 0);
-			SBUtils.Unit.ReleaseArray(ref Buf);
+			SBUtils.__Global.ReleaseArray(ref Buf);
 			
 			return Result;
 		}
@@ -197,7 +197,7 @@ namespace SBXMLSAMLCore
 			for (int i = 0; i <= cnt; i++)
 			{
 				obj = List[i];
-				SBUtils.Unit.FreeAndNil(ref obj);
+				SBUtils.__Global.FreeAndNil(ref obj);
 			}
 			List.Clear();
 		}
@@ -252,10 +252,10 @@ namespace SBXMLSAMLCore
 			byte[] Buf = null;
 			String Result;
 			
-			SBUtils.Unit.SetLength(ref Buf, Len);
-			SBRandom.Unit.SBRndGenerate(ref Buf, Len);
-			Result = SBUtils.Unit.BinaryToString(Buf, 0, Len);
-			SBUtils.Unit.ReleaseArray(ref Buf);
+			SBUtils.__Global.SetLength(ref Buf, Len);
+			SBRandom.__Global.SBRndGenerate(ref Buf, Len);
+			Result = SBUtils.__Global.BinaryToString(Buf, 0, Len);
+			SBUtils.__Global.ReleaseArray(ref Buf);
 			return Result;
 		}
 
@@ -268,10 +268,10 @@ namespace SBXMLSAMLCore
 			String Result;
 			int Len = 16;
 			
-			SBUtils.Unit.SetLength(ref Buf, Len);
-			SBRandom.Unit.SBRndGenerate(ref Buf, Len);
-			Result = SBUtils.Unit.BinaryToString(Buf, 0, Len);
-			SBUtils.Unit.ReleaseArray(ref Buf);
+			SBUtils.__Global.SetLength(ref Buf, Len);
+			SBRandom.__Global.SBRndGenerate(ref Buf, Len);
+			Result = SBUtils.__Global.BinaryToString(Buf, 0, Len);
+			SBUtils.__Global.ReleaseArray(ref Buf);
 			return Result;
 		}
 
@@ -294,9 +294,9 @@ namespace SBXMLSAMLCore
 		{
 			if (TimeZoneOffset == SB_SAML_TIMEZONE_LOCAL)
 			{
-				return SBUtils.Unit.DateTimeNow();
+				return SBUtils.__Global.DateTimeNow();
 			}
-			return SBUtils.Unit.DateTimeUtcNow();
+			return SBUtils.__Global.DateTimeUtcNow();
 		}
 
 		/// <summary>
@@ -347,7 +347,7 @@ namespace SBXMLSAMLCore
 		{
 			
 			object t = FID;
-			SBUtils.Unit.FreeAndNil(ref t);
+			SBUtils.__Global.FreeAndNil(ref t);
 			FID = (TElSAMLID) t;
 
 			TElSAMLSubjectConfirmationElement T;
@@ -356,7 +356,7 @@ namespace SBXMLSAMLCore
 			{
 				T = FSubjectConfirmations[i] as TElSAMLSubjectConfirmationElement;
 				t = T;
-				SBUtils.Unit.FreeAndNil(ref t);
+				SBUtils.__Global.FreeAndNil(ref t);
 				T = (TElSAMLSubjectConfirmationElement) t;
 			}
 			FSubjectConfirmations.Clear();
@@ -385,7 +385,7 @@ namespace SBXMLSAMLCore
 		{
 			Cleanup();
 			object t = FSubjectConfirmations;
-			SBUtils.Unit.FreeAndNil(ref t);
+			SBUtils.__Global.FreeAndNil(ref t);
 			FSubjectConfirmations = (ArrayList) t;
 			base.Destroy();
 		}
@@ -467,10 +467,10 @@ namespace SBXMLSAMLCore
 			{
 				object tmp;
 				tmp = Nodes;
-				SBUtils.Unit.FreeAndNil(ref tmp);
+				SBUtils.__Global.FreeAndNil(ref tmp);
 				Nodes = (SBXMLCore.TElXMLNodeSet) tmp;
 				tmp = NSMap;
-				SBUtils.Unit.FreeAndNil(ref tmp);
+				SBUtils.__Global.FreeAndNil(ref tmp);
 				NSMap = (SBXMLCore.TElXMLNamespaceMap) tmp;
 			}
 			if (!FSequence && (FSubjectConfirmations.Count == 0))

@@ -29,7 +29,7 @@ namespace SBSSHClient
 			for (int i1 = StartPos, stop = SubLen; i1 <= stop; i1++)
 			{
                 i = i1;
-				if (SBUtils.Unit.CompareMem(SubStr, 0, Str, i, SubStrSize))
+				if (SBUtils.__Global.CompareMem(SubStr, 0, Str, i, SubStrSize))
 				{
 					StrPos = i;
 					break;
@@ -57,7 +57,7 @@ namespace SBSSHClient
             if ((Value != null ? Value.Length : 0) != 0)
             {
                 // Only the first lz bytes are treated as the value.
-                lz = (int)SBUtils.Unit.Min(Value != null ? Value.Length : 0, ValLength);
+                lz = (int)SBUtils.__Global.Min(Value != null ? Value.Length : 0, ValLength);
                 //trim leading 0s
                 i = 0;
                 while (i < (Value != null ? Value.Length : 0) && Value[i] == 0)
@@ -110,7 +110,7 @@ namespace SBSSHClient
                     }
                     // Shifts the significant bytes to start at reduce; without the kept zero,
                     // {0,0,0x12,0x34} becomes {0x12,0x34}.
-                    SBUtils.Unit.Move(Value, i, Value, reduce, lz - i);
+                    SBUtils.__Global.Move(Value, i, Value, reduce, lz - i);
                     // Always true here, so the shifted array is cut to newSz.
                     if (newSz <= lz - i + reduce)
                     {
@@ -129,7 +129,7 @@ namespace SBSSHClient
                 }
                 else if (!StripLeading && (Value != null ? Value.Length : 0) > 0 && (Value[i] > 0x80 || (Value != null ? Value.Length : 0) == 0))
                 {
-                    lz = (int)SBUtils.Unit.Min(Value != null ? Value.Length : 0, ValLength);
+                    lz = (int)SBUtils.__Global.Min(Value != null ? Value.Length : 0, ValLength);
                     int reduce;
                     int newSz;
                     byte[] dest, src;
@@ -150,7 +150,7 @@ namespace SBSSHClient
                             Array.Copy(src, dest, dlen);
                     }
                     Value = @internal;
-                    SBUtils.Unit.Move(Value, 0, Value, 1, reduce);
+                    SBUtils.__Global.Move(Value, 0, Value, 1, reduce);
                     Value[0] = 0;
                     return;
                 }

@@ -136,7 +136,7 @@ namespace SBSSHKeyStorage
 
 		public override void Add(TElSSHKey Key)
 		{
-			SBUtils.Unit.CheckLicenseKey();
+			SBUtils.__Global.CheckLicenseKey();
 			// A null key is ignored without error, and the count stays the same.
 			if (Key != null)
 			{
@@ -150,7 +150,7 @@ namespace SBSSHKeyStorage
 
 		public override void Remove(int Index)
 		{
-			SBUtils.Unit.CheckLicenseKey();
+			SBUtils.__Global.CheckLicenseKey();
 			// An index at or past the end is ignored without error rather than raising.
 			if (Index < FList.Count)
 			{
@@ -164,7 +164,7 @@ namespace SBSSHKeyStorage
 
 		public override void Clear()
 		{
-			SBUtils.Unit.CheckLicenseKey();
+			SBUtils.__Global.CheckLicenseKey();
 			// Items are removed from the front one at a time, and each key is freed right after it
 			// leaves the list, so every copy made by Add is released.
 			while (FList.Count > 0)

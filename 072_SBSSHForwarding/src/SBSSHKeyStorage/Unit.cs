@@ -88,11 +88,11 @@ namespace SBSSHKeyStorage
 			byte[] Result = new byte[16];
 			TMessageDigest128 Digest;
 			Digest = SBMD.Unit.HashMD5(Passphrase);
-			SBUtils.Unit.Move(SBUtils.Unit.StructureToByteArray(Digest), 0, Result, 0, 16);
+			SBUtils.__Global.Move(SBUtils.__Global.StructureToByteArray(Digest), 0, Result, 0, 16);
 			// Result is still 16 bytes long here; it must be extended only after this hash.
 			Digest = SBMD.Unit.HashMD5((byte[])((TBufferTypeConst)Passphrase + (TBufferTypeConst)Result));
 			Result = SetLength(Result, 24);
-			SBUtils.Unit.Move(SBUtils.Unit.StructureToByteArray(Digest), 0, Result, 16, 8);
+			SBUtils.__Global.Move(SBUtils.__Global.StructureToByteArray(Digest), 0, Result, 16, 8);
 			return Result;
 		}
 
@@ -107,20 +107,20 @@ namespace SBSSHKeyStorage
 			SBMath.Unit.LCreate(ref PrivExp);
 			TLInt Tmp = default(TLInt);
 			SBMath.Unit.LCreate(ref Tmp);
-			SBUtils.Unit.PointerToLInt(ref PMinus1, P);
+			SBUtils.__Global.PointerToLInt(ref PMinus1, P);
 			SBMath.Unit.LDec(ref PMinus1);
-			SBUtils.Unit.PointerToLInt(ref QMinus1, Q);
+			SBUtils.__Global.PointerToLInt(ref QMinus1, Q);
 			SBMath.Unit.LDec(ref QMinus1);
-			SBUtils.Unit.PointerToLInt(ref PrivExp, PrivateExponent);
+			SBUtils.__Global.PointerToLInt(ref PrivExp, PrivateExponent);
 			// Exponent1 = d mod (p-1) and Exponent2 = d mod (q-1). For example, d=103, p=11, q=13
 			// gives 3 and 7.
 			SBMath.Unit.LMod(PrivExp, PMinus1, ref Tmp);
 			int Size = 0;
 			byte[] Exponent1 = SetLength(null, Tmp.Length << 2);
-			SBUtils.Unit.LIntToPointer(Tmp, ref Exponent1, ref Size);
+			SBUtils.__Global.LIntToPointer(Tmp, ref Exponent1, ref Size);
 			SBMath.Unit.LMod(PrivExp, QMinus1, ref Tmp);
 			byte[] Exponent2 = SetLength(null, Tmp.Length << 2);
-			SBUtils.Unit.LIntToPointer(Tmp, ref Exponent2, ref Size);
+			SBUtils.__Global.LIntToPointer(Tmp, ref Exponent2, ref Size);
 			SBMath.Unit.LDestroy(ref PMinus1);
 			SBMath.Unit.LDestroy(ref QMinus1);
 			SBMath.Unit.LDestroy(ref PrivExp);
@@ -157,14 +157,14 @@ namespace SBSSHKeyStorage
 			Ctx.__Initialize__();
 			SBSHA.Unit.InitializeSHA1(ref Ctx);
 			SBSHA.Unit.HashSHA1(ref Ctx, cv, 4);
-			SBSHA.Unit.HashSHA1(ref Ctx, SBUtils.Unit.BytesOfString(Passphrase));
+			SBSHA.Unit.HashSHA1(ref Ctx, SBUtils.__Global.BytesOfString(Passphrase));
 			TMessageDigest160 Digest = SBSHA.Unit.FinalizeSHA1(ref Ctx);
-			result = SBUtils.Unit.DigestToBinary160(Digest);
+			result = SBUtils.__Global.DigestToBinary160(Digest);
 			SBSHA.Unit.InitializeSHA1(ref Ctx);
 			SBSHA.Unit.HashSHA1(ref Ctx, cw, 4);
-			SBSHA.Unit.HashSHA1(ref Ctx, SBUtils.Unit.BytesOfString(Passphrase));
+			SBSHA.Unit.HashSHA1(ref Ctx, SBUtils.__Global.BytesOfString(Passphrase));
 			Digest = SBSHA.Unit.FinalizeSHA1(ref Ctx);
-			result = (byte[])((TBufferTypeConst)result + (TBufferTypeConst)SBUtils.Unit.DigestToBinary160(Digest));
+			result = (byte[])((TBufferTypeConst)result + (TBufferTypeConst)SBUtils.__Global.DigestToBinary160(Digest));
 			result = SetLength(result, 32);
 			return result;
 		}
@@ -183,10 +183,10 @@ namespace SBSSHKeyStorage
 			Ctx2.__Initialize__();
 			byte[] Key = null;
 			TMessageDigest160 EKey;
-			byte[] Nk = SBUtils.Unit.BytesOfString("putty-private-key-file-mac-key" + Passphrase);
+			byte[] Nk = SBUtils.__Global.BytesOfString("putty-private-key-file-mac-key" + Passphrase);
 			EKey = SBSHA.Unit.HashSHA1(Nk);
 			byte[] KeyDigest = new byte[20];
-			SBUtils.Unit.Move(SBUtils.Unit.StructureToByteArray(EKey), 0, KeyDigest, 0, 20);
+			SBUtils.__Global.Move(SBUtils.__Global.StructureToByteArray(EKey), 0, KeyDigest, 0, 20);
 			// The key is padded to the 64-byte SHA-1 block, so bytes 20..63 hold only the pad
 			// value.
 			Key = SetLength(Key, 64);
@@ -196,7 +196,7 @@ namespace SBSSHKeyStorage
 				Key[i] = (byte)(KeyDigest[i] ^ 0x36);
 			}
 
-			SBUtils.Unit.FillChar(Key, 64 - KeyLen, 0x36, KeyLen);
+			SBUtils.__Global.FillChar(Key, 64 - KeyLen, 0x36, KeyLen);
 
 			SBSHA.Unit.InitializeSHA1(ref Ctx1);
 			SBSHA.Unit.HashSHA1(ref Ctx1, Key, 64);
@@ -205,21 +205,21 @@ namespace SBSSHKeyStorage
 				Key[i] = (byte)(KeyDigest[i] ^ 0x5C);
 			}
 
-			SBUtils.Unit.FillChar(Key, 64 - KeyLen, 0x5C, KeyLen);
+			SBUtils.__Global.FillChar(Key, 64 - KeyLen, 0x5C, KeyLen);
 
 			SBSHA.Unit.InitializeSHA1(ref Ctx2);
 			SBSHA.Unit.HashSHA1(ref Ctx2, Key, 64);
 
 			// The key is cleared only after both pads have been absorbed into Ctx1 and Ctx2, so
 			// the later steps no longer need it.
-			SBUtils.Unit.FillChar(Key, 64, 0, 0);
+			SBUtils.__Global.FillChar(Key, 64, 0, 0);
 
 			SBSHA.Unit.HashSHA1(ref Ctx1, Data);
 
 			EKey = SBSHA.Unit.FinalizeSHA1(ref Ctx1);
 
 			// The outer hash takes the 20-byte inner digest, not Data.
-			SBSHA.Unit.HashSHA1(ref Ctx2, SBUtils.Unit.StructureToByteArray(EKey));
+			SBSHA.Unit.HashSHA1(ref Ctx2, SBUtils.__Global.StructureToByteArray(EKey));
 
 			return SBSHA.Unit.FinalizeSHA1(ref Ctx2);
 		}

@@ -66,7 +66,7 @@ namespace SBSSHUtils
 			_WriteString = new byte[Math.Max(tmp7, 0)];
 			if (tmp7 > 0 && tmp5 != null)
 				Array.Copy(tmp5, _WriteString, Math.Min(tmp5.Length, tmp7));
-			SBUtils.Unit.Move(S, 0, _WriteString, 4, (int)size);
+			SBUtils.__Global.Move(S, 0, _WriteString, 4, (int)size);
 			return _WriteString;
 		}
 		
@@ -143,7 +143,7 @@ namespace SBSSHUtils
 			_tmp19 = new byte[Math.Max(tmp18, 0)];
 			if (tmp18 > 0 && tmp17 != null)
 				Array.Copy(tmp17, _tmp19, Math.Min(tmp17.Length, tmp18));
-			SBUtils.Unit.Move(P, i, _tmp19, S, Size);
+			SBUtils.__Global.Move(P, i, _tmp19, S, Size);
 			return _tmp19;
 		}
 		
@@ -228,7 +228,7 @@ namespace SBSSHUtils
 			// Size must cover the 2-byte header plus the value bytes, or SInvalidSize is thrown.
 			if ((int)(Size - 2) < (P != null? P.Length : 0))
 				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));
-			SBUtils.Unit.Move(Buffer, AIndex + 2, P, 0, P != null? P.Length : 0);
+			SBUtils.__Global.Move(Buffer, AIndex + 2, P, 0, P != null? P.Length : 0);
 			return P;
 		}
 		
@@ -280,12 +280,12 @@ namespace SBSSHUtils
 				_P = new byte[Math.Max(tmp37, 0)];
 				if (tmp37 > 0 && tmp38 != null)
 					Array.Copy(tmp38, _P, Math.Min(tmp38.Length, tmp37));
-				SBUtils.Unit.Move(P, i + 5, _P, 0, _P != null? _P.Length : 0);
+				SBUtils.__Global.Move(P, i + 5, _P, 0, _P != null? _P.Length : 0);
 				HeaderSz = 5;
 			}
 			else
 			{
-				SBUtils.Unit.Move(P, i + 4, _P, 0, _P != null? _P.Length : 0);
+				SBUtils.__Global.Move(P, i + 4, _P, 0, _P != null? _P.Length : 0);
 				HeaderSz = 4;
 			}
 			return _P;
@@ -333,7 +333,7 @@ namespace SBSSHUtils
 				_ReadBuffer = tmp42;
 				if (i > 0 && tmp43 != null)
 					Array.Copy(tmp43, _ReadBuffer, Math.Min(tmp43.Length, i));
-				SBUtils.Unit.Move(Buffer, 4 + AIndex, _ReadBuffer, 0, i);
+				SBUtils.__Global.Move(Buffer, 4 + AIndex, _ReadBuffer, 0, i);
 			}
 			else
 				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));
@@ -355,7 +355,7 @@ namespace SBSSHUtils
 				else
 					_ReadString = _ReadString.Substring(0, i);
 				// Built from the i bytes that follow the 4-byte prefix.
-				_ReadString = SBUtils.Unit.StringOfBytes(Buffer, AIndex + 4, i);
+				_ReadString = SBUtils.__Global.StringOfBytes(Buffer, AIndex + 4, i);
 			}
 			else
 				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));

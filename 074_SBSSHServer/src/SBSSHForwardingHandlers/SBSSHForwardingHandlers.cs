@@ -98,7 +98,7 @@ namespace SBSSHForwardingHandlers
 			}
 			catch(System.Exception E)
 			{
-				if (SBUtils.Unit.DefaultExceptionHandler(E))
+				if (SBUtils.__Global.DefaultExceptionHandler(E))
 					throw;
             }
 		}
@@ -274,7 +274,7 @@ namespace SBSSHForwardingHandlers
 			// Frees the owned socket. FSocket still refers to the freed object afterwards, and
 			// this override does not call the base NFinalize.
 			object Obj = FClientSocket;
-			SBUtils.Unit.FreeAndNil(ref Obj);
+			SBUtils.__Global.FreeAndNil(ref Obj);
 			FClientSocket = Obj as TElSocket;
 		}
 
@@ -640,7 +640,7 @@ namespace SBSSHForwardingHandlers
 		protected override void NFinalize()
 		{
 			object Obj = FClientSocket;
-			SBUtils.Unit.FreeAndNil(ref Obj);
+			SBUtils.__Global.FreeAndNil(ref Obj);
 			FClientSocket = Obj as TElSocket;
 			// The alias is cleared as well, so later socket calls do not reach the freed object.
 			FSocket = null;

@@ -152,8 +152,8 @@ namespace SBSSHHandlers
                     // The spool grows by Size and the new bytes go at the end. For example, a
                     // spool of 5 bytes plus 3 incoming bytes becomes 8 bytes, with the new data at
                     // index 5.
-                    SBUtils.Unit.SetLength(ref FInputSpool, i + Size);
-                    SBUtils.Unit.SBMove(Buffer, 0, FInputSpool, i, Size);
+                    SBUtils.__Global.SetLength(ref FInputSpool, i + Size);
+                    SBUtils.__Global.SBMove(Buffer, 0, FInputSpool, i, Size);
                     // The flag is set inside the lock, after the bytes are in place, so a woken
                     // reader always finds the data.
                     FActivityFlag.Set();
@@ -248,13 +248,13 @@ namespace SBSSHHandlers
                 // Takes min(available, Size). For example, with 10 bytes spooled and Size 4, it
                 // returns 4 and leaves 6. The caller must make sure Buffer has room from
                 // StartIndex onward.
-                result = (int)SBUtils.Unit.Min(FInputSpool == null ? 0 : FInputSpool.Length, Size);
+                result = (int)SBUtils.__Global.Min(FInputSpool == null ? 0 : FInputSpool.Length, Size);
                 i = FInputSpool == null ? 0 : FInputSpool.Length;
-                SBUtils.Unit.SBMove(FInputSpool, 0, Buffer, StartIndex, result);
+                SBUtils.__Global.SBMove(FInputSpool, 0, Buffer, StartIndex, result);
                 // Moves the unread rest to the front, and then the spool is cut down to the bytes
                 // still left.
-                SBUtils.Unit.SBMove(FInputSpool, result, FInputSpool, 0, i - result);
-                SBUtils.Unit.SetLength(ref FInputSpool, i - result);
+                SBUtils.__Global.SBMove(FInputSpool, result, FInputSpool, 0, i - result);
+                SBUtils.__Global.SetLength(ref FInputSpool, i - result);
             }
             finally
             {
@@ -529,13 +529,13 @@ namespace SBSSHHandlers
             NFinalize();
             {
                 object Obj = FActivityFlag;
-                SBUtils.Unit.FreeAndNil(ref Obj);
+                SBUtils.__Global.FreeAndNil(ref Obj);
                 FActivityFlag = Obj as ManualResetEvent;
             }
 
             {
                 object Obj = FSharedResource;
-                SBUtils.Unit.FreeAndNil(ref Obj);
+                SBUtils.__Global.FreeAndNil(ref Obj);
                 FSharedResource = Obj as TElSharedResource;
             }
 

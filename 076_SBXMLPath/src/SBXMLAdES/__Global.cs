@@ -400,7 +400,7 @@ public class __Global {
 				{
 					retcode = SBPKCS7.__Global.ProcessAlgorithmIdentifier(miParms.GetField(0), ref oid, ref _params, false);
 					if (retcode == 0) {
-						result = SBUtils.__Global.GetHashAlgorithmByOID(oid);
+						result = SBConstants.__Global.GetHashAlgorithmByOID(oid);
 						DigestData = ((miParms.GetField(1)) as TElASN1SimpleTag).Content;
 					}
 				}

@@ -234,7 +234,7 @@ public class TElXMLDOMEntityReference : TElXMLDOMNode
         }
         // "&#;" and "&#x;" leave the value empty and are rejected here, before the closing ";" is
         // checked.
-        if ( SBUtils.Unit.Length(fNodeValue) < 1 )
+        if ( SBUtils.__Global.Length(fNodeValue) < 1 )
           res.Parser().RaiseExc("TElXMLDOMEntityReference: entity is empty");
       }
       else
@@ -266,7 +266,7 @@ public class TElXMLDOMEntityReference : TElXMLDOMNode
           // Turns the "$" form back into hex markup. For example, "$41" is written as "&#x41;".
           if ( fNodeValue[0] == '$' )
           {
-            str = "#x" + SBStrUtils.__Global.StringSubstring( fNodeValue, 1, SBUtils.Unit.Length(fNodeValue) - 1 );
+            str = "#x" + SBStrUtils.__Global.StringSubstring( fNodeValue, 1, SBUtils.__Global.Length(fNodeValue) - 1 );
           }
           else
           {
@@ -477,7 +477,7 @@ public class TElXMLDOMProcessingInstruction : TElXMLDOMNode
       fNodeValue = res.Parser().UntilString("?>", false);
       // Data must be separated from the target by at least one blank. Because of this check,
       // "<?pi?>" is accepted but "<?pidata?>" is not.
-      if ( SBUtils.Unit.Length(fNodeValue) > 0 && SBUtils.Unit.Length(FWhitespace) == 0 )
+      if ( SBUtils.__Global.Length(fNodeValue) > 0 && SBUtils.__Global.Length(FWhitespace) == 0 )
         res.Parser().RaiseExc("TElXMLDOMProcessingInstruction: blank expected");
       Result = true;
     }
@@ -509,11 +509,11 @@ public class TElXMLDOMProcessingInstruction : TElXMLDOMNode
     // a single space is added.
     if ( aMethod == SBXMLDefs.__Global.cDOMMethodXML )
     {
-      if ( SBUtils.Unit.Length(FWhitespace) > 0 )
+      if ( SBUtils.__Global.Length(FWhitespace) > 0 )
         res.Parser().Write(FWhitespace);
-      if ( SBUtils.Unit.Length(fNodeValue) > 0 )
+      if ( SBUtils.__Global.Length(fNodeValue) > 0 )
       {
-        if ( SBUtils.Unit.Length(FWhitespace) == 0 )
+        if ( SBUtils.__Global.Length(FWhitespace) == 0 )
           res.Parser().Write(" ");
         res.Parser().Write(fNodeValue);
       }
@@ -522,7 +522,7 @@ public class TElXMLDOMProcessingInstruction : TElXMLDOMNode
     {
       // The other methods always use exactly one space between target and data, and write none
       // when the data is empty.
-      if ( SBUtils.Unit.Length(fNodeValue) > 0 )
+      if ( SBUtils.__Global.Length(fNodeValue) > 0 )
       {
         res.Parser().Write(" ");
         res.Parser().Write(fNodeValue);

@@ -381,7 +381,7 @@ namespace SBXMLCore
 		{
 			int i;
 			TElXMLDOMNode Child;
-			SBUtils.ArrayList atts, AppendedAtts, att2;
+			System.Collections.ArrayList atts, AppendedAtts, att2;
 			TElXMLDOMAttr Attr;
 			string attr_prefix = null;
 			int tag_head_end;
@@ -478,8 +478,8 @@ namespace SBXMLCore
 				Parser().Write(GetNodeName());
 
 				// Sort all attributes and their children
-				atts = new SBUtils.ArrayList();
-				AppendedAtts = new SBUtils.ArrayList();
+				atts = new System.Collections.ArrayList();
+				AppendedAtts = new System.Collections.ArrayList();
 
 				try
 				{
@@ -566,10 +566,10 @@ namespace SBXMLCore
 				{
 					object TempObject = AppendedAtts;
 					SBUtils.__Global.FreeAndNil(ref TempObject);
-					AppendedAtts = (SBUtils.ArrayList)TempObject;
+					AppendedAtts = (System.Collections.ArrayList)TempObject;
 					TempObject = atts;
 					SBUtils.__Global.FreeAndNil(ref TempObject);
-					atts = (SBUtils.ArrayList)TempObject;
+					atts = (System.Collections.ArrayList)TempObject;
 				}
 
 				Parser().Write('>');
@@ -1160,7 +1160,7 @@ namespace SBXMLCore
 			TElXMLDOMNode Parent;
 			TElXMLDOMElement FooElem, FooElem2;
 			TElXMLDOMAttr CurrAttr;
-			SBUtils.ArrayList aa;
+			System.Collections.ArrayList aa;
 			string fb, ba, bs;
 			string prefix = null;
 			string Result;

@@ -8,7 +8,7 @@ namespace SBXMLCore
 /// </summary>
 public class TElXMLNodeSet : SBUtils.TSBDisposableBase
 {
-	protected SBUtils.ArrayList FNodes;
+	protected System.Collections.ArrayList FNodes;
 
 	protected bool FOwnNodes;
 
@@ -35,7 +35,7 @@ public class TElXMLNodeSet : SBUtils.TSBDisposableBase
 
 	public TElXMLNodeSet(bool AOwnNodes) : base()
 	{
-		FNodes = new SBUtils.ArrayList();
+		FNodes = new System.Collections.ArrayList();
 		FOwnNodes = AOwnNodes;
 	}
 
@@ -46,7 +46,7 @@ public class TElXMLNodeSet : SBUtils.TSBDisposableBase
 	{
 		TElXMLNodeSet t = this;
 
-		FNodes = new SBUtils.ArrayList();
+		FNodes = new System.Collections.ArrayList();
 		FOwnNodes = true;
 		int j;
 		{
@@ -65,7 +65,7 @@ public class TElXMLNodeSet : SBUtils.TSBDisposableBase
 		t.Clear();
 		object __temp38 = FNodes;
 		SBUtils.__Global.FreeAndNil(ref __temp38);
-		FNodes = (SBUtils.ArrayList) __temp38;
+		FNodes = (System.Collections.ArrayList) __temp38;
 		base.Destroy();
 	}
 

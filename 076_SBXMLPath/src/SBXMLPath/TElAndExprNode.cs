@@ -143,12 +143,12 @@ namespace SBXMLPath
         /// non-empty string; any child without a usable value makes the result NaN and stops
         /// evaluation.
         /// </summary>
-        public SBXMLPath.TElBoolean GetResBoolean(SBXMLCore.TElXMLDOMNode Context, SBUtils.ArrayList List)
+        public SBXMLPath.TElBoolean GetResBoolean(SBXMLCore.TElXMLDOMNode Context, System.Collections.ArrayList List)
         {
             int i;
-            SBUtils.ArrayList PredicateList;
+            System.Collections.ArrayList PredicateList;
             int ResCode = 0;
-            SBUtils.ArrayList NodeList;
+            System.Collections.ArrayList NodeList;
             SBXMLPath.TElBoolean Bool ;
             SBXMLPath.TElNumber Predicate ;
             SBXMLPath.TElString Str ;
@@ -177,7 +177,7 @@ namespace SBXMLPath
                         case 6:
                         {
                                 ResCode = 0;
-                                PredicateList = new SBUtils.ArrayList();
+                                PredicateList = new System.Collections.ArrayList();
                                 try
                                 {
                                     PredicateList.Add(Context);
@@ -201,7 +201,7 @@ namespace SBXMLPath
                         case 19:
                         {
                             ResCode = 2;
-                            PredicateList = new SBUtils.ArrayList();
+                            PredicateList = new System.Collections.ArrayList();
                             try
                             {
                                 PredicateList.Add(Context);

@@ -144,12 +144,12 @@ namespace SBXMLPath
         /// True if any child is true: nonzero number, true boolean, non-empty node set or non-empty
         /// string; a child giving no usable value makes the result NaN and stops evaluation.
         /// </summary>
-        public SBXMLPath.TElBoolean GetResBoolean(SBXMLCore.TElXMLDOMNode Context, SBUtils.ArrayList List)
+        public SBXMLPath.TElBoolean GetResBoolean(SBXMLCore.TElXMLDOMNode Context, System.Collections.ArrayList List)
         {
             int i;
-            SBUtils.ArrayList PredicateList;
+            System.Collections.ArrayList PredicateList;
             int ResCode = 0;
-            SBUtils.ArrayList NodeList;
+            System.Collections.ArrayList NodeList;
             SBXMLPath.TElBoolean Bool ;
             SBXMLPath.TElNumber Predicate ;
             SBXMLPath.TElString Str ;
@@ -179,7 +179,7 @@ namespace SBXMLPath
                             // Path children are evaluated from the context node alone and treated
                             // as a node set.
                             ResCode = 0;
-                            PredicateList = new SBUtils.ArrayList();
+                            PredicateList = new System.Collections.ArrayList();
                             try
                             {
                                 PredicateList.Add(Context);
@@ -203,7 +203,7 @@ namespace SBXMLPath
                         case 19:
                         {
                             ResCode = 2;
-                            PredicateList = new SBUtils.ArrayList();
+                            PredicateList = new System.Collections.ArrayList();
                             try
                             {
                                 PredicateList.Add(Context);

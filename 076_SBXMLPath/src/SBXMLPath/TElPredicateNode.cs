@@ -136,21 +136,21 @@ namespace SBXMLPath
         /// Filters the node list through each condition in turn and returns a new list; the input
         /// list itself is never freed here.
         /// </summary>
-        public SBUtils.ArrayList GetResList(SBUtils.ArrayList List)
+        public System.Collections.ArrayList GetResList(System.Collections.ArrayList List)
         {
             int i;
             int j;
-            SBUtils.ArrayList PrevList;
-            SBUtils.ArrayList Result;
+            System.Collections.ArrayList PrevList;
+            System.Collections.ArrayList Result;
             SBXMLPath.TElBoolean BooleanRes ;
             int ResCode = 0;
             SBXMLPath.TElNumber Num ;
             SBXMLPath.TElNumber NumPosition ;
             SBXMLPath.TElBoolean BoolFilter ;
-            SBUtils.ArrayList NodeListPosition ;
+            System.Collections.ArrayList NodeListPosition ;
             SBXMLPath.TElString Str1 ;
-            SBUtils.ArrayList StepList ;
-            SBUtils.ArrayList StepResult ;
+            System.Collections.ArrayList StepList ;
+            System.Collections.ArrayList StepResult ;
             object FreedObject ;
             Result = List;
             {
@@ -165,9 +165,9 @@ namespace SBXMLPath
                     {
                         FreedObject = Result;
                         SBUtils.__Global.FreeAndNil(ref FreedObject);
-                        Result = (SBUtils.ArrayList)FreedObject;
+                        Result = (System.Collections.ArrayList)FreedObject;
                     }
-                    Result = new SBUtils.ArrayList();
+                    Result = new System.Collections.ArrayList();
                     {
                         int __dummLimit___ = PrevList.Count - 1;
                         for(j = 0; j <= __dummLimit___; j++)
@@ -180,7 +180,7 @@ namespace SBXMLPath
                                 case 5:
                                 case 6:
                                     {
-                                        StepList = new SBUtils.ArrayList();
+                                        StepList = new System.Collections.ArrayList();
                                         StepList.Add(PrevList[((j))]);
                                         // A path condition keeps the node if evaluating the path
                                         // from that node alone yields at least one node.

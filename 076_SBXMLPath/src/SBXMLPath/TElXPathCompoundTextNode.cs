@@ -30,7 +30,7 @@ namespace SBXMLPath
     internal class TElXPathCompoundTextNode : TElXMLDOMCharacterData
     {
 
-        protected internal SBUtils.ArrayList FNodes;
+        protected internal System.Collections.ArrayList FNodes;
 
 
         protected internal override int GetNodeType()
@@ -105,7 +105,7 @@ namespace SBXMLPath
 
         public TElXPathCompoundTextNode() : base(null)
         {
-            FNodes = new SBUtils.ArrayList();
+            FNodes = new System.Collections.ArrayList();
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace SBXMLPath
         {
             object TempObject = FNodes;
             SBUtils.__Global.FreeAndNil(ref TempObject);
-            FNodes = (SBUtils.ArrayList)(TempObject);
+            FNodes = (System.Collections.ArrayList)(TempObject);
             base.Destroy();
         }
 

@@ -120,10 +120,10 @@ byte[] Temp = default(byte[]);
 	else
 	{
 		i = 0;
-		SBUtils.__Global.Base64Encode(Buf, ref Temp, ref i, false);
+		SBEncoding.__Global.Base64Encode(Buf, ref Temp, ref i, false);
 		SBUtils.__Global.SetLength(ref Temp, i);
 
-		if (SBUtils.__Global.Base64Encode(Buf, ref Temp, ref i, false) 
+		if (SBEncoding.__Global.Base64Encode(Buf, ref Temp, ref i, false) 
 		? false 
 		: true)
 			throw new EElXMLError("Encode to Base64 failed.");
@@ -172,10 +172,10 @@ byte[] Result = default(byte[]);
 
 	SBUtils.__Global.SetLength(ref Temp, n);
 	i = 0;
-	SBUtils.__Global.Base64Decode(Temp, ref Result, ref i);
+	SBEncoding.__Global.Base64Decode(Temp, ref Result, ref i);
 	SBUtils.__Global.SetLength(ref Result, i);
 
-	if (SBUtils.__Global.Base64Decode(Temp, ref Result, ref i) != 0)
+	if (SBEncoding.__Global.Base64Decode(Temp, ref Result, ref i) != 0)
 		throw new EElXMLError("Decode from Base64 failed.");
 	
 	SBUtils.__Global.SetLength(ref Result, i);
@@ -980,7 +980,7 @@ string Result = "";
         if ((Descriptor != null 
         ? Descriptor.Length 
         : 0) == 0)
-            Descriptor = SBUtils.__Global.OIDToStr(RDN.get_OIDs(Idx[i]));
+            Descriptor = SBStrUtils.__Global.OIDToStr(RDN.get_OIDs(Idx[i]));
         
         if ((Descriptor != null 
         ? Descriptor.Length 
@@ -1116,7 +1116,7 @@ byte[] Value = default(byte[]);
 				    	// whole attribute.
 				    	try
 					    {
-						    B = SBUtils.__Global.StrToOID(s);
+						    B = SBStrUtils.__Global.StrToOID(s);
 					    }
 					    catch
 					    {

@@ -47,13 +47,13 @@ namespace SBXMLTransform
 			if (FOldMode)
 			{
 				RetSize = 0;
-				SBUtils.__Global.Base64Encode(Data, ref FTransformedData, ref RetSize, false);
+				SBEncoding.__Global.Base64Encode(Data, ref FTransformedData, ref RetSize, false);
 				SBUtils.__Global.SetLength(ref FTransformedData, RetSize);
 
 				// Calls Base64Encode again with the buffer now sized to RetSize from the first
 				// call, which sets RetSize. Only this second call is checked for failure; the last
 				// SetLength trims the buffer to the bytes actually written.
-				if (!SBUtils.__Global.Base64Encode(Data, ref FTransformedData, ref RetSize, false))
+				if (!SBEncoding.__Global.Base64Encode(Data, ref FTransformedData, ref RetSize, false))
 					throw new EElXMLTransformError("Transform from Base64 failed.");
 
 				SBUtils.__Global.SetLength(ref FTransformedData, RetSize);
@@ -61,13 +61,13 @@ namespace SBXMLTransform
 			else
 			{
 				RetSize = 0;
-				SBUtils.__Global.Base64Decode(Data, ref FTransformedData, ref RetSize);
+				SBEncoding.__Global.Base64Decode(Data, ref FTransformedData, ref RetSize);
 				SBUtils.__Global.SetLength(ref FTransformedData, RetSize);
 
 				// Calls Base64Decode again with the buffer now sized to RetSize from the first
 				// call. A nonzero return means failure, and the last SetLength trims to the actual
 				// decoded length, which can be below the first estimate.
-				if (SBUtils.__Global.Base64Decode(Data, ref FTransformedData, ref RetSize) != 0)
+				if (SBEncoding.__Global.Base64Decode(Data, ref FTransformedData, ref RetSize) != 0)
 					throw new EElXMLTransformError("Transform from Base64 failed.");
 
 				SBUtils.__Global.SetLength(ref FTransformedData, RetSize);

@@ -269,7 +269,7 @@ namespace SBXMLAdES
   {
     private const short DefaultDigestMethod = 1;
 
-    protected SBUtils.ArrayList FCRLRefs;
+    protected System.Collections.ArrayList FCRLRefs;
 
     protected int GetCount()
     {
@@ -294,7 +294,7 @@ namespace SBXMLAdES
 
     public TElXMLCRLRefs() : base()
     {
-      FCRLRefs = new SBUtils.ArrayList();
+      FCRLRefs = new System.Collections.ArrayList();
     }
 
     public override void Destroy()

@@ -886,7 +886,7 @@ namespace SBXMLAdES
     /// </summary>
     public class TElXMLAnyTypeList : TSBDisposableBase
     {
-        protected SBUtils.ArrayList FItems;
+        protected System.Collections.ArrayList FItems;
         
         protected int GetCount()
         {
@@ -903,7 +903,7 @@ namespace SBXMLAdES
         
         public TElXMLAnyTypeList() : base()
         {
-            FItems = new SBUtils.ArrayList();
+            FItems = new System.Collections.ArrayList();
         }
         
 

@@ -814,11 +814,11 @@ namespace SBXMLAdES
             throw new EElXMLAdESError(724995, "Index out of bounds ({0}).", Index);
         }
 
-        protected SBUtils.ArrayList FCounterSignatures;
+        protected System.Collections.ArrayList FCounterSignatures;
 
         public TElXMLCounterSignatureList()
         {
-            FCounterSignatures = new SBUtils.ArrayList();
+            FCounterSignatures = new System.Collections.ArrayList();
         }
 
         override public void Destroy()

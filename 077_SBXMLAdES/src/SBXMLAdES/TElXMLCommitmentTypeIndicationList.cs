@@ -22,7 +22,7 @@ using SBXMLDefs;
 /// <seealso cref="CommitmentTypeIndication" />
 #endif
 public class TElXMLCommitmentTypeIndicationList : SBUtils.TSBDisposableBase {
-	protected SBUtils.ArrayList FCommitmentTypeIndications;
+	protected System.Collections.ArrayList FCommitmentTypeIndications;
 	/// <summary>Implements retrieving the <see cref="Count"/> property value.</summary>
 	/// <returns>The <see cref="Count"/> property value.</returns>
 	/// <remarks>
@@ -57,7 +57,7 @@ public class TElXMLCommitmentTypeIndicationList : SBUtils.TSBDisposableBase {
 /// </remarks>
 #endif
 	public TElXMLCommitmentTypeIndicationList() {
-		FCommitmentTypeIndications = new SBUtils.ArrayList();
+		FCommitmentTypeIndications = new System.Collections.ArrayList();
 	}
 #if SBX_PUBLIC_DOCS
   /// <summary>Implements the <c><![CDATA[Destroy]]></c> method.</summary>
@@ -70,7 +70,7 @@ public class TElXMLCommitmentTypeIndicationList : SBUtils.TSBDisposableBase {
 		Clear();
     object v = FCommitmentTypeIndications;
     SBUtils.__Global.FreeAndNil(ref v);
-    FCommitmentTypeIndications = (SBUtils.ArrayList)v;
+    FCommitmentTypeIndications = (System.Collections.ArrayList)v;
     base.Destroy();
 	}
 #if SBX_PUBLIC_DOCS

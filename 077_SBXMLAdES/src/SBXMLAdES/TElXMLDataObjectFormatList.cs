@@ -22,7 +22,7 @@ using SBXMLDefs;
 /// <seealso cref="DataObjectFormat" />
 #endif
 public class TElXMLDataObjectFormatList : SBUtils.TSBDisposableBase {
-	protected SBUtils.ArrayList FDataObjectFormats;
+	protected System.Collections.ArrayList FDataObjectFormats;
 	/// <summary>Implements retrieving the <see cref="Count"/> property value.</summary>
 	/// <returns>The <see cref="Count"/> property value.</returns>
 	/// <remarks>
@@ -57,7 +57,7 @@ public class TElXMLDataObjectFormatList : SBUtils.TSBDisposableBase {
 /// </remarks>
 #endif
 	public TElXMLDataObjectFormatList() {
-		FDataObjectFormats = new SBUtils.ArrayList();
+		FDataObjectFormats = new System.Collections.ArrayList();
 	}
 #if SBX_PUBLIC_DOCS
   /// <summary>Implements the <c><![CDATA[Destroy]]></c> method.</summary>
@@ -69,7 +69,7 @@ public class TElXMLDataObjectFormatList : SBUtils.TSBDisposableBase {
 		Clear();
     object v = FDataObjectFormats;
     SBUtils.__Global.FreeAndNil(ref v);
-    FDataObjectFormats = (SBUtils.ArrayList)v;
+    FDataObjectFormats = (System.Collections.ArrayList)v;
     base.Destroy();
 	}
 #if SBX_PUBLIC_DOCS

@@ -11,7 +11,7 @@ namespace SBXMLAdES
 /// </summary>
 public class TElXMLOCSPValues : TElXMLEncapsulatedPKIDataList
 {
-    protected SBUtils.ArrayList FOCSPResponses;
+    protected System.Collections.ArrayList FOCSPResponses;
     
     /// <summary>
     /// Parses the stored bytes into a response on first access and caches it; later calls return
@@ -56,7 +56,7 @@ public class TElXMLOCSPValues : TElXMLEncapsulatedPKIDataList
 
     public TElXMLOCSPValues() : base()
     {
-        FOCSPResponses = new SBUtils.ArrayList();
+        FOCSPResponses = new System.Collections.ArrayList();
     }
 
     public override void Destroy()
@@ -64,7 +64,7 @@ public class TElXMLOCSPValues : TElXMLEncapsulatedPKIDataList
         Clear();
         object obj = FOCSPResponses;
         SBUtils.__Global.FreeAndNil(ref obj);
-        FOCSPResponses = (SBUtils.ArrayList)obj;
+        FOCSPResponses = (System.Collections.ArrayList)obj;
         base.Destroy();
     }
 

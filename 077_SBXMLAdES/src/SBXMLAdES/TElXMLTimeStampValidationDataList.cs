@@ -11,7 +11,7 @@ public class TElXMLTimeStampValidationDataList : SBUtils.TSBDisposableBase
     /// <summary>
     /// The list owns its entries: Delete, Clear and Destroy free them.
     /// </summary>
-    protected SBUtils.ArrayList FTSPValidationDataList;
+    protected System.Collections.ArrayList FTSPValidationDataList;
     
     protected int GetCount()
     {
@@ -33,7 +33,7 @@ public class TElXMLTimeStampValidationDataList : SBUtils.TSBDisposableBase
 
     public TElXMLTimeStampValidationDataList() : base()
 	{
-        FTSPValidationDataList = new SBUtils.ArrayList();
+        FTSPValidationDataList = new System.Collections.ArrayList();
 	}
 
     public override void Destroy()
@@ -41,7 +41,7 @@ public class TElXMLTimeStampValidationDataList : SBUtils.TSBDisposableBase
         Clear();
         object obj = FTSPValidationDataList;
         SBUtils.__Global.FreeAndNil(ref obj);
-        FTSPValidationDataList = (SBUtils.ArrayList)obj;
+        FTSPValidationDataList = (System.Collections.ArrayList)obj;
         base.Destroy();
     }
 

@@ -6,7 +6,7 @@ using System.Collections;
 namespace SBXMLAdES{
 	public class TElXMLCertIDListV2 : TElXMLAdESElement
 	{
-		protected SBUtils.ArrayList FCertIDs;
+		protected System.Collections.ArrayList FCertIDs;
 
 		protected int GetCount()
 		{
@@ -33,7 +33,7 @@ namespace SBXMLAdES{
 
 		public TElXMLCertIDListV2(short AVersion, string AName, bool SupportedV141) : base(AVersion, AName, SupportedV141)
 		{
-			FCertIDs = new SBUtils.ArrayList();
+			FCertIDs = new System.Collections.ArrayList();
 		}
 
 		public override void Destroy()
@@ -41,7 +41,7 @@ namespace SBXMLAdES{
 			Clear();
 			object List = FCertIDs;
 			SBUtils.__Global.FreeAndNil(ref List);
-			FCertIDs = (SBUtils.ArrayList)List;
+			FCertIDs = (System.Collections.ArrayList)List;
 			base.Destroy();
 		}
 

@@ -38,16 +38,16 @@ namespace SBXMLEnc
 
         public override void Destroy()
         {
-            SBUtils.FreeAndNil(ref FEncryptedKey);
-            SBUtils.ReleaseString(ref FEncryptionPrefix);
-            SBUtils.ReleaseString(ref FSignaturePrefix);
+            SBUtils.__Global.FreeAndNil(ref FEncryptedKey);
+            SBUtils.__Global.ReleaseString(ref FEncryptionPrefix);
+            SBUtils.__Global.ReleaseString(ref FSignaturePrefix);
             base.Destroy();
         }
 
         public override void Clear()
         {
             // Only the key is dropped here; the base state and the prefixes are kept.
-            SBUtils.FreeAndNil(ref FEncryptedKey);
+            SBUtils.__Global.FreeAndNil(ref FEncryptedKey);
         }
 
         public override bool IsEmpty()
@@ -158,7 +158,7 @@ namespace SBXMLEnc
                 {
                     // On any failure the partly built element is released and not returned, and
                     // the exception is rethrown.
-                    SBUtils.FreeAndNil(ref result);
+                    SBUtils.__Global.FreeAndNil(ref result);
                     throw;
                 }
             }

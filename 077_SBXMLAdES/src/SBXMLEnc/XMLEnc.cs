@@ -59,7 +59,7 @@ namespace SBXMLEnc
         /// Owns its TElXMLDecryptionExcept items; Delete and ClearDecryptionExcept free them, and
         /// Add takes ownership.
         /// </summary>
-        protected internal SBUtils.ArrayList FExcepts;
+        protected internal System.Collections.ArrayList FExcepts;
         protected internal SBXMLSec.TElXMLKeyInfoData FKeyData;
         protected internal TSBXMLDecryptKeyDataEvent FOnKeyData;
 
@@ -172,7 +172,7 @@ namespace SBXMLEnc
         public TElXMLCustomDecryptionTransform() : base()
         {
             FTransformProperties = new SBUtils.TElSet() ;
-            FExcepts = new SBUtils.ArrayList() ;
+            FExcepts = new System.Collections.ArrayList() ;
         }
         public override void Destroy()
         {

@@ -728,7 +728,7 @@ namespace SBXMLSec
 	/// </summary>
 	public class TElXMLReferenceList : TSBDisposableBase
 	{
-		protected SBUtils.ArrayList FRefs;
+		protected System.Collections.ArrayList FRefs;
 
 		protected int GetCount()
 		{
@@ -747,7 +747,7 @@ namespace SBXMLSec
 
 		public TElXMLReferenceList()
 		{
-			FRefs = new SBUtils.ArrayList();
+			FRefs = new System.Collections.ArrayList();
 		}
 
 		public override void Destroy()
@@ -755,7 +755,7 @@ namespace SBXMLSec
 			Clear();
 			object __tmp0 = FRefs;
 			SBUtils.__Global.FreeAndNil(ref __tmp0);
-			FRefs = (SBUtils.ArrayList)(__tmp0);
+			FRefs = (System.Collections.ArrayList)(__tmp0);
 			base.Destroy();
 		}
 

@@ -21,7 +21,7 @@ namespace SBXMLSec
         protected internal string FKeyName;
         protected internal string FID;
         protected internal TElXMLKeyInfoData FKeyData;
-        protected internal SBUtils.ArrayList FItems;
+        protected internal System.Collections.ArrayList FItems;
         protected internal SBCryptoProv.TElCustomCryptoProviderManager FCryptoProviderManager;
 
         protected internal void ClearItems()
@@ -63,7 +63,7 @@ namespace SBXMLSec
             FName = "KeyInfo";
             FNamespaceURI = "http://www.w3.org/2000/09/xmldsig#";
             FPrefix = "ds";
-            FItems = new SBUtils.ArrayList();
+            FItems = new System.Collections.ArrayList();
             FKeyName = SBXMLDefs.__Global.EmptyXMLString;
             FID = SBXMLDefs.__Global.EmptyXMLString;
             FCryptoProviderManager = null;
@@ -84,7 +84,7 @@ namespace SBXMLSec
             ClearItems();
             object Items = FItems;
             SBUtils.__Global.FreeAndNil(ref Items);
-            FItems = (SBUtils.ArrayList)Items;
+            FItems = (System.Collections.ArrayList)Items;
             SBUtils.__Global.ReleaseString(ref FName);
             SBUtils.__Global.ReleaseString(ref FNamespaceURI);
             SBUtils.__Global.ReleaseString(ref FPrefix);

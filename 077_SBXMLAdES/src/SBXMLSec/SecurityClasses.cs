@@ -510,7 +510,7 @@ namespace SBXMLSec
 
 		protected string FID;
 
-		protected SBUtils.ArrayList FProperies;
+		protected System.Collections.ArrayList FProperies;
 
 		protected void ClearProperties()
 		{
@@ -549,7 +549,7 @@ namespace SBXMLSec
 
 		public TElXMLProperties() : base()
 		{
-			FProperies = new SBUtils.ArrayList();
+			FProperies = new System.Collections.ArrayList();
 		}
 
 		public override void Destroy()
@@ -557,7 +557,7 @@ namespace SBXMLSec
 			ClearProperties();
 			object tmpObj = FProperies;
 			SBUtils.__Global.FreeAndNil(ref tmpObj);
-			FProperies = tmpObj as SBUtils.ArrayList;
+			FProperies = tmpObj as System.Collections.ArrayList;
 			SBUtils.__Global.ReleaseString(ref FID);
 			SBUtils.__Global.ReleaseString(ref FNamePrefix);
 			SBUtils.__Global.ReleaseString(ref FNamespaceURI);

@@ -188,7 +188,7 @@ namespace SBXMLSec
 			// Salt length is written only when it differs from the digest size in bytes;
 			// GetDigestSizeBits returns bits, so shifting right by 3 gives bytes (for example 256
 			// bits becomes 32).
-			if (FSaltLength != SBUtils.__Global.GetDigestSizeBits(SBXMLSec.__Global.DigestMethodToHashAlgorithm
+			if (FSaltLength != SBConstants.__Global.GetDigestSizeBits(SBXMLSec.__Global.DigestMethodToHashAlgorithm
 				(FDigestMethod)) >> 3)
 			{
 				TElXMLDOMElement SaltLengthElement;

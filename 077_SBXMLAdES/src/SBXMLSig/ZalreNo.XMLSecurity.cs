@@ -742,7 +742,7 @@ public class TElXMLObject : TElXMLCustomElement
 
     protected internal string FEncoding;
 	
-	protected internal SBUtils.ArrayList FDataList;
+	protected internal System.Collections.ArrayList FDataList;
 
     #region Methods
 
@@ -764,7 +764,7 @@ public class TElXMLObject : TElXMLCustomElement
 	
 	public TElXMLObject() : base()
 	{
-		FDataList = new SBUtils.ArrayList();
+		FDataList = new System.Collections.ArrayList();
 		FID = SBXMLDefs.__Global.EmptyXMLString;
 		FMimeType = SBXMLDefs.__Global.EmptyXMLString;
 		FEncoding = SBXMLDefs.__Global.EmptyXMLString;
@@ -778,7 +778,7 @@ public class TElXMLObject : TElXMLCustomElement
 		_this.ClearData();
 		tmpObject = FDataList;
 		SBUtils.__Global.FreeAndNil(ref tmpObject);
-		FDataList =(SBUtils.ArrayList) tmpObject;
+		FDataList =(System.Collections.ArrayList) tmpObject;
 		SBUtils.__Global.ReleaseString(ref FID);
 		SBUtils.__Global.ReleaseString(ref FMimeType);
 		SBUtils.__Global.ReleaseString(ref FEncoding);
@@ -988,7 +988,7 @@ public class TElXMLObject : TElXMLCustomElement
     /// The list is shared, not copied, and entries added through it are disposed by Clear and
     /// Destroy when they implement IDisposable.
     /// </summary>
-    public SBUtils.ArrayList DataList
+    public System.Collections.ArrayList DataList
     {
         get { return FDataList; }
     }

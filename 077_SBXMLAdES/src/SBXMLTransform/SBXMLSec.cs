@@ -96,7 +96,7 @@ public class __Global {
 
     static internal bool DefaultEnvelopedSignatureTransformStrictMode = false;
 
-    static internal SBUtils.ArrayList KnownTransformClasses = new SBUtils.ArrayList();
+    static internal System.Collections.ArrayList KnownTransformClasses = new System.Collections.ArrayList();
 
     static internal SBSharedResource.TElSharedResource KnownTransformClassesSynchronizer = new SBSharedResource.TElSharedResource();
 

@@ -81,7 +81,7 @@ namespace SBXMLTransform
 		/// </remarks>
 		protected internal string FXPath;
 		
-		protected internal void HandleCustomFunction(object Sender, string FunctionName, ref SBUtils.ArrayList List)
+		protected internal void HandleCustomFunction(object Sender, string FunctionName, ref System.Collections.ArrayList List)
 		{
 			if (FunctionName == "here")
 			{
@@ -91,7 +91,7 @@ namespace SBXMLTransform
 				{
 					throw new EElXMLTransformError(725512, "Context required for here() function (XPath transform is not saved).");
 				}
-				List = new SBUtils.ArrayList();
+				List = new System.Collections.ArrayList();
 				List.Add(FXPathXMLElement);
 			}
 		}

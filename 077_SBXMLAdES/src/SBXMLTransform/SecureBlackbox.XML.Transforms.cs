@@ -12,7 +12,7 @@ namespace SBXMLTransform
 		
 		protected string FNamespaceURI = "";
 		
-		protected SBUtils.ArrayList FTransforms = null;
+		protected System.Collections.ArrayList FTransforms = null;
 		
 		/// <summary>
 		/// Builds a new chain in which runs of neighbouring canonicalization transforms are merged
@@ -300,7 +300,7 @@ namespace SBXMLTransform
 			base()
 		{
 			FNamespaceURI = ANamespaceURI;
-			FTransforms = new SBUtils.ArrayList();
+			FTransforms = new System.Collections.ArrayList();
 		}
 		
 		/// <summary>
@@ -312,7 +312,7 @@ namespace SBXMLTransform
 			{
 				object tmpObject__ = FTransforms;
 				SBUtils.__Global.FreeAndNil(ref tmpObject__);
-				FTransforms = (SBUtils.ArrayList) tmpObject__;
+				FTransforms = (System.Collections.ArrayList) tmpObject__;
 			}
 			SBUtils.__Global.ReleaseString(ref FNamespaceURI);
 			base.Destroy();

@@ -45,8 +45,8 @@ namespace SBXMLWSSCore
 
 		public override void Destroy()
 		{
-			SBUtils.Unit.ReleaseString(ref FName);
-			SBUtils.Unit.ReleaseString(ref FNamespaceURI);
+			SBUtils.__Global.ReleaseString(ref FName);
+			SBUtils.__Global.ReleaseString(ref FNamespaceURI);
 			base.Destroy();
 		}
 
@@ -551,7 +551,7 @@ namespace SBXMLWSSCore
 				// Matches the first attribute whose local name is "Id", "ID" or "id" and whose
 				// namespace is wsu, wsse or empty, so an unprefixed Id counts the same as wsu:Id.
 				// If several attributes match, only the first in attribute order is returned.
-				if (tmpNode.NodeType == 2 && ((string)tmpNode.LocalName == "Id" || (string)tmpNode.LocalName == "ID" || (string)tmpNode.LocalName == "id") && ((string)tmpNode.NamespaceURI == "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd" || true == SBStrUtils.Unit.StringIsEmpty((string)tmpNode.NamespaceURI) || (string)tmpNode.NamespaceURI == "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd"))
+				if (tmpNode.NodeType == 2 && ((string)tmpNode.LocalName == "Id" || (string)tmpNode.LocalName == "ID" || (string)tmpNode.LocalName == "id") && ((string)tmpNode.NamespaceURI == "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd" || true == SBStrUtils.__Global.StringIsEmpty((string)tmpNode.NamespaceURI) || (string)tmpNode.NamespaceURI == "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd"))
 				{
 					result = (string)tmpNode.NodeValue;
 					return result;
@@ -576,7 +576,7 @@ namespace SBXMLWSSCore
 				tmpNode = Element.Attributes[i];
 				// Uses the same match rule as WSUGetElementId, so a get after a set always reads
 				// back the attribute that was just written.
-				if (tmpNode.NodeType == 2 && ((string)tmpNode.LocalName == "Id" || (string)tmpNode.LocalName == "ID" || (string)tmpNode.LocalName == "id") && ((string)tmpNode.NamespaceURI == "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd" || true == SBStrUtils.Unit.StringIsEmpty((string)tmpNode.NamespaceURI) || (string)tmpNode.NamespaceURI == "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd"))
+				if (tmpNode.NodeType == 2 && ((string)tmpNode.LocalName == "Id" || (string)tmpNode.LocalName == "ID" || (string)tmpNode.LocalName == "id") && ((string)tmpNode.NamespaceURI == "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd" || true == SBStrUtils.__Global.StringIsEmpty((string)tmpNode.NamespaceURI) || (string)tmpNode.NamespaceURI == "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd"))
 				{
 					// An existing Id is overwritten in place, keeping its original prefix,
 					// namespace and case, so an element never ends up with two Id attributes.

@@ -6,7 +6,7 @@ public class TElXMLWSSESecurity : SBXMLWSSCore.TElXMLWSSEElement
 {
 	protected internal SBXMLSOAPCore.TElXMLSOAPHeaderBlock FHeaderBlock;
 
-	protected internal SBUtils.ArrayList FTokens;
+	protected internal System.Collections.ArrayList FTokens;
 
 	/// <summary>
 	/// Frees every token object before emptying the list, because the list does not own its items.
@@ -62,7 +62,7 @@ public class TElXMLWSSESecurity : SBXMLWSSCore.TElXMLWSSEElement
 
 	public TElXMLWSSESecurity(string AName) : base(AName)
 {
-		FTokens = new SBUtils.ArrayList();
+		FTokens = new System.Collections.ArrayList();
 	}
 
 	public TElXMLWSSESecurity(SBXMLCore.TElXMLDOMElement ParentElement) : this(ParentElement, "Security")
@@ -74,7 +74,7 @@ public class TElXMLWSSESecurity : SBXMLWSSCore.TElXMLWSSEElement
 		// Declares the wsse prefix on the new element, so that token children created later
 		// through AddToken serialize with that prefix.
 		SBXMLUtils.__Global.AddPrefixes(FXMLElement, "wsse", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd"); 
-		FTokens = new SBUtils.ArrayList();
+		FTokens = new System.Collections.ArrayList();
 	}
 
 	public override void  Destroy() 
@@ -84,7 +84,7 @@ public class TElXMLWSSESecurity : SBXMLWSSCore.TElXMLWSSEElement
 		ClearTokens();
 		object __ObjRef1 = FTokens;
 		SBUtils.__Global.FreeAndNil(ref __ObjRef1);
-		FTokens = (SBUtils.ArrayList)__ObjRef1;
+		FTokens = (System.Collections.ArrayList)__ObjRef1;
 		// The header block is only referenced here and never freed, because this object does not
 		// own it.
 		FHeaderBlock = null;

@@ -1787,7 +1787,7 @@ namespace MelnoDex
 		{
 			TElZipArchiveDirectoryEntry Result = Parent.AddNewEntry("entry");
 
-			if (SBStrUtils.StringIsEmpty(FileName))
+			if (SBStrUtils.__Global.StringIsEmpty(FileName))
 			{
 				// The default name uses the child count after the new entry is added, so the first
 				// unnamed entry is "entry1".
@@ -1830,7 +1830,7 @@ namespace MelnoDex
 
 			TElZipArchiveDirectoryEntry Result = Parent.AddNewEntry("entry");
 			
-			if (SBStrUtils.StringIsEmpty(FileName))
+			if (SBStrUtils.__Global.StringIsEmpty(FileName))
 			{
 				Result.FileName = "entry" + IntToStr(Parent.EntriesCount);
 			}
@@ -2015,7 +2015,7 @@ namespace MelnoDex
 
 			FSAdapter = CurrentFSAdapter();
 
-			if (SBStrUtils.StringIsEmpty(Destination))
+			if (SBStrUtils.__Global.StringIsEmpty(Destination))
 			{
 				BeginCompression((Stream)null);
 			}
@@ -2163,7 +2163,7 @@ namespace MelnoDex
 				throw new EElZipError(124955, "Invalid method sequence");
 			}
 
-			if (SBStrUtils.StringIsEmpty(Destination))
+			if (SBStrUtils.__Global.StringIsEmpty(Destination))
 			{
 				if (!FOpened)
 				{

@@ -57,14 +57,14 @@ private byte[]  GetPOP()
 /// </summary>
 private void  SetPOP(byte[]  Value)
 {
-	FPOP = SBUtils.CloneArray(Value);
+	FPOP = SBUtils.__Global.CloneArray(Value);
 }
 
 public TElDecryptedPopAttribute() : base()
 {
 	FBodyPartId = 0;
 	FPOPAlgID = null;
-	FPOP = SBUtils.EmptyArray();
+	FPOP = SBUtils.__Global.EmptyArray();
 }
 
 public override void  Destroy()
@@ -73,7 +73,7 @@ public override void  Destroy()
 	{
 		Object tempObject;
 		tempObject = FPOPAlgID;
-		SBUtils.FreeAndNil(ref tempObject);
+		SBUtils.__Global.FreeAndNil(ref tempObject);
 		FPOPAlgID = (SBAlgorithmIdentifier.TElAlgorithmIdentifier) tempObject;
 	}
 	base.Destroy();
@@ -108,7 +108,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 	finally {
 		Object tempObject;
 		tempObject = T;
-		SBUtils.FreeAndNil(ref tempObject);
+		SBUtils.__Global.FreeAndNil(ref tempObject);
 		T = (SBASN1Tree.TElASN1ConstrainedTag) tempObject;
 	}
 	return Result;
@@ -143,7 +143,7 @@ public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
 	finally {
 		Object tempObject;
 		tempObject = T;
-		SBUtils.FreeAndNil(ref tempObject);
+		SBUtils.__Global.FreeAndNil(ref tempObject);
 		T = (SBASN1Tree.TElASN1ConstrainedTag) tempObject;
 	}
 }

@@ -77,7 +77,7 @@ private byte[]  GetWitness()
 private void  SetWitness(byte[]  Value)
 {
 	// A copy is stored, so later changes to the caller's array do not alter the witness.
-	FWitness = SBUtils.CloneArray(Value);
+	FWitness = SBUtils.__Global.CloneArray(Value);
 }
 
 public TElEncryptedPopAttribute() : base()
@@ -86,7 +86,7 @@ public TElEncryptedPopAttribute() : base()
 	FCMS = null;
 	FPOPAlgID = null;
 	FWitnessAlgID = null;
-	FWitness = SBUtils.EmptyArray();
+	FWitness = SBUtils.__Global.EmptyArray();
 }
 
 /// <summary>
@@ -99,28 +99,28 @@ public override void  Destroy()
 	{
 		Object tempObject;
 		tempObject = FRequest;
-		SBUtils.FreeAndNil(ref tempObject);
+		SBUtils.__Global.FreeAndNil(ref tempObject);
 		FRequest = (TElTaggedRequest) tempObject;
 	}
 	if (FCMS != null)
 	{
 		Object tempObject2;
 		tempObject2 = FCMS;
-		SBUtils.FreeAndNil(ref tempObject2);
+		SBUtils.__Global.FreeAndNil(ref tempObject2);
 		FCMS = (TElContentInfo) tempObject2;
 	}
 	if (FPOPAlgID != null)
 	{
 		Object tempObject3;
 		tempObject3 = FPOPAlgID;
-		SBUtils.FreeAndNil(ref tempObject3);
+		SBUtils.__Global.FreeAndNil(ref tempObject3);
 		FPOPAlgID = (SBAlgorithmIdentifier.TElAlgorithmIdentifier) tempObject3;
 	}
 	if (FWitnessAlgID != null)
 	{
 		Object tempObject4;
 		tempObject4 = FWitnessAlgID;
-		SBUtils.FreeAndNil(ref tempObject4);
+		SBUtils.__Global.FreeAndNil(ref tempObject4);
 		FWitnessAlgID = (SBAlgorithmIdentifier.TElAlgorithmIdentifier) tempObject4;
 	}
 	base.Destroy();
@@ -159,7 +159,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 	finally {
 		Object tempObject;
 		tempObject = T;
-		SBUtils.FreeAndNil(ref tempObject);
+		SBUtils.__Global.FreeAndNil(ref tempObject);
 		T = (SBASN1Tree.TElASN1ConstrainedTag) tempObject;
 	}
 	return Result;
@@ -203,7 +203,7 @@ public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
 	finally {
 		Object tempObject;
 		tempObject = T;
-		SBUtils.FreeAndNil(ref tempObject);
+		SBUtils.__Global.FreeAndNil(ref tempObject);
 		T = (SBASN1Tree.TElASN1ConstrainedTag) tempObject;
 	}
 }

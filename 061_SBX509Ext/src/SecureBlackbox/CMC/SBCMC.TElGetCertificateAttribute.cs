@@ -85,7 +85,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 	finally {
 		Object tempObject;
 		tempObject = T;
-		SBUtils.FreeAndNil(ref tempObject);
+		SBUtils.__Global.FreeAndNil(ref tempObject);
 		T = (SBASN1Tree.TElASN1ConstrainedTag) tempObject;
 	}
 	return Result;
@@ -118,7 +118,7 @@ public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
 	finally {
 		Object tempObject;
 		tempObject = T;
-		SBUtils.FreeAndNil(ref tempObject);
+		SBUtils.__Global.FreeAndNil(ref tempObject);
 		T = (SBASN1Tree.TElASN1ConstrainedTag) tempObject;
 	}
 }

@@ -39,18 +39,18 @@ private int[]  GetBodyIds()
 private void  SetBodyIds(int[]  Value)
 {
 	// A copy is stored, so later changes to the caller's array do not alter the stored ids.
-	FBodyIds = SBUtils.CloneArray(Value);
+	FBodyIds = SBUtils.__Global.CloneArray(Value);
 }
 
 public TElLraPopWitnessAttribute() : base()
 {
 	FBodyPartId = 0;
-	SBUtils.SetLength(ref FBodyIds, 0);
+	SBUtils.__Global.SetLength(ref FBodyIds, 0);
 }
 
 public override void  Destroy()
 {
-	SBUtils.ReleaseArray(ref FBodyIds);
+	SBUtils.__Global.ReleaseArray(ref FBodyIds);
 	base.Destroy();
 }
 
@@ -88,7 +88,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 	finally {
 		Object tempObject;
 		tempObject = T;
-		SBUtils.FreeAndNil(ref tempObject);
+		SBUtils.__Global.FreeAndNil(ref tempObject);
 		T = (SBASN1Tree.TElASN1ConstrainedTag) tempObject;
 	}
 	return Result;
@@ -117,7 +117,7 @@ public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
 		PrChild = (SBASN1Tree.TElASN1ConstrainedTag) Child.GetField(1);
 		// The array is sized to every inner child before reading, so indexes match child
 		// positions.
-		SBUtils.SetLength(ref FBodyIds, PrChild.Count);
+		SBUtils.__Global.SetLength(ref FBodyIds, PrChild.Count);
 		
 		for (I = 0; I <= (PrChild.Count - 1); I++)
 		{
@@ -132,7 +132,7 @@ public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
 	finally {
 		Object tempObject;
 		tempObject = T;
-		SBUtils.FreeAndNil(ref tempObject);
+		SBUtils.__Global.FreeAndNil(ref tempObject);
 		T = (SBASN1Tree.TElASN1ConstrainedTag) tempObject;
 	}
 }

@@ -27,17 +27,17 @@ private byte[]  GetNonce()
 private void  SetNonce(byte[]  Value)
 {
 	// A copy is stored, so later changes to the caller's array do not alter the nonce.
-	FNonce = SBUtils.CloneArray(Value);
+	FNonce = SBUtils.__Global.CloneArray(Value);
 }
 
 public TElRecipientNonceAttribute() : base()
 {
-	FNonce = SBUtils.EmptyArray();
+	FNonce = SBUtils.__Global.EmptyArray();
 }
 
 public override void  Destroy()
 {
-	SBUtils.ReleaseArray(ref FNonce);
+	SBUtils.__Global.ReleaseArray(ref FNonce);
 	base.Destroy();
 }
 
@@ -66,7 +66,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 		}
 	}
 	finally {
-		SBUtils.ReleaseArray(ref B);
+		SBUtils.__Global.ReleaseArray(ref B);
 	}
 	return Result;
 }

@@ -1,0 +1,6 @@
+namespace SBJSON
+{
+	public static partial class __Global
+	{
+	}
+}

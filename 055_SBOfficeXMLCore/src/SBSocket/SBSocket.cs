@@ -1,0 +1,6 @@
+namespace SBSocket
+{
+	public static partial class __Global
+	{
+	}
+}

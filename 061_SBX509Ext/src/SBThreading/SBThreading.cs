@@ -1,0 +1,6 @@
+namespace SBThreading
+{
+	public static partial class __Global
+	{
+	}
+}

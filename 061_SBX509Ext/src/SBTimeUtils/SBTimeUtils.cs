@@ -1,0 +1,6 @@
+namespace SBTimeUtils
+{
+	public static partial class __Global
+	{
+	}
+}

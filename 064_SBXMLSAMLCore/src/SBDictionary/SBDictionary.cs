@@ -1,0 +1,6 @@
+namespace SBDictionary
+{
+	public static partial class __Global
+	{
+	}
+}
