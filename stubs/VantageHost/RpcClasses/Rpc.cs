@@ -1,0 +1,61 @@
+// Stand-in for the host RPC client and server, class shape (Evritra.Vantage.RpcClient,
+// Evritra.Vantage.RpcServer), over the pipe transport of the host stand-in.
+using System;
+using Evritra.Vantage.RpcCommon;
+
+namespace Evritra.Vantage
+{
+	public class RpcClient
+	{
+		private readonly string _endpoint;
+
+		public RpcClient(string endpoint)
+		{
+			_endpoint = endpoint;
+		}
+
+		/// <summary>
+		/// Blocks until the final response; the transport sends no progress, so the callbacks
+		/// are not called.
+		/// </summary>
+		public string MakeRequest(string request, Func<string, RpcCallbackResult> progress, Func<RpcCallbackResult> cancel)
+		{
+			return RpcPipe.Call(_endpoint, request);
+		}
+	}
+
+	public class RpcServer
+	{
+		private readonly string _endpoint;
+		private RpcPipeListener _listener;
+
+		public RpcServer(string endpoint)
+		{
+			_endpoint = endpoint;
+		}
+
+		/// <summary>
+		/// Tells a waiting client the server is alive; each call is answered at once, so it
+		/// always succeeds.
+		/// </summary>
+		public static RpcCallbackResult MakeHeartBeat()
+		{
+			return RpcCallbackResult.Success;
+		}
+
+		/// <summary>
+		/// False when the endpoint is already served.
+		/// </summary>
+		public bool Start(RpcRequestHandler handler)
+		{
+			_listener = RpcPipe.Listen(_endpoint, handler);
+			return _listener != null;
+		}
+
+		public void Stop()
+		{
+			_listener?.Dispose();
+			_listener = null;
+		}
+	}
+}
