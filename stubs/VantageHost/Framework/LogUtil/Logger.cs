@@ -43,3 +43,20 @@ namespace Evritra.VantageService.Utilities.LogUtil
 		public static void Error(string message) => Log(Level.Error, message);
 	}
 }
+
+// The service's own modules (namespace Evritra.VantageService.*) reach the same logger as
+// LogUtil.Logger; this is that name inside their namespace.
+namespace Evritra.VantageService.LogUtil
+{
+	using Level = Evritra.VantageService.Utilities.LogUtil.Logger.Level;
+	using Target = Evritra.VantageService.Utilities.LogUtil.Logger;
+
+	public static class Logger
+	{
+		public static void Trace(string message) => Target.Log(Level.Trace, message);
+		public static void Debug(string message) => Target.Log(Level.Debug, message);
+		public static void Info(string message) => Target.Log(Level.Info, message);
+		public static void Warn(string message) => Target.Log(Level.Warn, message);
+		public static void Error(string message) => Target.Log(Level.Error, message);
+	}
+}
