@@ -100,7 +100,7 @@ namespace Evritra.Vantage.Utilities.CVHelper.Validation
 					debugInfo = "file not found: " + path;
 					return false;
 				}
-				var info = new ProcessStartInfo("osslsigncode", $"verify -in \"{path}\" -CAfile \"{certPath}\"")
+				var info = new ProcessStartInfo("osslsigncode", $"verify -in \"{Evritra.VantageService.Utilities.CabUtil.Cab.NativePath(path)}\" -CAfile \"{certPath}\"")
 				{
 					UseShellExecute = false,
 					RedirectStandardOutput = true,

@@ -57,7 +57,8 @@ namespace Evritra.VantageService.Utilities.CabUtil
 		/// </summary>
 		public bool UnPack(string destination)
 		{
-			var info = new ProcessStartInfo("gcab", $"-x -C \"{destination}\" \"{_path}\"")
+			// Paths written Windows-style are handed to the tool with this system's separator.
+			var info = new ProcessStartInfo("gcab", $"-x -C \"{NativePath(destination)}\" \"{NativePath(_path)}\"")
 			{
 				UseShellExecute = false,
 				CreateNoWindow = true,
@@ -73,6 +74,11 @@ namespace Evritra.VantageService.Utilities.CabUtil
 				}
 				return process.ExitCode == 0;
 			}
+		}
+
+		internal static string NativePath(string path)
+		{
+			return System.IO.Path.DirectorySeparatorChar == '\\' ? path : path.Replace('\\', '/');
 		}
 
 		public void Dispose()

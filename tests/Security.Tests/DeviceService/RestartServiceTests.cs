@@ -1,0 +1,24 @@
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Security.Tests.DeviceService
+{
+	/// <summary>
+	/// J028.1: the restart program; with no service manager here its own catch ends the run.
+	/// </summary>
+	[Collection("DeviceService")]
+	public class RestartServiceTests
+	{
+		[Fact]
+		public void RestartEndsCleanlyWithoutAServiceManager()
+		{
+			var exe = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "RestartService.exe");
+			using (var process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false }))
+			{
+				Assert.True(process.WaitForExit(30000));
+				Assert.Equal(0, process.ExitCode);
+			}
+		}
+	}
+}
