@@ -1,3 +1,5 @@
+using AlertService = solvetra.WebActivity.AlertService;
+using LoginService = solvetra.WebActivity.LoginService;
 using System;
 using OpenQA.Selenium;
 using solvetra.WebActivity;
@@ -15,7 +17,7 @@ namespace solvetra {
     public class EPayer : Project, IProject {
         public IWebDriver driver;
         public EZusParser ParamsParser;
-        private string siteUrl = "https://www.zus.pl/portal/eplMain.npi";
+        private string siteUrl = url("https://www.zus.pl/portal/eplMain.npi");
         public EPayer(EZusParser ParamsParser) {
             this.ParamsParser = ParamsParser;
         }

@@ -1,3 +1,5 @@
+using AlertService = solvetra.WebActivity.AlertService;
+using LoginService = solvetra.WebActivity.LoginService;
 using System;
 using OpenQA.Selenium;
 using solvetra.WebActivity;
@@ -17,7 +19,7 @@ namespace solvetra {
     public class EZus : Project, IProject {
         public IWebDriver driver;
         public EZusParser ParamsParser;
-        private string siteUrl = "https://www.zus.pl/portal/obszar-ogolny.npi#OBW0031";
+        private string siteUrl = url("https://www.zus.pl/portal/obszar-ogolny.npi#OBW0031");
         public EZus(EZusParser ParamsParser) {
             this.ParamsParser = ParamsParser;
         }

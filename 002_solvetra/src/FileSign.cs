@@ -1,3 +1,5 @@
+using AlertService = solvetra.WebActivity.AlertService;
+using LoginService = solvetra.WebActivity.LoginService;
 using System;
 using OpenQA.Selenium;
 using solvetra.WebActivity;
@@ -11,7 +13,7 @@ namespace solvetra {
     public class FileSign : Project, IProject {
         public IWebDriver driver;
         public FileSignParser ParamsParser;
-        private string siteUrl = "https://moj.gov.pl/praca-i-biznes/podpisz-dokument-elektronicznie-wykorzystaj-podpis-zaufany/usluga-online/signer/upload?xFormsAppName=SIGNER&amp;xFormsOrigin=EXTERNAL";
+        private string siteUrl = url("https://moj.gov.pl/praca-i-biznes/podpisz-dokument-elektronicznie-wykorzystaj-podpis-zaufany/usluga-online/signer/upload?xFormsAppName=SIGNER&amp;xFormsOrigin=EXTERNAL");
         public FileSign(FileSignParser ParamsParser) {
             this.ParamsParser = ParamsParser;
         }

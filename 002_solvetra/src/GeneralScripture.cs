@@ -26,9 +26,9 @@ namespace solvetra
 	public class GeneralScripture : Project, IProject
 	{
 		public IWebDriver driver;
-		private String siteUrl = "https://moj.gov.pl/pismo-ogolne/usluga-online/engine/ng/index?xFormsAppName=PismoOgolneDoPodmiotuPublicznego&xFormsFormName=Wniosek&xFormsOrigin=EXTERNAL";
-		private String departmentsUrl = "https://moj.gov.pl/nforms/api/PismoOgolneDoPodmiotuPublicznego/4.0.32/dictionary/departments?term=";
-		private String endPageUrl = "https://moj.gov.pl/nforms/engine/ng/document/sign";
+		private String siteUrl = url("https://moj.gov.pl/pismo-ogolne/usluga-online/engine/ng/index?xFormsAppName=PismoOgolneDoPodmiotuPublicznego&xFormsFormName=Wniosek&xFormsOrigin=EXTERNAL");
+		private String departmentsUrl = url("https://moj.gov.pl/nforms/api/PismoOgolneDoPodmiotuPublicznego/4.0.32/dictionary/departments?term=");
+		private String endPageUrl = url("https://moj.gov.pl/nforms/engine/ng/document/sign");
 
 		public Parser ParamsParser;
 		public GeneralScripture(Parser ParamsParser)
@@ -219,7 +219,7 @@ namespace solvetra
 			}
 			
 			//wczytanie danych personalnych
-			string data_page = genFunc.readRequest("https://moj.gov.pl/nforms/api/PismoOgolneDoPodmiotuPublicznego/4.0.32/init-data", null, "GET", null, driver, new string[] { "NF_WID: " + sessionID });
+			string data_page = genFunc.readRequest(url("https://moj.gov.pl/nforms/api/PismoOgolneDoPodmiotuPublicznego/4.0.32/init-data"), null, "GET", null, driver, new string[] { "NF_WID: " + sessionID });
 			try
 			{
 				// Deserialize JSON with C#
@@ -248,7 +248,7 @@ namespace solvetra
 					// The upload URL and both JSON fragments use the same index, so the entry
 					// ZalacznikiDoPismaPlik_id_N in the letter refers to the file uploaded to that
 					// URL. For example, the third file in the folder becomes id_2.
-					HttpWebRequest request = genFunc.webRequest("https://moj.gov.pl/nforms/api/PismoOgolneDoPodmiotuPublicznego/4.0.32/attachments/file/ZalacznikiDoPismaPlik_id_"+fileID, driver, new string[] { "NF_WID: " + sessionID });
+					HttpWebRequest request = genFunc.webRequest(url("https://moj.gov.pl/nforms/api/PismoOgolneDoPodmiotuPublicznego/4.0.32/attachments/file/ZalacznikiDoPismaPlik_id_")+fileID, driver, new string[] { "NF_WID: " + sessionID });
 
 					string filePath = files_to_send[fileID];
 
@@ -288,7 +288,7 @@ namespace solvetra
 			postData = postData.Replace("[NazwaInnegoRodzajuPisma]", ParamsParser.signatureKindOther);
 
 			//wyślij dane
-			string form_return = genFunc.readRequest("https://moj.gov.pl/nforms/api/PismoOgolneDoPodmiotuPublicznego/4.0.32/form-data", "application/json", "POST", postData, driver, new string[] { "NF_WID: " + sessionID });
+			string form_return = genFunc.readRequest(url("https://moj.gov.pl/nforms/api/PismoOgolneDoPodmiotuPublicznego/4.0.32/form-data"), "application/json", "POST", postData, driver, new string[] { "NF_WID: " + sessionID });
 			// The POST counts as successful whenever readRequest returns anything other than null,
 			// whatever the reply contains.
 			if (form_return == null)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using OSVersionExtension;
+using OperatingSystem = OSVersionExtension.OperatingSystem;
 
 namespace SolveTra.Server
 {

@@ -39,7 +39,7 @@ namespace solvetra.projects.eDelivery
         private bool _isWarningHandled = false;
         private bool _hasUploaded = false;
 
-        private readonly string _eDeliveryBaseUrl = "https://edoreczenia.gov.pl/";
+        private readonly string _eDeliveryBaseUrl = Project.url("https://edoreczenia.gov.pl/");
         private readonly object _uploadLock = new object();
         private const string FirstButtonSelector = "gds-button.d-block.mt-15";
         private const string NewMessageButton = "button.gds-button.gds-button--primary";
