@@ -139,8 +139,8 @@ namespace solvetra.projects.eDelivery
                     // isEnd is set before validation, so an error status does not lead to the form
                     // being filled a second time.
                     isEnd = true;
-                    // ValidateFiles always returns true, so the error is reported from the two
-                    // message lists rather than from the return value.
+                    // ValidateFiles returns false when either list holds a message; the status
+                    // reports both lists.
                     if (!ValidateFiles(uploadedFiles, eDeliveryModel.Attachments, out List<string> missingFiles, out List<string> warningFiles))
                     {
                         if (missingFiles.Any() == true || warningFiles.Any() == true)
@@ -267,7 +267,7 @@ namespace solvetra.projects.eDelivery
                     errorMessages.Add($"Plik {fileName} jest na liście plików przekazanych do solveTra, ale nie został znaleziony w dodanych plikach w formularzu.");
             }
 
-            return true;
+            return !errorMessages.Any() && !warningMessages.Any();
         }
 
 
