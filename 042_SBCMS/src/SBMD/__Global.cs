@@ -108,12 +108,11 @@ namespace SBMD
 			long Saved = Context.Size;
 			HashMD5(ref Context, Pad, 0, (uint)Pad.Length);
 			Context.Size = Saved;
-			TMessageDigest128 Result;
-			Result.A = Context.A;
-			Result.B = Context.B;
-			Result.C = Context.C;
-			Result.D = Context.D;
-			return Result;
+			uint[] H = new uint[] { Context.A, Context.B, Context.C, Context.D };
+			byte[] Digest = new byte[16];
+			for (int i = 0; i < 16; i++)
+				Digest[i] = (byte)(H[i >> 2] >> (8 * (i & 3)));
+			return new TMessageDigest128(Digest);
 		}
 
 		public static TMessageDigest128 HashMD5(byte[] Buffer, int StartIndex, uint Size)
@@ -210,7 +209,7 @@ namespace SBMD
 			Context.BufSize = 0;
 			byte[] Checksum = (byte[])Context.Checksum.Clone();
 			CompressMD2(ref Context, Checksum, 0);
-			return SBUtils.__Global.ByteArrayToStructure<TMessageDigest128>(Context.State);
+			return new TMessageDigest128(Context.State);
 		}
 
 		public static TMessageDigest128 HashMD2(byte[] Buffer, int StartIndex, int Count)

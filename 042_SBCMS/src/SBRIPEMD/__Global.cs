@@ -114,13 +114,11 @@ namespace SBRIPEMD
 				AddByte(ref Context, 0);
 			for (int i = 0; i < 8; i++)
 				AddByte(ref Context, (byte)(Bits >> (8 * i)));
-			TMessageDigest160 Result;
-			Result.A = Context.h1;
-			Result.B = Context.h2;
-			Result.C = Context.h3;
-			Result.D = Context.h4;
-			Result.E = Context.h5;
-			return Result;
+			uint[] H = new uint[] { Context.h1, Context.h2, Context.h3, Context.h4, Context.h5 };
+			byte[] Digest = new byte[20];
+			for (int i = 0; i < 20; i++)
+				Digest[i] = (byte)(H[i >> 2] >> (8 * (i & 3)));
+			return new TMessageDigest160(Digest);
 		}
 
 		public static TMessageDigest160 HashRMD160(byte[] Buffer, int StartIndex, uint Size)

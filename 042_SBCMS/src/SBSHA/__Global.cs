@@ -113,7 +113,7 @@ namespace SBSHA
 			byte[] Digest = new byte[20];
 			for (int i = 0; i < 20; i++)
 				Digest[i] = (byte)(H[i >> 2] >> (24 - 8 * (i & 3)));
-			return SBUtils.__Global.ByteArrayToStructure<TMessageDigest160>(Digest);
+			return new TMessageDigest160(Digest);
 		}
 
 		public static TMessageDigest160 HashSHA1(byte[] Buffer, int StartIndex, uint Size)

@@ -124,12 +124,12 @@ namespace SBSHA2
 
 		public static TMessageDigest256 FinalizeSHA256(ref TSHA256Context Context)
 		{
-			return SBUtils.__Global.ByteArrayToStructure<TMessageDigest256>(Final256(ref Context, 8));
+			return new TMessageDigest256(Final256(ref Context, 8));
 		}
 
 		public static TMessageDigest224 FinalizeSHA224(ref TSHA256Context Context)
 		{
-			return SBUtils.__Global.ByteArrayToStructure<TMessageDigest224>(Final256(ref Context, 7));
+			return new TMessageDigest224(Final256(ref Context, 7));
 		}
 
 		public static TMessageDigest256 HashSHA256(byte[] Buffer, int StartIndex, uint Size)
@@ -243,12 +243,12 @@ namespace SBSHA2
 
 		public static TMessageDigest512 FinalizeSHA512(ref TSHA512Context Context)
 		{
-			return SBUtils.__Global.ByteArrayToStructure<TMessageDigest512>(Final512(ref Context, 8));
+			return new TMessageDigest512(Final512(ref Context, 8));
 		}
 
 		public static TMessageDigest384 FinalizeSHA384(ref TSHA512Context Context)
 		{
-			return SBUtils.__Global.ByteArrayToStructure<TMessageDigest384>(Final512(ref Context, 6));
+			return new TMessageDigest384(Final512(ref Context, 6));
 		}
 
 		public static TMessageDigest512 HashSHA512(byte[] Buffer, int StartIndex, uint Size)

@@ -15,94 +15,32 @@ namespace SBUtils
 				Buffer.BlockCopy(Src, SrcIndex, Dest, DestIndex, Count);
 		}
 
-		/// <summary>
-		/// The bytes of a sequential structure as they lie in memory (digests, packed records).
-		/// </summary>
-		public static byte[] StructureToByteArray(object Structure)
+		// The digest helpers below stand in SBUtils.cs of the core as well; the copy here goes
+		// once the core's lands.
+		public static byte[] DigestToBinary128(TMessageDigest128 Digest) { return Digest.Value; }
+		public static byte[] DigestToBinary160(TMessageDigest160 Digest) { return Digest.Value; }
+		public static byte[] DigestToByteArray128(TMessageDigest128 Digest) { return Digest.Value; }
+		public static byte[] DigestToByteArray160(TMessageDigest160 Digest) { return Digest.Value; }
+		public static byte[] StructureToByteArray(TMessageDigest128 Digest) { return Digest.Value; }
+		public static byte[] StructureToByteArray(TMessageDigest160 Digest) { return Digest.Value; }
+		public static byte[] StructureToByteArray(TMessageDigest224 Digest) { return Digest.Value; }
+		public static byte[] StructureToByteArray(TMessageDigest256 Digest) { return Digest.Value; }
+		public static byte[] StructureToByteArray(TMessageDigest384 Digest) { return Digest.Value; }
+		public static byte[] StructureToByteArray(TMessageDigest512 Digest) { return Digest.Value; }
+
+		public static bool CompareMD128(TMessageDigest128 D1, TMessageDigest128 D2)
 		{
-			int Size = Marshal.SizeOf(Structure);
-			byte[] Result = new byte[Size];
-			IntPtr P = Marshal.AllocHGlobal(Size);
-			try
-			{
-				Marshal.StructureToPtr(Structure, P, false);
-				Marshal.Copy(P, Result, 0, Size);
-			}
-			finally
-			{
-				Marshal.FreeHGlobal(P);
-			}
-			return Result;
+			return CompareContent(D1.Value, D2.Value);
 		}
 
-		/// <summary>
-		/// Fills a sequential structure from the first bytes of Buffer (missing bytes stay zero).
-		/// </summary>
-		public static T ByteArrayToStructure<T>(byte[] Buffer) where T : struct
+		public static bool CompareMD160(TMessageDigest160 D1, TMessageDigest160 D2)
 		{
-			int Size = Marshal.SizeOf(typeof(T));
-			byte[] Bytes = new byte[Size];
-			if (Buffer != null)
-				Array.Copy(Buffer, 0, Bytes, 0, Math.Min(Size, Buffer.Length));
-			IntPtr P = Marshal.AllocHGlobal(Size);
-			try
-			{
-				Marshal.Copy(Bytes, 0, P, Size);
-				return (T)Marshal.PtrToStructure(P, typeof(T));
-			}
-			finally
-			{
-				Marshal.FreeHGlobal(P);
-			}
-		}
-
-		public static byte[] DigestToBinary128(TMessageDigest128 Digest)
-		{
-			return StructureToByteArray(Digest);
-		}
-
-		public static byte[] DigestToBinary160(TMessageDigest160 Digest)
-		{
-			return StructureToByteArray(Digest);
-		}
-
-		public static byte[] DigestToByteArray128(TMessageDigest128 Digest)
-		{
-			return StructureToByteArray(Digest);
-		}
-
-		public static byte[] DigestToByteArray160(TMessageDigest160 Digest)
-		{
-			return StructureToByteArray(Digest);
-		}
-
-		public static TMessageDigest128 ByteArrayToDigest128(byte[] Buffer)
-		{
-			return ByteArrayToStructure<TMessageDigest128>(Buffer);
+			return CompareContent(D1.Value, D2.Value);
 		}
 
 		public static void BinaryToDigest(byte[] Buffer, ref TMessageDigest160 Digest)
 		{
-			Digest = ByteArrayToStructure<TMessageDigest160>(Buffer);
-		}
-
-		public static bool CompareMD128(TMessageDigest128 M1, TMessageDigest128 M2)
-		{
-			return M1.Equals(M2);
-		}
-
-		public static bool CompareMD160(TMessageDigest160 M1, TMessageDigest160 M2)
-		{
-			return M1.Equals(M2);
-		}
-
-		/// <summary>
-		/// The digest as hexadecimal text, in lower case when LowerCase is set.
-		/// </summary>
-		public static string DigestToStr128(TMessageDigest128 Digest, bool LowerCase)
-		{
-			string Result = BitConverter.ToString(DigestToBinary128(Digest)).Replace("-", "");
-			return LowerCase ? Result.ToLowerInvariant() : Result;
+			Digest = new TMessageDigest160(Buffer);
 		}
 	}
 }

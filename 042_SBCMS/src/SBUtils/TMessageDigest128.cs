@@ -1,17 +1,27 @@
-using System.Runtime.InteropServices;
+using System;
 
 namespace SBUtils
 {
 	/// <summary>
-	/// A 128-bit message digest. The words hold the digest bytes in memory order, so the
-	/// structure's bytes are the digest itself.
+	/// A 128-bit digest value (16 bytes).
 	/// </summary>
-	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	public struct TMessageDigest128
 	{
-		public uint A;
-		public uint B;
-		public uint C;
-		public uint D;
+		byte[] FData;
+
+		public TMessageDigest128(byte[] Data)
+		{
+			FData = new byte[16];
+			if (Data != null)
+				Buffer.BlockCopy(Data, 0, FData, 0, Math.Min(Data.Length, 16));
+		}
+
+		/// <summary>
+		/// The digest bytes (zeros for a digest not yet set).
+		/// </summary>
+		public byte[] Value
+		{
+			get { return FData == null ? new byte[16] : (byte[])FData.Clone(); }
+		}
 	}
 }

@@ -1,18 +1,27 @@
-using System.Runtime.InteropServices;
+using System;
 
 namespace SBUtils
 {
 	/// <summary>
-	/// A 160-bit message digest. The words hold the digest bytes in memory order, so the
-	/// structure's bytes are the digest itself.
+	/// A 160-bit digest value (20 bytes).
 	/// </summary>
-	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	public struct TMessageDigest160
 	{
-		public uint A;
-		public uint B;
-		public uint C;
-		public uint D;
-		public uint E;
+		byte[] FData;
+
+		public TMessageDigest160(byte[] Data)
+		{
+			FData = new byte[20];
+			if (Data != null)
+				Buffer.BlockCopy(Data, 0, FData, 0, Math.Min(Data.Length, 20));
+		}
+
+		/// <summary>
+		/// The digest bytes (zeros for a digest not yet set).
+		/// </summary>
+		public byte[] Value
+		{
+			get { return FData == null ? new byte[20] : (byte[])FData.Clone(); }
+		}
 	}
 }

@@ -1,20 +1,27 @@
-using System.Runtime.InteropServices;
+using System;
 
 namespace SBUtils
 {
 	/// <summary>
-	/// A 224-bit message digest. The words hold the digest bytes in memory order, so the
-	/// structure's bytes are the digest itself.
+	/// A 224-bit digest value (28 bytes).
 	/// </summary>
-	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	public struct TMessageDigest224
 	{
-		public uint A;
-		public uint B;
-		public uint C;
-		public uint D;
-		public uint E;
-		public uint F;
-		public uint G;
+		byte[] FData;
+
+		public TMessageDigest224(byte[] Data)
+		{
+			FData = new byte[28];
+			if (Data != null)
+				Buffer.BlockCopy(Data, 0, FData, 0, Math.Min(Data.Length, 28));
+		}
+
+		/// <summary>
+		/// The digest bytes (zeros for a digest not yet set).
+		/// </summary>
+		public byte[] Value
+		{
+			get { return FData == null ? new byte[28] : (byte[])FData.Clone(); }
+		}
 	}
 }

@@ -1,21 +1,27 @@
-using System.Runtime.InteropServices;
+using System;
 
 namespace SBUtils
 {
 	/// <summary>
-	/// A 256-bit message digest. The words hold the digest bytes in memory order, so the
-	/// structure's bytes are the digest itself.
+	/// A 256-bit digest value (32 bytes).
 	/// </summary>
-	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	public struct TMessageDigest256
 	{
-		public uint A;
-		public uint B;
-		public uint C;
-		public uint D;
-		public uint E;
-		public uint F;
-		public uint G;
-		public uint H;
+		byte[] FData;
+
+		public TMessageDigest256(byte[] Data)
+		{
+			FData = new byte[32];
+			if (Data != null)
+				Buffer.BlockCopy(Data, 0, FData, 0, Math.Min(Data.Length, 32));
+		}
+
+		/// <summary>
+		/// The digest bytes (zeros for a digest not yet set).
+		/// </summary>
+		public byte[] Value
+		{
+			get { return FData == null ? new byte[32] : (byte[])FData.Clone(); }
+		}
 	}
 }

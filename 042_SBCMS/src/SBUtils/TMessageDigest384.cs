@@ -1,19 +1,27 @@
-using System.Runtime.InteropServices;
+using System;
 
 namespace SBUtils
 {
 	/// <summary>
-	/// A 384-bit message digest. The words hold the digest bytes in memory order, so the
-	/// structure's bytes are the digest itself.
+	/// A 384-bit digest value (48 bytes).
 	/// </summary>
-	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	public struct TMessageDigest384
 	{
-		public ulong A;
-		public ulong B;
-		public ulong C;
-		public ulong D;
-		public ulong E;
-		public ulong F;
+		byte[] FData;
+
+		public TMessageDigest384(byte[] Data)
+		{
+			FData = new byte[48];
+			if (Data != null)
+				Buffer.BlockCopy(Data, 0, FData, 0, Math.Min(Data.Length, 48));
+		}
+
+		/// <summary>
+		/// The digest bytes (zeros for a digest not yet set).
+		/// </summary>
+		public byte[] Value
+		{
+			get { return FData == null ? new byte[48] : (byte[])FData.Clone(); }
+		}
 	}
 }

@@ -1,21 +1,27 @@
-using System.Runtime.InteropServices;
+using System;
 
 namespace SBUtils
 {
 	/// <summary>
-	/// A 512-bit message digest. The words hold the digest bytes in memory order, so the
-	/// structure's bytes are the digest itself.
+	/// A 512-bit digest value (64 bytes).
 	/// </summary>
-	[StructLayout(LayoutKind.Sequential, Pack = 1)]
 	public struct TMessageDigest512
 	{
-		public ulong A;
-		public ulong B;
-		public ulong C;
-		public ulong D;
-		public ulong E;
-		public ulong F;
-		public ulong G;
-		public ulong H;
+		byte[] FData;
+
+		public TMessageDigest512(byte[] Data)
+		{
+			FData = new byte[64];
+			if (Data != null)
+				Buffer.BlockCopy(Data, 0, FData, 0, Math.Min(Data.Length, 64));
+		}
+
+		/// <summary>
+		/// The digest bytes (zeros for a digest not yet set).
+		/// </summary>
+		public byte[] Value
+		{
+			get { return FData == null ? new byte[64] : (byte[])FData.Clone(); }
+		}
 	}
 }
