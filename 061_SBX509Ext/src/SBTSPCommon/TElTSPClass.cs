@@ -95,5 +95,37 @@ namespace SBTSPCommon
 
 			return true;
 		}
+
+		/// <summary>
+		/// The class-reference record of TElTSPClass, parent of the TSP servers' and clients'
+		/// records.
+		/// </summary>
+		[System.Runtime.InteropServices.ComVisible(false)]
+		[CLSCompliant(false)]
+		public class cy : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			internal static new cy iv;
+
+			public cy()
+			{
+				FInstanceTypeHandle = typeof(TElTSPClass).TypeHandle;
+			}
+
+			static cy()
+			{
+				iv = new TElTSPClass.cy();
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElTSPClass).TypeHandle);
+			}
+
+			public virtual object __n44d8890f883820620ec58307(System.ComponentModel.Component Owner)
+			{
+				return new TElTSPClass(Owner);
+			}
+
+			public virtual object __n44d8890f883820620ec58307()
+			{
+				return new TElTSPClass();
+			}
+		}
 	}
 }
