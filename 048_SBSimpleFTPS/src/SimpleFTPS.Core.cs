@@ -154,11 +154,11 @@ namespace SBSimpleFTPS
 
                                         // Case conversion applies only to the local name. The
                                         // remote path keeps Info.Name as listed.
-                                        if (CaseConversion == TSBCaseConversion.ccLower)
+                                        if (CaseConversion == TSBCaseConversion.ccLowerCase)
                                         {
                                             s = SBStrUtils.__Global.StringToLower(Info.Name);
                                         }
-                                        else if (CaseConversion == TSBCaseConversion.ccUpper)
+                                        else if (CaseConversion == TSBCaseConversion.ccUpperCase)
                                         {
                                             s = SBStrUtils.__Global.StringToUpper(Info.Name);
                                         }
@@ -274,9 +274,9 @@ namespace SBSimpleFTPS
 
 					for (i = 0; i <= Files.Count - 1; i++)
 					{
-						if (CaseConversion == TSBCaseConversion.ccLower)
+						if (CaseConversion == TSBCaseConversion.ccLowerCase)
 							s = SBStrUtils.__Global.StringToLower(Files.get_Strings(i));
-						else if (CaseConversion == TSBCaseConversion.ccUpper)
+						else if (CaseConversion == TSBCaseConversion.ccUpperCase)
 							s = SBStrUtils.__Global.StringToUpper(Files.get_Strings(i));
 						else
 							s = Files.get_Strings(i);

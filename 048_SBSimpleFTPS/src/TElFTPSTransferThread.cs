@@ -15,7 +15,7 @@ namespace SBSimpleFTPS
 		protected internal bool FSucceeded;
 		protected internal TNotifyEvent FOnFinish;
 
-		protected internal override void Execute()
+		protected override void Execute()
 		{
 			Exception Ex;
 			try

@@ -479,7 +479,7 @@ namespace SBSimpleFTPS
 			string result;
 			// State 4 is the only state in which address details are reported. In any other state
 			// an empty string is returned.
-			if (FSocket.State == 4)
+			if (FSocket.State == SBSocket.TSBSocketState.ssConnected)
 			{
 				s = FSocket.IPFromHost(FSocket.Address, UseIPv6);
 				// When resolving the address gives back the address itself, it was already an IP,
@@ -505,7 +505,7 @@ namespace SBSimpleFTPS
 		{
 			string s;
 			string result;
-			if (FSocket.State == 4)
+			if (FSocket.State == SBSocket.TSBSocketState.ssConnected)
 			{
 				s = FSocket.IPFromHost(FSocket.Address, UseIPv6);
 				result = s;

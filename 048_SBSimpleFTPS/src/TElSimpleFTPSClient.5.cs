@@ -878,10 +878,10 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                     // parents come before children.
                     for (System.Int32 i = 0; i < dirs_list.Count; i += 1) {
                         s1 = dirs_list.get_Strings(i);
-                        if ((CaseConversion == TSBCaseConversion.ccLower)) {
+                        if ((CaseConversion == TSBCaseConversion.ccLowerCase)) {
                             s = s1.ToLower(System.Globalization.CultureInfo.InvariantCulture);
                         } else {
-                            if ((CaseConversion == TSBCaseConversion.ccUpper)) {
+                            if ((CaseConversion == TSBCaseConversion.ccUpperCase)) {
                                 s = s1.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
                             } else {
                                 s = s1;
@@ -934,13 +934,13 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                             continue;
                         }
                         s1 = ffd[i].FullName;
-                        if ((CaseConversion == TSBCaseConversion.ccLower)) {
+                        if ((CaseConversion == TSBCaseConversion.ccLowerCase)) {
                             // File names are converted with the library helpers, while directory
                             // names above use invariant culture. Both change only the remote name;
                             // the local path always uses s1.
                             s = SBStrUtils.__Global.StringToLower(s1);
                         } else {
-                            if ((CaseConversion == TSBCaseConversion.ccUpper)) {
+                            if ((CaseConversion == TSBCaseConversion.ccUpperCase)) {
                                 s = SBStrUtils.__Global.StringToUpper(s1);
                             } else {
                                 s = s1;
@@ -1037,7 +1037,7 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                 }
                 // The collected error is raised only after the source deletion, so in synchronize
                 // mode the files that did upload are still removed.
-                if ((Errored && (this.OperationErrorHandling != TSBOperationErrorHandling.oehIgnore))) {
+                if ((Errored && (this.OperationErrorHandling != TSBOperationErrorHandling.oehIgnoreErrors))) {
                     throw new EElFTPSError(Error, ErrorText);
                 }
             }

@@ -34,7 +34,7 @@ namespace SBOAuth2
 
 		protected internal bool GetActive()
 		{
-			return FSocket != null && (FSocket.State == TSocketState.ssConnected || FSocket.State == TSocketState.ssListening);
+			return FSocket != null && (FSocket.State == TSBSocketState.ssConnected || FSocket.State == TSBSocketState.ssListening);
 		}
 
 		protected internal string GetAuthorizationCode()
@@ -212,7 +212,7 @@ namespace SBOAuth2
 			if (!Active)
 				throw new EElOAuth2RedirectReceiverError("Redirect receiver is not active; call an Activate() method first");
 
-			if (FSocket.State == TSocketState.ssListening)
+			if (FSocket.State == TSBSocketState.ssListening)
 			{
 				if (!FSocket.CanAccept(0))
 					return q7;
@@ -221,7 +221,7 @@ namespace SBOAuth2
 				if (q != 0)
 					throw new EElOAuth2RedirectReceiverError(174088, q, "Redirect receiver cannot accept incoming connection. Error: %d", q);
 			}
-			else if (FSocket.State != TSocketState.ssConnected)
+			else if (FSocket.State != TSBSocketState.ssConnected)
 				return q7;
 
 			while (FSocket.CanReceive(0))

@@ -94,5 +94,23 @@ namespace SBUtils
 		{
 			return G_LicenseVerified ? G_LicenseKey : "Evaluation";
 		}
+	
+
+		/// <summary>
+		/// Days left of an evaluation; none without a verified key.
+		/// </summary>
+		public static int GetRemainingDays()
+		{
+			return 0;
+		}
+
+		/// <summary>
+		/// Tells, on the trace output, that an unlicensed copy is running.
+		/// </summary>
+		public static void ShowNagScreen()
+		{
+			if (!G_LicenseVerified)
+				System.Diagnostics.Trace.WriteLine("This copy of the library is not licensed: " + SLicenseKeyNotVerified);
+		}
 	}
 }

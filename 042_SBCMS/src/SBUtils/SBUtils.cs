@@ -427,6 +427,491 @@ namespace SBUtils
 
 		#endregion
 
+		#region Byte order and digests
+
+		/// <summary>
+		/// The four bytes of Value, most significant first.
+		/// </summary>
+		public static byte[] GetBytes32(uint Value)
+		{
+			return new byte[] { (byte)(Value >> 24), (byte)(Value >> 16), (byte)(Value >> 8), (byte)Value };
+		}
+
+		/// <summary>
+		/// Writes Value most significant byte first into Buffer at Offset.
+		/// </summary>
+		public static void GetBytes64(long Value, ref byte[] Buffer, int Offset)
+		{
+			if (Buffer == null || Buffer.Length < Offset + 8)
+				Array.Resize(ref Buffer, Offset + 8);
+			for (int i = 7; i >= 0; i--)
+			{
+				Buffer[Offset + i] = (byte)Value;
+				Value >>= 8;
+			}
+		}
+
+		public static uint SwapUInt32(uint Value)
+		{
+			return (Value >> 24) | ((Value >> 8) & 0xFF00) | ((Value << 8) & 0xFF0000) | (Value << 24);
+		}
+
+		public static int SwapInt32(int Value)
+		{
+			return (int)SwapUInt32((uint)Value);
+		}
+
+		/// <summary>
+		/// Reads a big-endian 32-bit value from Buffer at Offset.
+		/// </summary>
+		public static uint SwapUInt32(byte[] Buffer, int Offset)
+		{
+			return GetDWordBEFromByteArray(Buffer, Offset);
+		}
+
+		/// <summary>
+		/// Writes Value big-endian into Buffer at Offset and moves Offset past it.
+		/// </summary>
+		public static void SwapUInt32(uint Value, ref byte[] Buffer, ref int Offset)
+		{
+			if (Buffer == null || Buffer.Length < Offset + 4)
+				Array.Resize(ref Buffer, Offset + 4);
+			GetByteArrayFromDWordBE(Value, Buffer, Offset);
+			Offset += 4;
+		}
+
+		public static void SwapUInt32(uint Value, ref byte[] Buffer)
+		{
+			int Offset = 0;
+			SwapUInt32(Value, ref Buffer, ref Offset);
+		}
+
+		public static ushort GetWordBEFromByteArray(byte[] Buffer, int Offset)
+		{
+			return (ushort)((Buffer[Offset] << 8) | Buffer[Offset + 1]);
+		}
+
+		public static uint GetDWordBEFromByteArray(byte[] Buffer, int Offset)
+		{
+			return ((uint)Buffer[Offset] << 24) | ((uint)Buffer[Offset + 1] << 16) | ((uint)Buffer[Offset + 2] << 8) | Buffer[Offset + 3];
+		}
+
+		public static byte[] GetByteArrayFromWordBE(ushort Value)
+		{
+			return new byte[] { (byte)(Value >> 8), (byte)Value };
+		}
+
+		public static void GetByteArrayFromWordBE(ushort Value, byte[] Buffer, int Offset)
+		{
+			Buffer[Offset] = (byte)(Value >> 8);
+			Buffer[Offset + 1] = (byte)Value;
+		}
+
+		public static byte[] GetByteArrayFromDWordBE(uint Value)
+		{
+			return GetBytes32(Value);
+		}
+
+		public static void GetByteArrayFromDWordBE(uint Value, byte[] Buffer, int Offset)
+		{
+			Buffer[Offset] = (byte)(Value >> 24);
+			Buffer[Offset + 1] = (byte)(Value >> 16);
+			Buffer[Offset + 2] = (byte)(Value >> 8);
+			Buffer[Offset + 3] = (byte)Value;
+		}
+
+		/// <summary>
+		/// The bytes of Value, least significant first.
+		/// </summary>
+		public static byte[] GetByteArrayFromWord(ushort Value)
+		{
+			return new byte[] { (byte)Value, (byte)(Value >> 8) };
+		}
+
+		public static byte[] GetByteArrayFromDWord(uint Value)
+		{
+			return new byte[] { (byte)Value, (byte)(Value >> 8), (byte)(Value >> 16), (byte)(Value >> 24) };
+		}
+
+		/// <summary>
+		/// The bytes in reverse order (a little-endian integer as big-endian, or back).
+		/// </summary>
+		public static byte[] RotateInteger(byte[] Value)
+		{
+			byte[] Result = CloneArray(Value) ?? new byte[0];
+			Array.Reverse(Result);
+			return Result;
+		}
+
+		/// <summary>
+		/// The shortest big-endian bytes of a non-negative integer (one zero byte for 0).
+		/// </summary>
+		public static byte[] SwapSomeInt(int Value)
+		{
+			byte[] B = GetBytes32((uint)Value);
+			int i = 0;
+			while (i < 3 && B[i] == 0)
+				i++;
+			return CloneArray(B, i, 4 - i);
+		}
+
+		public static byte[] TrimLeadingZeros(byte[] Value)
+		{
+			int i = 0;
+			while (Value != null && i < Value.Length && Value[i] == 0)
+				i++;
+			return CloneArray(Value, i, Length(Value) - i);
+		}
+
+		public static byte[] TrimTrailingZeros(byte[] Value)
+		{
+			int L = Length(Value);
+			while (L > 0 && Value[L - 1] == 0)
+				L--;
+			return CloneArray(Value, 0, L);
+		}
+
+		/// <summary>
+		/// An integer parameter without its leading zero bytes.
+		/// </summary>
+		public static byte[] TrimParam(byte[] Value)
+		{
+			return TrimLeadingZeros(Value);
+		}
+
+		/// <summary>
+		/// Value with Count bytes of Fill put in front.
+		/// </summary>
+		public static byte[] PrefixByteArray(byte[] Value, int Count, byte Fill)
+		{
+			byte[] Prefix = new byte[Math.Max(Count, 0)];
+			for (int i = 0; i < Prefix.Length; i++)
+				Prefix[i] = Fill;
+			return SBConcatArrays(Prefix, Value);
+		}
+
+		/// <summary>
+		/// The number of significant bits of the big-endian integer in Count bytes from Start.
+		/// </summary>
+		public static int BufferBitCount(byte[] Buffer, int Start, int Count)
+		{
+			int i = Start;
+			while (i < Start + Count && Buffer[i] == 0)
+				i++;
+			if (i == Start + Count)
+				return 0;
+			int Bits = (Start + Count - i - 1) * 8;
+			for (int B = Buffer[i]; B != 0; B >>= 1)
+				Bits++;
+			return Bits;
+		}
+
+		public static byte[] SBConcatBuffers(byte[] A1, byte[] A2)
+		{
+			return SBConcatArrays(A1, A2);
+		}
+
+		public static bool CompareBuffers(byte[] A, byte[] B)
+		{
+			return CompareContent(A, B);
+		}
+
+		public static bool CompareArr(byte[] A, byte[] B)
+		{
+			return CompareContent(A, B);
+		}
+
+		public static void ZeroMemory(Array Buffer, int Offset, int Count)
+		{
+			if (Buffer != null && Count > 0)
+				Array.Clear(Buffer, Offset, Count);
+		}
+
+		/// <summary>
+		/// Swaps the byte order of each 32-bit word of Buffer in place.
+		/// </summary>
+		public static void SwapBigEndianDWords(ref byte[] Buffer)
+		{
+			for (int i = 0; Buffer != null && i + 4 <= Buffer.Length; i += 4)
+				Array.Reverse(Buffer, i, 4);
+		}
+
+		public static void SwapBigEndianWords(ref byte[] Buffer)
+		{
+			for (int i = 0; Buffer != null && i + 2 <= Buffer.Length; i += 2)
+				Array.Reverse(Buffer, i, 2);
+		}
+
+		public static byte[] StructureToByteArray(TMessageDigest128 Digest) { return Digest.Value; }
+		public static byte[] StructureToByteArray(TMessageDigest160 Digest) { return Digest.Value; }
+		public static byte[] StructureToByteArray(TMessageDigest224 Digest) { return Digest.Value; }
+		public static byte[] StructureToByteArray(TMessageDigest256 Digest) { return Digest.Value; }
+		public static byte[] StructureToByteArray(TMessageDigest384 Digest) { return Digest.Value; }
+		public static byte[] StructureToByteArray(TMessageDigest512 Digest) { return Digest.Value; }
+
+		public static byte[] DigestToBinary128(TMessageDigest128 Digest) { return Digest.Value; }
+		public static byte[] DigestToBinary160(TMessageDigest160 Digest) { return Digest.Value; }
+		public static byte[] DigestToByteArray128(TMessageDigest128 Digest) { return Digest.Value; }
+		public static byte[] DigestToByteArray160(TMessageDigest160 Digest) { return Digest.Value; }
+
+		public static void ByteArrayToDigest128(byte[] Buffer, int Offset, ref TMessageDigest128 Digest)
+		{
+			Digest = new TMessageDigest128(CloneArray(Buffer, Offset, 16));
+		}
+
+		public static bool CompareMD128(TMessageDigest128 D1, TMessageDigest128 D2)
+		{
+			return CompareContent(D1.Value, D2.Value);
+		}
+
+		public static bool CompareMD160(TMessageDigest160 D1, TMessageDigest160 D2)
+		{
+			return CompareContent(D1.Value, D2.Value);
+		}
+
+		public static string DigestToStr128(TMessageDigest128 Digest, bool LowerCase)
+		{
+			string S = BinaryToString(Digest.Value);
+			return LowerCase ? S.ToLowerInvariant() : S;
+		}
+
+		#endregion
+
+		#region DSA signatures
+
+		/// <summary>
+		/// DER SEQUENCE { INTEGER R, INTEGER S } of the big-endian values. When Blob is shorter than
+		/// the encoding, BlobSize is set to the size needed and false comes back.
+		/// </summary>
+		public static bool EncodeDSASignature(byte[] R, byte[] S, ref byte[] Blob, ref int BlobSize)
+		{
+			byte[] Body = SBConcatArrays(DERInteger(R), DERInteger(S));
+			byte[] Result = SBConcatArrays(DERHeader(0x30, Body.Length), Body);
+			if (Blob == null || Blob.Length < Result.Length || BlobSize < Result.Length)
+			{
+				BlobSize = Result.Length;
+				return false;
+			}
+			Buffer.BlockCopy(Result, 0, Blob, 0, Result.Length);
+			BlobSize = Result.Length;
+			return true;
+		}
+
+		/// <summary>
+		/// Reads R and S (big-endian, without sign bytes) from a DER DSA signature; false when Blob
+		/// isn't one.
+		/// </summary>
+		public static bool DecodeDSASignature(byte[] Blob, ref byte[] R, ref int RSize, ref byte[] S, ref int SSize)
+		{
+			int P = 0;
+			int L;
+			if (!DERRead(Blob, ref P, 0x30, out L) || P + L != Blob.Length)
+				return false;
+			int LR, LS;
+			if (!DERRead(Blob, ref P, 0x02, out LR))
+				return false;
+			R = TrimLeadingZeros(CloneArray(Blob, P, LR));
+			P += LR;
+			if (!DERRead(Blob, ref P, 0x02, out LS))
+				return false;
+			S = TrimLeadingZeros(CloneArray(Blob, P, LS));
+			RSize = R.Length;
+			SSize = S.Length;
+			return P + LS == Blob.Length;
+		}
+
+		static byte[] DERHeader(byte Tag, int Length)
+		{
+			if (Length < 0x80)
+				return new byte[] { Tag, (byte)Length };
+			byte[] L = SwapSomeInt(Length);
+			return SBConcatArrays(new byte[] { Tag, (byte)(0x80 | L.Length) }, L);
+		}
+
+		static byte[] DERInteger(byte[] Value)
+		{
+			byte[] V = TrimLeadingZeros(Value);
+			if (V.Length == 0 || (V[0] & 0x80) != 0)
+				V = SBConcatArrays(new byte[] { 0 }, V);
+			return SBConcatArrays(DERHeader(0x02, V.Length), V);
+		}
+
+		static bool DERRead(byte[] Blob, ref int P, byte Tag, out int Length)
+		{
+			Length = 0;
+			if (Blob == null || P + 2 > Blob.Length || Blob[P] != Tag)
+				return false;
+			int L = Blob[P + 1];
+			P += 2;
+			if ((L & 0x80) != 0)
+			{
+				int N = L & 0x7F;
+				if (N == 0 || N > 4 || P + N > Blob.Length)
+					return false;
+				L = 0;
+				for (int i = 0; i < N; i++)
+					L = (L << 8) | Blob[P++];
+			}
+			if (L < 0 || P + L > Blob.Length)
+				return false;
+			Length = L;
+			return true;
+		}
+
+		#endregion
+
+		#region Text encodings
+
+		/// <summary>
+		/// The string in the system's ANSI code page, one char per byte (Pascal AnsiString).
+		/// </summary>
+		public static string AnsiStringOfString(string S)
+		{
+			return StringOfBytes(System.Text.Encoding.Default.GetBytes(S ?? ""));
+		}
+
+		public static string StringOfAnsiString(string S)
+		{
+			return System.Text.Encoding.Default.GetString(BytesOfString(S));
+		}
+
+		public static string AnsiStringOfBytes(byte[] A)
+		{
+			return StringOfBytes(A);
+		}
+
+		public static byte[] BytesOfAnsiString(string S)
+		{
+			return BytesOfString(S);
+		}
+
+		public static byte[] BytesOf(string S)
+		{
+			return BytesOfString(S);
+		}
+
+		/// <summary>
+		/// UTF-16LE bytes of S, and back.
+		/// </summary>
+		public static byte[] WideBytesOf(string S)
+		{
+			return System.Text.Encoding.Unicode.GetBytes(S ?? "");
+		}
+
+		public static string WideStringOf(byte[] A)
+		{
+			return A == null ? "" : System.Text.Encoding.Unicode.GetString(A);
+		}
+
+		/// <summary>
+		/// Turns a Pascal format ("%s", "%d", "%x", "%%") into a .NET one ("{0}", ...).
+		/// </summary>
+		public static string UnifyFormatString(string Format)
+		{
+			StringBuilder SB = new StringBuilder();
+			int N = 0;
+			string F = Format ?? "";
+			for (int i = 0; i < F.Length; i++)
+			{
+				char C = F[i];
+				if (C == '{' || C == '}')
+					SB.Append(C).Append(C);
+				else if (C == '%' && i + 1 < F.Length)
+				{
+					char K = F[++i];
+					if (K == '%')
+						SB.Append('%');
+					else if (K == 'x' || K == 'X')
+						SB.Append('{').Append(N++).Append(':').Append(K).Append('}');
+					else
+						SB.Append('{').Append(N++).Append('}');
+				}
+				else
+					SB.Append(C);
+			}
+			return SB.ToString();
+		}
+
+		/// <summary>
+		/// Pascal's Pos: the 1-based place of SubS in S, 0 when absent.
+		/// </summary>
+		public static int Pos(string SubS, string S)
+		{
+			return (S ?? "").IndexOf(SubS ?? "", StringComparison.Ordinal) + 1;
+		}
+
+		public static int GetStrLen(string S)
+		{
+			return Length(S);
+		}
+
+		public static int GetLengthInt(byte[] A)
+		{
+			return Length(A);
+		}
+
+		public static int GetLengthInt(string S)
+		{
+			return Length(S);
+		}
+
+		public static string GenerateGUID()
+		{
+			return Guid.NewGuid().ToString("B").ToUpperInvariant();
+		}
+
+		#endregion
+
+		#region Lists and streams
+
+		/// <summary>
+		/// Grows the list with nulls or cuts it to Count items.
+		/// </summary>
+		public static void SetArrayListSize(System.Collections.ArrayList List, int Count)
+		{
+			if (List.Count > Count)
+				List.RemoveRange(Count, List.Count - Count);
+			while (List.Count < Count)
+				List.Add(null);
+		}
+
+		public static byte[] GetMemoryStreamBuffer(MemoryStream Stream)
+		{
+			return Stream.GetBuffer();
+		}
+
+		static readonly System.Collections.Generic.List<object> G_GlobalObjects = new System.Collections.Generic.List<object>();
+
+		/// <summary>
+		/// Keeps a unit-level object (a factory, a default provider) for the life of the process
+		/// and disposes it when the process ends.
+		/// </summary>
+		public static void RegisterGlobalObject(object Obj)
+		{
+			lock (G_GlobalObjects)
+			{
+				if (G_GlobalObjects.Count == 0)
+					AppDomain.CurrentDomain.ProcessExit += (Sender, Args) => ReleaseGlobalObjects();
+				G_GlobalObjects.Add(Obj);
+			}
+		}
+
+		static void ReleaseGlobalObjects()
+		{
+			lock (G_GlobalObjects)
+			{
+				for (int i = G_GlobalObjects.Count - 1; i >= 0; i--)
+				{
+					IDisposable D = G_GlobalObjects[i] as IDisposable;
+					if (D != null)
+						D.Dispose();
+				}
+				G_GlobalObjects.Clear();
+			}
+		}
+
+		#endregion
+
 		#region Numbers and ticks
 
 		public static int Min(int A, int B)

@@ -61,7 +61,7 @@ public class TElGoogleBase64EncodingStream : System.IO.Stream, System.IDisposabl
         this.Dispose();
     }
 
-    public TElGoogleBase64EncodingStream(System.IO.Stream SourceStream, long Count = 0L, int LineLen = 64, TSBEOLMarker EOL = TSBEOLMarker.eolCRLF, bool ReleaseSourceStream = false) : base()
+    public TElGoogleBase64EncodingStream(System.IO.Stream SourceStream, long Count = 0L, int LineLen = 64, TSBEOLMarker EOL = TSBEOLMarker.emCRLF, bool ReleaseSourceStream = false) : base()
     {
         // LineLen must be a positive multiple of 4 so that each full line encodes exactly
         // LineLen/4*3 source bytes with no padding in the middle of the output.

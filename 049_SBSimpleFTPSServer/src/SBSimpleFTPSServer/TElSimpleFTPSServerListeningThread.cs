@@ -255,7 +255,7 @@ namespace SBSimpleFTPSServer
 		/// a non-fatal error is passed to DefaultExceptionHandler, and OnClose fires last, even
 		/// when an error is rethrown.
 		/// </summary>
-		protected internal override void Execute()
+		protected override void Execute()
 		{
 			try
 			{

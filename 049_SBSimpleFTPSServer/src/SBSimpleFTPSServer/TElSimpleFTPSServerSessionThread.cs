@@ -146,7 +146,7 @@ public class TElSimpleFTPSServerSessionThread : SBThreading.TElThread
 
 	}
 
-	protected internal override void Execute()
+	protected override void Execute()
 	{
 		byte[] spool;
 		int spoolLen;
@@ -164,7 +164,7 @@ public class TElSimpleFTPSServerSessionThread : SBThreading.TElThread
 					spoolLen = spool.Length;
 				else
 					spoolLen = 0;
-				if (spoolLen > 0 && FSocket.State == 4 && FSocket.CanSend(0))
+				if (spoolLen > 0 && FSocket.State == SBSocket.TSBSocketState.ssConnected && FSocket.CanSend(0))
 				{
 					sent = FCmdSpool.Length;
 					if (FSocket.Send(FCmdSpool, 0, sent, ref sent) != 0)
@@ -668,7 +668,7 @@ public class TElSimpleFTPSServerSessionThread : SBThreading.TElThread
 	{
 		int result, received;
 		received = 0;
-		if (FSocket.State == 4 && FSocket.CanReceive(0))
+		if (FSocket.State == SBSocket.TSBSocketState.ssConnected && FSocket.CanReceive(0))
 		{
 			result = FSocket.Receive(ref Buffer, MaxSize, ref received);
 			if (result != 0)
@@ -693,7 +693,7 @@ public class TElSimpleFTPSServerSessionThread : SBThreading.TElThread
 		if (FFTPSServer.PassiveMode && FDataListeningSocket != null && FDataSocket == null)
 			OpenDataConnection();
 
-		if (FDataSocket != null && FDataSocket.State == 4 && FDataSocket.CanReceive(0))
+		if (FDataSocket != null && FDataSocket.State == SBSocket.TSBSocketState.ssConnected && FDataSocket.CanReceive(0))
 		{
 			Written = 0;
 			result = FDataSocket.Receive(ref Buffer, MaxSize, ref Written);
@@ -1237,7 +1237,7 @@ public class TElSimpleFTPSServerSessionThread : SBThreading.TElThread
 
 	protected internal bool GetDataConnectionOpened()
 	{
-		return FDataSocket != null && FDataSocket.State == 4;
+		return FDataSocket != null && FDataSocket.State == SBSocket.TSBSocketState.ssConnected;
 	}
 
 	protected internal void SetRootDirectory(string Directory)

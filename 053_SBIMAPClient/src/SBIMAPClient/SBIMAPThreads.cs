@@ -85,7 +85,7 @@ namespace SBIMAPClient
         /// <summary>
         /// Invokes an IDLE loop.
         /// </summary>
-        public override void Execute()
+        protected override void Execute()
         {
             TSBIMAPToken RespTok = new TSBIMAPToken();
             while (!Terminated)
@@ -255,7 +255,7 @@ namespace SBIMAPClient
         /// <summary>
         /// The entry point.
         /// </summary>
-        public override void Execute()
+        protected override void Execute()
         {
             bool T = false;
             while (!Terminated)

@@ -2,5 +2,9 @@ namespace SBThreading
 {
 	public static partial class __Global
 	{
+		public static void Sleep(int Milliseconds)
+		{
+			System.Threading.Thread.Sleep(Milliseconds);
+		}
 	}
 }

@@ -263,7 +263,7 @@ namespace SBSSHKeyStorage
 			return Result;
 		}
 
-		public int SavePublicKey(string PublicKeyFile, SBTypes.TSBEOLMarker EOLMarker = default(SBTypes.TSBEOLMarker))
+		public int SavePublicKey(string PublicKeyFile, SBUtils.TSBEOLMarker EOLMarker = default(SBUtils.TSBEOLMarker))
 		{
 			try
 			{
@@ -289,13 +289,13 @@ namespace SBSSHKeyStorage
 
 		}
 
-		public int SavePublicKey(System.IO.Stream KeyStream, SBTypes.TSBEOLMarker EOLMarker = default(SBTypes.TSBEOLMarker))
+		public int SavePublicKey(System.IO.Stream KeyStream, SBUtils.TSBEOLMarker EOLMarker = default(SBUtils.TSBEOLMarker))
 		{
 			byte[] Buffer = null;
 			int Size = 0;
 			// Sizing pass with a null buffer, which fills only Size. Its return code is ignored
 			// and the real result comes from the second call.
-			SavePublicKey(ref Buffer, ref Size, default(SBTypes.TSBEOLMarker));
+			SavePublicKey(ref Buffer, ref Size, default(SBUtils.TSBEOLMarker));
 
 			SBUtils.__Global.SetLength(ref Buffer, Size);
 

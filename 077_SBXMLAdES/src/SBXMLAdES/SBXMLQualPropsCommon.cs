@@ -447,7 +447,7 @@ namespace SBXMLAdES
 			// URI is hashed over the full certificate binary.
 			if (CertDigest.DigestMethod == "http://www.w3.org/2000/09/xmldsig#sha1")
 			{
-				ABinary = SBUtils.Utils.DigestToBinary160(Cert.GetHashSHA1());
+				ABinary = SBUtils.__Global.DigestToBinary160(Cert.GetHashSHA1());
 				if (!Utils.CompareMem(CertDigest.DigestValue, ABinary))
 				{
 					Utils.ReleaseArray(ref ABinary);
@@ -457,7 +457,7 @@ namespace SBXMLAdES
 			}
 			else if (CertDigest.DigestMethod == "http://www.w3.org/2001/04/xmldsig-more#md5")
 			{
-				ABinary = SBUtils.Utils.DigestToBinary128(Cert.GetHashMD5());
+				ABinary = SBUtils.__Global.DigestToBinary128(Cert.GetHashMD5());
 				if (!Utils.CompareMem(CertDigest.DigestValue, ABinary))
 				{
 					Utils.ReleaseArray(ref ABinary);
@@ -698,7 +698,7 @@ namespace SBXMLAdES
 			TempCertID = new TElXMLCertID(AXAdESVersion);
 			// This overload always uses SHA-1 and a binary (non-hex) serial number.
 			TempCertID.CertDigest.DigestMethod = "http://www.w3.org/2000/09/xmldsig#sha1";
-			TempCertID.CertDigest.DigestValue = SBUtils.Utils.DigestToBinary160(ACertificate.GetHashSHA1());
+			TempCertID.CertDigest.DigestValue = SBUtils.__Global.DigestToBinary160(ACertificate.GetHashSHA1());
 			TempCertID.IssuerSerial.SerialNumber = ACertificate.SerialNumber;
 			TempCertID.IssuerSerial.HexSerialNumber = false;
 			TempCertID.IssuerSerial.IssuerRDN.Assign(ACertificate.IssuerRDN);
@@ -742,9 +742,9 @@ namespace SBXMLAdES
 				// codes hash the whole certificate binary.
 				TempCertID.CertDigest.DigestMethod = XMLSec.DigestMethodToURI(DigestMethod);
 				if (DigestMethod == 1)
-					TempCertID.CertDigest.DigestValue = SBUtils.Utils.DigestToBinary160(ACertificate.GetHashSHA1());
+					TempCertID.CertDigest.DigestValue = SBUtils.__Global.DigestToBinary160(ACertificate.GetHashSHA1());
 				else if (DigestMethod == 0)
-					TempCertID.CertDigest.DigestValue = SBUtils.Utils.DigestToBinary128(ACertificate.GetHashMD5());
+					TempCertID.CertDigest.DigestValue = SBUtils.__Global.DigestToBinary128(ACertificate.GetHashMD5());
 				else
 				{
 					ADigest = new SBHashFunction.TElHashFunction(XMLSec.DigestMethodToHashAlgorithm(DigestMethod), null);
@@ -1023,7 +1023,7 @@ namespace SBXMLAdES
 
 			if (CertDigest.DigestMethod == "http://www.w3.org/2000/09/xmldsig#sha1")
 			{
-				ABinary = SBUtils.Utils.DigestToBinary160(Cert.GetHashSHA1());
+				ABinary = SBUtils.__Global.DigestToBinary160(Cert.GetHashSHA1());
 				if (!Utils.CompareMem(CertDigest.DigestValue, ABinary))
 				{
 					Utils.ReleaseArray(ref ABinary);
@@ -1033,7 +1033,7 @@ namespace SBXMLAdES
 			}
 			else if (CertDigest.DigestMethod == "http://www.w3.org/2001/04/xmldsig-more#md5")
 			{
-				ABinary = SBUtils.Utils.DigestToBinary128(Cert.GetHashMD5());
+				ABinary = SBUtils.__Global.DigestToBinary128(Cert.GetHashMD5());
 				if (!Utils.CompareMem(CertDigest.DigestValue, ABinary))
 				{
 					Utils.ReleaseArray(ref ABinary);

@@ -1,6 +1,0 @@
-namespace SBSocket
-{
-	public static partial class __Global
-	{
-	}
-}

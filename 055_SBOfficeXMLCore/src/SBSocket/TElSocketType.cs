@@ -1,0 +1,8 @@
+namespace SBSocket
+{
+	public enum TElSocketType
+	{
+		istStream,
+		istDatagram
+	}
+}

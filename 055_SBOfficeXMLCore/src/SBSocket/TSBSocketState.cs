@@ -1,0 +1,12 @@
+namespace SBSocket
+{
+	public enum TSBSocketState
+	{
+		ssNotASocket,
+		ssInitializing,
+		ssConnecting,
+		ssBound,
+		ssConnected,
+		ssListening
+	}
+}

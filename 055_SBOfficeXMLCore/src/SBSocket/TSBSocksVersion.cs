@@ -1,0 +1,8 @@
+namespace SBSocket
+{
+	public enum TSBSocksVersion
+	{
+		svSocks4,
+		svSocks5
+	}
+}

@@ -1,6 +1,0 @@
-namespace SBTimeUtils
-{
-	public static partial class __Global
-	{
-	}
-}
