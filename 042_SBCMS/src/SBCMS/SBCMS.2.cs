@@ -239,21 +239,21 @@ namespace SBCMS {
 
         internal const String SInternalError = "Internal error";
 
-        internal static readonly TBufferTypeConst SB_OID_SPQ_URI = (TBufferTypeConst)"";
+        internal static readonly TBufferTypeConst SB_OID_SPQ_URI = (TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u0010\u0005\u0001";
 
-        internal static readonly TBufferTypeConst SB_OID_SPQ_UNOTICE = (TBufferTypeConst)"";
+        internal static readonly TBufferTypeConst SB_OID_SPQ_UNOTICE = (TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u0010\u0005\u0002";
 
-        internal static readonly TBufferTypeConst SB_OID_CTI_PROOF_OF_ORIGIN = (TBufferTypeConst)"";
+        internal static readonly TBufferTypeConst SB_OID_CTI_PROOF_OF_ORIGIN = (TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u0010\u0006\u0001";
 
-        internal static readonly TBufferTypeConst SB_OID_CTI_PROOF_OF_RECEIPT = (TBufferTypeConst)"1";
+        internal static readonly TBufferTypeConst SB_OID_CTI_PROOF_OF_RECEIPT = (TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u0010\u0006\u0002";
 
-        internal static readonly TBufferTypeConst SB_OID_CTI_PROOF_OF_DELIVERY = (TBufferTypeConst)"";
+        internal static readonly TBufferTypeConst SB_OID_CTI_PROOF_OF_DELIVERY = (TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u0010\u0006\u0003";
 
 
-        internal static readonly TBufferTypeConst SB_OID_CTI_PROOF_OF_SENDER = (TBufferTypeConst)"";
+        internal static readonly TBufferTypeConst SB_OID_CTI_PROOF_OF_SENDER = (TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u0010\u0006\u0004";
 
-        internal static readonly TBufferTypeConst SB_OID_CTI_PROOF_OF_APPROVAL = (TBufferTypeConst)"";
+        internal static readonly TBufferTypeConst SB_OID_CTI_PROOF_OF_APPROVAL = (TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u0010\u0006\u0005";
 
-        internal static readonly TBufferTypeConst SB_OID_CTI_PROOF_OF_CREATION = (TBufferTypeConst)"";
+        internal static readonly TBufferTypeConst SB_OID_CTI_PROOF_OF_CREATION = (TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u0010\u0006\u0006";
     }
 }

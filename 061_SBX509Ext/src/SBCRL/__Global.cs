@@ -45,9 +45,9 @@ namespace SBCRL
 		internal static TBufferTypeConst SB_OID_EXT_HOLDINSTRUCTIONCODE = (TBufferTypeConst)"U\u001D\u0017";
 		internal static TBufferTypeConst SB_OID_EXT_INVALIDITYDATE = (TBufferTypeConst)"U\u001D\u0018";
 		internal static TBufferTypeConst SB_OID_EXT_CERTIFICATEISSUER = (TBufferTypeConst)"U\u001D\u001D";
-		internal static TBufferTypeConst SB_OID_EXT_HIC_NONE = (TBufferTypeConst)"";
-		internal static TBufferTypeConst SB_OID_EXT_HIC_CALLISSUER = (TBufferTypeConst)"";
-		internal static TBufferTypeConst SB_OID_EXT_HIC_REJECT = (TBufferTypeConst)"";
+		internal static TBufferTypeConst SB_OID_EXT_HIC_NONE = (TBufferTypeConst)"\u002A\u0086\u0048\u00CE\u0038\u0002\u0001";
+		internal static TBufferTypeConst SB_OID_EXT_HIC_CALLISSUER = (TBufferTypeConst)"\u002A\u0086\u0048\u00CE\u0038\u0002\u0002";
+		internal static TBufferTypeConst SB_OID_EXT_HIC_REJECT = (TBufferTypeConst)"\u002A\u0086\u0048\u00CE\u0038\u0002\u0003";
 		internal const double YEAR2050 = 54789.0;
 		internal const string SInvalidCRL = "Invalid CRL";
 	}

@@ -53,9 +53,9 @@ namespace SBCustomCertStorage
     #pragma warning disable 0414
 
     #region Object identifiers
-    internal static SBUtils.TBufferTypeConst PKCS7OID = (SBUtils.TBufferTypeConst)"";
+    internal static SBUtils.TBufferTypeConst PKCS7OID = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0007\u0002";
     
-    internal static SBUtils.TBufferTypeConst PKCS7Data = (SBUtils.TBufferTypeConst)"";
+    internal static SBUtils.TBufferTypeConst PKCS7Data = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0007\u0001";
     #endregion
     #region Protected types
     

@@ -27,13 +27,13 @@ namespace SBPKCS5
 			};
 			SB_PKCS5_SUPPORTED_OIDs = new SBUtils.TBufferTypeConst[7]
 			{
-				(SBUtils.TBufferTypeConst)"",
-				(SBUtils.TBufferTypeConst)"",
-				(SBUtils.TBufferTypeConst)"",
-				(SBUtils.TBufferTypeConst)"",
-				(SBUtils.TBufferTypeConst)"",
-				(SBUtils.TBufferTypeConst)"",
-				(SBUtils.TBufferTypeConst)""
+				(SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0005\u0001",
+				(SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0005\u0003",
+				(SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0005\u000A",
+				(SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0005\u0004",
+				(SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0005\u0006",
+				(SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0005\u000B",
+				(SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0005\u000D"
 			};
 			SB_PKCS5_HASH_FUNCTIONS = new int[7]
 			{

@@ -72,13 +72,13 @@ namespace SBPKCS7 {    /* SBPKCS7 */
 
 		#region Methods
 
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_DATA = (SBUtils.TBufferTypeConst)"";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_SIGNED_DATA = (SBUtils.TBufferTypeConst)"";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_ENVELOPED_DATA = (SBUtils.TBufferTypeConst)"";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_SIGNED_AND_ENVELOPED_DATA = (SBUtils.TBufferTypeConst)"";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_DIGESTED_DATA = (SBUtils.TBufferTypeConst)"";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_ENCRYPTED_DATA = (SBUtils.TBufferTypeConst)"";
-		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_AUTHENTICATED_DATA = (SBUtils.TBufferTypeConst)"";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_DATA = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0007\u0001";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_SIGNED_DATA = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0007\u0002";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_ENVELOPED_DATA = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0007\u0003";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_SIGNED_AND_ENVELOPED_DATA = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0007\u0004";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_DIGESTED_DATA = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0007\u0005";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_ENCRYPTED_DATA = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0007\u0006";
+		public static SBUtils.TBufferTypeConst SB_OID_PKCS7_AUTHENTICATED_DATA = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u0010\u0001\u0002";
 		public static int ProcessAlgorithmIdentifier(SBASN1Tree.TElASN1CustomTag Tag, ref byte[] Algorithm, ref byte[] Params, [System.Runtime.InteropServices.DefaultParameterValueAttribute(false)]bool ImplicitTagging)
 		{
 			int i;

@@ -726,13 +726,13 @@ namespace SBSMIMESignatures
   SB_MESSAGE_ERROR_INVALID_MESSAGE_DIGEST = 0x2050,
   SB_MESSAGE_WARNING_OMITTED_MESSAGE_DIGEST = 0x2051;
 
-  internal static SBUtils.TBufferTypeConst OID_DES_EDE3_CBC = (SBUtils.TBufferTypeConst)"";
-  internal static SBUtils.TBufferTypeConst OID_RC2_CBC = (SBUtils.TBufferTypeConst)"";
-  internal static SBUtils.TBufferTypeConst OID_CONTENT_TYPE = (SBUtils.TBufferTypeConst)"";
-  internal static SBUtils.TBufferTypeConst OID_SIGNING_TIME = (SBUtils.TBufferTypeConst)"";
-  internal static SBUtils.TBufferTypeConst OID_MESSAGE_DIGEST = (SBUtils.TBufferTypeConst)"";
-  internal static SBUtils.TBufferTypeConst OID_SMIME_CAPABILITIES = (SBUtils.TBufferTypeConst)"";
-  internal static SBUtils.TBufferTypeConst OID_DES_CBC = (SBUtils.TBufferTypeConst)"";
+  internal static SBUtils.TBufferTypeConst OID_DES_EDE3_CBC = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0003\u0007";
+  internal static SBUtils.TBufferTypeConst OID_RC2_CBC = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0003\u0002";
+  internal static SBUtils.TBufferTypeConst OID_CONTENT_TYPE = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u0003";
+  internal static SBUtils.TBufferTypeConst OID_SIGNING_TIME = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u0005";
+  internal static SBUtils.TBufferTypeConst OID_MESSAGE_DIGEST = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u0004";
+  internal static SBUtils.TBufferTypeConst OID_SMIME_CAPABILITIES = (SBUtils.TBufferTypeConst)"\u002A\u0086\u0048\u0086\u00F7\u000D\u0001\u0009\u000F";
+  internal static SBUtils.TBufferTypeConst OID_DES_CBC = (SBUtils.TBufferTypeConst)"\u002B\u000E\u0003\u0002\u0007";
 }
 }
 
