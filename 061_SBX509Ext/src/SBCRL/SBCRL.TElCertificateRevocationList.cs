@@ -930,10 +930,10 @@ namespace SBCRL {
     }
 
     public int LoadFromBufferPEM(byte[] Buffer, string Passphrase) {
-        string Headers;
-        int Count;
-        byte[] Binary;
-        int Result = SBPEM.__Global.Decode(Buffer, out Binary, Passphrase, out Count, out Headers);
+        string Headers = "";
+        int Count = 0;
+        byte[] Binary = null;
+        int Result = SBPEM.__Global.Decode(Buffer, ref Binary, Passphrase, ref Count, ref Headers);
         if (Result != 0) {
             int result = Result;
             return result;

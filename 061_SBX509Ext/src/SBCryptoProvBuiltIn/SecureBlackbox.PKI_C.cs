@@ -217,6 +217,14 @@ namespace SBPublicKeyCrypto
 		}
 		
 		// Constructors
+		/// <summary>
+		/// Forgets the registered classes.
+		/// </summary>
+		public void Dispose()
+		{
+			FRegisteredClasses.Clear();
+		}
+
 		public TElPublicKeyCryptoFactory([DefaultParameterValue(null)] SBCryptoProv.TElCustomCryptoProvider CryptoProvider)
 		{
 			FRegisteredClasses = new System.Collections.ArrayList();

@@ -57,8 +57,9 @@ namespace SBPEM
 		}
 
 		/// <summary>
-		/// Reads the first PEM block of InBuffer into OutBuffer and its label into Header; an
-		/// encrypted block is deciphered with PassPhrase. Returns a PEM_DECODE_RESULT_ value.
+		/// Reads the first PEM block of InBuffer into OutBuffer (a new buffer when OutBuffer is
+		/// null) and its label into Header; an encrypted block is deciphered with PassPhrase.
+		/// Returns a PEM_DECODE_RESULT_ value.
 		/// </summary>
 		public static int Decode(byte[] InBuffer, ref byte[] OutBuffer, string PassPhrase, ref int OutSize, ref string Header)
 		{
@@ -68,7 +69,13 @@ namespace SBPEM
 			if (Result != PEM_DECODE_RESULT_OK)
 				return Result;
 			Header = Label;
-			if ((OutBuffer == null) || (OutBuffer.Length < Data.Length) || (OutSize < Data.Length))
+			if (OutBuffer == null)
+			{
+				OutBuffer = Data;
+				OutSize = Data.Length;
+				return PEM_DECODE_RESULT_OK;
+			}
+			if ((OutBuffer.Length < Data.Length) || (OutSize < Data.Length))
 			{
 				OutSize = Data.Length;
 				return PEM_DECODE_RESULT_NOT_ENOUGH_SPACE;
@@ -76,13 +83,6 @@ namespace SBPEM
 			Array.Copy(Data, 0, OutBuffer, 0, Data.Length);
 			OutSize = Data.Length;
 			return PEM_DECODE_RESULT_OK;
-		}
-
-		public static int Decode(byte[] InBuffer, out byte[] OutBuffer, string PassPhrase, out int OutSize, out string Header)
-		{
-			int Result = DecodeBlock(InBuffer, PassPhrase, out OutBuffer, out Header);
-			OutSize = (OutBuffer != null) ? OutBuffer.Length : 0;
-			return Result;
 		}
 
 		private static int DecodeBlock(byte[] InBuffer, string PassPhrase, out byte[] Data, out string Label)

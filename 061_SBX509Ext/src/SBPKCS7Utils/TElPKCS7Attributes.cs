@@ -64,6 +64,15 @@ namespace SBPKCS7Utils
 			}
 		}
 
+		/// <summary>
+		/// Drops the attributes and their values.
+		/// </summary>
+		public void Dispose()
+		{
+			FAttributes.Clear();
+			FValues.Clear();
+		}
+
 		public TElPKCS7Attributes() : base()
 		{
 			FAttributes = new ArrayList();

@@ -22,6 +22,14 @@ namespace SBX509Ext
 			return FNames[Index] as TElGeneralName;
 		}
 
+		/// <summary>
+		/// Releases the names of the list.
+		/// </summary>
+		public void Dispose()
+		{
+			Clear();
+		}
+
 		public TElGeneralNames()
 		{
 			FNames = new ArrayList();

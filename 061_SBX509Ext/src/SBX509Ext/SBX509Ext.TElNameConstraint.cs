@@ -14,6 +14,15 @@ namespace SBX509Ext
 		protected internal int FMinimum;
 		protected internal int FMaximum;
 		
+		/// <summary>
+		/// Releases the base name of the constraint.
+		/// </summary>
+		public void Dispose()
+		{
+			if (FBase != null)
+				FBase.Dispose();
+		}
+
 		public TElNameConstraint() : base()
 		{
 			FBase = new TElGeneralName();

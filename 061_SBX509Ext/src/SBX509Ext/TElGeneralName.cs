@@ -366,6 +366,15 @@ namespace SBX509Ext
         /// The sub-objects are created here and are exposed only through read-only properties, so
         /// they are never null for the life of this instance.
         /// </summary>
+        /// <summary>
+        /// Releases the directory name the general name owns.
+        /// </summary>
+        public void Dispose()
+        {
+        	if (FDirectoryName != null)
+        		FDirectoryName.Dispose();
+        }
+
         public TElGeneralName()
         {
             FDirectoryName = new TElRelativeDistinguishedName();

@@ -19,6 +19,13 @@ namespace SBX509Ext
 
 		protected internal TElUserNotice FUserNotice;
 
+		/// <summary>
+		/// The policy information holds no resource of its own to release.
+		/// </summary>
+		public void Dispose()
+		{
+		}
+
 		public TElSinglePolicyInformation() : base()
 		{
 			// The notice is created up front and has no setter, so UserNotice is never null.
