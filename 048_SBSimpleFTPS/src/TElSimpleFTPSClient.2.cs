@@ -354,7 +354,7 @@ namespace SBSimpleFTPS
 		protected internal string QuoteParams(string Value)
 		{
 			string result;
-			if (FParamQuoteMode == ParamQuoteMode.qmOnSpace)
+			if (FParamQuoteMode == SBTypes.TSBParamQuoteMode.pqmOnSpace)
 			{
 				// Quoting is added only when the value contains a space or a tab. In this mode, "a
 				// b" becomes "\"a b\"" when FParamQuoteChar is a double quote.
@@ -367,7 +367,7 @@ namespace SBSimpleFTPS
 					result = Value;
 				}
 			}
-			else if (FParamQuoteMode == ParamQuoteMode.qmAlways)
+			else if (FParamQuoteMode == SBTypes.TSBParamQuoteMode.pqmAlways)
 			{
 				result = FParamQuoteChar + Value + FParamQuoteChar;
 			}

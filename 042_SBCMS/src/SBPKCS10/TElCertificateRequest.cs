@@ -651,7 +651,7 @@ namespace SBPKCS10
 			{
 				BufferSize = (Buffer != null) ? Buffer.Length : 0;
 				SBUtils.__Global.SetLength(ref BinaryBuffer, BufferSize);
-				SBUtils.__Global.Base64UnicodeDecode(Buffer, ref BinaryBuffer, ref BufferSize);
+				SBEncoding.__Global.Base64UnicodeDecode(Buffer, ref BinaryBuffer, ref BufferSize);
 			}
 			else if (SBPEM.__Global.IsBase64Sequence(Buffer))
 			{

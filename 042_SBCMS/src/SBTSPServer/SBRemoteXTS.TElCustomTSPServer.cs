@@ -108,7 +108,7 @@ namespace SBTSPServer
 			if (SBPEM.__Global.IsBase64UnicodeSequence(Request))
 			{
 				SBUtils.__Global.SetLength(ref _tmpArr, (Request != null) ? Request.Length : 0);
-				SBUtils.__Global.Base64UnicodeDecode(Request, ref _tmpArr, ref _tmp);
+				SBEncoding.__Global.Base64UnicodeDecode(Request, ref _tmpArr, ref _tmp);
 				SBUtils.__Global.SetLength(ref _tmpArr, _tmp);
 			}
 			else if (SBPEM.__Global.IsBase64Sequence(Request))

@@ -63,6 +63,39 @@ namespace SBUtils
 			get { return FSupplErrorCode; }
 		}
 
+		/// <summary>
+		/// The class reference of ESecureBlackboxError; descendants' references derive from it.
+		/// </summary>
+		public class __nb0623e1de773afe03300b8ae : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			public static __nb0623e1de773afe03300b8ae __nb235c1e93c71e7796b98d39c = new __nb0623e1de773afe03300b8ae();
+
+			public __nb0623e1de773afe03300b8ae()
+			{
+				FInstanceTypeHandle = typeof(ESecureBlackboxError).TypeHandle;
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new ESecureBlackboxError();
+			}
+
+			public override object __n44d8890f883820620ec58307(string Message)
+			{
+				return new ESecureBlackboxError(Message);
+			}
+
+			public virtual object __n44d8890f883820620ec58307(string Message, int Code, [Optional, DefaultParameterValue(0)] int Fake)
+			{
+				return new ESecureBlackboxError(Message, Code, Fake);
+			}
+
+			public override object __n44d8890f883820620ec58307(string Message, Exception InnerException)
+			{
+				return new ESecureBlackboxError(Message, InnerException);
+			}
+		}
+
 		static string CodedMessage(string Message, int Code)
 		{
 			return Message + " (error code " + Code.ToString() + ")";

@@ -72,6 +72,13 @@ namespace SBUtils
 			SetLength(ref A, (int)Size);
 		}
 
+		/// <summary>
+		/// How arrays are let go of: cut to length 0 (when both flags are set) and set to null.
+		/// </summary>
+		public static bool DisposeArraysOnRelease = true;
+		public static bool UseArrayResize = true;
+		public static bool NullizeArraysOnRelease = true;
+
 		public static void ReleaseArray<T>(ref T[] A)
 		{
 			if (A != null && A.Length > 0)

@@ -39,6 +39,20 @@ namespace SBUtils
 			return Set != null && Element != null && Set.FItems.Contains(Ordinal(Element));
 		}
 
+		/// <summary>
+		/// Set equality with the members listed in Items (Pascal's "Actions <> []").
+		/// </summary>
+		public static bool operator ==(TElSet Set, object[] Items)
+		{
+			TElSet Other = new TElSet(Items);
+			return Set == null ? Other.FItems.Count == 0 : Set.FItems.SetEquals(Other.FItems);
+		}
+
+		public static bool operator !=(TElSet Set, object[] Items)
+		{
+			return !(Set == Items);
+		}
+
 		public void Include(object Element)
 		{
 			FItems.Add(Ordinal(Element));

@@ -23,6 +23,18 @@ namespace SBUtils
 			base.Clear();
 		}
 
+		/// <summary>
+		/// Takes Item out of the list without disposing it; returns it (null when absent).
+		/// </summary>
+		public object Extract(object Item)
+		{
+			int I = IndexOf(Item);
+			if (I < 0)
+				return null;
+			RemoveAt(I);
+			return Item;
+		}
+
 		public void Dispose()
 		{
 			Clear();

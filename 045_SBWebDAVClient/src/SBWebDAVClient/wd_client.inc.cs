@@ -19,9 +19,6 @@ using SBStrUtils;
 using SBHTTPCommon;
 using SBX509Utils;
 using SBSimpleServer;
-using StringBuilderEx=SBStrUtils.StringBuilderEx;
-using ElStringList=SBStringList.ElStringList;
-using ElAttributes=SBStringList.ElAttributes;
 
 
 namespace SBWebDAVClient

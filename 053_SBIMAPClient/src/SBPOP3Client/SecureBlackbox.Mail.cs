@@ -332,7 +332,7 @@ namespace SBPOP3Client
             // The second argument asks for the password copy to be wiped as well as released.
             SBUtils.__Global.ReleaseArray(ref buf, true);
          }
-         SBTypes.TMessageDigest128 Hash = SBMD.__Global.FinalizeMD5(ref Context);
+         SBUtils.TMessageDigest128 Hash = SBMD.__Global.FinalizeMD5(ref Context);
          string CDigest = SBUtils.__Global.DigestToStr128(Hash, true);
          string S = default;
          try

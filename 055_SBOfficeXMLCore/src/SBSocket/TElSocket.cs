@@ -103,6 +103,19 @@ namespace SBSocket
 
 		public bool DualStack { get; set; }
 
+		/// <summary>
+		/// Prefer IPv6 addresses when resolving (and listen on IPv6).
+		/// </summary>
+		public bool UseIPv6 { get; set; }
+
+		/// <summary>
+		/// True when the open socket is an IPv6 one.
+		/// </summary>
+		public bool UsingIPv6
+		{
+			get { return FSocket != null && FSocket.AddressFamily == AddressFamily.InterNetworkV6; }
+		}
+
 		public bool UseSocks { get; set; }
 
 		public string SocksServer { get; set; }
@@ -244,7 +257,7 @@ namespace SBSocket
 			Close(true);
 			string Host = UseSocks ? SocksServer : UseWebTunneling ? WebTunnelAddress : Address;
 			int HostPort = UseSocks ? SocksPort : UseWebTunneling ? WebTunnelPort : Port;
-			IPAddress Target = Resolve(Host, false);
+			IPAddress Target = Resolve(Host, UseIPv6);
 			if (Target == null)
 				return 11001;
 			try
@@ -443,7 +456,7 @@ namespace SBSocket
 			Close(true);
 			try
 			{
-				IPAddress Local = string.IsNullOrEmpty(FListenBinding.LocalIntfAddress) ? (DualStack ? IPAddress.IPv6Any : IPAddress.Any) : IPAddress.Parse(FListenBinding.LocalIntfAddress);
+				IPAddress Local = string.IsNullOrEmpty(FListenBinding.LocalIntfAddress) ? (DualStack || UseIPv6 ? IPAddress.IPv6Any : IPAddress.Any) : IPAddress.Parse(FListenBinding.LocalIntfAddress);
 				FSocket = NewSocket(Local.AddressFamily);
 				BindTo(Local, FListenBinding);
 				FState = TSBSocketState.ssBound;

@@ -678,7 +678,7 @@ namespace SBCRL {
         // Text input is accepted too: Base64 in UTF-16 or single-byte form is decoded first, and
         // buffToParseLen then holds the decoded length rather than Buffer.Length.
         if (SBPEM.__Global.IsBase64UnicodeSequence(Buffer))
-            SBUtils.__Global.Base64UnicodeDecode(Buffer, out buffToParse, ref buffToParseLen);
+            SBEncoding.__Global.Base64UnicodeDecode(Buffer, out buffToParse, ref buffToParseLen);
         else if (SBPEM.__Global.IsBase64Sequence(Buffer))
             SBEncoding.__Global.Base64Decode(Buffer, out buffToParse, ref buffToParseLen);
 

@@ -318,6 +318,8 @@ namespace SBConstants
 		public static readonly TBufferTypeConst SB_CERT_OID_UNOTICE = "\u002B\u0006\u0001\u0005\u0005\u0007\u0002\u0002";
 		/// <summary>1.3.6.1.5.5.7.1.1</summary>
 		public static readonly TBufferTypeConst SB_CERT_OID_AUTHORITY_INFO_ACCESS = "\u002B\u0006\u0001\u0005\u0005\u0007\u0001\u0001";
+		/// <summary>1.3.6.1.5.5.7.8.3 (RFC 4043)</summary>
+		public static readonly TBufferTypeConst SB_CERT_OID_PERMANENT_IDENTIFIER = "\u002B\u0006\u0001\u0005\u0005\u0007\u0008\u0003";
 		/// <summary>2.5.29.30</summary>
 		public static readonly TBufferTypeConst SB_CERT_OID_NAME_CONSTRAINTS = "U\u001D\u001E";
 		/// <summary>2.5.29.35</summary>

@@ -355,7 +355,7 @@ namespace SBCustomCertStorage {
             // size.
             int i, Cnt, Result = tempVar;
             if (SBPEM.__Global.IsBase64UnicodeSequence(Buffer))
-                SBUtils.__Global.Base64UnicodeDecode(Buffer, ref Data, ref Result);
+                SBEncoding.__Global.Base64UnicodeDecode(Buffer, ref Data, ref Result);
             else if (SBPEM.__Global.IsBase64Sequence(Buffer))
                 SBEncoding.__Global.Base64Decode(Buffer, ref Data, ref Result);
             else

@@ -16,14 +16,21 @@ namespace SBSharedResource
 		{
 		}
 
+		/// <summary>
+		/// While false, the guard is not taken (for an object being torn down).
+		/// </summary>
+		public bool Enabled { get; set; } = true;
+
 		public void WaitToRead()
 		{
-			Monitor.Enter(FLock);
+			if (Enabled)
+				Monitor.Enter(FLock);
 		}
 
 		public void WaitToWrite()
 		{
-			Monitor.Enter(FLock);
+			if (Enabled)
+				Monitor.Enter(FLock);
 		}
 
 		public void Done()

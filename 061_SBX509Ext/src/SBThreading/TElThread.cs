@@ -82,6 +82,12 @@ namespace SBThreading
 			get { return FFinished; }
 		}
 
+		public ThreadPriority Priority
+		{
+			get { return FThread.Priority; }
+			set { FThread.Priority = value; }
+		}
+
 		/// <summary>
 		/// When set, the thread disposes itself after Execute ends.
 		/// </summary>

@@ -764,7 +764,7 @@ namespace SBSSHKeyStorage
 			}
 		}
 
-		public SBTypes.TMessageDigest128 FingerprintMD5
+		public SBUtils.TMessageDigest128 FingerprintMD5
 		{
 			get
 			{
@@ -780,7 +780,7 @@ namespace SBSSHKeyStorage
 			}
 		}
 
-		public SBTypes.TMessageDigest160 FingerprintSHA1
+		public SBUtils.TMessageDigest160 FingerprintSHA1
 		{
 			get
 			{
@@ -796,7 +796,7 @@ namespace SBSSHKeyStorage
 			}
 		}
 
-		public SBTypes.TMessageDigest256 FingerprintSHA256
+		public SBUtils.TMessageDigest256 FingerprintSHA256
 		{
 			get
 			{

@@ -585,7 +585,7 @@ namespace SBXMLEnc
             TElXMLDecryptor decr = null;
             SBXMLSec.TElXMLKeyInfoData ed = null;
             int res = 0;
-            decr = new TElXMLDecryptor((SBUtils.Component)null) ;
+            decr = new TElXMLDecryptor((System.ComponentModel.Component)null) ;
             try
             {
                 decr.Load(EncryptedData);

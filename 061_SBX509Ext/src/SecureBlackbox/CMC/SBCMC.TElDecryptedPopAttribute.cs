@@ -20,7 +20,7 @@ private byte[]  FPOP;
 
 protected override byte[]  GetOID()
 {
-	return SBConstants.SB_CMC_OID_DECRYPTED_POP;
+	return SBConstants.__Global.SB_CMC_OID_DECRYPTED_POP;
 }
 
 private int  GetBodyPartId()
@@ -177,7 +177,7 @@ public class MetaClass : TElControlAttribute.MetaClass
 			return fInstance;
 		}
 	}
-	public override System.Type  ActualType
+	public override global::System.Type  ActualType
 	{
 		get
 		{
@@ -190,7 +190,7 @@ public class MetaClass : TElControlAttribute.MetaClass
 		fInstance = new MetaClass();
 	}
 
-	public override System.Object @new()
+	public override global::System.Object @new()
 	{
 		return new TElDecryptedPopAttribute();
 	}

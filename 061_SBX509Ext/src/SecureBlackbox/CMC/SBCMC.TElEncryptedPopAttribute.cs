@@ -22,7 +22,7 @@ private byte[]  FWitness;
 
 protected override byte[]  GetOID()
 {
-	return SBConstants.SB_CMC_OID_ENCRYPTED_POP;
+	return SBConstants.__Global.SB_CMC_OID_ENCRYPTED_POP;
 }
 
 private TElTaggedRequest  GetRequest()
@@ -245,7 +245,7 @@ public class MetaClass : TElControlAttribute.MetaClass
 			return fInstance;
 		}
 	}
-	public override System.Type  ActualType
+	public override global::System.Type  ActualType
 	{
 		get
 		{
@@ -258,7 +258,7 @@ public class MetaClass : TElControlAttribute.MetaClass
 		fInstance = new MetaClass();
 	}
 
-	public override System.Object @new()
+	public override global::System.Object @new()
 	{
 		return new TElEncryptedPopAttribute();
 	}

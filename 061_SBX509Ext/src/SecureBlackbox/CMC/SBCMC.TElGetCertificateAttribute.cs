@@ -19,7 +19,7 @@ private int FSerialNumber;
 
 protected override byte[]  GetOID()
 {
-	return SBConstants.SB_CMC_OID_GET_CERT;
+	return SBConstants.__Global.SB_CMC_OID_GET_CERT;
 }
 
 private SBX509Ext.TElGeneralName  GetIssuerName()
@@ -148,7 +148,7 @@ public class MetaClass : TElControlAttribute.MetaClass
 			return fInstance;
 		}
 	}
-	public override System.Type  ActualType
+	public override global::System.Type  ActualType
 	{
 		get
 		{
@@ -161,7 +161,7 @@ public class MetaClass : TElControlAttribute.MetaClass
 		fInstance = new MetaClass();
 	}
 
-	public override System.Object @new()
+	public override global::System.Object @new()
 	{
 		return new TElGetCertificateAttribute();
 	}

@@ -18,7 +18,7 @@ private int[] FBodyIds;
 
 protected override byte[]  GetOID()
 {
-	return SBConstants.SB_CMC_OID_LRA_POP_WITNESS;
+	return SBConstants.__Global.SB_CMC_OID_LRA_POP_WITNESS;
 }
 
 private int  GetBodyPartId()
@@ -162,7 +162,7 @@ public class MetaClass : TElControlAttribute.MetaClass
 			return fInstance;
 		}
 	}
-	public override System.Type  ActualType
+	public override global::System.Type  ActualType
 	{
 		get
 		{
@@ -175,7 +175,7 @@ public class MetaClass : TElControlAttribute.MetaClass
 		fInstance = new MetaClass();
 	}
 
-	public override System.Object @new()
+	public override global::System.Object @new()
 	{
 		return new TElLraPopWitnessAttribute();
 	}

@@ -16,7 +16,7 @@ private byte[] FNonce;
 
 protected override byte[]  GetOID()
 {
-	return SBConstants.SB_CMC_OID_RECIPIENT_NONCE;
+	return SBConstants.__Global.SB_CMC_OID_RECIPIENT_NONCE;
 }
 
 private byte[]  GetNonce()
@@ -62,7 +62,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 			Result = true;
 			// Bytes are copied only after the size check has passed, so a short buffer is never
 			// written to.
-			SBUtils.MoveBuffer(B, 0, ref Buffer, StartIndex, Size);
+			SBUtils.__Global.SBMove(B, 0, Buffer, StartIndex, Size);
 		}
 	}
 	finally {
@@ -104,7 +104,7 @@ public class MetaClass : TElControlAttribute.MetaClass
 			return fInstance;
 		}
 	}
-	public override System.Type  ActualType
+	public override global::System.Type  ActualType
 	{
 		get
 		{
@@ -117,7 +117,7 @@ public class MetaClass : TElControlAttribute.MetaClass
 		fInstance = new MetaClass();
 	}
 
-	public override System.Object @new()
+	public override global::System.Object @new()
 	{
 		return new TElRecipientNonceAttribute();
 	}

@@ -1,0 +1,10 @@
+namespace SBSocket
+{
+	/// <summary>
+	/// The SBSocket unit, whose class constructor other units run before their own; it has no
+	/// unit-level state to set up.
+	/// </summary>
+	public static class Unit
+	{
+	}
+}

@@ -1,6 +1,0 @@
-namespace SBDictionary
-{
-	public static partial class __Global
-	{
-	}
-}
