@@ -59,6 +59,7 @@ namespace SBCMS
 {
 public partial class TElCMSSignature : SBUtils.TSBDisposableBase {
 	
+#if SBDC_UNITS // needs SBDC and SBDCDef (part 015, issue 12): built once that issue brings them in
 /// <summary>
 /// Finishes a signature started asynchronously. It checks the state and response, then either
 /// stores a PKCS#1 signature value with the signer's certificates, or swaps in a complete PKCS#7
@@ -270,6 +271,7 @@ public static byte[] ExtractAdditionalDataFromAsyncState(SBDC.TElDCAsyncState St
     SBUtils.__Global.ReleaseArray(ref Res);
     return Data;
 }
+#endif
 
 /// <include file='TypeDocs.xml' path='ElDocs/TElCMSSignature/UpdateCMS'/>
 public void UpdateCMS()

@@ -1,4 +1,5 @@
 using System.IO;
+using System;
 using System.Runtime.InteropServices;
 using SBUtils;
 
@@ -68,6 +69,26 @@ namespace SBCustomCrypto
 		public bool Exportable
 		{
 			get { return GetExportable(); }
+		}
+
+		/// <summary>
+		/// The class reference of TElKeyMaterial; the references of its descendants derive from it.
+		/// </summary>
+		[ComVisible(false)]
+		[CLSCompliant(false)]
+		public class __nd2883281dae7b86262e35862 : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		{
+			public static __nd2883281dae7b86262e35862 __nb235c1e93c71e7796b98d39c = new __nd2883281dae7b86262e35862();
+
+			public __nd2883281dae7b86262e35862()
+			{
+				FInstanceTypeHandle = typeof(TElKeyMaterial).TypeHandle;
+			}
+
+			public override object __n44d8890f883820620ec58307()
+			{
+				return new TElKeyMaterial();
+			}
 		}
 	}
 }

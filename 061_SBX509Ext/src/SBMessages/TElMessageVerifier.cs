@@ -152,6 +152,26 @@ namespace SBMessages
 		}
 
 		/// <summary>
+		/// Verifies the detached SignedData message in Signature over the content in Buffer;
+		/// returns 0 or an SB_MESSAGE_ERROR_ code.
+		/// </summary>
+		public virtual int VerifyDetached(byte[] Buffer, byte[] Signature)
+		{
+			FErrorInfo = "";
+			TElPKCS7Message Message = new TElPKCS7Message();
+			try
+			{
+				if (Message.LoadFromBuffer(Signature) != 0)
+					return __Global.SB_MESSAGE_ERROR_INVALID_FORMAT;
+				return VerifyMessage(Message, Buffer ?? SBUtils.__Global.EmptyArray());
+			}
+			finally
+			{
+				Message.Dispose();
+			}
+		}
+
+		/// <summary>
 		/// The certificates the last verified message carried.
 		/// </summary>
 		public TElCustomCertStorage Certificates

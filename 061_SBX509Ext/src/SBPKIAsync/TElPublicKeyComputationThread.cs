@@ -18,6 +18,7 @@ using SBPublicKeyCrypto;
 using SBX509;
 using SBPublicKeyAlgorithm;
 using SBCertValidator;
+using TPKAsyncTokenType = SBPKIAsync.TSBPublicKeyComputationTokenType;
 using SBCRLCommon;
 using SBRSAKeyStorage;
 using SBElgamalKeyStorage;

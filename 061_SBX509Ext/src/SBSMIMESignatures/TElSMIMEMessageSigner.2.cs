@@ -4,7 +4,7 @@ namespace SBSMIMESignatures
 	{
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
-		public class ec : SBMessages.TElMessageSigner.cp
+		public partial class ec : SBMessages.TElMessageSigner.cp
 		{
 			public ec() : base()
 			{

@@ -4,7 +4,7 @@ namespace SBSMIMESignatures
 	{
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
-		public class ed : SBMessages.TElMessageVerifier.cv
+		public partial class ed : SBMessages.TElMessageVerifier.cv
 		{
 			public ed() : base()
 			{

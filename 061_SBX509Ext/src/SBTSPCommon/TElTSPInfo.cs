@@ -80,7 +80,7 @@ namespace SBTSPCommon
 			get { return FAccuracyMicro; }
 		}
 
-		public TElGeneralName TSAName
+		public virtual TElGeneralName TSAName
 		{
 			get { return FTSAName; }
 		}

@@ -229,7 +229,7 @@ namespace SBX509Ext
             FPoints.RemoveAt(Index);
         }
 
-        [IndexerName("DistributionPoints")]
+        [System.Runtime.CompilerServices.IndexerName("DistributionPoints")]
         public TElDistributionPoint this[int Index]
         {
             get
@@ -354,7 +354,7 @@ namespace SBCRLStorage
             FList.Clear();
         }
 
-        [IndexerName("CRLs")]
+        [System.Runtime.CompilerServices.IndexerName("CRLs")]
         public TElCertificateRevocationList this[int Index]
         {
             get
@@ -1003,7 +1003,7 @@ namespace SBMessages
     using SBCryptoProv;
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    internal class TElPKCS7FakedIssuer : SBPKCS7.TElPKCS7Issuer
+    internal class TElPKCS7FakedIssuer : SBPKCS7Utils.TElPKCS7Issuer
     {
         public TElPKCS7FakedIssuer()
             : base()

@@ -1,0 +1,20 @@
+// The class-reference objects of the descriptor classes: each descriptor's static constructor
+// stores its single instance here; the descendants' descriptors take it as their class parent.
+
+namespace SBSMIMESignatures
+{
+	public partial class TElSMIMEMessageVerifier
+	{
+		public partial class ed
+		{
+			public static ed jp;
+		}
+	}
+	public partial class TElSMIMEMessageSigner
+	{
+		public partial class ec
+		{
+			public static ec jo;
+		}
+	}
+}
