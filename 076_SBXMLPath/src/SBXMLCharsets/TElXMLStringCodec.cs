@@ -110,6 +110,19 @@ namespace SBXMLCharsets
 			return Result;
 		}
 
+
+		/// <summary>
+		/// Appends to the buffer, which grows by about a quarter when full.
+		/// </summary>
+		public override void Write(char c)
+		{
+			if (this.fSize >= this.fBuffer.Length)
+			{
+				Array.Resize(ref this.fBuffer, this.fSize + (this.fSize >> 2) + 16);
+			}
+			this.fBuffer[this.fSize] = c;
+			this.fSize++;
+		}
 		
 		/// <summary>
 		/// Left empty because no prologue or byte-order mark is written for a string target.

@@ -65,7 +65,7 @@ namespace SBXMLEnc
 					S = (Node as TElXMLDOMElement).GetOuterXMLCanonical(1, ReferenceNode);
 				else S = Node.GetOuterXMLCanonical(1);
 
-				Result = SBXMLCore.__Global.ParseNodeListFromXMLString(S, Document);
+				Result = SBXMLUtils.__Global.ParseNodeListFromXMLString(S, Document);
 				Temp = Ns;
 				SBUtils.__Global.FreeAndNil(ref Temp);
 				Ns = Temp as TElXMLNodeSet;
@@ -125,7 +125,7 @@ namespace SBXMLEnc
 
 			// Reparsing makes the markers real text nodes in the canonical tree. FindTextNode must
 			// then find each one, or the transform fails.
-			ResNode = SBXMLCore.__Global.ParseElementFromXMLString(S, Node.OwnerDocument);
+			ResNode = SBXMLUtils.__Global.ParseElementFromXMLString(S, Node.OwnerDocument);
 
 			for (i = 0; i <= (Ns.Count - 1); i++)
 			{
