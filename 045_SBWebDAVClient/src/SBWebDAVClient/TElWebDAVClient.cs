@@ -941,13 +941,13 @@ namespace SBWebDAVClient
 				{
 					if (BLN.LocalName == "propstat")
 					{
-						var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+						var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
 						var STAT = ELN.TextContent;
-						ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+						ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -969,7 +969,7 @@ namespace SBWebDAVClient
 								{
 									PR.Value = ((BLN2 as TElXMLDOMElement)).OuterXML;
 								}
-								var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+								var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 								if (ELN2 != null)
 								{
 									__Global.HrefsToList(BLN2 as TElXMLDOMElement, PR.Hrefs, true);
@@ -1047,12 +1047,12 @@ namespace SBWebDAVClient
 				{
 					throw new EElWebDAVClientError(178177, "Invalid XML structure");
 				}
-				var ELN = SBXMLUtils.FindChildElementByLocalName(RES[0] as TElXMLDOMElement, "propstat");
+				var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(RES[0] as TElXMLDOMElement, "propstat");
 				if (ELN == null)
 				{
 					throw new EElWebDAVClientError(178177, "Invalid XML structure");
 				}
-				ELN = SBXMLUtils.FindChildElementByLocalName(ELN, "prop");
+				ELN = SBXMLUtils.__Global.FindChildElementByLocalName(ELN, "prop");
 				if (ELN == null)
 				{
 					throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -1120,13 +1120,13 @@ namespace SBWebDAVClient
 				{
 					if (BLN.LocalName == "propstat")
 					{
-						var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+						var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
 						var STAT = ELN.TextContent;
-						ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+						ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -1149,7 +1149,7 @@ namespace SBWebDAVClient
 							{
 								PR.Value = ((BLN2 as TElXMLDOMElement)).InnerXML;
 							}
-							var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+							var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 							if (ELN2 != null)
 							{
 								__Global.HrefsToList(BLN2 as TElXMLDOMElement, PR.Hrefs, true);
@@ -2521,13 +2521,13 @@ namespace SBWebDAVClient
 				{
 					if (BLN.LocalName == "propstat")
 					{
-						var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+						var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
 						STAT = ELN.TextContent;
-						ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+						ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2539,7 +2539,7 @@ namespace SBWebDAVClient
 							{
 								PInfo.Status = STAT;
 								PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-								var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+								var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 								if (ELN2 != null)
 								{
 									__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -2576,13 +2576,13 @@ namespace SBWebDAVClient
 			{
 				if (BLN.LocalName == "propstat")
 				{
-					var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+					var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					}
 					var STAT = ELN.TextContent;
-					ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+					ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2594,7 +2594,7 @@ namespace SBWebDAVClient
 						{
 							PInfo.Status = STAT;
 							PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-							var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+							var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 							if (ELN2 != null)
 							{
 								__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -2656,13 +2656,13 @@ namespace SBWebDAVClient
 				{
 					if (BLN.LocalName == "propstat")
 					{
-						var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+						var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
 						STAT = ELN.TextContent;
-						ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+						ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2674,7 +2674,7 @@ namespace SBWebDAVClient
 							{
 								PInfo.Status = STAT;
 								PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-								var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+								var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 								if (ELN2 != null)
 								{
 									__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -2709,13 +2709,13 @@ namespace SBWebDAVClient
 			{
 				if (BLN.LocalName == "propstat")
 				{
-					var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+					var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					}
 					var STAT = ELN.TextContent;
-					ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+					ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2727,7 +2727,7 @@ namespace SBWebDAVClient
 						{
 							PInfo.Status = STAT;
 							PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-							var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+							var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 							if (ELN2 != null)
 							{
 								__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -2818,7 +2818,7 @@ namespace SBWebDAVClient
 				RES.LoadFromStream(ST);
 				for (var I = 0; I <= RES.Count - 1; I++)
 				{
-					var ELN = SBXMLUtils.FindElementByName((RES[I] as TElXMLDOMElement), "prop", "DAV:");
+					var ELN = SBXMLUtils.__Global.FindElementByName((RES[I] as TElXMLDOMElement), "prop", "DAV:");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2828,7 +2828,7 @@ namespace SBWebDAVClient
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					}
-					var ELN2 = SBXMLUtils.FindElementByName((RES[I] as TElXMLDOMElement), "description", "DAV:");
+					var ELN2 = SBXMLUtils.__Global.FindElementByName((RES[I] as TElXMLDOMElement), "description", "DAV:");
 					if (ELN2 == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2900,7 +2900,7 @@ namespace SBWebDAVClient
 				{
 					// The property value holds raw XML. It is parsed into a temporary document
 					// that is freed once the restrictions are loaded.
-					D = SBXMLUtils.ParseElementFromXMLString(L.Value, XD);
+					D = SBXMLUtils.__Global.ParseElementFromXMLString(L.Value, XD);
 					Restrictions.LoadFromXML(D);
 				}
 				finally
@@ -2941,7 +2941,7 @@ namespace SBWebDAVClient
 				XD = new TElXMLDOMDocument();
 				try
 				{
-					D = SBXMLUtils.ParseElementFromXMLString(L.Value, XD);
+					D = SBXMLUtils.__Global.ParseElementFromXMLString(L.Value, XD);
 					PrivilegeSet.LoadFromXML(D);
 				}
 				finally
@@ -2983,7 +2983,7 @@ namespace SBWebDAVClient
 				XD = new TElXMLDOMDocument();
 				try
 				{
-					D = SBXMLUtils.ParseElementFromXMLString(L.Value, XD);
+					D = SBXMLUtils.__Global.ParseElementFromXMLString(L.Value, XD);
 					PS.LoadFromXML(D);
 					// The privileges come back as the bit value computed by TElWebDAVPrivilegeSet.
 					Privileges = PS.Value;
@@ -3029,7 +3029,7 @@ namespace SBWebDAVClient
 				XD = new TElXMLDOMDocument();
 				try
 				{
-					D = SBXMLUtils.ParseElementFromXMLString(L.Value, XD);
+					D = SBXMLUtils.__Global.ParseElementFromXMLString(L.Value, XD);
 					CurrentAcl.LoadFromXML(D);
 				}
 				finally
@@ -3129,17 +3129,17 @@ namespace SBWebDAVClient
 					{
 						ST.Position = 0;
 						D.LoadFromStream((Stream)(ST));
-						var ELN = SBXMLUtils.FindElementByName(D.DocumentElement, "mkcol-response", "DAV:");
+						var ELN = SBXMLUtils.__Global.FindElementByName(D.DocumentElement, "mkcol-response", "DAV:");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
-						ELN = SBXMLUtils.FindElementByName(ELN, "propstat", "DAV:");
+						ELN = SBXMLUtils.__Global.FindElementByName(ELN, "propstat", "DAV:");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
-						ELN = SBXMLUtils.FindElementByName(ELN, "status", "DAV:");
+						ELN = SBXMLUtils.__Global.FindElementByName(ELN, "status", "DAV:");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -3334,7 +3334,7 @@ namespace SBWebDAVClient
 				XD = new TElXMLDOMDocument();
 				try
 				{
-					LST = SBXMLUtils.ParseNodeListFromXMLString(L.Value, XD);
+					LST = SBXMLUtils.__Global.ParseNodeListFromXMLString(L.Value, XD);
 					if (LST != null)
 					{
 						for (var I = 0; I <= LST.Length - 1; I++)
@@ -3399,13 +3399,13 @@ namespace SBWebDAVClient
 				{
 					if (BLN.LocalName == "propstat")
 					{
-						var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+						var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
 						STAT = ELN.TextContent;
-						ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+						ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -3417,7 +3417,7 @@ namespace SBWebDAVClient
 							{
 								PInfo.Status = STAT;
 								PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-								var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+								var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 								if (ELN2 != null)
 								{
 									__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -3463,13 +3463,13 @@ namespace SBWebDAVClient
 			{
 				if (BLN.LocalName == "propstat")
 				{
-					var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+					var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					}
 					var STAT = ELN.TextContent;
-					ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+					ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -3481,7 +3481,7 @@ namespace SBWebDAVClient
 						{
 							PInfo.Status = STAT;
 							PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-							var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+							var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 							if (ELN2 != null)
 							{
 								__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -3539,13 +3539,13 @@ namespace SBWebDAVClient
 				{
 					if (BLN.LocalName == "propstat")
 					{
-						var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+						var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
 						STAT = ELN.TextContent;
-						ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+						ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -3557,7 +3557,7 @@ namespace SBWebDAVClient
 							{
 								PInfo.Status = STAT;
 								PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-								var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+								var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 								if (ELN2 != null)
 								{
 									__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -3603,13 +3603,13 @@ namespace SBWebDAVClient
 			{
 				if (BLN.LocalName == "propstat")
 				{
-					var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+					var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					}
 					var STAT = ELN.TextContent;
-					ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+					ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -3621,7 +3621,7 @@ namespace SBWebDAVClient
 						{
 							PInfo.Status = STAT;
 							PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-							var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+							var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 							if (ELN2 != null)
 							{
 								__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);

@@ -213,9 +213,15 @@ namespace SBXMLCore
 		/// <summary>
 		/// Accesses individual nodes from the node list by index.
 		/// </summary>
+		[System.Runtime.CompilerServices.IndexerName("Items")]
 		public TElXMLDOMNode this[int index]
 		{
 			get { return get_ItemDefault(index); }
+		}
+
+		public TElXMLDOMNode get_Item(int index)
+		{
+			return GetItem(index);
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]
@@ -453,10 +459,16 @@ namespace SBXMLCore
 		/// <summary>
 		/// Accesses individual nodes in the <B>TElXMLDOMNamedNodeMap</B> by index.
 		/// </summary>
-		public TElXMLDOMNode this[int index]
+		[System.Runtime.CompilerServices.IndexerName("Items")]
+		public new TElXMLDOMNode this[int index]
 		{
 			get { return get_ItemDefault(index); }
 			set { set_ItemDefault(index, value); }
+		}
+
+		public new TElXMLDOMNode get_Item(int index)
+		{
+			return GetItem(index);
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]

@@ -2115,7 +2115,6 @@ namespace SBXMLCore
 			}
 		}
 
-		[System.Runtime.CompilerServices.IndexerName("AttribStrings")]
 		public string this[string Name]
 		{
 			get
@@ -2126,6 +2125,16 @@ namespace SBXMLCore
 			{
 				set_AttribStringsDefault(Name, value);
 			}
+		}
+
+		public string get_AttribStrings(string Name)
+		{
+			return GetAttribute(Name);
+		}
+
+		public void set_AttribStrings(string Name, string value)
+		{
+			SetAttribute(Name, value);
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]

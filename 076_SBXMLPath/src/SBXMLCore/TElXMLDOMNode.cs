@@ -19,6 +19,11 @@ public abstract class TElXMLDOMNode : SBUtils.TSBDisposableBase
 
 	private const int DocumentFragmentNodeType = 11;
 
+	/// <summary>
+	/// Load mode that reads every part of a node: its data and its contents.
+	/// </summary>
+	protected internal const short GetDataAndContents = 7;
+
 	protected internal int fPosInStream;
 
 	protected internal int fLenInStream;

@@ -159,7 +159,6 @@ public class TElXMLNodeSet : SBUtils.TSBDisposableBase
 		}
 	}
 
-	[System.Runtime.CompilerServices.IndexerName("Node")]
 	public TElXMLDOMNode this[int Index] 
 	{
 		get
@@ -169,6 +168,11 @@ public class TElXMLNodeSet : SBUtils.TSBDisposableBase
 			TElXMLDOMNode r = t.GetNode(Index);
 			return r;
 		}
+	}
+
+	public TElXMLDOMNode get_Node(int Index)
+	{
+		return GetNode(Index);
 	}
 
 	[System.Runtime.CompilerServices.SpecialName]

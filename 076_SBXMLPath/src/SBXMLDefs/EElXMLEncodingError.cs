@@ -7,11 +7,35 @@ namespace SBXMLDefs
 	/// </summary>
 	public class EElXMLEncodingError : EElXMLError
 	{
-		public EElXMLEncodingError(int AErrorCode, string AMessageFormat, string Param1) : base(AErrorCode, AMessageFormat, Param1)
+		public EElXMLEncodingError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, string Param1, string Param2) : base(AErrorCode, ASupplErrorCode, AMessageFormat, Param1, Param2)
 		{
 		}
 
-		public EElXMLEncodingError(int AErrorCode, string AMessageFormat, int Param1) : base(AErrorCode, AMessageFormat, Param1)
+		public EElXMLEncodingError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, int Param1, string Param2) : base(AErrorCode, ASupplErrorCode, AMessageFormat, Param1, Param2)
+		{
+		}
+
+		public EElXMLEncodingError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, int Param1, int Param2) : base(AErrorCode, ASupplErrorCode, AMessageFormat, Param1, Param2)
+		{
+		}
+
+		public EElXMLEncodingError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, int Param1) : base(AErrorCode, ASupplErrorCode, AMessageFormat, Param1)
+		{
+		}
+
+		public EElXMLEncodingError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, string Param1) : base(AErrorCode, ASupplErrorCode, AMessageFormat, Param1)
+		{
+		}
+
+		public EElXMLEncodingError(int AErrorCode, string AMessageFormat, int Param1, int Param2, int Param3, int Param4) : base(AErrorCode, AMessageFormat, Param1, Param2, Param3, Param4)
+		{
+		}
+
+		public EElXMLEncodingError(int AErrorCode, string AMessageFormat, int Param1, int Param2, int Param3) : base(AErrorCode, AMessageFormat, Param1, Param2, Param3)
+		{
+		}
+
+		public EElXMLEncodingError(int AErrorCode, string AMessageFormat, string Param1, int Param2, int Param3) : base(AErrorCode, AMessageFormat, Param1, Param2, Param3)
 		{
 		}
 
@@ -19,7 +43,35 @@ namespace SBXMLDefs
 		{
 		}
 
+		public EElXMLEncodingError(int AErrorCode, string AMessageFormat, int Param1, int Param2) : base(AErrorCode, AMessageFormat, Param1, Param2)
+		{
+		}
+
+		public EElXMLEncodingError(int AErrorCode, string AMessageFormat, int Param1, string Param2) : base(AErrorCode, AMessageFormat, Param1, Param2)
+		{
+		}
+
+		public EElXMLEncodingError(int AErrorCode, string AMessageFormat, string Param1, int Param2) : base(AErrorCode, AMessageFormat, Param1, Param2)
+		{
+		}
+
+		public EElXMLEncodingError(int AErrorCode, string AMessageFormat, int Param1) : base(AErrorCode, AMessageFormat, Param1)
+		{
+		}
+
+		public EElXMLEncodingError(int AErrorCode, string AMessageFormat, string Param1) : base(AErrorCode, AMessageFormat, Param1)
+		{
+		}
+
+		public EElXMLEncodingError(int AErrorCode, string AMessage, bool AInsertErrorCodeToMessage) : base(AErrorCode, AMessage, AInsertErrorCodeToMessage)
+		{
+		}
+
 		public EElXMLEncodingError(int AErrorCode, string AMessage, Exception InnerException) : base(AErrorCode, AMessage, InnerException)
+		{
+		}
+
+		public EElXMLEncodingError(int AErrorCode, int ASupplErrorCode, string AMessage) : base(AErrorCode, ASupplErrorCode, AMessage)
 		{
 		}
 
@@ -28,6 +80,14 @@ namespace SBXMLDefs
 		}
 
 		public EElXMLEncodingError(string AMessage) : base(AMessage)
+		{
+		}
+
+		public EElXMLEncodingError(string AMessage, int AErrorCode, int Fake = 0) : base(AMessage, AErrorCode, Fake)
+		{
+		}
+
+		public EElXMLEncodingError(string AMessage, int AErrorCode, bool AInsertErrorCodeToMessage, int Fake = 0) : base(AMessage, AErrorCode, AInsertErrorCodeToMessage, Fake)
 		{
 		}
 	}

@@ -7,6 +7,15 @@ namespace SBXMLDefs
 	{
 		public const string EmptyXMLString = "";
 
+		public const string XML_DSIG_NAMESPACE = "http://www.w3.org/2000/09/xmldsig#";
+		public const string XML_ENC_NAMESPACE = "http://www.w3.org/2001/04/xmlenc#";
+
+		/// <summary>
+		/// The element node type, under the names the security units use.
+		/// </summary>
+		public const int ntElementNode = 1;
+		public const int xetElement = 1;
+
 		/// <summary>
 		/// Save methods of TElXMLDOMNode: plain XML, inclusive C14N without and with comments,
 		/// exclusive C14N without and with comments, and minimal (text) output.

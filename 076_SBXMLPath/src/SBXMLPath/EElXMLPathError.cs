@@ -1,12 +1,15 @@
 using System.Runtime.InteropServices;
 using SBXMLDefs;
 
-namespace SBXMLPath
+namespace SBXMLDefs
 {
 	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
 	public class EElXMLPathError: EElXMLError
 	{
 		public EElXMLPathError(string Message): base(Message)
+		{
+		}
+		public EElXMLPathError(int Code, string Message): base(Code, Message)
 		{
 		}
 		/// <summary>

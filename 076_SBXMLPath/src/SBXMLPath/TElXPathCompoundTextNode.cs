@@ -57,7 +57,7 @@ namespace SBXMLPath
   
             Res = SBXMLDefs.__Global.EmptyXMLString;
             // Concatenates in FNodes order; with no nodes the result is the empty XML string.
-            for (var stop = FNodes.Count - 1, i_ = 0; i_ <= stop; i_++)
+            for (int stop = FNodes.Count - 1, i_ = 0; i_ <= stop; i_++)
             {
                 i = i_;
                 TempNode = ((TElXMLDOMNode)(FNodes[i]));
@@ -126,7 +126,7 @@ namespace SBXMLPath
         {
             TElXMLDOMNode TempNode;
             int i;
-            for (var stop = FNodes.Count - 1, i_ = 0; i_ <= stop; i_++)
+            for (int stop = FNodes.Count - 1, i_ = 0; i_ <= stop; i_++)
             {
                 i = i_;
                 TempNode = ((TElXMLDOMNode)(FNodes[i]));
@@ -158,7 +158,7 @@ namespace SBXMLPath
             bool Result;
             Result = true;
             if (FNodes.Count == 0) return Result;
-            for (var stop = FNodes.Count - 1, i_ = 0; i_ <= stop; i_++)
+            for (int stop = FNodes.Count - 1, i_ = 0; i_ <= stop; i_++)
             {
                 i = i_;
                 TempNode = ((TElXMLDOMNode)(FNodes[i]));

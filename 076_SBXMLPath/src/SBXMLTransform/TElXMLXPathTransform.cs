@@ -367,7 +367,7 @@ public class TElXMLXPathFilter2Transform : TElXMLTransform
             {
                 break;
             }
-            if (Node.NodeType == SBXMLCore.TXmlNodeType.xntElement)
+            if (Node.NodeType == SBXMLCore.TXMLNodeType.xntElement)
             {
                 if (Node.LocalName == "XPath" &&
                     (

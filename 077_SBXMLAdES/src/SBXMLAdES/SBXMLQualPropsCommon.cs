@@ -61,7 +61,7 @@ namespace SBXMLAdES
 		/// <param name="SupportedV141"></param>
 		public TElXMLDigestAlgAndValue(short AVersion, String AName, bool SupportedV141) : base(AVersion, AName, SupportedV141)
 		{
-			FDigestMethod = SBXMLDefs.EmptyXMLString;
+			FDigestMethod = SBXMLDefs.__Global.EmptyXMLString;
 			Utils.SetLength(ref FDigestValue, 0);
 		}
 
@@ -102,7 +102,7 @@ namespace SBXMLAdES
 		public override void Clear() 
 		{
 			base.Clear();
-			FDigestMethod = SBXMLDefs.EmptyXMLString;
+			FDigestMethod = SBXMLDefs.__Global.EmptyXMLString;
 			Utils.SetLength(ref FDigestValue, 0);
 		}
 
@@ -318,7 +318,7 @@ namespace SBXMLAdES
 			// IssuerSerial shares this element's namespace so that LoadFromXML finds it under the
 			// same namespace.
 			FIssuerSerial = new TElXMLIssuerSerial("IssuerSerial", FNamespaceURI, "");
-			FURI = SBXMLDefs.EmptyXMLString;
+			FURI = SBXMLDefs.__Global.EmptyXMLString;
 		}
 
 
@@ -353,7 +353,7 @@ namespace SBXMLAdES
 			base.Clear();
 			FCertDigest.Clear();
 			FIssuerSerial.Clear();
-			FURI = SBXMLDefs.EmptyXMLString;
+			FURI = SBXMLDefs.__Global.EmptyXMLString;
 		}
 
 		/// <summary>
@@ -902,7 +902,7 @@ namespace SBXMLAdES
 		{
 			FCertDigest = new TElXMLDigestAlgAndValue(AVersion, "CertDigest");
 			Utils.SetLength(ref FIssuerSerialV2, 0);
-			FURI = SBXMLDefs.EmptyXMLString;
+			FURI = SBXMLDefs.__Global.EmptyXMLString;
 		}
 
 
@@ -929,7 +929,7 @@ namespace SBXMLAdES
 			FCertDigest.Clear();
 			Utils.SetLength(ref FIssuerSerialV2, 0);
 
-			FURI = SBXMLDefs.EmptyXMLString;
+			FURI = SBXMLDefs.__Global.EmptyXMLString;
 		}
 
 		/// <summary>

@@ -71,8 +71,8 @@ namespace SBXMLEnc
                         // Only an EncryptedKey element whose prefix is literally "xenc" is taken
                         // from KeyInfo; the same element under another prefix stays in KeyInfo and
                         // is left to the direct-child lookup below.
-                        if (node.NodeType == SBXMLDefs.xetElement && node.LocalName == "EncryptedKey" &&
-                            node.NamespaceURI == SBXMLDefs.XML_ENC_NAMESPACE && node.Prefix == "xenc")
+                        if (node.NodeType == SBXMLDefs.__Global.xetElement && node.LocalName == "EncryptedKey" &&
+                            node.NamespaceURI == SBXMLDefs.__Global.XML_ENC_NAMESPACE && node.Prefix == "xenc")
                         {
                             // Going through the property creates the key object with the current
                             // crypto provider manager before loading.
@@ -100,8 +100,8 @@ namespace SBXMLEnc
         public override SBXMLCore.TElXMLDOMElement SaveToXML(SBXMLCore.TElXMLDOMDocument document, SBXMLCore.TElXMLCustomFormatter formatter)
         {
             SBXMLCore.TElXMLDOMElement result = base.SaveToXML(document, formatter);
-            SBXMLUtils.AddPrefixes(result, FEncryptionPrefix, SBXMLDefs.XML_ENC_NAMESPACE);
-            SBXMLUtils.AddPrefixes(result, FSignaturePrefix, SBXMLDefs.XML_DSIG_NAMESPACE);
+            SBXMLUtils.__Global.AddPrefixes(result, FEncryptionPrefix, SBXMLDefs.__Global.XML_ENC_NAMESPACE);
+            SBXMLUtils.__Global.AddPrefixes(result, FSignaturePrefix, SBXMLDefs.__Global.XML_DSIG_NAMESPACE);
             if (FEncryptedKey != null)
             {
                 try

@@ -315,7 +315,7 @@ namespace SBXMLSec
                 {
                     KeyNameNode = Document.CreateElementNS("http://www.w3.org/2000/09/xmldsig#", "KeyName");
                     if (Formatter != null)
-                        Formatter.AppendElementWithText(Result, KeyNameNode, FKeyName, SBXMLCore.TextSaveFormat.tsfRaw);
+                        Formatter.AppendElementWithText(Result, KeyNameNode, FKeyName, 0);
                     else
                     {
                         SBXMLUtils.__Global.AddTextToXMLElement(FKeyName, KeyNameNode);

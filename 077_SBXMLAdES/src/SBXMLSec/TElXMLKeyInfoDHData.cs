@@ -129,7 +129,7 @@ namespace SBXMLSec
                 {
                     SBXMLCore.TElXMLDOMElement e = Document.CreateElementNS("http://www.w3.org/2001/04/xmlenc#", "P");
                     if (Formatter != null)
-                        Formatter.AppendElementWithText(elm, e, sp, SBXMLCore.TElXMLEncoding.xeStandard);
+                        Formatter.AppendElementWithText(elm, e, sp, 1);
                     else
                     {
                         SBXMLUtils.__Global.AddTextToXMLElement(sp, e);
@@ -141,7 +141,7 @@ namespace SBXMLSec
                 {
                     SBXMLCore.TElXMLDOMElement e = Document.CreateElementNS("http://www.w3.org/2001/04/xmlenc#", "Q");
                     if (Formatter != null)
-                        Formatter.AppendElementWithText(elm, e, sq, SBXMLCore.TElXMLEncoding.xeStandard);
+                        Formatter.AppendElementWithText(elm, e, sq, 1);
                     else
                     {
                         SBXMLUtils.__Global.AddTextToXMLElement(sq, e);
@@ -153,7 +153,7 @@ namespace SBXMLSec
                 {
                     SBXMLCore.TElXMLDOMElement e = Document.CreateElementNS("http://www.w3.org/2001/04/xmlenc#", "Generator");
                     if (Formatter != null)
-                        Formatter.AppendElementWithText(elm, e, sch, SBXMLCore.TElXMLEncoding.xeStandard);
+                        Formatter.AppendElementWithText(elm, e, sch, 1);
                     else
                     {
                         SBXMLUtils.__Global.AddTextToXMLElement(sch, e);
@@ -165,7 +165,7 @@ namespace SBXMLSec
                 {
                     SBXMLCore.TElXMLDOMElement e = Document.CreateElementNS("http://www.w3.org/2001/04/xmlenc#", "Public");
                     if (Formatter != null)
-                        Formatter.AppendElementWithText(elm, e, spub, SBXMLCore.TElXMLEncoding.xeStandard);
+                        Formatter.AppendElementWithText(elm, e, spub, 1);
                     else
                     {
                         SBXMLUtils.__Global.AddTextToXMLElement(spub, e);
@@ -177,7 +177,7 @@ namespace SBXMLSec
                 {
                     SBXMLCore.TElXMLDOMElement e = Document.CreateElementNS("http://www.w3.org/2001/04/xmlenc#", "Seed");
                     if (Formatter != null)
-                        Formatter.AppendElementWithText(elm, e, ssec, SBXMLCore.TElXMLEncoding.xeStandard);
+                        Formatter.AppendElementWithText(elm, e, ssec, 1);
                     else
                     {
                         SBXMLUtils.__Global.AddTextToXMLElement(ssec, e);
@@ -189,7 +189,7 @@ namespace SBXMLSec
                 {
                     SBXMLCore.TElXMLDOMElement e = Document.CreateElementNS("http://www.w3.org/2001/04/xmlenc#", "PgenCounter");
                     if (Formatter != null)
-                        Formatter.AppendElementWithText(elm, e, spg, SBXMLCore.TElXMLEncoding.xeStandard);
+                        Formatter.AppendElementWithText(elm, e, spg, 1);
                     else
                     {
                         SBXMLUtils.__Global.AddTextToXMLElement(spg, e);

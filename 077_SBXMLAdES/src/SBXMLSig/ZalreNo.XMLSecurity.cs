@@ -387,7 +387,7 @@ public class TElXMLSignedInfo : TElXMLCustomElement
 			{
 				// Only the exclusive-c14n InclusiveNamespaces child is understood; if it appears
 				// more than once, the last PrefixList wins.
-				if ((cur.NodeType == SBXMLDefs.TXMLNodeType.ELEMENT_NODE && cur.LocalName == "InclusiveNamespaces" && cur.NamespaceURI == "http://www.w3.org/2001/10/xml-exc-c14n#"))
+				if ((cur.NodeType == SBXMLCore.TXMLNodeType.ELEMENT_NODE && cur.LocalName == "InclusiveNamespaces" && cur.NamespaceURI == "http://www.w3.org/2001/10/xml-exc-c14n#"))
 				{
 					FInclNSPrefixList = ((TElXMLDOMElement) cur).get_AttribStrings("PrefixList");
 				}
@@ -395,7 +395,7 @@ public class TElXMLSignedInfo : TElXMLCustomElement
 				{
 					// Whitespace text and comments are tolerated; any other node, such as an
 					// unknown element or a processing instruction, rejects the whole SignedInfo.
-					if (!(cur.NodeType == SBXMLDefs.TXMLNodeType.TEXT_NODE || cur.NodeType == SBXMLDefs.TXMLNodeType.COMMENT_NODE))
+					if (!(cur.NodeType == SBXMLCore.TXMLNodeType.TEXT_NODE || cur.NodeType == SBXMLCore.TXMLNodeType.COMMENT_NODE))
 						throw new EElXMLTransformError(725009, "Invalid XML element.");
 				}
 				cur = cur.NextSibling;
@@ -410,7 +410,7 @@ public class TElXMLSignedInfo : TElXMLCustomElement
 		cur = Element.FirstChild;
 		while (cur != null)
 		{
-			if ((cur.NodeType == SBXMLDefs.TXMLNodeType.ELEMENT_NODE && cur.LocalName == "Reference" && (cur.NamespaceURI == "http://www.w3.org/2000/09/xmldsig#" || cur.Prefix == "ds")))
+			if ((cur.NodeType == SBXMLCore.TXMLNodeType.ELEMENT_NODE && cur.LocalName == "Reference" && (cur.NamespaceURI == "http://www.w3.org/2000/09/xmldsig#" || cur.Prefix == "ds")))
 			{
 				// The reference is added to the list before it is loaded, so if LoadFromXML
 				// throws, the partly loaded reference stays in the list.
@@ -648,7 +648,7 @@ public class TElXMLManifest : TElXMLReferenceList
 		Node = Element.FirstChild;
 		while (Node != null)
 		{
-			if ((Node.NodeType == SBXMLDefs.TXMLNodeType.ELEMENT_NODE && Node.LocalName == "Reference" && (Node.NamespaceURI == "http://www.w3.org/2000/09/xmldsig#" || Node.Prefix == "ds")))
+			if ((Node.NodeType == SBXMLCore.TXMLNodeType.ELEMENT_NODE && Node.LocalName == "Reference" && (Node.NamespaceURI == "http://www.w3.org/2000/09/xmldsig#" || Node.Prefix == "ds")))
 			{
 				Reference = new TElXMLReference();
 				// As in SignedInfo, the reference is added before loading, so a load failure
@@ -832,7 +832,7 @@ public class TElXMLObject : TElXMLCustomElement
 		{
 			// Only xmldsig elements are parsed into objects; elements from other namespaces fall
 			// through to the else branch below and are cloned unchanged.
-			if ((Node.NodeType == SBXMLDefs.TXMLNodeType.ELEMENT_NODE && (Node.NamespaceURI == "http://www.w3.org/2000/09/xmldsig#" || Node.Prefix == "ds")))
+			if ((Node.NodeType == SBXMLCore.TXMLNodeType.ELEMENT_NODE && (Node.NamespaceURI == "http://www.w3.org/2000/09/xmldsig#" || Node.Prefix == "ds")))
 			{
 				if (Node.LocalName == "SignatureProperties")
 				{
@@ -863,7 +863,7 @@ public class TElXMLObject : TElXMLCustomElement
 			{
 				// Text nodes made only of whitespace are dropped, so formatting whitespace does
 				// not survive a load and save; comments and other node kinds are kept.
-				if (Node.NodeType != SBXMLDefs.TXMLNodeType.TEXT_NODE || ((tempStr = SBStrUtils.__Global.StringTrim(Node.NodeValue)) != null ? tempStr.Length : 0) > 0)
+				if (Node.NodeType != SBXMLCore.TXMLNodeType.TEXT_NODE || ((tempStr = SBStrUtils.__Global.StringTrim(Node.NodeValue)) != null ? tempStr.Length : 0) > 0)
 				{
 					_this.FDataList.Add(Node.CloneNode(true));
 				}

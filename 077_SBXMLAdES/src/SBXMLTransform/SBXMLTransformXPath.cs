@@ -317,7 +317,7 @@ namespace SBXMLTransform
 			{
 				// The formatter appends the element itself, so Result.AppendChild is needed only
 				// in the plain branch.
-				Formatter.AppendElementWithText(Result, XML_XPath, XPath, SBXMLCore.TSBXMLElementFormatStyle.efsOmitWhitespace);
+				Formatter.AppendElementWithText(Result, XML_XPath, XPath, 0);
 			}
 			else
 			{

@@ -1,0 +1,9 @@
+namespace SBXMLCore
+{
+	/// <summary>
+	/// The node type numbers under the name some units use.
+	/// </summary>
+	public class TElXMLNodeType : TXMLNodeType
+	{
+	}
+}
