@@ -110,13 +110,11 @@ namespace SBXMLCore
 			return "";
 		}
 
-		[System.Runtime.CompilerServices.SpecialName]
 		public string get_Prefix(int Index)
 		{
 			return (string)FPrefixes[Index];
 		}
 
-		[System.Runtime.CompilerServices.SpecialName]
 		public string get_URI(int Index)
 		{
 			return (string)FURIs[Index];

@@ -170,19 +170,14 @@ namespace SBXMLPath
 		}
 
 		/// <summary>
-		/// The XPath string-value: the text of all descendants for an element or the document, the
-		/// node's value otherwise.
+		/// The XPath string-value of a node, as string() gives it.
 		/// </summary>
-		protected internal static string StringValue(TElXMLDOMNode Node)
+		protected internal string StringValue(TElXMLDOMNode Node)
 		{
-			if (Node is TElXMLDOMElement)
-				return (Node as TElXMLDOMElement).InnerText("");
-			if (Node is TElXMLDOMDocument)
-			{
-				TElXMLDOMElement Root = (Node as TElXMLDOMDocument).DocumentElement;
-				return (Root != null) ? Root.InnerText("") : "";
-			}
-			return Node.NodeValue;
+			TElString s = string_func(Node);
+			string Result = s.GetValue();
+			s.Free();
+			return Result;
 		}
 
 		/// <summary>

@@ -968,7 +968,10 @@ namespace SBXMLPath
 		{
 			TElString Result = new TElString();
 
-			Result.m_sValue = Value.NodeValue;
+			// The string-value of an element or the document is the text of all its descendants.
+			if (Value is TElXMLDOMDocument)
+				Value = (Value as TElXMLDOMDocument).DocumentElement;
+			Result.m_sValue = (Value is TElXMLDOMElement) ? (Value as TElXMLDOMElement).InnerText("") : Value.NodeValue;
 			Result.m_bIsNaN = false;
 			return Result;
 		}
@@ -979,11 +982,14 @@ namespace SBXMLPath
 
 			if (Value.Count > 0)
 			{
-				Result.m_sValue = SBConstants.__Global.BooleanStrings[(__Global.ElLength((Value[0] as TElXMLDOMNode).NodeValue) != 0) ? 1 : 0];
+				// A node set converts to the string-value of its first node.
+				TElString First = string_func(Value[0] as TElXMLDOMNode);
+				Result.m_sValue = First.m_sValue;
+				First.Free();
 			}
 			else
 			{
-				Result.m_sValue = "false";
+				Result.m_sValue = "";
 			}
 			Result.m_bIsNaN = false;
 			return Result;
