@@ -41,6 +41,7 @@ namespace SBXMLCore
 		protected internal string FXMLVersion;
 		protected internal string FXMLEncoding;
 		protected internal string FXMLStandalone;
+		protected TElXMLCodec FSaveCodec;
 
 		public TElXMLDOMDocument() : base(null)
 		{
@@ -185,7 +186,7 @@ namespace SBXMLCore
 				Parser().Write("<?xml version=\"");
 				Parser().Write(FXMLVersion);
 				Parser().Write('"');
-				string enc = (Parser().fOEnc == null) ? Parser().fDocEnc.CharsetName : FXMLEncoding;
+				string enc = (FSaveCodec != null) ? FSaveCodec.CharsetName : FXMLEncoding;
 				if (!string.IsNullOrEmpty(enc))
 				{
 					Parser().Write(" encoding=\"");
@@ -363,7 +364,8 @@ namespace SBXMLCore
 		/// <summary>
 		/// Writes the document with the given method (0 for plain XML, see SBXMLDefs.cDOMMethod*)
 		/// through the codec, which the caller keeps; a null codec means UTF-8 without a byte order
-		/// mark.
+		/// mark. The output goes through the parser's output codec, so nodes that are not loaded
+		/// yet can still be read from the source stream while saving.
 		/// </summary>
 		public void SaveToStream(Stream Stream, short Method, TElXMLCodec Codec)
 		{
@@ -375,11 +377,10 @@ namespace SBXMLCore
 			}
 			if (fParser == null)
 				fParser = new TElXMLParser(this, false, "", true);
-			TElXMLCodec oldEnc = fParser.fDocEnc;
 			TElXMLCodec oldOEnc = fParser.fOEnc;
 			Codec.Stream = Stream;
-			fParser.fDocEnc = Codec;
-			fParser.fOEnc = null;
+			fParser.fOEnc = Codec;
+			FSaveCodec = Codec;
 			try
 			{
 				Codec.WriteStartup();
@@ -387,8 +388,8 @@ namespace SBXMLCore
 			}
 			finally
 			{
-				fParser.fDocEnc = oldEnc;
 				fParser.fOEnc = oldOEnc;
+				FSaveCodec = null;
 				Codec.Stream = null;
 				if (ownCodec)
 					Codec.Free();

@@ -10,7 +10,7 @@ namespace SBXMLCore
 	/// Character-level reader and writer under the DOM nodes, which parse and save themselves
 	/// through it. Last holds the current character, read from LastPos; sPos is the codec position
 	/// after it, so setting sPos and calling NextChar moves the reader anywhere in the stream.
-	/// Writes go to fOEnc when it is set (output into a string), otherwise to fDocEnc.
+	/// Writes go to fOEnc, the codec of the string or stream being written.
 	/// </summary>
 	public class TElXMLParser : TSBDisposableBase
 	{
