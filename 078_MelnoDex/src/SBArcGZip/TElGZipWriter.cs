@@ -2,26 +2,13 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
-using SBCustomCertStorage;
 using SBUtils;
 using SBStrUtils;
 using SBConstants;
 using SBEncoding;
-using SBX509;
 using SBArcBase;
-using SBArchive;
-using SBCompression;
-using SBArcCommon;
-using SBCryptoProv;
-using SBMath;
-using SBMessages;
-using SBASN1;
-using SBASN1Tree;
 using SBStreams;
-using SBPEM;
 using SBRandom;
-using SBSimpleBigInteger;
-using SBTypedArrayHelpers;
 using SBArcGZip;
 
 namespace SBArcGZip

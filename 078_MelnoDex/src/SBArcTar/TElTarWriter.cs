@@ -7,7 +7,6 @@ using SBArcBase;
 using SBStreams;
 using SBConstants;
 using SBTarUtils;
-using SBTarConstants;
 using SBArcGZip;
 using SBArcBZip2;
 using SBCustomFSAdapter;
@@ -250,7 +249,7 @@ namespace SBArcTar
 		
 		protected internal void InternalFinishCompression()
 		{
-			if (FCompressionMethod == TSBTarCompression.TSBTarCompressionNone)
+			if (FCompressionMethod == TSBTarCompressMethod.cmNone)
 			{
 				// The whole tar image is built in memory first and only copied to the output at
 				// the end. This is also what allows writing back into the same stream the archive
@@ -262,7 +261,7 @@ namespace SBArcTar
 				Stream TempStream = new MemoryStream();
 				try
 				{
-					if (FCompressionMethod == TSBTarCompression.TSBTarCompressionGZip)
+					if (FCompressionMethod == TSBTarCompressMethod.cmGZip)
 					{
 						CompressGZip(ref TempStream);
 					}
@@ -315,6 +314,59 @@ namespace SBArcTar
 			}
 		}
 		
+		/// <summary>
+		/// Writes one new entry into the tar image: its 512-byte header, then its data padded
+		/// with zeros to whole 512-byte blocks (a directory has no data).
+		/// </summary>
+		protected internal virtual void InternalCompressEntry(TElTarArchiveDirectoryEntry Entry)
+		{
+			bool DoCompress = false;
+			if (!Entry.Process || (Entry.Parent != null && !Entry.Parent.Process))
+			{
+				Entry.Process = false;
+				if (!Entry.IsDirectory)
+					FOverallProcessed += Entry.FileSize;
+				return;
+			}
+			if (Entry.IsDirectory && string.IsNullOrEmpty(Entry.FileName))
+				return;
+			DoCompressionStart(Entry, ref DoCompress);
+			if (!DoCompress)
+			{
+				Entry.Process = false;
+				if (!Entry.IsDirectory)
+					FOverallProcessed += Entry.FileSize;
+				return;
+			}
+			if (Entry.IsDirectory)
+			{
+				Entry.FileSize = 0;
+				Entry.LocalHeaderOffset = FOutputTempStream.Position;
+				Entry.SaveHeaderToStream(FOutputTempStream);
+			}
+			else
+			{
+				InternalBeginCompression(Entry);
+				Entry.LocalHeaderOffset = FOutputTempStream.Position;
+				Entry.SaveHeaderToStream(FOutputTempStream);
+				try
+				{
+					while (FProcessed < Entry.FileSize)
+						InternalUpdateCompression(Entry);
+				}
+				finally
+				{
+					InternalFinishCompression(Entry);
+				}
+				int Pad = (int)((512 - (long)(Entry.FileSize % 512)) % 512);
+				if (Pad > 0)
+					FOutputTempStream.Write(new byte[Pad], 0, Pad);
+				FOverallProcessed += Entry.FileSize;
+			}
+			FEntryCounter++;
+			DoCompressionFinished(Entry);
+		}
+
 		protected internal void CompressEntries()
 		{
 			int FirstIndex;
@@ -757,7 +809,7 @@ namespace SBArcTar
 						{
 							// The file mask filters plain files only. Subdirectories are always
 							// descended into.
-							if ((FFileMask != null && FFileMask.Length > 0 && List[i].FileType == SBCustomFSAdapter.TSBVFSEntryType.TypeFile) && !FSAdapter.NameMatchesMask(List[i].Name, FFileMask))
+							if ((FFileMask != null && FFileMask.Length > 0 && List[i].FileType == SBCustomFSAdapter.TSBFileType.ftFile) && !FSAdapter.NameMatchesMask(List[i].Name, FFileMask))
 							{
 								continue;
 							}

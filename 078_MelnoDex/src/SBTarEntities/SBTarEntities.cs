@@ -1,8 +1,5 @@
 using SBUtils;
-using SBArcCommon;
-using SBArcCommonRes;
 using SBStrUtils;
-using SBTypedArrayHelpers;
 
 namespace SBTarEntities
 {
