@@ -1,6 +1,6 @@
 using System;
 using SBAlgorithmIdentifier;
-using SBAsn1Tree;
+using SBASN1Tree;
 using SBCMSCommon;
 using SBConstants;
 using SBPKCS10;

@@ -223,7 +223,7 @@ namespace SBCMC
             try
             {
                 ASN1Struct.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
-                ASN1Simple = ASN1Struct.GetField(ASN1Struct.AddField(false));
+                ASN1Simple = (SBASN1Tree.TElASN1SimpleTag)ASN1Struct.GetField(ASN1Struct.AddField(false));
                 // Element order is fixed: status, body list, optional UTF8 text, then at most one
                 // of the fail, pend or extended fail branches.
                 SBASN1Tree.__Global.ASN1WriteInteger(ASN1Simple, FCMCStatus);
@@ -235,7 +235,7 @@ namespace SBCMC
                     throw new EElCertificateRequestError("BodyList property should contain at least one value");
                 }
 
-                Body = ASN1Struct.GetField(ASN1Struct.AddField(true));
+                Body = (SBASN1Tree.TElASN1ConstrainedTag)ASN1Struct.GetField(ASN1Struct.AddField(true));
                 Body.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 
                 // Entries that are neither TElBodyPartID nor TElBodyPartPath, including null
@@ -245,12 +245,12 @@ namespace SBCMC
                     TestObj = FBodyList[I];
                     if (TestObj is TElBodyPartID)
                     {
-                        ASN1Simple = Body.GetField(Body.AddField(false));
+                        ASN1Simple = (SBASN1Tree.TElASN1SimpleTag)Body.GetField(Body.AddField(false));
                         (TestObj as TElBodyPartID).SaveToTag(ASN1Simple);
                     }
                     else if (TestObj is TElBodyPartPath)
                     {
-                        ConTag = Body.GetField(Body.AddField(true));
+                        ConTag = (SBASN1Tree.TElASN1ConstrainedTag)Body.GetField(Body.AddField(true));
                         (TestObj as TElBodyPartPath).SaveToTag(ConTag);
                     }
                 }
@@ -259,7 +259,7 @@ namespace SBCMC
                 // writing an empty UTF8 string.
                 if (FStatusString != null && FStatusString.Length > 0)
                 {
-                    ASN1Simple = ASN1Struct.GetField(ASN1Struct.AddField(false));
+                    ASN1Simple = (SBASN1Tree.TElASN1SimpleTag)ASN1Struct.GetField(ASN1Struct.AddField(false));
                     // WriteUTF8String returns a complete encoded element with its own header, so
                     // the outer header is suppressed to avoid wrapping it twice.
                     ASN1Simple.WriteHeader = false;
@@ -271,7 +271,7 @@ namespace SBCMC
                 // when their flags are also true.
                 if (FHasFailInfo)
                 {
-                    ASN1Simple = ASN1Struct.GetField(ASN1Struct.AddField(false));
+                    ASN1Simple = (SBASN1Tree.TElASN1SimpleTag)ASN1Struct.GetField(ASN1Struct.AddField(false));
                     SBASN1Tree.__Global.ASN1WriteInteger(ASN1Simple, FFailInfo);
                 }
                 else if (FHasPendInfo)
@@ -279,29 +279,29 @@ namespace SBCMC
                     // Pend info is written as a SEQUENCE of an OCTET STRING token and a
                     // GeneralizedTime, and that is the shape the reader expects back. PendInfo
                     // must be non-null whenever HasPendInfo is set.
-                    Body = ASN1Struct.GetField(ASN1Struct.AddField(true));
+                    Body = (SBASN1Tree.TElASN1ConstrainedTag)ASN1Struct.GetField(ASN1Struct.AddField(true));
                     Body.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 
-                    ASN1Simple = Body.GetField(Body.AddField(false));
+                    ASN1Simple = (SBASN1Tree.TElASN1SimpleTag)Body.GetField(Body.AddField(false));
                     ASN1Simple.WriteHeader = false;
                     ASN1Simple.Content = SBASN1.__Global.WriteOctetString(FPendInfo.PendToken);
 
-                    ASN1Simple = Body.GetField(Body.AddField(false));
+                    ASN1Simple = (SBASN1Tree.TElASN1SimpleTag)Body.GetField(Body.AddField(false));
                     ASN1Simple.WriteHeader = false;
                     ASN1Simple.Content = SBASN1.__Global.WriteGeneralizedTime(FPendInfo.PendTime);
                 }
                 else if (FHasExtendedFailInfo)
                 {
-                    Body = ASN1Struct.GetField(ASN1Struct.AddField(true));
+                    Body = (SBASN1Tree.TElASN1ConstrainedTag)ASN1Struct.GetField(ASN1Struct.AddField(true));
                     Body.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 
-                    ASN1Simple = Body.GetField(Body.AddField(false));
+                    ASN1Simple = (SBASN1Tree.TElASN1SimpleTag)Body.GetField(Body.AddField(false));
                     // The OID content is written raw under an OBJECT tag. FailInfoValue is taken
                     // as an already encoded element, so its header is suppressed.
                     ASN1Simple.TagId = SBASN1Tree.__Global.SB_ASN1_OBJECT;
                     ASN1Simple.Content = FExtendedFailInfo.FailInfoOID;
 
-                    ASN1Simple = Body.GetField(Body.AddField(false));
+                    ASN1Simple = (SBASN1Tree.TElASN1SimpleTag)Body.GetField(Body.AddField(false));
                     ASN1Simple.WriteHeader = false;
                     ASN1Simple.Content = FExtendedFailInfo.FailInfoValue;
                 }
@@ -864,10 +864,10 @@ namespace SBCMC
             try
             {
                 ASN1Struct.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
-                ASN1Simple = ASN1Struct.GetField(ASN1Struct.AddField(false));
+                ASN1Simple = (SBASN1Tree.TElASN1SimpleTag)ASN1Struct.GetField(ASN1Struct.AddField(false));
                 SBASN1Tree.__Global.ASN1WriteInteger(ASN1Simple, FPKIDataReference);
 
-                Body = ASN1Struct.GetField(ASN1Struct.AddField(true));
+                Body = (SBASN1Tree.TElASN1ConstrainedTag)ASN1Struct.GetField(ASN1Struct.AddField(true));
                 Body.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 				
                 // A null CertReferences array is written as an empty SEQUENCE rather than failing.
@@ -875,11 +875,11 @@ namespace SBCMC
 
                 for (I = 0; I <= _tmp; I++)
                 {
-                    ASN1Simple = Body.GetField(Body.AddField(false));
+                    ASN1Simple = (SBASN1Tree.TElASN1SimpleTag)Body.GetField(Body.AddField(false));
                     SBASN1Tree.__Global.ASN1WriteInteger(ASN1Simple, FCertReferences[I]);
                 }
 
-                ASN1Simple = ASN1Struct.GetField(ASN1Struct.AddField(false));
+                ASN1Simple = (SBASN1Tree.TElASN1SimpleTag)ASN1Struct.GetField(ASN1Struct.AddField(false));
                 // arrExtensions already includes its own SEQUENCE header, so the wrapper header is
                 // suppressed.
                 ASN1Simple.WriteHeader = false;

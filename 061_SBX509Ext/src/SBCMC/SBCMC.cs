@@ -114,7 +114,7 @@ namespace SBCMC {
                         for (int i = 0; i <= stop; i++) {
                             SBASN1Tree.TElASN1CustomTag fTag = repTag.GetField(repTag.AddField(true));
                             TElTaggedAttribute TaggedAttr = FControlSequence[i] as TElTaggedAttribute;
-                            TaggedAttr.SaveToTag(fTag);
+                            TaggedAttr.SaveToTag((SBASN1Tree.TElASN1ConstrainedTag)fTag);
                         }
                     }
                 }
@@ -127,7 +127,7 @@ namespace SBCMC {
                         for (int i = 0; i <= stop; i++) {
                             SBASN1Tree.TElASN1CustomTag fTag = repTag2.GetField(repTag2.AddField(true));
                             TElTaggedRequest TaggedReq = FReqSequence[i] as TElTaggedRequest;
-                            TaggedReq.SaveToTag(fTag);
+                            TaggedReq.SaveToTag((SBASN1Tree.TElASN1ConstrainedTag)fTag);
                         }
                     }
                 }
@@ -140,7 +140,7 @@ namespace SBCMC {
                         for (int i = 0; i <= stop; i++) {
                             SBASN1Tree.TElASN1CustomTag fTag = repTag3.GetField(repTag3.AddField(true));
                             TElTaggedContentInfo TaggedCMS = FCMSSequence[i] as TElTaggedContentInfo;
-                            TaggedCMS.SaveToTag(fTag);
+                            TaggedCMS.SaveToTag((SBASN1Tree.TElASN1ConstrainedTag)fTag);
                         }
                     }
                 }
@@ -153,7 +153,7 @@ namespace SBCMC {
                         for (int i = 0; i <= stop; i++) {
                             SBASN1Tree.TElASN1CustomTag fTag = repTag4.GetField(repTag4.AddField(true));
                             TElOtherMsg fOtherMsg = FOtherMsgSequence[i] as TElOtherMsg;
-                            fOtherMsg.SaveToTag(fTag);
+                            fOtherMsg.SaveToTag((SBASN1Tree.TElASN1ConstrainedTag)fTag);
                         }
                     }
                 }
@@ -368,7 +368,7 @@ namespace SBCMC {
                         for (int i = 0; i <= stop; i++) {
                             SBASN1Tree.TElASN1CustomTag fTag = repTag.GetField(repTag.AddField(true));
                             TElTaggedAttribute TaggedAttr = FControlSequence[i] as TElTaggedAttribute;
-                            TaggedAttr.SaveToTag(fTag);
+                            TaggedAttr.SaveToTag((SBASN1Tree.TElASN1ConstrainedTag)fTag);
                         }
                     }
                 }
@@ -381,7 +381,7 @@ namespace SBCMC {
                         for (int i = 0; i <= stop; i++) {
                             SBASN1Tree.TElASN1CustomTag fTag = repTag2.GetField(repTag2.AddField(true));
                             TElTaggedContentInfo TaggedCMS = FCMSSequence[i] as TElTaggedContentInfo;
-                            TaggedCMS.SaveToTag(fTag);
+                            TaggedCMS.SaveToTag((SBASN1Tree.TElASN1ConstrainedTag)fTag);
                         }
                     }
                 }
@@ -394,7 +394,7 @@ namespace SBCMC {
                         for (int i = 0; i <= stop; i++) {
                             SBASN1Tree.TElASN1CustomTag fTag = repTag3.GetField(repTag3.AddField(true));
                             TElOtherMsg fOtherMsg = FOtherMsgSequence[i] as TElOtherMsg;
-                            fOtherMsg.SaveToTag(fTag);
+                            fOtherMsg.SaveToTag((SBASN1Tree.TElASN1ConstrainedTag)fTag);
                         }
                     }
                 }

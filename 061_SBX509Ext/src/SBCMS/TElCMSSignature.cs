@@ -128,7 +128,7 @@ public void CompleteAsyncSign(SBDC.TElDCAsyncState AsyncState)
             // The stored attribute value is unwrapped before comparison. A missing attribute
             // leaves UserCertificate null here, and the check below then throws before Remove is
             // ever reached with Index -1.
-            UserCertificate = SBASN1Tree.__Global.UnformatAttributeValue(UserCertificate, ref Tmp);
+            UserCertificate = SBASN1Tree.__Global.UnformatAttributeValue(UserCertificate, out Tmp);
             // The nonce decoded from the service's additional data must match the one saved in the
             // async-ID attribute. This ties the response to this signature.
             if (UserCertificate == null || UserCertificate.Length == 0 || !SBUtils.__Global.CompareContent(Nonce, UserCertificate))

@@ -100,13 +100,13 @@ namespace SBSSHKeyStorage
 		{
 			byte[] Result = null;
 			TLInt PMinus1 = default(TLInt);
-			SBMath.Unit.LCreate(ref PMinus1);
+			SBMath.Unit.LCreate(out PMinus1);
 			TLInt QMinus1 = default(TLInt);
-			SBMath.Unit.LCreate(ref QMinus1);
+			SBMath.Unit.LCreate(out QMinus1);
 			TLInt PrivExp = default(TLInt);
-			SBMath.Unit.LCreate(ref PrivExp);
+			SBMath.Unit.LCreate(out PrivExp);
 			TLInt Tmp = default(TLInt);
-			SBMath.Unit.LCreate(ref Tmp);
+			SBMath.Unit.LCreate(out Tmp);
 			SBUtils.Unit.PointerToLInt(ref PMinus1, P);
 			SBMath.Unit.LDec(ref PMinus1);
 			SBUtils.Unit.PointerToLInt(ref QMinus1, Q);

@@ -522,7 +522,7 @@ namespace SBXMLAdES
                     && (Tag.Count == 1)
                     && Tag.GetField(0).CheckType(48, true)) 
                 {
-                    AID = Tag.GetField(0);
+                    AID = (TElASN1ConstrainedTag)Tag.GetField(0);
                     if ((AID.Count == 2)
                         && AID.GetField(0).CheckType(48, true)
                         && AID.GetField(1).CheckType(4, false)) 
@@ -535,7 +535,7 @@ namespace SBXMLAdES
                         if (Result == 0) 
                         {
                             ResultHashAlg = SBConstants.__Global.GetHashAlgorithmByOID(IntOid);
-                            DigestData = AID.GetField(1).Content;
+                            DigestData = ((TElASN1SimpleTag)AID.GetField(1)).Content;
                         }
                     }
                 }
