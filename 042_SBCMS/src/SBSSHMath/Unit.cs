@@ -1,0 +1,9 @@
+namespace SBSSHMath
+{
+	/// <summary>
+	/// The unit under the name older callers use; the functions are those of __Global.
+	/// </summary>
+	public class Unit : __Global
+	{
+	}
+}
