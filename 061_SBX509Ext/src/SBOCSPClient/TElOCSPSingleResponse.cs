@@ -6,6 +6,7 @@ using SBASN1;
 using SBASN1Tree;
 using SBUtils;
 using SBPKCS7;
+using SBPKCS7Utils;
 
 namespace SBOCSPClient
 {
@@ -48,7 +49,7 @@ public class TElOCSPSingleResponse {
 		}
 		// The hash algorithm is stored so that CertMatches can recompute the issuer hashes with
 		// the same algorithm.
-		FHashAlgorithm = SBUtils.__Global.GetHashAlgorithmByOID(ShaOID);
+		FHashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID(ShaOID);
 		FIssuerNameHash = ((CertID.GetField(1) as TElASN1SimpleTag)).Content;
 		FIssuerKeyHash = ((CertID.GetField(2) as TElASN1SimpleTag)).Content;
 		FSerialNumber = ((CertID.GetField(3) as TElASN1SimpleTag)).Content;

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using SBUtils;
 using SBConstants;
 using System.Security.Cryptography;
+using SBPKCS7Utils;
 
 namespace SBX509 {
 #if KEPT_OUT_REPEAT // repeat of SBX509.TValidity; the copy built is in 042_SBCMS/src/SBX509/SBX509.cs
@@ -182,7 +183,7 @@ namespace SBSymmetricCrypto {
 		    throw new EElSymmetricCryptoError("Invalid input block size");
 		  byte[] Buffer = null;
 		  SBUtils.__Global.SetLength(ref Buffer, Bits >> 3);
-		  SBUtils.__Global.SBRndGenerate(Buffer, 0, Bits >> 3);
+		  SBRandom.__Global.SBRndGenerate(Buffer, 0, Bits >> 3);
 		  IV = Buffer;
 		}
 
