@@ -588,11 +588,15 @@ namespace SBStrUtils
 			return (Path ?? "").Replace('/', '\\');
 		}
 
+		/// <summary>
+		/// The first folder of an archive path: "a/b/c" gives "a"; a single name, with or without
+		/// a trailing slash ("c", "c/"), gives "" (the archive entries add it as itself).
+		/// </summary>
 		public static string ZipPathFirstComponent(string Path)
 		{
-			string P = ZipPathTrim(Path);
+			string P = (Path ?? "").TrimStart('/', '\\');
 			int I = P.IndexOfAny(new char[] { '/', '\\' });
-			return I < 0 ? P : P.Substring(0, I);
+			return I < 0 || I == P.Length - 1 ? "" : P.Substring(0, I);
 		}
 
 		#endregion

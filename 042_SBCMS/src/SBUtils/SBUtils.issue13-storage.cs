@@ -1,0 +1,51 @@
+using System;
+
+namespace SBUtils
+{
+	public static partial class __Global
+	{
+		static readonly DateTime G_UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Unspecified);
+
+		public static DateTime UnixTimeToDateTime(long UnixTime)
+		{
+			return G_UnixEpoch.AddSeconds(UnixTime);
+		}
+
+		public static long DateTimeToUnixTime(DateTime Value)
+		{
+			return (long)Math.Floor((Value - G_UnixEpoch).TotalSeconds);
+		}
+
+		public static DateTime DateTimeNow()
+		{
+			return DateTime.Now;
+		}
+
+		public static DateTime DateTimeUtcNow()
+		{
+			return DateTime.UtcNow;
+		}
+
+		public static void ReleaseString(ref byte[] S)
+		{
+			S = null;
+		}
+
+		/// <summary>An ANSI string held as bytes is its bytes.</summary>
+		public static byte[] BytesOfAnsiString(byte[] S)
+		{
+			return S;
+		}
+
+		/// <summary>The bytes as an ANSI string: one character per byte.</summary>
+		public static string AnsiStringOfBytes(byte[] A)
+		{
+			if (A == null)
+				return "";
+			char[] C = new char[A.Length];
+			for (int i = 0; i < A.Length; i++)
+				C[i] = (char)A[i];
+			return new string(C);
+		}
+	}
+}
