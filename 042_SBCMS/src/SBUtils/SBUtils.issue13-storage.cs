@@ -26,6 +26,12 @@ namespace SBUtils
 			return DateTime.UtcNow;
 		}
 
+		/// <summary>A new GUID in its braced text form, "{XXXXXXXX-XXXX-XXXX-XXXX-XXXXXXXXXXXX}".</summary>
+		public static string GenerateGUID()
+		{
+			return Guid.NewGuid().ToString("B").ToUpperInvariant();
+		}
+
 		public static void ReleaseString(ref byte[] S)
 		{
 			S = null;

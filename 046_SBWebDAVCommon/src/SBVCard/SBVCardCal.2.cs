@@ -5,7 +5,6 @@ using SBUtils;
 using SBDictionary;
 using SBStringList;
 using StringUtils = SBStrUtils.__Global;
-using __Global = SBUtils.__Global;
 
 namespace SBVCard {
 
@@ -123,8 +122,8 @@ public class TElDirInfoAttribute : TSBDisposableBase
 
 	public override void Destroy()
 	{
-		__Global.ReleaseString(ref FName);
-		__Global.ReleaseString(ref FValue);
+		SBUtils.__Global.ReleaseString(ref FName);
+		SBUtils.__Global.ReleaseString(ref FValue);
 		
 		base.Destroy();
 	}
@@ -208,10 +207,10 @@ public class TElDirInfoProperty : TSBDisposableBase
 		for (I = 0; I <= FAttrs.Count - 1; I++)
 			((TElDirInfoAttribute)(FAttrs[I])).Free();
 
-		__Global.ReleaseString(ref FName);
-		__Global.ReleaseString(ref FValue);
+		SBUtils.__Global.ReleaseString(ref FName);
+		SBUtils.__Global.ReleaseString(ref FValue);
 		object AttrsObj = FAttrs;
-		__Global.FreeAndNil(ref AttrsObj);
+		SBUtils.__Global.FreeAndNil(ref AttrsObj);
 		FAttrs = (ArrayList)AttrsObj;
 		
 		base.Destroy();
@@ -340,7 +339,7 @@ public class TElDirInfoPropertiesList : TSBDisposableBase
 		for (I = 0; I <= FList.Count - 1; I++)
 			((TElDirInfoProperty)(FList[I])).Free();
 		object ListObj = FList;
-		__Global.FreeAndNil(ref ListObj);
+		SBUtils.__Global.FreeAndNil(ref ListObj);
 		FList = (ArrayList)ListObj;
 		
 		base.Destroy();
@@ -431,12 +430,12 @@ public class TElDirInfo : TSBDisposableBase
 		P = StringUtils.StringIndexOf(S, ':');
 		if (P > 0)
 		{
-			__Global.SetLength(ref Result, 2);
+			SBUtils.__Global.SetLength(ref Result, 2);
 			Result[0] = StringUtils.StringSubstring(S, 0, P - 0);
 			Result[1] = StringUtils.StringSubstring(S, P + 1);
 		}
 		else
-			__Global.SetLength(ref Result, 0);
+			SBUtils.__Global.SetLength(ref Result, 0);
 		return Result;
 	}
 
@@ -469,7 +468,7 @@ public class TElDirInfo : TSBDisposableBase
 		// subsections adds nothing to them. The UID is added before the names are read below, so
 		// it is written too.
 		if (FGenerateUID && StringUtils.StringEquals(GetPropertyValue("UID"), StringUtils.EmptyString))
-			SetPropertyValue("UID", __Global.GenerateGUID());
+			SetPropertyValue("UID", SBUtils.__Global.GenerateGUID());
 		SL.Add("BEGIN:" + Di.Name);
 		TElDirInfoPropertiesList PropList;
         TElDirInfoProperty Prop;
@@ -539,11 +538,11 @@ public class TElDirInfo : TSBDisposableBase
 		string[] Result = null;
 		int I;
 		string FullPathEx;
-		__Global.SetLength(ref Result, FMap.Count);
+		SBUtils.__Global.SetLength(ref Result, FMap.Count);
 		FullPathEx = GetFullPathEx();
 		for (I = 0; I <= FMap.Count - 1; I++)
 			Result[I] = "P:" + FullPathEx + "/" + FMap.get_StringKeys(I);
-		__Global.ReleaseString(ref FullPathEx);
+		SBUtils.__Global.ReleaseString(ref FullPathEx);
 		return Result;
 	}
 
@@ -600,13 +599,13 @@ public class TElDirInfo : TSBDisposableBase
 		for (I = 0; I <= FChildren.Count - 1; I++)
 			((TElDirInfo)(FChildren[I])).Free();
 		object Obj = FInclude;
-		__Global.FreeAndNil(ref Obj);
+		SBUtils.__Global.FreeAndNil(ref Obj);
 		FInclude = (TElStringList)Obj;
 		Obj = FChildren;
-		__Global.FreeAndNil(ref Obj);
+		SBUtils.__Global.FreeAndNil(ref Obj);
 		FChildren = (ArrayList)Obj;
 		Obj = FMap;
-		__Global.FreeAndNil(ref Obj);
+		SBUtils.__Global.FreeAndNil(ref Obj);
 		FMap = (TElDictionary)Obj;
 		
 		base.Destroy();
@@ -620,13 +619,13 @@ public class TElDirInfo : TSBDisposableBase
 			byte[] FBuffer = StringUtils.StrToUTF8(S);
 			FStream.Write(FBuffer, 0, (FBuffer != null ? FBuffer.Length : 0));
 			FStream.Position = 0;
-			__Global.ReleaseArray(ref FBuffer);
+			SBUtils.__Global.ReleaseArray(ref FBuffer);
 			LoadFromStream(FStream);
 		}
 		finally
 		{
 			object StreamObj = FStream;
-			__Global.FreeAndNil(ref StreamObj);
+			SBUtils.__Global.FreeAndNil(ref StreamObj);
 		}
 	}
 
@@ -641,14 +640,14 @@ public class TElDirInfo : TSBDisposableBase
 		{
 			SaveToStream(FStream);
 			FStream.Position = 0;
-			__Global.SetLength(ref FBuffer, (int)FStream.Length);
+			SBUtils.__Global.SetLength(ref FBuffer, (int)FStream.Length);
 			FStream.Read(FBuffer, 0, (FBuffer != null ? FBuffer.Length : 0));
 			Result = StringUtils.UTF8ToStr(FBuffer);
 		}
 		finally
 		{
 			object StreamObj = FStream;
-			__Global.FreeAndNil(ref StreamObj);
+			SBUtils.__Global.FreeAndNil(ref StreamObj);
 		}
 		return Result;
 	}
@@ -763,7 +762,7 @@ public class TElDirInfo : TSBDisposableBase
 							// The property is freed here only if it failed before entering a list;
 							// after Add succeeds nothing below throws.
 							object PropObj = Prop;
-							__Global.FreeAndNil(ref PropObj);
+							SBUtils.__Global.FreeAndNil(ref PropObj);
 							Prop = (TElDirInfoProperty)PropObj;
 							throw;
 						}
@@ -780,7 +779,7 @@ public class TElDirInfo : TSBDisposableBase
 		finally
 		{
 			object SLObj = SL;
-			__Global.FreeAndNil(ref SLObj);
+			SBUtils.__Global.FreeAndNil(ref SLObj);
 			SL = (TElStringList)SLObj;
 		}
 	}
@@ -800,7 +799,7 @@ public class TElDirInfo : TSBDisposableBase
 		finally
 		{
 			object SLObj = SL;
-			__Global.FreeAndNil(ref SLObj);
+			SBUtils.__Global.FreeAndNil(ref SLObj);
 			SL = (TElStringList)SLObj;
 		}
 	}
@@ -818,7 +817,7 @@ public class TElDirInfo : TSBDisposableBase
 		finally
 		{
 			object StreamObj = Stream;
-			__Global.FreeAndNil(ref StreamObj);
+			SBUtils.__Global.FreeAndNil(ref StreamObj);
 			Stream = (FileStream)StreamObj;
 		}
 	}
@@ -836,7 +835,7 @@ public class TElDirInfo : TSBDisposableBase
 		finally
 		{
 			object StreamObj = Stream;
-			__Global.FreeAndNil(ref StreamObj);
+			SBUtils.__Global.FreeAndNil(ref StreamObj);
 			Stream = (FileStream)StreamObj;
 		}
 	}
@@ -852,14 +851,14 @@ public class TElDirInfo : TSBDisposableBase
 		{
 			SaveToStream(FStream);
 			FStream.Position = 0;
-			__Global.SetLength(ref FBuffer, (int)FStream.Length);
+			SBUtils.__Global.SetLength(ref FBuffer, (int)FStream.Length);
 			FStream.Read(FBuffer, 0, (FBuffer != null ? FBuffer.Length : 0));
 			Result = StringUtils.UTF8ToStr(FBuffer);
 		}
 		finally
 		{
 			object StreamObj = FStream;
-			__Global.FreeAndNil(ref StreamObj);
+			SBUtils.__Global.FreeAndNil(ref StreamObj);
 		}
 		return Result;
 	}
@@ -949,7 +948,7 @@ public class TElDirInfo : TSBDisposableBase
 		string[] Result = null;
 		int I;
 
-		__Global.SetLength(ref Result, FMap.Count);
+		SBUtils.__Global.SetLength(ref Result, FMap.Count);
 		for (I = 0; I <= FMap.Count - 1; I++)
 			Result[I] = FMap.get_StringKeys(I);
 		return Result;
