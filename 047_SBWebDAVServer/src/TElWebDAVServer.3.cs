@@ -49,7 +49,7 @@ namespace SBWebDAVServer
                 this.DoStatusCode(401);
                 return;
             }
-            if (Depth != TSBWebDAVDepth.dZero)
+            if (Depth != TSBWebDAVDepth.wddZero)
             {
                 this.DoStatusCode(400);
                 return;
@@ -237,7 +237,7 @@ namespace SBWebDAVServer
         /// </summary>
         protected internal void ProcessPrincipalSearchPropertySetReport(TSBWebDAVDepth Depth, TElXMLDOMElement Base)
         {
-            if (Depth != TSBWebDAVDepth.dZero)
+            if (Depth != TSBWebDAVDepth.wddZero)
             {
                 this.DoStatusCode(400);
                 return;
@@ -299,7 +299,7 @@ namespace SBWebDAVServer
         /// </summary>
         protected internal void ProcessPrincipalPropertySearchReport(TSBWebDAVDepth Depth, TElXMLDOMElement Base, int Privileges)
         {
-            if (Depth != TSBWebDAVDepth.dZero)
+            if (Depth != TSBWebDAVDepth.wddZero)
             {
                 this.DoStatusCode(400);
                 return;

@@ -482,7 +482,7 @@ namespace SBWebDAVServer
 			catch (Exception E)
 			{
 					if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
-					Depth = TSBWebDAVDepth.wdd0;
+					Depth = TSBWebDAVDepth.wddZero;
 			}
 			TElXMLDOMDocument doc = new TElXMLDOMDocument();
 			try

@@ -112,7 +112,7 @@ namespace SBHTTPSWebDAVClient
 		/// <summary>
 		/// Asks only for property names (propname), with no values. The depth defaults to infinity.
 		/// </summary>
-		public int PropFind(string URL, TSBWebDAVDepth Depth = TSBWebDAVDepth.dInfinity)
+		public int PropFind(string URL, TSBWebDAVDepth Depth = TSBWebDAVDepth.wddInfinity)
 		{
 			FRequestParameters.CustomHeaders.Clear();
 			FRequestParameters.CustomHeaders.Add("Depth: " + SBWebDAVCommon.__Global.DepthToStr(Depth));
@@ -138,7 +138,7 @@ namespace SBHTTPSWebDAVClient
 		/// Otherwise only the listed properties are requested inside a DAV prop element. Properties
 		/// must not be null on either path.
 		/// </summary>
-		public int PropFind(string URL, TElWebDAVPropertyInfoList Properties, bool All = false, TSBWebDAVDepth Depth = TSBWebDAVDepth.dInfinity)
+		public int PropFind(string URL, TElWebDAVPropertyInfoList Properties, bool All = false, TSBWebDAVDepth Depth = TSBWebDAVDepth.wddInfinity)
 		{
 			if (All)
 				return PropFindAll(URL, Properties, Depth);
@@ -196,7 +196,7 @@ namespace SBHTTPSWebDAVClient
 		/// addressbook-multiget is built with one DAV href per entry, written last after any
 		/// filter.
 		/// </summary>
-		public int AddressBookReport(string URL, TElWebDAVPropertyInfoList Properties, TElStringList AddressDataProps, TElCardDavFilter Filter, int Limit, TElStringList Hrefs, bool All = false, TSBWebDAVDepth Depth = TSBWebDAVDepth.dInfinity)
+		public int AddressBookReport(string URL, TElWebDAVPropertyInfoList Properties, TElStringList AddressDataProps, TElCardDavFilter Filter, int Limit, TElStringList Hrefs, bool All = false, TSBWebDAVDepth Depth = TSBWebDAVDepth.wddInfinity)
 		{
 			FRequestParameters.CustomHeaders.Clear();
 			FRequestParameters.CustomHeaders.Add("Depth: " + SBWebDAVCommon.__Global.DepthToStr(Depth));
@@ -744,7 +744,7 @@ namespace SBHTTPSWebDAVClient
 		/// header goes out and the server's default applies. With IncludeDepth false, the Depth
 		/// argument is ignored.
 		/// </summary>
-		public int Copy(string SrcURL, string DestURL, TSBWebDAVDepth Depth = TSBWebDAVDepth.dInfinity, bool Overwrite = false, bool IncludeDepth = true, string IfHeader = "")
+		public int Copy(string SrcURL, string DestURL, TSBWebDAVDepth Depth = TSBWebDAVDepth.wddInfinity, bool Overwrite = false, bool IncludeDepth = true, string IfHeader = "")
 		{
 			FRequestParameters.CustomHeaders.Clear();
 			FRequestParameters.CustomHeaders.Add("Destination: " + DestURL);
@@ -760,7 +760,7 @@ namespace SBHTTPSWebDAVClient
 		/// <summary>
 		/// Unlike Copy, Overwrite defaults to true here, and Depth is always sent.
 		/// </summary>
-		public int Move(string SrcURL, string DestURL, TSBWebDAVDepth Depth = TSBWebDAVDepth.dInfinity, bool Overwrite = true, string IfHeader = "")
+		public int Move(string SrcURL, string DestURL, TSBWebDAVDepth Depth = TSBWebDAVDepth.wddInfinity, bool Overwrite = true, string IfHeader = "")
 		{
 			FRequestParameters.CustomHeaders.Clear();
 			FRequestParameters.CustomHeaders.Add("Destination: " + DestURL);
@@ -776,9 +776,9 @@ namespace SBHTTPSWebDAVClient
 		/// Only depth zero or infinity is accepted; any other depth throws before any header is
 		/// changed.
 		/// </summary>
-		public int Lock(string URL, string IfHeader = "", string Owner = "", TSBWebDAVLockScope Scope = TSBWebDAVLockScope.lsExclusive, TSBWebDAVDepth Depth = TSBWebDAVDepth.dInfinity, int Timeout = 0)
+		public int Lock(string URL, string IfHeader = "", string Owner = "", TSBWebDAVLockScope Scope = TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth Depth = TSBWebDAVDepth.wddInfinity, int Timeout = 0)
 		{
-			if (Depth != TSBWebDAVDepth.dZero && Depth != TSBWebDAVDepth.dInfinity)
+			if (Depth != TSBWebDAVDepth.wddZero && Depth != TSBWebDAVDepth.wddInfinity)
 				throw new EElWebDAVClientError("Invalid depth parameter");
 
 			FRequestParameters.CustomHeaders.Clear();
@@ -821,9 +821,9 @@ namespace SBHTTPSWebDAVClient
 							if (child.LocalName == "lockscope")
 							{
 								// A scope other than exclusive or shared leaves lockscope empty.
-								if (Scope == TSBWebDAVLockScope.lsExclusive)
+								if (Scope == TSBWebDAVLockScope.wlsExclusive)
 									child.AppendChild(document.CreateElementNS(child.NamespaceURI, "exclusive"));
-								else if (Scope == TSBWebDAVLockScope.lsShared)
+								else if (Scope == TSBWebDAVLockScope.wlsShared)
 									child.AppendChild(document.CreateElementNS(child.NamespaceURI, "shared"));
 							}
 							if (child.LocalName == "owner")

@@ -369,9 +369,9 @@ namespace SBWebDAVClient
 					if (CurrChild == null)
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					if (SBXMLUtils.__Global.FindChildElementByLocalName(CurrChild as TElXMLDOMElement, "exclusive") != null)
-						CurrScope = TSBWebDAVLockScope.lsExclusive;
+						CurrScope = TSBWebDAVLockScope.wlsExclusive;
 					else if (SBXMLUtils.__Global.FindChildElementByLocalName(CurrChild as TElXMLDOMElement, "shared") != null)
-						CurrScope = TSBWebDAVLockScope.lsShared;
+						CurrScope = TSBWebDAVLockScope.wlsShared;
 					else
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					CurrChild = CurrChild.ParentNode;
@@ -503,8 +503,8 @@ namespace SBWebDAVClient
 		/// supportedlock. A lock the server grants is added to FLocks.
 		/// </summary>
 		public TElWebDAVLock Lock(
-			TSBWebDAVLockScope Scope = TSBWebDAVLockScope.lsExclusive,
-			TSBWebDAVDepth Depth = TSBWebDAVDepth.dInfinity, 
+			TSBWebDAVLockScope Scope = TSBWebDAVLockScope.wlsExclusive,
+			TSBWebDAVDepth Depth = TSBWebDAVDepth.wddInfinity, 
 			int Timeout = 0)
 		{
 			TElWebDAVLock Result;

@@ -95,7 +95,7 @@ namespace SBWebDAVClient
 					return;
 				}
 				var PrincipalURL = this.GetFullURL(PI.Hrefs[0]);
-				this.ListPrincipals(PrincipalURL, P, TSBWebDAVDepth.wdZero);
+				this.ListPrincipals(PrincipalURL, P, TSBWebDAVDepth.wddZero);
 				// The principal is adopted only when the PROPFIND at depth zero yields exactly one
 				// principal. It is cloned because P is freed below.
 				if (P.Count == 1)
@@ -110,7 +110,7 @@ namespace SBWebDAVClient
 							var URL = this.GetFullURL(this.FCurrentUserPrincipal.AddressbookHomeSet[I]);
 							// Depth one lists the home set and its direct children. Passing false
 							// keeps LastListedURL unchanged.
-							this.List(URL, LST, TSBWebDAVDepth.wdOne, false);
+							this.List(URL, LST, TSBWebDAVDepth.wddOne, false);
 							SBUtils.__Global.ReleaseString(ref URL);
 							for (var J = 0; J <= LST.Count - 1; J++)
 							{
@@ -386,7 +386,7 @@ namespace SBWebDAVClient
 
 		public void List(String URL, TElWebDAVObjectList Objects)
 		{
-			this.List(URL, Objects, TSBWebDAVDepth.wdOne);
+			this.List(URL, Objects, TSBWebDAVDepth.wddOne);
 		}
 
 		public void List(String URL, TElWebDAVObjectList Objects, TSBWebDAVDepth Depth)
@@ -652,7 +652,7 @@ namespace SBWebDAVClient
 			try
 			{
 				this.FHTTPSWebDAVClient.OutputStream = (Stream)(ST);
-				var VAL = this.FHTTPSWebDAVClient.Copy(this.URLEncodeInt(SrcURL), this.URLEncodeInt(DestURL), TSBWebDAVDepth.wdInfinity, WDAVOverwrite, WDAVIsCollection, LKS);
+				var VAL = this.FHTTPSWebDAVClient.Copy(this.URLEncodeInt(SrcURL), this.URLEncodeInt(DestURL), TSBWebDAVDepth.wddInfinity, WDAVOverwrite, WDAVIsCollection, LKS);
 				ST.Position = 0;
 				if (VAL == 207 && Errors != null)
 				{
@@ -708,7 +708,7 @@ namespace SBWebDAVClient
 			try
 			{
 				this.FHTTPSWebDAVClient.OutputStream = (Stream)(ST);
-				var VAL = this.FHTTPSWebDAVClient.Move(this.URLEncodeInt(SrcURL), this.URLEncodeInt(DestURL), TSBWebDAVDepth.wdInfinity, Overwrite, LKS);
+				var VAL = this.FHTTPSWebDAVClient.Move(this.URLEncodeInt(SrcURL), this.URLEncodeInt(DestURL), TSBWebDAVDepth.wddInfinity, Overwrite, LKS);
 				ST.Position = 0;
 				if (VAL == 207 && Errors != null)
 				{
@@ -924,7 +924,7 @@ namespace SBWebDAVClient
 			try
 			{
 				this.FHTTPSWebDAVClient.OutputStream = (Stream)(ST);
-				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), Properties, false, TSBWebDAVDepth.wdZero);
+				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), Properties, false, TSBWebDAVDepth.wddZero);
 				// Exactly 207 is required, and only the first response is read. Returned
 				// properties that were not in the request list are ignored.
 				if (VAL != 207)
@@ -1035,7 +1035,7 @@ namespace SBWebDAVClient
 			try
 			{
 				this.FHTTPSWebDAVClient.OutputStream = (Stream)(ST);
-				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), TSBWebDAVDepth.wdZero);
+				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), TSBWebDAVDepth.wddZero);
 				if (!__Global.HTTPSuccess(VAL))
 				{
 					throw new EElWebDAVClientError(178441, VAL, "HTTP error", VAL);
@@ -1105,7 +1105,7 @@ namespace SBWebDAVClient
 			{
 				this.FHTTPSWebDAVClient.OutputStream = (Stream)(ST);
 				// All properties are requested at depth one, but only the first response is read.
-				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), Properties, true, TSBWebDAVDepth.wdOne);
+				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), Properties, true, TSBWebDAVDepth.wddOne);
 				if (VAL != 207)
 				{
 					throw new EElWebDAVClientError(178441, VAL, "HTTP error", VAL);
@@ -2252,7 +2252,7 @@ namespace SBWebDAVClient
 			return I == 200 && J == TSBFileType.ftDirectory;
 		}
 
-		public TElWebDAVLock Lock(String URL, String Owner="", TSBWebDAVLockScope Scope=TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth Depth=TSBWebDAVDepth.wdInfinity, Int32 Timeout=0)
+		public TElWebDAVLock Lock(String URL, String Owner="", TSBWebDAVLockScope Scope=TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth Depth=TSBWebDAVDepth.wddInfinity, Int32 Timeout=0)
 		{
 			if (this.FHTTPSWebDAVClient == null)
 			{
@@ -2300,7 +2300,7 @@ namespace SBWebDAVClient
 			return Result;
 		}
 
-		public TElWebDAVLock Lock(TElWebDAVStorageObject Obj, String Owner="", TSBWebDAVLockScope Scope=TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth Depth=TSBWebDAVDepth.wdInfinity, Int32 Timeout=0)
+		public TElWebDAVLock Lock(TElWebDAVStorageObject Obj, String Owner="", TSBWebDAVLockScope Scope=TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth Depth=TSBWebDAVDepth.wddInfinity, Int32 Timeout=0)
 		{
 			// Returns null without a request when the object reports support for neither exclusive
 			// nor shared locks.
@@ -2379,7 +2379,7 @@ namespace SBWebDAVClient
 				this.FHTTPSWebDAVClient.OutputStream = ((Stream)(ST));
 				// A refresh sends the existing token as an If header with no owner. The scope,
 				// depth and timeout passed here are the defaults.
-				var VAL = this.FHTTPSWebDAVClient.Lock(this.URLEncodeInt(URL), Lock.ToIfHeader, "", TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth.wdInfinity, 0);
+				var VAL = this.FHTTPSWebDAVClient.Lock(this.URLEncodeInt(URL), Lock.ToIfHeader, "", TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth.wddInfinity, 0);
 				if (!__Global.HTTPSuccess(VAL))
 				{
 					throw new EElWebDAVClientError(178441, VAL, "HTTP error", VAL);
@@ -3366,7 +3366,7 @@ namespace SBWebDAVClient
 			}
 		}
 
-		public Boolean AddressBookQueryFirst(ref Object Ctx, String URL, TElWebDAVPropertyInfoList Properties, TElStringList AddressDataProps, TElCardDavFilter Filter, Int32 Limit, Boolean All=false, TSBWebDAVDepth Depth=TSBWebDAVDepth.wdInfinity)
+		public Boolean AddressBookQueryFirst(ref Object Ctx, String URL, TElWebDAVPropertyInfoList Properties, TElStringList AddressDataProps, TElCardDavFilter Filter, Int32 Limit, Boolean All=false, TSBWebDAVDepth Depth=TSBWebDAVDepth.wddInfinity)
 		{
 			if (this.FHTTPSWebDAVClient == null)
 			{
@@ -3380,7 +3380,7 @@ namespace SBWebDAVClient
 			{
 				this.FHTTPSWebDAVClient.OutputStream = ((Stream)(ST));
 				// Filter and Limit go into the report, and no href list is sent.
-				var VAL = this.FHTTPSWebDAVClient.AddressBookReport(this.URLEncodeInt(URL), Properties, AddressDataProps, Filter, Limit, null, All, TSBWebDAVDepth.wdOne);
+				var VAL = this.FHTTPSWebDAVClient.AddressBookReport(this.URLEncodeInt(URL), Properties, AddressDataProps, Filter, Limit, null, All, TSBWebDAVDepth.wddOne);
 				if (VAL != 207)
 				{
 					throw new EElWebDAVClientError(178441, VAL, "HTTP error", VAL);
@@ -3506,7 +3506,7 @@ namespace SBWebDAVClient
 			}
 		}
 
-		public Boolean AddressBookMultigetFirst(ref Object Ctx, String URL, TElWebDAVPropertyInfoList Properties, TElStringList AddressDataProps, TElStringList Hrefs, Boolean All=false, TSBWebDAVDepth Depth=TSBWebDAVDepth.wdInfinity)
+		public Boolean AddressBookMultigetFirst(ref Object Ctx, String URL, TElWebDAVPropertyInfoList Properties, TElStringList AddressDataProps, TElStringList Hrefs, Boolean All=false, TSBWebDAVDepth Depth=TSBWebDAVDepth.wddInfinity)
 		{
 			if (this.FHTTPSWebDAVClient == null)
 			{
