@@ -71,6 +71,12 @@ namespace MelnoDex
             FCompressionLevel = 5;
         }
 
+        public override void InitializeProcessing()
+        {
+            base.InitializeProcessing();
+            SBLzma.__Global.InitializeCompression(ref FLzmaCtx, (System.Int32)FCompressionLevel, DoInput, DoOutput, DoProgress);
+        }
+
         /// <summary>
         /// The stream reference is only dropped here, not disposed; the caller that set InputStream
         /// keeps ownership.
