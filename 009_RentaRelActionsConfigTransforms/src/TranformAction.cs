@@ -1,6 +1,6 @@
 using System.IO;
 using RentaRel.CustomActionApi;
-using Microsoft.Web.Publishing.Tasks;
+using Microsoft.Web.XmlTransform;
 using System.Xml;
 using MessageType = RentaRel.CustomActionApi.MessageType;
 

@@ -1,6 +1,6 @@
 using System;
 using RentaRel.CustomActionApi.Interop;
-using Microsoft.Web.Publishing.Tasks;
+using Microsoft.Web.XmlTransform;
 
 namespace RentaRel.Actions.ConfigTransforms
 {

@@ -22,7 +22,7 @@ namespace RentaRel.MicrosoftDeployment
             ProjectFile oProject;
             string filePath = string.Empty;
             // Expansion is done with the third argument true here and false for field values.
-            if (Context.TryExpandExpression("Path", Context.Properties.PropertyAsString("FilePath"), true, out filePath))
+            if (Context.TryExpandExpression("Path", Context.Properties.PropertyAsString["FilePath"], true, out filePath))
             {
                 if (System.IO.File.Exists(filePath))
                 {
@@ -73,7 +73,7 @@ namespace RentaRel.MicrosoftDeployment
         public bool OnValidate(ICustomActionValidateContext Context)
         {
             bool retVal = true;
-            if (string.IsNullOrEmpty(Context.Properties.PropertyAsString("FilePath")))
+            if (string.IsNullOrEmpty(Context.Properties.PropertyAsString["FilePath"]))
             {
                 retVal = false;
                 Context.SendValidationErrorMessage("File Path", @"The path of the project file must be specified");
@@ -93,7 +93,7 @@ namespace RentaRel.MicrosoftDeployment
             string ret = string.Empty;
             // The result of the expansion is ignored; when expansion fails the output value is
             // what the field is left with.
-            context.TryExpandExpression(property, context.Properties.PropertyAsString(property), false, out ret);
+            context.TryExpandExpression(property, context.Properties.PropertyAsString[property], false, out ret);
             return ret;
         }
 
@@ -117,7 +117,7 @@ namespace RentaRel.MicrosoftDeployment
                 return;
             }
 
-            if (context.Properties.PropertyAsBoolean("EnsureVersionFormat"))
+            if (context.Properties.PropertyAsBoolean["EnsureVersionFormat"])
             {
                 // Version needs to be in the form n.n.n
                 System.Collections.Generic.List<string> items = new System.Collections.Generic.List<string>(value.Split(new char[] { '.' }));
@@ -152,7 +152,7 @@ namespace RentaRel.MicrosoftDeployment
 
         private void UpdateBoolField(ICustomActionExecuteContext context, ProjectFile project, string property, string category, string field)
         {
-            bool value = context.Properties.PropertyAsBoolean(property);
+            bool value = context.Properties.PropertyAsBoolean[property];
 
             context.SendLogMessage($"Setting property {category}.{field} to {value}", StatusType.statusInformation);
             // The file stores booleans in upper case, so true is written as "TRUE".

@@ -1,6 +1,5 @@
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using RentaRel.CustomActionApi.Interop;
-using RentaRel.TeamFoundation.Core;
 
 namespace RentaRel.TeamFoundation.WorkItems
 {

@@ -2,7 +2,6 @@ using System;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 using RentaRel.CustomActionApi.Interop;
 using TF = Microsoft.TeamFoundation;
-using RentaRel.TeamFoundation.Core;
 
 
 namespace RentaRel.TeamFoundation.WorkItems

@@ -29,14 +29,14 @@ namespace RentaRel.VSTS
       {
         // When overrideCredentials is false the token comes from the shared options, otherwise
         // from this action's own property.
-        if (!Properties.PropertyAsBoolean("overrideCredentials"))
+        if (!Properties.PropertyAsBoolean["overrideCredentials"])
         {
           this.SendMessage("Using credentials from Options.", MessageType.Verbose);
-          token = Context.ExpandExpression(Context.DecryptString(optsProps.PropertyAsString("Token")), false);
+          token = Context.ExpandExpression(Context.DecryptString(optsProps.PropertyAsString["Token"]), false);
         }
         else
         {
-          token = Context.ExpandExpression(Context.DecryptString(Properties.PropertyAsString("Token")), false);
+          token = Context.ExpandExpression(Context.DecryptString(Properties.PropertyAsString["Token"]), false);
           this.SendMessage("Using credentials from Action.", MessageType.Verbose);
         }
       }
@@ -54,10 +54,10 @@ namespace RentaRel.VSTS
 
       try
       {
-        if (Properties.PropertyAsBoolean("useDefaultServer"))
-          server = this.Context.ExpandExpression(optsProps.PropertyAsString("defaultServer"));
+        if (Properties.PropertyAsBoolean["useDefaultServer"])
+          server = this.Context.ExpandExpression(optsProps.PropertyAsString["defaultServer"]);
         else
-          server = this.Context.ExpandExpression(Properties.PropertyAsString("serverName"));
+          server = this.Context.ExpandExpression(Properties.PropertyAsString["serverName"]);
 
         // The trailing slash matters because BaseAddress is combined with relative URLs; without
         // it the last path segment of the server would be replaced.
@@ -105,7 +105,7 @@ namespace RentaRel.VSTS
     public override void Validate()
     {
       // Only the action's own Token is checked, even when credentials come from the options.
-      if (string.IsNullOrEmpty(Properties.PropertyAsString("Token")))
+      if (string.IsNullOrEmpty(Properties.PropertyAsString["Token"]))
         this.ValidateContext.SendValidationErrorMessage("Personal Access Token", "Property cannot be empty");
     }
   }

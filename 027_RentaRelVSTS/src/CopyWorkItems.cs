@@ -17,7 +17,7 @@ namespace RentaRel.VSTS
     {
       this.SendMessage("Querying for work items...", MessageType.Verbose);
       JObject[] workItems;
-      if (Properties.PropertyAsBoolean("selectByWorkItemQuery"))
+      if (Properties.PropertyAsBoolean["selectByWorkItemQuery"])
       {
         workItems = GetWorkItems(client);
       }
@@ -40,13 +40,13 @@ namespace RentaRel.VSTS
 
       // The new project and type are expanded once and shared by every copy; an empty value keeps
       // the source item's own project or type.
-      bool hasNewType = Properties.PropertyAsBoolean("SetNewWorkItemType");
+      bool hasNewType = Properties.PropertyAsBoolean["SetNewWorkItemType"];
       if (hasNewType)
       {
         try
         {
-          newProject = this.Context.ExpandExpression(Properties.PropertyAsString("NewItemProject"));
-          newType = this.Context.ExpandExpression(Properties.PropertyAsString("NewItemType"));
+          newProject = this.Context.ExpandExpression(Properties.PropertyAsString["NewItemProject"]);
+          newType = this.Context.ExpandExpression(Properties.PropertyAsString["NewItemType"]);
         }
         catch (System.Exception ex)
         {
@@ -126,8 +126,8 @@ namespace RentaRel.VSTS
     {
       // The fields and values lists are paired by index; values must be at least as long as
       // fields.
-      var fieldsList = Properties.PropertyAsStrings("fields");
-      var valuesList = Properties.PropertyAsStrings("values");
+      var fieldsList = Properties.PropertyAsStrings["fields"];
+      var valuesList = Properties.PropertyAsStrings["values"];
 
       try
       {

@@ -24,8 +24,8 @@ namespace RentaRel.VSTS {
     private object[] GetRequestBody(string title) {
 
 
-      var fields = Properties.PropertyAsStrings("fields");
-      var values = Properties.PropertyAsStrings("values");
+      var fields = Properties.PropertyAsStrings["fields"];
+      var values = Properties.PropertyAsStrings["values"];
 
       try{
 
@@ -109,8 +109,8 @@ namespace RentaRel.VSTS {
         throw new EWorkItemException("Could not expand new work item parameters : " + e.Message);
       }
 
-      var failIfExists = Properties.PropertyAsBoolean("FailIfExists");
-      var editIfExists = Properties.PropertyAsBoolean("EditIfExists");
+      var failIfExists = Properties.PropertyAsBoolean["FailIfExists"];
+      var editIfExists = Properties.PropertyAsBoolean["EditIfExists"];
 
       if(failIfExists || editIfExists){
         SendMessage("Checking to see if work item already exists...",MessageType.Verbose);
@@ -167,8 +167,8 @@ namespace RentaRel.VSTS {
             }
 
             // The id is stored only when saving is enabled and a variable name is given.
-            if(Properties.PropertyAsBoolean("saveWorkItemId") && !string.IsNullOrEmpty(Properties.PropertyAsString("FBVariable"))){
-              Context.SetVariable(Properties.PropertyAsString("FBVariable"), witId);
+            if(Properties.PropertyAsBoolean["saveWorkItemId"] && !string.IsNullOrEmpty(Properties.PropertyAsString["FBVariable"])){
+              Context.SetVariable(Properties.PropertyAsString["FBVariable"], witId);
             }
 
             // Returning here skips the create request below.
@@ -212,8 +212,8 @@ namespace RentaRel.VSTS {
           return false;
         }
 
-        if(Properties.PropertyAsBoolean("saveWorkItemId") && !string.IsNullOrEmpty(Properties.PropertyAsString("FBVariable")) && id != -1){
-          Context.SetVariable(Properties.PropertyAsString("FBVariable"), id);
+        if(Properties.PropertyAsBoolean["saveWorkItemId"] && !string.IsNullOrEmpty(Properties.PropertyAsString["FBVariable"]) && id != -1){
+          Context.SetVariable(Properties.PropertyAsString["FBVariable"], id);
         }
 
       }

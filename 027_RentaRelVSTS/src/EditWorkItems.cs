@@ -21,7 +21,7 @@ namespace RentaRel.VSTS {
 
       SendMessage("Querying for work items...",MessageType.Verbose);
       JObject[] workItems;
-      if (Properties.PropertyAsBoolean("selectByWorkItemQuery")){
+      if (Properties.PropertyAsBoolean["selectByWorkItemQuery"]){
         workItems = GetWorkItems(client);
       }
       else{
@@ -93,8 +93,8 @@ namespace RentaRel.VSTS {
     private object[] GetRequestBody() {
 
 
-      var fields = Properties.PropertyAsStrings("fields");
-      var values = Properties.PropertyAsStrings("values");
+      var fields = Properties.PropertyAsStrings["fields"];
+      var values = Properties.PropertyAsStrings["values"];
 
       try {
         if (fields.Count > 0) {

@@ -37,13 +37,13 @@ namespace RentaRel.RedGate.Oracle.SchemaCompare
 
         private void AddArgumentDeployAllObjects(CommandLineBuilder commandLine)
         {
-            if (Properties.PropertyAsBoolean("Deploy"))
+            if (Properties.PropertyAsBoolean["Deploy"])
                 commandLine.AddArgument("/deploy");
         }
 
         private void AddArgumentDeploy(CommandLineBuilder commandLine)
         {
-            if (Properties.PropertyAsBoolean("DeployAllObjects"))
+            if (Properties.PropertyAsBoolean["DeployAllObjects"])
                 commandLine.AddArgument("/deployallobjects");
         }
     }

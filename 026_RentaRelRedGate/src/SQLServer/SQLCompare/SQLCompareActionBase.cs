@@ -135,13 +135,13 @@ namespace RentaRel.RedGate.SQLServer.SQLCompare
 
         private void AddArgumentAssertIdentical(CommandLineBuilder commandLine)
         {
-            if (Properties.PropertyAsBoolean("AssertIdentical"))
+            if (Properties.PropertyAsBoolean["AssertIdentical"])
                 commandLine.AddArgument("/AssertIdentical");
         }
 
         private void AddArgumentBoolean(CommandLineBuilder commandLine, string propertyName, string argumentName)
         {
-            if (Properties.PropertyAsBoolean(propertyName))
+            if (Properties.PropertyAsBoolean[propertyName])
                 commandLine.AddArgument(argumentName);
         }
 
