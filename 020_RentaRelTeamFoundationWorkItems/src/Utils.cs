@@ -417,10 +417,10 @@ namespace RentaRel.TeamFoundation.WorkItems
 
 					// Field names are expanded with replacements, values without, so value text is
 					// kept as it is.
-					if (!Context.TryExpandExpression("Field To Set", field, true, ref field))
+					if (!Context.TryExpandExpression("Field To Set", field, true, out field))
 						throw new EWorkItemException("Could not expand field name.");
 
-					if (!Context.TryExpandExpression("Value for field " + field, value, false, ref value))
+					if (!Context.TryExpandExpression("Value for field " + field, value, false, out value))
 						throw new EWorkItemException("Could not expand value for field " + field);
 
 

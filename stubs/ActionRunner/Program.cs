@@ -20,12 +20,20 @@ namespace ActionRunner
 	{
 		private static int Main(string[] args)
 		{
-			if (args.Length < 2)
+			try
 			{
+				return Run(args);
+			}
+			catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is TypeLoadException)
+			{
+				Console.Error.WriteLine(e.Message);
 				Console.Error.WriteLine("usage: ActionRunner plugin.dll [-option Category/Page/Property=Value] [-var Name=Value] [-fileset Name=Folder|Mask] Action.Type [Property=Value]... [+ Action.Type ...]");
 				return 2;
 			}
+		}
 
+		private static int Run(string[] args)
+		{
 			var plugin = Assembly.LoadFrom(args[0]);
 			var host = new ActionHost { Output = Console.Out };
 			var i = 1;
@@ -67,6 +75,8 @@ namespace ActionRunner
 		private static KeyValuePair<string, string> Split(string setting)
 		{
 			var equals = setting.IndexOf('=');
+			if (equals < 1)
+				throw new ArgumentException("Expected Name=Value, not " + setting);
 			return new KeyValuePair<string, string>(setting.Substring(0, equals), setting.Substring(equals + 1).Replace("\\n", "\n"));
 		}
 
