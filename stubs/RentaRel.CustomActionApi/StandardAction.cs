@@ -45,16 +45,7 @@ namespace RentaRel.CustomActionApi
 		bool ICustomAction.OnExecute(ICustomActionExecuteContext context)
 		{
 			_current = Context = context;
-			try
-			{
-				return Execute();
-			}
-			catch (Exception e)
-			{
-				// The host reports what escapes an action as the step's failure.
-				context.SendLogMessage(e.Message, StatusType.Error);
-				return false;
-			}
+			return Execute();
 		}
 
 		bool ICustomAction.OnValidate(ICustomActionValidateContext context)

@@ -51,7 +51,17 @@ namespace RentaRel.CustomActionApi.Host
 				Write("Not valid: " + context.Action.Description);
 				return false;
 			}
-			var result = action.OnExecute(context);
+			bool result;
+			try
+			{
+				result = action.OnExecute(context);
+			}
+			catch (Exception e)
+			{
+				// What escapes an action fails its step.
+				context.SendLogMessage(e.Message, StatusType.Error);
+				result = false;
+			}
 			Write((result ? "Finished: " : "Failed: ") + context.Action.Description);
 			return result;
 		}

@@ -14,7 +14,7 @@ namespace RentaRel.RedGate.Oracle.SchemaCompare
         public override void Validate()
         {
             base.Validate();
-            SendValidationErrorOn("Project", string.IsNullOrEmpty, "The project file needs to be specified.");
+            SendValidationErrorOn("Project", PropertyIsNullOrEmpty, "The project file needs to be specified.");
         }
 
         /// <summary>

@@ -12,8 +12,7 @@ namespace RentaRel.RedGate.SQLServer.SQLCompare
             // Call the inherited validations
             base.Validate();
 
-            // This predicate tests the literal name "Project", so it never reports an error.
-            SendValidationErrorOn("Project", string.IsNullOrEmpty, "The project file needs to be specified.");
+            SendValidationErrorOn("Project", PropertyIsNullOrEmpty, "The project file needs to be specified.");
         }
 
         public override bool GetCommandLine(CommandLineBuilder commandLine)

@@ -12,10 +12,8 @@ namespace RentaRel.RedGate.SQLServer.SQLCompare
             // Call the inherited validations
             base.Validate();
 
-            // These checks test the property names themselves, not their values, so they never
-            // fire.
-            SendValidationErrorOn("Scripts1", string.IsNullOrEmpty, "The left script needs to be specified.");
-            SendValidationErrorOn("Scripts2", string.IsNullOrEmpty, "The right script needs to be specified.");
+            SendValidationErrorOn("Scripts1", PropertyIsNullOrEmpty, "The left script needs to be specified.");
+            SendValidationErrorOn("Scripts2", PropertyIsNullOrEmpty, "The right script needs to be specified.");
         }
 
         public override bool GetCommandLine(CommandLineBuilder commandLine)

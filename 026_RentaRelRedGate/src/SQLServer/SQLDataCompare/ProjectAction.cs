@@ -12,9 +12,7 @@ namespace RentaRel.RedGate.SQLServer.SQLDataCompare
             // Call the inherited validations
             base.Validate();
 
-            // This predicate tests the string "Project" itself, which is never empty, so it never
-            // reports an error.
-            SendValidationErrorOn("Project", string.IsNullOrEmpty, "The project file needs to be specified.");
+            SendValidationErrorOn("Project", PropertyIsNullOrEmpty, "The project file needs to be specified.");
         }
 
         public override bool GetCommandLine(CommandLineBuilder commandLine)
