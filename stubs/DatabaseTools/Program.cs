@@ -209,7 +209,7 @@ namespace DatabaseTool
 				File.WriteAllText(Path.Combine(Get(switches, "Export"), "differences.csv"), "difference\n" + string.Join("\n", differences) + "\n");
 			if (switches.ContainsKey("OutputProject"))
 				File.WriteAllLines(Get(switches, "OutputProject"), switches.Where(s => s.Key != "OutputProject" && s.Key != "Project").Select(s => "/" + s.Key + (s.Value.Length > 0 ? ":" + s.Value : "")));
-			if (switches.ContainsKey("Synchronize") && differences.Count > 0)
+			if ((switches.ContainsKey("Synchronize") || switches.ContainsKey("deploy") || switches.ContainsKey("deployallobjects")) && differences.Count > 0)
 			{
 				Write(to, one, extension);
 				Console.WriteLine("Synchronized " + to + " with " + from + ".");
@@ -254,7 +254,7 @@ namespace DatabaseTool
 			}
 		}
 
-		/// <summary>Writes database.html (or .md, .txt) into the current folder: each object with its script.</summary>
+		/// <summary>Writes database.html (or .md, .txt), each object with its script, beside the /Project file or else in the current folder.</summary>
 		private static int Document(Dictionary<string, string> switches)
 		{
 			if (switches.ContainsKey("Database") && switches.ContainsKey("AllDbs"))
@@ -275,7 +275,7 @@ namespace DatabaseTool
 				var text = type == "html"
 					? "<html><head><title>" + WebUtility.HtmlEncode(title) + "</title></head><body><h1>" + WebUtility.HtmlEncode(title) + "</h1>" + string.Concat(objects.OrderBy(o => o.Key).Select(o => "<h2>" + WebUtility.HtmlEncode(o.Key) + "</h2><pre>" + WebUtility.HtmlEncode(o.Value) + "</pre>")) + "</body></html>"
 					: "# " + title + "\n" + string.Concat(objects.OrderBy(o => o.Key).Select(o => "\n## " + o.Key + "\n\n" + o.Value));
-				File.WriteAllText(database + "." + type, text);
+				File.WriteAllText(Path.Combine(Path.GetDirectoryName(Path.GetFullPath(Get(switches, "Project") ?? database)), database + "." + type), text);
 				Console.WriteLine("Documented " + objects.Count + " objects of " + location + " in " + database + "." + type + ".");
 			}
 			return 0;

@@ -34,7 +34,10 @@ namespace Security.Tests.HostActions
 		protected string InFolder(string name) => Path.Combine(Folder, name);
 
 		/// <summary>Creates the named action of the plug-in, sets its properties ("Name=Value") and runs it.</summary>
-		protected bool Run(string action, params string[] properties) => Host.Run(Create(action), Properties(properties));
+		protected bool Run(string action, params string[] properties) => Host.Run(Create(action), LastProperties = Properties(properties));
+
+		/// <summary>The properties of the action that ran last, as it left them.</summary>
+		protected PropertyStore LastProperties { get; private set; }
 
 		protected bool Validate(string action, params string[] properties) => Host.Validate(Create(action), Properties(properties));
 
