@@ -46,7 +46,7 @@ namespace RentaRel.CustomActionApi.Host
 		{
 			var context = new Context(this, properties, description ?? action.GetType().Name);
 			(action as StandardAction)?.OnLoaded(context);
-			if (!action.OnValidate(context))
+			if (!Validate(action, context))
 			{
 				Write("Not valid: " + context.Action.Description);
 				return false;
@@ -67,7 +67,10 @@ namespace RentaRel.CustomActionApi.Host
 		}
 
 		/// <summary>Validates an action alone; the errors go to the log.</summary>
-		public bool Validate(ICustomAction action, PropertyStore properties) => action.OnValidate(new Context(this, properties, action.GetType().Name));
+		public bool Validate(ICustomAction action, PropertyStore properties) => Validate(action, new Context(this, properties, action.GetType().Name));
+
+		/// <summary>Not valid when the action says so or sent a validation error.</summary>
+		private static bool Validate(ICustomAction action, Context context) => action.OnValidate(context) && !context.ValidationFailed;
 
 		public string Expand(string expression, bool applyReplacements)
 		{
@@ -151,7 +154,13 @@ namespace RentaRel.CustomActionApi.Host
 
 			public void SendProgressMessage(string message, int percent) => _host.Write("Progress " + percent + "%: " + message);
 
-			public void SendValidationErrorMessage(string property, string message) => _host.Write("Invalid " + property + ": " + message);
+			public bool ValidationFailed { get; private set; }
+
+			public void SendValidationErrorMessage(string property, string message)
+			{
+				ValidationFailed = true;
+				_host.Write("Invalid " + property + ": " + message);
+			}
 
 			public void SetVariable(string name, object value) => _host.Variables[name] = value;
 

@@ -17,7 +17,7 @@ namespace Security.Tests.HostActions
 			Directory.CreateDirectory(Folder);
 		}
 
-		public void Dispose() => Directory.Delete(Folder, true);
+		public virtual void Dispose() => Directory.Delete(Folder, true);
 
 		/// <summary>The repository's root, above the tests' output folder.</summary>
 		protected static string Root
