@@ -109,13 +109,5 @@ namespace Security.Tests.HostActions
 			Assert.False(Validate("RentaRel.RedGate.SQLServer.SQLDocumentation.GenerateDocumentationAction"));
 			Assert.True(Logged("Invalid Options: Executable Path : The path specified for SQL Doc: [" + InFolder("nothing.exe") + "] does not exist."));
 		}
-
-		private static string[] Join(string[] first, params string[] more)
-		{
-			var all = new string[first.Length + more.Length];
-			first.CopyTo(all, 0);
-			more.CopyTo(all, first.Length);
-			return all;
-		}
 	}
 }

@@ -31,6 +31,8 @@ namespace Security.Tests.HostActions
 			}
 		}
 
+		protected static string[] Join(string[] first, params string[] more) => first.Concat(more).ToArray();
+
 		protected string InFolder(string name) => Path.Combine(Folder, name);
 
 		/// <summary>Creates the named action of the plug-in, sets its properties ("Name=Value") and runs it.</summary>

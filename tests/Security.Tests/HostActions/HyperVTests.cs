@@ -59,13 +59,5 @@ namespace Security.Tests.HostActions
 			Assert.False(Run(Apply, Join(Local, "IsMostRecentSnapshot=false", "SnapshotName=%SNAPSHOT%")));
 			Assert.True(Logged("Error: The snapshot value provided contains an empty value."));
 		}
-
-		private static string[] Join(string[] first, params string[] more)
-		{
-			var all = new string[first.Length + more.Length];
-			first.CopyTo(all, 0);
-			more.CopyTo(all, first.Length);
-			return all;
-		}
 	}
 }

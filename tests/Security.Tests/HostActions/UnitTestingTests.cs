@@ -21,7 +21,7 @@ namespace Security.Tests.HostActions
 		{
 			Host.GetOptions("Testing Tools", ".Net Testing Tools").SetText("xUnitConsolePath", Runner);
 
-			Assert.False(Run(Action, Join("AssemblyFile=" + Sample, "IgnoreFailure=false", "XmlReportPath=" + InFolder("results.xml"), "NUnitResultPath=" + InFolder("nunit.xml"))));
+			Assert.False(Run(Action, Join(Switches, "AssemblyFile=" + Sample, "IgnoreFailure=false", "XmlReportPath=" + InFolder("results.xml"), "NUnitResultPath=" + InFolder("nunit.xml"))));
 
 			Assert.True(Logged("Metric Unit_Tests/Tests_Successful = 1"));
 			Assert.True(Logged("Metric Unit_Tests/Tests_Failed = 1"));
@@ -35,23 +35,15 @@ namespace Security.Tests.HostActions
 		[Fact]
 		public void IgnoresFailuresWhenAskedAndReadsNoResultsFromOtherPrograms()
 		{
-			Assert.True(Run(Action, Join("ConsoleRunnerPath=" + Runner, "AssemblyFile=" + Sample, "IgnoreFailure=true")));
+			Assert.True(Run(Action, Join(Switches, "ConsoleRunnerPath=" + Runner, "AssemblyFile=" + Sample, "IgnoreFailure=true")));
 			Assert.True(Logged("Metric Unit_Tests/Tests_Failed = 1"));
 
-			Assert.True(Run(Action, Join("ConsoleRunnerPath=/bin/true", "AssemblyFile=" + Sample, "IgnoreFailure=false")));
+			Assert.True(Run(Action, Join(Switches, "ConsoleRunnerPath=/bin/true", "AssemblyFile=" + Sample, "IgnoreFailure=false")));
 			Assert.True(Logged("Warning: No unit test results available."));
 
 			Assert.False(Validate(Action));
 			Assert.True(Logged("Invalid Options: The xUnit Console path has not been specified in the global options."));
 			Assert.True(Logged("Invalid AssemblyFile: The path to the assembly which to test has not been specified."));
-		}
-
-		private static string[] Join(params string[] properties)
-		{
-			var all = new string[properties.Length + Switches.Length];
-			properties.CopyTo(all, 0);
-			Switches.CopyTo(all, properties.Length);
-			return all;
 		}
 	}
 }

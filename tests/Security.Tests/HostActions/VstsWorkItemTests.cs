@@ -82,13 +82,5 @@ namespace Security.Tests.HostActions
 			Assert.False(Run(Create, "useDefaultServer=true", "Token=x", "projectName=Web Site", "workItemName=x", "workItemTypeName=Epic"));
 			Assert.True(Logged("Error: Error executing request : Response status code does not indicate success: 404 (Not Found)."));
 		}
-
-		private static string[] Join(string[] first, params string[] more)
-		{
-			var all = new string[first.Length + more.Length];
-			first.CopyTo(all, 0);
-			more.CopyTo(all, first.Length);
-			return all;
-		}
 	}
 }

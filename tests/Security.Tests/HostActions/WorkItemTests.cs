@@ -97,13 +97,5 @@ namespace Security.Tests.HostActions
 			Assert.False(Run(Query, "useDefaultServer=true", "workItemID=1", "logWriteFormat=true", "outputVariable=X", "outputFormat={Title"));
 			Assert.True(Logged("Error: Error : Unmatched { found in format string at character 0"));
 		}
-
-		private static string[] Join(string[] first, params string[] more)
-		{
-			var all = new string[first.Length + more.Length];
-			first.CopyTo(all, 0);
-			more.CopyTo(all, first.Length);
-			return all;
-		}
 	}
 }
