@@ -1,6 +1,7 @@
 // Stand-in for the host's plug-in API (RentaRel.CustomActionApi): the base of an action that runs a program.
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 
 namespace RentaRel.CustomActionApi
 {
@@ -24,6 +25,8 @@ namespace RentaRel.CustomActionApi
 		public override bool Execute()
 		{
 			var path = GetExecutablePath();
+			if (File.Exists(path))
+				path = Path.GetFullPath(path);
 			var commandLine = new CommandLineBuilder();
 			if (!GetCommandLine(commandLine))
 				return false;
