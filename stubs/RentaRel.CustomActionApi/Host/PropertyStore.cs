@@ -74,6 +74,8 @@ namespace RentaRel.CustomActionApi.Host
 
 			public IList<string> Strings { get; }
 
+			public IList<string> ValuesFromIndex => Strings.Select(s => s.IndexOf('=') < 0 ? "" : s.Substring(s.IndexOf('=') + 1)).ToList();
+
 			public string this[int index] => Strings[index];
 		}
 	}

@@ -60,6 +60,9 @@ namespace RentaRel.CustomActionApi.Interop
 
 		System.Collections.Generic.IList<string> Strings { get; }
 
+		/// <summary>Of a "name=value" line, the value.</summary>
+		System.Collections.Generic.IList<string> ValuesFromIndex { get; }
+
 		string this[int index] { get; }
 	}
 
