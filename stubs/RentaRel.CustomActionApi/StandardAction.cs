@@ -67,13 +67,6 @@ namespace RentaRel.CustomActionApi
 			Loaded();
 		}
 
-		/// <summary>The host's design-time entry after the properties in <paramref name="context"/> were edited.</summary>
-		public void OnPropertiesChanged(ICustomActionDesignTimeContext context)
-		{
-			_current = DesignTimeContext = context;
-			PropertiesChanged();
-		}
-
 		public object GetProperty(string name) => Properties.PropertyAsObject[name];
 
 		public void SetProperty(string name, object value) => Properties.PropertyAsObject[name] = value;

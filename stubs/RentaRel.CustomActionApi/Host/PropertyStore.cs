@@ -36,8 +36,6 @@ namespace RentaRel.CustomActionApi.Host
 
 		IPropertyStore IOptionsObject.Properties => this;
 
-		public IEnumerable<string> Names => _values.Select(p => p.Key);
-
 		public int IndexOf(string name) => _values.FindIndex(p => p.Key == name);
 
 		private object Get(string name)
