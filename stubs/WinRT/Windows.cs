@@ -1,6 +1,7 @@
 // Stand-in for the Windows Runtime types the device-service parts call. The store package
 // registry and the user's language list are Windows facilities: here no store package is
-// installed, and the language list is the current UI culture.
+// installed, and the language list is the current UI culture. The app-list members serve the
+// Start-Menu scanner (011).
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -17,6 +18,14 @@ namespace Windows.Management.Deployment
 		{
 			return new Package[0];
 		}
+
+		/// <summary>
+		/// The packages installed for a user; there are none here.
+		/// </summary>
+		public IEnumerable<Package> FindPackagesForUser(string userSecurityId)
+		{
+			return new Package[0];
+		}
 	}
 }
 
@@ -28,11 +37,20 @@ namespace Windows.ApplicationModel
 	{
 		public PackageId Id { get; set; }
 		public StorageFolder InstalledLocation { get; set; }
+		public bool IsFramework { get; set; }
+		public bool IsResourcePackage { get; set; }
+		public List<Core.AppListEntry> AppListEntries { get; set; } = new List<Core.AppListEntry>();
+
+		public IReadOnlyList<Core.AppListEntry> GetAppListEntries()
+		{
+			return AppListEntries;
+		}
 	}
 
 	public class PackageId
 	{
 		public PackageVersion Version { get; set; }
+		public string FamilyName { get; set; }
 	}
 
 	public struct PackageVersion
@@ -41,6 +59,20 @@ namespace Windows.ApplicationModel
 		public ushort Minor;
 		public ushort Build;
 		public ushort Revision;
+	}
+}
+
+namespace Windows.ApplicationModel.Core
+{
+	public class AppListEntry
+	{
+		public string AppUserModelId { get; set; }
+		public AppDisplayInfo DisplayInfo { get; set; }
+	}
+
+	public class AppDisplayInfo
+	{
+		public string DisplayName { get; set; }
 	}
 }
 
