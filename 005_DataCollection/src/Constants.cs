@@ -1,6 +1,6 @@
 using System;
 
-namespace DataCollection
+namespace DataCollection.Rpc
 {
     class Constants
     {

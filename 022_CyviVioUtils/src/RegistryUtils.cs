@@ -10,22 +10,22 @@ namespace CyviVio.Utils
         /// <summary>
         /// The value, or null when the key or the value is missing.
         /// </summary>
-        public static object GetRegKeyValue(RegistryHive hive, string path, string name)
+        public static object GetRegKeyValue(RegistryHive hive, string subkey, string valueName)
         {
             using (var root = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64))
-            using (var key = root.OpenSubKey(path))
+            using (var key = root.OpenSubKey(subkey))
             {
-                return key?.GetValue(name);
+                return key?.GetValue(valueName);
             }
         }
 
         /// <summary>
-        /// True when the key at path has a subkey of that name.
+        /// True when the key at subkey has a subkey named valueName.
         /// </summary>
-        public static bool IsRegKeyExisting(RegistryHive hive, string path, string subKeyName)
+        public static bool IsRegKeyExisting(RegistryHive hive, string subkey, string valueName)
         {
             using (var root = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64))
-            using (var key = root.OpenSubKey(path + "\\" + subKeyName))
+            using (var key = root.OpenSubKey(subkey + "\\" + valueName))
             {
                 return key != null;
             }

@@ -20,6 +20,14 @@ namespace Windows.Management.Deployment
 		}
 
 		/// <summary>
+		/// Every installed package; there are none here.
+		/// </summary>
+		public IEnumerable<Package> FindPackages()
+		{
+			return new Package[0];
+		}
+
+		/// <summary>
 		/// The packages installed for a user; there are none here.
 		/// </summary>
 		public IEnumerable<Package> FindPackagesForUser(string userSecurityId)
@@ -51,6 +59,7 @@ namespace Windows.ApplicationModel
 	{
 		public PackageVersion Version { get; set; }
 		public string FamilyName { get; set; }
+		public string Name { get; set; }
 	}
 
 	public struct PackageVersion

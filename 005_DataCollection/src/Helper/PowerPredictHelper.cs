@@ -13,7 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using static StartMenuScanner.StartMenuScanner;
+using StartMenuScanner.StartMenuScanner;
 
 namespace DataCollection.Helper
 {

@@ -1,11 +1,8 @@
 using Evritra.Vantage.RpcCommon;
-using Evritra.VantageService.PowerPredictNative;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
-using Evritra.VantageService.Model;
-using Evritra.VantageService.Logging.Interface;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Contract;
 

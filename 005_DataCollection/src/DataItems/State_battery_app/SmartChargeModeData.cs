@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SettingsData.DataItems;
-using SettingsData.Internals;
-using SettingsData.Utils;
 using CyviVio.Utils;
 using CyviVio.Helper;
 using Microsoft.Win32;
