@@ -7,6 +7,7 @@ namespace DataCollection.Rpc.Handler
 {
     public class ConnectInfo
     {
+        [JsonProperty("EnpointKey")]
         public string endPoint;
     }
     public class ReConnectHandler
