@@ -16,7 +16,7 @@ using System.Security.Cryptography;
 using System.Timers;
 using System.Windows.Forms;
 using BatteryCalender.Helper;
-using WpfApp2.Rpc;
+using DataCollection.Rpc;
 
 namespace Canlender.Helper
 {
