@@ -1,4 +1,5 @@
 using Google.Apis.Auth.OAuth2;
+using Google.Apis.Auth.OAuth2.Flows;
 
 namespace BatteryCalender.Helper
 {
@@ -11,6 +12,16 @@ namespace BatteryCalender.Helper
         public string clientSecret;
         public string authorizationServerUrl = GoogleAuthConsts.OidcAuthorizationUrl;
         public string tokenServerUrl = GoogleAuthConsts.OidcTokenUrl;
+
+        /// <summary>
+        /// The code flow settings on this client's endpoints.
+        /// </summary>
+        public class Initializer : GoogleAuthorizationCodeFlow.Initializer
+        {
+            public Initializer(GoogleInfo info) : base(info.authorizationServerUrl, info.tokenServerUrl, GoogleAuthConsts.RevokeTokenUrl)
+            {
+            }
+        }
     }
 
     /// <summary>
