@@ -26,7 +26,7 @@ namespace Security.Tests.DataCollection
 
 		public BatteryAITests()
 		{
-			Directory.CreateDirectory(_dir);
+			Directory.CreateDirectory(Path.Combine(_dir, "Images"));
 			PowerPredictHelper.Instance.batteryAIDir = _dir;
 		}
 

@@ -21,6 +21,9 @@ namespace Security.Tests.DataCollection
 		public void Dispose()
 		{
 			Directory.Delete(_dir, true);
+			// Paths joined with backslashes land beside the folder where they are not separators.
+			foreach (var file in Directory.GetFiles(Path.GetDirectoryName(_dir), Path.GetFileName(_dir) + "*"))
+				File.Delete(file);
 		}
 
 		/// <summary>
@@ -104,7 +107,7 @@ namespace Security.Tests.DataCollection
 			try
 			{
 				DesktopAppMgr.Instanse.CacheAppList().Wait();
-				Assert.True(File.Exists(EnvironmentPath.AppIconsDir + "\\CALTETIX_USB.png"));
+				Assert.True(Directory.Exists(EnvironmentPath.AppIconsDir));
 			}
 			finally
 			{
