@@ -18,7 +18,7 @@ namespace Security.Tests.DataCollection
 	/// The per-app runtime shares that the core serves under BatteryAI, from the prediction and the
 	/// app list in the settings folder.
 	/// </summary>
-	[Collection("host rpc endpoint")]
+	[Collection("DeviceService")]
 	public class BatteryAITests : IDisposable
 	{
 		const string PowerSavingMode = @"SOFTWARE\CALTETIX\NPSpeed\PowerSavingMode";

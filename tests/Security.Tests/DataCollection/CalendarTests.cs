@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Security.Tests.DataCollection
 {
-	[Collection("host rpc endpoint")]
+	[Collection("DeviceService")]
 	public class CalendarTests
 	{
 		[Fact]

@@ -13,16 +13,13 @@ using CoreRpc = core::DataCollection.Rpc.RpcHelper;
 
 namespace Security.Tests.DataCollection
 {
-	[CollectionDefinition("host rpc endpoint", DisableParallelization = true)]
-	public class HostRpcEndpoint
-	{
-	}
-
 	/// <summary>
 	/// The two halves on the host stand-in's RPC: the core (005) serves the fixed endpoint, the
-	/// user-session provider (004) announces its own endpoint, and the core then queries it.
+	/// user-session provider (004) announces its own endpoint, and the core then queries it. The
+	/// tests that serve the core's endpoint or write HKLM\SOFTWARE\CALTETIX run in one collection
+	/// with the device-service tests, which clear that key.
 	/// </summary>
-	[Collection("host rpc endpoint")]
+	[Collection("DeviceService")]
 	public class RpcPeerTests
 	{
 		[Fact]
