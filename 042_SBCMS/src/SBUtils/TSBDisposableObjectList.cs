@@ -1,34 +1,43 @@
 using System;
-using System.Collections;
 
 namespace SBUtils
 {
 	/// <summary>
-	/// A list that owns its objects: Clear and Destroy dispose every item that can be disposed.
-	/// Replacing an item through the indexer does not dispose the old one.
+	/// A list that owns disposable objects: Clear and the list's own Dispose dispose the items
+	/// it still holds. RemoveAt only takes an item out; its caller frees it.
 	/// </summary>
-	public class TSBDisposableObjectList : ArrayList, IDisposable
+	public partial class TSBDisposableObjectList : System.Collections.ArrayList, IDisposable
 	{
+		public TSBDisposableObjectList() : base()
+		{
+		}
+
 		public override void Clear()
 		{
-			object[] Items = ToArray();
-			base.Clear();
-			foreach (object Item in Items)
+			for (int i = Count - 1; i >= 0; i--)
 			{
-				IDisposable D = Item as IDisposable;
+				IDisposable D = this[i] as IDisposable;
 				if (D != null)
 					D.Dispose();
 			}
+			base.Clear();
 		}
 
-		public virtual void Destroy()
+		/// <summary>
+		/// Takes Item out of the list without disposing it; returns it (null when absent).
+		/// </summary>
+		public object Extract(object Item)
 		{
-			Clear();
+			int I = IndexOf(Item);
+			if (I < 0)
+				return null;
+			RemoveAt(I);
+			return Item;
 		}
 
 		public void Dispose()
 		{
-			Destroy();
+			Clear();
 		}
 	}
 }

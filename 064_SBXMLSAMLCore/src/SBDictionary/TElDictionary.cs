@@ -1,17 +1,34 @@
 using System;
-using System.Collections;
+using System.Collections.Generic;
 using SBUtils;
 
 namespace SBDictionary
 {
 	/// <summary>
-	/// A map from string keys to objects that keeps the order keys were first set in;
-	/// GetItem of a missing key gives null.
+	/// Objects keyed by case-sensitive strings; the keys keep the order they were added in.
+	/// Add refuses a key already present; SetItem adds or replaces.
 	/// </summary>
-	public class TElDictionary : TSBDisposableBase
+	public partial class TElDictionary : TSBDisposableBase
 	{
-		protected Hashtable FItems = new Hashtable();
-		protected ArrayList FKeys = new ArrayList();
+		readonly Dictionary<string, object> FItems = new Dictionary<string, object>(StringComparer.Ordinal);
+		readonly List<string> FKeys = new List<string>();
+
+		public TElDictionary() : base()
+		{
+		}
+
+		public int Count
+		{
+			get { return FKeys.Count; }
+		}
+
+		public void Add(string Key, object Value)
+		{
+			if (FItems.ContainsKey(Key))
+				throw new ESecureBlackboxError("Duplicate dictionary key: " + Key);
+			FItems.Add(Key, Value);
+			FKeys.Add(Key);
+		}
 
 		public void SetItem(string Key, object Value)
 		{
@@ -20,33 +37,38 @@ namespace SBDictionary
 			FItems[Key] = Value;
 		}
 
-		public void Add(string Key, object Value)
-		{
-			SetItem(Key, Value);
-		}
-
-		public string get_StringKeys(int Index)
-		{
-			return (string)FKeys[Index];
-		}
-
+		/// <summary>
+		/// The object of Key, or null.
+		/// </summary>
 		public object GetItem(string Key)
 		{
-			return Key == null ? null : FItems[Key];
+			object Result;
+			return FItems.TryGetValue(Key, out Result) ? Result : null;
+		}
+
+		public bool TryGetValue(string Key, ref object Value)
+		{
+			object Result;
+			if (!FItems.TryGetValue(Key, out Result))
+				return false;
+			Value = Result;
+			return true;
 		}
 
 		public bool ContainsKey(string Key)
 		{
-			return Key != null && FItems.ContainsKey(Key);
+			return FItems.ContainsKey(Key);
 		}
 
-		public void Remove(string Key)
+		/// <summary>
+		/// Removes Key; false when it wasn't there.
+		/// </summary>
+		public bool Remove(string Key)
 		{
-			if (Key != null && FItems.ContainsKey(Key))
-			{
-				FItems.Remove(Key);
-				FKeys.Remove(Key);
-			}
+			if (!FItems.Remove(Key))
+				return false;
+			FKeys.Remove(Key);
+			return true;
 		}
 
 		public void Clear()
@@ -55,9 +77,12 @@ namespace SBDictionary
 			FKeys.Clear();
 		}
 
-		public int Count
+		/// <summary>
+		/// The key at Index, in the order added.
+		/// </summary>
+		public string get_StringKeys(int Index)
 		{
-			get { return FItems.Count; }
+			return FKeys[Index];
 		}
 	}
 }

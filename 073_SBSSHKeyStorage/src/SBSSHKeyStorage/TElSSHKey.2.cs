@@ -263,7 +263,7 @@ namespace SBSSHKeyStorage
 			return Result;
 		}
 
-		public int SavePublicKey(string PublicKeyFile, SBTypes.TSBEOLMarker EOLMarker = default(SBTypes.TSBEOLMarker))
+		public int SavePublicKey(string PublicKeyFile, SBUtils.TSBEOLMarker EOLMarker = default(SBUtils.TSBEOLMarker))
 		{
 			try
 			{
@@ -289,13 +289,13 @@ namespace SBSSHKeyStorage
 
 		}
 
-		public int SavePublicKey(System.IO.Stream KeyStream, SBTypes.TSBEOLMarker EOLMarker = default(SBTypes.TSBEOLMarker))
+		public int SavePublicKey(System.IO.Stream KeyStream, SBUtils.TSBEOLMarker EOLMarker = default(SBUtils.TSBEOLMarker))
 		{
 			byte[] Buffer = null;
 			int Size = 0;
 			// Sizing pass with a null buffer, which fills only Size. Its return code is ignored
 			// and the real result comes from the second call.
-			SavePublicKey(ref Buffer, ref Size, default(SBTypes.TSBEOLMarker));
+			SavePublicKey(ref Buffer, ref Size, default(SBUtils.TSBEOLMarker));
 
 			SBUtils.__Global.SetLength(ref Buffer, Size);
 
@@ -764,7 +764,7 @@ namespace SBSSHKeyStorage
 			}
 		}
 
-		public SBTypes.TMessageDigest128 FingerprintMD5
+		public SBUtils.TMessageDigest128 FingerprintMD5
 		{
 			get
 			{
@@ -780,7 +780,7 @@ namespace SBSSHKeyStorage
 			}
 		}
 
-		public SBTypes.TMessageDigest160 FingerprintSHA1
+		public SBUtils.TMessageDigest160 FingerprintSHA1
 		{
 			get
 			{
@@ -796,7 +796,7 @@ namespace SBSSHKeyStorage
 			}
 		}
 
-		public SBTypes.TMessageDigest256 FingerprintSHA256
+		public SBUtils.TMessageDigest256 FingerprintSHA256
 		{
 			get
 			{
