@@ -1,3 +1,4 @@
+using SBPKCS7Utils;
 namespace SBX509Ext
 {
     using System;
@@ -252,7 +253,7 @@ namespace SBX509Ext
     }
 }
 
-namespace SBCRL
+namespace SBCRLStorage
 {
     using System;
     using System.Runtime.InteropServices;
@@ -261,6 +262,7 @@ namespace SBCRL
     using System.Collections;
     using SBConstants;
     using SBUtils;
+    using SBCRL;
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     public class TElMemoryCRLStorage : Component
@@ -910,7 +912,7 @@ namespace SBX509Ext
     using System.Collections;
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public class TElPolicyMapping : System.MarshalByRefObject
+    public partial class TElPolicyMapping : System.MarshalByRefObject
     {
         protected internal byte[] FIssuerDomainPolicy;
 
