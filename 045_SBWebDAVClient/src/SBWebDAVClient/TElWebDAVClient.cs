@@ -95,7 +95,7 @@ namespace SBWebDAVClient
 					return;
 				}
 				var PrincipalURL = this.GetFullURL(PI.Hrefs[0]);
-				this.ListPrincipals(PrincipalURL, P, TSBWebDAVDepth.wdZero);
+				this.ListPrincipals(PrincipalURL, P, TSBWebDAVDepth.wddZero);
 				// The principal is adopted only when the PROPFIND at depth zero yields exactly one
 				// principal. It is cloned because P is freed below.
 				if (P.Count == 1)
@@ -110,7 +110,7 @@ namespace SBWebDAVClient
 							var URL = this.GetFullURL(this.FCurrentUserPrincipal.AddressbookHomeSet[I]);
 							// Depth one lists the home set and its direct children. Passing false
 							// keeps LastListedURL unchanged.
-							this.List(URL, LST, TSBWebDAVDepth.wdOne, false);
+							this.List(URL, LST, TSBWebDAVDepth.wddOne, false);
 							SBUtils.__Global.ReleaseString(ref URL);
 							for (var J = 0; J <= LST.Count - 1; J++)
 							{
@@ -386,7 +386,7 @@ namespace SBWebDAVClient
 
 		public void List(String URL, TElWebDAVObjectList Objects)
 		{
-			this.List(URL, Objects, TSBWebDAVDepth.wdOne);
+			this.List(URL, Objects, TSBWebDAVDepth.wddOne);
 		}
 
 		public void List(String URL, TElWebDAVObjectList Objects, TSBWebDAVDepth Depth)
@@ -652,7 +652,7 @@ namespace SBWebDAVClient
 			try
 			{
 				this.FHTTPSWebDAVClient.OutputStream = (Stream)(ST);
-				var VAL = this.FHTTPSWebDAVClient.Copy(this.URLEncodeInt(SrcURL), this.URLEncodeInt(DestURL), TSBWebDAVDepth.wdInfinity, WDAVOverwrite, WDAVIsCollection, LKS);
+				var VAL = this.FHTTPSWebDAVClient.Copy(this.URLEncodeInt(SrcURL), this.URLEncodeInt(DestURL), TSBWebDAVDepth.wddInfinity, WDAVOverwrite, WDAVIsCollection, LKS);
 				ST.Position = 0;
 				if (VAL == 207 && Errors != null)
 				{
@@ -708,7 +708,7 @@ namespace SBWebDAVClient
 			try
 			{
 				this.FHTTPSWebDAVClient.OutputStream = (Stream)(ST);
-				var VAL = this.FHTTPSWebDAVClient.Move(this.URLEncodeInt(SrcURL), this.URLEncodeInt(DestURL), TSBWebDAVDepth.wdInfinity, Overwrite, LKS);
+				var VAL = this.FHTTPSWebDAVClient.Move(this.URLEncodeInt(SrcURL), this.URLEncodeInt(DestURL), TSBWebDAVDepth.wddInfinity, Overwrite, LKS);
 				ST.Position = 0;
 				if (VAL == 207 && Errors != null)
 				{
@@ -924,7 +924,7 @@ namespace SBWebDAVClient
 			try
 			{
 				this.FHTTPSWebDAVClient.OutputStream = (Stream)(ST);
-				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), Properties, false, TSBWebDAVDepth.wdZero);
+				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), Properties, false, TSBWebDAVDepth.wddZero);
 				// Exactly 207 is required, and only the first response is read. Returned
 				// properties that were not in the request list are ignored.
 				if (VAL != 207)
@@ -941,13 +941,13 @@ namespace SBWebDAVClient
 				{
 					if (BLN.LocalName == "propstat")
 					{
-						var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+						var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
 						var STAT = ELN.TextContent;
-						ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+						ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -969,7 +969,7 @@ namespace SBWebDAVClient
 								{
 									PR.Value = ((BLN2 as TElXMLDOMElement)).OuterXML;
 								}
-								var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+								var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 								if (ELN2 != null)
 								{
 									__Global.HrefsToList(BLN2 as TElXMLDOMElement, PR.Hrefs, true);
@@ -1035,7 +1035,7 @@ namespace SBWebDAVClient
 			try
 			{
 				this.FHTTPSWebDAVClient.OutputStream = (Stream)(ST);
-				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), TSBWebDAVDepth.wdZero);
+				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), TSBWebDAVDepth.wddZero);
 				if (!__Global.HTTPSuccess(VAL))
 				{
 					throw new EElWebDAVClientError(178441, VAL, "HTTP error", VAL);
@@ -1047,12 +1047,12 @@ namespace SBWebDAVClient
 				{
 					throw new EElWebDAVClientError(178177, "Invalid XML structure");
 				}
-				var ELN = SBXMLUtils.FindChildElementByLocalName(RES[0] as TElXMLDOMElement, "propstat");
+				var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(RES[0] as TElXMLDOMElement, "propstat");
 				if (ELN == null)
 				{
 					throw new EElWebDAVClientError(178177, "Invalid XML structure");
 				}
-				ELN = SBXMLUtils.FindChildElementByLocalName(ELN, "prop");
+				ELN = SBXMLUtils.__Global.FindChildElementByLocalName(ELN, "prop");
 				if (ELN == null)
 				{
 					throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -1105,7 +1105,7 @@ namespace SBWebDAVClient
 			{
 				this.FHTTPSWebDAVClient.OutputStream = (Stream)(ST);
 				// All properties are requested at depth one, but only the first response is read.
-				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), Properties, true, TSBWebDAVDepth.wdOne);
+				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), Properties, true, TSBWebDAVDepth.wddOne);
 				if (VAL != 207)
 				{
 					throw new EElWebDAVClientError(178441, VAL, "HTTP error", VAL);
@@ -1120,13 +1120,13 @@ namespace SBWebDAVClient
 				{
 					if (BLN.LocalName == "propstat")
 					{
-						var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+						var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
 						var STAT = ELN.TextContent;
-						ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+						ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -1149,7 +1149,7 @@ namespace SBWebDAVClient
 							{
 								PR.Value = ((BLN2 as TElXMLDOMElement)).InnerXML;
 							}
-							var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+							var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 							if (ELN2 != null)
 							{
 								__Global.HrefsToList(BLN2 as TElXMLDOMElement, PR.Hrefs, true);
@@ -2252,7 +2252,7 @@ namespace SBWebDAVClient
 			return I == 200 && J == TSBFileType.ftDirectory;
 		}
 
-		public TElWebDAVLock Lock(String URL, String Owner="", TSBWebDAVLockScope Scope=TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth Depth=TSBWebDAVDepth.wdInfinity, Int32 Timeout=0)
+		public TElWebDAVLock Lock(String URL, String Owner="", TSBWebDAVLockScope Scope=TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth Depth=TSBWebDAVDepth.wddInfinity, Int32 Timeout=0)
 		{
 			if (this.FHTTPSWebDAVClient == null)
 			{
@@ -2300,7 +2300,7 @@ namespace SBWebDAVClient
 			return Result;
 		}
 
-		public TElWebDAVLock Lock(TElWebDAVStorageObject Obj, String Owner="", TSBWebDAVLockScope Scope=TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth Depth=TSBWebDAVDepth.wdInfinity, Int32 Timeout=0)
+		public TElWebDAVLock Lock(TElWebDAVStorageObject Obj, String Owner="", TSBWebDAVLockScope Scope=TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth Depth=TSBWebDAVDepth.wddInfinity, Int32 Timeout=0)
 		{
 			// Returns null without a request when the object reports support for neither exclusive
 			// nor shared locks.
@@ -2379,7 +2379,7 @@ namespace SBWebDAVClient
 				this.FHTTPSWebDAVClient.OutputStream = ((Stream)(ST));
 				// A refresh sends the existing token as an If header with no owner. The scope,
 				// depth and timeout passed here are the defaults.
-				var VAL = this.FHTTPSWebDAVClient.Lock(this.URLEncodeInt(URL), Lock.ToIfHeader, "", TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth.wdInfinity, 0);
+				var VAL = this.FHTTPSWebDAVClient.Lock(this.URLEncodeInt(URL), Lock.ToIfHeader, "", TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth.wddInfinity, 0);
 				if (!__Global.HTTPSuccess(VAL))
 				{
 					throw new EElWebDAVClientError(178441, VAL, "HTTP error", VAL);
@@ -2521,13 +2521,13 @@ namespace SBWebDAVClient
 				{
 					if (BLN.LocalName == "propstat")
 					{
-						var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+						var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
 						STAT = ELN.TextContent;
-						ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+						ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2539,7 +2539,7 @@ namespace SBWebDAVClient
 							{
 								PInfo.Status = STAT;
 								PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-								var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+								var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 								if (ELN2 != null)
 								{
 									__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -2576,13 +2576,13 @@ namespace SBWebDAVClient
 			{
 				if (BLN.LocalName == "propstat")
 				{
-					var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+					var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					}
 					var STAT = ELN.TextContent;
-					ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+					ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2594,7 +2594,7 @@ namespace SBWebDAVClient
 						{
 							PInfo.Status = STAT;
 							PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-							var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+							var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 							if (ELN2 != null)
 							{
 								__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -2656,13 +2656,13 @@ namespace SBWebDAVClient
 				{
 					if (BLN.LocalName == "propstat")
 					{
-						var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+						var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
 						STAT = ELN.TextContent;
-						ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+						ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2674,7 +2674,7 @@ namespace SBWebDAVClient
 							{
 								PInfo.Status = STAT;
 								PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-								var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+								var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 								if (ELN2 != null)
 								{
 									__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -2709,13 +2709,13 @@ namespace SBWebDAVClient
 			{
 				if (BLN.LocalName == "propstat")
 				{
-					var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+					var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					}
 					var STAT = ELN.TextContent;
-					ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+					ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2727,7 +2727,7 @@ namespace SBWebDAVClient
 						{
 							PInfo.Status = STAT;
 							PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-							var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+							var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 							if (ELN2 != null)
 							{
 								__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -2818,7 +2818,7 @@ namespace SBWebDAVClient
 				RES.LoadFromStream(ST);
 				for (var I = 0; I <= RES.Count - 1; I++)
 				{
-					var ELN = SBXMLUtils.FindElementByName((RES[I] as TElXMLDOMElement), "prop", "DAV:");
+					var ELN = SBXMLUtils.__Global.FindElementByName((RES[I] as TElXMLDOMElement), "prop", "DAV:");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2828,7 +2828,7 @@ namespace SBWebDAVClient
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					}
-					var ELN2 = SBXMLUtils.FindElementByName((RES[I] as TElXMLDOMElement), "description", "DAV:");
+					var ELN2 = SBXMLUtils.__Global.FindElementByName((RES[I] as TElXMLDOMElement), "description", "DAV:");
 					if (ELN2 == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2900,7 +2900,7 @@ namespace SBWebDAVClient
 				{
 					// The property value holds raw XML. It is parsed into a temporary document
 					// that is freed once the restrictions are loaded.
-					D = SBXMLUtils.ParseElementFromXMLString(L.Value, XD);
+					D = SBXMLUtils.__Global.ParseElementFromXMLString(L.Value, XD);
 					Restrictions.LoadFromXML(D);
 				}
 				finally
@@ -2941,7 +2941,7 @@ namespace SBWebDAVClient
 				XD = new TElXMLDOMDocument();
 				try
 				{
-					D = SBXMLUtils.ParseElementFromXMLString(L.Value, XD);
+					D = SBXMLUtils.__Global.ParseElementFromXMLString(L.Value, XD);
 					PrivilegeSet.LoadFromXML(D);
 				}
 				finally
@@ -2983,7 +2983,7 @@ namespace SBWebDAVClient
 				XD = new TElXMLDOMDocument();
 				try
 				{
-					D = SBXMLUtils.ParseElementFromXMLString(L.Value, XD);
+					D = SBXMLUtils.__Global.ParseElementFromXMLString(L.Value, XD);
 					PS.LoadFromXML(D);
 					// The privileges come back as the bit value computed by TElWebDAVPrivilegeSet.
 					Privileges = PS.Value;
@@ -3029,7 +3029,7 @@ namespace SBWebDAVClient
 				XD = new TElXMLDOMDocument();
 				try
 				{
-					D = SBXMLUtils.ParseElementFromXMLString(L.Value, XD);
+					D = SBXMLUtils.__Global.ParseElementFromXMLString(L.Value, XD);
 					CurrentAcl.LoadFromXML(D);
 				}
 				finally
@@ -3129,17 +3129,17 @@ namespace SBWebDAVClient
 					{
 						ST.Position = 0;
 						D.LoadFromStream((Stream)(ST));
-						var ELN = SBXMLUtils.FindElementByName(D.DocumentElement, "mkcol-response", "DAV:");
+						var ELN = SBXMLUtils.__Global.FindElementByName(D.DocumentElement, "mkcol-response", "DAV:");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
-						ELN = SBXMLUtils.FindElementByName(ELN, "propstat", "DAV:");
+						ELN = SBXMLUtils.__Global.FindElementByName(ELN, "propstat", "DAV:");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
-						ELN = SBXMLUtils.FindElementByName(ELN, "status", "DAV:");
+						ELN = SBXMLUtils.__Global.FindElementByName(ELN, "status", "DAV:");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -3334,7 +3334,7 @@ namespace SBWebDAVClient
 				XD = new TElXMLDOMDocument();
 				try
 				{
-					LST = SBXMLUtils.ParseNodeListFromXMLString(L.Value, XD);
+					LST = SBXMLUtils.__Global.ParseNodeListFromXMLString(L.Value, XD);
 					if (LST != null)
 					{
 						for (var I = 0; I <= LST.Length - 1; I++)
@@ -3366,7 +3366,7 @@ namespace SBWebDAVClient
 			}
 		}
 
-		public Boolean AddressBookQueryFirst(ref Object Ctx, String URL, TElWebDAVPropertyInfoList Properties, TElStringList AddressDataProps, TElCardDavFilter Filter, Int32 Limit, Boolean All=false, TSBWebDAVDepth Depth=TSBWebDAVDepth.wdInfinity)
+		public Boolean AddressBookQueryFirst(ref Object Ctx, String URL, TElWebDAVPropertyInfoList Properties, TElStringList AddressDataProps, TElCardDavFilter Filter, Int32 Limit, Boolean All=false, TSBWebDAVDepth Depth=TSBWebDAVDepth.wddInfinity)
 		{
 			if (this.FHTTPSWebDAVClient == null)
 			{
@@ -3380,7 +3380,7 @@ namespace SBWebDAVClient
 			{
 				this.FHTTPSWebDAVClient.OutputStream = ((Stream)(ST));
 				// Filter and Limit go into the report, and no href list is sent.
-				var VAL = this.FHTTPSWebDAVClient.AddressBookReport(this.URLEncodeInt(URL), Properties, AddressDataProps, Filter, Limit, null, All, TSBWebDAVDepth.wdOne);
+				var VAL = this.FHTTPSWebDAVClient.AddressBookReport(this.URLEncodeInt(URL), Properties, AddressDataProps, Filter, Limit, null, All, TSBWebDAVDepth.wddOne);
 				if (VAL != 207)
 				{
 					throw new EElWebDAVClientError(178441, VAL, "HTTP error", VAL);
@@ -3399,13 +3399,13 @@ namespace SBWebDAVClient
 				{
 					if (BLN.LocalName == "propstat")
 					{
-						var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+						var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
 						STAT = ELN.TextContent;
-						ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+						ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -3417,7 +3417,7 @@ namespace SBWebDAVClient
 							{
 								PInfo.Status = STAT;
 								PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-								var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+								var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 								if (ELN2 != null)
 								{
 									__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -3463,13 +3463,13 @@ namespace SBWebDAVClient
 			{
 				if (BLN.LocalName == "propstat")
 				{
-					var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+					var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					}
 					var STAT = ELN.TextContent;
-					ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+					ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -3481,7 +3481,7 @@ namespace SBWebDAVClient
 						{
 							PInfo.Status = STAT;
 							PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-							var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+							var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 							if (ELN2 != null)
 							{
 								__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -3506,7 +3506,7 @@ namespace SBWebDAVClient
 			}
 		}
 
-		public Boolean AddressBookMultigetFirst(ref Object Ctx, String URL, TElWebDAVPropertyInfoList Properties, TElStringList AddressDataProps, TElStringList Hrefs, Boolean All=false, TSBWebDAVDepth Depth=TSBWebDAVDepth.wdInfinity)
+		public Boolean AddressBookMultigetFirst(ref Object Ctx, String URL, TElWebDAVPropertyInfoList Properties, TElStringList AddressDataProps, TElStringList Hrefs, Boolean All=false, TSBWebDAVDepth Depth=TSBWebDAVDepth.wddInfinity)
 		{
 			if (this.FHTTPSWebDAVClient == null)
 			{
@@ -3539,13 +3539,13 @@ namespace SBWebDAVClient
 				{
 					if (BLN.LocalName == "propstat")
 					{
-						var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+						var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
 						STAT = ELN.TextContent;
-						ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+						ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 						if (ELN == null)
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -3557,7 +3557,7 @@ namespace SBWebDAVClient
 							{
 								PInfo.Status = STAT;
 								PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-								var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+								var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 								if (ELN2 != null)
 								{
 									__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
@@ -3603,13 +3603,13 @@ namespace SBWebDAVClient
 			{
 				if (BLN.LocalName == "propstat")
 				{
-					var ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
+					var ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "status");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					}
 					var STAT = ELN.TextContent;
-					ELN = SBXMLUtils.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
+					ELN = SBXMLUtils.__Global.FindChildElementByLocalName(BLN as TElXMLDOMElement, "prop");
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -3621,7 +3621,7 @@ namespace SBWebDAVClient
 						{
 							PInfo.Status = STAT;
 							PInfo.Value = (BLN2 as TElXMLDOMElement).TextContent;
-							var ELN2 = SBXMLUtils.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
+							var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");
 							if (ELN2 != null)
 							{
 								__Global.HrefsToList(BLN2 as TElXMLDOMElement, PInfo.Hrefs, true);
