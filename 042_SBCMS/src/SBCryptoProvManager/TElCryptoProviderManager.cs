@@ -6,7 +6,9 @@ using SBSharedResource;
 using SBCryptoProv;
 using SBCryptoProvBuiltIn;
 using SBCryptoProvWin32;
+#if SB_PKCS11_UNITS // PKCS#11 provider (SBCryptoProvPKCS11, SBPKCS11Base, SBPKCS11Manager) not yet in the build; see README
 using SBCryptoProvPKCS11;
+#endif
 
 namespace SBCryptoProvManager
 {
@@ -106,6 +108,7 @@ namespace SBCryptoProvManager
 			return result;
 		}
 
+#if SB_PKCS11_UNITS // PKCS#11 provider (SBCryptoProvPKCS11, SBPKCS11Base, SBPKCS11Manager) not yet in the build; see README
 		private SBCryptoProv.TElCustomCryptoProvider GetPKCS11CryptoProvider()
 		{
 			SBCryptoProv.TElCustomCryptoProvider result = null;
@@ -132,6 +135,7 @@ namespace SBCryptoProvManager
 			return result;
 		}
 
+#endif
 		private SBCryptoProv.TElCustomCryptoProvider GetDefaultCryptoProvider()
 		{
 			SBCryptoProv.TElCustomCryptoProvider result;
@@ -185,7 +189,9 @@ namespace SBCryptoProvManager
 			
 			RegisterCryptoProvider(SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider());
 			RegisterCryptoProvider(SBCryptoProvWin32.__Global.Win32CryptoProvider());
+#if SB_PKCS11_UNITS // PKCS#11 provider (SBCryptoProvPKCS11, SBPKCS11Base, SBPKCS11Manager) not yet in the build; see README
 			RegisterCryptoProvider(SBCryptoProvPKCS11.__Global.PKCS11CryptoProvider());
+#endif
 			// The default is re-read through the property, which takes the read lock and returns
 			// the first enabled built-in provider; if that provider is disabled or absent the
 			// default stays whatever the first registration set it to.
@@ -785,6 +791,7 @@ namespace SBCryptoProvManager
 			get { return GetWin32CryptoProvider(); }
 		}
 
+#if SB_PKCS11_UNITS // PKCS#11 provider (SBCryptoProvPKCS11, SBPKCS11Base, SBPKCS11Manager) not yet in the build; see README
 		/// <summary>
 		/// The first enabled instance of TElPKCS11CryptoProvider.
 		/// </summary>
@@ -792,6 +799,7 @@ namespace SBCryptoProvManager
 		{
 			get { return GetPKCS11CryptoProvider(); }
 		}
+#endif
 
 		/// <summary>
 		/// Returns the registered crypto provider instance at the given index.

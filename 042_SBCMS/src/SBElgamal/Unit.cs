@@ -1,15 +1,12 @@
-using SysUtils;
-using SBArrayUtils;
 using SBRandom;
 using SBMath;
-using SBPublicKeyCrypto;
 
 namespace SBElgamal
 {
 /// <summary>
 /// Empty holder class for this namespace; it declares no members.
 /// </summary>
-public class Unit
+public class Unit : __Global
 {
 
 } // Unit

@@ -717,6 +717,7 @@ public class EASN1ReadError : Exception
 
 }
 
+#if SB_PKCS11_UNITS // PKCS#11 object classes, built with the PKCS#11 layer; see README
 namespace SBPKCS11Manager
 {[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 public class TElPKCS11CertificateObject : TElPKCS11Object
@@ -973,6 +974,7 @@ public class TElPKCS11CertificateObject : TElPKCS11Object
 #pragma warning disable 1591
 }
 }
+#endif
 
 namespace SBX509
 {
@@ -1194,6 +1196,7 @@ namespace SBCMS
     
 }
 
+#if SB_PKCS11_UNITS // PKCS#11 object classes, built with the PKCS#11 layer; see README
 namespace SBPKCS11Manager
 {[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 public class TElPKCS11DataObject : TElPKCS11Object
@@ -1259,3 +1262,4 @@ public class TElPKCS11DataObject : TElPKCS11Object
 #pragma warning disable 1591
 }
 }
+#endif
