@@ -313,7 +313,10 @@ namespace SBStrUtils
 
 		public static int StrToInt(string S)
 		{
-			return int.Parse(StringTrim(S), NumberStyles.Integer, CultureInfo.InvariantCulture);
+			int Result;
+			if (!TryStrToInt(S, out Result))
+				throw new FormatException("'" + S + "' is not a valid integer value");
+			return Result;
 		}
 
 		public static long StrToInt64(string S)
@@ -333,9 +336,15 @@ namespace SBStrUtils
 			return TryStrToInt64(S, out Result) ? Result : Default;
 		}
 
+		/// <summary>
+		/// Pascal's rules: a leading '$' marks hexadecimal digits (the DOM keeps "&amp;#x41;" as "$41").
+		/// </summary>
 		public static bool TryStrToInt(string S, out int Value)
 		{
-			return int.TryParse(StringTrim(S), NumberStyles.Integer, CultureInfo.InvariantCulture, out Value);
+			S = StringTrim(S);
+			if (S.StartsWith("$"))
+				return int.TryParse(S.Substring(1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out Value);
+			return int.TryParse(S, NumberStyles.Integer, CultureInfo.InvariantCulture, out Value);
 		}
 
 		public static bool TryStrToInt64(string S, out long Value)
