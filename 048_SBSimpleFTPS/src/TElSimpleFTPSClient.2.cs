@@ -354,7 +354,7 @@ namespace SBSimpleFTPS
 		protected internal string QuoteParams(string Value)
 		{
 			string result;
-			if (FParamQuoteMode == ParamQuoteMode.qmOnSpace)
+			if (FParamQuoteMode == SBTypes.TSBParamQuoteMode.pqmOnSpace)
 			{
 				// Quoting is added only when the value contains a space or a tab. In this mode, "a
 				// b" becomes "\"a b\"" when FParamQuoteChar is a double quote.
@@ -367,7 +367,7 @@ namespace SBSimpleFTPS
 					result = Value;
 				}
 			}
-			else if (FParamQuoteMode == ParamQuoteMode.qmAlways)
+			else if (FParamQuoteMode == SBTypes.TSBParamQuoteMode.pqmAlways)
 			{
 				result = FParamQuoteChar + Value + FParamQuoteChar;
 			}
@@ -479,7 +479,7 @@ namespace SBSimpleFTPS
 			string result;
 			// State 4 is the only state in which address details are reported. In any other state
 			// an empty string is returned.
-			if (FSocket.State == 4)
+			if (FSocket.State == SBSocket.TSBSocketState.ssConnected)
 			{
 				s = FSocket.IPFromHost(FSocket.Address, UseIPv6);
 				// When resolving the address gives back the address itself, it was already an IP,
@@ -505,7 +505,7 @@ namespace SBSimpleFTPS
 		{
 			string s;
 			string result;
-			if (FSocket.State == 4)
+			if (FSocket.State == SBSocket.TSBSocketState.ssConnected)
 			{
 				s = FSocket.IPFromHost(FSocket.Address, UseIPv6);
 				result = s;
