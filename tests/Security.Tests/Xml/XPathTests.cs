@@ -1,0 +1,54 @@
+using SBXMLCore;
+using Xunit;
+
+namespace Security.Tests.Xml
+{
+	public class XPathTests
+	{
+		const string Catalog = "<c:catalog xmlns:c=\"urn:cat\"><c:book id=\"b1\" price=\"12\"><c:title>Alpha</c:title></c:book><c:book id=\"b2\" price=\"30\"><c:title>Beta</c:title></c:book><c:book id=\"b3\" price=\"7\"><c:title>Gamma</c:title></c:book></c:catalog>";
+
+		static string Ids(TElXMLNodeSet Set)
+		{
+			string res = "";
+			for (int i = 0; i < Set.Count; i++)
+				res += (res.Length > 0 ? "," : "") + ((TElXMLDOMElement)Set[i]).GetAttribute("id");
+			return res;
+		}
+
+		// J076.2: a loaded document queried by XPath through SelectNodes
+		[Fact]
+		public void SelectNodesWithNamespacesAndPredicates()
+		{
+			var doc = XmlDomTests.Load(Catalog);
+			var map = new TElXMLNamespaceMap();
+			map.AddNamespace("k", "urn:cat");
+			var root = doc.DocumentElement;
+			Assert.Equal("b1,b2,b3", Ids(root.SelectNodes("/k:catalog/k:book", map)));
+			Assert.Equal("b2", Ids(root.SelectNodes("//k:book[@id='b2']", map)));
+			Assert.Equal("b3", Ids(root.SelectNodes("k:book[k:title = 'Gamma']", map)));
+			Assert.Equal("b1,b3", Ids(root.SelectNodes("k:book[@price < 20]", map)));
+			Assert.Equal("b2,b3", Ids(root.SelectNodes("k:book[@price >= 7 and @id != 'b1']", map)));
+			Assert.Equal("b2", Ids(root.SelectNodes("k:book[2]", map)));
+			Assert.Equal(0, root.SelectNodes("book", map).Count);
+		}
+
+		[Fact]
+		public void ComparisonsFollowXPathConversions()
+		{
+			var doc = XmlDomTests.Load(Catalog);
+			var map = new TElXMLNamespaceMap();
+			map.AddNamespace("k", "urn:cat");
+			var root = doc.DocumentElement;
+			// a node set equals a value when any of its nodes does
+			Assert.Equal(1, root.SelectNodes("self::node()[k:book/@price = 30]", map).Count);
+			// both sides become numbers for an ordering, and text that is no number never compares
+			Assert.Equal(0, root.SelectNodes("k:book[k:title > 1]", map).Count);
+			// a node set converts to the string-value of its first node, and then to a number
+			Assert.Equal("b2", Ids(root.SelectNodes("k:book[contains(k:title, 'et')]", map)));
+			Assert.Equal("b3", Ids(root.SelectNodes("k:book[@price + 3 = 10]", map)));
+			Assert.Equal("b1", Ids(root.SelectNodes("k:book[string(.) = 'Alpha']", map)));
+			// a boolean operand makes the comparison boolean
+			Assert.Equal("b1,b2,b3", Ids(root.SelectNodes("k:book[(@price > 100) = false()]", map)));
+		}
+	}
+}
