@@ -17,6 +17,14 @@ namespace SBXMLCore
 
 		public abstract void AppendElementWithText(TElXMLDOMElement Parent, TElXMLDOMElement Child, string ChildText, short ChildTextType);
 
+		/// <summary>
+		/// Plain text (text type 0).
+		/// </summary>
+		public void AppendElementWithText(TElXMLDOMElement Parent, TElXMLDOMElement Child, string ChildText)
+		{
+			AppendElementWithText(Parent, Child, ChildText, 0);
+		}
+
 		public abstract void AppendText(TElXMLDOMElement Parent, string Text, short TextType);
 
 		public abstract void InsertBefore(TElXMLDOMElement Parent, TElXMLDOMNode ChildRef, TElXMLCustomElement Child, TElXMLDOMDocument Document);

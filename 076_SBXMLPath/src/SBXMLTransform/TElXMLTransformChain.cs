@@ -303,7 +303,7 @@ namespace SBXMLTransform
 			SBXMLCore.TElXMLDOMNode Child = Element.FirstChild;
 			while (Child != null)
 			{
-				if ((Child.NodeType == SBXMLCore.SBXMLCore.ntElement) && (Child.LocalName == "Transform"))
+				if ((Child.NodeType == SBXMLCore.TXMLNodeType.ntElement) && (Child.LocalName == "Transform"))
 				{
 					SBXMLCore.TElXMLDOMElement TransformElement = Child as SBXMLCore.TElXMLDOMElement;
 					TElXMLTransform.MetaClass TransformClass = __Global.FindTransformClass(TransformElement["Algorithm"]);
@@ -322,7 +322,7 @@ namespace SBXMLTransform
 						throw new SBXMLDefs.EElXMLTransformError("Unsupported transform.");
 					}
 				}
-				else if ((Child.NodeType != SBXMLCore.SBXMLCore.ntText) && (Child.NodeType != SBXMLCore.SBXMLCore.ntComment))
+				else if ((Child.NodeType != SBXMLCore.TXMLNodeType.ntText) && (Child.NodeType != SBXMLCore.TXMLNodeType.ntComment))
 				{
 					throw new SBXMLDefs.EElXMLTransformError("Invalid XML element.");
 				}
