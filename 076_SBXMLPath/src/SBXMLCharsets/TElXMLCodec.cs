@@ -170,7 +170,6 @@ namespace SBXMLCharsets
 		public string CharsetName
 		{
 			get { return GetCharsetName(); }
-			set { SetCharsetName(value); }
 		}
 
 		public bool WriteBOM
@@ -188,12 +187,6 @@ namespace SBXMLCharsets
 		{
 			get { return GetSPos(); }
 			set { SetSPos(value); }
-		}
-
-		public long SSize
-		{
-			get { return GetSSize(); }
-			set { SetSSize(value); }
 		}
 
 		public virtual TElXMLCodec.MetaClass GetMetaClass()

@@ -28,8 +28,6 @@ namespace SBXMLCore
 		protected internal TElXMLDOMDocument FOwner;
 		protected internal TElXMLCodec fDocEnc;
 		protected internal TElXMLCodec fOEnc;
-		protected internal string FEncoding;
-		protected internal bool FLoading;
 		protected internal bool FNormalizeEOL;
 		/// <summary>
 		/// The current character; #0 once the input is used up.
@@ -42,13 +40,13 @@ namespace SBXMLCore
 		public bool FLastCharUsed;
 
 		/// <param name="aLoading">set when the parser reads a document, clear for one that only writes</param>
-		/// <param name="aEncoding">the input encoding, or "" to take it from the document</param>
+		/// <param name="aEncoding">the input encoding the document chose its codec by ("" for its own)</param>
 		/// <param name="aNormalizeEOL">turns CR LF and lone CR into LF while reading, as XML asks</param>
+		/// <remarks>The codecs are set by the document (fDocEnc, fOEnc); the first two arguments only
+		/// tell how it was made.</remarks>
 		public TElXMLParser(TElXMLDOMDocument aOwner, bool aLoading, string aEncoding, bool aNormalizeEOL) : base()
 		{
 			FOwner = aOwner;
-			FLoading = aLoading;
-			FEncoding = aEncoding;
 			FNormalizeEOL = aNormalizeEOL;
 			FLastCharUsed = true;
 		}

@@ -11,22 +11,10 @@ namespace SBXMLCore
 	public class __Global
 	{
 		public const int XML_ELEMENT_NODE = 1;
-		public const int XML_ATTRIBUTE_NODE = 2;
 		public const int XML_TEXT_NODE = 3;
-		public const int XML_CDATA_SECTION_NODE = 4;
-		public const int XML_ENTITY_REFERENCE_NODE = 5;
-		public const int XML_ENTITY_NODE = 6;
-		public const int XML_PROCESSING_INSTRUCTION_NODE = 7;
 		public const int XML_COMMENT_NODE = 8;
-		public const int XML_DOCUMENT_NODE = 9;
-		public const int XML_DOCUMENT_TYPE_NODE = 10;
-		public const int XML_DOCUMENT_FRAGMENT_NODE = 11;
-		public const int XML_NOTATION_NODE = 12;
-
 		public const int ELEMENT_NODE = XML_ELEMENT_NODE;
 		public const int ntElement = XML_ELEMENT_NODE;
-		public const int ntText = XML_TEXT_NODE;
-		public const int ntComment = XML_COMMENT_NODE;
 
 		private const byte cpBaseChar = 1;
 		private const byte cpIdeographic = 2;
@@ -123,7 +111,7 @@ namespace SBXMLCore
 			return (c == ' ') || (c == '\t') || (c == '\r') || (c == '\n');
 		}
 
-		public static bool isXMLLetter(char c)
+		private static bool isXMLLetter(char c)
 		{
 			return HasProp(c, (byte)(cpBaseChar | cpIdeographic));
 		}
