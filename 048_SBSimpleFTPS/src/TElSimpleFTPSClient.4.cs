@@ -119,7 +119,7 @@ namespace SBSimpleFTPS
 				}
 				else
 				{
-					maskRegex = SBUtils.__Global.EmptyString;
+					maskRegex = SBStrUtils.__Global.EmptyString;
 					tokenizer = new SBStringList.TElStringTokenizer();
 					tokenizer.Delimiters = "|";
 					tokenizer.SourceString = Mask;
@@ -294,7 +294,7 @@ namespace SBSimpleFTPS
 				}
 				else
 				{
-					maskRegex = SBUtils.__Global.EmptyString;
+					maskRegex = SBStrUtils.__Global.EmptyString;
 					tokenizer = new SBStringList.TElStringTokenizer();
 					tokenizer.Delimiters = "|";
 					tokenizer.SourceString = Mask;

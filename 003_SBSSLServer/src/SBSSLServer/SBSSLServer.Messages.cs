@@ -74,7 +74,7 @@ namespace SBSSLServer
 				and for DTLS when the previous session is not encrypted */
 				
 				if ((!((FServerState == TSBServerState.ssClientHelloReceived) || (FServerState == TSBServerState.ssServerFinishedReceived)) || FSecureHandshake) && (!FUseDTLS || (DTLSEpoch != 0))) {
-					buf = SBStrUtils.__Global.Copy(Buffer, 0 , (int) (Size));
+					buf = SBUtils.__Global.Copy(Buffer, 0 , (int) (Size));
 					bool isDecrypted;
 					if (enc != TSBEncryptAlgorithm.etaNone)
 					{

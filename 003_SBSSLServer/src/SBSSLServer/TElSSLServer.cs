@@ -143,7 +143,7 @@ namespace SBSSLServer
 
             FServerState = TSBServerState.ssApplicationDataTransfer;
 
-            _this.SSL2SendEncrypted(SBStrUtils.__Global.Copy(Buffer, 0, 17));
+            _this.SSL2SendEncrypted(SBUtils.__Global.Copy(Buffer, 0, 17));
             SBUtils.__Global.ReleaseArray(ref Buffer);
         }
 
@@ -490,7 +490,7 @@ namespace SBSSLServer
                 }
                 if (((FServerState == TSBServerState.ssClientChangeCipherSpecReceived) || (FServerState == TSBServerState.ssApplicationDataTransfer)) || FSecureHandshake)
                 {
-                    DecryptBuffer = SBStrUtils.__Global.Copy(Buffer, 0, Size);
+                    DecryptBuffer = SBUtils.__Global.Copy(Buffer, 0, Size);
                     if (encryptAlgorithm != TSBEncryptAlgorithm.caNone)
                         _this.SSL3Decrypt(ref DecryptBuffer);
                     bool MACOK;
@@ -520,7 +520,7 @@ namespace SBSSLServer
                     SBUtils.__Global.SetLength(ref DecryptBuffer, Size);
                 }
                 else
-                    DecryptBuffer = SBStrUtils.__Global.Copy(Buffer, 0, Size);
+                    DecryptBuffer = SBUtils.__Global.Copy(Buffer, 0, Size);
                 switch (FRecordContentType)
                 {
                     case 20:

@@ -239,7 +239,7 @@ namespace SBDCServer
 				nd.LoadFromStream(InStream, 0, InEncoding);
 				// The root name is compared case-insensitively, and only a single state or a state
 				// collection is accepted.
-				if ((SBUtils.__Global.CompareStr(SBStrUtils.__Global.LowerCase(nd.Name), "secureblackboxasyncstatecollection") != 0) && (SBUtils.__Global.CompareStr(SBStrUtils.__Global.LowerCase(nd.Name), "secureblackboxasyncstate") != 0))
+				if ((SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(nd.Name), "secureblackboxasyncstatecollection") != 0) && (SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(nd.Name), "secureblackboxasyncstate") != 0))
 				{
 					throw(new EElDCServerError(__Global.SUnsupportedStateType));
 				}

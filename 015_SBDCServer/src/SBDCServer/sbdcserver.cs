@@ -414,11 +414,11 @@ namespace SBDCServer
         /// </summary>
         protected void BeginProcessState(TElDCNode Root)
         {
-            if (SBUtils.__Global.CompareStr(SBStrUtils.__Global.LowerCase(Root.Name), "secureblackboxasyncstate") != 0)
+            if (SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(Root.Name), "secureblackboxasyncstate") != 0)
                 throw new EElDCServerError("Unsupported state type");
 
 		    String Ver = Root.ReadString("Type", "", false);
-		    if (SBUtils.__Global.CompareStr(SBStrUtils.__Global.LowerCase(Ver), SBStrUtils.__Global.LowerCase("standard")) != 0)
+		    if (SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(Ver), SBUtils.__Global.LowerCase("standard")) != 0)
                 throw new EElDCServerError("Unsupported state type");
 
             TElDCSingleServerRequest SReq = new TElDCSingleServerRequest(FOwner);
@@ -440,7 +440,7 @@ namespace SBDCServer
         /// </summary>
         protected void BeginProcessStates(TElDCNode Root)
         {
-            if (SBUtils.__Global.CompareStr(SBStrUtils.__Global.LowerCase(Root.Name), "secureblackboxasyncstatecollection") != 0)
+            if (SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(Root.Name), "secureblackboxasyncstatecollection") != 0)
                 throw new EElDCServerError("Unsupported state type");
 
 			// The collection is always freed here, which is why each state is processed as an
@@ -500,12 +500,12 @@ namespace SBDCServer
         /// </summary>
         public void BeginProcess()
         {
-            if (SBUtils.__Global.CompareStr(SBStrUtils.__Global.LowerCase(FReqRoot.Name), "secureblackboxasyncstatecollection") == 0)
+            if (SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(FReqRoot.Name), "secureblackboxasyncstatecollection") == 0)
                 BeginProcessStates(FReqRoot);
-            else if (SBUtils.__Global.CompareStr(SBStrUtils.__Global.LowerCase(FReqRoot.Name), "secureblackboxasyncstate") == 0)
+            else if (SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(FReqRoot.Name), "secureblackboxasyncstate") == 0)
 		    {
 			    String Ver = FReqRoot.ReadString("Type", "", false);
-			    if (SBUtils.__Global.CompareStr(SBStrUtils.__Global.LowerCase(Ver), SBStrUtils.__Global.LowerCase("standard")) == 0)
+			    if (SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(Ver), SBUtils.__Global.LowerCase("standard")) == 0)
                     BeginProcessState(FReqRoot);
             }
             else

@@ -413,7 +413,7 @@ namespace SBCMS {
 						if (FUseUTF8) 
 						{
 							STag.TagId = SB_ASN1_UTF8STRING;
-							ABuf = SBUtils.__Global.StrToUTF8(FOrganization);
+							ABuf = SBStrUtils.__Global.StrToUTF8(FOrganization);
 						} 
 						else 
 						{
@@ -441,7 +441,7 @@ namespace SBCMS {
 						if (FUseUTF8) 
 						{
 							STag.TagId = SB_ASN1_UTF8STRING;
-							ABuf = SBUtils.__Global.StrToUTF8(FExplicitText);
+							ABuf = SBStrUtils.__Global.StrToUTF8(FExplicitText);
 						} 
 						else 
 						{
@@ -512,7 +512,7 @@ namespace SBCMS {
 						else
 							FUseUTF8 = false;
 						if (FUseUTF8)
-							FOrganization = SBUtils.__Global.UTF8ToStr((SubTag1.GetField(0) as 
+							FOrganization = SBStrUtils.__Global.UTF8ToStr((SubTag1.GetField(0) as 
 								TElASN1SimpleTag).Content);
 						else
 							FOrganization = SBUtils.__Global.StringOfBytes((SubTag1.GetField(0) 
@@ -539,7 +539,7 @@ namespace SBCMS {
 						else
 							FUseUTF8 = false;
 						if (FUseUTF8)
-							FExplicitText = SBUtils.__Global.UTF8ToStr((SubTag.GetField(I) as 
+							FExplicitText = SBStrUtils.__Global.UTF8ToStr((SubTag.GetField(I) as 
 								TElASN1SimpleTag).Content);
 						else
 							FExplicitText = SBUtils.__Global.StringOfBytes((SubTag.GetField(I) as 

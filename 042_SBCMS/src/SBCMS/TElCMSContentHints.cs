@@ -40,7 +40,7 @@ namespace SBCMS
 				{
 					simpleTag = (SBASN1Tree.TElASN1SimpleTag)(tag.GetField(tag.AddField(false)));
 					simpleTag.TagId = 12; // UTF8String
-					simpleTag.Content = SBUtils.__Global.StrToUTF8(FContentDescription);
+					simpleTag.Content = SBStrUtils.__Global.StrToUTF8(FContentDescription);
 				}
 
 				simpleTag = (SBASN1Tree.TElASN1SimpleTag)(tag.GetField(tag.AddField(false)));
@@ -90,7 +90,7 @@ namespace SBCMS
 					// 0.
 					if ((index < contentTypeTag.Count) && (contentTypeTag.GetField(index).CheckType(12 /* UTF8String */, false)))
 					{
-						FContentDescription = SBUtils.__Global.UTF8ToStr(((SBASN1Tree.TElASN1SimpleTag)contentTypeTag.GetField(index)).Content);
+						FContentDescription = SBStrUtils.__Global.UTF8ToStr(((SBASN1Tree.TElASN1SimpleTag)contentTypeTag.GetField(index)).Content);
 						index++;
 					}
 

@@ -509,7 +509,7 @@ namespace SBCMS
 					throw new EElCMSError("Invalid hash algorithm");
 				SignFunc = Factory.CreateInstance(PKAlgorithm);
 				if (SignFunc == null)
-					throw new EElCMSError(String.Format("Unsupported algorithm: {0}", new object[] {SBUtils.__Global.IntToStr(PKAlgorithm)}));
+					throw new EElCMSError(String.Format("Unsupported algorithm: {0}", new object[] {SBStrUtils.__Global.IntToStr(PKAlgorithm)}));
 				try {
 					// PSS is used only for RSA when UsePSS is set. PSS-format keys supply their
 					// own salt, mask and trailer. Other RSA keys keep their salt size but get

@@ -41,7 +41,7 @@ namespace SBCMS {
 					result = SBASN1.__Global.WritePrimitive(28, System.Text.Encoding.Unicode.GetBytes(FValue));
 					break;
 				case TSBASN1DirectoryStringEncoding.dseUTF8String :
-					result = SBASN1.__Global.WritePrimitive(12, SBUtils.__Global.StrToUTF8(FValue));
+					result = SBASN1.__Global.WritePrimitive(12, SBStrUtils.__Global.StrToUTF8(FValue));
 					break;
 				case 	TSBASN1DirectoryStringEncoding.dseBMPString :
 					result = SBASN1.__Global.WritePrimitive(30, System.Text.Encoding.Unicode.GetBytes(FValue));
@@ -63,7 +63,7 @@ namespace SBCMS {
 			if (tagid == 28 || tagid == 30)
 				FValue = System.Text.Encoding.Unicode.GetString(bs);
 			else if (tagid == 12)
-				FValue = SBUtils.__Global.UTF8ToStr(bs);
+				FValue = SBStrUtils.__Global.UTF8ToStr(bs);
 			else
 				FValue = SBUtils.__Global.StringOfBytes(bs);
 

@@ -33,6 +33,7 @@ using static SBCryptoProvPKCS11.__Global;
 
 
 using TypeHelpers;
+using static SBConstants.__Global;
 
 
 namespace SBCryptoProvPKCS11

@@ -17,6 +17,8 @@ using static SBOCSPCommon.__Global;
 using static SBPKCS7.__Global;
 using static SBPEM.__Global;
 using static SBOCSPServer.__Global;
+using static SBConstants.__Global;
+using static SBEncoding.__Global;
 
 namespace SBOCSPServer
 {

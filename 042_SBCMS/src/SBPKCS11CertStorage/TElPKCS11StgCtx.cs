@@ -86,7 +86,7 @@ namespace SBPKCS11CertStorage
 				str = "PKCS#11\r\n" +  SlotInfo.TokenSerial + "\r\n";
 				str = str + value;
 				Hash = value;
-				str = str +  "\r\n" +  SBUtils.__Global.IntToStr((int)SlotInfo.SlotID);
+				str = str +  "\r\n" +  SBStrUtils.__Global.IntToStr((int)SlotInfo.SlotID);
 				str = str +  "\r\n" +  SBUtils.__Global.BinaryToString(SlotInfo.Module.UniqueID);
 				str = str +  "\r\n" +  SBUtils.__Global.BinaryToString(Session.Consumer.UniqueID);
 				str = str + "\r\n";

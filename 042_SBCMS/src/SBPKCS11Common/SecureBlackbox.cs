@@ -779,11 +779,11 @@ public class TElPKCS11CertificateObject : TElPKCS11Object
 		ReadDateAttribute(SBPKCS11Base.__Global.CKA_END_DATE, out this.FValidTo);
 		// Every field is reset to empty first, so fields the certificate type does not use never
 		// keep values from an earlier load.
-		this.FSubject = SBUtils.__Global.EmptyArray;
-		this.FIssuer = SBUtils.__Global.EmptyArray;
-		this.FSubject = SBUtils.__Global.EmptyArray;
-		this.FValue = SBUtils.__Global.EmptyArray;
-		this.FSerialNumber = SBUtils.__Global.EmptyArray;
+		this.FSubject = SBUtils.__Global.EmptyArray();
+		this.FIssuer = SBUtils.__Global.EmptyArray();
+		this.FSubject = SBUtils.__Global.EmptyArray();
+		this.FValue = SBUtils.__Global.EmptyArray();
+		this.FSerialNumber = SBUtils.__Global.EmptyArray();
 		this.FURL = "";
 		if (this.FCertificateType == SBPKCS11Base.TElPKCS11CertificateType.pctX509 || 
 			this.FCertificateType == SBPKCS11Base.TElPKCS11CertificateType.pctWTLS)

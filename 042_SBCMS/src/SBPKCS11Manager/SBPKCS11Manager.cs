@@ -76,7 +76,7 @@ namespace SBPKCS11Manager
 		{
 			Byte[] tmp;
 			Boolean result = false;
-			Value = SBUtils.__Global.EmptyArray;
+			Value = SBUtils.__Global.EmptyArray();
 			try
 			{
 				tmp = FOwner.GetObjectAttribute(FOwner.FSession.Handle, FHandle, AttributeType);

@@ -138,6 +138,14 @@ namespace SBUtils
 		}
 
 		/// <summary>
+		/// As DateTimeToUTCTime; with IsLocal, D is a local time and is turned into UTC first.
+		/// </summary>
+		public static string DateTimeToUTCTime(DateTime D, bool IsLocal)
+		{
+			return DateTimeToUTCTime(IsLocal ? LocalTimeToUTCTime(D) : D);
+		}
+
+		/// <summary>
 		/// YYYYMMDDHHMMSSZ.
 		/// </summary>
 		public static string DateTimeToGeneralizedTime(DateTime D)
@@ -155,6 +163,15 @@ namespace SBUtils
 				throw new FormatException("Bad UTCTime");
 			int YY = int.Parse(T.Substring(0, 2), CultureInfo.InvariantCulture);
 			return ReadASN1Time((YY < 50 ? "20" : "19") + T);
+		}
+
+		/// <summary>
+		/// As UTCTimeToDateTime; with ToLocal the result is in local time.
+		/// </summary>
+		public static DateTime UTCTimeToDateTime(string S, bool ToLocal)
+		{
+			DateTime D = UTCTimeToDateTime(S);
+			return ToLocal ? UTCTimeToLocalTime(D) : D;
 		}
 
 		/// <summary>

@@ -16,6 +16,15 @@ namespace SBUtils
 		/// <summary>
 		/// Disposes Obj when it can be disposed and sets the reference to null.
 		/// </summary>
+		public static void FreeAndNil<T>(ref T Obj) where T : class
+		{
+			object O = Obj;
+			Obj = null;
+			IDisposable D = O as IDisposable;
+			if (D != null)
+				D.Dispose();
+		}
+
 		public static void FreeAndNil(ref object Obj)
 		{
 			object O = Obj;
@@ -43,12 +52,13 @@ namespace SBUtils
 			return new byte[0];
 		}
 
-		public static byte[] EmptyBuffer()
+		/// <summary>
+		/// A new empty array (read as a value).
+		/// </summary>
+		public static byte[] EmptyBuffer
 		{
-			return new byte[0];
+			get { return new byte[0]; }
 		}
-
-		public const string EmptyString = "";
 
 		public static void SetLength<T>(ref T[] A, int Size)
 		{
@@ -65,6 +75,19 @@ namespace SBUtils
 			if (S == null)
 				S = "";
 			S = S.Length >= Size ? S.Substring(0, Size) : S.PadRight(Size, '\0');
+		}
+
+		/// <summary>
+		/// Resizes the array held in A, keeping its element type.
+		/// </summary>
+		public static void SetLength(ref object A, int Size)
+		{
+			Array Old = A as Array;
+			Type T = Old == null ? typeof(object) : Old.GetType().GetElementType();
+			Array New = Array.CreateInstance(T, Math.Max(Size, 0));
+			if (Old != null)
+				Array.Copy(Old, New, Math.Min(Old.Length, New.Length));
+			A = New;
 		}
 
 		public static void SetLength<T>(ref T[] A, long Size)
@@ -84,6 +107,14 @@ namespace SBUtils
 			if (A != null && A.Length > 0)
 				Array.Clear(A, 0, A.Length);
 			A = null;
+		}
+
+		/// <summary>
+		/// Lets go of A; the contents are zeroed first (always, so Zeroize changes nothing).
+		/// </summary>
+		public static void ReleaseArray<T>(ref T[] A, bool Zeroize)
+		{
+			ReleaseArray(ref A);
 		}
 
 		public static void ReleaseArrays(ref byte[] A1, ref byte[] A2)
@@ -110,9 +141,40 @@ namespace SBUtils
 			ReleaseArray(ref A5);
 		}
 
+		public static void ReleaseArrays(ref byte[] A1, ref byte[] A2, ref byte[] A3, ref byte[] A4, ref byte[] A5, ref byte[] A6)
+		{
+			ReleaseArrays(ref A1, ref A2, ref A3, ref A4, ref A5);
+			ReleaseArray(ref A6);
+		}
+
+		public static void ReleaseArrays(ref byte[] A1, ref byte[] A2, ref byte[] A3, ref byte[] A4, ref byte[] A5, ref byte[] A6, ref byte[] A7)
+		{
+			ReleaseArrays(ref A1, ref A2, ref A3, ref A4, ref A5, ref A6);
+			ReleaseArray(ref A7);
+		}
+
+		public static void ReleaseArrays(ref byte[] A1, ref byte[] A2, ref byte[] A3, ref byte[] A4, ref byte[] A5, ref byte[] A6, ref byte[] A7, ref byte[] A8)
+		{
+			ReleaseArrays(ref A1, ref A2, ref A3, ref A4, ref A5, ref A6, ref A7);
+			ReleaseArray(ref A8);
+		}
+
 		public static void ReleaseString(ref string S)
 		{
 			S = null;
+		}
+
+		public static void ReleaseString(ref string S, bool Zeroize)
+		{
+			S = null;
+		}
+
+		/// <summary>
+		/// An AnsiString is held as bytes; it is zeroed and let go of.
+		/// </summary>
+		public static void ReleaseString(ref byte[] S)
+		{
+			ReleaseArray(ref S);
 		}
 
 		public static byte[] CloneArray(byte[] A)
@@ -152,6 +214,19 @@ namespace SBUtils
 			return CloneArray(A, StartIndex, Count);
 		}
 
+		/// <summary>
+		/// Pascal's Copy of a string: Count chars from the 1-based Index.
+		/// </summary>
+		public static string Copy(string S, int Index, int Count)
+		{
+			int L = S == null ? 0 : S.Length;
+			if (Index < 1)
+				Index = 1;
+			if (Index > L || Count <= 0)
+				return "";
+			return S.Substring(Index - 1, Math.Min(Count, L - Index + 1));
+		}
+
 		public static byte[] SubArray(byte[] A, int StartIndex, int Count)
 		{
 			return CloneArray(A, StartIndex, Count);
@@ -179,10 +254,12 @@ namespace SBUtils
 				A[i] = Value;
 		}
 
-		public static void ZeroArray(byte[] A)
+		/// <summary>
+		/// A new array of Size zero bytes.
+		/// </summary>
+		public static byte[] ZeroArray(int Size)
 		{
-			if (A != null)
-				Array.Clear(A, 0, A.Length);
+			return new byte[Math.Max(Size, 0)];
 		}
 
 		public static byte[] SBConcatArrays(byte[] A1, byte[] A2)
@@ -250,6 +327,15 @@ namespace SBUtils
 		public static bool CompareMem(byte[] A, byte[] B)
 		{
 			return CompareContent(A, B);
+		}
+
+		/// <summary>
+		/// True when A from AIndex and B from BIndex hold the same bytes to their ends.
+		/// </summary>
+		public static bool CompareMem(byte[] A, int AIndex, byte[] B, int BIndex)
+		{
+			int LA = Length(A) - AIndex, LB = Length(B) - BIndex;
+			return LA == LB && CompareMem(A, AIndex, B, BIndex, LA);
 		}
 
 		public static bool CompareMem(byte[] A, int AIndex, byte[] B, int BIndex, int Count)
@@ -347,16 +433,6 @@ namespace SBUtils
 			return SB.ToString();
 		}
 
-		public static byte[] StrToUTF8(string S)
-		{
-			return S == null ? new byte[0] : Encoding.UTF8.GetBytes(S);
-		}
-
-		public static string UTF8ToStr(byte[] A)
-		{
-			return A == null ? "" : Encoding.UTF8.GetString(A);
-		}
-
 		public static int CompareStr(string S1, string S2)
 		{
 			return string.CompareOrdinal(S1 ?? "", S2 ?? "");
@@ -372,27 +448,9 @@ namespace SBUtils
 			return S == null ? "" : S.Trim();
 		}
 
-		public static string IntToStr(long Value)
-		{
-			return Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
-		}
-
 		public static string IntToHex(long Value, int Digits)
 		{
 			return Value.ToString("X" + Digits.ToString());
-		}
-
-		public static int StrToInt(string S)
-		{
-			return int.Parse(S.Trim(), System.Globalization.CultureInfo.InvariantCulture);
-		}
-
-		public static int StrToIntDef(string S, int Default)
-		{
-			int Result;
-			if (S != null && int.TryParse(S.Trim(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out Result))
-				return Result;
-			return Default;
 		}
 
 		/// <summary>
@@ -412,6 +470,25 @@ namespace SBUtils
 		}
 
 		/// <summary>
+		/// Hex text into Buffer; when Buffer is too small, Size is set to the size needed and false
+		/// comes back (false too when S isn't hex).
+		/// </summary>
+		public static bool StringToBinary(string S, ref byte[] Buffer, ref int Size)
+		{
+			byte[] R = StringToBinary(S);
+			if (R.Length == 0 && (S ?? "").Trim().Length > 0)
+				return false;
+			if (Buffer == null || Buffer.Length < R.Length || Size < R.Length)
+			{
+				Size = R.Length;
+				return false;
+			}
+			System.Buffer.BlockCopy(R, 0, Buffer, 0, R.Length);
+			Size = R.Length;
+			return true;
+		}
+
+		/// <summary>
 		/// Parses hex digits (spaces allowed between bytes) into bytes; returns an empty array when S
 		/// isn't hex.
 		/// </summary>
@@ -425,11 +502,6 @@ namespace SBUtils
 				if (!byte.TryParse(H.Substring(i * 2, 2), System.Globalization.NumberStyles.HexNumber, null, out Result[i]))
 					return new byte[0];
 			return Result;
-		}
-
-		public static bool StringIsEmpty(string S)
-		{
-			return string.IsNullOrEmpty(S);
 		}
 
 		#endregion
@@ -618,14 +690,14 @@ namespace SBUtils
 			return SBConcatArrays(A1, A2);
 		}
 
-		public static bool CompareBuffers(byte[] A, byte[] B)
+		public static int CompareBuffers(byte[] A, byte[] B)
 		{
-			return CompareContent(A, B);
+			return CompareArrays(A, B);
 		}
 
-		public static bool CompareArr(byte[] A, byte[] B)
+		public static int CompareArr(byte[] A, byte[] B)
 		{
-			return CompareContent(A, B);
+			return CompareArrays(A, B);
 		}
 
 		public static void ZeroMemory(Array Buffer, int Offset, int Count)
@@ -647,6 +719,26 @@ namespace SBUtils
 		{
 			for (int i = 0; Buffer != null && i + 2 <= Buffer.Length; i += 2)
 				Array.Reverse(Buffer, i, 2);
+		}
+
+		/// <summary>
+		/// The bytes of a plain structure as it is laid out in memory.
+		/// </summary>
+		public static byte[] StructureToByteArray<T>(T Structure) where T : struct
+		{
+			int Size = Marshal.SizeOf(typeof(T));
+			byte[] Result = new byte[Size];
+			IntPtr P = Marshal.AllocHGlobal(Size);
+			try
+			{
+				Marshal.StructureToPtr(Structure, P, false);
+				Marshal.Copy(P, Result, 0, Size);
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(P);
+			}
+			return Result;
 		}
 
 		public static byte[] StructureToByteArray(TMessageDigest128 Digest) { return Digest.Value; }
@@ -770,26 +862,26 @@ namespace SBUtils
 		#region Text encodings
 
 		/// <summary>
-		/// The string in the system's ANSI code page, one char per byte (Pascal AnsiString).
+		/// An AnsiString is held as its bytes, in the system's ANSI code page.
 		/// </summary>
-		public static string AnsiStringOfString(string S)
+		public static byte[] AnsiStringOfString(string S)
 		{
-			return StringOfBytes(System.Text.Encoding.Default.GetBytes(S ?? ""));
+			return System.Text.Encoding.Default.GetBytes(S ?? "");
 		}
 
-		public static string StringOfAnsiString(string S)
+		public static string StringOfAnsiString(byte[] S)
 		{
-			return System.Text.Encoding.Default.GetString(BytesOfString(S));
+			return S == null ? "" : System.Text.Encoding.Default.GetString(S);
 		}
 
-		public static string AnsiStringOfBytes(byte[] A)
+		public static byte[] AnsiStringOfBytes(byte[] A)
 		{
-			return StringOfBytes(A);
+			return CloneArray(A) ?? new byte[0];
 		}
 
-		public static byte[] BytesOfAnsiString(string S)
+		public static byte[] BytesOfAnsiString(byte[] S)
 		{
-			return BytesOfString(S);
+			return CloneArray(S) ?? new byte[0];
 		}
 
 		public static byte[] BytesOf(string S)

@@ -8,6 +8,7 @@ using System.IO;
 using SBDropboxDataStorage;
 using static SBUtils.__Global;
 using static SBDropboxDataStorage.__Global;
+using static SBStrUtils.__Global;
 
 namespace SBDropboxDataStorage
 {

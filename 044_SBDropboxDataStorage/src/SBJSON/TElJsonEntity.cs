@@ -14,7 +14,7 @@ namespace SBJSON
 	{
 		public static TElJsonEntity Read(byte[] Data)
 		{
-			return Read(SBUtils.__Global.UTF8ToStr(Data));
+			return Read(SBStrUtils.__Global.UTF8ToStr(Data));
 		}
 
 		/// <summary>

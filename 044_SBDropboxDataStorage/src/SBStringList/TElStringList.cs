@@ -31,10 +31,13 @@ namespace SBStringList
 			return (string)base[Index];
 		}
 
-		public override object this[int Index]
+		/// <summary>
+		/// The line at Index (the list's own indexer is typed as the strings it holds).
+		/// </summary>
+		public new string this[int Index]
 		{
-			get { return base[Index]; }
-			set { set_Strings(Index, Convert.ToString(value)); }
+			get { return get_Strings(Index); }
+			set { set_Strings(Index, value); }
 		}
 
 		public string get_Strings(int Index)

@@ -360,7 +360,7 @@ namespace SBWebDAVClient
 				{
 					// Children that are not activelock, including whitespace text nodes, are
 					// skipped.
-					if (SBStrUtils.__Global.LowerCase(CurrChild.LocalName) != "activelock")
+					if (SBUtils.__Global.LowerCase(CurrChild.LocalName) != "activelock")
 					{
 						CurrChild = CurrChild.NextSibling;
 						continue;
@@ -460,7 +460,7 @@ namespace SBWebDAVClient
 				CurrChild = CurrChild.FirstChild;
 				while (CurrChild != null)
 				{
-					if (SBStrUtils.__Global.LowerCase(CurrChild.LocalName) == "lockentry")
+					if (SBUtils.__Global.LowerCase(CurrChild.LocalName) == "lockentry")
 					{
 						SubElem = SBXMLUtils.__Global.FindChildElementByLocalName(CurrChild as TElXMLDOMElement, "lockscope");
 						if (SubElem != null)

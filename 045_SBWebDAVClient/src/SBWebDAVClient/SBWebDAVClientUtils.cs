@@ -182,7 +182,7 @@ namespace SBWebDAVClient
 				}
 				for (TElXMLDOMNode child = FDoc.DocumentElement.FirstChild; child != null; child = child.NextSibling)
 				{
-					if (SBStrUtils.__Global.LowerCase(child.LocalName) == "response")
+					if (SBUtils.__Global.LowerCase(child.LocalName) == "response")
 					{
 						// The stored nodes belong to FDoc, so they are only valid while this
 						// object lives. Calling this method again appends to the list without
@@ -737,7 +737,7 @@ namespace SBWebDAVClient
 				}
 				for (TElXMLDOMNode child = FDoc.DocumentElement.FirstChild; child != null; child = child.NextSibling)
 				{
-					if (SBStrUtils.__Global.LowerCase(child.LocalName) == "principal-search-property")
+					if (SBUtils.__Global.LowerCase(child.LocalName) == "principal-search-property")
 					{
 						FResponseList.Add(child);
 					}

@@ -203,8 +203,8 @@ namespace SBWebDAVCommon
             m = SBStrUtils.__Global.StringIndexOf(Value, 'T');
             if (m < 0)
             {
-                if ((SBStrUtils.__Global.TryStrToInt(syear, ref year)) && (SBStrUtils.__Global.TryStrToInt(smonth, ref month))
-                    && (SBStrUtils.__Global.TryStrToInt(sday, ref day)))
+                if ((SBStrUtils.__Global.TryStrToInt(syear, out year)) && (SBStrUtils.__Global.TryStrToInt(smonth, out month))
+                    && (SBStrUtils.__Global.TryStrToInt(sday, out day)))
                 {
                     Result = SBUtils.__Global.SBEncodeDateTime(year, month, day, 0, 0, 0, 0);
                 }
@@ -220,12 +220,12 @@ namespace SBWebDAVCommon
                 string shm = SBStrUtils.__Global.StringSubstring(Value, 11, 2);
                 string shs = SBStrUtils.__Global.StringSubstring(Value, 13, 2);
                 
-                if ((SBStrUtils.__Global.TryStrToInt(syear, ref year)) 
-                    && (SBStrUtils.__Global.TryStrToInt(smonth, ref month)) 
-                    && (SBStrUtils.__Global.TryStrToInt(sday, ref day))
-                    && (SBStrUtils.__Global.TryStrToInt(shh, ref hh))
-                    && (SBStrUtils.__Global.TryStrToInt(shm, ref hm))
-                    && (SBStrUtils.__Global.TryStrToInt(shs, ref hs)))
+                if ((SBStrUtils.__Global.TryStrToInt(syear, out year)) 
+                    && (SBStrUtils.__Global.TryStrToInt(smonth, out month)) 
+                    && (SBStrUtils.__Global.TryStrToInt(sday, out day))
+                    && (SBStrUtils.__Global.TryStrToInt(shh, out hh))
+                    && (SBStrUtils.__Global.TryStrToInt(shm, out hm))
+                    && (SBStrUtils.__Global.TryStrToInt(shs, out hs)))
                 {
                     Result = SBUtils.__Global.SBEncodeDateTime(year, month, day, hh, hm, hs, 0);
                     // A trailing 'Z' marks the value as UTC, and the parsed time is then passed
@@ -315,7 +315,7 @@ namespace SBWebDAVCommon
                 Result = TSBWebDAVDepth.wddZero;
             else if (SBStrUtils.__Global.StringEquals(Depth, "1"))
                 Result = TSBWebDAVDepth.wddOne;
-            else if (SBStrUtils.__Global.StringEquals(SBStrUtils.__Global.LowerCase(Depth), "infinity"))
+            else if (SBStrUtils.__Global.StringEquals(SBUtils.__Global.LowerCase(Depth), "infinity"))
                 Result = TSBWebDAVDepth.wddInfinity;
             else
                 throw new EElWebDAVError(SB_WEBDAV_SERVER_ERROR_INVALID_DEPTH, SInvalidDepthParameter);
@@ -343,11 +343,11 @@ namespace SBWebDAVCommon
             TSBWebDAVLockScope Result;
             // The scope is accepted either as a bare word or as its empty XML element, in any
             // letter case. Anything else throws SB_WEBDAV_SERVER_ERROR_INVALID_SCOPE.
-            if ((SBStrUtils.__Global.StringEquals(SBStrUtils.__Global.LowerCase(Scope), "exclusive")) 
-                || (SBStrUtils.__Global.StringEquals(SBStrUtils.__Global.LowerCase(Scope), "<exclusive/>")))
+            if ((SBStrUtils.__Global.StringEquals(SBUtils.__Global.LowerCase(Scope), "exclusive")) 
+                || (SBStrUtils.__Global.StringEquals(SBUtils.__Global.LowerCase(Scope), "<exclusive/>")))
                 Result = TSBWebDAVLockScope.wlsExclusive;
-            else if ((SBStrUtils.__Global.StringEquals(SBStrUtils.__Global.LowerCase(Scope), "shared")) 
-                || (SBStrUtils.__Global.StringEquals(SBStrUtils.__Global.LowerCase(Scope), "<shared/>")))
+            else if ((SBStrUtils.__Global.StringEquals(SBUtils.__Global.LowerCase(Scope), "shared")) 
+                || (SBStrUtils.__Global.StringEquals(SBUtils.__Global.LowerCase(Scope), "<shared/>")))
                 Result = TSBWebDAVLockScope.wlsShared;
             else
                 throw new EElWebDAVError(SB_WEBDAV_SERVER_ERROR_INVALID_SCOPE, SInvalidScopeParameter);

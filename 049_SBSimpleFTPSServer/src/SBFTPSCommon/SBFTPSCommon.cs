@@ -22,27 +22,27 @@ namespace SBFTPSCommon
             
             S = SBStrUtils.__Global.IntToStr(DateTime.Month);
             // Each part after the year is left-padded to two digits so fields stay aligned.
-            while (SBStrUtils.__Global.Length(S) < 2)
+            while (SBUtils.__Global.Length(S) < 2)
                 S = "0" + S;
             
             result += S;
             S = SBStrUtils.__Global.IntToStr(DateTime.Day);
-            while (SBStrUtils.__Global.Length(S) < 2)
+            while (SBUtils.__Global.Length(S) < 2)
                 S = "0" + S;
             
             result += S;
             S = SBStrUtils.__Global.IntToStr(DateTime.Hour);
-            while (SBStrUtils.__Global.Length(S) < 2)
+            while (SBUtils.__Global.Length(S) < 2)
                 S = "0" + S;
             
             result += S;
             S = SBStrUtils.__Global.IntToStr(DateTime.Minute);
-            while (SBStrUtils.__Global.Length(S) < 2)
+            while (SBUtils.__Global.Length(S) < 2)
                 S = "0" + S;
             
             result += S;
             S = SBStrUtils.__Global.IntToStr(DateTime.Second);
-            while (SBStrUtils.__Global.Length(S) < 2)
+            while (SBUtils.__Global.Length(S) < 2)
                 S = "0" + S;
             
             return result + S;

@@ -731,7 +731,7 @@ public class TElSimpleFTPSServerSessionThread : SBThreading.TElThread
 
 	protected internal void HandleFTPSServerUsernameReceived(object Sender, string Login, ref bool Allow, ref bool NeedsPassword)
 	{
-		if (SBUtils.__Global.CompareStr(SBStrUtils.__Global.LowerCase(Login), "anonymous") == 0)
+		if (SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(Login), "anonymous") == 0)
 			Allow = AllowAnonymous;
 		else
 			Allow = true;
@@ -741,7 +741,7 @@ public class TElSimpleFTPSServerSessionThread : SBThreading.TElThread
 
 	protected internal void HandleFTPSServerPasswordAuth(object Sender, string Login, string Password, ref bool Allow)
 	{
-		if (AllowAnonymous && SBUtils.__Global.CompareStr(SBStrUtils.__Global.LowerCase(Login), "anonymous") == 0)
+		if (AllowAnonymous && SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(Login), "anonymous") == 0)
 		{
 			Allow = true;
 			if (FOnAuthAttempt != null)

@@ -148,11 +148,11 @@ namespace SBHTTPSServer
 				{
                     A1 = CalcHA1(UserName, FRealm, Password);
 				}
-				A1 = SBStrUtils.__Global.LowerCase(A1);
+				A1 = SBUtils.__Global.LowerCase(A1);
 				HashFunc.Reset();
                 StrToHash = FRequestMethod + ":" + FRequestURI;
 				HashFunc.Update(SBUtils.__Global.BytesOfString(StrToHash));
-                string A2 = SBStrUtils.__Global.LowerCase(SBUtils.__Global.BinaryToString(HashFunc.Finish()));
+                string A2 = SBUtils.__Global.LowerCase(SBUtils.__Global.BinaryToString(HashFunc.Finish()));
                 HashFunc.Reset();
                 StrToHash = ":";
                 HashFunc.Update(SBUtils.__Global.BytesOfString(A1));
@@ -176,7 +176,7 @@ namespace SBHTTPSServer
                     HashFunc.Update(SBUtils.__Global.BytesOfString(StrToHash));
 				}
 				HashFunc.Update(SBUtils.__Global.BytesOfString(A2));
-				Result = SBStrUtils.__Global.LowerCase(SBUtils.__Global.BinaryToString(HashFunc.Finish()));
+				Result = SBUtils.__Global.LowerCase(SBUtils.__Global.BinaryToString(HashFunc.Finish()));
                 SBUtils.__Global.ReleaseString(ref StrToHash);
                 SBUtils.__Global.ReleaseString(ref PaddedNC);
                 SBUtils.__Global.ReleaseString(ref TmpQoP);

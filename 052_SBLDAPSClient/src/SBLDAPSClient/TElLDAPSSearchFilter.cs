@@ -65,7 +65,7 @@ namespace SBLDAPSClient
 			else if (FCount == 1)
 			{
 				result = (SBStrUtils.__Global.StringSubstring(FFilter, 3,
-						SBStrUtils.__Global.Length(FFilter) - 2)
+						SBUtils.__Global.Length(FFilter) - 2)
 				);
 			}
 			else

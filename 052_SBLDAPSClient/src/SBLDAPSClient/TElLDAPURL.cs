@@ -50,7 +50,7 @@ namespace SBLDAPSClient
 				// Only the ldap scheme is accepted, in any letter case; others raise error 84.
 				if (Scheme.ToUpper(System.Globalization.CultureInfo.InvariantCulture) != "LDAP")
 					throw new EElLDAPSClientError(84, "Invalid LDAP URL %s", URL);
-				if ((SBStrUtils.__Global.Length(Path) > 0) && (Path[0] == '/'))
+				if ((SBUtils.__Global.Length(Path) > 0) && (Path[0] == '/'))
 					Path = SBStrUtils.__Global.StringRemove(Path, 0, 1);
 				// Params is appended so the '?' fields are split together with the path.
 				__Global.Split(Path + Params, '?', new char[] {}, ref F0);
@@ -80,7 +80,7 @@ namespace SBLDAPSClient
 				{
 					vFilter = F0[3];
 
-					int t =  SBStrUtils.__Global.Length(vFilter);
+					int t =  SBUtils.__Global.Length(vFilter);
 					// Parentheses are added only when the filter neither starts with '(' nor ends
 					// with ')'.
 					if (((t > 0) && (vFilter[0] != '(')) && (vFilter[t - 1] != ')'))

@@ -31,7 +31,7 @@ namespace SBLDAPSCore
             for (int i = 0; i < FAttributes.Count; i++)
             {
                 SBLDAPSCore.TElLDAPPartialAttribute Attr = FAttributes[i] as SBLDAPSCore.TElLDAPPartialAttribute;
-                if (SBStrUtils.__Global.LowerCase(Attr.Type_) == SBStrUtils.__Global.LowerCase(Index))
+                if (SBUtils.__Global.LowerCase(Attr.Type_) == SBUtils.__Global.LowerCase(Index))
                     return Attr;
             }
             return null;

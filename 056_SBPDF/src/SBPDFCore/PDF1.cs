@@ -847,7 +847,7 @@ namespace SBPDFCore
 						return tmp;
 					// "#xx" is parsed as two hex digits through the "$" prefix. For example, "#20"
 					// gives 32. Invalid hex makes Code -1, which rejects the whole name.
-					Code = SBUtils.__Global.StrToIntDef("$" + __Global.Arr2Str(SBUtils.__Global.Copy(FData, I + 1, 2)), -1);
+					Code = SBStrUtils.__Global.StrToIntDef("$" + __Global.Arr2Str(SBUtils.__Global.Copy(FData, I + 1, 2)), -1);
 					if (Code < 0)
 						return tmp;
 					__Global.AddB(ref tmpdata, ref tmpsize, (byte)(Code));
@@ -937,7 +937,7 @@ namespace SBPDFCore
 				TmpStream.Close();
 			}
 			k = 0;
-			__Global.AddB(ref FData, ref k, __Global.Str2Arr(SBUtils.__Global.IntToStr(fObjN) + " " + SBUtils.__Global.IntToStr(fGenN) + " obj"));
+			__Global.AddB(ref FData, ref k, __Global.Str2Arr(SBStrUtils.__Global.IntToStr(fObjN) + " " + SBStrUtils.__Global.IntToStr(fGenN) + " obj"));
 			__Global.AddB(ref FData, ref k, sp_before);
 			// The inner object's offset is set relative to this indirect object's FData, right
 			// after the "N G obj" header and sp_before.

@@ -418,7 +418,7 @@ namespace SBPDFCore
             if (dataLen < 15) {
                 return Result;
             }
-            if (!__Global.ArrCmp(SBStrUtils.__Global.Copy(FData, 0, 6), SBUtils.__Global.BytesOfString("stream"))) {
+            if (!__Global.ArrCmp(SBUtils.__Global.Copy(FData, 0, 6), SBUtils.__Global.BytesOfString("stream"))) {
                 return Result;
             }
             i = 6;
@@ -441,7 +441,7 @@ namespace SBPDFCore
             if (dataLen - i < 9) {
                 return Result;
             }
-            if (!__Global.ArrCmp(SBStrUtils.__Global.Copy(FData, dataLen - 9, 9), SBUtils.__Global.BytesOfString("endstream"))) {
+            if (!__Global.ArrCmp(SBUtils.__Global.Copy(FData, dataLen - 9, 9), SBUtils.__Global.BytesOfString("endstream"))) {
                 return Result;
             }
             j = dataLen - 9;

@@ -189,14 +189,14 @@ namespace SBPDFCore
                 while (true)
                 {
                     rrr = ReadChar1(__Global.cndNsps, ref eof, c, f);
-                    if (SBUtils.__Global.StrToIntDef(__Global.Arr2Str(rrr), -1) == -1)
+                    if (SBStrUtils.__Global.StrToIntDef(__Global.Arr2Str(rrr), -1) == -1)
                         break;
                     __Global.AddB(ref sr, ref srp, rrr);
                     __Global.AddB(ref sr, ref srp, ReadChar1(__Global.cndSps, ref eof, c, f));
                     rrr = ReadChar1(__Global.cndNsps, ref eof, c, f);
                     __Global.AddB(ref sr, ref srp, rrr);
                     __Global.AddB(ref sr, ref srp, ReadChar1(__Global.cndSps, ref eof, c, f));
-                    Int32 rrn = SBUtils.__Global.StrToIntDef(__Global.Arr2Str(rrr), -1);
+                    Int32 rrn = SBStrUtils.__Global.StrToIntDef(__Global.Arr2Str(rrr), -1);
                     if (rrn < 0)
                         throw new EElPDFParseError("Invalid reference table");
                     while (true)

@@ -28,9 +28,9 @@ namespace SBPDFCore
             {
                 x = ar[i] as TPDFXrefEntry;
                 if (x.Ofs == 0)
-                    __Global.WriteArr(f, __Global.Str2Arr("0000000000 " + __Global.AddZeroesOrCut(SBUtils.__Global.IntToStr(x.GenN), 5) + " f" + "\r\n"));
+                    __Global.WriteArr(f, __Global.Str2Arr("0000000000 " + __Global.AddZeroesOrCut(SBStrUtils.__Global.IntToStr(x.GenN), 5) + " f" + "\r\n"));
                 else
-                    __Global.WriteArr(f, __Global.Str2Arr(__Global.AddZeroesOrCut(SBUtils.__Global.IntToStr(x.Ofs), 10) + " " + __Global.AddZeroesOrCut(SBUtils.__Global.IntToStr(x.GenN), 5) + " n" + "\r\n")); // generic entry, put its offset
+                    __Global.WriteArr(f, __Global.Str2Arr(__Global.AddZeroesOrCut(SBStrUtils.__Global.IntToStr(x.Ofs), 10) + " " + __Global.AddZeroesOrCut(SBStrUtils.__Global.IntToStr(x.GenN), 5) + " n" + "\r\n")); // generic entry, put its offset
             }
         }
 
@@ -54,11 +54,11 @@ namespace SBPDFCore
                     {
                         if (g >= x.ObjN)
                             break;
-                        __Global.WriteArr(df, __Global.Str2Arr("0000000000 " + __Global.AddZeroesOrCut(SBUtils.__Global.IntToStr(65535), 5) + " f" + "\r\n"));
+                        __Global.WriteArr(df, __Global.Str2Arr("0000000000 " + __Global.AddZeroesOrCut(SBStrUtils.__Global.IntToStr(65535), 5) + " f" + "\r\n"));
                         g = g + 1;
                         n = n + 1;
                     }
-                    __Global.WriteArr(df, __Global.Str2Arr(__Global.AddZeroesOrCut(SBUtils.__Global.IntToStr(x.Ofs), 10) + " " + __Global.AddZeroesOrCut(SBUtils.__Global.IntToStr(x.GenN), 5) + " n" + "\r\n"));
+                    __Global.WriteArr(df, __Global.Str2Arr(__Global.AddZeroesOrCut(SBStrUtils.__Global.IntToStr(x.Ofs), 10) + " " + __Global.AddZeroesOrCut(SBStrUtils.__Global.IntToStr(x.GenN), 5) + " n" + "\r\n"));
                     g = g + 1;
                     n = n + 1;
                 }

@@ -436,7 +436,7 @@ namespace SBPDFCore
             __Global.SkipWhile(data, ref p2, __Global.cndNeol);
             p2 = p2 - p;
             rStr = SBUtils.__Global.Copy(data, (Int32)p, (Int32)p2);
-            p = SBUtils.__Global.StrToIntDef(SBUtils.__Global.Trim(__Global.Arr2Str(rStr)), -1);
+            p = SBStrUtils.__Global.StrToIntDef(SBUtils.__Global.Trim(__Global.Arr2Str(rStr)), -1);
             fLastXrefPos = (Int32)p;
             if (p < 0)
                 return;
@@ -490,13 +490,13 @@ namespace SBPDFCore
                                 ClearXrefs();
                                 break;
                             }
-                            Int32 pl = SBUtils.__Global.StrToIntDef(SBUtils.__Global.Trim(xrt.Substring(0, ppwxc)), -1);
+                            Int32 pl = SBStrUtils.__Global.StrToIntDef(SBUtils.__Global.Trim(xrt.Substring(0, ppwxc)), -1);
                             if (pl < 0)
                             {
                                 ClearXrefs();
                                 break;
                             }
-                            ppwxc = SBUtils.__Global.StrToIntDef(SBUtils.__Global.Trim(xrt.Substring(ppwxc + 1)), -1);
+                            ppwxc = SBStrUtils.__Global.StrToIntDef(SBUtils.__Global.Trim(xrt.Substring(ppwxc + 1)), -1);
                             if (ppwxc < 0)
                             {
                                 ClearXrefs();
@@ -515,8 +515,8 @@ namespace SBPDFCore
                                 else if (rStr[17] != 'n')
                                     continue;
                                 var rStr_as = __Global.Arr2Str(rStr);
-                                var realpos = SBUtils.__Global.StrToIntDef(SBUtils.__Global.Trim(SBUtils.__Global.Copy(rStr_as, 1, 10)), -1);
-                                var realgen = SBUtils.__Global.StrToIntDef(SBUtils.__Global.Trim(SBUtils.__Global.Copy(rStr_as, 12, 5)), -1);
+                                var realpos = SBStrUtils.__Global.StrToIntDef(SBUtils.__Global.Trim(SBUtils.__Global.Copy(rStr_as, 1, 10)), -1);
+                                var realgen = SBStrUtils.__Global.StrToIntDef(SBUtils.__Global.Trim(SBUtils.__Global.Copy(rStr_as, 12, 5)), -1);
                                 if ((realgen < 0) || (realpos < 0))
                                 {
                                     ClearXrefs();
@@ -791,7 +791,7 @@ namespace SBPDFCore
             __Global.WriteArr(f, __Global.Str2Arr("trailer\r\n"));
             __Global.WriteArr(f, Trailer.Data);
             __Global.WriteArr(f, __Global.Str2Arr("\r\nstartxref\r\n"));
-            __Global.WriteArr(f, __Global.Str2Arr(SBUtils.__Global.IntToStr(tp)));
+            __Global.WriteArr(f, __Global.Str2Arr(SBStrUtils.__Global.IntToStr(tp)));
             __Global.WriteArr(f, __Global.Str2Arr("\r\n%%EOF"));
             __Global.WriteArr(f, __Global.Str2Arr("\r\n"));
         }
@@ -873,11 +873,11 @@ namespace SBPDFCore
             __Global.AddIntObjectToDictionary(str.Dict, "Size", mx + 1);
             str.Dict.Render = true;
             str.Refresh();
-            __Global.WriteArr(f, SBUtils.__Global.BytesOfString(SBUtils.__Global.IntToStr(mx) + " 0 obj" + FNewLine));
+            __Global.WriteArr(f, SBUtils.__Global.BytesOfString(SBStrUtils.__Global.IntToStr(mx) + " 0 obj" + FNewLine));
             str.Write(f, true);
             __Global.WriteArr(f, SBUtils.__Global.BytesOfString("endobj" + FNewLine));
             __Global.WriteArr(f, SBUtils.__Global.BytesOfString("startxref" + FNewLine));
-            __Global.WriteArr(f, SBUtils.__Global.BytesOfString(SBUtils.__Global.IntToStr(p) + FNewLine));
+            __Global.WriteArr(f, SBUtils.__Global.BytesOfString(SBStrUtils.__Global.IntToStr(p) + FNewLine));
             __Global.WriteArr(f, SBUtils.__Global.BytesOfString("%%EOF"));
         }
 

@@ -225,14 +225,14 @@ public class __Global
 
 	    if (b >= 0)
 	    {
-	        a = SBStrUtils.__Global.Copy(a, 0, b + 1);
+	        a = SBUtils.__Global.Copy(a, 0, b + 1);
 
 	        b = 0;
 	        while (b < (a == null ? 0: a.Length) && ((c = a[b]) == 0 || c == 9 || c == 10 || c == 13 || c == 32))
 	            b++;
 
 	        if (b < (a == null ? 0: a.Length))
-	            a = SBStrUtils.__Global.Copy(a, b , (a == null ? 0: a.Length) - b);
+	            a = SBUtils.__Global.Copy(a, b , (a == null ? 0: a.Length) - b);
 	        else
 	            a = SBUtils.__Global.EmptyArray();
 	    }

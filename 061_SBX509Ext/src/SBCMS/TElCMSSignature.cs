@@ -85,7 +85,7 @@ public void CompleteAsyncSign(SBDC.TElDCAsyncState AsyncState)
         bool PKCS7 = AsyncState.SubtypePresent("pkcs7sig");
         // Only "standard" states are accepted, compared without regard to case, and they must
         // carry a pkcs1sig or pkcs7sig subtype.
-        if (SBUtils.__Global.CompareStr(SBStrUtils.__Global.LowerCase(AsyncState.StateType), SBStrUtils.__Global.LowerCase("standard")) != 0 || (!PKCS1 && !PKCS7))
+        if (SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(AsyncState.StateType), SBUtils.__Global.LowerCase("standard")) != 0 || (!PKCS1 && !PKCS7))
             throw new EElCMSError(131073, "Bad asynchronous state");
         Response = null;
         for (i = 0; (i <= AsyncState.Messages.Count - 1); i++)

@@ -82,7 +82,7 @@ public class TElHMACKeyMaterial : SBCryptoProvBuiltIn.TElBuiltInCryptoKey
 		
 		protected override byte[] GetIV()
 		{
-			return SBUtils.__Global.EmptyArray;
+			return SBUtils.__Global.EmptyArray();
 		}
 		
 		protected override void SetIV(byte[] Value)

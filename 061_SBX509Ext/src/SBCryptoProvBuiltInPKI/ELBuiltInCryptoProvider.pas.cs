@@ -138,7 +138,7 @@ internal class TElBuiltInRSACryptoKey : SBCryptoProvBuiltIn.TElBuiltInCryptoKey
 		SBUtils.__Global.SetLength(ref FD, 0);
 		FPEMEncode = false;
 		FHashAlgorithm = 28929;
-		FStrLabel = SBUtils.__Global.EmptyArray;
+		FStrLabel = SBUtils.__Global.EmptyArray();
 		FSaltSize = 20;
 		FMGFAlgorithm = 513;
 		FTrailerField = 1;
@@ -326,7 +326,7 @@ internal class TElBuiltInRSACryptoKey : SBCryptoProvBuiltIn.TElBuiltInCryptoKey
 	{
 		// M, E and the public blob stay, so the key remains usable as a public key.
 		SBUtils.__Global.SetLength(ref FKeyBlob, 0);
-		FD = SBUtils.__Global.EmptyArray;
+		FD = SBUtils.__Global.EmptyArray();
 		FSecretKey = false;
 	}
 

@@ -217,7 +217,7 @@ namespace SBCryptoProvBuiltInPKI
             TElCustomCryptoKey result;
             TElBuiltInElgamalCryptoKey Aux;
             Aux = Clone(Params) as TElBuiltInElgamalCryptoKey;
-            Aux.FX = SBUtils.__Global.EmptyArray;
+            Aux.FX = SBUtils.__Global.EmptyArray();
             Aux.FSecretKey = false;
             result = Aux;
             return result;
@@ -234,7 +234,7 @@ namespace SBCryptoProvBuiltInPKI
 
         public override void ClearSecret()
         {
-            FX = SBUtils.__Global.EmptyArray;
+            FX = SBUtils.__Global.EmptyArray();
             FSecretKey = false;
         }
 

@@ -14,6 +14,7 @@ using static SBMath.__Global;
 using static SBElgamal.__Global;
 using static SBCryptoProv.__Global;
 using static SBPKIAsync.__Global;
+using static SBStrUtils.__Global;
 
 namespace SBCryptoProvBuiltInPKI
 {

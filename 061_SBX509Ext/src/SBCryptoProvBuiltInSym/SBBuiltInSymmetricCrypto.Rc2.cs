@@ -10,6 +10,7 @@ using SBRC2;
 using SBCryptoProv;
 using static SBUtils.__Global;
 using static SBConstants.__Global;
+using static SBStrUtils.__Global;
 
 namespace SBCryptoProvBuiltInSym
 {

@@ -828,7 +828,7 @@ public class TElBuiltInSymmetricCrypto
 
 	public virtual void FinalizeEncryption(ref byte[] OutBuffer, int OutIndex, ref int OutSize)
 	{
-		byte[] TmpVector = SBUtils.__Global.EmptyArray;
+		byte[] TmpVector = SBUtils.__Global.EmptyArray();
 
 		if (IsStreamCipher)
 		{

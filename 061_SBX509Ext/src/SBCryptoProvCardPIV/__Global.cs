@@ -45,7 +45,7 @@ namespace SBCryptoProvCardPIV
 				Index++;
 			}
 			
-			byte[] Result = SBStrUtils.__Global.Copy(Par, Index, ParLength - Index);
+			byte[] Result = SBUtils.__Global.Copy(Par, Index, ParLength - Index);
 			if ((Result == null) || (Result.Length == 0))
 			{
 				SBUtils.__Global.SetLength(ref Result, 1);

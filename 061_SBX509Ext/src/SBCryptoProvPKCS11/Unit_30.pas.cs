@@ -110,7 +110,7 @@ namespace SBCryptoProvPKCS11
             // kept.
             while ((I < SBUtils.__Global.Length(Par)) && (Par[I] == 0))
                 I++;
-            byte[] Result = SBStrUtils.__Global.Copy(Par, I, SBUtils.__Global.Length(Par) - I);
+            byte[] Result = SBUtils.__Global.Copy(Par, I, SBUtils.__Global.Length(Par) - I);
             // An all-zero or empty input would otherwise come back empty; a single zero byte is
             // returned instead so the value still reads as the number zero, e.g. {0,0,0} gives
             // {0}.

@@ -13,6 +13,7 @@ using static SBUtils.__Global;
 using static SBCryptoProv.__Global;
 using static SBCryptoProvUtils.__Global;
 using static SBWinCrypt.__Global;
+using static SBConstants.__Global;
 
 namespace SBCryptoProvWin32 {
 // IMPLEMENTATION: TElWin32CryptoContext

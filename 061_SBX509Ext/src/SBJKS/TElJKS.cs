@@ -291,7 +291,7 @@ namespace SBJKS
 			for (int i = 1; i <= FEntries_Count; i++)
 			{
 				if (((FEntries[i - 1].Alias != null) ? FEntries[i - 1].Alias.Length : 0) == 0)
-					size += ((string)("alias" + SBUtils.__Global.IntToStr(i))).Length;
+					size += ((string)("alias" + SBStrUtils.__Global.IntToStr(i))).Length;
 				else
 					size += (FEntries[i - 1].Alias != null) ? FEntries[i - 1].Alias.Length : 0;
 				size += 14;
@@ -355,7 +355,7 @@ namespace SBJKS
 				if (res != 4)
 					return 3;
 				if (((FEntries[i - 1].Alias != null) ? FEntries[i - 1].Alias.Length : 0) == 0)
-					FEntries[i - 1].Alias = "alias" + SBUtils.__Global.IntToStr(i);
+					FEntries[i - 1].Alias = "alias" + SBStrUtils.__Global.IntToStr(i);
 				pass = SBUtils.__Global.BytesOfString(FEntries[i - 1].Alias);
 				int AliasLength = (pass != null) ? pass.Length : 0;
 				SBJKS.__Global.Int2BEData((uint) AliasLength, ref TAG, 2);
@@ -465,7 +465,7 @@ namespace SBJKS
 				if (res != 4)
 					return 3;
 				if (((FEntries[i - 1].Alias != null) ? FEntries[i - 1].Alias.Length : 0) == 0)
-					FEntries[i - 1].Alias = "alias" + SBUtils.__Global.IntToStr(i);
+					FEntries[i - 1].Alias = "alias" + SBStrUtils.__Global.IntToStr(i);
 				pass = SBUtils.__Global.BytesOfString(FEntries[i - 1].Alias);
 				int AliasLength = (pass != null) ? pass.Length : 0;
 				SBJKS.__Global.Int2BEData((uint) AliasLength, ref TAG, 2);

@@ -14,6 +14,8 @@ using SBUtils;
 namespace SBMessages
 {
 	using SBPKCS7;
+	using static SBConstants.__Global;
+	using static SBUtils.__Global;
 
 	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
 	public class TElMessageEncryptor : TElMessageProcessor

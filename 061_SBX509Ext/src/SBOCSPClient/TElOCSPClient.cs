@@ -16,6 +16,7 @@ using static SBASN1.__Global;
 using static SBASN1Tree.__Global;
 using static SBOCSPCommon.__Global;
 using static SBPEM.__Global;
+using static SBEncoding.__Global;
 
 namespace SBOCSPClient {
 

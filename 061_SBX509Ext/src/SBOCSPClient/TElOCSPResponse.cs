@@ -92,9 +92,9 @@ public class TElOCSPResponse: TSBDisposableBase
 		
 		FProducedAt = DateTime.FromOADate(0);
 		
-		FTBS = SBUtils.__Global.EmptyArray;
+		FTBS = SBUtils.__Global.EmptyArray();
 		
-		FSig = SBUtils.__Global.EmptyArray;
+		FSig = SBUtils.__Global.EmptyArray();
 		
 		FSigAlg = 32767;
 	}

@@ -253,7 +253,7 @@ namespace SBPKCS5
 				Array.Copy(MKey, 8, IV, 0, 8);
 				Cipher = CipherFactory.CreateInstance(FAlgorithm, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmDefault);
 				if (Cipher == null)
-					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(__Global.SB_PKCS5_BLOCK_FUNCTIONS[FIndex])));
+					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(__Global.SB_PKCS5_BLOCK_FUNCTIONS[FIndex])));
 				CipherKey.Key = Key;
 				CipherKey.IV = IV;
 				try
@@ -291,13 +291,13 @@ namespace SBPKCS5
 				DeriveKeyKDF2(SBUtils.__Global.BytesOfString(Password), FKeyLength, ref MKey);
 			}
 			else
-				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(FKeyDerivationFunction)));
+				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(FKeyDerivationFunction)));
 			CipherKey = new SBSymmetricCrypto.TElSymmetricKeyMaterial((SBCryptoProv.TElCustomCryptoProvider)null);
 			try
 			{
 				Cipher = CipherFactory.CreateInstance(FAlgorithm, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmDefault);
 				if (Cipher == null)
-					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(__Global.SB_PKCS5_BLOCK_FUNCTIONS[FIndex])));
+					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(__Global.SB_PKCS5_BLOCK_FUNCTIONS[FIndex])));
 				CipherKey.Key = MKey;
 				CipherKey.IV = FIV;
 				Cipher.KeyMaterial = CipherKey;
@@ -344,7 +344,7 @@ namespace SBPKCS5
 				Array.Copy(MKey, 8, IV, 0, 8);
 				Cipher = CipherFactory.CreateInstance(FAlgorithm, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmDefault);
 				if (Cipher == null)
-					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(__Global.SB_PKCS5_BLOCK_FUNCTIONS[FIndex])));
+					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(__Global.SB_PKCS5_BLOCK_FUNCTIONS[FIndex])));
 				CipherKey.Key = Key;
 				CipherKey.IV = IV;
 				try
@@ -382,13 +382,13 @@ namespace SBPKCS5
 				DeriveKeyKDF2(SBUtils.__Global.BytesOfString(Password), FKeyLength, ref MKey);
 			}
 			else
-				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(FKeyDerivationFunction)));
+				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(FKeyDerivationFunction)));
 			CipherKey = new SBSymmetricCrypto.TElSymmetricKeyMaterial((SBCryptoProv.TElCustomCryptoProvider)null);
 			try
 			{
 				Cipher = CipherFactory.CreateInstance(FAlgorithm, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmDefault);
 				if (Cipher == null)
-					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(__Global.SB_PKCS5_BLOCK_FUNCTIONS[FIndex])));
+					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(__Global.SB_PKCS5_BLOCK_FUNCTIONS[FIndex])));
 				CipherKey.Key = MKey;
 				CipherKey.IV = FIV;
 				Cipher.KeyMaterial = CipherKey;
@@ -619,7 +619,7 @@ namespace SBPKCS5
 					SBPKCS7.__Global.SaveAlgorithmIdentifier(KDFSeq, (byte[])SBConstants.__Global.SB_OID_PBKDF2, Result, 0);
 				}
 				else
-					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(FKeyDerivationFunction)));
+					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(FKeyDerivationFunction)));
 
 				KDFSeq = (SBASN1Tree.TElASN1ConstrainedTag)PBESParams.GetField(PBESParams.AddField(true));
 				if (FAlgorithm == SB_ALGORITHM_CNT_RC2)
@@ -649,7 +649,7 @@ namespace SBPKCS5
 			if (FPseudoRandomFunction == SB_PKCS5_PRF_HMAC_SHA1)
 				return PRFHMACSHA1(Password, Salt);
 
-			throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(FPseudoRandomFunction)));
+			throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(FPseudoRandomFunction)));
 		}
 
 		private byte[] PRFHMACSHA1(string Password, byte[] Salt)
@@ -696,7 +696,7 @@ namespace SBPKCS5
 				return;
 			}
 			else
-				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(__Global.SB_PKCS5_PBES_FUNCTIONS[FIndex])));
+				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(__Global.SB_PKCS5_PBES_FUNCTIONS[FIndex])));
 		}
 
 		public TElPKCS5PBE(int StreamAlg, int HashAlg, [System.Runtime.InteropServices.OptionalAttribute, System.Runtime.InteropServices.DefaultParameterValue(true)] bool UseNewVersion)
@@ -722,7 +722,7 @@ namespace SBPKCS5
 						FAlgorithm = SB_ALGORITHM_CNT_RC2;
 						break;
 					default:
-						throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(StreamAlg)));
+						throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(StreamAlg)));
 				}
 				FKeyDerivationFunction = SB_PKCS5_KDF_PBKDF2;
 				FPseudoRandomFunction = SB_PKCS5_PRF_HMAC_SHA1;
@@ -760,7 +760,7 @@ namespace SBPKCS5
 					FIndex = 5;
 				}
 				else
-					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(StreamAlg)));
+					throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(StreamAlg)));
 				FKeyDerivationFunction = SB_PKCS5_KDF_PBKDF1;
 				FHashFunction = SB_ALGORITHM_DGST_SHA1;
 				FVersion = TSBPKCS5Version.sbP5v1;
@@ -798,7 +798,7 @@ namespace SBPKCS5
 				DecryptPBES2(InBuffer, InStartIndex, InCount, OutBuffer, OutStartIndex, ref OutCount, Password);
 			}
 			else
-				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(__Global.SB_PKCS5_PBES_FUNCTIONS[FIndex])));
+				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(__Global.SB_PKCS5_PBES_FUNCTIONS[FIndex])));
 		}
 
 		/// <summary>
@@ -827,7 +827,7 @@ namespace SBPKCS5
 				EncryptPBES2(InBuffer, InStartIndex, InCount, OutBuffer, OutStartIndex, ref OutCount, Password);
 			}
 			else
-				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBUtils.__Global.IntToStr(__Global.SB_PKCS5_PBES_FUNCTIONS[FIndex])));
+				throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(__Global.SB_PKCS5_PBES_FUNCTIONS[FIndex])));
 		}
 
 		/// <summary>

@@ -65,7 +65,7 @@ public static byte[] ExtractSignedData(byte[] PublicModulus, byte[] PublicExpone
 		byte[] keyData;
 		int i;
 		int count;
-		byte[] result = SBUtils.__Global.EmptyArray;
+		byte[] result = SBUtils.__Global.EmptyArray();
 	SBMath.__Global.LCreate(out M);
 	SBMath.__Global.LCreate(out E);
 	SBMath.__Global.LCreate(out N);

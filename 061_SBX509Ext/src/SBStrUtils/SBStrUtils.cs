@@ -77,12 +77,12 @@ namespace SBStrUtils
 
 		public static int StringIndexOf(string S, char C, int StartIndex)
 		{
-			return StartIndex >= Length(S) ? -1 : S.IndexOf(C, StartIndex);
+			return StartIndex >= SBUtils.__Global.Length(S) ? -1 : S.IndexOf(C, StartIndex);
 		}
 
 		public static int StringIndexOf(string S, string SubS, int StartIndex)
 		{
-			return StartIndex > Length(S) ? -1 : S.IndexOf(SubS ?? "", StartIndex, StringComparison.Ordinal);
+			return StartIndex > SBUtils.__Global.Length(S) ? -1 : S.IndexOf(SubS ?? "", StartIndex, StringComparison.Ordinal);
 		}
 
 		public static int StringLastIndexOf(string S, char C)
@@ -130,14 +130,9 @@ namespace SBStrUtils
 
 		#region Pieces of strings
 
-		public static int Length(string S)
-		{
-			return S == null ? 0 : S.Length;
-		}
-
 		public static int SBLength(string S)
 		{
-			return Length(S);
+			return SBUtils.__Global.Length(S);
 		}
 
 		/// <summary>
@@ -145,7 +140,7 @@ namespace SBStrUtils
 		/// </summary>
 		public static string StringSubstring(string S, int StartIndex, int Count)
 		{
-			int L = Length(S);
+			int L = SBUtils.__Global.Length(S);
 			if (StartIndex < 0)
 				StartIndex = 0;
 			if (StartIndex >= L || Count <= 0)
@@ -155,20 +150,28 @@ namespace SBStrUtils
 
 		public static string StringSubstring(string S, int StartIndex)
 		{
-			return StringSubstring(S, StartIndex, Length(S));
+			return StringSubstring(S, StartIndex, SBUtils.__Global.Length(S));
 		}
 
 		public static string StringRemove(string S, int StartIndex, int Count)
 		{
-			int L = Length(S);
+			int L = SBUtils.__Global.Length(S);
 			if (StartIndex < 0 || StartIndex >= L || Count <= 0)
 				return S ?? "";
 			return S.Remove(StartIndex, Math.Min(Count, L - StartIndex));
 		}
 
+		/// <summary>
+		/// S without its chars from StartIndex on.
+		/// </summary>
+		public static string StringRemove(string S, int StartIndex)
+		{
+			return StringRemove(S, StartIndex, SBUtils.__Global.Length(S));
+		}
+
 		public static string StringInsert(string S, int Index, string SubS)
 		{
-			return (S ?? "").Insert(Math.Min(Math.Max(Index, 0), Length(S)), SubS ?? "");
+			return (S ?? "").Insert(Math.Min(Math.Max(Index, 0), SBUtils.__Global.Length(S)), SubS ?? "");
 		}
 
 		public static string StringInsert(string S, int Index, char C)
@@ -236,11 +239,6 @@ namespace SBStrUtils
 			return (S ?? "").ToUpperInvariant();
 		}
 
-		public static string LowerCase(string S)
-		{
-			return StringToLowerInvariant(S);
-		}
-
 		public static string SBCopy(string S)
 		{
 			return S ?? "";
@@ -259,16 +257,6 @@ namespace SBStrUtils
 		public static byte[] SBCopy(byte[] A, int StartIndex, int Count)
 		{
 			return SBUtils.__Global.CloneArray(A, StartIndex, Count);
-		}
-
-		public static byte[] Copy(byte[] A, int StartIndex, int Count)
-		{
-			return SBUtils.__Global.CloneArray(A, StartIndex, Count);
-		}
-
-		public static string Copy(string S, int StartIndex, int Count)
-		{
-			return StringSubstring(S, StartIndex, Count);
 		}
 
 		/// <summary>
@@ -349,12 +337,12 @@ namespace SBStrUtils
 
 		public static byte[] StrToUTF8(string S)
 		{
-			return SBUtils.__Global.StrToUTF8(S);
+			return S == null ? new byte[0] : Encoding.UTF8.GetBytes(S);
 		}
 
 		public static string UTF8ToStr(byte[] A)
 		{
-			return SBUtils.__Global.UTF8ToStr(A);
+			return A == null ? "" : Encoding.UTF8.GetString(A);
 		}
 
 		/// <summary>

@@ -13,6 +13,8 @@ using static SBASN1.__Global;
 using static SBASN1Tree.__Global;
 using static SBPEM.__Global;
 using static SBUtils.__Global;
+using static SBConstants.__Global;
+using static SBEncoding.__Global;
 
 namespace SBTSPClient
 {

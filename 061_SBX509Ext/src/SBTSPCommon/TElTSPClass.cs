@@ -3,6 +3,7 @@ using System.ComponentModel;
 using SBASN1Tree;
 using SBUtils;
 using static SBUtils.__Global;
+using static SBConstants.__Global;
 
 
 namespace SBTSPCommon

@@ -1301,7 +1301,7 @@ namespace SBCryptoProvCard
 
             // Copies from the first non-zero byte to the end. With five bytes and two leading
             // zeros, that is three bytes starting at index 2.
-            byte[] Result = SBStrUtils.__Global.Copy(Par, I, (((Par != null) ? ((System.Array)(Par)).Length : 0) - I));
+            byte[] Result = SBUtils.__Global.Copy(Par, I, (((Par != null) ? ((System.Array)(Par)).Length : 0) - I));
             // Empty here means the input was null, empty or all zeros. One zero byte keeps the
             // value present rather than zero-length.
             if (((Result != null) ? ((System.Array)(Result)).Length : 0) == 0)

@@ -17,6 +17,7 @@ using static SBPEM.__Global;
 namespace SBX509
 {
 	using SBX509Ext;
+	using static SBEncoding.__Global;
 	
 	public partial class TElX509Certificate : Component
 	{

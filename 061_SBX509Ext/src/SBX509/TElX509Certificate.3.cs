@@ -18,6 +18,7 @@ using SBASN1;
 using SBUtils;
 using SBPKIAsync;
 using static SBUtils.__Global;
+using static SBConstants.__Global;
 
 namespace SBX509
 {

@@ -635,7 +635,7 @@ namespace SBCryptoProvBuiltInPKI
             key = Clone(Params) as SBCryptoProvBuiltInPKI.TElBuiltInDHCryptoKey;
             // The secret is dropped from the clone only. FX is replaced rather than overwritten,
             // because the array is shared with the source key.
-            key.FX = SBUtils.__Global.EmptyArray;
+            key.FX = SBUtils.__Global.EmptyArray();
             key.FSecretKey = false;
             _Result = key;
             return _Result;
@@ -650,7 +650,7 @@ namespace SBCryptoProvBuiltInPKI
 
         public override void ClearSecret()
         {
-            FX = SBUtils.__Global.EmptyArray;
+            FX = SBUtils.__Global.EmptyArray();
             FSecretKey = false;
         }
 

@@ -77,28 +77,28 @@ namespace SBX509Ext
                     OIDs.Add(WriteExtensionNetscapeCertType());
 
                 if ((FCertificateExtensions.Included & 32768) == 32768)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeBaseURL.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeBaseURL.Content)));
 
                 if ((FCertificateExtensions.Included & 65536) == 65536)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeRevokeURL.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeRevokeURL.Content)));
 
                 if ((FCertificateExtensions.Included & 131072) == 131072)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeCARevokeURL.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeCARevokeURL.Content)));
 
                 if ((FCertificateExtensions.Included & 262144) == 262144)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeRenewalURL.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeRenewalURL.Content)));
 
                 if ((FCertificateExtensions.Included & 524288) == 524288)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeCAPolicy.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeCAPolicy.Content)));
 
                 if ((FCertificateExtensions.Included & 1048576) == 1048576)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeServerName.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeServerName.Content)));
 
                 if ((FCertificateExtensions.Included & 2097152) == 2097152)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeComment.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeComment.Content)));
 
                 if ((FCertificateExtensions.Included & 4194304) == 4194304)
-                    OIDs.Add(WriteExtension(new byte[] { 0x55, 0x04, 0x03 }, false, SBASN1.__Global.WritePrintableString(SBUtils.__Global.StrToUTF8(FCertificateExtensions.CommonName.Content))));
+                    OIDs.Add(WriteExtension(new byte[] { 0x55, 0x04, 0x03 }, false, SBASN1.__Global.WritePrintableString(SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.CommonName.Content))));
 
                 if ((FCertificateExtensions.Included & 8388608) == 8388608)
                     if (FCertificateExtensions.SubjectDirectoryAttributes.Attributes.Count > 0)

@@ -526,13 +526,13 @@ namespace SBX509Ext
             SaveKnownOtherNames();
             if (FNameType == TSBGeneralName.gnRFC822Name)
             {
-                Tag.Content = SBUtils.__Global.StrToUTF8(FRFC822Name);
+                Tag.Content = SBStrUtils.__Global.StrToUTF8(FRFC822Name);
                 Tag.TagId = (byte)0x81;
             }
             else
                 if (FNameType == TSBGeneralName.gnDNSName)
             {
-                Tag.Content = SBUtils.__Global.StrToUTF8(FDNSName);
+                Tag.Content = SBStrUtils.__Global.StrToUTF8(FDNSName);
                 Tag.TagId = (byte)0x82;
             }
             else
@@ -592,11 +592,11 @@ namespace SBX509Ext
                     {
                         Simple = (Constr.GetField(Constr.AddField(false)) as TElASN1SimpleTag);
                         Simple.TagId = (byte)0x80;
-                        Simple.Content = SBUtils.__Global.StrToUTF8(FEdiPartyName.NameAssigner);
+                        Simple.Content = SBStrUtils.__Global.StrToUTF8(FEdiPartyName.NameAssigner);
                     }
                     Simple = (Constr.GetField(Constr.AddField(false)) as TElASN1SimpleTag);
                     Simple.TagId = (byte)0x81;
-                    Simple.Content = SBUtils.__Global.StrToUTF8(FEdiPartyName.PartyName);
+                    Simple.Content = SBStrUtils.__Global.StrToUTF8(FEdiPartyName.PartyName);
                     // Without the header only the children are emitted, so they become the direct
                     // content of the [5] tag.
                     Constr.WriteHeader = false;
@@ -619,7 +619,7 @@ namespace SBX509Ext
             else
                             if (FNameType == TSBGeneralName.gnUniformResourceIdentifier)
             {
-                Tag.Content = SBUtils.__Global.StrToUTF8(FUniformResourceIdentifier);
+                Tag.Content = SBStrUtils.__Global.StrToUTF8(FUniformResourceIdentifier);
                 Tag.TagId = (byte)0x86;
             }
             else

@@ -480,7 +480,7 @@ namespace SBXMLSAMLProtocol
 
 			Result.SetAttribute("ID", FID);
 			Result.SetAttribute("Version", FVersion);
-			Result.SetAttribute("IssueInstant", DateTimeToString(FIssueInstant));
+			Result.SetAttribute("IssueInstant", SBXMLSAMLCore.__Global.DateTimeToString(FIssueInstant));
 			// Optional attributes are omitted only when they equal EmptyString.
 			if (FInResponseTo != EmptyString)
 				Result.SetAttribute("InResponseTo", FInResponseTo);

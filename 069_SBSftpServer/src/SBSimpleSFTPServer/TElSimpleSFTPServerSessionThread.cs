@@ -1035,7 +1035,7 @@ namespace SBSimpleSFTPServer
 		{
             TElSSHSubsystemThread result;
             
-            if (SBStrUtils.__Global.LowerCase(Subsystem) == "sftp")
+            if (SBUtils.__Global.LowerCase(Subsystem) == "sftp")
             {
                 TElSFTPSSHSubsystemHandler Handler;
                 // A host-supplied server object is handed over with ServerOwned set. Otherwise the

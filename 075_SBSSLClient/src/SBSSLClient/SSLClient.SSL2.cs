@@ -189,7 +189,7 @@ FSSL2ServerCipherSuites[0].Second) && (SSL2SuitesThirds[i] == FSSL2ServerCipherS
                     return;
                 }
 
-                PlainText = SBStrUtils.__Global.Copy(Buffer, FSSL2CurrentCipherSuite.HashSize, (int)(Length - FSSL2CurrentCipherSuite.HashSize));
+                PlainText = SBUtils.__Global.Copy(Buffer, FSSL2CurrentCipherSuite.HashSize, (int)(Length - FSSL2CurrentCipherSuite.HashSize));
 
                 SSL2CalcMACData(PlainText, 0, (PlainText != null) ? (PlainText.Length) : (0), 
 TSSL2SequenceNumberOwner.snServer, ref Hash);
@@ -205,7 +205,7 @@ TSSL2SequenceNumberOwner.snServer, ref Hash);
                     // Only application data in the data state reaches DoData; the MAC prefix and
                     // trailing padding are stripped. Example: 40 decrypted bytes with 8 padding
                     // bytes give 40 - 8 - 16 = 16 bytes of payload.
-                    PlainText = SBStrUtils.__Global.Copy(Buffer, FSSL2CurrentCipherSuite.HashSize, (int)(Length - FSSL2PaddingLength - 
+                    PlainText = SBUtils.__Global.Copy(Buffer, FSSL2CurrentCipherSuite.HashSize, (int)(Length - FSSL2PaddingLength - 
 FSSL2CurrentCipherSuite.HashSize));
                     DoData(PlainText);
                 }

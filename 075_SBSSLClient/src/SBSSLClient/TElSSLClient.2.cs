@@ -23,10 +23,10 @@ namespace SBSSLClient {
 			try {
 				FSSL2ServerSequenceNumber++;
 				if (FSSL2State == TSSL2State.stClientHelloSent) {
-					SSL2ParseRecord(SBStrUtils.__Global.Copy(Buffer, 0, Size));
+					SSL2ParseRecord(SBUtils.__Global.Copy(Buffer, 0, Size));
 				}
 				else {
-					bt = SBStrUtils.__Global.Copy(Buffer, 0, Size);
+					bt = SBUtils.__Global.Copy(Buffer, 0, Size);
 					SSL2DecryptRecord(ref bt);
 					int ofs = Size - FSSL2CurrentCipherSuite.HashSize - FSSL2PaddingLength;
 					if ((ofs < 0) || (FSSL2PaddingLength < 0) || (FSSL2CurrentCipherSuite.HashSize + ofs > SSL2Length(bt))) {

@@ -416,12 +416,12 @@ namespace SBSSLClient {
             SetLength(ref buf, HashSize);
 
             if ((Len - RealHashSize - PaddingSize >= 0)) {
-               finDig = SBStrUtils.__Global.Copy(Buffer, 0, Len - RealHashSize - PaddingSize);
+               finDig = SBUtils.__Global.Copy(Buffer, 0, Len - RealHashSize - PaddingSize);
                TLS1CalculateMACData(finDig, ContentType, TSBRole.sServer, ref buf, ref HashSize, DTLSEpoch, DTLSSeqNum);
                Sz = RealHashSize;
             } else {
                PaddingSize = 0;
-               finDig = SBStrUtils.__Global.Copy(Buffer, 0, Len);
+               finDig = SBUtils.__Global.Copy(Buffer, 0, Len);
                TLS1CalculateMACData(finDig, ContentType, TSBRole.sServer, ref buf, ref HashSize, DTLSEpoch, DTLSSeqNum);
                Sz = 0;
             }

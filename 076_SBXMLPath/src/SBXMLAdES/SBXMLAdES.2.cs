@@ -826,7 +826,7 @@ namespace SBXMLAdES
 
             el = SBXMLSec.__Global.FindChildElementXAdES(Element, "Number", FNamespaceURI);
             if (el != null)
-                FNumber = SBUtils.__Global.StrToInt(SBUtils.__Global.Trim(SBXMLSec.__Global.GetStrictTextFromXMLElement(el)));
+                FNumber = SBStrUtils.__Global.StrToInt(SBUtils.__Global.Trim(SBXMLSec.__Global.GetStrictTextFromXMLElement(el)));
         }
 
         public override SBXMLCore.TElXMLDOMElement SaveToXML(SBXMLCore.TElXMLDOMDocument Document, SBXMLCore.TElXMLCustomFormatter Formatter)
@@ -863,10 +863,10 @@ namespace SBXMLAdES
             {
                 el = Document.CreateElementNS(FNamespaceURI, "Number");
                 if (Formatter != null)
-                    Formatter.AppendElementWithText(Result, el, SBUtils.__Global.IntToStr(Number), 0);
+                    Formatter.AppendElementWithText(Result, el, SBStrUtils.__Global.IntToStr(Number), 0);
                 else
                 {
-                    SBXMLSec.__Global.AddTextToXMLElement(SBUtils.__Global.IntToStr(Number), el);
+                    SBXMLSec.__Global.AddTextToXMLElement(SBStrUtils.__Global.IntToStr(Number), el);
                     Result.AppendChild(el);
                 }
             }

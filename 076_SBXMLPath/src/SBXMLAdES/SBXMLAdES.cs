@@ -391,7 +391,7 @@ namespace SBXMLAdES
 			// The node is canonicalized with the current FCanonicalizationMethod. Changing that
 			// method after hashing has started would mix different forms of the data.
 			string S = Node.GetOuterXMLCanonical(FCanonicalizationMethod);
-			byte[] B = SBUtils.__Global.StrToUTF8(S);
+			byte[] B = SBStrUtils.__Global.StrToUTF8(S);
 			if ((B != null ? ((Array)B).Length : 0) > 0)
 			{
 				int I = 0;

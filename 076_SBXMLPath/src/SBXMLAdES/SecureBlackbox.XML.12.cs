@@ -103,7 +103,7 @@ namespace SBXMLAdES
 				if (!FReferencedData)
 				{
 					string s = FURINode.GetOuterXMLCanonical(CanonicalizationMethod);
-					return SBUtils.__Global.StrToUTF8(s);
+					return SBStrUtils.__Global.StrToUTF8(s);
 				}
 				else
 				{

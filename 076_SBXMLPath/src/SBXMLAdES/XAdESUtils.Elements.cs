@@ -366,7 +366,7 @@ namespace SBXMLAdES
 						// Each number is parsed from the element's text by StrToInt; text that
 						// does not parse stops the load with whatever that call raises, leaving
 						// the notice partly filled.
-						int num = SBUtils.__Global.StrToInt(SBXMLSec.__Global.GetStrictTextFromXMLElement(cur as TElXMLDOMElement));
+						int num = SBStrUtils.__Global.StrToInt(SBXMLSec.__Global.GetStrictTextFromXMLElement(cur as TElXMLDOMElement));
 						FNoticeNumbers[ncount] = num;
 						ncount++;
 					}
@@ -410,10 +410,10 @@ namespace SBXMLAdES
 			{
 				nel = Document.CreateElementNS(FNamespaceURI, "int");
 				if (Formatter != null)
-					Formatter.AppendElementWithText(Numbers, nel, SBUtils.__Global.IntToStr(FNoticeNumbers[I]), 0);
+					Formatter.AppendElementWithText(Numbers, nel, SBStrUtils.__Global.IntToStr(FNoticeNumbers[I]), 0);
 				else
 				{
-					SBXMLSec.__Global.AddTextToXMLElement(SBUtils.__Global.IntToStr(FNoticeNumbers[I]), nel);
+					SBXMLSec.__Global.AddTextToXMLElement(SBStrUtils.__Global.IntToStr(FNoticeNumbers[I]), nel);
 					Numbers.AppendChild(nel);
 				}
 			}

@@ -306,7 +306,7 @@ namespace SBXMLAdESIntf
                             // random decimal Id in the range 0 to Int32.MaxValue, which changes
                             // the document before it is stamped.
                             if (String.IsNullOrEmpty(El["Id"]))
-                                El["Id"] = SBUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate((uint)Int32.MaxValue));
+                                El["Id"] = SBStrUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate((uint)Int32.MaxValue));
                             Ref.URI = "#" + El["Id"];
                             Ref.URINode = El;
                             t1.HashDataInfos.Add(Ref);
@@ -359,7 +359,7 @@ namespace SBXMLAdESIntf
                             Inc = new TElXMLInclude(FXAdESVersion);
                             TElXMLDOMElement El = Objs[i] as TElXMLDOMElement;
                             if (String.IsNullOrEmpty(El["Id"]))
-                                El["Id"] = SBUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate((uint)Int32.MaxValue));
+                                El["Id"] = SBStrUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate((uint)Int32.MaxValue));
                             Inc.URI = "#" + El["Id"];
                             Inc.URINode = El;
                             t2.Includes.Add(Inc);

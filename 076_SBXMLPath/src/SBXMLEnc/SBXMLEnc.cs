@@ -291,7 +291,7 @@ namespace SBXMLEnc
 			// load key size (optional)
 			TElXMLDOMElement xmlElemKeySize = SBXMLSec.__Global.FindChildElementEnc(Element, "KeySize");
 			if (xmlElemKeySize != null)
-				FKeySize = SBUtils.__Global.StrToInt(SBUtils.__Global.Trim(SBXMLSec.__Global.GetStrictTextFromXMLElement(xmlElemKeySize)));
+				FKeySize = SBStrUtils.__Global.StrToInt(SBUtils.__Global.Trim(SBXMLSec.__Global.GetStrictTextFromXMLElement(xmlElemKeySize)));
 			
 			// load OAEP params (optional)
 			TElXMLDOMElement xmlElemOAEPparams = SBXMLSec.__Global.FindChildElementEnc(Element, "OAEPparams");
@@ -326,7 +326,7 @@ namespace SBXMLEnc
 			if (KeySize > 0)
 			{
 				xmlElemKeySize = Document.CreateElementNS("http://www.w3.org/2001/04/xmlenc#", "KeySize");
-				elemData = SBUtils.__Global.IntToStr(FKeySize);
+				elemData = SBStrUtils.__Global.IntToStr(FKeySize);
 				
 				if (Formatter != null)
 					Formatter.AppendElementWithText(result, xmlElemKeySize, elemData, 0);

@@ -80,7 +80,7 @@ namespace SBXMLEnc
 			ClonedNs = GetEncryptedDataElements(ResNode);
 			for (i = 0; i <= (ClonedNs.Count - 1); i++)
 			{
-				NodeText = Document.CreateTextNode("ENCRYPTED_DATA_" + SBUtils.__Global.IntToStr(i));
+				NodeText = Document.CreateTextNode("ENCRYPTED_DATA_" + SBStrUtils.__Global.IntToStr(i));
 				// When Node is itself the EncryptedData, the copy is replaced entirely by the
 				// marker.
 				if (ClonedNs[i] == ResNode)
@@ -129,7 +129,7 @@ namespace SBXMLEnc
 
 			for (i = 0; i <= (Ns.Count - 1); i++)
 			{
-				NodeText = FindTextNode(ResNode, "ENCRYPTED_DATA_" + SBUtils.__Global.IntToStr(i)) as TElXMLDOMText;
+				NodeText = FindTextNode(ResNode, "ENCRYPTED_DATA_" + SBStrUtils.__Global.IntToStr(i)) as TElXMLDOMText;
 
 				if (NodeText == null)
 					throw new EElXMLTransformError("Transform internal error");

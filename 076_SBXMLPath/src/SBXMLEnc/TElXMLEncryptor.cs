@@ -592,7 +592,7 @@ namespace SBXMLEnc
 				throw new EElXMLEncryptionError("xedtExternal mode not allowed for Node encryption");
 			
 			// The markup is encoded as UTF-8 before encryption.
-			byte[] buf = SBUtils.__Global.StrToUTF8(s);
+			byte[] buf = SBStrUtils.__Global.StrToUTF8(s);
 			InternalEncrypt(buf);
 		}
 		
@@ -624,7 +624,7 @@ namespace SBXMLEnc
 			else
 				throw new EElXMLEncryptionError("xedtExternal mode not allowed for Node list encryption");
 			
-			byte[] buf = SBUtils.__Global.StrToUTF8(s);
+			byte[] buf = SBStrUtils.__Global.StrToUTF8(s);
 			InternalEncrypt(buf);
 		}
 		

@@ -161,7 +161,7 @@ namespace SBXMLEnc
             // decrypted data import
             if (FEncryptedDataType != 2)
             {
-                DecryptedXML = SBUtils.__Global.UTF8ToStr(OutBlob);
+                DecryptedXML = SBStrUtils.__Global.UTF8ToStr(OutBlob);
 
                 Element = OwnerDocument.CreateElement("none");
                 Element.InnerXML = DecryptedXML;

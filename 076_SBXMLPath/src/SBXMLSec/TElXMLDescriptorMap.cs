@@ -8,6 +8,7 @@ using SBStringList;
 using SBXMLDefs;
 
 using static SBUtils.__Global;
+using static SBConstants.__Global;
 
 namespace SBXMLSec
 {

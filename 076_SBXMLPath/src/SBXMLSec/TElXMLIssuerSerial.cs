@@ -107,7 +107,7 @@ public class TElXMLIssuerSerial : TElXMLCustomElement
 						for (k = 0; k <= i; k++)
 						{
 							SBMath.__Global.LMult(Serial, Base, ref Multiplier);
-							Digit.Digits[0] = (uint) SBUtils.__Global.StrToInt(new string(intVal[k], 1));
+							Digit.Digits[0] = (uint) SBStrUtils.__Global.StrToInt(new string(intVal[k], 1));
 							SBMath.__Global.LAdd(Multiplier, Digit, ref Serial);
 						}
 						
@@ -192,7 +192,7 @@ public class TElXMLIssuerSerial : TElXMLCustomElement
 					Data = RemainderVal.ToString("D9") + Data;
 				}
 				else if (Remainder.Length == 1)
-					Data = SBUtils.__Global.IntToStr((int) Remainder.Digits[0]) + Data;
+					Data = SBStrUtils.__Global.IntToStr((int) Remainder.Digits[0]) + Data;
 			}
 			
 			// The sign is read after the loop has reduced the value to zero.

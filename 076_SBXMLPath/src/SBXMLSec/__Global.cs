@@ -320,7 +320,7 @@ string T = "";
 				else if (CharCode == '&')
 					N.NodeValue = "amp";
 				else
-					N.NodeValue = SBUtils.__Global.IntToStr((int)CharCode);
+					N.NodeValue = SBStrUtils.__Global.IntToStr((int)CharCode);
 				
 				Element.AppendChild(N);
 			}
@@ -371,8 +371,8 @@ string SChar = "";
 					SChar = ">";
 				else if (CharVal == "quot")
 					SChar = "\"";
-				else if (SBUtils.__Global.StrToIntDef(CharVal, -1) >= 0)
-					SChar = new string((char)(ushort)SBUtils.__Global.StrToInt(CharVal), 1);
+				else if (SBStrUtils.__Global.StrToIntDef(CharVal, -1) >= 0)
+					SChar = new string((char)(ushort)SBStrUtils.__Global.StrToInt(CharVal), 1);
 				else
 					SChar = "&" + CharVal + ";";
 				
@@ -428,8 +428,8 @@ string SChar = "";
 				SChar = ">";
 			else if (CharVal == "quot")
 				SChar = "\"";
-			else if (SBUtils.__Global.StrToIntDef(CharVal, -1) >= 0)
-				SChar = new string((char)(ushort)SBUtils.__Global.StrToInt(CharVal), 1);
+			else if (SBStrUtils.__Global.StrToIntDef(CharVal, -1) >= 0)
+				SChar = new string((char)(ushort)SBStrUtils.__Global.StrToInt(CharVal), 1);
 			else
 				SChar = "&" + CharVal + ";";
 			
@@ -1234,7 +1234,7 @@ byte[] Value = default(byte[]);
 					    }
 				    	}
 					    
-					    RDN.Add(B, SBUtils.__Global.StrToUTF8(R), (byte)12);
+					    RDN.Add(B, SBStrUtils.__Global.StrToUTF8(R), (byte)12);
 				    }
     			}
 				R = "";
@@ -1344,7 +1344,7 @@ int Pos = 0;
 					else if (CharCode == '&')
 						N.NodeValue = "amp";
 					else
-						N.NodeValue = SBUtils.__Global.IntToStr((int)CharCode);
+						N.NodeValue = SBStrUtils.__Global.IntToStr((int)CharCode);
 					
 					Element.InsertBefore(N, Ref);
 				}

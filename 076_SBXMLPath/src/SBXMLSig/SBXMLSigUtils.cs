@@ -57,7 +57,7 @@ namespace SBXMLSig
 			FAlgorithm = Element["Algorithm"];
 			TElXMLDOMElement tmpelem = SBXMLSec.__Global.FindChildElementSig(Element, "HMACOutputLength");
 			if (tmpelem != null)
-				FHMACOutputLength = SBUtils.__Global.StrToInt(SBUtils.__Global.Trim(
+				FHMACOutputLength = SBStrUtils.__Global.StrToInt(SBUtils.__Global.Trim(
 					SBXMLSec.__Global.GetStrictTextFromXMLElement(tmpelem)));
 		}
 
@@ -77,7 +77,7 @@ namespace SBXMLSig
 			if (FHMACOutputLength > 0)
 			{
 				tmpelem = Document.CreateElementNS("http://www.w3.org/2000/09/xmldsig#", "HMACOutputLength");
-				tmpstr = SBUtils.__Global.IntToStr(FHMACOutputLength);
+				tmpstr = SBStrUtils.__Global.IntToStr(FHMACOutputLength);
 				if (Formatter != null)
 					Formatter.AppendElementWithText(tmpret, tmpelem, tmpstr, 0);
 				else

@@ -29,7 +29,7 @@ namespace SBXMLSig
 		protected Byte[] CalculateHMAC(byte[] Buf, SBHashFunction.TElHMACKeyMaterial Key, Int16 aMethod)
 		{
 			SBHashFunction.TElHashFunction HashFunc;
-			Byte[] Result = SBUtils.__Global.EmptyArray;
+			Byte[] Result = SBUtils.__Global.EmptyArray();
 			int alg;
 			switch (aMethod)
 			{

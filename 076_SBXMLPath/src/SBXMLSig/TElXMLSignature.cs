@@ -92,7 +92,7 @@ namespace SBXMLSig
 				// exists. It is also written to an element that has already been saved.
 				if ((FID == null) || (FID.Length == 0))
 				{
-					FID = "Signature-" + SBUtils.__Global.IntToStr((int)(SBRandom.__Global.SBRndGenerate(2147483647)));
+					FID = "Signature-" + SBStrUtils.__Global.IntToStr((int)(SBRandom.__Global.SBRndGenerate(2147483647)));
 					if (FXMLElement != null)
 						FXMLElement["Id"] = FID;
 				}
@@ -117,7 +117,7 @@ namespace SBXMLSig
 					String ID = FQualifyingProperties.SignedProperties.ID;
 					if (ID == null || (ID.Length == 0))
 					{
-						ID = "SignedProperties-" + SBUtils.__Global.IntToStr((int)(SBRandom.__Global.SBRndGenerate(2147483647)));
+						ID = "SignedProperties-" + SBStrUtils.__Global.IntToStr((int)(SBRandom.__Global.SBRndGenerate(2147483647)));
 						FQualifyingProperties.SignedProperties.ID = ID;
 					}
 					V.RefType = SBXMLAdES.__Global.GetXAdESReferenceType(FQualifyingProperties.XAdESVersion);
@@ -126,7 +126,7 @@ namespace SBXMLSig
 					SBXMLCore.TElXMLDOMElement El = FQualifyingProperties.SignedProperties.SaveToXML(Doc);
 					Block.AppendChild(El);
 					ID = El.GetOuterXMLCanonical(1);
-					V.URIData = SBUtils.__Global.StrToUTF8(ID);
+					V.URIData = SBStrUtils.__Global.StrToUTF8(ID);
 					
 					} finally {
 						Tmp = Block;
@@ -152,7 +152,7 @@ namespace SBXMLSig
 							String ID = (V.URINode as SBXMLCore.TElXMLDOMElement)["Id"];
 							if (ID == null || (ID.Length == 0))
 							{
-								ID = "SignedProperties-" + SBUtils.__Global.IntToStr((int)(SBRandom.__Global.SBRndGenerate(2147483647)));
+								ID = "SignedProperties-" + SBStrUtils.__Global.IntToStr((int)(SBRandom.__Global.SBRndGenerate(2147483647)));
 								(V.URINode as SBXMLCore.TElXMLDOMElement)["Id"] = ID;
 							}
 							V.URI = "#" + ID;

@@ -344,18 +344,18 @@ namespace SBXMLSig{
 				// 0x7FFFFFFF.
 				if (FSignature.FQualifyingProperties != null && ((FSignature.FQualifyingProperties.XAdESVersion == 1) || (FSignature.FQualifyingProperties.XAdESVersion == 2))){
 					if (string.IsNullOrEmpty(FSignature.SignedInfo.ID))
-						FSignature.SignedInfo.ID = "SignedInfo-" + SBUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate(0x7FFFFFFF));
+						FSignature.SignedInfo.ID = "SignedInfo-" + SBStrUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate(0x7FFFFFFF));
 					if (FReferences != null){
 						int I;
 						int LastIndex = FReferences.Count - 1;
 						for (I = 0; I <= LastIndex; ++I){
 							R = FReferences[I];
 							if (string.IsNullOrEmpty(R.ID))
-								R.ID = "Ref-" + SBUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate(0x7FFFFFFF));
+								R.ID = "Ref-" + SBStrUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate(0x7FFFFFFF));
 						}
 					}
 					if ((!FSignature.QualifyingProperties.SignedProperties.IsEmpty()) && string.IsNullOrEmpty(FSignature.SignedInfo.FSigPropRef.ID))
-						FSignature.SignedInfo.FSigPropRef.ID = "Ref-" + SBUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate(0x7FFFFFFF));
+						FSignature.SignedInfo.FSigPropRef.ID = "Ref-" + SBStrUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate(0x7FFFFFFF));
 				}
 				if (Node != null){
 					if (FSignatureType == 2){
@@ -447,10 +447,10 @@ namespace SBXMLSig{
 				}
 				if (FSignature.FQualifyingProperties != null && !FSignature.QualifyingProperties.SignedProperties.IsEmpty()){
 					if (FSignature.FQualifyingProperties.XAdESVersion == 1 && (FSignature.FQualifyingProperties.SignedProperties.SignedSignatureProperties.XMLElement != null) && string.IsNullOrEmpty(FSignature.FQualifyingProperties.SignedProperties.SignedSignatureProperties.XMLElement.get_AttribStringsDefault("Id"))){
-						FSignature.FQualifyingProperties.SignedProperties.SignedSignatureProperties.XMLElement.set_AttribStringsDefault("Id","SignedSignatureProperties-" + SBUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate(0x7FFFFFFF)));
+						FSignature.FQualifyingProperties.SignedProperties.SignedSignatureProperties.XMLElement.set_AttribStringsDefault("Id","SignedSignatureProperties-" + SBStrUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate(0x7FFFFFFF)));
 					}
 					if (FSignature.FQualifyingProperties.XAdESVersion == 1 && (FSignature.FQualifyingProperties.SignedProperties.SignedDataObjectProperties.XMLElement != null) && string.IsNullOrEmpty(FSignature.FQualifyingProperties.SignedProperties.SignedDataObjectProperties.XMLElement.get_AttribStringsDefault("Id"))){
-						FSignature.FQualifyingProperties.SignedProperties.SignedDataObjectProperties.XMLElement.set_AttribStringsDefault("Id","SignedDataObjectProperties-" + SBUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate(0x7FFFFFFF)));
+						FSignature.FQualifyingProperties.SignedProperties.SignedDataObjectProperties.XMLElement.set_AttribStringsDefault("Id","SignedDataObjectProperties-" + SBStrUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate(0x7FFFFFFF)));
 					}
 					// The digest is recomputed after any XAdES Ids are added. The text of the
 					// DigestValue element is replaced only when the value has changed.
@@ -480,11 +480,11 @@ namespace SBXMLSig{
 				// signed-properties digest have been written into it. Otherwise the signature
 				// would not cover the final digests.
 				s = SignedInfo.GetOuterXMLCanonical(FCanonicalizationMethod);
-				Buf = SBUtils.__Global.StrToUTF8(s);
+				Buf = SBStrUtils.__Global.StrToUTF8(s);
 				// A timestamp needs an Id on SignatureValue to point at. It is set before signing,
 				// and also on an element that already exists, so the saved XML matches.
 				if (FXAdESProcessor != null && FXAdESProcessor.TSPClient != null && string.IsNullOrEmpty(FSignature.SignatureValue.ID)){
-					FSignature.SignatureValue.ID = "SignatureValue-" + SBUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate(0x7FFFFFFF));
+					FSignature.SignatureValue.ID = "SignatureValue-" + SBStrUtils.__Global.IntToStr((int)SBRandom.__Global.SBRndGenerate(0x7FFFFFFF));
 					if (FSignature.SignatureValue.XMLElement != null) FSignature.SignatureValue.XMLElement["Id"] = FSignature.SignatureValue.ID;
 				}
 				FSignedInfo = Buf;

@@ -152,7 +152,7 @@ namespace SBXMLSig
 			if (tmpelem != null)
 			{
 				tmpstr = tmpelem.GetOuterXMLCanonical(FCanonicalizationMethod);
-				FSignedInfo = SBUtils.__Global.StrToUTF8(tmpstr);
+				FSignedInfo = SBStrUtils.__Global.StrToUTF8(tmpstr);
 			}
 
 			tmpstr = Signature.SignedInfo.SignatureMethod.Algorithm;

@@ -488,7 +488,7 @@ namespace SBXMLTransform
 				Temp = Node.GetOuterXMLCanonical(this.CanonicalizationMethod, this.InclusiveNamespacesPrefixList);
 
 			// Canonical output is always UTF-8. A null node leaves the data cleared with status 1.
-			FTransformedData = SBUtils.__Global.StrToUTF8(Temp);
+			FTransformedData = SBStrUtils.__Global.StrToUTF8(Temp);
 			return Result;
 		}
 
@@ -519,7 +519,7 @@ namespace SBXMLTransform
 				else
 					XMLData = XMLData + Nodes[i].GetOuterXMLCanonical(this.CanonicalizationMethod, this.InclusiveNamespacesPrefixList);
 			}
-			FTransformedData = SBUtils.__Global.StrToUTF8(XMLData);
+			FTransformedData = SBStrUtils.__Global.StrToUTF8(XMLData);
 			return Result;
 		}
 

@@ -193,7 +193,7 @@ public class __Global
             else
                 NodeData = Node.GetOuterXMLCanonical(TSBXMLCanonicalizationMethod.cmInclusive);
 
-            Result = SBUtils.__Global.StrToUTF8(NodeData);
+            Result = SBStrUtils.__Global.StrToUTF8(NodeData);
         }
         else
         {
@@ -336,7 +336,7 @@ public class __Global
             }
         }
 
-        return SBUtils.__Global.StrToUTF8(Result);
+        return SBStrUtils.__Global.StrToUTF8(Result);
     }
 
 

@@ -365,22 +365,22 @@ namespace SBXMLTransform
 		// Transforms XML data to binary data.
 		public byte[] TransformData(SBXMLCore.TElXMLDOMNode Node)
 		{
-			return TransformData(SBUtils.__Global.EmptyArray, Node, null, null, null);
+			return TransformData(SBUtils.__Global.EmptyArray(), Node, null, null, null);
 		}
 
 		public byte[] TransformData(SBXMLCore.TElXMLDOMNode Node, SBXMLCore.TElXMLDOMNode ReferenceNode)
 		{
-			return TransformData(SBUtils.__Global.EmptyArray, Node, null, ReferenceNode, null);
+			return TransformData(SBUtils.__Global.EmptyArray(), Node, null, ReferenceNode, null);
 		}
 
 		public byte[] TransformData(SBXMLCore.TElXMLDOMNodeList Nodes)
 		{
-			return TransformData(SBUtils.__Global.EmptyArray, null, Nodes, null, null);
+			return TransformData(SBUtils.__Global.EmptyArray(), null, Nodes, null, null);
 		}
 
 		public byte[] TransformData(SBXMLCore.TElXMLDOMNodeList Nodes, SBXMLCore.TElXMLDOMNode[] ReferenceNodes)
 		{
-			return TransformData(SBUtils.__Global.EmptyArray, null, Nodes, null, ReferenceNodes);
+			return TransformData(SBUtils.__Global.EmptyArray(), null, Nodes, null, ReferenceNodes);
 		}
 
 		public int Count

@@ -696,7 +696,7 @@ public class __Global
             while (Node != null)
             {
                 if ((Node.NodeType == 1 && SBStrUtils.__Global.StringToLowerInvariant(Node.LocalName) == Elcase) &&
-                    ((Node.NamespaceURI == NamespaceURI) || ((SBUtils.__Global.StringIsEmpty(NSlcase) && (Node.Prefix == DefaultPrefix)))))
+                    ((Node.NamespaceURI == NamespaceURI) || ((SBStrUtils.__Global.StringIsEmpty(NSlcase) && (Node.Prefix == DefaultPrefix)))))
                 {
                     Result = Node as TElXMLDOMElement;
                     break;
@@ -795,7 +795,7 @@ public class __Global
                 throw new EElXMLError(725251, SXMLFailedIdExtract);
 
             Result = SBStrUtils.__Global.StringSubstring(Result, 12, J - 13 + 1);
-            if (SBUtils.__Global.StringIsEmpty(Result))
+            if (SBStrUtils.__Global.StringIsEmpty(Result))
                 throw new EElXMLError(725251, SXMLFailedIdExtract);
 
             Result = Result.Replace("\'", "");
@@ -829,7 +829,7 @@ public class __Global
                 return false;
 
             Result = SBStrUtils.__Global.StringSubstring(Result, 12, J - 13 + 1);
-            if (SBUtils.__Global.StringIsEmpty(Result))
+            if (SBStrUtils.__Global.StringIsEmpty(Result))
                 return false;
 
             Result = Result.Replace("\'", "");
@@ -850,10 +850,10 @@ public class __Global
         }
 
         string Result = Element["Id"];
-        if (SBUtils.__Global.StringIsEmpty(Result))
+        if (SBStrUtils.__Global.StringIsEmpty(Result))
         {
             Result = Element["ID"];
-            if (SBUtils.__Global.StringIsEmpty(Result))
+            if (SBStrUtils.__Global.StringIsEmpty(Result))
             {
                 Result = Element["id"];
             }
@@ -882,7 +882,7 @@ public class __Global
                 CurAttr = Element.Attributes.get_ItemDefault(I);
                 if ((CurAttr.NodeType == 2 &&
                     ((CurAttr.LocalName == "Id") || (CurAttr.LocalName == "ID") || (CurAttr.LocalName == "id"))) &&
-                    SBUtils.__Global.StringIsEmpty(CurAttr.NamespaceURI))
+                    SBStrUtils.__Global.StringIsEmpty(CurAttr.NamespaceURI))
                 {
                     CurAttr.NodeValue = Value;
                     return;
@@ -977,7 +977,7 @@ public class __Global
                     J = (int)(J + 1);
                 Prefix = SBStrUtils.__Global.StringTrim(SBStrUtils.__Global.StringSubstring(S, 0, J - 0));
                 S = SBStrUtils.__Global.StringTrim(SBStrUtils.__Global.StringSubstring(S, J + 1));
-                if (SBUtils.__Global.StringIsEmpty(Prefix))
+                if (SBStrUtils.__Global.StringIsEmpty(Prefix))
                     continue;
 
                 if (Prefix == "#default")
@@ -1199,7 +1199,7 @@ public class __Global
         bool isMinus;
         System.DateTime Result;
 
-        if (SBUtils.__Global.StringIsEmpty(Value))
+        if (SBStrUtils.__Global.StringIsEmpty(Value))
         {
             Result = new System.DateTime(0);
             return Result;

@@ -98,7 +98,7 @@ namespace SBXMLAdES
 		public override bool IsEmpty()
 		{
 			// Encoding is left out of the test; only Id and data count.
-			return (SBStrUtils.__Global.Length(FID) == 0) && (SBUtils.__Global.GetLengthInt(FData) == 0);
+			return (SBUtils.__Global.Length(FID) == 0) && (SBUtils.__Global.GetLengthInt(FData) == 0);
 		}
 
 		public override void LoadFromXML(TElXMLDOMElement Element)
@@ -130,7 +130,7 @@ namespace SBXMLAdES
 					lStr = SBStrUtils.__Global.StringTrim(Element.get_AttribStrings("Encoding"));
 					// The attribute is trimmed but, unlike the Qualifier compare, case counts. A
 					// blank value means DER.
-					if ((SBStrUtils.__Global.Length(lStr) == 0) || (lStr == "http://uri.etsi.org/01903/v1.2.2#DER"))
+					if ((SBUtils.__Global.Length(lStr) == 0) || (lStr == "http://uri.etsi.org/01903/v1.2.2#DER"))
 					{
 						FEncoding = 1;
 					}
@@ -191,7 +191,7 @@ namespace SBXMLAdES
 			string lStr = null;
 			TElXMLDOMElement Result = Document.CreateElementNS(FNamespaceURI, FName);
 			FXMLElement = Result;
-			if (SBStrUtils.__Global.Length(FID) > 0)
+			if (SBUtils.__Global.Length(FID) > 0)
 			{
 				Result.set_AttribStrings("Id", FID);
 			}

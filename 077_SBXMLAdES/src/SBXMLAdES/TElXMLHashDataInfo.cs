@@ -67,7 +67,7 @@ namespace SBXMLAdES
 		public override bool IsEmpty()
 		{
 			// Only the URI and the transforms count; the context set for hashing is left out.
-			return (SBStrUtils.__Global.Length(FURI) == 0) && (FTransformChain.Count == 0);
+			return (SBUtils.__Global.Length(FURI) == 0) && (FTransformChain.Count == 0);
 		}
 
 		public override void LoadFromXML(TElXMLDOMElement Element)

@@ -96,7 +96,7 @@ namespace SBXMLAdES
 		{
 			// The qualifier is left out of the test, so an element holding only a non-default
 			// qualifier still counts as empty.
-			return (SBStrUtils.__Global.Length(FIdentifier) == 0) && (SBStrUtils.__Global.Length(FDescription) == 0) && (FDocumentationReferences.Count == 0);
+			return (SBUtils.__Global.Length(FIdentifier) == 0) && (SBUtils.__Global.Length(FDescription) == 0) && (FDocumentationReferences.Count == 0);
 		}
 
 		public override void LoadFromXML(TElXMLDOMElement Element)
@@ -128,7 +128,7 @@ namespace SBXMLAdES
 					// " oidasurn " and "OIDASURN" all give 2.
 					lStr = SBStrUtils.__Global.StringToLowerInvariant(SBStrUtils.__Global.StringTrim(lChild.get_AttribStrings("Qualifier")));
 					// A missing or blank Qualifier attribute means the default value 1.
-					if (SBStrUtils.__Global.Length(lStr) == 0)
+					if (SBUtils.__Global.Length(lStr) == 0)
 					{
 						FIdentifierQualifier = 1;
 					}
@@ -230,7 +230,7 @@ namespace SBXMLAdES
 				Result.AppendChild(lNode);
 			}
 
-			if (SBStrUtils.__Global.Length(FDescription) > 0)
+			if (SBUtils.__Global.Length(FDescription) > 0)
 			{
 				lNode = Document.CreateElementNS(FNamespaceURI, "Description");
 				if (Formatter != null)

@@ -51,7 +51,7 @@ namespace MelnoDex
                 // without an offset and reads from the start of the array.
                 if (Index > 0)
                 {
-                    InputCopy = SBStrUtils.__Global.Copy(Buffer, Index, Size);
+                    InputCopy = SBUtils.__Global.Copy(Buffer, Index, Size);
                     SBZlib.__Global.CompressEx(ref FZLibCtx, InputCopy, (System.UInt32)Size, ref OutBuffer, ref OutSize, false);
                     SBUtils.__Global.ReleaseArray(ref InputCopy);
                 }

@@ -15,6 +15,8 @@ using SBZipCoder;
 using SBZipEntities;
 using SBZipProcessor;
 using SBZipUtils;
+using static SBStrUtils.__Global;
+using static SBUtils.__Global;
 
 namespace MelnoDex 
 {

@@ -99,7 +99,7 @@ namespace SBArcGZip
 				// decompressor reads from the start of the buffer.
 				if (Index > 0)
 				{
-					byte[] h = SBStrUtils.__Global.Copy(Buffer, Index, Size);
+					byte[] h = SBUtils.__Global.Copy(Buffer, Index, Size);
 					SBZlib.__Global.DecompressEx(ref FZLibCtx, h, (uint)(Size), new SBZlib.TSBZLibOutputFunc(
 						DecomprOutput), null);
 					SBUtils.__Global.ReleaseArray(ref h);
