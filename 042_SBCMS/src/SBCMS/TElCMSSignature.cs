@@ -28,6 +28,7 @@ using SBX509Ext;
 using SBASN1Utils;
 using SBRandom;
 using SBCRL;
+using SBCRLStorage;
 using SBMessages;
 using SBOCSPClient;
 using SBPKCS10;
@@ -45,7 +46,7 @@ namespace SBCMS
 {
 
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElCMSSignature : TSBDisposableBase
+	public partial class TElCMSSignature : TSBDisposableBase
 	{
 		protected internal TElPKCS7Signer FPKCS7Signer;
 		protected internal bool FDestroyPKCS7Signer;

@@ -23,7 +23,7 @@ using static SBEncoding.__Global;
 namespace SBOCSPServer
 {
 	[StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto), ToolboxItem(true)]
-	public class TElOCSPServer : TElOCSPClass
+	public partial class TElOCSPServer : TElOCSPClass
 	{
 		
 		private TElMemoryCertStorage FRequestCertificates;

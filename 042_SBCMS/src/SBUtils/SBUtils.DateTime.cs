@@ -9,8 +9,6 @@ namespace SBUtils
 	/// </summary>
 	public static partial class __Global
 	{
-		static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
 		public static DateTime EmptyDateTime()
 		{
 			return DateTime.MinValue;
@@ -29,16 +27,6 @@ namespace SBUtils
 		public static DateTime UTCNow()
 		{
 			return DateTime.UtcNow;
-		}
-
-		public static DateTime DateTimeUtcNow()
-		{
-			return DateTime.UtcNow;
-		}
-
-		public static DateTime DateTimeNow()
-		{
-			return DateTime.Now;
 		}
 
 		public static int DateTimeCompare(DateTime D1, DateTime D2)
@@ -114,19 +102,6 @@ namespace SBUtils
 		public static DateTime UTCTimeToLocalTime(DateTime D)
 		{
 			return DateTime.SpecifyKind(D, DateTimeKind.Utc).ToLocalTime();
-		}
-
-		/// <summary>
-		/// Seconds since 1970-01-01 of a UTC time.
-		/// </summary>
-		public static long DateTimeToUnixTime(DateTime D)
-		{
-			return (long)Math.Floor((DateTime.SpecifyKind(D, DateTimeKind.Utc) - UnixEpoch).TotalSeconds);
-		}
-
-		public static DateTime UnixTimeToDateTime(long Seconds)
-		{
-			return UnixEpoch.AddSeconds(Seconds).ToUniversalTime();
 		}
 
 		/// <summary>

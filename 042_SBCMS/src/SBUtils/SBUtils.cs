@@ -169,13 +169,7 @@ namespace SBUtils
 			S = null;
 		}
 
-		/// <summary>
-		/// An AnsiString is held as bytes; it is zeroed and let go of.
-		/// </summary>
-		public static void ReleaseString(ref byte[] S)
-		{
-			ReleaseArray(ref S);
-		}
+
 
 		public static byte[] CloneArray(byte[] A)
 		{
@@ -721,57 +715,10 @@ namespace SBUtils
 				Array.Reverse(Buffer, i, 2);
 		}
 
-		/// <summary>
-		/// The bytes of a plain structure as it is laid out in memory.
-		/// </summary>
-		public static byte[] StructureToByteArray<T>(T Structure) where T : struct
-		{
-			int Size = Marshal.SizeOf(typeof(T));
-			byte[] Result = new byte[Size];
-			IntPtr P = Marshal.AllocHGlobal(Size);
-			try
-			{
-				Marshal.StructureToPtr(Structure, P, false);
-				Marshal.Copy(P, Result, 0, Size);
-			}
-			finally
-			{
-				Marshal.FreeHGlobal(P);
-			}
-			return Result;
-		}
-
-		public static byte[] StructureToByteArray(TMessageDigest128 Digest) { return Digest.Value; }
-		public static byte[] StructureToByteArray(TMessageDigest160 Digest) { return Digest.Value; }
-		public static byte[] StructureToByteArray(TMessageDigest224 Digest) { return Digest.Value; }
-		public static byte[] StructureToByteArray(TMessageDigest256 Digest) { return Digest.Value; }
-		public static byte[] StructureToByteArray(TMessageDigest384 Digest) { return Digest.Value; }
-		public static byte[] StructureToByteArray(TMessageDigest512 Digest) { return Digest.Value; }
-
-		public static byte[] DigestToBinary128(TMessageDigest128 Digest) { return Digest.Value; }
-		public static byte[] DigestToBinary160(TMessageDigest160 Digest) { return Digest.Value; }
-		public static byte[] DigestToByteArray128(TMessageDigest128 Digest) { return Digest.Value; }
-		public static byte[] DigestToByteArray160(TMessageDigest160 Digest) { return Digest.Value; }
 
 		public static void ByteArrayToDigest128(byte[] Buffer, int Offset, ref TMessageDigest128 Digest)
 		{
-			Digest = new TMessageDigest128(CloneArray(Buffer, Offset, 16));
-		}
-
-		public static bool CompareMD128(TMessageDigest128 D1, TMessageDigest128 D2)
-		{
-			return CompareContent(D1.Value, D2.Value);
-		}
-
-		public static bool CompareMD160(TMessageDigest160 D1, TMessageDigest160 D2)
-		{
-			return CompareContent(D1.Value, D2.Value);
-		}
-
-		public static string DigestToStr128(TMessageDigest128 Digest, bool LowerCase)
-		{
-			string S = BinaryToString(Digest.Value);
-			return LowerCase ? S.ToLowerInvariant() : S;
+			Digest = ByteArrayToDigest128(CloneArray(Buffer, Offset, 16));
 		}
 
 		#endregion
@@ -874,16 +821,6 @@ namespace SBUtils
 			return S == null ? "" : System.Text.Encoding.Default.GetString(S);
 		}
 
-		public static byte[] AnsiStringOfBytes(byte[] A)
-		{
-			return CloneArray(A) ?? new byte[0];
-		}
-
-		public static byte[] BytesOfAnsiString(byte[] S)
-		{
-			return CloneArray(S) ?? new byte[0];
-		}
-
 		public static byte[] BytesOf(string S)
 		{
 			return BytesOfString(S);
@@ -952,11 +889,6 @@ namespace SBUtils
 		public static int GetLengthInt(string S)
 		{
 			return Length(S);
-		}
-
-		public static string GenerateGUID()
-		{
-			return Guid.NewGuid().ToString("B").ToUpperInvariant();
 		}
 
 		#endregion

@@ -1,26 +1,24 @@
 using System;
+using System.Collections;
 
 namespace SBUtils
 {
 	/// <summary>
-	/// A list that owns disposable objects: Clear and the list's own Dispose dispose the items
-	/// it still holds. RemoveAt only takes an item out; its caller frees it.
+	/// A list that owns its objects: Clear and Destroy dispose every item that can be disposed.
+	/// Replacing an item through the indexer does not dispose the old one.
 	/// </summary>
-	public partial class TSBDisposableObjectList : System.Collections.ArrayList, IDisposable
+	public class TSBDisposableObjectList : ArrayList, IDisposable
 	{
-		public TSBDisposableObjectList() : base()
-		{
-		}
-
 		public override void Clear()
 		{
-			for (int i = Count - 1; i >= 0; i--)
+			object[] Items = ToArray();
+			base.Clear();
+			foreach (object Item in Items)
 			{
-				IDisposable D = this[i] as IDisposable;
+				IDisposable D = Item as IDisposable;
 				if (D != null)
 					D.Dispose();
 			}
-			base.Clear();
 		}
 
 		/// <summary>
@@ -35,9 +33,14 @@ namespace SBUtils
 			return Item;
 		}
 
-		public void Dispose()
+		public virtual void Destroy()
 		{
 			Clear();
+		}
+
+		public void Dispose()
+		{
+			Destroy();
 		}
 	}
 }

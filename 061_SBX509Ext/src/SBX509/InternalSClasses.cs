@@ -6,8 +6,10 @@ using System.Runtime.InteropServices;
 using SBUtils;
 using SBConstants;
 using System.Security.Cryptography;
+using SBPKCS7Utils;
 
 namespace SBX509 {
+#if KEPT_OUT_REPEAT // repeat of SBX509.TValidity; the copy built is in 042_SBCMS/src/SBX509/SBX509.cs
 	public struct TValidity
 	{
 		// A moment when the certificate becomes valid.
@@ -16,6 +18,7 @@ namespace SBX509 {
 		// A moment when the certificate becomes invalid.
 		public System.DateTime NotAfter;
 	}
+#endif
 	
 	public struct TLongDSAParams 
 	{
@@ -46,7 +49,7 @@ namespace SBJKS
 namespace SBX509Ext
 {
 	[StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
-	public class TElPermanentIdentifier : MarshalByRefObject
+	public partial class TElPermanentIdentifier : MarshalByRefObject
 	{
 		internal byte[] FPermanentIdentifier;
 		
@@ -99,7 +102,7 @@ namespace SBSymmetricCrypto {
       return FKey.IV;
     }
     
-    protected override int GetBits()
+    protected internal override int GetBits()
     {
       return FKey.Bits;
     }
