@@ -25,10 +25,28 @@ namespace SBUtils
 		}
 
 		/// <summary>
-		/// A key is verified by the publisher's signature over it; no verifying key ships with
-		/// these sources, so no key passes.
+		/// The key is the hex of a DER structure. TElSwSPlainLicenseKeyProcessingUnit reads its
+		/// fields; a key whose structure reads is still only valid once the publisher's signature
+		/// over it verifies, and no verifying key ships with these sources, so no key passes.
 		/// </summary>
 		static bool VerifyLicenseKey(string Key)
+		{
+			byte[] Source = StringToBinary((Key ?? "").Trim());
+			if (Source.Length == 0)
+				return false;
+			ArrayList Stack = new ArrayList();
+			SwSPushByteArray(Stack, Source);
+			using (TElSwSPlainLicenseKeyProcessingUnit Unit = new TElSwSPlainLicenseKeyProcessingUnit())
+				if (Unit.Process(Stack) != 7)
+					return false;
+			return LicenseSignatureVerifies(Stack);
+		}
+
+		/// <summary>
+		/// Checks the publisher's signature over the fields read onto Stack. The publisher's key is
+		/// not part of these sources, so no signature verifies.
+		/// </summary>
+		static bool LicenseSignatureVerifies(ArrayList Stack)
 		{
 			return false;
 		}

@@ -9,11 +9,9 @@ using static SBStrUtils.__Global;
 namespace SBUtils
 {
 	using SBStrUtils;
-	using SBUtilsResource;
 	using SBASN1;
 	using SBASN1Tree;
 	using SBUtils;
-	using SBUtilsCore;
 
 
 	/// <summary>

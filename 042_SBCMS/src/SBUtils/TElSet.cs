@@ -36,16 +36,19 @@ namespace SBUtils
 		/// </summary>
 		public static bool op_In(object Element, TElSet Set)
 		{
-			return Set != null && Element != null && Set.FItems.Contains(Ordinal(Element));
+			return (object)Set != null && Element != null && Set.FItems.Contains(Ordinal(Element));
 		}
 
 		/// <summary>
-		/// Set equality with the members listed in Items (Pascal's "Actions <> []").
+		/// Set equality with the members listed in Items (Pascal's "Actions <> []"); against null
+		/// it is the plain reference test.
 		/// </summary>
 		public static bool operator ==(TElSet Set, object[] Items)
 		{
+			if (Items == null)
+				return (object)Set == null;
 			TElSet Other = new TElSet(Items);
-			return Set == null ? Other.FItems.Count == 0 : Set.FItems.SetEquals(Other.FItems);
+			return (object)Set == null ? Other.FItems.Count == 0 : Set.FItems.SetEquals(Other.FItems);
 		}
 
 		public static bool operator !=(TElSet Set, object[] Items)
