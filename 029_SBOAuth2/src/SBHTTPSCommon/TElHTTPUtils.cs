@@ -237,7 +237,7 @@ public class TElHTTPUtils {
     String h = String.Empty;
     h = Name + ":";
     for (i = 0; i <= (Headers.Count - 1); i++) {
-      s = Headers[i];
+      s = (string)Headers[i];
       // Matching is case-insensitive on the prefix "Name:", so only the first header with that
       // name is replaced and later duplicates stay.
       if (SBStrUtils.__Global.StringStartsWith(s, h, true)) {
@@ -267,7 +267,7 @@ public class TElHTTPUtils {
     result = SBStrUtils.__Global.EmptyString;
     h = Name + ":";
     for (i = 0; i <= (Headers.Count - 1); i++) {
-      s = Headers[i];
+      s = (string)Headers[i];
       if (SBStrUtils.__Global.StringStartsWith(s, h, true)) {
         result = SBStrUtils.__Global.StringTrim(SBStrUtils.__Global.StringSubstring(s, h.Length + 0));
         return result;
@@ -290,7 +290,7 @@ public class TElHTTPUtils {
     String s = String.Empty;
     h = Name + ":";
     for (i = 0; i <= (Headers.Count - 1); i++) {
-      s = Headers[i];
+      s = (string)Headers[i];
       // Every matching header is appended to Res in list order; Res is not cleared first.
       if (SBStrUtils.__Global.StringStartsWith(s, h, true))
         Res.Add(SBStrUtils.__Global.StringTrim(SBStrUtils.__Global.StringSubstring(s, h.Length + 0)));
@@ -309,12 +309,12 @@ public class TElHTTPUtils {
     String Name = String.Empty;
     String Value = String.Empty;
     for (i = 0; i <= (Source.Count - 1); i++) {
-      j = SBStrUtils.__Global.StringIndexOf(Source[i], ':');
+      j = SBStrUtils.__Global.StringIndexOf((string)Source[i], ':');
       if (j >= 0) {
         // Only text up to the first colon is the name, so values containing colons, such as URLs,
         // stay intact; lines without a colon are skipped.
-        Name = SBStrUtils.__Global.StringTrimEnd(SBStrUtils.__Global.StringSubstring(Source[i], 0, j - 0));
-        Value = SBStrUtils.__Global.StringTrimStart(SBStrUtils.__Global.StringSubstring(Source[i], j + 1));
+        Name = SBStrUtils.__Global.StringTrimEnd(SBStrUtils.__Global.StringSubstring((string)Source[i], 0, j - 0));
+        Value = SBStrUtils.__Global.StringTrimStart(SBStrUtils.__Global.StringSubstring((string)Source[i], j + 1));
         // Going through SetHeaderByName means a source header overwrites the first same-named
         // target header instead of adding a duplicate.
         SetHeaderByName(Target, Name, Value);

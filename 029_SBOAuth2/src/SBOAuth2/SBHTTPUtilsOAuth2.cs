@@ -48,6 +48,8 @@ public class EElOAuth2Error : SBUtils.ESecureBlackboxError {
   }
   public EElOAuth2Error(String AMessage) : base(AMessage) {
   }
+  public EElOAuth2Error(String Message, Int32 Code, Int32 Fake) : base(Message, Code, Fake) {
+  }
 }
 /// <summary>
 /// Implements a generic exception type for OAuth2 Redirect receiver errors.
@@ -113,6 +115,19 @@ public class EElOAuth2ServerError : SBUtils.ESecureBlackboxError {
   /// for, so an index into this array depends on that order.
   /// </summary>
   private static readonly String[] ErrorNames = new String[]{"Access Denied", "Invalid Client", "Invalid Grant", "Invalid Request", "Invalid Scope", "Server Failure", "Temporarily Unavailable", "Unauthorized Client", "Unsupported Grant Type", "Unsupported Response Type"};
+  private static readonly String[] ErrorCodes = new String[]{"access_denied", "invalid_client", "invalid_grant", "invalid_request", "invalid_scope", "server_error", "temporarily_unavailable", "unauthorized_client", "unsupported_grant_type", "unsupported_response_type"};
+  /// <summary>
+  /// An error the authorization server returned: the error code it sent (known ones give their
+  /// SB_OAUTH2_SERVER_ERROR_* code and label), its description, URI and the state parameter.
+  /// </summary>
+  public EElOAuth2ServerError(String Error, String Description, String URI, String State)
+    : base(SBOAuth2.__Global.SB_OAUTH2_SERVER_ERROR_UNKNOWN + Array.IndexOf(ErrorCodes, Error) + 1, "Server reports: %s\r\nDescription: %s\r\nURI: %s\r\n",
+      Array.IndexOf(ErrorCodes, Error) < 0 ? Error : ErrorNames[Array.IndexOf(ErrorCodes, Error)], Description, URI) {
+    FError = Error;
+    FDescription = Description;
+    FURI = URI;
+    FState = State;
+  }
   /// <summary>
   /// Provides descriptive information about the error.
   /// </summary>

@@ -266,7 +266,7 @@ internal static string GetHeaderByName(SBStringList.TElStringList Headers, strin
 
    	for (I = 0, Last = Headers.Count - 1; I <= Last; I++) 
    	{
-    	S = Headers[I];
+    	S = (string)Headers[I];
     	N = Name != null ? Name.Length : 0;
     	
     	// The name must be followed directly by ':', so "Content-Type" does not match a
@@ -293,7 +293,7 @@ internal static void SetHeaderByName(SBStringList.TElStringList Headers, string 
 
    	for (I = 0, Last = Headers.Count - 1; I <= Last; I++) 
    	{
-    	S = Headers[I];
+    	S = (string)Headers[I];
     	N = Name != null ? Name.Length : 0;
     	
     	// Only the first matching line is replaced; later duplicates of the same header stay in
@@ -372,6 +372,16 @@ internal static string GetHeaderParam(string Value, string ParamName)
 }
 
 
+
+internal static void AddParam(System.Text.StringBuilder SB, string ParamName, string ParamValue)
+{
+	// '&' goes only between parameters; after a trailing '?' or in an empty builder the first
+	// parameter goes in bare. Names and values are appended as given.
+	if (SB.Length > 0 && SB[SB.Length - 1] != '?') SB.Append('&');
+	SB.Append(ParamName);
+	SB.Append('=');
+	SB.Append(ParamValue);
+}
 }
 
 

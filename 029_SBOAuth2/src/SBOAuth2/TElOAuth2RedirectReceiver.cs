@@ -43,12 +43,12 @@ namespace SBOAuth2
 			if (!FDone)
 				return string.Empty;
 
-			if (StringIsEmpty(FAuthorizationCode) && FHeader != null)
+			if (SBStrUtils.__Global.StringIsEmpty(FAuthorizationCode) && FHeader != null)
 			{
 				if (FHeader.Count == 0)
 					throw new EElOAuth2RedirectReceiverError("Incomplete HTTP header received");
 
-				string q2 = FHeader[0];
+				string q2 = (string)FHeader[0];
 				if (StringStartsWith(q2, "GET ", true))
 					q2 = StringTrim(StringSubstring(q2, 4, StringLastIndexOf(q2, ' ') - 4));
 
@@ -56,11 +56,12 @@ namespace SBOAuth2
 					q2 = "http://127.0.0.1" + q2;
 
 				q2 = GetQueryFromURL(q2);
-				if (StringIsEmpty(q2))
+				if (SBStrUtils.__Global.StringIsEmpty(q2))
 					throw new EElOAuth2Error(174082, "Invalid OAuth response format: %s", "No authorization result data");
 
-				q2 = StringRemove(q2, 0, 1);
-				if (!StringIsEmpty(GetQueryParam(q2, "error")))
+				if (StringStartsWith(q2, "?"))
+					q2 = StringRemove(q2, 0, 1);
+				if (!SBStrUtils.__Global.StringIsEmpty(GetQueryParam(q2, "error")))
 					throw new EElOAuth2ServerError
 					(
 						URLDecode(GetQueryParam(q2, "error"), false), 

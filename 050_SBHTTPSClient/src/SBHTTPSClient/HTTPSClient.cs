@@ -2,15 +2,8 @@ namespace SBHTTPSClient
 {
     using System;
     using SBUtils;
-    using SBHTTPConnectionGlobal;
-    using SBCustomCertStorage;
     using SBTypes;
-    using SBHTTPCommon;
     using SBHTTPSCommon;
-    using SBHTTP;
-    using SBHTTPConnection;
-    using SBHTTPSClientCommon;
-    using SBHTTPSClientTypes;
     /// <summary>
     /// The exception that is thrown when there is an error during the shutdown of the HTTPS connection.
     /// </summary>

@@ -213,9 +213,9 @@ namespace SBOAuth2
 			if (SBStrUtils.__Global.StringIsEmpty(VParams))
 				throw new EElOAuth2Error(String.Format("Invalid OAuth response format: {0}", "No authorization result data"), 14593, 0);
 
-			// The first character is removed before the parameters are looked up by name. The
-			// parameters are expected to start after it.
-			VParams = VParams.Remove(0, 1);
+			// A leading '?' or '#' is removed before the parameters are looked up by name.
+			if (VParams[0] == '?' || VParams[0] == '#')
+				VParams = VParams.Remove(0, 1);
 			
 			// State is compared before the error check, so a reply with a wrong or missing state
 			// is rejected even when it carries an error. The comparison is skipped when no state
@@ -395,7 +395,7 @@ namespace SBOAuth2
 					}
 					break;
 				}
-				case TSBOAuth2GrantType.oauthResourceOwnerImplicit:
+				case TSBOAuth2GrantType.oauthImplicit:
 				{
 					ProcessUrlResponse(ResponseHeader);
 					FComplete = true;
@@ -504,7 +504,7 @@ namespace SBOAuth2
 					RequestBody = null;
 					break;
 				}
-				case TSBOAuth2GrantType.oauthResourceOwnerImplicit:
+				case TSBOAuth2GrantType.oauthImplicit:
 				{
 					Method = 1;
 					Params.Append(FAuthURL);
