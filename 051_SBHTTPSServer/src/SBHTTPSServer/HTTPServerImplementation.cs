@@ -11,7 +11,7 @@ using SBStringList;
 using SBSharedResource;
 
 namespace SBHTTPSServer {
-public class EElHTTPSServerError : EZalreNoError {
+public class EElHTTPSServerError : ESecureBlackboxError {
 	
 	public EElHTTPSServerError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, string Param1, string Param2) : base(AErrorCode, ASupplErrorCode, AMessageFormat, Param1, Param2) {
 	}

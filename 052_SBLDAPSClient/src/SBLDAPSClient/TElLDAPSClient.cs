@@ -535,9 +535,7 @@ namespace SBLDAPSClient
 
 		public void Add(string DN, TElLDAPPartialAttribute[] Attrs)
 		{
-			// This builds the same modify request as Modify, differing only in the error detail
-			// code.
-			TElLDAPMessage Req = new TElLDAPModifyMessage(FCurrentMessageID, DN, Attrs);
+			TElLDAPMessage Req = new TElLDAPAddMessage(FCurrentMessageID, DN, Attrs);
 			TElLDAPResponse Resp = new TElLDAPResponse();
 			try
 			{

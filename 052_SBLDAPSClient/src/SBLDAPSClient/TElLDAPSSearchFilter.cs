@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 
-using SBLDAP;
 using SBStrUtils;
 using SBUtils;
 
@@ -64,7 +63,7 @@ namespace SBLDAPSClient
 				result = "";
 			else if (FCount == 1)
 			{
-				result = (SBStrUtils.__Global.StringSubstring(FFilter, 3,
+				result = (SBStrUtils.__Global.StringSubstring(FFilter, 2,
 						SBStrUtils.__Global.Length(FFilter) - 2)
 				);
 			}
@@ -108,29 +107,29 @@ namespace SBLDAPSClient
 
 			switch (Equality)
 			{
-				case TSBLDAPSEquality.eqEqual:
+				case TSBLDAPSEquality.leEqual:
 					FFilter = FFilter + "(" + Attribute + "=" + Value + ")";
 					break;
-				case TSBLDAPSEquality.eqNotEqual:
+				case TSBLDAPSEquality.leNotEqual:
 					FFilter = FFilter + "(!(" + Attribute + "=" + Value + "))";
 					break;
-				case TSBLDAPSEquality.eqPresent:
+				case TSBLDAPSEquality.leAny:
 					// Presence ignores Value entirely.
 					FFilter = FFilter + "(" + Attribute + "=*)";
 					break;
-				case TSBLDAPSEquality.eqContains:
+				case TSBLDAPSEquality.leContains:
 					FFilter = FFilter + "(" + Attribute + "=*" + Value + "*)";
 					break;
-				case TSBLDAPSEquality.eqNotContains:
+				case TSBLDAPSEquality.leDoesNotContain:
 					FFilter = FFilter + "(!(" + Attribute + "=*" + Value + "*))";
 					break;
-				case TSBLDAPSEquality.eqLessEqual:
+				case TSBLDAPSEquality.leLessOrEqual:
 					FFilter = FFilter + "(" + Attribute + "<=" + Value + ")";
 					break;
-				case TSBLDAPSEquality.eqGreaterEqual:
+				case TSBLDAPSEquality.leGreaterOrEqual:
 					FFilter = FFilter + "(" + Attribute + ">=" + Value + ")";
 					break;
-				case TSBLDAPSEquality.eqApproxEqual:
+				case TSBLDAPSEquality.leApproximately:
 					FFilter = FFilter + "(" + Attribute + "~=" + Value + ")";
 					break;
 			}

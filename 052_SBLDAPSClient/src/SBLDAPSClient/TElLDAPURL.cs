@@ -52,23 +52,25 @@ namespace SBLDAPSClient
 					throw new EElLDAPSClientError(84, "Invalid LDAP URL %s", URL);
 				if ((SBStrUtils.__Global.Length(Path) > 0) && (Path[0] == '/'))
 					Path = SBStrUtils.__Global.StringRemove(Path, 0, 1);
-				// Params is appended so the '?' fields are split together with the path.
+				// Params is appended after its '?' so the '?' fields are split together with the path.
+				if (SBStrUtils.__Global.Length(Params) > 0 && Params[0] != '?')
+					Params = "?" + Params;
 				__Global.Split(Path + Params, '?', new char[] {}, ref F0);
 				if (!((F0.Count >= 1) && (F0.Count <= 5)))
 					throw new EElLDAPSClientError(84, "Invalid LDAP URL %s", URL);
-				vDN = F0[0];
+				vDN = (string)F0[0];
 
 				if (F0.Count >= 2) 
-					__Global.Split(F0[1], ',', new char[] { ' ' }, ref vAttributes);
+					__Global.Split((string)F0[1], ',', new char[] { ' ' }, ref vAttributes);
 				else
 					Attributes.Add("certificateRevocationList");
 				if (F0.Count >= 3)
 				{
-					if (F0[2] == "base")
+					if ((string)F0[2] == "base")
 						vScope = TSBLDAPScope.scBase;
-					else if (F0[2] == "one")
+					else if ((string)F0[2] == "one")
 						vScope = TSBLDAPScope.scOneLevel;
-					else if (F0[2] == "sub")
+					else if ((string)F0[2] == "sub")
 						vScope = TSBLDAPScope.scSubTree;
 					else
 						throw new EElLDAPSClientError(84, "Invalid LDAP URL %s", URL);
@@ -78,7 +80,7 @@ namespace SBLDAPSClient
 
 				if (F0.Count >= 4)
 				{
-					vFilter = F0[3];
+					vFilter = (string)F0[3];
 
 					int t =  SBStrUtils.__Global.Length(vFilter);
 					// Parentheses are added only when the filter neither starts with '(' nor ends
@@ -88,7 +90,7 @@ namespace SBLDAPSClient
 
 				}
 				if (F0.Count == 5)
-					vExtensions = F0[4];
+					vExtensions = (string)F0[4];
 			}
 			finally
 			{

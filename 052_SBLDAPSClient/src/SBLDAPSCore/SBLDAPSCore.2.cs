@@ -179,6 +179,40 @@ namespace SBLDAPSCore
 
     internal class TElLDAPModifyMessage : SBLDAPSCore.TElLDAPMessage 
     {
+        /// <summary>
+        /// A ModifyRequest ([APPLICATION 6]): the entry's DN and one change per attribute, each the
+        /// attribute's operation (add, delete, replace) and the attribute with its values.
+        /// </summary>
+        public TElLDAPModifyMessage(int MessageID, string LDAPDN, TElLDAPPartialAttribute[] Attrs) : base(MessageID, 102)
+        {
+            try
+            {
+                SBASN1Tree.TElASN1ConstrainedTag Op = (SBASN1Tree.TElASN1ConstrainedTag)FRootTag.GetField(FRootTag.AddField(true));
+                FOpTag = Op;
+                Op.TagId = 102;
+                SBASN1Tree.TElASN1SimpleTag Tag = (SBASN1Tree.TElASN1SimpleTag)Op.GetField(Op.AddField(false));
+                Tag.TagId = 4;
+                Tag.Content = SBUtils.__Global.BytesOfString(LDAPDN);
+                SBASN1Tree.TElASN1ConstrainedTag Changes = (SBASN1Tree.TElASN1ConstrainedTag)Op.GetField(Op.AddField(true));
+                Changes.TagId = 48;
+                for (int i = 0; Attrs != null && i < Attrs.Length; i++)
+                {
+                    SBASN1Tree.TElASN1ConstrainedTag Change = (SBASN1Tree.TElASN1ConstrainedTag)Changes.GetField(Changes.AddField(true));
+                    Change.TagId = 48;
+                    Attrs[i].Save(ref Change);
+                    // Save leaves the tag of the modification it adds after the operation unset;
+                    // a PartialAttribute is a sequence.
+                    Change.GetField(Change.Count - 1).TagId = 48;
+                }
+            }
+            catch (System.Exception E)
+            {
+                if (SBUtils.__Global.DefaultExceptionHandler(E))
+                    throw;
+                throw new EElLDAPSClientError(81, "Internal error: %s", E.Message);
+            }
+        }
+
         public override void Destroy()
         {
             base.Destroy();

@@ -8,7 +8,7 @@ namespace SBLDAPSCore
 	/// Error raised for malformed replies and failed client operations; the error code is one of
 	/// the SB_LDAP constants.
 	/// </summary>
-	public class EElLDAPSClientError : EZalreNoError
+	public class EElLDAPSClientError : ESecureBlackboxError
 	{
 		/// <summary>
 		/// Each constructor passes its arguments unchanged to the base class, which applies the
@@ -103,7 +103,7 @@ namespace SBLDAPSCore
 	/// <summary>
 	/// Error raised when a filter string cannot be parsed or encoded.
 	/// </summary>
-	public class EElLDAPSFilterError : EZalreNoError
+	public class EElLDAPSFilterError : ESecureBlackboxError
 	{
 		/// <summary>
 		/// Constructors mirror the client error's so both types are built from the same argument

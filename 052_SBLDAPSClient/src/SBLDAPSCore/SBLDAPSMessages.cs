@@ -681,13 +681,13 @@ public class TElLDAPSearchMessage : TElLDAPMessage
 			Tag1 = (TElASN1CustomTag)op.GetField(op.AddField(false));
 			switch (Scope)
 			{
-				case TSBLDAPScope.lsBase: 
+				case TSBLDAPScope.scBase: 
 					SBASN1Tree.__Global.ASN1WriteInteger((TElASN1SimpleTag)Tag1, 0);
 					break;
-				case TSBLDAPScope.lsOneLevel: 
+				case TSBLDAPScope.scOneLevel: 
 					SBASN1Tree.__Global.ASN1WriteInteger((TElASN1SimpleTag)Tag1, 1);
 					break;
-				case TSBLDAPScope.lsSubtree: 
+				case TSBLDAPScope.scSubTree: 
 					SBASN1Tree.__Global.ASN1WriteInteger((TElASN1SimpleTag)Tag1, 2);
 					break;
 			}
@@ -734,7 +734,8 @@ public class TElLDAPSearchMessage : TElLDAPMessage
 					Tag1 = (TElASN1CustomTag)Tag2.GetField(Tag2.AddField(false));
 					Tag1.TagId = 4;
 					TempArray = SBUtils.__Global.BytesOfString(Attrs[i]);
-					((TElASN1SimpleTag)Tag1).Content = TempArray;
+					// The tag keeps the array it is given, and ReleaseArray below wipes TempArray.
+					((TElASN1SimpleTag)Tag1).Content = (byte[])TempArray.Clone();
 					SBUtils.__Global.ReleaseArray(ref TempArray);
 				}
 		}

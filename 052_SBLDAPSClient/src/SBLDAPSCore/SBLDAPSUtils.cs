@@ -4,20 +4,15 @@ using SBStrUtils;
 using SBStringList;
 using SBASN1;
 using SBASN1Tree;
-using SBLDAP;
-using SBLDAPCommon;
 
 
 namespace SBLDAPSCore
 {
 
 	using static SBStrUtils.__Global;
-	using static SBStringList.__Global;
 	using static SBUtils.__Global;
 	using static SBASN1.__Global;
 	using static SBASN1Tree.__Global;
-	using static SBLDAP.__Global;
-	using static SBLDAPCommon.__Global;
 	/// <summary>
 	/// Protocol constants, error texts and stateless helpers that turn text filters into encoded
 	/// tags and inspect the start of received messages.
@@ -382,7 +377,7 @@ namespace SBLDAPSCore
 						_st_T.Content = BytesOfString(attrType);
 						_st_T = (TElASN1SimpleTag) Field.GetField(Field.AddField(false));
 						((TElASN1CustomTag)_st_T).TagId = 4;
-						_st_T.Content = StrToUTF8(Value);
+						_st_T.Content = SBStrUtils.__Global.StrToUTF8(Value);
 					}
 					catch (Exception ee)
 					{
@@ -424,7 +419,7 @@ namespace SBLDAPSCore
 					prev = "";
 					for (int stop = SubValues.Count, I = 0; I < stop; I++)
 					{
-						if (SubValues[I] == "*")
+						if ((string)SubValues[I] == "*")
 						{
 							// Two stars in a row emit an empty "any" part; a single star only
 							// separates words.
@@ -446,9 +441,9 @@ namespace SBLDAPSCore
 								((TElASN1CustomTag)_st_T).TagId = (byte)LDAP_SUBSTRING_ANY;
 							else
 								((TElASN1CustomTag)_st_T).TagId = (byte)LDAP_SUBSTRING_FINAL;
-							_st_T.Content = StrToUTF8(SubValues[I]);
+							_st_T.Content = SBStrUtils.__Global.StrToUTF8((string)SubValues[I]);
 						}
-						prev = SubValues[I];
+						prev = (string)SubValues[I];
 					}
 				}
 				finally
@@ -674,6 +669,23 @@ namespace SBLDAPSCore
 			return result;
 		}
 		
+		/// <summary>
+		/// Returns the whole size of a message (tag, length field and content) from its first
+		/// bytes. Example: 30 82 01 2C gives 1 + 3 + 300.
+		/// </summary>
+		public static int GetMessageLen(ref byte[] Buf, int Size)
+		{
+			int LenSize = GetMessageLenSize(ref Buf, Size);
+			if (LenSize == 1)
+				return 2 + Buf[1];
+			if (Size < LenSize + 1)
+				throw new EElLDAPSClientError(SB_LDAP_ERROR_WRONG_MESSAGE, SWrongMessageError);
+			int Len = 0;
+			for (int i = 2; i <= LenSize; i++)
+				Len = (Len << 8) | Buf[i];
+			return 1 + LenSize + Len;
+		}
+
 		/// <summary>
 		/// Returns the operation tag that follows the message ID. Example: 30 0C 02 01 05 61 gives
 		/// length size 1, the ID length 1 at index 3, and the tag 0x61 (bind response) at index 5.
