@@ -649,37 +649,9 @@ namespace SBUtils
 				Array.Reverse(Buffer, i, 2);
 		}
 
-		public static byte[] StructureToByteArray(TMessageDigest128 Digest) { return Digest.Value; }
-		public static byte[] StructureToByteArray(TMessageDigest160 Digest) { return Digest.Value; }
-		public static byte[] StructureToByteArray(TMessageDigest224 Digest) { return Digest.Value; }
-		public static byte[] StructureToByteArray(TMessageDigest256 Digest) { return Digest.Value; }
-		public static byte[] StructureToByteArray(TMessageDigest384 Digest) { return Digest.Value; }
-		public static byte[] StructureToByteArray(TMessageDigest512 Digest) { return Digest.Value; }
-
-		public static byte[] DigestToBinary128(TMessageDigest128 Digest) { return Digest.Value; }
-		public static byte[] DigestToBinary160(TMessageDigest160 Digest) { return Digest.Value; }
-		public static byte[] DigestToByteArray128(TMessageDigest128 Digest) { return Digest.Value; }
-		public static byte[] DigestToByteArray160(TMessageDigest160 Digest) { return Digest.Value; }
-
 		public static void ByteArrayToDigest128(byte[] Buffer, int Offset, ref TMessageDigest128 Digest)
 		{
-			Digest = new TMessageDigest128(CloneArray(Buffer, Offset, 16));
-		}
-
-		public static bool CompareMD128(TMessageDigest128 D1, TMessageDigest128 D2)
-		{
-			return CompareContent(D1.Value, D2.Value);
-		}
-
-		public static bool CompareMD160(TMessageDigest160 D1, TMessageDigest160 D2)
-		{
-			return CompareContent(D1.Value, D2.Value);
-		}
-
-		public static string DigestToStr128(TMessageDigest128 Digest, bool LowerCase)
-		{
-			string S = BinaryToString(Digest.Value);
-			return LowerCase ? S.ToLowerInvariant() : S;
+			Digest = ByteArrayToStructure<TMessageDigest128>(CloneArray(Buffer, Offset, 16));
 		}
 
 		#endregion
