@@ -1,9 +1,6 @@
 using SBUtils;
-using SBStream;
 using SBRandom;
-using SBSSLPacket;
 using SBConstants;
-using SBCryptoProv;
 
 namespace SBSessionPool
 {

@@ -10,29 +10,12 @@ using SBTypes;
 using SBASN1;
 using SBASN1Tree;
 using SBMIME;
-using SBIdentityUtils;
-using SBAlgorithmicUtils;
 using SBSocket;
-using SBSSLConstants;
-using SBMD5;
-using SBSCRAM;
 using SBGSSAPI;
-using SBUDPCommon;
-using SBNTLM;
-using SBEWSEnums;
-using SBEWSMessage;
-using SBSPNEGO;
-using SBIMAP4Common;
-using SBIMAP4;
 using SBCustomCertStorage;
 using SBCRLStorage;
-using SBOCSPStorage;
-using SBSSLPSKStorage;
-using SBConnection;
-using SBIMAP4FolderProps;
 using SBMessages;
 using SBWinCertStorage;
-using SBCustomCryptoProvider;
 
 
 namespace SBIMAPClient
