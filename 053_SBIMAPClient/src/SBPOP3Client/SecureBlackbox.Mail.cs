@@ -706,15 +706,15 @@ namespace SBPOP3Client
             // The port follows the mode only while it still holds the other mode's standard port.
             // Leaving implicit SSL turns 995 into 110, and leaving transparent mode turns 110 into
             // 995. A custom port is left alone.
-            if ((FSSLMode == SBSSLCommon.TSBSSLMode.sslmSSL) && (Port == 995))
+            if ((FSSLMode == SBSSLCommon.TSBSSLMode.sslmSSLImplicit) && (Port == 995))
                Port = 110;
             else
-               if ((FSSLMode == SBSSLCommon.TSBSSLMode.sslmTransparent) && (Port == 110))
+               if ((FSSLMode == SBSSLCommon.TSBSSLMode.sslmSSLExplicit) && (Port == 110))
                   Port = 995;
             FSSLMode = Value;
-            // Only sslmSSL enables the SSL layer at connect time. Transparent mode starts in plain
+            // Only sslmSSLImplicit enables the SSL layer at connect time. Explicit mode starts in plain
             // text and may upgrade later through STLS.
-            FClient.Enabled = FSSLMode == SBSSLCommon.TSBSSLMode.sslmSSL;
+            FClient.Enabled = FSSLMode == SBSSLCommon.TSBSSLMode.sslmSSLImplicit;
          }
       }
 
@@ -865,7 +865,7 @@ namespace SBPOP3Client
          FImplementation = SBStrUtils.__Global.EmptyString;
          // Set through the property, which also sets whether SSL is enabled on the underlying
          // client.
-         SSLMode = SBSSLCommon.TSBSSLMode.sslmTransparent;
+         SSLMode = SBSSLCommon.TSBSSLMode.sslmSSLExplicit;
          FSASLMechanismsList = new SBStringList.TElStringList();
          // Only USER is allowed by default. APOP and SASL have priorities but stay disabled until
          // enabled explicitly.
@@ -1279,10 +1279,10 @@ namespace SBPOP3Client
       public void Login()
       {
          // With UseSSL in transparent mode, Login upgrades the existing connection through STLS
-         // before sending any credentials. In sslmSSL mode, TLS is already active from Open.
+         // before sending any credentials. In sslmSSLImplicit mode, TLS is already active from Open.
          if (FUseSSL)
          {
-            if (FSSLMode == SBSSLCommon.TSBSSLMode.sslmTransparent)
+            if (FSSLMode == SBSSLCommon.TSBSSLMode.sslmSSLExplicit)
                EstablishSSLSession();
          }
          // At least one method bit must be enabled, otherwise no choice is possible.
@@ -2235,7 +2235,7 @@ namespace SBPOP3Client
       /// <summary>
       /// Determines whether to use SSL to connect to the server
       /// </summary>
-      [System.ComponentModel.DefaultValue(SBSSLCommon.TSBSSLMode.sslmTransparent)]
+      [System.ComponentModel.DefaultValue(SBSSLCommon.TSBSSLMode.sslmSSLExplicit)]
       public SBSSLCommon.TSBSSLMode SSLMode
       {
          get
