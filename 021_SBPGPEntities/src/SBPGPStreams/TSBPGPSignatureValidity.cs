@@ -1,0 +1,10 @@
+namespace SBPGPStreams
+{
+	public enum TSBPGPSignatureValidity
+	{
+		svValid,
+		svCorrupted,
+		svUnknownAlgorithm,
+		svNoKey
+	}
+}

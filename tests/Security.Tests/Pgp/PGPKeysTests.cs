@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Text;
+using SBPGPEntities;
+using SBPGPExceptions;
+using SBPGPKeys;
+using Xunit;
+
+namespace Security.Tests.Pgp
+{
+	public class PGPKeysTests
+	{
+		[Fact]
+		public void PolicyURLSubpacketIsSizedSavedLoadedAndAssigned()
+		{
+			TElPGPPolicyURLSignatureSubpacket P = new TElPGPPolicyURLSignatureSubpacket();
+			P.URL = "https://example.org/pölicy";
+			P.IsCritical = true;
+			byte[] Buf = null;
+			int Size = 0;
+			P.SaveToBuffer(ref Buf, ref Size); // the first call only tells the size
+			Assert.Null(Buf);
+			Assert.Equal(Encoding.UTF8.GetByteCount(P.URL), Size);
+			Buf = new byte[Size];
+			P.SaveToBuffer(ref Buf, ref Size);
+			TElPGPPolicyURLSignatureSubpacket Q = (TElPGPPolicyURLSignatureSubpacket)TElPGPSignatureSubpacket.CreateByType(26);
+			Q.LoadFromBuffer(Buf, Size);
+			Assert.Equal(P.URL, Q.URL);
+			Assert.Equal(26, Q.PacketType);
+			TElPGPPolicyURLSignatureSubpacket R = new TElPGPPolicyURLSignatureSubpacket();
+			P.AssignTo(R);
+			Assert.Equal(P.URL, R.URL);
+			Assert.True(R.IsCritical);
+			Assert.Throws<EElPGPInvalidTypeCastException>(() => R.Assign(new TElPGPSignatureSubpacket()));
+			Assert.Throws<EElPGPInvalidTypeCastException>(() => P.AssignTo(new TElPGPSignatureSubpacket()));
+		}
+
+		[Fact]
+		public void GpgKeysAreReadLinkedAndWrittenBackForGpg()
+		{
+			TElPGPKeyring Ring = new TElPGPKeyring();
+			Ring.Load(GpgKeys.Stream(GpgKeys.RsaPublic + GpgKeys.DsaPublic), GpgKeys.Stream(GpgKeys.RsaSecret), true);
+			Assert.Equal(2, Ring.PublicCount);
+			Assert.Equal(1, Ring.SecretCount);
+			TElPGPPublicKey Alice = Ring.get_PublicKeys(0);
+			Assert.Equal(GpgKeys.RsaUser, Alice.get_UserIDs(0).Name);
+			Assert.Equal("alice@example.org", Alice.get_UserIDs(0).EmailAddress);
+			Assert.Equal(1, Alice.PublicKeyAlgorithm);
+			Assert.Equal(2048, Alice.BitsInKey);
+			Assert.Equal(1, Alice.SubkeyCount);
+			Assert.True(Alice.get_Subkeys(0).IsEncryptionKey);
+			Assert.Same(Ring.get_SecretKeys(0), Alice.SecretKey);
+			Assert.Equal(17, Ring.get_PublicKeys(1).PublicKeyAlgorithm);
+			// the self-signature names its signer: the key itself
+			Assert.Equal(Alice.KeyID(), Alice.get_Signatures(0).SignerKeyID());
+			Assert.Same(Alice.get_Subkeys(0), Ring.FindPublicKeyByFP(Alice.get_Subkeys(0).KeyFP()));
+			Assert.Same(Alice, Ring.FindPublicKeyByID(Alice.get_Subkeys(0).KeyID()));
+
+			TElPGPSecretKey Secret = Ring.get_SecretKeys(0);
+			Assert.False(Secret.PassphraseValid());
+			Secret.Passphrase = GpgKeys.Passphrase;
+			Assert.True(Secret.PassphraseValid());
+
+			MemoryStream Pub = new MemoryStream();
+			Ring.Save(Pub, null, true);
+			string Listed = GpgKeys.Gpg(GpgKeys.Home, Encoding.ASCII.GetString(Pub.ToArray()), "--with-colons", "--import-options", "show-only", "--import");
+			Assert.Contains(SBPGPUtils.__Global.KeyID2Str(Alice.KeyID(), false), Listed);
+			Assert.Contains("bob@example.org", Listed);
+		}
+
+		[Fact]
+		public void KeyIDsPrintInFullOrShort()
+		{
+			byte[] ID = { 0x01, 0x23, 0x45, 0x67, 0x89, 0xAB, 0xCD, 0xEF };
+			Assert.Equal("0123456789ABCDEF", SBPGPUtils.__Global.KeyID2Str(ID, false));
+			Assert.Equal("89ABCDEF", SBPGPUtils.__Global.KeyID2Str(ID, true));
+		}
+
+		[Fact]
+		public void DataThatIsNoKeyIsRefused()
+		{
+			Assert.Throws<EElPGPError>(() => new TElPGPPublicKey().LoadFromStream(GpgKeys.Stream("-----BEGIN PGP PUBLIC KEY BLOCK-----\n\nnot a key\n-----END PGP PUBLIC KEY BLOCK-----\n")));
+			Assert.Throws<EElPGPError>(() => new TElPGPSignature().LoadFromStream(GpgKeys.Stream(GpgKeys.DsaPublic)));
+			TElPGPKeyring Ring = new TElPGPKeyring();
+			Ring.Load(GpgKeys.Stream(GpgKeys.DsaPublic), null, true);
+			Assert.Null(Ring.FindPublicKeyByFP(new byte[20]));
+		}
+	}
+}
