@@ -78,6 +78,13 @@ namespace SBMIME
 		astBodyAfter,
 		astBodyAfterFirstBoundary,
 		astBodyPartBefore,
-		astBodyPartAfter
+		astBodyPartAfter,
+		/// <summary>
+		/// The names the part handlers use: before a part is written, at each of its header fields
+		/// (Item is the field's index), after the part.
+		/// </summary>
+		asStarted = astBefore,
+		asAfterFields = astHeaderFieldItem,
+		asAfterPart = astAfter
 	};
 }

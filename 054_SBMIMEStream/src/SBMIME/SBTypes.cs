@@ -22,7 +22,13 @@ namespace SBMIME
 		pstBodyAfterFirstBoundary= 0x0000000C,
 		pstBodyPartBefore    = 0x0000000D,
 		pstBodyPartAfter     = 0x0000000E,
-		pstDecode            = 0x0000000F
+		pstDecode            = 0x0000000F,
+		/// <summary>
+		/// The names the part handlers use: after a part's header (its body range known), after the
+		/// whole part.
+		/// </summary>
+		AfterHeader          = pstHeaderAfter,
+		psAfterPart          = pstAfter
 	}
 
 	/// <summary>

@@ -109,6 +109,25 @@ namespace SBMIMEStream
 		}
 
 
+		/// <summary>
+		/// The Index-th two-byte word (1-based, little-endian); out of range reads as 0.
+		/// </summary>
+		protected internal UInt16 GetWords(Int64 Index)
+		{
+			if ((Index > 0) && (Index * 2 <= fSize))
+				return (UInt16)(fMemory[Index * 2 - 2] | (fMemory[Index * 2 - 1] << 8));
+			return 0;
+		}
+
+		protected internal void SetWords(Int64 Index, UInt16 Value)
+		{
+			if ((Index > 0) && (Index * 2 <= fSize))
+			{
+				fMemory[Index * 2 - 2] = (Byte)Value;
+				fMemory[Index * 2 - 1] = (Byte)(Value >> 8);
+			}
+		}
+
         [EditorBrowsable(EditorBrowsableState.Never)]
 		public Char GetWChars(Int64 Index)
 		{
@@ -166,7 +185,7 @@ namespace SBMIMEStream
 			Clear(0);
 			if((sValue != null) && (sValue.Length > 0))
 			{
-				fMemory = SBUtils.__Global.BytesOf(sValue);
+				fMemory = SBUtils.__Global.CloneArray(sValue);
 				Size = (fMemory != null) ? fMemory.Length : 0;
 			}
 		}
@@ -192,7 +211,7 @@ namespace SBMIMEStream
 				return Result;
 			}
 			else
-				return SBStrUtils.__Global.StringOfEx(fMemory, 0, fSize - 1);
+				return SBUtils.__Global.CloneArray(fMemory, 0, (int)fSize);
 		}
 		
 		protected String GetWideString()
@@ -205,7 +224,7 @@ namespace SBMIMEStream
 				return Result;
 			}
 			else
-				return SBStrUtils.__Global.WideStringOfEx(fMemory, 0, fSize - 1);
+				return SBStrUtils.__Global.WideStringOfEx(fMemory, 0, (int)fSize);
 		}
 
 		public TElCustomMemoryMIMEStream()
@@ -392,7 +411,7 @@ namespace SBMIMEStream
 					{
 						// Capacity grows to exactly the new end, not by MemoryDelta.
 						if (NewPos > Capacity)
-							internalSetCapacity(NewPos);
+							SetCapacity(NewPos);
 
 						fSize = NewPos;
 					}
