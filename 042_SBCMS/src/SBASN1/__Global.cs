@@ -229,7 +229,7 @@ namespace SBASN1
 
 		public static byte[] WriteUTF8String(string Data)
 		{
-			return WritePrimitive(SB_ASN1_UTF8STRING, SBUtils.__Global.StrToUTF8(Data));
+			return WritePrimitive(SB_ASN1_UTF8STRING, SBStrUtils.__Global.StrToUTF8(Data));
 		}
 
 		public static byte[] WriteUTF8String(byte[] Data)

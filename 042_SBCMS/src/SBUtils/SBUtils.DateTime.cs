@@ -9,8 +9,6 @@ namespace SBUtils
 	/// </summary>
 	public static partial class __Global
 	{
-		static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
 		public static DateTime EmptyDateTime()
 		{
 			return DateTime.MinValue;
@@ -29,16 +27,6 @@ namespace SBUtils
 		public static DateTime UTCNow()
 		{
 			return DateTime.UtcNow;
-		}
-
-		public static DateTime DateTimeUtcNow()
-		{
-			return DateTime.UtcNow;
-		}
-
-		public static DateTime DateTimeNow()
-		{
-			return DateTime.Now;
 		}
 
 		public static int DateTimeCompare(DateTime D1, DateTime D2)
@@ -117,24 +105,19 @@ namespace SBUtils
 		}
 
 		/// <summary>
-		/// Seconds since 1970-01-01 of a UTC time.
-		/// </summary>
-		public static long DateTimeToUnixTime(DateTime D)
-		{
-			return (long)Math.Floor((DateTime.SpecifyKind(D, DateTimeKind.Utc) - UnixEpoch).TotalSeconds);
-		}
-
-		public static DateTime UnixTimeToDateTime(long Seconds)
-		{
-			return UnixEpoch.AddSeconds(Seconds).ToUniversalTime();
-		}
-
-		/// <summary>
 		/// YYMMDDHHMMSSZ.
 		/// </summary>
 		public static string DateTimeToUTCTime(DateTime D)
 		{
 			return D.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + "Z";
+		}
+
+		/// <summary>
+		/// As DateTimeToUTCTime; with IsLocal, D is a local time and is turned into UTC first.
+		/// </summary>
+		public static string DateTimeToUTCTime(DateTime D, bool IsLocal)
+		{
+			return DateTimeToUTCTime(IsLocal ? LocalTimeToUTCTime(D) : D);
 		}
 
 		/// <summary>
@@ -155,6 +138,15 @@ namespace SBUtils
 				throw new FormatException("Bad UTCTime");
 			int YY = int.Parse(T.Substring(0, 2), CultureInfo.InvariantCulture);
 			return ReadASN1Time((YY < 50 ? "20" : "19") + T);
+		}
+
+		/// <summary>
+		/// As UTCTimeToDateTime; with ToLocal the result is in local time.
+		/// </summary>
+		public static DateTime UTCTimeToDateTime(string S, bool ToLocal)
+		{
+			DateTime D = UTCTimeToDateTime(S);
+			return ToLocal ? UTCTimeToLocalTime(D) : D;
 		}
 
 		/// <summary>

@@ -4,6 +4,34 @@ namespace SBUtils
 {
 	public static partial class __Global
 	{
+		static readonly DateTime G_UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Unspecified);
+
+		public static DateTime UnixTimeToDateTime(long UnixTime)
+		{
+			return G_UnixEpoch.AddSeconds(UnixTime);
+		}
+
+		public static long DateTimeToUnixTime(DateTime Value)
+		{
+			return (long)Math.Floor((Value - G_UnixEpoch).TotalSeconds);
+		}
+
+		public static DateTime DateTimeNow()
+		{
+			return DateTime.Now;
+		}
+
+		public static DateTime DateTimeUtcNow()
+		{
+			return DateTime.UtcNow;
+		}
+
+		/// <summary>A new GUID in its braced text form, "{XXXXXXXX-XXXX-XXXX-XXXX-XXXXXXXXXXXX}".</summary>
+		public static string GenerateGUID()
+		{
+			return Guid.NewGuid().ToString("B").ToUpperInvariant();
+		}
+
 		public static void ReleaseString(ref byte[] S)
 		{
 			S = null;
@@ -15,5 +43,15 @@ namespace SBUtils
 			return S;
 		}
 
+		/// <summary>The bytes as an ANSI string: one character per byte.</summary>
+		public static string AnsiStringOfBytes(byte[] A)
+		{
+			if (A == null)
+				return "";
+			char[] C = new char[A.Length];
+			for (int i = 0; i < A.Length; i++)
+				C[i] = (char)A[i];
+			return new string(C);
+		}
 	}
 }
