@@ -7,7 +7,7 @@ namespace SBChSConvBase
 {
 
 [StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
-public class Unit : __Global
+public class Unit
 {
 }
 

@@ -827,6 +827,14 @@ namespace SBUtils
 		}
 
 		/// <summary>
+		/// The bytes of an AnsiString (a copy).
+		/// </summary>
+		public static byte[] BytesOf(byte[] S)
+		{
+			return CloneArray(S) ?? new byte[0];
+		}
+
+		/// <summary>
 		/// UTF-16LE bytes of S, and back.
 		/// </summary>
 		public static byte[] WideBytesOf(string S)

@@ -7,7 +7,7 @@ namespace SBMIMEClasses
     /// only to catch cancellation separately.
     /// </summary>
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public class EAbort : ElException
+    public class EAbort : SBUtils.ESecureBlackboxError
     {
         public EAbort(string Message) : base(Message)
         {
@@ -30,7 +30,7 @@ namespace SBMIMEClasses
         }
     }
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public class ElProcessControllerException : ElException
+    public class ElProcessControllerException : SBUtils.ESecureBlackboxError
     {
         public ElProcessControllerException(string Message) : base(Message)
         {

@@ -109,6 +109,31 @@ namespace SBMIMEStream
 		}
 
 
+		/// <summary>
+		/// The UTF-16 code unit at 1-based Index (little-endian), or 0 outside the data.
+		/// </summary>
+		public UInt16 GetWords(Int64 Index)
+		{
+			return (Index > 0) && (Index * 2 <= fSize) ? (UInt16)(fMemory[Index * 2 - 2] | (fMemory[Index * 2 - 1] << 8)) : (UInt16)0;
+		}
+
+		public void SetWords(Int64 Index, UInt16 Value)
+		{
+			if ((Index > 0) && (Index * 2 <= fSize))
+			{
+				fMemory[Index * 2 - 2] = (Byte)Value;
+				fMemory[Index * 2 - 1] = (Byte)(Value >> 8);
+			}
+		}
+
+		/// <summary>
+		/// Grows the buffer to NewCapacity bytes, keeping the data.
+		/// </summary>
+		protected void internalSetCapacity(Int64 NewCapacity)
+		{
+			SBUtils.__Global.SetLength(ref fMemory, (int)NewCapacity);
+		}
+
         [EditorBrowsable(EditorBrowsableState.Never)]
 		public Char GetWChars(Int64 Index)
 		{

@@ -65,6 +65,14 @@ namespace SBMIMEStream
 		#endregion
 
 		#region CurrentWord
+		/// <summary>
+		/// The UTF-16 code unit at the position, or -1 when less than two bytes are left.
+		/// </summary>
+		protected Int32 GetCurrentWord()
+		{
+			return fPosition + 2 <= fSize ? (Memory[fPosition] | (Memory[fPosition + 1] << 8)) : -1;
+		}
+
 		public Int32 CurrentWord 
 		{
 			get 

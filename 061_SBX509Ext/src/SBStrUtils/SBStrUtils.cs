@@ -359,21 +359,20 @@ namespace SBStrUtils
 		}
 
 		/// <summary>
-		/// The chars of Count bytes from StartIndex, one char per byte.
+		/// The AnsiString (bytes) of A from StartIndex to EndIndex, both included.
 		/// </summary>
-		public static string StringOfEx(byte[] A, int StartIndex, int Count)
+		public static byte[] StringOfEx(byte[] A, int StartIndex, long EndIndex)
 		{
-			return SBUtils.__Global.StringOfBytes(A, StartIndex, Count);
+			return SBUtils.__Global.CloneArray(A, StartIndex, (int)(EndIndex - StartIndex + 1));
 		}
 
 		/// <summary>
-		/// UTF-16LE text from Count bytes at StartIndex.
+		/// UTF-16LE text of the bytes of A from StartIndex to EndIndex, both included.
 		/// </summary>
-		public static string WideStringOfEx(byte[] A, int StartIndex, int Count)
+		public static string WideStringOfEx(byte[] A, int StartIndex, long EndIndex)
 		{
-			if (A == null || Count <= 0)
-				return "";
-			return Encoding.Unicode.GetString(A, StartIndex, Math.Min(Count, A.Length - StartIndex));
+			byte[] B = StringOfEx(A, StartIndex, EndIndex);
+			return Encoding.Unicode.GetString(B, 0, B.Length & ~1);
 		}
 
 		#endregion

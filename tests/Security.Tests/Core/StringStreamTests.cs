@@ -1,0 +1,33 @@
+using System.IO;
+using SBChSConv;
+using SBChSConvBase;
+using Xunit;
+
+namespace Security.Tests.Core
+{
+	// J024.1: the charset unit's in-memory string streams and stream helper
+	public class StringStreamTests
+	{
+		[Fact]
+		public void StringStreamsHoldWhatIsWrittenAndHelperRefusesShortReads()
+		{
+			TPlAnsiStringStream A = new TPlAnsiStringStream();
+			TElNativeStreamHelper.WriteBuffer(A, new byte[] { 1, 2, 3, 4 }, 1, 3);
+			Assert.Equal(new byte[] { 2, 3, 4 }, A.Data);
+			A.Position = 1;
+			byte[] Two = new byte[2];
+			TElNativeStreamHelper.ReadBuffer(A, Two, 2);
+			Assert.Equal(new byte[] { 3, 4 }, Two);
+			Assert.Throws<System.Exception>(() => TElNativeStreamHelper.ReadBuffer(A, Two, 1));
+
+			TPlWideStringStream W = new TPlWideStringStream();
+			W.Data = "Zoë";
+			Assert.Equal(6, W.Length);
+			W.SetLength(5); // whole UTF-16 units only
+			Assert.Equal(6, W.Length);
+			W.Position = 6;
+			W.Write(new byte[] { 0x21, 0 }, 0, 2);
+			Assert.Equal("Zoë!", W.Data);
+		}
+	}
+}
