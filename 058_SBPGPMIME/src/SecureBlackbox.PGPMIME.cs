@@ -209,7 +209,7 @@ namespace SBPGPMIME
                     if (!bIsHandled && !bStopAssemble)
                         FKeys.Save(Destination, null, true);
                     // The CRLF is written whether or not the keys were saved.
-                    SBMIMEStream.__Global.WriteStringToStream(SBConstants.__Global.CRLFByteArray, Destination, (long)0, -1);
+                    SBMIMEStream.__Global.WriteStringToStream(SBConstants.__Global.CRLFByteArray, Destination, 0, -1);
                     break;
                 }
 
@@ -222,7 +222,7 @@ namespace SBPGPMIME
                     {
                         bIsHandled = true;
                         dummy = SBUtils.__Global.BytesOfString("Content-Type: application/pgp-keys\r\n");
-                        SBMIMEStream.__Global.WriteStringToStream(dummy, Destination, (long)0, -1);
+                        SBMIMEStream.__Global.WriteStringToStream(dummy, Destination, 0, -1);
                         SBUtils.__Global.ReleaseArray(ref dummy);
                     }
 

@@ -48,7 +48,7 @@ namespace SBMIME
 			if (Result == 0)
 			{
 				Buffer.Position = 0;
-				SBMIMEStream.__Global.WriteStreamToStream(Buffer, Destination, 0);
+				SBMIMEStream.__Global.WriteStreamToStream(Buffer, Destination, -1);
 			}
 			Buffer.Dispose();
 			return Result;

@@ -110,22 +110,28 @@ namespace SBMIMEStream
 
 
 		/// <summary>
-		/// The Index-th two-byte word (1-based, little-endian); out of range reads as 0.
+		/// The UTF-16 code unit at 1-based Index (little-endian), or 0 outside the data.
 		/// </summary>
-		protected internal UInt16 GetWords(Int64 Index)
+		public UInt16 GetWords(Int64 Index)
 		{
-			if ((Index > 0) && (Index * 2 <= fSize))
-				return (UInt16)(fMemory[Index * 2 - 2] | (fMemory[Index * 2 - 1] << 8));
-			return 0;
+			return (Index > 0) && (Index * 2 <= fSize) ? (UInt16)(fMemory[Index * 2 - 2] | (fMemory[Index * 2 - 1] << 8)) : (UInt16)0;
 		}
 
-		protected internal void SetWords(Int64 Index, UInt16 Value)
+		public void SetWords(Int64 Index, UInt16 Value)
 		{
 			if ((Index > 0) && (Index * 2 <= fSize))
 			{
 				fMemory[Index * 2 - 2] = (Byte)Value;
 				fMemory[Index * 2 - 1] = (Byte)(Value >> 8);
 			}
+		}
+
+		/// <summary>
+		/// Grows the buffer to NewCapacity bytes, keeping the data.
+		/// </summary>
+		protected void internalSetCapacity(Int64 NewCapacity)
+		{
+			SBUtils.__Global.SetLength(ref fMemory, (int)NewCapacity);
 		}
 
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -185,7 +191,7 @@ namespace SBMIMEStream
 			Clear(0);
 			if((sValue != null) && (sValue.Length > 0))
 			{
-				fMemory = SBUtils.__Global.CloneArray(sValue);
+				fMemory = SBUtils.__Global.BytesOf(sValue);
 				Size = (fMemory != null) ? fMemory.Length : 0;
 			}
 		}
@@ -211,7 +217,7 @@ namespace SBMIMEStream
 				return Result;
 			}
 			else
-				return SBUtils.__Global.CloneArray(fMemory, 0, (int)fSize);
+				return SBStrUtils.__Global.StringOfEx(fMemory, 0, fSize - 1);
 		}
 		
 		protected String GetWideString()
@@ -224,7 +230,7 @@ namespace SBMIMEStream
 				return Result;
 			}
 			else
-				return SBStrUtils.__Global.WideStringOfEx(fMemory, 0, (int)fSize);
+				return SBStrUtils.__Global.WideStringOfEx(fMemory, 0, fSize - 1);
 		}
 
 		public TElCustomMemoryMIMEStream()
@@ -411,7 +417,7 @@ namespace SBMIMEStream
 					{
 						// Capacity grows to exactly the new end, not by MemoryDelta.
 						if (NewPos > Capacity)
-							SetCapacity(NewPos);
+							internalSetCapacity(NewPos);
 
 						fSize = NewPos;
 					}
