@@ -33,6 +33,20 @@ namespace Security.Tests.Pgp
 			GpgKeysSet S = new GpgKeysSet();
 			S.Home = Path.Combine(Path.GetTempPath(), "sec-gpg-" + Guid.NewGuid().ToString("N").Substring(0, 8));
 			Directory.CreateDirectory(S.Home);
+			// gpg starts an agent for the home: stop it and remove the home when the tests end
+			EventHandler Stop = (o, e) =>
+			{
+				try
+				{
+					Process.Start(new ProcessStartInfo("gpgconf", "--homedir \"" + S.Home + "\" --kill gpg-agent") { UseShellExecute = false }).WaitForExit();
+					Directory.Delete(S.Home, true);
+				}
+				catch (Exception)
+				{
+				}
+			};
+			AppDomain.CurrentDomain.DomainUnload += Stop;
+			AppDomain.CurrentDomain.ProcessExit += Stop;
 			Gpg(S.Home, null, "--passphrase", Passphrase, "--quick-gen-key", RsaUser, "rsa2048", "sign", "never");
 			Gpg(S.Home, null, "--passphrase", Passphrase, "--quick-add-key", Fingerprint(S.Home, "alice@example.org"), "rsa2048", "encr", "never");
 			Gpg(S.Home, null, "--passphrase", "", "--quick-gen-key", DsaUser, "dsa2048", "sign", "never");
