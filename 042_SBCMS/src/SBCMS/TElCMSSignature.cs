@@ -1146,16 +1146,16 @@ namespace SBCMS
 					// Verify results not listed in the switch leave Result at general failure.
 					switch ((int) (Crypto.VerifyDetached(Hash, 0, (Hash == null ? 0 : ((System.Array) Hash).Length), Sig, 0, (Sig == null ? 0 : ((System.Array) Sig).Length))))
 					{
-						case (int) SBPublicKeyCrypto.TSBPublicKeyCryptoVerifyResult.prSuccess:
+						case (int) SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess:
 							Result = TSBCMSSignatureValidity.csvValid;
 							break;
-						case (int) SBPublicKeyCrypto.TSBPublicKeyCryptoVerifyResult.prInvalidSignature:
+						case (int) SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrInvalidSignature:
 							Result = TSBCMSSignatureValidity.csvInvalid;
 							break;
-						case (int) SBPublicKeyCrypto.TSBPublicKeyCryptoVerifyResult.prInvalidKeyFormat:
+						case (int) SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrKeyNotFound:
 							Result = TSBCMSSignatureValidity.csvSignerNotFound;
 							break;
-						case (int)SBPublicKeyCrypto.TSBPublicKeyCryptoVerifyResult.prNotImplemented:
+						case (int)SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrFailure:
 							Result = TSBCMSSignatureValidity.csvGeneralFailure;
 							break;
 					}

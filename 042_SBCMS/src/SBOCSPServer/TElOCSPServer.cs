@@ -711,7 +711,7 @@ namespace SBOCSPServer
 				SetLength(ref FCertReplies, 0);
 			}
 		}
-		catch (EElOCSPParseError e)
+		catch (SBOCSPCommon.EOCSPParseError e)
 		{
 			result = e.ErrorCode;
 			Reply = WriteResponse(2, outBuf);

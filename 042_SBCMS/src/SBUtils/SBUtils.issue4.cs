@@ -104,5 +104,35 @@ namespace SBUtils
 			string Result = BitConverter.ToString(DigestToBinary128(Digest)).Replace("-", "");
 			return LowerCase ? Result.ToLowerInvariant() : Result;
 		}
+
+		/// <summary>
+		/// The text form of an IP address given as its octets (4 for IPv4, 16 for IPv6); an
+		/// address followed by its mask (8 or 32 octets, as name constraints hold it) is written
+		/// "address/mask".
+		/// </summary>
+		public static string OctetsToIPAddress(byte[] Octets)
+		{
+			int L = Octets != null ? Octets.Length : 0;
+			if ((L == 8) || (L == 32))
+				return new System.Net.IPAddress(CloneArray(Octets, 0, L / 2)).ToString() + "/" + new System.Net.IPAddress(CloneArray(Octets, L / 2, L / 2)).ToString();
+			if ((L == 4) || (L == 16))
+				return new System.Net.IPAddress(Octets).ToString();
+			return "";
+		}
+
+		/// <summary>
+		/// The octets of an IP address in text form ("address" or "address/mask"); empty when
+		/// the text is no address.
+		/// </summary>
+		public static byte[] IPAddressToOctets(string Address)
+		{
+			System.Net.IPAddress A, M;
+			string[] Parts = (Address ?? "").Split('/');
+			if (!System.Net.IPAddress.TryParse(Parts[0], out A))
+				return EmptyBuffer;
+			if ((Parts.Length == 2) && System.Net.IPAddress.TryParse(Parts[1], out M))
+				return SBConcatArrays(A.GetAddressBytes(), M.GetAddressBytes());
+			return A.GetAddressBytes();
+		}
 	}
 }

@@ -272,7 +272,7 @@ namespace SBAuthenticode
 				algorithmOID = __Global.GetACHashAlgOID(DigestAlgorithm);
 
 				if(TElHashFunction.IsAlgorithmSupported(algorithmOID, null))
-					hashFunction = new TElHashFunction(algorithmOID, null);
+					hashFunction = new TElHashFunction(algorithmOID, (SBCryptoProv.TElCustomCryptoProvider)null);
 				else
 				{
 					return result;

@@ -178,7 +178,7 @@ namespace SBCMS
 			Cert.SaveToBuffer(ref buffer, ref bufLen);
 			SetLength(ref buffer, bufLen);
 			Cert.SaveToBuffer(ref buffer, ref bufLen);
-			SBHashFunction.TElHashFunction hashFunc = new SBHashFunction.TElHashFunction(FHashAlgorithm, null);
+			SBHashFunction.TElHashFunction hashFunc = new SBHashFunction.TElHashFunction(FHashAlgorithm, (SBCryptoProv.TElCustomCryptoProvider)null);
 			byte[] hashValue;
 			try
 			{
@@ -214,7 +214,7 @@ namespace SBCMS
 			Crl.SaveToBuffer(ref buffer, ref bufLen);
 			SetLength(ref buffer, bufLen);
 			Crl.SaveToBuffer(ref buffer, ref bufLen);
-			SBHashFunction.TElHashFunction hashFunc = new SBHashFunction.TElHashFunction(FHashAlgorithm, null);
+			SBHashFunction.TElHashFunction hashFunc = new SBHashFunction.TElHashFunction(FHashAlgorithm, (SBCryptoProv.TElCustomCryptoProvider)null);
 			byte[] hashValue;
 			try
 			{
@@ -284,7 +284,7 @@ namespace SBCMS
 				FreeAndNil(ref tagObj);
 				aTag = (SBASN1Tree.TElASN1ConstrainedTag)tagObj;
 			}
-			SBHashFunction.TElHashFunction hashFunc = new SBHashFunction.TElHashFunction(FHashAlgorithm, null);
+			SBHashFunction.TElHashFunction hashFunc = new SBHashFunction.TElHashFunction(FHashAlgorithm, (SBCryptoProv.TElCustomCryptoProvider)null);
 			try
 			{
 				hashFunc.Update(buffer, 0, i);

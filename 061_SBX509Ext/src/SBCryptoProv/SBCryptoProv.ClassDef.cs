@@ -93,7 +93,7 @@ namespace SBCryptoProv
     /// cryptographic context.
     /// HASH_FUNC_OID | Current hash function OID for RSA-MGF1, RSA-OAEP
     /// </remarks>
-        public abstract byte[] GetContextProp(byte[] PropID, [DefaultParameterValue(null)]byte[] Default);
+        public abstract byte[] GetContextProp(byte[] PropID, [Optional, DefaultParameterValue(null)]byte[] Default);
 
     /// <summary>
     /// Sets the value of a custom context property.

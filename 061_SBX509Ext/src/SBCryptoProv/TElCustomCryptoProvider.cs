@@ -175,6 +175,38 @@ namespace SBCryptoProv
 		public abstract byte[] HashFinal(TElCustomCryptoContext Context, TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null);
 		public abstract void ReleaseCryptoContext(ref TElCustomCryptoContext Context);
 
+		/// <summary>
+		/// One-shot decryption through DecryptInit, Update and Final. When OutBuffer is null or
+		/// OutSize too small, OutSize receives the length needed and nothing is written.
+		/// </summary>
+		public virtual void Decrypt(byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize, TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		{
+			TElCustomCryptoContext Ctx = DecryptInit(AlgOID, AlgParams, Mode, Key, Params, ProgressFunc, ProgressData);
+			try
+			{
+				byte[] Upd = null, Fin = null;
+				int UpdSize = 0, FinSize = 0;
+				DecryptUpdate(Ctx, InBuffer, InStartIndex, InSize, ref Upd, 0, ref UpdSize, Params, ProgressFunc, ProgressData);
+				Upd = new byte[UpdSize];
+				DecryptUpdate(Ctx, InBuffer, InStartIndex, InSize, ref Upd, 0, ref UpdSize, Params, ProgressFunc, ProgressData);
+				DecryptFinal(Ctx, ref Fin, 0, ref FinSize, Params, ProgressFunc, ProgressData);
+				Fin = new byte[FinSize];
+				DecryptFinal(Ctx, ref Fin, 0, ref FinSize, Params, ProgressFunc, ProgressData);
+				if ((OutBuffer == null) || (OutSize < UpdSize + FinSize))
+				{
+					OutSize = UpdSize + FinSize;
+					return;
+				}
+				SBUtils.__Global.Move(Upd, 0, OutBuffer, OutStartIndex, UpdSize);
+				SBUtils.__Global.Move(Fin, 0, OutBuffer, OutStartIndex + UpdSize, FinSize);
+				OutSize = UpdSize + FinSize;
+			}
+			finally
+			{
+				ReleaseCryptoContext(ref Ctx);
+			}
+		}
+
 		// Key storages and key containers
 
 		public virtual TElCustomCryptoKeyStorage CreateKeyStorage(bool Persistent, TElRelativeDistinguishedName Params = null)

@@ -9,6 +9,22 @@ namespace SBCryptoProvBuiltIn
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public sealed class __Global
 	{
+		static SBCryptoProv.TElCustomCryptoProvider G_BuiltInCryptoProvider;
+
+		/// <summary>
+		/// The shared built-in provider: the default provider when that is the built-in one, so
+		/// keys made through either work with both.
+		/// </summary>
+		public static SBCryptoProv.TElCustomCryptoProvider BuiltInCryptoProvider()
+		{
+			if (G_BuiltInCryptoProvider == null)
+			{
+				SBCryptoProv.TElCustomCryptoProvider Def = SBCryptoProvDefault.__Global.DefaultCryptoProvider();
+				G_BuiltInCryptoProvider = Def is TElBuiltInCryptoProvider ? Def : new TElBuiltInCryptoProvider();
+			}
+			return G_BuiltInCryptoProvider;
+		}
+
 		/// <summary>
 		/// Maps the built-in mode to its integer code, where ECB is 1, CBC is 2, CFB8 is 3 and CTR
 		/// is 4. Any other mode maps to 0.
@@ -225,7 +241,7 @@ namespace SBPublicKeyCrypto
 			FRegisteredClasses.Clear();
 		}
 
-		public TElPublicKeyCryptoFactory([DefaultParameterValue(null)] SBCryptoProv.TElCustomCryptoProvider CryptoProvider)
+		public TElPublicKeyCryptoFactory([Optional, DefaultParameterValue(null)] SBCryptoProv.TElCustomCryptoProvider CryptoProvider)
 		{
 			FRegisteredClasses = new System.Collections.ArrayList();
 			// The defaults are registered before any caller can add classes, so they are always

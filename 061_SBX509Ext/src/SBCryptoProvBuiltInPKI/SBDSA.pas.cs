@@ -1,3 +1,4 @@
+using SBSymmetricCrypto;
 using System;
 using System.Runtime.InteropServices;
 using SBTypes;

@@ -40,12 +40,12 @@ namespace SBCryptoProvBuiltInPKI
         /// </summary>
         internal void TrimParams()
         {
-            SBCryptoProvBuiltInPKI.Unit.TrimParam(FP);
-            SBCryptoProvBuiltInPKI.Unit.TrimParam(FG);
-            SBCryptoProvBuiltInPKI.Unit.TrimParam(FY);
+            FP = SBUtils.__Global.TrimParam(FP);
+            FG = SBUtils.__Global.TrimParam(FG);
+            FY = SBUtils.__Global.TrimParam(FY);
             if (FSecretKey)
             {
-                SBCryptoProvBuiltInPKI.Unit.TrimParam(FX);
+                FX = SBUtils.__Global.TrimParam(FX);
             }
         }
 

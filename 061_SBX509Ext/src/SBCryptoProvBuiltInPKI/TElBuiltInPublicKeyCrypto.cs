@@ -122,14 +122,14 @@ namespace SBCryptoProvBuiltInPKI
 			else
 			{
 				B = FOutput != null ? FOutput.Length : 0;
-				__Global.SetLength(ref FOutput, B + Size);
-				__Global.Move(Buffer, Index, FOutput, B, Size);
+				SBUtils.__Global.SetLength(ref FOutput, B + Size);
+				SBUtils.__Global.Move(Buffer, Index, FOutput, B, Size);
 			}
 		}
 
 		protected virtual void Reset()
 		{
-			__Global.SetLength(ref FOutput, 0);
+			SBUtils.__Global.SetLength(ref FOutput, 0);
 			FOutputStream = null;
 			FOutputIsStream = false;
 			FFinished = false;
@@ -142,7 +142,7 @@ namespace SBCryptoProvBuiltInPKI
 		/// </summary>
 		protected virtual void PrepareForOperation()
 		{
-			__Global.SetLength(ref FOutput, 0);
+			SBUtils.__Global.SetLength(ref FOutput, 0);
 			FOutputStream = null;
 			FOutputIsStream = false;
 			FFinished = false;
@@ -267,7 +267,7 @@ namespace SBCryptoProvBuiltInPKI
 			if (B > OutSize)
 				throw new EElBuiltInCryptoProviderError("Internal error");
 			OutSize = FOutput != null ? FOutput.Length : 0;
-			__Global.Move(FOutput, 0, OutBuffer, OutIndex, OutSize);
+			SBUtils.__Global.Move(FOutput, 0, OutBuffer, OutIndex, OutSize);
 		}
 
 		public void Decrypt(byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize)
@@ -301,7 +301,7 @@ namespace SBCryptoProvBuiltInPKI
 			if (B > OutSize)
 				throw new EElBuiltInCryptoProviderError("Internal error");
 			OutSize = FOutput != null ? FOutput.Length : 0;
-			__Global.Move(FOutput, 0, OutBuffer, OutIndex, OutSize);
+			SBUtils.__Global.Move(FOutput, 0, OutBuffer, OutIndex, OutSize);
 		}
 
 		public void Sign(byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize)
@@ -404,7 +404,7 @@ namespace SBCryptoProvBuiltInPKI
 			if (B > OutSize)
 				throw new EElBuiltInCryptoProviderError("Internal error");
 			OutSize = FOutput != null ? FOutput.Length : 0;
-			__Global.Move(FOutput, 0, OutBuffer, OutIndex, OutSize);
+			SBUtils.__Global.Move(FOutput, 0, OutBuffer, OutIndex, OutSize);
 			return Result;
 		}
 
@@ -541,7 +541,7 @@ namespace SBCryptoProvBuiltInPKI
 				// The signature goes to OutStream through WriteToOutput. SignFinal gets an empty
 				// buffer and a size of 0 only because it needs ref arguments.
 				B = 0;
-				byte[] _ref = __Global.EmptyBuffer;
+				byte[] _ref = SBUtils.__Global.EmptyBuffer;
 				SignFinal(ref _ref, 0, ref B);
 			}
 		}
@@ -577,7 +577,7 @@ namespace SBCryptoProvBuiltInPKI
 			finally
 			{
 				B = 0;
-				byte[] _ref = __Global.EmptyBuffer;
+				byte[] _ref = SBUtils.__Global.EmptyBuffer;
 				SignFinal(ref _ref, 0, ref B);
 			}
 		}
@@ -637,7 +637,7 @@ namespace SBCryptoProvBuiltInPKI
 			// fewer bytes leaves the rest of Sig zero-filled, and VerifyInit still receives the
 			// full SigCount.
 			byte[] Sig = default(byte[]);
-			__Global.SetLength(ref Sig, SigCount);
+			SBUtils.__Global.SetLength(ref Sig, SigCount);
 			SigStream.Read(Sig, 0, SigCount);
 			VerifyInit(true, Sig, 0, SigCount);
 			try
@@ -673,7 +673,7 @@ namespace SBCryptoProvBuiltInPKI
 		public virtual long EstimateOutputSize(long InSize, TSBBuiltInPublicKeyOperation Operation)
 		{
 			byte[] B = default(byte[]);
-			__Global.SetLength(ref B, 0);
+			SBUtils.__Global.SetLength(ref B, 0);
 			return EstimateOutputSize(B, 0, InSize, Operation);
 		}
 

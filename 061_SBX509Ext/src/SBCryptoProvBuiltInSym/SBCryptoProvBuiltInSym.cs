@@ -1,3 +1,4 @@
+using SBSymmetricCrypto;
 using Array = System.Array;
 using Decimal = System.Decimal;
 using Enum = System.Enum;

@@ -1,3 +1,4 @@
+using SBSymmetricCrypto;
 namespace SBCryptoProvBuiltInSym
 {
 	using SBConstants;

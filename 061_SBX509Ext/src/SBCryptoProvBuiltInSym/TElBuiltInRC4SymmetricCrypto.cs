@@ -1,3 +1,4 @@
+using SBSymmetricCrypto;
 using System;
 using SBUtils;
 using SBMath;

@@ -1,3 +1,4 @@
+using SBSymmetricCrypto;
 using ElSBCryptoProv = SBCryptoProv;
 
 namespace SBCryptoProvBuiltInSym

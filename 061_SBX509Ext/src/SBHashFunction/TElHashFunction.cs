@@ -53,7 +53,7 @@ public class TElHashFunction : TSBDisposableBase {
 
     public TElHashFunction(int Algorithm, TElCustomCryptoProvider CryptoProvider = null) {
         if (CryptoProvider == null)
-            FCryptoProvider = SBCryptoProvDefault.Unit.DefaultCryptoProvider();
+            FCryptoProvider = SBCryptoProvDefault.__Global.DefaultCryptoProvider();
         else
             FCryptoProvider = CryptoProvider;
         FKey = null;
@@ -64,7 +64,7 @@ public class TElHashFunction : TSBDisposableBase {
 
     public TElHashFunction(byte[] OID, TElCustomCryptoProvider CryptoProvider = null) {
         if (CryptoProvider == null)
-            FCryptoProvider = SBCryptoProvDefault.Unit.DefaultCryptoProvider();
+            FCryptoProvider = SBCryptoProvDefault.__Global.DefaultCryptoProvider();
         else
             FCryptoProvider = CryptoProvider;
         FKey = null;
@@ -78,7 +78,7 @@ public class TElHashFunction : TSBDisposableBase {
     /// </summary>
     public TElHashFunction(TElCustomCryptoProvider CryptoProvider = null) {
         if (CryptoProvider == null)
-            FCryptoProvider = SBCryptoProvDefault.Unit.DefaultCryptoProvider();
+            FCryptoProvider = SBCryptoProvDefault.__Global.DefaultCryptoProvider();
         else
             FCryptoProvider = CryptoProvider;
         FContext = null;
@@ -160,13 +160,13 @@ public class TElHashFunction : TSBDisposableBase {
 
     public static bool IsAlgorithmSupported(int Algorithm, TElCustomCryptoProvider CryptoProvider = null) {
         if (CryptoProvider == null)
-            CryptoProvider = SBCryptoProvDefault.Unit.DefaultCryptoProvider();
+            CryptoProvider = SBCryptoProvDefault.__Global.DefaultCryptoProvider();
         return CryptoProvider.IsAlgorithmSupported(Algorithm, 0);
     }
 
     public static bool IsAlgorithmSupported(byte[] OID, TElCustomCryptoProvider CryptoProvider = null) {
         if (CryptoProvider == null)
-            CryptoProvider = SBCryptoProvDefault.Unit.DefaultCryptoProvider();
+            CryptoProvider = SBCryptoProvDefault.__Global.DefaultCryptoProvider();
         return CryptoProvider.IsAlgorithmSupported(OID, SBUtils.__Global.EmptyBuffer, 0);
     }
 
@@ -175,16 +175,16 @@ public class TElHashFunction : TSBDisposableBase {
     /// </summary>
     public static int GetDigestSizeBits(int Algorithm, TElCustomCryptoProvider CryptoProvider = null) {
         if (CryptoProvider == null)
-            CryptoProvider = SBCryptoProvDefault.Unit.DefaultCryptoProvider();
-        return SBCryptoProvUtils.Unit.GetIntegerPropFromBuffer(CryptoProvider.GetAlgorithmProperty(
-            Algorithm, 0, SBCryptoProv.Unit.SB_ALGPROP_DIGEST_SIZE), 0);
+            CryptoProvider = SBCryptoProvDefault.__Global.DefaultCryptoProvider();
+        return SBCryptoProvUtils.__Global.GetIntegerPropFromBuffer(CryptoProvider.GetAlgorithmProperty(
+            Algorithm, 0, SBCryptoProv.__Global.SB_ALGPROP_DIGEST_SIZE), 0);
     }
 
     public static int GetDigestSizeBits(byte[] OID, TElCustomCryptoProvider CryptoProvider = null) {
         if (CryptoProvider == null)
-            CryptoProvider = SBCryptoProvDefault.Unit.DefaultCryptoProvider();
-        return SBCryptoProvUtils.Unit.GetIntegerPropFromBuffer(CryptoProvider.GetAlgorithmProperty(
-            OID, SBUtils.__Global.EmptyBuffer, 0, SBCryptoProv.Unit.SB_ALGPROP_DIGEST_SIZE), 0);
+            CryptoProvider = SBCryptoProvDefault.__Global.DefaultCryptoProvider();
+        return SBCryptoProvUtils.__Global.GetIntegerPropFromBuffer(CryptoProvider.GetAlgorithmProperty(
+            OID, SBUtils.__Global.EmptyBuffer, 0, SBCryptoProv.__Global.SB_ALGPROP_DIGEST_SIZE), 0);
     }
 
     public int Algorithm {

@@ -402,19 +402,19 @@ public class TElOCSPResponse: TSBDisposableBase
 							((TElRSAPublicKeyCrypto)PKCrypto).UseAlgorithmPrefix = true;
 						switch (PKCrypto.VerifyDetached(FTBS,  0, SBUtils.__Global.GetArrayLength(FTBS), FSig,  0, SBUtils.__Global.GetArrayLength(FSig)))
 						{
-							case TSBPublicKeyVerificationResult.pvrValid:
+							case TSBPublicKeyVerificationResult.pkvrSuccess:
 								Result = TSBCMSSignatureValidity.csvValid;
 								break;
 							
-							case TSBPublicKeyVerificationResult.pvrInvalidSignature:
+							case TSBPublicKeyVerificationResult.pkvrInvalidSignature:
 								Result = TSBCMSSignatureValidity.csvInvalid;
 								break;
 							
-							case TSBPublicKeyVerificationResult.pvrKeyNotFound:
+							case TSBPublicKeyVerificationResult.pkvrKeyNotFound:
 								Result = TSBCMSSignatureValidity.csvSignerNotFound;
 								break;
 							
-							case TSBPublicKeyVerificationResult.pvrFailure:
+							case TSBPublicKeyVerificationResult.pkvrFailure:
 								Result = TSBCMSSignatureValidity.csvGeneralFailure;
 								break;
 						}

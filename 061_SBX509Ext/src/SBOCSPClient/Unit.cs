@@ -9,14 +9,12 @@ public class Unit
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBASN1.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBASN1Tree.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBX509.Unit).TypeHandle );
-		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBX509Ext.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBSHA.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBRDN.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBOCSPCommon.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBPublicKeyCrypto.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBPKCS7.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBCustomCertStorage.Unit).TypeHandle );
-		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBCustomCrypto.Unit).TypeHandle );
 		SBOCSPClient();
 	}
 

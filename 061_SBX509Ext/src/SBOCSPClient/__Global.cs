@@ -126,7 +126,7 @@ namespace SBOCSPClient
       else
         SBUtils.__Global.SetLength(ref IssuerKey, 0);
       
-      hashFunc = new TElHashFunction(DigestAlg, null);
+      hashFunc = new TElHashFunction(DigestAlg, (SBCryptoProv.TElCustomCryptoProvider)null);
       try
       {
         hashFunc.Update(issuerRDN, 0, (issuerRDN == null) ? 0 : issuerRDN.Length);
@@ -187,7 +187,7 @@ namespace SBOCSPClient
       else
         SBUtils.__Global.SetLength(ref IssuerKey, 0);
       
-      hashFunc = new TElHashFunction(DigestAlg, null);
+      hashFunc = new TElHashFunction(DigestAlg, (SBCryptoProv.TElCustomCryptoProvider)null);
       try
       {
         hashFunc.Update(issuerRDN, 0, (issuerRDN == null) ? 0 : issuerRDN.Length);

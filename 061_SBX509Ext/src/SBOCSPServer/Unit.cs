@@ -17,12 +17,10 @@ public class Unit
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBRDN.Unit).TypeHandle);
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBSHA.Unit).TypeHandle);
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBX509.Unit).TypeHandle);
-		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBX509Ext.Unit).TypeHandle);
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBPKCS7.Unit).TypeHandle);
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBOCSPCommon.Unit).TypeHandle);
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBPublicKeyCrypto.Unit).TypeHandle);
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBCustomCertStorage.Unit).TypeHandle);
-		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBCustomCrypto.Unit).TypeHandle);
 		// Runs last, once all dependencies above are initialized; the body is empty.
 		SBOCSPServer();
 	}

@@ -189,6 +189,25 @@ namespace SBPKIAsync
 			SBMath.__Global.LCopy(ref R, Token.FDSAR);
 		}
 
+		/// <summary>
+		/// Finishes a DSA signature from the token's K and R: S = K^-1 (H + X R) mod Q, H being
+		/// the leftmost bits of the hash that fit Q (FIPS 186).
+		/// </summary>
+		public void EndDSASigning(TElPublicKeyComputationToken Token, TLInt X, byte[] Hash, int Index, int Size, TLInt R, TLInt S)
+		{
+			TLInt K = null;
+			SBMath.__Global.LCreate(out K);
+			EndDSASigning(Token, K, R);
+			System.Numerics.BigInteger Q = SBMath.__Global.ToBig(Token.FDSAQ);
+			int QBytes = (Q.ToByteArray().Length * 8 - 1 + 7) / 8;
+			byte[] H = new byte[Math.Min(Size, QBytes) + 1];
+			for (int i = 0; i < H.Length - 1; i++) H[i] = Hash[Index + H.Length - 2 - i];
+			System.Numerics.BigInteger M = new System.Numerics.BigInteger(H);
+			System.Numerics.BigInteger KInv = System.Numerics.BigInteger.ModPow(SBMath.__Global.ToBig(K), Q - 2, Q);
+			System.Numerics.BigInteger V = (KInv * (M + SBMath.__Global.ToBig(X) * SBMath.__Global.ToBig(R))) % Q;
+			SBMath.__Global.FromBig(V, ref S);
+		}
+
 		public TElPublicKeyComputationToken BeginRSAGeneration(int Bits)
 		{
 			TElPublicKeyComputationToken t = NewToken(TSBPublicKeyComputationTokenType.attRSAGeneration);

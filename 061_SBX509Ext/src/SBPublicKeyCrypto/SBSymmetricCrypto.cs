@@ -201,6 +201,10 @@ namespace SBPublicKeyCrypto
 			return result;
 		}
 
+		public TElPublicKeyMaterial() : this((SBCryptoProv.TElCustomCryptoProvider)null)
+		{
+		}
+
 		public TElPublicKeyMaterial(TElCustomCryptoProvider Prov)
 		{
 			// A null provider falls back to the default crypto provider, so FProvider is never

@@ -292,6 +292,10 @@ public partial class TElElGamalPublicKeyCrypto : TElPublicKeyCrypto {
 	/// <summary>
 	/// Uses the generic ElGamal type identifier, which the metaclass accepts.
 	/// </summary>
+	public TElElGamalPublicKeyCrypto() : this((SBCryptoProv.TElCustomCryptoProvider)null)
+	{
+	}
+
 	public TElElGamalPublicKeyCrypto(TElCustomCryptoProvider CryptoProvider) : this((int)14/*PKC_TYPE_ELGAMAL*/, CryptoProvider) {}
 	
 	/// <summary>
@@ -542,7 +546,7 @@ public  partial class TElSMIMEMessageVerifier : SBMessages.TElMessageVerifier {
 		if (Attributes.Count == 0 || (MsgDigest == null ? 0 : MsgDigest.Length) == 0) {
 			Result = 8273;
 		} else {
-			HashFunc = new TElHashFunction(HashAlgorithm, null);
+			HashFunc = new TElHashFunction(HashAlgorithm, (SBCryptoProv.TElCustomCryptoProvider)null);
 			// The digest is taken over the same bytes returned to the caller, so what was checked
 			// is exactly what is handed out.
 			HashFunc.Update(OutBuffer, 0, OutSize);
@@ -588,7 +592,7 @@ public  partial class TElSMIMEMessageVerifier : SBMessages.TElMessageVerifier {
 
 		// For a detached signature the digest is taken over the caller's separate data rather than
 		// over content inside the signature.
-		HashFunc = new TElHashFunction(HashAlgorithm, null);
+		HashFunc = new TElHashFunction(HashAlgorithm, (SBCryptoProv.TElCustomCryptoProvider)null);
 		HashFunc.Update(Buffer, 0, (Buffer == null ? 0 : Buffer.Length));
 		encRes = HashFunc.Finish();
 		if ((encRes == null ? 0 : encRes.Length) > 0) {

@@ -19,6 +19,10 @@ namespace SBPublicKeyCrypto
         /// </summary>
         private const int SB_ALGORITHM_PK_DH = 29703;
 
+        public TElDHKeyMaterial() : this((SBCryptoProv.TElCustomCryptoProvider)null)
+        {
+        }
+
         public TElDHKeyMaterial(TElCustomCryptoProvider Prov) : base(Prov)
         {
             // The key is owned by this object's provider; Assign releases it through that

@@ -224,6 +224,10 @@ namespace SBPublicKeyCrypto
 		/// <summary>
 		/// Constructor
 		/// </summary>
+		public TElDHPublicKeyCrypto() : this((SBCryptoProv.TElCustomCryptoProvider)null)
+		{
+		}
+
 		public TElDHPublicKeyCrypto(SBCryptoProv.TElCustomCryptoProvider CryptoProvider)
 			: base(CryptoProvider)
 		{

@@ -163,6 +163,10 @@ namespace SBPublicKeyCrypto
 			base.Dispose(Disposing);
 		}
 
+		public TElDSAKeyMaterial() : this((SBCryptoProv.TElCustomCryptoProvider)null)
+		{
+		}
+
 		public TElDSAKeyMaterial(TElCustomCryptoProvider Prov) : base(Prov)
 		{
 			// The key is created for one fixed algorithm constant. Strict validation is explicitly

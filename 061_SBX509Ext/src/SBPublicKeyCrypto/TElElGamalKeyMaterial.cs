@@ -52,6 +52,10 @@ public partial class TElElGamalKeyMaterial : TElPublicKeyMaterial {
         base.Dispose(Disposing);
     }
 
+    public TElElGamalKeyMaterial() : this((SBCryptoProv.TElCustomCryptoProvider)null)
+    {
+    }
+
     public TElElGamalKeyMaterial(TElCustomCryptoProvider Prov):base(Prov) {
         Reset();
         // The key handle comes from the provider given here, and later calls such as Assign

@@ -825,6 +825,10 @@ namespace SBPublicKeyCrypto {
 		/// Starts with binary encodings, no key and no async state. A null provider is allowed and
 		/// is resolved by GetSuitableCryptoProvider.
 		/// </summary>
+		public TElPublicKeyCrypto() : this((SBCryptoProv.TElCustomCryptoProvider)null)
+		{
+		}
+
 		public TElPublicKeyCrypto(SBCryptoProv.TElCustomCryptoProvider CryptoProvider) {
 			FKeyMaterial= null;
 			FInputEncoding= TSBPublicKeyCryptoEncoding.pkeBinary;

@@ -174,6 +174,10 @@ public partial class TElRSAKeyMaterial : SBPublicKeyCrypto.TElPublicKeyMaterial
 		base.Dispose(Disposing);
 	}
 
+	public TElRSAKeyMaterial() : this((SBCryptoProv.TElCustomCryptoProvider)null)
+	{
+	}
+
 	public TElRSAKeyMaterial(SBCryptoProv.TElCustomCryptoProvider Prov) : base(Prov)
 	{
 		Reset();

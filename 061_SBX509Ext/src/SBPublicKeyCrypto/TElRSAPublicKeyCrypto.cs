@@ -830,6 +830,10 @@ namespace SBPublicKeyCrypto
 		/// With no algorithm given, the plain RSA encryption OID is used, which means PKCS1 with
 		/// both signing and encryption enabled.
 		/// </summary>
+		public TElRSAPublicKeyCrypto() : this((SBCryptoProv.TElCustomCryptoProvider)null)
+		{
+		}
+
 		public TElRSAPublicKeyCrypto(SBCryptoProv.TElCustomCryptoProvider CryptoProvider) : this(SBConstants.__Global.SB_OID_RSAENCRYPTION, CryptoProvider) 
 		{	FHashFuncOID = SBUtils.__Global.EmptyBuffer; }
 

@@ -94,6 +94,10 @@ namespace SBPublicKeyCrypto
 			return Result;
 		}
 
+		public TElSRPKeyMaterial() : this((SBCryptoProv.TElCustomCryptoProvider)null)
+		{
+		}
+
 		public TElSRPKeyMaterial(TElCustomCryptoProvider Prov) : base(Prov)
 		{
 			SBSRP.__Global.SrpInitContext(ref FSRPContext);

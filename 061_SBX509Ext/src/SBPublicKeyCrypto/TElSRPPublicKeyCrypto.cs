@@ -44,6 +44,10 @@ namespace SBPublicKeyCrypto
 		/// Create an instance of TElSRPPublicKeyCrypto with the specified cryptoprovider.
 		///  </summary>
 		
+		public TElSRPPublicKeyCrypto() : this((SBCryptoProv.TElCustomCryptoProvider)null)
+		{
+		}
+
 		public TElSRPPublicKeyCrypto(TElCustomCryptoProvider CryptoProvider) : base(CryptoProvider)
 		{
 		}

@@ -89,9 +89,7 @@ public class Unit
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBRSA.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBDSA.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBPEM.Unit).TypeHandle );
-		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBHashFunction.Unit).TypeHandle);
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBASN1Tree.Unit).TypeHandle );
-		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBCustomCrypto.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBX509.Unit).TypeHandle );
 		SBPublicKeyCrypto();
 	}

@@ -9,7 +9,6 @@ public class Unit
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBConstants.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBASN1.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBASN1Tree.Unit).TypeHandle );
-		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBX509Ext.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBPKCS7.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBPKICommon.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBTSPCommon.Unit).TypeHandle );

@@ -292,7 +292,7 @@ namespace SBWinCertStorage {
 			FRebuildChains = true;
 			FSharedResource.Done();
 			if (err)
-				throw new ECertStorageError("Failed to open storage");
+				throw new EElCertStorageError("Failed to open storage");
 		}
 		
 		/// <summary>
@@ -453,7 +453,7 @@ namespace SBWinCertStorage {
 			SBUtils.__Global.SetLength(ref KeyBlob, InBuffLen);
 			Cert.SaveKeyToBuffer(ref KeyBlob, ref InBuffLen);
 			if (InBuffLen == 0)
-			    throw new ECertStorageError("Failed to retrieve certificate private key");
+			    throw new EElCertStorageError("Failed to retrieve certificate private key");
             SBUtils.__Global.SetLength(ref KeyBlob, InBuffLen);
 			Cert.SaveKeyToBuffer(ref KeyBlob, ref InBuffLen);System.Guid guid;
 			SBUtils.__Global.SetLength(ref KeyBlob, InBuffLen);
@@ -467,7 +467,7 @@ namespace SBWinCertStorage {
 			else if (Cert.PublicKeyAlgorithm == 4)
 				alg = 2;
 			else
-				throw new ECertStorageError("Failed to retrieve certificate private key");
+				throw new EElCertStorageError("Failed to retrieve certificate private key");
 			byte[] MSKeyBytes = default(byte[]);
 			uint ProvType = GetProviderType(FProvider, Cert.PublicKeyAlgorithm);
 			string ProviderName = GetProviderString(FProvider);
@@ -494,7 +494,7 @@ namespace SBWinCertStorage {
 			
 			if (SBWinCrypt.__Global.CryptAcquireContext(ref Provider, container, ProviderName, ProvType, (System.UInt32)CryptAcquireFlags.CRYPT_NEWKEYSET | Flags) == 0) {
 				Err = (System.UInt32)System.Runtime.InteropServices.Marshal.GetLastWin32Error();
-				throw new ECertStorageError("Win32 error " + Err.ToString());
+				throw new EElCertStorageError("Win32 error " + Err.ToString());
 			}
 			
 			MSKeyBytesLen = 0;
@@ -504,7 +504,7 @@ namespace SBWinCertStorage {
 			SBMSKeyBlob.__Global.WriteMSKeyBlob(KeyBlob, ref MSKeyBytes, ref MSKeyBytesLen, alg);
 			SBUtils.__Global.SetLength(ref MSKeyBytes, MSKeyBytesLen);
 			if (!SBMSKeyBlob.__Global.WriteMSKeyBlob(KeyBlob, ref MSKeyBytes, ref MSKeyBytesLen, alg))
-				throw new ECertStorageError("Invalid private key");
+				throw new EElCertStorageError("Invalid private key");
 			IPTH = 0;
 			if (Exportable)
 				IPTH |= (System.UInt32)CryptImportKeyFlags.CRYPT_EXPORTABLE;
@@ -520,7 +520,7 @@ namespace SBWinCertStorage {
 			if (Err == (System.UInt32)0x0) {
 				Err = (System.UInt32)System.Runtime.InteropServices.Marshal.GetLastWin32Error();
 				SBWinCrypt.__Global.CryptReleaseContext(Provider, 0);
-				throw new ECertStorageError("Win32 error " + Err.ToString());
+				throw new EElCertStorageError("Win32 error " + Err.ToString());
 			}
 
 			PKInfo = new _CRYPT_KEY_PROV_INFO();
@@ -546,7 +546,7 @@ namespace SBWinCertStorage {
 				Err = (System.UInt32)System.Runtime.InteropServices.Marshal.GetLastWin32Error();
 				SBWinCrypt.__Global.CryptDestroyKey(ph);
 				SBWinCrypt.__Global.CryptReleaseContext(Provider, 0);
-				throw new ECertStorageError("Win32 error " + Err.ToString());
+				throw new EElCertStorageError("Win32 error " + Err.ToString());
 			}
 			// The key and provider handles are released here; the key itself stays in the named
 			// container.
@@ -655,7 +655,7 @@ namespace SBWinCertStorage {
 				try {
 					System.Runtime.InteropServices.Marshal.Copy(Certificate.CertificateBinary, 0, ptr, Certificate.CertificateSize);
 					// CERT_STORE_ADD_NEW makes the add fail when the certificate is already
-					// present; that error code is reported as EDuplicateCertError.
+					// present; that error code is reported as EElDuplicateCertError.
 					err = SBWinCrypt.__Global.CertAddEncodedCertificateToStore(hCertStore, (System.UInt32)CertEncodingMode.X509_ASN_ENCODING, ptr, (System.UInt32)Certificate.CertificateSize,
 						   (System.UInt32)CertStoreAddDisposition.CERT_STORE_ADD_NEW, ref pCertContext);
 				}
@@ -666,8 +666,8 @@ namespace SBWinCertStorage {
 					LastError = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
 					SBWinCrypt.__Global.CertCloseStore(hCertStore, 0);
 					if (LastError == -2146885627)
-						throw new EDuplicateCertError("Certificate already exists", LastError, 0);
-					throw new ECertStorageError("Failed to add certificate to Windows storage due to error ", LastError, 0);
+						throw new EElDuplicateCertError("Certificate already exists", LastError, 0);
+					throw new EElCertStorageError("Failed to add certificate to Windows storage due to error ", LastError, 0);
 				}
 				try {
 					// The key length is checked up front so a certificate without an exportable
@@ -677,7 +677,7 @@ namespace SBWinCertStorage {
 						pBuff = SBUtils.__Global.EmptyBuffer;
 						Certificate.SaveKeyToBuffer(ref pBuff, ref pBuffLen);
 						if (pBuffLen == 0)
-							throw new ECertStorageError("Failed to retrieve certificate private key");
+							throw new EElCertStorageError("Failed to retrieve certificate private key");
 						SetPrivateKeyForCertificate(pCertContext, Certificate, Exportable, Protected);
 					}
 					Certificate.StorageName = StoreName;
@@ -703,13 +703,13 @@ namespace SBWinCertStorage {
 		public override void Remove(System.Int32 Index) {
 			SBUtils.__Global.CheckLicenseKey();
 			if (Index >= FList.Count || Index < 0)
-				throw new ECertStorageError("Index out of bounds");
+				throw new EElCertStorageError("Index out of bounds");
 			IntPtr tmpPtr = (System.IntPtr)FCtxList[Index];
 			// CertDeleteCertificateFromStore releases the context passed to it, so a duplicate is
 			// passed and the kept one is freed separately.
 			IntPtr pCertContext = SBWinCrypt.__Global.CertDuplicateCertificateContext(tmpPtr);
 			if (SBWinCrypt.__Global.CertDeleteCertificateFromStore(pCertContext) == 0)
-			    throw new ECertStorageError("Unable to delete certificate");
+			    throw new EElCertStorageError("Unable to delete certificate");
 			SBWinCrypt.__Global.CertFreeCertificateContext((System.IntPtr)FCtxList[Index]);
 			FCtxList.RemoveAt(Index);
 			FList.RemoveAt(Index);
@@ -740,7 +740,7 @@ namespace SBWinCertStorage {
 			}
 			else {
 				System.Int32 LastError = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
-				throw new ECertStorageError("Win32 error " + LastError.ToString());
+				throw new EElCertStorageError("Win32 error " + LastError.ToString());
 			}	
 		}
 		
@@ -761,7 +761,7 @@ namespace SBWinCertStorage {
 			}
 			System.Int32 LastError = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
 			if (LastError != 0)
-				throw new ECertStorageError("Win32 error " + LastError.ToString());
+				throw new EElCertStorageError("Win32 error " + LastError.ToString());
 		}
 		
 		public override TElCustomCertStorage.MetaClass GetMetaClass() {

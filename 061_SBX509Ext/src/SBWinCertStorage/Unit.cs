@@ -32,7 +32,7 @@ public class Unit
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBCustomCertStorage.Unit).TypeHandle);
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBStringList.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBX509.Unit).TypeHandle );
-		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBWinCrypt.Unit).TypeHandle );
+		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBWinCrypt.__Global).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBUtils.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBSharedResource.Unit).TypeHandle );
 		System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SBMSKeyBlob.Unit).TypeHandle );

@@ -15,6 +15,25 @@ namespace SBX509Ext
         private TElCertificateExtensions FCertificateExtensions;
         private bool FUseA3Prefix;
 
+        // OIDs written by this class (RFC 5280 and the Netscape certificate extensions)
+        static readonly byte[] OIDNetscapeCertType = { 0x60, 0x86, 0x48, 0x01, 0x86, 0xF8, 0x42, 0x01, 0x01 };
+        static readonly byte[] OIDNetscapeBaseURL = { 0x60, 0x86, 0x48, 0x01, 0x86, 0xF8, 0x42, 0x01, 0x02 };
+        static readonly byte[] OIDNetscapeRevokeURL = { 0x60, 0x86, 0x48, 0x01, 0x86, 0xF8, 0x42, 0x01, 0x03 };
+        static readonly byte[] OIDNetscapeCARevokeURL = { 0x60, 0x86, 0x48, 0x01, 0x86, 0xF8, 0x42, 0x01, 0x04 };
+        static readonly byte[] OIDNetscapeRenewalURL = { 0x60, 0x86, 0x48, 0x01, 0x86, 0xF8, 0x42, 0x01, 0x07 };
+        static readonly byte[] OIDNetscapeCAPolicy = { 0x60, 0x86, 0x48, 0x01, 0x86, 0xF8, 0x42, 0x01, 0x08 };
+        static readonly byte[] OIDNetscapeServerName = { 0x60, 0x86, 0x48, 0x01, 0x86, 0xF8, 0x42, 0x01, 0x0C };
+        static readonly byte[] OIDNetscapeComment = { 0x60, 0x86, 0x48, 0x01, 0x86, 0xF8, 0x42, 0x01, 0x0D };
+        static readonly byte[] OIDServerAuth = { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x03, 0x01 };
+        static readonly byte[] OIDClientAuth = { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x03, 0x02 };
+        static readonly byte[] OIDCodeSigning = { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x03, 0x03 };
+        static readonly byte[] OIDEmailProtection = { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x03, 0x04 };
+        static readonly byte[] OIDTimeStampingProtection = { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x03, 0x08 };
+        static readonly byte[] OIDOCSPSigningProtection = { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x03, 0x09 };
+        static readonly byte[] OIDAuthorityInformationAccess = { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x01, 0x01 };
+        static readonly byte[] OIDCPS = { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x02, 0x01 };
+        static readonly byte[] OIDUserNotice = { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x02, 0x02 };
+
         public TElExtensionWriter(TElCertificateExtensions Exts, [System.Runtime.InteropServices.DefaultParameterValue(true)] bool CertExtensions) 
         {
 
@@ -80,22 +99,22 @@ namespace SBX509Ext
                     OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeBaseURL.Content)));
 
                 if ((FCertificateExtensions.Included & 65536) == 65536)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeRevokeURL.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeRevokeURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeRevokeURL.Content)));
 
                 if ((FCertificateExtensions.Included & 131072) == 131072)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeCARevokeURL.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeCARevokeURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeCARevokeURL.Content)));
 
                 if ((FCertificateExtensions.Included & 262144) == 262144)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeRenewalURL.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeRenewalURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeRenewalURL.Content)));
 
                 if ((FCertificateExtensions.Included & 524288) == 524288)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeCAPolicy.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeCAPolicy, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeCAPolicy.Content)));
 
                 if ((FCertificateExtensions.Included & 1048576) == 1048576)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeServerName.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeServerName, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeServerName.Content)));
 
                 if ((FCertificateExtensions.Included & 2097152) == 2097152)
-                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeBaseURL, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeComment.Content)));
+                    OIDs.Add(WriteExtensionNetscapeString(OIDNetscapeComment, SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.NetscapeComment.Content)));
 
                 if ((FCertificateExtensions.Included & 4194304) == 4194304)
                     OIDs.Add(WriteExtension(new byte[] { 0x55, 0x04, 0x03 }, false, SBASN1.__Global.WritePrintableString(SBStrUtils.__Global.StrToUTF8(FCertificateExtensions.CommonName.Content))));
@@ -446,7 +465,7 @@ namespace SBX509Ext
                 b = (byte)(b | 1);
             SBUtils.__Global.SetLength(ref V1, 1);
             V1[0] = b;
-            return WriteExtension(__Global.EmptyOID, false, SBASN1.__Global.WriteBitString(V1));
+            return WriteExtension(OIDNetscapeCertType, false, SBASN1.__Global.WriteBitString(V1));
         }
 
         public byte[] WriteExtensionNetscapeString(byte[] AOID, byte[] ANetStr) 

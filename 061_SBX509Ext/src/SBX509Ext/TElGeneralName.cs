@@ -506,7 +506,7 @@ namespace SBX509Ext
                 {
                     // Octets are converted to the textual address form. SaveToTag converts it back
                     // with IPAddressToOctets.
-                    FIpAddress = __Global.OctetsToIPAddress((Tag as TElASN1SimpleTag).Content);
+                    FIpAddress = SBUtils.__Global.OctetsToIPAddress((Tag as TElASN1SimpleTag).Content);
                     FNameType = TSBGeneralName.gnIPAddress;
                 }
                 else
@@ -634,7 +634,7 @@ namespace SBX509Ext
             else
                                 if (FNameType == TSBGeneralName.gnIPAddress)
             {
-                Tag.Content = __Global.IPAddressToOctets(FIpAddress);
+                Tag.Content = SBUtils.__Global.IPAddressToOctets(FIpAddress);
                 Tag.TagId = (byte)0x87;
             }
             else
