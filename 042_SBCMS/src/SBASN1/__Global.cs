@@ -242,6 +242,11 @@ namespace SBASN1
 			return WriteStringPrimitive(SB_ASN1_IA5STRING, Data);
 		}
 
+		public static byte[] WriteIA5String(byte[] Data)
+		{
+			return WritePrimitive(SB_ASN1_IA5STRING, Data);
+		}
+
 		public static byte[] WriteVisibleString(string Data)
 		{
 			return WriteStringPrimitive(SB_ASN1_VISIBLESTRING, Data);

@@ -13,16 +13,10 @@ using SBASN1Tree;
 using SBCRL;
 using SBOCSPClient;
 using SBOCSPCommon;
-using SBLDAPUtils;
 using SBPublicKeyCrypto;
 using SBRSA;
 using SBDSA;
-using SBGOST;
-using SBECC;
-using SBX509Extensions;
-using SBCertInfoSubst;
 using SBCustomCertStorage;
-using SBEncryptionUtils;
 
 namespace SBCMS {
 	/// <summary>
@@ -229,7 +223,7 @@ namespace SBCMS {
 		protected override void Dispose(bool Disposing) 
 		{
 			object tmp_1;
-			if (!Destroying) 
+			if (!FDisposed)
 			{
 				try 
 				{
@@ -561,7 +555,7 @@ namespace SBCMS {
 		protected override void Dispose(bool Disposing) 
 		{
 			object tmp_1;
-			if (!Destroying) 
+			if (!FDisposed)
 			{
 				try 
 				{

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
-using Org.Mentalis.Security.Cryptography;
 using System.Security.Cryptography;
 using SBUtils;
 using SBConstants;
@@ -10,35 +9,23 @@ using SBPKCS7Utils;
 using SBX509;
 using SBRDN;
 using SBASN1Tree;
-using SBSimpleSSLDefinitions;
 using SBPGPKeys;
 using SBPGPUtils;
-using SBCert509;
-using SBCertValidation;
 using SBSHA;
 using SBCustomCertStorage;
-using SBMemoryCertStorage;
-using SBUniThread;
-using SBInetUtils;
 using SBCRL;
 using SBCRLStorage;
 using SBTSPCommon;
 using SBTSPClient;
-using SBRevocationCommon;
-using SBPGPCommon;
 using SBPGPKeys;
-using SBPGPKeysCommon;
 using SBCryptoProv;
 using SBCryptoProvUtils;
-using SBSSLPKA;
 using SBSharedResource;
-using SBCommon;
 using SBHashFunction;
 using static SBUtils.__Global;
 using static SBConstants.__Global;
 
 
-using TypeHelpers;
 
 
 namespace SBCMS
@@ -53,6 +40,7 @@ namespace SBCMS
 		protected internal byte[] FContentType;
 		
 		protected internal TElMemoryCRLStorage FCRLs;
+		protected internal SBOCSPStorage.TElOCSPResponseStorage FOCSPResponses = new SBOCSPStorage.TElOCSPResponseStorage();
 		
 
 		protected internal ArrayList FSignatures;
@@ -87,7 +75,7 @@ namespace SBCMS
 		/// <summary>
 		/// Returns null unless the message, its signed data and their certificate store all exist.
 		/// </summary>
-		protected internal TElMemoryCertStorage GetCertificates()
+		protected internal virtual TElMemoryCertStorage GetCertificates()
 		{
 			TElMemoryCertStorage Result = null;
 			if ( (FMessage != null) && (FMessage.SignedData != null) && (FMessage.SignedData.Certificates != null) )
@@ -193,7 +181,7 @@ namespace SBCMS
 		/// Wraps every loaded signer in a signature object and appends it. Nothing is cleared, so
 		/// calling this twice duplicates entries.
 		/// </summary>
-		protected internal void SetupSignatureRefs()
+		protected internal virtual void SetupSignatureRefs()
 		{
 			int SigIdx;
 			TElCMSSignature Sig;
@@ -339,11 +327,29 @@ namespace SBCMS
 			}
 		}
 		
+		protected internal virtual TElMemoryCRLStorage GetCRLs()
+		{
+			return FCRLs;
+		}
+
+		protected internal virtual SBOCSPStorage.TElOCSPResponseStorage GetOCSPResponses()
+		{
+			return FOCSPResponses;
+		}
+
+		/// <summary>
+		/// OCSP responses kept with the message as revocation data.
+		/// </summary>
+		public SBOCSPStorage.TElOCSPResponseStorage OCSPResponses
+		{
+			get { return GetOCSPResponses(); }
+		}
+
 		public TElMemoryCRLStorage CRLs
 		{
 			get
 			{
-				return FCRLs;
+				return GetCRLs();
 			}
 		}
 		

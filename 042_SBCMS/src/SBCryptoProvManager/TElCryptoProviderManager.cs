@@ -5,7 +5,9 @@ using SBRDN;
 using SBSharedResource;
 using SBCryptoProv;
 using SBCryptoProvBuiltIn;
+#if SB_WIN32_UNITS // CryptoAPI provider (SBCryptoProvWin32) not yet in the build; see README
 using SBCryptoProvWin32;
+#endif
 #if SB_PKCS11_UNITS // PKCS#11 provider (SBCryptoProvPKCS11, SBPKCS11Base, SBPKCS11Manager) not yet in the build; see README
 using SBCryptoProvPKCS11;
 #endif
@@ -93,7 +95,11 @@ namespace SBCryptoProvManager
 				{
 					if (
 						((FProviders[i] as SBCryptoProv.TElCustomCryptoProvider).Enabled) && 
+#if SB_WIN32_UNITS // CryptoAPI provider (SBCryptoProvWin32) not yet in the build; see README
 						((FProviders[i] as SBCryptoProv.TElCustomCryptoProvider) is SBCryptoProvWin32.TElWin32CryptoProvider)
+#else
+						false
+#endif
 						)
 					{
 						result =  FProviders[i] as SBCryptoProv.TElCustomCryptoProvider;
@@ -188,7 +194,9 @@ namespace SBCryptoProvManager
 			FLock = new SBSharedResource.TElSharedResource();
 			
 			RegisterCryptoProvider(SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider());
+			#if SB_WIN32_UNITS // CryptoAPI provider (SBCryptoProvWin32) not yet in the build; see README
 			RegisterCryptoProvider(SBCryptoProvWin32.__Global.Win32CryptoProvider());
+#endif
 #if SB_PKCS11_UNITS // PKCS#11 provider (SBCryptoProvPKCS11, SBPKCS11Base, SBPKCS11Manager) not yet in the build; see README
 			RegisterCryptoProvider(SBCryptoProvPKCS11.__Global.PKCS11CryptoProvider());
 #endif

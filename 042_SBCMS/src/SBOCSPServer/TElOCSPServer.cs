@@ -14,9 +14,9 @@ using static SBUtils.__Global;
 using static SBASN1.__Global;
 using static SBASN1Tree.__Global;
 using static SBOCSPCommon.__Global;
+using static SBOCSPServer.__Global;
 using static SBPKCS7.__Global;
 using static SBPEM.__Global;
-using static SBOCSPServer.__Global;
 using static SBConstants.__Global;
 using static SBEncoding.__Global;
 

@@ -81,6 +81,19 @@ public sealed class __Global
 	}
 #pragma warning restore 1591
 
+	/// <summary>
+	/// A constructed element with the given tag holding the encoded parts in order.
+	/// </summary>
+	internal static byte[] WritePrimitiveSeq(int Tag, byte[][] Parts)
+	{
+		System.IO.MemoryStream Content = new System.IO.MemoryStream();
+		if (Parts != null)
+			foreach (byte[] Part in Parts)
+				if (Part != null)
+					Content.Write(Part, 0, Part.Length);
+		return SBASN1.__Global.WritePrimitive(Tag, Content.ToArray());
+	}
+
 	internal static byte[] WriteNonce(byte[] value)
 	{
 		byte[] result;

@@ -5,10 +5,8 @@ namespace SBTSPServer {
 	using SBUtils;
 	
 	using SBCustomCertStorage;
-	using SBPKCS11Base;
 	using SBPublicKeyCrypto;
 	using SBSharedResource;
-	using SBSMIMECommon;
 	using SBCAdES;
 	using SBX509Ext;
 	using SBX509;

@@ -6,11 +6,9 @@ using SBUtils;
 using SBMessages;
 using SBASN1;
 using SBCRL;
-using SBCRLCommon;
 using SBASN1Tree;
 using SBPKCS7;
 using SBPKCS7Utils;
-using SBPKCS7Common;
 using SBCustomCertStorage;
 using SBX509;
 using SBCMS;
@@ -19,34 +17,13 @@ using SBCRLStorage;
 using SBTSPCommon;
 using SBPKICommon;
 using SBConstants;
-using SBCMSPolicy;
-using SBHTTPConnectionTypes;
-using SBHTTPReqs;
-using SBDigInfo;
-using SBDigInfoCommon;
-using SBOCSPBasicOperations;
 using SBOCSPCommon;
 using SBTSPClient;
-using SBTSPCommonErrors;
-using SBTimestampingFormat;
-using SBTSPBasicOperations;
 using SBCryptoProv;
-using SBHTTPCommon;
-using SBHTTPUtils;
-using SBOCSP;
-using SBHTTPConstants;
-using SBSigningIdentity;
 using SBRSA;
-using SBTimestampingDefinitions;
-using SBDC;
 
 
-using SBDCDef;
-using SBDistributedController;
-using SBDCClient;
 
-using SBDCPKIConstants;
-using SBDCCMSConstants;
 
 #pragma warning disable 169     // Disable "is never used" warnings
 #pragma warning disable 168     // Disable "is declared but never used" warnings
@@ -1119,9 +1096,9 @@ private byte[] SaveSignedAttributes(TElSignedCMSMessage Msg, SBPKCS7.TElPKCS7Sig
 		for (i = 0; (i <= Msg.Certificates.Count - 1); i++)
 		{
 			int tempLocalVar = 0;
-			Msg.Certificates.get_Certificates(i).SaveToBuffer(ref Temp, ref tempLocalVar);
+			Msg.Certificates[i].SaveToBuffer(ref Temp, ref tempLocalVar);
 			SBUtils.__Global.SetLength(ref Temp, tempLocalVar);
-			Msg.Certificates.get_Certificates(i).SaveToBuffer(ref Temp, ref tempLocalVar);
+			Msg.Certificates[i].SaveToBuffer(ref Temp, ref tempLocalVar);
 			SBUtils.__Global.SetLength(ref Temp, tempLocalVar);
 			// Each certificate is hashed over its full saved encoding with HashAlgorithm.
 			Result = CalculateHash(Temp, 0, tempLocalVar, HashAlgorithm);
@@ -1137,9 +1114,9 @@ private byte[] SaveSignedAttributes(TElSignedCMSMessage Msg, SBPKCS7.TElPKCS7Sig
         for (i = 0; (i <= Msg.CRLs.Count - 1); i++)
         {
         	int tempLocalVar2 = 0;
-            Msg.CRLs.get_CRLs(i).SaveToBuffer(ref Temp, ref tempLocalVar2);
+            Msg.CRLs[i].SaveToBuffer(ref Temp, ref tempLocalVar2);
             SBUtils.__Global.SetLength(ref Temp, tempLocalVar2);
-            Msg.CRLs.get_CRLs(i).SaveToBuffer(ref Temp, ref tempLocalVar2);
+            Msg.CRLs[i].SaveToBuffer(ref Temp, ref tempLocalVar2);
 			SBUtils.__Global.SetLength(ref Temp, tempLocalVar2);
 			Result = CalculateHash(Temp, 0, tempLocalVar2, HashAlgorithm);
 			SBUtils.__Global.ReleaseArray(ref Temp);

@@ -12,6 +12,7 @@ namespace SBConstants
 	public static partial class __Global
 	{
 		public const int SB_ALGORITHM_UNKNOWN = 0x7FFF;
+		public const int SB_CERT_ALGORITHM_UNKNOWN = 0xFFFF;
 		public const int SB_NOT_ASSIGNED = -1;
 
 		public const int SB_ALGORITHM_CNT_RC4 = 0x7001;

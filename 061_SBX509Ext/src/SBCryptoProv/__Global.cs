@@ -36,6 +36,10 @@ namespace SBCryptoProv
 		public static readonly TBufferTypeConst SB_KEYPROP_DSA_X = (TBufferTypeConst)"dsa-x@mivazo.com";
 		public static readonly TBufferTypeConst SB_KEYPROP_DSA_Y = (TBufferTypeConst)"dsa-y@mivazo.com";
 		public static readonly TBufferTypeConst SB_KEYPROP_DSA_QBITS = (TBufferTypeConst)"dsa-qbits@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_EC_CURVE = (TBufferTypeConst)"ec-curve@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_EC_QX = (TBufferTypeConst)"ec-qx@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_EC_QY = (TBufferTypeConst)"ec-qy@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_EC_D = (TBufferTypeConst)"ec-d@mivazo.com";
 		public static readonly TBufferTypeConst SB_KEYPROP_ELGAMAL_P = (TBufferTypeConst)"elg-p@mivazo.com";
 		public static readonly TBufferTypeConst SB_KEYPROP_ELGAMAL_G = (TBufferTypeConst)"elg-g@mivazo.com";
 		public static readonly TBufferTypeConst SB_KEYPROP_ELGAMAL_X = (TBufferTypeConst)"elg-x@mivazo.com";

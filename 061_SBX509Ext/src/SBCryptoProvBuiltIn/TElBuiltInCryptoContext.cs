@@ -91,6 +91,9 @@ namespace SBCryptoProvBuiltIn
 					case 29699:
 						FPKICrypto = new TElBuiltInElgamalPublicKeyCrypto();
 						break;
+					case 29701:
+						FPKICrypto = new TElBuiltInECDSAPublicKeyCrypto();
+						break;
 					default:
 						FPKICrypto = null;
 						break;

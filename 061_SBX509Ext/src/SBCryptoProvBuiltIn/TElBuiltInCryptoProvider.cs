@@ -83,7 +83,7 @@ namespace SBCryptoProvBuiltIn {
                 Algorithm = SBConstants.__Global.GetAlgorithmByOID(AlgOID, false);
             }
             TElCustomCryptoKey Result;
-            // The four public-key values match the set that IsAlgorithmSupported accepts for
+            // The public-key values match the set that IsAlgorithmSupported accepts for
             // public-key algorithms. A new public-key key class has to be added in both places.
             if ((Algorithm == 0x7401)) {
                 Result = new SBCryptoProvBuiltInPKI.TElBuiltInRSACryptoKey(this);
@@ -99,6 +99,9 @@ namespace SBCryptoProvBuiltIn {
                     else {
                         if ((Algorithm == 0x7407)) {
                             Result = new SBCryptoProvBuiltInPKI.TElBuiltInDHCryptoKey(this);
+                        }
+                        else if (Algorithm == 0x7405) {
+                            Result = new SBCryptoProvBuiltInPKI.TElBuiltInECCryptoKey(this);
                         }
                         else {
                             // For symmetric keys the OID is passed on to the key. A
@@ -351,7 +354,7 @@ namespace SBCryptoProvBuiltIn {
                         return ((Algorithm == 0x7401) 
                                     || ((Algorithm == 0x7402) 
                                     || ((Algorithm == 0x7403) 
-                                    || (Algorithm == 0x7407))));
+                                    || (Algorithm == 0x7407) || (Algorithm == 0x7405))));
                     }
                     else {
                         return false;

@@ -622,6 +622,14 @@ namespace SBOCSPCommon
 {
 	[StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)] public partial class EOCSPParseError : SBUtils.ESecureBlackboxError
 	{
+		public EOCSPParseError() : base()
+		{
+		}
+
+		public EOCSPParseError(string Message, System.Exception InnerException) : base(Message, InnerException)
+		{
+		}
+
 		public EOCSPParseError(string Message) : base(Message)
 		{
 		}

@@ -11,7 +11,6 @@ using System.Security.Cryptography.X509Certificates;
 using SBCryptoProv;
 using SBUtils;
 using SBConstants;
-using SBX509Types;
 
 
 namespace SBCryptoProvBuiltInSym

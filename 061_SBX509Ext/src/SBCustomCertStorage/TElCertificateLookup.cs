@@ -83,7 +83,7 @@ namespace SBCustomCertStorage
 			int stop = Storage.Count - 1;
 			for (i = FLastIndex + 1; i <= stop; i++)
 			{
-				if (Matches(Storage.get_Certificates(i)))
+				if (Matches(Storage[i]))
 				{
 					FLastIndex = i;
 					return i;
@@ -207,15 +207,16 @@ namespace SBCustomCertStorage
 			for (i = 0; i < FEmailAddresses.Count; i++)
 			{
 				string wanted = FEmailAddresses[i];
-				string[] found = Cert.SubjectRDN.GetValuesByOID(SBConstants.__Global.SB_CERT_OID_EMAIL);
-				for (j = 0; j < found.Length; j++)
-					if (string.Equals(found[j], wanted, StringComparison.OrdinalIgnoreCase))
+				System.Collections.ArrayList found = new System.Collections.ArrayList();
+				Cert.SubjectRDN.GetValuesByOID(SBConstants.__Global.SB_CERT_OID_EMAIL, found);
+				for (j = 0; j < found.Count; j++)
+					if (string.Equals(SBUtils.__Global.StringOfBytes((byte[])found[j]), wanted, StringComparison.OrdinalIgnoreCase))
 						return true;
 				if ((Cert.Extensions.Included & 256) != 0)
 				{
 					SBX509Ext.TElGeneralNames names = Cert.Extensions.SubjectAlternativeName.Content;
 					for (j = 0; j < names.Count; j++)
-						if (names.get_Names(j).NameType == TSBGeneralName.gnRFC822Name && string.Equals(names.get_Names(j).RFC822Name, wanted, StringComparison.OrdinalIgnoreCase))
+						if (names[j].NameType == TSBGeneralName.gnRFC822Name && string.Equals(names[j].RFC822Name, wanted, StringComparison.OrdinalIgnoreCase))
 							return true;
 				}
 			}

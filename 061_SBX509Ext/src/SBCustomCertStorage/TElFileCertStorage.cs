@@ -4,9 +4,7 @@ using System;
 
 using SBUtils;
 using SBCryptoProv;
-using SBSPKI;
 using SBX509;
-using SBX501;
 using SBASN1;
 using SBASN1Tree;
 

@@ -10,7 +10,6 @@ using SBPEM;
 using SBASN1;
 using SBASN1Tree;
 using SBRandom;
-using SBPublicKeyAlgorithm;
 using SBPublicKeyCrypto;
 
 namespace SBDSA

@@ -372,7 +372,7 @@ namespace SBMessages
 			TElSymmetricKeyMaterial KeyMaterial = null;
 			int result = 0;
 			SBUtils.__Global.CheckLicenseKey();
-			if (!SBUtils.TSBLicenseTypes.op_In(SBUtils.TSBLicenseType.sbltPersonal, SBUtils.__Global.GetLicense()))
+			if (!SBUtils.TSBLicenseTypes.op_In(SBUtils.TSBLicenseType.ltPKI, SBUtils.__Global.GetLicense()))
 				throw new SBUtils.ESecureBlackboxError("SecureBlackbox license doesn't cover the requested functionality.");
 			if ((SBUtils.__Global.GetVersion() != 0) || (SBUtils.__Global.GetUserName() != SBUtils.__Global.GetCompanyName()))
 			{
@@ -512,7 +512,7 @@ namespace SBMessages
 			int result;
 			byte[] TempKey = new byte[0];
 			SBUtils.__Global.CheckLicenseKey();
-			if (!SBUtils.TSBLicenseTypes.op_In(SBUtils.TSBLicenseType.sbltPersonal, SBUtils.__Global.GetLicense()))
+			if (!SBUtils.TSBLicenseTypes.op_In(SBUtils.TSBLicenseType.ltPKI, SBUtils.__Global.GetLicense()))
 				throw new SBUtils.ESecureBlackboxError("SecureBlackbox license doesn't cover the requested functionality.");
 			if ((SBUtils.__Global.GetVersion() != 0) || (SBUtils.__Global.GetUserName() != SBUtils.__Global.GetCompanyName()))
 			{
@@ -604,7 +604,7 @@ namespace SBMessages
 			int result;
 			bool bResult;
 			SBUtils.__Global.CheckLicenseKey();
-			if (!SBUtils.TSBLicenseTypes.op_In(SBUtils.TSBLicenseType.sbltPersonal, SBUtils.__Global.GetLicense()))
+			if (!SBUtils.TSBLicenseTypes.op_In(SBUtils.TSBLicenseType.ltPKI, SBUtils.__Global.GetLicense()))
 				throw new SBUtils.ESecureBlackboxError("SecureBlackbox license doesn't cover the requested functionality.");
 			if ((SBUtils.__Global.GetVersion() != 0) || (SBUtils.__Global.GetUserName() != SBUtils.__Global.GetCompanyName()))
 			{
@@ -715,7 +715,7 @@ namespace SBMessages
 			byte[] TempKey = new byte[0];
 			int KeySize = ((Key != null) ? Key.Length : 0);
 			SBUtils.__Global.CheckLicenseKey();
-			if (!SBUtils.TSBLicenseTypes.op_In(SBUtils.TSBLicenseType.sbltPersonal, SBUtils.__Global.GetLicense()))
+			if (!SBUtils.TSBLicenseTypes.op_In(SBUtils.TSBLicenseType.ltPKI, SBUtils.__Global.GetLicense()))
 				throw new SBUtils.ESecureBlackboxError("SecureBlackbox license doesn't cover the requested functionality.");
 			if ((SBUtils.__Global.GetVersion() != 0) || (SBUtils.__Global.GetUserName() != SBUtils.__Global.GetCompanyName()))
 			{

@@ -115,7 +115,7 @@ namespace SBMessages
             }
             else
             {
-                result = (byte[])(TBufferTypeConst)("\x02\x02\x00" + new System.String((char)RC2KeyLength2Identifiers[KeyLen << 3], 1));
+                result = (byte[])(TBufferTypeConst)("\x02\x02\x00" + new System.String((char)SBMessages.__Global.RC2KeyLength2Identifiers[KeyLen << 3], 1));
                 result = (byte[])(result + (TBufferTypeConst)"\x04\x08" + IV);
                 result = (byte[])((TBufferTypeConst)'0' + (char)((int)((System.Array)result == null ? 0 : ((System.Array)result).Length)) + result);
             }
@@ -314,7 +314,7 @@ namespace SBMessages
             int Size = 0, I, Index, LocalSize;
 
             CheckLicenseKey();
-            if (!TSBLicenseTypes.op_In(TSBLicenseType.lkOK, GetLicense()))
+            if (!TSBLicenseTypes.op_In(TSBLicenseType.ltPKI, GetLicense()))
                 throw new ESecureBlackboxError("SecureBlackbox license doesn't cover the requested functionality.");
 
             if ((GetVersion() != 0 || GetUserName() != GetCompanyName()))
@@ -429,7 +429,7 @@ namespace SBMessages
             byte[] Data = null;
 
             CheckLicenseKey();
-            if (!TSBLicenseTypes.op_In(TSBLicenseType.lkOK, GetLicense()))
+            if (!TSBLicenseTypes.op_In(TSBLicenseType.ltPKI, GetLicense()))
                 throw new ESecureBlackboxError("SecureBlackbox license doesn't cover the requested functionality.");
 
             if ((GetVersion() != 0 || GetUserName() != GetCompanyName()))
@@ -550,7 +550,7 @@ namespace SBMessages
             System.IO.Stream Stream;
 
             CheckLicenseKey();
-            if (!TSBLicenseTypes.op_In(TSBLicenseType.lkOK, GetLicense()))
+            if (!TSBLicenseTypes.op_In(TSBLicenseType.ltPKI, GetLicense()))
                 throw new ESecureBlackboxError("SecureBlackbox license doesn't cover the requested functionality.");
 
             if ((GetVersion() != 0 || GetUserName() != GetCompanyName()))
@@ -672,7 +672,7 @@ namespace SBMessages
             System.IO.Stream Stream;
 
             CheckLicenseKey();
-            if (!TSBLicenseTypes.op_In(TSBLicenseType.lkOK, GetLicense()))
+            if (!TSBLicenseTypes.op_In(TSBLicenseType.ltPKI, GetLicense()))
                 throw new ESecureBlackboxError("SecureBlackbox license doesn't cover the requested functionality.");
 
             if ((GetVersion() != 0 || GetUserName() != GetCompanyName()))

@@ -6,13 +6,20 @@ using SBX509;
 using SBX509Ext;
 using SBRDN;
 using SBCryptoProv;
-using SBOID;
 
 namespace SBOCSPCommon
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public partial class EElOCSPError : SBUtils.ESecureBlackboxError
 	{
+		public EElOCSPError() : base()
+		{
+		}
+
+		public EElOCSPError(string Message, System.Exception InnerException) : base(Message, InnerException)
+		{
+		}
+
 		public EElOCSPError(string Message) : base(Message)
 		{
 		}

@@ -3,7 +3,6 @@ using SBPEM;
 
 using SBX509;
 using SBCustomCertStorage;
-using SBPKCS11;
 using SBConstants;
 
 namespace SBPKCS10

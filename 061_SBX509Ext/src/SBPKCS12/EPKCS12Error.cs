@@ -2,7 +2,6 @@ using System.Runtime;
 using System.Runtime.InteropServices;
 using SBCryptoProv;
 using SBX509;
-using SBX509Utils;
 using SBPKCS7;
 using SBCustomCertStorage;
 using SBStrUtils;
@@ -12,7 +11,6 @@ using SBASN1;
 using SBASN1Tree;
 using SBRandom;
 using SBRDN;
-using SBSignificantBits;
 
 namespace SBPKCS12
 {

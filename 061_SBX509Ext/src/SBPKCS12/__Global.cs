@@ -11,8 +11,6 @@ using SBBlowfish;
 using SBRDN;
 using SBASN1;
 using SBASN1Tree;
-using SBPrivateKeyInfo;
-using SBEncryptedPrivateKeyInfo;
 using SBPublicKeyCrypto;
 using SBAlgorithmIdentifier;
 using SBPKCS8;

@@ -972,7 +972,7 @@ namespace SBOCSPServer
             ///  Tpye register helper   
             public override object __n44d8890f883820620ec58307(Component Owner)
             {
-                return new TElOCSPServer(Owner);
+                return new TElOCSPServer(Owner as SBUtils.TSBComponentBase);
             }
                 
 
@@ -1054,7 +1054,7 @@ namespace SBTSPServer
             ///  Tpye register helper   
             public override object __n44d8890f883820620ec58307(Component Owner)
             {
-                return new TElCustomTSPServer(Owner);
+                return new TElCustomTSPServer(Owner as SBUtils.TSBComponentBase);
             }
                 
 
@@ -1099,7 +1099,7 @@ namespace SBTSPServer
             {
                 // Overrides the owner overload declared on the custom server's descriptor and
                 // returns the file-based server instead.
-                return new TElFileTSPServer(Owner);
+                return new TElFileTSPServer(Owner as SBUtils.TSBComponentBase);
             }
                 
 

@@ -5,21 +5,12 @@ using SBSymmetricCrypto;
 using SBASN1;
 using SBMath;
 using SBAlgorithmIdentifier;
-using SBCustomCryptoProvider;
 using SBRSA;
 using SBDSA;
-using SBECC;
 using SBElgamal;
-using SBKeyLdap;
-using SBLDAPClient;
 using SBPublicKeyCrypto;
 using SBX509;
-using SBPublicKeyAlgorithm;
 using SBCertValidator;
-using SBCRLCommon;
-using SBRSAKeyStorage;
-using SBElgamalKeyStorage;
-using SBDSAKeyStorage;
 using System.Net.Sockets;
 
 namespace SBPublicKeyCrypto
@@ -31,6 +22,14 @@ namespace SBPublicKeyCrypto
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
     public partial class EElPublicKeyCryptoError : ESecureBlackboxError
     {
+		public EElPublicKeyCryptoError() : base()
+		{
+		}
+
+		public EElPublicKeyCryptoError(string Message, System.Exception InnerException) : base(Message, InnerException)
+		{
+		}
+
 		public EElPublicKeyCryptoError(string Message) : base(Message)
 		{
 		}

@@ -7,12 +7,9 @@ using SBRDN;
 using SBUtils;
 using SBCryptoProv;
 using SBStrUtils;
-using SBUnicode;
 using SBPublicKeyCrypto;
 using SBElgamal;
 using SBMessages;
-using SBSimpleMessages;
-using SBPEMUtils;
 
 namespace SBPublicKeyCrypto {
 [StructLayout(LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
@@ -435,10 +432,7 @@ using SBDSA;
 using SBPKCS8;
 using SBPKCS12;
 using SBASN1;
-using SBEncryptedMessages;
 using SBSymmetricCrypto;
-using SBSignedMessages;
-using SBSessionCommon;
 
 [StructLayout(LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
 public  partial class TElSMIMEMessageVerifier : SBMessages.TElMessageVerifier {
@@ -659,7 +653,6 @@ public  partial class EElCertificateException : System.Exception {
 namespace SBCRL {
 using SBUtils;
 using SBX509;
-using SBSWildcardMatching;
 using SBASN1Tree;
 
 [StructLayout(LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]

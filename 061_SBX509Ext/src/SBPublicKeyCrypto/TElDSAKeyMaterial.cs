@@ -5,7 +5,6 @@ using SBUtils;
 using SBCustomCrypto;
 using SBConstants;
 using SBPKCS8;
-using SBBlackbox;
 using SBDSA;
 using SBCryptoProv;
 using SBCryptoProvUtils;

@@ -11,7 +11,6 @@ using SBRandom;
 using SBCustomCrypto;
 using SBCryptoProv;
 using SBCryptoProvUtils;
-using SBUniArray;
 
 namespace SBPublicKeyCrypto
 {

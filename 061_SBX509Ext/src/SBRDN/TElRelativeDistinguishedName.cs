@@ -93,6 +93,10 @@ namespace SBRDN
 		public void set_OIDs(int Index, byte[] Value) { FOIDs[Index] = SBUtils.__Global.CloneArray(Value); }
 		public byte[] get_Values(int Index) { return (byte[])FValues[Index]; }
 		public void set_Values(int Index, byte[] Value) { FValues[Index] = SBUtils.__Global.CloneArray(Value); }
+		/// <summary>
+		/// The value of attribute Index (the default indexer of the Values property).
+		/// </summary>
+		public byte[] this[int Index] { get { return get_Values(Index); } set { set_Values(Index, value); } }
 		public byte get_Tags(int Index) { return (byte)FTags[Index]; }
 		public void set_Tags(int Index, byte Value) { FTags[Index] = Value; }
 		public int get_Groups(int Index) { return (int)FGroups[Index]; }

@@ -13,7 +13,6 @@ using SBASN1Tree;
 using SBCustomCrypto;
 using SBSymmetricCrypto;
 using SBWinCrypt;
-using SBRSACrypto;
 using SBRDN;
 
 namespace SBSymmetricCrypto

@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using SBUtils;
-using SBSiteUtil;
 using SBCryptoProv;
 using SBCryptoProvDefault;
 using SBCustomCrypto;

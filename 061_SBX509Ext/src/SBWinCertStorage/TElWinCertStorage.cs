@@ -150,7 +150,7 @@ namespace SBWinCertStorage {
             // The built certificate is cached in its slot, so later reads of the same index return
             // the same instance without reparsing.
             FList[Index] = Result;
-            Result.BelongsTo = TSBCertificateBelongsTo.btStorage;
+            Result.BelongsTo = 1; // the certificate belongs to a Windows system store (BT_WINDOWS)
 			FSharedResource.Done();
 			return Result;
 		}
@@ -891,20 +891,20 @@ namespace SBWinCertStorage {
 			/// </summary>
 			internal System.UInt32 GetProviderType(TSBStorageProviderType Prov, System.Int32 Alg) {
 				switch (Prov) {
-					case TSBStorageProviderType.ptMSBaseDSSAndDiffieHellman:
-					case TSBStorageProviderType.ptMSEnhancedDSSAndDiffieHellman:
+					case TSBStorageProviderType.ptBaseDSSDH:
+					case TSBStorageProviderType.ptEnhancedDSSDH:
 						// PROV_DSS_DH
 						return 13;
-					case TSBStorageProviderType.ptMSBaseDSS:
+					case TSBStorageProviderType.ptBaseDSS:
 						// PROV_DSS
 						return 3;
-					case TSBStorageProviderType.ptMSRSASChannel:
+					case TSBStorageProviderType.ptRSASchannel:
 						// PROV_RSA_SCHANNEL
 						return 12;
-					case TSBStorageProviderType.ptMSRSASignature:
+					case TSBStorageProviderType.ptRSASignature:
 						// PROV_RSA_SIG
 						return 2;
-					case TSBStorageProviderType.ptMSEnhancedRSAAndAES:
+					case TSBStorageProviderType.ptEnhancedRSAAES:
 						// PROV_RSA_AES
 						return 24;
 					default:
@@ -922,25 +922,25 @@ namespace SBWinCertStorage {
 				switch (Prov) {
 					case TSBStorageProviderType.ptDefault:
 						return "";
-					case TSBStorageProviderType.ptMSBaseDSSAndDiffieHellman:
+					case TSBStorageProviderType.ptBaseDSSDH:
 						return "Microsoft Base DSS and Diffie-Hellman Cryptographic Provider";
-					case TSBStorageProviderType.ptMSBaseDSS:
+					case TSBStorageProviderType.ptBaseDSS:
 						return "Microsoft Base DSS Cryptographic Provider";
-					case TSBStorageProviderType.ptMSBase:
+					case TSBStorageProviderType.ptBase:
 						return "Microsoft Base Cryptographic Provider v1.0";
-					case TSBStorageProviderType.ptMSRSASChannel:
+					case TSBStorageProviderType.ptRSASchannel:
 						return "Microsoft RSA SChannel Cryptographic Provider";
-					case TSBStorageProviderType.ptMSRSASignature:
+					case TSBStorageProviderType.ptRSASignature:
 						return "Microsoft RSA Signature Cryptographic Provider";
-					case TSBStorageProviderType.ptMSEnhancedDSSAndDiffieHellman:
+					case TSBStorageProviderType.ptEnhancedDSSDH:
 						return "Microsoft Enhanced DSS and Diffie-Hellman Cryptographic Provider";
-					case TSBStorageProviderType.ptMSEnhancedRSAAndAES:
+					case TSBStorageProviderType.ptEnhancedRSAAES:
 						return "Microsoft Enhanced RSA and AES Cryptographic Provider";
-					case TSBStorageProviderType.ptMSEnhanced:
+					case TSBStorageProviderType.ptEnhanced:
 						return "Microsoft Enhanced Cryptographic Provider v1.0";
-					case TSBStorageProviderType.ptMSSCard:
+					case TSBStorageProviderType.ptBaseSmartCard:
 						return "Microsoft Base Smart Card Crypto Provider";
-					case TSBStorageProviderType.ptMSStrong:
+					case TSBStorageProviderType.ptStrong:
 						return "Microsoft Strong Cryptographic Provider";
 					default:
 						return "";

@@ -1,15 +1,14 @@
 using System.Reflection;
-using SecureBlackbox.Base;
 
 namespace SBX509
 {
 using SBTypes;
 using SBStrUtils;
-using SBSymbolUtils;
 using SBUtils;
 using SBConstants;
 using SBASN1;
 using SBASN1Tree;
+using static SBASN1.__Global;
 using System.Runtime.InteropServices;
 
 #pragma warning disable 1591

@@ -2,14 +2,10 @@ using System;
 using SBCustomCertStorage;
 using SBUtils;
 using SBSharedResource;
-using SBCert;
 using SBX509Ext;
 using SBASN1Tree;
-using SBPublicKeyAlgorithm;
-using SBPrivateKeyAlgorithm;
 using SBConstants;
 using SBSymmetricCrypto;
-using SBChTransl;
 using SBRDN;
 
 namespace SBX509

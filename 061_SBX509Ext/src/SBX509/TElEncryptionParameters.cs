@@ -3,21 +3,13 @@ using SBUtils;
 using SBRDN;
 using SBConstants;
 using SBStrUtils;
-using SBIPAddress;
 using SBSocket;
 using SBASN1Tree;
 using SBASN1;
-using SBBinIO;
 using SBStreams;
-using SBPKIProv;
 using SBX509Ext;
-using SBOID;
-using SBBlockCipher;
 using SBRC2;
-using SBPasswordCrypto;
 using SBCryptoProv;
-using SBBTES;
-using SBAlgorithm;
 
 namespace SBX509
 {

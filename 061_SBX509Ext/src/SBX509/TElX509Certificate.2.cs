@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 
@@ -664,6 +665,239 @@ namespace SBX509
 			FErrorCode = 0;
 		}
         
+		/// <summary>
+		/// Reads PEM text: the CERTIFICATE block is loaded, and a private-key block that follows
+		/// it is loaded as the certificate's key (PassPhrase opens an encrypted one). Returns 0 or
+		/// the PEM decoding error; text with no certificate gives PEM_DECODE_RESULT_INVALID_FORMAT.
+		/// </summary>
+		public int LoadFromBufferPEM(byte[] Buffer, int StartIndex, int Count, string PassPhrase)
+		{
+			string Text = System.Text.Encoding.ASCII.GetString(Buffer ?? new byte[0], StartIndex, Count);
+			bool CertLoaded = false;
+			int Pos = Text.IndexOf("-----BEGIN ", StringComparison.Ordinal);
+			while (Pos >= 0)
+			{
+				int Next = Text.IndexOf("-----BEGIN ", Pos + 11, StringComparison.Ordinal);
+				byte[] Block = System.Text.Encoding.ASCII.GetBytes(Next < 0 ? Text.Substring(Pos) : Text.Substring(Pos, Next - Pos));
+				byte[] Data = null;
+				int Size = 0;
+				string Header = "";
+				int r = SBPEM.__Global.Decode(Block, ref Data, PassPhrase, ref Size, ref Header);
+				if (r != 0)
+					return r;
+				if (Header.EndsWith("CERTIFICATE", StringComparison.Ordinal) && !CertLoaded)
+				{
+					LoadFromBuffer(Data, 0, Size);
+					CertLoaded = true;
+				}
+				else if (Header.EndsWith("PRIVATE KEY", StringComparison.Ordinal) && CertLoaded)
+				{
+					r = LoadKeyFromBufferPEM(Block, PassPhrase);
+					if (r != 0)
+						return r;
+				}
+				Pos = Next;
+			}
+			return CertLoaded ? 0 : SBPEM.__Global.PEM_DECODE_RESULT_INVALID_FORMAT;
+		}
+
+		static byte[] ReadStream(Stream Stream, int Count)
+		{
+			if (Count <= 0)
+				Count = (int)(Stream.Length - Stream.Position);
+			byte[] Result = new byte[Count];
+			int Done = 0;
+			while (Done < Count)
+			{
+				int r = Stream.Read(Result, Done, Count - Done);
+				if (r <= 0)
+					break;
+				Done += r;
+			}
+			if (Done < Count)
+				SetLength(ref Result, Done);
+			return Result;
+		}
+
+		/// <summary>
+		/// Loads a DER (or Base64) certificate of Count bytes, or the rest of the stream when Count
+		/// is 0.
+		/// </summary>
+		public void LoadFromStream(Stream Stream, int Count = 0)
+		{
+			LoadFromBuffer(ReadStream(Stream, Count));
+		}
+
+		public int LoadFromStreamPEM(Stream Stream, string PassPhrase, int Count = 0)
+		{
+			byte[] Data = ReadStream(Stream, Count);
+			return LoadFromBufferPEM(Data, 0, Data.Length, PassPhrase);
+		}
+
+		/// <summary>
+		/// Loads the certificate of a PFX file: the one with a private key (its key too), else the
+		/// first. Returns 0 or an SB_PKCS12_ERROR_ code.
+		/// </summary>
+		public int LoadFromBufferPFX(byte[] Buffer, string Password)
+		{
+			SBPKCS12.TElPKCS12Message Msg = new SBPKCS12.TElPKCS12Message();
+			try
+			{
+				Msg.Password = Password ?? "";
+				int r = Msg.LoadFromBuffer(Buffer);
+				if (r != 0)
+					return r;
+				TElX509Certificate Chosen = Msg.Certificates[0];
+				for (int i = 0; i < Msg.Certificates.Count; i++)
+					if (Msg.Certificates[i].PrivateKeyExists)
+					{
+						Chosen = Msg.Certificates[i];
+						break;
+					}
+				Chosen.Clone(this, true);
+				return 0;
+			}
+			finally
+			{
+				Msg.Dispose();
+			}
+		}
+
+		public int LoadFromStreamPFX(Stream Stream, string Password, int Count = 0)
+		{
+			return LoadFromBufferPFX(ReadStream(Stream, Count), Password);
+		}
+
+		/// <summary>
+		/// Loads the first certificate of a PKCS#7 certificate file (SPC); 0, or
+		/// SB_X509_ERROR_NO_CERTIFICATE when the message holds none.
+		/// </summary>
+		public int LoadFromStreamSPC(Stream Stream, int Count = 0)
+		{
+			SBPKCS7.TElPKCS7Message Msg = new SBPKCS7.TElPKCS7Message();
+			try
+			{
+				byte[] Data = ReadStream(Stream, Count);
+				int r = Msg.LoadFromBuffer(Data);
+				if (r != 0)
+					return r;
+				if ((Msg.ContentType != SBPKCS7.TSBPKCS7ContentType.ctSignedData) || (Msg.SignedData.Certificates.Count == 0))
+					return __Global.SB_X509_ERROR_NO_CERTIFICATE;
+				Msg.SignedData.Certificates[0].Clone(this, false);
+				return 0;
+			}
+			finally
+			{
+				Msg.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// Loads the private key of this certificate's public key: the key material's own secret
+		/// format (PKCS#1 for RSA, the DSA parameter SEQUENCE), a PKCS#8 key or a PEM key.
+		/// </summary>
+		public void LoadKeyFromBuffer(byte[] Buffer)
+		{
+			LoadKeyFromBuffer(Buffer, 0, Buffer != null ? Buffer.Length : 0);
+		}
+
+		public void LoadKeyFromBuffer(byte[] Buffer, int StartIndex, int Count)
+		{
+			if (FKeyMaterial == null)
+				throw new EElCertificateException("No certificate is loaded");
+			FKeyMaterial.LoadSecret(Buffer, StartIndex, Count);
+		}
+
+		public void LoadKeyFromStream(Stream Stream, int Count = 0)
+		{
+			LoadKeyFromBuffer(ReadStream(Stream, Count));
+		}
+
+		/// <summary>
+		/// Loads a PEM private key, opened with PassPhrase when encrypted; 0, or the PEM error
+		/// (PEM_DECODE_RESULT_INVALID_PASSPHRASE for a wrong pass phrase).
+		/// </summary>
+		public int LoadKeyFromBufferPEM(byte[] Buffer, string PassPhrase)
+		{
+			byte[] Data = null;
+			int Size = 0;
+			string Header = "";
+			int r = SBPEM.__Global.Decode(Buffer, ref Data, PassPhrase, ref Size, ref Header);
+			if (r != 0)
+				return r;
+			try
+			{
+				if ((Header == "ENCRYPTED PRIVATE KEY") && (FKeyMaterial is TElRSAKeyMaterial))
+					((TElRSAKeyMaterial)FKeyMaterial).Passphrase = PassPhrase ?? "";
+				else if ((Header == "ENCRYPTED PRIVATE KEY") && (FKeyMaterial is TElDSAKeyMaterial))
+					((TElDSAKeyMaterial)FKeyMaterial).Passphrase = PassPhrase ?? "";
+				LoadKeyFromBuffer(Data, 0, Size);
+			}
+			catch (Exception)
+			{
+				return Header == "ENCRYPTED PRIVATE KEY" ? SBPEM.__Global.PEM_DECODE_RESULT_INVALID_PASSPHRASE : __Global.SB_X509_ERROR_INVALID_PRIVATE_KEY;
+			}
+			return 0;
+		}
+
+		public int LoadKeyFromStreamPEM(Stream Stream, string PassPhrase, int Count = 0)
+		{
+			return LoadKeyFromBufferPEM(ReadStream(Stream, Count), PassPhrase);
+		}
+
+		/// <summary>
+		/// Loads a PVK file (header, salt, Microsoft key blob; the blob after its first 8 bytes
+		/// RC4-encrypted with a key from the password and salt, strong or weak). Returns 0 or an
+		/// SB_X509_ERROR_ code.
+		/// </summary>
+		public int LoadKeyFromBufferPVK(byte[] Buffer, string Password)
+		{
+			int HdrSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(TPVKHeader));
+			if ((Buffer == null) || (Buffer.Length < HdrSize) || (BitConverter.ToUInt32(Buffer, 0) != 2964713758))
+				return __Global.SB_X509_ERROR_INVALID_PVK_FILE;
+			uint Encrypted = BitConverter.ToUInt32(Buffer, 12), SaltLen = BitConverter.ToUInt32(Buffer, 16), KeyLen = BitConverter.ToUInt32(Buffer, 20);
+			if ((KeyLen < 8) || (Buffer.Length < HdrSize + SaltLen + KeyLen))
+				return __Global.SB_X509_ERROR_INVALID_PVK_FILE;
+			byte[] Salt = CloneBuffer(Buffer, HdrSize, (int)SaltLen);
+			byte[] Blob = CloneBuffer(Buffer, HdrSize + (int)SaltLen, (int)KeyLen);
+			for (int Attempt = 0; Attempt < (Encrypted != 0 ? 2 : 1); Attempt++)
+			{
+				byte[] Plain = CloneBuffer(Blob);
+				if (Encrypted != 0)
+				{
+					byte[] Data = CloneBuffer(Blob, 8, Blob.Length - 8);
+					EncryptRC4(__Global.PVK_DeriveKey(BytesOfString(Password ?? ""), Salt, Attempt == 1), ref Data);
+					Move(Data, 0, Plain, 8, Data.Length);
+				}
+				byte[] Key = new byte[Plain.Length * 2 + 64];
+				int KeySize = Key.Length, BlobType;
+				if (SBMSKeyBlob.__Global.ParseMSKeyBlob(Plain, ref Key, ref KeySize, out BlobType) != 0)
+					continue;
+				try
+				{
+					LoadKeyFromBuffer(Key, 0, KeySize);
+					return 0;
+				}
+				catch (Exception)
+				{
+				}
+			}
+			return Encrypted != 0 ? __Global.SB_X509_ERROR_INVALID_PASSWORD : __Global.SB_X509_ERROR_INVALID_PRIVATE_KEY;
+		}
+
+		public int LoadKeyFromStreamPVK(Stream Stream, string Password, int Count = 0)
+		{
+			return LoadKeyFromBufferPVK(ReadStream(Stream, Count), Password);
+		}
+
+		/// <summary>
+		/// .NET key blobs are not read, as SaveKeyToBufferNET writes none.
+		/// </summary>
+		public int LoadKeyFromStreamNET(Stream Stream, string Password, int Count = 0)
+		{
+			return -1;
+		}
+
 		public int LoadFromBufferPEM(byte[] Buffer, string PassPhrase)
 		{
 			int result;

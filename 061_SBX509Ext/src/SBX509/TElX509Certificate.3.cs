@@ -45,6 +45,110 @@ namespace SBX509
 		/// as the CA. This certificate must hold a private key, and the request signature must
 		/// verify. Any earlier content of Certificate is cleared.
 		/// </summary>
+		/// <summary>
+		/// The key algorithm that a signature or key algorithm code stands for: RSA (0) for the
+		/// RSA signature codes, DSA (4) for DSA with SHA-1 (5), the code itself otherwise.
+		/// </summary>
+		static int KeyAlgorithmOf(int Algorithm)
+		{
+			switch (Algorithm)
+			{
+				case 1: case 2: case 3: case 7: case 8: case 9: case 10: case 13:
+					return 0;
+				case 5:
+					return 4;
+				default:
+					return Algorithm;
+			}
+		}
+
+		/// <summary>
+		/// Builds and signs the certificate from its properties (subject, validity, serial number,
+		/// extensions). A new key pair of DWordsInEncryptKey 32-bit words is made for Algorithm,
+		/// except when the key came from a request or from BeginGenerate. Without a CA the
+		/// certificate is self-signed; with one, the CA's key signs it and the CA's subject is the
+		/// issuer. Algorithm may be a signature algorithm (SHA-256 with RSA, ...) or a key
+		/// algorithm, which signs with SHA-1 (RSA, DSA).
+		/// </summary>
+		public void Generate(int Algorithm, int DWordsInEncryptKey)
+		{
+			CheckLicenseKey();
+			int SigAlgorithm;
+			if (FPreserveKeyMaterial)
+				SigAlgorithm = FGenSignatureAlgorithm;
+			else if (FGeneratingFromRequest)
+			{
+				FGenEncryptAlgorithm = KeyAlgorithmOf(Algorithm);
+				SigAlgorithm = Algorithm;
+			}
+			else
+			{
+				FGenEncryptAlgorithm = KeyAlgorithmOf(Algorithm);
+				SigAlgorithm = Algorithm;
+				if ((FGenEncryptAlgorithm == 0) || (FGenEncryptAlgorithm == 11) || (FGenEncryptAlgorithm == 12))
+					GenerateRSA(DWordsInEncryptKey);
+				else if (FGenEncryptAlgorithm == 4)
+					GenerateDSA(DWordsInEncryptKey << 5);
+				else if (FGenEncryptAlgorithm == 6)
+					GenerateDH(DWordsInEncryptKey << 5);
+				else
+					__Global.RaiseX509Error(__Global.SB_X509_ERROR_UNSUPPORTED_ALGORITHM);
+			}
+			FtbsCertificate.FSubjectPublicKeyInfo.FPublicKeyAlgorithm = FGenEncryptAlgorithm;
+			TElPublicKeyMaterial Key = FKeyMaterial;
+			if (FCAAvailable && (FCACert != null))
+			{
+				if (!FCACert.PrivateKeyExists)
+					__Global.RaiseX509Error(__Global.SB_X509_ERROR_NO_PRIVATE_KEY);
+				FSigningKey = FCACert.KeyMaterial;
+				FIssuerRDN.Assign(FCACert.SubjectRDN);
+				int CAKey = KeyAlgorithmOf(FCACertType);
+				if ((SigAlgorithm == CAKey) || (KeyAlgorithmOf(SigAlgorithm) != CAKey) || (SigAlgorithm == 11) != (FCACert.PublicKeyAlgorithm == 11))
+					SigAlgorithm = FCACertType;
+			}
+			else
+			{
+				FSigningKey = Key;
+				FIssuerRDN.Assign(FSubjectRDN);
+				FNewIssuer = FNewSubject;
+			}
+			if (SigAlgorithm == 0)
+				SigAlgorithm = 3;
+			else if (SigAlgorithm == 4)
+				SigAlgorithm = 5;
+			if ((FSigningKey == null) || !FSigningKey.SecretKey || (SigAlgorithm == 6) || (SigAlgorithm == 12))
+				__Global.RaiseX509Error(__Global.SB_X509_ERROR_NO_PRIVATE_KEY);
+			FGenSignatureAlgorithm = SigAlgorithm;
+			FSignatureAlgorithmInt = SigAlgorithm;
+			if ((FtbsCertificate.FSerialNumber == null) || (FtbsCertificate.FSerialNumber.Length == 0))
+			{
+				byte[] Serial = new byte[8];
+				SBRandom.__Global.SBRndGenerate(Serial, 0, Serial.Length);
+				Serial[0] = (byte)((Serial[0] & 0x7F) | 0x01);
+				FtbsCertificate.FSerialNumber = Serial;
+			}
+			byte[] Der = null;
+			int Size = 0;
+			FGenerate = true;
+			try
+			{
+				InternalSaveToBuffer(ref Der, ref Size);
+				Der = new byte[Size];
+				InternalSaveToBuffer(ref Der, ref Size);
+			}
+			finally
+			{
+				FGenerate = false;
+			}
+			// Reading the new certificate back sets every property from its bytes; the key pair
+			// (with its private half) is kept in place of the public key read from them.
+			FKeyMaterial = null;
+			LoadFromBuffer(Der, 0, Size);
+			if (FKeyMaterial != null)
+				FKeyMaterial.Dispose();
+			FKeyMaterial = Key;
+		}
+
 		public void Generate(TElCertificateRequest Request, TElX509Certificate Certificate)
 		{
 			CheckLicenseKey();
@@ -280,12 +384,12 @@ namespace SBX509
 				tmp2 = tmp1;
 				if (tmp2 == 0 || tmp2 == 11 || tmp2 == 12)
 				{
-					EndGenerateRSA();
+					RSAGenerateDone();
 				}
 				else
 				if (tmp2 == 4)
 				{
-					EndGenerateDSA();
+					DSAGenerateDone();
 				}
 				else
 					throw new EX509Error("Invalid public key algorithm");
@@ -832,14 +936,14 @@ namespace SBX509
 					Size = (Len + 16 + Marshal.SizeOf(typeof(TPVKHeader)));
 					return Result;
 				}
-				Salt = GeneratePVKSalt();
+				Salt = RC4Key();
 				// When UseStrongEncryption is false, PVK_DeriveKey is asked for the weaker key
 				// variant.
 				byte[] w2 = __Global.PVK_DeriveKey(BytesOfString(Password), Salt, !UseStrongEncryption);
 				byte[] KeyData = null;
 				SetLength(ref KeyData, Len - 8);
 				Move(Salt0, 8, KeyData, 0, (KeyData != null ? KeyData.Length : 0)); // the first 8 bytes are not encrypted
-				EncryptPVKKeyData(w2, ref KeyData);
+				EncryptRC4(w2, ref KeyData);
 				Move(KeyData, 0, Salt0, 8, Len - 8);
 				Hdr.encrypted = 1;
 				Hdr.saltlen = 16;
@@ -1002,7 +1106,7 @@ namespace SBX509
 					KeyE = ((TElDHKeyMaterial)FKeyMaterial).X;
 					break;
 				default:
-					KeyE = EmptyArray;
+					KeyE = EmptyArray();
 					break;
 
 			}

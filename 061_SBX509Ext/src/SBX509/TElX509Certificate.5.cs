@@ -121,7 +121,7 @@ namespace SBX509
             }
 
             // Issuer is a SEQUENCE of RDNs. Each attribute is also copied into FIssuerName by OID.
-            LoadName((TElASN1ConstrainedTag)Tag.GetField(i), FIssuerRDN);
+            ReadRDN((TElASN1ConstrainedTag)Tag.GetField(i), FIssuerRDN);
             for (int index = 0; index <= FIssuerRDN.Count - 1; index++)
             {
                 AddFieldByOID(ref FIssuerName, FIssuerRDN.get_OIDs(index), FIssuerRDN.get_Tags(index), FIssuerRDN.get_Values(index));
@@ -144,8 +144,8 @@ namespace SBX509
                 throw new EElCertificateException("Invalid certificate data");
             }
 
-            FtbsCertificate.Validity.NotBefore = LoadTime(((TElASN1ConstrainedTag)Tag.GetField(i)).GetField(0));
-            FtbsCertificate.Validity.NotAfter = LoadTime(((TElASN1ConstrainedTag)Tag.GetField(i)).GetField(1));
+            FtbsCertificate.Validity.NotBefore = ReadDateTime(((TElASN1ConstrainedTag)Tag.GetField(i)).GetField(0));
+            FtbsCertificate.Validity.NotAfter = ReadDateTime(((TElASN1ConstrainedTag)Tag.GetField(i)).GetField(1));
             i++;
             if (i >= Tag.Count)
             {
@@ -157,7 +157,7 @@ namespace SBX509
                 throw new EElCertificateException("Invalid certificate data");
             }
 
-            LoadName((TElASN1ConstrainedTag)Tag.GetField(i), FSubjectRDN);
+            ReadRDN((TElASN1ConstrainedTag)Tag.GetField(i), FSubjectRDN);
             for (int index = 0; index <= FSubjectRDN.Count - 1; index++)
             {
                 AddFieldByOID(ref FSubjectName, FSubjectRDN.get_OIDs(index), FSubjectRDN.get_Tags(index), FSubjectRDN.get_Values(index));
@@ -174,7 +174,7 @@ namespace SBX509
                 throw new EElCertificateException("Invalid certificate data");
             }
 
-            LoadSubjectPublicKeyInfo((TElASN1ConstrainedTag)Tag.GetField(i));
+            ReadSubjectPublicKeyInfo((TElASN1ConstrainedTag)Tag.GetField(i));
             i++;
             // A version 1 certificate ends right after the public key. Any further field (unique
             // IDs or extensions) is rejected.

@@ -5,35 +5,22 @@ using System.Runtime.InteropServices;
 
 using SBConstants;
 using SBUtils;
-using SBSimpleTypes; 
 using SBASN1; 
 using SBASN1Tree; 
 using SBSocket; 
 using SBTypes; 
-using SBPKITypes; 
 using SBSymmetricCrypto; 
 using SBCryptoProv; 
 using SBPublicKeyCrypto; 
 using SBRDN; 
 using SBX509Ext;
 using SBPKCS12; 
-using SBLDAP; 
 using SBMessages;
 using SBWinCertStorage;
 using SBStringList;
 using SBCustomCertStorage;
 using SBPEM;
-using SBBinaryTreeUtil;
-using SBPassword;
-using SBMSSP;
-using SBHTTPClient;
-using SBDateTime;
-using SBPKCSCommon;
-using SBMemoryCertStorage;
-using SBPKCS12Common;
 using SBPKCS8;
-using SBLDAPStorage;
-using SBMessageDigest;
 using SBHashFunction;
 using SBPKIAsync;
 
@@ -70,8 +57,8 @@ namespace SBX509
 		protected bool FGeneratingFromRequest = false;
 		protected int FGenEncryptAlgorithm = 0;
 		protected int FGenSignatureAlgorithm = 0;
-		protected TName FNewSubject = null;
-		protected TName FNewIssuer = null;
+		protected TName FNewSubject;
+		protected TName FNewIssuer;
 		protected bool FCAAvailable = false;
 		protected int FCACertType = 0;
 		protected int FCACertTypeSign = 0;
@@ -139,8 +126,8 @@ namespace SBX509
 					!((Cert.GetField(0) as TElASN1ConstrainedTag).GetField(2)).CheckType(3, false))
 					throw new EElCertificateException("Invalid certificate data");
 
-				ReadTBS((Cert.GetField(0) as TElASN1ConstrainedTag).GetField(0) as TElASN1ConstrainedTag);
-				ReadSignatureAlgorithm((Cert.GetField(0) as TElASN1ConstrainedTag).GetField(1) as TElASN1ConstrainedTag);
+				LoadTBSCertificate((Cert.GetField(0) as TElASN1ConstrainedTag).GetField(0) as TElASN1ConstrainedTag);
+				LoadSignatureAlgorithm((Cert.GetField(0) as TElASN1ConstrainedTag).GetField(1) as TElASN1ConstrainedTag);
 				byte[] Value = ((Cert.GetField(0) as TElASN1ConstrainedTag).GetField(2) as TElASN1SimpleTag).Content;
 				if (Value != null && Value.Length > 0)
 					FSignatureValue = SBUtils.__Global.CloneBuffer(Value, 1, Value.Length - 1);

@@ -11,6 +11,6 @@ public class TElX509CertificateClass : TAliasTypeBase
 
 	public Type GetOriginalType()
 	{
-		return typeof(TElX509Certificate.bx);
+		return typeof(TElX509Certificate.MetaClass);
 	}
 }

@@ -13,17 +13,9 @@ namespace SBX509Ext
     using SBMath;
     using SBRSA;
     using SBDSA;
-    using SBDH;
-    using SBDHParameters;
-    using SBECDSA;
-    using SBECDH;
     using SBSHA;
-    using SBSHA256;
-    using SBX509Extensions;
     using SBASN1;
     using SBRDN;
-    using SBRDNConst;
-    using SBExtensionMethods;
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     public class TElCRLDistributionPointsExtension : TElCustomExtension
@@ -353,6 +345,14 @@ namespace SBCRLStorage
         {
             FList.Clear();
         }
+        /// <summary>
+        /// Adds a copy of every CRL held here to Storage.
+        /// </summary>
+        public void ExportTo(TElMemoryCRLStorage Storage)
+        {
+            for (int i = 0; i < FList.Count; i++)
+                Storage.Add(GetCRL(i));
+        }
 
         [System.Runtime.CompilerServices.IndexerName("CRLs")]
         public TElCertificateRevocationList this[int Index]
@@ -381,22 +381,14 @@ namespace SBCryptoProvBuiltInPKI
     using System.ComponentModel;
     using System.Collections;
     using SBUtils;
-    using SBCrypto;
     using SBConstants;
     using SBCryptoProv;
     using SBCryptoProvBuiltIn;
     using SBMath;
     using SBRSA;
     using SBDSA;
-    using SBDH;
-    using SBDHParameters;
-    using SBECDSA;
-    using SBECDH;
     using SBSHA;
-    using SBSHA256;
     using SBRDN;
-    using SBRDNConst;
-    using SBExtensionMethods;
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     public class TElBuiltInDHCryptoKey : SBCryptoProvBuiltIn.TElBuiltInCryptoKey
@@ -794,7 +786,6 @@ namespace SBTSPClient
     using SBUtils;
     using SBX509;
     using SBTSPCommon;
-    using SBCMSCommon;
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     public class TElFileTSPClient : TElCustomTSPClient
@@ -999,7 +990,6 @@ namespace SBMessages
     using SBConstants;
     using SBSocket;
     using SBPKCS7;
-    using SBCMSCommon;
     using SBCryptoProv;
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]

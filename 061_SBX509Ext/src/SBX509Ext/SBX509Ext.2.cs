@@ -1,35 +1,23 @@
 using SBUtils;
 using System;
 using SBConstants;
-using SBConstantInit;
 using SBTypes;
 using SBASN1;
 using SBASN1Tree;
 using SBStrUtils;
-using SBAttributeConsts;
 using SBRDN;
 using SBPEM;
 using SBStringList;
 using SBX509;
-using SBPublicKeyAlgorithm;
-using SBSHA1;
-using SBMD5;
 using SBMath;
 using SBPublicKeyCrypto;
 using SBCertValidator;
 using SBCRL;
-using SBRSAKeyStorage;
-using SBDSAKeyStorage;
-using SBECKeyStorage;
 using SBHashFunction;
 using SBCryptoProv;
 using SBRandom;
 using SBMessages;
 using SBCustomCertStorage;
-using SBMDRandom;
-using SBECUtils;
-using SBCRLCommon;
-using SBUtilsFIPS;
 
 namespace SBX509Ext
 {
