@@ -38,6 +38,9 @@ namespace SBX509
 		// Coordinates of base point
 		internal byte[] FBase;
 
+		// The named curve's OID (content octets), from the key's AlgorithmIdentifier.
+		internal byte[] FCurveOID;
+
 		protected internal override void LoadPublicKey(TElASN1ConstrainedTag Tag)
 		{
 			// The public key must be a single OCTET STRING; anything else counts as invalid

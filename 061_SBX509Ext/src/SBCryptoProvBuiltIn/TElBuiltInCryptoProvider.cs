@@ -242,7 +242,7 @@ namespace SBCryptoProvBuiltIn {
         private void InternalVerifyInit(TElCustomCryptoContext Context, byte[] SigBuffer, int SigStartIndex, int SigSize) {
             if ((((TElBuiltInCryptoContext)(Context)).FContextType 
                         == TSBBuiltInCryptoContextType.cctPKICrypto)) {
-                ((TElBuiltInCryptoContext)(Context)).FPKICrypto.VerifyInit((SigSize == 0), SigBuffer, SigStartIndex, SigSize);
+                ((TElBuiltInCryptoContext)(Context)).FPKICrypto.VerifyInit((SigSize != 0), SigBuffer, SigStartIndex, SigSize);
             }
             else {
                 throw new EElBuiltInCryptoProviderError("Invalid algorithm");

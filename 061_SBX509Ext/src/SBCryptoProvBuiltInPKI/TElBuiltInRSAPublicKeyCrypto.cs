@@ -302,10 +302,29 @@ namespace SBCryptoProvBuiltInPKI
 			if (!FKeyMaterial.IsPublic) throw new EElBuiltInCryptoProviderError("Bad key material");
 			FDetached = Detached;
 			FSignature = SBUtils.__Global.Copy(Signature, Index, SigSize);
-			if (Detached)
+			// A PKCS#1 signature over data names its hash in the DigestInfo it carries, so the data
+			// is kept and hashed once the signature is opened.
+			if (Detached && (FInputIsHash || !UsesPrefix() || (FCryptoType == TSBBuiltInRSAPublicKeyCryptoType.rsapktPSS)))
 				StartHash();
 			else
+			{
 				FSpool = SBUtils.__Global.EmptyBuffer;
+				FHashFunction = null;
+				FHashFunction2 = null;
+			}
+			FDataSpooled = Detached && (FSpool != null) && !FInputIsHash;
+		}
+
+		protected internal bool FDataSpooled;
+
+		/// <summary>
+		/// The hash algorithm that a DigestInfo names; SB_ALGORITHM_UNKNOWN when it can't be read.
+		/// </summary>
+		static int DigestInfoAlgorithm(byte[] Data)
+		{
+			if ((Data.Length < 6) || (Data[0] != 0x30) || (Data[2] != 0x30) || (Data[4] != 6) || (5 + Data[5] > Data.Length))
+				return SB_ALGORITHM_UNKNOWN;
+			return SBConstants.__Global.GetHashAlgorithmByOID(SBUtils.__Global.CloneBuffer(Data, 6, Data[5]));
 		}
 
 		public override void VerifyUpdate(byte[] Buffer, int Index, int Size)
@@ -323,7 +342,14 @@ namespace SBCryptoProvBuiltInPKI
 			byte[] E = KeyProp(SBCryptoProv.__Global.SB_KEYPROP_RSA_E);
 			byte[] Hash = null;
 			byte[] Sig;
-			if (FDetached)
+			byte[] Spooled = null;
+			if (FDataSpooled)
+			{
+				Spooled = FSpool ?? SBUtils.__Global.EmptyBuffer;
+				FSpool = null;
+				Sig = FSignature;
+			}
+			else if (FDetached)
 			{
 				Hash = FinishHash();
 				Sig = FSignature;
@@ -341,6 +367,19 @@ namespace SBCryptoProvBuiltInPKI
 			}
 			byte[] Data = SBRSA.__Global.ExtractSignedData(M, E, Sig);
 			if ((Data == null) || (Data.Length == 0)) return SB_VR_INVALID_SIGNATURE;
+			if (FDataSpooled)
+			{
+				int Alg = DigestInfoAlgorithm(Data);
+				if (Alg == SB_ALGORITHM_UNKNOWN) return SB_VR_INVALID_SIGNATURE;
+				TElBuiltInHashFunction H = new TElBuiltInHashFunction(Alg, null);
+				H.Update(Spooled, 0, Spooled.Length);
+				int Saved = FHashAlgorithm;
+				FHashAlgorithm = Alg;
+				Hash = H.Finish();
+				bool Same = SBUtils.__Global.CompareContent(Data, DigestInfo(Hash, true)) || SBUtils.__Global.CompareContent(Data, DigestInfo(Hash, false));
+				FHashAlgorithm = Saved;
+				return Same ? 0 : SB_VR_INVALID_SIGNATURE;
+			}
 			if (FDetached)
 			{
 				if (!UsesPrefix()) return SBUtils.__Global.CompareContent(Data, Hash) ? 0 : SB_VR_INVALID_SIGNATURE;

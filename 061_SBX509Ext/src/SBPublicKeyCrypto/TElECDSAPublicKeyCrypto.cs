@@ -213,6 +213,9 @@ namespace SBPublicKeyCrypto
 			byte[] Tmp = null;
 			int TmpLen = 0;
 			TSBPublicKeyVerificationResult Result;
+			// The first call only sizes the output; the second one verifies.
+			Provider.VerifyFinal(FContext, ref Tmp, 0, ref TmpLen, null, null, null);
+			Tmp = new byte[System.Math.Max(TmpLen, 1)];
 			switch (Provider.VerifyFinal(FContext, ref Tmp, 0, ref TmpLen, null, null, null))
 			{
 				case 0: Result = TSBPublicKeyVerificationResult.pkvrSuccess; break;

@@ -657,6 +657,9 @@ namespace SBX509
 								if (FtbsCertificate.FSubjectPublicKeyInfo.FEncryptionParameters is TElDHEncryptionParameters)
 									FtbsCertificate.FSubjectPublicKeyInfo.FPublicKeyAlgorithm = 6;
 								else
+								if (FtbsCertificate.FSubjectPublicKeyInfo.FEncryptionParameters is TElECEncryptionParameters)
+									FtbsCertificate.FSubjectPublicKeyInfo.FPublicKeyAlgorithm = 21;
+								else
 									FtbsCertificate.FSubjectPublicKeyInfo.FPublicKeyAlgorithm = 65535;
 
 				byte[] content = (Tag.GetField(1) as TElASN1SimpleTag).Content;
@@ -669,6 +672,13 @@ namespace SBX509
 				// drops it. For example, 271 content bytes give a 270-byte key blob.
 				FtbsCertificate.FSubjectPublicKeyInfo.FRawData = content;
 				content = SBUtils.__Global.CloneBuffer(content, 1, (content != null ? ((Array) content).Length : 0) - 1);
+				// An EC public key is the encoded point itself, not an ASN.1 structure.
+				if (FtbsCertificate.FSubjectPublicKeyInfo.FEncryptionParameters is TElECEncryptionParameters)
+				{
+					((TElECEncryptionParameters)FtbsCertificate.FSubjectPublicKeyInfo.FEncryptionParameters).FY = content;
+					FPublicKeyBlob = SBUtils.__Global.CloneBuffer(content);
+					return;
+				}
 				TElASN1ConstrainedTag subjectPublicKey = new TElASN1ConstrainedTag();
 				try
 				{

@@ -180,11 +180,11 @@ namespace SBX509
             if ((Tag.Count < 1) || !Tag.GetField(0).CheckType(6, false))
                 throw new SBX509Ext.EElCertificateException(SInvalidAlgorithmIdentifier);
             byte[] el1_ = ((SBASN1Tree.TElASN1SimpleTag)Tag.GetField(0)).Content;
-            int j = SBConstants.__Global.GetPKAlgorithmByOID(el1_);
-            // 32767 means the OID is not a public-key algorithm, so it is retried as a signature
-            // algorithm before the switch.
+            // A signature OID is read as its signature algorithm (SHA-256 with RSA is 8, not the
+            // RSA key's 0); any other OID as a public-key algorithm.
+            int j = SBConstants.__Global.GetSigAlgorithmByOID(el1_);
             if (j == 32767)
-                j = SBConstants.__Global.GetSigAlgorithmByOID(el1_);
+                j = SBConstants.__Global.GetPKAlgorithmByOID(el1_);
             switch (j)
             {
                 case 0:
@@ -305,6 +305,21 @@ namespace SBX509
                     ((TElDHEncryptionParameters)EncParams).P = bd(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(0)).Content);
                     ((TElDHEncryptionParameters)EncParams).G = bd(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(1)).Content);
                     ((TElDHEncryptionParameters)EncParams).Q = bd(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(2)).Content);
+                    break;
+                case 15:
+                case 16:
+                case 17:
+                case 18:
+                case 19:
+                    // ECDSA signatures carry no parameters.
+                    EncParams = new TElECEncryptionParameters();
+                    break;
+                case 21:
+                    // An EC key names its curve (namedCurve OID); explicit curves aren't read.
+                    if ((Tag.Count != 2) || !Tag.GetField(1).CheckType(6, false))
+                        throw new SBX509Ext.EElCertificateException(SInvalidAlgorithmIdentifier);
+                    EncParams = new TElECEncryptionParameters();
+                    ((TElECEncryptionParameters)EncParams).FCurveOID = ((SBASN1Tree.TElASN1SimpleTag)Tag.GetField(1)).Content;
                     break;
                 default:
                     break;

@@ -405,6 +405,12 @@ namespace SBX509
                 g = ((TElDSAEncryptionParameters)(FtbsCertificate.FSubjectPublicKeyInfo.EncryptionParameters)).FG;
                 y = ((TElDSAEncryptionParameters)(FtbsCertificate.FSubjectPublicKeyInfo.EncryptionParameters)).FY;
                 ((TElDSAKeyMaterial)(FKeyMaterial)).ImportPublicKey(p, 0, p != null ? p.Length : 0, q, 0, q != null ? q.Length : 0, g, 0, g != null ? g.Length : 0, y, 0, y != null ? y.Length : 0);
+            } else if (FtbsCertificate.FSubjectPublicKeyInfo.EncryptionParameters is TElECEncryptionParameters) {
+                // The curve comes from the key's named-curve OID and the point from the key bytes.
+                TElECEncryptionParameters ecParams = (TElECEncryptionParameters)(FtbsCertificate.FSubjectPublicKeyInfo.EncryptionParameters);
+                FKeyMaterial = new TElECKeyMaterial(FCryptoProvider);
+                ((TElECKeyMaterial)(FKeyMaterial)).Curve = SBCryptoProvBuiltInPKI.TElBuiltInECCryptoKey.CurveByOID(ecParams.FCurveOID);
+                ((TElECKeyMaterial)(FKeyMaterial)).LoadPublic(ecParams.FY, 0, ecParams.FY != null ? ecParams.FY.Length : 0);
             } else if (FtbsCertificate.FSubjectPublicKeyInfo.EncryptionParameters is TElDHEncryptionParameters) {
                 FKeyMaterial = new TElDHKeyMaterial(FCryptoProvider);
                 p = ((TElDHEncryptionParameters)(FtbsCertificate.FSubjectPublicKeyInfo.EncryptionParameters)).P;

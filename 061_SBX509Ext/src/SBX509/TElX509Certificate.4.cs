@@ -99,6 +99,23 @@ public partial class TElX509Certificate : System.ComponentModel.Component {
         DSACrypto = tmpStorer1 as SBPublicKeyCrypto.TElDSAPublicKeyCrypto;
       }
     }
+    else if ((FSignatureAlgorithmInt >= 15) && (FSignatureAlgorithmInt <= 19))
+    {
+      // ECDSA with SHA-1 to SHA-512 needs an EC key on the CA side.
+      if (CACertificate.FtbsCertificate.FSubjectPublicKeyInfo.PublicKeyAlgorithm != 21)
+        return false;
+      SBPublicKeyCrypto.TElECDSAPublicKeyCrypto ECDSACrypto = new SBPublicKeyCrypto.TElECDSAPublicKeyCrypto(FSignatureAlgorithmInt, FCryptoProvider);
+      try
+      {
+        ECDSACrypto.KeyMaterial = CACertificate.KeyMaterial;
+        ECDSACrypto.InputIsHash = false;
+        result = ECDSACrypto.VerifyDetached(FPData, FCertificateOffset, FCertificateSize, Signature, 0, (Signature != null) ? ((System.Array)Signature).Length : 0) == SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess;
+      }
+      finally
+      {
+        ECDSACrypto.Dispose();
+      }
+    }
 
     return result;
   }
