@@ -265,6 +265,10 @@ namespace SBConstants
 			foreach (var E in Tables.DigestOIDs)
 				if (E.Alg == Algorithm)
 					return E.Bits;
+			// an HMAC is as long as the digest it is built on
+			foreach (var E in Tables.MACOIDs)
+				if (E.Alg == Algorithm)
+					return GetDigestSizeBits(E.Hash);
 			return -1;
 		}
 

@@ -437,7 +437,7 @@ namespace SBCryptoProvBuiltIn {
         public override int GetAlgorithmClass(int Algorithm) {
             if (SBConstants.__Global.IsSymmetricKeyAlgorithm(Algorithm)) {
                 if (((Algorithm == 0x7001) 
-                            || (Algorithm == 0x700A))) {
+                            || (Algorithm == 0x700A) || (Algorithm == 0x7021))) {
                     return 2;
                 }
                 else {

@@ -211,6 +211,10 @@ public static bool Generate(int Bits, ref byte[] PublicModulus, ref int PublicMo
 		SBUtils.__Global.LIntToPointer(N, ref PublicModulus, ref PublicModulusSize);
 		SBUtils.__Global.LIntToPointer(M, ref PublicExponent, ref PublicExponentSize);
 		SBUtils.__Global.LIntToPointer(E, ref PrivateExponent, ref PrivateExponentSize);
+		// the values are written from the start of each buffer: the buffers keep just their bytes
+		SBUtils.__Global.SetLength(ref PublicModulus, PublicModulusSize);
+		SBUtils.__Global.SetLength(ref PublicExponent, PublicExponentSize);
+		SBUtils.__Global.SetLength(ref PrivateExponent, PrivateExponentSize);
 		Asn1PrivKey = new SBASN1Tree.TElASN1ConstrainedTag();
 		Asn1PrivKey.TagId = (byte)(0x30);
 				Field = Asn1PrivKey.GetField(Asn1PrivKey.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
@@ -255,7 +259,7 @@ public static bool Generate(int Bits, ref byte[] PublicModulus, ref int PublicMo
 		Field = Asn1PrivKey.GetField(Asn1PrivKey.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
 				Field.TagId = (byte)(2);
 				SSize = P.Length * 4; __BufferData = new byte[SSize];
-				SBUtils.__Global.LIntToPointer(P, ref __BufferData, ref SSize);
+				SBUtils.__Global.LIntToPointer(P, ref __BufferData, ref SSize); SBUtils.__Global.SetLength(ref __BufferData, SSize);
 				if (__BufferData[0] >= 0x80)
 				{
 					SBUtils.__Global.SetLength(ref __BufferData, __BufferData.Length + 1);
@@ -266,7 +270,7 @@ public static bool Generate(int Bits, ref byte[] PublicModulus, ref int PublicMo
 		Field = Asn1PrivKey.GetField(Asn1PrivKey.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
 				Field.TagId = (byte)(2);
 				SSize = Q.Length * 4; __BufferData = new byte[SSize];
-				SBUtils.__Global.LIntToPointer(Q, ref __BufferData, ref SSize);
+				SBUtils.__Global.LIntToPointer(Q, ref __BufferData, ref SSize); SBUtils.__Global.SetLength(ref __BufferData, SSize);
 				if (__BufferData[0] >= 0x80)
 				{
 					SBUtils.__Global.SetLength(ref __BufferData, __BufferData.Length + 1);
@@ -278,7 +282,7 @@ public static bool Generate(int Bits, ref byte[] PublicModulus, ref int PublicMo
 		Field = Asn1PrivKey.GetField(Asn1PrivKey.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
 				Field.TagId = (byte)(2);
 				SSize = M.Length * 4; __BufferData = new byte[SSize];
-				SBUtils.__Global.LIntToPointer(M, ref __BufferData, ref SSize);
+				SBUtils.__Global.LIntToPointer(M, ref __BufferData, ref SSize); SBUtils.__Global.SetLength(ref __BufferData, SSize);
 				if (__BufferData[0] >= 0x80)
 				{
 					SBUtils.__Global.SetLength(ref __BufferData, __BufferData.Length + 1);
@@ -290,7 +294,7 @@ public static bool Generate(int Bits, ref byte[] PublicModulus, ref int PublicMo
 		Field = Asn1PrivKey.GetField(Asn1PrivKey.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
 				Field.TagId = (byte)(2);
 				SSize = M.Length * 4; __BufferData = new byte[SSize];
-				SBUtils.__Global.LIntToPointer(M, ref __BufferData, ref SSize);
+				SBUtils.__Global.LIntToPointer(M, ref __BufferData, ref SSize); SBUtils.__Global.SetLength(ref __BufferData, SSize);
 				if (__BufferData[0] >= 0x80)
 				{
 					SBUtils.__Global.SetLength(ref __BufferData, __BufferData.Length + 1);
@@ -302,7 +306,7 @@ public static bool Generate(int Bits, ref byte[] PublicModulus, ref int PublicMo
 		Field = Asn1PrivKey.GetField(Asn1PrivKey.AddField(false)) as SBASN1Tree.TElASN1SimpleTag;
 				Field.TagId = (byte)(2);
 				SSize = M.Length * 4; __BufferData = new byte[SSize];
-				SBUtils.__Global.LIntToPointer(M, ref __BufferData, ref SSize);
+				SBUtils.__Global.LIntToPointer(M, ref __BufferData, ref SSize); SBUtils.__Global.SetLength(ref __BufferData, SSize);
 				if (__BufferData[0] >= 0x80)
 				{
 					SBUtils.__Global.SetLength(ref __BufferData, __BufferData.Length + 1);

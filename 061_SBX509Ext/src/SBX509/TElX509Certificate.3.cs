@@ -73,6 +73,14 @@ namespace SBX509
 		public void Generate(int Algorithm, int DWordsInEncryptKey)
 		{
 			CheckLicenseKey();
+			GenerateCertificate(Algorithm, DWordsInEncryptKey);
+		}
+
+		/// <summary>
+		/// Generate's work after its licence check.
+		/// </summary>
+		internal void GenerateCertificate(int Algorithm, int DWordsInEncryptKey)
+		{
 			int SigAlgorithm;
 			if (FPreserveKeyMaterial)
 				SigAlgorithm = FGenSignatureAlgorithm;
@@ -143,7 +151,13 @@ namespace SBX509
 			// Reading the new certificate back sets every property from its bytes; the key pair
 			// (with its private half) is kept in place of the public key read from them.
 			FKeyMaterial = null;
-			LoadFromBuffer(Der, 0, Size);
+			ClearData();
+			FCertificateExtensions.ClearExtensions();
+			FAllSize = Size;
+			FPData = Der;
+			FCertificateOffset = 0;
+			FCertificateSize = 0;
+			ReadCertificateFromASN();
 			if (FKeyMaterial != null)
 				FKeyMaterial.Dispose();
 			FKeyMaterial = Key;
