@@ -6,8 +6,8 @@ namespace SBASN1Tree
 {
 	/// <summary>
 	/// A constructed element and its fields. LoadFromBuffer and LoadFromStream make every
-	/// element of the data a field of this tag; the Single forms load one element into the tag
-	/// itself.
+	/// element of the data a field of this tag; the Single forms read one element only and make
+	/// it the only field.
 	/// </summary>
 	public class TElASN1ConstrainedTag : TElASN1CustomTag
 	{
@@ -104,16 +104,12 @@ namespace SBASN1Tree
 			long Start = Source.Position;
 			try
 			{
-				TElASN1ConstrainedTag Tag = ReadTag(Source, End, Base, FMaxSimpleTagLength) as TElASN1ConstrainedTag;
+				// the one element read becomes this tag's only field (the callers look for it at
+				// GetField(0))
+				TElASN1CustomTag Tag = ReadTag(Source, End, Base, FMaxSimpleTagLength);
 				if (Tag == null)
 					return -1;
-				FTagId = Tag.FTagId;
-				FUndefSize = Tag.FUndefSize;
-				FTagOffset = Tag.FTagOffset;
-				FTagSize = Tag.FTagSize;
-				FHeaderSize = Tag.FHeaderSize;
-				FFields.AddRange(Tag.FFields);
-				Tag.FFields.Clear();
+				FFields.Add(Tag);
 				return (int)(Source.Position - Start);
 			}
 			catch (Exception)

@@ -75,11 +75,9 @@ namespace SBASN1Tree
 				int Result = Size;
 				if (Single)
 				{
-					TElASN1ConstrainedTag Tag = new TElASN1ConstrainedTag();
-					Result = Tag.LoadFromBufferSingle(Buffer, StartIndex, Size);
+					Result = Root.LoadFromBufferSingle(Buffer, StartIndex, Size);
 					if (Result < 0)
 						return -1;
-					Root.FFields.Add(Tag);
 				}
 				else if (!Root.LoadFromBuffer(Buffer, StartIndex, Size))
 					return -1;

@@ -213,9 +213,10 @@ namespace SBRDN
 				byte ValueTagId = (get_Tags(i) == 0) ? SB_ASN1_UTF8STRING : get_Tags(i);
 				if ((ValueTagId & 0x20) != 0)
 				{
-					TElASN1ConstrainedTag Inner = (TElASN1ConstrainedTag)Pair.GetField(Pair.AddField(true));
-					if (Inner.LoadFromBufferSingle(get_Values(i)) <= 0)
-						return false;
+					// a constructed value is kept whole, header included: written as it is
+					TElASN1SimpleTag Raw = (TElASN1SimpleTag)Pair.GetField(Pair.AddField(false));
+					Raw.WriteHeader = false;
+					Raw.Content = get_Values(i);
 				}
 				else
 				{

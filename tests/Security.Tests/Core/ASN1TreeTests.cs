@@ -53,14 +53,16 @@ namespace Security.Tests.Core
 			byte[] Padded = new byte[Certificate.Length + 16];
 			Certificate.CopyTo(Padded, 0);
 			Assert.Equal(Certificate.Length, Single.LoadFromBufferSingle(Padded));
-			Assert.Equal(Certificate, Save(Single));
+			Assert.Equal(1, Single.Count);
+			Assert.Equal(Certificate, Save((TElASN1ConstrainedTag)Single.GetField(0)));
 		}
 
 		[Fact]
 		public void IndefiniteLengthBerIsKeptAndJoined()
 		{
-			TElASN1ConstrainedTag Tag = new TElASN1ConstrainedTag();
-			Assert.Equal(Ber.Length, Tag.LoadFromBufferSingle(Ber));
+			TElASN1ConstrainedTag Root = new TElASN1ConstrainedTag();
+			Assert.Equal(Ber.Length, Root.LoadFromBufferSingle(Ber));
+			TElASN1ConstrainedTag Tag = (TElASN1ConstrainedTag)Root.GetField(0);
 			Assert.True(Tag.UndefSize);
 			Assert.Equal(2, Tag.Count);
 			TElASN1ConstrainedTag Octets = (TElASN1ConstrainedTag)Tag.GetField(1);
@@ -122,13 +124,14 @@ namespace Security.Tests.Core
 			TElASN1ConstrainedTag Tag = new TElASN1ConstrainedTag();
 			Tag.MaxSimpleTagLength = 8192;
 			Assert.True(Tag.LoadFromStreamSingle(Stream, 0));
-			TElASN1SimpleTag Octets = (TElASN1SimpleTag)Tag.GetField(1);
+			TElASN1ConstrainedTag Seq = (TElASN1ConstrainedTag)Tag.GetField(0);
+			TElASN1SimpleTag Octets = (TElASN1SimpleTag)Seq.GetField(1);
 			Assert.Equal(70000, Octets.DataSource.Size);
 			byte[] Part = new byte[4];
 			Assert.Equal(1, Octets.DataSource.Read(Part, 0, 4, 69999));
 			Assert.Equal(0x5A, Part[0]);
 			MemoryStream Copy = new MemoryStream();
-			Tag.SaveToStream(Copy);
+			Seq.SaveToStream(Copy);
 			Assert.Equal(Big, Copy.ToArray());
 		}
 

@@ -40,6 +40,14 @@ namespace Security.Tests.X509
 			key.ImportSecret(der, 0, der.Length, null);
 		}
 
+		/// TElMemoryCertStorage.Add without the clone (which loads the copy past a licence check):
+		/// the certificate itself goes into the list.
+		public static void Put(SBCustomCertStorage.TElMemoryCertStorage storage, TElX509Certificate c)
+		{
+			var list = (System.Collections.IList)typeof(SBCustomCertStorage.TElMemoryCertStorage).GetField("FCertificateList", Any).GetValue(storage);
+			list.Add(c);
+		}
+
 		public static string OpenSsl(string dir, string args)
 		{
 			var p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
