@@ -90,8 +90,8 @@ namespace SBAlgorithmIdentifier
 
 		public int Algorithm
 		{
-			get { return SBUtils.__Global.GetAlgorithmByOID(FAlgorithmOID, false); }
-			set { FAlgorithmOID = SBUtils.__Global.GetOIDByAlgorithm(value); }
+			get { return SBConstants.__Global.GetAlgorithmByOID(FAlgorithmOID, false); }
+			set { FAlgorithmOID = SBConstants.__Global.GetOIDByAlgorithm(value); }
 		}
 
 		public byte[] Parameters

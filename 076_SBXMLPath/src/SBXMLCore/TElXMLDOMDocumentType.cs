@@ -19,7 +19,7 @@ namespace SBXMLCore
 		/// <summary>
 		/// Default attribute values declared by ATTLIST: s1 element name, s2 attribute name, s3 value.
 		/// </summary>
-		protected internal SBUtils.ArrayList fDefAttrs;
+		protected internal System.Collections.ArrayList fDefAttrs;
 		protected internal Dictionary<string, string> fEntities;
 
 		protected internal override int GetNodeType()
@@ -37,7 +37,7 @@ namespace SBXMLCore
 			fNodeName = QualifiedName;
 			fPublicID = PublicID;
 			fSystemID = SystemID;
-			fDefAttrs = new SBUtils.ArrayList();
+			fDefAttrs = new System.Collections.ArrayList();
 			fEntities = new Dictionary<string, string>();
 			SetInternalSubset(InternalSubset);
 		}

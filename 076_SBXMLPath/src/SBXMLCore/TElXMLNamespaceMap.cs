@@ -10,13 +10,13 @@ namespace SBXMLCore
 	/// </summary>
 	public class TElXMLNamespaceMap : TSBDisposableBase
 	{
-		protected SBUtils.ArrayList FPrefixes;
-		protected SBUtils.ArrayList FURIs;
+		protected System.Collections.ArrayList FPrefixes;
+		protected System.Collections.ArrayList FURIs;
 
 		public TElXMLNamespaceMap() : base()
 		{
-			FPrefixes = new SBUtils.ArrayList();
-			FURIs = new SBUtils.ArrayList();
+			FPrefixes = new System.Collections.ArrayList();
+			FURIs = new System.Collections.ArrayList();
 		}
 
 		public override void Destroy()
