@@ -3,7 +3,7 @@ using SBPKCS11;
 using SBUtils;
 using SBX509;
 using System.IO;
-using SBUtils.Unit;
+using static SBUtils.__Global;
 
 namespace SBPDF
 {
@@ -15,11 +15,15 @@ namespace SBPDF
 		public static short cx;
 	}
 
+#if KEPT_OUT_REPEAT // repeat of SBPDFCore.TSBPDFCallbackFunc, the copy built
 	public delegate bool TSBPDFCallbackFunc(TPDFObject Obj);
+#endif
 
+#if KEPT_OUT_REPEAT // repeat of SBPDFCore.TSBPDFCreateTemporaryStreamEvent, the copy built
 	/// <summary>
 	/// A handler may supply its own Stream and say whether it is freed on close.
 	/// </summary>
 	public delegate void TSBPDFCreateTemporaryStreamEvent(object Sender, ref Stream Stream, ref bool FreeOnClose);
+#endif
 
 }

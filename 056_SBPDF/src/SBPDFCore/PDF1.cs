@@ -18,10 +18,10 @@ using SBTypedef;
 
 namespace SBPDFCore
 {
-	public class TPDFObject : Object
+	public class TElPDFObject : TSBDisposableBase
 	{
-		protected internal TPDFFile FFile = null;
-		protected internal TPDFObject FParent = null;
+		protected internal TElPDFFile FFile = null;
+		protected internal TElPDFObject FParent = null;
 		protected internal byte[] FData;
 		protected internal Byte[] sp_after;
 		protected internal Byte[] sp_between;
@@ -36,15 +36,37 @@ namespace SBPDFCore
 			return a != null ? a.Length : 0;
 		}
 
-		protected internal virtual void setData(byte[] d) /*virtual*/
+		protected internal virtual void SetData(byte[] d) /*virtual*/
 		{
 			FData = SBUtils.__Global.CloneArray(d);
+		}
+		protected internal virtual byte[] GetData()
+		{
+			return FData;
 		}
 		protected internal virtual void Refresh() /*virtual*/
 		{
 		}
 
-		public TPDFObject(TPDFFile Owner) : base ()
+		/// <summary>
+		/// Copies the whitespace around the object and its tag to Dest.
+		/// </summary>
+		protected internal void CopyBaseProps(TElPDFObject Dest)
+		{
+			Dest.sp_after = SBUtils.__Global.CloneArray(sp_after);
+			Dest.sp_between = SBUtils.__Global.CloneArray(sp_between);
+			Dest.FTag = FTag;
+		}
+
+		/// <summary>
+		/// A deep copy owned by the same file; each object kind overrides it.
+		/// </summary>
+		public virtual TElPDFObject CreateCopy()
+		{
+			throw new EElPDFError(720897, "Failed to clone object");
+		}
+
+		public TElPDFObject(TElPDFFile Owner) : base ()
 		{
 			FFile = Owner;
 			// Every object registers with its owning file, so Owner must not be null.
@@ -72,8 +94,8 @@ namespace SBPDFCore
 
 		public virtual byte[] Data /* property */
 		{
-			get { return FData; }
-			set { setData(value); }
+			get { return GetData(); }
+			set { SetData(value); }
 		}
 
 		public byte[] After /* property */
@@ -93,7 +115,7 @@ namespace SBPDFCore
 			get { return ftypeerr; }
 		}
 
-		public TPDFObject Parent /* property */
+		public TElPDFObject Parent /* property */
 		{
 			get { return FParent; }
 		}
@@ -120,6 +142,7 @@ namespace SBPDFCore
 		}
 	}
 
+#if KEPT_OUT_REPEAT // repeat of TElPDFBoolean, the copy built
 	public class TPDFBoolean : TPDFObject
 	{
 		protected internal bool rBool()
@@ -147,7 +170,9 @@ namespace SBPDFCore
 			set { wBool(value); }
 		}
 	}
+#endif
 
+#if KEPT_OUT_REPEAT // repeat of TElPDFReal, the copy built
 	public class TPDFReal : TPDFObject
 	{
 		protected internal double rReal()
@@ -227,7 +252,9 @@ namespace SBPDFCore
 			get { return fIsInt(); }
 		}
 	}
+#endif
 
+#if KEPT_OUT_REPEAT // repeat of TElPDFCpxObj, the copy built
 	public class TPDFCpxObj : TPDFObject
 	{
 		protected internal Byte[] sp_before;
@@ -243,7 +270,9 @@ namespace SBPDFCore
 			set { sp_before = value; }
 		}
 	}
+#endif
 
+#if KEPT_OUT_REPEAT // repeat of TElPDFArray, the copy built
 	public class TPDFArray : TPDFCpxObj
 	{
 		protected internal TElStringList flist;
@@ -432,7 +461,9 @@ namespace SBPDFCore
 			set { setRender(value); }
 		}
 	}
+#endif
 
+#if KEPT_OUT_REPEAT // repeat of TElPDFDictionary, the copy built
 	public class TPDFDictionary : TPDFArray
 	{
 		private string getNames(long Index)
@@ -561,25 +592,26 @@ namespace SBPDFCore
 			}
 		}
 	}
+#endif
 
-	public class TPDFXref : TPDFCpxObj
+	public class TPDFXref : TElPDFCpxObj
 	{
-		protected internal TPDFDictionary fTrailer;
+		protected internal TElPDFDictionary fTrailer;
 		protected internal bool FStreamUsed;
-		protected internal TPDFStream FStream;
-		protected internal void SetTrailer(TPDFDictionary Value)
+		protected internal TElPDFStream FStream;
+		protected internal void SetTrailer(TElPDFDictionary Value)
 		{
 			fTrailer = Value;
 			if (Value != null)
 				Value.FParent = this;
 		}
 
-		public TPDFXref(TPDFFile Owner) : base(Owner)
+		public TPDFXref(TElPDFFile Owner) : base(Owner)
 		{
 			FStreamUsed = false;
 		}
 
-		public TPDFDictionary Trailer /* property */
+		public TElPDFDictionary Trailer /* property */
 		{
 			get { return fTrailer; }
 			set { SetTrailer(value); }
@@ -589,6 +621,7 @@ namespace SBPDFCore
 
 namespace SBPDF
 {
+#if KEPT_OUT_REPEAT // repeat of TElPDFObjectHash, the copy built
 	internal class TPDFObjectHash
 	{
 		internal byte[] FHash;
@@ -601,6 +634,7 @@ namespace SBPDF
 		{
 		}
 	}
+#endif
 }
 
 namespace SBPDFCore
@@ -608,10 +642,10 @@ namespace SBPDFCore
 	public class TPDFXRefs : IDisposable
 	{
 		private System.Collections.ArrayList FEntries;
-		private TPDFFile FOwner;
-		private TPDFXrefEntry GetXRef(int Index)
+		private TElPDFFile FOwner;
+		private TElPDFXrefEntry GetXRef(int Index)
 		{
-			return FEntries[Index] as TPDFXrefEntry;
+			return FEntries[Index] as TElPDFXrefEntry;
 		}
 
 		private int GetCount()
@@ -619,12 +653,12 @@ namespace SBPDFCore
 			return FEntries.Count;
 		}
 
-		private int Compare(TPDFXrefEntry Obj1, TPDFXrefEntry Obj2)
+		private int Compare(TElPDFXrefEntry Obj1, TElPDFXrefEntry Obj2)
 		{
 			return Compare(Obj1, Obj2.ObjN, Obj2.GenN);
 		}
 
-		private int Compare(TPDFXrefEntry Obj, int ObjN, int GenN)
+		private int Compare(TElPDFXrefEntry Obj, int ObjN, int GenN)
 		{
 			int tmp;
 			long V1, V2;
@@ -644,7 +678,7 @@ namespace SBPDFCore
 			return tmp;
 		}
 
-		public TPDFXRefs(TPDFFile Owner)
+		public TPDFXRefs(TElPDFFile Owner)
 			: base()
 		{
 			FOwner = Owner;
@@ -732,9 +766,9 @@ namespace SBPDFCore
 			k = AddXRef(ObjNumber, GenNumber, 0L, RaiseExceptionIfExists, OverwriteIfExists);
 			if (k >= 0)
 			{
-				(FEntries[k] as TPDFXrefEntry).FEntryType = TPDFXrefEntryType.etObjStream;
-				(FEntries[k] as TPDFXrefEntry).FStreamObj = StreamObjNumber;
-				(FEntries[k] as TPDFXrefEntry).FStreamIndex = StreamObjIndex;
+				(FEntries[k] as TElPDFXrefEntry).FEntryType = TPDFXrefEntryType.etObjStream;
+				(FEntries[k] as TElPDFXrefEntry).FStreamObj = StreamObjNumber;
+				(FEntries[k] as TElPDFXrefEntry).FStreamIndex = StreamObjIndex;
 			}
 			result = k;
 			return result;
@@ -788,7 +822,7 @@ namespace SBPDFCore
 		}
 
 		[System.Runtime.CompilerServices.IndexerName("XRefs")]
-		public TPDFXrefEntry this[int Index]
+		public TElPDFXrefEntry this[int Index]
 		{
 			get
 			{
@@ -805,7 +839,7 @@ namespace SBPDFCore
 		}
 		private int InsertEntry(int EntryObjN, int EntryGenN, long EntryOffset, int Index)
 		{
-			TPDFXrefEntry t = new TPDFXrefEntry(FOwner);
+			TElPDFXrefEntry t = new TElPDFXrefEntry(FOwner);
 			t.ObjN = EntryObjN;
 			t.GenN = EntryGenN;
 			t.Ofs = EntryOffset;
@@ -814,6 +848,7 @@ namespace SBPDFCore
 		}
 	}
 
+#if KEPT_OUT_REPEAT // repeat of TElPDFName, the copy built
 	public class TPDFName : TPDFObject
 	{
 		protected internal string rName()
@@ -883,17 +918,20 @@ namespace SBPDFCore
 			set { wName(value); }
 		}
 	}
+#endif
 
+#if KEPT_OUT_REPEAT // repeat of TElPDFNull, the copy built
 	public class TPDFNull : TPDFObject
 	{
 		public TPDFNull(TPDFFile Owner) : base(Owner)
 		{
 		}
 	}
+#endif
 
-	public class TPDFXrefEntry
+	public class TElPDFXrefEntry
 	{
-		internal TPDFFile FOwner;
+		internal TElPDFFile FOwner;
 		internal int ObjN;
 		internal int GenN;
 		internal long Ofs;
@@ -901,7 +939,15 @@ namespace SBPDFCore
 		internal int FStreamObj;
 		internal int FStreamIndex;
 
-		public TPDFXrefEntry(TPDFFile Owner) : base()
+		/// <summary>
+		/// The entry's type as in a cross-reference stream: 0 free, 1 in use, 2 compressed.
+		/// </summary>
+		public int EntryType
+		{
+			get { return FEntryType == TPDFXrefEntryType.etObjStream ? 2 : (Ofs > 0 ? 1 : 0); }
+		}
+
+		public TElPDFXrefEntry(TElPDFFile Owner) : base()
 		{
 			FOwner = Owner;
 			FEntryType = TPDFXrefEntryType.etGeneric;
@@ -909,11 +955,11 @@ namespace SBPDFCore
 		}
 	}
 
-	public class TPDFIndirect : TPDFCpxObj
+	public class TElPDFIndirect : TElPDFCpxObj
 	{
 		protected internal int fObjN;
 		protected internal int fGenN;
-		protected internal TPDFObject fObj;
+		protected internal TElPDFObject fObj;
 		protected internal bool FCompressed;
 		protected internal int FStreamObjNumber;
 		protected internal int FStreamObjIndex;
@@ -947,7 +993,7 @@ namespace SBPDFCore
 			SBUtils.__Global.SetLength(ref FData, k);
 		}
 
-		protected internal void wObj(TPDFObject aObj)
+		protected internal void wObj(TElPDFObject aObj)
 		{
 			fObj = aObj;
 			fObj.FParent = this;
@@ -969,21 +1015,21 @@ namespace SBPDFCore
 			Refresh();
 		}
 
-		public TPDFIndirect(TPDFFile Owner) : base(Owner)
+		public TElPDFIndirect(TElPDFFile Owner) : base(Owner)
 		{
 			FCompressed = false;
 		}
 
 		public void XrefAdd()
 		{
-			TPDFXrefEntry TmpXRef;
+			TElPDFXrefEntry TmpXRef;
 			if (FFile == null)
 				return;
 			// Object 0 generation 0 is treated as unnumbered and is not recorded in the touched
 			// list.
 			if ((fObjN == 0) && (fGenN == 0))
 				return;
-			TmpXRef = new TPDFXrefEntry(FFile);
+			TmpXRef = new TElPDFXrefEntry(FFile);
 			TmpXRef.ObjN = fObjN;
 			TmpXRef.GenN = fGenN;
 			// A touched entry's Ofs is only a flag: 1 marks the object as in use, while 0 in
@@ -992,14 +1038,40 @@ namespace SBPDFCore
 			FFile.fTouched.Add(TmpXRef);
 		}
 
+		/// <summary>
+		/// True once the object was marked as changed (XrefAdd), so an incremental save writes it.
+		/// </summary>
+		public bool XrefAdded()
+		{
+			if (FFile == null)
+				return false;
+			foreach (TElPDFXrefEntry x in FFile.fTouched)
+				if (x.ObjN == fObjN && x.GenN == fGenN && x.Ofs != 0)
+					return true;
+			return false;
+		}
+
+		public override TElPDFObject CreateCopy()
+		{
+			TElPDFIndirect Result = new TElPDFIndirect(FFile);
+			CopyBaseProps(Result);
+			Result.sp_before = SBUtils.__Global.CloneArray(sp_before);
+			Result.fObjN = fObjN;
+			Result.fGenN = fGenN;
+			Result.fObj = fObj.CreateCopy();
+			Result.fObj.FParent = Result;
+			Result.Refresh();
+			return Result;
+		}
+
 		public void XrefFree()
 		{
-			TPDFXrefEntry TmpXRef;
+			TElPDFXrefEntry TmpXRef;
 			if (FFile == null)
 				return;
 			if ((fObjN == 0) && (fGenN == 0))
 				return;
-			TmpXRef = new TPDFXrefEntry(FFile);
+			TmpXRef = new TElPDFXrefEntry(FFile);
 			TmpXRef.ObjN = fObjN;
 			TmpXRef.GenN = fGenN;
 			TmpXRef.Ofs = 0;
@@ -1018,18 +1090,18 @@ namespace SBPDFCore
 			set { wGenN(value); }
 		}
 
-		public TPDFObject Obj /* property */
+		public TElPDFObject Obj /* property */
 		{
 			get { return fObj; }
 			set { wObj(value); }
 		}
 	}
 
-	public class TPDFRef : TPDFObject
+	public class TElPDFRef : TElPDFObject
 	{
 		protected internal int fObjN;
 		protected internal int fGenN;
-		protected internal TPDFIndirect fObj;
+		protected internal TElPDFIndirect fObj;
 		protected internal bool fArtifical;
 		protected internal bool fLoaded;
 		protected internal override void Refresh() /*override*/
@@ -1037,17 +1109,17 @@ namespace SBPDFCore
 			FData = __Global.Str2Arr(String.Format("{0} {1} R", fObjN, fGenN));
 		}
 
-		protected internal TPDFIndirect loadObj()
+		protected internal TElPDFIndirect loadObj()
 		{
-			TPDFRef TmpRef;
-			TPDFIndirect tmp;
+			TElPDFRef TmpRef;
+			TElPDFIndirect tmp;
 			int TmpD;
 			if (fLoaded)
 				tmp = fObj;
 			else
 			{
-				// The shared TPDFRef in fRoot with the same numbers is consulted first, so several
-				// references to one object reuse a single loaded TPDFIndirect.
+				// The shared TElPDFRef in fRoot with the same numbers is consulted first, so several
+				// references to one object reuse a single loaded TElPDFIndirect.
 				TmpRef = FindObj(fObjN, fGenN);
 				if ((TmpRef != null) && TmpRef.Loaded)
 					fObj = TmpRef.Obj;
@@ -1077,7 +1149,7 @@ namespace SBPDFCore
 						if ((TmpRef != null) && (TmpRef.Obj != null))
 						{
 							for ( TmpD = 0; TmpD < FFile.fTouched.Count; TmpD++ )
-							 if ((FFile.fTouched[TmpD] as TPDFXrefEntry).ObjN == fObjN && (FFile.fTouched[TmpD] as TPDFXrefEntry).GenN == fGenN)
+							 if ((FFile.fTouched[TmpD] as TElPDFXrefEntry).ObjN == fObjN && (FFile.fTouched[TmpD] as TElPDFXrefEntry).GenN == fGenN)
 							{
 								TmpRef.fLoaded = true;
 								fObj = TmpRef.Obj;
@@ -1106,18 +1178,18 @@ namespace SBPDFCore
 			Refresh();
 		}
 
-		protected internal TPDFRef FindObj(int aObjN, int aGenN)
+		protected internal TElPDFRef FindObj(int aObjN, int aGenN)
 		{
 			int I;
-			TPDFRef tmpobj;
-			TPDFRef tmp = null;
+			TElPDFRef tmpobj;
+			TElPDFRef tmp = null;
 			for ( I = 0; I < (int)(FFile.fRoot.Count); I++ )
 			{
-				// Every fRoot item must be a TPDFRef; any other type throws instead of being
+				// Every fRoot item must be a TElPDFRef; any other type throws instead of being
 				// skipped.
-				if (!(FFile.fRoot[I] is TPDFRef))
+				if (!(FFile.fRoot[I] is TElPDFRef))
 					throw new EElPDFTypeError(String.Format("invalid type {0} in ObjList", FFile.fRoot[I].GetType().Name));
-				tmpobj = FFile.fRoot[I] as TPDFRef;
+				tmpobj = FFile.fRoot[I] as TElPDFRef;
 				if (tmpobj.ObjNumber == aObjN && tmpobj.GenNumber == aGenN)
 				{
 					tmp = tmpobj;
@@ -1127,6 +1199,17 @@ namespace SBPDFCore
 			return tmp;
 		}
 
+		/// <summary>
+		/// Another reference to the same object.
+		/// </summary>
+		public override TElPDFObject CreateCopy()
+		{
+			TElPDFRef Result = new TElPDFRef(FFile);
+			CopyBaseProps(Result);
+			Result.SetNumbers(fObjN, fGenN);
+			return Result;
+		}
+
 		public void SetNumbers(int ObjNum, int GenNum)
 		{
 			fObjN = ObjNum;
@@ -1134,7 +1217,7 @@ namespace SBPDFCore
 			Refresh();
 		}
 
-		public TPDFRef(TPDFFile Owner) : base(Owner)
+		public TElPDFRef(TElPDFFile Owner) : base(Owner)
 		{
 		}
 
@@ -1150,7 +1233,7 @@ namespace SBPDFCore
 			set { wGenN(value); }
 		}
 
-		public TPDFIndirect Obj /* property */
+		public TElPDFIndirect Obj /* property */
 		{
 			get { return loadObj(); }
 		}
@@ -1161,6 +1244,7 @@ namespace SBPDFCore
 		}
 	}
 
+#if KEPT_OUT_REPEAT // repeat of TElPDFComment, the copy built
 	public class TPDFComment : TPDFObject
 	{
 		protected internal byte[] rCmt()
@@ -1206,5 +1290,6 @@ namespace SBPDFCore
 			set { wCmt(value); }
 		}
 	}
+#endif
 
 }

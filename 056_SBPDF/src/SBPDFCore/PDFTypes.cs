@@ -1,7 +1,7 @@
 using SBCrypto;
 using SBUtils;
 using System.IO;
-using SBUtils.Unit;
+using static SBUtils.__Global;
 using static SBPDF.TSBPDFEncryptionType;
 namespace SBPDFCore
 {

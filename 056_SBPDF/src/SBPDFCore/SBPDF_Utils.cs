@@ -111,7 +111,7 @@ namespace SBPDFCore
                 stop++;
                 do
                 {
-                    val = o[i];
+                    val = ((TElPDFArray)o)[i];
                     copy = val.CreateCopy();
                     ((object)Result as TElPDFDictionary).flist.AddObject(o[i], (object)copy);
                     copy.FParent = Result;

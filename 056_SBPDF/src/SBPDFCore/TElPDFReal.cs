@@ -49,7 +49,7 @@ namespace SBPDFCore
 
         protected internal void i2e(Int64 v)
         {
-            FData = BytesOfString(IntToStr(v));
+            FData = BytesOfString(SBStrUtils.__Global.IntToStr(v));
             if (FParent != null) FParent.Refresh();
         }
 

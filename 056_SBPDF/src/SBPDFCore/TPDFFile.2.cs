@@ -5,36 +5,36 @@ using SBUtils;
 
 namespace SBPDFCore
 {
-    public partial class TPDFFile
+    public partial class TElPDFFile
     {
-        public TPDFFile(Stream aStream) : base()
+        public TElPDFFile(Stream aStream) : base()
         {
             fStream = aStream;
+            FOwnedObjects = new ArrayList();
+            FNewLine = "\x0a";
             this.FXrefs = new TPDFXRefs(this);
-            this.fRoot = new TPDFArray(this);
+            this.fRoot = new TElPDFArray(this);
             this.fRoot.FFile = this;
             this.fTouched = new System.Collections.ArrayList();
             SBUtils.__Global.SetLength(ref this.fRoot.sp_after, 0);
             FXRefGenerated = false;
             FXRefStreamsUsed = false;
             FXRefStreamObj = null;
-            FOwnedObjects = new ArrayList();
-            FNewLine = "\x0a";
         }
 
         public virtual void Dispose() { object tmp0 = fTouched; SBUtils.__Global.FreeAndNil(ref tmp0); fTouched = tmp0 as System.Collections.ArrayList; DestroyOwnedObjects(); tmp0 = FOwnedObjects; SBUtils.__Global.FreeAndNil(ref tmp0); FOwnedObjects = tmp0 as System.Collections.ArrayList; }
 
         // methods
-        public virtual void Add(TPDFObject v)
+        public virtual void Add(TElPDFObject v)
         {
-            TPDFRef r;
-            if (! (v is TPDFIndirect))
+            TElPDFRef r;
+            if (! (v is TElPDFIndirect))
                 throw new EElPDFTypeError("Only indirect objects allowed");
-            r = new TPDFRef(this);
+            r = new TElPDFRef(this);
             r.FFile = this;
-            r.fObjN = (v as TPDFIndirect).ObjNumber;
-            r.fGenN = (v as TPDFIndirect).GenNumber;
-            r.fObj = (v as TPDFIndirect);
+            r.fObjN = (v as TElPDFIndirect).ObjNumber;
+            r.fGenN = (v as TElPDFIndirect).GenNumber;
+            r.fObj = (v as TElPDFIndirect);
             r.Refresh();
             v.FFile = this;
             fRoot.Add(r);
@@ -66,9 +66,9 @@ namespace SBPDFCore
         public virtual void Save()
         {
             int i;
-            TPDFXrefEntry x;
-            TPDFRef r, r2;
-            TPDFReal last;
+            TElPDFXrefEntry x;
+            TElPDFRef r, r2;
+            TElPDFReal last;
             // write stuff...
             // prepare progress, if needed
             if (!DoProgress(0))
@@ -81,11 +81,11 @@ namespace SBPDFCore
                 ArrayList bg = new ArrayList();
                 for (i = 0; i <= fTouched.Count - 1; i++)
                 {
-                    x = fTouched[i] as TPDFXrefEntry;
-                    r2 = new TPDFRef(this);
+                    x = fTouched[i] as TElPDFXrefEntry;
+                    r2 = new TElPDFRef(this);
                     r2.FFile = this;
-                    r = r2.FindObj(x.ObjN, x.GenN) as TPDFRef;
-                    if (r == null || !(r is TPDFRef))
+                    r = r2.FindObj(x.ObjN, x.GenN) as TElPDFRef;
+                    if (r == null || !(r is TElPDFRef))
                         throw new EElPDFError("Invalid object or generation number");
                     r.Obj.Refresh();
                     x.ObjN = (int)(r.Obj.ObjNumber);
@@ -102,7 +102,7 @@ namespace SBPDFCore
                     if (!DoProgress(i * 100 / fTouched.Count))
                         throw new EElPDFError("Interrupted by user");
                 }
-                last = new TPDFReal(this);
+                last = new TElPDFReal(this);
                 last.IntValue = fLastXrefPos;
                 last.Between = __Global.Str2Arr(" ");
                 fTrailer.SetItemByName("Prev", last);
@@ -136,10 +136,10 @@ namespace SBPDFCore
                 ArrayList bg = new ArrayList();
                 for (i = 0; i <= fRoot.Count - 1; i++)
                 {
-                    if (!(fRoot[i] is TPDFRef))
+                    if (!(fRoot[i] is TElPDFRef))
                         return; // smth wrong, exit
-                    r = fRoot[i] as TPDFRef;
-                    x = new TPDFXrefEntry(fRoot.FFile);
+                    r = fRoot[i] as TElPDFRef;
+                    x = new TElPDFXrefEntry(fRoot.FFile);
                     r.Obj.Refresh();
                     x.ObjN = (Int32)(r.Obj.ObjNumber);
                     x.GenN = (Int32)(r.Obj.GenNumber);
@@ -183,7 +183,7 @@ namespace SBPDFCore
                 var o = LoadObjFromObjStream(x.ObjN, x.FStreamObj, x.FStreamIndex);
                 if (o != null)
                 {
-                    var r = new TPDFRef(this);
+                    var r = new TElPDFRef(this);
                     r.FFile = this;
                     r.fObjN = (Int32)(x.ObjN);
                     r.fGenN = (Int32)(x.GenN);
@@ -197,8 +197,8 @@ namespace SBPDFCore
 
         protected internal Int32 fver;
         protected internal System.IO.Stream fStream;
-        protected internal TPDFArray fRoot;
-        protected internal TPDFDictionary fTrailer;
+        protected internal TElPDFArray fRoot;
+        protected internal TElPDFDictionary fTrailer;
         protected internal TPDFAssembleType fAssembleType;
         protected internal TCreateTemporaryStreamEvent fOnCreateTemporaryStream;
         // protected
@@ -210,11 +210,12 @@ namespace SBPDFCore
         protected internal System.Collections.ArrayList fTouched;
         protected internal System.Boolean FXRefGenerated;
         protected internal System.Boolean FXRefStreamsUsed;
-        protected internal TPDFObject FXRefStreamObj;
+        protected internal TElPDFObject FXRefStreamObj;
         protected internal System.Byte[] FZlibOutputBuf;
         protected internal System.String FNewLine;
         protected internal System.Boolean FContainsObjectStreams;
         protected internal TSBPDFProgressEvent FOnProgress;
+        protected internal TSBPDFCallbackFunc FOnDecryptStream;
 
         private static readonly Byte[] BinaryMarker = new Byte[] { 37, 226, 227, 207, 211 };
 
@@ -225,6 +226,30 @@ namespace SBPDFCore
         public System.Boolean XRefStreamsUsed { get { return FXRefStreamsUsed; } }
 
         public System.Boolean ContainsObjectStreams { get { return FContainsObjectStreams; } }
+
+        /// <summary>
+        /// Set when the cross-reference table had to be rebuilt from the objects, so changes can't
+        /// be appended to it.
+        /// </summary>
+        public System.Boolean PromptReassemble { get { return FXRefGenerated; } }
+
+        /// <summary>
+        /// The xref entry of an object, or null when the table has none.
+        /// </summary>
+        public TElPDFXrefEntry GetXRefEntry(int ObjNumber, int GenNumber)
+        {
+            int i = FXrefs.Find(ObjNumber, GenNumber);
+            return i >= 0 ? FXrefs[i] : null;
+        }
+
+        /// <summary>
+        /// Called for a stream whose data is read from the file, to decrypt it on the fly.
+        /// </summary>
+        public event TSBPDFCallbackFunc OnDecryptStream
+        {
+            add { FOnDecryptStream = (TSBPDFCallbackFunc)Delegate.Combine(FOnDecryptStream, value); }
+            remove { FOnDecryptStream = (TSBPDFCallbackFunc)Delegate.Remove(FOnDecryptStream, value); }
+        }
 
         public System.String NewLine
         {
@@ -262,9 +287,9 @@ namespace SBPDFCore
             }
         }
 
-        public TPDFArray Root { get { return this.fRoot; } }
+        public TElPDFArray Root { get { return this.fRoot; } }
 
-        public TPDFDictionary Trailer
+        public TElPDFDictionary Trailer
         {
             get
             {

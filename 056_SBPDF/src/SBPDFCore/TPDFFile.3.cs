@@ -4,7 +4,7 @@ using SBUtils;
 
 namespace SBPDFCore
 {
-    partial class TPDFFile
+    partial class TElPDFFile
     {
         private Byte[] ReadChar1(fcnd cnd, ref Boolean eof, byte[] c, System.IO.Stream f)
         {
@@ -80,9 +80,9 @@ namespace SBPDFCore
             return __Global.NormB(ref s, cp);
         }
 
-        private TPDFArray ReadArray1(Byte[] di_sp, Stream f, byte[] c, ref Boolean eof)
+        private TElPDFArray ReadArray1(Byte[] di_sp, Stream f, byte[] c, ref Boolean eof)
         {
-            TPDFArray rv = new TPDFArray(this);
+            TElPDFArray rv = new TElPDFArray(this);
             rv.Before = di_sp;
             ReadObjs(f, rv, 1);
             if (f.Read(c, 0, 1) == 1)
@@ -91,9 +91,9 @@ namespace SBPDFCore
             return rv;
         }
 
-        private TPDFDictionary ReadDictionary1(Byte[] di_sp, Stream f, byte[] c, ref bool eof)
+        private TElPDFDictionary ReadDictionary1(Byte[] di_sp, Stream f, byte[] c, ref bool eof)
         {
-            TPDFDictionary rv = new TPDFDictionary(this);
+            TElPDFDictionary rv = new TElPDFDictionary(this);
             rv.Before = di_sp;
             ReadObjs(f, rv, 2);
             if (f.Read(c, 0, 1) == 1)
@@ -102,13 +102,13 @@ namespace SBPDFCore
             return rv;
         }
 
-        private TPDFStream ReadStream1(TPDFDictionary ad, ref Boolean eof, Byte[] c, Stream f)
+        private TElPDFStream ReadStream1(TElPDFDictionary ad, ref Boolean eof, Byte[] c, Stream f)
         {
-            TPDFObject o;
-            TPDFIndirect ind;
+            TElPDFObject o;
+            TElPDFIndirect ind;
             Byte[] r = new Byte[] { }, r1 = null, r2;
             var cp = 0;
-            var s = new TPDFStream(this);
+            var s = new TElPDFStream(this);
             if (eof)
                 throw new EElPDFParseError("Unexpected EOF");
             // get eol sequence and populate fData
@@ -129,17 +129,17 @@ namespace SBPDFCore
             SBUtils.__Global.SetLength(ref r, cp);
             o = ad.GetItemByName("Length");
             // o can be an indirect object, resolve it right now.
-            if (o is TPDFRef)
+            if (o is TElPDFRef)
             {
-                ind = LoadObjByRef(f, (o as TPDFRef).ObjNumber,
-                  (o as TPDFRef).GenNumber);
+                ind = LoadObjByRef(f, (o as TElPDFRef).ObjNumber,
+                  (o as TElPDFRef).GenNumber);
                 if (ind != null)
                 {
                     o = ind.Obj;
                     ind.fObj = null;
                 }
             }
-            if (!(o is TPDFReal && (o as TPDFReal).IsInt))
+            if (!(o is TElPDFReal && (o as TElPDFReal).IsInt))
                 throw new EElPDFParseError("Illegal stream dictionary");
             SBUtils.__Global.SetLength(ref r1, 6 + (r != null ? r.Length : 0));
             cp = 0;
@@ -147,7 +147,7 @@ namespace SBPDFCore
             __Global.AddB(ref r1, ref cp, r);
             s.FData = r1;
             s.FStreamLoaded = false;
-            s.FStreamSize = (o as TPDFReal).IntValue;
+            s.FStreamSize = (o as TElPDFReal).IntValue;
             s.FStreamOffset = f.Position - 1;
             if (f.Position + s.FStreamSize >= f.Length)
                 throw new EElPDFParseError("Invalid stream data");
@@ -217,10 +217,10 @@ namespace SBPDFCore
                 __Global.AddB(ref sr, ref srp, __Global.Str2Arr("trailer"));
             __Global.AddB(ref sr, ref srp, ReadChar1(__Global.cndSps, ref eof, c, f));
             f.Position = f.Position - 1;
-            TPDFObject rrd = Read1Obj(f);
+            TElPDFObject rrd = Read1Obj(f);
             if (rrd == null)
                 throw new EElPDFParseError("Invalid reference table");
-            if (!(rrd is TPDFDictionary))
+            if (!(rrd is TElPDFDictionary))
                 throw new EElPDFParseError("Invalid reference table");
             if (f.Read(c, 0, 1) != 1)
                 eof = true;
@@ -246,13 +246,13 @@ namespace SBPDFCore
             __Global.AddB(ref sr, ref srp, ReadChar1(__Global.cndNeol, ref eof, c, f));
             __Global.AddB(ref sr, ref srp, ReadChar1(__Global.cndSps, ref eof, c, f));
             TPDFXref rv = new TPDFXref(this);
-            rv.Trailer = rrd as TPDFDictionary;
+            rv.Trailer = rrd as TElPDFDictionary;
             rv.Data = __Global.NormB(ref sr, srp);
             return rv;
         }
 
-        private void ProcessNewObj(ref Int32 n, Int32 mode, TPDFArray ad, TPDFReal
-          n1, TPDFReal n2, Byte[] di_sp, string di, ref Boolean value)
+        private void ProcessNewObj(ref Int32 n, Int32 mode, TElPDFArray ad, TElPDFReal
+          n1, TElPDFReal n2, Byte[] di_sp, string di, ref Boolean value)
         {
             if (n == 2)
             {
@@ -267,13 +267,13 @@ namespace SBPDFCore
             n = 0;
         }
 
-        private void ProcessElObj(TPDFObject o, Int32 mode, Byte[] di_sp,
-          TPDFArray ad, string di, ref Boolean value)
+        private void ProcessElObj(TElPDFObject o, Int32 mode, Byte[] di_sp,
+          TElPDFArray ad, string di, ref Boolean value)
         {
             if (mode == 2)
             {
                 o.Between = di_sp;
-                (ad as TPDFDictionary).Add(__Global.Str2Arr(di), o);
+                (ad as TElPDFDictionary).Add(__Global.Str2Arr(di), o);
                 value = false;
             }
             else

@@ -5,13 +5,13 @@ using SBUtils;
 
 namespace SBPDFCore
 {
-    partial class TPDFFile
+    partial class TElPDFFile
     {
-        private void WriteXrefGroup(Int32 fr, Int32 t, ArrayList ar, Stream f)
+        private void WriteXrefGroup(Int32 fr, Int32 t, System.Collections.ArrayList ar, Stream f)
         {
             // ar is array of TXrefEntries
             int i;
-            TPDFXrefEntry x = ar[fr] as TPDFXrefEntry;
+            TElPDFXrefEntry x = ar[fr] as TElPDFXrefEntry;
             int fr2 = (Int32)(x.ObjN);
             int nr = t - fr + 1;
             // HACK: Free generation number should always be 65535 (~PDFRef 3.4.3)
@@ -26,7 +26,7 @@ namespace SBPDFCore
                 __Global.WriteArr(f, __Global.Str2Arr("0000000000 65535 f\r\n"));
             for (i = fr; i <= t; i++)
             {
-                x = ar[i] as TPDFXrefEntry;
+                x = ar[i] as TElPDFXrefEntry;
                 if (x.Ofs == 0)
                     __Global.WriteArr(f, __Global.Str2Arr("0000000000 " + __Global.AddZeroesOrCut(SBUtils.__Global.IntToStr(x.GenN), 5) + " f" + "\r\n"));
                 else
@@ -34,10 +34,10 @@ namespace SBPDFCore
             }
         }
 
-        private void WriteXrefRecords(ArrayList ar, Stream f)
+        private void WriteXrefRecords(System.Collections.ArrayList ar, Stream f)
         {
             // ar is array of TXrefEntries
-            TPDFXrefEntry x;
+            TElPDFXrefEntry x;
             int i, j, n, g;
             MemoryStream df = new MemoryStream();
             try
@@ -48,7 +48,7 @@ namespace SBPDFCore
                 __Global.WriteArr(df, __Global.Str2Arr("0000000000 65535 f" + "\r\n"));
                 for (i = 0; i <= ar.Count - 1; i++)
                 {
-                    x = ar[i] as TPDFXrefEntry;
+                    x = ar[i] as TElPDFXrefEntry;
                     // check for missing entries
                     while (true)
                     {

@@ -6,9 +6,9 @@ using SBUtils;
 
 namespace SBPDFCore
 {
-    public partial class TPDFFile : IDisposable
+    public partial class TElPDFFile : IDisposable
     {
-        protected internal TPDFObject Read1Obj(Stream f)
+        protected internal TElPDFObject Read1Obj(Stream f)
         {
             Boolean eof = false;
             Byte[] c = new Byte[1];
@@ -16,7 +16,7 @@ namespace SBPDFCore
             Byte[] s = new Byte[] { };
             Byte[] r = new Byte[] { };
             Int32 pos;
-            TPDFObject rv = null;
+            TElPDFObject rv = null;
             if (f.Position < f.Length)
                 f.Read(c, 0, 1);
             ReadChar1(__Global.cndSps, false, null, ref eof, c, f);
@@ -34,7 +34,7 @@ namespace SBPDFCore
                 else
                     throw new EElPDFParseError("Unexpected EOF");
                 __Global.AddB(ref r, ref pos, ReadChar1(__Global.cndNsps, ref eof, c, f));
-                TPDFName rv_name = new TPDFName(this);
+                TElPDFName rv_name = new TElPDFName(this);
                 rv_name.After = ReadChar1(__Global.cndSps, ref eof, c, f);
                 rv_name.Data = __Global.NormB(ref r, pos);
                 rv = rv_name;
@@ -59,21 +59,21 @@ namespace SBPDFCore
                             f.Read(c, 0, 1);
                     }
                 }
-                TPDFComment rv_comment = new TPDFComment(this);
+                TElPDFComment rv_comment = new TElPDFComment(this);
                 rv_comment.After = ReadChar1(__Global.cndSps, ref eof, c, f);
                 rv_comment.Data = __Global.NormB(ref r, pos);
                 rv = rv_comment;
             }
             else if ((c[0] >= 48 && c[0] <= 57) || c[0] == 46 || c[0] == 43 || c[0] == 45)
             {
-                TPDFReal r1 = new TPDFReal(this);
+                TElPDFReal r1 = new TElPDFReal(this);
                 r1.Data = ReadChar1(__Global.cndNsps, ref eof, c, f);
                 r1.After = ReadChar1(__Global.cndSps, ref eof, c, f);
                 rv = r1;
             }
             else if (c[0] == 40)
             { // '('
-                var r1 = new TPDFString(this);
+                var r1 = new TElPDFString(this);
                 r1.Data = ReadString1(ref eof, c, f);
                 r1.After = ReadChar1(__Global.cndSps, ref eof, c, f);
                 rv = r1;
@@ -107,7 +107,7 @@ namespace SBPDFCore
                     else
                         throw new EElPDFParseError("Unexpected EOF");
                     s = ReadChar1(__Global.cndSps, ref eof, c, f);
-                    TPDFString r1 = new TPDFString(this);
+                    TElPDFString r1 = new TElPDFString(this);
                     r1.Data = r;
                     r1.After = s;
                     rv = r1;
@@ -148,19 +148,19 @@ namespace SBPDFCore
                 SBPDFUtils.__Global.TrimArray(ref r);
                 if (__Global.ArrCmp(r, __Global.Str2Arr("obj")))
                 {
-                    TPDFIndirect r1 = new TPDFIndirect(this);
+                    TElPDFIndirect r1 = new TElPDFIndirect(this);
                     s = ReadChar1(__Global.cndSps, ref eof, c, f);
                     if (!eof)
                         f.Position = f.Position - 1;
-                    TPDFObject r_obj = Read1Obj(f);
+                    TElPDFObject r_obj = Read1Obj(f);
                     if (f.Read(c, 0, 1) != 1)
                         throw new EElPDFParseError("Unexpected EOF");
                     r = ReadChar1(__Global.cndNsps, ref eof, c, f);
                     SBPDFUtils.__Global.TrimArray(ref r);
                     if (__Global.ArrCmp(r, __Global.Str2Arr("stream")))
                     {
-                        if (r_obj is TPDFDictionary)
-                            r_obj = ReadStream1(r_obj as TPDFDictionary, ref eof, c, f);
+                        if (r_obj is TElPDFDictionary)
+                            r_obj = ReadStream1(r_obj as TElPDFDictionary, ref eof, c, f);
                         else
                             throw new EElPDFParseError("Illegal stream dictionary");
                         r = ReadChar1(__Global.cndNsps, ref eof, c, f);
@@ -176,14 +176,14 @@ namespace SBPDFCore
                 }
                 else if (__Global.ArrCmp(r, __Global.Str2Arr("R")))
                 {
-                    TPDFRef r1 = new TPDFRef(this);
+                    TElPDFRef r1 = new TElPDFRef(this);
                     r1.After = ReadChar1(__Global.cndSps, ref eof, c, f);
                     r1.Data = r;
                     rv = r1;
                 }
                 else if (__Global.ArrCmp(r, __Global.Str2Arr("null")))
                 {
-                    TPDFNull r1 = new TPDFNull(this);
+                    TElPDFNull r1 = new TElPDFNull(this);
                     r1.After = ReadChar1(__Global.cndSps, ref eof, c, f);
                     r1.Data = r;
                     rv = r1;
@@ -191,7 +191,7 @@ namespace SBPDFCore
                 else if (__Global.ArrCmp(r, __Global.Str2Arr("true")) ||
                   __Global.ArrCmp(r, __Global.Str2Arr("false")))
                 {
-                    TPDFBoolean r1 = new TPDFBoolean(this);
+                    TElPDFBoolean r1 = new TElPDFBoolean(this);
                     r1.After = ReadChar1(__Global.cndSps, ref eof, c, f);
                     r1.Data = r;
                     rv = r1;
@@ -209,23 +209,23 @@ namespace SBPDFCore
             {
                 rv.FFile = this;
                 rv.FOrigOffset = o;
-                if (((rv is TPDFStream) && (rv as TPDFStream).FStreamLoaded) ||
-                  !(rv is TPDFStream))
+                if (((rv is TElPDFStream) && (rv as TElPDFStream).FStreamLoaded) ||
+                  !(rv is TElPDFStream))
 
                     rv.FSize = (rv.FData != null ? rv.FData.Length : 0);
                 else
                     rv.FSize = (rv.FData != null ? rv.FData.Length : 0) +
-                      (rv as TPDFStream).FStreamSize +
-                      ((rv as TPDFStream).FEndData != null ?
-                      (rv as TPDFStream).FEndData.Length : 0);
+                      (rv as TElPDFStream).FStreamSize +
+                      ((rv as TElPDFStream).FEndData != null ?
+                      (rv as TElPDFStream).FEndData.Length : 0);
             }
             return rv;
         }
 
-        protected internal void ReadObjs(Stream f, TPDFArray ad, Int32 mode = 0)
+        protected internal void ReadObjs(Stream f, TElPDFArray ad, Int32 mode = 0)
         {
-            TPDFObject o;
-            TPDFReal r1 = null, r2 = null;
+            TElPDFObject o;
+            TElPDFReal r1 = null, r2 = null;
             Int32 n = 0;
             String di = null;
             Byte[] di_sp = null;
@@ -252,55 +252,55 @@ namespace SBPDFCore
                     else
                         throw new EElPDFParseError("Bad object");
                 }
-                if ((!(o is TPDFReal) || !(o as TPDFReal).IsInt) &&
-                   !(o is TPDFIndirect) && !(o is TPDFRef))
+                if ((!(o is TElPDFReal) || !(o as TElPDFReal).IsInt) &&
+                   !(o is TElPDFIndirect) && !(o is TElPDFRef))
                     ProcessNewObj(ref n, mode, ad, r1, r2, di_sp, di, ref b);
                 if ((mode == 2) && !b)
                 {
-                    if (o is TPDFName)
+                    if (o is TElPDFName)
                     {
                         ProcessNewObj(ref n, mode, ad, r1, r2, di_sp, di, ref b);
-                        di = (o as TPDFName).Name;
+                        di = (o as TElPDFName).Name;
                         di_sp = o.After;
                     }
                     else
                         throw new EElPDFParseError("Bad object");
                     b = true;
                 }
-                else if (o is TPDFReal && (o as TPDFReal).IsInt)
+                else if (o is TElPDFReal && (o as TElPDFReal).IsInt)
                 {
                     if (n == 0)
                     {
-                        r1 = o as TPDFReal;
+                        r1 = o as TElPDFReal;
                         n++;
                     }
                     else if (n == 1)
                     {
-                        r2 = o as TPDFReal;
+                        r2 = o as TElPDFReal;
                         n++;
                     }
                     else if (n == 2)
                     {
                         ProcessElObj(r1, mode, di_sp, ad, di, ref b);
                         r1 = r2;
-                        r2 = o as TPDFReal;
+                        r2 = o as TElPDFReal;
                     }
                 }
                 else
                 { // some R-like object
-                    if (o is TPDFIndirect)
+                    if (o is TElPDFIndirect)
                     {
                         if (n != 2)
                             throw new EElPDFParseError("Invalid indirect object");
-                        (o as TPDFIndirect).ObjNumber = r1.IntValue;
-                        (o as TPDFIndirect).GenNumber = r2.IntValue;
+                        (o as TElPDFIndirect).ObjNumber = (int)r1.IntValue;
+                        (o as TElPDFIndirect).GenNumber = (int)r2.IntValue;
                         n = 0;
                     }
-                    else if (o is TPDFRef)
+                    else if (o is TElPDFRef)
                     {
                         if (n != 2)
                             throw new EElPDFParseError("Invalid reference");
-                        (o as TPDFRef).SetNumbers(r1.IntValue, r2.IntValue);
+                        (o as TElPDFRef).SetNumbers((int)r1.IntValue, (int)r2.IntValue);
                         n = 0;
                     }
                     else
@@ -313,7 +313,7 @@ namespace SBPDFCore
         protected internal void ReadRootObjs()
         {
             var n = fTrailer.GetItemByName("Root");
-            if (n == null || !(n is TPDFRef))
+            if (n == null || !(n is TElPDFRef))
                 throw new EElPDFParseError("Bad document trailer");
             if (!DoProgress(0))
                 throw new EElPDFError("Interrupted by user");
@@ -325,7 +325,7 @@ namespace SBPDFCore
                 {
                     if (x.Ofs <= 0)
                         continue;
-                    var r = new TPDFRef(this);
+                    var r = new TElPDFRef(this);
                     r.FFile = this;
                     r.fObjN = x.ObjN;
                     r.fGenN = x.GenN;
@@ -345,7 +345,7 @@ namespace SBPDFCore
                     var o = LoadObjFromObjStream(x.ObjN, x.FStreamObj, x.FStreamIndex);
                     if (o != null)
                     {
-                        var r = new TPDFRef(this);
+                        var r = new TElPDFRef(this);
                         r.FFile = this;
                         r.fObjN = x.ObjN;
                         r.fGenN = x.GenN;
@@ -376,10 +376,10 @@ namespace SBPDFCore
                       // find object with this number
                         for (int j = 0; j < fRoot.Count; j++)
                         {
-                            if ((fRoot[j] as TPDFRef).ObjNumber == FXrefs[i].ObjN &&
-                              (fRoot[j] as TPDFRef).GenNumber == FXrefs[i].GenN)
+                            if ((fRoot[j] as TElPDFRef).ObjNumber == FXrefs[i].ObjN &&
+                              (fRoot[j] as TElPDFRef).GenNumber == FXrefs[i].GenN)
                             {
-                                FXRefStreamObj = (fRoot[j] as TPDFRef).Obj;
+                                FXRefStreamObj = (fRoot[j] as TElPDFRef).Obj;
                                 break;
                             }
                         }
@@ -440,12 +440,12 @@ namespace SBPDFCore
             fLastXrefPos = (Int32)p;
             if (p < 0)
                 return;
-            TPDFObject o;
+            TElPDFObject o;
             while (true)
             {
                 f.Position = p;
                 o = Read1Obj(f);
-                if (o is TPDFReal)
+                if (o is TElPDFReal)
                 {
                     FXRefStreamsUsed = true;
                     // this may be xref stream according to 3.3.7
@@ -462,9 +462,9 @@ namespace SBPDFCore
                 Int64 prevpos = -1;
                 if (x != null)
                 {
-                    if (!(x is TPDFReal && (x as TPDFReal).IsInt))
+                    if (!(x is TElPDFReal && (x as TElPDFReal).IsInt))
                         return;
-                    prevpos = (x as TPDFReal).IntValue;
+                    prevpos = (int)(x as TElPDFReal).IntValue;
                 }
                 if (!(o as TPDFXref).FStreamUsed)
                 {
@@ -539,8 +539,8 @@ namespace SBPDFCore
             }
             if (FXRefGenerated)
             { // let's generate it from scratch
-                TPDFObject m = null;
-                TPDFObject m2 = null;
+                TElPDFObject m = null;
+                TElPDFObject m2 = null;
                 f.Position = 0;
                 p = 0;
                 p2 = 0;
@@ -550,10 +550,10 @@ namespace SBPDFCore
                     if (p >= f.Length)
                         break;
                     o = Read1Obj(f);
-                    if (m2 is TPDFReal && m is TPDFReal &&
-                      o is TPDFIndirect)
-                        FXrefs.AddXRef((m2 as TPDFReal).IntValue,
-                            (m as TPDFReal).IntValue,
+                    if (m2 is TElPDFReal && m is TElPDFReal &&
+                      o is TElPDFIndirect)
+                        FXrefs.AddXRef((int)(m2 as TElPDFReal).IntValue,
+                            (int)(m as TElPDFReal).IntValue,
                           l, false, false);
                     m2 = m;
                     m = o;
@@ -564,13 +564,13 @@ namespace SBPDFCore
             }
         }
 
-        protected internal TPDFIndirect LoadObjByRef(System.IO.Stream f,
+        protected internal TElPDFIndirect LoadObjByRef(System.IO.Stream f,
           Int32 aObjN, Int32 aGenN)
         {
             Int32 n, od, ocn;
             Int64 p, op;
-            TPDFObject o;
-            TPDFIndirect rv = null;
+            TElPDFObject o;
+            TElPDFIndirect rv = null;
             n = FXrefs.Find(aObjN, aGenN);
             if (n < 0)
                 return rv;
@@ -582,13 +582,13 @@ namespace SBPDFCore
                 op = f.Position;
                 f.Position = p;
                 o = Read1Obj(f);
-                if (o == null || !(o is TPDFReal && (o as TPDFReal).IsInt))
+                if (o == null || !(o is TElPDFReal && (o as TElPDFReal).IsInt))
                     throw new EElPDFParseError("Indirect object expected");
-                od = (o as TPDFReal).IntValue;
+                od = (int)(o as TElPDFReal).IntValue;
                 o = Read1Obj(f);
-                if (o == null || !(o is TPDFReal && (o as TPDFReal).IsInt))
+                if (o == null || !(o is TElPDFReal && (o as TElPDFReal).IsInt))
                     throw new EElPDFParseError("Indirect object expected");
-                ocn = (o as TPDFReal).IntValue;
+                ocn = (int)(o as TElPDFReal).IntValue;
                 if (od != aObjN || ocn != aGenN)
                     throw new EElPDFParseError(
                       string.Format(
@@ -596,9 +596,9 @@ namespace SBPDFCore
                       "indirect expected {0}:{1}, got {2}:{3}",
                       aObjN, aGenN, od, ocn));
                 o = Read1Obj(f);
-                if (o == null || !(o is TPDFIndirect))
+                if (o == null || !(o is TElPDFIndirect))
                     throw new EElPDFParseError("Indirect object expected");
-                rv = o as TPDFIndirect;
+                rv = o as TElPDFIndirect;
                 rv.fObjN = aObjN;
                 rv.fGenN = aGenN;
                 rv.Obj.FParent = null;
@@ -610,26 +610,26 @@ namespace SBPDFCore
             return rv;
         }
 
-        protected internal TPDFIndirect LoadObjFromObjStream(Int32 ObjNumber,
+        protected internal TElPDFIndirect LoadObjFromObjStream(Int32 ObjNumber,
           Int32 StreamObjNumber, Int32 ObjIndex)
         {
             Int32 i;
-            TPDFRef st = null;
+            TElPDFRef st = null;
             // find reference
             for (Int32 j = 0; j < fRoot.Count; j++)
             {
-                if ((fRoot[j] as TPDFRef).ObjNumber == StreamObjNumber &&
-                  (fRoot[j] as TPDFRef).GenNumber == 0)
+                if ((fRoot[j] as TElPDFRef).ObjNumber == StreamObjNumber &&
+                  (fRoot[j] as TElPDFRef).GenNumber == 0)
                 {
-                    st = fRoot[j] as TPDFRef;
+                    st = fRoot[j] as TElPDFRef;
                     break;
                 }
             }
             if (st == null)
                 return null;
-            if (!(st.Obj.Obj is TPDFStream))
+            if (!(st.Obj.Obj is TElPDFStream))
                 return null;
-            TPDFStream str = (st.Obj.Obj as TPDFStream);
+            TElPDFStream str = (st.Obj.Obj as TElPDFStream);
             if ((str.FDecompressed != null ? str.FDecompressed.Length : 0) == 0)
             {
                 if (SBUtils.__Global.CompareStr(__Global.GetNameObjectFromDictionary(str.Dict, "Type", "", true), "ObjStm") != 0)
@@ -669,21 +669,21 @@ namespace SBPDFCore
                     // and offsets.
                     SBUtils.__Global.SetLength(ref str.FObjNumbers, nObj);
                     SBUtils.__Global.SetLength(ref str.FObjOffsets, nObj);
-                    TPDFObject o;
+                    TElPDFObject o;
                     for (i = 0; i <= nObj - 1; i++)
                     {
                         o = Read1Obj(s);
-                        if (o is TPDFReal && (o as TPDFReal).IsInt)
-                            str.FObjNumbers[i] = (o as TPDFReal).IntValue;
+                        if (o is TElPDFReal && (o as TElPDFReal).IsInt)
+                            str.FObjNumbers[i] = (int)(o as TElPDFReal).IntValue;
                         else
                             throw new EElPDFError("Invalid object stream");
                         o = Read1Obj(s);
-                        if (o is TPDFReal && (o as TPDFReal).IsInt)
-                            str.FObjOffsets[i] = (o as TPDFReal).IntValue;
+                        if (o is TElPDFReal && (o as TElPDFReal).IsInt)
+                            str.FObjOffsets[i] = (int)(o as TElPDFReal).IntValue;
                         else
                             throw new EElPDFError("Invalid object stream");
                     }
-                    str.FObjs = new TPDFObject[nObj];
+                    str.FObjs = new TElPDFObject[nObj];
                     for (i = 0; i <= (str.FObjs != null ? str.FObjs.Length : 0) - 1; i++)
                         str.FObjs[i] = null;
                     for (i = 0; i <= (str.FObjNumbers != null ? str.FObjNumbers.Length : 0) - 1; i++)
@@ -694,7 +694,7 @@ namespace SBPDFCore
                         o = Read1Obj(s);
                         if (o == null)
                             throw new EElPDFError("Invalid object stream");
-                        TPDFIndirect ind = new TPDFIndirect(this);
+                        TElPDFIndirect ind = new TElPDFIndirect(this);
                         ind.fObjN = str.FObjNumbers[i];
                         ind.fGenN = 0;
                         ind.fObj = o;
@@ -712,19 +712,19 @@ namespace SBPDFCore
                     s = stv as MemoryStream;
                 }
             }
-            TPDFIndirect rv = null;
+            TElPDFIndirect rv = null;
             for (i = 0; i <= (str.FObjNumbers != null ? str.FObjNumbers.Length : 0) - 1; i++)
             {
                 if (str.FObjNumbers[i] == ObjNumber)
                 {
-                    rv = str.FObjs[i] as TPDFIndirect;
+                    rv = str.FObjs[i] as TElPDFIndirect;
                     break;
                 }
             }
             return rv;
         }
 
-        protected internal void WriteXrefTable(Stream f, ArrayList ar, Boolean Complete)
+        protected internal void WriteXrefTable(Stream f, System.Collections.ArrayList ar, Boolean Complete)
         {
             // ar is array of TXrefEntries
             Int32 i;
@@ -738,8 +738,8 @@ namespace SBPDFCore
                 i = 0;
                 while (i < ar.Count - 1)
                 { //yes, ar.Count can change here!
-                    var xa = ar[i] as TPDFXrefEntry;
-                    var xb = ar[i + 1] as TPDFXrefEntry;
+                    var xa = ar[i] as TElPDFXrefEntry;
+                    var xb = ar[i + 1] as TElPDFXrefEntry;
                     if (xa.ObjN == xb.ObjN)
                     {
                         if (xa.GenN < xb.GenN)
@@ -753,8 +753,8 @@ namespace SBPDFCore
                 WriteXrefRecords(ar, f);
                 var xrefstm = Trailer.GetItemByName("XRefStm");
                 if (xrefstm != null)
-                    if (xrefstm is TPDFReal && FXRefStreamObj != null)
-                        (xrefstm as TPDFReal).IntValue = (Int32)(FXRefStreamObj.FOffset);
+                    if (xrefstm is TElPDFReal && FXRefStreamObj != null)
+                        (xrefstm as TElPDFReal).IntValue = (Int32)(FXRefStreamObj.FOffset);
             }
             else
             {
@@ -770,11 +770,11 @@ namespace SBPDFCore
                     if (p2 == 0)
                     {
                         f2 = i;
-                        p2 = (ar[i - 1] as TPDFXrefEntry).ObjN;
+                        p2 = (ar[i - 1] as TElPDFXrefEntry).ObjN;
                     }
                     else
                     {
-                        if ((ar[i - 1] as TPDFXrefEntry).ObjN != p2 + 1)
+                        if ((ar[i - 1] as TElPDFXrefEntry).ObjN != p2 + 1)
                         {
                             p2 = 0;
                             WriteXrefGroup(f2 - 1, i - 2, ar, f);
@@ -796,17 +796,17 @@ namespace SBPDFCore
             __Global.WriteArr(f, __Global.Str2Arr("\r\n"));
         }
 
-        protected internal void WriteXrefStream(Stream f, ArrayList ar)
+        protected internal void WriteXrefStream(Stream f, System.Collections.ArrayList ar)
         {
-            TPDFStream str = new TPDFStream(this);
-            str.fDict = new TPDFDictionary(this);
+            TElPDFStream str = new TElPDFStream(this);
+            str.fDict = new TElPDFDictionary(this);
             str.fDict.FParent = str;
             Byte[] db = new Byte[] { };
             Int32 p, l;
             Int32 mx = 0;
-            TPDFArray ar_pr = new TPDFArray(this);
+            TElPDFArray ar_pr = new TElPDFArray(this);
             p = (Int32)f.Position;
-            TPDFArray ar_w;
+            TElPDFArray ar_w;
             var b = new Byte[6];
             SBUtils.__Global.SetLength(ref db, 0);
             Int32 j;
@@ -814,13 +814,13 @@ namespace SBPDFCore
             ar.Sort(cmp);
             for (int i = 0; i <= ar.Count - 1; i++)
             {
-                if (mx < (ar[i] as TPDFXrefEntry).ObjN)
-                    mx = (ar[i] as TPDFXrefEntry).ObjN;
-                __Global.AddIntObjectToArray(ar_pr, (ar[i] as TPDFXrefEntry).ObjN);
+                if (mx < (ar[i] as TElPDFXrefEntry).ObjN)
+                    mx = (ar[i] as TElPDFXrefEntry).ObjN;
+                __Global.AddIntObjectToArray(ar_pr, (ar[i] as TElPDFXrefEntry).ObjN);
                 __Global.AddIntObjectToArray(ar_pr, 1);
-                if ((ar[i] as TPDFXrefEntry).FEntryType == TPDFXrefEntryType.etGeneric)
+                if ((ar[i] as TElPDFXrefEntry).FEntryType == TPDFXrefEntryType.etGeneric)
                 {
-                    j = (Int32)(ar[i] as TPDFXrefEntry).Ofs;
+                    j = (Int32)(ar[i] as TElPDFXrefEntry).Ofs;
                     b[0] = 1;
                     b[1] = (Byte)(j >> 24);
                     b[2] = (Byte)((j >> 16) & 0xff);
@@ -828,15 +828,15 @@ namespace SBPDFCore
                     b[4] = (Byte)(j & 0xff);
                     b[5] = 0;
                 }
-                else if ((ar[i] as TPDFXrefEntry).FEntryType == TPDFXrefEntryType.etObjStream)
+                else if ((ar[i] as TElPDFXrefEntry).FEntryType == TPDFXrefEntryType.etObjStream)
                 {
-                    j = (ar[i] as TPDFXrefEntry).FStreamObj;
+                    j = (ar[i] as TElPDFXrefEntry).FStreamObj;
                     b[0] = 2;
                     b[1] = (Byte)(j >> 24);
                     b[2] = (Byte)((j >> 16) & 0xff);
                     b[3] = (Byte)((j >> 8) & 0xff);
                     b[4] = (Byte)(j & 0xff);
-                    b[5] = (Byte)(ar[i] as TPDFXrefEntry).FStreamIndex;
+                    b[5] = (Byte)(ar[i] as TElPDFXrefEntry).FStreamIndex;
                 }
                 l = db.Length;
                 SBUtils.__Global.SetLength(ref db, l + b.Length);
@@ -846,10 +846,10 @@ namespace SBPDFCore
             str.Stream = db;
             for (j = 0; j <= fTrailer.Count - 1; j++)
             {
-                if ((SBUtils.__Global.CompareStr(fTrailer[j], "Size") == 0) && fTrailer[j] is TPDFReal)
+                if ((SBUtils.__Global.CompareStr(fTrailer[j], "Size") == 0) && ((TElPDFArray)fTrailer)[j] is TElPDFReal)
                 {
-                    if (mx < (fTrailer[j] as TPDFReal).IntValue - 1)
-                        mx = (fTrailer[j] as TPDFReal).IntValue - 1;
+                    if (mx < (((TElPDFArray)fTrailer)[j] as TElPDFReal).IntValue - 1)
+                        mx = (int)(((TElPDFArray)fTrailer)[j] as TElPDFReal).IntValue - 1;
                 }
                 else if ((SBUtils.__Global.CompareStr(fTrailer[j], "Index") == 0) ||
                   (SBUtils.__Global.CompareStr(fTrailer[j], "W") == 0) ||
@@ -860,11 +860,11 @@ namespace SBPDFCore
                     continue;
                 else
                     str.Dict.Add(SBUtils.__Global.BytesOfString(fTrailer[j]),
-                      fTrailer[j]);
+                      ((TElPDFArray)fTrailer)[j]);
             }
             mx = mx + 1;
             str.Dict.Add(SBUtils.__Global.BytesOfString("Index"), ar_pr);
-            ar_w = new TPDFArray(this);
+            ar_w = new TElPDFArray(this);
             __Global.AddIntObjectToArray(ar_w, 1);
             __Global.AddIntObjectToArray(ar_w, 4);
             __Global.AddIntObjectToArray(ar_w, 1);
@@ -906,7 +906,7 @@ namespace SBPDFCore
         protected internal TPDFXref ReadCrossRefStream(System.IO.Stream Stream, Int32 Position)
         {
             Int32 opos;
-            TPDFObject obj1, obj2, oref;
+            TElPDFObject obj1, obj2, oref;
             TPDFXref rv = null;
             opos = (Int32)Stream.Position;
             try
@@ -920,17 +920,17 @@ namespace SBPDFCore
             {
                 Stream.Position = opos;
             }
-            if (obj1 is TPDFReal && obj2 is TPDFReal && oref is TPDFIndirect &&
-              (oref as TPDFIndirect).Obj is TPDFStream)
+            if (obj1 is TElPDFReal && obj2 is TElPDFReal && oref is TElPDFIndirect &&
+              (oref as TElPDFIndirect).Obj is TElPDFStream)
             {
-                (oref as TPDFIndirect).fObjN = (obj1 as TPDFReal).IntValue;
-                (oref as TPDFIndirect).fGenN = (obj2 as TPDFReal).IntValue;
-                rv = ProcessCrossRefStream(((oref as TPDFIndirect).Obj as TPDFStream));
+                (oref as TElPDFIndirect).fObjN = (int)(obj1 as TElPDFReal).IntValue;
+                (oref as TElPDFIndirect).fGenN = (int)(obj2 as TElPDFReal).IntValue;
+                rv = ProcessCrossRefStream(((oref as TElPDFIndirect).Obj as TElPDFStream));
             }
             return rv;
         }
 
-        protected internal TPDFXref ProcessCrossRefStream(TPDFStream Stream)
+        protected internal TPDFXref ProcessCrossRefStream(TElPDFStream Stream)
         {
             String filtName;
             Byte[] data1 = new Byte[] { };
@@ -939,7 +939,7 @@ namespace SBPDFCore
             Int32 sz, i;
             Int32 f1, f2, f3;
             Int32 pos = 0;
-            TPDFArray ar, ar_pos;
+            TElPDFArray ar, ar_pos;
             Int32 predictor, bpc, type, clr;
             Int32 predLength = 0;
             filtName = __Global.GetNameObjectFromDictionary(Stream.Dict, "Filter", "", false);
@@ -998,7 +998,7 @@ namespace SBPDFCore
                 ar = __Global.GetArrayObjectFromDictionary(Stream.Dict, "Index", false);
                 if (ar == null)
                 {
-                    ar = new TPDFArray(this);
+                    ar = new TElPDFArray(this);
                     __Global.AddIntObjectToArray(ar, 0);
                     __Global.AddIntObjectToArray(ar, sz);
                     Stream.Dict.Add(SBUtils.__Global.BytesOfString("Index"), ar);
@@ -1009,24 +1009,24 @@ namespace SBPDFCore
                         throw new EElPDFError("Invalid index");
                     for (int j = 0; j <= (Int32)(ar.Count - 1); j++)
                     {
-                        if (!(ar[j] is TPDFReal))
+                        if (!(ar[j] is TElPDFReal))
                             throw new EElPDFError("Invalid index");
                     }
                 }
                 ar_pos = __Global.GetArrayObjectFromDictionary(Stream.Dict, "W", true);
                 if (ar_pos.Count != 3 ||
-                  !(ar_pos[0] is TPDFReal) ||
-                  !(ar_pos[1] is TPDFReal) ||
-                  !(ar_pos[2] is TPDFReal))
+                  !(ar_pos[0] is TElPDFReal) ||
+                  !(ar_pos[1] is TElPDFReal) ||
+                  !(ar_pos[2] is TElPDFReal))
                     throw new EElPDFError("Invalid W entry in a cross-reference stream");
-                f1 = (ar_pos[0] as TPDFReal).IntValue;
-                f2 = (ar_pos[1] as TPDFReal).IntValue;
-                f3 = (ar_pos[2] as TPDFReal).IntValue;
+                f1 = (int)(ar_pos[0] as TElPDFReal).IntValue;
+                f2 = (int)(ar_pos[1] as TElPDFReal).IntValue;
+                f3 = (int)(ar_pos[2] as TElPDFReal).IntValue;
                 pos = 0;
                 for (i = 0; i <= (Int32)(ar.Count / 2 - 1); i++)
                 {
-                    Int32 num = (ar[i * 2] as TPDFReal).IntValue;
-                    for (int j = 0; j <= (ar[i * 2 + 1] as TPDFReal).IntValue - 1; j++)
+                    Int32 num = (int)(ar[i * 2] as TElPDFReal).IntValue;
+                    for (int j = 0; j <= (int)(ar[i * 2 + 1] as TElPDFReal).IntValue - 1; j++)
                     {
                         type = ReadBytes(FZlibOutputBuf, ref pos, f1, 1);
                         clr = ReadBytes(FZlibOutputBuf, ref pos, f2, 0);

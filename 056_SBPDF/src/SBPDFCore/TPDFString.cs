@@ -9,9 +9,11 @@ namespace SBPDFCore
 	/// <summary>
 	/// Contains a Pdf string object and provides methods for Pdf string analysis.
 	/// </summary>
-	public class TPDFString : TPDFObject
+	public partial class TElPDFString
 	{
+#if KEPT_OUT_REPEAT // members also in TElPDFString.cs, built there
 		protected internal TPDFStringEncoding FEncoding;
+#endif
 
         protected internal string rStr()
         {
@@ -154,6 +156,7 @@ namespace SBPDFCore
             return __Global.Arr2Str(__Global.NormB(ref a, b));
         }
 
+#if KEPT_OUT_REPEAT // members also in TElPDFString.cs, built there
         /// <summary>
         /// Rebuilds FData from v in the current encoding: hexadecimal as &lt;..&gt;, any other
         /// encoding as a (..) literal.
@@ -280,6 +283,7 @@ namespace SBPDFCore
             // Str.
             set { FEncoding = value; }
         }
+#endif
 
 	}
 }

@@ -18,6 +18,12 @@ namespace SBPDFCore {
 		/// <summary>
 		/// String is encoded as a sequence of octal-encoded codes.
 		/// </summary>
-		seOctal
+		seOctal,
+
+		/// <summary>
+		/// The names the newer object classes use for the hexadecimal and octal forms.
+		/// </summary>
+		seHex = seHexadecimal,
+		sePlain = seOctal
 	}
 }

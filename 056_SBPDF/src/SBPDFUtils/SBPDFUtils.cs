@@ -197,9 +197,9 @@ public class __Global
 	{
 	    Int32 p = a + b - c;
 
-        Int32 pa = Math.Pelsania(p - a);
-	    Int32 pb = Math.Pelsania(p - b);
-	    Int32 pc = Math.Pelsania(p - c);
+        Int32 pa = Math.Abs(p - a);
+	    Int32 pb = Math.Abs(p - b);
+	    Int32 pc = Math.Abs(p - c);
 
 	    Byte result;
 	    if (pa <= pb && pa <= pc)

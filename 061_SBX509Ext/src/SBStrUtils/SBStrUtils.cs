@@ -335,6 +335,9 @@ namespace SBStrUtils
 
 		public static bool TryStrToInt(string S, out int Value)
 		{
+			// a leading "$" marks hexadecimal digits, as in "$41"
+			if (S != null && S.StartsWith("$"))
+				return int.TryParse(S.Substring(1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out Value);
 			return int.TryParse(StringTrim(S), NumberStyles.Integer, CultureInfo.InvariantCulture, out Value);
 		}
 
