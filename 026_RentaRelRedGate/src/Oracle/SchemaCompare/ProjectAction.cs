@@ -14,7 +14,7 @@ namespace RentaRel.RedGate.Oracle.SchemaCompare
         public override void Validate()
         {
             base.Validate();
-            SendValidationErrorOn("Project", string.IsNullOrEmpty, "The project file needs to be specified.");
+            SendValidationErrorOn("Project", PropertyIsNullOrEmpty, "The project file needs to be specified.");
         }
 
         /// <summary>
@@ -37,13 +37,13 @@ namespace RentaRel.RedGate.Oracle.SchemaCompare
 
         private void AddArgumentDeployAllObjects(CommandLineBuilder commandLine)
         {
-            if (Properties.PropertyAsBoolean("Deploy"))
+            if (Properties.PropertyAsBoolean["Deploy"])
                 commandLine.AddArgument("/deploy");
         }
 
         private void AddArgumentDeploy(CommandLineBuilder commandLine)
         {
-            if (Properties.PropertyAsBoolean("DeployAllObjects"))
+            if (Properties.PropertyAsBoolean["DeployAllObjects"])
                 commandLine.AddArgument("/deployallobjects");
         }
     }
