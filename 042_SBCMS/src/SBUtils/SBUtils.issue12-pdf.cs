@@ -3,14 +3,6 @@ namespace SBUtils
 	public static partial class __Global
 	{
 		/// <summary>
-		/// Position of SubStr in S counted from 1, or 0 when it is absent.
-		/// </summary>
-		public static int Pos(string SubStr, string S)
-		{
-			return S == null || SubStr == null ? 0 : S.IndexOf(SubStr, System.StringComparison.Ordinal) + 1;
-		}
-
-		/// <summary>
 		/// Count characters of S from position Index counted from 1; cut at the end of S.
 		/// </summary>
 		public static string Copy(string S, int Index, int Count)
