@@ -73,7 +73,7 @@ namespace SBDCXMLEnc
 			// LoadNode produces.
 			for (i = 0; i <= Node.Params.Count - 1; i++)
 			{
-				s = Node.Params[i];
+				s = Node.Params.get_Strings(i);
 				SBStrUtils.__Global.StringSplitPV(s, out name, out value);
 				Elem.set_AttribStrings(name, value);
 			}
