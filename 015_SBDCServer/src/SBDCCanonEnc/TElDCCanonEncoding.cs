@@ -27,7 +27,10 @@ namespace SBDCCanonEnc
 		static byte[] ReadBytes(Stream S, int Count)
 		{
 			byte[] b = new byte[Count];
-			if (SBPDFCore.__Global.ReadArr(S, b) != Count)
+			int Done = 0, n;
+			while (Done < Count && (n = S.Read(b, Done, Count - Done)) > 0)
+				Done += n;
+			if (Done != Count)
 				throw new SBDC.EElDCProcessingError("Unexpected end of DC data");
 			return b;
 		}
