@@ -100,7 +100,9 @@ namespace SBJNLP
 	public enum TSBJNLPSecurityValue
 	{
 		jsvSandbox,
-		jsvAllPermissions
+		jsvAllPermissions,
+		sevNone = jsvSandbox,
+		ssvUnknown = jsvSandbox
 	}
 
 	public static class __Global

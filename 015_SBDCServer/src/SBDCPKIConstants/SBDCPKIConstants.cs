@@ -13,6 +13,7 @@ namespace SBDCPKIConstants
 
 		public static readonly byte[] SB_OID_DC_SIGNING_CERTIFICATE = Oid(1);
 		public static readonly byte[] SB_OID_DC_CERTIFICATE = Oid(2);
+		public static readonly byte[] SB_OID_DC_PDF_USER_DATA = Oid(3);
 
 		public static readonly byte[] SB_OID_DC_PKCS7_INSERT_MESSAGE_DIGESTS = Oid(10);
 		public static readonly byte[] SB_OID_DC_PKCS7_INSERT_SIGNING_TIME = Oid(11);

@@ -147,7 +147,7 @@ namespace SBPDF
 
 					// Bit 1 of AssemblyOptions controls hiding of background forms.
 					if ((hh.AssemblyOptions & 1) == 1)
-						hh.HideBackgroundForms((TElPDFDictionary)acroform, acroform);
+						hh.AddFormFlags((TElPDFDictionary)acroform, acroform);
 				}
 				else
 				{
@@ -207,7 +207,7 @@ namespace SBPDF
 						SBPDFCore.__Global.AddNameObjectToDictionary(sigDictionary, "FT", "Sig");
 
 						if (((sig.FSignatureName == null) || (sig.FSignatureName.Length == 0)))
-							sigName = hh.GenerateFieldName();
+							sigName = hh.GetNewFieldName();
 						else
 							sigName = sig.FSignatureName;
 
@@ -265,7 +265,7 @@ namespace SBPDF
 						fieldLock = new TElPDFDictionary(FPDFFile);
 						__Global.AddFieldMDPActionToDictionary((TElPDFDictionary)fieldLock, sig.LockAction);
 						__Global.AddFieldMDPFieldsToDictionary(hh, (TElPDFDictionary)fieldLock, sig.LockFields);
-						SBPDFCore.__Global.AddIntObjectToDictionary((TElPDFDictionary)fieldLock, "P", hh.DWordOfSBPDFLock(sig.LockAllowedChanges));
+						SBPDFCore.__Global.AddIntObjectToDictionary((TElPDFDictionary)fieldLock, "P", hh.GetMDPPermissions(sig.LockAllowedChanges));
 					}
 					if (fieldLock != null)
 					{
@@ -364,12 +364,12 @@ namespace SBPDF
 									
 								}
 								else
-									SBPDFCore.__Global.AddIntObjectToDictionary(dict, "F", (int)hh.FlagsOfSBPDFWidgetProps(sig.WidgetProps), true);
+									SBPDFCore.__Global.AddIntObjectToDictionary(dict, "F", (int)hh.GetWidgetFlags(sig.WidgetProps), true);
 							}
 						}
 						else if (i == 0 || !sig.FPreserveFieldInfo)
 						{ 
-							SBPDFCore.__Global.AddIntObjectToDictionary(dict, "F", (int)hh.FlagsOfSBPDFWidgetProps(sig.WidgetProps), true);
+							SBPDFCore.__Global.AddIntObjectToDictionary(dict, "F", (int)hh.GetWidgetFlags(sig.WidgetProps), true);
 						}
 
 						// raise page pointer
@@ -445,7 +445,7 @@ namespace SBPDF
 							}
 							// buffer is reused across appearance generation; its length and size
 							// are passed by reference so they can change.
-							hh.GenerateAppearanceStream(sig, dict, cropWidth, cropHeight, ref bufferLength, buffer, ref bufferSize);
+							hh.AddSimpleWidgetContent(sig, dict, cropWidth, cropHeight, ref bufferLength, buffer, ref bufferSize);
 
 							if (!sig.FPreserveFieldInfo)
 							{
@@ -461,7 +461,7 @@ namespace SBPDF
 						}
 						else
 						{
-							hh.GenerateInvisibleAppearanceStream(dict);
+							hh.AddBlankAppearance(dict);
 						}
 
 						//  get or create structure of annotations in the page
@@ -654,7 +654,7 @@ namespace SBPDF
 					{
 						sigValueDict = new TElPDFDictionary(FPDFFile);
 						sigValueDict.Render = true;
-						hh.FillSignatureValueDictionary(sig, sigValueDict);
+						hh.FillSignatureDictionary(sig, sigValueDict);
 						hh.CreateIndirectObject(sigValueDict, ref annotIdxNum, ref annotIdxGen);
 						// annotIdxNum and annotIdxGen now refer to the value dictionary, which
 						// /Perms /DocMDP below points to.

@@ -881,7 +881,6 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 		return FCertificates.Count == 0 && FOCSPResponses.Count == 0 && FCRLs.Count == 0 && FOtherInfo.Count == 0;
 	}
 
-	[IndexerName("CRLs")]
 	public TElAbstractCRL this[int Index]
 	{
 		get
@@ -889,6 +888,11 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 			TElPDFPublicKeyRevocationInfo This = this;
 			return This.GetCRL(Index);
 		}
+	}
+
+	public TElAbstractCRL get_CRLs(int Index)
+	{
+		return GetCRL(Index);
 	}
 
 	public byte[] get_OCSPResponses(int Index)

@@ -562,4 +562,21 @@ namespace SBPDF
 			return WidthsData[0];
 		}
 	}
+
+	public partial class __Global
+	{
+		/// <summary>
+		/// The registered security handlers (one instance of each kind) and encoding handlers,
+		/// each list guarded by its own lock.
+		/// </summary>
+		internal static readonly System.Collections.ArrayList KnownSecurityHandlers = new System.Collections.ArrayList();
+		internal static readonly TElSharedResource KnownSecurityHandlersSynchronizer = new TElSharedResource();
+		internal static readonly System.Collections.ArrayList KnownEncodingHandlers = new System.Collections.ArrayList();
+		internal static readonly TElSharedResource KnownEncodingHandlersSynchronizer = new TElSharedResource();
+
+		/// <summary>
+		/// The entry of an asynchronous signing's additional data that holds the caller's data.
+		/// </summary>
+		internal static readonly byte[] SB_OID_DC_PDF_USER_DATA = SBDCPKIConstants.__Global.SB_OID_DC_PDF_USER_DATA;
+	}
 }

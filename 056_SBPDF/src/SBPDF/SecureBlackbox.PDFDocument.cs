@@ -12,7 +12,7 @@ namespace SBPDF
         /// Only an indirect page object whose Annots entry is a reference to an indirect array is
         /// handled. Any other shape returns without changes.
         /// </summary>
-        private void bz(TElPDFObject P, TElPDFObject Page)
+        private void HidePhysicalPage(TElPDFObject P, TElPDFObject Page)
         {
             if (!(P is TElPDFIndirect))
                 return;
@@ -79,7 +79,7 @@ namespace SBPDF
         /// Hashes Count bytes of the stream starting at StartOffset, in chunks of at most 8192
         /// bytes. For example, Count 20000 is read as 8192, 8192 and 3616 bytes.
         /// </summary>
-        private void ca(TElPDFSecurityHandler Handler, int StartOffset, int Count)
+        internal void HashStreamRange(TElPDFSecurityHandler Handler, int StartOffset, int Count)
         {
             byte[] buf = null;
             SBUtils.__Global.SetLength(ref buf, 8192);
@@ -109,7 +109,7 @@ namespace SBPDF
         /// <summary>
         /// Matches by object identity, so an equal but separate object is not found.
         /// </summary>
-        private bool cb(TElPDFObject SigObj)
+        private bool CheckSignatureAlreadyExtracted(TElPDFObject SigObj)
         {
             int i;
             bool result = false;
@@ -129,7 +129,7 @@ namespace SBPDF
         /// Kids are reached through Kids arrays, following references. A dictionary is added to F
         /// only once, which keeps a repeated kid from being listed twice.
         /// </summary>
-        private void cc(ArrayList F)
+        private void ExpandFieldKids(ArrayList F)
         {
             ArrayList pending = new ArrayList();
             try
@@ -185,11 +185,11 @@ namespace SBPDF
         }
 
         /// <summary>
-        /// Same flattening as cc, but it consumes pending from the front. Kids are inserted
+        /// Same flattening as ExpandFieldKids, but it consumes pending from the front. Kids are inserted
         /// directly after the head, so the output is in pre-order. For example, F=[A] where A has
         /// kids B and C gives pending [A,B,C], then F=[A] with [B,C] left to process.
         /// </summary>
-        private void cd(ArrayList F)
+        private void SortSignatureFields(ArrayList F)
         {
             ArrayList pending = new ArrayList();
             try
@@ -237,7 +237,7 @@ namespace SBPDF
         /// ancestor's non-empty T value with a dot. For example, local name "c" under parents "b"
         /// and "a" gives "a.b.c".
         /// </summary>
-        private string ce(TElPDFDictionary ADict, string ALocalName)
+        private string GetFullFieldName(TElPDFDictionary ADict, string ALocalName)
         {
             TElPDFDictionary current, parent;
             TElPDFObject parentObj;
@@ -275,7 +275,7 @@ namespace SBPDF
         /// Maps a P value to an allowed-changes level: 3 stays 3, 2 becomes 1, and anything else
         /// becomes 0.
         /// </summary>
-        private short cf(int P)
+        private short AllowedChangesFromPerms(int P)
         {
             short result;
             if (P == 3)
@@ -293,7 +293,7 @@ namespace SBPDF
         /// last one's digest method is kept. Only entries with transform method 1 set
         /// AllowedChanges.
         /// </summary>
-        private void cg(TElPDFArray References, TElPDFSignature Entry)
+        private void ExtractSigRefInformation(TElPDFArray References, TElPDFSignature Entry)
         {
             TElPDFObject reference;
             TElPDFSigRefEntry refEntry;
@@ -310,7 +310,7 @@ namespace SBPDF
                     refEntry.LoadFromDictionary((TElPDFDictionary) reference);
                     Entry.FMDPHashAlgorithm = refEntry.DigestMethod;
                     if (refEntry.TransformMethod == 1)
-                        Entry.AllowedChanges = cf(refEntry.FP);
+                        Entry.AllowedChanges = AllowedChangesFromPerms(refEntry.FP);
                 }
                 else
                     throw new EElPDFDocumentError(721186, "Invalid signature information");
@@ -319,10 +319,10 @@ namespace SBPDF
 
         /// <summary>
         /// Looks through the document's AcroForm Fields array from the last field to the first. It
-        /// returns the first non-null result from bg, or null if the Root, AcroForm or Fields
+        /// returns the first non-null result from FindFieldWidget, or null if the Root, AcroForm or Fields
         /// structure is missing or has the wrong type.
         /// </summary>
-        private TElPDFDictionary ch(ref ArrayList Processed, TElPDFDictionary Dictionary)
+        private TElPDFDictionary FindWidgetForSignature(ref ArrayList Processed, TElPDFDictionary Dictionary)
         {
             TElPDFObject root, acroForm, fields;
             int i;
@@ -349,7 +349,7 @@ namespace SBPDF
                 {
                     for (i = (int) (((TElPDFArray) fields).Count - 1); i >= 0; i--)
                     {
-                        result = bg(((TElPDFArray) fields)[i], (TElPDFArray) fields, Processed, Dictionary);
+                        result = FindFieldWidget(((TElPDFArray) fields)[i], (TElPDFArray) fields, Processed, Dictionary);
                         if (result != null)
                             break;
                     }
@@ -370,7 +370,7 @@ namespace SBPDF
         /// arrays are appended to it, so nested objects are visited level by level. Strings and
         /// streams are copied into OpaqueList at most once each, depending on the Include flags.
         /// </summary>
-        private void ci(ArrayList ComplexList, ArrayList OpaqueList, bool IncludeStrings, bool IncludeStreams)
+        private void CollectStringsAndStreams(ArrayList ComplexList, ArrayList OpaqueList, bool IncludeStrings, bool IncludeStreams)
         {
             TElPDFObject item;
             TElPDFDictionary dict;
@@ -390,13 +390,13 @@ namespace SBPDF
                         OpaqueList.Add(item);
                     dict = ((TElPDFStream) item).Dict;
                     for (i = 0; i <= (int) (dict.Count - 1); i++)
-                        ComplexList.Add((TElPDFObject) dict[i]);
+                        ComplexList.Add(((TElPDFArray) dict)[i]);
                 }
                 else if (item is TElPDFDictionary)
                 {
                     dict = (TElPDFDictionary) item;
                     for (i = 0; i <= (int) (dict.Count - 1); i++)
-                        ComplexList.Add((TElPDFObject) dict[i]);
+                        ComplexList.Add(((TElPDFArray) dict)[i]);
                 }
                 else if (item is TElPDFArray)
                 {
@@ -422,7 +422,7 @@ namespace SBPDF
         /// Removes Obj and, recursively, everything it contains from List. Only the first
         /// occurrence of each object is removed on each visit.
         /// </summary>
-        private void cj(ArrayList List, TElPDFObject Obj)
+        private void CollectObjectStringsAndStreams(ArrayList List, TElPDFObject Obj)
         {
             TElPDFDictionary dict;
             int i;
@@ -436,20 +436,20 @@ namespace SBPDF
                 dict = ((TElPDFStream) Obj).Dict;
                 last = (int) (dict.Count - 1);
                 for (i = 0; i <= last; i++)
-                    cj(List, dict[i]);
+                    CollectObjectStringsAndStreams(List, ((TElPDFArray) dict)[i]);
             }
             else if (Obj is TElPDFDictionary)
             {
                 dict = (TElPDFDictionary) Obj;
                 last = (int) (dict.Count - 1);
                 for (i = 0; i <= last; i++)
-                    cj(List, dict[i]);
+                    CollectObjectStringsAndStreams(List, ((TElPDFArray) dict)[i]);
             }
             else if (Obj is TElPDFArray)
             {
                 last = (int) (((TElPDFArray) Obj).Count - 1);
                 for (i = 0; i <= last; i++)
-                    cj(List, ((TElPDFArray) Obj)[i]);
+                    CollectObjectStringsAndStreams(List, ((TElPDFArray) Obj)[i]);
             }
         }
     }

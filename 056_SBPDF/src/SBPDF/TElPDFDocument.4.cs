@@ -323,10 +323,10 @@ namespace SBPDF
 
         /// <summary>
         /// Collects the distinct codes of 128 or higher in first-seen order into EncodingDiff, up
-        /// to its length, and lowers FirstChar to the smallest code below 128. 65535 from bo also
+        /// to its length, and lowers FirstChar to the smallest code below 128. 65535 from NextCharCode also
         /// lowers FirstChar.
         /// </summary>
-        private void CollectEncoding(string Str, ref int EncodingCount, uint[] EncodingDiff, ref int FirstChar) {
+        private void AppendEncString(string Str, ref int EncodingCount, uint[] EncodingDiff, ref int FirstChar) {
             string text = default;
             try {
                 text = Str;
@@ -334,7 +334,7 @@ namespace SBPDF
                 int index = 0;
                 while ((index <= (text != null ? text.Length : 0) - 1) && (EncodingCount < (EncodingDiff != null ?
                     ((System.Array)EncodingDiff).Length : 0))) {
-                    code = bo(text, ref index);
+                    code = NextCharCode(text, ref index);
                     // The position a code takes in EncodingDiff becomes its byte 128 + position in
                     // the font encoding, so this order must match the order EncodeWidgetString
                     // looks codes up in.
@@ -372,7 +372,7 @@ namespace SBPDF
 						((System.Array)EncodingDiff).Length : 0)))
 					{
 						// 65535 is dropped from the text; codes below 128 are written as they are.
-						code = bo(text, ref index);
+						code = NextCharCode(text, ref index);
 						if (code == 65535u)
 							continue;
 						else if (code < 128u)

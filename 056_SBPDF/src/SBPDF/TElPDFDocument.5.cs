@@ -9,7 +9,7 @@ namespace SBPDF
 {
 	public partial class TElPDFDocument : TSBControlBase
 	{
-		private String bs(TElPDFSignature Sig, String TemplateBegin, String TemplateEnd, String TemplateMainText, String TemplateCustomText,
+		private String DoGenerateAppearance(TElPDFSignature Sig, String TemplateBegin, String TemplateEnd, String TemplateMainText, String TemplateCustomText,
 			int WidgetHeight, int WidgetWidth, int EncodingCount, uint[] EncodingDiff)
 		{
 			String result = default(String);
@@ -157,7 +157,7 @@ namespace SBPDF
 						signingTime = Sig.SigningTime;
 
 					if (String.IsNullOrEmpty(Sig.WidgetProps.DateCaptionFormat))
-						FormattedDate = bn(signingTime);
+						FormattedDate = FormatDateTime(signingTime);
 					else
 						FormattedDate = signingTime.ToString(Sig.WidgetProps.DateCaptionFormat);
 
@@ -209,7 +209,7 @@ namespace SBPDF
 					// before encoding.
 					SigT = SigT.Replace("(", "\\(");
 					SigT = SigT.Replace(")", "\\)");
-					SignerDetails += bq(SigT, Sig.WidgetProps, EncodingCount, EncodingDiff) + "Tj\r\n";
+					SignerDetails += EncodeWidgetString(SigT, Sig.WidgetProps, EncodingCount, EncodingDiff) + "Tj\r\n";
 					CurrLine++;
 					if ((CurrLine == 4) || (String.IsNullOrEmpty(SigReason)))
 						break;
@@ -273,11 +273,11 @@ namespace SBPDF
 
 				if (!Sig.WidgetProps.HideDefaultText)
 					result += String.Format(numberFormat, TemplateMainText,
-						TransfMatrixTitle, bq(SigName, Sig.WidgetProps, EncodingCount, EncodingDiff),
-						TransfMatrixTimestamp, bq(FormattedDate, Sig.WidgetProps, EncodingCount, EncodingDiff),
-						TransfMatrixSignerCaption, bq(SignerName, Sig.WidgetProps, EncodingCount, EncodingDiff), TransfMatrixSignerName, SignerDetails,
-						TransfMatrixAlgorithmCaption, bq(AlgorithmDetails, Sig.WidgetProps, EncodingCount, EncodingDiff),
-						TransfMatrixAlgorithmDetails, bq(SigLocation, Sig.WidgetProps, EncodingCount, EncodingDiff));
+						TransfMatrixTitle, EncodeWidgetString(SigName, Sig.WidgetProps, EncodingCount, EncodingDiff),
+						TransfMatrixTimestamp, EncodeWidgetString(FormattedDate, Sig.WidgetProps, EncodingCount, EncodingDiff),
+						TransfMatrixSignerCaption, EncodeWidgetString(SignerName, Sig.WidgetProps, EncodingCount, EncodingDiff), TransfMatrixSignerName, SignerDetails,
+						TransfMatrixAlgorithmCaption, EncodeWidgetString(AlgorithmDetails, Sig.WidgetProps, EncodingCount, EncodingDiff),
+						TransfMatrixAlgorithmDetails, EncodeWidgetString(SigLocation, Sig.WidgetProps, EncodingCount, EncodingDiff));
 
 				int configs_final = Sig.WidgetProps.CustomText.Count - 1;
 				for (CurrLine = 0; CurrLine <= configs_final; ++CurrLine) 
@@ -297,7 +297,7 @@ namespace SBPDF
 						result += String.Format(numberFormat, TemplateCustomText,
 							CustomText.FontResourceName,
 							__Global.FormatTransformationMatrix(CustomText.FontSizeX, CustomText.FontSizeY, CustomText.X, CustomText.Y),
-							bq(EscapedCustom, Sig.WidgetProps, EncodingCount, EncodingDiff));
+							EncodeWidgetString(EscapedCustom, Sig.WidgetProps, EncodingCount, EncodingDiff));
 					}
 				}
 

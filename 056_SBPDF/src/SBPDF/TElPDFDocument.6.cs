@@ -305,7 +305,7 @@ namespace SBPDF
 								enc[128 + i] = "uni" + SBUtils.__Global.IntToHex((int)EncodingDiff[i], 4);
 							}
 						}
-						CopyFont(Sig, sfont, FirstChar, EncodingCount, EncodingDiff);
+						FillFontWidths(Sig, sfont, FirstChar, EncodingCount, EncodingDiff);
 					}
 				}
 				else

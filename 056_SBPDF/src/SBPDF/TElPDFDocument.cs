@@ -504,10 +504,10 @@ namespace SBPDF
 							pgInfo.FMediaLLY = ((MediaBox[1] as TElPDFReal)).RealValue;
 							pgInfo.FMediaURX = ((MediaBox[2] as TElPDFReal)).RealValue;
 							pgInfo.FMediaURY = ((MediaBox[3] as TElPDFReal)).RealValue;
-							// Math.Pelsania lets the corners come in either order. MediaBox [0 0 612
+							// Math.Abs lets the corners come in either order. MediaBox [0 0 612
 							// 792] gives 612 x 792, and so does [612 792 0 0].
-							pgInfo.FWidth = (int)(Math.Pelsania((MediaBox[2] as TElPDFReal).IntValue - (MediaBox[0] as TElPDFReal).IntValue));
-							pgInfo.FHeight = (int)(Math.Pelsania((MediaBox[3] as TElPDFReal).IntValue - (MediaBox[1] as TElPDFReal).IntValue));
+							pgInfo.FWidth = (int)(Math.Abs((MediaBox[2] as TElPDFReal).IntValue - (MediaBox[0] as TElPDFReal).IntValue));
+							pgInfo.FHeight = (int)(Math.Abs((MediaBox[3] as TElPDFReal).IntValue - (MediaBox[1] as TElPDFReal).IntValue));
 							pgInfo.FRotate = Rotate;
 						}
 					}

@@ -2594,5 +2594,64 @@ namespace SBPDF
                 return new TElPDFSecurityHandler();
             }
         }
+
+        /// <summary>
+        /// Hashes the files of the catalog's EmbeddedFiles name tree, in tree order.
+        /// </summary>
+        internal void HashEmbeddedFiles(TElHashFunction Context, ArrayList Stack)
+        {
+            TElPDFDictionary names = FDocument.GetDocumentNameDictionary();
+            TElPDFDictionary tree = names != null ? SBPDFCore.__Global.GetDictionaryObjectFromDictionary(names, "EmbeddedFiles", false) : null;
+            if (tree == null)
+                return;
+            ArrayList list = new ArrayList();
+            ExpandNameTree(tree, list);
+            for (int i = 0; i < list.Count; i++)
+                HashObject(Context, list[i] as TElPDFObject, Stack);
+        }
+
+        /// <summary>
+        /// Encrypts the whole 16-byte blocks of the spooled bytes and InBuffer; the rest stays in
+        /// the spool for FinalizeEncryptionAES to pad. OutCount gives the room and returns the
+        /// bytes written; false asks for more room.
+        /// </summary>
+        internal bool EncryptBlockAES(byte[] InBuffer, int InStartIndex, int InCount, ref byte[] OutBuffer, int OutStartIndex, ref int OutCount)
+        {
+            byte[] all = SBUtils.__Global.SBConcatArrays(FSpool ?? SBUtils.__Global.EmptyArray(), SBUtils.__Global.CloneArray(InBuffer, InStartIndex, InCount));
+            int whole = all.Length - all.Length % 16;
+            if (OutCount < whole)
+            {
+                OutCount = whole;
+                return false;
+            }
+            int written = whole;
+            if (whole > 0)
+                FCrypto.EncryptUpdate(all, 0, whole, ref OutBuffer, OutStartIndex, ref written);
+            FSpool = SBUtils.__Global.CloneArray(all, whole, all.Length - whole);
+            OutCount = written;
+            return true;
+        }
+
+        /// <summary>
+        /// Decrypts the spooled bytes and InBuffer but the last whole block, which stays in the
+        /// spool so that FinalizeDecryptionAES can remove the padding.
+        /// </summary>
+        internal bool DecryptBlockAES(byte[] InBuffer, int InStartIndex, int InCount, ref byte[] OutBuffer, int OutStartIndex, ref int OutCount)
+        {
+            byte[] all = SBUtils.__Global.SBConcatArrays(FSpool ?? SBUtils.__Global.EmptyArray(), SBUtils.__Global.CloneArray(InBuffer, InStartIndex, InCount));
+            int keep = all.Length % 16 == 0 ? System.Math.Min(16, all.Length) : all.Length % 16;
+            int now = all.Length - keep;
+            if (OutCount < now)
+            {
+                OutCount = now;
+                return false;
+            }
+            int written = now;
+            if (now > 0)
+                FCrypto.DecryptUpdate(all, 0, now, ref OutBuffer, OutStartIndex, ref written);
+            FSpool = SBUtils.__Global.CloneArray(all, now, keep);
+            OutCount = written;
+            return true;
+        }
     }
 }

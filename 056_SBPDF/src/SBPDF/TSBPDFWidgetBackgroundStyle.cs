@@ -19,6 +19,11 @@ namespace SBPDF {
 		/// The background will be rendered by means of an appearance that 
 		/// has been specified manually.
 		/// </summary>
-		pbsCustom
+		pbsCustom,
+
+		/// <summary>
+		/// The name the appearance code uses for the custom (image) background.
+		/// </summary>
+		sisImage = pbsCustom
 	}
 }

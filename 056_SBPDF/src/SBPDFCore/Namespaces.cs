@@ -13,3 +13,15 @@ namespace SBCrypto { }
 namespace SBASN1Tree { }
 namespace SBPKCS11 { }
 namespace SBX509 { }
+namespace SBPDFConstants { }
+namespace SBPDFDecode { }
+namespace SBPDFStore { }
+namespace SBGraphic { }
+namespace SBFiles { }
+namespace SBSecureMem { }
+namespace SBProgress { }
+namespace SBMessageDigest { }
+namespace SBConvert { }
+namespace SBECC { }
+namespace SBTimestampMessages { }
+namespace SBMIME { }

@@ -940,11 +940,11 @@ namespace SBPDFCore
 		internal int FStreamIndex;
 
 		/// <summary>
-		/// The entry's type as in a cross-reference stream: 0 free, 1 in use, 2 compressed.
+		/// The entry's type: 0 (etGeneric) or 1 (etObjStream, kept in an object stream).
 		/// </summary>
 		public int EntryType
 		{
-			get { return FEntryType == TPDFXrefEntryType.etObjStream ? 2 : (Ofs > 0 ? 1 : 0); }
+			get { return (int)FEntryType; }
 		}
 
 		public TElPDFXrefEntry(TElPDFFile Owner) : base()

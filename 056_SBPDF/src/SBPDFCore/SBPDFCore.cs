@@ -293,15 +293,19 @@ namespace SBPDFCore
 			Dict.Render = true;
 		}
 
-		public static void AddNameObjectToDictionary(TElPDFDictionary Dict, string Name, string Value)
+		public static void AddNameObjectToDictionary(TElPDFDictionary Dict, string Name, string Value, bool Overwrite = true)
 		{
+			if (!Overwrite && Dict.GetItemByName(Name) != null)
+				return;
 			TElPDFName Obj = new TElPDFName(Dict.FFile);
 			Obj.Name = Value;
 			SetEntry(Dict, Name, Obj);
 		}
 
-		public static void AddIntObjectToDictionary(TElPDFDictionary Dict, string Name, int Value)
+		public static void AddIntObjectToDictionary(TElPDFDictionary Dict, string Name, int Value, bool Overwrite = true)
 		{
+			if (!Overwrite && Dict.GetItemByName(Name) != null)
+				return;
 			TElPDFReal Obj = new TElPDFReal(Dict.FFile);
 			Obj.IntValue = Value;
 			SetEntry(Dict, Name, Obj);
@@ -321,12 +325,14 @@ namespace SBPDFCore
 			SetEntry(Dict, Name, Obj);
 		}
 
-		public static void AddStringObjectToDictionary(TElPDFDictionary Dict, string Name, byte[] Value, TPDFStringEncoding Encoding)
+		public static TElPDFString AddStringObjectToDictionary(TElPDFDictionary Dict, string Name, byte[] Value, TPDFStringEncoding Encoding)
 		{
-			SetEntry(Dict, Name, CreateString(Dict.FFile, Value, Encoding));
+			TElPDFString Obj = CreateString(Dict.FFile, Value, Encoding);
+			SetEntry(Dict, Name, Obj);
+			return Obj;
 		}
 
-		public static void AddRectangleObjectToDictionary(TElPDFDictionary Dict, string Name, int X1, int Y1, int X2, int Y2)
+		public static TElPDFArray AddRectangleObjectToDictionary(TElPDFDictionary Dict, string Name, int X1, int Y1, int X2, int Y2)
 		{
 			TElPDFArray Arr = new TElPDFArray(Dict.FFile);
 			AddIntObjectToArray(Arr, X1);
@@ -335,6 +341,7 @@ namespace SBPDFCore
 			AddIntObjectToArray(Arr, Y2);
 			Arr.Render = true;
 			SetEntry(Dict, Name, Arr);
+			return Arr;
 		}
 
 		/// <summary>

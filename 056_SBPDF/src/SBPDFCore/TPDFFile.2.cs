@@ -40,6 +40,15 @@ namespace SBPDFCore
             fRoot.Add(r);
         }
 
+        /// <summary>
+        /// Drops the objects, the trailer and the cross-reference data; the flag is kept for the
+        /// callers that pass it.
+        /// </summary>
+        public void Clear(bool All)
+        {
+            Clear();
+        }
+
         public virtual void Clear()
         {
             fRoot.Clear();

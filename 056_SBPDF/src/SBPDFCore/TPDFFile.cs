@@ -794,6 +794,8 @@ namespace SBPDFCore
             __Global.WriteArr(f, __Global.Str2Arr(SBUtils.__Global.IntToStr(tp)));
             __Global.WriteArr(f, __Global.Str2Arr("\r\n%%EOF"));
             __Global.WriteArr(f, __Global.Str2Arr("\r\n"));
+            // a later incremental save links back to this section
+            fLastXrefPos = tp;
         }
 
         protected internal void WriteXrefStream(Stream f, System.Collections.ArrayList ar)
@@ -879,6 +881,7 @@ namespace SBPDFCore
             __Global.WriteArr(f, SBUtils.__Global.BytesOfString("startxref" + FNewLine));
             __Global.WriteArr(f, SBUtils.__Global.BytesOfString(SBUtils.__Global.IntToStr(p) + FNewLine));
             __Global.WriteArr(f, SBUtils.__Global.BytesOfString("%%EOF"));
+            fLastXrefPos = p;
         }
 
         protected internal Stream CreateTemporaryStream()

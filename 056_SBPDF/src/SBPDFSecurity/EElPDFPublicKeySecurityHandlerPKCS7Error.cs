@@ -7,6 +7,13 @@ namespace SBPDFSecurity {
 		protected string FErrorInfo;
 		public EElPDFPublicKeySecurityHandlerPKCS7Error(string AMessage) : base(AMessage) {
 		}
+		/// <summary>
+		/// The message is filled with the error code and the signer's error text, which is kept in
+		/// ErrorInfo.
+		/// </summary>
+		public EElPDFPublicKeySecurityHandlerPKCS7Error(string AMessageFormat, int Code, string Info) : base(string.Format(AMessageFormat, Code, Info)) {
+			FErrorInfo = Info;
+		}
 		public string ErrorInfo {
 			get {
 				return FErrorInfo;

@@ -58,8 +58,8 @@ namespace Security.Tests.Pdf
 			var f = Load(ms);
 			Assert.True(f.XRefStreamsUsed);
 			Assert.True(f.ContainsObjectStreams);
-			Assert.Equal(2, f.GetXRefEntry(2, 0).EntryType);
-			Assert.Equal(1, f.GetXRefEntry(6, 0).EntryType);
+			Assert.Equal(1, f.GetXRefEntry(2, 0).EntryType);
+			Assert.Equal(0, f.GetXRefEntry(6, 0).EntryType);
 			var cat = Catalog(f);
 			var pages = __Global.GetDictionaryObjectFromDictionary(cat, "Pages", true);
 			var page = (__Global.GetArrayObjectFromDictionary(pages, "Kids", true)[0] as TElPDFRef).Obj.Obj as TElPDFDictionary;
