@@ -1,15 +1,13 @@
-using System.IO;
-
 namespace SBZCommonUnit
 {
 	/// <summary>
-	/// State of one inflate run: the compressed input received so far, whether it carries the zlib
-	/// header and check value, and how many output bytes were already handed on.
+	/// The state of one compression or decompression run, kept in the caller's context record;
+	/// Engine holds the working object of SBZlib (a deflater or inflater).
 	/// </summary>
-	public class TZStreamRec
+	public struct TZStreamRec
 	{
-		internal MemoryStream Input;
-		internal bool ZlibFormat;
-		internal long Emitted;
+		public object Engine;
+		public int total_in;
+		public int total_out;
 	}
 }

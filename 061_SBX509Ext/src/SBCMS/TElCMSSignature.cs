@@ -59,6 +59,7 @@ namespace SBCMS
 {
 public partial class TElCMSSignature : SBUtils.TSBDisposableBase {
 	
+#if SBDC_UNITS // needs SBDC and SBDCDef (part 015, issue 12): built once that issue brings them in
 /// <summary>
 /// Finishes a signature started asynchronously. It checks the state and response, then either
 /// stores a PKCS#1 signature value with the signer's certificates, or swaps in a complete PKCS#7
@@ -85,7 +86,7 @@ public void CompleteAsyncSign(SBDC.TElDCAsyncState AsyncState)
         bool PKCS7 = AsyncState.SubtypePresent("pkcs7sig");
         // Only "standard" states are accepted, compared without regard to case, and they must
         // carry a pkcs1sig or pkcs7sig subtype.
-        if (SBUtils.__Global.CompareStr(SBStrUtils.__Global.LowerCase(AsyncState.StateType), SBStrUtils.__Global.LowerCase("standard")) != 0 || (!PKCS1 && !PKCS7))
+        if (SBUtils.__Global.CompareStr(SBUtils.__Global.LowerCase(AsyncState.StateType), SBUtils.__Global.LowerCase("standard")) != 0 || (!PKCS1 && !PKCS7))
             throw new EElCMSError(131073, "Bad asynchronous state");
         Response = null;
         for (i = 0; (i <= AsyncState.Messages.Count - 1); i++)
@@ -270,6 +271,7 @@ public static byte[] ExtractAdditionalDataFromAsyncState(SBDC.TElDCAsyncState St
     SBUtils.__Global.ReleaseArray(ref Res);
     return Data;
 }
+#endif
 
 /// <include file='TypeDocs.xml' path='ElDocs/TElCMSSignature/UpdateCMS'/>
 public void UpdateCMS()
