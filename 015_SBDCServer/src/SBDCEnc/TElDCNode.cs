@@ -118,7 +118,7 @@ namespace SBDCEnc
 
 		public int ReadInteger(string Name, int Default)
 		{
-			return SBUtils.__Global.StrToIntDef(ReadString(Name, "", false), Default);
+			return SBStrUtils.__Global.StrToIntDef(ReadString(Name, "", false), Default);
 		}
 
 		public void WriteInteger(string Name, int Value)

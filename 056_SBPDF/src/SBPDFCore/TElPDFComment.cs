@@ -25,7 +25,7 @@ namespace SBPDFCore
                 return result;
 
             // Returns everything after "%", including any EOL bytes stored at the end.
-            result = SBStrUtils.__Global.Copy(FData, 1, (FData != null ? FData.Length : 0) - 1);
+            result = SBUtils.__Global.Copy(FData, 1, (FData != null ? FData.Length : 0) - 1);
             ftypeerr = false;
             return result;
         }

@@ -44,7 +44,7 @@ namespace SBPDFCore
                         // "$" marks the two characters as hex for StrToIntDef; a value that does
                         // not parse gives -1 and the name is rejected, while "#41" yields byte
                         // 0x41.
-                        c = SBStrUtils.__Global.StrToIntDef("$" + StringOfBytes(SBStrUtils.__Global.Copy(FData, i + 1, 2)), -1);
+                        c = SBStrUtils.__Global.StrToIntDef("$" + StringOfBytes(SBUtils.__Global.Copy(FData, i + 1, 2)), -1);
                         if (c < 0)
                             return result;
                         AddB(ref buf, ref ptr, (byte)c);
