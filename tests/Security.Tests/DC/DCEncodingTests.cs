@@ -41,6 +41,33 @@ namespace Security.Tests.DC
 		}
 
 		[Fact]
+		public void XmlEncodingWritesElementsAndAttributesAndReadsThemBack()
+		{
+			var root = new TElDCNode { Name = "SecureBlackboxAsyncState" };
+			root.WriteString("Type", "standard");
+			var msg = root.AddNode("Messages").AddNode("Message");
+			msg.WriteString("ID", "42");
+			msg.AddNode("Source").Value = "A1B2";
+
+			var enc = SBDCXMLEnc.__Global.DCXMLEncoding();
+			var ms = new MemoryStream();
+			root.SaveToStream(ms, enc);
+			string xml = System.Text.Encoding.UTF8.GetString(ms.ToArray());
+			Assert.Contains("<SecureBlackboxAsyncState", xml);
+			Assert.Contains("Type=\"standard\"", xml);
+			Assert.Contains("<Source>A1B2</Source>", xml);
+
+			ms.Position = 0;
+			var back = new TElDCNode();
+			back.LoadFromStream(ms, 0, enc);
+			Assert.Equal("SecureBlackboxAsyncState", back.Name);
+			Assert.Equal("standard", back.ReadString("Type", "", true));
+			var m = back.FindNode("Messages").get_Nodes(0);
+			Assert.Equal("42", m.ReadString("ID", "", true));
+			Assert.Equal("A1B2", m.ReadString("Source", "", true));
+		}
+
+		[Fact]
 		public void TruncatedDataIsRefused()
 		{
 			var root = new TElDCNode { Name = "N", Value = "value" };
