@@ -766,6 +766,26 @@ namespace SBSftpServer {
 			return result;
 		}
 
+		/// <summary>
+		/// The handle number of a handle string made by HandleToString; -1 for any other string.
+		/// </summary>
+		protected int StringToHandle(byte[] Handle)
+		{
+			if (Handle == null || Handle.Length != 4)
+				return -1;
+			return (Handle[0] << 24) | (Handle[1] << 16) | (Handle[2] << 8) | Handle[3];
+		}
+
+		/// <summary>
+		/// Reads one request through OnReceive and answers it through OnSend.
+		/// </summary>
+		public void DataAvailable()
+		{
+			int Size = 0;
+			if (FActive && GetDataPacket(ref FInBuffer, ref Size))
+				DispatchDataPacket(Size);
+		}
+
 		protected bool IsValidHandle(int Handle)
 		{
 			if (Handle >= 0 && Handle < FHandles.Count)
@@ -864,7 +884,6 @@ namespace SBSftpServer {
 					result = false;
 					return result;
 				}
-				num2 = SBUtils.__Global.SwapInt32(num2);
 				if (num2 < 1 || num2 > 132072)
 				{
 					DoError(101, "Invalid packet size");

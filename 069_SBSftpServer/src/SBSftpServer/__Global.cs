@@ -1,11 +1,7 @@
 using System;
-using SBSFTPCommon;
 using SBConstants;
 using SBUtils;
-using SBGSUtils;
-using SBUtilsCore;
 using Unit = System.Boolean;
-using SBSSHServer;
 
 namespace SBSftpServer
 {

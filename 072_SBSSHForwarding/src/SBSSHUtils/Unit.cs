@@ -6,13 +6,8 @@ using SBSSHConstants;
 
 namespace SBSSHUtils
 {
-	public partial class Unit
+	public partial class __Global
 	{
-		/// <summary>
-		/// 86400 seconds times 1000.
-		/// </summary>
-		public const uint MILLISECONDS_PER_DAY = 86400000;
-		public const uint SECONDS_PER_DAY = 86400;
 		[TResourceKeyStringAttribute]
 		public const string SInvalidSize = "SBSSHUtils:SInvalidSize";
 		/// <summary>
@@ -49,102 +44,6 @@ namespace SBSSHUtils
 			_WriteUINT16[0] = (byte)(N >> 8);
 			_WriteUINT16[1] = (byte)(N & 0xFF);
 			return _WriteUINT16;
-		}
-		
-		/// <summary>
-		/// Writes a 4-byte big-endian length followed by the bytes. For example "abc" becomes 00 00
-		/// 00 03 61 62 63, and null gives length 0.
-		/// </summary>
-		public static byte[] WriteString(byte[] S)
-		{
-			uint size = (uint)(S != null? S.Length : 0);
-			byte[] _WriteString = WriteUINT32(size);
-			var tmp6 = _WriteString;
-			var tmp7 = (int)size + 4;
-			var tmp5 = tmp6;
-			// Grows the array to size + 4 and keeps the length prefix at the front.
-			_WriteString = new byte[Math.Max(tmp7, 0)];
-			if (tmp7 > 0 && tmp5 != null)
-				Array.Copy(tmp5, _WriteString, Math.Min(tmp5.Length, tmp7));
-			SBUtils.__Global.Move(S, 0, _WriteString, 4, (int)size);
-			return _WriteString;
-		}
-		
-		/// <summary>
-		/// Writes true as the single byte 1 and false as 0.
-		/// </summary>
-		public static byte[] WriteBoolean(bool B)
-		{
-			byte[] _WriteBoolean = default;
-			var tmp8 = _WriteBoolean;
-			var tmp9 = new byte[1];
-			var tmp = tmp9;
-			if (tmp8 != null)
-				Array.Copy(tmp8, tmp, Math.Min(tmp8.Length, 1));
-			_WriteBoolean = tmp9;
-			if (B)
-				_WriteBoolean[0] = 1;
-			else
-				_WriteBoolean[0] = 0;
-			return _WriteBoolean;
-		}
-		
-		/// <summary>
-		/// Skips leading zero bytes, and each skipped byte lowers Size by one. If the first
-		/// remaining byte has its top bit set, a zero byte is added so the value still reads as
-		/// non-negative. Example: P = 00 80 01 with Size 3 gives 00 00 00 03 00 80 01.
-		/// </summary>
-		public static byte[] WriteSSH2MPInt(byte[] P, int Size)
-		{
-			int i;
-			byte[] tmp;
-			byte[] _tmp19 = default;
-			// P is not nil
-			// Size is not negative
-			// P is big-endian
-			// P encodes a non-negative number
-			if (Size == 0)
-			{
-				var tmp10 = _tmp19;
-				var tmp11 = new byte[2];
-				var tmp12 = tmp11;
-				if (tmp10 != null)
-					Array.Copy(tmp10, tmp12, Math.Min(tmp10.Length, 2));
-				_tmp19 = tmp11;
-				_tmp19[0] = 0;
-				_tmp19[1] = 0;
-			}
-			i = 0;
-			while (P[i] == 0)
-			{
-				i++;
-				Size --;
-			}
-			// To conform to RFC 4251, we must strip extra leading zeros.
-			if (((uint)P[i] >> 7) == 1)
-			{
-				// The length counts the added zero byte.
-				tmp = WriteUINT32((uint)Size + 1);
-				var tmp13 = tmp;
-				var tmp14 = (tmp != null? tmp.Length : 0) + 1;
-				var tmp15 = tmp13;
-				tmp = new byte[Math.Max(tmp14, 0)];
-				if (tmp14 > 0 && tmp15 != null)
-					Array.Copy(tmp15, tmp, Math.Min(tmp15.Length, tmp14));
-				// The last byte after the 4-byte length is the zero pad.
-				tmp[(tmp != null? tmp.Length : 0) - 1] = 0;
-			}
-			else
-				tmp = WriteUINT32((uint)Size);
-			var S = (tmp != null? tmp.Length : 0);
-			var tmp16 = tmp;
-			var tmp18 = S + Size;
-			var tmp17 = tmp16;
-			_tmp19 = new byte[Math.Max(tmp18, 0)];
-			if (tmp18 > 0 && tmp17 != null)
-				Array.Copy(tmp17, _tmp19, Math.Min(tmp17.Length, tmp18));
-			SBUtils.__Global.Move(P, i, _tmp19, S, Size);
-			return _tmp19;
 		}
 		
 		// Uses big-endian convention.
@@ -227,7 +126,7 @@ namespace SBSSHUtils
 				Array.Copy(tmp30, P, Math.Min(tmp30.Length, (int)tmp28));
 			// Size must cover the 2-byte header plus the value bytes, or SInvalidSize is thrown.
 			if ((int)(Size - 2) < (P != null? P.Length : 0))
-				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));
+				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(__Global), SInvalidSize));
 			SBUtils.__Global.Move(Buffer, AIndex + 2, P, 0, P != null? P.Length : 0);
 			return P;
 		}
@@ -238,14 +137,14 @@ namespace SBSSHUtils
 		public static uint ReadLength(byte[] Buffer, int AIndex, int Size)
 		{
 			if ((Size) < (4))
-				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));
+				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(__Global), SInvalidSize));
 			return ((uint)Buffer[AIndex] << 24) | ((uint)Buffer[AIndex + 1] << 16) | ((uint)Buffer[AIndex + 2] << 8) | Buffer[AIndex + 3];
 		}
 		
 		public static ushort ReadUINT16(byte[] Buffer, int AIndex, int Size)
 		{
 			if ((Size) < (2))
-				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));
+				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(__Global), SInvalidSize));
 			return (ushort)(Buffer[AIndex] << 8 | Buffer[AIndex + 1]);
 		}
 		
@@ -258,7 +157,7 @@ namespace SBSSHUtils
 			int i = AIndex;
 			uint s = ((uint)P[i] << 24) | ((uint)P[i + 1] << 16) | ((uint)P[i + 2] << 8) | P[i + 3];
 			if ((s > 32768) || ((long)i + 4 + (long)s > (long)P.Length))
-				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));
+				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(__Global), SInvalidSize));
 			byte[] _P = default;
 			var tmp31 = _P;
 			var tmp33 = s;
@@ -269,7 +168,7 @@ namespace SBSSHUtils
 			if (s > 0 && tmp35 != null)
 				Array.Copy(tmp35, _P, Math.Min(tmp35.Length, (int)tmp33));
 			if ((_P != null? _P.Length : 0) > 32768)
-				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));
+				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(__Global), SInvalidSize));
 			// A leading zero byte is dropped and HeaderSz becomes 5. Example: 00 00 00 03 00 80 01
 			// returns 80 01. In both branches, HeaderSz plus the result length equals 4 + s.
 			if ((_P != null? _P.Length : 0) != 0 && P[i + 4] == 0)
@@ -318,7 +217,7 @@ namespace SBSSHUtils
 		public static byte[] ReadBuffer(byte[] Buffer, int AIndex, int Size)
 		{
 			if ((Size) < (4))
-				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));
+				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(__Global), SInvalidSize));
 			int i = Buffer[AIndex] << 24 | Buffer[AIndex + 1] << 16 | Buffer[AIndex + 2] << 8 | Buffer[AIndex + 3];
 			byte[] _ReadBuffer = default;
 			// A length with its top bit set becomes negative as an int, so i >= 0 rejects it.
@@ -336,14 +235,14 @@ namespace SBSSHUtils
 				SBUtils.__Global.Move(Buffer, 4 + AIndex, _ReadBuffer, 0, i);
 			}
 			else
-				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));
+				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(__Global), SInvalidSize));
 			return _ReadBuffer;
 		}
 		
 		public static string ReadString(byte[] Buffer, int AIndex, int Size)
 		{
 			if ((Size) < (4))
-				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));
+				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(__Global), SInvalidSize));
 			int i = Buffer[AIndex] << 24 | Buffer[AIndex + 1] << 16 | Buffer[AIndex + 2] << 8 | Buffer[AIndex + 3];
 			string _ReadString = default;
 			if ((Size - 4 - AIndex >= i) && (i <= 32768))
@@ -358,7 +257,7 @@ namespace SBSSHUtils
 				_ReadString = SBUtils.__Global.StringOfBytes(Buffer, AIndex + 4, i);
 			}
 			else
-				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));
+				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(__Global), SInvalidSize));
 			return _ReadString;
 		}
 		
@@ -369,7 +268,7 @@ namespace SBSSHUtils
 		{
 			int i = AIndex;
 			if (Size < 8)
-				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(Unit), SInvalidSize));
+				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(__Global), SInvalidSize));
 			return ((long)Buffer[i] << 56) | ((long)Buffer[i + 1] << 48) | ((long)Buffer[i + 2] << 40) | ((long)Buffer[i + 3] << 32) | ((long)Buffer[i + 4] << 24) | ((long)Buffer[i + 5] << 16) | ((long)Buffer[i + 6] << 8) | (long)Buffer[i + 7];
 		}
 		

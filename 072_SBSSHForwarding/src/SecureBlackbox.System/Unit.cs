@@ -4,7 +4,7 @@ namespace SecureBlackbox.System
 	/// The unit whose class constructor the units run before their own; it has nothing to
 	/// initialize.
 	/// </summary>
-	public static class Unit
+	public static partial class Unit
 	{
 	}
 }

@@ -1,15 +1,12 @@
 namespace SBSSHUtils
 {
     using SBSSHConstants;
-    using SBSSHKeyUtils;
+    
     using SBUtils;
     using System;
 
-    public class __Global
+    public partial class __Global
     {
-        public const int MILLISECONDS_PER_DAY = 0x5265c00;
-        public const int SECONDS_PER_DAY = 0x15180;
-        internal const string SInvalidSize = "Invalid size";
         internal const int MAX_STRING_SIZE = 0x8000;
 
         /// <summary>
@@ -49,57 +46,6 @@ namespace SBSSHUtils
                 SBUtils.__Global.ReleaseArray(ref newS);
             }
             return result;
-        }
-
-        /// <summary>
-        /// Returns false when Size is zero or negative, without reading P.
-        /// </summary>
-        public static bool ReadBoolean(byte[] P, int Size)
-        {
-            return ((Size > 0) && (P[0] != 0));
-        }
-
-        public static bool ReadBoolean(byte[] P, int AIndex, int Size)
-        {
-            return ((Size > AIndex) && (P[AIndex] != 0));
-        }
-
-        /// <summary>
-        /// Each field above its range is clamped to its maximum rather than rejected, e.g. Min 75
-        /// becomes 59.
-        /// </summary>
-        public static DateTime EncodeTime(ushort Hour, ushort Min, ushort Sec, ushort MSec)
-        {
-            if (Hour > 0x17)
-            {
-                Hour = 0x17;
-            }
-            if (Min > 0x3b)
-            {
-                Min = 0x3b;
-            }
-            if (Sec > 0x3b)
-            {
-                Sec = 0x3b;
-            }
-            if (MSec > 0x3e7)
-            {
-                MSec = 0x3e7;
-            }
-            return new DateTime(1, 1, 1, Hour, Min, Sec, MSec, DateTimeKind.Unspecified);
-        }
-
-        public static DateTime EncodeDate(ushort Year, ushort Mon, ushort Day)
-        {
-            return new DateTime(Year, Mon, Day, 0, 0, 0, 0, DateTimeKind.Unspecified);
-        }
-
-        public static void DecodeTime(DateTime Time, ref ushort Hour, ref ushort Min, ref ushort Sec, ref ushort MSec)
-        {
-            Hour = (ushort) Time.Hour;
-            Min = (ushort) Time.Minute;
-            Sec = (ushort) Time.Second;
-            MSec = (ushort) Time.Millisecond;
         }
 
         /// <summary>
