@@ -82,7 +82,7 @@ namespace SBSolFSAdapter
 		{
 			bool result = true;
 
-			StorageSearch SearchRec = null;
+			StorageSearch SearchRec = new StorageSearch();
 			Regex R = null;
 			TElVFSEntryInformation EntryInfo;
 
@@ -109,7 +109,7 @@ namespace SBSolFSAdapter
 			{
 				if (SBStrUtils.__Global.StringIsEmpty(RegexValue))
 				{
-					S = MaskList[i];
+					S = (string)MaskList[i];
 				}
 				// The root path already ends in a separator, so appending another would give a
 				// doubled separator.
@@ -222,14 +222,11 @@ namespace SBSolFSAdapter
 				FileMode = System.IO.FileMode.Open;
 				FileAccess = System.IO.FileAccess.ReadWrite;
 			}
-			// An unmatched share mode leaves FileShare at None.
+			// An unmatched share mode leaves FileShare at None; deny-write is the same mode as allow-read.
 			switch (ShareMode)
 			{
 				case _TSBFileShareMode.smDenyAll:
                     FileShare = System.IO.FileShare.None;
-					break;
-				case _TSBFileShareMode.smDenyWrite:
-                    FileShare = System.IO.FileShare.Write;
 					break;
 				case _TSBFileShareMode.smAllowRead:
                     FileShare = System.IO.FileShare.Read;
@@ -242,7 +239,7 @@ namespace SBSolFSAdapter
 			{
                 // Storage errors thrown by the stream constructor are mapped to adapter codes.
                 // Other exceptions propagate to the caller.
-                FileHandle = new SolFSStream(FStorage, RealName, FileMode, FileAccess, FileShare);
+                FileHandle = new TElSolFSFileStream(FStorage, RealName, FileMode, FileAccess, FileShare);
 				return 0;
 			}
 			catch (ESolFSError E)
@@ -294,8 +291,6 @@ namespace SBSolFSAdapter
 			int Result = FileOpen(Path, OpenMode, ShareMode, ref FileHandle);
 			if (Result == 0 && FileHandle != null)
 			{
-				// DoOpenFile creates a plain SolFSStream. If FileOpen hands that back unchanged,
-				// this cast yields null even though the result is 0.
 				FileStream = FileHandle as TElSolFSFileStream;
 			}
 			else
@@ -328,7 +323,7 @@ namespace SBSolFSAdapter
 		}
 		public override bool DirectoryExists(string Path)
 		{
-			StorageSearch SearchRec = null;
+			StorageSearch SearchRec = new StorageSearch();
 			bool result;
 			if (!IsAccessible())
 			{
@@ -614,7 +609,7 @@ namespace SBSolFSAdapter
 		/// </summary>
 		public override int GetEntryInformation(string Path, TElVFSEntryInformation EntryInfo)
 		{
-			StorageSearch SearchRec = null;
+			StorageSearch SearchRec = new StorageSearch();
 			if (!IsAccessible())
 			{
 				return 104536;
@@ -645,7 +640,7 @@ namespace SBSolFSAdapter
 		{
 			string RealName;
 			uint FileAttrs;
-			StorageSearch SearchRec = null;
+			StorageSearch SearchRec = new StorageSearch();
 			int Result;
 			if (!IsAccessible())
 			{
