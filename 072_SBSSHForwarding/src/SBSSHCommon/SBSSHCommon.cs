@@ -7,7 +7,7 @@ namespace SBSSHCommon
 	/// <summary>
 	/// Raised for general shell failures.
 	/// </summary>
-	public class EElSSHException : System.Exception
+	public partial class EElSSHException : System.Exception
 	{
 		static EElSSHException()
 		{
@@ -35,8 +35,7 @@ namespace SBSSHCommon
 	/// Component that tunnels an authentication agent; all its behaviour comes from
 	/// TElCustomSSHTunnel.
 	/// </summary>
-	[System.ComponentModel.ToolboxItem(true)]
-	public class TElAuthenticationAgentSSHTunnel : TElCustomSSHTunnel
+	public partial class TElAuthenticationAgentSSHTunnel : TElCustomSSHTunnel
 	{
 		static TElAuthenticationAgentSSHTunnel()
 		{
@@ -57,7 +56,7 @@ namespace SBSSHCommon
 	/// A separate exception type for failures kept apart from EElSSHException; it does not derive
 	/// from it.
 	/// </summary>
-	public class EElSSHSilentException : System.Exception
+	public partial class EElSSHSilentException : System.Exception
 	{
 		static EElSSHSilentException()
 		{
@@ -86,8 +85,7 @@ namespace SBSSHKeyStorage
 	/// <summary>
 	/// Key storage held entirely in memory, which owns the copies of the keys it stores.
 	/// </summary>
-	[ToolboxItem(true)]
-	public class TElSSHMemoryKeyStorage : TElSSHCustomKeyStorage
+	public partial class TElSSHMemoryKeyStorage : TElSSHCustomKeyStorage
 	{
 		internal ArrayList FList;
 
@@ -179,6 +177,9 @@ namespace SBSSHKeyStorage
 
 namespace SBSSHPubKeyCommon
 {
+	using ap = TElSSHPublicKeyAttributes;
+	using aq = TPubKeyAttr;
+
 	/// <summary>
 	/// Raised for public-key failures.
 	/// </summary>

@@ -3,23 +3,12 @@ using SBMath;
 using SBUtils;
 using SBSHA;
 using SBMD;
-using SBBlowfish;
-using SBDES;
-using SB3DES;
-using SBSSH3DES;
 using SBSSHTerm;
-using SBRC4;
-using SBIDEA;
 using SBSharedResource;
 using SBSSHConstants;
 using SBZlib;
-using SBHMAC;
-using SBAES;
 using SBSSHUtils;
-using SBSerpent;
-using SBCAST128;
 using SBStringList;
-using SBTwofish;
 using SBSSHMath;
 
 namespace SBSSHCommon

@@ -6,7 +6,7 @@ namespace SBSSHTerm
   /// <summary> 
   /// Represents an error arising when the terminal control is performing any action.
   /// </summary>
-  public class EElTerminalException : Exception {
+  public partial class EElTerminalException : Exception {
      /// <summary> 
      /// Initializes a new instance of the class.
      /// </summary>

@@ -2,7 +2,7 @@ namespace SBSSHTerm {
   /// <summary>
   /// Holds the callback to run when a change is announced.
   /// </summary>
-  internal class TSBChangeNotification {
+  internal partial class TSBChangeNotification {
     public SBUtils.TNotifyEvent E;
   }
 }

@@ -1,0 +1,467 @@
+using System;
+using System.Numerics;
+using System.Security.Cryptography;
+using SBSSHCommon;
+using SBSSHKeyStorage;
+using SBStringList;
+
+namespace SBSSHClient
+{
+	public partial class TElSSHClientTunnelConnection : SBSSHCommon.TElSSHTunnelConnection
+	{
+		protected internal int FRequestsPending;
+	}
+
+	public partial class TElSSHClientTunnelList : SBSSHCommon.TElSSHTunnelList
+	{
+		public TElSSHClientTunnelList() : base() { }
+		public TElSSHClientTunnelList(System.ComponentModel.Component AOwner) : base(AOwner) { }
+	}
+
+	/// <summary>
+	/// The SSH-2 client: after the key exchange it checks the server's host key (OnKeyValidate),
+	/// logs in by public key (the keys of KeyStorage), password or keyboard-interactive, in the
+	/// order of AuthenticationTypes, and then opens the channels of its tunnels (shell, command,
+	/// subsystem, forwarded ports) as they ask.
+	/// </summary>
+	public partial class TElSSHClient : SBSSHCommon.TElSSHClass
+	{
+		public const int SSH_AUTH_TYPE_PUBLICKEY = 2, SSH_AUTH_TYPE_PASSWORD = 4, SSH_AUTH_TYPE_KEYBOARD = 16;
+		const int SSH_MSG_USERAUTH_REQUEST = 50, SSH_MSG_USERAUTH_FAILURE = 51, SSH_MSG_USERAUTH_SUCCESS = 52,
+			SSH_MSG_USERAUTH_BANNER = 53, SSH_MSG_USERAUTH_PK_OK = 60, SSH_MSG_USERAUTH_INFO_RESPONSE = 61;
+
+		protected string FUserName = "", FPassword = "";
+		protected int FAuthenticationTypes = SSH_AUTH_TYPE_PUBLICKEY | SSH_AUTH_TYPE_PASSWORD | SSH_AUTH_TYPE_KEYBOARD;
+		protected int FAuthTried;
+		protected int FKeyIndex;
+		protected bool FAuthenticated;
+		protected string FLastAuthMethod = "";
+		protected TElSSHKey FServerKey;
+		protected TSSHKeyValidateEvent FOnKeyValidate;
+		protected TSSHAuthenticationFailedEvent FOnAuthenticationFailed;
+		protected TSSHAuthenticationKeyboardEvent FOnAuthenticationKeyboard;
+		protected TSSHBannerEvent FOnBanner;
+		protected System.EventHandler FOnAuthenticationSuccess;
+
+		public TElSSHClient() : base()
+		{
+			FIsServer = false;
+		}
+
+		public TElSSHClient(System.ComponentModel.Component AOwner) : this()
+		{
+		}
+
+		/// <summary>
+		/// Starts the connection: sends the identification string and KEXINIT. The host feeds
+		/// the server's bytes in with DataAvailable.
+		/// </summary>
+		public void Open()
+		{
+			SBUtils.__Global.CheckLicenseKey(3);
+			if (!SBUtils.__Global.SwSPackageIncluded(13))
+				throw new SBUtils.EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
+			InitializeClient();
+		}
+
+		protected void InitializeClient()
+		{
+			FAuthenticated = false;
+			FAuthTried = 0;
+			FKeyIndex = 0;
+			lock (FChannels)
+				FChannels.Clear();
+			InitializeTransport();
+		}
+
+		/// <summary>
+		/// Ends the connection: closes the channels and, unless Forced, says goodbye to the server.
+		/// </summary>
+		public void Close(bool Forced)
+		{
+			if (!FActive)
+				return;
+			if (!Forced)
+				SendDisconnect(11, "Closed by user");
+			CloseAllChannels();
+			DoCloseConnection();
+		}
+
+		protected override void KexInitReceived()
+		{
+			GenerateDHKey();
+			SendMessage(SSH_MSG_KEXDH_INIT, MPInt(FDHPublic));
+		}
+
+		protected override void NewKeysReceived()
+		{
+			if (!FAuthenticated && FAuthTried == 0)
+				SendMessage(SSH_MSG_SERVICE_REQUEST, Str("ssh-userauth"));
+		}
+
+		protected override void HandleMessage(byte[] Payload)
+		{
+			var R = new TElSSHMessageReader(Payload, 1);
+			switch (Payload[0])
+			{
+				case SSH_MSG_KEXDH_REPLY:
+					ParseKexDHReply(R);
+					break;
+				case SSH_MSG_EXT_INFO:
+				case SSH_MSG_GLOBAL_REQUEST:
+					if (Payload[0] == SSH_MSG_GLOBAL_REQUEST) { R.String(); if (R.Boolean()) SendMessage(SSH_MSG_REQUEST_FAILURE); }
+					break;
+				case SSH_MSG_SERVICE_ACCEPT:
+					TryNextAuthentication("");
+					break;
+				case SSH_MSG_USERAUTH_BANNER:
+					FOnBanner?.Invoke(this, SBUtils.__Global.StrToUTF8(R.String()), SBUtils.__Global.EmptyArray());
+					break;
+				case SSH_MSG_USERAUTH_FAILURE:
+					if (FLastAuthMethod != "" && FLastAuthMethod != "none")
+						FOnAuthenticationFailed?.Invoke(this, AuthTypeOf(FLastAuthMethod));
+					TryNextAuthentication(R.String());
+					break;
+				case SSH_MSG_USERAUTH_SUCCESS:
+					FAuthenticated = true;
+					FOnAuthenticationSuccess?.Invoke(this, EventArgs.Empty);
+					DoOpenConnection();
+					OpenAutoTunnels();
+					break;
+				case SSH_MSG_USERAUTH_PK_OK:
+					if (FLastAuthMethod == "keyboard-interactive")
+						AnswerKeyboard(R);
+					break;
+				case SSH_MSG_CHANNEL_OPEN_CONFIRMATION:
+				case SSH_MSG_CHANNEL_OPEN_FAILURE:
+					ChannelOpenAnswered(Payload[0] == SSH_MSG_CHANNEL_OPEN_CONFIRMATION, R);
+					break;
+				case SSH_MSG_CHANNEL_OPEN:
+					RemoteChannelOpen(R);
+					break;
+				case SSH_MSG_REQUEST_SUCCESS:
+				case SSH_MSG_REQUEST_FAILURE:
+					break;
+				default:
+					if (!HandleChannelMessage(Payload))
+						SendMessage(SSH_MSG_UNIMPLEMENTED, U32(FRecvSequence - 1));
+					break;
+			}
+		}
+
+		#region Key exchange
+
+		protected virtual void ParseKexDHReply(TElSSHMessageReader R)
+		{
+			byte[] HostKey = R.Bytes();
+			BigInteger F = R.MPInt();
+			byte[] Signature = R.Bytes();
+			BigInteger P = DHPrime();
+			if (F <= 1 || F >= P - 1)
+			{
+				CloseByError(3, SBSSHCommon.Unit.SDisconnectKeyExchangeFailed);
+				return;
+			}
+			BigInteger K = BigInteger.ModPow(F, FDHPrivate, P);
+			FExchangeHash = ComputeExchangeHash(HostKey, FDHPublic, F, K);
+			if (!VerifyHostSignature(HostKey, Signature, FExchangeHash))
+			{
+				CloseByError(3, SBSSHCommon.Unit.SDisconnectKeyExchangeFailed);
+				return;
+			}
+			FServerKey = new TElSSHKey();
+			FServerKey.LoadPublicKeyFromBlob("", HostKey, 0, HostKey.Length);
+			bool Validate = false;
+			FOnKeyValidate?.Invoke(this, FServerKey, ref Validate);
+			if (!Validate)
+			{
+				CloseByError(9, SBSSHCommon.Unit.SDisconnectHostKeyNotVerifiable);
+				return;
+			}
+			DeriveKeys(K);
+			SendNewKeys();
+		}
+
+		/// <summary>
+		/// Checks the server's signature of H with the host key it sent (RSA, SHA-1 or SHA-2).
+		/// </summary>
+		protected bool VerifyHostSignature(byte[] HostKey, byte[] Signature, byte[] H)
+		{
+			var K = new TElSSHMessageReader(HostKey, 0);
+			var S = new TElSSHMessageReader(Signature, 0);
+			string KeyType = K.String(), SigType = S.String();
+			byte[] Sig = S.Bytes();
+			if (KeyType != "ssh-rsa")
+				return false;
+			byte[] E = TrimZero(K.Bytes()), N = TrimZero(K.Bytes());
+			using (var Rsa = new RSACryptoServiceProvider())
+			{
+				Rsa.ImportParameters(new RSAParameters { Exponent = E, Modulus = N });
+				string Hash = SigType == "rsa-sha2-512" ? "SHA512" : SigType == "rsa-sha2-256" ? "SHA256" : "SHA1";
+				return Rsa.VerifyData(H, Hash, Sig);
+			}
+		}
+
+		static byte[] TrimZero(byte[] B)
+		{
+			int i = 0;
+			while (i < B.Length - 1 && B[i] == 0)
+				i++;
+			byte[] R = new byte[B.Length - i];
+			Array.Copy(B, i, R, 0, R.Length);
+			return R;
+		}
+
+		#endregion
+
+		#region Authentication
+
+		static int AuthTypeOf(string Method) => Method == "publickey" ? SSH_AUTH_TYPE_PUBLICKEY : Method == "password" ? SSH_AUTH_TYPE_PASSWORD : SSH_AUTH_TYPE_KEYBOARD;
+
+		/// <summary>
+		/// Tries the next method that both sides allow: each key of KeyStorage, then the
+		/// password, then keyboard-interactive; closes the connection when none is left.
+		/// </summary>
+		protected virtual void TryNextAuthentication(string Allowed)
+		{
+			string[] Methods = Allowed == "" ? null : Allowed.Split(',');
+			Func<string, bool> May = M => Methods == null || Array.IndexOf(Methods, M) >= 0;
+			FAuthTried++;
+			if ((FAuthenticationTypes & SSH_AUTH_TYPE_PUBLICKEY) != 0 && May("publickey") && FKeyStorage != null)
+				while (FKeyIndex < FKeyStorage.Count)
+				{
+					TElSSHKey Key = FKeyStorage.get_Keys(FKeyIndex++);
+					if (Key.IsPrivate && Key.Algorithm == 0)
+					{
+						SendPublicKeyRequest(Key);
+						return;
+					}
+				}
+			if ((FAuthenticationTypes & SSH_AUTH_TYPE_PASSWORD) != 0 && May("password") && FLastAuthMethod != "password" && !string.IsNullOrEmpty(FPassword))
+			{
+				FLastAuthMethod = "password";
+				SendMessage(SSH_MSG_USERAUTH_REQUEST, Str(FUserName), Str("ssh-connection"), Str("password"), Bool(false), Str(FPassword));
+				return;
+			}
+			if ((FAuthenticationTypes & SSH_AUTH_TYPE_KEYBOARD) != 0 && May("keyboard-interactive") && FLastAuthMethod != "keyboard-interactive" && FOnAuthenticationKeyboard != null)
+			{
+				FLastAuthMethod = "keyboard-interactive";
+				SendMessage(SSH_MSG_USERAUTH_REQUEST, Str(FUserName), Str("ssh-connection"), Str("keyboard-interactive"), Str(""), Str(""));
+				return;
+			}
+			CloseByError(14, SBSSHCommon.Unit.SDisconnectNoMoreAuthMethodsAvailable);
+		}
+
+		/// <summary>
+		/// A signed publickey request (RFC 4252 section 7) for an RSA key, signed with SHA-256.
+		/// </summary>
+		protected void SendPublicKeyRequest(TElSSHKey Key)
+		{
+			FLastAuthMethod = "publickey";
+			byte[] Blob = SBUtils.__Global.SBConcatMultipleArrays(new byte[][] { Str("ssh-rsa"),
+				SBSSHUtils.__Global.WriteSSH2MPInt(Key.RSAPublicExponent, Key.RSAPublicExponent.Length),
+				SBSSHUtils.__Global.WriteSSH2MPInt(Key.RSAPublicModulus, Key.RSAPublicModulus.Length) });
+			byte[][] Fields = { Str(FUserName), Str("ssh-connection"), Str("publickey"), Bool(true), Str("rsa-sha2-256"), Str(Blob) };
+			byte[] Signed = SBUtils.__Global.SBConcatArrays(Str(FSessionID), SBUtils.__Global.SBConcatArrays(new byte[] { SSH_MSG_USERAUTH_REQUEST }, SBUtils.__Global.SBConcatMultipleArrays(Fields)));
+			byte[] Sig;
+			using (var Rsa = new RSACryptoServiceProvider())
+			{
+				Rsa.ImportParameters(RSAParametersOf(Key));
+				Sig = Rsa.SignData(Signed, "SHA256");
+			}
+			byte[][] All = new byte[Fields.Length + 1][];
+			Array.Copy(Fields, All, Fields.Length);
+			All[Fields.Length] = Str(SBUtils.__Global.SBConcatArrays(Str("rsa-sha2-256"), Str(Sig)));
+			SendMessage(SSH_MSG_USERAUTH_REQUEST, All);
+		}
+
+		/// <summary>
+		/// The .NET form of an RSA private key; the CRT exponents are computed from D, P and Q.
+		/// </summary>
+		static RSAParameters RSAParametersOf(TElSSHKey Key)
+		{
+			byte[] N = TrimZero(Key.RSAPublicModulus);
+			int Size = N.Length, Half = (Size + 1) / 2;
+			BigInteger D = FromBigEndian(Key.RSAPrivateExponent), P = FromBigEndian(Key.RSAP), Q = FromBigEndian(Key.RSAQ);
+			Func<BigInteger, int, byte[]> Fixed = (V, L) =>
+			{
+				byte[] B = TrimZero(BigEndian(V));
+				byte[] R = new byte[L];
+				Array.Copy(B, 0, R, L - B.Length, B.Length);
+				return R;
+			};
+			return new RSAParameters
+			{
+				Modulus = N, Exponent = TrimZero(Key.RSAPublicExponent), D = Fixed(D, Size), P = Fixed(P, Half), Q = Fixed(Q, Half),
+				DP = Fixed(D % (P - 1), Half), DQ = Fixed(D % (Q - 1), Half), InverseQ = Fixed(BigInteger.ModPow(Q, P - 2, P), Half)
+			};
+		}
+
+		/// <summary>
+		/// Answers an INFO_REQUEST of keyboard-interactive with the handler's responses.
+		/// </summary>
+		protected void AnswerKeyboard(TElSSHMessageReader R)
+		{
+			R.String(); R.String(); R.String();
+			int Count = (int)R.UInt32();
+			var Prompts = new TElStringList();
+			bool[] Echo = new bool[Count];
+			for (int i = 0; i < Count; i++)
+			{
+				Prompts.Add(R.String());
+				Echo[i] = R.Boolean();
+			}
+			var Responses = new TElStringList();
+			FOnAuthenticationKeyboard?.Invoke(this, Prompts, Echo, Responses);
+			byte[][] Fields = new byte[Count + 1][];
+			Fields[0] = U32(Count);
+			for (int i = 0; i < Count; i++)
+				Fields[i + 1] = Str(i < Responses.Count ? (string)Responses[i] : "");
+			SendMessage(SSH_MSG_USERAUTH_INFO_RESPONSE, Fields);
+		}
+
+		#endregion
+
+		#region Channels
+
+		protected void OpenAutoTunnels()
+		{
+			if (FTunnelList == null)
+				return;
+			FTunnelList.SSHClass = this;
+			for (int i = 0; i < FTunnelList.Count; i++)
+			{
+				TElCustomSSHTunnel T = FTunnelList.get_Tunnels(i);
+				if (T is TElRemotePortForwardSSHTunnel RT)
+					SendMessage(SSH_MSG_GLOBAL_REQUEST, Str("tcpip-forward"), Bool(true), Str(RT.Host), U32(RT.Port));
+				else if (T.AutoOpen)
+					OpenTunnel(T, null, "127.0.0.1", 0);
+			}
+		}
+
+		protected internal override void OpenTunnel(TElCustomSSHTunnel Tunnel, object Data, string OriginatorAddress, int OriginatorPort)
+		{
+			var Conn = new TElSSHClientTunnelConnection();
+			Conn.Data = Data;
+			SSH2CreateChannel(Conn, Tunnel);
+			if (Tunnel is TElLocalPortForwardSSHTunnel LT)
+				SendMessage(SSH_MSG_CHANNEL_OPEN, Str("direct-tcpip"), U32(Conn.FLocalChannel), U32(SSH_WINDOW_SIZE), U32(SSH_MAX_PACKET),
+					Str(LT.ToHost), U32(LT.ToPort), Str(OriginatorAddress ?? "127.0.0.1"), U32(OriginatorPort));
+			else
+				SendMessage(SSH_MSG_CHANNEL_OPEN, Str("session"), U32(Conn.FLocalChannel), U32(SSH_WINDOW_SIZE), U32(SSH_MAX_PACKET));
+		}
+
+		protected void ChannelOpenAnswered(bool Confirmed, TElSSHMessageReader R)
+		{
+			var Conn = (TElSSHClientTunnelConnection)SSH2GetTunnelConnectionByLocalChannel((int)R.UInt32());
+			if (Conn == null)
+				return;
+			if (!Confirmed)
+			{
+				lock (FChannels)
+					FChannels.Remove(Conn.FLocalChannel);
+				R.UInt32();
+				Conn.FTunnel?.DoError((int)SBSSHConstants.Unit.ERROR_SSH_SERVICE_NOT_AVAILABLE, Conn.Data);
+				return;
+			}
+			Conn.FRemoteChannel = (int)R.UInt32();
+			Conn.FWindowSize = (int)R.UInt32();
+			Conn.FMaxPacketSize = (int)Math.Min(R.UInt32(), SSH_MAX_PACKET);
+			TElCustomSSHTunnel T = Conn.FTunnel;
+			Func<string, byte[][], bool> Request = (Name, Fields) =>
+			{
+				byte[][] All = new byte[Fields.Length + 3][];
+				All[0] = U32(Conn.FRemoteChannel); All[1] = Str(Name); All[2] = Bool(true);
+				Array.Copy(Fields, 0, All, 3, Fields.Length);
+				Conn.FRequestsPending++;
+				SendMessage(SSH_MSG_CHANNEL_REQUEST, All);
+				return true;
+			};
+			if (T is TElCommandSSHTunnel CT)
+				Request("exec", new[] { Str(CT.Command) });
+			else if (T is TElSubsystemSSHTunnel ST)
+				Request("subsystem", new[] { Str(ST.Subsystem) });
+			else if (T is TElShellSSHTunnel)
+			{
+				Request("pty-req", new[] { Str("vt100"), U32(80), U32(24), U32(0), U32(0), Str("") });
+				Request("shell", new byte[0][]);
+			}
+			if (Conn.FRequestsPending == 0)
+				OpenConfirmed(Conn);
+		}
+
+		void OpenConfirmed(TElSSHTunnelConnection Conn)
+		{
+			Conn.FTunnel?.AddConnection(Conn);
+			Conn.FTunnel?.DoOpen(Conn);
+		}
+
+		protected override void ChannelRequestAnswered(TElSSHTunnelConnection Conn, bool Success)
+		{
+			var C = (TElSSHClientTunnelConnection)Conn;
+			if (C.FRequestsPending <= 0)
+				return;
+			if (!Success)
+			{
+				C.FRequestsPending = 0;
+				Conn.FTunnel?.DoError((int)SBSSHConstants.Unit.ERROR_SSH_INVALID_PACKET, Conn.Data);
+				CloseChannel(Conn);
+				return;
+			}
+			if (--C.FRequestsPending == 0)
+				OpenConfirmed(Conn);
+		}
+
+		/// <summary>
+		/// A channel the server opens: forwarded-tcpip for a remote port forward; others are refused.
+		/// </summary>
+		protected void RemoteChannelOpen(TElSSHMessageReader R)
+		{
+			string Type = R.String();
+			int Remote = (int)R.UInt32(), Window = (int)R.UInt32(), MaxPacket = (int)R.UInt32();
+			TElCustomSSHTunnel Target = null;
+			if (Type == "forwarded-tcpip" && FTunnelList != null)
+			{
+				string Address = R.String();
+				int Port = (int)R.UInt32();
+				for (int i = 0; i < FTunnelList.Count; i++)
+					if (FTunnelList.get_Tunnels(i) is TElRemotePortForwardSSHTunnel RT && RT.Port == Port)
+						Target = RT;
+			}
+			if (Target == null)
+			{
+				SendMessage(SSH_MSG_CHANNEL_OPEN_FAILURE, U32(Remote), U32(1), Str("Administratively prohibited"), Str(""));
+				return;
+			}
+			var Conn = new TElSSHClientTunnelConnection();
+			SSH2CreateChannel(Conn, Target);
+			Conn.FRemoteChannel = Remote;
+			Conn.FWindowSize = Window;
+			Conn.FMaxPacketSize = Math.Min(MaxPacket, SSH_MAX_PACKET);
+			SendMessage(SSH_MSG_CHANNEL_OPEN_CONFIRMATION, U32(Remote), U32(Conn.FLocalChannel), U32(SSH_WINDOW_SIZE), U32(SSH_MAX_PACKET));
+			OpenConfirmed(Conn);
+		}
+
+		protected override void DoCloseConnection()
+		{
+			if (!FActive)
+				return;
+			CloseAllChannels();
+			base.DoCloseConnection();
+		}
+
+		#endregion
+
+		public string UserName { get => FUserName; set => FUserName = value; }
+		public string Password { get => FPassword; set => FPassword = value; }
+		public int AuthenticationTypes { get => FAuthenticationTypes; set => FAuthenticationTypes = value; }
+		public bool Authenticated => FAuthenticated;
+		public TElSSHKey ServerKey => FServerKey;
+
+		public event TSSHKeyValidateEvent OnKeyValidate { add => FOnKeyValidate += value; remove => FOnKeyValidate -= value; }
+		public event TSSHAuthenticationFailedEvent OnAuthenticationFailed { add => FOnAuthenticationFailed += value; remove => FOnAuthenticationFailed -= value; }
+		public event TSSHAuthenticationKeyboardEvent OnAuthenticationKeyboard { add => FOnAuthenticationKeyboard += value; remove => FOnAuthenticationKeyboard -= value; }
+		public event TSSHBannerEvent OnBanner { add => FOnBanner += value; remove => FOnBanner -= value; }
+		public event System.EventHandler OnAuthenticationSuccess { add => FOnAuthenticationSuccess += value; remove => FOnAuthenticationSuccess -= value; }
+	}
+}

@@ -1,0 +1,622 @@
+using System;
+using System.Collections;
+using System.Numerics;
+using System.Security.Cryptography;
+using SBUtils;
+using SBStringList;
+using SBSSHKeyStorage;
+
+namespace SBSSHCommon
+{
+	/// <summary>
+	/// The SSH-2 transport that the client and the server share: the identification strings,
+	/// the binary packet protocol (RFC 4253: padding, aes-ctr/cbc encryption, HMAC), the key
+	/// exchange (diffie-hellman-group14/16/1 over SHA-2 or SHA-1) and the keys it derives. Bytes
+	/// go out through OnSend and come in through OnReceive, which DataAvailable calls; the
+	/// descendants handle the messages after the key exchange (HandleMessage).
+	/// </summary>
+	public abstract partial class TElSSHClass : System.ComponentModel.Component, System.IDisposable
+	{
+		protected TSSHSendEvent FOnSend;
+		protected TSSHReceiveEvent FOnReceive;
+		protected TSSHOpenConnectionEvent FOnOpenConnection;
+		protected TSSHCloseConnectionEvent FOnCloseConnection;
+		protected TSSHErrorEvent FOnError;
+		protected TSSHDataEvent FOnDebugData;
+		protected TElSSHCustomKeyStorage FKeyStorage;
+		protected TElSSHTunnelList FTunnelList;
+		protected bool FActive;
+		protected string FSoftwareName = "SecureBlackbox";
+		protected string FRemoteSoftwareName = "";
+		protected string FLocalIdentification = "";
+		protected string FRemoteIdentification = "";
+		protected bool FIdentificationReceived;
+		protected byte[] FInBuffer = new byte[0];
+		protected int FInBufferIndex;
+		protected uint FSendSequence, FRecvSequence;
+		protected byte[] FSessionID;
+		protected byte[] FLocalKexInit, FRemoteKexInit;
+		protected string FKexAlgorithm = "", FServerHostKeyAlgorithm = "";
+		protected string FEncAlgorithmCS = "", FEncAlgorithmSC = "", FMacAlgorithmCS = "", FMacAlgorithmSC = "";
+		protected BigInteger FDHPrivate, FDHPublic;
+		protected byte[] FExchangeHash;
+		protected TElSSHCipherState FEncryptor = new TElSSHCipherState(), FDecryptor = new TElSSHCipherState();
+		protected TElSSHCipherState FPendingEncryptor, FPendingDecryptor;
+		protected bool FIsServer;
+		protected readonly object FSendLock = new object();
+		protected int FPacketLength = -1;
+		protected byte[] FFirstBlock;
+		protected TElStringList FKexAlgorithms, FHostKeyAlgorithms, FEncryptionAlgorithms, FMacAlgorithms;
+		protected int FCloseReason;
+		protected bool FDisposed;
+
+		public const int SSH_MSG_DISCONNECT = 1, SSH_MSG_IGNORE = 2, SSH_MSG_UNIMPLEMENTED = 3, SSH_MSG_DEBUG = 4,
+			SSH_MSG_SERVICE_REQUEST = 5, SSH_MSG_SERVICE_ACCEPT = 6, SSH_MSG_EXT_INFO = 7, SSH_MSG_KEXINIT = 20,
+			SSH_MSG_NEWKEYS = 21, SSH_MSG_KEXDH_INIT = 30, SSH_MSG_KEXDH_REPLY = 31;
+
+		public TElSSHClass() : base()
+		{
+			FKexAlgorithms = Names("diffie-hellman-group14-sha256", "diffie-hellman-group16-sha512", "diffie-hellman-group14-sha1", "diffie-hellman-group1-sha1");
+			FHostKeyAlgorithms = Names("rsa-sha2-256", "rsa-sha2-512", "ssh-rsa");
+			FEncryptionAlgorithms = Names("aes128-ctr", "aes192-ctr", "aes256-ctr", "aes128-cbc", "aes256-cbc");
+			FMacAlgorithms = Names("hmac-sha2-256", "hmac-sha2-512", "hmac-sha1");
+		}
+
+		public TElSSHClass(System.ComponentModel.Component AOwner) : this()
+		{
+		}
+
+		static string Join(TElStringList L)
+		{
+			string[] A = new string[L.Count];
+			for (int i = 0; i < A.Length; i++)
+				A[i] = (string)L[i];
+			return string.Join(",", A);
+		}
+
+		static TElStringList Names(params string[] Items)
+		{
+			TElStringList L = new TElStringList();
+			foreach (string S in Items)
+				L.Add(S);
+			return L;
+		}
+
+		public new virtual void Dispose()
+		{
+			FDisposed = true;
+			base.Dispose();
+		}
+
+		#region Bytes in and out
+
+		protected virtual void DoSend(byte[] Buffer)
+		{
+			if (FOnSend != null)
+				FOnSend(this, Buffer);
+		}
+
+		protected virtual int DoReceive(ref byte[] Buffer, int MaxSize)
+		{
+			int Written = 0;
+			if (FOnReceive != null)
+				FOnReceive(this, ref Buffer, MaxSize, out Written);
+			return Written;
+		}
+
+		protected virtual void DoError(int ErrorCode)
+		{
+			if (FOnError != null)
+				FOnError(this, ErrorCode);
+		}
+
+		/// <summary>
+		/// Takes what OnReceive has for the transport and handles every whole packet in it.
+		/// </summary>
+		public virtual void DataAvailable()
+		{
+			byte[] Buf = new byte[65536];
+			int Read = DoReceive(ref Buf, Buf.Length);
+			if (Read <= 0)
+				return;
+			byte[] NewIn = new byte[FInBuffer.Length - FInBufferIndex + Read];
+			Array.Copy(FInBuffer, FInBufferIndex, NewIn, 0, FInBuffer.Length - FInBufferIndex);
+			Array.Copy(Buf, 0, NewIn, FInBuffer.Length - FInBufferIndex, Read);
+			FInBuffer = NewIn;
+			FInBufferIndex = 0;
+			AnalyseBuffer();
+		}
+
+		/// <summary>
+		/// Reads the peer's identification line, then packets, as far as the buffer goes.
+		/// </summary>
+		protected virtual void AnalyseBuffer()
+		{
+			while (FActive)
+			{
+				if (!FIdentificationReceived)
+				{
+					int Eol = Array.IndexOf(FInBuffer, (byte)10, FInBufferIndex);
+					if (Eol < 0)
+						return;
+					string Line = SBUtils.__Global.StringOfBytes(FInBuffer, FInBufferIndex, Eol - FInBufferIndex).TrimEnd('\r');
+					FInBufferIndex = Eol + 1;
+					if (!Line.StartsWith("SSH-"))
+						continue;
+					if (!Line.StartsWith("SSH-2.0-") && !Line.StartsWith("SSH-1.99-"))
+					{
+						CloseByError(8, "Unsupported protocol version");
+						return;
+					}
+					FRemoteIdentification = Line;
+					FRemoteSoftwareName = Line.Substring(Line.IndexOf('-', 4) + 1);
+					FIdentificationReceived = true;
+					continue;
+				}
+				byte[] Payload = ReadPacket();
+				if (Payload == null)
+					return;
+				DispatchPacket(Payload);
+			}
+		}
+
+		/// <summary>
+		/// One whole packet off the input (decrypted and checked), or null when it isn't all in.
+		/// </summary>
+		protected byte[] ReadPacket()
+		{
+			int Block = FDecryptor.BlockSize;
+			int Avail = FInBuffer.Length - FInBufferIndex;
+			if (FPacketLength < 0)
+			{
+				if (Avail < Block)
+					return null;
+				FFirstBlock = FDecryptor.Transform(FInBuffer, FInBufferIndex, Block);
+				FPacketLength = (int)SBSSHUtils.__Global.ReadLength(FFirstBlock, 0, 4);
+				if (FPacketLength < 5 || FPacketLength > 262144 || (FPacketLength + 4) % Block != 0)
+				{
+					CloseByError(2, SBSSHCommon.Unit.SDisconnectInvalidPacketSize);
+					return null;
+				}
+			}
+			int Total = FPacketLength + 4;
+			if (Avail < Total + FDecryptor.MacSize)
+				return null;
+			byte[] Plain = new byte[Total];
+			Array.Copy(FFirstBlock, Plain, Block);
+			if (Total > Block)
+			{
+				byte[] Rest = FDecryptor.Transform(FInBuffer, FInBufferIndex + Block, Total - Block);
+				Array.Copy(Rest, 0, Plain, Block, Rest.Length);
+			}
+			if (FDecryptor.MacSize > 0)
+			{
+				byte[] Mac = FDecryptor.ComputeMac(FRecvSequence, Plain);
+				for (int i = 0; i < Mac.Length; i++)
+					if (Mac[i] != FInBuffer[FInBufferIndex + Total + i])
+					{
+						CloseByError(5, SBSSHCommon.Unit.SDisconnectInvalidMAC);
+						return null;
+					}
+			}
+			FInBufferIndex += Total + FDecryptor.MacSize;
+			FPacketLength = -1;
+			FRecvSequence++;
+			int Padding = Plain[4];
+			byte[] Payload = new byte[FPacketLength2(Total, Padding)];
+			Array.Copy(Plain, 5, Payload, 0, Payload.Length);
+			return Payload;
+		}
+
+		static int FPacketLength2(int Total, int Padding) => Math.Max(0, Total - 5 - Padding);
+
+		/// <summary>
+		/// Wraps Payload into a packet, encrypts it with the current keys and sends it.
+		/// </summary>
+		protected virtual void SendPacket(byte[] Payload)
+		{
+			lock (FSendLock)
+			{
+				int Block = Math.Max(8, FEncryptor.BlockSize);
+				int Padding = Block - ((Payload.Length + 5) % Block);
+				if (Padding < 4)
+					Padding += Block;
+				byte[] Plain = new byte[Payload.Length + 5 + Padding];
+				byte[] Len = SBUtils.__Global.GetBytes32((uint)(Plain.Length - 4));
+				Array.Copy(Len, Plain, 4);
+				Plain[4] = (byte)Padding;
+				Array.Copy(Payload, 0, Plain, 5, Payload.Length);
+				SBRandom.__Global.SBRndGenerate(Plain, 5 + Payload.Length, Padding);
+				byte[] Mac = FEncryptor.MacSize > 0 ? FEncryptor.ComputeMac(FSendSequence, Plain) : new byte[0];
+				byte[] Cipher = FEncryptor.Transform(Plain, 0, Plain.Length);
+				FSendSequence++;
+				DoSend(SBUtils.__Global.SBConcatArrays(Cipher, Mac));
+			}
+		}
+
+		/// <summary>
+		/// A message of type MsgType followed by the given fields.
+		/// </summary>
+		protected void SendMessage(int MsgType, params byte[][] Fields)
+		{
+			byte[][] All = new byte[Fields.Length + 1][];
+			All[0] = new byte[] { (byte)MsgType };
+			Array.Copy(Fields, 0, All, 1, Fields.Length);
+			SendPacket(SBUtils.__Global.SBConcatMultipleArrays(All));
+		}
+
+		protected static byte[] Str(string S) => SBSSHUtils.__Global.WriteString(SBUtils.__Global.StrToUTF8(S), false);
+		protected static byte[] Str(byte[] S) => SBSSHUtils.__Global.WriteString(S, false);
+		protected static byte[] U32(long V) => SBUtils.__Global.GetBytes32((uint)V);
+		protected static byte[] Bool(bool V) => new byte[] { (byte)(V ? 1 : 0) };
+		protected static byte[] MPInt(BigInteger V) => Str(BigEndian(V));
+
+		protected static byte[] BigEndian(BigInteger V)
+		{
+			byte[] L = V.ToByteArray();
+			Array.Reverse(L);
+			return L;
+		}
+
+		protected static BigInteger FromBigEndian(byte[] B)
+		{
+			byte[] L = new byte[B.Length + 1];
+			for (int i = 0; i < B.Length; i++)
+				L[i] = B[B.Length - 1 - i];
+			return new BigInteger(L);
+		}
+
+		/// <summary>
+		/// A reader over a message's fields, in order.
+		/// </summary>
+		protected class TElSSHMessageReader
+		{
+			readonly byte[] FData;
+			int FPos;
+			public TElSSHMessageReader(byte[] Data, int Start) { FData = Data; FPos = Start; }
+			public byte Byte() => FData[FPos++];
+			public bool Boolean() => FData[FPos++] != 0;
+			public uint UInt32() { uint V = SBSSHUtils.__Global.ReadLength(FData, FPos, FData.Length - FPos); FPos += 4; return V; }
+			public byte[] Bytes()
+			{
+				int L = (int)UInt32();
+				if (L < 0 || FPos + L > FData.Length)
+					throw new EElSSHException(SBSSHCommon.Unit.SInvalidSize);
+				byte[] R = new byte[L];
+				Array.Copy(FData, FPos, R, 0, L);
+				FPos += L;
+				return R;
+			}
+			public string String() => SBUtils.__Global.UTF8ToStr(Bytes());
+			public BigInteger MPInt() => FromBigEndian(Bytes());
+			public bool EOF => FPos >= FData.Length;
+		}
+
+		#endregion
+
+		#region Connection, key exchange
+
+		protected virtual void SendIdentificationString()
+		{
+			FLocalIdentification = "SSH-2.0-" + FSoftwareName.Replace(' ', '_');
+			DoSend(SBUtils.__Global.BytesOfString(FLocalIdentification + "\r\n"));
+		}
+
+		protected void InitializeTransport()
+		{
+			FActive = true;
+			FIdentificationReceived = false;
+			FInBuffer = new byte[0];
+			FInBufferIndex = 0;
+			FPacketLength = -1;
+			FSendSequence = FRecvSequence = 0;
+			FSessionID = null;
+			FEncryptor = new TElSSHCipherState();
+			FDecryptor = new TElSSHCipherState();
+			SendIdentificationString();
+			SSH2SendKexInit();
+		}
+
+		protected void SSH2SendKexInit()
+		{
+			byte[] Cookie = new byte[16];
+			SBRandom.__Global.SBRndGenerate(Cookie, 0, 16);
+			string Enc = Join(FEncryptionAlgorithms), Mac = Join(FMacAlgorithms);
+			FLocalKexInit = SBUtils.__Global.SBConcatMultipleArrays(new byte[][] { new byte[] { SSH_MSG_KEXINIT }, Cookie,
+				Str(Join(FKexAlgorithms) + (FIsServer ? "" : ",ext-info-c")), Str(Join(FHostKeyAlgorithms)), Str(Enc), Str(Enc), Str(Mac), Str(Mac),
+				Str("none"), Str("none"), Str(""), Str(""), Bool(false), U32(0) });
+			SendPacket(FLocalKexInit);
+		}
+
+		/// <summary>
+		/// The first of the client's names that the server also has.
+		/// </summary>
+		protected string Negotiate(string Client, string Server, string What)
+		{
+			string[] S = Server.Split(',');
+			foreach (string C in Client.Split(','))
+				if (Array.IndexOf(S, C) >= 0)
+					return C;
+			throw new EElSSHException("No matching " + What + " algorithm: " + Client + " / " + Server);
+		}
+
+		protected virtual void ParseKexInit(byte[] Payload)
+		{
+			FRemoteKexInit = Payload;
+			var R = new TElSSHMessageReader(Payload, 17);
+			string Kex = R.String(), HostKey = R.String(), EncCS = R.String(), EncSC = R.String(), MacCS = R.String(), MacSC = R.String();
+			var LR = new TElSSHMessageReader(FLocalKexInit, 17);
+			string LKex = LR.String(), LHostKey = LR.String(), LEncCS = LR.String(), LEncSC = LR.String(), LMacCS = LR.String(), LMacSC = LR.String();
+			if (FIsServer)
+			{
+				FKexAlgorithm = Negotiate(Kex, LKex, "key exchange");
+				FServerHostKeyAlgorithm = Negotiate(HostKey, LHostKey, "host key");
+				FEncAlgorithmCS = Negotiate(EncCS, LEncCS, "cipher"); FEncAlgorithmSC = Negotiate(EncSC, LEncSC, "cipher");
+				FMacAlgorithmCS = Negotiate(MacCS, LMacCS, "MAC"); FMacAlgorithmSC = Negotiate(MacSC, LMacSC, "MAC");
+			}
+			else
+			{
+				FKexAlgorithm = Negotiate(LKex, Kex, "key exchange");
+				FServerHostKeyAlgorithm = Negotiate(LHostKey, HostKey, "host key");
+				FEncAlgorithmCS = Negotiate(LEncCS, EncCS, "cipher"); FEncAlgorithmSC = Negotiate(LEncSC, EncSC, "cipher");
+				FMacAlgorithmCS = Negotiate(LMacCS, MacCS, "MAC"); FMacAlgorithmSC = Negotiate(LMacSC, MacSC, "MAC");
+			}
+		}
+
+		/// <summary>
+		/// The group of the negotiated key exchange (RFC 3526 / RFC 2409 primes; generator 2).
+		/// </summary>
+		protected BigInteger DHPrime()
+		{
+			return FKexAlgorithm.StartsWith("diffie-hellman-group16") ? FromHex(__Global.SSH_DH_GROUP16_PRIME)
+				: FKexAlgorithm.StartsWith("diffie-hellman-group1-") ? FromHex(__Global.SSH_DH_GROUP1_PRIME) : FromHex(__Global.SSH_DH_GROUP14_PRIME);
+		}
+
+		static BigInteger FromHex(string Hex) => BigInteger.Parse("0" + Hex, System.Globalization.NumberStyles.HexNumber);
+
+		protected void GenerateDHKey()
+		{
+			BigInteger P = DHPrime();
+			byte[] X = new byte[64];
+			SBRandom.__Global.SBRndGenerate(X, 0, X.Length);
+			FDHPrivate = FromBigEndian(X) + 2;
+			FDHPublic = BigInteger.ModPow(2, FDHPrivate, P);
+		}
+
+		protected HashAlgorithm KexHash()
+		{
+			if (FKexAlgorithm.EndsWith("sha512")) return SHA512.Create();
+			if (FKexAlgorithm.EndsWith("sha256")) return SHA256.Create();
+			return SHA1.Create();
+		}
+
+		/// <summary>
+		/// H of RFC 4253 section 8 for the client's e, the server's f and the shared K.
+		/// </summary>
+		protected byte[] ComputeExchangeHash(byte[] HostKeyBlob, BigInteger E, BigInteger F, BigInteger K)
+		{
+			string VC = FIsServer ? FRemoteIdentification : FLocalIdentification;
+			string VS = FIsServer ? FLocalIdentification : FRemoteIdentification;
+			byte[] IC = FIsServer ? FRemoteKexInit : FLocalKexInit, IS = FIsServer ? FLocalKexInit : FRemoteKexInit;
+			byte[] Data = SBUtils.__Global.SBConcatMultipleArrays(new byte[][] { Str(VC), Str(VS), Str(IC), Str(IS), Str(HostKeyBlob), MPInt(E), MPInt(F), MPInt(K) });
+			using (HashAlgorithm H = KexHash())
+				return H.ComputeHash(Data);
+		}
+
+		/// <summary>
+		/// Derives the keys of both directions from K and H (RFC 4253 section 7.2); they take
+		/// effect when NEWKEYS is sent or received.
+		/// </summary>
+		protected void DeriveKeys(BigInteger K)
+		{
+			if (FSessionID == null)
+				FSessionID = FExchangeHash;
+			byte[] KB = MPInt(K);
+			Func<char, int, byte[]> Key = (Letter, Size) =>
+			{
+				byte[] Res;
+				using (HashAlgorithm H = KexHash())
+					Res = H.ComputeHash(SBUtils.__Global.SBConcatMultipleArrays(new byte[][] { KB, FExchangeHash, new byte[] { (byte)Letter }, FSessionID }));
+				while (Res.Length < Size)
+					using (HashAlgorithm H = KexHash())
+						Res = SBUtils.__Global.SBConcatArrays(Res, H.ComputeHash(SBUtils.__Global.SBConcatMultipleArrays(new byte[][] { KB, FExchangeHash, Res })));
+				Array.Resize(ref Res, Size);
+				return Res;
+			};
+			var CS = new TElSSHCipherState(FEncAlgorithmCS, FMacAlgorithmCS);
+			var SC = new TElSSHCipherState(FEncAlgorithmSC, FMacAlgorithmSC);
+			CS.Init(Key('A', CS.BlockSize), Key('C', CS.KeySize), Key('E', CS.MacKeySize), true);
+			SC.Init(Key('B', SC.BlockSize), Key('D', SC.KeySize), Key('F', SC.MacKeySize), true);
+			var CSd = new TElSSHCipherState(FEncAlgorithmCS, FMacAlgorithmCS);
+			var SCd = new TElSSHCipherState(FEncAlgorithmSC, FMacAlgorithmSC);
+			CSd.Init(Key('A', CS.BlockSize), Key('C', CS.KeySize), Key('E', CS.MacKeySize), false);
+			SCd.Init(Key('B', SC.BlockSize), Key('D', SC.KeySize), Key('F', SC.MacKeySize), false);
+			FPendingEncryptor = FIsServer ? SC : CS;
+			FPendingDecryptor = FIsServer ? CSd : SCd;
+		}
+
+		protected void SendNewKeys()
+		{
+			SendMessage(SSH_MSG_NEWKEYS);
+			FEncryptor = FPendingEncryptor;
+		}
+
+		/// <summary>
+		/// Handles the transport's own messages and hands the rest to HandleMessage.
+		/// </summary>
+		protected virtual void DispatchPacket(byte[] Payload)
+		{
+			if (Payload.Length == 0)
+				return;
+			switch (Payload[0])
+			{
+				case SSH_MSG_IGNORE:
+				case SSH_MSG_DEBUG:
+				case SSH_MSG_UNIMPLEMENTED:
+					return;
+				case SSH_MSG_DISCONNECT:
+					{
+						var R = new TElSSHMessageReader(Payload, 1);
+						FCloseReason = (int)R.UInt32();
+						DoCloseConnection();
+						return;
+					}
+				case SSH_MSG_KEXINIT:
+					if (FLocalKexInit == null || FExchangeHash != null && FPendingEncryptor == null)
+						SSH2SendKexInit();
+					ParseKexInit(Payload);
+					KexInitReceived();
+					return;
+				case SSH_MSG_NEWKEYS:
+					FDecryptor = FPendingDecryptor;
+					FPendingDecryptor = null;
+					NewKeysReceived();
+					return;
+			}
+			HandleMessage(Payload);
+		}
+
+		/// <summary>
+		/// Starts the side's part of the key exchange once both KEXINITs are known.
+		/// </summary>
+		protected abstract void KexInitReceived();
+
+		protected abstract void NewKeysReceived();
+
+		protected abstract void HandleMessage(byte[] Payload);
+
+		protected void SendDisconnect(int Reason, string Description)
+		{
+			try
+			{
+				SendMessage(SSH_MSG_DISCONNECT, U32(Reason), Str(Description), Str(""));
+			}
+			catch (Exception E) when (!SBUtils.__Global.DefaultExceptionHandler(E))
+			{
+			}
+		}
+
+		/// <summary>
+		/// Tells the peer why, raises OnError and closes the connection.
+		/// </summary>
+		protected virtual void CloseByError(int ErrorCode, string Description)
+		{
+			if (!FActive)
+				return;
+			SendDisconnect(ErrorCode, Description);
+			FCloseReason = ErrorCode;
+			DoError(ErrorCode);
+			DoCloseConnection();
+		}
+
+		protected virtual void DoCloseConnection()
+		{
+			if (!FActive)
+				return;
+			FActive = false;
+			if (FOnCloseConnection != null)
+				FOnCloseConnection(this);
+		}
+
+		protected virtual void DoOpenConnection()
+		{
+			if (FOnOpenConnection != null)
+				FOnOpenConnection(this);
+		}
+
+		#endregion
+
+		public bool Active => FActive;
+		public string SoftwareName { get => FSoftwareName; set => FSoftwareName = value; }
+		public string ServerSoftwareName => FRemoteSoftwareName;
+		public int ServerCloseReason => FCloseReason;
+		public TElSSHCustomKeyStorage KeyStorage { get => FKeyStorage; set => FKeyStorage = value; }
+		public TElSSHTunnelList TunnelList { get => FTunnelList; set => FTunnelList = value; }
+		public string KexAlgorithm => FKexAlgorithm;
+		public string EncryptionAlgorithmClientToServer => FEncAlgorithmCS;
+		public string EncryptionAlgorithmServerToClient => FEncAlgorithmSC;
+		public string MacAlgorithmClientToServer => FMacAlgorithmCS;
+		public TElStringList KexAlgorithms => FKexAlgorithms;
+		public TElStringList EncryptionAlgorithms => FEncryptionAlgorithms;
+		public TElStringList MacAlgorithms => FMacAlgorithms;
+		public TElStringList HostKeyAlgorithms => FHostKeyAlgorithms;
+
+		public event TSSHSendEvent OnSend { add => FOnSend += value; remove => FOnSend -= value; }
+		public event TSSHReceiveEvent OnReceive { add => FOnReceive += value; remove => FOnReceive -= value; }
+		public event TSSHOpenConnectionEvent OnOpenConnection { add => FOnOpenConnection += value; remove => FOnOpenConnection -= value; }
+		public event TSSHCloseConnectionEvent OnCloseConnection { add => FOnCloseConnection += value; remove => FOnCloseConnection -= value; }
+		public event TSSHErrorEvent OnError { add => FOnError += value; remove => FOnError -= value; }
+	}
+
+	/// <summary>
+	/// The cipher and MAC of one direction; none until the first key exchange ends.
+	/// </summary>
+	public class TElSSHCipherState
+	{
+		readonly string FCipher = "none", FMac = "none";
+		ICryptoTransform FEcb;
+		byte[] FCounter, FIV;
+		HMAC FHmac;
+		bool FEncrypt;
+
+		public TElSSHCipherState() { }
+
+		public TElSSHCipherState(string Cipher, string Mac) { FCipher = Cipher; FMac = Mac; }
+
+		public int BlockSize => FCipher == "none" ? 8 : 16;
+		public int KeySize => FCipher.StartsWith("aes256") ? 32 : FCipher.StartsWith("aes192") ? 24 : 16;
+		public int MacKeySize => FMac == "hmac-sha2-512" ? 64 : FMac == "hmac-sha2-256" ? 32 : 20;
+		public int MacSize => FHmac == null ? 0 : FHmac.HashSize / 8;
+
+		public void Init(byte[] IV, byte[] Key, byte[] MacKey, bool Encrypt)
+		{
+			FEncrypt = Encrypt;
+			Aes A = Aes.Create();
+			A.Mode = CipherMode.ECB;
+			A.Padding = PaddingMode.None;
+			A.Key = Key;
+			bool Ctr = FCipher.EndsWith("-ctr");
+			FEcb = Ctr || Encrypt ? A.CreateEncryptor() : A.CreateDecryptor();
+			if (Ctr) FCounter = IV; else FIV = IV;
+			FHmac = FMac == "hmac-sha2-512" ? new HMACSHA512(MacKey) : FMac == "hmac-sha2-256" ? (HMAC)new HMACSHA256(MacKey) : new HMACSHA1(MacKey);
+		}
+
+		public byte[] Transform(byte[] Data, int Offset, int Count)
+		{
+			byte[] Res = new byte[Count];
+			if (FEcb == null)
+			{
+				Array.Copy(Data, Offset, Res, 0, Count);
+				return Res;
+			}
+			byte[] Block = new byte[16], Out = new byte[16];
+			for (int i = 0; i < Count; i += 16)
+			{
+				if (FCounter != null)
+				{
+					FEcb.TransformBlock(FCounter, 0, 16, Out, 0);
+					for (int j = 0; j < 16; j++)
+						Res[i + j] = (byte)(Data[Offset + i + j] ^ Out[j]);
+					for (int j = 15; j >= 0 && ++FCounter[j] == 0; j--) { }
+				}
+				else if (FEncrypt)
+				{
+					for (int j = 0; j < 16; j++)
+						Block[j] = (byte)(Data[Offset + i + j] ^ FIV[j]);
+					FEcb.TransformBlock(Block, 0, 16, Res, i);
+					Array.Copy(Res, i, FIV, 0, 16);
+				}
+				else
+				{
+					FEcb.TransformBlock(Data, Offset + i, 16, Out, 0);
+					for (int j = 0; j < 16; j++)
+						Res[i + j] = (byte)(Out[j] ^ FIV[j]);
+					Array.Copy(Data, Offset + i, FIV, 0, 16);
+				}
+			}
+			return Res;
+		}
+
+		public byte[] ComputeMac(uint Sequence, byte[] Plain) => FHmac.ComputeHash(SBUtils.__Global.SBConcatArrays(SBUtils.__Global.GetBytes32(Sequence), Plain));
+	}
+}

@@ -1,0 +1,28 @@
+// The single class-reference object of each class of this unit, set by its class constructor.
+namespace SBSSHTerm
+{
+	partial class TElTerminalInfo
+	{
+		public partial class MetaTElTerminalInfo
+		{
+			internal static MetaTElTerminalInfo br;
+		}
+	}
+
+	partial class EElTerminalException
+	{
+		public partial class MetaEElTerminalException
+		{
+			internal static MetaEElTerminalException bs;
+		}
+	}
+
+	partial class TSBChangeNotification
+	{
+		protected internal partial class MetaTSBChangeNotification
+		{
+			internal static MetaTSBChangeNotification bt;
+		}
+	}
+
+}
