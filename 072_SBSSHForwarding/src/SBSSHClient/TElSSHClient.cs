@@ -74,19 +74,6 @@ namespace SBSSHClient
 			InitializeTransport();
 		}
 
-		/// <summary>
-		/// Ends the connection: closes the channels and, unless Forced, says goodbye to the server.
-		/// </summary>
-		public void Close(bool Forced)
-		{
-			if (!FActive)
-				return;
-			if (!Forced)
-				SendDisconnect(11, "Closed by user");
-			CloseAllChannels();
-			DoCloseConnection();
-		}
-
 		protected override void KexInitReceived()
 		{
 			GenerateDHKey();
@@ -359,7 +346,7 @@ namespace SBSSHClient
 			if (!Confirmed)
 			{
 				lock (FChannels)
-					FChannels.Remove(Conn.FLocalChannel);
+					FChannels.Remove(Conn);
 				R.UInt32();
 				Conn.FTunnel?.DoError((int)SBSSHConstants.Unit.ERROR_SSH_SERVICE_NOT_AVAILABLE, Conn.Data);
 				return;

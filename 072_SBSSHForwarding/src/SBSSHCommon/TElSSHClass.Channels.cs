@@ -18,13 +18,16 @@ namespace SBSSHCommon
 
 		protected const int SSH_WINDOW_SIZE = 2097152, SSH_MAX_PACKET = 32768;
 
-		protected Hashtable FChannels = new Hashtable();
+		protected ArrayList FChannels = new ArrayList();
 		protected int FNextChannel;
 
 		protected TElSSHTunnelConnection SSH2GetTunnelConnectionByLocalChannel(int Channel)
 		{
 			lock (FChannels)
-				return FChannels[Channel] as TElSSHTunnelConnection;
+				foreach (TElSSHTunnelConnection C in FChannels)
+					if (C.FLocalChannel == Channel)
+						return C;
+			return null;
 		}
 
 		/// <summary>
@@ -38,7 +41,7 @@ namespace SBSSHCommon
 				Conn.FParent = this;
 				Conn.FTunnel = Tunnel;
 				Conn.FLocalWindowSize = SSH_WINDOW_SIZE;
-				FChannels[Conn.FLocalChannel] = Conn;
+				FChannels.Add(Conn);
 			}
 		}
 
@@ -93,7 +96,7 @@ namespace SBSSHCommon
 		protected void ChannelClosed(TElSSHTunnelConnection Conn)
 		{
 			lock (FChannels)
-				FChannels.Remove(Conn.FLocalChannel);
+				FChannels.Remove(Conn);
 			Conn.DoClose(Conn.FCloseType);
 			Conn.FTunnel?.DoClose(Conn);
 		}
@@ -105,7 +108,7 @@ namespace SBSSHCommon
 		{
 			object[] Conns;
 			lock (FChannels)
-				Conns = new ArrayList(FChannels.Values).ToArray();
+				Conns = FChannels.ToArray();
 			foreach (TElSSHTunnelConnection C in Conns)
 			{
 				C.FRemoteChannelClosed = true;

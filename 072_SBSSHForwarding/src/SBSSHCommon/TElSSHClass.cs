@@ -31,8 +31,9 @@ namespace SBSSHCommon
 		protected string FLocalIdentification = "";
 		protected string FRemoteIdentification = "";
 		protected bool FIdentificationReceived;
-		protected byte[] FInBuffer = new byte[0];
-		protected int FInBufferIndex;
+		protected byte[] FInBuffer = new byte[0], FRecvBuffer;
+		protected int FInBufferIndex, FInBufferNeeded;
+		protected SBSharedResource.TElSharedResource FSharedResource = new SBSharedResource.TElSharedResource();
 		protected uint FSendSequence, FRecvSequence;
 		protected byte[] FSessionID;
 		protected byte[] FLocalKexInit, FRemoteKexInit;
@@ -96,12 +97,11 @@ namespace SBSSHCommon
 				FOnSend(this, Buffer);
 		}
 
-		protected virtual int DoReceive(ref byte[] Buffer, int MaxSize)
+		protected virtual void DoReceive(ref byte[] Buffer, int MaxSize, ref int Written)
 		{
-			int Written = 0;
+			Written = 0;
 			if (FOnReceive != null)
 				FOnReceive(this, ref Buffer, MaxSize, out Written);
-			return Written;
 		}
 
 		protected virtual void DoError(int ErrorCode)
@@ -110,37 +110,59 @@ namespace SBSSHCommon
 				FOnError(this, ErrorCode);
 		}
 
+		protected SBSharedResource.TElSharedResource GetSharedResource() => FSharedResource;
+
 		/// <summary>
-		/// Takes what OnReceive has for the transport and handles every whole packet in it.
+		/// Asks OnReceive for the bytes the transport still wants (FInBufferNeeded), adds them to
+		/// FInBuffer and handles what is complete.
 		/// </summary>
 		public virtual void DataAvailable()
 		{
-			byte[] Buf = new byte[65536];
-			int Read = DoReceive(ref Buf, Buf.Length);
-			if (Read <= 0)
-				return;
-			byte[] NewIn = new byte[FInBuffer.Length - FInBufferIndex + Read];
-			Array.Copy(FInBuffer, FInBufferIndex, NewIn, 0, FInBuffer.Length - FInBufferIndex);
-			Array.Copy(Buf, 0, NewIn, FInBuffer.Length - FInBufferIndex, Read);
-			FInBuffer = NewIn;
-			FInBufferIndex = 0;
-			AnalyseBuffer();
+			int Received = 0;
+			FSharedResource.WaitToWrite();
+			try
+			{
+				if (FInBufferNeeded <= 0)
+					return;
+				if (FInBuffer.Length < FInBufferIndex + FInBufferNeeded)
+					Array.Resize(ref FInBuffer, FInBufferIndex + FInBufferNeeded);
+				if (FRecvBuffer == null || FRecvBuffer.Length < FInBufferNeeded)
+					FRecvBuffer = new byte[FInBufferNeeded];
+				DoReceive(ref FRecvBuffer, FInBufferNeeded, ref Received);
+				Received = Math.Min(Received, FInBufferNeeded);
+				if (Received <= 0)
+					return;
+				Array.Copy(FRecvBuffer, 0, FInBuffer, FInBufferIndex, Received);
+				FInBufferIndex += Received;
+				FInBufferNeeded -= Received;
+				if (FInBufferNeeded <= 0)
+					AnalyseBuffer();
+			}
+			finally
+			{
+				FSharedResource.Done();
+			}
 		}
 
 		/// <summary>
-		/// Reads the peer's identification line, then packets, as far as the buffer goes.
+		/// Handles the peer's identification line, then every whole packet among the FInBufferIndex
+		/// bytes of FInBuffer; keeps the rest and sets FInBufferNeeded to what the next unit lacks.
 		/// </summary>
 		protected virtual void AnalyseBuffer()
 		{
+			int Pos = 0, Need = 1;
 			while (FActive)
 			{
 				if (!FIdentificationReceived)
 				{
-					int Eol = Array.IndexOf(FInBuffer, (byte)10, FInBufferIndex);
+					int Eol = Array.IndexOf(FInBuffer, (byte)10, Pos, FInBufferIndex - Pos);
 					if (Eol < 0)
-						return;
-					string Line = SBUtils.__Global.StringOfBytes(FInBuffer, FInBufferIndex, Eol - FInBufferIndex).TrimEnd('\r');
-					FInBufferIndex = Eol + 1;
+					{
+						Need = 1;
+						break;
+					}
+					string Line = SBUtils.__Global.StringOfBytes(FInBuffer, Pos, Eol - Pos).TrimEnd('\r');
+					Pos = Eol + 1;
 					if (!Line.StartsWith("SSH-"))
 						continue;
 					if (!Line.StartsWith("SSH-2.0-") && !Line.StartsWith("SSH-1.99-"))
@@ -153,25 +175,34 @@ namespace SBSSHCommon
 					FIdentificationReceived = true;
 					continue;
 				}
-				byte[] Payload = ReadPacket();
+				byte[] Payload = ReadPacket(ref Pos, out Need);
 				if (Payload == null)
-					return;
+					break;
 				DispatchPacket(Payload);
 			}
+			if (Pos > 0 && FInBufferIndex > Pos)
+				Array.Copy(FInBuffer, Pos, FInBuffer, 0, FInBufferIndex - Pos);
+			FInBufferIndex = Math.Max(0, FInBufferIndex - Pos);
+			FInBufferNeeded = Math.Max(1, Need);
 		}
 
 		/// <summary>
-		/// One whole packet off the input (decrypted and checked), or null when it isn't all in.
+		/// One whole packet at Pos (decrypted and checked), or null with Need set to the bytes
+		/// it still lacks.
 		/// </summary>
-		protected byte[] ReadPacket()
+		protected byte[] ReadPacket(ref int Pos, out int Need)
 		{
 			int Block = FDecryptor.BlockSize;
-			int Avail = FInBuffer.Length - FInBufferIndex;
+			int Avail = FInBufferIndex - Pos;
+			Need = 0;
 			if (FPacketLength < 0)
 			{
 				if (Avail < Block)
+				{
+					Need = Block - Avail;
 					return null;
-				FFirstBlock = FDecryptor.Transform(FInBuffer, FInBufferIndex, Block);
+				}
+				FFirstBlock = FDecryptor.Transform(FInBuffer, Pos, Block);
 				FPacketLength = (int)SBSSHUtils.__Global.ReadLength(FFirstBlock, 0, 4);
 				if (FPacketLength < 5 || FPacketLength > 262144 || (FPacketLength + 4) % Block != 0)
 				{
@@ -181,25 +212,28 @@ namespace SBSSHCommon
 			}
 			int Total = FPacketLength + 4;
 			if (Avail < Total + FDecryptor.MacSize)
+			{
+				Need = Total + FDecryptor.MacSize - Avail;
 				return null;
+			}
 			byte[] Plain = new byte[Total];
 			Array.Copy(FFirstBlock, Plain, Block);
 			if (Total > Block)
 			{
-				byte[] Rest = FDecryptor.Transform(FInBuffer, FInBufferIndex + Block, Total - Block);
+				byte[] Rest = FDecryptor.Transform(FInBuffer, Pos + Block, Total - Block);
 				Array.Copy(Rest, 0, Plain, Block, Rest.Length);
 			}
 			if (FDecryptor.MacSize > 0)
 			{
 				byte[] Mac = FDecryptor.ComputeMac(FRecvSequence, Plain);
 				for (int i = 0; i < Mac.Length; i++)
-					if (Mac[i] != FInBuffer[FInBufferIndex + Total + i])
+					if (Mac[i] != FInBuffer[Pos + Total + i])
 					{
 						CloseByError(5, SBSSHCommon.Unit.SDisconnectInvalidMAC);
 						return null;
 					}
 			}
-			FInBufferIndex += Total + FDecryptor.MacSize;
+			Pos += Total + FDecryptor.MacSize;
 			FPacketLength = -1;
 			FRecvSequence++;
 			int Padding = Plain[4];
@@ -308,6 +342,7 @@ namespace SBSSHCommon
 			FIdentificationReceived = false;
 			FInBuffer = new byte[0];
 			FInBufferIndex = 0;
+			FInBufferNeeded = 1;
 			FPacketLength = -1;
 			FSendSequence = FRecvSequence = 0;
 			FSessionID = null;
@@ -507,6 +542,35 @@ namespace SBSSHCommon
 			FCloseReason = ErrorCode;
 			DoError(ErrorCode);
 			DoCloseConnection();
+		}
+
+		/// <summary>
+		/// Ends the connection: closes the channels and, unless Forced, says goodbye to the peer.
+		/// </summary>
+		public virtual void Close(bool Forced)
+		{
+			if (!FActive)
+				return;
+			if (!Forced)
+				SendDisconnect(11, "Closed by user");
+			CloseAllChannels();
+			DoCloseConnection();
+		}
+
+		/// <summary>
+		/// Starts a new key exchange on the open connection.
+		/// </summary>
+		public virtual void RenegotiateCiphers()
+		{
+			FSharedResource.WaitToWrite();
+			try
+			{
+				SSH2SendKexInit();
+			}
+			finally
+			{
+				FSharedResource.Done();
+			}
 		}
 
 		protected virtual void DoCloseConnection()
