@@ -108,11 +108,12 @@ namespace SBMD
 			long Saved = Context.Size;
 			HashMD5(ref Context, Pad, 0, (uint)Pad.Length);
 			Context.Size = Saved;
-			uint[] H = new uint[] { Context.A, Context.B, Context.C, Context.D };
-			byte[] Digest = new byte[16];
-			for (int i = 0; i < 16; i++)
-				Digest[i] = (byte)(H[i >> 2] >> (8 * (i & 3)));
-			return new TMessageDigest128(Digest);
+			TMessageDigest128 Result;
+			Result.A = Context.A;
+			Result.B = Context.B;
+			Result.C = Context.C;
+			Result.D = Context.D;
+			return Result;
 		}
 
 		public static TMessageDigest128 HashMD5(byte[] Buffer, int StartIndex, uint Size)
@@ -209,7 +210,7 @@ namespace SBMD
 			Context.BufSize = 0;
 			byte[] Checksum = (byte[])Context.Checksum.Clone();
 			CompressMD2(ref Context, Checksum, 0);
-			return new TMessageDigest128(Context.State);
+			return SBUtils.__Global.ByteArrayToStructure<TMessageDigest128>(Context.State);
 		}
 
 		public static TMessageDigest128 HashMD2(byte[] Buffer, int StartIndex, int Count)
