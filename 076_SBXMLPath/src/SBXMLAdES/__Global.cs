@@ -18,7 +18,8 @@ namespace SBXMLAdES {
 //
 
 [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-public class __Global {
+public partial class __Global {
+#if KEPT_OUT_REPEAT // repeat of a member of SBXMLAdES.__Global; the copy built is 077_SBXMLAdES/src/SBXMLAdES/SBXMLAdES.Unit.cs
 	public const short XAdES = 1;
 	public const short XAdES_BES = 2;
 	public const short XAdES_EPES = 3;
@@ -94,6 +95,7 @@ public class __Global {
 				return "http://uri.etsi.org/01903/v1.1.1#SignedProperties";
 		}
 	}
+#endif
 
 	/// <summary>
 	/// Writes the value as xsd:dateTime with milliseconds and a "Z" suffix, for example
@@ -313,6 +315,7 @@ public class __Global {
 		return result;
 	}
 
+#if KEPT_OUT_REPEAT // repeat of a member of SBXMLAdES.__Global; the copy built is 077_SBXMLAdES/src/SBXMLAdES/SBXMLAdES.Unit.cs
 	/// <summary>
 	/// Builds the timestamp class that matches the version, loads it, and appends it to the list.
 	/// Only after a successful Add does the list own the object. On failure the new object is freed
@@ -415,8 +418,10 @@ public class __Global {
 
 		return result;
 	}
+#endif
 }
 
+#if KEPT_OUT_REPEAT // repeat; the copy built is 077_SBXMLAdES/src/SBXMLAdES
 	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
 	public class Unit : __Global {
 		public Unit() {
@@ -907,4 +912,5 @@ public class __Global {
 			}
 		}
 	}
+#endif
 }

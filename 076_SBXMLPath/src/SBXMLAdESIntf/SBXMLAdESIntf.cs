@@ -33,8 +33,9 @@ using Org.Mentalis.Security.Cryptography;
 namespace SBXMLAdESIntf
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class __Global
+	public partial class __Global
 	{
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLAdESIntf/SBXMLAdESConsts.cs
 		/// <summary>
 		/// These identifiers select an optional signed property. They are plain values, not bit
 		/// flags.
@@ -51,12 +52,15 @@ namespace SBXMLAdESIntf
 		internal const int TSP_ARCHIVE = 7;
 		internal const int TSP_ALL_DATA_OBJ = 8;
 		internal const int TSP_I_DATA_OBJ = 16;
+#endif
 		
 	}
 	
+#if KEPT_OUT_REPEAT // repeat; the copy built is in 077_SBXMLAdES/src/SBXMLAdESIntf
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public class Unit : __Global
 	{}
+#endif
 	
 }
 

@@ -22,8 +22,9 @@ using SBPublicKeyCrypto;
 
 namespace SBXMLEnc
 {
-	public class __Global
+	public partial class __Global
 	{
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLEnc/SBXMLEncCFG.cs
 		public static void Initialize()
 		{
 		}
@@ -59,8 +60,10 @@ namespace SBXMLEnc
 		public const int SB_XML_ENC_ERROR_KEK_INVALID_KEY_DATA = 34131;
 		
 		public const int SB_XML_ENC_ERROR_UNKNOWN = 34303;
+#endif
 	}
 	
+#if KEPT_OUT_REPEAT // repeat; the copy built is in 077_SBXMLAdES/src/SBXMLEnc
 	public class Unit : __Global
 	{
 	}
@@ -562,6 +565,7 @@ namespace SBXMLEnc
 			}
 		}
 	}
+#endif
 }
 namespace SBXMLSec
 {

@@ -22,8 +22,9 @@ using SBTypes;
 namespace SBXMLSec
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-public class __Global 
+public partial class __Global 
 {
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLSec/__Global.cs
 // DigestMethods
 public const short xdmMD5 = 0;
 public const short xdmSHA1 = 1;
@@ -92,6 +93,7 @@ public const short xwmAES256 = 3;
 // SignatureComputationModes
 public const short xscDSIG = 0;
 public const short xscEBICS = 1;
+#endif
 
 // DOM node types
 private const int ntElement = 1;
@@ -220,6 +222,7 @@ string Result = "";
 	return Result;
 }
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLSec/__Global.cs
 /// <summary>
 /// Strips leading zero bytes to get the minimal big-endian form, so {0,0,1,2} becomes {1,2}. An
 /// all-zero input becomes empty, and input without leading zeros is returned as the same array.
@@ -258,6 +261,7 @@ byte[] Result = default(byte[]);
 	
 	return Result;
 }
+#endif
 
 /// <summary>
 /// Appends Text to Element as text nodes. Each '&lt;' and '&amp;' becomes an "lt" or "amp" entity
@@ -514,6 +518,7 @@ TElXMLDOMElement Result = null;
         return Result;
 }
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLSec/__Global.cs
 public static TElXMLDOMElement FindChildElementEnc(TElXMLDOMElement Element, string Name)
 {
         return FindChildElement(Element, Name, "http://www.w3.org/2001/04/xmlenc#", "xenc");
@@ -528,6 +533,7 @@ public static TElXMLDOMElement FindChildElementXAdES(TElXMLDOMElement Element, s
 {
         return FindChildElement(Element, Name, NamespaceURI, "");
 }
+#endif
 
 /// <summary>
 /// Checks the "Id", "id" and "ID" attributes on RootElement itself, then searches its descendants
@@ -565,6 +571,7 @@ public static TElXMLDOMElement FindElementByName(TElXMLDOMElement RootElement, s
   return Result;
 }
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLSec/__Global.cs
 public static byte[] CalculateDigest(byte[] Buf, short aMethod)
 {
         return CalculateDigest(Buf, aMethod, (TElCustomCryptoProviderManager)null, (TElCustomCryptoProvider)null);
@@ -606,6 +613,7 @@ byte[] Result = default(byte[]);
 
     return Result;
 }
+#endif
 
 /// <summary>
 /// Hashes Count bytes of Stream starting at its current position.
@@ -634,6 +642,7 @@ byte[] Result = default(byte[]);
     return Result;
 }
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLSec/__Global.cs
 /// <summary>
 /// Maps a digest constant to the numeric hash identifier TElHashFunction expects. Any other value
 /// throws.
@@ -706,7 +715,9 @@ string Result = "";
 	}
 	return Result;
 }
+#endif
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLSec/__Global.cs
 public static short URIToDigestMethod(string DigestMethod)
 {
 	if (DigestMethod == "http://www.w3.org/2001/04/xmldsig-more#md5")
@@ -726,6 +737,7 @@ public static short URIToDigestMethod(string DigestMethod)
 	else
 		throw new EElXMLError("Hash algorithm not supported.");
 }
+#endif
 
 public static string CanonicalizationMethodToURI(short ACanonicalizationMethod)
 {
@@ -901,6 +913,7 @@ bool Result = false;
   return true;
 }
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLSec/__Global.cs
 /// <summary>
 /// Formats the RDN as "descriptor=value" pairs joined by ", ". Attributes the descriptor map orders
 /// come first, in ascending order; unordered ones (order -1) follow in their original order.
@@ -1044,6 +1057,7 @@ string Result = "";
     Result = DN;
 	return Result;
 }
+#endif
 
 /// <summary>
 /// Parses a comma-separated DN string such as "CN=John, O=Acme" into RDN. Every value is added with
@@ -1428,6 +1442,8 @@ TElXMLDOMNode Result = null;
 		return Result;
 }
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLSec/__Global.cs
 public static TElXMLDescriptorMap RDNDescriptorMap = new TElXMLDescriptorMap();
+#endif
 }
 }

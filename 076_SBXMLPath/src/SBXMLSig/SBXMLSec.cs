@@ -17,12 +17,13 @@ namespace SBXMLSig
 	// Global routines
 
     [StructLayout(LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-    public class __Global
+    public partial class __Global
     {
         public __Global()
         {
         }
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLSig/SecureBlackbox.XMLDSIG.cs
         /// <summary>
         /// HMAC output lengths in bits. 160 appears twice, at the second and last positions, so
         /// callers must index the array and not search it by value.
@@ -31,8 +32,10 @@ namespace SBXMLSig
 		{
 			128, 160, 224, 256, 384, 512, 160
 		};
+#endif
     }
 
+#if KEPT_OUT_REPEAT // repeat; the copy built is in 077_SBXMLAdES/src/SBXMLSig
     [StructLayout(LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
     public class Unit : __Global
     {
@@ -40,4 +43,5 @@ namespace SBXMLSig
         {
         }
     }
+#endif
 } // namespace

@@ -9,17 +9,20 @@ using SBXMLEnc;
 
 namespace SBXMLTransform
 {
+#if KEPT_OUT_REPEAT // repeat; the copy built is in 077_SBXMLAdES/src/SBXMLTransform
 public class Unit : __Global
 {
     public Unit() : base()
     {
     }
 }
+#endif
 
-public class __Global
+public partial class __Global
 {
     // Constants
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLTransform/SBXMLSec.cs
     public const Int16 tdtBinary = 0x01;
     public const Int16 tdtNode = 0x02;
     public const Int16 tdtNodes = 0x04;
@@ -30,11 +33,13 @@ public class __Global
     public const Int16 xfIntersect = 0x01;
     public const Int16 xfSubtract = 0x02;
     public const Int16 xfUnion = 0x04;
+#endif
 
     internal const char sPrefixListSeparator = ' ';
 
     // Variables
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLTransform/SBXMLSec.cs
     internal static Boolean DefaultEnvelopedSignatureTransformStrictMode = false;
 
     internal static ArrayList KnownTransformClasses = new ArrayList();
@@ -42,9 +47,11 @@ public class __Global
     internal static TElSharedResource KnownTransformClassesSynchronizer = new TElSharedResource();
 
     internal static Boolean Initialized = false;
+#endif
 
     // Routines
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLTransform/SBXMLSec.cs
     public static void Initialize()
     {
         // The flag is set before registering because RegisterTransformClass calls Initialize;
@@ -95,6 +102,8 @@ public class __Global
 
         return Result;
     }
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLTransform/SBXMLSec.cs
+#endif
 
     public static TElXMLDOMNodeList NodeToNodeList(TElXMLDOMNode Node)
     {
@@ -108,7 +117,9 @@ public class __Global
 
         return Result;
     }
+#endif
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLTransform/SBXMLSec.cs
     public static void RegisterTransformClass(TElXMLTransform.MetaClass TransformClass)
     {
         if (!Initialized)
@@ -152,6 +163,8 @@ public class __Global
             KnownTransformClassesSynchronizer.Done();
         }
     }
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLTransform/SBXMLSec.cs
+#endif
 
     public static TElXMLTransform.MetaClass FindTransformClass(String Algorithm)
     {
@@ -178,6 +191,7 @@ public class __Global
 
         return Result;
     }
+#endif
 
 
     internal static byte[] TransformNodeToData(TElXMLDOMNode Node, TElXMLDOMNode ReferenceNode)
@@ -205,6 +219,7 @@ public class __Global
         return Result;
     }
 
+#if KEPT_OUT_REPEAT // repeat of a member of __Global; the copy built is 077_SBXMLAdES/src/SBXMLTransform/SBXMLSec.cs
     internal static TElXMLNodeSet SelectNodes(TElXMLDOMNode Node, String XPath, TElXMLNamespaceMap NSMap, TSBXPathCustomFunctionEvent CustomFunction)
     {
         TElXPath XPathEvaluator = null;
@@ -294,6 +309,7 @@ public class __Global
             ReferenceNodeList = ResizedList as TElXMLDOMNode[];
         }
     }
+#endif
 
     private static TElXMLDOMNode CloneTreePortion(TElXMLDOMNode Node, TElXMLNodeSet Nodes)
     {
@@ -342,6 +358,7 @@ public class __Global
 
 }
 
+#if KEPT_OUT_REPEAT // repeat; the copy built is in 077_SBXMLAdES/src/SBXMLTransform
 public class TElXMLNullTransform : TElXMLTransform
 {
     protected internal override TElXMLTransform Clone()
@@ -458,4 +475,5 @@ public class TElXMLNullTransform : TElXMLTransform
         return MetaClass.instance.GetDefaultTransformAlgorithmURI();
     }
 }
+#endif
 }

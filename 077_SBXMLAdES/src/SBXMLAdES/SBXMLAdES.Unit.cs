@@ -45,7 +45,7 @@ using SBSHA;
 
 namespace SBXMLAdES
 {
-    public class __Global
+    public partial class __Global
     {
         public const short XAdES = 1;
         public const short XAdES_BES = 2;

@@ -6,7 +6,7 @@ namespace SBXMLAdESIntf
 	/// <summary>
 	/// Bit flags and message texts shared by XAdES signing and verification.
 	/// </summary>
-	public  class __Global
+	public partial class __Global
 	{
 	    /// <summary>
 	    /// Property flags are powers of two so they can be combined. For example, SignerRole plus

@@ -5,7 +5,7 @@ namespace SBXMLEnc
 /// Error codes and message texts for XML encryption. The error codes sit in the range 34049 to
 /// 34303. OK is 0, and UNKNOWN is the top of that range.
 /// </summary>
-public class __Global
+public partial class __Global
 {
 	public const int SB_XML_ENC_ERROR_OK                         = 0;
 	public const int SB_XML_ENC_ERROR_NO_ENCRYPTEDDATA           = 34049;

@@ -12,7 +12,7 @@ using SBRDN;
 
 namespace SBXMLSec
 {
-	public class __Global
+	public partial class __Global
 	{
 	
 		public const Int16 xdmMD5 = (Int16)0;

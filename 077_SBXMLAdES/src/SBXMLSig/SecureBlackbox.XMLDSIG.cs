@@ -1,6 +1,6 @@
 namespace SBXMLSig
 {
-	public class __Global
+	public partial class __Global
 	{
 		/// <summary>
 		/// Message texts for signing errors. Those starting with SF are format strings with a {0}

@@ -14,7 +14,7 @@ namespace SBXMLTransform {
 /// Shared transform registry and the helpers that turn inputs into nodes and canonical bytes for
 /// the transforms.
 /// </summary>
-public class __Global {
+public partial class __Global {
 
     /// <summary>
     /// Constants indicating type of node set supported by any specific transform.
