@@ -194,7 +194,7 @@ namespace SBXMLSOAPClient
                     for (int tmp_i = FResponseSOAPMessage.Envelope.Body.EntryCount - 1, i_ = 0; i_ <= tmp_i; i_++)
                     {
                         i = i_;
-                        El = FResponseSOAPMessage.Envelope.Body.get_Entries(i).XMLElement;
+                        El = FResponseSOAPMessage.Envelope.Body[i].XMLElement;
                         // Each fault uses the reply's own SOAP version and envelope namespace, not
                         // the ones set on this client.
                         F = new TElXMLSOAPFault(FResponseSOAPMessage.SOAPVersion, FResponseSOAPMessage.Envelope.NamespaceURI);
@@ -221,7 +221,7 @@ namespace SBXMLSOAPClient
                     for (int tmp_i = FResponseSOAPMessage.Envelope.Body.EntryCount - 1, i_ = 0; i_ <= tmp_i; i_++)
                     {
                         i = i_;
-                        El = FResponseSOAPMessage.Envelope.Body.get_Entries(i).XMLElement;
+                        El = FResponseSOAPMessage.Envelope.Body[i].XMLElement;
                         // An entry matches when its namespace equals
                         // OperationResponseNamespaceURI, or that property is empty and the
                         // namespace equals OperationNamespaceURI; its local name must equal
@@ -236,7 +236,7 @@ namespace SBXMLSOAPClient
                     // With no matching entry, the first Body entry is taken as the response
                     // element; an empty Body leaves it null and no response parameters are loaded.
                     if ((FOperationResponseXMLElement == null) && (FResponseSOAPMessage.Envelope.Body.EntryCount > 0))
-                        FOperationResponseXMLElement = FResponseSOAPMessage.Envelope.Body.get_Entries(0).XMLElement;
+                        FOperationResponseXMLElement = FResponseSOAPMessage.Envelope.Body[0].XMLElement;
                     if (FOperationResponseXMLElement != null)
                         FResponseRootParameter.LoadItemsFromXML(FOperationResponseXMLElement);
                 }

@@ -63,7 +63,7 @@ namespace SBXMLSAMLBind
                     SOAPMsg.LoadFromXML(RootElement);
                     if (SOAPMsg.Envelope.Body.EntryCount == 1)
                     {
-                        Proto = SOAPMsg.Envelope.Body.get_Entries(0).XMLElement.NodeName;
+                        Proto = SOAPMsg.Envelope.Body[0].XMLElement.NodeName;
                         if (SBStrUtils.__Global.StringIndexOf(Proto, "Response") >= 0)
                             Result = TSBSAMLDataType.sdtResponse;
                         else if (SBStrUtils.__Global.StringIndexOf(Proto, "Request") >= 0 || SBStrUtils.__Global.StringIndexOf(Proto, "Resolve") >= 0)

@@ -1,0 +1,44 @@
+using SBXMLCore;
+using SBXMLSOAP;
+using SBXMLSOAPCore;
+using Security.Tests.Xml;
+using Xunit;
+
+namespace Security.Tests.XmlSec
+{
+	public class SoapMessageTests
+	{
+		// J077.3: an envelope built with header and body, written, read back as a message
+		[Fact]
+		public void EnvelopeIsBuiltWrittenAndReadBack()
+		{
+			var doc = new TElXMLDOMDocument();
+			var msg = new TElXMLSOAPMessage(null);
+			msg.CreateEnvelope(doc, SBXMLSOAPCore.__Global.SOAP_v1_2, "env");
+			msg.Envelope.CreateHeader();
+			msg.Envelope.CreateBody();
+			var op = doc.CreateElementNS("urn:calc", "c:Add");
+			op.SetAttributeNS("", "xmlns:c", "urn:calc");
+			msg.Envelope.Body.XMLElement.AppendChild(op);
+			var text = XmlDomTests.Save(doc);
+
+			var back = new TElXMLSOAPMessage(null);
+			back.LoadFromXML(XmlDomTests.Load(text));
+			Assert.Equal(SBXMLSOAPCore.__Global.SOAP_v1_2, back.SOAPVersion);
+			Assert.NotNull(back.Envelope.Header);
+			Assert.Equal(1, back.Envelope.Body.EntryCount);
+			Assert.Equal("Add", back.Envelope.Body[0].XMLElement.LocalName);
+			Assert.Equal("urn:calc", back.Envelope.Body[0].XMLElement.NamespaceURI);
+		}
+
+		[Fact]
+		public void ForeignRootIsRefused()
+		{
+			var msg = new TElXMLSOAPMessage(null);
+			Assert.Throws<EElXMLSOAPError>(() => msg.LoadFromXML(XmlDomTests.Load("<Envelope xmlns=\"urn:other\"/>")));
+			var doc = XmlDomTests.Load("<r/>");
+			// an envelope can't be built in a document that already has a root
+			Assert.Throws<EElXMLSOAPError>(() => msg.CreateEnvelope(doc, SBXMLSOAPCore.__Global.SOAP_v1_1));
+		}
+	}
+}
