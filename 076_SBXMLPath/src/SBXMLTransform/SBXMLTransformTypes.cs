@@ -207,7 +207,7 @@ public partial class __Global
             else
                 NodeData = Node.GetOuterXMLCanonical(TSBXMLCanonicalizationMethod.cmInclusive);
 
-            Result = SBUtils.__Global.StrToUTF8(NodeData);
+            Result = SBStrUtils.__Global.StrToUTF8(NodeData);
         }
         else
         {
@@ -352,7 +352,7 @@ public partial class __Global
             }
         }
 
-        return SBUtils.__Global.StrToUTF8(Result);
+        return SBStrUtils.__Global.StrToUTF8(Result);
     }
 
 
