@@ -53,7 +53,7 @@ namespace SBLDAPSClient
 				if ((SBUtils.__Global.Length(Path) > 0) && (Path[0] == '/'))
 					Path = SBStrUtils.__Global.StringRemove(Path, 0, 1);
 				// Params is appended after its '?' so the '?' fields are split together with the path.
-				if (SBStrUtils.__Global.Length(Params) > 0 && Params[0] != '?')
+				if (SBUtils.__Global.Length(Params) > 0 && Params[0] != '?')
 					Params = "?" + Params;
 				__Global.Split(Path + Params, '?', new char[] {}, ref F0);
 				if (!((F0.Count >= 1) && (F0.Count <= 5)))
