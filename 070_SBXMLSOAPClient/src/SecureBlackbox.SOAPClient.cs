@@ -738,7 +738,7 @@ namespace SBXMLSOAPClient
                     Part.CloseStream = false;
                     try
                     {
-                        FHTTPStatusCode = FHTTPClient.PostMultipart(FURL, TSBHTTPMultipartMode.mpSOAP, PrimaryMessageID, RelatedStartInfo, RelatedType_, PartsList);
+                        FHTTPStatusCode = FHTTPClient.PostMultipart(FURL, TSBHTTPMultipartMode.hmpRelated, PrimaryMessageID, RelatedStartInfo, RelatedType_, PartsList);
                     }
                     finally
                     {

@@ -138,13 +138,11 @@ public class TElXMLKeyInfoPGPData : TElXMLKeyInfoAsymmetricData
 	}
 	
 	
-	public override void Dispose()
+	public override void Destroy()
 	{
-		if (!this.FDisposed)
 		{
 			try
 			{
-				this.FDisposed = true;
 				// The keys are freed only when this object owns its resources, while the packet
 				// list is always freed.
 				if(OwnResources)
@@ -164,6 +162,7 @@ public class TElXMLKeyInfoPGPData : TElXMLKeyInfoAsymmetricData
 			}
 			finally
 			{
+				base.Destroy();
 			}
 		}
 	}
