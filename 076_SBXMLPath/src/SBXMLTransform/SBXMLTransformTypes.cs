@@ -6,6 +6,7 @@ using SBXMLDefs;
 using SBXMLCore;
 using SBXMLPath;
 using SBXMLEnc;
+using SBXMLSec;
 
 namespace SBXMLTransform
 {

@@ -81,9 +81,9 @@ namespace SBXMLAdES
 
         public override void  Destroy()
         {
-            ElFree(ref FEncapsulatedTimestamp);
-            ElFree(ref FXMLTimestamp);
-            ElFree(ref FIncludes);
+            FreeAndNil(ref FEncapsulatedTimestamp);
+            FreeAndNil(ref FXMLTimestamp);
+            FreeAndNil(ref FIncludes);
             ReleaseString(ref FID);
             base.Destroy();
         }
@@ -98,8 +98,8 @@ namespace SBXMLAdES
             FID = EmptyXMLString;
             FCanonicalizationMethod = 1;
             FIncludes.Clear();
-            ElFree(ref FEncapsulatedTimestamp);
-            ElFree(ref FXMLTimestamp);
+            FreeAndNil(ref FEncapsulatedTimestamp);
+            FreeAndNil(ref FXMLTimestamp);
         }
 
         public override bool IsEmpty()
@@ -172,7 +172,7 @@ namespace SBXMLAdES
                     {
                         // The include is freed only if it never reached the list. Once added, the
                         // list owns it.
-                        ElFree(ref inc);
+                        FreeAndNil(ref inc);
                         throw;
                     }
                     
@@ -290,7 +290,7 @@ namespace SBXMLAdES
             }
             finally
             {
-                ElFree(ref hashfun);
+                FreeAndNil(ref hashfun);
                 ReleaseArray(ref tsphash);
                 ReleaseArray(ref hash);
             }
@@ -335,7 +335,7 @@ namespace SBXMLAdES
                 }
                 finally
                 {
-                    ElFree(ref hashfun);
+                    FreeAndNil(ref hashfun);
                 }
                 // The token is stored only when the client returns 0. On any other code the data
                 // stays empty.

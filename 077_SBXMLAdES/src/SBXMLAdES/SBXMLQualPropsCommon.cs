@@ -8,6 +8,10 @@ using System.Runtime;
 using SBXMLDefs;
 using SBXMLUtils;
 using SBXMLSec;
+using Utils = SBUtils.__Global;
+using StrUtils = SBStrUtils.__Global;
+using XMLSec = SBXMLSec.__Global;
+using XMLUtils = SBXMLUtils.__Global;
 
 namespace SBXMLAdES
 {

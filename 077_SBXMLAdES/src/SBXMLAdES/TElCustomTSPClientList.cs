@@ -53,7 +53,7 @@ namespace SBXMLAdES
         public override void  Destroy()
         {
             Clear();
-            ElFree(ref FTSPClients);
+            FreeAndNil(ref FTSPClients);
             base.Destroy();
         }
 

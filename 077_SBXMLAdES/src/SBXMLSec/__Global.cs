@@ -113,6 +113,30 @@ namespace SBXMLSec
 		public const Int16 xscEBICS_H3 = (Int16)2;
 		public const Int16 xscEBICS_H4 = (Int16)3;
 		public const Int16 xscEBICS_H5 = (Int16)4;
+
+		/// <summary>The signature compliance a loaded signature gets (the xsc* values).</summary>
+		public const Int16 XMLSig_IsOrdinary = xscDSIG;
+		public const Int16 XMLSig_IsEBICS = xscEBICS;
+		public const Int16 XMLSig_IsEBICS_H003 = xscEBICS_H3;
+		public const Int16 XMLSig_IsEBICS_H004 = xscEBICS_H4;
+		public const Int16 XMLSig_IsEBICS_H005 = xscEBICS_H5;
+
+		public const string XMLSig_NS = "http://www.w3.org/2000/09/xmldsig#";
+		public const string XMLSig_NSP = "ds";
+		public const string XMLSig_ID = "Id";
+		public const string XMLSig_SignatureTN = "Signature";
+		public const string XMLSig_SignedInfo = "SignedInfo";
+		public const string XMLSig_SignatureValue = "SignatureValue";
+		public const string XMLSig_KeyInfo = "KeyInfo";
+		public const string XMLSig_Object = "Object";
+		public const string XMLProps_SignedProperties = "SignedProperties";
+
+		/// <summary>The EBICS authentication signature: its element and namespaces (EBICS H003-H005 and the base of the others).</summary>
+		public const string EbicsAuthSigTN = "AuthSignature";
+		public const string EbicsAuthSigNS_EBICS = "http://www.ebics.org/";
+		public const string EbicsAuthSigNS_H003 = "http://www.ebics.org/H003";
+		public const string EbicsAuthSigNS_H004 = "urn:org:ebics:H004";
+		public const string EbicsAuthSigNS_H005 = "urn:org:ebics:H005";
 		
 		public const Int16 xekfRFC4050 = (Int16)0;
 		public const Int16 xekfDSIG11 = (Int16)1;

@@ -1,0 +1,10 @@
+namespace SBXMLSec
+{
+	/// <summary>
+	/// Canonicalization methods as the DOM nodes take them (GetOuterXMLCanonical).
+	/// </summary>
+	public static class TSBXMLCanonicalizationMethod
+	{
+		public const short cmInclusive = 1;
+	}
+}
