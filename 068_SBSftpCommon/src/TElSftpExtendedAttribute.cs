@@ -13,9 +13,9 @@ namespace SBSftpCommon
 		protected byte[] FExtData = SBUtils.__Global.EmptyArray();
 		protected bool FUseUTF8 = true;
 
-		protected byte[] EncodeStr(string S) => FUseUTF8 ? SBUtils.__Global.StrToUTF8(S) : SBUtils.__Global.BytesOfString(S);
+		protected byte[] EncodeStr(string S) => FUseUTF8 ? SBStrUtils.__Global.StrToUTF8(S) : SBUtils.__Global.BytesOfString(S);
 
-		protected string DecodeStr(byte[] S) => FUseUTF8 ? SBUtils.__Global.UTF8ToStr(S) : SBUtils.__Global.StringOfBytes(S);
+		protected string DecodeStr(byte[] S) => FUseUTF8 ? SBStrUtils.__Global.UTF8ToStr(S) : SBUtils.__Global.StringOfBytes(S);
 
 		protected static byte[] Str(byte[] S) => SBSSHUtils.__Global.WriteString(S, false);
 

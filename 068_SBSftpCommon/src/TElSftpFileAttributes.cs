@@ -93,9 +93,9 @@ namespace SBSftpCommon
 				if (Version >= 6)
 				{
 					if (IsAttributeIncluded(32768)) { Flags |= 0x800; Parts.Add(new byte[] { (byte)FTextHint }); }
-					if (IsAttributeIncluded(65536)) { Flags |= 0x1000; Parts.Add(Str(SBUtils.__Global.StrToUTF8(FMimeType))); }
+					if (IsAttributeIncluded(65536)) { Flags |= 0x1000; Parts.Add(Str(SBStrUtils.__Global.StrToUTF8(FMimeType))); }
 					if (IsAttributeIncluded(131072)) { Flags |= 0x2000; Parts.Add(U32(FLinkCount)); }
-					if (IsAttributeIncluded(262144)) { Flags |= 0x4000; Parts.Add(Str(SBUtils.__Global.StrToUTF8(FUntranslatedName))); }
+					if (IsAttributeIncluded(262144)) { Flags |= 0x4000; Parts.Add(Str(SBStrUtils.__Global.StrToUTF8(FUntranslatedName))); }
 				}
 			}
 			if (IsAttributeIncluded(2048) && FExtended.Count > 0)
@@ -163,9 +163,9 @@ namespace SBSftpCommon
 					if (Version >= 6) { FAttribBitsValid = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size); Index += 4; }
 				}
 				if ((Flags & 0x800) != 0) { FTextHint = (TSBSftpTextHint)Buffer[Index]; Index++; Include(32768); }
-				if ((Flags & 0x1000) != 0) { byte[] S = SBSSHUtils.__Global.ReadBuffer(Buffer, Index, Size); Index += 4 + S.Length; FMimeType = SBUtils.__Global.UTF8ToStr(S); Include(65536); }
+				if ((Flags & 0x1000) != 0) { byte[] S = SBSSHUtils.__Global.ReadBuffer(Buffer, Index, Size); Index += 4 + S.Length; FMimeType = SBStrUtils.__Global.UTF8ToStr(S); Include(65536); }
 				if ((Flags & 0x2000) != 0) { FLinkCount = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size); Index += 4; Include(131072); }
-				if ((Flags & 0x4000) != 0) { byte[] S = SBSSHUtils.__Global.ReadBuffer(Buffer, Index, Size); Index += 4 + S.Length; FUntranslatedName = SBUtils.__Global.UTF8ToStr(S); Include(262144); }
+				if ((Flags & 0x4000) != 0) { byte[] S = SBSSHUtils.__Global.ReadBuffer(Buffer, Index, Size); Index += 4 + S.Length; FUntranslatedName = SBStrUtils.__Global.UTF8ToStr(S); Include(262144); }
 			}
 			if ((Flags & 0x80000000) != 0)
 			{

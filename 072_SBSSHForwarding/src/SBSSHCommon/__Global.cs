@@ -15,7 +15,7 @@ namespace SBSSHCommon
 		public static byte[] SSHEncodeString(string S, bool UseUTF8, Encoding CustomEncoding, TPlConverter FromLocal)
 		{
 			if (UseUTF8)
-				return SBUtils.__Global.StrToUTF8(S);
+				return SBStrUtils.__Global.StrToUTF8(S);
 			if (CustomEncoding != null)
 				return CustomEncoding.GetBytes(S ?? "");
 			if (FromLocal != null)
@@ -30,7 +30,7 @@ namespace SBSSHCommon
 		public static string SSHDecodeString(byte[] S, bool UseUTF8, Encoding CustomEncoding, TPlConverter ToLocal)
 		{
 			if (UseUTF8)
-				return SBUtils.__Global.UTF8ToStr(S);
+				return SBStrUtils.__Global.UTF8ToStr(S);
 			if (CustomEncoding != null)
 				return CustomEncoding.GetString(S ?? new byte[0]);
 			if (ToLocal != null)
