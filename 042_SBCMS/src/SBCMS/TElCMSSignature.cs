@@ -1908,7 +1908,7 @@ namespace SBCMS
 		/// added if absent. Attributes are rebuilt before signing, so options must be set before
 		/// calling.
 		/// </summary>
-		public void Sign(TElX509Certificate Cert, TElMemoryCertStorage Chain = null)
+		public void Sign(TElX509Certificate Cert, TElCustomCertStorage Chain = null)
 		{
 			TElPKCS7SignedData sd = null;
 			int i = 0;

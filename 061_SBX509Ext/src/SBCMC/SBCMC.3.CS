@@ -59,7 +59,7 @@ namespace SBCMC {
                 throw new EElCertificateRequestError("Control attribute values is corrupted");
             }
 
-            TElASN1SimpleTag Child = Tag.GetField(0);
+            TElASN1SimpleTag Child = (TElASN1SimpleTag)Tag.GetField(0);
             
             FPubMethod = SBASN1Tree.__Global.ASN1ReadInteger(Child);
             if (Tag.Count == 2) 
@@ -76,13 +76,13 @@ namespace SBCMC {
         {
             Tag.TagId = ASN1SEQUENCE;
 
-            TElASN1SimpleTag Tag1 = Tag.GetField(Tag.AddField(false));
+            TElASN1SimpleTag Tag1 = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
             
             SBASN1Tree.__Global.ASN1WriteInteger(Tag1, FPubMethod);
 
             if (FPubLocation != null)
             {
-                Tag1 = Tag.GetField(Tag.AddField(false));
+                Tag1 = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
                 FPubLocation.SaveToTag(Tag1);
             }
         }
@@ -148,7 +148,7 @@ namespace SBCMC {
                 throw new EElCertificateRequestError("Control attribute values is corrupted");
             }
 
-            TElASN1SimpleTag Tag1 = Tag.GetField(0);
+            TElASN1SimpleTag Tag1 = (TElASN1SimpleTag)Tag.GetField(0);
             FAction = SBASN1Tree.__Global.ASN1ReadInteger(Tag1);
             if (Tag.Count == 2) 
             {
@@ -165,7 +165,7 @@ namespace SBCMC {
         {
             Tag.TagId = ASN1SEQUENCE;
 
-            TElASN1SimpleTag Tag1 = Tag.GetField(Tag.AddField(false));
+            TElASN1SimpleTag Tag1 = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
 
             SBASN1Tree.__Global.ASN1WriteInteger(Tag1, FAction);
 
@@ -509,7 +509,7 @@ namespace SBCMC {
                 {
                     if (Tag1.GetField(i).CheckType(ASN1INTEGER, false))
                     {
-                        TElASN1SimpleTag Child = Tag1.GetField(i);
+                        TElASN1SimpleTag Child = (TElASN1SimpleTag)Tag1.GetField(i);
                         TElBodyPartReference Ref = new TElBodyPartID();
                         (Ref as TElBodyPartID).LoadFromTag(Child);
                         FBodyList.Add(Ref);

@@ -1,7 +1,7 @@
 namespace SBCMC
 {
 	/// <summary>
-	/// Reports each signed CMC message so the host can check its signature.
+	/// Reports each signature of a signed CMC message so the host can check it.
 	/// </summary>
-	public delegate void TSBFullPKISignatureEvent(object Sender, SBCMS.TElSignedCMSMessage Message, ref bool Verified);
+	public delegate void TSBFullPKISignatureEvent(object Sender, SBCMS.TElCMSSignature Signature, ref bool Verified);
 }

@@ -396,11 +396,17 @@ namespace SBConstants
 		public static readonly TBufferTypeConst SB_CMC_OID_BATCH_REQUESTS = "\u002B\u0006\u0001\u0005\u0005\u0007\u0007\u001C";
 		/// <summary>1.3.6.1.5.5.7.7.29</summary>
 		public static readonly TBufferTypeConst SB_CMC_OID_BATCH_RESPONSES = "\u002B\u0006\u0001\u0005\u0005\u0007\u0007\u001D";
+		/// <summary>1.3.6.1.5.5.7.7.30</summary>
+		public static readonly TBufferTypeConst SB_CMC_OID_PUBLISH_CERT = "\u002B\u0006\u0001\u0005\u0005\u0007\u0007\u001E";
+		/// <summary>1.3.6.1.5.5.7.7.32</summary>
+		public static readonly TBufferTypeConst SB_CMC_OID_CONTROL_PROCESSED = "\u002B\u0006\u0001\u0005\u0005\u0007\u0007\u0020";
 		/// <summary>1.3.6.1.5.5.7.7.33</summary>
 		public static readonly TBufferTypeConst SB_CMC_OID_POP_LINK_WITNESS_V2 = "\u002B\u0006\u0001\u0005\u0005\u0007\u0007\u0021";
 		/// <summary>1.3.6.1.5.5.7.7.34</summary>
 		public static readonly TBufferTypeConst SB_CMC_OID_IDENTITY_PROOF_V2 = "\u002B\u0006\u0001\u0005\u0005\u0007\u0007\u0022";
 		/// <summary>1.3.6.1.5.5.7.12.3</summary>
+		/// <summary>1.3.6.1.5.5.7.12.2</summary>
+		public static readonly TBufferTypeConst SB_CMC_OID_PKI_DATA = "\u002B\u0006\u0001\u0005\u0005\u0007\u000C\u0002";
 		public static readonly TBufferTypeConst SB_CMC_OID_PKI_RESPONSE = "\u002B\u0006\u0001\u0005\u0005\u0007\u000C\u0003";
 
 		// No standard names these; each is a UUID-based OID (2.25, ITU-T X.667) of this library.

@@ -1,7 +1,7 @@
 namespace SBCustomCertStorage {
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
     [System.ComponentModel.ToolboxItem(false)]
-    public class TElCustomCertStorage : SBX509.TElBaseCertStorage {
+    public partial class TElCustomCertStorage : SBX509.TElBaseCertStorage {
         private short FOptions;
         protected internal bool FDisposed;
         protected internal bool FRebuildChains;
@@ -831,7 +831,6 @@ namespace SBCustomCertStorage {
             }
         }
 
-        [System.Runtime.CompilerServices.IndexerName("Certificates")]
         public SBX509.TElX509Certificate this[int Index] {
             get {
                 return GetCertificates(Index);

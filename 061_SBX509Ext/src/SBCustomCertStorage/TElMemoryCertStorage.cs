@@ -10,7 +10,7 @@ using SBX509;
 /// when CopyPrivateKey is set), so later changes to the caller's object do not reach the storage.
 /// </summary>
 [System.ComponentModel.ToolboxItem(true)]
-public class TElMemoryCertStorage : TElCustomCertStorage {
+public partial class TElMemoryCertStorage : TElCustomCertStorage {
     private ArrayList FCertificateList = new ArrayList();
 
     protected override int GetCount() {

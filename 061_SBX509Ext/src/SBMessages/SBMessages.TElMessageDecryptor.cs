@@ -15,14 +15,14 @@ namespace SBMessages
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public class TElMessageDecryptor : TElMessageProcessor
 	{
-		private TElMemoryCertStorage FCertStorage;
+		private TElCustomCertStorage FCertStorage;
 		private int FAlgorithm;
 		private int FBitsInKey;
 		private int FUsedCertificate;
 		private ArrayList FCertIDs;
 		private TSBCertIDsEvent FOnCertIDs;
 		
-		protected void SetCertStorage(TElMemoryCertStorage Value)
+		protected void SetCertStorage(TElCustomCertStorage Value)
 		{
 			FCertStorage = Value;
 		}
@@ -826,7 +826,7 @@ namespace SBMessages
 			get { return FUseOAEP; }
 		}
 		
-		public TElMemoryCertStorage CertStorage
+		public TElCustomCertStorage CertStorage
 		{
 			get { return FCertStorage; }
 			set { SetCertStorage(value); }

@@ -473,13 +473,17 @@ public class TElOCSPResponse: TSBDisposableBase
 		}
 	}
 	
-	[IndexerName("Responses")]
 	public TElOCSPSingleResponse this[int Index]
 	{
 		get
 		{
 			return GetResponse(Index);
 		}
+	}
+
+	public TElOCSPSingleResponse get_Responses(int Index)
+	{
+		return GetResponse(Index);
 	}
 	
 	public int ResponseCount

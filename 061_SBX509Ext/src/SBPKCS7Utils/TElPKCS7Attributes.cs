@@ -176,7 +176,6 @@ namespace SBPKCS7Utils
 		}
 
 
-			[System.Runtime.CompilerServices.IndexerName("Attributes")]
 		public byte[] this[int Index]
 		{
 			get
@@ -187,6 +186,16 @@ namespace SBPKCS7Utils
 			{
 				SetAttribute(Index, value);
 			}
+		}
+
+		public byte[] get_Attributes(int Index)
+		{
+			return GetAttribute(Index);
+		}
+
+		public void set_Attributes(int Index, byte[] Value)
+		{
+			SetAttribute(Index, Value);
 		}
 
 		public System.Collections.ArrayList get_Values(int Index)

@@ -265,7 +265,7 @@ namespace SBCRLStorage
     using SBCRL;
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public class TElMemoryCRLStorage : Component
+    public partial class TElMemoryCRLStorage : Component
     {
         protected ArrayList FList;
 
@@ -354,7 +354,6 @@ namespace SBCRLStorage
             FList.Clear();
         }
 
-        [System.Runtime.CompilerServices.IndexerName("CRLs")]
         public TElCertificateRevocationList this[int Index]
         {
             get

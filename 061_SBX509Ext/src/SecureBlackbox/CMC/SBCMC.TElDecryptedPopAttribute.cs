@@ -1,10 +1,9 @@
 using System;
 
-using SecureBlackbox.Base;
-using SecureBlackbox.ASN1;
-using SecureBlackbox.ASN1.Utils;
-using SBASN1Tree = SecureBlackbox.ASN1.SBASN1Tree;
-using SecureBlackbox.PKCS10;
+using SBUtils;
+using SBASN1;
+using SBASN1Tree;
+using SBPKCS10;
 
 namespace SBCMC
 {
@@ -91,18 +90,18 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 	SBASN1Tree.TElASN1SimpleTag  PrChild = null;
 	try {
 		T = SBASN1Tree.TElASN1ConstrainedTag.CreateInstance();
-		T.TagId = SBASN1Tree.SB_ASN1_SEQUENCE;
+		T.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 		// The field order is body part id, POP algorithm, then POP. LoadFromBuffer reads the
 		// fields back by that position.
 		PrChild = (SBASN1Tree.TElASN1SimpleTag) T.GetField(T.AddField(false));
-		SBASN1Tree.ASN1WriteInteger(PrChild, FBodyPartId);
+		SBASN1Tree.__Global.ASN1WriteInteger(PrChild, FBodyPartId);
 		Child = (SBASN1Tree.TElASN1ConstrainedTag) T.GetField(T.AddField(true));
 		FPOPAlgID.SaveToTag(Child);
 		PrChild = (SBASN1Tree.TElASN1SimpleTag) T.GetField(T.AddField(false));
 		// The octet string bytes are already fully encoded, so the tag's own header is turned off
 		// to avoid wrapping them twice.
 		PrChild.WriteHeader = false;
-		PrChild.Content = ASN1.TBERConv.WriteOctetString(FPOP);
+		PrChild.Content = SBASN1.__Global.WriteOctetString(FPOP);
 		Result = T.SaveToBuffer(ref Buffer, StartIndex, ref Size);
 	}
 	finally {
@@ -129,10 +128,10 @@ public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
 		Child = (SBASN1Tree.TElASN1ConstrainedTag) T.GetField(0);
 		// Exactly three children are required, with an INTEGER first and an OCTET STRING last; the
 		// middle child is handled by CreateFromTag.
-		if (Child.Count != 3 || !Child.GetField(0).CheckType(SBASN1Tree.SB_ASN1_INTEGER, false) || !Child.GetField(2).CheckType(SBASN1Tree.SB_ASN1_OCTETSTRING, false))
+		if (Child.Count != 3 || !Child.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_INTEGER, false) || !Child.GetField(2).CheckType(SBASN1Tree.__Global.SB_ASN1_OCTETSTRING, false))
 			throw new EElCertificateRequestError("Control attribute values is corrupted");
 		PrChild = (SBASN1Tree.TElASN1SimpleTag) Child.GetField(0);
-		FBodyPartId = SBASN1Tree.ASN1ReadInteger(PrChild);
+		FBodyPartId = SBASN1Tree.__Global.ASN1ReadInteger(PrChild);
 		// The cast assumes the middle child is constructed; a primitive element fails at the cast.
 		Child1 = (SBASN1Tree.TElASN1ConstrainedTag) Child.GetField(1);
 		FPOPAlgID = SBAlgorithmIdentifier.TElAlgorithmIdentifier.CreateFromTag(Child1);

@@ -1,10 +1,9 @@
 using System;
 
-using SecureBlackbox.Base;
-using SecureBlackbox.ASN1;
-using SecureBlackbox.ASN1.Utils;
-using SBASN1Tree = SecureBlackbox.ASN1.SBASN1Tree;
-using SecureBlackbox.PKCS10;
+using SBUtils;
+using SBASN1;
+using SBASN1Tree;
+using SBPKCS10;
 
 namespace SBCMC
 {
@@ -138,7 +137,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 	SBASN1Tree.TElASN1SimpleTag  PrChild = null;
 	try {
 		T = SBASN1Tree.TElASN1ConstrainedTag.CreateInstance();
-		T.TagId = SBASN1Tree.SB_ASN1_SEQUENCE;
+		T.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 		// The fields are written in a fixed order: request, content info, POP algorithm, witness
 		// algorithm, witness. LoadFromBuffer reads them back by that same position.
 		Child = (SBASN1Tree.TElASN1ConstrainedTag) T.GetField(T.AddField(true));
@@ -153,7 +152,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 		// Content already holds a complete encoded OCTET STRING, so the simple tag must not add a
 		// second header.
 		PrChild.WriteHeader = false;
-		PrChild.Content = ASN1.TBERConv.WriteOctetString(FWitness);
+		PrChild.Content = SBASN1.__Global.WriteOctetString(FWitness);
 		Result = T.SaveToBuffer(ref Buffer, StartIndex, ref Size);
 	}
 	finally {
@@ -182,7 +181,7 @@ public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
 		// Exactly five children are required. Only the types of the two algorithm identifiers and
 		// the witness are checked here; the request and content info are checked by their own
 		// loaders.
-		if (Child.Count != 5 || !Child.GetField(2).CheckType(SBASN1Tree.SB_ASN1_SEQUENCE, true) || !Child.GetField(3).CheckType(SBASN1Tree.SB_ASN1_SEQUENCE, true) || !Child.GetField(4).CheckType(SBASN1Tree.SB_ASN1_OCTETSTRING, false))
+		if (Child.Count != 5 || !Child.GetField(2).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true) || !Child.GetField(3).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true) || !Child.GetField(4).CheckType(SBASN1Tree.__Global.SB_ASN1_OCTETSTRING, false))
 			throw new EElCertificateRequestError("Control attribute values is corrupted");
 		// The casts assume the first two children are constructed; a primitive element here fails
 		// at the cast.

@@ -1,10 +1,9 @@
 using System;
 
-using SecureBlackbox.Base;
-using SecureBlackbox.ASN1;
-using SecureBlackbox.ASN1.Utils;
-using SBASN1Tree = SecureBlackbox.ASN1.SBASN1Tree;
-using SecureBlackbox.PKCS10;
+using SBUtils;
+using SBASN1;
+using SBASN1Tree;
+using SBPKCS10;
 
 namespace SBCMC
 {
@@ -71,7 +70,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 	SBASN1Tree.TElASN1SimpleTag  PrChild = null;
 	try {
 		T = SBASN1Tree.TElASN1ConstrainedTag.CreateInstance();
-		T.TagId = SBASN1Tree.SB_ASN1_SEQUENCE;
+		T.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 		// The first child is added as a simple tag before the general name writes itself into it.
 		// The serial number comes second, matching the order LoadFromBuffer expects.
 		PrChild = (SBASN1Tree.TElASN1SimpleTag) T.GetField(T.AddField(false));
@@ -79,7 +78,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 		PrChild = (SBASN1Tree.TElASN1SimpleTag) T.GetField(T.AddField(false));
 		// The serial number is limited to an int, so serial numbers larger than 32 bits cannot be
 		// written.
-		SBASN1Tree.ASN1WriteInteger(PrChild, FSerialNumber);
+		SBASN1Tree.__Global.ASN1WriteInteger(PrChild, FSerialNumber);
 		Result = T.SaveToBuffer(ref Buffer, StartIndex, ref Size);
 	}
 	finally {
@@ -105,7 +104,7 @@ public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
 		Child = (SBASN1Tree.TElASN1ConstrainedTag) T.GetField(0);
 		// The value must be a two-element sequence with an INTEGER serial second; the first
 		// element is checked by LoadFromTag instead.
-		if (!Child.CheckType(SBASN1Tree.SB_ASN1_SEQUENCE, true) || Child.Count != 2 || !Child.GetField(1).CheckType(SBASN1Tree.SB_ASN1_INTEGER, false))
+		if (!Child.CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true) || Child.Count != 2 || !Child.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_INTEGER, false))
 			throw new EElCertificateRequestError("Control attribute values is corrupted");
 		FIssuerName = new SBX509Ext.TElGeneralName();
 		// A first element that fails to parse as a general name makes the whole attribute invalid.
@@ -113,7 +112,7 @@ public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
 			throw new EElCertificateRequestError("Control attribute values is corrupted");
 		// ASN1ReadInteger returns an int, so only serial numbers that fit in 32 bits are read as
 		// they are.
-		FSerialNumber = SBASN1Tree.ASN1ReadInteger((SBASN1Tree.TElASN1SimpleTag) Child.GetField(1));
+		FSerialNumber = SBASN1Tree.__Global.ASN1ReadInteger((SBASN1Tree.TElASN1SimpleTag) Child.GetField(1));
 	}
 	finally {
 		Object tempObject;

@@ -1,10 +1,9 @@
 using System;
 
-using SecureBlackbox.Base;
-using SecureBlackbox.ASN1;
-using SecureBlackbox.ASN1.Utils;
-using SBASN1Tree = SecureBlackbox.ASN1.SBASN1Tree;
-using SecureBlackbox.PKCS10;
+using SBUtils;
+using SBASN1;
+using SBASN1Tree;
+using SBPKCS10;
 
 namespace SBCMC
 {
@@ -68,11 +67,11 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 	int Count = 0;
 	try {
 		T = SBASN1Tree.TElASN1ConstrainedTag.CreateInstance();
-		T.TagId = SBASN1Tree.SB_ASN1_SEQUENCE;
+		T.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 		PrPrChild = (SBASN1Tree.TElASN1SimpleTag) T.GetField(T.AddField(false));
-		SBASN1Tree.ASN1WriteInteger(PrPrChild, FBodyPartId);
+		SBASN1Tree.__Global.ASN1WriteInteger(PrPrChild, FBodyPartId);
 		PrChild = (SBASN1Tree.TElASN1ConstrainedTag) T.GetField(T.AddField(true));
-		PrChild.TagId = SBASN1Tree.SB_ASN1_SEQUENCE;
+		PrChild.TagId = SBASN1Tree.__Global.SB_ASN1_SEQUENCE;
 		// A null array is written as an empty inner sequence.
 		Count = (FBodyIds == null ? 0 : FBodyIds.Length);
 		
@@ -80,7 +79,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 			i <= Count - 1; i++)
 		{
 			PrPrChild = (SBASN1Tree.TElASN1SimpleTag) PrChild.GetField(PrChild.AddField(false));
-			SBASN1Tree.ASN1WriteInteger(PrPrChild, FBodyIds[i]);
+			SBASN1Tree.__Global.ASN1WriteInteger(PrPrChild, FBodyIds[i]);
 		}
 		
 		Result = T.SaveToBuffer(ref Buffer, StartIndex, ref Size);
@@ -111,9 +110,9 @@ public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
 		Child = (SBASN1Tree.TElASN1ConstrainedTag) T.GetField(0);
 		// The outer value must be a sequence with exactly an INTEGER followed by a sequence; the
 		// inner sequence may be empty.
-		if (!Child.CheckType(SBASN1Tree.SB_ASN1_SEQUENCE, true) || Child.Count != 2 || !Child.GetField(0).CheckType(SBASN1Tree.SB_ASN1_INTEGER, false) || !Child.GetField(1).CheckType(SBASN1Tree.SB_ASN1_SEQUENCE, true))
+		if (!Child.CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true) || Child.Count != 2 || !Child.GetField(0).CheckType(SBASN1Tree.__Global.SB_ASN1_INTEGER, false) || !Child.GetField(1).CheckType(SBASN1Tree.__Global.SB_ASN1_SEQUENCE, true))
 			throw new EElCertificateRequestError("Control attribute values is corrupted");
-		FBodyPartId = SBASN1Tree.ASN1ReadInteger((SBASN1Tree.TElASN1SimpleTag) Child.GetField(0));
+		FBodyPartId = SBASN1Tree.__Global.ASN1ReadInteger((SBASN1Tree.TElASN1SimpleTag) Child.GetField(0));
 		PrChild = (SBASN1Tree.TElASN1ConstrainedTag) Child.GetField(1);
 		// The array is sized to every inner child before reading, so indexes match child
 		// positions.
@@ -126,7 +125,7 @@ public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
 			if (PrChild.GetField(I).IsConstrained)
 				continue;
 			PrPrChild = (SBASN1Tree.TElASN1SimpleTag) PrChild.GetField(I);
-			FBodyIds[I] = SBASN1Tree.ASN1ReadInteger(PrPrChild);
+			FBodyIds[I] = SBASN1Tree.__Global.ASN1ReadInteger(PrPrChild);
 		}
 	}
 	finally {

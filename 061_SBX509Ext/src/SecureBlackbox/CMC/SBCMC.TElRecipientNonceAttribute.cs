@@ -1,9 +1,8 @@
 using System;
 
-using SecureBlackbox.Base;
-using SecureBlackbox.ASN1;
-using SecureBlackbox.ASN1.Utils;
-using SecureBlackbox.PKCS10;
+using SBUtils;
+using SBASN1;
+using SBPKCS10;
 
 namespace SBCMC
 {
@@ -48,7 +47,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 	try {
 		// The nonce is wrapped in a full OCTET STRING, so the encoded size includes its tag and
 		// length header.
-		B = ASN1.TBERConv.WriteOctetString(FNonce);
+		B = SBASN1.__Global.WriteOctetString(FNonce);
 		// When the caller's buffer is too small, Size is set to the needed length and false is
 		// returned, so the caller can size a buffer and call again.
 		if (Size < (B == null ? 0 : B.Length))
@@ -74,7 +73,7 @@ public override bool  SaveToBuffer(ref byte[]  Buffer, int StartIndex, ref int S
 public override void  LoadFromBuffer(byte[]  Buffer, int StartIndex, int Size)
 {
 	int LTag = 0;
-	byte[]  LBuf = ASN1.TBERConv.ASN1ReadSimpleValue(TMemoryUtils.SliceArray(Buffer, StartIndex, Size), ref LTag);
+	byte[]  LBuf = SBASN1Tree.__Global.ASN1ReadSimpleValue(SBUtils.__Global.CloneBuffer(Buffer, StartIndex, Size), ref LTag);
 	// An empty value or any tag other than 4 (OCTET STRING) is rejected, so a loaded nonce is
 	// never empty.
 	if ((LBuf == null ? 0 : LBuf.Length) == 0 || LTag != 4)

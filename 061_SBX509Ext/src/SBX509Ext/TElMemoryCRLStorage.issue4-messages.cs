@@ -1,0 +1,25 @@
+using System.ComponentModel;
+using SBCRL;
+
+namespace SBCRLStorage
+{
+	public partial class TElMemoryCRLStorage
+	{
+		public TElMemoryCRLStorage(Component Owner) : this()
+		{
+		}
+
+		/// <summary>The revocation list at Index, as the indexer gives it.</summary>
+		public TElCertificateRevocationList get_CRLs(int Index)
+		{
+			return GetCRL(Index);
+		}
+
+		/// <summary>Adds a copy of each list held here to Storage.</summary>
+		public void ExportTo(TElMemoryCRLStorage Storage)
+		{
+			for (int i = 0; i < Count; i++)
+				Storage.Add(GetCRL(i));
+		}
+	}
+}
