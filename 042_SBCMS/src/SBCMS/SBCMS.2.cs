@@ -87,7 +87,7 @@ namespace SBCMS {
 
             protected override void Dispose(bool Disposing)
             {
-                if (!eh)
+                if (!FDisposed)
 
                     try
                     {

@@ -221,7 +221,7 @@ namespace SBCMS {
 		{
 			object tmp_1;
 			object tmp_2;
-			if (!Destroying) 
+			if (!FDisposed)
 			{
 				try 
 				{

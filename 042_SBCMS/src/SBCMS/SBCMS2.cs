@@ -229,7 +229,7 @@ namespace SBCMS {
 		protected override void Dispose(bool Disposing) 
 		{
 			object tmp_1;
-			if (!Destroying) 
+			if (!FDisposed)
 			{
 				try 
 				{
@@ -561,7 +561,7 @@ namespace SBCMS {
 		protected override void Dispose(bool Disposing) 
 		{
 			object tmp_1;
-			if (!Destroying) 
+			if (!FDisposed)
 			{
 				try 
 				{

@@ -54,7 +54,7 @@ namespace SBCMS
 		/// </summary>
 		protected override void Dispose(bool Disposing)
 		{
-			if (eh)
+			if (FDisposed)
 				return;
 			try
 			{

@@ -1465,7 +1465,7 @@ namespace SBCMS
 		/// </summary>
 		protected override void Dispose(bool Disposing)
 		{
-			if (!IsDestroying) {
+			if (!FDisposed) {
 				try {
 					if (Disposing) {
 						Object Tmp;
@@ -2718,7 +2718,7 @@ namespace SBCMS
 			int i = 0;
 			bool TestResult = false;
 			Revoked = false;
-			TestResult = Crl.Validate(IssuerCert) == TSBCRLValidity.csvValid;
+			TestResult = Crl.Validate(IssuerCert) == 0;
 			if (TestResult && (4 & Options) == 4)
 				TestResult = ((Crl.ThisUpdate > IssuerCert.ValidFrom) && (Crl.ThisUpdate < IssuerCert.ValidTo));
 			CallItemValidatedHandler(TSBCMSItemType.citCRL, Crl, ref TestResult, ItemValidatedHandler);
@@ -2768,15 +2768,15 @@ namespace SBCMS
 						// ThisUpdate..NextUpdate, a ThisUpdate at or after it, or any time when
 						// bit 4 is clear), and any "revoked" status. Only a revocation at or
 						// before the check time sets Revoked further down.
-						if (((R.CertStatus == TSBCertStatus.cslGood)
+						if (((R.CertStatus == SBOCSPCommon.__Global.csGood)
 										&& (((TimeToCheck > R.ThisUpdate)
 										&& (R.NextUpdate != DateTime.FromOADate(0))
 										&& (TimeToCheck < R.NextUpdate))
 										|| (TimeToCheck <= R.ThisUpdate)
 										|| ((4 & Options) == 0)))
-										|| ((R.CertStatus == TSBCertStatus.cslRevoked)
+										|| ((R.CertStatus == SBOCSPCommon.__Global.csRevoked)
 										&& (R.RevocationTime > TimeToCheck))
-										|| ((R.CertStatus == TSBCertStatus.cslRevoked)
+										|| ((R.CertStatus == SBOCSPCommon.__Global.csRevoked)
 										&& (R.RevocationTime <= TimeToCheck))
 							) {
 							cn = new TElCertificateLookup((Component) null);
@@ -2818,7 +2818,7 @@ namespace SBCMS
 								if ((RespCert.CertificateSize != IssuerCert.CertificateSize) || (!SBUtils.__Global.CompareContent(H1, H2)))
 									EC = GetCMSSignerValidity(RespCert, false, RevRefIndex, Ocsp.ProducedAt, Options, Cert, CertTrustHandler, CertNeededHandler, CRLNeededHandler, OCSPResponseNeededHandler, ItemValidatedHandler) == TSBCMSAdvancedSignatureValidity.casvValid; else
 									EC = true;
-								if (EC && (R.CertStatus == TSBCertStatus.cslRevoked) && (R.RevocationTime <= TimeToCheck)) {
+								if (EC && (R.CertStatus == SBOCSPCommon.__Global.csRevoked) && (R.RevocationTime <= TimeToCheck)) {
 									EC = true;
 									Revoked = true;
 								}

@@ -168,7 +168,7 @@ namespace SBCMS
 		protected override void Dispose(bool Disposing)
 		{
 			// Guards against a second disposal freeing the owned issuer and hash objects again.
-			if (eh)
+			if (FDisposed)
 				return;
 			try
 			{

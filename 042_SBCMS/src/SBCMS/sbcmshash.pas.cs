@@ -8,7 +8,7 @@ namespace SBCMS {
 	/// Hash value paired with the algorithm that produced it, including any algorithm parameters.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElCMSHash
+	public class TElCMSHash : TSBDisposableBase
 	{
 		protected internal int FHashAlgorithm;
 		protected internal byte[] FHashAlgorithmParams;

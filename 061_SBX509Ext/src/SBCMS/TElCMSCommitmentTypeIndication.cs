@@ -43,7 +43,7 @@ namespace SBCMS
         /// Appends one encoded value per set flag and per custom identifier to Values, without
         /// clearing it first. If nothing is set, nothing is added.
         /// </summary>
-        protected internal void GetValues(SBUtils.TElByteArrayList Values)
+        protected internal void GetValues(System.Collections.ArrayList Values)
         {
             if (FProofOfOrigin) 
                 Values.Add(FormatCmsCommitmentTypeID(SBConstants.__Global.SB_OID_CTI_PROOF_OF_ORIGIN));
@@ -64,7 +64,7 @@ namespace SBCMS
                 Values.Add(FormatCmsCommitmentTypeID(FCustomIdentifiers[I]));
         }
         
-        protected internal void SetValues(SBUtils.TElByteArrayList Values)
+        protected internal void SetValues(System.Collections.ArrayList Values)
         {
             // Clear runs first, so SetValues replaces all earlier state instead of merging into
             // it. Duplicate known OIDs collapse into one flag, while duplicate custom OIDs are
@@ -72,7 +72,7 @@ namespace SBCMS
             Clear();
             for (int I = 0; I <= Values.Count - 1; I++) 
             {
-                byte[] DER = ExtractCmsCommitmentTypeID(Values[I]);
+                byte[] DER = ExtractCmsCommitmentTypeID((byte[])Values[I]);
                 
                 // A value that fails to parse or holds no OID comes back empty or null. Such a
                 // value is dropped without an error rather than stored as a custom identifier.

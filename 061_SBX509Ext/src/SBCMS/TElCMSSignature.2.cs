@@ -17,11 +17,19 @@ namespace SBCMS
         /// encrypted digest. The key type comes from Crypto when given; when Crypto is null it
         /// comes from the normalized Alg constant.
         /// </summary>
+        /// <summary>
+        /// The hash-with-RSA signature OID for a digest algorithm.
+        /// </summary>
+        private byte[] bf(int HashAlgorithm)
+        {
+            return SBConstants.__Global.GetOIDBySigAlgorithm(SBConstants.__Global.GetSigAlgorithmByHashAlgorithm(0, HashAlgorithm));
+        }
+
         private void bg(int Alg, SBPublicKeyCrypto.TElPublicKeyCrypto Crypto, bool ForcePSS, SBX509.TElX509Certificate Cert, byte[] EncDigest)
 		{
             // Params are cleared first so only the PSS branch leaves any; DSA, elliptic-curve and
             // plain RSA get none, and neither does an Alg that matches no branch.
-            FPKCS7Signer.DigestEncryptionAlgorithmParams = SBUtils.__Global.EmptyArray<byte>();
+            FPKCS7Signer.DigestEncryptionAlgorithmParams = SBUtils.__Global.EmptyArray();
             int AlgNorm = SBConstants.__Global.NormalizeAlgorithmConstant(Alg);
             if ((Crypto is SBPublicKeyCrypto.TElRSAPublicKeyCrypto) || ((Crypto == null) && AlgNorm == 29697))
 			{
@@ -64,7 +72,7 @@ namespace SBCMS
 		{
             OldCount = FPKCS7Signer.AuthenticatedAttributes.Count;
             FPKCS7Signer.AuthenticatedAttributes.Count = OldCount + 1;
-            FPKCS7Signer.AuthenticatedAttributes.set_Attributes(OldCount, OID);
+            FPKCS7Signer.AuthenticatedAttributes[OldCount] = OID;
             FPKCS7Signer.AuthenticatedAttributes.get_Values(OldCount).Add(Value);
 		}
 
@@ -76,7 +84,7 @@ namespace SBCMS
 		{
             OldCount = FPKCS7Signer.AuthenticatedAttributes.Count;
             FPKCS7Signer.AuthenticatedAttributes.Count = OldCount + 1;
-            FPKCS7Signer.AuthenticatedAttributes.set_Attributes(OldCount, OID);
+            FPKCS7Signer.AuthenticatedAttributes[OldCount] = OID;
             int Index;
             Index = 0;
             int LastIndex = Values.Count - 1;
@@ -132,7 +140,7 @@ namespace SBCMS
                 }
                 int Index = St.FindFirst(Lookup);
                 if (Index >= 0)
-                    Result = St.get_Certificates(Index);
+                    Result = St[Index];
             }
             finally
             {
@@ -140,5 +148,71 @@ namespace SBCMS
             }
 			return Result;
 		}
+
+        // Settings and results of the newer properties (MIME type, liberal parsing, signer
+        // attributes, policy store, last validator outcome)
+        protected internal string FMimeType = "";
+        protected internal bool FLiberalMode;
+        protected internal bool FPreserveUnsignedAttributes;
+        protected internal TElCMSSignerAttributes FSignerAttributes = new TElCMSSignerAttributes();
+        protected internal TElCMSSignaturePolicyStore FSignaturePolicyStore = new TElCMSSignaturePolicyStore();
+        protected internal SBX509.TSBCertificateValidity FValLastValidity;
+        protected internal int FValLastReason;
+        protected internal System.Collections.ArrayList FContentTimestamps;
+
+        // id-aa-ets-contentTimestamp (RFC 5126): a timestamp over the content, among the signed
+        // attributes
+        static readonly byte[] SB_OID_CONTENT_TIMESTAMP = { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x10, 0x02, 0x14 };
+
+        /// <summary>
+        /// The message this signature belongs to, through the countersignatures above it.
+        /// </summary>
+        protected internal TElSignedCMSMessage GetSignedCMSMessage()
+        {
+            object S = FSubject;
+            while (S is TElCMSSignature)
+                S = (S as TElCMSSignature).FSubject;
+            return S as TElSignedCMSMessage;
+        }
+
+        protected internal bool GetSignedAttributesPresent()
+        {
+            return FPKCS7Signer.AuthenticatedAttributes.Count > 0;
+        }
+
+        /// <summary>
+        /// The content timestamps among the signed attributes, read on first use.
+        /// </summary>
+        System.Collections.ArrayList ContentTimestampList()
+        {
+            if (FContentTimestamps == null)
+            {
+                FContentTimestamps = new System.Collections.ArrayList();
+                for (int i = 0; i < FPKCS7Signer.AuthenticatedAttributes.Count; i++)
+                    if (SBUtils.__Global.CompareContent(FPKCS7Signer.AuthenticatedAttributes[i], SB_OID_CONTENT_TIMESTAMP))
+                        foreach (object V in FPKCS7Signer.AuthenticatedAttributes.get_Values(i))
+                            FContentTimestamps.Add(new TElCMSTimestamp(this, V as byte[]));
+            }
+            return FContentTimestamps;
+        }
+
+        protected internal TElCMSTimestamp GetContentTimestamp(int Index)
+        {
+            return ContentTimestampList()[Index] as TElCMSTimestamp;
+        }
+
+        protected internal int GetContentTimestampCount()
+        {
+            return ContentTimestampList().Count;
+        }
+
+        /// <summary>
+        /// The unsigned attributes as the current properties make them, copied into Attrs.
+        /// </summary>
+        protected internal void SaveUnsignedAttributes(SBPKCS7Utils.TElPKCS7Attributes Attrs)
+        {
+            AdjustAttributes();
+            FPKCS7Signer.UnauthenticatedAttributes.Copy(Attrs);
+        }
     }
 }

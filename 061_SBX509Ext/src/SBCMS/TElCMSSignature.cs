@@ -1119,9 +1119,9 @@ private byte[] SaveSignedAttributes(TElSignedCMSMessage Msg, SBPKCS7.TElPKCS7Sig
 		for (i = 0; (i <= Msg.Certificates.Count - 1); i++)
 		{
 			int tempLocalVar = 0;
-			Msg.Certificates.get_Certificates(i).SaveToBuffer(ref Temp, ref tempLocalVar);
+			Msg.Certificates[i].SaveToBuffer(ref Temp, ref tempLocalVar);
 			SBUtils.__Global.SetLength(ref Temp, tempLocalVar);
-			Msg.Certificates.get_Certificates(i).SaveToBuffer(ref Temp, ref tempLocalVar);
+			Msg.Certificates[i].SaveToBuffer(ref Temp, ref tempLocalVar);
 			SBUtils.__Global.SetLength(ref Temp, tempLocalVar);
 			// Each certificate is hashed over its full saved encoding with HashAlgorithm.
 			Result = CalculateHash(Temp, 0, tempLocalVar, HashAlgorithm);
@@ -1137,9 +1137,9 @@ private byte[] SaveSignedAttributes(TElSignedCMSMessage Msg, SBPKCS7.TElPKCS7Sig
         for (i = 0; (i <= Msg.CRLs.Count - 1); i++)
         {
         	int tempLocalVar2 = 0;
-            Msg.CRLs.get_CRLs(i).SaveToBuffer(ref Temp, ref tempLocalVar2);
+            Msg.CRLs[i].SaveToBuffer(ref Temp, ref tempLocalVar2);
             SBUtils.__Global.SetLength(ref Temp, tempLocalVar2);
-            Msg.CRLs.get_CRLs(i).SaveToBuffer(ref Temp, ref tempLocalVar2);
+            Msg.CRLs[i].SaveToBuffer(ref Temp, ref tempLocalVar2);
 			SBUtils.__Global.SetLength(ref Temp, tempLocalVar2);
 			Result = CalculateHash(Temp, 0, tempLocalVar2, HashAlgorithm);
 			SBUtils.__Global.ReleaseArray(ref Temp);

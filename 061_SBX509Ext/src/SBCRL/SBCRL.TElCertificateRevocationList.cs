@@ -87,8 +87,8 @@ namespace SBCRL {
       
     private int ParseCertList(SBASN1Tree.TElASN1ConstrainedTag Tag) {
         int i;
-        byte[] O;
-        byte[] P;
+        byte[] O = null;
+        byte[] P = null;
         int result = CRLErrInvalidFormat;
 
         if (Tag.TagId != TagSequence) {
@@ -115,7 +115,7 @@ namespace SBCRL {
         
         // From here ProcessAlgorithmIdentifier's own error code is passed through unchanged;
         // result is then reset so every later early return means CRLErrInvalidFormat.
-        result = SBPKCS7.__Global.ProcessAlgorithmIdentifier(Tag.GetField(i), out O, out P);
+        result = SBPKCS7.__Global.ProcessAlgorithmIdentifier(Tag.GetField(i), ref O, ref P, false);
         if (result != 0) {
             return result;
         }
@@ -294,7 +294,7 @@ namespace SBCRL {
             pars = SBUtils.__Global.EmptyBuffer;
         }
         
-        SBPKCS7.__Global.SaveAlgorithmIdentifier(ctag, this.FSignatureAlgCertList, pars);
+        SBPKCS7.__Global.SaveAlgorithmIdentifier(ctag, this.FSignatureAlgCertList, pars, 0);
         ctag = (SBASN1Tree.TElASN1ConstrainedTag)(Tag.GetField(Tag.AddField(true)));
         this.FIssuer.SaveToTag(ctag);
         localTag = (SBASN1Tree.TElASN1SimpleTag)(Tag.GetField(Tag.AddField(false)));
@@ -670,17 +670,22 @@ namespace SBCRL {
         System.Array dst;
         SBASN1Tree.TElASN1ConstrainedTag tag;
         SBASN1Tree.TElASN1ConstrainedTag tag1;
-        byte[] data;
-        byte[] prms;
+        byte[] data = null;
+        byte[] prms = null;
         byte[] buffToParse = Buffer;
         int buffToParseLen = (Buffer != null) ? Buffer.Length : 0;
 
         // Text input is accepted too: Base64 in UTF-16 or single-byte form is decoded first, and
         // buffToParseLen then holds the decoded length rather than Buffer.Length.
-        if (SBPEM.__Global.IsBase64UnicodeSequence(Buffer))
-            SBEncoding.__Global.Base64UnicodeDecode(Buffer, out buffToParse, ref buffToParseLen);
-        else if (SBPEM.__Global.IsBase64Sequence(Buffer))
-            SBEncoding.__Global.Base64Decode(Buffer, out buffToParse, ref buffToParseLen);
+        if (SBPEM.__Global.IsBase64UnicodeSequence(Buffer)) {
+            buffToParse = new byte[buffToParseLen];
+            SBEncoding.__Global.Base64UnicodeDecode(Buffer, ref buffToParse, ref buffToParseLen);
+            SBUtils.__Global.SetLength(ref buffToParse, buffToParseLen);
+        } else if (SBPEM.__Global.IsBase64Sequence(Buffer)) {
+            buffToParse = new byte[buffToParseLen];
+            SBEncoding.__Global.Base64Decode(Buffer, ref buffToParse, ref buffToParseLen);
+            SBUtils.__Global.SetLength(ref buffToParse, buffToParseLen);
+        }
 
         tag = new SBASN1Tree.TElASN1ConstrainedTag();
         int result = CRLErrInvalidFormat;
@@ -720,7 +725,7 @@ namespace SBCRL {
         int dstIdx = 0;
         int count = (FTBS != null) ? FTBS.Length : 0;
         SBUtils.__Global.Move(src, srcIdx, dst, dstIdx, count);
-        result = SBPKCS7.__Global.ProcessAlgorithmIdentifier(tag1.GetField(1), out data, out prms);
+        result = SBPKCS7.__Global.ProcessAlgorithmIdentifier(tag1.GetField(1), ref data, ref prms, false);
         if (result != 0)  {
             return result;
         }
@@ -747,7 +752,7 @@ namespace SBCRL {
         
         // Decodes the signature parameters again as encryption parameters; Validate uses them to
         // set the RSA-PSS hash and salt.
-        SBX509.__Global.ReadAlgorithmIdentifier((SBASN1Tree.TElASN1ConstrainedTag)(tag1.GetField(1)), out FEncParams);
+        SBX509.__Global.ReadAlgorithmIdentifier((SBASN1Tree.TElASN1ConstrainedTag)(tag1.GetField(1)), ref FEncParams);
         FSignature = ((SBASN1Tree.TElASN1SimpleTag)(tag1.GetField(2))).Content;
             
         // A BIT STRING's first content byte is the unused-bits count, here zero, so it is dropped
@@ -833,7 +838,7 @@ namespace SBCRL {
                 Certificate.PSSParams.MGF, Certificate.PSSParams.TrailerField);
         else
             aid = SBUtils.__Global.EmptyBuffer;
-        SBPKCS7.__Global.SaveAlgorithmIdentifier(ctag, this.FSignatureAlgCertList, aid);
+        SBPKCS7.__Global.SaveAlgorithmIdentifier(ctag, this.FSignatureAlgCertList, aid, 0);
 
         // The BIT STRING content is a zero unused-bits byte followed by the signature;
         // LoadFromBuffer strips that leading zero again before verifying.

@@ -172,6 +172,23 @@ namespace SBMessages
 		}
 
 		/// <summary>
+		/// Whether Signature is a SignedData message that carries no content of its own.
+		/// </summary>
+		public static bool IsSignatureDetached(byte[] Signature)
+		{
+			TElPKCS7Message Message = new TElPKCS7Message();
+			try
+			{
+				return (Message.LoadFromBuffer(Signature) == 0) && (Message.ContentType == TSBPKCS7ContentType.ctSignedData) &&
+					((Message.SignedData.Content == null) || (Message.SignedData.Content.Length == 0));
+			}
+			finally
+			{
+				Message.Dispose();
+			}
+		}
+
+		/// <summary>
 		/// The certificates the last verified message carried.
 		/// </summary>
 		public TElCustomCertStorage Certificates

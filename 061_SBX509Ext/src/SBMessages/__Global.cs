@@ -46,6 +46,14 @@ namespace SBMessages
 		/// The content of a DER value, with its tag in Tag; an unreadable value gives an empty
 		/// buffer and tag 0.
 		/// </summary>
+		public static byte[] UnformatAttributeValue(byte[] Value, out int Tag)
+		{
+			byte T;
+			byte[] Result = UnformatAttributeValue(Value, out T);
+			Tag = T;
+			return Result;
+		}
+
 		public static byte[] UnformatAttributeValue(byte[] Value, out byte Tag)
 		{
 			Tag = 0;

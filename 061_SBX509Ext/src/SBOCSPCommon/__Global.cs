@@ -21,8 +21,10 @@ namespace SBOCSPCommon
     public const short ritName = 0;
     public const short ritKeyHash = 1;
 
-	public static readonly TBufferTypeConst SB_OCSP_OID_BASIC_RESPONSE  = "";
-	public static readonly TBufferTypeConst SB_OCSP_OID_NONCE  = "";
+	public static readonly TBufferTypeConst SB_OCSP_OID_BASIC_RESPONSE  = new byte[] { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x30, 0x01, 0x01 };
+	public static readonly TBufferTypeConst SB_OCSP_OID_NONCE  = new byte[] { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x30, 0x01, 0x02 };
+	// id-ri-ocsp-response (RFC 5940): an OCSP response among the revocation data of a CMS message
+	public static readonly TBufferTypeConst SB_OID_OCSP_RESPONSE  = new byte[] { 0x2B, 0x06, 0x01, 0x05, 0x05, 0x07, 0x10, 0x02 };
 
     internal static int ReasonFlagToEnum(int Value)
     {

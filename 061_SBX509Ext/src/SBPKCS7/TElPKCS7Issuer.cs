@@ -28,6 +28,8 @@ namespace SBPKCS7Utils
     {			// Reference: ASN.1 Description
         private SBRDN.TElRelativeDistinguishedName FIssuer;
         private byte[] FSerialNumber;
+        private SBPKCS7.TSBPKCS7IssuerType FIssuerType;
+        private byte[] FSubjectKeyIdentifier;
         private bool FDisposed;
 
         /*
@@ -66,6 +68,8 @@ namespace SBPKCS7Utils
         {
             FSerialNumber = Source.FSerialNumber;
             FIssuer.Assign(Source.FIssuer);
+            FIssuerType = Source.FIssuerType;
+            FSubjectKeyIdentifier = Source.FSubjectKeyIdentifier;
         }
 
         public SBRDN.TElRelativeDistinguishedName Issuer
@@ -89,6 +93,22 @@ namespace SBPKCS7Utils
 			{
 				FSerialNumber = value;
 			}
+        }
+
+        /// <summary>
+        /// Whether the signer is named by issuer and serial number or by the subject key
+        /// identifier ([0] of a CMS SignerIdentifier).
+        /// </summary>
+        public SBPKCS7.TSBPKCS7IssuerType IssuerType
+        {
+            get { return FIssuerType; }
+            set { FIssuerType = value; }
+        }
+
+        public byte[] SubjectKeyIdentifier
+        {
+            get { return FSubjectKeyIdentifier; }
+            set { FSubjectKeyIdentifier = value; }
         }
     }
 }

@@ -132,6 +132,38 @@ namespace SBPKCS7Utils
 			}
 		}
 
+		internal ArrayList FRawAttributeSequences = new ArrayList();
+
+		/// <summary>
+		/// Re-encodes each attribute as its own SEQUENCE { OID, SET { values } }, for hashing
+		/// attribute by attribute (the ATS hash index).
+		/// </summary>
+		public void RecalculateRawAttributeSequences()
+		{
+			FRawAttributeSequences.Clear();
+			for (int i = 0; i < Count; i++)
+			{
+				TElPKCS7Attributes One = new TElPKCS7Attributes();
+				One.Count = 1;
+				One[0] = this[i];
+				One.get_Values(0).AddRange(get_Values(i));
+				TElASN1ConstrainedTag Node = new TElASN1ConstrainedTag();
+				SBPKCS7Utils.__Global.SaveAttributes(Node, One, 49);
+				byte[] Buf = null;
+				int Size = 0;
+				TElASN1CustomTag Seq = Node.GetField(0);
+				Seq.SaveToBuffer(ref Buf, ref Size);
+				Buf = new byte[Size];
+				Seq.SaveToBuffer(ref Buf, ref Size);
+				FRawAttributeSequences.Add(SBUtils.__Global.CloneBuffer(Buf, 0, Size));
+			}
+		}
+
+		public byte[] get_RawAttributeSequences(int Index)
+		{
+			return Index < FRawAttributeSequences.Count ? (byte[])FRawAttributeSequences[Index] : null;
+		}
+
 		public bool SaveToBuffer(ref byte[] Buffer, ref int Size)
 		{
 			TElASN1ConstrainedTag tmpNode = new TElASN1ConstrainedTag();

@@ -11,6 +11,43 @@ namespace SBPKCS7Utils
 {
 	public class __Global
 	{
+		// PKCS#12 bag types (RFC 7292, 1.2.840.113549.1.12.10.1.x) and the X.509 certificate type
+		// of a CertBag (1.2.840.113549.1.9.22.1)
+		public static readonly TBufferTypeConst SB_OID_BAGTYPE_KEY = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x0C, 0x0A, 0x01, 0x01 };
+		public static readonly TBufferTypeConst SB_OID_BAGTYPE_SHROUDEDKEY = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x0C, 0x0A, 0x01, 0x02 };
+		public static readonly TBufferTypeConst SB_OID_BAGTYPE_CERT = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x0C, 0x0A, 0x01, 0x03 };
+		public static readonly TBufferTypeConst SB_OID_BAGTYPE_CRL = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x0C, 0x0A, 0x01, 0x04 };
+		public static readonly TBufferTypeConst SB_OID_BAGTYPE_SECRET = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x0C, 0x0A, 0x01, 0x05 };
+		public static readonly TBufferTypeConst SB_OID_BAGTYPE_SAFECONTENTS = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x0C, 0x0A, 0x01, 0x06 };
+		public static readonly TBufferTypeConst SB_OID_CERTTYPE_X509 = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x09, 0x16, 0x01 };
+
+		/// <summary>
+		/// Reads a SET of attributes as SBPKCS7 does.
+		/// </summary>
+		public static int ProcessAttributes(TElASN1CustomTag Tag, TElPKCS7Attributes Attributes)
+		{
+			return SBPKCS7.__Global.ProcessAttributes(Tag, Attributes);
+		}
+
+		/// <summary>
+		/// An AlgorithmIdentifier as SBPKCS7 reads it.
+		/// </summary>
+		public static int ProcessAlgorithmIdentifier(TElASN1CustomTag Tag, ref byte[] Algorithm, ref byte[] Params, bool ImplicitTagging)
+		{
+			return SBPKCS7.__Global.ProcessAlgorithmIdentifier(Tag, ref Algorithm, ref Params, ImplicitTagging);
+		}
+
+		/// <summary>
+		/// An AlgorithmIdentifier as SBPKCS7 writes it; with WriteNullParams unset and no
+		/// parameters, the parameters field is left out instead of written as NULL.
+		/// </summary>
+		public static void SaveAlgorithmIdentifier(TElASN1ConstrainedTag Tag, byte[] Algorithm, byte[] Params, byte ImplicitTag, bool WriteNullParams)
+		{
+			SBPKCS7.__Global.SaveAlgorithmIdentifier(Tag, Algorithm, Params, ImplicitTag);
+			if (!WriteNullParams && ((Params == null) || (Params.Length == 0)))
+				Tag.RemoveField(1);
+		}
+
 		/// <summary>
 		/// Writes each attribute as SEQUENCE { OID, SET { values } } under the given tag. Values
 		/// are stored already encoded, so their headers are suppressed to avoid wrapping them
