@@ -78,6 +78,12 @@ namespace SBASN1
 			return WritePrimitive(SB_ASN1_SEQUENCE, Concat(Strings));
 		}
 
+		/// <summary>A constructed element of the given tag holding the encoded elements in order.</summary>
+		public static byte[] WritePrimitiveSeq(int Tag, byte[][] Strings)
+		{
+			return WritePrimitive(Tag, Concat(Strings));
+		}
+
 		/// <summary>
 		/// A SEQUENCE of the encoded elements the list holds as byte arrays.
 		/// </summary>

@@ -750,7 +750,7 @@ namespace SBCMS
 			FPKCS7Signer.Issuer.Issuer.Count = Cert.IssuerRDN.Count;
 			int max_i = Cert.IssuerRDN.Count - 1;
 			for (int i = 0; i <= max_i; i++) {
-				FPKCS7Signer.Issuer.Issuer[i] = SBUtils.__Global.CloneBuffer(Cert.IssuerRDN[i]);
+				FPKCS7Signer.Issuer.Issuer.set_Values(i, SBUtils.__Global.CloneBuffer(Cert.IssuerRDN.get_Values(i)));
 				FPKCS7Signer.Issuer.Issuer.set_OIDs(i, SBUtils.__Global.CloneBuffer(Cert.IssuerRDN.get_OIDs(i)));
 				FPKCS7Signer.Issuer.Issuer.set_Tags(i, Cert.IssuerRDN.get_Tags(i));
 				FPKCS7Signer.Issuer.Issuer.set_Groups(i, Cert.IssuerRDN.get_Groups(i));

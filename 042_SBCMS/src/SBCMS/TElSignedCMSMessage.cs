@@ -54,6 +54,8 @@ namespace SBCMS
 		
 		protected internal TElMemoryCRLStorage FCRLs;
 		
+		protected internal SBOCSPStorage.TElOCSPResponseStorage FOCSPResponses;
+		
 
 		protected internal ArrayList FSignatures;
 		
@@ -259,6 +261,7 @@ namespace SBCMS
 			// A new message defaults to version 3 and plain-data content.
 			FContentVersion = 3;
 			FCRLs = new TElMemoryCRLStorage();
+			FOCSPResponses = new SBOCSPStorage.TElOCSPResponseStorage();
 
 
 
@@ -347,13 +350,26 @@ namespace SBCMS
 			}
 		}
 		
-		[System.Runtime.CompilerServices.IndexerName("Signatures")]
+		/// <summary>The OCSP responses the message carries among its revocation data.</summary>
+		public SBOCSPStorage.TElOCSPResponseStorage OCSPResponses
+		{
+			get
+			{
+				return FOCSPResponses;
+			}
+		}
+		
 		public TElCMSSignature this[int Index]
 		{
 			get
 			{
 				return GetSignature(Index);
 			}
+		}
+		
+		public TElCMSSignature get_Signatures(int Index)
+		{
+			return GetSignature(Index);
 		}
 		
 		public int SignatureCount

@@ -64,6 +64,10 @@ namespace SBUtils
         ltMail = 32,
         ltWebDAVSrv = 33,
         ltLDAP = 34,
-        ltSAML = 35
+        ltSAML = 35,
+        // names other generations of the PKI units check for the PKI kind
+        lkOK = ltPKI,
+        sbltPersonal = ltPKI,
+        sbSDK = ltPKI
     }
 }

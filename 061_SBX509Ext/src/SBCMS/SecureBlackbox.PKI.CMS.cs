@@ -121,7 +121,7 @@ namespace SBCMS
 							upper++;
 							do
 							{
-								byte[] hash = this.at(TmpAttrs.get_RawAttributeSequences(i), 0, TmpAttrs.get_RawAttributeSequences(i) != null ? ((System.Array)TmpAttrs.get_RawAttributeSequences(i)).Length : 0, atsHashIndexProcessor.HashAlgorithm);
+								byte[] hash = this.CalculateHash(TmpAttrs.get_RawAttributeSequences(i), 0, TmpAttrs.get_RawAttributeSequences(i) != null ? ((System.Array)TmpAttrs.get_RawAttributeSequences(i)).Length : 0, atsHashIndexProcessor.HashAlgorithm);
 								hashes.Add(hash);
 								i++;
 							} while (i != upper);
@@ -203,10 +203,10 @@ namespace SBCMS
 			}
 		}
 
-		private TElAbstractCRL FindCRL(TElCMSCRLValidatedID ID, TElX509Certificate CheckedCert, TSBCMSCRLNeededEvent CRLNeededHandler)
+		private TElCertificateRevocationList FindCRL(TElCMSCRLValidatedID ID, TElX509Certificate CheckedCert, TSBCMSCRLNeededEvent CRLNeededHandler)
 		{
 			int i = 0;
-			TElAbstractCRL result = null;
+			TElCertificateRevocationList result = null;
 			int upper = this.RevocationValues.CRLCount - 1;
 			i = 0;
 			if (i <= upper)
@@ -279,7 +279,7 @@ namespace SBCMS
 			TElCertificateLookup certLookup = default(TElCertificateLookup);
 			bool bVal = false;
 			bool trusted = false;
-			TElAbstractCRL crl = null;
+			TElCertificateRevocationList crl = null;
 			TElOCSPResponse response = null;
 			bool revoked = false;
 			bool found = false;

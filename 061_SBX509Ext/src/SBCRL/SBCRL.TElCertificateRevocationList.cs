@@ -609,6 +609,25 @@ namespace SBCRL {
     public override bool IsPresent(SBX509.TElX509Certificate Certificate) {
         return IndexOf(Certificate) >= 0;
     }
+
+    public override TElRevocationItem GetCertItem(SBX509.TElX509Certificate Certificate) {
+        int Index = IndexOf(Certificate);
+        if (Index < 0)
+            return null;
+        TElRevocationItem Item = new TElRevocationItem();
+        Item.FSerialNumber = SBUtils.__Global.CloneArray(((TElRevocationItem)FItems[Index]).FSerialNumber);
+        Item.FRevocationDate = ((TElRevocationItem)FItems[Index]).FRevocationDate;
+        return Item;
+    }
+
+    /// <summary>The digest of the list's DER encoding (the revocation hashes of CMS archive timestamps).</summary>
+    public byte[] GetCRLHash(int Algorithm) {
+        byte[] Data;
+        SaveToBuffer(out Data);
+        SBHashFunction.TElHashFunction Func = new SBHashFunction.TElHashFunction(Algorithm, (SBCryptoProv.TElCustomCryptoProvider)null);
+        Func.Update(Data, 0, Data.Length);
+        return Func.Finish();
+    }
       
     /// <summary>
     /// Returns the index of the certificate's serial, or -1 when the serial is absent or the issuer

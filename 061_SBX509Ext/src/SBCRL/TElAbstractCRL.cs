@@ -22,6 +22,8 @@ namespace SBCRL
 		public abstract int SaveToBuffer(ref byte[] Buffer, ref int Size);
 		public abstract int Validate(SBX509.TElX509Certificate Certificate);
 		public abstract bool IsPresent(SBX509.TElX509Certificate Certificate);
+		/// <summary>A copy of the entry that revokes Certificate, or null when the list has none.</summary>
+		public abstract TElRevocationItem GetCertItem(SBX509.TElX509Certificate Certificate);
 
 		public abstract SBRDN.TElRelativeDistinguishedName Issuer { get; }
 		public abstract DateTime ThisUpdate { get; set; }

@@ -21,6 +21,9 @@ namespace SBMessages
 		private int FUsedCertificate;
 		private ArrayList FCertIDs;
 		private TSBCertIDsEvent FOnCertIDs;
+		private bool FUseOAEP;
+		private const int SB_CERT_ALGORITHM_ID_RSA_ENCRYPTION = 0;
+		private const int SB_CERT_ALGORITHM_ID_RSAOAEP = 12;
 		
 		protected void SetCertStorage(TElCustomCertStorage Value)
 		{
@@ -217,6 +220,99 @@ namespace SBMessages
 			catch
 			{}
 			return result;
+		}
+
+		/// <summary>
+		/// Decrypts the content key of an RSA key-transport recipient with the certificate's
+		/// private key; the scheme follows the recipient's key-encryption algorithm.
+		/// </summary>
+		protected bool DecryptKey(TElX509Certificate Cert, TElPKCS7Recipient Recipient, ref byte[] Key)
+		{
+			int Alg = SBConstants.__Global.GetPKAlgorithmByOID(Recipient.KeyEncryptionAlgorithm);
+			if ((Alg != SB_CERT_ALGORITHM_ID_RSA_ENCRYPTION) && (Alg != SB_CERT_ALGORITHM_ID_RSAOAEP))
+				return false;
+			SBPublicKeyCrypto.TElRSAPublicKeyCrypto Crypto = new SBPublicKeyCrypto.TElRSAPublicKeyCrypto(FCryptoProvider);
+			try
+			{
+				Crypto.KeyMaterial = Cert.KeyMaterial;
+				Crypto.CryptoType = (Alg == SB_CERT_ALGORITHM_ID_RSAOAEP) ? SBPublicKeyCrypto.TSBRSAPublicKeyCryptoType.rsapktOAEP : SBPublicKeyCrypto.TSBRSAPublicKeyCryptoType.rsapktPKCS1;
+				byte[] EK = Recipient.EncryptedKey;
+				int Size = 0;
+				Crypto.Decrypt(EK, 0, EK.Length, ref Key, 0, ref Size);
+				Key = new byte[Size];
+				Crypto.Decrypt(EK, 0, EK.Length, ref Key, 0, ref Size);
+				SBUtils.__Global.SetLength(ref Key, Size);
+				return Size > 0;
+			}
+			catch (Exception E)
+			{
+				FErrorInfo = E.Message;
+				return false;
+			}
+			finally
+			{
+				Crypto.Free();
+			}
+		}
+
+		/// <summary>
+		/// Lets the key's crypto provider unwrap the content key into key material, for keys whose
+		/// raw value can't be had (a token's key); null and false when it can't.
+		/// </summary>
+		protected bool ImportEncryptedSymmetricKey(TElX509Certificate Cert, TElPKCS7Recipient Recipient, TElPKCS7Message Msg, ref TElSymmetricKeyMaterial KeyMaterial)
+		{
+			SBPublicKeyCrypto.TElRSAPublicKeyCrypto Crypto = new SBPublicKeyCrypto.TElRSAPublicKeyCrypto(FCryptoProvider);
+			try
+			{
+				Crypto.KeyMaterial = Cert.KeyMaterial;
+				byte[] EK = Recipient.EncryptedKey;
+				KeyMaterial = Crypto.DecryptKey(EK, 0, EK.Length, Msg.EnvelopedData.EncryptedContent.ContentEncryptionAlgorithm,
+					Msg.EnvelopedData.EncryptedContent.ContentEncryptionAlgorithmParams) as TElSymmetricKeyMaterial;
+			}
+			catch (Exception E)
+			{
+				FErrorInfo = E.Message;
+				KeyMaterial = null;
+			}
+			finally
+			{
+				Crypto.Free();
+			}
+			return KeyMaterial != null;
+		}
+
+		/// <summary>
+		/// Reads RC2-CBC parameters (RFC 2268, 6): an IV alone, or SEQUENCE { version, iv }, whose
+		/// version must stand for the key's length.
+		/// </summary>
+		protected bool ExtractRC2KeyParameters(TElPKCS7EncryptedContent Content, byte[] Key, ref byte[] IV)
+		{
+			SBASN1Tree.TElASN1ConstrainedTag Tag = new SBASN1Tree.TElASN1ConstrainedTag();
+			try
+			{
+				byte[] Params = Content.ContentEncryptionAlgorithmParams;
+				if ((Params == null) || !Tag.LoadFromBuffer(Params, 0, Params.Length) || (Tag.Count != 1))
+					return false;
+				SBASN1Tree.TElASN1CustomTag Root = Tag.GetField(0);
+				if (Root.CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false))
+				{
+					IV = ((SBASN1Tree.TElASN1SimpleTag)Root).Content;
+					return IV.Length == 8;
+				}
+				if (!Root.CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
+					return false;
+				SBASN1Tree.TElASN1ConstrainedTag Seq = (SBASN1Tree.TElASN1ConstrainedTag)Root;
+				if ((Seq.Count != 2) || !Seq.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_INTEGER, false) || !Seq.GetField(1).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false))
+					return false;
+				int Version = SBASN1Tree.__Global.ASN1ReadInteger((SBASN1Tree.TElASN1SimpleTag)Seq.GetField(0));
+				uint Bits = (Version < 256) ? GetRC2KeyLengthByIdentifier(new byte[] { (byte)Version }) : (uint)Version;
+				IV = ((SBASN1Tree.TElASN1SimpleTag)Seq.GetField(1)).Content;
+				return (Bits == (uint)(Key.Length << 3)) && (IV.Length == 8);
+			}
+			finally
+			{
+				Tag.Free();
+			}
 		}
 
 		/// <summary>

@@ -38,11 +38,54 @@ namespace SBMessages
 		private bool FUseUndefSize;
 		private bool FUseImplicitContentEncoding;
 		private short FEncryptionOptions;
+		private bool FUseOAEP;
+		private const int SB_CERT_ALGORITHM_ID_RSA_ENCRYPTION = 0;
+		private const int SB_CERT_ALGORITHM_ID_RSAOAEP = 12;
 
 		protected void SetCertStorage(TElCustomCertStorage Value)
         {
             FCertStorage = Value;
         }
+
+		/// <summary>
+		/// Fills a KeyTransRecipientInfo for an RSA certificate: its issuer and serial, and the
+		/// content key encrypted with its public key (PKCS#1 v1.5, or OAEP with the default
+		/// parameters for an RSA-OAEP key or when UseOAEP is set). Other keys give false.
+		/// </summary>
+		protected bool FillRecipient(TElPKCS7Recipient Recipient, TElX509Certificate Certificate, byte[] Key)
+		{
+			bool OAEP = (Certificate.PublicKeyAlgorithm == SB_CERT_ALGORITHM_ID_RSAOAEP) || FUseOAEP;
+			if ((Certificate.PublicKeyAlgorithm != SB_CERT_ALGORITHM_ID_RSA_ENCRYPTION) && (Certificate.PublicKeyAlgorithm != SB_CERT_ALGORITHM_ID_RSAOAEP))
+				return false;
+			TElRSAPublicKeyCrypto Crypto = new TElRSAPublicKeyCrypto(FCryptoProvider);
+			try
+			{
+				Crypto.KeyMaterial = Certificate.KeyMaterial;
+				Crypto.CryptoType = OAEP ? TSBRSAPublicKeyCryptoType.rsapktOAEP : TSBRSAPublicKeyCryptoType.rsapktPKCS1;
+				byte[] EK = null;
+				int Size = 0;
+				Crypto.Encrypt(Key, 0, Key.Length, ref EK, 0, ref Size);
+				EK = new byte[Size];
+				Crypto.Encrypt(Key, 0, Key.Length, ref EK, 0, ref Size);
+				Recipient.EncryptedKey = CloneBuffer(EK, 0, Size);
+			}
+			catch (Exception E)
+			{
+				FErrorInfo = E.Message;
+				return false;
+			}
+			finally
+			{
+				Crypto.Free();
+			}
+			Recipient.Version = 0;
+			Recipient.Issuer.SerialNumber = CloneArray(Certificate.SerialNumber);
+			Recipient.Issuer.Issuer.Assign(Certificate.IssuerRDN);
+			Recipient.KeyEncryptionAlgorithm = OAEP ? (byte[])SB_OID_RSAOAEP : (byte[])SB_OID_RSAENCRYPTION;
+			// RSAES-OAEP-params with every field at its default is the empty SEQUENCE
+			Recipient.KeyEncryptionAlgorithmParams = OAEP ? new byte[] { 0x30, 0x00 } : EmptyArray();
+			return true;
+		}
 
 		protected void GenerateContentKey(ref byte[] KeyBuffer, ref byte[] IVBuffer)
         {
@@ -115,7 +158,7 @@ namespace SBMessages
             }
             else
             {
-                result = (byte[])(TBufferTypeConst)("\x02\x02\x00" + new System.String((char)RC2KeyLength2Identifiers[KeyLen << 3], 1));
+                result = (byte[])(TBufferTypeConst)("\x02\x02\x00" + new System.String((char)__Global.RC2KeyLength2Identifiers[KeyLen << 3], 1));
                 result = (byte[])(result + (TBufferTypeConst)"\x04\x08" + IV);
                 result = (byte[])((TBufferTypeConst)'0' + (char)((int)((System.Array)result == null ? 0 : ((System.Array)result).Length)) + result);
             }

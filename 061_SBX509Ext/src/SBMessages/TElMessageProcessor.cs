@@ -35,6 +35,26 @@ namespace SBMessages
 			base.Dispose(Disposing);
 		}
 
+		/// <summary>Reports progress; false when the handler asked to cancel.</summary>
+		protected bool DoProgress(long Total, long Current)
+		{
+			bool Cancel = false;
+			if (FOnProgress != null)
+				FOnProgress(this, Total, Current, ref Cancel);
+			return !Cancel;
+		}
+
+		/// <summary>Passes the progress of an inner operation on to this processor's handler.</summary>
+		protected void HandleProgress(object Sender, long Total, long Current, ref bool Cancel)
+		{
+			Cancel = !DoProgress(Total, Current);
+		}
+
+		protected void RaiseCancelledByUserException()
+		{
+			throw new EElMessageException("Operation cancelled by user");
+		}
+
 		public string ErrorInfo
 		{
 			get { return FErrorInfo; }

@@ -17,6 +17,7 @@ using static SBASN1Tree.__Global;
 using static SBOCSPCommon.__Global;
 using static SBPEM.__Global;
 using static SBEncoding.__Global;
+using static SBConstants.__Global;
 
 namespace SBOCSPClient {
 
@@ -224,7 +225,7 @@ namespace SBOCSPClient {
 
                 Simple = Element3.GetField(0) as TElASN1SimpleTag;
                 oidstr = Simple.Content;
-                if (!CompareMem(oidstr, SB_CERT_OID_SHA1.Data)) 
+                if (!CompareMem(oidstr, SB_OID_SHA1.Data)) 
             		return result;
                 
                 Simple = Element2.GetField(3) as TElASN1SimpleTag;
@@ -348,7 +349,7 @@ namespace SBOCSPClient {
         TElRSAPublicKeyCrypto PubKey;
         TElRSAKeyMaterial RSAKeyMaterial;
         bool result = false;
-        if (CompareMem(SignatureAlg, SB_CERT_OID_SHA1_RSAENCRYPTION.Data))
+        if (CompareMem(SignatureAlg, SB_OID_SHA1_RSAENCRYPTION.Data))
         {
             if ((SignCertificate == null) && (FOnCertificateNeeded != null))
                 FOnCertificateNeeded(this, ref SignCertificate);
@@ -453,7 +454,7 @@ namespace SBOCSPClient {
     {
         byte[] result = null;
 
-        TElRSAPublicKeyCrypto PubKey = new TElRSAPublicKeyCrypto((byte[])SB_CERT_OID_SHA1_RSAENCRYPTION, null);
+        TElRSAPublicKeyCrypto PubKey = new TElRSAPublicKeyCrypto((byte[])SB_OID_SHA1_RSAENCRYPTION, null);
         TElRSAKeyMaterial RSAKeyMaterial = new TElRSAKeyMaterial();
         RSAKeyMaterial.Assign(Cert.KeyMaterial);
         PubKey.KeyMaterial = RSAKeyMaterial;
@@ -491,7 +492,7 @@ namespace SBOCSPClient {
             TElASN1ConstrainedTag Seq2 = Seq.GetField(Seq.AddField(true)) as TElASN1ConstrainedTag;
                 Seq2.TagId = 0x30;
                 TElASN1ConstrainedTag Seq3 = Seq2.GetField(Seq2.AddField(true)) as TElASN1ConstrainedTag;
-                    SBPKCS7.__Global.SaveAlgorithmIdentifier(Seq3, (byte[])SB_CERT_OID_SHA1_RSAENCRYPTION, 
+                    SBPKCS7.__Global.SaveAlgorithmIdentifier(Seq3, (byte[])SB_OID_SHA1_RSAENCRYPTION, 
                         SBUtils.__Global.EmptyBuffer, 0);
                 TElASN1SimpleTag Simple = Seq2.GetField(Seq2.AddField(false)) as TElASN1SimpleTag;
                 Simple.TagId = 0x03;

@@ -481,6 +481,19 @@ public class TElOCSPResponse: TSBDisposableBase
 		}
 	}
 
+	/// <summary>The digest of the saved response (the revocation hashes of CMS archive timestamps).</summary>
+	public byte[] GetOCSPResponseHash(int Algorithm)
+	{
+		byte[] Data = null;
+		int Size = 0;
+		Save(ref Data, 0, ref Size);
+		Data = new byte[Size];
+		Save(ref Data, 0, ref Size);
+		SBHashFunction.TElHashFunction Func = new SBHashFunction.TElHashFunction(Algorithm, (SBCryptoProv.TElCustomCryptoProvider)null);
+		Func.Update(Data, 0, Size);
+		return Func.Finish();
+	}
+
 	public TElOCSPSingleResponse get_Responses(int Index)
 	{
 		return GetResponse(Index);
