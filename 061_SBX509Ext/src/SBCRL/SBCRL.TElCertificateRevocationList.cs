@@ -620,6 +620,14 @@ namespace SBCRL {
         return Item;
     }
 
+    /// <summary>
+    /// True for a list of the same issuer and, when CheckUpdateTime is set, the same ThisUpdate
+    /// (one issue of the list, as long-term validation data keeps it once).
+    /// </summary>
+    public bool SameCRL(TElCertificateRevocationList CRL, bool CheckUpdateTime) {
+        return (CRL != null) && SBRDN.__Global.CompareRDN(FIssuer, CRL.FIssuer) && (!CheckUpdateTime || (FThisUpdate == CRL.FThisUpdate));
+    }
+
     /// <summary>The digest of the list's DER encoding (the revocation hashes of CMS archive timestamps).</summary>
     public byte[] GetCRLHash(int Algorithm) {
         byte[] Data;
