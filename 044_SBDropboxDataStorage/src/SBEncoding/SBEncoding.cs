@@ -43,6 +43,25 @@ namespace SBEncoding
 			return Convert.FromBase64String(SB.ToString());
 		}
 
+		/// <summary>The Base64 text of Data as ASCII bytes.</summary>
+		public static byte[] Base64EncodeBinary(byte[] Data, bool WrapLines)
+		{
+			return Encoding.ASCII.GetBytes(Base64EncodeArray(Data, WrapLines));
+		}
+
+		/// <summary>The bytes of Base64 text given as ASCII bytes; empty when it is not Base64.</summary>
+		public static byte[] Base64DecodeBinary(byte[] Data)
+		{
+			try
+			{
+				return Base64DecodeArray(Encoding.ASCII.GetString(Data ?? new byte[0]));
+			}
+			catch (FormatException)
+			{
+				return new byte[0];
+			}
+		}
+
 		/// <summary>
 		/// Base64 of the string's chars taken as bytes (one per char).
 		/// </summary>

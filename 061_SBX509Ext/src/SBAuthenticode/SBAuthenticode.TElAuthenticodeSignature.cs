@@ -347,13 +347,13 @@ namespace SBAuthenticode
                 LIndex = LSignature.CustomSignedAttributes.FindAttribute((byte[])(SB_OID_SPC_SP_OPUS_INFO));
                 if ((LIndex >= 0) && LSignature.CustomSignedAttributes.get_Values(LIndex) != null && LSignature.CustomSignedAttributes.get_Values(LIndex).Count > 0)
                 {
-                    LoadOpusInfo(LSignature.CustomSignedAttributes.get_Values(LIndex)[0]);
+                    LoadOpusInfo((byte[])LSignature.CustomSignedAttributes.get_Values(LIndex)[0]);
                 }
                 
                 LIndex = LSignature.CustomSignedAttributes.FindAttribute((byte[])(SB_OID_SPC_STATEMENT_TYPE));
                 if ((LIndex >= 0) && LSignature.CustomSignedAttributes.get_Values(LIndex) != null && LSignature.CustomSignedAttributes.get_Values(LIndex).Count > 0)
                 {
-                    LoadStatementType(LSignature.CustomSignedAttributes.get_Values(LIndex)[0]);
+                    LoadStatementType((byte[])LSignature.CustomSignedAttributes.get_Values(LIndex)[0]);
                 }
             }
             
@@ -396,7 +396,7 @@ namespace SBAuthenticode
                 try
                 {
                     // Only the first value of the timestamp attribute is read.
-                    FTimestamp.LoadTrusted(LSignature, LSignature.CustomUnsignedAttributes.get_Values(LIndex)[0], FCertificates);
+                    FTimestamp.LoadTrusted(LSignature, (byte[])LSignature.CustomUnsignedAttributes.get_Values(LIndex)[0], FCertificates);
                 }
                 catch (Exception E)
                 {
@@ -445,6 +445,12 @@ namespace SBAuthenticode
             }
             
             FMessageStream = Stream;
+        }
+
+        /// <summary>The SpcSpOpusInfo value of this signature's description and URL.</summary>
+        protected internal byte[] FormatOpusInfo()
+        {
+            return __Global.FormatSignatureInfo(FDescription, FURL);
         }
 
         /// <summary>
@@ -624,7 +630,7 @@ namespace SBAuthenticode
                     LIndex = FMessage[0].CustomUnsignedAttributes.Count;
                     FMessage[0].CustomUnsignedAttributes.Count = (LIndex + 1);
                     FMessage[0].CustomUnsignedAttributes.set_Attributes(LIndex, (byte[])(SB_OID_SPC_NESTED_SIGNATURE));
-                    FMessage[0].CustomUnsignedAttributes.get_Values(LIndex).Assign(NestedSignatures);
+                    for (int k = 0; k < NestedSignatures.Count; k++) FMessage[0].CustomUnsignedAttributes.get_Values(LIndex).Add(NestedSignatures[k]);
                 }
                 
                 // FCertificates is the authoritative list, so certificates added or removed

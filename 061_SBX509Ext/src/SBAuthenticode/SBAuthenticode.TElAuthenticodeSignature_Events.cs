@@ -333,7 +333,7 @@ namespace SBAuthenticode
             FreeAndNil(ref LObject);
             FTimestamp = ((TElAuthenticodeTimestamp)LObject);
             
-            FMessage.Clear();
+            FMessage.Reset();
             
             LObject = FMessageStream;
             FreeAndNil(ref LObject);

@@ -499,7 +499,7 @@ namespace SBAuthenticode
 		/// is added before Load, so on failure it is freed, and the error is either rethrown or
 		/// suppressed as DefaultExceptionHandler decides.
 		/// </summary>
-		protected internal void LoadNestedAuthenticode(SBUtils.TElByteArrayList Storage)
+		protected internal void LoadNestedAuthenticode(System.Collections.ArrayList Storage)
 		{
 			TElAuthenticodeSignature sg;
 			int i;
@@ -513,7 +513,7 @@ namespace SBAuthenticode
 				s = new MemoryStream();
 				try
 				{
-					SBStreams.__Global.StreamWrite(s,Storage[i],0,((Storage[i] != null) ? ((System.Array)Storage[i]).Length : 0));
+					SBStreams.__Global.StreamWrite(s,(byte[])Storage[i],0,((Storage[i] != null) ? ((System.Array)Storage[i]).Length : 0));
 					SBStreams.__Global.StreamRewind(s);
 					sg = new TElAuthenticodeSignature(this);
 					try
@@ -962,7 +962,7 @@ namespace SBAuthenticode
 			{
 				throw new EElAuthenticodeError(9217,"Invalid algorithm or unsupported algorithm");
 			}
-			if (StatementType == TSBAuthenticodeStatementType.statUnknown)
+			if (StatementType == TSBAuthenticodeStatementType.acsUnknown)
 			{
 				throw new EElAuthenticodeError(9217,"Statement type cannot have \"unknown\" value");
 			}

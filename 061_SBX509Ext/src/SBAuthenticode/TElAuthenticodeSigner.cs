@@ -143,6 +143,40 @@ namespace SBAuthenticode
 		}
 		
 		/// <summary>
+		/// Checks the open stream is an unsigned PE image and notes where its optional header
+		/// (FHeaderOffset, FDelta64bit for PE32+) lies and the zero padding that brings it to a
+		/// multiple of 8 bytes for the certificate table. Returns 0, 9219 for a file too small,
+		/// 9220 without the MZ stamp, 9221 without the PE stamp, 9225 for a signed image.
+		/// </summary>
+		protected int ReadPEFile()
+		{
+			byte[] buffer = new byte[4];
+			if (FStream.Length < 64)
+				return 9219;
+			FStream.Position = 0;
+			if ((FStream.Read(buffer, 0, 2) != 2) || (buffer[0] != 77) || (buffer[1] != 90))
+				return 9220;
+			FStream.Position = 60;
+			FStream.Read(buffer, 0, 4);
+			FHeaderOffset = __Global.BytesToUInt32(buffer, 0);
+			if ((long)FHeaderOffset + 168 > FStream.Length)
+				return 9221;
+			FStream.Position = FHeaderOffset;
+			FStream.Read(buffer, 0, 4);
+			if ((buffer[0] != 80) || (buffer[1] != 69) || (buffer[2] != 0) || (buffer[3] != 0))
+				return 9221;
+			FStream.Position = FHeaderOffset + 24;
+			FStream.Read(buffer, 0, 2);
+			FDelta64bit = ((buffer[0] == 0x0B) && (buffer[1] == 2)) ? 16u : 0u;
+			FStream.Position = FHeaderOffset + 152 + FDelta64bit;
+			FStream.Read(buffer, 0, 4);
+			if (__Global.BytesToUInt32(buffer, 0) != 0)
+				return 9225;
+			SBUtils.__Global.SetLength(ref FPadding, (int)((8 - FStream.Length % 8) % 8));
+			return 0;
+		}
+
+		/// <summary>
 		/// Reads from the current position up to Position, feeding the checksum always and the hash
 		/// unless SkipDigests is set. Returns false if the stream ends early. If Position is at or
 		/// before the current position, nothing is read and the method returns true.
@@ -484,7 +518,7 @@ namespace SBAuthenticode
 					// selects commercial.
 					signature.CustomSignedAttributes.Count = 2;
 					signature.CustomSignedAttributes.set_Attributes(0, SBConstants.__Global.SB_OID_SPC_SP_OPUS_INFO);
-					signature.CustomSignedAttributes.get_Values(0).Add(FormatSignatureInfo(Description, URL));
+					signature.CustomSignedAttributes.get_Values(0).Add(__Global.FormatSignatureInfo(Description, URL));
 					signature.CustomSignedAttributes.set_Attributes(1, SBConstants.__Global.SB_OID_SPC_STATEMENT_TYPE);
 					if (FStatementType == (0))
 					{
@@ -509,7 +543,7 @@ namespace SBAuthenticode
 						if (TrustedTimestamp)
 						{
 							if(TElHashFunction.IsAlgorithmSupported(__Global.GetACHashAlgOID(Algorithm), null))
-								hashFunction = new TElHashFunction(__Global.GetACHashAlgOID(Algorithm), null);
+								hashFunction = new TElHashFunction(__Global.GetACHashAlgOID(Algorithm), (SBCryptoProv.TElCustomCryptoProvider)null);
 							
 							else
 							{

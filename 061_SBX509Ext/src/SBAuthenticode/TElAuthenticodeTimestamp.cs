@@ -191,7 +191,7 @@ namespace SBAuthenticode
                         for (;;)
                         {
                             TElX509Certificate Certificate = Timestamp.Certificates.get_Certificates(Index);
-                            if (!LocalCertificates.Contains(Certificate))
+                            if (!LocalCertificates.IsPresent(Certificate))
                             {
                                 int NewCertIndex = LocalCertificates.Count;
                                 LocalCertificates.Add(Certificate, false);

@@ -128,6 +128,8 @@ namespace SBAuthenticode
 		
 		internal static readonly SBConstants.TByteArrayConst SB_AUTHENTICODE_PE_IMAGE_DATA_UNICODE_STAMP = (SBConstants.TByteArrayConst)"\0<\0<\0<\0O\0b\0s\0o\0l\0e\0t\0e\0>\0>\0>";
 		internal static readonly SBConstants.TByteArrayConst SB_AUTHENTICODE_PE_IMAGE_DATA_ASCII_STAMP = (SBConstants.TByteArrayConst)"<<<Obsolete>>>";
+		/// <summary>The file name the signer writes into SpcPeImageData: the BMPString form.</summary>
+		internal static readonly SBConstants.TByteArrayConst SB_AUTHENTICODE_PE_IMAGE_DATA_STAMP = SB_AUTHENTICODE_PE_IMAGE_DATA_UNICODE_STAMP;
 		
 		#region declare internal static constant SAuthenticodeInvalidPEImageDataStructure
 		internal const string SAuthenticodeInvalidPEImageDataStructure = @"Invalid PE image data structure";
@@ -237,6 +239,79 @@ namespace SBAuthenticode
 		#endregion
 
 		
+		/// <summary>
+		/// SpcSpOpusInfo: SEQUENCE { programName [0] { [0] BMPString }, moreInfo [1] { [0] IA5String } },
+		/// each part left out when empty.
+		/// </summary>
+		public static byte[] FormatSignatureInfo(string Description, string URL)
+		{
+			byte[] Name = SBUtils.__Global.EmptyArray(), Link = SBUtils.__Global.EmptyArray();
+			if (!string.IsNullOrEmpty(Description))
+				Name = SBASN1.__Global.WritePrimitive(0xA0, SBASN1.__Global.WritePrimitive(0x80, System.Text.Encoding.BigEndianUnicode.GetBytes(Description)));
+			if (!string.IsNullOrEmpty(URL))
+				Link = SBASN1.__Global.WritePrimitive(0xA1, SBASN1.__Global.WritePrimitive(0x80, System.Text.Encoding.ASCII.GetBytes(URL)));
+			return SBASN1.__Global.WriteSequence(new byte[][] { Name, Link });
+		}
+
+		/// <summary>The OID of a digest algorithm given as its TSBAuthenticodeDigestAlgorithm value.</summary>
+		public static byte[] GetACHashAlgOID(short Algorithm)
+		{
+			return GetDigestAlgorithmOID((TSBAuthenticodeDigestAlgorithm)Algorithm);
+		}
+
+		/// <summary>The little-endian 32-bit value at Index, as PE headers store it.</summary>
+		public static uint BytesToUInt32(byte[] Buffer, int Index)
+		{
+			return (uint)(Buffer[Index] | (Buffer[Index + 1] << 8) | (Buffer[Index + 2] << 16) | (Buffer[Index + 3] << 24));
+		}
+
+		/// <summary>Starts the PE image checksum (the CheckSum field of the optional header).</summary>
+		public static void InitializeChecksum(ref TChecksumContext Context)
+		{
+			Context.Current = 0;
+			Context.Buffer = 0;
+			Context.BufferInUse = false;
+		}
+
+		/// <summary>
+		/// Adds Size bytes to the checksum as little-endian 16-bit words with the carry folded in;
+		/// an odd byte waits in the context for the next call.
+		/// </summary>
+		public static void CalcChecksum(ref TChecksumContext Context, byte[] Buffer, uint Size)
+		{
+			uint i = 0;
+			if (Context.BufferInUse && (Size > 0))
+			{
+				AddChecksumWord(ref Context, (uint)(Context.Buffer | (Buffer[0] << 8)));
+				Context.BufferInUse = false;
+				i = 1;
+			}
+			for (; i + 1 < Size; i += 2)
+				AddChecksumWord(ref Context, (uint)(Buffer[i] | (Buffer[i + 1] << 8)));
+			if (i < Size)
+			{
+				Context.Buffer = Buffer[i];
+				Context.BufferInUse = true;
+			}
+		}
+
+		/// <summary>The checksum of the bytes fed in (an odd last byte padded with zero) plus the file size.</summary>
+		public static uint FinalizeChecksum(ref TChecksumContext Context, uint FileSize)
+		{
+			if (Context.BufferInUse)
+			{
+				AddChecksumWord(ref Context, Context.Buffer);
+				Context.BufferInUse = false;
+			}
+			return (Context.Current & 0xFFFF) + FileSize;
+		}
+
+		private static void AddChecksumWord(ref TChecksumContext Context, uint Word)
+		{
+			Context.Current += Word;
+			Context.Current = (Context.Current & 0xFFFF) + (Context.Current >> 16);
+		}
+
 		#region declare public class function GetDigestAlgorithm(Algorithm : TElAuthenticodeDigestAlgorithm) : integer
 		public static int GetDigestAlgorithm(TSBAuthenticodeDigestAlgorithm Algorithm)
 		{

@@ -245,6 +245,36 @@ namespace SBTSPClient {
 		public TElCustomCertStorage Certificates { get { return GetCertificates(); } }
 		
 		public byte[] MessageImprint { get { return FMessageImprint; } }
+
+		/// <summary>The digest the timestamp covers, from the message imprint.</summary>
+		public byte[] HashedData { get { byte[] AlgOID, Hash; ReadMessageImprint(out AlgOID, out Hash); return Hash; } }
+
+		/// <summary>The algorithm of that digest (SB_ALGORITHM_DGST_*).</summary>
+		public int HashAlgorithm { get { byte[] AlgOID, Hash; ReadMessageImprint(out AlgOID, out Hash); return SBConstants.__Global.GetHashAlgorithmByOID(AlgOID); } }
+
+		/// <summary>MessageImprint ::= SEQUENCE { hashAlgorithm AlgorithmIdentifier, hashedMessage OCTET STRING }.</summary>
+		protected void ReadMessageImprint(out byte[] AlgOID, out byte[] Hash)
+		{
+			AlgOID = SBUtils.__Global.EmptyArray();
+			Hash = SBUtils.__Global.EmptyArray();
+			SBASN1Tree.TElASN1ConstrainedTag Tag = new SBASN1Tree.TElASN1ConstrainedTag();
+			try
+			{
+				if ((FMessageImprint == null) || !Tag.LoadFromBuffer(FMessageImprint, 0, FMessageImprint.Length) || (Tag.Count != 1) || !Tag.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true))
+					return;
+				SBASN1Tree.TElASN1ConstrainedTag Seq = (SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(0);
+				if ((Seq.Count != 2) || !Seq.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_SEQUENCE, true) || !Seq.GetField(1).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false))
+					return;
+				SBASN1Tree.TElASN1ConstrainedTag Alg = (SBASN1Tree.TElASN1ConstrainedTag)Seq.GetField(0);
+				if ((Alg.Count > 0) && Alg.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OBJECT, false))
+					AlgOID = ((SBASN1Tree.TElASN1SimpleTag)Alg.GetField(0)).Content;
+				Hash = ((SBASN1Tree.TElASN1SimpleTag)Seq.GetField(1)).Content;
+			}
+			finally
+			{
+				Tag.Free();
+			}
+		}
 		
 		public byte[] ResponseNonce { get { return FResponseNonce; } }
 		
