@@ -1,46 +1,22 @@
 using System;
-using SBSymbolEnum;
 using SBConstants;
-using SBBlackboxCommon;
 using SBUtils;
 using SBX509;
 using SBPKCS7;
 using SBPKCS7Utils;
 using SBCustomCertStorage;
-using SBSubjectNameControl;
 using SBASN1Tree;
 using SBASN1;
-using SBASN1Klasses ;
-using SBASN1Utils;
-using SBFTP;
 using SBOCSPCommon;
 using SBOCSPClient;
-using SBTimestampingClient;
 using SBRSA;
-using SBDH;
 using SBDSA;
-using SBRndGen;
 using SBTSPCommon;
 using SBMath;
-using SBPublicKeyCommon;
-using SBVerifyCertificateThread;
 using SBCrypto;
 using SBWinCertStorage;
-using SBPKCS7Store;
-using SBLDAPCommon;
-using SBLDAPClient;
-using SBLDAPConnection;
-using SBIdentifiers;
-using SBEdDSA;
-using SBRSAAlgorithmIdentifier;
-using SBGOSTCommon;
 using SBHashFunction;
 using SBRandom;
-using SBX509Extensions;
-using SBBlackbox;
-using SBCRLCommon;
-using SBASN1Optimizer;
-using SBKeyBase;
 namespace SBCMS {
         public class TElCMSOCSPIdentifier : TSBDisposableBase
         {

@@ -14,26 +14,11 @@ using SBRSA;
 using SBDSA;
 using SBSymmetricCrypto;
 using SBConstants;
-using SBCMSConstants;
-using SBX520Attributes;
-using SBESSCertIDv2;
-using SBESSCertID;
-using SBASN1Utils;
-using SBTimestampClient;
 using SBOCSPClient;
 using SBOCSPCommon;
-using SBASN1SequenceGeneric;
-using SBTimestampStatusInfo;
-using SBTimestampTokenInfo;
-using SBTSTInfo;
-using SBECSPBlob;
 using SBWinCrypt;
 using SBMIME;
-using SBASN1Common;
-using SBMemoryStreamW;
-using SBURI;
 using SBPDFCore;
-using SBRDNsAndExtensions;
 using SBCryptoProv;
 
 namespace SBCMS {

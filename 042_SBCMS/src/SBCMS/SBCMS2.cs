@@ -13,16 +13,11 @@ using SBASN1Tree;
 using SBCRL;
 using SBOCSPClient;
 using SBOCSPCommon;
-using SBLDAPUtils;
 using SBPublicKeyCrypto;
 using SBRSA;
 using SBDSA;
-using SBGOST;
 using SBECC;
-using SBX509Extensions;
-using SBCertInfoSubst;
 using SBCustomCertStorage;
-using SBEncryptionUtils;
 
 namespace SBCMS {
 	/// <summary>

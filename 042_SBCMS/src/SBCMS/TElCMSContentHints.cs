@@ -3,7 +3,6 @@ using SBUtils;
 using SBConstants;
 using SBASN1Tree;
 using SBASN1;
-using SBEncryptionAlgorithm;
 using SBX509;
 using SBX509Ext;
 

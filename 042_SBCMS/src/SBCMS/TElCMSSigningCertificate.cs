@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
-using Org.Mentalis.Security.Cryptography;
 using System.Security.Cryptography;
 using SBUtils;
 using SBConstants;
@@ -9,30 +8,21 @@ using SBPKCS7Utils;
 using SBX509;
 using SBRDN;
 using SBASN1Tree;
-using SBSimpleSSLDefinitions;
 using SBPGPKeys;
 using SBPGPUtils;
-using SBCert509;
-using SBCertValidation;
 using SBCustomCertStorage;
-using SBMemoryCertStorage;
 using SBCRL;
 using SBTSPCommon;
 using SBTSPClient;
-using SBRevocationCommon;
-using SBPGPCommon;
 using SBPGPKeys;
-using SBPGPKeysCommon;
 using SBCryptoProv;
 using SBCryptoProvUtils;
-using SBCommon;
 using SBHashFunction;
 using static SBUtils.__Global;
 using static SBConstants.__Global;
 using static SBASN1Tree.__Global;
 
 
-using TypeHelpers;
 
 
 namespace SBCMS

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
-using Org.Mentalis.Security.Cryptography;
 using System.Security.Cryptography;
 using SBUtils;
 using SBConstants;
@@ -10,35 +9,23 @@ using SBPKCS7Utils;
 using SBX509;
 using SBRDN;
 using SBASN1Tree;
-using SBSimpleSSLDefinitions;
 using SBPGPKeys;
 using SBPGPUtils;
-using SBCert509;
-using SBCertValidation;
 using SBSHA;
 using SBCustomCertStorage;
-using SBMemoryCertStorage;
-using SBUniThread;
-using SBInetUtils;
 using SBCRL;
 using SBCRLStorage;
 using SBTSPCommon;
 using SBTSPClient;
-using SBRevocationCommon;
-using SBPGPCommon;
 using SBPGPKeys;
-using SBPGPKeysCommon;
 using SBCryptoProv;
 using SBCryptoProvUtils;
-using SBSSLPKA;
 using SBSharedResource;
-using SBCommon;
 using SBHashFunction;
 using static SBUtils.__Global;
 using static SBConstants.__Global;
 
 
-using TypeHelpers;
 
 
 namespace SBCMS

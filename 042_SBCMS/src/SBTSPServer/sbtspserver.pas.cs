@@ -8,7 +8,6 @@ namespace SBTSPServer {
 	using SBPKCS11Base;
 	using SBPublicKeyCrypto;
 	using SBSharedResource;
-	using SBSMIMECommon;
 	using SBCAdES;
 	using SBX509Ext;
 	using SBX509;

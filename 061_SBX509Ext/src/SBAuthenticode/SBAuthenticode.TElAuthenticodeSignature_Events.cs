@@ -3,18 +3,14 @@ namespace SBAuthenticode
 	using System;
 	using SBUtils;
 	using SBCMS;
-	using SBAuthenticodeCommon;
 	using SBASN1;
 	using SBASN1Tree;
-	using SBProvCore;
 	using SBConstants;
 	using SBCustomCertStorage;
 	using SBSymmetricCrypto;
 	using SBRSA;
 	using SBPublicKeyCrypto;
 	using SBDSA;
-	using SBEd25519;
-	using SBECDSA;
 	using SBSHA2;
 	using SBX509;
 	using SBEncoding;
@@ -24,7 +20,6 @@ namespace SBAuthenticode
 	using SBPKICommon;
 	using SBRDN;
 	using System.IO;
-	using SBTimestampCommon;
 	using static SBUtils.__Global;
 	using static SBConstants.__Global;
 	using static SBASN1.__Global;

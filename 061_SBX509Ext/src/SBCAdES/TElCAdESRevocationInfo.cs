@@ -1,5 +1,4 @@
 using SBCAdES;
-using SBCRLCommon;
 using SBStrUtils;
 using SBUtils;
 using System;

@@ -1,7 +1,6 @@
 using System;
 using SBAlgorithmIdentifier;
 using SBASN1Tree;
-using SBCMSCommon;
 using SBConstants;
 using SBPKCS10;
 using SBStrUtils;

@@ -21,7 +21,6 @@ namespace SBCMC
 				using SBUtils;
 				using SBASN1;
 
-				using SBSettings;
 
 
 				/// <summary>

@@ -6,11 +6,9 @@ using SBUtils;
 using SBMessages;
 using SBASN1;
 using SBCRL;
-using SBCRLCommon;
 using SBASN1Tree;
 using SBPKCS7;
 using SBPKCS7Utils;
-using SBPKCS7Common;
 using SBCustomCertStorage;
 using SBX509;
 using SBCMS;
@@ -19,34 +17,14 @@ using SBCRLStorage;
 using SBTSPCommon;
 using SBPKICommon;
 using SBConstants;
-using SBCMSPolicy;
-using SBHTTPConnectionTypes;
-using SBHTTPReqs;
-using SBDigInfo;
-using SBDigInfoCommon;
-using SBOCSPBasicOperations;
 using SBOCSPCommon;
 using SBTSPClient;
-using SBTSPCommonErrors;
-using SBTimestampingFormat;
-using SBTSPBasicOperations;
 using SBCryptoProv;
-using SBHTTPCommon;
-using SBHTTPUtils;
-using SBOCSP;
-using SBHTTPConstants;
-using SBSigningIdentity;
 using SBRSA;
-using SBTimestampingDefinitions;
 using SBDC;
 
 
-using SBDCDef;
-using SBDistributedController;
-using SBDCClient;
 
-using SBDCPKIConstants;
-using SBDCCMSConstants;
 
 #pragma warning disable 169     // Disable "is never used" warnings
 #pragma warning disable 168     // Disable "is declared but never used" warnings

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-using SBMD5;
 using SBSHA;
 using SBRDN;
 using SBX509;

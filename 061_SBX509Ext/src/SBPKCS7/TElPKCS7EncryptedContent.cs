@@ -6,7 +6,6 @@ using SBASN1;
 using SBASN1Tree;
 using SBCryptoProv;
 using SBX509;
-using SB68Utils;
 using SBSymmetricCrypto;
 using SBCustomCrypto;
 using SBStrUtils;

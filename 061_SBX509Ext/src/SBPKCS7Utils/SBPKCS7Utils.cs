@@ -8,7 +8,6 @@ using SBUtils;
 using SBX509;
 using SBRDN;
 using SBPublicKeyCrypto;
-using SBPublicKeyCryptoUtils;
 using SBSHA;
 using SBMD;
 using SBPKCS7;

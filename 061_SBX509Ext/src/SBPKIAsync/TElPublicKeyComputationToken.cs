@@ -3,7 +3,6 @@ using System;
 using SBThreading;
 using SBMath;
 using SBUtils;
-using SBPublicKeyCryptoMath;
 namespace SBPKIAsync
 {
 	[StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]

@@ -1,7 +1,6 @@
 using SBConstants;
 using SBPublicKeyCrypto;
 using SBRSA;
-using SBRSA_LL;
 using SBUtils;
 using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;

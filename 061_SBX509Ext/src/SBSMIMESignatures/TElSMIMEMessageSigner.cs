@@ -7,7 +7,6 @@ using SBMessages;
 using SBASN1Tree;
 using SBConstants;
 using SBCryptoProv;
-using SBSMIMEUtils;
 using SBHashFunction;
 
 namespace SBSMIMESignatures

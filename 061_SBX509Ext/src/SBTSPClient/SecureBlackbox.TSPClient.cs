@@ -5,17 +5,12 @@ using SBConstants;
 using SBStrUtils;
 using SBRDN;
 using SBASN1;
-using SBAsnUtils;
 using SBASN1Tree;
 using SBX509;
 using SBX509Ext;
-using SBX500DN;
-using SBHashAlgmId;
 using SBTSPCommon;
 using SBMessages;
 using SBRandom;
-using SBCMSCommon;
-using SBSignedData;
 using SBCustomCertStorage;
 
 namespace SBTSPClient {

@@ -5,7 +5,6 @@ using System;
 using SBUtils;
 using SBConstants;
 using SBTSPCommon;
-using SBTSP;
 using SBX509;
 using SBCustomCertStorage;
 using System.IO;

@@ -10,7 +10,6 @@ using SBX509;
 using SBX509Ext;
 using SBPublicKeyCrypto;
 using SBRDN;
-using SBPublicKeyCryptoUtils;
 using SBPKCS7;
 using SBPKCS7Utils;
 using SBCustomCertStorage;
