@@ -11,6 +11,7 @@ using SBEncoding;
 using SBXMLUtils;
 
 using SBStringList;
+using SBPEM;
 
 namespace SBXMLSAMLBind
 {
@@ -138,7 +139,6 @@ namespace SBXMLSAMLBind
             int Len, LenMax;
 
             Context = new TSBBase64Context();
-            Context.Initialize();
             SBPEM.__Global.B64InitializeEncoding(ref Context, 0, TSBEOLMarker.emNone, false);
 
             SBUtils.__Global.SetLength(ref Buffer, 102400);

@@ -729,12 +729,12 @@ namespace SBXMLSAMLMetadata
                 TSBSAMLMetaRootElementType Tp = TElSAMLMetadataRootElement.DetectType(FDoc.DocumentElement);
                 switch (Tp)
                 {
-                    case TSBSAMLMetaRootElementType.ret_entity_descriptor:
+                    case TSBSAMLMetaRootElementType.mretSingleEntity:
                         {
                             FRootElement = new TElSAMLEntityDescriptorElement();
                             break;
                         }
-                    case TSBSAMLMetaRootElementType.ret_entities_descriptor:
+                    case TSBSAMLMetaRootElementType.mretMultipleEntities:
                         {
                             FRootElement = new TElSAMLEntitiesDescriptorElement();
                             break;

@@ -15,7 +15,6 @@ using static SBUtils.__Global;
 using static SBStrUtils.__Global;
 using static SBXMLUtils.__Global;
 using static SBXMLSAMLCore.__Global;
-using static SBXMLSAMLProtocol.SAMLProtocolObjectUtils;
 
 namespace SBXMLSAMLProtocol
 {

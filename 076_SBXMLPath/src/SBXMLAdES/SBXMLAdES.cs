@@ -151,7 +151,7 @@ namespace SBXMLAdES
 			SBXMLCore.TElXMLDOMElement CanonicalizationMethodElement = SBXMLSec.__Global.FindChildElementSig(Element, "CanonicalizationMethod");
 			if (CanonicalizationMethodElement != null)
 			{
-				FCanonicalizationMethod = SBXMLSec.__Global.URIToCanonicalizationMethod(CanonicalizationMethodElement["Algorithm"]);
+				FCanonicalizationMethod = SBXMLUtils.__Global.URIToCanonicalizationMethod(CanonicalizationMethodElement["Algorithm"]);
 			}
 			else
 			{
@@ -254,7 +254,7 @@ namespace SBXMLAdES
 			}
 			
 			ChildElement = Document.CreateElementNS("http://www.w3.org/2000/09/xmldsig#", "CanonicalizationMethod");
-			ChildElement["Algorithm"] = SBXMLSec.__Global.CanonicalizationMethodToURI(FCanonicalizationMethod);
+			ChildElement["Algorithm"] = SBXMLUtils.__Global.CanonicalizationMethodToURI(FCanonicalizationMethod);
 			if (Formatter != null)
 			{
 				Formatter.AppendElement(Result, ChildElement);

@@ -86,7 +86,7 @@ namespace SBXMLAdES
 			// constructor and Clear set.
 			SBXMLCore.TElXMLDOMElement ChildElement = SBXMLSec.__Global.FindChildElementSig(Element, "CanonicalizationMethod");
 			if (ChildElement != null)
-				FCanonicalizationMethod = SBXMLSec.__Global.URIToCanonicalizationMethod(ChildElement["Algorithm"]);
+				FCanonicalizationMethod = SBXMLUtils.__Global.URIToCanonicalizationMethod(ChildElement["Algorithm"]);
 			else
 				FCanonicalizationMethod = DefaultCanonicalizationMethod;
 
@@ -145,7 +145,7 @@ namespace SBXMLAdES
 
 			// CanonicalizationMethod is always written, even when it holds the default.
 			ChildElement = Document.CreateElementNS("http://www.w3.org/2000/09/xmldsig#", "CanonicalizationMethod");
-			ChildElement["Algorithm"] = SBXMLSec.__Global.CanonicalizationMethodToURI(FCanonicalizationMethod);
+			ChildElement["Algorithm"] = SBXMLUtils.__Global.CanonicalizationMethodToURI(FCanonicalizationMethod);
 			if (Formatter != null)
 				Formatter.AppendElement(Element, ChildElement);
 			else

@@ -658,37 +658,37 @@ namespace SBXMLEnc
 				switch (AMethod)
 				{
 					case 0:
-						Result = ElSymmetricCryptoFactory1.CreateInstance((int)SBConstants.__Global.SB_ALGORITHM_CNT_3DES, SBSymmetricCrypto.TSBSymmetricCryptoMode.smCBC);
+						Result = ElSymmetricCryptoFactory1.CreateInstance((int)SBConstants.__Global.SB_ALGORITHM_CNT_3DES, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
 						break;
 					
 					case 1:
 						if (KeySize == 16)
-							Result = ElSymmetricCryptoFactory1.CreateInstance((int)SBConstants.__Global.SB_ALGORITHM_CNT_AES128, SBSymmetricCrypto.TSBSymmetricCryptoMode.smCBC);
+							Result = ElSymmetricCryptoFactory1.CreateInstance((int)SBConstants.__Global.SB_ALGORITHM_CNT_AES128, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
 						else if (KeySize == 24)
-							Result = ElSymmetricCryptoFactory1.CreateInstance((int)SBConstants.__Global.SB_ALGORITHM_CNT_AES192, SBSymmetricCrypto.TSBSymmetricCryptoMode.smCBC);
+							Result = ElSymmetricCryptoFactory1.CreateInstance((int)SBConstants.__Global.SB_ALGORITHM_CNT_AES192, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
 						else if (KeySize == 32)
-							Result = ElSymmetricCryptoFactory1.CreateInstance((int)SBConstants.__Global.SB_ALGORITHM_CNT_AES256, SBSymmetricCrypto.TSBSymmetricCryptoMode.smCBC);
+							Result = ElSymmetricCryptoFactory1.CreateInstance((int)SBConstants.__Global.SB_ALGORITHM_CNT_AES256, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
 						else
 							throw new EElXMLEncryptionError("The length of AES key is either 128, 192 or 256 bits.");
 						break;
 					
 					case 2:
 						if (KeySize == 16)
-							Result = ElSymmetricCryptoFactory1.CreateInstance(28697, SBSymmetricCrypto.TSBSymmetricCryptoMode.smCBC);
+							Result = ElSymmetricCryptoFactory1.CreateInstance(28697, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
 						else if (KeySize == 24)
-							Result = ElSymmetricCryptoFactory1.CreateInstance(28698, SBSymmetricCrypto.TSBSymmetricCryptoMode.smCBC);
+							Result = ElSymmetricCryptoFactory1.CreateInstance(28698, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
 						else if (KeySize == 32)
-							Result = ElSymmetricCryptoFactory1.CreateInstance(28699, SBSymmetricCrypto.TSBSymmetricCryptoMode.smCBC);
+							Result = ElSymmetricCryptoFactory1.CreateInstance(28699, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
 						else
 							throw new EElXMLEncryptionError("The length of Camellia key is either 128, 192 or 256 bits.");
 						break;
 					
 					case 3:
-						Result = ElSymmetricCryptoFactory1.CreateInstance((int)SBConstants.__Global.SB_ALGORITHM_CNT_DES, SBSymmetricCrypto.TSBSymmetricCryptoMode.smCBC);
+						Result = ElSymmetricCryptoFactory1.CreateInstance((int)SBConstants.__Global.SB_ALGORITHM_CNT_DES, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC);
 						break;
 					
 					case 4:
-						Result = ElSymmetricCryptoFactory1.CreateInstance((int)SBConstants.__Global.SB_ALGORITHM_CNT_RC4, SBSymmetricCrypto.TSBSymmetricCryptoMode.smDefault);
+						Result = ElSymmetricCryptoFactory1.CreateInstance((int)SBConstants.__Global.SB_ALGORITHM_CNT_RC4, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmDefault);
 						break;
 				}
 				

@@ -559,7 +559,7 @@ namespace SBXMLEnc
 		public void Encrypt(TElXMLDOMNode Data)
 		{
 			string s;
-			if (!TSBLicenseTypes.op_In(TSBLicenseType.lnXMLEnc, SBUtils.__Global.GetLicense()))
+			if (!TSBLicenseTypes.op_In(TSBLicenseType.ltXML, SBUtils.__Global.GetLicense()))
 				throw new ESecureBlackboxError("Your SecureBlackbox license key doesn't enable the requested functionality.");
 			if (SBUtils.__Global.GetVersion() != 0 || SBUtils.__Global.GetUserName() != SBUtils.__Global.GetCompanyName())
 				System.Threading.Thread.Sleep(1500);

@@ -737,6 +737,7 @@ public static short URIToDigestMethod(string DigestMethod)
 	else
 		throw new EElXMLError("Hash algorithm not supported.");
 }
+#if KEPT_OUT_REPEAT // repeat of SBXMLUtils.__Global's member (the fuller copy, with C14N 1.1, is built)
 #endif
 
 public static string CanonicalizationMethodToURI(short ACanonicalizationMethod)
@@ -780,6 +781,7 @@ public static short URIToCanonicalizationMethod(string AURI)
 	else
 		throw new EElXMLSecurityError("Bad canonicalization method.");
 }
+#endif
 
 /// <summary>
 /// Decodes the RDN value at Index by its ASN.1 string tag. Unknown tags fall back to

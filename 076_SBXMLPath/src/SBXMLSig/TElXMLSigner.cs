@@ -213,7 +213,7 @@ namespace SBXMLSig{
 		}
 
 		public void Sign(){
-			if(!SBUtils.TSBLicenseTypes.op_In(SBUtils.TSBLicenseType.lctBlackboxXM, SBUtils.__Global.GetLicense())){
+			if(!SBUtils.TSBLicenseTypes.op_In(SBUtils.TSBLicenseType.ltXML, SBUtils.__Global.GetLicense())){
 				throw new SBUtils.ESecureBlackboxError("Your SecureBlackbox license key doesn't enable the requested functionality.");
 			}
 			if ((SBUtils.__Global.GetVersion() != 0) || (SBUtils.__Global.GetUserName() != SBUtils.__Global.GetCompanyName())){
@@ -225,7 +225,7 @@ namespace SBXMLSig{
 			if (FKeyData == null){
 				throw new SBXMLDefs.EElXMLSecurityError("No key data available.");
 			}
-			Signature.SignedInfo.CanonicalizationMethod = SBXMLSec.__Global.CanonicalizationMethodToURI(FCanonicalizationMethod);
+			Signature.SignedInfo.CanonicalizationMethod = SBXMLUtils.__Global.CanonicalizationMethodToURI(FCanonicalizationMethod);
 			Signature.SignatureCompliance = FSignatureCompliance;
 			if (FSignatureCompliance == 1){
 				Signature.SignaturePrefix = "";

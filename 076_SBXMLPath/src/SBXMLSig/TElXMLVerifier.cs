@@ -145,7 +145,7 @@ namespace SBXMLSig
 			}
 
 			Signature.LoadFromXML(Element);
-			FCanonicalizationMethod = SBXMLSec.__Global.URIToCanonicalizationMethod(Signature.SignedInfo.CanonicalizationMethod);
+			FCanonicalizationMethod = SBXMLUtils.__Global.URIToCanonicalizationMethod(Signature.SignedInfo.CanonicalizationMethod);
 			FSignatureCompliance = Signature.SignatureCompliance;
 			tmpelem = SBXMLSec.__Global.FindChildElementSig(Element, "SignedInfo");
 			string tmpstr;
@@ -335,6 +335,17 @@ namespace SBXMLSig
 				}
 			}
 			return result;
+		}
+
+		/// <summary>
+		/// True when every reference of the signature checks against its digest value.
+		/// </summary>
+		public bool ValidateReferences()
+		{
+			for (int i = 0; i < FReferences.Count; i++)
+				if (!ValidateReference(FReferences[i]))
+					return false;
+			return true;
 		}
 
 		public bool ValidateReference(TElXMLReference Reference)

@@ -339,7 +339,7 @@ namespace SBXMLAdES
                 }
                 // The token is stored only when the client returns 0. On any other code the data
                 // stays empty.
-                result = TSPClient.Timestamp(tsphash, ref success, ref ts_status, ref tstoken);
+                result = TSPClient.Timestamp(tsphash, out success, out ts_status, out tstoken);
 
                 if (result == 0)
                     FEncapsulatedTimestamp.FData = tstoken;

@@ -151,7 +151,7 @@ namespace SBXMLAdES
 			byte[] Cert = ACert.CertificateBinary;
 			TElXMLCertifiedRoleV2 temp = new TElXMLCertifiedRoleV2(AXAdESVersion);
 			temp.X509AttributeCertificate.Data = Cert;
-			temp.X509AttributeCertificate.Encoding = TElXMLAnyTypeEncoding.atBase64;
+			temp.X509AttributeCertificate.Encoding = SBXMLAdES.__Global.xemDER;
 			return CertifiedRolesListIntf.Add(((TElXMLCertifiedRoleV2)temp));
 		}
 		

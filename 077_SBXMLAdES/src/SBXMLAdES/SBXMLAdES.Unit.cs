@@ -90,6 +90,10 @@ namespace SBXMLAdES
         public const short xrttSigAndRefs = 2;
         public const short xrttNone = 3;
         
+        public const short XAdESVersion_111 = XAdES_v1_1_1;
+        public const string XMLAdES_111_NS = "http://uri.etsi.org/01903/v1.1.1#";
+        public const string XMLAdES_122_NS = "http://uri.etsi.org/01903/v1.2.2#";
+        public const string XMLAdES_132_NS = "http://uri.etsi.org/01903/v1.3.2#";
         public const string xmlPKIDataEncodingDER = "http://uri.etsi.org/01903/v1.2.2#DER";
         public const string xmlPKIDataEncodingBER = "http://uri.etsi.org/01903/v1.2.2#BER";
         public const string xmlPKIDataEncodingCER = "http://uri.etsi.org/01903/v1.2.2#CER";

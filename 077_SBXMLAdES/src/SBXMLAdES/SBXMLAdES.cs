@@ -125,7 +125,7 @@ namespace SBXMLAdES
             FailureInfo = 0;
             ReplyCMS = null;
             // The out values start at zero and null and keep them unless the base call sets them.
-            base.ProcessReply(Reply, ref ServerResult, ref FailureInfo, ref ReplyCMS);
+            base.ProcessReply(Reply, out ServerResult, out FailureInfo, out ReplyCMS);
 
             // The result is always 0, whatever the reply holds.
             int result = 0;

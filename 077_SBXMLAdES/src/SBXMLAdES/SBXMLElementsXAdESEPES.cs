@@ -103,7 +103,7 @@ public class TElXMLOCSPRefs : TSBDisposableBase
         // by-name or by-key marker.
         if (AXAdESVersion != 1 && AXAdESVersion != 2)
         {
-          OCSPRef.OCSPIdentifier.ResponderIDType = TSBResponderIDTypeEnum.ridtByName;
+          OCSPRef.OCSPIdentifier.ResponderIDType = SBXMLAdES.__Global.xrtByName;
         }
       }
       else if (OCSPResponse.ResponderID.SHA1KeyHash != null && OCSPResponse.ResponderID.SHA1KeyHash.Length > 0 &&
@@ -112,7 +112,7 @@ public class TElXMLOCSPRefs : TSBDisposableBase
         OCSPRef.OCSPIdentifier.ResponderID = SBXMLUtils.__Global.ConvertToBase64String(OCSPResponse.ResponderID.SHA1KeyHash);
         if (AXAdESVersion != 1 && AXAdESVersion != 2)
         {
-          OCSPRef.OCSPIdentifier.ResponderIDType = TSBResponderIDTypeEnum.ridtByKey;
+          OCSPRef.OCSPIdentifier.ResponderIDType = SBXMLAdES.__Global.xrtByKey;
         }
       }
             
@@ -376,7 +376,7 @@ public class TElXMLCompleteRevocationRefs : TElXMLAdESElement
       TElXMLDOMNode Node = SubEl.FirstChild;
       for (; Node != null; Node = Node.NextSibling)
       {
-        if (Node.NodeType == (int) (ElementType.ntElement) && Node.LocalName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == 
+        if (Node.NodeType == (int) (TXMLNodeType.ntElement) && Node.LocalName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == 
           "crlref")
         {
           TElXMLCRLRef CRLRef = new TElXMLCRLRef(FVersion);
@@ -401,7 +401,7 @@ public class TElXMLCompleteRevocationRefs : TElXMLAdESElement
       TElXMLDOMNode Node = SubEl.FirstChild;
       for (; Node != null; Node = Node.NextSibling)
       {
-        if (Node.NodeType == (int) (ElementType.ntElement) && Node.LocalName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == 
+        if (Node.NodeType == (int) (TXMLNodeType.ntElement) && Node.LocalName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == 
           "ocspref")
         {
           TElXMLOCSPRef OCSPRef = new TElXMLOCSPRef(FVersion);
@@ -426,7 +426,7 @@ public class TElXMLCompleteRevocationRefs : TElXMLAdESElement
       TElXMLDOMNode Node = SubEl.FirstChild;
       for (; Node != null; Node = Node.NextSibling)
       {
-        if (Node.NodeType == (int) (ElementType.ntElement) && Node.LocalName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == 
+        if (Node.NodeType == (int) (TXMLNodeType.ntElement) && Node.LocalName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == 
           "otherref")
         {
           TElXMLOtherRef elRef = new TElXMLOtherRef(FVersion);
@@ -752,7 +752,7 @@ public class TElXMLCertificateValues : TElXMLAdESElement
     // non-element nodes are skipped.
     for (; subEl != null; subEl = subEl.NextSibling)
     {
-      if (subEl.NodeType == (int) (ElementType.ntElement))
+      if (subEl.NodeType == (int) (TXMLNodeType.ntElement))
       {
         if (subEl.LocalName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "encapsulatedx509certificate")
         {
@@ -819,14 +819,14 @@ public class TElXMLCertificateValues : TElXMLAdESElement
           // The element names are forced before saving, so items added under other names still
           // serialize with the XAdES names. All encapsulated certificates are written before all
           // other certificates, whatever order they were loaded in.
-          FEncapsulatedX509Certificates[i].FName = "EncapsulatedX509Certificate";
+          ((TElXMLEncapsulatedPKIDataList)FEncapsulatedX509Certificates)[i].FName = "EncapsulatedX509Certificate";
           if (Formatter != null)
           {
-            Formatter.AppendElement(RetVal0, FEncapsulatedX509Certificates[i], Document);
+            Formatter.AppendElement(RetVal0, ((TElXMLEncapsulatedPKIDataList)FEncapsulatedX509Certificates)[i], Document);
           }
           else
           {
-            SubEl = FEncapsulatedX509Certificates[i].SaveToXML(Document) ;
+            SubEl = ((TElXMLEncapsulatedPKIDataList)FEncapsulatedX509Certificates)[i].SaveToXML(Document) ;
             RetVal0.AppendChild(SubEl);
           }
           i++;
@@ -1091,7 +1091,7 @@ public class TElXMLCRLValues : TElXMLEncapsulatedPKIDataList
       // Version 1 leaves Encoding unset, and every other version marks the data as DER.
       if (AXAdESVersion != 1)
       {
-        cRLVal.Encoding = TSBX509EncodingEnum.x509encDER;
+        cRLVal.Encoding = SBXMLAdES.__Global.xemDER;
       }
       return _.Add(cRLVal);
     }

@@ -471,7 +471,7 @@ public class TElXMLGenericTimestamp : TElXMLCustomTimestamp {
       for (var i = 0; i <= FTSPClients.Count - 1; i++) {
         // Timestamps are requested in client order and the loop stops at the first nonzero result.
         // Tokens already received stay stored, and that result is returned.
-        Result = FTSPClients[i].Timestamp(Digests[i], ref Message, ref Encoding, ref ReceivedTimestamp);
+        Result = FTSPClients[i].Timestamp(Digests[i], out Message, out Encoding, out ReceivedTimestamp);
         if (Result != 0)
           break;
 
@@ -523,7 +523,7 @@ public class TElXMLGenericTimestamp : TElXMLCustomTimestamp {
       }
 
       // A token is stored only when the client returns 0, and it is stored with encoding 1.
-      Result = TSPClient.Timestamp(Digest, ref Message, ref Encoding, ref ReceivedTimestamp);
+      Result = TSPClient.Timestamp(Digest, out Message, out Encoding, out ReceivedTimestamp);
       if (Result == 0) {
         EncapsulatedTimestamp = new TElXMLEncapsulatedPKIData(FVersion, "EncapsulatedTimeStamp");
         EncapsulatedTimestamp.FData = ReceivedTimestamp;

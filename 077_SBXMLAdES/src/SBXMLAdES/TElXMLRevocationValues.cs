@@ -254,12 +254,12 @@ public class TElXMLRevocationValues : TElXMLAdESElement
             {
                 // Renames each entry to the encapsulated form before writing, so entries loaded as
                 // CRLValue are written under the new name.
-                FCRLValues[i].FName = "EncapsulatedCRLValue";
+                ((TElXMLEncapsulatedPKIDataList)FCRLValues)[i].FName = "EncapsulatedCRLValue";
                 if (Formatter != null)
-                    Formatter.AppendElement(values, FCRLValues[i], Document);
+                    Formatter.AppendElement(values, ((TElXMLEncapsulatedPKIDataList)FCRLValues)[i], Document);
                 else
                 {
-                    TElXMLDOMElement cert = FCRLValues[i].SaveToXML(Document);
+                    TElXMLDOMElement cert = ((TElXMLEncapsulatedPKIDataList)FCRLValues)[i].SaveToXML(Document);
                     ((TElXMLDOMNode)values).AppendChild((TElXMLDOMNode)cert);
                 }
             }
@@ -284,12 +284,12 @@ public class TElXMLRevocationValues : TElXMLAdESElement
             for (int i = 0, _stop = FOCSPValues.Count - 1; i <= _stop; i++)
             {
                 // OCSP entries are likewise always written as EncapsulatedOCSPValue.
-                FOCSPValues[i].FName = "EncapsulatedOCSPValue";
+                ((TElXMLEncapsulatedPKIDataList)FOCSPValues)[i].FName = "EncapsulatedOCSPValue";
                 if (Formatter != null)
-                    Formatter.AppendElement(values, FOCSPValues[i], Document);
+                    Formatter.AppendElement(values, ((TElXMLEncapsulatedPKIDataList)FOCSPValues)[i], Document);
                 else
                 {
-                    TElXMLDOMElement cert = FOCSPValues[i].SaveToXML(Document);
+                    TElXMLDOMElement cert = ((TElXMLEncapsulatedPKIDataList)FOCSPValues)[i].SaveToXML(Document);
                     ((TElXMLDOMNode)values).AppendChild((TElXMLDOMNode)cert);
                 }
             }

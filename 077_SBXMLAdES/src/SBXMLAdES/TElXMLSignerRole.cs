@@ -205,12 +205,12 @@ namespace SBXMLAdES
 					{
 						// Same renaming for certified roles, so each is always saved as
 						// CertifiedRole.
-						FCertifiedRoles[tempI].FName = "CertifiedRole";
+						((TElXMLEncapsulatedPKIDataList)FCertifiedRoles)[tempI].FName = "CertifiedRole";
 						if (Formatter != null)
-							Formatter.AppendElement(RolesElement, FCertifiedRoles[tempI], Document);
+							Formatter.AppendElement(RolesElement, ((TElXMLEncapsulatedPKIDataList)FCertifiedRoles)[tempI], Document);
 						else
 						{
-							TElXMLDOMElement TmpElement = FCertifiedRoles[tempI].SaveToXML(Document);
+							TElXMLDOMElement TmpElement = ((TElXMLEncapsulatedPKIDataList)FCertifiedRoles)[tempI].SaveToXML(Document);
 							RolesElement.AppendChild(TmpElement);
 						}
 

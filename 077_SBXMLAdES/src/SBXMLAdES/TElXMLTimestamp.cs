@@ -379,7 +379,7 @@ namespace SBXMLAdES
                 }
 
                 int statusCode = 0, failureInfo = 0;
-                int result = TSPClient.Timestamp(hd, ref statusCode, ref failureInfo, ref tok);
+                int result = TSPClient.Timestamp(hd, out statusCode, out failureInfo, out tok);
                 // The token is stored only on success; status and failure info from the client are
                 // not kept.
                 if (result == 0)

@@ -91,7 +91,7 @@ namespace SBXMLEnc
             // key was found inside KeyInfo.
             if (FEncryptedKey == null)
             {
-                SBXMLCore.TElXMLDOMElement enkElement = SBXMLSec.FindChildElementEnc(element, "EncryptedKey");
+                SBXMLCore.TElXMLDOMElement enkElement = SBXMLSec.__Global.FindChildElementEnc(element, "EncryptedKey");
                 if (enkElement != null)
                     EncryptedKey.LoadFromXML(enkElement);
             }
@@ -108,12 +108,12 @@ namespace SBXMLEnc
                 {
                     // The base save may already have written KeyInfo; the key is nested inside
                     // that element rather than in a second one.
-                    SBXMLCore.TElXMLDOMElement keyInfoElement = SBXMLSec.FindChildElementSig(result, "KeyInfo");
+                    SBXMLCore.TElXMLDOMElement keyInfoElement = SBXMLSec.__Global.FindChildElementSig(result, "KeyInfo");
                     if (keyInfoElement == null)
                     {
                         // When KeyInfo is missing it is placed before CipherData, or appended when
                         // there is no CipherData.
-                        SBXMLCore.TElXMLDOMElement cipherElement = SBXMLSec.FindChildElementEnc(result, "CipherData");
+                        SBXMLCore.TElXMLDOMElement cipherElement = SBXMLSec.__Global.FindChildElementEnc(result, "CipherData");
                         if (cipherElement != null)
                         {
                             if (formatter != null)
@@ -121,7 +121,7 @@ namespace SBXMLEnc
                                 formatter.InsertBefore(result, cipherElement, KeyInfo, document);
                                 // The formatter inserts without returning the element, so it is
                                 // looked up again.
-                                keyInfoElement = SBXMLSec.FindChildElementSig(result, "KeyInfo");
+                                keyInfoElement = SBXMLSec.__Global.FindChildElementSig(result, "KeyInfo");
                             }
                             else
                             {
@@ -134,7 +134,7 @@ namespace SBXMLEnc
                             if (formatter != null)
                             {
                                 formatter.AppendElement(result, KeyInfo, document);
-                                keyInfoElement = SBXMLSec.FindChildElementSig(result, "KeyInfo");
+                                keyInfoElement = SBXMLSec.__Global.FindChildElementSig(result, "KeyInfo");
                             }
                             else
                             {
