@@ -1116,7 +1116,7 @@ byte[] Value = default(byte[]);
 				? R.Length 
 				: 0) > 0 : false)
     				{
-	    			B = RDNDescriptorMap.FindOID(s);
+	    			B = RDNDescriptorMap().FindOID(s);
 		    		if ((B != null 
 		    		? ((System.Array)B).Length 
 		    		: 0) == 0)

@@ -293,7 +293,7 @@ namespace SBXMLSig{
 			if (FXAdESProcessor != null){
 				Signature.FQualifyingProperties = FXAdESProcessor.QualifyingProperties;
 				Signature.FQualifyingPropertiesReferences = FXAdESProcessor.QualifyingPropertiesReferences;
-				Signature.SetSignaturePropertiesReference(true,FCryptoProviderManager,null);
+				Signature.SetSignaturePropertiesReference();
 			}
 			// Key material is refreshed only for public-key signing; HMAC uses KeyData directly.
 			if (FSignatureMethodType == 0){

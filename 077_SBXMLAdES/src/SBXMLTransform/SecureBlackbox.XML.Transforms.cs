@@ -235,6 +235,13 @@ namespace SBXMLTransform
 			return result;
 		}
 		
+		/// <summary>
+		/// Nodes left at the end of the chain are written as inclusive canonical XML.
+		/// </summary>
+		public byte[] TransformData(byte[] Data) { return TransformData(Data, (short)1); }
+
+		public byte[] TransformData(SBXMLCore.TElXMLDOMNode Node) { return TransformData(Node, (short)1); }
+
 		public /* TBytes */ byte[] TransformData(/* TBytes */ byte[] Data, short CanonicalizationMethod)
 		{
 			/* TBytes */ byte[] result = null;
