@@ -285,7 +285,7 @@ namespace SBOfficeSecurity
 		
 		protected internal override bool IsSignatureTypeSupported(string SigType, TSBOfficeDocumentFormat DocumentFormat)
 		{
-			return DocumentFormat == TSBOfficeDocumentFormat.DocFormat && SigType == "urn:schemas-mivazo-com:signatures";
+			return DocumentFormat == TSBOfficeDocumentFormat.Binary && SigType == "urn:schemas-mivazo-com:signatures";
 		}
 		
 		protected internal override TElOfficeCustomSecurityHandler NewInstance()

@@ -198,7 +198,7 @@ namespace SBOfficeSecurity
         {
             // Only the package digital-signature relationship in the Open XML package format is
             // handled by this handler.
-            return (DocumentFormat == TSBOfficeDocumentFormat.dtfOpenXMLPackage) && 
+            return (DocumentFormat == TSBOfficeDocumentFormat.OpenXML) && 
                 (RelType == "http://schemas.openxmlformats.org/package/2006/relationships/digital-signature/signature");
         }
 

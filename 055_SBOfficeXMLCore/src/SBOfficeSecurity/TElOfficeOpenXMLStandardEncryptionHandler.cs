@@ -224,7 +224,7 @@ namespace SBOfficeSecurity {
 		{
 			// Only OpenXML-based documents are accepted, with major version 3 or 4 and minor
 			// version 2.
-			return DocumentFormat == TSBOfficeDocumentFormat.dfOpenXMLBased && (Version.Major == 3 || Version.Major == 4) && Version.Minor == 2;
+			return DocumentFormat == TSBOfficeDocumentFormat.OpenXML && (Version.Major == 3 || Version.Major == 4) && Version.Minor == 2;
 		}
 		protected internal override TElOfficeCustomSecurityHandler NewInstance()
 		{

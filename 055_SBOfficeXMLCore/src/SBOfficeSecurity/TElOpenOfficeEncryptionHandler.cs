@@ -312,7 +312,7 @@ namespace SBOfficeSecurity
 		protected internal override bool IsEncryptionVersionSupported(TSBOfficeVersion Version, TSBOfficeDocumentFormat DocumentFormat)
 		{
 			// Only the open document format at encryption version 1.0 is handled.
-			return DocumentFormat == TSBOfficeDocumentFormat.dfOpenOffice && Version.Major == 1 && Version.Minor == 0;
+			return DocumentFormat == TSBOfficeDocumentFormat.OpenDocument && Version.Major == 1 && Version.Minor == 0;
 		}
 		
 		protected internal override TElOfficeCustomSecurityHandler NewInstance()

@@ -1,0 +1,12 @@
+namespace SBOfficeCommon
+{
+	/// <summary>
+	/// An encryption-info version: major and minor numbers as the EncryptionInfo stream stores
+	/// them.
+	/// </summary>
+	public struct TSBOfficeVersion
+	{
+		public ushort Major;
+		public ushort Minor;
+	}
+}
