@@ -5,8 +5,8 @@ using SBUtils;
 namespace SBDictionary
 {
 	/// <summary>
-	/// Objects keyed by case-sensitive strings; the keys keep the order they were added in.
-	/// Add refuses a key already present; SetItem adds or replaces.
+	/// Objects keyed by case-sensitive strings; the keys keep the order they were first set in.
+	/// Add and SetItem add a key or replace its object; GetItem of a missing key gives null.
 	/// </summary>
 	public partial class TElDictionary : TSBDisposableBase
 	{
@@ -24,10 +24,7 @@ namespace SBDictionary
 
 		public void Add(string Key, object Value)
 		{
-			if (FItems.ContainsKey(Key))
-				throw new ESecureBlackboxError("Duplicate dictionary key: " + Key);
-			FItems.Add(Key, Value);
-			FKeys.Add(Key);
+			SetItem(Key, Value);
 		}
 
 		public void SetItem(string Key, object Value)
@@ -43,7 +40,7 @@ namespace SBDictionary
 		public object GetItem(string Key)
 		{
 			object Result;
-			return FItems.TryGetValue(Key, out Result) ? Result : null;
+			return Key != null && FItems.TryGetValue(Key, out Result) ? Result : null;
 		}
 
 		public bool TryGetValue(string Key, ref object Value)

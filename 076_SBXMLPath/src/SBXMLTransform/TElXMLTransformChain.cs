@@ -303,7 +303,7 @@ namespace SBXMLTransform
 			SBXMLCore.TElXMLDOMNode Child = Element.FirstChild;
 			while (Child != null)
 			{
-				if ((Child.NodeType == SBXMLCore.SBXMLCore.ntElement) && (Child.LocalName == "Transform"))
+				if ((Child.NodeType == SBXMLCore.TXMLNodeType.ntElement) && (Child.LocalName == "Transform"))
 				{
 					SBXMLCore.TElXMLDOMElement TransformElement = Child as SBXMLCore.TElXMLDOMElement;
 					TElXMLTransform.MetaClass TransformClass = __Global.FindTransformClass(TransformElement["Algorithm"]);
@@ -322,7 +322,7 @@ namespace SBXMLTransform
 						throw new SBXMLDefs.EElXMLTransformError("Unsupported transform.");
 					}
 				}
-				else if ((Child.NodeType != SBXMLCore.SBXMLCore.ntText) && (Child.NodeType != SBXMLCore.SBXMLCore.ntComment))
+				else if ((Child.NodeType != SBXMLCore.TXMLNodeType.ntText) && (Child.NodeType != SBXMLCore.TXMLNodeType.ntComment))
 				{
 					throw new SBXMLDefs.EElXMLTransformError("Invalid XML element.");
 				}
@@ -365,22 +365,22 @@ namespace SBXMLTransform
 		// Transforms XML data to binary data.
 		public byte[] TransformData(SBXMLCore.TElXMLDOMNode Node)
 		{
-			return TransformData(SBUtils.__Global.EmptyArray, Node, null, null, null);
+			return TransformData(SBUtils.__Global.EmptyArray(), Node, null, null, null);
 		}
 
 		public byte[] TransformData(SBXMLCore.TElXMLDOMNode Node, SBXMLCore.TElXMLDOMNode ReferenceNode)
 		{
-			return TransformData(SBUtils.__Global.EmptyArray, Node, null, ReferenceNode, null);
+			return TransformData(SBUtils.__Global.EmptyArray(), Node, null, ReferenceNode, null);
 		}
 
 		public byte[] TransformData(SBXMLCore.TElXMLDOMNodeList Nodes)
 		{
-			return TransformData(SBUtils.__Global.EmptyArray, null, Nodes, null, null);
+			return TransformData(SBUtils.__Global.EmptyArray(), null, Nodes, null, null);
 		}
 
 		public byte[] TransformData(SBXMLCore.TElXMLDOMNodeList Nodes, SBXMLCore.TElXMLDOMNode[] ReferenceNodes)
 		{
-			return TransformData(SBUtils.__Global.EmptyArray, null, Nodes, null, ReferenceNodes);
+			return TransformData(SBUtils.__Global.EmptyArray(), null, Nodes, null, ReferenceNodes);
 		}
 
 		public int Count
