@@ -1,7 +1,5 @@
 using System;
-using SBUtilsCore;
 using SBSSHCommon;
-using SBSSHServer;
 using SBUtils;
 
 using Unit = System.Boolean;
