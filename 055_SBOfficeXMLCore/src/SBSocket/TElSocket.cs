@@ -265,13 +265,31 @@ namespace SBSocket
 				FSocket = NewSocket(Target.AddressFamily);
 				FState = TSBSocketState.ssConnecting;
 				BindOutgoing();
-				IAsyncResult R = FSocket.BeginConnect(new IPEndPoint(Target, HostPort), null, null);
-				if (!R.AsyncWaitHandle.WaitOne(Timeout > 0 ? Timeout : -1))
+				if (Timeout > 0)
 				{
-					Close(true);
-					return SB_SOCKET_ERROR_TIMEOUT;
+					// a non-blocking connect waited on with Poll, so no pool thread is involved
+					FSocket.Blocking = false;
+					try
+					{
+						FSocket.Connect(new IPEndPoint(Target, HostPort));
+					}
+					catch (SocketException E)
+					{
+						if (E.SocketErrorCode != SocketError.WouldBlock && E.SocketErrorCode != SocketError.InProgress)
+							throw;
+					}
+					if (!FSocket.Poll(Timeout * 1000, SelectMode.SelectWrite))
+					{
+						Close(true);
+						return SB_SOCKET_ERROR_TIMEOUT;
+					}
+					int Err = (int)FSocket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error);
+					if (Err != 0)
+						throw new SocketException(Err);
+					FSocket.Blocking = true;
 				}
-				FSocket.EndConnect(R);
+				else
+					FSocket.Connect(new IPEndPoint(Target, HostPort));
 				FState = TSBSocketState.ssConnected;
 				int Res = UseSocks ? SocksConnect() : UseWebTunneling ? TunnelConnect() : 0;
 				if (Res != 0)
