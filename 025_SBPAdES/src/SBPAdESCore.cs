@@ -1,7 +1,4 @@
 using System.Net.Sockets;
-using ZalreNo;
-using ZalreNo.PDF;
-using ZalreNo.PKI;
 using System.Security;
 
 namespace SBPAdES

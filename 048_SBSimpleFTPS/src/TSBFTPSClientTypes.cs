@@ -1,9 +1,7 @@
 using System.Security.Cryptography;
 using SBASN1;
 using SBConstants;
-using SBSimpleFTPCommon;
 using SBUtils;
-using SBFTPS;
 using SBPublicKeyCrypto;
 
 namespace SBSimpleFTPS

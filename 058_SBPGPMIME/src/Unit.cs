@@ -1,6 +1,4 @@
 using System.Runtime.CompilerServices;
-using SecureBlackbox.Base;
-using SecureBlackbox.PGP;
 namespace SBPGPMIME
 {
 	/// <summary>

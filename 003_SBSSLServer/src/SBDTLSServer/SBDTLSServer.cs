@@ -2,11 +2,7 @@ using System;
 using SBUtils;
 using SBConstants;
 using SBTypes;
-using SBUDPTransport;
-using SBUDPCommon;
-using SBDTLSCommon;
 using SBSSLCommon;
-using SBDTLSPacket;
 
 namespace SBDTLSServer
 {

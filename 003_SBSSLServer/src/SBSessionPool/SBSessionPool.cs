@@ -1,7 +1,5 @@
 using SBUtils;
-using SBStream;
 using SBRandom;
-using SBSSLPacket;
 using SBConstants;
 using SBCryptoProv;
 

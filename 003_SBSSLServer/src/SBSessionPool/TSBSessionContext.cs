@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using SBUtils;
-using SBClientServer;
 using SBSharedResource;
 
 namespace SBSessionPool

@@ -1,10 +1,4 @@
 using System;
-using SBDiskFS;
-using SBDiskVolume;
-using SBVirtualDisk;
-using SBDebug;
-using SBVirtualStorageMedia;
-using WinNativeUtils = SBDiskFSAdapter.WinNative;
 
 namespace SBDiskFSAdapter
 {

@@ -1,5 +1,3 @@
-using SysUtils;
-using SBArrayUtils;
 using SBRandom;
 using SBMath;
 using SBPublicKeyCrypto;

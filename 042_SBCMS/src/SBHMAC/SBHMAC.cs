@@ -1,12 +1,8 @@
-using SysUtils;
 using SBUtils;
 using SBConstants;
 using SBTypes;
 using SBStrUtils;
-using SBMD5;
-using SBSHA1;
 using SBSHA2;
-using SBConvert;
 
 namespace SBHMAC
 {

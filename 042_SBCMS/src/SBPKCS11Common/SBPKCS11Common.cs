@@ -2,22 +2,16 @@ using System;
 
 using SBRandom;
 using SBStrUtils;
-using SBAlgMaskGenFunctions;
 using SBAlgorithmIdentifier;
 using SBASN1;
 using SBASN1Tree;
-using SBCustomCryptoProvider;
 using SBDSA;
-using SBECSPBlob;
 using SBPublicKeyCrypto;
 using SBRSA;
-using SBSHA1;
-using SBURI;
 using SBUtils;
 using SBX509;
 using SBSymmetricCrypto;
 using SBConstants;
-using SBDSTUFCrypto;
 using SBX509Ext;
 
 namespace SBPKCS11Common {

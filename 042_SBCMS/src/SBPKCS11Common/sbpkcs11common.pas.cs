@@ -1,6 +1,5 @@
 namespace SBPKCS11Common {
 	using System.Runtime.InteropServices;
-	using SBPKCS11;
 	using SBUtils;
 	
 	/// <summary>

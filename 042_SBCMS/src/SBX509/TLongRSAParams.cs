@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using SBSymbolEnum;
 namespace SBX509 {
 	[StructLayout (LayoutKind.Sequential)]
 	public struct TLongRSAParams {

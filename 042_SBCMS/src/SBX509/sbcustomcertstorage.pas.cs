@@ -2,7 +2,6 @@ namespace SBX509 {
 	using SBMath;
 	using SBUtils;
 	
-	using SBCRLCommon;
 	using SBCRL;
 	using SBSharedResource;
 	using SBASN1Tree;

@@ -3,9 +3,6 @@ namespace SBBoxDataStorage
 	using System;
 	using SBUtils;
 	using SBStrUtils;
-	using SBCloudCommon;
-	using SBConverter;
-	using SBHTTPConnection;
 /// <summary>
 /// Holds the service URLs, JSON field names, message texts and the text/enum converters used by the
 /// storage client.

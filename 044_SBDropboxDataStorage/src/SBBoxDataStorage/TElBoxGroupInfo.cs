@@ -1,7 +1,6 @@
 using SBUtils;
 using SBTypes;
 using SBJSON;
-using SBHTTPCli;
 using SBConstants;
 using SBStrUtils;
 

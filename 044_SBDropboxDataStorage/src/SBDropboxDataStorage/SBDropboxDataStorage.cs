@@ -3,7 +3,6 @@ using SBConstants;
 using SBStrUtils;
 using SBUtils;
 using SBJSON;
-using SBHashedStorage;
 using SBDataStorage;
 
 namespace SBDropboxDataStorage {

@@ -1,7 +1,5 @@
 using System.ComponentModel.Design;
 using SecureBlackbox;
-using SecureBlackbox.DAVCommon;
-using SecureBlackbox.SSLCommon;
 
 namespace SBWebDAVClient
 {

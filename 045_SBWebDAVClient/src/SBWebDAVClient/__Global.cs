@@ -1,25 +1,15 @@
 using System.Collections.Generic;
 using SBWebDAVCommon;
 using SBXMLDefs;
-using SBHTTPConnection;
-using SBHTTPCommon;
-using SBMIMEUtils;
 using SBXMLCore;
-using SBLDAPUtils;
 using SBXMLConsts;
 using SBXMLUtils;
 using SBWinCertStorage;
-using SBMIMECommon;
-using SBHTTPCookie;
 using SBUtils;
 using SBConstants;
-using SBProviders;
 using SBX509;
-using SBX509Store;
 using SBEncoding;
 using SBStringList;
-using SBHTTPDigestAuth;
-using SBHTTPNTLMSSPAuth;
 
 namespace SBWebDAVClient
 {

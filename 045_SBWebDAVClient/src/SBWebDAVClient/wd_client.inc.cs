@@ -2,10 +2,6 @@ using System;
 
 using SBWebDAVClient;
 using SBHTTPSWebDAVClient;
-using SBHTTPConnection;
-using SBHTTPCommon;
-using SBHTTPClient;
-using SBHTTPSConnection;
 using SBHTTPSClient;
 using SBXMLCore;
 using SBX509;
@@ -16,9 +12,6 @@ using SBWebDAVCommon;
 using SBXMLUtils;
 using SBCustomCertStorage;
 using SBStrUtils;
-using SBHTTPCommon;
-using SBX509Utils;
-using SBSimpleServer;
 
 
 namespace SBWebDAVClient

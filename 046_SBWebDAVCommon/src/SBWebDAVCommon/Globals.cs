@@ -1,5 +1,4 @@
 using System;
-using SBWebDAVConsts;
 using SBUtils;
 
 namespace SBWebDAVCommon

@@ -6,7 +6,6 @@ using SBStrUtils;
 using System.IO;
 using SBXMLDefs;
 using SBXMLCore;
-using SBBinaryTreeNameSpace;
 using System.Runtime.CompilerServices;
 
 namespace SBWebDAVCommon{

@@ -3,24 +3,12 @@ using System;
 namespace SBIMAPClient
 {
 	using SBUtils;
-	using SBSimpleSock;
 	using SBSimpleSSL;
-	using SBSimpleSSLCommon;
-	using SBUniTypes;
 	using SBMIME;
-	using SBSimpleStream;
-	using SBTruncatedStream;
-	using SBChunkedStream;
-	using SBMIMETypes;
-	using SBMIMEConstants;
-	using SBMIMEUtils;
-	using SBMIMEParsing;
 	using SBMIMEClasses;
 	using SBStringList;
 	using SBStrUtils;
-	using SBIMAPTypes;
 	using SBIMAPUtils;
-	using SBMIMEClient;
 	using SBCustomCertStorage;
 
     #region Reduced TElIMAPClient

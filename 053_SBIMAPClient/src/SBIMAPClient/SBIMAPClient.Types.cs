@@ -2,7 +2,6 @@ using System;
 using SBUtils;
 using SBStrUtils;
 using SBMessages;
-using SBMailUtils;
 using SBIMAPUtils;
 
 namespace SBIMAPClient

@@ -3,16 +3,11 @@ using System;
 using SBStrUtils;
 using SBSocket;
 using SBUtils;
-using SBTCPCommon;
 using SBX509;
 
-using SBCustomClient;
 
-using SBMime;
 using SBMessages;
 
-using SBSimpleSAL;
-using SBMailUtils;
 using SBIMAPUtils;
 
 namespace SBIMAPClient

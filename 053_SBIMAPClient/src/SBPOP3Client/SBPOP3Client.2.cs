@@ -3,14 +3,10 @@ using System;
 namespace SBPOP3Client
 {
 	using SBUtils;
-	using SBSimpleSock;
 	using SBSimpleSSL;
-	using SBSimpleSSLCommon;
-	using SBUniTypes;
 	using SBMIME;
 	using SBStringList;
 	using SBStrUtils;
-	using SBIMAPTypes;
 
 	public delegate void TSBPOP3LogEvent(object Sender, TSBPOP3LogDirection Direction, string Info);
 

@@ -4,13 +4,8 @@ namespace SBSMTPClient
 	using SBSimpleSSL;
 	using SBStrUtils;
 	using SBMIME;
-	using SBMIMEUtils;
-	using SBSMTPUtils;
 	using SBStringList;
-	using SBUniTypes;
 	using SBX509;
-	using SBSimpleSSLCommon;
-	using SBSimpleSock;
 	using SBCustomCertStorage;
 
     /// <summary>

@@ -1,7 +1,5 @@
-using SBCrypto;
 using SBUtils;
 using System.IO;
-using SBUtils.Unit;
 using static SBPDF.TSBPDFEncryptionType;
 namespace SBPDFCore
 {

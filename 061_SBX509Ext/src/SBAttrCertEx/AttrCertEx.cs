@@ -1,6 +1,5 @@
 using SBPKCS7;
 using SBX509;
-using SBAttributes;
 using SBPublicKeyCrypto;
 using SBASN1;
 using SBX509Ex;
@@ -9,14 +8,11 @@ using SBAttrCert;
 using SBPKCS7Utils;
 using SBConstants;
 using SBAlgorithmIdentifier;
-using SBGeneralName;
 using SBRDN;
 using SBRSA;
 using SBDSA;
-using SBECC;
 using SBCryptoProv;
 using SBStrUtils;
-using SBAttrTypesConstants;
 
 namespace SBAttrCertEx
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using SBASN1Tree;
 using SBUtils;
-using SBEncryptedPackage;
 using SBPKCS7Utils;
 using SBPKCS7;
 using SBStrUtils;

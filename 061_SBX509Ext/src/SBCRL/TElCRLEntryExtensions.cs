@@ -6,7 +6,6 @@ using SBConstants;
 
 using SBX509Ext;
 using SBASN1Tree;
-using SBList;
 using SBASN1;
 using SBAlgorithmIdentifier;
 using SBPublicKeyCrypto;

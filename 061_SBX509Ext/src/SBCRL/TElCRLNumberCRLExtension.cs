@@ -2,22 +2,16 @@ using SBUtils;
 using System;
 using SBConstants;
 using SBTypes;
-using SBHTTPSConsts;
-using SBLDAPCommon;
 using SBX509;
 using SBStrUtils;
 using SBASN1Tree;
-using SBAttributeConsts;
 using SBASN1;
 using SBRDN;
 using SBSocket;
 using SBStringList;
 using SBHTTPSClient;
-using SBHTTPConsts;
 using SBX509Ext;
 using System.Net.Sockets;
-using SBLDAPClient;
-using SBLDAP;
 
 namespace SBCRL
 {

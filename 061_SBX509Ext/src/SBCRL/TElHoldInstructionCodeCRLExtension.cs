@@ -1,5 +1,4 @@
 using SBConstants;
-using SBCRLCommon;
 using SBUtils;
 using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;

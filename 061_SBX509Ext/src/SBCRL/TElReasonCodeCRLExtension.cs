@@ -3,7 +3,6 @@ using SBCRL;
 using SBUtils;
 using SBStrUtils;
 using SBPKCS10;
-using SBX501Ext;
 using SBASN1;
 using SBX509Ext;
 

@@ -2,11 +2,9 @@ using System.Runtime.InteropServices;
 using SBTypes;
 using SBConstants;
 using SBCRL;
-using SBAsn1Tree;
 using SBUtils;
 using SBX509;
 using SBStringList;
-using SBDateTime;
 using SBASN1;
 namespace SBCRL
 {

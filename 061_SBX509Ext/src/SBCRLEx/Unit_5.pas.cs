@@ -1,17 +1,8 @@
 using System.Security.Cryptography;
-using SBCRLBase;
-using SBCRLBaseDc;
-using SBCRLMan;
-using SBCRLManDc;
-using SBCRLTypes;
 using SBUtils;
 using SBX509Ext;
 using SBX509;
 using SBRDN;
-using SBSettingObj;
-using SBStorageSetting;
-using SBCRLStorageTypes;
-using SBDateLogicUtils;
 
 namespace SBCRLEx
 {

@@ -1,4 +1,3 @@
-using SBException;
 using SBUtils;
 
 namespace SBCryptoProv

@@ -4,7 +4,6 @@ using SBTypes;
 using SBUtils;
 using SBRDN;
 using SBConstants;
-using SBProgress;
 
 namespace SBCryptoProv
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using SBConstants;
-using SBNames;
 using SBStrUtils;
 using SBUtils;
 

@@ -10,7 +10,6 @@ using System.Security.Cryptography.X509Certificates;
 using SBCryptoProv;
 using SBUtils;
 using SBConstants;
-using SBX509Types;
 
 
 namespace SBCryptoProvBuiltInHash

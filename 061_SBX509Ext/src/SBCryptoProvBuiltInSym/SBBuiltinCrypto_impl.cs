@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using SBSymmetricCrypto;
 using SBConstants;
-using SBSymmetricCryptoConsts;
 using SBHMAC;
 
 namespace SBCryptoProvBuiltInSym

@@ -5,10 +5,8 @@ using SBSymmetricCrypto;
 using SBCryptoProv;
 using SBConstants;
 using SBUtils;
-using SBCMAC;
 using SBSHA2;
 using SBHashFunction;
-using SBConfigFile;
 using SBCryptoProvBuiltIn;
 namespace SBCryptoProvBuiltInSym
 {

@@ -10,7 +10,6 @@ using SBX509Ext;
 using SBPKCS8;
 using SBConstants;
 using SBPublicKeyCrypto;
-using SBPublicKeyCryptoUtils;
 using SBPKCS7;
 
 namespace SBCustomCertStorage

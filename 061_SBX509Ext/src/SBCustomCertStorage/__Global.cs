@@ -6,7 +6,6 @@ namespace SBCustomCertStorage
   using SBStrUtils;
   using SBUtils;
   using SBASN1Tree;
-  using SBPEM;
   using SBConstants;
   using SBPKCS7;
   #pragma warning disable 1591

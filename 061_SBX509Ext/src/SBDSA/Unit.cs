@@ -6,11 +6,9 @@ using SBSHA;
 using SBHMAC;
 using SBMath;
 using SBStrUtils;
-using SBPEM;
 using SBASN1;
 using SBASN1Tree;
 using SBRandom;
-using SBPublicKeyAlgorithm;
 using SBPublicKeyCrypto;
 
 namespace SBDSA

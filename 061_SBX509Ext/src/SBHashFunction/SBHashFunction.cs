@@ -4,12 +4,6 @@ using System.Runtime.InteropServices;
 
 using SBStrUtils;
 using SBUtils;
-using SBMD5;
-using SBSHA1;
-using SBSHA256;
-using SBSHA384;
-using SBSHA512;
-using SBRIPEMD160;
 using SBConstants;
 
 using SBCryptoProv;

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using SBUtils;
-using SBPEM;
 using SBX509;
 using SBASN1;
 using SBConstants;
@@ -9,9 +8,7 @@ using SBPKCS7;
 using SBRDN;
 using SBPublicKeyCrypto;
 using SBCustomCertStorage;
-using SBMerkleTree;
 using SBASN1Tree;
-using SBDSAMath;
 using SBRSA;
 using SBDSA;
 using SBSymmetricCrypto;

@@ -8,16 +8,11 @@ using SBSHA;
 using SBSHA2;
 using SBPKCS5;
 using SB3DES;
-using SBCrypto;
 using SBRDN;
 using SBX509Ext;
-using SBPEM;
 using SBRC2;
 using SBRC4;
-using SBDSAConsts;
-using SBECDSAConsts;
 using SBAES;
-using SBHTTPConstants;
 
 namespace SBMSKeyBlob
 {

@@ -1,9 +1,6 @@
 using SBASN1;
 using SBASN1Tree;
 using SBConstants;
-using SBHTTP;
-using SBHTTPConnections;
-using SBHTTPTypes;
 using SBRDN;
 using SBStrUtils;
 using SBUtils;

@@ -6,7 +6,6 @@ using SBX509;
 using SBX509Ext;
 using SBRDN;
 using SBCryptoProv;
-using SBOID;
 
 namespace SBOCSPCommon
 {

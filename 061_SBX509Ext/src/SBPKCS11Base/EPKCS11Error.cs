@@ -1,12 +1,9 @@
 using SBCryptoProv;
-using SBPKCS11;
 #if WINDOWS
 using Microsoft.Win32.SafeHandles;
 #endif
 using SBPKCS11Base;
-using SBPKCS11Loader;
 using SBUtils;
-using SBPKCS11Defs;
 using SBX509;
 using SBHashFunction;
 using SBRSA;

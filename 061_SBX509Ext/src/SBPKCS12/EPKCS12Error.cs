@@ -2,17 +2,14 @@ using System.Runtime;
 using System.Runtime.InteropServices;
 using SBCryptoProv;
 using SBX509;
-using SBX509Utils;
 using SBPKCS7;
 using SBCustomCertStorage;
 using SBStrUtils;
-using SBPEM;
 using SBUtils;
 using SBASN1;
 using SBASN1Tree;
 using SBRandom;
 using SBRDN;
-using SBSignificantBits;
 
 namespace SBPKCS12
 {

@@ -6,11 +6,6 @@ using SBPKCS5;
 using SBConstants;
 using SBHMAC;
 using SBRandom;
-using SBRandomMiscellaneous;
-using SBRandomCryptoProvider;
-using SBSHA256;
-using SBSHA512;
-using SBMessageDigest;
 using SBPKCS7;
 
 namespace SBPKCS5

@@ -4,18 +4,12 @@ using System.IO;
 using SBConstants;
 using SBUtils;
 using SBASN1Tree;
-using SBMD2;
-using SBMD5;
 using SBSHA;
 using SBX509;
 using SBX509Ext;
 using SBCustomCertStorage;
-using SBCertificateValidator;
-using SBPEM;
 using SBRSA;
 using SBPublicKeyCrypto;
-using SBSHA3;
-using SBAlgorithm;
 using System.Runtime.InteropServices;
 
 namespace SBPKCS7 {

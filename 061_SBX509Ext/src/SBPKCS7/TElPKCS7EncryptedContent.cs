@@ -6,12 +6,10 @@ using SBASN1;
 using SBASN1Tree;
 using SBCryptoProv;
 using SBX509;
-using SB68Utils;
 using SBSymmetricCrypto;
 using SBCustomCrypto;
 using SBStrUtils;
 using SBRSA;
-using SBPEM;
 
 namespace SBPKCS7
 {

@@ -8,15 +8,11 @@ using SBAlgorithmIdentifier;
 using SBRandom;
 using SBX509;
 using SBCryptoProv;
-using SBOCSP;
 using SBCRL;
 using SBTSPClient;
 using SBCMS;
-using SBTimestampInfo;
 using SBX509Ext;
 using SBPKCS8;
-using SBCryptor;
-using SBCert;
 
 namespace SBPKCS7Utils
 {

@@ -6,7 +6,6 @@ using SBConstants;
 using SBASN1Tree;
 using SBASN1;
 using SBRDN;
-using SBPEM;
 using SBWinCrypt;
 
 namespace SBPKCS7

@@ -6,18 +6,12 @@ using SBASN1;
 using SBASN1Tree;
 using SBX509;
 using SBCustomCertStorage;
-using SBSHA1;
 using SBRandom;
 using SBMath;
 using SBConstants;
 using SBSymmetricCrypto;
 using SBCryptoProv;
-using SBDSAUtils;
 using SBRSA;
-using SBMD5;
-using SBRSAUtils;
-using SBPEM;
-using SBCertValidation;
 
 namespace SBPKCS7
 {

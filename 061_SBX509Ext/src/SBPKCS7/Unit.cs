@@ -1,14 +1,12 @@
 using SBUtils;
 using SBCryptoProv;
 using SBHashFunction;
-using SBKDF;
 using SBConstants;
 using SBASN1Tree;
 using SBRandom;
 using SBMath;
 using SBRSA;
 using SBDSA;
-using SBPrivateKeyInfo;
 using SBPublicKeyCrypto;
 using SBX509;
 using SBX509Ext;

@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using SBUtils;
-using SBSiteUtil;
 using SBSymmetricCrypto;
 using SBMath;
 using SBCryptoProv;
@@ -12,15 +11,11 @@ using SBCustomCertStorage;
 using SBPKCS7;
 using SBRDN;
 using SBPublicKeyCrypto;
-using SBCertValidation;
 using SBStrUtils;
 using SBHashFunction;
-using SBHTTPTypes;
-using SBDSAMath;
 using SBRSA;
 using SBCustomCrypto;
 using SBRandom;
-using SBDH;
 using SBPKCS10;
 
 namespace SBPKCS7Utils {

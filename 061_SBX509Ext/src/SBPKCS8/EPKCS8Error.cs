@@ -4,7 +4,6 @@ using SBASN1;
 using SBASN1Tree;
 using SBX509;
 using SBRSA;
-using SBPEM;
 using SBCryptoProv;
 
 namespace SBPKCS8

@@ -8,12 +8,7 @@ using SBASN1;
 using SBASN1Tree;
 using SBConstants;
 using SBPublicKeyCrypto;
-using SBPrivateKeyInfo;
-using SBEncryptedPrivateKeyInfo;
 using SBSymmetricCrypto;
-using SBPBES2;
-using SBPBKDF2;
-using SBPBES1;
 using SBRDN;
 using SBX509;
 

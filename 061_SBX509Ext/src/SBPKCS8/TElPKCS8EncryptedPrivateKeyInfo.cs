@@ -14,7 +14,6 @@ namespace SBPKCS8
   using SBSymmetricCrypto;
   using SBSymmetricCrypto;
   using SBSHA;
-  using SBTripleDES;
   using SBUtils;
   using SBConstants;
 

@@ -1,12 +1,10 @@
 using System.Security.Cryptography;
 using SecureBlackbox.System;
-using SBPublicKeyCryptoCore;
 using SBUtils;
 using SBX509;
 using SBRDN;
 using SBASN1;
 using SBASN1Tree;
-using SBPublicKeyCryptoUtils;
 using SBRSA;
 using SBWinCertStorage;
 

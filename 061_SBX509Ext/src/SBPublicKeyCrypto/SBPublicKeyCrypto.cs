@@ -5,21 +5,12 @@ using SBSymmetricCrypto;
 using SBASN1;
 using SBMath;
 using SBAlgorithmIdentifier;
-using SBCustomCryptoProvider;
 using SBRSA;
 using SBDSA;
-using SBECC;
 using SBElgamal;
-using SBKeyLdap;
-using SBLDAPClient;
 using SBPublicKeyCrypto;
 using SBX509;
-using SBPublicKeyAlgorithm;
 using SBCertValidator;
-using SBCRLCommon;
-using SBRSAKeyStorage;
-using SBElgamalKeyStorage;
-using SBDSAKeyStorage;
 using System.Net.Sockets;
 
 namespace SBPublicKeyCrypto

@@ -2,7 +2,6 @@ using SBASN1Tree;
 using SBUtils;
 using SBConstants;
 using SBMath;
-using SBPEM;
 
 namespace SBRSA
 {

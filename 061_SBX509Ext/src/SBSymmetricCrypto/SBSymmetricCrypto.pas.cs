@@ -1,6 +1,5 @@
 namespace SBSymmetricCrypto {
 using SBUtils;
-using SBSymmetricCryptoUtils;
 using System;
 
 /// <summary>

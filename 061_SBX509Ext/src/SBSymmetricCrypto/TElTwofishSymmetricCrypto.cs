@@ -1,9 +1,6 @@
 using System;
 using SBAES;
-using SBB64;
-using SBRijndael;
 using SBDES;
-using SBMD5;
 using SBSHA2;
 using SBRandom;
 using SBCryptoProv;
@@ -12,28 +9,13 @@ using SBUtils;
 using SBConstants;
 using SBMath;
 using SBStrUtils;
-using SBSHA1;
-using SBSHA256;
-using SBSHA512;
 using SBBlowfish;
 using SBRC2;
 using SBTwofish;
-using SBSHA1Native;
-using SBSHA2Native;
 using SBHashFunction;
 using SBRSA;
 using SBRC4;
-using SBSMS4;
-using SBDSAUtils;
 using SBSRP;
-using SBSRPKEA;
-using SBCrypto;
-using SBConvert;
-using SBSlowAES;
-using SBSlowBlowfish;
-using SBSlowCipherUtils;
-using SBSlowDES;
-using SBSlowRC2;
 
 namespace SBSymmetricCrypto
 {

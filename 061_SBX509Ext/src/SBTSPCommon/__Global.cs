@@ -8,7 +8,6 @@ namespace SBTSPCommon
   using SBSymmetricCrypto;
   using SBPKCS8;
   using SBConstants;
-  using SBPEM;
 
   #pragma warning disable 1591
   

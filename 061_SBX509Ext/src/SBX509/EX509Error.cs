@@ -6,25 +6,13 @@ namespace SBX509
   using SBRDN;
   using SBASN1;
   using SBASN1Tree;
-  using SBPEM;
-  using SBCRLCommon;
-  using SBCustomCertList;
   using SBCustomCertStorage;
-  using SBCMSCommon;
-  using SBLDAPUtils;
-  using SBSMIMECommon;
   using SBConstants;
   using SBX509Ext;
-  using SBHTTPConnectionClient;
-  using SBHTTPCommon;
   using SBStrUtils;
   using SBSocket;
   using SBHashFunction;
-  using SBCMSStructures;
-  using SBHTTPTypes;
   using SBPublicKeyCrypto;
-  using SBNameComparison;
-  using SBCustomCertStorageBase;
   using SBCRLStorage;
 
   #pragma warning disable 1591

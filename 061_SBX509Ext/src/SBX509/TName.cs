@@ -2,12 +2,9 @@ using SBUtils;
 using SBASN1;
 using SBStrUtils;
 using SBASN1Tree;
-using SBURL;
 using SBRandom;
 using SBRSA;
-using SBDSAUtils;
 using SBConstants;
-using SB68168;
 using SBHashFunction;
 using SBRDN;
 

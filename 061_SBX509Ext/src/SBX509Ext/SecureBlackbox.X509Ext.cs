@@ -6,9 +6,6 @@ using SBRDN;
 using SBX509;
 using SBASN1;
 using SBASN1Tree;
-using SBAsnUtils;
-using SBX500UTL;
-using SBX500DN;
 
 namespace SBX509Ext
 {

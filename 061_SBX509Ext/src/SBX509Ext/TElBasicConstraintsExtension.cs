@@ -1,12 +1,10 @@
 using System;
 using System.Reflection;
-using SecureBlackbox.Base;
 
 namespace SBX509Ext
 {
 using SBTypes;
 using SBStrUtils;
-using SBSymbolUtils;
 using SBUtils;
 using SBConstants;
 using SBX509;

@@ -8,7 +8,6 @@ using SBConstants;
 using System.Collections.Generic;
 using SBX509;
 using SBX509Ext;
-using SBX509IntU;
 
 namespace SBX509Ext
 {

@@ -7,13 +7,9 @@ using SBStrUtils;
 using SBConstants;
 using SBX509;
 using SBRSA;
-using SBSHA1;
 using SBRandom;
-using SB68168;
-using SBDSAUtils;
 using SBHashFunction;
 using SBRDN;
-using SBConvert;
 
 namespace SBX509Ext
 {

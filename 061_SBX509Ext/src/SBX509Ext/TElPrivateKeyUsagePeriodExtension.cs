@@ -1,12 +1,10 @@
 using System;
 #pragma warning disable 219
 #pragma warning disable 162
-using SBSMIMEUtils;
 using SBUtils;
 using SBConstants;
 using SBMath;
 using SBASN1Tree;
-using SB68Utils;
 using SBX509;
 
 namespace SBX509Ext

@@ -1,6 +1,3 @@
-using SBUtilsCore;
-using SBSFTPCommon;
-using SBGSUtils;
 
 namespace SBSftpHandler {
 static public class __Global {

@@ -1,9 +1,6 @@
 using System;
-using SBSFTPCommon;
 using SBConstants;
 using SBUtils;
-using SBGSUtils;
-using SBUtilsCore;
 using Unit = System.Boolean;
 using SBSSHServer;
 

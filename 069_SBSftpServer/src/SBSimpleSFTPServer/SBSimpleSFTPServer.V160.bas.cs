@@ -1,5 +1,4 @@
 using System;
-using SBUtilsCore;
 using SBSSHCommon;
 using SBSSHServer;
 using SBUtils;

@@ -1,7 +1,6 @@
 using SBConstants;
 using SBStrUtils;
 using SBSSHConstants;
-using SBSSHKeys;
 
 namespace SBSSHClient
 {

@@ -6,7 +6,6 @@ using SBMD;
 using SBBlowfish;
 using SBDES;
 using SB3DES;
-using SBSSH3DES;
 using SBSSHTerm;
 using SBRC4;
 using SBIDEA;

@@ -1,7 +1,6 @@
 namespace SBSSHUtils
 {
     using SBSSHConstants;
-    using SBSSHKeyUtils;
     using SBUtils;
     using System;
 

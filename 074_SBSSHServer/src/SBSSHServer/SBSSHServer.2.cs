@@ -4,13 +4,7 @@ using SBTypes;
 using SBUtils;
 using SBStrUtils;
 using SBConstants;
-using SBProgress;
 using SBSSHCommon;
-using SBSSH1;
-using SBSSH2;
-using SBSSHPublicKeys;
-using SBSSHCertificates;
-using SBSSHServerAuthentication;
 using SBSSHKeyStorage;
 using SBSSHPubKeyServer;
 using SBCustomCertStorage;
@@ -19,8 +13,6 @@ using SBASN1;
 using SBRDN;
 using SBPKCS12;
 using SBSSHUtils;
-using SBSSHExtensions;
-using SBSSHPublicKeyValidator;
 using SBStringList;
 
 namespace SBSSHServer

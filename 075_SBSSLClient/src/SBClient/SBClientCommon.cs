@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 
-using SBPKI;
 using SBUtils;
 using SBConstants;
 using SBX509;

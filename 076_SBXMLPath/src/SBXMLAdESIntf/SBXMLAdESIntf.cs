@@ -3,30 +3,22 @@ using SBAlgorithmIdentifier;
 using SBASN1;
 using SBASN1Tree;
 using SBHashFunction;
-using SBMessageDigest;
 using SBPKCS7;
 using SBPKCS10;
 using SBPKCS7Utils;
 using SBPublicKeyCrypto;
-using SBPublicKeyCryptoDefs;
 using SBRDN;
 using SBRSA;
-using SBRSAConsts;
 using SBTSPCommon;
-using SBTSPStampInfo;
 using SBUtils;
 using SBX509;
 using SBCustomCertStorage;
-using SBX509Crt;
 using SBX509Ext;
-using SBXMLAdESDefs;
 using SBXMLCore;
 using SBXMLDefs;
 using SBXMLEnc;
-using SBXMLOptions;
 using SBXMLSec;
 using SBXMLTransform;
-using Org.Mentalis.Security.Cryptography;
 
 #pragma warning disable 1591
 

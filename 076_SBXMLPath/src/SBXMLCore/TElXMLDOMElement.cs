@@ -2,7 +2,6 @@ using System;
 
 using SBSharedResource;
 using SBUtils;
-using SBXMLEvents;
 using SBXMLCharsets;
 using SBConstants;
 using SBXMLDefs;

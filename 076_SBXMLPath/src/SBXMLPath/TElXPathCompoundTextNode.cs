@@ -8,18 +8,11 @@ using Microsoft.Win32;
 using System.Reflection.Emit;
 using System.ComponentModel.Design;
 using SBStrUtils;
-using SBSimpleSerial;
 using SBUtils;
-using SBUtilsCore;
 using SBXMLDefs;
 using SBXMLUtils;
 using SBXMLConsts;
 using SBXMLCore;
-using SBXMLReader;
-using SBXsltTypes;
-using SBXsltConsts;
-using SBXslt;
-using SBXsltEngine;
 
 namespace SBXMLPath
 {

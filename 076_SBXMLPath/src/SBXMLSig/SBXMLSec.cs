@@ -1,11 +1,8 @@
 using SBUtils;
 using SBXMLDefs;
 using SBXMLCore;
-using SBXMLStMng;
-using SBXMLRetr;
 
 using SBPGPKeys;
-using SBPGPSecMsgs;
 
 using SBX509;
 

@@ -3,7 +3,6 @@ using SBXMLDefs;
 using SBXMLCore;
 using SBUtils;
 using SBStrUtils;
-using SBBinaryUtils;
 
 namespace SBXMLSOAPCore
 {
