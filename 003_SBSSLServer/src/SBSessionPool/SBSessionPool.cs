@@ -1,7 +1,6 @@
 using SBUtils;
 using SBRandom;
 using SBConstants;
-using SBCryptoProv;
 
 namespace SBSessionPool
 {

@@ -1,5 +1,7 @@
+using SBCrypto;
 using SBUtils;
 using System.IO;
+using static SBUtils.__Global;
 using static SBPDF.TSBPDFEncryptionType;
 namespace SBPDFCore
 {

@@ -366,6 +366,15 @@ namespace SBX509Ext
         /// The sub-objects are created here and are exposed only through read-only properties, so
         /// they are never null for the life of this instance.
         /// </summary>
+        /// <summary>
+        /// Releases the directory name the general name owns.
+        /// </summary>
+        public void Dispose()
+        {
+        	if (FDirectoryName != null)
+        		FDirectoryName.Dispose();
+        }
+
         public TElGeneralName()
         {
             FDirectoryName = new TElRelativeDistinguishedName();
@@ -497,7 +506,7 @@ namespace SBX509Ext
                 {
                     // Octets are converted to the textual address form. SaveToTag converts it back
                     // with IPAddressToOctets.
-                    FIpAddress = __Global.OctetsToIPAddress((Tag as TElASN1SimpleTag).Content);
+                    FIpAddress = SBUtils.__Global.OctetsToIPAddress((Tag as TElASN1SimpleTag).Content);
                     FNameType = TSBGeneralName.gnIPAddress;
                 }
                 else
@@ -625,7 +634,7 @@ namespace SBX509Ext
             else
                                 if (FNameType == TSBGeneralName.gnIPAddress)
             {
-                Tag.Content = __Global.IPAddressToOctets(FIpAddress);
+                Tag.Content = SBUtils.__Global.IPAddressToOctets(FIpAddress);
                 Tag.TagId = (byte)0x87;
             }
             else

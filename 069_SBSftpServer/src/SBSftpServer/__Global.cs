@@ -2,7 +2,6 @@ using System;
 using SBConstants;
 using SBUtils;
 using Unit = System.Boolean;
-using SBSSHServer;
 
 namespace SBSftpServer
 {
