@@ -65,6 +65,7 @@ namespace SBConstants
 		const int SB_ALGORITHM_PK_DH = 0x7407;
 
 		// certificate algorithm codes
+		public const int SB_CERT_ALGORITHM_UNKNOWN = 0x7FFF;
 		const int SB_CERT_ALGORITHM_ID_RSA_ENCRYPTION = 0;
 		const int SB_CERT_ALGORITHM_MD2_RSA_ENCRYPTION = 1;
 		const int SB_CERT_ALGORITHM_MD5_RSA_ENCRYPTION = 2;

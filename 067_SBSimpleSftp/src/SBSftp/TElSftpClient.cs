@@ -173,7 +173,7 @@ namespace SBSftp
 			throw new EElSFTPError(Code, Msg);
 		}
 
-		static byte[] Str(string S) => SBSSHUtils.__Global.WriteString(SBUtils.__Global.StrToUTF8(S), false);
+		static byte[] Str(string S) => SBSSHUtils.__Global.WriteString(SBStrUtils.__Global.StrToUTF8(S), false);
 		static byte[] Str(byte[] S) => SBSSHUtils.__Global.WriteString(S, false);
 		static byte[] U64(long V) { byte[] R = new byte[8]; SBUtils.__Global.GetBytes64(V, ref R, 0); return R; }
 
@@ -276,12 +276,12 @@ namespace SBSftp
 				var I = new TElSftpFileInfo();
 				byte[] N = SBSSHUtils.__Global.ReadBuffer(D, P, D.Length);
 				P += 4 + N.Length;
-				I.Name = SBUtils.__Global.UTF8ToStr(N);
+				I.Name = SBStrUtils.__Global.UTF8ToStr(N);
 				if (FVersion <= 3)
 				{
 					byte[] L = SBSSHUtils.__Global.ReadBuffer(D, P, D.Length);
 					P += 4 + L.Length;
-					I.LongName = SBUtils.__Global.UTF8ToStr(L);
+					I.LongName = SBStrUtils.__Global.UTF8ToStr(L);
 				}
 				P += I.Attributes.LoadFromBuffer(D, P, D.Length, FVersion);
 				Res.Add(I);

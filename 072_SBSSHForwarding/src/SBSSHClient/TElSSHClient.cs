@@ -102,7 +102,7 @@ namespace SBSSHClient
 					TryNextAuthentication("");
 					break;
 				case SSH_MSG_USERAUTH_BANNER:
-					FOnBanner?.Invoke(this, SBUtils.__Global.StrToUTF8(R.String()), SBUtils.__Global.EmptyArray());
+					FOnBanner?.Invoke(this, SBStrUtils.__Global.StrToUTF8(R.String()), SBUtils.__Global.EmptyArray());
 					break;
 				case SSH_MSG_USERAUTH_FAILURE:
 					if (FLastAuthMethod != "" && FLastAuthMethod != "none")

@@ -279,7 +279,7 @@ namespace SBSSHCommon
 			SendPacket(SBUtils.__Global.SBConcatMultipleArrays(All));
 		}
 
-		protected static byte[] Str(string S) => SBSSHUtils.__Global.WriteString(SBUtils.__Global.StrToUTF8(S), false);
+		protected static byte[] Str(string S) => SBSSHUtils.__Global.WriteString(SBStrUtils.__Global.StrToUTF8(S), false);
 		protected static byte[] Str(byte[] S) => SBSSHUtils.__Global.WriteString(S, false);
 		protected static byte[] U32(long V) => SBUtils.__Global.GetBytes32((uint)V);
 		protected static byte[] Bool(bool V) => new byte[] { (byte)(V ? 1 : 0) };
@@ -321,7 +321,7 @@ namespace SBSSHCommon
 				FPos += L;
 				return R;
 			}
-			public string String() => SBUtils.__Global.UTF8ToStr(Bytes());
+			public string String() => SBStrUtils.__Global.UTF8ToStr(Bytes());
 			public BigInteger MPInt() => FromBigEndian(Bytes());
 			public bool EOF => FPos >= FData.Length;
 		}

@@ -108,7 +108,7 @@ namespace SBSimpleSSH
 			FConnection.SendData(Buffer);
 		}
 
-		public void SendText(string Text) => SendData(SBUtils.__Global.StrToUTF8(Text));
+		public void SendText(string Text) => SendData(SBStrUtils.__Global.StrToUTF8(Text));
 
 		/// <summary>
 		/// Ends the command's standard input.
