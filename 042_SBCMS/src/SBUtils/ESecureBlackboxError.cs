@@ -105,6 +105,8 @@ namespace SBUtils
 		{
 			if (Args == null || Args.Length == 0)
 				return MessageFormat;
+			if (MessageFormat != null && MessageFormat.IndexOf('%') >= 0 && MessageFormat.IndexOf('{') < 0)
+				MessageFormat = __Global.UnifyFormatString(MessageFormat);
 			try
 			{
 				return string.Format(MessageFormat, Args);

@@ -25,22 +25,13 @@ namespace SBUtils
 				D.Dispose();
 		}
 
-		public static void FreeAndNil(ref object Obj)
-		{
-			object O = Obj;
-			Obj = null;
-			IDisposable D = O as IDisposable;
-			if (D != null)
-				D.Dispose();
-		}
-
 		/// <summary>
-		/// Returns true when the exception is one the caller may swallow; false means re-raise.
-		/// Only the library's own errors are swallowed.
+		/// True when E must go on up (callers re-raise it) rather than be taken as a failed step:
+		/// a refused licence and the runtime's fatal errors.
 		/// </summary>
 		public static bool DefaultExceptionHandler(Exception E)
 		{
-			return E is ESecureBlackboxError;
+			return E is EElLicenseError || E is OutOfMemoryException || E is System.Threading.ThreadAbortException || E is StackOverflowException;
 		}
 
 		#endregion

@@ -72,6 +72,19 @@ namespace Security.Tests.Core
 		}
 
 		[Fact]
+		public void ErrorMessagesTakeBothFormatStylesAndOnlyFatalErrorsGoOnUp()
+		{
+			ESecureBlackboxError E = new ESecureBlackboxError(115714, "Connection error %d (%s)", 10060, "timeout");
+			Assert.Equal("Connection error 10060 (timeout)", E.Message);
+			Assert.Equal(115714, E.ErrorCode);
+			Assert.Equal("Index out of bounds (3).", new ESecureBlackboxError(724995, "Index out of bounds ({0}).", 3).Message);
+			Assert.Equal("Bad (error code 7)", new ESecureBlackboxError("Bad", 7, true).Message);
+			Assert.True(SBUtils.__Global.DefaultExceptionHandler(new EElLicenseError("no key")));
+			Assert.False(SBUtils.__Global.DefaultExceptionHandler(E));
+			Assert.False(SBUtils.__Global.DefaultExceptionHandler(new System.FormatException()));
+		}
+
+		[Fact]
 		public void AsnTimesAndDsaSignatures()
 		{
 			DateTime D = new DateTime(2049, 12, 31, 23, 59, 58);
