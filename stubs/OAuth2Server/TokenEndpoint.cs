@@ -1,7 +1,8 @@
 // Stand-in for an OAuth2 authorization server (RFC 6749) on 127.0.0.1, for the OAuth2 client of
 // parts 029/050: GET /authorize redirects with a code (response_type=code) or a token in the
-// fragment (response_type=token); POST /token answers the authorization_code, refresh_token,
-// password and client_credentials grants with JSON; GET /resource needs a bearer token.
+// fragment (response_type=token), or with error=access_denied when the user declines (Consent);
+// POST /token answers the authorization_code, refresh_token, password and client_credentials
+// grants with JSON; GET /resource needs a bearer token. A derived server adds resources (Handle).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -26,6 +27,8 @@ namespace OAuth2Server
 		public string ClientSecret = "secret1";
 		public string UserName = "alice";
 		public string Password = "wonderland";
+		/// <summary>The user's answer on the sign-in page: false declines every authorization.</summary>
+		public bool Consent = true;
 		public int Port { get; private set; }
 		public string BaseURL { get { return "http://127.0.0.1:" + Port; } }
 
@@ -60,7 +63,7 @@ namespace OAuth2Server
 			return Prefix + Interlocked.Increment(ref FCounter) + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 		}
 
-		void Handle(HttpListenerContext C)
+		protected virtual void Handle(HttpListenerContext C)
 		{
 			string Path = C.Request.Url.AbsolutePath;
 			NameValueCollection Q = HttpUtility.ParseQueryString(C.Request.Url.Query);
@@ -74,7 +77,9 @@ namespace OAuth2Server
 				string Redirect = Q["redirect_uri"] ?? "";
 				string State = Q["state"];
 				string Location;
-				if (Q["response_type"] == "code")
+				if (!Consent)
+					Location = Redirect + "?error=access_denied" + (State != null ? "&state=" + Uri.EscapeDataString(State) : "");
+				else if (Q["response_type"] == "code")
 				{
 					string Code = NewToken("code");
 					lock (FCodes)
@@ -98,14 +103,19 @@ namespace OAuth2Server
 				Token(C);
 			else if (Path == "/resource")
 			{
-				string Auth = C.Request.Headers["Authorization"] ?? "";
-				bool Ok;
-				lock (FAccessTokens)
-					Ok = Auth.StartsWith("Bearer ") && FAccessTokens.Contains(Auth.Substring(7));
+				bool Ok = Authorized(C.Request);
 				Reply(C, Ok ? 200 : 401, "text/plain", Ok ? "resource of " + UserName : "invalid token");
 			}
 			else
 				Reply(C, 404, "text/plain", "not found");
+		}
+
+		/// <summary>True when the request bears an access token that this server issued.</summary>
+		protected bool Authorized(HttpListenerRequest R)
+		{
+			string Auth = R.Headers["Authorization"] ?? "";
+			lock (FAccessTokens)
+				return Auth.StartsWith("Bearer ") && FAccessTokens.Contains(Auth.Substring(7));
 		}
 
 		void Token(HttpListenerContext C)
@@ -187,7 +197,7 @@ namespace OAuth2Server
 			Reply(C, Status, "application/json", "{\"error\":\"" + Code + "\",\"error_description\":\"" + Description + "\"}");
 		}
 
-		static void Reply(HttpListenerContext C, int Status, string ContentType, string Text)
+		protected static void Reply(HttpListenerContext C, int Status, string ContentType, string Text)
 		{
 			byte[] B = Encoding.UTF8.GetBytes(Text);
 			C.Response.StatusCode = Status;
