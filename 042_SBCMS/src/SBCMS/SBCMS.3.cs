@@ -7,7 +7,6 @@ using SBStrUtils;
 using SBCRL;
 using SBASN1;
 using SBASN1Tree;
-using SBCrypto;
 using SBRandom;
 using SBPublicKeyCrypto;
 using SBRSA;

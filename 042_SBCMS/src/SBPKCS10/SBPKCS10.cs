@@ -1,4 +1,3 @@
-using SBCrypto;
 using SBPublicKeyCrypto;
 using SBConstants;
 using SBRSA;

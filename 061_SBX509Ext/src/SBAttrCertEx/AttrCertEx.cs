@@ -11,7 +11,6 @@ using SBAlgorithmIdentifier;
 using SBRDN;
 using SBRSA;
 using SBDSA;
-using SBECC;
 using SBCryptoProv;
 using SBStrUtils;
 

@@ -10,7 +10,6 @@ using SBSymmetricCrypto;
 using SBCustomCrypto;
 using SBStrUtils;
 using SBRSA;
-using SBPEM;
 
 namespace SBPKCS7
 {
