@@ -78,12 +78,6 @@ namespace SBASN1
 			return WritePrimitive(SB_ASN1_SEQUENCE, Concat(Strings));
 		}
 
-		/// <summary>A constructed element of the given tag holding the encoded elements in order.</summary>
-		public static byte[] WritePrimitiveSeq(int Tag, byte[][] Strings)
-		{
-			return WritePrimitive(Tag, Concat(Strings));
-		}
-
 		/// <summary>
 		/// A SEQUENCE of the encoded elements the list holds as byte arrays.
 		/// </summary>
@@ -246,6 +240,11 @@ namespace SBASN1
 		public static byte[] WriteIA5String(string Data)
 		{
 			return WriteStringPrimitive(SB_ASN1_IA5STRING, Data);
+		}
+
+		public static byte[] WriteIA5String(byte[] Data)
+		{
+			return WritePrimitive(SB_ASN1_IA5STRING, Data);
 		}
 
 		public static byte[] WriteVisibleString(string Data)

@@ -13,7 +13,6 @@ using SBRSA;
 using SBDSA;
 using SBTSPCommon;
 using SBMath;
-using SBCrypto;
 using SBWinCertStorage;
 using SBHashFunction;
 using SBRandom;

@@ -17,7 +17,6 @@ using SBOCSPClient;
 using SBOCSPCommon;
 using SBWinCrypt;
 using SBMIME;
-using SBPDFCore;
 using SBCryptoProv;
 
 namespace SBCMS {

@@ -16,7 +16,6 @@ using SBOCSPCommon;
 using SBPublicKeyCrypto;
 using SBRSA;
 using SBDSA;
-using SBECC;
 using SBCustomCertStorage;
 
 namespace SBCMS {

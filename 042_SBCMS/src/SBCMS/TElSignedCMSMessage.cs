@@ -40,8 +40,7 @@ namespace SBCMS
 		protected internal byte[] FContentType;
 		
 		protected internal TElMemoryCRLStorage FCRLs;
-		
-		protected internal SBOCSPStorage.TElOCSPResponseStorage FOCSPResponses;
+		protected internal SBOCSPStorage.TElOCSPResponseStorage FOCSPResponses = new SBOCSPStorage.TElOCSPResponseStorage();
 		
 
 		protected internal ArrayList FSignatures;
@@ -76,7 +75,7 @@ namespace SBCMS
 		/// <summary>
 		/// Returns null unless the message, its signed data and their certificate store all exist.
 		/// </summary>
-		protected internal TElMemoryCertStorage GetCertificates()
+		protected internal virtual TElMemoryCertStorage GetCertificates()
 		{
 			TElMemoryCertStorage Result = null;
 			if ( (FMessage != null) && (FMessage.SignedData != null) && (FMessage.SignedData.Certificates != null) )
@@ -182,7 +181,7 @@ namespace SBCMS
 		/// Wraps every loaded signer in a signature object and appends it. Nothing is cleared, so
 		/// calling this twice duplicates entries.
 		/// </summary>
-		protected internal void SetupSignatureRefs()
+		protected internal virtual void SetupSignatureRefs()
 		{
 			int SigIdx;
 			TElCMSSignature Sig;
@@ -248,7 +247,6 @@ namespace SBCMS
 			// A new message defaults to version 3 and plain-data content.
 			FContentVersion = 3;
 			FCRLs = new TElMemoryCRLStorage();
-			FOCSPResponses = new SBOCSPStorage.TElOCSPResponseStorage();
 
 
 
@@ -329,20 +327,29 @@ namespace SBCMS
 			}
 		}
 		
+		protected internal virtual TElMemoryCRLStorage GetCRLs()
+		{
+			return FCRLs;
+		}
+
+		protected internal virtual SBOCSPStorage.TElOCSPResponseStorage GetOCSPResponses()
+		{
+			return FOCSPResponses;
+		}
+
+		/// <summary>
+		/// OCSP responses kept with the message as revocation data.
+		/// </summary>
+		public SBOCSPStorage.TElOCSPResponseStorage OCSPResponses
+		{
+			get { return GetOCSPResponses(); }
+		}
+
 		public TElMemoryCRLStorage CRLs
 		{
 			get
 			{
-				return FCRLs;
-			}
-		}
-		
-		/// <summary>The OCSP responses the message carries among its revocation data.</summary>
-		public SBOCSPStorage.TElOCSPResponseStorage OCSPResponses
-		{
-			get
-			{
-				return FOCSPResponses;
+				return GetCRLs();
 			}
 		}
 		

@@ -5,7 +5,6 @@ namespace SBTSPServer {
 	using SBUtils;
 	
 	using SBCustomCertStorage;
-	using SBPKCS11Base;
 	using SBPublicKeyCrypto;
 	using SBSharedResource;
 	using SBCAdES;

@@ -21,7 +21,6 @@ using SBOCSPCommon;
 using SBTSPClient;
 using SBCryptoProv;
 using SBRSA;
-using SBDC;
 
 
 

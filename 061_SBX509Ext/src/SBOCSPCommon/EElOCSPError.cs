@@ -12,6 +12,14 @@ namespace SBOCSPCommon
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public partial class EElOCSPError : SBUtils.ESecureBlackboxError
 	{
+		public EElOCSPError() : base()
+		{
+		}
+
+		public EElOCSPError(string Message, System.Exception InnerException) : base(Message, InnerException)
+		{
+		}
+
 		public EElOCSPError(string Message) : base(Message)
 		{
 		}

@@ -1,27 +1,29 @@
+using System;
 using System.Collections;
-using SBUtils;
 using SBOCSPClient;
 
 namespace SBOCSPStorage
 {
 	/// <summary>
-	/// OCSP responses kept in memory, as a signed message carries them among its revocation data.
-	/// Add stores a copy.
+	/// A list of OCSP responses (the revocation data a signed message or a signature carries),
+	/// each held as its own copy.
 	/// </summary>
-	public class TElOCSPResponseStorage : TSBDisposableBase
+	public class TElOCSPResponseStorage : SBUtils.TSBDisposableBase
 	{
-		private ArrayList FList = new ArrayList();
+		protected ArrayList FList = new ArrayList();
 
-		public override void Destroy()
-		{
-			Clear();
-			base.Destroy();
-		}
-
+		/// <summary>
+		/// Adds a copy of Response (re-read from its encoding); returns its index.
+		/// </summary>
 		public int Add(TElOCSPResponse Response)
 		{
+			byte[] Buf = null;
+			int Size = 0;
+			Response.Save(ref Buf, 0, ref Size);
+			Buf = new byte[Size];
+			Response.Save(ref Buf, 0, ref Size);
 			TElOCSPResponse Copy = new TElOCSPResponse();
-			Copy.Assign(Response);
+			Copy.Load(Buf, 0, Size);
 			return FList.Add(Copy);
 		}
 
@@ -38,11 +40,6 @@ namespace SBOCSPStorage
 		public TElOCSPResponse get_Responses(int Index)
 		{
 			return (TElOCSPResponse)FList[Index];
-		}
-
-		public TElOCSPResponse this[int Index]
-		{
-			get { return get_Responses(Index); }
 		}
 
 		public int Count

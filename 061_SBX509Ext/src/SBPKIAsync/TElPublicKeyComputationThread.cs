@@ -9,7 +9,6 @@ using SBMath;
 using SBAlgorithmIdentifier;
 using SBRSA;
 using SBDSA;
-using SBECC;
 using SBElgamal;
 using SBPublicKeyCrypto;
 using SBX509;

@@ -22,6 +22,14 @@ namespace SBPublicKeyCrypto
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
     public partial class EElPublicKeyCryptoError : ESecureBlackboxError
     {
+		public EElPublicKeyCryptoError() : base()
+		{
+		}
+
+		public EElPublicKeyCryptoError(string Message, System.Exception InnerException) : base(Message, InnerException)
+		{
+		}
+
 		public EElPublicKeyCryptoError(string Message) : base(Message)
 		{
 		}

@@ -2,7 +2,6 @@ using SBASN1;
 using SBASN1Tree;
 using SecureBlackbox.System;
 using SBUtils;
-using SBMessageDigest;
 using SBRandom;
 using SBRSA;
 using SBSHA;

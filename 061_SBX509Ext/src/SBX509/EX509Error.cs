@@ -6,6 +6,7 @@ namespace SBX509
   using SBRDN;
   using SBASN1;
   using SBASN1Tree;
+  using SBPEM;
   using SBCustomCertStorage;
   using SBConstants;
   using SBX509Ext;

@@ -14,12 +14,5 @@ namespace SBCRLStorage
 		{
 			return GetCRL(Index);
 		}
-
-		/// <summary>Adds a copy of each list held here to Storage.</summary>
-		public void ExportTo(TElMemoryCRLStorage Storage)
-		{
-			for (int i = 0; i < Count; i++)
-				Storage.Add(GetCRL(i));
-		}
 	}
 }
