@@ -18,6 +18,16 @@ public class TElPKCS11CryptoKey : TElCustomCryptoKey
 
     protected internal uint FSessionHandle;
 
+    /// <summary>
+    /// The public key object that goes with the private key on the token, if any.
+    /// </summary>
+    protected internal uint FPubHandle;
+
+    /// <summary>
+    /// The key container that handed the key out, if one did.
+    /// </summary>
+    protected internal TElCustomCryptoKeyContainer FKeyContainer;
+
     protected internal byte[] FPrivateKeyBlob;
 
     protected internal byte[] FPublicKeyBlob;
@@ -257,8 +267,7 @@ public class TElPKCS11CryptoKey : TElCustomCryptoKey
             {
                 // Reset only clears fields. It sends nothing to the token, so the token key and
                 // session are not closed here.
-                if (!eh) 
-                    Reset();
+                Reset();
             }
             finally 
             {

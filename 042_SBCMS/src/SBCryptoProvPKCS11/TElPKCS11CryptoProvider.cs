@@ -548,6 +548,8 @@ namespace SBCryptoProvPKCS11
 					ResetStorage();
 				}
 			}
+			else if (SBUtils.__Global.CompareContent(PropID, SBCryptoProv.__Global.SB_PROVPROP_SESSION_HANDLE))
+				this.FSessionHandle = (uint)SBCryptoProvUtils.__Global.GetInt64PropFromBuffer(Value, 0);
 			else
 				throw new EElPKCS11CryptoProviderError(string.Format("Unsupported property ({0})", PropID));
 		}
@@ -1464,6 +1466,32 @@ namespace SBCryptoProvPKCS11
         private SBSharedResource.TElSharedResource FLock;
         private string FDLLPath;
         private SBPKCS11CertStorage.TElPKCS11CertStorage FStorage;
+
+		/// <summary>
+		/// The session the provider works in, as its owner set it (SB_PROVPROP_SESSION_HANDLE).
+		/// </summary>
+		protected internal uint FSessionHandle;
+
+		protected internal TSBPKCS11AttributesPreparedEvent FOnAttributesPrepared;
+
+		/// <summary>
+		/// The module of the driver the provider loaded (SB_PROVPROP_DLL_PATH).
+		/// </summary>
+		protected internal SBPKCS11Base.TElPKCS11Module FModule { get { return FStorage.Module; } }
+
+		protected internal void EnterCS() { FLock.WaitToWrite(); }
+
+		protected internal void LeaveCS() { FLock.Done(); }
+
+		/// <summary>
+		/// A fresh random CKA_ID for the objects of a new key.
+		/// </summary>
+		protected internal byte[] GenerateKeyID()
+		{
+			byte[] Result = new byte[16];
+			SBRandom.__Global.SBRndGenerate(ref Result, Result.Length);
+			return Result;
+		}
 
 		/// <summary>
 		/// ClearKeys

@@ -30,6 +30,7 @@ namespace SBPKCS11Base {
 
     public delegate uint TPKCS11NotifyCallback(uint hSession, uint aEvent, IntPtr pApplication);
 
+#if KEPT_OUT_REPEAT // repeats of 061's TElPKCS11SessionInfo and flag holders, which are built
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     public class TElPKCS11SessionInfo {
         
@@ -127,4 +128,5 @@ namespace SBPKCS11Base {
     internal static class TElPKCS11NotificationFlag {
         public static uint Value;
     }
+#endif
 }

@@ -12,6 +12,7 @@ namespace SBPKCS11Base {
 		public EElPKCS11Error(string Message, int Code, int Fake = 0) : base(Message, Code, Fake) { }
 	}
 	
+#if KEPT_OUT_REPEAT // a repeat of 061's TElPKCS11ModuleList, which is built
 	public class TElPKCS11ModuleList : IDisposable {
 		private bool FDisposed;
 		internal ArrayList FList;
@@ -195,8 +196,10 @@ namespace SBPKCS11Base {
 		}
 	}
 	
+#endif
+
 	public class TElPKCS11Module : IDisposable {
-		internal IntPtr FHLib;
+		internal long FHLib;
 		internal int UseCount;
 		internal string Name;
 		internal bool FInit;
@@ -206,6 +209,74 @@ namespace SBPKCS11Base {
 		internal GCHandle gchSelf;
 		private bool FDisposed;
 		protected internal string FProviderDescription;
+		protected internal TSBPKCS11ProcAccess FProcAccess;
+		protected internal bool FAutoRefreshSlotInfo;
+		protected internal bool FNoImplicitSlotInfoUpdates;
+		protected internal bool FOnDemandMode;
+		/// <summary>
+		/// The widths the module's records are laid out with; the loader reports them.
+		/// </summary>
+		public int PlatformPointerSize = __Global.PlatformPointerSize;
+		public int PlatformLongIntSize = __Global.PlatformLongIntSize;
+		public int PlatformAlignment = __Global.PlatformAlignment;
+		public bool AutoDetectStructAlignment;
+
+		/// <summary>
+		/// Initializes the library again; an on-demand module is finalized between uses.
+		/// </summary>
+		protected internal void InitModule() {
+			uint rv = __Global.C_Initialize(FHLib);
+			if (rv != 0x191)
+				__Global.PKCS11CheckError(FHLib, 0, rv);
+			FInit = true;
+		}
+
+		protected internal void FinalModule() {
+			__Global.C_Finalize(FHLib, 0);
+			FInit = false;
+		}
+
+		public TElPKCS11SessionInfo GetSessionByHandle(uint Handle) {
+			for (int i = 0; i < FSessionList.Count; i++)
+				if (((TElPKCS11SessionInfo)FSessionList[i]).Handle == Handle)
+					return (TElPKCS11SessionInfo)FSessionList[i];
+			return null;
+		}
+
+		/// <summary>
+		/// Opens a session on the slot; with RequestNotifications the module may call back with
+		/// events for it, which go to Consumer. An on-demand module opens it on each use.
+		/// </summary>
+		public TElPKCS11SessionInfo OpenSessionEx(int SlotIndex, bool ReadOnly, TElPKCS11Consumer Consumer, bool RequestNotifications) {
+			if ((SlotIndex < 0) || (SlotIndex > FSlotList.Count - 1))
+				throw new EElPKCS11ModuleError("Index out of bounds");
+			TElPKCS11SlotInfo Slot = (TElPKCS11SlotInfo)FSlotList[SlotIndex];
+			TElPKCS11SessionInfo Result = new TElPKCS11SessionInfo();
+			Result.FSlot = Slot;
+			Result.FModule = this;
+			Result.FConsumer = Consumer;
+			Result.FOnDemandMode = FOnDemandMode;
+			Result.FRequestNotifications = RequestNotifications;
+			Result.FOpenFlags = ReadOnly ? 4u : 6u; // CKF_SERIAL_SESSION, CKF_RW_SESSION
+			Slot.FReadOnly = ReadOnly;
+			if (!FOnDemandMode) {
+				try {
+					if (RequestNotifications)
+						__Global.PKCS11CheckError(FHLib, 12, __Global.C_OpenSession(FHLib, Slot.FSlotID, Result.FOpenFlags, GCHandle.ToIntPtr(gchSelf), __Global.PKCS11NotifyCallbackEvent, ref Result.FHandle));
+					else
+						__Global.PKCS11CheckError(FHLib, 12, __Global.C_OpenSession(FHLib, Slot.FSlotID, Result.FOpenFlags, IntPtr.Zero, IntPtr.Zero, ref Result.FHandle));
+				}
+				catch (EElPKCS11ModuleError E) {
+					if (E.ErrorCode == 226) // CKR_TOKEN_WRITE_PROTECTED
+						Slot.FReadOnly = true;
+					Result.Free();
+					throw;
+				}
+			}
+			Result.UpdateTokenInfo();
+			FSessionList.Add(Result);
+			return Result;
+		}
 		protected internal TElPKCS11SessionInfo GetSession(int Index) {
 			return (TElPKCS11SessionInfo)FSessionList[Index];
 		}
@@ -274,7 +345,7 @@ namespace SBPKCS11Base {
 			TElPKCS11SlotInfo Slot;
 			TElPKCS11SessionInfo Result;
 			uint flags;
-			TPKCS11SessionInfo Info = new TPKCS11SessionInfo();
+			TPKCS11SessionInfo Info = new TPKCS11SessionInfo(PlatformAlignment, PlatformPointerSize, PlatformLongIntSize);
 
 			if ((SlotIndex < 0) || (SlotIndex > FSlotList.Count - 1)) {
 				throw new EElPKCS11Error(Convert.ToString("Index out of bounds"), Marshal.GetLastWin32Error(), 0);
@@ -288,17 +359,18 @@ namespace SBPKCS11Base {
 			try {
 				FSessionList.Add(Result);
 				Result.FSlot = Slot;
+				Result.FModule = this;
 				Slot.FReadOnly = ReadOnly;
 				try {
 					__Global.PKCS11CheckError(12, __Global.C_OpenSession(HLib, Slot.FSlotID, flags, GCHandle.ToIntPtr(gchSelf), __Global.PKCS11NotifyCallbackEvent, ref Result.FHandle));
 				}
-				catch (EElCertStorageError E) {
+				catch (EElPKCS11Error E) {
 					if (E.ErrorCode == 226) {
 						Slot.FReadOnly = true;
 					}
 					throw;
 				}
-				__Global.PKCS11CheckError(15, __Global.C_GetSessionInfo(HLib, Result.Handle, ref Info));
+				__Global.PKCS11CheckError(15, __Global.C_GetSessionInfo(HLib, Result.Handle, Info.GetPointer()));
 				Result.FConsumer = Consumer;
 			}
 			catch  {
@@ -346,7 +418,7 @@ namespace SBPKCS11Base {
 			}
 		}
 
-		public IntPtr HLib {
+		public long HLib {
 			get {
 				return FHLib;
 			}

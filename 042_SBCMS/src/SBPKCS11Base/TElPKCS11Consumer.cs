@@ -27,6 +27,14 @@ namespace SBPKCS11Base {
 		protected internal abstract void RescanContents( TElPKCS11SessionInfo Session );
 
 		/// <summary>
+		/// Called when an on-demand session has been opened and logged in again.
+		/// </summary>
+		protected internal virtual void UpdateContents( TElPKCS11SessionInfo Session )
+		{
+			RescanContents( Session );
+		}
+
+		/// <summary>
 		/// Computed on each read through GetUniqueID, so it reflects whatever the subclass returns
 		/// at that moment.
 		/// </summary>

@@ -13,6 +13,7 @@ using SBSHA;
 using System.Runtime.CompilerServices;
 
 #pragma warning disable 1591
+#if KEPT_OUT_REPEAT // packed repeats of 061's CK_MECHANISM, TPKCS11TokenInfo and TPKCS11Version, which are built
 namespace SBPKCS11Common
 {
 
@@ -68,6 +69,7 @@ public struct TPKCS11Version
 }
 
 }
+#endif
 
 namespace SBOCSPServer
 {[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
@@ -717,9 +719,10 @@ public class EASN1ReadError : Exception
 
 }
 
-#if SB_PKCS11_UNITS // PKCS#11 object classes, built with the PKCS#11 layer; see README
-namespace SBPKCS11Manager
-{[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+namespace SBPKCS11Base
+{
+using SBPKCS11Manager;
+[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 public class TElPKCS11CertificateObject : TElPKCS11Object
 {
 	#region Internal methods
@@ -813,6 +816,23 @@ public class TElPKCS11CertificateObject : TElPKCS11Object
 	public TElPKCS11CertificateObject(TElPKCS11Manager Owner) : base(Owner)
 	{
 	}
+
+		public TElPKCS11CertificateObject(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider) : base(Module, Session, Slot, Handle, Compatible, CryptoProvider)
+		{
+			FObjectType = TSBPKCS11ObjectType.otCertificate;
+		}
+
+		public override TElPKCS11Object.MetaClass GetMetaClass() { return MetaClass.Instance; }
+
+		public new class MetaClass : TElPKCS11Object.MetaClass
+		{
+			static readonly MetaClass FInstance = new MetaClass();
+			public static new MetaClass Instance { get { return FInstance; } }
+			public override object @new(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider)
+			{
+				return new TElPKCS11CertificateObject(Module, Session, Slot, Handle, Compatible, CryptoProvider);
+			}
+		}
 #pragma warning disable 1591
 
 	public byte[] ACAttrTypes
@@ -974,7 +994,6 @@ public class TElPKCS11CertificateObject : TElPKCS11Object
 #pragma warning disable 1591
 }
 }
-#endif
 
 namespace SBX509
 {
@@ -1196,9 +1215,10 @@ namespace SBCMS
     
 }
 
-#if SB_PKCS11_UNITS // PKCS#11 object classes, built with the PKCS#11 layer; see README
-namespace SBPKCS11Manager
-{[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+namespace SBPKCS11Base
+{
+using SBPKCS11Manager;
+[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 public class TElPKCS11DataObject : TElPKCS11Object
 {
 	#region Internal methods
@@ -1221,6 +1241,23 @@ public class TElPKCS11DataObject : TElPKCS11Object
 	public TElPKCS11DataObject(TElPKCS11Manager Owner) : base(Owner)
 	{
 	}
+
+		public TElPKCS11DataObject(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider) : base(Module, Session, Slot, Handle, Compatible, CryptoProvider)
+		{
+			FObjectType = TSBPKCS11ObjectType.otData;
+		}
+
+		public override TElPKCS11Object.MetaClass GetMetaClass() { return MetaClass.Instance; }
+
+		public new class MetaClass : TElPKCS11Object.MetaClass
+		{
+			static readonly MetaClass FInstance = new MetaClass();
+			public static new MetaClass Instance { get { return FInstance; } }
+			public override object @new(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider)
+			{
+				return new TElPKCS11DataObject(Module, Session, Slot, Handle, Compatible, CryptoProvider);
+			}
+		}
 #pragma warning disable 1591
 
 	public string Application
@@ -1262,4 +1299,3 @@ public class TElPKCS11DataObject : TElPKCS11Object
 #pragma warning disable 1591
 }
 }
-#endif

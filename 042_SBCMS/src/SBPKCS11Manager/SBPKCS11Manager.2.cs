@@ -40,7 +40,13 @@ namespace SBPKCS11Manager {
 			return FOwner.HandleNotification(hSession, aEvent);
 		}
 	}
-	
+}
+
+// The object classes are the ones SBPKCS11Base names: its sessions build them too.
+namespace SBPKCS11Base
+{
+    using SBPKCS11Manager;
+
 	public class TElPKCS11SecretKeyObject : TElPKCS11KeyObject {
 		protected internal bool FDecrypt;
 		protected internal bool FEncrypt;
@@ -63,6 +69,23 @@ namespace SBPKCS11Manager {
 		}
 		
 		public TElPKCS11SecretKeyObject(TElPKCS11Manager Owner) : base(Owner) {	
+		}
+
+		public TElPKCS11SecretKeyObject(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider) : base(Module, Session, Slot, Handle, Compatible, CryptoProvider)
+		{
+			FObjectType = TSBPKCS11ObjectType.otSecretKey;
+		}
+
+		public override TElPKCS11Object.MetaClass GetMetaClass() { return MetaClass.Instance; }
+
+		public new class MetaClass : TElPKCS11Object.MetaClass
+		{
+			static readonly MetaClass FInstance = new MetaClass();
+			public static new MetaClass Instance { get { return FInstance; } }
+			public override object @new(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider)
+			{
+				return new TElPKCS11SecretKeyObject(Module, Session, Slot, Handle, Compatible, CryptoProvider);
+			}
 		}
 
 		public bool Decrypt {

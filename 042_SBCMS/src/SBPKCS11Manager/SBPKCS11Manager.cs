@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Runtime.InteropServices;
 
 using SBUtils;
 
@@ -17,12 +18,19 @@ namespace SBPKCS11Manager
     public class Unit : __Global
     {
     }
+}
+
+// The object classes are the ones SBPKCS11Base names: its sessions build them too.
+namespace SBPKCS11Base
+{
+    using SBPKCS11Manager;
+
 
 
 	/// <summary>
 	/// Represents a PKCS#11 object
 	/// </summary>
-    public class TElPKCS11Object
+    public class TElPKCS11Object : TSBDisposableBase
     {
 		protected internal TElPKCS11Manager FOwner;
 		protected internal UInt32 FHandle;
@@ -41,7 +49,7 @@ namespace SBPKCS11Manager
 			// fill in object properties
 			try
 			{
-				SBPKCS11Base.__Global.PKCS11CheckError(23, SBPKCS11Base.__Global.C_GetObjectSize(FOwner.FModule.HLib, FOwner.FSession.Handle, FHandle, ref FHwSize));
+				SBPKCS11Base.__Global.PKCS11CheckError(23, SBPKCS11Base.__Global.C_GetObjectSize(FModule.HLib, FSession.Handle, FHandle, ref FHwSize));
 			}
 			catch (EElPKCS11Error rE)
 			{
@@ -59,7 +67,7 @@ namespace SBPKCS11Manager
 			Value = DefValue;
 			try
 			{
-				tmp = FOwner.GetObjectAttribute(FOwner.FSession.Handle, FHandle, AttributeType);
+				tmp = GetAttribute(AttributeType);
 				Value = Encoding.UTF8.GetString(tmp);
 				result = true;
 			}
@@ -79,7 +87,7 @@ namespace SBPKCS11Manager
 			Value = SBUtils.__Global.EmptyArray();
 			try
 			{
-				tmp = FOwner.GetObjectAttribute(FOwner.FSession.Handle, FHandle, AttributeType);
+				tmp = GetAttribute(AttributeType);
 				Value = SBUtils.__Global.CloneBuffer(tmp);
 				result = true;
 			}
@@ -98,8 +106,8 @@ namespace SBPKCS11Manager
 			Value = DefValue;
 			try
 			{
-				tmp = FOwner.GetObjectAttribute(FOwner.FSession.Handle, FHandle, AttributeType);
-				if ((tmp != null) && (tmp.Length == 4))
+				tmp = GetAttribute(AttributeType);
+				if ((tmp != null) && (tmp.Length >= 4))
 				{
 					Value = (UInt32)tmp[3] << 24 | (UInt32)tmp[2] << 16 | (UInt32)tmp[1] << 8 | tmp[0];
 					result = true;
@@ -120,7 +128,7 @@ namespace SBPKCS11Manager
 			Value = DefValue;
 			try
 			{
-				tmp = FOwner.GetObjectAttribute(FOwner.FSession.Handle, FHandle, AttributeType);
+				tmp = GetAttribute(AttributeType);
 				if ((tmp != null) && (tmp.Length == 1))
 				{
 					Value = tmp[0] != 0;
@@ -144,7 +152,7 @@ namespace SBPKCS11Manager
 			Value = DateTime.FromOADate(0);
 			try
 			{
-				tmp = FOwner.GetObjectAttribute(FOwner.FSession.Handle, FHandle, AttributeType);
+				tmp = GetAttribute(AttributeType);
 				if ((tmp != null) && (tmp.Length == 8))
 				{
 					year = tmp[3] << 24 | tmp[2] << 16 | tmp[1] << 8 | tmp[0];
@@ -171,9 +179,97 @@ namespace SBPKCS11Manager
 		public TElPKCS11Object(TElPKCS11Manager Owner)
 		{
 			if (Owner == null)
-				throw new EElPKCS11Error(__Global.SObjectOwnerMustBeSpecified);
+				throw new EElPKCS11Error(SBPKCS11Manager.__Global.SObjectOwnerMustBeSpecified);
 
 			FOwner = Owner;
+		}
+
+		protected internal TElPKCS11Module FModule;
+		protected internal TElPKCS11SessionInfo FSession;
+		protected internal TElPKCS11SlotInfo FSlot;
+		protected internal TSBPKCS11ObjectType FObjectType;
+		protected internal SBCryptoProv.TElCustomCryptoProvider FCryptoProvider;
+
+		/// <summary>
+		/// An object that a session found on its token or created there.
+		/// </summary>
+		public TElPKCS11Object(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider)
+		{
+			FModule = Module;
+			FSession = Session;
+			FSlot = Slot;
+			FHandle = Handle;
+			FCryptoProvider = CryptoProvider;
+			FObjectType = TSBPKCS11ObjectType.otData;
+			LoadProperties();
+		}
+
+		/// <summary>
+		/// An attribute of the object as the token gives it, through the manager or the session.
+		/// </summary>
+		protected internal Byte[] GetAttribute(UInt32 AttributeType)
+		{
+			if (FOwner != null)
+				return FOwner.GetObjectAttribute(FOwner.FSession.Handle, FHandle, AttributeType);
+			return SBPKCS11Base.__Global.GetAttributeValue(FModule.HLib, FSession.Handle, FHandle, AttributeType);
+		}
+
+		/// <summary>
+		/// Copies the object on the token, with the given flags and attributes changed.
+		/// </summary>
+		public TElPKCS11Object Clone(Boolean Token, Boolean Private, Boolean Modifiable, TElPKCS11AttributeList Attributes)
+		{
+			TElPKCS11AttributeList attrs = new TElPKCS11AttributeList(FModule.PlatformAlignment, FModule.PlatformPointerSize, FModule.PlatformLongIntSize);
+			byte[] buffer = null;
+			UInt32 newHandle = 0;
+			try
+			{
+				if (Attributes != null)
+					attrs.Assign(Attributes);
+				attrs.Insert(0, SBPKCS11Base.__Global.CKA_TOKEN, Token);
+				attrs.Insert(1, SBPKCS11Base.__Global.CKA_PRIVATE, Private);
+				if (FSession.get_TokenProps(4))
+					attrs.Add(SBPKCS11Base.__Global.CKA_MODIFIABLE, Modifiable);
+				int size = 0;
+				attrs.Serialize(IntPtr.Zero, ref size);
+				buffer = new byte[size];
+				GCHandle h = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+				try
+				{
+					attrs.Serialize(h.AddrOfPinnedObject(), ref size);
+					SBPKCS11Base.__Global.PKCS11CheckError(FModule.HLib, 21, SBPKCS11Base.__Global.C_CopyObject(FModule.HLib, FSession.Handle, FHandle, h.AddrOfPinnedObject(), (UInt32)attrs.Count, ref newHandle));
+				}
+				finally
+				{
+					h.Free();
+				}
+			}
+			finally
+			{
+				attrs.Free();
+			}
+			return GetMetaClass().@new(FModule, FSession, FSlot, newHandle, true, FCryptoProvider) as TElPKCS11Object;
+		}
+
+		public String ObjectLabel { get { return FLabel_; } }
+
+		public Byte[] KeyID { get { return FID; } }
+
+		public TSBPKCS11ObjectType ObjectType { get { return FObjectType; } }
+
+		public virtual MetaClass GetMetaClass() { return MetaClass.Instance; }
+
+		/// <summary>
+		/// Makes the object class that fits a token object.
+		/// </summary>
+		public class MetaClass
+		{
+			static readonly MetaClass FInstance = new MetaClass();
+			public static MetaClass Instance { get { return FInstance; } }
+			public virtual object @new(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider)
+			{
+				return new TElPKCS11Object(Module, Session, Slot, Handle, Compatible, CryptoProvider);
+			}
 		}
 
 		public UInt32 Handle
@@ -277,6 +373,23 @@ namespace SBPKCS11Manager
 		{
 		}
 
+		public TElPKCS11KeyObject(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider) : base(Module, Session, Slot, Handle, Compatible, CryptoProvider)
+		{
+		}
+
+		/// <summary>
+		/// The CKK_ key type, as the token gives it.
+		/// </summary>
+		public UInt32 KeyType
+		{
+			get
+			{
+				UInt32 Value;
+				ReadIntAttribute(SBPKCS11Base.__Global.CKA_KEY_TYPE, 0xFFFFFFFF, out Value);
+				return Value;
+			}
+		}
+
 		public DateTime ValidFrom
 		{
 			get
@@ -334,6 +447,23 @@ namespace SBPKCS11Manager
 
 		public TElPKCS11PublicKeyObject(TElPKCS11Manager Owner) : base(Owner)
 		{
+		}
+
+		public TElPKCS11PublicKeyObject(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider) : base(Module, Session, Slot, Handle, Compatible, CryptoProvider)
+		{
+			FObjectType = TSBPKCS11ObjectType.otPublicKey;
+		}
+
+		public override TElPKCS11Object.MetaClass GetMetaClass() { return MetaClass.Instance; }
+
+		public new class MetaClass : TElPKCS11Object.MetaClass
+		{
+			static readonly MetaClass FInstance = new MetaClass();
+			public static new MetaClass Instance { get { return FInstance; } }
+			public override object @new(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider)
+			{
+				return new TElPKCS11PublicKeyObject(Module, Session, Slot, Handle, Compatible, CryptoProvider);
+			}
 		}
 
 		public Boolean Encrypt

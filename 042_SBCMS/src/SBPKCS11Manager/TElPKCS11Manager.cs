@@ -88,7 +88,7 @@ namespace SBPKCS11Manager
 		protected internal byte[] GetObjectAttribute(uint hSession, uint hObject, uint Attribute)
 		{
 			uint Result;
-			TPKCS11Attribute Attr;
+			TPKCS11Attribute Attr = new TPKCS11Attribute(FModule.PlatformAlignment, FModule.PlatformPointerSize, FModule.PlatformLongIntSize);
 			GCHandle gch;
 			
 			Attr._type = Attribute;

@@ -1,4 +1,5 @@
-namespace SBPKCS11Manager {
+namespace SBPKCS11Base {
+	using SBPKCS11Manager;
 	using System.Runtime.InteropServices;
 	using SBPKCS11;
 	using SBUtils;
@@ -45,6 +46,23 @@ namespace SBPKCS11Manager {
 
 		public TElPKCS11PrivateKeyObject(TElPKCS11Manager Owner) : base(Owner)
 		{
+		}
+
+		public TElPKCS11PrivateKeyObject(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider) : base(Module, Session, Slot, Handle, Compatible, CryptoProvider)
+		{
+			FObjectType = TSBPKCS11ObjectType.otPrivateKey;
+		}
+
+		public override TElPKCS11Object.MetaClass GetMetaClass() { return MetaClass.Instance; }
+
+		public new class MetaClass : TElPKCS11Object.MetaClass
+		{
+			static readonly MetaClass FInstance = new MetaClass();
+			public static new MetaClass Instance { get { return FInstance; } }
+			public override object @new(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider)
+			{
+				return new TElPKCS11PrivateKeyObject(Module, Session, Slot, Handle, Compatible, CryptoProvider);
+			}
 		}
 
 		/// <summary>

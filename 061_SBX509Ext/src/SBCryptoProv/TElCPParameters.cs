@@ -8,7 +8,7 @@ namespace SBCryptoProv
 	/// pairs, kept the same way as the relative distinguished name the older calls take.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElCPParameters : TElRelativeDistinguishedName
+	public partial class TElCPParameters : TElRelativeDistinguishedName
 	{
 		public TElCPParameters() : base()
 		{

@@ -6,7 +6,7 @@ namespace SBCryptoProv
 	/// Represents a cryptographic key in some storage.
 	/// </summary>
 	[StructLayoutAttribute(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public abstract class TElCustomCryptoKey : SBUtils.TSBDisposableBase
+	public abstract partial class TElCustomCryptoKey : SBUtils.TSBDisposableBase
 	{
 		/// <summary>
 		/// Set once in the constructor; the key has no way to change its provider afterwards.

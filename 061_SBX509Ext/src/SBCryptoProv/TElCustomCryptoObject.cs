@@ -10,7 +10,7 @@ namespace SBCryptoProv
 	/// object).
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public abstract class TElCustomCryptoObject : TSBDisposableBase
+	public abstract partial class TElCustomCryptoObject : TSBDisposableBase
 	{
 		protected TElCustomCryptoProvider FCryptoProvider;
 		protected internal TElCustomCryptoKeyContainer FKeyContainer;

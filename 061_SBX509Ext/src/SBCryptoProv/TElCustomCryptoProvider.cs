@@ -11,7 +11,7 @@ namespace SBCryptoProv
 	/// key containers and randomness. Descendants override the operations they implement.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public abstract class TElCustomCryptoProvider : TSBDisposableBase
+	public abstract partial class TElCustomCryptoProvider : TSBDisposableBase
 	{
 		protected internal TElCustomCryptoProviderOptions FOptions;
 		protected internal bool FEnabled;

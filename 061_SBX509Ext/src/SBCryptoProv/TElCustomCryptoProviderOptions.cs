@@ -8,7 +8,7 @@ namespace SBCryptoProv
 	/// Assign.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElCustomCryptoProviderOptions
+	public partial class TElCustomCryptoProviderOptions
 	{
 		protected internal int FMaxPublicKeySize;
 		protected internal bool FStoreKeys;

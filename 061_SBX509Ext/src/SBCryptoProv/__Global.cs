@@ -4,7 +4,7 @@ using SBUtils;
 namespace SBCryptoProv
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class __Global
+	public partial class __Global
 	{
 		public const int SB_ALGCLASS_NONE = 0;
 		public const int SB_ALGCLASS_BLOCK = 1;

@@ -499,7 +499,7 @@ namespace SBCryptoProv
 namespace SBCryptoProvManager
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public sealed class __Global
+	public sealed partial class __Global
 	{
 		private __Global()
 		{

@@ -1050,6 +1050,86 @@ namespace SBCryptoProvPKCS11
 			base.Destroy();
 		}
 		
+		/// <summary>
+		/// The session this container's provider works in.
+		/// </summary>
+		TElPKCS11SessionInfo GetSession()
+		{
+			TElPKCS11CryptoProvider provider = FCryptoProvider as TElPKCS11CryptoProvider;
+			if (provider.FModule == null)
+				throw new EElPKCS11CryptoProviderError(88105, "PKCS#11 module not found");
+			TElPKCS11SessionInfo session = provider.FModule.GetSessionByHandle(provider.FSessionHandle);
+			if (session == null)
+				throw new EElPKCS11CryptoProviderError(88104, "PKCS#11 session not found");
+			return session;
+		}
+
+		/// <summary>
+		/// A provider key bound to the token key with this handle; its public values are read from
+		/// the token, the private part stays there.
+		/// </summary>
+		public override TElCustomCryptoKey AcquireKey(string Handle, TElCPParameters Params = null)
+		{
+			CheckOpened();
+			TElPKCS11SessionInfo session = GetSession();
+			uint h = (uint)GetInt64PropFromString(Handle, 0);
+			TElPKCS11Object obj = session.AcquireObject(h);
+			if (!(obj is TElPKCS11KeyObject))
+				throw new EElPKCS11CryptoProviderError(88119, "Key not found");
+			try
+			{
+				uint keyType = (obj as TElPKCS11KeyObject).KeyType;
+				int alg = (keyType == 0) ? 29697 : (keyType == 1) ? 29698 : 32767; // RSA, DSA, unknown
+				TElPKCS11CryptoKey Result = FCryptoProvider.CreateKey(alg, 0, null) as TElPKCS11CryptoKey;
+				if (alg == 29697)
+				{
+					byte[] m = SBPKCS11Base.__Global.GetAttributeValue(session.Slot.Module.HLib, session.Handle, h, SBPKCS11Base.__Global.CKA_MODULUS);
+					byte[] e = SBPKCS11Base.__Global.GetAttributeValue(session.Slot.Module.HLib, session.Handle, h, SBPKCS11Base.__Global.CKA_PUBLIC_EXPONENT);
+					byte[] blob = null;
+					int size = 0;
+					SBRSA.__Global.EncodePublicKey(m, e, null, ref blob, ref size, true);
+					SetLength(ref blob, size);
+					SBRSA.__Global.EncodePublicKey(m, e, null, ref blob, ref size, true);
+					Result.SetKeyProp(SB_KEYPROP_RSA_RAWKEY, GetBufferFromBool(true));
+					Result.ImportPublic(blob, 0, size, null);
+				}
+				if (obj is TElPKCS11PrivateKeyObject)
+					Result.SetKeyProp(SB_KEYPROP_PKCS11_KEY_HANDLE, GetBufferFromInteger((int)h));
+				Result.SetKeyProp(SB_KEYPROP_PKCS11_SESSION_HANDLE, GetBufferFromInteger((int)session.Handle));
+				Result.FKeyContainer = this;
+				return Result;
+			}
+			finally
+			{
+				session.ReleaseObject(ref obj);
+			}
+		}
+
+		/// <summary>
+		/// The token object (a certificate or data) with this handle.
+		/// </summary>
+		public override TElCustomCryptoObject AcquireObject(string Handle, TElCPParameters Params = null)
+		{
+			CheckOpened();
+			TElPKCS11SessionInfo session = GetSession();
+			TElPKCS11Object obj = session.AcquireObject((uint)GetInt64PropFromString(Handle, 0));
+			if ((obj == null) || (obj is TElPKCS11KeyObject))
+				throw new EElPKCS11CryptoProviderError(88120, "Object not found");
+			try
+			{
+				TElPKCS11CryptoObject Result = new TElPKCS11CryptoObject(FCryptoProvider);
+				Result.FHandle = obj.Handle;
+				Result.FObjectType = (obj is TElPKCS11CertificateObject) ? SB_OBJTYPE_X509CERTIFICATE : SB_OBJTYPE_DATA;
+				Result.FData = SBPKCS11Base.__Global.GetAttributeValue(session.Slot.Module.HLib, session.Handle, obj.Handle, SBPKCS11Base.__Global.CKA_VALUE);
+				Result.SetKeyContainer(this);
+				return Result;
+			}
+			finally
+			{
+				session.ReleaseObject(ref obj);
+			}
+		}
+
 		public override void ReleaseKey(ref TElCustomCryptoKey Key)
 		{
 			CheckOpened();

@@ -163,6 +163,52 @@ namespace SBOTPCommon
 		}
 
 
+		/// <summary>
+		/// The one-time password for an up to eight-byte big-endian counter (RFC 4226): the HMAC
+		/// of the counter under the key, truncated dynamically to 31 bits and cut to PasswordLen
+		/// decimal digits.
+		/// </summary>
+		public string GeneratePassword(byte[] Counter)
+		{
+			if ((FKeySecret == null) || (FKeySecret.Length == 0))
+				throw new EElOTPError(__Global.SB_OTP_ERROR_KEY_EMPTY);
+			if (FPasswordLen <= 0)
+				throw new EElOTPError(__Global.SB_OTP_ERROR_NO_PASSWORD_LENGTH);
+			if ((Counter == null) || (Counter.Length == 0))
+				throw new EElOTPError(__Global.SB_OTP_ERROR_DATA_EMPTY);
+			if (Counter.Length > 8)
+				throw new EElOTPError(__Global.SB_OTP_ERROR_DATA_TOO_LONG);
+			// The counter is left-padded with zeros to eight bytes.
+			byte[] Data = new byte[8];
+			Array.Copy(Counter, 0, Data, 8 - Counter.Length, Counter.Length);
+			SBHashFunction.TElHMACKeyMaterial Key = new SBHashFunction.TElHMACKeyMaterial();
+			byte[] Mac;
+			try
+			{
+				Key.Key = FKeySecret;
+				SBHashFunction.TElHashFunction Hash = new SBHashFunction.TElHashFunction(FHashAlgorithm, Key);
+				try
+				{
+					Hash.Update(Data, 0, Data.Length);
+					Mac = Hash.Finish();
+				}
+				finally
+				{
+					Hash.Dispose();
+				}
+			}
+			finally
+			{
+				Key.Dispose();
+			}
+			int Offset = Mac[Mac.Length - 1] & 0x0F;
+			long Code = ((Mac[Offset] & 0x7F) << 24) | (Mac[Offset + 1] << 16) | (Mac[Offset + 2] << 8) | Mac[Offset + 3];
+			long Modulus = 1;
+			for (int i = 0; i < FPasswordLen; i++)
+				Modulus *= 10;
+			return (Code % Modulus).ToString().PadLeft(FPasswordLen, '0');
+		}
+
 		// Properties
 		public byte[] KeySecret { get { return this.GetKeySecret(); } set { this.SetKeySecret(value); } }
 		public int PasswordLen { get { return FPasswordLen; } set { FPasswordLen = value; } }

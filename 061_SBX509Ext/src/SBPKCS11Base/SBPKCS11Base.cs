@@ -65,6 +65,12 @@ namespace SBPKCS11Base
         }
 
         [System.Security.SecurityCritical]
+        public TElPKCS11Module LoadModule(string ModuleName, bool TrySingleThreadedMode)
+        {
+            return LoadModule(ModuleName, TSBPKCS11ProcAccess.ppaAuto, TrySingleThreadedMode);
+        }
+
+        [System.Security.SecurityCritical]
         public TElPKCS11Module LoadModule(string ModuleName, TSBPKCS11ProcAccess ProcAccess = TSBPKCS11ProcAccess.ppaAuto,
             bool TrySingleThreadedMode = true,
             bool AutoRefreshSlotInfo = true, bool AutoDetectStructAlignment = false)

@@ -152,6 +152,52 @@ namespace SBPKCS11Base
 			return result;
 		}
 		
+		/// <summary>
+		/// Wraps the token object with this handle in the class of its CKA_CLASS (and, for a
+		/// certificate, its CKA_CERTIFICATE_TYPE) and adds it to List; returns its index there.
+		/// </summary>
+		[SecuritySafeCritical]
+		protected internal int AddObjectToList(uint Handle, ArrayList List)
+		{
+			uint objClass = ReadULongAttribute(Handle, __Global.CKA_CLASS, 0x80000000);
+			TElPKCS11Object.MetaClass objMeta;
+			switch (objClass)
+			{
+				case 0: objMeta = TElPKCS11DataObject.MetaClass.Instance; break;
+				case 1:
+					switch (ReadULongAttribute(Handle, __Global.CKA_CERTIFICATE_TYPE, 0))
+					{
+						case __Global.CKC_X_509_ATTR_CERT: objMeta = TElPKCS11X509AttributeCertificateObject.MetaClass.Instance; break;
+						case __Global.CKC_WTLS: objMeta = TElPKCS11WTLSCertificateObject.MetaClass.Instance; break;
+						default: objMeta = TElPKCS11X509CertificateObject.MetaClass.Instance; break;
+					}
+					break;
+				case 2: objMeta = TElPKCS11PublicKeyObject.MetaClass.Instance; break;
+				case 3: objMeta = TElPKCS11PrivateKeyObject.MetaClass.Instance; break;
+				case 4: objMeta = TElPKCS11SecretKeyObject.MetaClass.Instance; break;
+				case 6: objMeta = TElPKCS11DomainParametersObject.MetaClass.Instance; break;
+				default: objMeta = TElPKCS11Object.MetaClass.Instance; break;
+			}
+			TElPKCS11Object obj = objMeta.@new(FModule, this, FSlot, Handle, (FTokenAccessMode == TSBPKCS11TokenAccessMode.tamCompatible), FCryptoProvider) as TElPKCS11Object;
+			return List.Add(obj);
+		}
+
+		/// <summary>
+		/// A CK_ULONG attribute (its low 32 bits), or Default when the token can't give it.
+		/// </summary>
+		uint ReadULongAttribute(uint Handle, uint AttrType, uint Default)
+		{
+			try
+			{
+				byte[] v = __Global.GetAttributeValue(FModule.HLib, FHandle, Handle, AttrType);
+				return (v.Length >= 4) ? BitConverter.ToUInt32(v, 0) : Default;
+			}
+			catch (EElPKCS11Error)
+			{
+				return Default;
+			}
+		}
+
 		[SecuritySafeCritical]
 		protected internal TElPKCS11Object GetObjects(int Index)
 		{

@@ -4,7 +4,7 @@ using SBDynStruct;
 
 namespace SBPKCS11Common 
 {
-	public class Unit : SBUtils.__Global {
+	public static class Unit {
 	}
 
 	public class TPKCS11Version : TElDynStruct 

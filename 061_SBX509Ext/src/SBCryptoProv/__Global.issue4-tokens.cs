@@ -1,0 +1,28 @@
+using SBUtils;
+
+namespace SBCryptoProv
+{
+	public partial class __Global
+	{
+		/// Property, parameter and object-type names of the PKCS#11 provider and key containers.
+		public static readonly TBufferTypeConst SB_KEYPROP_ID = (TBufferTypeConst)"id@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_ISSUER = (TBufferTypeConst)"issuer@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_LABEL = (TBufferTypeConst)"label@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_SUBJECT = (TBufferTypeConst)"subject@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_SERIAL_NUMBER = (TBufferTypeConst)"serial-number@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_EC_CURVE = (TBufferTypeConst)"ec-curve@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_PKCS11_CREATE_FREE_OBJECT = (TBufferTypeConst)"p11-create-free-object@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_PKCS11_CREATE_PUBLIC = (TBufferTypeConst)"p11-create-public@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_PKCS11_ID = (TBufferTypeConst)"p11-id@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_PKCS11_LABEL = (TBufferTypeConst)"p11-label@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_PKCS11_PERSISTENT = (TBufferTypeConst)"p11-persistent@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_PKCS11_PRIVATE = (TBufferTypeConst)"p11-private@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_PKCS11_PUBKEY_HANDLE = (TBufferTypeConst)"p11-pubkey-handle@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_PKCS11_SENSITIVE = (TBufferTypeConst)"p11-sensitive@mivazo.com";
+		public static readonly TBufferTypeConst SB_KEYPROP_PKCS11_SUBJECT = (TBufferTypeConst)"p11-subject@mivazo.com";
+		public static readonly TBufferTypeConst SB_OBJPROP_ID = (TBufferTypeConst)"object-id@mivazo.com";
+		public static readonly TBufferTypeConst SB_OBJTYPE_DATA = (TBufferTypeConst)"data-object@mivazo.com";
+		public static readonly TBufferTypeConst SB_OBJTYPE_X509CERTIFICATE = (TBufferTypeConst)"x509-certificate-object@mivazo.com";
+		public static readonly TBufferTypeConst SB_PROVPROP_SESSION_HANDLE = (TBufferTypeConst)"session-handle@mivazo.com";
+	}
+}

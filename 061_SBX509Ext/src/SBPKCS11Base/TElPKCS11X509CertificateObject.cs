@@ -1,0 +1,25 @@
+namespace SBPKCS11Base
+{
+	/// <summary>
+	/// An X.509 certificate on a token (CKC_X_509).
+	/// </summary>
+	public class TElPKCS11X509CertificateObject : TElPKCS11CertificateObject
+	{
+		public TElPKCS11X509CertificateObject(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider) : base(Module, Session, Slot, Handle, Compatible, CryptoProvider)
+		{
+			FObjectType = TSBPKCS11ObjectType.otX509Certificate;
+		}
+
+		public override TElPKCS11Object.MetaClass GetMetaClass() { return MetaClass.Instance; }
+
+		public new class MetaClass : TElPKCS11Object.MetaClass
+		{
+			static readonly MetaClass FInstance = new MetaClass();
+			public static new MetaClass Instance { get { return FInstance; } }
+			public override object @new(TElPKCS11Module Module, TElPKCS11SessionInfo Session, TElPKCS11SlotInfo Slot, uint Handle, bool Compatible, SBCryptoProv.TElCustomCryptoProvider CryptoProvider)
+			{
+				return new TElPKCS11X509CertificateObject(Module, Session, Slot, Handle, Compatible, CryptoProvider);
+			}
+		}
+	}
+}
