@@ -1,29 +1,16 @@
 using System;
 using System.Runtime.InteropServices;
-using Org.Mentalis.Security.Cryptography;
 using SBUtils;
-using SBPKCS11Type;
 using SBConstants;
 using SBPKCS11;
 using SBRDN;
-using SBPKCS11RSA;
-using SBPKCS11DSA;
-using SBPKCS11DES;
-using SBPKCS11AES;
-using SBPKCS11ARCFOUR;
-using SBUniThread;
-using SBPKCS11ECDSA;
 using SBX509;
 using SBSHA;
 using SBASN1Tree;
-using SBUtilsCore;
-using SBDSAUtils;
-using SBRSAUtils;
 using SBMD;
 using SBSHA;
 using SBCryptoProv;
 using SBCryptoProvUtils;
-using SBCommon;
 using SBHashFunction;
 using static SBUtils.__Global;
 using static SBCryptoProv.__Global;
@@ -32,7 +19,6 @@ using static SBCryptoProvManager.__Global;
 using static SBCryptoProvPKCS11.__Global;
 
 
-using TypeHelpers;
 using static SBConstants.__Global;
 
 

@@ -1479,6 +1479,26 @@ namespace SBCryptoProvPKCS11
 		/// </summary>
 		protected internal SBPKCS11Base.TElPKCS11Module FModule { get { return FStorage.Module; } }
 
+		/// <summary>
+		/// The key container of the token in the provider's session (it has one, unnamed).
+		/// </summary>
+		public override SBCryptoProv.TElCustomCryptoKeyContainer OpenKeyContainer(string ID, SBCryptoProv.TSBKeyContainerAccessMode AccessMode, bool ReadOnly, SBRDN.TElRelativeDistinguishedName Params = null)
+		{
+			TElPKCS11CryptoKeyContainer Result = new TElPKCS11CryptoKeyContainer(this);
+			Result.Open(ID, AccessMode, ReadOnly, Params as SBCryptoProv.TElCPParameters);
+			return Result;
+		}
+
+		/// <summary>
+		/// Destroys a container's object on the token, then releases it.
+		/// </summary>
+		public override void DeleteObject(ref SBCryptoProv.TElCustomCryptoObject Obj)
+		{
+			if (Obj is TElPKCS11CryptoObject)
+				SBPKCS11Base.__Global.PKCS11CheckError(FModule.HLib, 22, SBPKCS11Base.__Global.C_DestroyObject(FModule.HLib, FSessionHandle, (Obj as TElPKCS11CryptoObject).FHandle));
+			ReleaseObject(ref Obj);
+		}
+
 		protected internal void EnterCS() { FLock.WaitToWrite(); }
 
 		protected internal void LeaveCS() { FLock.Done(); }

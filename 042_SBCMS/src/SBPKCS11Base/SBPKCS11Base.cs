@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Runtime.InteropServices;
 using SBUtils;
-using SBProviderCommon;
 using SBPKCS11Common;
 using SBConstants;
 using SBSharedResource;

@@ -3,13 +3,9 @@ using System.Runtime.InteropServices;
 
 using SBTypes;
 using SBASN1;
-using SBPKCS11T_Types;
-using SBPKCS11C_Types;
-using SBPKCS11Session;
 using SBUtils;
 using SBPKCS11Base;
 using SBPKCS11CertStorage;
-using SBPKCS11Store;
 
 namespace SBPKCS11Base {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]

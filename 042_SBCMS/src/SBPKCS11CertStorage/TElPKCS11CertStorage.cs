@@ -209,6 +209,9 @@ namespace SBPKCS11CertStorage
 				Attrs.Add(SBPKCS11Base.__Global.CKA_SUBJECT, Certificate.WriteSubject());
 				Attrs.Add(SBPKCS11Base.__Global.CKA_ISSUER, Certificate.WriteIssuer());
 				Attrs.Add(SBPKCS11Base.__Global.CKA_SERIAL_NUMBER, Certificate.WriteSerialNumber());
+				byte[] KeyID = FindKeyID(Session, Certificate);
+				if (KeyID != null)
+					Attrs.Add(SBPKCS11Base.__Global.CKA_ID, KeyID);
 				TElPKCS11Object Obj = null;
 				Session.AddObject(TSBPKCS11ObjectType.otX509Certificate, true, false, false, Attrs, ref Obj);
 				if (Obj != null)
@@ -220,6 +223,37 @@ namespace SBPKCS11CertStorage
 			}
 			base.Add(Certificate, CopyPrivateKey);
 			RefreshSlotCertHandles(FSessionList.Count - 1);
+		}
+
+		/// <summary>
+		/// The CKA_ID of the RSA private key on the token that belongs to the certificate (same
+		/// modulus), so that the certificate and its key are found together; null if there is none.
+		/// </summary>
+		byte[] FindKeyID(TElPKCS11SessionInfo Session, TElX509Certificate Certificate)
+		{
+			byte[] M = null, E = null;
+			int MSize = 0, ESize = 0;
+			Certificate.GetRSAParams(ref M, ref MSize, ref E, ref ESize);
+			if (MSize <= 0)
+				return null;
+			M = new byte[MSize];
+			E = new byte[ESize];
+			if (!Certificate.GetRSAParams(ref M, ref MSize, ref E, ref ESize))
+				return null;
+			M = SBCryptoProvPKCS11.__Global.TrimParam(SBUtils.__Global.CloneArray(M, 0, MSize));
+			Session.RefreshObjectList();
+			for (int i = 0; i < Session.ObjectCount; i++)
+				if (Session[i] is TElPKCS11PrivateKeyObject)
+					try
+					{
+						byte[] KeyM = SBPKCS11Base.__Global.GetAttributeValue(FModule.HLib, Session.Handle, Session[i].Handle, SBPKCS11Base.__Global.CKA_MODULUS);
+						if (SBUtils.__Global.CompareContent(SBCryptoProvPKCS11.__Global.TrimParam(KeyM), M))
+							return Session[i].KeyID;
+					}
+					catch (EElPKCS11Error)
+					{
+					}
+			return null;
 		}
 
 		/// <summary>

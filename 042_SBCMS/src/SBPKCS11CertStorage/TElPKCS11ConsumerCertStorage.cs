@@ -1,13 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
 
-using SBPKCS11T_Types;
-using SBPKCS11C_Types;
-using SBPKCS11Session;
 using SBUtils;
 using SBPKCS11Base;
 using SBPKCS11CertStorage;
-using SBPKCS11Store;
 
 namespace SBPKCS11CertStorage {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]

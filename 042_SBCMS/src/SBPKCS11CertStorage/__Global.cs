@@ -5,15 +5,8 @@ using SBPKCS11CertStorage;
 using SBX509;
 using SBUtils;
 using SBPKCS11Base;
-using SBPKCS11Session;
-using SBPKCS11C_Types;
-using SBPKCS11T_Types;
-using SBSHA1;
 using SBConstants;
 using SBStrUtils;
-using SBPKCS11Store;
-using SBPKCS11DynLoader;
-using SBPKCS11Defs;
 using SBHashFunction;
 
 namespace SBPKCS11CertStorage {

@@ -1,17 +1,11 @@
 using SBConstants;
-using SBSymbolEnum;
 using SBPKCS11Base;
 using SBPKCS11Common;
 using SBUtils;
 using SBX509;
 using SBRSA;
 using SBDSA;
-using SBDH;
 using SBECC;
-using SBGOSTCommon;
-using SBEdDSA;
-using SBRSAAlgorithmIdentifier;
-using SBKeyBase;
 namespace SBPKCS11Manager {
 	public class EPKCS11ManagerError : EElPKCS11Error {
 		public EPKCS11ManagerError(string Message) : base(Message) {	}

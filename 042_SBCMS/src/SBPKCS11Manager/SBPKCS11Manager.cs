@@ -49,7 +49,7 @@ namespace SBPKCS11Base
 			// fill in object properties
 			try
 			{
-				SBPKCS11Base.__Global.PKCS11CheckError(23, SBPKCS11Base.__Global.C_GetObjectSize(FModule.HLib, FSession.Handle, FHandle, ref FHwSize));
+				SBPKCS11Base.__Global.PKCS11CheckError(23, SBPKCS11Base.__Global.C_GetObjectSize((FOwner != null ? FOwner.FModule : FModule).HLib, (FOwner != null ? FOwner.FSession : FSession).Handle, FHandle, ref FHwSize));
 			}
 			catch (EElPKCS11Error rE)
 			{

@@ -435,7 +435,7 @@ namespace SBPKCS11Manager
 				while (true)
 				{
 					GCHandle gch = GCHandle.Alloc(Handles,GCHandleType.Pinned);
-					Result = SBPKCS11Base.__Global.C_FindObjects(FModule.HLib, FSession.Handle, Marshal.UnsafeAddrOfPinnedArrayElement(Handles, 0), (uint)Handles.Length, ref ObjectCount);
+					Result = SBPKCS11Base.__Global.C_FindObjects(FModule.HLib, FSession.Handle, Handles, (uint)Handles.Length, ref ObjectCount);
 					gch.Free();
 					if ((Result != CKR.CKR_OK) || (ObjectCount == 0))
 						break;
@@ -446,7 +446,7 @@ namespace SBPKCS11Manager
 						// CKA_CLASS is read as 4 little-endian bytes. For example, the bytes 03 00
 						// 00 00 give class 3. Any other length falls back to the vendor-defined
 						// class and so becomes a plain TElPKCS11Object.
-						if (Len == 4)
+						if (Len >= 4)
 							Class = (uint)temp[3] << 24 | (uint)temp[2] << 16 | (uint)temp[1] << 8 | (uint)temp[0];
 						else
 							Class = CKO.CKO_VENDOR_DEFINED;
@@ -514,12 +514,12 @@ namespace SBPKCS11Manager
 			{
 				TPKCS11Attribute[] Template = new TPKCS11Attribute[0];
 				byte _true = 1;
-				uint Temp;
+				ulong Temp;
 				uint NewHandle = 0;
 				
 				Temp = CKO.CKO_DATA;
 				GCHandle gch = GCHandle.Alloc(Temp, GCHandleType.Pinned);
-				SBPKCS11Base.__Global.PKCS11AddAttribute(ref Template, CKA.CKA_CLASS, gch.AddrOfPinnedObject(), 4);
+				SBPKCS11Base.__Global.PKCS11AddAttribute(ref Template, CKA.CKA_CLASS, gch.AddrOfPinnedObject(), (uint)FModule.PlatformLongIntSize);
 				GCHandle gch2 = GCHandle.Alloc(_true, GCHandleType.Pinned);
 				SBPKCS11Base.__Global.PKCS11AddAttribute(ref Template, CKA.CKA_TOKEN, gch2.AddrOfPinnedObject(), 1);
 				
@@ -543,10 +543,10 @@ namespace SBPKCS11Manager
 				SBPKCS11Base.__Global.PKCS11AddAttribute(ref Template, CKA.CKA_VALUE, Marshal.UnsafeAddrOfPinnedArrayElement(temp257, 0), (System.UInt32)Len);
 				
 				
-				GCHandle gch258 = GCHandle.Alloc(Template, GCHandleType.Pinned);
+				GCHandle gch258 = GCHandle.Alloc(Template);
 				try
 				{
-					SBPKCS11Base.__Global.PKCS11CheckError(20, SBPKCS11Base.__Global.C_CreateObject(FModule.HLib, FSession.Handle, Marshal.UnsafeAddrOfPinnedArrayElement(Template, 0), (System.UInt32)(Template != null ? Template.Length : 0), ref NewHandle));
+					SBPKCS11Base.__Global.PKCS11CheckError(20, SBPKCS11Base.__Global.C_CreateObject(FModule.HLib, FSession.Handle, Template, (System.UInt32)(Template != null ? Template.Length : 0), ref NewHandle));
 				}
 				finally
 				{

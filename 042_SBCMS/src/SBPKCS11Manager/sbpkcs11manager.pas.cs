@@ -6,7 +6,6 @@ namespace SBPKCS11Base {
 	
 	using SBPKCS11Base;
 	using SBPKCS11Common;
-	using SBPKCS11Lib;
 	using SBStrUtils;
 	using SBEncoding;
 	

@@ -10,7 +10,6 @@ namespace SBCryptoProv
 		public static readonly TBufferTypeConst SB_KEYPROP_LABEL = (TBufferTypeConst)"label@mivazo.com";
 		public static readonly TBufferTypeConst SB_KEYPROP_SUBJECT = (TBufferTypeConst)"subject@mivazo.com";
 		public static readonly TBufferTypeConst SB_KEYPROP_SERIAL_NUMBER = (TBufferTypeConst)"serial-number@mivazo.com";
-		public static readonly TBufferTypeConst SB_KEYPROP_EC_CURVE = (TBufferTypeConst)"ec-curve@mivazo.com";
 		public static readonly TBufferTypeConst SB_KEYPROP_PKCS11_CREATE_FREE_OBJECT = (TBufferTypeConst)"p11-create-free-object@mivazo.com";
 		public static readonly TBufferTypeConst SB_KEYPROP_PKCS11_CREATE_PUBLIC = (TBufferTypeConst)"p11-create-public@mivazo.com";
 		public static readonly TBufferTypeConst SB_KEYPROP_PKCS11_ID = (TBufferTypeConst)"p11-id@mivazo.com";

@@ -2,25 +2,14 @@ using System;
 using System.Linq;
 using SBPKCS7;
 using SBConstants;
-using SBBinaryTreeBase;
 using SBRDN;
 using SBX509;
 using SBPKCS10;
 using SBX509Ext;
 using SBCRL;
 using SBUtils;
-using SBTimestampInfo;
-using SBXMLCurve;
-using SBEncryptedKeyInfo;
-using SBPrivateKeyInfo;
 using SBRSA;
-using SBRSAPSS;
 using SBCryptoProv;
-using SBGOSTCommon;
-using SBDSTU4145;
-using SBDSTUMacCommon;
-using SBGOST28147;
-using SBPrivateKeyInfoDc;
 
 namespace SBCryptoProvPKCS11
 {

@@ -1,13 +1,11 @@
 using SBUtils;
 using SBConstants;
 using SBCryptoProv;
-using SBPKI;
 using SBX509;
 using SBPKCS12;
 using SBSocket;
 using SBPKCS7;
 using SBASN1Tree;
-using SBKeyStorage;
 using SBCryptoProvPKCS11;
 
 namespace SBCryptoProvPKCS11

@@ -1,8 +1,6 @@
 using System;
 using System.Security.Cryptography;
 
-using SecureBlackbox.Base;
-using SecureBlackbox.XML;
 	#if NET_2_0
     #endif
 #pragma warning disable 1591

@@ -21,7 +21,6 @@ using SBStrUtils;
 using SBStrUtils;
 using SBCustomCrypto;
 using SBCryptoProv;
-using SBBinUtils;
 using SBX509;
 using SBX509;
 using SBX509;

@@ -4,9 +4,7 @@ using SBPKCS11;
 using Microsoft.Win32.SafeHandles;
 #endif
 using SBPKCS11Base;
-using SBPKCS11Loader;
 using SBUtils;
-using SBPKCS11Defs;
 using SBX509;
 using SBHashFunction;
 using SBRSA;

@@ -4,7 +4,6 @@ namespace SBU2FClient
 	using System.ComponentModel;
 
 	using SBConstants;
-	using SBHashCommon;
 	using SBHashFunction;
 	using SBHID;
 	using SBStrUtils;

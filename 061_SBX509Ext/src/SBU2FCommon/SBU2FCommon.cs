@@ -13,11 +13,8 @@ namespace SBU2FCommon
 	using SBRDN;
 	using System.Collections;
 	using SBMath;
-	using SBBignum;
     using SBPKCS11Base;
-	using SBPublicKeyCrt;
 	using System.Runtime.CompilerServices;
-	using ClassesHelper;
 	
 	public class Unit : __Global 
 	{
@@ -1280,7 +1277,6 @@ namespace SBCryptoProvCard
 	using SBCustomCertStorage;
 	using SBCryptoProv;
 	using SBRDN;
-	using ClassesHelper;
 	
 	public class __Global
 	{
