@@ -738,7 +738,7 @@ namespace SBCMS
 			FPKCS7Signer.Issuer.Issuer.Count = Cert.IssuerRDN.Count;
 			int max_i = Cert.IssuerRDN.Count - 1;
 			for (int i = 0; i <= max_i; i++) {
-				FPKCS7Signer.Issuer.Issuer[i] = SBUtils.__Global.CloneBuffer(Cert.IssuerRDN[i]);
+				FPKCS7Signer.Issuer.Issuer.set_Values(i, SBUtils.__Global.CloneBuffer(Cert.IssuerRDN.get_Values(i)));
 				FPKCS7Signer.Issuer.Issuer.set_OIDs(i, SBUtils.__Global.CloneBuffer(Cert.IssuerRDN.get_OIDs(i)));
 				FPKCS7Signer.Issuer.Issuer.set_Tags(i, Cert.IssuerRDN.get_Tags(i));
 				FPKCS7Signer.Issuer.Issuer.set_Groups(i, Cert.IssuerRDN.get_Groups(i));
@@ -1896,7 +1896,7 @@ namespace SBCMS
 		/// added if absent. Attributes are rebuilt before signing, so options must be set before
 		/// calling.
 		/// </summary>
-		public void Sign(TElX509Certificate Cert, TElMemoryCertStorage Chain = null)
+		public void Sign(TElX509Certificate Cert, TElCustomCertStorage Chain = null)
 		{
 			TElPKCS7SignedData sd = null;
 			int i = 0;

@@ -4,19 +4,14 @@ using SBPKCS11Common;
 using SBRandom;
 using SBUtils;
 using System.Runtime.InteropServices;
-using SBAlgMaskGenFunctions;
 using SBAlgorithmIdentifier;
 using SBASN1;
-using SBCustomCryptoProvider;
 using SBDSA;
-using SBECSPBlob;
 using SBPublicKeyCrypto;
 using SBRSA;
-using SBSHA1;
 using SBX509;
 using SBASN1Tree;
 using SBConstants;
-using SBDSTUFCrypto;
 using SBSymmetricCrypto;
 using SBCryptoProv;
 using SBCryptoProvPKCS11;
@@ -30,6 +25,7 @@ namespace SBPKCS11Base {
 
     public delegate uint TPKCS11NotifyCallback(uint hSession, uint aEvent, IntPtr pApplication);
 
+#if KEPT_OUT_REPEAT // repeats of 061's TElPKCS11SessionInfo and flag holders, which are built
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     public class TElPKCS11SessionInfo {
         
@@ -127,4 +123,5 @@ namespace SBPKCS11Base {
     internal static class TElPKCS11NotificationFlag {
         public static uint Value;
     }
+#endif
 }

@@ -3,13 +3,9 @@ using System.Runtime.InteropServices;
 
 using SBTypes;
 using SBASN1;
-using SBPKCS11T_Types;
-using SBPKCS11C_Types;
-using SBPKCS11Session;
 using SBUtils;
 using SBPKCS11Base;
 using SBPKCS11CertStorage;
-using SBPKCS11Store;
 
 namespace SBPKCS11Base {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
@@ -25,6 +21,14 @@ namespace SBPKCS11Base {
 		protected internal abstract uint HandleNotification( uint hSession, uint aEvent );
 
 		protected internal abstract void RescanContents( TElPKCS11SessionInfo Session );
+
+		/// <summary>
+		/// Called when an on-demand session has been opened and logged in again.
+		/// </summary>
+		protected internal virtual void UpdateContents( TElPKCS11SessionInfo Session )
+		{
+			RescanContents( Session );
+		}
 
 		/// <summary>
 		/// Computed on each read through GetUniqueID, so it reflects whatever the subclass returns

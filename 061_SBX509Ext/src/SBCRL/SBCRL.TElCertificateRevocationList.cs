@@ -609,6 +609,33 @@ namespace SBCRL {
     public override bool IsPresent(SBX509.TElX509Certificate Certificate) {
         return IndexOf(Certificate) >= 0;
     }
+
+    public override TElRevocationItem GetCertItem(SBX509.TElX509Certificate Certificate) {
+        int Index = IndexOf(Certificate);
+        if (Index < 0)
+            return null;
+        TElRevocationItem Item = new TElRevocationItem();
+        Item.FSerialNumber = SBUtils.__Global.CloneArray(((TElRevocationItem)FItems[Index]).FSerialNumber);
+        Item.FRevocationDate = ((TElRevocationItem)FItems[Index]).FRevocationDate;
+        return Item;
+    }
+
+    /// <summary>
+    /// True for a list of the same issuer and, when CheckUpdateTime is set, the same ThisUpdate
+    /// (one issue of the list, as long-term validation data keeps it once).
+    /// </summary>
+    public bool SameCRL(TElCertificateRevocationList CRL, bool CheckUpdateTime) {
+        return (CRL != null) && SBRDN.__Global.CompareRDN(FIssuer, CRL.FIssuer) && (!CheckUpdateTime || (FThisUpdate == CRL.FThisUpdate));
+    }
+
+    /// <summary>The digest of the list's DER encoding (the revocation hashes of CMS archive timestamps).</summary>
+    public byte[] GetCRLHash(int Algorithm) {
+        byte[] Data;
+        SaveToBuffer(out Data);
+        SBHashFunction.TElHashFunction Func = new SBHashFunction.TElHashFunction(Algorithm, (SBCryptoProv.TElCustomCryptoProvider)null);
+        Func.Update(Data, 0, Data.Length);
+        return Func.Finish();
+    }
       
     /// <summary>
     /// Returns the index of the certificate's serial, or -1 when the serial is absent or the issuer

@@ -12,7 +12,6 @@ namespace SBConstants
 	public static partial class __Global
 	{
 		public const int SB_ALGORITHM_UNKNOWN = 0x7FFF;
-		public const int SB_CERT_ALGORITHM_UNKNOWN = 0xFFFF;
 		public const int SB_NOT_ASSIGNED = -1;
 
 		public const int SB_ALGORITHM_CNT_RC4 = 0x7001;
@@ -66,6 +65,7 @@ namespace SBConstants
 		const int SB_ALGORITHM_PK_DH = 0x7407;
 
 		// certificate algorithm codes
+		public const int SB_CERT_ALGORITHM_UNKNOWN = 0x7FFF;
 		const int SB_CERT_ALGORITHM_ID_RSA_ENCRYPTION = 0;
 		const int SB_CERT_ALGORITHM_MD2_RSA_ENCRYPTION = 1;
 		const int SB_CERT_ALGORITHM_MD5_RSA_ENCRYPTION = 2;
@@ -397,11 +397,17 @@ namespace SBConstants
 		public static readonly TBufferTypeConst SB_CMC_OID_BATCH_REQUESTS = "\u002B\u0006\u0001\u0005\u0005\u0007\u0007\u001C";
 		/// <summary>1.3.6.1.5.5.7.7.29</summary>
 		public static readonly TBufferTypeConst SB_CMC_OID_BATCH_RESPONSES = "\u002B\u0006\u0001\u0005\u0005\u0007\u0007\u001D";
+		/// <summary>1.3.6.1.5.5.7.7.30</summary>
+		public static readonly TBufferTypeConst SB_CMC_OID_PUBLISH_CERT = "\u002B\u0006\u0001\u0005\u0005\u0007\u0007\u001E";
+		/// <summary>1.3.6.1.5.5.7.7.32</summary>
+		public static readonly TBufferTypeConst SB_CMC_OID_CONTROL_PROCESSED = "\u002B\u0006\u0001\u0005\u0005\u0007\u0007\u0020";
 		/// <summary>1.3.6.1.5.5.7.7.33</summary>
 		public static readonly TBufferTypeConst SB_CMC_OID_POP_LINK_WITNESS_V2 = "\u002B\u0006\u0001\u0005\u0005\u0007\u0007\u0021";
 		/// <summary>1.3.6.1.5.5.7.7.34</summary>
 		public static readonly TBufferTypeConst SB_CMC_OID_IDENTITY_PROOF_V2 = "\u002B\u0006\u0001\u0005\u0005\u0007\u0007\u0022";
 		/// <summary>1.3.6.1.5.5.7.12.3</summary>
+		/// <summary>1.3.6.1.5.5.7.12.2</summary>
+		public static readonly TBufferTypeConst SB_CMC_OID_PKI_DATA = "\u002B\u0006\u0001\u0005\u0005\u0007\u000C\u0002";
 		public static readonly TBufferTypeConst SB_CMC_OID_PKI_RESPONSE = "\u002B\u0006\u0001\u0005\u0005\u0007\u000C\u0003";
 
 		// No standard names these; each is a UUID-based OID (2.25, ITU-T X.667) of this library.

@@ -6,7 +6,6 @@ using SBSHA;
 using SBHMAC;
 using SBMath;
 using SBStrUtils;
-using SBPEM;
 using SBASN1;
 using SBASN1Tree;
 using SBRandom;

@@ -17,6 +17,7 @@ using static SBASN1Tree.__Global;
 using static SBOCSPCommon.__Global;
 using static SBPEM.__Global;
 using static SBEncoding.__Global;
+using static SBConstants.__Global;
 
 namespace SBOCSPClient {
 

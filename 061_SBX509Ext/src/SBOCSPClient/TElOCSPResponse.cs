@@ -472,13 +472,30 @@ public class TElOCSPResponse: TSBDisposableBase
 		}
 	}
 	
-	[IndexerName("Responses")]
 	public TElOCSPSingleResponse this[int Index]
 	{
 		get
 		{
 			return GetResponse(Index);
 		}
+	}
+
+	/// <summary>The digest of the saved response (the revocation hashes of CMS archive timestamps).</summary>
+	public byte[] GetOCSPResponseHash(int Algorithm)
+	{
+		byte[] Data = null;
+		int Size = 0;
+		Save(ref Data, 0, ref Size);
+		Data = new byte[Size];
+		Save(ref Data, 0, ref Size);
+		SBHashFunction.TElHashFunction Func = new SBHashFunction.TElHashFunction(Algorithm, (SBCryptoProv.TElCustomCryptoProvider)null);
+		Func.Update(Data, 0, Size);
+		return Func.Finish();
+	}
+
+	public TElOCSPSingleResponse get_Responses(int Index)
+	{
+		return GetResponse(Index);
 	}
 	
 	public int ResponseCount

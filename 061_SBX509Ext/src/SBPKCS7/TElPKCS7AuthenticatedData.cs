@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using SBCustomCertStorage;
 using SBASN1;
 using SBASN1Tree;
-using SBPEM;
 using SBUtils;
 using SBConstants;
 using SBX509;

@@ -5,7 +5,6 @@ using SBTypes;
 using SBASN1;
 using SBASN1Tree;
 using SBRDN;
-using SBPEM;
 using SBStringList;
 using SBRC4;
 using SBMath;
