@@ -2879,14 +2879,15 @@ namespace SBCMS
 
 		/// <summary>
 		/// Bit 4 of SigningOptions enables the content-type attribute. An empty content type falls
-		/// back to the signed-data OID.
+		/// back to the signed message's content type (RFC 5652, 11.1: the attribute names the
+		/// encapsulated content's type), or data.
 		/// </summary>
 		private void AddCT(ref byte[] AttrVal, ref int OldCount)
 		{
 			if ((4 & SigningOptions) == 4) {
 				if ((FContentType == null ? 0 : ((System.Array) FContentType).Length) > 0)
 					AttrVal = SBASN1.__Global.WriteOID(FContentType); else
-					AttrVal = SBASN1.__Global.WriteOID((byte[]) SBPKCS7.__Global.SB_OID_PKCS7_SIGNED_DATA);
+					AttrVal = SBASN1.__Global.WriteOID((GetMessage() != null) ? GetMessage().ContentType : (byte[]) SBPKCS7.__Global.SB_OID_PKCS7_DATA);
 				AddAttr((byte[]) SBConstants.__Global.SB_OID_CONTENT_TYPE, AttrVal, ref OldCount);
 			}
 		}

@@ -72,6 +72,19 @@ namespace Security.Tests.X509.Messages
 			return C;
 		}
 
+		/// <summary>TElPKCS7Message.LoadFromBuffer, after its check.</summary>
+		public static int LoadPKCS7(SBPKCS7.TElPKCS7Message Msg, byte[] Data)
+		{
+			SBASN1Tree.TElASN1ConstrainedTag Tree = (SBASN1Tree.TElASN1ConstrainedTag)Get(Msg, "FMessage");
+			Tree.Clear();
+			Msg.Clear();
+			SBASN1Tree.TElASN1ConstrainedTag Info = new SBASN1Tree.TElASN1ConstrainedTag();
+			if (Info.LoadFromBufferSingle(Data) == -1)
+				return 7681;
+			Tree.FFields.Add(Info);
+			return Msg.ProcessMessage();
+		}
+
 		public static string Run(string File, string Args, string Dir = null)
 		{
 			ProcessStartInfo PSI = new ProcessStartInfo(File, Args) { WorkingDirectory = Dir ?? Pki.Dir, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };

@@ -1,6 +1,8 @@
 using System.IO;
 using System.Text;
 using SBCMS;
+using SBCustomCertStorage;
+using SBPKICommon;
 using SBX509;
 using Xunit;
 
@@ -29,6 +31,52 @@ namespace Security.Tests.X509.Messages
 			Msg.Message.UseUndefSize = Msg.UseUndefSize;
 			Msg.Message.SaveToStream(Out);
 			return Out.ToArray();
+		}
+
+		/// <summary>Open, after its check (and the message's own LoadFromBuffer after its check).</summary>
+		internal static TElSignedCMSMessage Open(byte[] Data)
+		{
+			TElSignedCMSMessage Msg = new TElSignedCMSMessage();
+			Msg.Reset();
+			Assert.Equal(0, Behind.LoadPKCS7(Msg.Message, Data));
+			Msg.AfterLoad();
+			return Msg;
+		}
+
+		/// <summary>A storage holding the certificates, as Add holds them (Add's copy reads them through the licence check).</summary>
+		internal static TElMemoryCertStorage Storage(params TElX509Certificate[] Certs)
+		{
+			TElMemoryCertStorage S = new TElMemoryCertStorage();
+			foreach (TElX509Certificate C in Certs)
+				S.CertificateList.Add(C);
+			return S;
+		}
+
+		static TElSignedCMSMessage SignedMessage(byte[] Data)
+		{
+			TElSignedCMSMessage Msg = NewMessage(Data);
+			TElCMSSignature Sig = Msg[Msg.AddSignature()];
+			Sig.SigningOptions = 1 | 2 | 4 | 32;
+			Sig.DigestAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+			Sig.Sign(Pki.Cert("signer"), null);
+			return Msg;
+		}
+
+		const short ChainExpiryTrust = 2 | 4 | 64;
+
+		[Fact]
+		public void Signature_validates_against_a_trusted_chain_and_fails_on_changed_content_or_untrusted_root()
+		{
+			byte[] Saved = Save(SignedMessage(Content));
+			TElX509Certificate Signer = Pki.Cert("signer", false), CA = Pki.Cert("ca", false);
+			TElCMSSignature Sig = Open(Saved)[0];
+			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvValid, Sig.InternalValidate(Storage(Signer, CA), Storage(CA), null, null, null, null, null, ChainExpiryTrust));
+			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvUntrustedCA, Open(Saved)[0].InternalValidate(Storage(Signer, CA), Storage(), null, null, null, null, null, ChainExpiryTrust));
+			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvSignerNotFound, Open(Saved)[0].InternalValidate(Storage(CA), Storage(CA), null, null, null, null, null, ChainExpiryTrust));
+			byte[] Changed = (byte[])Saved.Clone();
+			int At = Encoding.ASCII.GetString(Changed).IndexOf("content signed", System.StringComparison.Ordinal);
+			Changed[At] ^= 1;
+			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvSignatureCorrupted, Open(Changed)[0].InternalValidate(Storage(Signer, CA), Storage(CA), null, null, null, null, null, ChainExpiryTrust));
 		}
 
 		[Fact]
