@@ -242,7 +242,7 @@ namespace SBCryptoProvBuiltIn {
         private void InternalVerifyInit(TElCustomCryptoContext Context, byte[] SigBuffer, int SigStartIndex, int SigSize) {
             if ((((TElBuiltInCryptoContext)(Context)).FContextType 
                         == TSBBuiltInCryptoContextType.cctPKICrypto)) {
-                ((TElBuiltInCryptoContext)(Context)).FPKICrypto.VerifyInit((SigSize == 0), SigBuffer, SigStartIndex, SigSize);
+                ((TElBuiltInCryptoContext)(Context)).FPKICrypto.VerifyInit((SigSize != 0), SigBuffer, SigStartIndex, SigSize);
             }
             else {
                 throw new EElBuiltInCryptoProviderError("Invalid algorithm");
@@ -437,7 +437,7 @@ namespace SBCryptoProvBuiltIn {
         public override int GetAlgorithmClass(int Algorithm) {
             if (SBConstants.__Global.IsSymmetricKeyAlgorithm(Algorithm)) {
                 if (((Algorithm == 0x7001) 
-                            || (Algorithm == 0x700A))) {
+                            || (Algorithm == 0x700A) || (Algorithm == 0x7021))) {
                     return 2;
                 }
                 else {
