@@ -1514,14 +1514,11 @@ public class TElPKCS7Message : IDisposable
         Clear();
         // LoadFromBufferSingle returns -1 on a parse failure. The tree is cleared again here so a
         // half-built tree never stays in FMessage.
-        // The ContentInfo is read as the tree's first field, where ProcessMessage looks for it.
-        TElASN1ConstrainedTag Info = new TElASN1ConstrainedTag();
-        if (Info.LoadFromBufferSingle(Buffer) == -1) {
+        if (FMessage.LoadFromBufferSingle(Buffer) == -1) {
             int result = 7681;
             FMessage.Clear();
             return result;
         }
-        FMessage.FFields.Add(Info);
 
         return ProcessMessage();
     }
@@ -1544,14 +1541,12 @@ public class TElPKCS7Message : IDisposable
         Clear();
         // This limits the length of a single primitive tag read from a stream to 8192 bytes. It is
         // set before LoadFromStreamSingle so that it applies to this load.
-        TElASN1ConstrainedTag Info = new TElASN1ConstrainedTag();
-        Info.MaxSimpleTagLength = 8192;
-        if (!Info.LoadFromStreamSingle(Stream, Count)) {
+        FMessage.MaxSimpleTagLength = 8192;
+        if (!FMessage.LoadFromStreamSingle(Stream, Count)) {
             int result = 7681;
             FMessage.Clear();
             return result;
         }
-        FMessage.FFields.Add(Info);
 
         return ProcessMessage();
     }

@@ -56,18 +56,14 @@ namespace Security.Tests.X509.Messages
 		/// <summary>A certificate read from DER as LoadFromBuffer reads it after its check, with its PEM key.</summary>
 		public static TElX509Certificate Cert(byte[] Der, byte[] KeyPem = null)
 		{
-			TElX509Certificate C = new TElX509Certificate();
-			Set(C, "FPData", Der);
-			Set(C, "FAllSize", Der.Length);
-			Call(C, "ReadCertificateFromASN");
+			TElX509Certificate C = X509.Behind.LoadCert(Der);
 			if (KeyPem != null)
 			{
-				// LoadKeyFromBufferPEM, past the PKCS#8 reader's check: the PKCS#1 key goes to the key
 				byte[] Key = null;
 				int Size = 0;
 				string Header = "";
 				Assert.Equal(0, SBPEM.__Global.Decode(KeyPem, ref Key, "", ref Size, ref Header));
-				Call(Get(C.KeyMaterial, "FKey"), "ImportSecret", Key, 0, Size, null);
+				X509.Behind.ImportKey(C, SBUtils.__Global.CloneBuffer(Key, 0, Size));
 			}
 			return C;
 		}
@@ -78,10 +74,8 @@ namespace Security.Tests.X509.Messages
 			SBASN1Tree.TElASN1ConstrainedTag Tree = (SBASN1Tree.TElASN1ConstrainedTag)Get(Msg, "FMessage");
 			Tree.Clear();
 			Msg.Clear();
-			SBASN1Tree.TElASN1ConstrainedTag Info = new SBASN1Tree.TElASN1ConstrainedTag();
-			if (Info.LoadFromBufferSingle(Data) == -1)
+			if (Tree.LoadFromBufferSingle(Data) == -1)
 				return 7681;
-			Tree.FFields.Add(Info);
 			return Msg.ProcessMessage();
 		}
 

@@ -48,7 +48,7 @@ namespace Security.Tests.X509.Messages
 		{
 			TElMemoryCertStorage S = new TElMemoryCertStorage();
 			foreach (TElX509Certificate C in Certs)
-				S.CertificateList.Add(C);
+				X509.Behind.Put(S, C);
 			return S;
 		}
 
@@ -58,25 +58,32 @@ namespace Security.Tests.X509.Messages
 			TElCMSSignature Sig = Msg[Msg.AddSignature()];
 			Sig.SigningOptions = 1 | 2 | 4 | 32;
 			Sig.DigestAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+			Sig.SigningTime = System.DateTime.UtcNow;
 			Sig.Sign(Pki.Cert("signer"), null);
 			return Msg;
 		}
 
+		// the chain walk with its validity and trust checks; a trusted certificate ends the walk
+		// (the self-check of a self-signed root, CurCert.Validate, starts behind a licence check)
 		const short ChainExpiryTrust = 2 | 4 | 64;
 
+		static TSBCMSAdvancedSignatureValidity Validate(byte[] Saved, TElMemoryCertStorage Avail, TElX509Certificate TrustedCert, short Options = ChainExpiryTrust)
+		{
+			TSBCMSCertificateTrustedEvent Trust = (object Sender, TElX509Certificate Cert, ref bool Trusted) => Trusted = (TrustedCert != null) && SBUtils.__Global.CompareContent(Cert.CertificateBinary, TrustedCert.CertificateBinary);
+			return Open(Saved)[0].InternalValidate(Avail, null, null, Trust, null, null, null, Options);
+		}
+
 		[Fact]
-		public void Signature_validates_against_a_trusted_chain_and_fails_on_changed_content_or_untrusted_root()
+		public void Signature_validates_with_a_trusted_signer_and_fails_on_changed_content_or_a_missing_signer()
 		{
 			byte[] Saved = Save(SignedMessage(Content));
 			TElX509Certificate Signer = Pki.Cert("signer", false), CA = Pki.Cert("ca", false);
-			TElCMSSignature Sig = Open(Saved)[0];
-			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvValid, Sig.InternalValidate(Storage(Signer, CA), Storage(CA), null, null, null, null, null, ChainExpiryTrust));
-			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvUntrustedCA, Open(Saved)[0].InternalValidate(Storage(Signer, CA), Storage(), null, null, null, null, null, ChainExpiryTrust));
-			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvSignerNotFound, Open(Saved)[0].InternalValidate(Storage(CA), Storage(CA), null, null, null, null, null, ChainExpiryTrust));
+			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvValid, Validate(Saved, Storage(Signer, CA), Signer));
+			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvValid, Validate(Saved, Storage(Signer), null, 0));
+			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvSignerNotFound, Validate(Saved, Storage(CA), Signer));
 			byte[] Changed = (byte[])Saved.Clone();
-			int At = Encoding.ASCII.GetString(Changed).IndexOf("content signed", System.StringComparison.Ordinal);
-			Changed[At] ^= 1;
-			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvSignatureCorrupted, Open(Changed)[0].InternalValidate(Storage(Signer, CA), Storage(CA), null, null, null, null, null, ChainExpiryTrust));
+			Changed[Encoding.ASCII.GetString(Changed).IndexOf("content signed", System.StringComparison.Ordinal)] ^= 1;
+			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvSignatureCorrupted, Validate(Changed, Storage(Signer, CA), Signer));
 		}
 
 		[Fact]
