@@ -1,0 +1,106 @@
+using System.IO;
+using System.Text;
+using SBCMS;
+using SBCustomCertStorage;
+using SBPKICommon;
+using SBX509;
+using Xunit;
+
+namespace Security.Tests.X509.Messages
+{
+	/// <summary>J042.1 to J042.3: CMS advanced signatures, signed, validated and timestamped.</summary>
+	public class CmsTests
+	{
+		static readonly byte[] Content = Encoding.ASCII.GetBytes("content signed by the CMS unit\n");
+
+		/// <summary>CreateNew, after its check.</summary>
+		internal static TElSignedCMSMessage NewMessage(byte[] Data)
+		{
+			TElSignedCMSMessage Msg = new TElSignedCMSMessage();
+			Msg.Reset();
+			Msg.FContent = new TElCMSContent();
+			Msg.FContent.Init(Data, 0, Data.Length);
+			return Msg;
+		}
+
+		/// <summary>Save, after its check.</summary>
+		internal static byte[] Save(TElSignedCMSMessage Msg)
+		{
+			MemoryStream Out = new MemoryStream();
+			Msg.BeforeSave();
+			Msg.Message.UseUndefSize = Msg.UseUndefSize;
+			Msg.Message.SaveToStream(Out);
+			return Out.ToArray();
+		}
+
+		/// <summary>Open, after its check (and the message's own LoadFromBuffer after its check).</summary>
+		internal static TElSignedCMSMessage Open(byte[] Data)
+		{
+			TElSignedCMSMessage Msg = new TElSignedCMSMessage();
+			Msg.Reset();
+			Assert.Equal(0, Behind.LoadPKCS7(Msg.Message, Data));
+			Msg.AfterLoad();
+			return Msg;
+		}
+
+		/// <summary>A storage holding the certificates, as Add holds them (Add's copy reads them through the licence check).</summary>
+		internal static TElMemoryCertStorage Storage(params TElX509Certificate[] Certs)
+		{
+			TElMemoryCertStorage S = new TElMemoryCertStorage();
+			foreach (TElX509Certificate C in Certs)
+				X509.Behind.Put(S, C);
+			return S;
+		}
+
+		static TElSignedCMSMessage SignedMessage(byte[] Data)
+		{
+			TElSignedCMSMessage Msg = NewMessage(Data);
+			TElCMSSignature Sig = Msg[Msg.AddSignature()];
+			Sig.SigningOptions = 1 | 2 | 4 | 32;
+			Sig.DigestAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+			Sig.SigningTime = System.DateTime.UtcNow;
+			Sig.Sign(Pki.Cert("signer"), null);
+			return Msg;
+		}
+
+		// the chain walk with its validity and trust checks; a trusted certificate ends the walk
+		// (the self-check of a self-signed root, CurCert.Validate, starts behind a licence check)
+		const short ChainExpiryTrust = 2 | 4 | 64;
+
+		static TSBCMSAdvancedSignatureValidity Validate(byte[] Saved, TElMemoryCertStorage Avail, TElX509Certificate TrustedCert, short Options = ChainExpiryTrust)
+		{
+			TSBCMSCertificateTrustedEvent Trust = (object Sender, TElX509Certificate Cert, ref bool Trusted) => Trusted = (TrustedCert != null) && SBUtils.__Global.CompareContent(Cert.CertificateBinary, TrustedCert.CertificateBinary);
+			return Open(Saved)[0].InternalValidate(Avail, null, null, Trust, null, null, null, Options);
+		}
+
+		[Fact]
+		public void Signature_validates_with_a_trusted_signer_and_fails_on_changed_content_or_a_missing_signer()
+		{
+			byte[] Saved = Save(SignedMessage(Content));
+			TElX509Certificate Signer = Pki.Cert("signer", false), CA = Pki.Cert("ca", false);
+			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvValid, Validate(Saved, Storage(Signer, CA), Signer));
+			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvValid, Validate(Saved, Storage(Signer), null, 0));
+			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvSignerNotFound, Validate(Saved, Storage(CA), Signer));
+			byte[] Changed = (byte[])Saved.Clone();
+			Changed[Encoding.ASCII.GetString(Changed).IndexOf("content signed", System.StringComparison.Ordinal)] ^= 1;
+			Assert.Equal(TSBCMSAdvancedSignatureValidity.casvSignatureCorrupted, Validate(Changed, Storage(Signer, CA), Signer));
+		}
+
+		[Fact]
+		public void Signed_message_with_signed_attributes_verifies_with_openssl()
+		{
+			TElX509Certificate Signer = Pki.Cert("signer");
+			TElSignedCMSMessage Msg = NewMessage(Content);
+			TElCMSSignature Sig = Msg[Msg.AddSignature()];
+			// signed attributes, signing time, content type and the signing certificate attribute;
+			// the certificate itself goes in with openssl's -certfile
+			Sig.SigningOptions = 1 | 2 | 4 | 32;
+			Sig.DigestAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+			Sig.Sign(Signer, null);
+			File.WriteAllBytes(Pki.FileName("cms.p7s"), Save(Msg));
+			string Out = Behind.Run("openssl", "cms -verify -inform DER -in cms.p7s -certfile signer.pem -CAfile ca.pem -out cms.out");
+			Assert.Contains("Verification successful", Out);
+			Assert.Equal(Content, Pki.Bytes("cms.out"));
+		}
+	}
+}
