@@ -129,10 +129,13 @@ namespace SBPKCS11CertStorage
 		}
 
 		/// <summary>
-		/// Reads the X.509 certificates that the session's token shows.
+		/// Reads the X.509 certificates that the session's token shows; a session the storage
+		/// didn't open (another user of the slot) is left alone.
 		/// </summary>
 		protected internal void RefreshSlotCertHandles(int SessionIndex)
 		{
+			if (SessionIndex < 0)
+				return;
 			TElPKCS11SessionInfo Session = FSessionList[SessionIndex] as TElPKCS11SessionInfo;
 			ClearCerts(Session);
 			Session.RefreshObjectList();

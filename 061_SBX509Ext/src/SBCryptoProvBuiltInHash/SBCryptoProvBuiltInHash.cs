@@ -580,7 +580,11 @@ namespace SBCryptoProvBuiltInHash
 		{
 			// A negative size from the shared lookup means the algorithm is not supported, and
 			// this method throws. It never returns a negative value.
-			int digestSize = SBConstants.__Global.GetDigestSizeBits(Algorithm);
+			// An HMAC gives a value of its digest's size.
+			int[] macs = { ALG_MAC_HMACSHA1, ALG_MAC_HMACSHA224, ALG_MAC_HMACSHA256, ALG_MAC_HMACSHA384, ALG_MAC_HMACSHA512, ALG_MAC_HMACMD5, ALG_MAC_HMACRIPEMD160 };
+			int[] digests = { ALG_DGST_SHA1, ALG_DGST_SHA224, ALG_DGST_SHA256, ALG_DGST_SHA384, ALG_DGST_SHA512, ALG_DGST_MD5, ALG_DGST_RIPEMD160 };
+			int mac = System.Array.IndexOf(macs, Algorithm);
+			int digestSize = SBConstants.__Global.GetDigestSizeBits(mac >= 0 ? digests[mac] : Algorithm);
 			if (digestSize < 0)
 			{
 				throw new EElHashFunctionUnsupportedError(string.Format(
