@@ -175,7 +175,7 @@ namespace SBJWCrypto
 					o = ((TElJsonObject)(tempObj));
 				}
 			}
-			 else if (SBJWCrypto.__Global.IsCompactSerialized(Value) != 5 || SBStrUtils.__Global.StringIsEmpty(Password))
+			 else if ((int)SBJWCrypto.__Global.IsCompactSerialized(Value) != 5 || SBStrUtils.__Global.StringIsEmpty(Password))
 			{
 				key = new TElJWKey(FCrypto);
 				try {

@@ -12,7 +12,7 @@ namespace SBPublicKeyCrypto
 	/// uncompressed point.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElECKeyMaterial : TElPublicKeyMaterial
+	public partial class TElECKeyMaterial : TElPublicKeyMaterial
 	{
 		const int SB_ALGORITHM_PK_ECDSA = 29701;
 		/// <summary>The field type of the supported curves: a prime field.</summary>
