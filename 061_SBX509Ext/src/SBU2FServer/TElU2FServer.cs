@@ -112,8 +112,7 @@ namespace SBU2FServer
 				Request.ApplicationID = ApplicationID;
 				Request.Challenge = GenerateChallenge(User);
 				Request.Version = "U2F_V2";
-				result = U2FJSONSaveU2FRegisterRequest(ApplicationID, Requests, User.Keys, TElU2FJSPlatform.jpDefault,
-					TElU2FErrorCodesCompatability.ccDefault, JSAPIVersion);
+				result = U2FJSONSaveU2FRegisterRequest(ApplicationID, Requests, User.Keys, 0, 0, JSAPIVersion); // no timeout, no request id
 			}
 			finally
 			{
@@ -331,8 +330,7 @@ namespace SBU2FServer
 				return result;
 			}
 
-			result = U2FJSONSaveU2FSignRequest(GenerateChallenge(User), ApplicationID, User.Keys, TElU2FJSPlatform.jpDefault,
-				TElU2FErrorCodesCompatability.ccDefault, JSAPIVersion);
+			result = U2FJSONSaveU2FSignRequest(GenerateChallenge(User), ApplicationID, User.Keys, 0, 0, JSAPIVersion); // no timeout, no request id
 			return result;
 		}
 
