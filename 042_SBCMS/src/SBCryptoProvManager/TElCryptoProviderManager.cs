@@ -8,9 +8,7 @@ using SBCryptoProvBuiltIn;
 #if SB_WIN32_UNITS // CryptoAPI provider (SBCryptoProvWin32) not yet in the build; see README
 using SBCryptoProvWin32;
 #endif
-#if SB_PKCS11_UNITS // PKCS#11 provider (SBCryptoProvPKCS11, SBPKCS11Base, SBPKCS11Manager) not yet in the build; see README
 using SBCryptoProvPKCS11;
-#endif
 
 namespace SBCryptoProvManager
 {
@@ -114,7 +112,6 @@ namespace SBCryptoProvManager
 			return result;
 		}
 
-#if SB_PKCS11_UNITS // PKCS#11 provider (SBCryptoProvPKCS11, SBPKCS11Base, SBPKCS11Manager) not yet in the build; see README
 		private SBCryptoProv.TElCustomCryptoProvider GetPKCS11CryptoProvider()
 		{
 			SBCryptoProv.TElCustomCryptoProvider result = null;
@@ -141,7 +138,6 @@ namespace SBCryptoProvManager
 			return result;
 		}
 
-#endif
 		private SBCryptoProv.TElCustomCryptoProvider GetDefaultCryptoProvider()
 		{
 			SBCryptoProv.TElCustomCryptoProvider result;
@@ -197,9 +193,7 @@ namespace SBCryptoProvManager
 			#if SB_WIN32_UNITS // CryptoAPI provider (SBCryptoProvWin32) not yet in the build; see README
 			RegisterCryptoProvider(SBCryptoProvWin32.__Global.Win32CryptoProvider());
 #endif
-#if SB_PKCS11_UNITS // PKCS#11 provider (SBCryptoProvPKCS11, SBPKCS11Base, SBPKCS11Manager) not yet in the build; see README
 			RegisterCryptoProvider(SBCryptoProvPKCS11.__Global.PKCS11CryptoProvider());
-#endif
 			// The default is re-read through the property, which takes the read lock and returns
 			// the first enabled built-in provider; if that provider is disabled or absent the
 			// default stays whatever the first registration set it to.
@@ -799,7 +793,6 @@ namespace SBCryptoProvManager
 			get { return GetWin32CryptoProvider(); }
 		}
 
-#if SB_PKCS11_UNITS // PKCS#11 provider (SBCryptoProvPKCS11, SBPKCS11Base, SBPKCS11Manager) not yet in the build; see README
 		/// <summary>
 		/// The first enabled instance of TElPKCS11CryptoProvider.
 		/// </summary>
@@ -807,7 +800,6 @@ namespace SBCryptoProvManager
 		{
 			get { return GetPKCS11CryptoProvider(); }
 		}
-#endif
 
 		/// <summary>
 		/// Returns the registered crypto provider instance at the given index.
