@@ -14,7 +14,6 @@ using SBSHA2;
 using SBXMLDefs;
 using SBXMLParser;
 using SBJSON;
-using SBXMLSig;
 using SBCAdES;
 using SBCMSUtils;
 
