@@ -26,7 +26,7 @@ namespace SBCertValidator
 
 		private const int MaxChainLength = 32;
 
-		protected TElMemoryCertStorage FKnownCertificates = new TElMemoryCertStorage();
+		protected ArrayList FKnownCertificates = new ArrayList();
 		protected TElMemoryCRLStorage FKnownCRLs = new TElMemoryCRLStorage();
 		protected ArrayList FKnownOCSPResponses = new ArrayList();
 		protected TElMemoryCertStorage FUsedCertificates = new TElMemoryCertStorage();
@@ -48,8 +48,8 @@ namespace SBCertValidator
 
 		public override void Destroy()
 		{
-			FKnownCertificates.Dispose();
 			FKnownCRLs.Dispose();
+			FUsedCertificates.CertificateList.Clear();
 			FUsedCertificates.Dispose();
 			FUsedCRLs.Dispose();
 			if (FSystemCertificates != null)
@@ -61,8 +61,8 @@ namespace SBCertValidator
 		{
 			if (Storage != null)
 				for (int i = 0; i < Storage.Count; i++)
-					if (FKnownCertificates.IndexOf(Storage[i]) < 0)
-						FKnownCertificates.Add(Storage[i], false);
+					if (IndexOf(FKnownCertificates, Storage[i]) < 0)
+						FKnownCertificates.Add(Storage[i]);
 		}
 
 		public void AddKnownCRLs(TElMemoryCRLStorage Storage)
@@ -156,15 +156,27 @@ namespace SBCertValidator
 
 		protected TElX509Certificate FindIssuer(TElX509Certificate Cert, TElCustomCertStorage Storage)
 		{
-			if (Storage == null)
-				return null;
-			for (int i = 0; i < Storage.Count; i++)
-			{
-				TElX509Certificate Candidate = Storage[i];
+			ArrayList Candidates = new ArrayList();
+			for (int i = 0; (Storage != null) && (i < Storage.Count); i++)
+				Candidates.Add(Storage[i]);
+			return FindIssuer(Cert, Candidates);
+		}
+
+		protected TElX509Certificate FindIssuer(TElX509Certificate Cert, ArrayList Candidates)
+		{
+			foreach (TElX509Certificate Candidate in Candidates)
 				if (SBRDN.__Global.CompareRDN(Candidate.SubjectRDN, Cert.IssuerRDN) && Cert.ValidateWithCA(Candidate))
 					return Candidate;
-			}
 			return null;
+		}
+
+		/// <summary>The index of the certificate with the same encoding, or -1.</summary>
+		protected static int IndexOf(IList Certificates, TElX509Certificate Cert)
+		{
+			for (int i = 0; i < Certificates.Count; i++)
+				if (SBUtils.__Global.CompareContent(((TElX509Certificate)Certificates[i]).CertificateBinary, Cert.CertificateBinary))
+					return i;
+			return -1;
 		}
 
 		protected bool IsCA(TElX509Certificate Cert)
@@ -298,10 +310,11 @@ namespace SBCertValidator
 			return null;
 		}
 
+		/// <summary>The used certificates are the ones validated, held as they are (not copied).</summary>
 		protected void AddUsed(TElX509Certificate Cert)
 		{
-			if (FUsedCertificates.IndexOf(Cert) < 0)
-				FUsedCertificates.Add(Cert, false);
+			if (IndexOf(FUsedCertificates.CertificateList, Cert) < 0)
+				FUsedCertificates.CertificateList.Add(Cert);
 		}
 
 		protected void AddUsed(TElCertificateRevocationList CRL)

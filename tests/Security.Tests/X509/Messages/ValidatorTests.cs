@@ -1,0 +1,42 @@
+using System;
+using SBCertValidator;
+using SBX509;
+using Xunit;
+
+namespace Security.Tests.X509.Messages
+{
+	/// <summary>The certificate validator that signature formats hand their chains to (J042.2).</summary>
+	public class ValidatorTests
+	{
+		static TSBCertificateValidity Validate(TElX509CertificateValidator V, TElX509Certificate Cert, DateTime Moment, out int Reason, bool Complete = true)
+		{
+			TSBCertificateValidity Validity = TSBCertificateValidity.cvInvalid;
+			Reason = 0;
+			V.Validate(Cert, null, Complete, Moment, ref Validity, ref Reason);
+			return Validity;
+		}
+
+		[Fact]
+		public void Chain_is_built_from_known_certificates_and_checked_for_trust_time_and_completeness()
+		{
+			TElX509Certificate Signer = Pki.Cert("signer", false), CA = Pki.Cert("ca", false);
+			int Reason;
+			TElX509CertificateValidator V = new TElX509CertificateValidator { CheckCRL = false, CheckOCSP = false, CacheValidationResults = false };
+			Assert.Equal(TSBCertificateValidity.cvChainUnvalidated, Validate(V, Signer, DateTime.UtcNow, out Reason));
+			Assert.Equal(SBX509.__Global.vrUnknownCA, Reason);
+			V.AddKnownCertificates(CmsTests.Storage(CA));
+			Assert.Equal(TSBCertificateValidity.cvInvalid, Validate(V, Signer, DateTime.UtcNow, out Reason));
+			Assert.Equal(SBX509.__Global.vrUnknownCA, Reason);
+			V.ImplicitlyTrustSelfSignedCertificates = true;
+			Assert.Equal(TSBCertificateValidity.cvOk, Validate(V, Signer, DateTime.UtcNow, out Reason));
+			Assert.Equal(2, V.UsedCertificates.Count);
+			Assert.Equal(TSBCertificateValidity.cvInvalid, Validate(V, Signer, DateTime.UtcNow.AddYears(2), out Reason));
+			Assert.Equal(SBX509.__Global.vrExpired, Reason & SBX509.__Global.vrExpired);
+			// revocation asked for, offline and with no CRL known: not verified
+			V.CheckCRL = true;
+			V.OfflineMode = true;
+			Assert.Equal(TSBCertificateValidity.cvInvalid, Validate(V, Signer, DateTime.UtcNow, out Reason));
+			Assert.Equal(TElX509CertificateValidator.vrCRLNotVerified, Reason);
+		}
+	}
+}
