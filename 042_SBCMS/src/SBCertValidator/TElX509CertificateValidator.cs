@@ -243,7 +243,7 @@ namespace SBCertValidator
 				foreach (TElOCSPResponse Response in FKnownOCSPResponses)
 				{
 					int Index = Response.FindResponse(Cert, Issuer);
-					if ((Index < 0) || (Response.Validate() != SBPKICommon.TSBCMSSignatureValidity.csvValid))
+					if ((Index < 0) || !ResponseSignedBy(Response, Issuer))
 						continue;
 					TElOCSPSingleResponse Single = Response[Index];
 					if ((Single.ThisUpdate > Moment) && !PromoteLongOCSPResponses)
@@ -271,6 +271,39 @@ namespace SBCertValidator
 				}
 			}
 			return (CheckCRL ? vrCRLNotVerified : 0) | (CheckOCSP ? vrOCSPNotVerified : 0);
+		}
+
+		/// <summary>
+		/// True when the response's signature verifies with its responder certificate (from the
+		/// response or the known certificates), and that is the issuer or a certificate it issued.
+		/// </summary>
+		protected bool ResponseSignedBy(TElOCSPResponse Response, TElX509Certificate Issuer)
+		{
+			TElX509Certificate Responder = null;
+			SBCMSUtils.TSBCMSCertificateNeededEvent Saved = Response.OnCertificateNeeded;
+			Response.OnCertificateNeeded = (object Sender, TElCertificateLookup Lookup, ref TElX509Certificate Cert) =>
+			{
+				ArrayList Candidates = new ArrayList(FKnownCertificates);
+				Candidates.Add(Issuer);
+				foreach (TElX509Certificate Candidate in Candidates)
+					if (((Lookup.Criteria & 2) != 0) ? SBRDN.__Global.CompareRDN(Candidate.SubjectRDN, Lookup.SubjectRDN) : SBUtils.__Global.CompareContent(SBUtils.__Global.StructureToByteArray(Candidate.GetKeyHashSHA1()), Lookup.PublicKeyHash))
+						Cert = Candidate;
+				Responder = Cert;
+			};
+			try
+			{
+				if (Response.Validate() != SBPKICommon.TSBCMSSignatureValidity.csvValid)
+					return false;
+			}
+			finally
+			{
+				Response.OnCertificateNeeded = Saved;
+			}
+			for (int i = 0; (Responder == null) && (i < Response.Certificates.Count); i++)
+				if (SBRDN.__Global.CompareRDN(Response.Certificates[i].SubjectRDN, Response.ResponderID.Name) ||
+					SBUtils.__Global.CompareContent(SBUtils.__Global.StructureToByteArray(Response.Certificates[i].GetKeyHashSHA1()), Response.ResponderID.SHA1KeyHash))
+					Responder = Response.Certificates[i];
+			return (Responder != null) && (SBUtils.__Global.CompareContent(Responder.CertificateBinary, Issuer.CertificateBinary) || Responder.ValidateWithCA(Issuer));
 		}
 
 		protected TElCertificateRevocationList FindCRL(TElX509Certificate Cert, TElX509Certificate Issuer, TElMemoryCRLStorage Storage)
