@@ -262,6 +262,7 @@ namespace SBTSPServer
 			Int32 bufLen;
 			Byte[] _tmpArr;
 			Int32 signResult;
+			Int32 k;
 
 			byte[] hashAlgOID;
 
@@ -318,6 +319,17 @@ namespace SBTSPServer
 					hashAlgOID = SBMessages.__Global.FormatAttributeValue(23, hashAlgOID); // UTCTime
 				}
 				Attributes.get_Values(1).Add(hashAlgOID);
+				// RFC 3161, 2.4.1: the token names the TSA certificate in a signing-certificate
+				// attribute, SEQUENCE { SEQUENCE { ESSCertID { certHash } } } with its SHA-1 hash
+				for (k = 0; k < Certificates.Count; k++)
+					if (Certificates[k].PrivateKeyExists)
+					{
+						Attributes.Count = 3;
+						Attributes[2] = (Byte[])SBConstants.__Global.SB_OID_SIGNING_CERTIFICATE;
+						Attributes.get_Values(2).Add(SBASN1.__Global.WriteSequence(new Byte[][] { SBASN1.__Global.WriteSequence(new Byte[][] {
+							SBASN1.__Global.WriteSequence(new Byte[][] { SBASN1.__Global.WriteOctetString(SBUtils.__Global.StructureToByteArray(Certificates[k].GetHashSHA1())) }) }) }));
+						break;
+					}
 
 				tstInfo = CreateTSTInfo();
 

@@ -78,6 +78,16 @@ namespace SBTSPServer {
 
         public int HashAlgorithm { get { return FHashAlgorithm; } }
 
+        /// <summary>
+        /// The serial number the next token carries (RFC 3161, 2.4.2: unique among the tokens of
+        /// this authority).
+        /// </summary>
+        public new byte[] SerialNumber
+        {
+            get { return FSerialNumber; }
+            set { FSerialNumber = SBUtils.__Global.CloneArray(value); }
+        }
+
         public DateTime Time
         {
             get
