@@ -41,5 +41,44 @@ namespace Security.Tests.X509.Messages
 			Assert.Contains("Policy OID: 1.2.3.4", Text);
 			Assert.Contains("Verification: OK", Behind.Run("openssl", "ts -verify -data ts.data -in ts.tsr -CAfile ca.pem -untrusted tsa.pem"));
 		}
+
+		[Fact]
+		public void Client_gets_a_token_from_the_authority_over_http()
+		{
+			TElFileTSPServer Server = Authority();
+			using (LoopbackHttp Host = new LoopbackHttp(R => Answer(Server, R), "application/timestamp-reply"))
+			{
+				SBTSPClient.TElFileTSPClient Client = new SBTSPClient.TElFileTSPClient();
+				Client.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+				Client.OnTimestampNeeded += (object Sender, MemoryStream Request, MemoryStream Reply, ref bool Success) =>
+				{
+					byte[] Answered = Host.Post(Request.ToArray(), "application/timestamp-query");
+					Reply.Write(Answered, 0, Answered.Length);
+				};
+				byte[] Hash = System.Security.Cryptography.SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes("stamped"));
+				int ServerResult, FailureInfo;
+				byte[] Token;
+				// Timestamp asks, reads the reply, and then has the token's signature checked by the
+				// message verifier, whose reading of the message starts behind a licence check
+				Assert.Throws<SBUtils.EElLicenseError>(() => Client.Timestamp(Hash, out ServerResult, out FailureInfo, out Token));
+
+				// the same steps, started behind that check
+				object[] Request = { Hash, null };
+				Behind.Call(Client, "CreateRequest", Request);
+				object[] Reply = { Host.Post((byte[])Request[1], "application/timestamp-query"), 0, 0, null };
+				Assert.Equal(0, Behind.Call(Client, "ProcessReply", Reply));
+				Assert.Equal(0, Reply[1]);
+				SBCMS.TElSignedCMSMessage Signed = CmsTests.Open((byte[])Reply[3]);
+				Assert.Equal(SBPKICommon.TSBCMSAdvancedSignatureValidity.casvValid, Signed[0].InternalValidate(CmsTests.Storage(Pki.Cert("tsa", false)), null, null, null, null, null, null, 0));
+				byte[] TSTInfo = new byte[Signed.Content.Size];
+				Signed.Content.Read(ref TSTInfo, 0, TSTInfo.Length, 0);
+				Assert.Equal(0, Client.TSPInfo.ParseCMS(TSTInfo, true));
+				Assert.Equal(0, Behind.Call(Client, "MatchTSPRequirements", Hash));
+				Assert.Equal(Hash, Client.TSPInfo.HashedData);
+				Assert.Equal(BitConverter.GetBytes(Serial), SBUtils.__Global.TrimParam(Client.TSPInfo.SerialNumber));
+				// a token for other data doesn't match the request
+				Assert.Equal(0x14806, Behind.Call(Client, "MatchTSPRequirements", new byte[32]));
+			}
+		}
 	}
 }
