@@ -102,5 +102,54 @@ namespace Security.Tests.X509.Messages
 			Assert.Contains("Verification successful", Out);
 			Assert.Equal(Content, Pki.Bytes("cms.out"));
 		}
+
+		/// <summary>
+		/// A TSP client that asks the loopback TSA and reads its reply as the file client does,
+		/// without the token check that starts behind the message verifier's licence check.
+		/// </summary>
+		class LoopbackTSPClient : SBTSPClient.TElCustomTSPClient
+		{
+			public LoopbackHttp Host;
+			public byte[] Token;
+
+			public override int Timestamp(byte[] HashedData, out int ServerResult, out int FailureInfo, out byte[] ReplyCMS)
+			{
+				byte[] Request = null;
+				CreateRequest(HashedData, ref Request);
+				int Result = ProcessReply(Host.Post(Request, "application/timestamp-query"), out ServerResult, out FailureInfo, out ReplyCMS);
+				Token = ReplyCMS;
+				return Result;
+			}
+		}
+
+		[Fact]
+		public void Signature_timestamp_of_the_authority_is_kept_as_an_unsigned_attribute()
+		{
+			TElSignedCMSMessage Msg = SignedMessage(Content);
+			TElCMSSignature Sig = Msg[0];
+			SBTSPServer.TElFileTSPServer Server = TspTests.Authority();
+			using (LoopbackHttp Host = new LoopbackHttp(R => TspTests.Answer(Server, R), "application/timestamp-reply"))
+			{
+				LoopbackTSPClient Client = new LoopbackTSPClient { Host = Host, HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256 };
+				// the token comes back; reading it (TElCMSTimestamp.Load) starts behind a licence check
+				Assert.Throws<SBUtils.EElLicenseError>(() => Sig.AddTimestamp(Client));
+
+				// the rest of AddTimestamp, behind that check
+				TElCMSTimestamp Ts = new TElCMSTimestamp(Sig);
+				SBPKCS7.TElPKCS7Message Token = new SBPKCS7.TElPKCS7Message();
+				Assert.Equal(0, Behind.LoadPKCS7(Token, Client.Token));
+				Ts.FSignatures.Add(new TElCMSSignature(Ts, Token.SignedData[0]));
+				Ts.FTSTInfo = Token.SignedData.Content;
+				Ts.ReadTSTInfo(Ts.FTSTInfo);
+				Ts.FCMS = Client.Token;
+				Sig.FTimestamps.Add(Ts);
+				Assert.True(Ts.Validate());
+				Assert.Equal(1, Sig.TimestampCount);
+
+				File.WriteAllBytes(Pki.FileName("cms-ts.p7s"), Save(Msg));
+				Assert.Contains("id-smime-aa-timeStampToken", Behind.Run("openssl", "cms -cmsout -print -inform DER -in cms-ts.p7s"));
+				Assert.Contains("Verification successful", Behind.Run("openssl", "cms -verify -inform DER -in cms-ts.p7s -certfile signer.pem -CAfile ca.pem -out cms-ts.out"));
+			}
+		}
 	}
 }
