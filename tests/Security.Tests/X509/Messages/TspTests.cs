@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Text;
+using SBTSPServer;
+using Xunit;
+
+namespace Security.Tests.X509.Messages
+{
+	/// <summary>J042.5 and J061.7: the tree's time-stamping authority over streams and a loopback HTTP host, and the TSP client.</summary>
+	public class TspTests
+	{
+		static int Serial;
+
+		/// <summary>The TSA, signing with the time-stamping certificate; each call a new serial number.</summary>
+		internal static TElFileTSPServer Authority()
+		{
+			TElFileTSPServer Server = new TElFileTSPServer();
+			Server.Certificates = CmsTests.Storage(Pki.Cert("tsa"));
+			Server.DefaultPolicy = new byte[] { 0x2A, 0x03, 0x04 };
+			return Server;
+		}
+
+		internal static byte[] Answer(TElFileTSPServer Server, byte[] Request)
+		{
+			MemoryStream Reply = new MemoryStream();
+			int Status = Server.LoadRequestFromStream(new MemoryStream(Request)) == 0 ? 0 : 2;
+			Server.TSPInfo.Time = DateTime.UtcNow;
+			Server.TSPInfo.SerialNumber = BitConverter.GetBytes(++Serial);
+			Assert.True(Server.SaveReplyToStream(Status, Status == 0 ? 0 : 4, Reply));
+			return Reply.ToArray();
+		}
+
+		[Fact]
+		public void Authority_answers_an_openssl_query_with_a_token_openssl_verifies()
+		{
+			File.WriteAllText(Pki.FileName("ts.data"), "data to timestamp\n");
+			Behind.Run("openssl", "ts -query -data ts.data -sha256 -out ts.tsq");
+			File.WriteAllBytes(Pki.FileName("ts.tsr"), Answer(Authority(), Pki.Bytes("ts.tsq")));
+			string Text = Behind.Run("openssl", "ts -reply -in ts.tsr -text");
+			Assert.Contains("Status: Granted", Text);
+			Assert.Contains("Policy OID: 1.2.3.4", Text);
+			Assert.Contains("Verification: OK", Behind.Run("openssl", "ts -verify -data ts.data -in ts.tsr -CAfile ca.pem -untrusted tsa.pem"));
+		}
+
+		[Fact]
+		public void Client_gets_a_token_from_the_authority_over_http()
+		{
+			TElFileTSPServer Server = Authority();
+			using (LoopbackHttp Host = new LoopbackHttp(R => Answer(Server, R), "application/timestamp-reply"))
+			{
+				SBTSPClient.TElFileTSPClient Client = new SBTSPClient.TElFileTSPClient();
+				Client.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+				Client.OnTimestampNeeded += (object Sender, MemoryStream Request, MemoryStream Reply, ref bool Success) =>
+				{
+					byte[] Answered = Host.Post(Request.ToArray(), "application/timestamp-query");
+					Reply.Write(Answered, 0, Answered.Length);
+				};
+				byte[] Hash = System.Security.Cryptography.SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes("stamped"));
+				int ServerResult, FailureInfo;
+				byte[] Token;
+				// Timestamp asks, reads the reply, and then has the token's signature checked by the
+				// message verifier, whose reading of the message starts behind a licence check
+				Assert.Throws<SBUtils.EElLicenseError>(() => Client.Timestamp(Hash, out ServerResult, out FailureInfo, out Token));
+
+				// the same steps, started behind that check
+				object[] Request = { Hash, null };
+				Behind.Call(Client, "CreateRequest", Request);
+				object[] Reply = { Host.Post((byte[])Request[1], "application/timestamp-query"), 0, 0, null };
+				Assert.Equal(0, Behind.Call(Client, "ProcessReply", Reply));
+				Assert.Equal(0, Reply[1]);
+				SBCMS.TElSignedCMSMessage Signed = CmsTests.Open((byte[])Reply[3]);
+				Assert.Equal(SBPKICommon.TSBCMSAdvancedSignatureValidity.casvValid, Signed[0].InternalValidate(CmsTests.Storage(Pki.Cert("tsa", false)), null, null, null, null, null, null, 0));
+				byte[] TSTInfo = new byte[Signed.Content.Size];
+				Signed.Content.Read(ref TSTInfo, 0, TSTInfo.Length, 0);
+				Assert.Equal(0, Client.TSPInfo.ParseCMS(TSTInfo, true));
+				Assert.Equal(0, Behind.Call(Client, "MatchTSPRequirements", Hash));
+				Assert.Equal(Hash, Client.TSPInfo.HashedData);
+				Assert.Equal(BitConverter.GetBytes(Serial), SBUtils.__Global.TrimParam(Client.TSPInfo.SerialNumber));
+				// a token for other data doesn't match the request
+				Assert.Equal(0x14806, Behind.Call(Client, "MatchTSPRequirements", new byte[32]));
+			}
+		}
+	}
+}
