@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.Runtime.InteropServices;
 using SBX509;
 using SBUtils;
@@ -17,6 +18,7 @@ namespace SBAppleCertStorage
 	/// </summary>
 	public class TElAppleCertStorage : TElCustomCertStorage
 	{
+	private TSBDisposableObjectList FList;
 	private TElStringList FKeychains;
 	private IntPtr[] FKeychainsRefs;
 	private ArrayList FKeychainIndexes;
@@ -259,7 +261,7 @@ namespace SBAppleCertStorage
 			{
 				if (FList[I] != null)
 				{
-					(FList[I] as TElX509Certificate).Free();
+					(FList[I] as TElX509Certificate).Dispose();
 				}
 				
 				// This relies on FList and FCertRefs having equal length, which Open and
@@ -630,7 +632,7 @@ namespace SBAppleCertStorage
 
 	}
 
-	public override TElX509Certificate GetCertificates(int Index)
+	protected override TElX509Certificate GetCertificates(int Index)
 	{
 		IntPtr dataRef = IntPtr.Zero, str = IntPtr.Zero;
 		int tmpLen;
@@ -737,7 +739,14 @@ namespace SBAppleCertStorage
     /// <summary>
     /// Destroys this object instance.
     /// </summary>
-    public override void Destroy()
+    protected override void Dispose(bool Disposing)
+    {
+        if (Disposing && !FDisposed)
+            Destroy();
+        base.Dispose(Disposing);
+    }
+
+    public void Destroy()
     {
 	    ClearInfo();
         // FreeAndNil works on an object reference, so each field is passed through a temporary and
@@ -756,7 +765,6 @@ namespace SBAppleCertStorage
 	    // released every CF reference this instance holds.
 	    SBAppleCommon.__Global.dlclose(SBAppleCommon.__Global._libSecHandle);
 	    SBAppleCommon.__Global.dlclose(SBAppleCommon.__Global._libCFHandle);
-	    base.Destroy();
 
     }
 

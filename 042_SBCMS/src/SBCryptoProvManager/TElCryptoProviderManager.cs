@@ -5,9 +5,7 @@ using SBRDN;
 using SBSharedResource;
 using SBCryptoProv;
 using SBCryptoProvBuiltIn;
-#if SB_WIN32_UNITS // CryptoAPI provider (SBCryptoProvWin32) not yet in the build; see README
 using SBCryptoProvWin32;
-#endif
 using SBCryptoProvPKCS11;
 
 namespace SBCryptoProvManager
@@ -93,11 +91,7 @@ namespace SBCryptoProvManager
 				{
 					if (
 						((FProviders[i] as SBCryptoProv.TElCustomCryptoProvider).Enabled) && 
-#if SB_WIN32_UNITS // CryptoAPI provider (SBCryptoProvWin32) not yet in the build; see README
 						((FProviders[i] as SBCryptoProv.TElCustomCryptoProvider) is SBCryptoProvWin32.TElWin32CryptoProvider)
-#else
-						false
-#endif
 						)
 					{
 						result =  FProviders[i] as SBCryptoProv.TElCustomCryptoProvider;
@@ -190,9 +184,7 @@ namespace SBCryptoProvManager
 			FLock = new SBSharedResource.TElSharedResource();
 			
 			RegisterCryptoProvider(SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider());
-			#if SB_WIN32_UNITS // CryptoAPI provider (SBCryptoProvWin32) not yet in the build; see README
 			RegisterCryptoProvider(SBCryptoProvWin32.__Global.Win32CryptoProvider());
-#endif
 			RegisterCryptoProvider(SBCryptoProvPKCS11.__Global.PKCS11CryptoProvider());
 			// The default is re-read through the property, which takes the read lock and returns
 			// the first enabled built-in provider; if that provider is disabled or absent the

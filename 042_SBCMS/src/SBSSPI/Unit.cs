@@ -5,7 +5,7 @@ namespace SBSSPI
     /// <summary>
     /// Declares no members of its own; everything it has comes from __Global.
     /// </summary>
-    public class Unit : __Global
+    public static class Unit
     {
     }
 }

@@ -13,7 +13,7 @@ namespace SBUtils
 	/// duplicate and not-found errors below, since both derive from it.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class EElCertStorageError : ESecureBlackboxError
+	public partial class EElCertStorageError : ESecureBlackboxError
 	{
 		public EElCertStorageError(string Message)
 		: base(Message) {}

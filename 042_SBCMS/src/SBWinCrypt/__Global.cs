@@ -89,6 +89,18 @@ namespace SBWinCrypt
 		[DllImport("advapi32.dll", SetLastError = true)]
 		public static extern uint CryptDecrypt(uint hKey, uint hHash, uint Final, uint dwFlags, IntPtr pbData, ref uint pdwDataLen);
 
+		[DllImport("advapi32.dll", SetLastError = true)]
+		public static extern uint CryptCreateHash(uint hProv, uint Algid, uint hKey, uint dwFlags, ref uint phHash);
+
+		[DllImport("advapi32.dll", SetLastError = true)]
+		public static extern uint CryptSetHashParam(uint hHash, uint dwParam, byte[] pbData, uint dwFlags);
+
+		[DllImport("advapi32.dll", SetLastError = true)]
+		public static extern uint CryptSignHash(uint hHash, uint dwKeySpec, IntPtr szDescription, uint dwFlags, byte[] pbSignature, ref uint pdwSigLen);
+
+		[DllImport("advapi32.dll", SetLastError = true)]
+		public static extern uint CryptDestroyHash(uint hHash);
+
 		[DllImport("advapi32.dll", EntryPoint = "RegOpenKeyExW", CharSet = CharSet.Unicode)]
 		public static extern int RegOpenKeyEx(uint hKey, string lpSubKey, uint ulOptions, uint samDesired, ref uint phkResult);
 

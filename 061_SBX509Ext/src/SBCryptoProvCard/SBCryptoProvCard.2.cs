@@ -2,11 +2,9 @@ using System;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 using System.Security;
-using SBDataStructures;
 using SBConstants;
 using SBUtils;
 using SBStrUtils;
-using SBCryptoProvTypes;
 using SBCryptoProvUtils;
 
 namespace SBCryptoProvCard

@@ -1,6 +1,5 @@
 using System;
 using SBUtils;
-using SBECCommon;
 using SBCryptoProv;
 
 namespace SBCryptoProvCard

@@ -7,7 +7,6 @@ using SBHMAC;
 using SBMD;
 using SBPIVKey;
 using SBRSA;
-using SBSCWin;
 using SBUtils;
 using SBX509;
 

@@ -1,5 +1,4 @@
 using SBCryptoProvCard;
-using SBSmartCardCrypto;
 using SBCryptoProv;
 using System.Security;
 

@@ -7,7 +7,6 @@ using SBPIVKey;
 using SBConstants;
 using System;
 using SBCryptoProvUtils;
-using SBSmartCardCrypto;
 using SBX509;
 using System.Security;
 

@@ -2,9 +2,7 @@ using System;
 using SBUtils;
 using SBConstants;
 using SBTypes;
-using SBPublicKeyAlgorithm;
 using SBSymmetricCrypto;
-using SBCustomCryptoProvider;
 
 namespace SBCryptoProvWin32
 {
