@@ -738,7 +738,7 @@ namespace SBCMS
 			FPKCS7Signer.Issuer.Issuer.Count = Cert.IssuerRDN.Count;
 			int max_i = Cert.IssuerRDN.Count - 1;
 			for (int i = 0; i <= max_i; i++) {
-				FPKCS7Signer.Issuer.Issuer[i] = SBUtils.__Global.CloneBuffer(Cert.IssuerRDN[i]);
+				FPKCS7Signer.Issuer.Issuer.set_Values(i, SBUtils.__Global.CloneBuffer(Cert.IssuerRDN.get_Values(i)));
 				FPKCS7Signer.Issuer.Issuer.set_OIDs(i, SBUtils.__Global.CloneBuffer(Cert.IssuerRDN.get_OIDs(i)));
 				FPKCS7Signer.Issuer.Issuer.set_Tags(i, Cert.IssuerRDN.get_Tags(i));
 				FPKCS7Signer.Issuer.Issuer.set_Groups(i, Cert.IssuerRDN.get_Groups(i));
@@ -1896,7 +1896,7 @@ namespace SBCMS
 		/// added if absent. Attributes are rebuilt before signing, so options must be set before
 		/// calling.
 		/// </summary>
-		public void Sign(TElX509Certificate Cert, TElMemoryCertStorage Chain = null)
+		public void Sign(TElX509Certificate Cert, TElCustomCertStorage Chain = null)
 		{
 			TElPKCS7SignedData sd = null;
 			int i = 0;
@@ -2879,14 +2879,15 @@ namespace SBCMS
 
 		/// <summary>
 		/// Bit 4 of SigningOptions enables the content-type attribute. An empty content type falls
-		/// back to the signed-data OID.
+		/// back to the signed message's content type (RFC 5652, 11.1: the attribute names the
+		/// encapsulated content's type), or data.
 		/// </summary>
 		private void AddCT(ref byte[] AttrVal, ref int OldCount)
 		{
 			if ((4 & SigningOptions) == 4) {
 				if ((FContentType == null ? 0 : ((System.Array) FContentType).Length) > 0)
 					AttrVal = SBASN1.__Global.WriteOID(FContentType); else
-					AttrVal = SBASN1.__Global.WriteOID((byte[]) SBPKCS7.__Global.SB_OID_PKCS7_SIGNED_DATA);
+					AttrVal = SBASN1.__Global.WriteOID((GetMessage() != null) ? GetMessage().ContentType : (byte[]) SBPKCS7.__Global.SB_OID_PKCS7_DATA);
 				AddAttr((byte[]) SBConstants.__Global.SB_OID_CONTENT_TYPE, AttrVal, ref OldCount);
 			}
 		}

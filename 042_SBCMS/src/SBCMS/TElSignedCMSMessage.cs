@@ -353,13 +353,17 @@ namespace SBCMS
 			}
 		}
 		
-		[System.Runtime.CompilerServices.IndexerName("Signatures")]
 		public TElCMSSignature this[int Index]
 		{
 			get
 			{
 				return GetSignature(Index);
 			}
+		}
+		
+		public TElCMSSignature get_Signatures(int Index)
+		{
+			return GetSignature(Index);
 		}
 		
 		public int SignatureCount

@@ -15,7 +15,6 @@ using SBSymmetricCrypto;
 using SBRandom;
 using SBStrUtils;
 using SBASN1Tree;
-using SBCrypto;
 
 namespace SBCryptoProvPKCS11 {
     /// <summary>

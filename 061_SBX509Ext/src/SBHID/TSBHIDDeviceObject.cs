@@ -15,7 +15,6 @@ using SBSHA2;
 using SBPublicKeyCrypto;
 using SBHID;
 
-using SBWinHIDImports;
 
 namespace SBHID
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using SBUtils;
-using SBPEM;
 using SBX509;
 using SBASN1;
 using SBConstants;

@@ -10,7 +10,6 @@ using SBPKCS5;
 using SB3DES;
 using SBRDN;
 using SBX509Ext;
-using SBPEM;
 using SBRC2;
 using SBRC4;
 using SBAES;

@@ -1,5 +1,4 @@
 using SBCryptoProv;
-using SBPKCS11;
 #if WINDOWS
 using Microsoft.Win32.SafeHandles;
 #endif

@@ -5,7 +5,6 @@ using SBX509;
 using SBPKCS7;
 using SBCustomCertStorage;
 using SBStrUtils;
-using SBPEM;
 using SBUtils;
 using SBASN1;
 using SBASN1Tree;
