@@ -5,6 +5,8 @@ using System.IO;
 using SBUtils;
 using SBPGPExceptions;
 using Org.BouncyCastle.Bcpg.OpenPgp;
+using Org.BouncyCastle.Crypto.Parameters;
+using SBPublicKeyCrypto;
 
 namespace SBPGPKeys
 {
@@ -95,6 +97,58 @@ namespace SBPGPKeys
 		/// <summary>
 		/// Writes the key's packets, in ASCII armour when Armor is set.
 		/// </summary>
+		/// <summary>
+		/// The key as RSA or DSA key material (public part only); null for other algorithms.
+		/// </summary>
+		public TElPublicKeyMaterial ExportKeyMaterial()
+		{
+			return ExportKeyMaterial(Key.GetKey(), null);
+		}
+
+		/// <summary>
+		/// Key material from BouncyCastle key parameters; with Secret, the private values are loaded too.
+		/// </summary>
+		internal static TElPublicKeyMaterial ExportKeyMaterial(Org.BouncyCastle.Crypto.AsymmetricKeyParameter Public, Org.BouncyCastle.Crypto.AsymmetricKeyParameter Secret)
+		{
+			byte[] Blob = null;
+			int Size = 0;
+			if (Public is RsaKeyParameters R)
+			{
+				TElRSAKeyMaterial Result = new TElRSAKeyMaterial();
+				byte[] N = R.Modulus.ToByteArrayUnsigned(), E = R.Exponent.ToByteArrayUnsigned();
+				if (Secret is RsaPrivateCrtKeyParameters S)
+				{
+					byte[] D = S.Exponent.ToByteArrayUnsigned(), P = S.P.ToByteArrayUnsigned(), Q = S.Q.ToByteArrayUnsigned();
+					byte[] DP = S.DP.ToByteArrayUnsigned(), DQ = S.DQ.ToByteArrayUnsigned(), QInv = S.QInv.ToByteArrayUnsigned();
+					for (int Pass = 0; Pass < 2; Pass++)
+						if (!Result.EncodePrivateKey(N, 0, N.Length, E, 0, E.Length, D, 0, D.Length, P, 0, P.Length, Q, 0, Q.Length, DP, 0, DP.Length, DQ, 0, DQ.Length, QInv, 0, QInv.Length, ref Blob, 0, ref Size))
+							Blob = new byte[Size];
+					Result.LoadSecret(Blob, 0, Size);
+				}
+				else
+					Result.LoadPublic(N, 0, N.Length, E, 0, E.Length);
+				return Result;
+			}
+			if (Public is DsaPublicKeyParameters K)
+			{
+				TElDSAKeyMaterial Result = new TElDSAKeyMaterial();
+				byte[] P = K.Parameters.P.ToByteArrayUnsigned(), Q = K.Parameters.Q.ToByteArrayUnsigned();
+				byte[] G = K.Parameters.G.ToByteArrayUnsigned(), Y = K.Y.ToByteArrayUnsigned();
+				if (Secret is DsaPrivateKeyParameters S)
+				{
+					byte[] X = S.X.ToByteArrayUnsigned();
+					for (int Pass = 0; Pass < 2; Pass++)
+						if (!Result.EncodePrivateKey(P, 0, P.Length, Q, 0, Q.Length, G, 0, G.Length, Y, 0, Y.Length, X, 0, X.Length, ref Blob, 0, ref Size))
+							Blob = new byte[Size];
+					Result.LoadSecret(Blob, 0, Size);
+				}
+				else
+					Result.ImportPublicKey(P, 0, P.Length, Q, 0, Q.Length, G, 0, G.Length, Y, 0, Y.Length);
+				return Result;
+			}
+			return null;
+		}
+
 		public virtual void SaveToStream(Stream Stream, bool Armor)
 		{
 			TElPGPKeyring.WritePackets(Stream, Armor, Key.GetEncoded());

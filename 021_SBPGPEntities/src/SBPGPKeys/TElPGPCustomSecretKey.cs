@@ -85,6 +85,15 @@ namespace SBPGPKeys
 			set { FPassphrase = value; }
 		}
 
+		/// <summary>
+		/// The key as RSA or DSA key material; unless PublicOnly, the private part is unlocked with
+		/// Passphrase and loaded too.
+		/// </summary>
+		public SBPublicKeyCrypto.TElPublicKeyMaterial ExportKeyMaterial(bool PublicOnly)
+		{
+			return TElPGPCustomPublicKey.ExportKeyMaterial(Key.PublicKey.GetKey(), PublicOnly ? null : GetPrivateKey().Key);
+		}
+
 		public virtual void SaveToStream(Stream Stream, bool Armor)
 		{
 			TElPGPKeyring.WritePackets(Stream, Armor, Key.GetEncoded());

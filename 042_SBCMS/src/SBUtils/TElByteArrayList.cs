@@ -43,5 +43,15 @@ namespace SBUtils
 		{
 			FItems.Clear();
 		}
+
+		public void Delete(int Index)
+		{
+			FItems.RemoveAt(Index);
+		}
+
+		public void Insert(int Index, byte[] Value)
+		{
+			FItems.Insert(Index, Value);
+		}
 	}
 }

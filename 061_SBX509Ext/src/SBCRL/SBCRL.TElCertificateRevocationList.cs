@@ -1194,7 +1194,7 @@ namespace SBCRL {
 
     public int Count => GetCount();
 
-    public TElCRLExtensions Extensions {
+    public override TElCRLExtensions Extensions {
         get {
             return FExtensions;
         }

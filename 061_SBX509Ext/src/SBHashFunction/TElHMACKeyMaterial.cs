@@ -6,7 +6,7 @@ namespace SBHashFunction
 	/// Defines the key material for HMAC hash functions.
 	/// </summary>
 	[StructLayoutAttribute(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElHMACKeyMaterial : SBCustomCrypto.TElKeyMaterial
+	public partial class TElHMACKeyMaterial : SBCustomCrypto.TElKeyMaterial
 	{
 		/// <summary>
 		/// The key is created by or handed to a provider and is given back to its own provider on

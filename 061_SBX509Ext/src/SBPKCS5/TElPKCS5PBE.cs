@@ -7,11 +7,12 @@ namespace SBPKCS5
 	/// Represents a PBE algorithm.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElPKCS5PBE
+	public partial class TElPKCS5PBE
 	{
 		private const int SB_ALGORITHM_CNT_DES = 28674;
 		private const int SB_ALGORITHM_CNT_3DES = 28675;
 		private const int SB_ALGORITHM_CNT_RC2 = 28676;
+		private const int SB_ALGORITHM_CNT_AES128 = 28677;
 		private const int SB_ALGORITHM_DGST_SHA1 = 28929;
 		private const int SB_ALGORITHM_HMAC_SHA1 = 29441;
 		private const int SB_PKCS5_KDF_PBKDF1 = 29265;
@@ -646,7 +647,7 @@ namespace SBPKCS5
 
 		private byte[] PRF(string Password, byte[] Salt)
 		{
-			if (FPseudoRandomFunction == SB_PKCS5_PRF_HMAC_SHA1)
+			if (FPseudoRandomFunction >= SB_PKCS5_PRF_HMAC_SHA1 && FPseudoRandomFunction <= SB_PKCS5_PRF_HMAC_SHA1 + 4)
 				return PRFHMACSHA1(Password, Salt);
 
 			throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(FPseudoRandomFunction)));
@@ -659,7 +660,7 @@ namespace SBPKCS5
 			HK = new SBHashFunction.TElHMACKeyMaterial((SBCryptoProv.TElCustomCryptoProvider)null);
 			HK.Key = SBUtils.__Global.BytesOfString(Password);
 
-			Hash = new SBHashFunction.TElHashFunction(SB_ALGORITHM_HMAC_SHA1, HK);
+			Hash = new SBHashFunction.TElHashFunction(FPseudoRandomFunction, HK);
 			Hash.Update(Salt, 0, (Salt != null) ? Salt.Length : 0);
 			byte[] Result = Hash.Finish();
 
@@ -720,6 +721,11 @@ namespace SBPKCS5
 						FKeyLength = 16;
 						FSymmetricAlgorithm = (byte[])SBConstants.__Global.SB_OID_RC2_CBC;
 						FAlgorithm = SB_ALGORITHM_CNT_RC2;
+						break;
+					case SB_ALGORITHM_CNT_AES128:
+						FKeyLength = 16;
+						FSymmetricAlgorithm = (byte[])SBConstants.__Global.SB_OID_AES128_CBC;
+						FAlgorithm = SB_ALGORITHM_CNT_AES128;
 						break;
 					default:
 						throw new EElPKCS5UnsupportedError(string.Format("Unsupported algorithm: {0}", SBStrUtils.__Global.IntToStr(StreamAlg)));

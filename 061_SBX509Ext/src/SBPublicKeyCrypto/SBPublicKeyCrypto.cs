@@ -37,6 +37,10 @@ namespace SBPublicKeyCrypto
 		public EElPublicKeyCryptoError(string Message, int Code, int Fake = 0) : base(Message, Code, Fake)
 		{
 		}
+
+		public EElPublicKeyCryptoError(int ErrorCode, string Message) : base(ErrorCode, Message)
+		{
+		}
     }
     /// <summary>
     /// Derives from EElPublicKeyCryptoError, so a handler for the general public-key error also

@@ -5,7 +5,7 @@ using System;
 /// <summary>
 /// Triple DES symmetric cipher.
 /// </summary>
-public class TEl3DESSymmetricCrypto : TElSymmetricCrypto {
+public partial class TEl3DESSymmetricCrypto : TElSymmetricCrypto {
     /// <summary>
     /// The default constructor uses 28675, the same ID set by the mode-only constructor.
     /// </summary>

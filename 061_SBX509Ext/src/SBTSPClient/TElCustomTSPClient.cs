@@ -20,7 +20,7 @@ namespace SBTSPClient
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	[ToolboxItem(false)]
-	public abstract class TElCustomTSPClient:TElTSPClass
+	public abstract partial class TElCustomTSPClient:TElTSPClass
 	{
 		private const byte ASN1_INTEGER = 2;
 		private const byte ASN1_BIT_STRING = 3;

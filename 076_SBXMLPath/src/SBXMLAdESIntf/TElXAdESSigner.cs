@@ -365,7 +365,7 @@ namespace SBXMLAdESIntf
             if (FSigningCertificates != null)
             {
                 for (i = 0; i <= FSigningCertificates.Count - 1; i++)
-                    SSP_0.SigningCertificate.AddCertificate(FSigningCertificates.Certificates[i], FXAdESVersion);
+                    SSP_0.SigningCertificate.AddCertificate(FSigningCertificates.get_Certificates(i), FXAdESVersion);
             }
         }
 

@@ -9,7 +9,6 @@ using SBX509;
 using SBHashFunction;
 using SBRandom;
 using SBPGPKeys;
-using SBBlackbox;
 using SBStrUtils;
 using SBXMLSec;
 using SBUtils;

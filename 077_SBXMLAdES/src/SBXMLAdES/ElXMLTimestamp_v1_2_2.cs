@@ -278,7 +278,7 @@ namespace SBXMLAdES
             h_alg_id = ParseTimestampMessageImprint(Info, ref tsphash);
             if (h_alg_id == 0)
                 return result;
-            hashfun = new TElHashFunction(h_alg_id, null, Manager, Prov);
+            hashfun = new TElHashFunction(h_alg_id, (SBCryptoProv.TElCPParameters)null, Manager, Prov);
             try
             {
                 for (int i = 0, stop_ = FIncludes.Count - 1; i <= stop_; i++)
@@ -326,7 +326,7 @@ namespace SBXMLAdES
                     return result;
                 }
 
-                hashfun = new TElHashFunction(TSPClient.HashAlgorithm, null, Manager, Prov);
+                hashfun = new TElHashFunction(TSPClient.HashAlgorithm, (SBCryptoProv.TElCPParameters)null, Manager, Prov);
                 try
                 {
                     for (int i = 0, stop_ = FIncludes.Count - 1; i <= stop_; i++)

@@ -4,7 +4,6 @@ using SBSharedResource;
 using System.Collections;
 
 
-using SBSimpleX509;
 using SBStrUtils;
 using SBXMLUtils;
 using SBRDN;

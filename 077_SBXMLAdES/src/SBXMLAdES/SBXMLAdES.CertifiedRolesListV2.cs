@@ -8,21 +8,10 @@ using SBStrUtils;
 using SBX509;
 using SBPKCS7;
 using SBXMLDefs;
-using SBCryptoProvider;
 using SBHTTPSClient;
-using SBHTTPServer;
-using SBHTTPConnectionServer;
-using SBHTTPSConnectionServer;
-using SBHTTPTypes;
-using SBProxy;
-using SBLDAP;
-using SBTSPProtocol;
 using SBTSPClient;
 using TimeSpan = System.TimeSpan;
-using SBCRLCommon;
-using SBLDAPClient;
 using SBOCSPCommon;
-using SBSecureBlackbox;
 using SBXMLSec;
 
 namespace SBXMLAdES
@@ -226,7 +215,7 @@ namespace SBXMLAdES
 						// they are skipped.
 						if (FCerts[tempI] != null)
 						{
-							((TSBDisposableBase)(FCerts[tempI] as TElX509Certificate)).Free();
+							(FCerts[tempI] as TElX509Certificate).Free();
 							FCerts[tempI] = null;
 						}
 

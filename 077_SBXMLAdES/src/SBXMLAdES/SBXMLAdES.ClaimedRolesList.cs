@@ -7,21 +7,10 @@ using SBStrUtils;
 using SBX509;
 using SBPKCS7;
 using SBXMLDefs;
-using SBCryptoProvider;
 using SBHTTPSClient;
-using SBHTTPServer;
-using SBHTTPConnectionServer;
-using SBHTTPSConnectionServer;
-using SBHTTPTypes;
-using SBProxy;
-using SBLDAP;
-using SBTSPProtocol;
 using SBTSPClient;
 using TimeSpan = System.TimeSpan;
-using SBCRLCommon;
-using SBLDAPClient;
 using SBOCSPCommon;
-using SBSecureBlackbox;
 using SBXMLSec;
 
 namespace SBXMLAdES

@@ -2,44 +2,19 @@ using System;
 using System.Collections;
 using System.Runtime;
 using SBXMLDefs;
-using SBSystemCompat;
 using SBUtils;
 using SBXMLSec;
 using SBConstants;
-using SBHTTPSConnection;
 using SBX509;
 using SBXMLCore;
-using SBX509Intf;
 using SBStrUtils;
-using SBCustomCertStorageExImp;
-using SBCustomCertStorageInt;
-using SBCustomCertStorageExIntf;
-using SBLDAPUtils;
 using SBPKCS12;
 using SBCRL;
 using SBOCSPCommon;
-using SBOCSPCommonExt;
-using SBOCSPRequest;
 using SBOCSPClient;
 using SBTSPClient;
-using SBLDAPStorage;
 using SBPKCS7;
 using SBASN1Tree;
-using SBHTTPS;
-using SBBlackbox;
-using SBHTTPTransportClientExIntf;
-using SBHTTPTransportClientEx;
-using SBHTTPURLTransportControllerIntf;
-using SBHTTPURLTransportController;
-using SBHTTPRequestsIntf;
-using SBHTTPRequests;
-using SBHTTPConstants;
-using SBHTTPAuthenticatorIntf;
-using SBHTTPAuthenticator;
-using SBHTTPClientIntf;
-using SBHTTPClient;
-using SBStrUtilsCore;
-using SBCRLCommon;
 using SBCrypto;
 using SBSHA;
 
@@ -91,6 +66,7 @@ namespace SBXMLAdES
         public const short xrttNone = 3;
         
         public const short XAdESVersion_111 = XAdES_v1_1_1;
+        public const short XAdESVersion_132 = XAdES_v1_3_2;
         public const string XMLAdES_111_NS = "http://uri.etsi.org/01903/v1.1.1#";
         public const string XMLAdES_122_NS = "http://uri.etsi.org/01903/v1.2.2#";
         public const string XMLAdES_132_NS = "http://uri.etsi.org/01903/v1.3.2#";
@@ -751,7 +727,7 @@ namespace SBXMLAdES
         public override void Assign(TElXMLAdESElement Source)
         {
             if (!(Source is TElXMLAnyType)) 
-                throw new EElXMLAdESError(726275, SXMLInvalidTypeCast);
+                throw new EElXMLAdESError(726275, __Global.SXMLInvalidTypeCast);
             
             base.Assign(Source);
             object Obj = FValue;

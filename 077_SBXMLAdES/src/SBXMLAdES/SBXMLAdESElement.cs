@@ -2,7 +2,6 @@ using System;
 
 using SBUtils;
 using SBXMLCore;
-using SBXMLEncUtils;
 using SBXMLDefs;
 using SBXMLUtils;
 using SBXMLAdES;

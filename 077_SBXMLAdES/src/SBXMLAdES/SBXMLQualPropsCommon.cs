@@ -473,7 +473,7 @@ namespace SBXMLAdES
 			{
 				try
 				{
-					Digest = new SBHashFunction.TElHashFunction(XMLSec.DigestMethodToHashAlgorithm(XMLSec.URIToDigestMethod(CertDigest.DigestMethod)), null);
+					Digest = new SBHashFunction.TElHashFunction(XMLSec.DigestMethodToHashAlgorithm(XMLSec.URIToDigestMethod(CertDigest.DigestMethod)), (SBCryptoProv.TElCustomCryptoProvider)null);
 					try
 					{
 						Digest.Update(Cert.CertificateBinary, 0, Cert.CertificateSize);
@@ -503,7 +503,7 @@ namespace SBXMLAdES
 
 			// Issuer names are compared leniently as strings, so small formatting differences in
 			// the RDN do not prevent a match.
-			if (SBRDN.NonstrictCompareRDNAsStrings(IssuerSerial.IssuerRDN, Cert.IssuerRDN))
+			if (SBRDN.__Global.NonstrictCompareRDNAsStrings(IssuerSerial.IssuerRDN, Cert.IssuerRDN))
 			{
 				// In liberal mode an empty serial in the identifier matches any serial number; in
 				// strict mode it must equal the certificate's serial.
@@ -751,7 +751,7 @@ namespace SBXMLAdES
 					TempCertID.CertDigest.DigestValue = SBUtils.__Global.DigestToBinary128(ACertificate.GetHashMD5());
 				else
 				{
-					ADigest = new SBHashFunction.TElHashFunction(XMLSec.DigestMethodToHashAlgorithm(DigestMethod), null);
+					ADigest = new SBHashFunction.TElHashFunction(XMLSec.DigestMethodToHashAlgorithm(DigestMethod), (SBCryptoProv.TElCustomCryptoProvider)null);
 					try
 					{
 						ADigest.Update(ACertificate.CertificateBinary, 0, ACertificate.CertificateSize);
@@ -1051,7 +1051,7 @@ namespace SBXMLAdES
 				{
 					// The URI is mapped to a numeric digest method and then to a hash algorithm;
 					// an unsupported URI fails here and is caught below.
-					ADigest = new SBHashFunction.TElHashFunction(XMLSec.DigestMethodToHashAlgorithm(XMLSec.URIToDigestMethod(CertDigest.DigestMethod)), null);
+					ADigest = new SBHashFunction.TElHashFunction(XMLSec.DigestMethodToHashAlgorithm(XMLSec.URIToDigestMethod(CertDigest.DigestMethod)), (SBCryptoProv.TElCustomCryptoProvider)null);
 					try
 					{
 						ADigest.Update(Cert.CertificateBinary, 0, Cert.CertificateSize);

@@ -15,14 +15,9 @@ using SBMessages;
 using SBBlowfish;
 using SBAES;
 using SBASN1Tree;
-using SBLDAPClient;
-using SBPubKeyCommon;
 using SBCrypto;
-using SBURI;
-using SBUTF16;
 using SBXMLCore;
 using SBXMLTransform;
-using SBXMLTransformC14N;
 using SBXMLDefs;
 
 namespace SBXMLAdES

@@ -5,8 +5,6 @@ using SBHashFunction;
 using SBCryptoProv;
 using SBTSPCommon;
 using SBTSPClient;
-using SBBinaryConversion;
-using SBCertificate;
 using SBXMLCore;
 using SBXMLDefs;
 using static SBUtils.__Global;

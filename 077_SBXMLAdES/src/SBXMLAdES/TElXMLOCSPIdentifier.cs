@@ -3,7 +3,6 @@ using SBUtils;
 using SBSharedResource;
 
 
-using SBSimpleX509;
 using SBStrUtils;
 using SBXMLUtils;
 using SBXMLDefs;

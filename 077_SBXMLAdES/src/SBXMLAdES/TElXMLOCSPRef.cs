@@ -3,7 +3,6 @@ using SBUtils;
 using SBSharedResource;
 
 
-using SBSimpleX509;
 using SBXMLUtils;
 using SBStrUtils;
 using SBXMLDefs;

@@ -12,13 +12,9 @@ using SBMessages;
 using SBBlowfish;
 using SBAES;
 using SBASN1Tree;
-using SBPubKeyCommon;
 using SBCrypto;
-using SBURI;
-using SBUTF16;
 using SBXMLCore;
 using SBXMLTransform;
-using SBXMLTransformC14N;
 using SBXMLDefs;
 using SBXMLSec;
 

@@ -1,6 +1,5 @@
 using System;
 using SBUtils;
-using SBSimpleSymbolDefinitions;
 
 using SBStrUtils;
 using SBXMLDefs;

@@ -2,7 +2,6 @@ using System;
 using SBXMLCore;
 using SBUtils;
 using SBHashFunction;
-using SBCertificate;
 using SBCryptoProv;
 using SBTSPCommon;
 using SBTSPClient;
@@ -10,10 +9,8 @@ using SBX509;
 using SBXMLDefs;
 using SBConstants;
 using SBStrUtils;
-using SBBinaryConversion;
 using SBXMLSec;
 using SBXMLUtils;
-using SBXMLAdESCommon;
 using static SBUtils.__Global;
 using static SBStrUtils.__Global;
 using static SBXMLSec.__Global;
@@ -300,7 +297,7 @@ namespace SBXMLAdES
                 if (hashOID == 0)
                     return false;
 
-                TElHashFunction hash = new TElHashFunction(hashOID, null, Manager, Prov);
+                TElHashFunction hash = new TElHashFunction(hashOID, (SBCryptoProv.TElCPParameters)null, Manager, Prov);
                 try
                 {
                     // Entries are fed in list order and empty ones are skipped, so reordering the
@@ -356,7 +353,7 @@ namespace SBXMLAdES
                 if (TSPClient == null)
                     return 0;
 
-                TElHashFunction hash = new TElHashFunction(TSPClient.HashAlgorithm, null, Manager, Prov);
+                TElHashFunction hash = new TElHashFunction(TSPClient.HashAlgorithm, (SBCryptoProv.TElCPParameters)null, Manager, Prov);
 
                 try
                 {

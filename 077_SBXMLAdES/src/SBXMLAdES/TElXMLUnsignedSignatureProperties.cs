@@ -1,15 +1,11 @@
 using System;
 using SBAES;
-using SBCertChainValid;
 using SBCustomCertStorage;
 using SBPublicKeyCrypto;
-using SBRTO;
-using SBRevocationCommon;
 using SBSHA;
 using SBStrUtils;
 using SBUtils;
 using SBX509;
-using SBXMLAdESCore;
 using SBXMLCore;
 using SBXMLDefs;
 using SBXMLSec;

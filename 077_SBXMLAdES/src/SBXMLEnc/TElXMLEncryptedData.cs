@@ -1,4 +1,3 @@
-using SBBase64;
 using SBUtils;
 using System;
 

@@ -1,14 +1,11 @@
 using System;
 
 using SBUtils;
-using SBXML;
 using SBXMLDefs;
 using SBXMLSec;
 using SBXMLCore;
 using SBXMLSOAPCore;
-using SBXMLSecCore;
 using SBSharedResource;
-using SBWideStrings;
 
 namespace SBXMLSOAP
 {

@@ -500,7 +500,7 @@ namespace SBXMLSec
                     if ((KeyData as TElXMLKeyInfoPGPData).FSecretKey is SBPGPKeys.TElPGPSecretKey)
                         publicKey = ((KeyData as TElXMLKeyInfoPGPData).FSecretKey as SBPGPKeys.TElPGPSecretKey).PublicKey;
                     else if ((KeyData as TElXMLKeyInfoPGPData).FSecretKey is SBPGPKeys.TElPGPSecretSubkey)
-                        publicKey = ((KeyData as TElXMLKeyInfoPGPData).FSecretKey as SBPGPKeys.TElPGPSecretSubkey).PublicKey;
+                        publicKey = ((SBPGPKeys.TElPGPCustomSecretKey)(KeyData as TElXMLKeyInfoPGPData).FSecretKey as SBPGPKeys.TElPGPSecretSubkey).PublicKey;
                     else
                         publicKey = null;
                 }

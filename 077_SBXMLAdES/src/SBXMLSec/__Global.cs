@@ -245,7 +245,7 @@ namespace SBXMLSec
 			bufLen = (int)((Buf != null) ? Buf.Length : 0);
 			// An unknown digest code throws here, before any hash object exists, so the finally
 			// block never runs with a null hash.
-			SBHashFunction.TElHashFunction hash = new SBHashFunction.TElHashFunction(DigestMethodToHashAlgorithm(aMethod), null, Manager, Prov);
+			SBHashFunction.TElHashFunction hash = new SBHashFunction.TElHashFunction(DigestMethodToHashAlgorithm(aMethod), (TElCPParameters)null, Manager, Prov);
 			try
 			{
 				if (bufLen > 0)
@@ -304,7 +304,7 @@ namespace SBXMLSec
 		{
 			byte[] result = null;
 			SBUtils.__Global.SetLength(ref result, 0);
-			SBHashFunction.TElHashFunction hash = new SBHashFunction.TElHashFunction(DigestMethodToHashAlgorithm(aMethod), null, Manager, Prov);
+			SBHashFunction.TElHashFunction hash = new SBHashFunction.TElHashFunction(DigestMethodToHashAlgorithm(aMethod), (TElCPParameters)null, Manager, Prov);
 			try
 			{
 				hash.UpdateStream(Stream, Count);

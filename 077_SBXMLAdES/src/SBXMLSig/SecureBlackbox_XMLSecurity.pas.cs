@@ -588,6 +588,7 @@ namespace SBXMLSec
 		RFC = 0,
 		DotNET = 1,
 		Custom = 2,
+		ASN1 = 3,
 	}
 
 	public delegate void TSBXMLFormatElementEvent(

@@ -1,6 +1,5 @@
 using System;
 using SBXMLCore;
-using SBXMLSecurityCore;
 using SBUtils;
 using SBEncoding;
 using SBXMLDefs;

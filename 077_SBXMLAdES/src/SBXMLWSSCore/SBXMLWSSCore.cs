@@ -596,15 +596,15 @@ namespace SBXMLWSSCore
 		public static string WSSETokenTypeToURI(TSBXMLWSSETokenType TokenType)
 		{
 			string result = "";
-			if (TokenType == TSBXMLWSSETokenType.sbwstX509v3)
+			if (TokenType == TSBXMLWSSETokenType.X509v3)
 			{
 				result = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3";
 			}
-			else if (TokenType == TSBXMLWSSETokenType.sbwstPKCS7)
+			else if (TokenType == TSBXMLWSSETokenType.PKCS7)
 			{
 				result = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#PKCS7";
 			}
-			else if (TokenType == TSBXMLWSSETokenType.sbwstX509PKIPathv1)
+			else if (TokenType == TSBXMLWSSETokenType.X509PKIPathv1)
 			{
 				result = "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509PKIPathv1";
 			}

@@ -1,0 +1,12 @@
+namespace SBCRL
+{
+	public abstract partial class TElAbstractCRL
+	{
+		public abstract TElCRLExtensions Extensions { get; }
+
+		public void Free()
+		{
+			Dispose();
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace SBPublicKeyCrypto
+{
+	public partial class TElRSAKeyMaterial
+	{
+		/// <summary>
+		/// With no provider given, the one the manager picks for RSA.
+		/// </summary>
+		public TElRSAKeyMaterial(SBCryptoProv.TElCustomCryptoProviderManager Manager, SBCryptoProv.TElCustomCryptoProvider Prov)
+			: this(Prov ?? ((Manager != null) ? Manager.GetSuitableProvider(0x7401, 0) : null))
+		{
+		}
+	}
+}

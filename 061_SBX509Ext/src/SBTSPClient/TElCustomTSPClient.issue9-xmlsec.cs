@@ -1,0 +1,10 @@
+namespace SBTSPClient
+{
+	public abstract partial class TElCustomTSPClient
+	{
+		public void Free()
+		{
+			Dispose();
+		}
+	}
+}
