@@ -182,7 +182,7 @@ namespace SBSAMLIdentityProvider
                     {
                         Result = new TElSAMLAttributeElement();
                         Result.Name = "IDPEmail";
-                        Result.get_Values(Result.AddValue()).Value = Rec.Email;
+                        Result[Result.AddValue()].Value = Rec.Email;
                     };
                 }
                 finally
@@ -218,7 +218,7 @@ namespace SBSAMLIdentityProvider
                     Rec = FDict.GetItem(ID) as TElSAMLIDRecord;
                     if (Rec != null)
                     {
-                        Rec.Email = Attribute.get_Values(0).Value;
+                        Rec.Email = Attribute[0].Value;
                         Result = true;
                     };
                 }

@@ -235,17 +235,17 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
         if (CertStor.Count == 0)
           throw new EElSAMLError("Metadata: wrong KeyDescriptor element");
         
-        if (KDit.Use == TSBSAMLKeyDescriptorUse.kduEncryption)
+        if (KDit.Use == TSBSAMLKeyUse.skuEncryption)
         {
           __fenter.SetEncryptionCertificate(CertStor.get_Certificates(0));
         }
         else
-        if (KDit.Use == TSBSAMLKeyDescriptorUse.kduSigning)
+        if (KDit.Use == TSBSAMLKeyUse.skuSigning)
         {
           __fenter.SetSigningCertificate(CertStor.get_Certificates(0));
         }
         else
-        if (KDit.Use == TSBSAMLKeyDescriptorUse.kduBoth)
+        if (KDit.Use == TSBSAMLKeyUse.skuNone)
         {
           __fenter.SetEncryptionCertificate(CertStor.get_Certificates(0));
           __fenter.SetSigningCertificate(CertStor.get_Certificates(0));

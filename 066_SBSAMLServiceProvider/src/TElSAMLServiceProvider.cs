@@ -2250,13 +2250,13 @@ namespace SBSAMLServiceProvider
 					if (CertStorage.Count == 0)
 						throw new EElSAMLSPError("Metadata: wrong KeyDescriptor element");
 					
-					if (Key.Use == TSBSAMLKeyUse.kuEncryption)
+					if (Key.Use == TSBSAMLKeyUse.skuEncryption)
 						SetIDPEncryptionCertificate(CertStorage.get_Certificates(0));
 					else
-					if (Key.Use == TSBSAMLKeyUse.kuSigning)
+					if (Key.Use == TSBSAMLKeyUse.skuSigning)
 						SetIDPSigningCertificate(CertStorage.get_Certificates(0));
 					else
-					if (Key.Use == TSBSAMLKeyUse.kuBoth)
+					if (Key.Use == TSBSAMLKeyUse.skuNone)
 					{
 						SetIDPEncryptionCertificate(CertStorage.get_Certificates(0));
 						SetIDPSigningCertificate(CertStorage.get_Certificates(0));
@@ -3175,7 +3175,7 @@ namespace SBSAMLServiceProvider
 				if (FSigningCertificate != null)
 				{
 					Key = new TElSAMLKeyDescriptorElement();
-					Key.Use = TSBSAMLKeyUse.kuSigning;
+					Key.Use = TSBSAMLKeyUse.skuSigning;
 					Key.Init(FSigningCertificate);
 					SP.KeyDescriptors.Add(Key);
 				}
@@ -3183,7 +3183,7 @@ namespace SBSAMLServiceProvider
 				if (FEncryptionCertificate != null)
 				{
 					Key = new TElSAMLKeyDescriptorElement();
-					Key.Use = TSBSAMLKeyUse.kuEncryption;
+					Key.Use = TSBSAMLKeyUse.skuEncryption;
 					Key.Init(FEncryptionCertificate);
 					SP.KeyDescriptors.Add(Key);
 				}

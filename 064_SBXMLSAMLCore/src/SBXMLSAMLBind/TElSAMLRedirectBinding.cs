@@ -5,7 +5,6 @@ using SBUtils;
 using SBXMLUtils;
 using SBXMLSAMLCore;
 using SBStringList;
-using SBXML;
 using SBXMLCore;
 using SBPublicKeyCrypto;
 using SBEncoding;
