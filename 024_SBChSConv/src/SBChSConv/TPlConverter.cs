@@ -42,15 +42,6 @@ namespace SBChSConv
 			Dest = EncodingOf(FDstCharsetName).GetBytes(EncodingOf(FSrcCharsetName).GetString(Source));
 		}
 
-		/// <summary>Converts an ANSI string (one character per byte).</summary>
-		public void Convert(string Source, ref byte[] Dest, int Flags)
-		{
-			byte[] B = new byte[Source == null ? 0 : Source.Length];
-			for (int i = 0; i < B.Length; i++)
-				B[i] = (byte)Source[i];
-			Convert(B, ref Dest, Flags);
-		}
-
 		public string SrcCharsetName { get { return FSrcCharsetName; } set { FSrcCharsetName = value; } }
 
 		public string DstCharsetName { get { return FDstCharsetName; } set { FDstCharsetName = value; } }

@@ -4,6 +4,9 @@ namespace SBUtils
 {
 	public static partial class __Global
 	{
+		/// <summary>The status code of an operation that succeeded.</summary>
+		public const int ERROR_SUCCESS = 0;
+
 		static readonly DateTime G_UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Unspecified);
 
 		public static DateTime UnixTimeToDateTime(long UnixTime)
@@ -43,15 +46,10 @@ namespace SBUtils
 			return S;
 		}
 
-		/// <summary>The bytes as an ANSI string: one character per byte.</summary>
-		public static string AnsiStringOfBytes(byte[] A)
+		/// <summary>The bytes as an ANSI string, which is held as bytes: the bytes themselves.</summary>
+		public static byte[] AnsiStringOfBytes(byte[] A)
 		{
-			if (A == null)
-				return "";
-			char[] C = new char[A.Length];
-			for (int i = 0; i < A.Length; i++)
-				C[i] = (char)A[i];
-			return new string(C);
+			return A;
 		}
 	}
 }

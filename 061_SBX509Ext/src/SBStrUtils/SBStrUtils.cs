@@ -579,9 +579,10 @@ namespace SBStrUtils
 			return (Path ?? "").Trim('/', '\\');
 		}
 
+		/// <summary>An archive path in the form ZIP names use: forward slashes.</summary>
 		public static string ZipPathReverseSlashes(string Path)
 		{
-			return (Path ?? "").Replace('/', '\\');
+			return (Path ?? "").Replace('\\', '/');
 		}
 
 		/// <summary>

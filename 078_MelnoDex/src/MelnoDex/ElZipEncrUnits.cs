@@ -211,6 +211,59 @@ namespace MelnoDex
             FHeaderRead = false;
         }
 
+        /// <summary>
+        /// The first 12 bytes are the encrypted header: once all are in, passwords are tried until
+        /// its last byte matches the CRC-32's top byte (the time's high byte for entries with a
+        /// data descriptor); the rest is decrypted and passed on.
+        /// </summary>
+        public override void ProcessBlock(System.Byte[] Buffer, System.Int32 Index, ref System.Int32 Size)
+        {
+            System.Int32 Start = Index;
+            if (!FHeaderRead)
+            {
+                System.Int32 Take = System.Math.Min(12 - FHeaderData.Length, Size);
+                FHeaderData = SBUtils.__Global.SBConcatArrays(FHeaderData, SBUtils.__Global.Copy(Buffer, Index, Take));
+                Start += Take;
+                if (FHeaderData.Length < 12)
+                {
+                    return;
+                }
+
+                System.Byte Check = (this.ProcessingEntry.Flags & 8u) != 0 ? (System.Byte)(this.ProcessingEntry.Attributes.RawLastModTime >> 8) : (System.Byte)(this.ProcessingEntry.CRC32 >> 24);
+                System.Byte[] Header = new System.Byte[12];
+                while (true)
+                {
+                    System.String Passphrase = "";
+                    System.Boolean Cancel = false;
+                    DoPasswordNeeded(this.ProcessingEntry, ref Passphrase, ref Cancel);
+                    System.Byte[] PasswordBytes = SBUtils.__Global.BytesOfString(Passphrase);
+                    SBZipUtils.__Global.ZipInitializeEncryption(ref FCtx);
+                    SBZipUtils.__Global.ZipUpdateKeys(ref FCtx, PasswordBytes, 0, PasswordBytes.Length);
+                    SBZipUtils.__Global.ZipDecrypt(ref FCtx, FHeaderData, 0, 12, ref Header, 0);
+                    System.Byte Stored = this.ProcessingEntry.VersionToExtract >= 20u || (this.ProcessingEntry.Flags & 8u) != 0 ? Header[11] : Header[10];
+                    if (FIgnorePasswordCheck || Stored == Check)
+                    {
+                        break;
+                    }
+
+                    if (Cancel)
+                    {
+                        throw new EElZipError(124937, "Invalid password");
+                    }
+                }
+
+                FHeaderRead = true;
+            }
+
+            System.Int32 Count = Index + Size - Start;
+            if (Count > 0)
+            {
+                System.Byte[] OutputBuffer = new System.Byte[Count];
+                SBZipUtils.__Global.ZipDecrypt(ref FCtx, Buffer, Start, Count, ref OutputBuffer, 0);
+                DoOutputData(OutputBuffer, 0, Count);
+            }
+        }
+
         public override void FinalizeProcessing()
         {
             base.FinalizeProcessing();
@@ -332,6 +385,84 @@ namespace MelnoDex
         }
 
         /// <summary>
+        /// A cipher of the archive algorithm id keyed with Key and the block-sized start of IV,
+        /// with PKCS#5 padding when Pad is set (stream ciphers take none).
+        /// </summary>
+        protected SBSymmetricCrypto.TElSymmetricCrypto ZipCipher(System.UInt32 Algorithm, System.Byte[] Key, System.Byte[] IV, System.Boolean Pad)
+        {
+            SBSymmetricCrypto.TElSymmetricCrypto Result = ZipCipherInstance(Algorithm);
+            if (Result == null)
+            {
+                throw new EElZipError(124933, "Encryption algorithm is not supported");
+            }
+
+            SBSymmetricCrypto.TElSymmetricKeyMaterial KeyMaterial = new SBSymmetricCrypto.TElSymmetricKeyMaterial((SBCryptoProv.TElCustomCryptoProvider)null);
+            KeyMaterial.Key = Key;
+            if (!Result.IsStreamCipher)
+            {
+                KeyMaterial.IV = SBUtils.__Global.Copy(IV, 0, System.Math.Min(Result.BlockSize, IV.Length));
+            }
+
+            Result.KeyMaterial = KeyMaterial;
+            Result.Padding = Pad && !Result.IsStreamCipher ? SBSymmetricCrypto.TSBSymmetricCipherPadding.cpPKCS5 : SBSymmetricCrypto.TSBSymmetricCipherPadding.cpNone;
+            return Result;
+        }
+
+        /// <summary>En- or decrypts a whole buffer in one go.</summary>
+        protected System.Byte[] ZipCrypt(System.UInt32 Algorithm, System.Byte[] Key, System.Byte[] IV, System.Boolean Pad, System.Byte[] Data, System.Boolean Encrypt)
+        {
+            SBSymmetricCrypto.TElSymmetricCrypto Cipher = ZipCipher(Algorithm, Key, IV, Pad);
+            System.Byte[] Result = new System.Byte[Data.Length + 64];
+            System.Int32 Size = Result.Length;
+            if (Encrypt)
+            {
+                Cipher.Encrypt(Data, 0, Data.Length, ref Result, 0, ref Size);
+            }
+            else
+            {
+                Cipher.Decrypt(Data, 0, Data.Length, ref Result, 0, ref Size);
+            }
+
+            // without padding the output is as long as the input
+            return SBUtils.__Global.Copy(Result, 0, Pad ? Size : Data.Length);
+        }
+
+        /// <summary>
+        /// The data cipher of strong encryption: it goes on from the validation data under the same
+        /// key, as one CBC chain (a block cipher starts from the validation data's last block, a
+        /// stream cipher runs past it), with PKCS#5 padding at the end.
+        /// </summary>
+        protected SBSymmetricCrypto.TElSymmetricCrypto ZipDataCipher(System.UInt32 Algorithm, System.Byte[] Key, System.Byte[] IV, System.Byte[] Validation, System.Boolean Encrypt)
+        {
+            SBSymmetricCrypto.TElSymmetricCrypto Result = ZipCipher(Algorithm, Key, IV, true);
+            if (!Result.IsStreamCipher)
+            {
+                Result = ZipCipher(Algorithm, Key, SBUtils.__Global.Copy(Validation, Validation.Length - Result.BlockSize, Result.BlockSize), true);
+            }
+
+            System.Byte[] Skipped = new System.Byte[Validation.Length + 64];
+            System.Int32 Size = Skipped.Length;
+            if (Encrypt)
+            {
+                Result.InitializeEncryption();
+                if (Result.IsStreamCipher)
+                {
+                    Result.EncryptUpdate(new System.Byte[Validation.Length], 0, Validation.Length, ref Skipped, 0, ref Size);
+                }
+            }
+            else
+            {
+                Result.InitializeDecryption();
+                if (Result.IsStreamCipher)
+                {
+                    Result.DecryptUpdate(Validation, 0, Validation.Length, ref Skipped, 0, ref Size);
+                }
+            }
+
+            return Result;
+        }
+
+        /// <summary>
         /// Same password order as the decrypting unit: stored password, then the handler, then an
         /// empty passphrase with Cancel set.
         /// </summary>
@@ -357,6 +488,18 @@ namespace MelnoDex
         {
             SBUtils.__Global.ReleaseString(ref FPassword);
             base.Destroy();
+        }
+
+        public System.String Password
+        {
+            get
+            {
+                return FPassword;
+            }
+            set
+            {
+                FPassword = value;
+            }
         }
 
         public TSBZipPasswordNeededEvent OnPasswordNeeded

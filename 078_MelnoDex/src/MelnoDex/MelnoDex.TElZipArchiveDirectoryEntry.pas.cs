@@ -4,7 +4,6 @@ namespace MelnoDex
 	using SBArcBase;
 	using System.IO;
 	using SBUtils;
-	using SBArchiveReader;
 	using SBZipUtils;
 	using SBZipEntities;
 	using SBStrUtils;
@@ -35,6 +34,11 @@ namespace MelnoDex
 		protected internal string FFileNameLastComponent;
 		protected internal TElDictionary FEntriesDict;
 		protected internal TElDictionary FEntriesDictNoCase;
+		public const uint SB_ZIP_COMPRESSION_STORED = 0;
+		public const uint SB_ZIP_COMPRESSION_DEFLATED = 8;
+		public const uint SB_ZIP_COMPRESSION_DEFLATED64 = 9;
+		public const uint SB_ZIP_COMPRESSION_BZIP2 = 12;
+		public const uint SB_ZIP_COMPRESSION_LZMA = 14;
 		
 		/// <summary>
 		/// Frees each signature object before emptying the list, because the list is cleared, not
@@ -77,6 +81,11 @@ namespace MelnoDex
 			// the highest feature requirement met, so the order of the checks does not change the
 			// result.
 			if (CompressionMethod == 8 && curVersion < 20)
+			{
+				curVersion = 20;
+			}
+			// Traditional encryption needs 2.0, whose readers check one header byte only.
+			if (Encrypted && curVersion < 20)
 			{
 				curVersion = 20;
 			}
@@ -567,6 +576,12 @@ namespace MelnoDex
 			// The high byte of VersionMadeBy is the host system id; for example 0x031E gives 3,
 			// the Unix branch used above.
 			return (byte)(VersionMadeBy >> 8);
+		}
+
+		/// <summary>The host system (high byte of VersionMadeBy) whose attributes the entry keeps.</summary>
+		protected internal void SetFileAttributesCompatibility(byte Value)
+		{
+			VersionMadeBy = ((uint)Value << 8) | (VersionMadeBy & 0xFF);
 		}
 
 		protected internal uint GetCompressionMethod()

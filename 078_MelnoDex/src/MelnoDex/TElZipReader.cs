@@ -1,7 +1,6 @@
 using System;
 using MelnoDex;
 using SBZipEntities;
-using SBArcCommon;
 using SBCustomCertStorage;
 using SBHashFunction;
 using SBCryptoProv;
@@ -69,6 +68,7 @@ namespace MelnoDex
 		protected internal TSBZipPasswordNeededEvent FOnPasswordNeeded;
 		protected internal TSBZipPrivateKeyNeededEvent FOnPrivateKeyNeeded;
 		protected internal SBZipEntities.TSBZipArchiveErrorEvent FOnArchiveError;
+		protected internal SBCustomFSAdapter.TSBFileShareMode FFileShareMode;
 
 		private const System.UInt32 UTF8FileNameFlag = 0x0800;
 		private const System.UInt32 UnicodePathExtensionType = 0x7075;

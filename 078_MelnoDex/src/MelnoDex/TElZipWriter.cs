@@ -3,20 +3,22 @@ using System.Collections;
 using System.IO;
 
 using SBArcBase;
-using SBArchive;
 using SBConstants;
 using SBCRC;
 using SBCustomFSAdapter;
 using SBLzma;
 using SBStrUtils;
 using SBUtils;
-using SBZipConstants;
-using SBZipCoder;
+using static SBZipConstants.__Global;
 using SBZipEntities;
-using SBZipProcessor;
 using SBZipUtils;
 using static SBStrUtils.__Global;
 using static SBUtils.__Global;
+using static SBArcBase.__Global;
+using static SBCRC.__Global;
+using static SBCustomFSAdapter.__Global;
+using static SBZipUtils.__Global;
+using static SBArcTar.__Global;
 
 namespace MelnoDex 
 {
@@ -1804,7 +1806,7 @@ namespace MelnoDex
 			Result.CompressionMethod = CompressionAlgorithm;
 			Result.FileAttributesCompatibility = 0;
 			Result.Attributes.RawAttributes = 0;
-			if (!SBArcBase.SBArcBase.GetUseUTCTimeInNewEntries())
+			if (!SBArcBase.__Global.GetUseUTCTimeInNewEntries())
 			{
 				Result.Attributes.ModTime = DateTimeNow();
 			}
@@ -1845,7 +1847,7 @@ namespace MelnoDex
 			Result.CompressionMethod = CompressionAlgorithm;
 			Result.FileAttributesCompatibility = 0;
 			Result.Attributes.RawAttributes = 0;
-			if (!SBArcBase.SBArcBase.GetUseUTCTimeInNewEntries())
+			if (!SBArcBase.__Global.GetUseUTCTimeInNewEntries())
 			{
 				Result.Attributes.ModTime = DateTimeNow();
 			}

@@ -5,6 +5,7 @@ namespace SBArcBase
 	{
 		armNever = 0,
 		armOlder = 1,
+		armUpdate = 1,
 		armAlways = 2
 	}
 }

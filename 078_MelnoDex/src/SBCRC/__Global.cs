@@ -4,7 +4,7 @@ namespace SBCRC
 	{
 		static uint[] G_CRC32Table;
 
-		static uint[] CRC32Table()
+		internal static uint[] CRC32Table()
 		{
 			if (G_CRC32Table == null)
 			{

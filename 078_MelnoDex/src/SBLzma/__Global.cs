@@ -48,7 +48,7 @@ namespace SBLzma
 			if (E == null || E.InputFunc == null)
 				throw new InvalidOperationException("LZMA context is not initialized");
 			MemoryStream Packed = new MemoryStream();
-			LzmaEncoderProperties Props = new LzmaEncoderProperties(true, DictionarySize(E.Level), 64);
+			LzmaEncoderProperties Props = new LzmaEncoderProperties(false, DictionarySize(E.Level), 64);
 			byte[] Buffer = new byte[65536];
 			ulong Done = 0;
 			byte[] Properties;
