@@ -2,7 +2,6 @@ using System;
 using SBUtils;
 
 
-using SBConverter;
 using SBTypes;
 using SBOfficeCommon;
 using SBX509;
@@ -11,10 +10,8 @@ using SBXMLUtils;
 using SBXMLSec;
 using SBXMLCore;
 using SBOfficeXMLCore;
-using SBOfficeXMLSecurityCore;
 using SBOfficePackage;
 using SBOfficeBinaryCore;
-using SBCompoundFile;
 using SBStrUtils;
 
 

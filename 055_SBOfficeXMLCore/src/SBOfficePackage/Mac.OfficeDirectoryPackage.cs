@@ -7,7 +7,6 @@ using System.IO;
 using SBUtils;
 using SBTypes;
 using SBOfficeCommon;
-using MelnoDex;
 
 namespace SBOfficePackage {
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]	[PopulateAsyncMethods(true)]

@@ -8,7 +8,6 @@ using SBConstants;
 using SBOfficeCommon;
 using SBStringList;
 using SBArcBase;
-using MelnoDex;
 using SBXMLDefs;
 using SBXMLCore;
 using SBOfficeXMLCore;

@@ -12,9 +12,6 @@ using SBXMLCore;
 
 using SBOfficeCommon;
 using SBOfficeXMLCore;
-using SBOfficeRMCommon;
-using SBOfficeCLL;
-using SBOfficeDocument;
 
 namespace SBOfficePackage
 {

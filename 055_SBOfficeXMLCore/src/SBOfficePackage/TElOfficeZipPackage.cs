@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using SBArcBase;
-using MelnoDex;
 using SBOfficeCommon;
 using SBStrUtils;
 using SBConstants;

@@ -6,12 +6,10 @@ using SBUtils;
 using SBX509;
 using SBCustomCertStorage;
 using SBOfficeCommon;
-using SBCompoundFile;
 using SBOffice;
 using SBHashFunction;
 using SBPublicKeyCrypto;
 using SBDC;
-using SBDCSec;
 using SBOfficeBinaryCore;
 
 namespace SBOfficeSecurity

@@ -13,7 +13,6 @@ using SBXMLSec;
 using SBXMLAdESIntf;
 using SBTSPClient;
 using SBDC;
-using SBDCSec;
 
 using SBOffice;
 using SBOfficeCommon;

@@ -1,25 +1,16 @@
 using System;
 using SBOfficeCommon;
-using SBOOXMLRel;
 using System.Runtime.CompilerServices;
 using SBStringList;
 using SBUtils;
 using SBTypes;
-using SBXMLCommon;
 using SBXMLCore;
 using SBXMLEnc;
 using SBXMLDefs;
 using SBXMLTransform;
-using SBXMLBase64;
 using SBEncoding;
 using SBXMLUtils;
-using SBXMLEx;
-using SBMD5;
-using SBSHA1;
 using SBSHA2;
-using SBSHA3;
-using SBOfficeCrypt;
-using SBOfficeCore;
 using SBOfficeXMLCore;
 
 namespace SBOfficeXMLCore

@@ -10,12 +10,9 @@ using SBStrUtils;
 using SBUtils;
 using SBX509;
 using SBConstants;
-using SBSimpleStringTree;
 using SBXMLDefs;
-using SBXMLTypes;
 using SBXMLUtils;
 using SBXMLParser;
-using SBXMLReader;
 using SBXMLCore;
 using SBXMLSec;
 

@@ -22,10 +22,6 @@ public partial class TElHashFunction {
         FContext = FCryptoProvider.HashInit(Algorithm, FKey.FKey, null, null, null);
     }
 
-    public void Update(byte[] Buffer) {
-        Update(Buffer, 0, (Buffer != null) ? Buffer.Length : 0);
-    }
-
     public void UpdateStream(Stream Stream, long Count) {
         Update(Stream, Count);
     }

@@ -5,11 +5,6 @@ namespace SBPublicKeyCrypto
 		/// <summary>
 		/// With no provider given, the one the manager picks for RSA.
 		/// </summary>
-		public TElRSAPublicKeyCrypto(int Alg, SBCryptoProv.TElCustomCryptoProviderManager Manager, SBCryptoProv.TElCustomCryptoProvider Prov)
-			: this(Alg, Prov ?? ((Manager != null) ? Manager.GetSuitableProvider(0x7401, 0) : null))
-		{
-		}
-
 		public TElRSAPublicKeyCrypto(SBCryptoProv.TElCustomCryptoProviderManager Manager, SBCryptoProv.TElCustomCryptoProvider Prov)
 			: this(Prov ?? ((Manager != null) ? Manager.GetSuitableProvider(0x7401, 0) : null))
 		{
