@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using SBUtils;
 using SBStrUtils;
+using MelnoDex;
 using SBX509;
 using SBCustomCertStorage;
 using SBCMS;

@@ -15,6 +15,7 @@ using SBConstants;
 using SBX509;
 using SBX509Ext;
 using SBMessages;
+using SBOfficeCommon;
 using SBOfficeBinaryCore;
 namespace SBOfficeBinaryCore
 {

@@ -7,6 +7,7 @@ using System.IO;
 using SBUtils;
 using SBTypes;
 using SBOfficeCommon;
+using MelnoDex;
 
 namespace SBOfficePackage {
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]	[PopulateAsyncMethods(true)]

@@ -8,6 +8,7 @@ using SBConstants;
 using SBOfficeCommon;
 using SBStringList;
 using SBArcBase;
+using MelnoDex;
 using SBXMLDefs;
 using SBXMLCore;
 using SBOfficeXMLCore;

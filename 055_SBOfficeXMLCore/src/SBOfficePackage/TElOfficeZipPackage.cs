@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using SBArcBase;
+using MelnoDex;
 using SBOfficeCommon;
 using SBStrUtils;
 using SBConstants;

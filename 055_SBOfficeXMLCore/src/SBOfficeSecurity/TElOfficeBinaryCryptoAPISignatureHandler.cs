@@ -10,6 +10,7 @@ using SBOffice;
 using SBHashFunction;
 using SBPublicKeyCrypto;
 using SBDC;
+using SBDCSec;
 using SBOfficeBinaryCore;
 
 namespace SBOfficeSecurity

@@ -13,6 +13,7 @@ using SBXMLSec;
 using SBXMLAdESIntf;
 using SBTSPClient;
 using SBDC;
+using SBDCSec;
 
 using SBOffice;
 using SBOfficeCommon;

@@ -15,6 +15,7 @@ namespace SBXMLSAMLCore
 	using SBConstants;
 	using SBStrUtils;
 	using SBX509Ext;
+	using SBPEM;
 	using SBSHA2;
 	using SBCustomCertStorage;
 	using SBX509;

@@ -6,6 +6,7 @@ using SBXMLUtils;
 using SBStrUtils;
 using SBUtils;
 using SBCustomCertStorage;
+using SBPEM;
 using System.Security.Cryptography.X509Certificates;
 using SBHashFunction;
 using SBRandom;
