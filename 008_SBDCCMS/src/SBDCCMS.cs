@@ -400,7 +400,7 @@ namespace SBDCCMS
 						CertStorage = new TElMemoryCertStorage(null);
 						try 
 						{
-							SignerCert = SignedMsg.get_Signatures(0).FindSigningCertificate();
+							SignerCert = SignedMsg.get_Signatures(0).FindSigningCertificate(null);
 							// The callback is consulted only when the message carries no usable
 							// signer certificate. The supplied certificate is then attached to the
 							// message so that Validate can use it.
@@ -415,7 +415,7 @@ namespace SBDCCMS
 							try 
 							{
 								Validity = SignedMsg.get_Signatures(0).Validate();
-								if (Validity != TSBCMSSignatureValidity.svValid)
+								if (Validity != TSBCMSSignatureValidity.csvValid)
 									throw new EElDCServerError("Invalid signature");
 								// All certificates from the message are collected separately, so
 								// the validation handler can build a chain even though CertStorage
@@ -633,7 +633,7 @@ namespace SBDCCMSClient
 				{
 					FOnBeforeSign(this, Sig);
 				}
-				if (Sig.State != TSBCMSSignatureState.ssUnsigned)
+				if (Sig.State != TSBCMSSignatureState.cssUnsigned)
 				{
 					Sig.Sign(SignCert, Pars.SecurityParameters.CertStorage);
 				}

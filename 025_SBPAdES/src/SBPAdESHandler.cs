@@ -1406,7 +1406,7 @@ namespace SBPAdES {
 			j += 1;
 			do {
 				if (FCMS.get_Signatures(0).get_Timestamps(i).SignatureCount > 0) {
-					Cert = GetSigningCertificate(FCMS.get_Signatures(0).get_Timestamps(i).get_Signatures(0), FCMS.get_Signatures(0).get_Timestamps(i).Certificates);
+					Cert = GetSigningCertificate(FCMS.get_Signatures(0).get_Timestamps(i)[0], FCMS.get_Signatures(0).get_Timestamps(i).Certificates);
 					if (Cert != null) {
 						ValidateSigCertAndCollectCRLs(FCMS, Cert);
 					}
@@ -1420,7 +1420,7 @@ namespace SBPAdES {
 		if (i <= j) {
 			j += 1;
 			do {
-				Cert = GetSigningCertificate(FCMS.get_Signatures(0).get_Countersignatures(i), FCMS.Certificates);
+				Cert = GetSigningCertificate(FCMS.get_Signatures(0)[i], FCMS.Certificates);
 				if (Cert != null) {
 					ValidateSigCertAndCollectCRLs(FCMS, Cert);
 				}
@@ -1815,7 +1815,7 @@ namespace SBPAdES {
 			tmpRes = false;
 			Cert1 = GetSigningCertificate(FCMS.get_Signatures(0), FCMS.Certificates);
 			if (Cert1 != null && FCMS.get_Signatures(0).SigningCertificate.CertIDCount > 0) {
-				SignIdObject = FCMS.get_Signatures(0).SigningCertificate.get_CertIDs(0);
+				SignIdObject = FCMS.get_Signatures(0).SigningCertificate[0];
 				if (SignIdObject.Issuer.Count > 0) {
 					if (!SBUtils.__Global.CompareContent(Cert1.SerialNumber, SignIdObject.SerialNumber)) {
 						return tmpRes;
@@ -1824,7 +1824,7 @@ namespace SBPAdES {
 					if (Index < 0) {
 						return tmpRes;
 					}
-					if (!SBRDN.__Global.CompareRDN(SignIdObject.Issuer.get_Names(Index).DirectoryName, Cert1.IssuerRDN)) {
+					if (!SBRDN.__Global.CompareRDN(SignIdObject.Issuer[Index].DirectoryName, Cert1.IssuerRDN)) {
 						return tmpRes;
 					}
 				}
@@ -1921,7 +1921,7 @@ namespace SBPAdES {
 					if (SBUtils.__Global.CompareContent(Sig.CustomSignedAttributes.get_Attributes(i), 
 						SBPDFSecurity.__Global.SB_OID_ADBE_REVOCATION_INFO_ARCHIVAL) && 
 						Sig.CustomSignedAttributes.get_Values(i).Count > 0) {
-						Data = Sig.CustomSignedAttributes.get_Values(i)[0];
+						Data = (byte[]) Sig.CustomSignedAttributes.get_Values(i)[0];
 						DecodeRevocationInfo(Data);
 						return;
 					}
@@ -1936,7 +1936,7 @@ namespace SBPAdES {
 					if (SBUtils.__Global.CompareContent(Sig.CustomUnsignedAttributes.get_Attributes(i), 
 						SBPDFSecurity.__Global.SB_OID_ADBE_REVOCATION_INFO_ARCHIVAL) && 
 						Sig.CustomUnsignedAttributes.get_Values(i).Count > 0) {
-						Data = Sig.CustomUnsignedAttributes.get_Values(i)[0];
+						Data = (byte[]) Sig.CustomUnsignedAttributes.get_Values(i)[0];
 						DecodeRevocationInfo(Data);
 						break;
 					}
@@ -1971,7 +1971,7 @@ namespace SBPAdES {
 				Count += 1;
 				do {
 					Index = FRevocationInfo.AddCRL();
-					FRevocationInfo.get_CRLs(Index).Assign(FCMS.get_Signatures(0).RevocationValues.get_CRLs(i));
+					FRevocationInfo.get_CRLs(Index).Assign(FCMS.get_Signatures(0).RevocationValues[i]);
 					i++;
 				} while(!(i == Count));
 			}
@@ -2039,7 +2039,7 @@ namespace SBPAdES {
 					if (i <= Count) {
 						Count += 1;
 						do {
-							CRLStorage.Add(CMS.get_Signatures(0).RevocationValues.get_CRLs(i));
+							CRLStorage.Add(CMS.get_Signatures(0).RevocationValues[i]);
 							i++;
 						} while(!(i == Count));
 					}

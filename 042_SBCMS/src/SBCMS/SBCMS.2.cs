@@ -125,7 +125,7 @@ namespace SBCMS {
             }
         }
 
-    public class __Global
+    public partial class __Global
     {
         public const int csoInsertMessageDigests = 1;
 

@@ -9,7 +9,7 @@ namespace SBCMS
 	/// Encapsulates CMS content data.
 	/// </summary>
 	[StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-	public class TElCMSContent : SBUtils.TSBDisposableBase
+	public partial class TElCMSContent : SBUtils.TSBDisposableBase
 	{
 		// Private declarations
 		protected internal ArrayList FSources;

@@ -11,7 +11,7 @@ namespace SBCMS
 	/// AfterLoad, write their parts into FMessage in BeforeSave and set up an empty message of
 	/// their kind in Reset.
 	/// </summary>
-	public class TElCMSMessage : TSBDisposableBase
+	public partial class TElCMSMessage : TSBDisposableBase
 	{
 		protected internal TElPKCS7Message FMessage;
 		protected internal TElCMSContent FContent;

@@ -400,23 +400,13 @@ namespace SBCMS
 		}
 
 		/// <summary>
-		/// Produces the signature. Hash starts as the digest of the subject: the parent's encrypted
-		/// digest for a countersignature, or the message content. With signed attributes present
-		/// (or option bit 1), that digest goes into the message-digest attribute and the DER of the
-		/// attributes is what actually gets signed.
+		/// The digest the signature value is made over: of the subject, or of the signed attributes
+		/// once the subject's digest is put in their message-digest attribute.
 		/// </summary>
-		protected internal void SignSubject(TElX509Certificate Cert)
+		protected internal byte[] CalculateSignatureHash()
 		{
 			byte[] Hash = null;
-			byte[] Digest = null;
-			int Result = 0;
-			int RSAKeyFormat = 0;
-			TElPublicKeyCrypto SignFunc = null;
-			int KeyAlgorithm = 0, PKAlgorithm = 0;
-			TElPublicKeyCryptoFactory Factory = null;
-			int MessageDigestIndex = 0, SigningCertIndex = 0, OldCount = 0, i = 0, j = 0;
-			bool UsingDefaultFormat = false;
-			byte[] AttrVal = null;
+			int MessageDigestIndex = 0, SigningCertIndex = 0, i = 0, j = 0;
 			if (FSubject is TElCMSSignature) {
 				Hash = CalculateDigest (FPKCS7Signer.DigestAlgorithm, (FSubject as TElCMSSignature).FPKCS7Signer.EncryptedDigest);
 			} else if (FSubject is TElSignedCMSMessage) {
@@ -483,6 +473,28 @@ namespace SBCMS
 				FPKCS7Signer.RecalculateAuthenticatedAttributes();
 				Hash = CalculateDigest(FPKCS7Signer.DigestAlgorithm, FPKCS7Signer.AuthenticatedAttributesPlain);
 			}
+			return Hash;
+		}
+
+		/// <summary>
+		/// Produces the signature. Hash starts as the digest of the subject: the parent's encrypted
+		/// digest for a countersignature, or the message content. With signed attributes present
+		/// (or option bit 1), that digest goes into the message-digest attribute and the DER of the
+		/// attributes is what actually gets signed.
+		/// </summary>
+		protected internal void SignSubject(TElX509Certificate Cert)
+		{
+			byte[] Hash = null;
+			byte[] Digest = null;
+			int Result = 0;
+			int RSAKeyFormat = 0;
+			TElPublicKeyCrypto SignFunc = null;
+			int KeyAlgorithm = 0, PKAlgorithm = 0;
+			TElPublicKeyCryptoFactory Factory = null;
+			int MessageDigestIndex = 0, SigningCertIndex = 0, OldCount = 0, i = 0, j = 0;
+			bool UsingDefaultFormat = false;
+			byte[] AttrVal = null;
+			Hash = CalculateSignatureHash();
 			Factory = new TElPublicKeyCryptoFactory(null);
 			try {
 				// A stored value of 32767 means "take the algorithm from the certificate". Any
@@ -527,10 +539,14 @@ namespace SBCMS
 					// The first call reports the required size in Result. The buffer is then
 					// sized, and the second call writes the signature. Both calls must see the
 					// same Hash.
-					SignFunc.SignDetached(Hash, 0, (Hash == null ? 0 : ((System.Array) Hash).Length), ref Digest, 0, ref Result);
-					SBUtils.__Global.SetLength(ref Digest, Result);
-					SignFunc.SignDetached(Hash, 0, (Hash == null ? 0 : ((System.Array) Hash).Length), ref Digest, 0, ref Result);
-					SBUtils.__Global.SetLength(ref Digest, Result);
+					if (FRemoteSignCallback != null)
+						Digest = SignHashRemotely(Hash);
+					else {
+						SignFunc.SignDetached(Hash, 0, (Hash == null ? 0 : ((System.Array) Hash).Length), ref Digest, 0, ref Result);
+						SBUtils.__Global.SetLength(ref Digest, Result);
+						SignFunc.SignDetached(Hash, 0, (Hash == null ? 0 : ((System.Array) Hash).Length), ref Digest, 0, ref Result);
+						SBUtils.__Global.SetLength(ref Digest, Result);
+					}
 					// Complete must run before the crypto object is freed, because it reads the
 					// PSS parameters from it.
 					Complete(SignFunc, UsingDefaultFormat, Digest);
@@ -660,6 +676,8 @@ namespace SBCMS
 			byte FType = 0;
 			Boolean FFirst;
 			int FTL = 0;
+			if (Data.ContentIsHash)
+				return Data.ReadAll();
 			SBUtils.__Global.SetLength(ref Result, 65536);
 			if (!DoProgress (Data.Size, 0))
 				RaiseCancelledByUserException ();
@@ -1900,7 +1918,7 @@ namespace SBCMS
 		{
 			TElPKCS7SignedData sd = null;
 			int i = 0;
-			if (!Cert.PrivateKeyExists)
+			if (!Cert.PrivateKeyExists && (FRemoteSignCallback == null))
 				throw new EElCMSError("Private key not found");
 			if ((FSubject is TElCMSSignature) && !((FSubject as TElCMSSignature).FState == TSBCMSSignatureState.cssSigned))
 				throw new EElCMSError("No signed data found");

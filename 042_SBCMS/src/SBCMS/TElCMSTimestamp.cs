@@ -17,7 +17,7 @@ namespace SBCMS
 	/// A timestamp token attached to a signed message, a signature or another timestamp. It holds
 	/// the signer certificates, the per-signer signatures and the parsed TST info.
 	/// </summary>
-	public class TElCMSTimestamp : TSBDisposableBase
+	public partial class TElCMSTimestamp : TSBDisposableBase
 	{
 		protected internal byte[] FCMS;
 		protected internal byte[] FTSTInfo;

@@ -35,7 +35,7 @@ namespace SBCMS
 	/// underlying PKCS#7 signed data only at save time.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElSignedCMSMessage : TElCMSMessage
+	public partial class TElSignedCMSMessage : TElCMSMessage
 	{
 		protected internal byte[] FContentType;
 		
@@ -374,7 +374,7 @@ namespace SBCMS
 			}
 		}
 		
-		public bool Detached
+		public override bool Detached
 		{
 			get
 			{

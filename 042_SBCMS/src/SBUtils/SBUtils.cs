@@ -309,6 +309,14 @@ namespace SBUtils
 			return true;
 		}
 
+		/// <summary>
+		/// True when both strings hold the same characters (null and empty are equal).
+		/// </summary>
+		public static bool CompareContent(string A, string B)
+		{
+			return string.Equals(A ?? "", B ?? "", StringComparison.Ordinal);
+		}
+
 		public static bool CompareMem(byte[] A, byte[] B)
 		{
 			return CompareContent(A, B);

@@ -127,7 +127,7 @@ namespace SBPDFSecurity {
 						    // Only RSA certificates whose recipient uses RSA key encryption take
 						    // this path; other combinations are skipped.
 						    if (c.PublicKeyAlgorithm == 0 
-						            && SBUtils.__Global.CompareContent(FMessage.EnvelopedData.get_Recipients(ri).KeyEncryptionAlgorithm, SBConstants.__Global.SB_OID_RSAENCRYPTION)) {
+						            && SBUtils.__Global.CompareContent(FMessage.EnvelopedData[ri].KeyEncryptionAlgorithm, SBConstants.__Global.SB_OID_RSAENCRYPTION)) {
 								// RSAES-PKCS1-v1_5
 								i = 0;
 								// The first call with a zero size only reports the needed size,
@@ -203,7 +203,7 @@ namespace SBPDFSecurity {
 		/// Returns the issuer information of the recipient info with the given index.
 		/// </summary>
 		public SBPKCS7Utils.TElPKCS7Issuer GetRecipientInfo(Int32 Index) {
-			return FMessage.EnvelopedData.get_Recipients(Index).Issuer;
+			return FMessage.EnvelopedData[Index].Issuer;
 		}
 
 

@@ -471,7 +471,7 @@ namespace SBPDFSecurity
 									
 									if (verifier.Attributes.get_Values(i).Count > 0)
 									{
-										messageDigest = verifier.Attributes.get_Values(i)[0];
+										messageDigest = (byte[]) verifier.Attributes.get_Values(i)[0];
 									}
 									else
 									{
@@ -1182,31 +1182,31 @@ namespace SBPDFSecurity
 							// The hash is taken from the first signer only. An unrecognised digest
 							// OID, or a message with no signers, falls back to
 							// SB_ALGORITHM_DGST_SHA1.
-							if (CompareContent(msg.SignedData.get_Signers(0).DigestAlgorithm, SB_OID_SHA1) || CompareContent(msg.SignedData.get_Signers(0).DigestAlgorithm, SB_OID_SHA1_RSAENCRYPTION) || CompareContent(msg.SignedData.get_Signers(0).DigestAlgorithm, SB_OID_SHA1_RSAENCRYPTION2))
+							if (CompareContent(msg.SignedData[0].DigestAlgorithm, SB_OID_SHA1) || CompareContent(msg.SignedData[0].DigestAlgorithm, SB_OID_SHA1_RSAENCRYPTION) || CompareContent(msg.SignedData[0].DigestAlgorithm, SB_OID_SHA1_RSA))
 							{
 								FHashAlgorithm = 28929; //SB_ALGORITHM_DGST_SHA1
 							}
-							else if (CompareContent(msg.SignedData.get_Signers(0).DigestAlgorithm, SB_OID_SHA256) || CompareContent(msg.SignedData.get_Signers(0).DigestAlgorithm, SB_OID_SHA256_RSAENCRYPTION))
+							else if (CompareContent(msg.SignedData[0].DigestAlgorithm, SB_OID_SHA256) || CompareContent(msg.SignedData[0].DigestAlgorithm, SB_OID_SHA256_RSAENCRYPTION))
 							{
 								FHashAlgorithm = 28932; //SB_ALGORITHM_DGST_SHA256
 							}
-							else if (CompareContent(msg.SignedData.get_Signers(0).DigestAlgorithm, SB_OID_SHA384) || CompareContent(msg.SignedData.get_Signers(0).DigestAlgorithm, SB_OID_SHA384_RSAENCRYPTION))
+							else if (CompareContent(msg.SignedData[0].DigestAlgorithm, SB_OID_SHA384) || CompareContent(msg.SignedData[0].DigestAlgorithm, SB_OID_SHA384_RSAENCRYPTION))
 							{
 								FHashAlgorithm = 28933; //SB_ALGORITHM_DGST_SHA384
 							}
-							else if (CompareContent(msg.SignedData.get_Signers(0).DigestAlgorithm, SB_OID_SHA512) || CompareContent(msg.SignedData.get_Signers(0).DigestAlgorithm, SB_OID_SHA512_RSAENCRYPTION))
+							else if (CompareContent(msg.SignedData[0].DigestAlgorithm, SB_OID_SHA512) || CompareContent(msg.SignedData[0].DigestAlgorithm, SB_OID_SHA512_RSAENCRYPTION))
 							{
 								FHashAlgorithm = 28934; //SB_ALGORITHM_DGST_SHA512
 							}
-							else if (CompareContent(msg.SignedData.get_Signers(0).DigestAlgorithm, SB_OID_MD5))
+							else if (CompareContent(msg.SignedData[0].DigestAlgorithm, SB_OID_MD5))
 							{
 								FHashAlgorithm = 28930; //SB_ALGORITHM_DGST_MD5
 							}
-							else if (CompareContent(msg.SignedData.get_Signers(0).DigestAlgorithm, SB_OID_MD2))
+							else if (CompareContent(msg.SignedData[0].DigestAlgorithm, SB_OID_MD2))
 							{
 								FHashAlgorithm = 28931; //SB_ALGORITHM_DGST_MD2
 							}
-							else if (CompareContent(msg.SignedData.get_Signers(0).DigestAlgorithm, SB_OID_RIPEMD160))
+							else if (CompareContent(msg.SignedData[0].DigestAlgorithm, SB_OID_RIPEMD160))
 							{
 								FHashAlgorithm = 28937; //SB_ALGORITHM_DGST_RIPEMD160
 							}
@@ -2537,7 +2537,7 @@ namespace SBPDFSecurity
 					{
 						key = FCertIDs[i] as TElPKCS7Issuer;
 						lookup.Options = 3;
-						if (key.IssuerType == TSBPKCS7IssuerType.isSubjectKeyIdentifier)
+						if (key.IssuerType == TSBPKCS7IssuerType.itSubjectKeyIdentifier)
 						{
 							lookup.SubjectKeyIdentifier = key.SubjectKeyIdentifier;
 							lookup.Criteria = 128;
@@ -2909,7 +2909,7 @@ namespace SBPDFSecurity
 			{
 				if (CompareContent(Verifier.Attributes.get_Attributes(i), __Global.SB_OID_ADBE_REVOCATION_INFO_ARCHIVAL) && Verifier.Attributes.get_Values(i).Count > 0)
 				{
-					arr = Verifier.Attributes.get_Values(i)[0];
+					arr = (byte[]) Verifier.Attributes.get_Values(i)[0];
 					DecodeRevocationInfo(arr);
 					break;
 				}

@@ -21,6 +21,7 @@ using SBOCSPCommon;
 using SBTSPClient;
 using SBCryptoProv;
 using SBRSA;
+using SBDC;
 
 
 
@@ -36,7 +37,6 @@ namespace SBCMS
 {
 public partial class TElCMSSignature : SBUtils.TSBDisposableBase {
 	
-#if SBDC_UNITS // needs SBDC and SBDCDef (part 015, issue 12): built once that issue brings them in
 /// <summary>
 /// Finishes a signature started asynchronously. It checks the state and response, then either
 /// stores a PKCS#1 signature value with the signer's certificates, or swaps in a complete PKCS#7
@@ -97,7 +97,7 @@ public void CompleteAsyncSign(SBDC.TElDCAsyncState AsyncState)
             {
                 if (SBUtils.__Global.CompareContent(FPKCS7Signer.UnauthenticatedAttributes.get_Attributes(i), __Global.SB_OID_MIVAZO_PKI_CMS_ASYNCID))
                 {
-                    UserCertificate = SBUtils.__Global.CloneArray(FPKCS7Signer.UnauthenticatedAttributes.get_Values(i)[0]);
+                    UserCertificate = SBUtils.__Global.CloneArray((byte[])FPKCS7Signer.UnauthenticatedAttributes.get_Values(i)[0]);
                     Index = i;
                     break;
                 }
@@ -248,7 +248,6 @@ public static byte[] ExtractAdditionalDataFromAsyncState(SBDC.TElDCAsyncState St
     SBUtils.__Global.ReleaseArray(ref Res);
     return Data;
 }
-#endif
 
 /// <include file='TypeDocs.xml' path='ElDocs/TElCMSSignature/UpdateCMS'/>
 public void UpdateCMS()

@@ -10,7 +10,7 @@ namespace SBCRL
 	/// signature against the issuer's certificate.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public abstract class TElAbstractCRL : System.ComponentModel.Component
+	public abstract partial class TElAbstractCRL : System.ComponentModel.Component
 	{
 		public TElAbstractCRL() : base()
 		{

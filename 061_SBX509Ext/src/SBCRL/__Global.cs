@@ -9,7 +9,7 @@ using SBASN1;
 namespace SBCRL
 {
 	[StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
-	public class __Global
+	public partial class __Global
 	{
 		public const int SB_CRL_ERROR_INVALID_FORMAT = 8705;
 		public const int SB_CRL_ERROR_BAD_SIGNATURE_ALGORITHM = 8706;

@@ -19,7 +19,7 @@ namespace SBMessages
 	/// </summary>
 	[ToolboxItem(true)]
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElMessageSigner : TElMessageProcessor
+	public partial class TElMessageSigner : TElMessageProcessor
 	{
 		protected TElCustomCertStorage FCertStorage;
 		protected int FHashAlgorithm;
@@ -127,6 +127,37 @@ namespace SBMessages
 			TElX509Certificate Certificate = FindSigningCertificate();
 			if (Certificate == null)
 				return __Global.SB_MESSAGE_ERROR_NO_CERTIFICATE;
+			byte[] Encoded = null;
+			int Result = SignMessage(Certificate, InBuffer, Detached, ref Encoded);
+			if (Result != 0)
+				return Result;
+			return PutOutput(Encoded, ref OutBuffer, 0, ref OutSize);
+		}
+
+		/// <summary>
+		/// Copies Encoded to OutBuffer from StartIndex; when it does not fit, returns
+		/// SB_MESSAGE_ERROR_BUFFER_TOO_SMALL with the size needed (and ExtraSpace) in OutSize.
+		/// </summary>
+		protected int PutOutput(byte[] Encoded, ref byte[] OutBuffer, int StartIndex, ref int OutSize)
+		{
+			int Size = Encoded.Length;
+			if ((OutBuffer == null) || (OutBuffer.Length - StartIndex < Size) || (OutSize < Size))
+			{
+				OutSize = Size + FExtraSpace;
+				return __Global.SB_MESSAGE_ERROR_BUFFER_TOO_SMALL;
+			}
+			Array.Copy(Encoded, 0, OutBuffer, StartIndex, Size);
+			OutSize = Size;
+			return 0;
+		}
+
+		/// <summary>
+		/// Builds the SignedData message of InBuffer (without the content when Detached). Without
+		/// a certificate (a signature made elsewhere later) the signer stays without issuer and
+		/// signature value, and the digest to sign is kept in FPendingDigest.
+		/// </summary>
+		protected int SignMessage(TElX509Certificate Certificate, byte[] InBuffer, bool Detached, ref byte[] Encoded)
+		{
 			byte[] HashOID = SBConstants.__Global.GetOIDByHashAlgorithm(FHashAlgorithm);
 			if ((HashOID == null) || (HashOID.Length == 0))
 				return __Global.SB_MESSAGE_ERROR_UNSUPPORTED_ALGORITHM;
@@ -141,17 +172,20 @@ namespace SBMessages
 				Data.ContentType = FContentType;
 				if (!Detached)
 					Data.Content = Content;
-				if (FIncludeCertificates)
+				if ((FIncludeCertificates || FIncludeChain) && (FCertStorage != null))
 					for (int i = 0; i < FCertStorage.Count; i++)
 						Data.Certificates.Add(FCertStorage[i], false);
 				TElPKCS7Signer Signer = Data[Data.AddSigner()];
 				Signer.Version = 1;
-				Signer.Issuer.Issuer.Assign(Certificate.IssuerRDN);
-				Signer.Issuer.SerialNumber = Certificate.SerialNumber;
+				if (Certificate != null)
+				{
+					Signer.Issuer.Issuer.Assign(Certificate.IssuerRDN);
+					Signer.Issuer.SerialNumber = Certificate.SerialNumber;
+				}
 				Signer.DigestAlgorithm = HashOID;
 				Signer.DigestAlgorithmParams = new byte[] { 0x05, 0x00 };
-				byte[] Digest = HashOf(FHashAlgorithm, Content);
-				if (FAuthenticatedAttributes.Count > 0)
+				byte[] Digest = FInputIsHash ? SBUtils.__Global.CloneArray(Content) : HashOf(FHashAlgorithm, Content);
+				if ((FAuthenticatedAttributes.Count > 0) || ((FSigningOptions & 1) == 1) || ((FSigningOptions & 16) == 16))
 				{
 					FAuthenticatedAttributes.Copy(Signer.AuthenticatedAttributes);
 					TElPKCS7Attributes Attrs = Signer.AuthenticatedAttributes;
@@ -161,6 +195,8 @@ namespace SBMessages
 						Attrs[Attrs.Count - 1] = (byte[])SBConstants.__Global.SB_OID_CONTENT_TYPE;
 						Attrs.get_Values(Attrs.Count - 1).Add(SBASN1.__Global.WriteOID(FContentType));
 					}
+					if (((FSigningOptions & 16) == 16) && (Attrs.FindAttribute((byte[])SBConstants.__Global.SB_OID_SIGNING_TIME) < 0))
+						AddSigningTime(Attrs);
 					if (Attrs.FindAttribute((byte[])SBConstants.__Global.SB_OID_MESSAGE_DIGEST) < 0)
 					{
 						Attrs.Count = Attrs.Count + 1;
@@ -171,23 +207,32 @@ namespace SBMessages
 					Digest = HashOf(FHashAlgorithm, Signer.AuthenticatedAttributesPlain);
 				}
 				FUnauthenticatedAttributes.Copy(Signer.UnauthenticatedAttributes);
-				byte[] Signature = SignDigest(Certificate, Digest, Signer);
+				byte[] Signature;
+				if (Certificate == null)
+				{
+					FPendingDigest = Digest;
+					Signer.DigestEncryptionAlgorithm = (byte[])SBConstants.__Global.SB_OID_RSAENCRYPTION;
+					Signer.DigestEncryptionAlgorithmParams = new byte[] { 0x05, 0x00 };
+					Signature = SBUtils.__Global.EmptyArray();
+				}
+				else
+					Signature = SignDigest(Certificate, Digest, Signer);
 				if (Signature == null)
 					return __Global.SB_MESSAGE_ERROR_UNSUPPORTED_ALGORITHM;
 				Signer.EncryptedDigest = Signature;
-				byte[] Encoded = null;
+				if (Certificate != null)
+				{
+					int TSResult = AddSignatureTimestamp(Signer);
+					if (TSResult != 0)
+						return TSResult;
+				}
+				Encoded = null;
 				int Size = 0;
 				Message.SaveToBuffer(ref Encoded, ref Size);
 				Encoded = new byte[Size];
 				if (!Message.SaveToBuffer(ref Encoded, ref Size))
 					return __Global.SB_MESSAGE_ERROR_INVALID_FORMAT;
-				if ((OutBuffer == null) || (OutBuffer.Length < Size) || (OutSize < Size))
-				{
-					OutSize = Size;
-					return __Global.SB_MESSAGE_ERROR_BUFFER_TOO_SMALL;
-				}
-				Array.Copy(Encoded, 0, OutBuffer, 0, Size);
-				OutSize = Size;
+				Encoded = SBUtils.__Global.CloneArray(Encoded, 0, Size);
 				return 0;
 			}
 			catch (Exception E)

@@ -18,7 +18,7 @@ namespace SBMessages
 	/// </summary>
 	[ToolboxItem(true)]
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElMessageVerifier : TElMessageProcessor
+	public partial class TElMessageVerifier : TElMessageProcessor
 	{
 		protected TElCustomCertStorage FCertStorage;
 		protected TElMemoryCertStorage FCertificates;
@@ -75,6 +75,7 @@ namespace SBMessages
 				return __Global.SB_MESSAGE_ERROR_NO_SIGNED_DATA;
 			TElPKCS7Signer Signer = Data[0];
 			FHashAlgorithm = SBConstants.__Global.GetHashAlgorithmByOID(Signer.DigestAlgorithm);
+			CollectSignerInfo(Data);
 			Signer.AuthenticatedAttributes.Copy(FAttributes);
 			TElX509Certificate Cert = FindCertificate(FCertificates, Signer.Issuer);
 			if (Cert == null)
@@ -82,7 +83,7 @@ namespace SBMessages
 			if (Cert == null)
 				return __Global.SB_MESSAGE_ERROR_NO_CERTIFICATE;
 			FSigningCertificate = Cert;
-			byte[] Digest = TElMessageSigner.HashOf(FHashAlgorithm, Content);
+			byte[] Digest = FInputIsDigest ? SBUtils.__Global.CloneArray(Content) : TElMessageSigner.HashOf(FHashAlgorithm, Content);
 			if (Signer.AuthenticatedAttributes.Count > 0)
 			{
 				int Index = Signer.AuthenticatedAttributes.FindAttribute((byte[])SBConstants.__Global.SB_OID_MESSAGE_DIGEST);

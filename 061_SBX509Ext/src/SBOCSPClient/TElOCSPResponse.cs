@@ -21,7 +21,7 @@ using SBConstants;
 
 
 [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-public class TElOCSPResponse: TSBDisposableBase
+public partial class TElOCSPResponse: TSBDisposableBase
 {
 	private int FSignatureAlgorithm;
 	private TElMemoryCertStorage FCertificates;

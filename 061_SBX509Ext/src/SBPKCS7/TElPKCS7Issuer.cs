@@ -20,7 +20,7 @@ namespace SBPKCS7Utils
     /// Carries the IssuerAndSerialNumber pair that names one certificate by its issuer and serial
     /// number.
     /// </summary>
-    public class TElPKCS7Issuer : IDisposable
+    public partial class TElPKCS7Issuer : IDisposable
     {			// Reference: ASN.1 Description
         private SBRDN.TElRelativeDistinguishedName FIssuer;
         private byte[] FSerialNumber;

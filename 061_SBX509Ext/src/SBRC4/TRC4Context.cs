@@ -3,7 +3,7 @@ namespace SBRC4
 	/// <summary>
 	/// The state of an RC4 key stream: the permutation and its two indices.
 	/// </summary>
-	public struct TRC4Context
+	public partial struct TRC4Context
 	{
 		public byte[] S;
 		public byte I;

@@ -11,7 +11,7 @@ namespace SBRDN
 	/// group, i.e. the RDN set, it belongs to), or a list of property IDs and values.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElRelativeDistinguishedName : TSBDisposableBase
+	public partial class TElRelativeDistinguishedName : TSBDisposableBase
 	{
 		private const byte SB_ASN1_SEQUENCE = 0x30;
 		private const byte SB_ASN1_SET = 0x31;

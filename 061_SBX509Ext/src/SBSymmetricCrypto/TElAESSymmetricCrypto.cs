@@ -10,7 +10,7 @@ namespace SBSymmetricCrypto
   #pragma warning disable 1591
   #region Classes
   [StructLayout(LayoutKind.Auto)]
-  public class TElAESSymmetricCrypto : TElSymmetricCrypto
+  public partial class TElAESSymmetricCrypto : TElSymmetricCrypto
   {
     public TElAESSymmetricCrypto()
       : base(28677, TSBSymmetricCryptoMode.cmDefault, null) {

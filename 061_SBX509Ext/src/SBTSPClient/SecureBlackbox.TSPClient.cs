@@ -16,7 +16,7 @@ using SBCustomCertStorage;
 namespace SBTSPClient {
 	/* TElClientTSPInfo */
 	[System.ComponentModel.ToolboxItem(false)]
-	public class TElClientTSPInfo : TElTSPInfo
+	public partial class TElClientTSPInfo : TElTSPInfo
 	{
 		/// <summary>
 		/// Set by the owning client; ParseCMS casts it to TElCustomTSPClient when the signing

@@ -10,7 +10,7 @@ using SBX509Ext;
 namespace SBX509
 {
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class __Global
+	public partial class __Global
 	{
 		public const short cfUnknown = 0;
 		public const short cfDER = 1;

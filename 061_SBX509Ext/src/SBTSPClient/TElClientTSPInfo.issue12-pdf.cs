@@ -1,0 +1,23 @@
+namespace SBTSPClient {
+	/// <summary>
+	/// Reset, as the PAdES handler empties the document timestamp it keeps between loads.
+	/// </summary>
+	public partial class TElClientTSPInfo
+	{
+		/// <summary>Forgets the token read last: no time, serial, accuracy, nonce or authority.</summary>
+		public void Reset()
+		{
+			FNonce = SBUtils.__Global.EmptyArray();
+			FTime = default(System.DateTime);
+			FSerialNumber = SBUtils.__Global.EmptyArray();
+			FAccuracySet = false;
+			FAccuracySec = 0;
+			FAccuracyMilli = 0;
+			FAccuracyMicro = 0;
+			FTSANameSet = false;
+			FMessageImprint = SBUtils.__Global.EmptyArray();
+			FResponseNonce = SBUtils.__Global.EmptyArray();
+			FCMS = SBUtils.__Global.EmptyArray();
+		}
+	}
+}
