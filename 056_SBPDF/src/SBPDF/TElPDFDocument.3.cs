@@ -544,6 +544,12 @@ public partial class TElPDFDocument : TSBControlBase
         if (!SwSPackageIncluded(5)) {
             throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
         }
+        OpenDocument(Stream);
+    }
+
+    /// <summary>What Open does once the licence is checked.</summary>
+    internal void OpenDocument(Stream Stream)
+    {
         if (GetTimeLen() != 1){
             TickCounter();
         }
@@ -571,6 +577,18 @@ public partial class TElPDFDocument : TSBControlBase
     /// </summary>
     public void Close(bool Save)
     {
+        if (!FOpened)
+            return;
+        CheckLicenseKey(32);
+        if (!SwSPackageIncluded(5)) {
+            throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
+        }
+        CloseDocument(Save);
+    }
+
+    /// <summary>What Close does once the licence is checked.</summary>
+    internal void CloseDocument(bool Save)
+    {
         TElPDFObject Prev = default(TElPDFObject);
         ArrayList PreviousList = default(ArrayList);
         int VersionIndex = 0;
@@ -580,12 +598,6 @@ public partial class TElPDFDocument : TSBControlBase
         bool DocumentChanged = false;
         bool Decrypt = false;
         bool ResignRequired = false;
-        if (!FOpened)
-            return;
-        CheckLicenseKey(32);
-        if (!SwSPackageIncluded(5)) {
-            throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
-        }
         SBRndSeed(EmptyArray());
         if (Save) {
             if (!FSignatureUpdatePerformed) {

@@ -1,0 +1,69 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using SBPDF;
+using SBPDFCore;
+using SBPDFSecurity;
+
+namespace Security.Tests.Pdf
+{
+	/// <summary>
+	/// Helpers for the signing tests: a key pair and certificate from openssl, a document opened
+	/// and closed behind the licence checks of Open and Close, and a public-key handler whose
+	/// signature value (past SignHash's licence check, where issue 4's certificate storages take
+	/// over and refuse without a key) is a detached CMS that openssl makes over the byte ranges
+	/// the document hands it.
+	/// </summary>
+	static class PdfSigning
+	{
+		public static string Run(string Dir, string File, string Args, bool Check = true)
+		{
+			var p = Process.Start(new ProcessStartInfo(File, Args) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+			p.WaitForExit();
+			if (Check && p.ExitCode != 0)
+				throw new InvalidOperationException(File + " " + Args + ": " + output);
+			return output;
+		}
+
+		public static string KeyPair()
+		{
+			string d = Path.Combine(Path.GetTempPath(), "pdf-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(d);
+			Run(d, "openssl", "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 30 -subj /CN=Signer/O=Example -sha256");
+			return d;
+		}
+
+		public static TElPDFDocument Open(Stream S)
+		{
+			var doc = new TElPDFDocument();
+			doc.OpenDocument(S);
+			return doc;
+		}
+
+		public class OpenSslHandler : TElPDFPublicKeySecurityHandler
+		{
+			public string Dir;
+			public byte[] Signed;
+
+			protected internal override void InitializeSigning(TElPDFFile F)
+			{
+				base.InitializeSigning(F);
+				FCalcHash = false;
+			}
+
+			protected internal override int GetEstimatedSignatureSize(bool AsyncMode)
+			{
+				return 4096;
+			}
+
+			protected internal override byte[] SignHash(byte[] Hash, int StartIndex, int Count)
+			{
+				Signed = FHashInput;
+				File.WriteAllBytes(Path.Combine(Dir, "ranges.bin"), FHashInput);
+				Run(Dir, "openssl", "cms -sign -binary -in ranges.bin -signer c.pem -inkey k.pem -md sha256 -outform DER -out sig.der");
+				return File.ReadAllBytes(Path.Combine(Dir, "sig.der"));
+			}
+		}
+	}
+}
