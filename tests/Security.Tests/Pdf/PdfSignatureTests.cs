@@ -12,16 +12,8 @@ namespace Security.Tests.Pdf
 		{
 			string d = PdfSigning.KeyPair();
 			byte[] original = PdfSamples.OnePage();
-			var stream = PdfSamples.Writable(original);
-			var doc = PdfSigning.Open(stream);
-			var sig = doc.get_Signatures(doc.AddSignature());
-			var handler = new PdfSigning.OpenSslHandler { Dir = d };
-			handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
-			sig.Handler = handler;
-			sig.AuthorName = "Signer";
-			sig.Reason = "Approved";
-			doc.CloseDocument(true);
-			File.WriteAllBytes(Path.Combine(d, "signed.pdf"), stream.ToArray());
+			byte[] signed = PdfSigning.SignOnce(d, original);
+			File.WriteAllBytes(Path.Combine(d, "signed.pdf"), signed);
 			string report = PdfSigning.Run(d, "pdfsig", "signed.pdf", false);
 			Assert.Contains("Signature Validation: Signature is Valid", report);
 			Assert.Contains("Total document signed", report);
@@ -29,7 +21,27 @@ namespace Security.Tests.Pdf
 			Assert.Contains("adbe.pkcs7.detached", report);
 			Assert.Contains("No syntax or stream encoding errors", PdfSigning.Run(d, "qpdf", "--check signed.pdf"));
 			// appended as an incremental update: the original bytes stay as they were
-			Assert.Equal(original, new System.ArraySegment<byte>(stream.ToArray(), 0, original.Length));
+			Assert.Equal(original, new System.ArraySegment<byte>(signed, 0, original.Length));
+		}
+	
+
+		[Fact]
+		public void OpenedDocumentListsPagesAttachmentsAndEncryption()
+		{
+			string d = PdfSigning.KeyPair();
+			File.WriteAllBytes(Path.Combine(d, "a.txt"), System.Text.Encoding.ASCII.GetBytes("attached text"));
+			File.WriteAllBytes(Path.Combine(d, "in.pdf"), PdfSamples.OnePage());
+			PdfSigning.Run(d, "qpdf", "in.pdf --add-attachment a.txt --description=notes -- att.pdf");
+			var doc = PdfSigning.Open(new MemoryStream(File.ReadAllBytes(Path.Combine(d, "att.pdf"))));
+			Assert.Equal(0, doc.SignatureCount);
+			Assert.Equal(1, doc.PageInfoCount);
+			Assert.False(doc.Encrypted);
+			Assert.Equal(1, doc.AttachedFileCount);
+			Assert.Equal("a.txt", doc.get_AttachedFiles(0).ObjectName);
+			PdfSigning.Run(d, "qpdf", "--encrypt user owner 128 --use-aes=y -- in.pdf enc.pdf");
+			doc = PdfSigning.Open(new MemoryStream(File.ReadAllBytes(Path.Combine(d, "enc.pdf"))));
+			Assert.True(doc.Encrypted);
+			Assert.IsType<TElPDFPasswordSecurityHandler>(doc.EncryptionHandler);
 		}
 	}
 }

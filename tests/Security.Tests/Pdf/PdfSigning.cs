@@ -36,9 +36,24 @@ namespace Security.Tests.Pdf
 
 		public static TElPDFDocument Open(Stream S)
 		{
+			SBPDFSecurity.__Global.Initialize();
 			var doc = new TElPDFDocument();
 			doc.OpenDocument(S);
 			return doc;
+		}
+
+		/// <summary>OnePage signed once (invisible, approval) in Dir; the signed bytes.</summary>
+		public static byte[] SignOnce(string Dir, byte[] Original)
+		{
+			var stream = PdfSamples.Writable(Original);
+			var doc = Open(stream);
+			var sig = doc.get_Signatures(doc.AddSignature());
+			var handler = new OpenSslHandler { Dir = Dir };
+			handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
+			sig.Handler = handler;
+			sig.AuthorName = "Signer";
+			doc.CloseDocument(true);
+			return stream.ToArray();
 		}
 
 		public class OpenSslHandler : TElPDFPublicKeySecurityHandler
