@@ -122,6 +122,23 @@ public class TElHashFunction : TSBDisposableBase {
         UpdateDigest(Buffer, StartIndex, Count);
     }
 
+    public void Update(byte[] Buffer) {
+        UpdateDigest(Buffer, 0, Buffer != null ? Buffer.Length : 0);
+    }
+
+    /// <summary>
+    /// The digest of Count bytes of Buffer from StartIndex, in one call.
+    /// </summary>
+    public static byte[] Hash(int Algorithm, byte[] Buffer, int StartIndex, int Count) {
+        TElHashFunction H = new TElHashFunction(Algorithm, (TElCustomCryptoProvider)null);
+        try {
+            H.Update(Buffer, StartIndex, Count);
+            return H.Finish();
+        } finally {
+            H.Dispose();
+        }
+    }
+
     /// <summary>
     /// Count 0 means the rest of the stream. Otherwise Count is limited to what remains. Reading
     /// uses 32 KB chunks, e.g. 70000 bytes take 32768 + 32768 + 4464.

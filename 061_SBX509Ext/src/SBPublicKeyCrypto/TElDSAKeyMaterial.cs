@@ -636,6 +636,7 @@ namespace SBPublicKeyCrypto
 			{
 				return GetP();
 			}
+			set { FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_P, value); }
 		}
 
 		public byte[] Q
@@ -644,6 +645,7 @@ namespace SBPublicKeyCrypto
 			{
 				return GetQ();
 			}
+			set { FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_Q, value); }
 		}
 
 		public byte[] G
@@ -652,6 +654,7 @@ namespace SBPublicKeyCrypto
 			{
 				return GetG();
 			}
+			set { FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_G, value); }
 		}
 
 		public byte[] Y
@@ -660,6 +663,7 @@ namespace SBPublicKeyCrypto
 			{
 				return GetY();
 			}
+			set { FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_Y, value); }
 		}
 
 		public byte[] X
@@ -668,6 +672,7 @@ namespace SBPublicKeyCrypto
 			{
 				return GetX();
 			}
+			set { FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_X, value); }
 		}
 	}
 }

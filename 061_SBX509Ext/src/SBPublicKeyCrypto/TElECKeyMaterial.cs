@@ -216,6 +216,14 @@ namespace SBPublicKeyCrypto
 			get { return SB_EC_FLD_TYPE_FP; }
 		}
 
+		/// <summary>
+		/// The prime of the curve's field, big-endian.
+		/// </summary>
+		public byte[] P
+		{
+			get { return SBCryptoProvBuiltInPKI.TElBuiltInECCryptoKey.Domain(Curve).Curve.Field.Characteristic.ToByteArrayUnsigned(); }
+		}
+
 		public byte[] QX
 		{
 			get { return Prop(SBCryptoProv.__Global.SB_KEYPROP_EC_QX); }

@@ -373,7 +373,7 @@ namespace SBSSHAuthAgent
 			SetLength(ref TempBuffer, ChunkSize);
 			try 
 			{
-				while ((RecvdTotalBytes < Size) && (FSocket.State == SocketStateConnected))
+				while ((RecvdTotalBytes < Size) && ((int)FSocket.State == SocketStateConnected))
 				{
 					FSocket.Receive(
 						ref TempBuffer,

@@ -2,7 +2,7 @@ using SecureBlackbox.System;
 
 namespace SBSSHConstants
 {
-	public partial class Unit
+	public partial class __Global
 	{
 		/// <summary>
 		/// Empty method; it holds no state and calling it has no effect.
@@ -10,5 +10,12 @@ namespace SBSSHConstants
 		public static void SBSSHConstants()
 		{
 		}
+	}
+
+	/// <summary>
+	/// The unit's older name; its members are those of __Global.
+	/// </summary>
+	public class Unit : __Global
+	{
 	}
 }

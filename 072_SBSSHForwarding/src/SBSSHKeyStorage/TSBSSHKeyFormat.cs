@@ -20,6 +20,18 @@ namespace SBSSHKeyStorage
 		/// <summary>
 		/// The file contains the key in the X.509 format.
 		/// </summary>
-		kfX509 = 3
+		kfX509 = 3,
+		/// <summary>
+		/// The key is an OpenPGP key.
+		/// </summary>
+		kfPGP = 4,
+		/// <summary>
+		/// The key as its bare key-material blob (PKCS #1 for RSA, the DSA or EC private-key structure).
+		/// </summary>
+		sshkfRaw = 5,
+		/// <summary>
+		/// The name the server code uses for kfX509.
+		/// </summary>
+		sshkfX509v3Certificate = kfX509
 	}
 }

@@ -19,7 +19,7 @@ using SBSSHCommon;
 using SecureBlackbox.System;
 namespace SBSSHKeyStorage
 {
-	public class Unit
+	public class __Global
 	{
 		public const int ALGORITHM_RSA = 0;
 		public const int ALGORITHM_DSS = 1;
@@ -53,7 +53,7 @@ namespace SBSSHKeyStorage
 		internal static readonly byte[] cv = new byte[] { 0, 0, 0, 0 };
 		internal static readonly byte[] cw = new byte[] { 0, 0, 0, 1 };
 
-		static Unit()
+		static __Global()
 		{
 			COLON.Data = new byte[] { 58 };
 			BACKSLASH.Data = new byte[] { 92 };
@@ -96,7 +96,7 @@ namespace SBSSHKeyStorage
 			return Result;
 		}
 
-		internal static byte[] BuildPKCSRSABlob([In] byte[] PublicModulus, [In] byte[] PublicExponent, [In] byte[] PrivateExponent, [In] byte[] P, [In] byte[] Q, [In] byte[] U)
+		internal static byte[] BuildPKCSRSABlob([In] byte[] PublicModulus, [In] byte[] PublicExponent, [In] byte[] PrivateExponent, [In] byte[] P, [In] byte[] Q, [In] byte[] U, bool Unused = false)
 		{
 			byte[] Result = null;
 			TLInt PMinus1 = default(TLInt);
@@ -154,7 +154,7 @@ namespace SBSSHKeyStorage
 		{
 			byte[] result;
 			SBSHA.TSHA1Context Ctx = new SBSHA.TSHA1Context();
-			Ctx.__Initialize__();
+			Ctx.Initialize();
 			SBSHA.Unit.InitializeSHA1(ref Ctx);
 			SBSHA.Unit.HashSHA1(ref Ctx, cv, 4);
 			SBSHA.Unit.HashSHA1(ref Ctx, SBUtils.__Global.BytesOfString(Passphrase));
@@ -178,9 +178,9 @@ namespace SBSSHKeyStorage
 			int i;
 			int KeyLen;
 			SBSHA.TSHA1Context Ctx1 = new SBSHA.TSHA1Context();
-			Ctx1.__Initialize__();
+			Ctx1.Initialize();
 			SBSHA.TSHA1Context Ctx2 = new SBSHA.TSHA1Context();
-			Ctx2.__Initialize__();
+			Ctx2.Initialize();
 			byte[] Key = null;
 			TMessageDigest160 EKey;
 			byte[] Nk = SBUtils.__Global.BytesOfString("putty-private-key-file-mac-key" + Passphrase);
@@ -293,5 +293,12 @@ namespace SBSSHKeyStorage
 		public static void SBSSHKeyStorage()
 		{
 		}
+	}
+
+	/// <summary>
+	/// The unit's older name; its members are those of __Global.
+	/// </summary>
+	public class Unit : __Global
+	{
 	}
 }
