@@ -218,7 +218,7 @@ namespace SBSSHClient
 				while (FKeyIndex < FKeyStorage.Count)
 				{
 					TElSSHKey Key = FKeyStorage.get_Keys(FKeyIndex++);
-					if (Key.IsPrivate && Key.Algorithm == 0)
+					if (Key.IsPrivate && Key.Algorithm >= 0 && Key.Algorithm <= 2)
 					{
 						SendPublicKeyRequest(Key);
 						return;
@@ -240,26 +240,81 @@ namespace SBSSHClient
 		}
 
 		/// <summary>
-		/// A signed publickey request (RFC 4252 section 7) for an RSA key, signed with SHA-256.
+		/// A signed publickey request (RFC 4252 section 7): an RSA key signs with SHA-256
+		/// (rsa-sha2-256), an ECDSA key with its curve's hash (RFC 5656), a DSA key with SHA-1.
 		/// </summary>
 		protected void SendPublicKeyRequest(TElSSHKey Key)
 		{
 			FLastAuthMethod = "publickey";
-			byte[] Blob = SBUtils.__Global.SBConcatMultipleArrays(new byte[][] { Str("ssh-rsa"),
-				SBSSHUtils.__Global.WriteSSH2MPInt(Key.RSAPublicExponent, Key.RSAPublicExponent.Length),
-				SBSSHUtils.__Global.WriteSSH2MPInt(Key.RSAPublicModulus, Key.RSAPublicModulus.Length) });
-			byte[][] Fields = { Str(FUserName), Str("ssh-connection"), Str("publickey"), Bool(true), Str("rsa-sha2-256"), Str(Blob) };
+			string KeyAlg = "";
+			int Size = 0;
+			Key.SavePublicKeyToBlob(ref KeyAlg, null, 0, ref Size);
+			byte[] Blob = new byte[Size];
+			Key.SavePublicKeyToBlob(ref KeyAlg, Blob, 0, ref Size);
+			string SigAlg = Key.Algorithm == 0 ? "rsa-sha2-256" : KeyAlg;
+			byte[][] Fields = { Str(FUserName), Str("ssh-connection"), Str("publickey"), Bool(true), Str(SigAlg), Str(Blob) };
 			byte[] Signed = SBUtils.__Global.SBConcatArrays(Str(FSessionID), SBUtils.__Global.SBConcatArrays(new byte[] { SSH_MSG_USERAUTH_REQUEST }, SBUtils.__Global.SBConcatMultipleArrays(Fields)));
-			byte[] Sig;
-			using (var Rsa = new RSACryptoServiceProvider())
-			{
-				Rsa.ImportParameters(RSAParametersOf(Key));
-				Sig = Rsa.SignData(Signed, "SHA256");
-			}
 			byte[][] All = new byte[Fields.Length + 1][];
 			Array.Copy(Fields, All, Fields.Length);
-			All[Fields.Length] = Str(SBUtils.__Global.SBConcatArrays(Str("rsa-sha2-256"), Str(Sig)));
+			All[Fields.Length] = Str(SBUtils.__Global.SBConcatArrays(Str(SigAlg), Str(SignWithKey(Key, Signed))));
 			SendMessage(SSH_MSG_USERAUTH_REQUEST, All);
+		}
+
+		/// <summary>
+		/// The signature blob of Data: RSA PKCS #1 over SHA-256, ECDSA as mpint r and s, DSA as
+		/// r and s of 20 bytes each. A key whose numbers stay in its device (not extractable)
+		/// signs through its key material.
+		/// </summary>
+		protected static byte[] SignWithKey(TElSSHKey Key, byte[] Data)
+		{
+			if (Key.Algorithm == 0 && !Key.IsExtractable)
+			{
+				byte[] Hash;
+				using (SHA256 H = SHA256.Create())
+					Hash = H.ComputeHash(Data);
+				var Crypto = new SBPublicKeyCrypto.TElRSAPublicKeyCrypto();
+				Crypto.KeyMaterial = Key.KeyMaterial;
+				Crypto.InputIsHash = true;
+				Crypto.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+				byte[] Sig = null;
+				int Len = 0;
+				Crypto.SignDetached(Hash, 0, Hash.Length, ref Sig, 0, ref Len);
+				Sig = new byte[Len];
+				Crypto.SignDetached(Hash, 0, Hash.Length, ref Sig, 0, ref Len);
+				Array.Resize(ref Sig, Len);
+				return Sig;
+			}
+			if (Key.Algorithm == 0)
+				using (var Rsa = new RSACryptoServiceProvider())
+				{
+					Rsa.ImportParameters(RSAParametersOf(Key));
+					return Rsa.SignData(Data, "SHA256");
+				}
+			Org.BouncyCastle.Crypto.IDsa Signer;
+			Org.BouncyCastle.Crypto.IDigest Digest;
+			if (Key.Algorithm == 2)
+			{
+				int Bits = Key.Bits;
+				Digest = Bits > 384 ? (Org.BouncyCastle.Crypto.IDigest)new Org.BouncyCastle.Crypto.Digests.Sha512Digest() : Bits > 256 ? new Org.BouncyCastle.Crypto.Digests.Sha384Digest() : (Org.BouncyCastle.Crypto.IDigest)new Org.BouncyCastle.Crypto.Digests.Sha256Digest();
+				var Curve = Org.BouncyCastle.Asn1.X9.ECNamedCurveTable.GetByName(Bits > 384 ? "P-521" : Bits > 256 ? "P-384" : "P-256");
+				Signer = new Org.BouncyCastle.Crypto.Signers.ECDsaSigner();
+				Signer.Init(true, new Org.BouncyCastle.Crypto.Parameters.ECPrivateKeyParameters(new Org.BouncyCastle.Math.BigInteger(1, Key.ECCD),
+					new Org.BouncyCastle.Crypto.Parameters.ECDomainParameters(Curve.Curve, Curve.G, Curve.N, Curve.H)));
+			}
+			else
+			{
+				Digest = new Org.BouncyCastle.Crypto.Digests.Sha1Digest();
+				Signer = new Org.BouncyCastle.Crypto.Signers.DsaSigner();
+				Signer.Init(true, new Org.BouncyCastle.Crypto.Parameters.DsaPrivateKeyParameters(new Org.BouncyCastle.Math.BigInteger(1, Key.DSSX),
+					new Org.BouncyCastle.Crypto.Parameters.DsaParameters(new Org.BouncyCastle.Math.BigInteger(1, Key.DSSP), new Org.BouncyCastle.Math.BigInteger(1, Key.DSSQ), new Org.BouncyCastle.Math.BigInteger(1, Key.DSSG))));
+			}
+			byte[] Digested = new byte[Digest.GetDigestSize()];
+			Digest.BlockUpdate(Data, 0, Data.Length);
+			Digest.DoFinal(Digested, 0);
+			var RS = Signer.GenerateSignature(Digested);
+			if (Key.Algorithm == 2)
+				return SBUtils.__Global.SBConcatArrays(Str(RS[0].ToByteArray()), Str(RS[1].ToByteArray()));
+			return SBUtils.__Global.SBConcatArrays(Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(20, RS[0]), Org.BouncyCastle.Utilities.BigIntegers.AsUnsignedByteArray(20, RS[1]));
 		}
 
 		/// <summary>
