@@ -42,6 +42,7 @@ namespace SBSSHClient
 		protected TSSHAuthenticationKeyboardEvent FOnAuthenticationKeyboard;
 		protected TSSHBannerEvent FOnBanner;
 		protected System.EventHandler FOnAuthenticationSuccess;
+		protected readonly System.Collections.Generic.Queue<TElRemotePortForwardSSHTunnel> FGlobalRequests = new System.Collections.Generic.Queue<TElRemotePortForwardSSHTunnel>();
 
 		public TElSSHClient() : base()
 		{
@@ -128,6 +129,20 @@ namespace SBSSHClient
 					break;
 				case SSH_MSG_REQUEST_SUCCESS:
 				case SSH_MSG_REQUEST_FAILURE:
+					{
+						TElRemotePortForwardSSHTunnel RT;
+						lock (FGlobalRequests)
+							RT = FGlobalRequests.Count > 0 ? FGlobalRequests.Dequeue() : null;
+						if (RT == null)
+							break;
+						if (Payload[0] == SSH_MSG_REQUEST_FAILURE)
+						{
+							RT.DoSetupFailed();
+							break;
+						}
+						RT.BoundPort = RT.Port == 0 && !R.EOF ? (int)R.UInt32() : RT.Port;
+						RT.DoSetupSucceeded();
+					}
 					break;
 				default:
 					if (!HandleChannelMessage(Payload))
@@ -374,21 +389,33 @@ namespace SBSSHClient
 			for (int i = 0; i < FTunnelList.Count; i++)
 			{
 				TElCustomSSHTunnel T = FTunnelList.get_Tunnels(i);
-				if (T is TElRemotePortForwardSSHTunnel RT)
-					SendMessage(SSH_MSG_GLOBAL_REQUEST, Str("tcpip-forward"), Bool(true), Str(RT.Host), U32(RT.Port));
-				else if (T.AutoOpen)
-					OpenTunnel(T, null, "127.0.0.1", 0);
+				if (T.AutoOpen)
+					ConnectTunnel(T);
 			}
 		}
 
-		protected internal override void OpenTunnel(TElCustomSSHTunnel Tunnel, object Data, string OriginatorAddress, int OriginatorPort)
+		/// <summary>
+		/// A remote port forward asks the server to listen (tcpip-forward; the answer comes in
+		/// order with other global requests); the other tunnels open a channel.
+		/// </summary>
+		protected internal override void ConnectTunnel(TElCustomSSHTunnel Tunnel, object Data = null, TElCustomSSHTunnelParams Params = null)
 		{
+			if (Tunnel is TElRemotePortForwardSSHTunnel RT)
+			{
+				lock (FGlobalRequests)
+				{
+					FGlobalRequests.Enqueue(RT);
+					SendMessage(SSH_MSG_GLOBAL_REQUEST, Str("tcpip-forward"), Bool(true), Str(RT.UseDefaultBindAddress ? "" : RT.Host), U32(RT.Port));
+				}
+				return;
+			}
+			Params = Params ?? new TElCustomSSHTunnelParams();
 			var Conn = new TElSSHClientTunnelConnection();
 			Conn.Data = Data;
 			SSH2CreateChannel(Conn, Tunnel);
 			if (Tunnel is TElLocalPortForwardSSHTunnel LT)
 				SendMessage(SSH_MSG_CHANNEL_OPEN, Str("direct-tcpip"), U32(Conn.FLocalChannel), U32(SSH_WINDOW_SIZE), U32(SSH_MAX_PACKET),
-					Str(LT.ToHost), U32(LT.ToPort), Str(OriginatorAddress ?? "127.0.0.1"), U32(OriginatorPort));
+					Str(LT.ToHost), U32(LT.ToPort), Str(Params.OriginatorAddress ?? "127.0.0.1"), U32(Params.OriginatorPort));
 			else
 				SendMessage(SSH_MSG_CHANNEL_OPEN, Str("session"), U32(Conn.FLocalChannel), U32(SSH_WINDOW_SIZE), U32(SSH_MAX_PACKET));
 		}
@@ -467,7 +494,7 @@ namespace SBSSHClient
 				string Address = R.String();
 				int Port = (int)R.UInt32();
 				for (int i = 0; i < FTunnelList.Count; i++)
-					if (FTunnelList.get_Tunnels(i) is TElRemotePortForwardSSHTunnel RT && RT.Port == Port)
+					if (FTunnelList.get_Tunnels(i) is TElRemotePortForwardSSHTunnel RT && (RT.Port == Port || RT.BoundPort == Port))
 						Target = RT;
 			}
 			if (Target == null)
@@ -482,6 +509,15 @@ namespace SBSSHClient
 			Conn.FMaxPacketSize = Math.Min(MaxPacket, SSH_MAX_PACKET);
 			SendMessage(SSH_MSG_CHANNEL_OPEN_CONFIRMATION, U32(Remote), U32(Conn.FLocalChannel), U32(SSH_WINDOW_SIZE), U32(SSH_MAX_PACKET));
 			OpenConfirmed(Conn);
+		}
+
+		/// <summary>
+		/// Asks the server to stop listening for a remote port forward.
+		/// </summary>
+		protected internal override void CancelTunnel(TElCustomSSHTunnel Tunnel)
+		{
+			if (Tunnel is TElRemotePortForwardSSHTunnel RT && RT.BoundPort != 0)
+				SendMessage(SSH_MSG_GLOBAL_REQUEST, Str("cancel-tcpip-forward"), Bool(false), Str(RT.UseDefaultBindAddress ? "" : RT.Host), U32(RT.BoundPort));
 		}
 
 		protected override void DoCloseConnection()

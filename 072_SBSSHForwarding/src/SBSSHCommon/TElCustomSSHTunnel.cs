@@ -116,13 +116,15 @@ namespace SBSSHCommon
 		{
 			if (FTunnelList == null || FTunnelList.SSHClass == null || !FTunnelList.SSHClass.Active)
 				throw new EElSSHException(SBSSHCommon.Unit.SInvalidTunnelType);
-			FTunnelList.SSHClass.OpenTunnel(this, Data, OriginatorAddress, OriginatorPort);
+			FTunnelList.SSHClass.ConnectTunnel(this, Data, new TElCustomSSHTunnelParams { OriginatorAddress = OriginatorAddress, OriginatorPort = OriginatorPort });
 		}
 
 		public void Open() => Open(null);
 
 		public void Close()
 		{
+			if (FTunnelList != null && FTunnelList.SSHClass != null && FTunnelList.SSHClass.Active)
+				FTunnelList.SSHClass.CancelTunnel(this);
 			object[] Conns;
 			lock (FConnections)
 				Conns = FConnections.ToArray();
@@ -227,6 +229,25 @@ namespace SBSSHCommon
 		public int Port { get; set; }
 		public string ToHost { get; set; } = "";
 		public int ToPort { get; set; }
+		/// <summary>The port the server listens on (the one it chose when Port is 0).</summary>
+		public int BoundPort { get; set; }
+		/// <summary>Asks the server to listen on all its addresses rather than Host.</summary>
+		public bool UseDefaultBindAddress { get; set; }
+		/// <summary>The server has bound (or refused to bind) the forwarded port.</summary>
+		public event SBUtils.TNotifyEvent OnSetupSucceeded;
+		public event SBUtils.TNotifyEvent OnSetupFailed;
+		protected internal void DoSetupSucceeded() => OnSetupSucceeded?.Invoke(this);
+		protected internal void DoSetupFailed() => OnSetupFailed?.Invoke(this);
+	}
+
+	/// <summary>
+	/// What opening a tunnel's channel tells the peer besides the tunnel's own settings: the
+	/// address and port the forwarded connection comes from.
+	/// </summary>
+	public class TElCustomSSHTunnelParams
+	{
+		public string OriginatorAddress { get; set; } = "127.0.0.1";
+		public int OriginatorPort { get; set; }
 	}
 
 	public partial class TElX11ForwardSSHTunnel

@@ -48,7 +48,14 @@ namespace SBSSHCommon
 		/// <summary>
 		/// Opens a channel of Tunnel's kind; the descendant knows the kinds it opens.
 		/// </summary>
-		protected internal abstract void OpenTunnel(TElCustomSSHTunnel Tunnel, object Data, string OriginatorAddress, int OriginatorPort);
+		protected internal abstract void ConnectTunnel(TElCustomSSHTunnel Tunnel, object Data = null, TElCustomSSHTunnelParams Params = null);
+
+		/// <summary>
+		/// Ends what opening Tunnel set up beside its channels (a remote port forward's binding).
+		/// </summary>
+		protected internal virtual void CancelTunnel(TElCustomSSHTunnel Tunnel)
+		{
+		}
 
 		protected internal void SendChannelData(TElSSHTunnelConnection Conn, byte[] Buffer, int DataType)
 		{

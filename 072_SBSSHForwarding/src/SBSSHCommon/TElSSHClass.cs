@@ -595,7 +595,7 @@ namespace SBSSHCommon
 		public string ServerSoftwareName => FRemoteSoftwareName;
 		public int ServerCloseReason => FCloseReason;
 		public TElSSHCustomKeyStorage KeyStorage { get => FKeyStorage; set => FKeyStorage = value; }
-		public TElSSHTunnelList TunnelList { get => FTunnelList; set => FTunnelList = value; }
+		public TElSSHTunnelList TunnelList { get => FTunnelList; set { FTunnelList = value; if (value != null) value.SSHClass = this; } }
 		public string KexAlgorithm => FKexAlgorithm;
 		public string EncryptionAlgorithmClientToServer => FEncAlgorithmCS;
 		public string EncryptionAlgorithmServerToClient => FEncAlgorithmSC;
