@@ -1871,12 +1871,12 @@ namespace MelnoDex
 		}
 
 		/// <summary>
-		/// Skips over the entry's data while scanning local headers by seeking to the compressed
+		/// Skips over the entry's data while scanning local headers by seeking past the compressed
 		/// size.
 		/// </summary>
 		protected internal void ZipFileData(System.Object Sender, TElZipLocalFileHeader Header)
 		{
-			FWorkStream.Seek((System.Int64)(Header.CompressedSize), System.IO.SeekOrigin.Begin);
+			FWorkStream.Seek((System.Int64)(Header.CompressedSize), System.IO.SeekOrigin.Current);
 		}
 
 		protected internal void ZipFileHeadersLoaded(System.Object Sender)

@@ -8,8 +8,8 @@ namespace SBZipEntities
 	/// Reads the structure of a ZIP archive and reports it through events. With
 	/// UseCentralDirectory it finds the end records at the end of the stream, reports the central
 	/// directory's place, hands a compressed or encrypted directory to OnProcessCentralDirectory
-	/// to decode, then reports each central header and the directory's signature; else it walks
-	/// the local headers from the start. Damage goes to OnArchiveError, which decides whether to
+	/// to decode, then reports each central header and the directory's signature; else, or when
+	/// the end record is missing, it walks the local headers from the start. Damage goes to OnArchiveError, which decides whether to
 	/// go on; without a handler, reading stops with EElZipFatalError.
 	/// </summary>
 	public class TElZipProcessor : TSBDisposableBase
@@ -110,6 +110,7 @@ namespace SBZipEntities
 			if (EndIndex < 0 || !FEndOfCentralDir.LoadFromBuffer(Tail, (int)EndIndex))
 			{
 				Error(124934, "End of central directory not found");
+				ReadLocalHeaders();
 				return;
 			}
 			long TailStart = FStream.Length - Tail.Length;

@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using MelnoDex;
+using SBZipEntities;
 using SBZipUtils;
+using Security.Tests.X509;
 using Xunit;
 
 namespace Security.Tests.Storage
@@ -146,6 +148,229 @@ namespace Security.Tests.Storage
 				Assert.True(Entry.WinZipEncryption);
 				Assert.Equal(192u, Entry.WinZipAesKeySize);
 				Assert.Equal(Text, ZipHelpers.Extract(R, "a.txt"));
+			}
+			finally
+			{
+				Directory.Delete(Dir, true);
+			}
+		}
+		[Fact]
+		public void Writer_packs_a_folder_from_disk_and_adds_to_an_archive_it_reopens()
+		{
+			string Dir = TempDir();
+			try
+			{
+				Directory.CreateDirectory(Path.Combine(Dir, "in", "sub"));
+				File.WriteAllBytes(Path.Combine(Dir, "in", "sub", "a.txt"), Text);
+				File.WriteAllText(Path.Combine(Dir, "in", "b.log"), "log");
+				TElZipWriter W = ZipHelpers.NewZip();
+				W.Add(Path.Combine(Dir, "in"));
+				byte[] Zip = ZipHelpers.WriteZip(W);
+				File.WriteAllBytes(Path.Combine(Dir, "t.zip"), Zip);
+				string Listing = Run("unzip", "-l t.zip", Dir);
+				Assert.Contains("in/sub/a.txt", Listing);
+				Assert.Contains("in/b.log", Listing);
+
+				TElZipWriter U = new TElZipWriter();
+				ZipHelpers.OpenZip(Zip, U);
+				U.Add(Encoding.ASCII.GetBytes("new"), 0, 3, "c.txt");
+				U.Remove("in/b.log");
+				byte[] Updated = ZipHelpers.WriteZip(U);
+				TElZipReader R = ZipHelpers.OpenZip(Updated);
+				Assert.Equal(Text, ZipHelpers.Extract(R, "in/sub/a.txt"));
+				Assert.Equal("new", Encoding.ASCII.GetString(ZipHelpers.Extract(R, "c.txt")));
+				Assert.Null(R.Directory.EntryWithPath("in/b.log"));
+			}
+			finally
+			{
+				Directory.Delete(Dir, true);
+			}
+		}
+
+		[Fact]
+		public void Compressed_and_encrypted_central_directory_hides_the_names_until_the_password_opens_it()
+		{
+			TElZipWriter W = ZipHelpers.NewZip();
+			W.Encrypt = true;
+			W.StrongEncryption = true;
+			W.StrongEncryptionInfo.EncryptionAlgorithm = 0x660E;
+			W.StrongEncryptionInfo.KeyLength = 128;
+			W.DirectoryCompressed = true;
+			W.DirectoryEncrypted = true;
+			W.Password = "cd-pass";
+			W.Add(Text, 0, Text.Length, "secret-name.txt");
+			byte[] Zip = ZipHelpers.WriteZip(W);
+			Assert.Equal(-1, Encoding.ASCII.GetString(Zip).IndexOf("secret-name", StringComparison.Ordinal));
+
+			TElZipReader R = new TElZipReader();
+			R.Password = "cd-pass";
+			ZipHelpers.OpenZip(Zip, R);
+			Assert.True(R.DirectoryEncrypted);
+			Assert.Equal(Text, ZipHelpers.Extract(R, "secret-name.txt"));
+
+			R = new TElZipReader();
+			R.Password = "wrong";
+			Assert.Equal("Invalid password", Assert.ThrowsAny<EElZipError>(() => ZipHelpers.OpenZip(Zip, R)).Message);
+		}
+		static byte[] Reversed(byte[] B)
+		{
+			return Enumerable.Reverse(B).ToArray();
+		}
+
+		/// <summary>A self-signed RSA certificate with its key, made by openssl in Dir.</summary>
+		static SBX509.TElX509Certificate MakeCertificate(string Dir, bool WithKey)
+		{
+			Behind.OpenSsl(Dir, "genrsa -traditional -out k.pem 2048");
+			Behind.OpenSsl(Dir, "rsa -in k.pem -traditional -outform DER -out k.der");
+			Behind.OpenSsl(Dir, "req -x509 -key k.pem -subj /CN=zip-signer -days 2 -outform DER -out c.der");
+			SBX509.TElX509Certificate C = Behind.LoadCert(File.ReadAllBytes(Path.Combine(Dir, "c.der")));
+			if (WithKey)
+				Behind.ImportKey(C, File.ReadAllBytes(Path.Combine(Dir, "k.der")));
+			return C;
+		}
+
+		/// <summary>What TElMemoryCertStorage.Add keeps after its licence-checked copy of the certificate.</summary>
+		static void AddCertificate(SBCustomCertStorage.TElCustomCertStorage Storage, SBX509.TElX509Certificate C)
+		{
+			((System.Collections.ArrayList)typeof(SBCustomCertStorage.TElMemoryCertStorage).GetField("FCertificateList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Storage)).Add(C);
+		}
+
+		static TElZipEntitySignatureExtension SignatureOf(SBX509.TElX509Certificate C, TElZipEntityExtensionsList Extensions, uint Type)
+		{
+			TElZipEntitySignatureExtension Ext = (TElZipEntitySignatureExtension)Extensions.AddExtension(Type);
+			Ext.HashAlgorithm = 0x800C;
+			Ext.Issuer = Behind.Sized((b, n) => { C.IssuerRDN.SaveToBuffer(ref b, ref n); return n; });
+			Ext.SerialNumber = C.SerialNumber;
+			return Ext;
+		}
+
+		[Fact]
+		public void Reader_validates_the_signatures_of_an_entry_and_of_the_central_directory()
+		{
+			string Dir = TempDir();
+			try
+			{
+				SBX509.TElX509Certificate C = MakeCertificate(Dir, false);
+				File.WriteAllBytes(Path.Combine(Dir, "content"), Text);
+				Behind.OpenSsl(Dir, "dgst -sha256 -sign k.pem -out file.sig content");
+				TElZipWriter W = ZipHelpers.NewZip();
+				TElZipArchiveDirectoryEntry Entry = W.Add(Text, 0, Text.Length, "signed.txt");
+				SignatureOf(C, Entry.FCentralFileHeader.Extensions, 0x0015).Signature = Reversed(File.ReadAllBytes(Path.Combine(Dir, "file.sig")));
+				SignatureOf(C, Entry.FCentralFileHeader.Extensions, 0x0016);
+				byte[] Zip = ZipHelpers.WriteZip(W);
+
+				// the digital signature record goes after the central headers, inside the directory
+				int End = Zip.Length - 22;
+				int DirOffset = BitConverter.ToInt32(Zip, End + 16), DirSize = BitConverter.ToInt32(Zip, End + 12);
+				File.WriteAllBytes(Path.Combine(Dir, "cd"), Zip.Skip(DirOffset).Take(DirSize).ToArray());
+				Behind.OpenSsl(Dir, "dgst -sha256 -sign k.pem -out cd.sig cd");
+				byte[] Sig = Reversed(File.ReadAllBytes(Path.Combine(Dir, "cd.sig")));
+				byte[] Record = new byte[] { 0x50, 0x4B, 0x05, 0x05, (byte)Sig.Length, (byte)(Sig.Length >> 8) }.Concat(Sig).ToArray();
+				byte[] EndRecord = Zip.Skip(End).ToArray();
+				BitConverter.GetBytes(DirSize + Record.Length).CopyTo(EndRecord, 12);
+				Zip = Zip.Take(End).Concat(Record).Concat(EndRecord).ToArray();
+
+				TElZipReader R = ZipHelpers.OpenZip(Zip);
+				AddCertificate(R.SigningCertificates, C);
+				Entry = R.Directory.EntryWithPath("signed.txt");
+				Assert.True(Entry.Signed);
+				Assert.True(R.ValidateSignature(Entry, 0));
+				Assert.True(R.ValidateDirectorySignature());
+
+				Zip[End + Record.Length - 1] ^= 1;
+				R = ZipHelpers.OpenZip(Zip);
+				AddCertificate(R.SigningCertificates, C);
+				Assert.False(R.ValidateDirectorySignature());
+				Assert.Equal("Invalid index", Assert.Throws<EElZipError>(() => R.ValidateSignature(R.Directory.EntryWithPath("signed.txt"), 1)).Message);
+				Assert.Equal("Signer certificate not found", Assert.Throws<EElZipError>(() => { TElZipReader Other = ZipHelpers.OpenZip(Zip); Other.ValidateSignature(Other.Directory.EntryWithPath("signed.txt"), 0); }).Message);
+			}
+			finally
+			{
+				Directory.Delete(Dir, true);
+			}
+		}
+
+		[Fact]
+		public void Reader_decrypts_a_strongly_encrypted_entry_with_the_recipient_certificate()
+		{
+			string Dir = TempDir();
+			try
+			{
+				SBX509.TElX509Certificate C = MakeCertificate(Dir, false);
+				TElZipWriter W = ZipHelpers.NewZip();
+				W.Encrypt = true;
+				W.StrongEncryption = true;
+				W.StrongEncryptionInfo.EncryptionAlgorithm = 0x6610;
+				W.StrongEncryptionInfo.KeyLength = 256;
+				W.Password = "only-for-the-writer";
+				W.Add(Text, 0, Text.Length, "for-recipient.txt");
+				byte[] Zip = ZipHelpers.WriteZip(W);
+
+				// the recipient list: the master key wrapped (RSA-OAEP) for the certificate, after RCount
+				byte[] MasterKey = SBZipUtils.__Global.ZipStrongDeriveKey(SBUtils.__Global.BytesOfString("only-for-the-writer"), 32);
+				byte[] Wrapped;
+				using (var Rsa = (System.Security.Cryptography.RSACryptoServiceProvider)new System.Security.Cryptography.X509Certificates.X509Certificate2(File.ReadAllBytes(Path.Combine(Dir, "c.der"))).PublicKey.Key)
+					Wrapped = Reversed(Rsa.Encrypt(MasterKey, true));
+				byte[] Hash = C.GetZIPCertIdentifier();
+				byte[] List = new byte[] { 0x04, 0x80, 20, 0, (byte)(20 + Wrapped.Length), (byte)((20 + Wrapped.Length) >> 8) }.Concat(Hash).Concat(Wrapped).ToArray();
+				int Data = 30 + BitConverter.ToUInt16(Zip, 26) + BitConverter.ToUInt16(Zip, 28);
+				int RCount = Data + 32 + BitConverter.ToUInt16(Zip, Data + 30);
+				Zip[RCount] = 1;
+				Zip[Data + 28] = 2;
+				BitConverter.GetBytes(BitConverter.ToInt32(Zip, Data + 18) + List.Length).CopyTo(Zip, Data + 18);
+				Zip = Zip.Take(RCount + 4).Concat(List).Concat(Zip.Skip(RCount + 4)).ToArray();
+				int End = Zip.Length - 22, DirOffset = BitConverter.ToInt32(Zip, End + 16) + List.Length;
+				BitConverter.GetBytes(DirOffset).CopyTo(Zip, End + 16);
+				foreach (int Size in new[] { 18, DirOffset + 20 })
+					BitConverter.GetBytes(BitConverter.ToInt32(Zip, Size) + List.Length).CopyTo(Zip, Size);
+
+				TElZipReader R = ZipHelpers.OpenZip(Zip);
+				AddCertificate(R.EncryptingCertificates, C);
+				Assert.Equal("No certificate with a private key to decrypt the data", Assert.Throws<EElZipError>(() => ZipHelpers.Extract(R, "for-recipient.txt")).Message);
+				R.OnPrivateKeyNeeded += (object Sender, object Param, SBX509.TElX509Certificate Certificate) => Behind.ImportKey(Certificate, File.ReadAllBytes(Path.Combine(Dir, "k.der")));
+				Assert.Equal(Text, ZipHelpers.Extract(R, "for-recipient.txt"));
+			}
+			finally
+			{
+				Directory.Delete(Dir, true);
+			}
+		}
+		[Fact]
+		public void Public_entries_refuse_without_a_licence_key()
+		{
+			TElZipWriter W = ZipHelpers.NewZip();
+			W.Add(Text, 0, 10, "a.txt");
+			byte[] Zip = ZipHelpers.WriteZip(W);
+			Assert.Throws<SBUtils.EElLicenseError>(() => new TElZipReader().Open(new MemoryStream(Zip)));
+			Assert.Throws<SBUtils.EElLicenseError>(() => new TElZipWriter().CreateArchive());
+			Assert.Throws<SBUtils.EElLicenseError>(() => ZipHelpers.OpenZip(Zip).ExtractContents(ZipHelpers.OpenZip(Zip).Directory.EntryWithPath("a.txt")));
+		}
+
+		[Fact]
+		public void Damaged_archives_and_unsafe_names_are_refused()
+		{
+			TElZipWriter W = ZipHelpers.NewZip();
+			W.CompressionAlgorithm = 0;
+			W.Add(Text, 0, 100, "a.txt");
+			byte[] Zip = ZipHelpers.WriteZip(W);
+			Zip[30 + 5 + 50] ^= 0xFF;
+			TElZipReader R = ZipHelpers.OpenZip(Zip);
+			Assert.Equal("CRC mismatch", Assert.Throws<EElZipFatalError>(() => ZipHelpers.Extract(R, "a.txt")).Message);
+			R.OnUserActionNeeded += (object Sender, int ForEvent, string Description, TElZipArchiveDirectoryEntry Param, ref int UserAction) => { UserAction = 4097; };
+			Assert.Equal(100, ZipHelpers.Extract(R, "a.txt").Length);
+
+			byte[] Cut = Zip.Take(Zip.Length - 22).ToArray();
+			Assert.Equal(100ul, ZipHelpers.OpenZip(Cut).Directory.EntryWithPath("a.txt").FileSize);
+			Assert.Equal("End of central directory not found", Assert.Throws<EElZipFatalError>(() => ZipHelpers.OpenZip(Cut, new TElZipReader { IgnoreArchiveErrors = false })).Message);
+
+			W = ZipHelpers.NewZip();
+			W.Add(Text, 0, 10, "x").FFileName = "../evil.txt";
+			R = ZipHelpers.OpenZip(ZipHelpers.WriteZip(W));
+			string Dir = TempDir();
+			try
+			{
+				Assert.Equal("Invalid file name", Assert.Throws<EElZipFatalError>(() => ZipHelpers.ExtractAll(R, Dir)).Message);
+				Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(Dir), "evil.txt")));
 			}
 			finally
 			{
