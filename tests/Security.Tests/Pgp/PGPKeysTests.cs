@@ -36,6 +36,21 @@ namespace Security.Tests.Pgp
 		}
 
 		[Fact]
+		public void DigestHelpersHashTheFirstBytesWithThePGPAlgorithm()
+		{
+			byte[] Data = Encoding.ASCII.GetBytes("abcdef");
+			Assert.Equal(32, SBPGPMD.__Global.MDGetDigestSize(8)); // PGP 8 = SHA-256
+			Assert.Equal(20, SBPGPMD.__Global.MDGetDigestSize(2));
+			byte[] Expected = System.Security.Cryptography.SHA256.Create().ComputeHash(Data, 0, 3);
+			Assert.Equal(Expected, SBPGPMD.__Global.MDHash(8, Data, 3));
+			SBHashFunction.TElHashFunction H = null;
+			SBPGPMD.__Global.MDInitialize(ref H, 8);
+			H.Update(Data, 0, 3);
+			Assert.Equal(Expected, SBPGPMD.__Global.MDFinalize(ref H));
+			Assert.Null(H);
+		}
+
+		[Fact]
 		public void GpgKeysAreReadLinkedAndWrittenBackForGpg()
 		{
 			TElPGPKeyring Ring = new TElPGPKeyring();
