@@ -26,7 +26,7 @@ namespace SBCertValidator
 
 		private const int MaxChainLength = 32;
 
-		protected TElMemoryCertStorage FKnownCertificates = new TElMemoryCertStorage();
+		protected ArrayList FKnownCertificates = new ArrayList();
 		protected TElMemoryCRLStorage FKnownCRLs = new TElMemoryCRLStorage();
 		protected ArrayList FKnownOCSPResponses = new ArrayList();
 		protected TElMemoryCertStorage FUsedCertificates = new TElMemoryCertStorage();
@@ -48,8 +48,8 @@ namespace SBCertValidator
 
 		public override void Destroy()
 		{
-			FKnownCertificates.Dispose();
 			FKnownCRLs.Dispose();
+			FUsedCertificates.CertificateList.Clear();
 			FUsedCertificates.Dispose();
 			FUsedCRLs.Dispose();
 			if (FSystemCertificates != null)
@@ -61,8 +61,8 @@ namespace SBCertValidator
 		{
 			if (Storage != null)
 				for (int i = 0; i < Storage.Count; i++)
-					if (FKnownCertificates.IndexOf(Storage[i]) < 0)
-						FKnownCertificates.Add(Storage[i], false);
+					if (IndexOf(FKnownCertificates, Storage[i]) < 0)
+						FKnownCertificates.Add(Storage[i]);
 		}
 
 		public void AddKnownCRLs(TElMemoryCRLStorage Storage)
@@ -156,15 +156,27 @@ namespace SBCertValidator
 
 		protected TElX509Certificate FindIssuer(TElX509Certificate Cert, TElCustomCertStorage Storage)
 		{
-			if (Storage == null)
-				return null;
-			for (int i = 0; i < Storage.Count; i++)
-			{
-				TElX509Certificate Candidate = Storage[i];
+			ArrayList Candidates = new ArrayList();
+			for (int i = 0; (Storage != null) && (i < Storage.Count); i++)
+				Candidates.Add(Storage[i]);
+			return FindIssuer(Cert, Candidates);
+		}
+
+		protected TElX509Certificate FindIssuer(TElX509Certificate Cert, ArrayList Candidates)
+		{
+			foreach (TElX509Certificate Candidate in Candidates)
 				if (SBRDN.__Global.CompareRDN(Candidate.SubjectRDN, Cert.IssuerRDN) && Cert.ValidateWithCA(Candidate))
 					return Candidate;
-			}
 			return null;
+		}
+
+		/// <summary>The index of the certificate with the same encoding, or -1.</summary>
+		protected static int IndexOf(IList Certificates, TElX509Certificate Cert)
+		{
+			for (int i = 0; i < Certificates.Count; i++)
+				if (SBUtils.__Global.CompareContent(((TElX509Certificate)Certificates[i]).CertificateBinary, Cert.CertificateBinary))
+					return i;
+			return -1;
 		}
 
 		protected bool IsCA(TElX509Certificate Cert)
@@ -231,7 +243,7 @@ namespace SBCertValidator
 				foreach (TElOCSPResponse Response in FKnownOCSPResponses)
 				{
 					int Index = Response.FindResponse(Cert, Issuer);
-					if ((Index < 0) || (Response.Validate() != SBPKICommon.TSBCMSSignatureValidity.csvValid))
+					if ((Index < 0) || !ResponseSignedBy(Response, Issuer))
 						continue;
 					TElOCSPSingleResponse Single = Response[Index];
 					if ((Single.ThisUpdate > Moment) && !PromoteLongOCSPResponses)
@@ -259,6 +271,39 @@ namespace SBCertValidator
 				}
 			}
 			return (CheckCRL ? vrCRLNotVerified : 0) | (CheckOCSP ? vrOCSPNotVerified : 0);
+		}
+
+		/// <summary>
+		/// True when the response's signature verifies with its responder certificate (from the
+		/// response or the known certificates), and that is the issuer or a certificate it issued.
+		/// </summary>
+		protected bool ResponseSignedBy(TElOCSPResponse Response, TElX509Certificate Issuer)
+		{
+			TElX509Certificate Responder = null;
+			SBCMSUtils.TSBCMSCertificateNeededEvent Saved = Response.OnCertificateNeeded;
+			Response.OnCertificateNeeded = (object Sender, TElCertificateLookup Lookup, ref TElX509Certificate Cert) =>
+			{
+				ArrayList Candidates = new ArrayList(FKnownCertificates);
+				Candidates.Add(Issuer);
+				foreach (TElX509Certificate Candidate in Candidates)
+					if (((Lookup.Criteria & 2) != 0) ? SBRDN.__Global.CompareRDN(Candidate.SubjectRDN, Lookup.SubjectRDN) : SBUtils.__Global.CompareContent(SBUtils.__Global.StructureToByteArray(Candidate.GetKeyHashSHA1()), Lookup.PublicKeyHash))
+						Cert = Candidate;
+				Responder = Cert;
+			};
+			try
+			{
+				if (Response.Validate() != SBPKICommon.TSBCMSSignatureValidity.csvValid)
+					return false;
+			}
+			finally
+			{
+				Response.OnCertificateNeeded = Saved;
+			}
+			for (int i = 0; (Responder == null) && (i < Response.Certificates.Count); i++)
+				if (SBRDN.__Global.CompareRDN(Response.Certificates[i].SubjectRDN, Response.ResponderID.Name) ||
+					SBUtils.__Global.CompareContent(SBUtils.__Global.StructureToByteArray(Response.Certificates[i].GetKeyHashSHA1()), Response.ResponderID.SHA1KeyHash))
+					Responder = Response.Certificates[i];
+			return (Responder != null) && (SBUtils.__Global.CompareContent(Responder.CertificateBinary, Issuer.CertificateBinary) || Responder.ValidateWithCA(Issuer));
 		}
 
 		protected TElCertificateRevocationList FindCRL(TElX509Certificate Cert, TElX509Certificate Issuer, TElMemoryCRLStorage Storage)
@@ -298,10 +343,11 @@ namespace SBCertValidator
 			return null;
 		}
 
+		/// <summary>The used certificates are the ones validated, held as they are (not copied).</summary>
 		protected void AddUsed(TElX509Certificate Cert)
 		{
-			if (FUsedCertificates.IndexOf(Cert) < 0)
-				FUsedCertificates.Add(Cert, false);
+			if (IndexOf(FUsedCertificates.CertificateList, Cert) < 0)
+				FUsedCertificates.CertificateList.Add(Cert);
 		}
 
 		protected void AddUsed(TElCertificateRevocationList CRL)
