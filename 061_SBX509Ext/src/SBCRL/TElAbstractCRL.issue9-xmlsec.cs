@@ -3,10 +3,5 @@ namespace SBCRL
 	public abstract partial class TElAbstractCRL
 	{
 		public abstract TElCRLExtensions Extensions { get; }
-
-		public void Free()
-		{
-			Dispose();
-		}
 	}
 }

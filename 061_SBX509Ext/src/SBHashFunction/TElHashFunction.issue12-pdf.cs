@@ -21,23 +21,8 @@ public partial class TElHashFunction {
         FDisposed = false;
     }
 
-    public void Update(byte[] Buffer) {
-        UpdateDigest(Buffer, 0, (Buffer != null) ? Buffer.Length : 0);
-    }
-
     public void UpdateStream(Stream Stream, long Count) {
         Update(Stream, Count);
-    }
-
-    public static byte[] Hash(int Algorithm, byte[] Buffer, int StartIndex, int Count) {
-        TElHashFunction HashFunction = new TElHashFunction(Algorithm, (TElCustomCryptoProvider)null);
-        try {
-            HashFunction.Update(Buffer, StartIndex, Count);
-            return HashFunction.Finish();
-        }
-        finally {
-            HashFunction.Dispose();
-        }
     }
 
     public static int GetDigestSizeBits(int Algorithm, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider CryptoProvider) {

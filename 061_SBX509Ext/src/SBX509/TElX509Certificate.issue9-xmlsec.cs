@@ -9,10 +9,5 @@ namespace SBX509
 			get { return FCryptoProviderManager; }
 			set { FCryptoProviderManager = value; }
 		}
-
-		public void Free()
-		{
-			Dispose();
-		}
 	}
 }
