@@ -24,6 +24,7 @@ namespace SBSSHForwarding
 		protected internal volatile bool FChannelClosed, FSocketClosed;
 		readonly object FSocketLock = new object();
 		readonly System.Threading.ManualResetEvent FChannelReady = new System.Threading.ManualResetEvent(false);
+		readonly System.Threading.ManualResetEvent FSocketReady = new System.Threading.ManualResetEvent(false);
 
 		public TElSSHForwardedConnection(TElSSHForwardingSession Owner) : base(true)
 		{
@@ -87,6 +88,7 @@ namespace SBSSHForwarding
 						return;
 					}
 				}
+				FSocketReady.Set();
 				Intercept?.SocketOpen(this);
 				if (FUseDynamicForwarding && !SocksRequest())
 					return;
@@ -121,6 +123,7 @@ namespace SBSSHForwarding
 			}
 			finally
 			{
+				FSocketReady.Set();
 				CloseSocket(true);
 				FOwner.RemoveConnectionFromList(this);
 			}
@@ -261,6 +264,7 @@ namespace SBSSHForwarding
 		/// <summary>Writes Size bytes of Buffer to the socket.</summary>
 		protected internal void WriteToSocketBuffer(byte[] Buffer, int StartIndex, int Size)
 		{
+			FSocketReady.WaitOne();
 			lock (FSocketLock)
 			{
 				int Pos = 0, Written = 0;

@@ -61,16 +61,18 @@ namespace Security.Tests.Ssh
 				{
 					S.Write(Preamble, 0, Preamble.Length);
 					byte[] A = new byte[Answer];
-					for (int Got = 0; Got < Answer; )
-						Got += S.Read(A, Got, Answer - Got);
+					for (int Got = 0, N; Got < Answer; Got += N)
+						if ((N = S.Read(A, Got, Answer - Got)) == 0)
+							throw new System.IO.IOException("closed");
 					if (A[1] != 0 && A[1] != 90)
 						return "refused " + A[1];
 				}
 				byte[] B = Encoding.ASCII.GetBytes(Text);
 				S.Write(B, 0, B.Length);
 				byte[] R = new byte[B.Length];
-				for (int Got = 0; Got < R.Length; )
-					Got += S.Read(R, Got, R.Length - Got);
+				for (int Got = 0, N; Got < R.Length; Got += N)
+					if ((N = S.Read(R, Got, R.Length - Got)) == 0)
+						throw new System.IO.IOException("closed");
 				return Encoding.ASCII.GetString(R);
 			}
 		}
