@@ -763,8 +763,17 @@ namespace SBAppleCertStorage
         FCryptoProvider = null;
 	    // The Security and Core Foundation library handles are closed here, after ClearInfo has
 	    // released every CF reference this instance holds.
-	    SBAppleCommon.__Global.dlclose(SBAppleCommon.__Global._libSecHandle);
-	    SBAppleCommon.__Global.dlclose(SBAppleCommon.__Global._libCFHandle);
+	    // Only handles that were opened are closed (and forgotten, so the next use opens them again):
+	    // a storage that never reached the framework, as on systems without it, has nothing to close.
+	    lock (typeof(SBAppleCommon.__Global))
+	    {
+		    if (SBAppleCommon.__Global._libSecHandle != IntPtr.Zero)
+			    SBAppleCommon.__Global.dlclose(SBAppleCommon.__Global._libSecHandle);
+		    if (SBAppleCommon.__Global._libCFHandle != IntPtr.Zero)
+			    SBAppleCommon.__Global.dlclose(SBAppleCommon.__Global._libCFHandle);
+		    SBAppleCommon.__Global._libSecHandle = IntPtr.Zero;
+		    SBAppleCommon.__Global._libCFHandle = IntPtr.Zero;
+	    }
 
     }
 

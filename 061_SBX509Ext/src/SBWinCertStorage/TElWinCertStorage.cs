@@ -369,7 +369,9 @@ namespace SBWinCertStorage {
 			else
 				resultOfTernaryOperator = 0;
 			for (I = 0; I <= resultOfTernaryOperator - 1; I++) {
-				SBWinCrypt.__Global.CertCloseStore(FSystemStoresCtx[I], 0);
+				// A store that failed to open left a zero handle in its place; there is nothing to close.
+				if (FSystemStoresCtx[I] != System.IntPtr.Zero)
+					SBWinCrypt.__Global.CertCloseStore(FSystemStoresCtx[I], 0);
 			}
 			FSystemStoresCtx = new System.IntPtr[0];
 			FList.Clear();
