@@ -6,7 +6,6 @@ using SBUtils;
 using SBX509;
 using SBCustomCertStorage;
 using SBOfficeCommon;
-using SBCompoundFile;
 using SBOffice;
 using SBHashFunction;
 using SBPublicKeyCrypto;

@@ -1,7 +1,6 @@
 using System;
 using MelnoDex;
 using SBZipEntities;
-using SBArcCommon;
 using SBCustomCertStorage;
 using SBHashFunction;
 using SBCryptoProv;
@@ -69,6 +68,7 @@ namespace MelnoDex
 		protected internal TSBZipPasswordNeededEvent FOnPasswordNeeded;
 		protected internal TSBZipPrivateKeyNeededEvent FOnPrivateKeyNeeded;
 		protected internal SBZipEntities.TSBZipArchiveErrorEvent FOnArchiveError;
+		protected internal SBCustomFSAdapter.TSBFileShareMode FFileShareMode;
 
 		private const System.UInt32 UTF8FileNameFlag = 0x0800;
 		private const System.UInt32 UnicodePathExtensionType = 0x7075;
@@ -1871,12 +1871,12 @@ namespace MelnoDex
 		}
 
 		/// <summary>
-		/// Skips over the entry's data while scanning local headers by seeking to the compressed
+		/// Skips over the entry's data while scanning local headers by seeking past the compressed
 		/// size.
 		/// </summary>
 		protected internal void ZipFileData(System.Object Sender, TElZipLocalFileHeader Header)
 		{
-			FWorkStream.Seek((System.Int64)(Header.CompressedSize), System.IO.SeekOrigin.Begin);
+			FWorkStream.Seek((System.Int64)(Header.CompressedSize), System.IO.SeekOrigin.Current);
 		}
 
 		protected internal void ZipFileHeadersLoaded(System.Object Sender)
