@@ -643,6 +643,13 @@ namespace SBCRL {
     /// </summary>
     public int IndexOf(SBX509.TElX509Certificate Certificate) {
         SBUtils.__Global.CheckLicenseKey();
+        return FindItem(Certificate);
+    }
+
+    /// <summary>
+    /// IndexOf's work after its licence check.
+    /// </summary>
+    internal int FindItem(SBX509.TElX509Certificate Certificate) {
         int i;
         bool S;
         int n;
@@ -688,6 +695,13 @@ namespace SBCRL {
     /// </summary>
     public override int LoadFromBuffer(byte[] Buffer) {
         SBUtils.__Global.CheckLicenseKey();
+        return LoadCRL(Buffer);
+    }
+
+    /// <summary>
+    /// LoadFromBuffer's work after its licence check.
+    /// </summary>
+    internal int LoadCRL(byte[] Buffer) {
         FVersion = 0;
         SBUtils.__Global.SetLength(ref FCRLBinary, 0);
         ClearList();
@@ -815,8 +829,15 @@ namespace SBCRL {
     /// and sets Size to the required length plus 32.
     /// </summary>
     public int SaveToBuffer(ref byte[] Buffer, ref int Size, SBX509.TElX509Certificate Certificate) {
-        byte[] crltbs = default(byte[]);
         SBUtils.__Global.CheckLicenseKey();
+        return SaveSignedCRL(ref Buffer, ref Size, Certificate);
+    }
+
+    /// <summary>
+    /// SaveToBuffer's signing work after its licence check.
+    /// </summary>
+    internal int SaveSignedCRL(ref byte[] Buffer, ref int Size, SBX509.TElX509Certificate Certificate) {
+        byte[] crltbs = default(byte[]);
         int i;
         int alg;
         SBASN1Tree.TElASN1ConstrainedTag tag;
@@ -1058,6 +1079,13 @@ namespace SBCRL {
     /// </summary>
     public override int Validate(SBX509.TElX509Certificate Certificate) {
         SBUtils.__Global.CheckLicenseKey();
+        return ValidateCRL(Certificate);
+    }
+
+    /// <summary>
+    /// Validate's work after its licence check.
+    /// </summary>
+    internal int ValidateCRL(SBX509.TElX509Certificate Certificate) {
         int i; int n; bool S; System.Collections.ArrayList V; SBPublicKeyCrypto.TElPublicKeyCrypto k; SBCustomCrypto.TElKeyMaterial p; 
         SBPublicKeyCrypto.TElPublicKeyCryptoFactory publicKeyCryptoFactory;
         int result;
