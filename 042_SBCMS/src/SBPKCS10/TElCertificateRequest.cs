@@ -645,6 +645,14 @@ namespace SBPKCS10
 		public void LoadFromBuffer(byte[] Buffer)
 		{
 			SBUtils.__Global.CheckLicenseKey();
+			LoadRequest(Buffer);
+		}
+
+		/// <summary>
+		/// LoadFromBuffer's work after its licence check.
+		/// </summary>
+		internal void LoadRequest(byte[] Buffer)
+		{
             byte[] BinaryBuffer = null;
 		    int BufferSize;
 			if (SBPEM.__Global.IsBase64UnicodeSequence(Buffer))
@@ -1092,6 +1100,14 @@ namespace SBPKCS10
 		public bool ValidateSignature()
 		{
 			SBUtils.__Global.CheckLicenseKey();
+			return CheckSignature();
+		}
+
+		/// <summary>
+		/// ValidateSignature's work after its licence check.
+		/// </summary>
+		internal bool CheckSignature()
+		{
 			int sigAlg = SBConstants.__Global.GetHashAlgorithmBySigAlgorithm(SignatureAlgorithm);
 #pragma warning disable 168,219
 			if (!TElHashFunction.IsAlgorithmSupported(sigAlg, (TElCustomCryptoProvider)null))
@@ -1136,6 +1152,8 @@ namespace SBPKCS10
 				if (pkCrypto != null && FKeyMaterial is TElPublicKeyMaterial)
 				{
 					pkCrypto.KeyMaterial = FKeyMaterial as TElPublicKeyMaterial;
+					// the DigestInfo names the request's own hash (not the default, SHA-1)
+					pkCrypto.HashAlgorithm = sigAlg;
 					return pkCrypto.VerifyDetached(hashValue, 0, (hashValue != null) ? hashValue.Length : 0, 
 						FSignature, 0, (FSignature != null) ? FSignature.Length : 0) == SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess;
 				}

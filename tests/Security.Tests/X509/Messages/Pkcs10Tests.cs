@@ -10,7 +10,7 @@ namespace Security.Tests.X509.Messages
 	public class Pkcs10Tests
 	{
 		[Fact]
-		public void Generated_request_verifies_with_openssl_and_its_own_signature_check()
+		public void Written_request_verifies_with_openssl_and_with_its_own_signature_check()
 		{
 			TElCertificateRequest Req = new TElCertificateRequest();
 			Req.Subject.Count = 1;
@@ -28,6 +28,26 @@ namespace Security.Tests.X509.Messages
 			string Out = Behind.Run("openssl", "req -in req.der -inform DER -verify -noout -subject");
 			Assert.Contains("verify OK", Out);
 			Assert.Contains("Request-Subject", Out);
+			TElCertificateRequest Read = new TElCertificateRequest();
+			Read.LoadRequest(Der);
+			Assert.True(Read.CheckSignature());
+		}
+
+		[Fact]
+		public void Request_made_by_openssl_is_read_and_its_signature_checked()
+		{
+			Behind.Run("openssl", "req -new -key signer.key -subj /CN=Asked-For/O=Security-Tests -sha256 -outform DER -out asked.der");
+			TElCertificateRequest Req = new TElCertificateRequest();
+			Req.LoadRequest(Pki.Bytes("asked.der"));
+			Assert.True(Req.CheckSignature());
+			Assert.Contains("Asked-For", System.Text.Encoding.UTF8.GetString(Req.Subject.get_Values(0)) + System.Text.Encoding.UTF8.GetString(Req.Subject.get_Values(Req.Subject.Count - 1)));
+			byte[] Changed = Pki.Bytes("asked.der");
+			Changed[Changed.Length - 5] ^= 1;
+			TElCertificateRequest Bad = new TElCertificateRequest();
+			Bad.LoadRequest(Changed);
+			Assert.False(Bad.CheckSignature());
+			Assert.Throws<EElCertificateRequestException>(() => new TElCertificateRequest().LoadRequest(new byte[] { 1, 2, 3 }));
+			Assert.Throws<EElLicenseError>(() => new TElCertificateRequest().LoadFromBuffer(Pki.Bytes("asked.der")));
 		}
 	}
 }
