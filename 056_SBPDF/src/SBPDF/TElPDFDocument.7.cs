@@ -296,6 +296,15 @@ namespace SBPDF
 			Handler.FDocument = this;
 			Handler.LoadBaseEncryptionProps(EncryptDict);
 			Handler.LoadCustomEncryptionProps(EncryptDict);
+			// V 4 and 5 name the stream and string methods through crypt filters
+			TElPDFDictionary Filters = SBPDFCore.__Global.GetDictionaryObjectFromDictionary(EncryptDict, "CF", false);
+			if (Handler.FFilterV >= 4 && Filters != null)
+			{
+				string StmF = SBPDFCore.__Global.GetNameObjectFromDictionary(EncryptDict, "StmF", "Identity", false);
+				string StrF = SBPDFCore.__Global.GetNameObjectFromDictionary(EncryptDict, "StrF", "Identity", false);
+				Handler.LoadBaseCipherInfo(Filters, StmF, StrF);
+				Handler.LoadCustomCipherInfo(Filters, StmF, StrF);
+			}
 			Handler.LoadBaseDocumentInfo(FPDFFile);
 			Handler.LoadCustomDocumentInfo(FPDFFile);
 		}

@@ -56,6 +56,16 @@ namespace Security.Tests.Pdf
 			return stream.ToArray();
 		}
 
+		/// <summary>The text of the first page's content stream.</summary>
+		public static string PageText(TElPDFDocument Doc)
+		{
+			var root = (Doc.FPDFFile.Trailer.GetItemByName("Root") as TElPDFRef).Obj.Obj as TElPDFDictionary;
+			var pages = SBPDFCore.__Global.GetDictionaryObjectFromDictionary(root, "Pages", true);
+			var page = (SBPDFCore.__Global.GetArrayObjectFromDictionary(pages, "Kids", true)[0] as TElPDFRef).Obj.Obj as TElPDFDictionary;
+			var content = (page.GetItemByName("Contents") as TElPDFRef).Obj.Obj as TElPDFStream;
+			return System.Text.Encoding.GetEncoding(28591).GetString(content.DecompressedStream);
+		}
+
 		public class OpenSslHandler : TElPDFPublicKeySecurityHandler
 		{
 			public string Dir;
