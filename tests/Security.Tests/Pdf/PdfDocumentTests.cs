@@ -76,5 +76,34 @@ namespace Security.Tests.Pdf
 				Assert.Contains("(Secret text) Tj", PdfSigning.PageText(doc));
 			}
 		}
+	
+
+		[Fact]
+		public void CertifiedAndApprovalSignaturesWithAppearancesVerify()
+		{
+			string d = PdfSigning.KeyPair();
+			var stream = PdfSamples.Writable(PdfSamples.OnePage());
+			var doc = PdfSigning.Open(stream);
+			// a visible signature after a certification one is refused in Adobe 8 compatibility mode
+			doc.Adobe8Compatibility = false;
+			foreach (int type in new[] { TSBPDFSignatureType.spDocMDP, TSBPDFSignatureType.spApprovalSignature })
+			{
+				var sig = doc.get_Signatures(doc.AddSignature());
+				var handler = new PdfSigning.OpenSslHandler { Dir = d };
+				handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
+				sig.Handler = handler;
+				sig.SignatureType = type;
+				sig.AuthorName = "Signer";
+				sig.Invisible = false;
+				sig.WidgetProps.Header = "Signed by";
+			}
+			doc.CloseDocument(true);
+			File.WriteAllBytes(Path.Combine(d, "signed.pdf"), stream.ToArray());
+			string report = PdfSigning.Run(d, "pdfsig", "signed.pdf", false);
+			Assert.Contains("Signature #2", report);
+			Assert.DoesNotContain("Signature is Invalid", report);
+			Assert.Equal(2, report.Split(new[] { "Signature is Valid" }, System.StringSplitOptions.None).Length - 1);
+			Assert.Contains("No syntax or stream encoding errors", PdfSigning.Run(d, "qpdf", "--check signed.pdf"));
+		}
 	}
 }
