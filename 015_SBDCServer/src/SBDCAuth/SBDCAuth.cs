@@ -338,9 +338,11 @@ namespace SBDCAuth
         {
             TElASN1SimpleTag T = (TElASN1SimpleTag)Tag.GetField(Tag.AddField(false));
             
-            // The TBS bytes become the content of a SEQUENCE tag.
+            // The TBS bytes are already an encoded SEQUENCE and are written as they are, the form
+            // LoadFromTag reads back.
             T.TagId = (byte)(((byte)SB_ASN1_CONSTRUCTOR | (byte)(SB_ASN1_SEQUENCE)));
             T.Content = CloneArray(FTBS);
+            T.WriteHeader = false;
             
             TElASN1ConstrainedTag HT = (TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true));
 
@@ -384,15 +386,8 @@ namespace SBDCAuth
                 throw new EElDCAuthTokenError(4358, "Invalid auth token");
             }
 
-            // Idx is reset to zero so that the sizing pass for the signature does not carry over
-            // the length of the TBS.
-            Idx = 0;
-            Tag.GetField(2).SaveToBuffer(ref Buf, ref Idx);
-            SetLength(ref Buf, Idx);
-            Tag.GetField(2).SaveToBuffer(ref Buf, ref Idx);
-            SetLength(ref Buf, Idx);
-
-            FSignature = CloneArray(Buf);
+            // The signature is the OCTET STRING's content, as SaveToTag writes it.
+            FSignature = CloneArray(((TElASN1SimpleTag)Tag.GetField(2)).Content);
             ReleaseArray(ref Buf);
         }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using SBDC;
+using SBDCAuth;
 using SBDCEnc;
 using SBDCSec;
 using SBDCServer;
@@ -40,11 +41,13 @@ namespace Security.Tests.DC
 		class RsaSignHandler : TElDCSignOperationHandler
 		{
 			public Keys K;
+			public bool IncludeCertificate = true;
 
 			protected internal override byte[] Sign(byte[] Data, byte[] HashAlg, TSBDCRequestedCertificatesOption RequestedCertificates, TElRelativeDistinguishedName SigningCertInfo,
 				TElRelativeDistinguishedName InputPars, TElRelativeDistinguishedName Keys, TElRelativeDistinguishedName OutputPars)
 			{
-				Keys.Add(SBDCPKIConstants.__Global.SB_OID_DC_SIGNING_CERTIFICATE, K.CertDer);
+				if (IncludeCertificate)
+					Keys.Add(SBDCPKIConstants.__Global.SB_OID_DC_SIGNING_CERTIFICATE, K.CertDer);
 				return K.Key.SignHash(Data, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
 			}
 		}
@@ -133,6 +136,45 @@ namespace Security.Tests.DC
 		{
 			var server = new TElDCStandardServer();
 			Assert.Throws<EElLicenseError>(() => server.Process(new MemoryStream(), new MemoryStream()));
+		}
+	
+
+		[Fact]
+		public void AuthenticatorIssuesATokenForAFreshSignedChallenge()
+		{
+			Keys user = new Keys(), other = new Keys();
+			var auth = new TElBasicDCAuthenticator();
+			auth.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+			auth.OnSigningCertNeeded += (object s, byte[] data, System.DateTime t, ref SBX509.TElX509Certificate c) => { c = Behind.LoadCert(user.CertDer); };
+			auth.OnAuthStart += (object s, byte[] data, System.DateTime t, ref bool go) => { go = (System.DateTime.UtcNow - t).TotalMinutes < 5; };
+			foreach (Keys signer in new[] { user, other })
+			{
+				var challenge = new MemoryStream();
+				auth.StartAuthentication(new byte[] { 1, 2, 3 }).SaveToStream(challenge, SBDCXMLEnc.__Global.DCXMLEncoding());
+				var server = new TElDCStandardServer();
+				server.AddOperationHandler(new RsaSignHandler { K = signer, IncludeCertificate = false });
+				var answer = new TElDCAsyncState();
+				answer.LoadFromStream(new MemoryStream(Process(server, challenge.ToArray())), SBDCXMLEnc.__Global.DCXMLEncoding());
+				TElDCAsyncState next = null;
+				TElDCAuthToken token = null;
+				var result = auth.ContinueAuthentication(answer, ref next, ref token);
+				if (signer == other)
+				{
+					Assert.Equal(TSBAuthResult.arFailure, result);
+					Assert.Null(token);
+					continue;
+				}
+				Assert.Equal(TSBAuthResult.arSuccess, result);
+				var saved = new MemoryStream();
+				token.SaveToStream(saved);
+				var again = new TElBasicDCAuthToken();
+				again.LoadFromStream(new MemoryStream(saved.ToArray()));
+				var resaved = new MemoryStream();
+				again.SaveToStream(resaved);
+				Assert.Equal(saved.ToArray(), resaved.ToArray());
+				// the token keeps the signed challenge and the user's signature over it
+				Assert.True(user.Key.VerifyData(again.FTBS, again.FSignature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+			}
 		}
 	}
 }
