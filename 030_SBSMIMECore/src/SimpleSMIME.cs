@@ -281,7 +281,13 @@ namespace SBSMIMECore
 	{
 		smbsNull,
 		smbsFalse,
-		smbsTrue
+		smbsTrue,
+		/// <summary>
+		/// The names the CAdES handler uses for the same three states.
+		/// </summary>
+		Unknown = smbsNull,
+		Invalid = smbsFalse,
+		Valid = smbsTrue
 	}
 	
 	public enum TElSMimeType

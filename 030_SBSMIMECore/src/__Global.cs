@@ -6,10 +6,8 @@ using SBASN1Tree;
 using SBCustomCertStorage;
 using SBMIME;
 using SBRDN;
-using SBRelativeDistinguishedName;
 using SBUtils;
 using SBX509;
-using SBX509Common;
 
 namespace SBSMIMECore
 {
@@ -146,7 +144,7 @@ namespace SBSMIMECore
 				if (DestCertStorage == null)
 					DestCertStorage = new TElMemoryCertStorage(null);
 
-				DestCertStorage.Add(SrcCertStorage.Certificates[SrcCertIndex], true);
+				DestCertStorage.Add(SrcCertStorage.get_Certificates(SrcCertIndex), true);
 			}
 		}
 
@@ -163,7 +161,7 @@ namespace SBSMIMECore
 
 			for (int i = 0; i < SrcCertStorage.Count; i++ )
 			{
-				TElX509Certificate tmpCert = SrcCertStorage.Certificates[i];
+				TElX509Certificate tmpCert = SrcCertStorage.get_Certificates(i);
 				bool pkey = tmpCert.PrivateKeyExists;
 				if (!bMergePubCert && !pkey)
 					continue;
@@ -176,7 +174,7 @@ namespace SBSMIMECore
 					int cert = DestCertStorage.IndexOf(tmpCert);
 					if (cert >= 0)
 					{
-						TElX509Certificate tmpDestCert = DestCertStorage.Certificates[cert];
+						TElX509Certificate tmpDestCert = DestCertStorage.get_Certificates(cert);
 						if (!tmpDestCert.PrivateKeyExists)
 							DestCertStorage.Remove(cert);
 					}
@@ -184,7 +182,7 @@ namespace SBSMIMECore
 
 				// Certificates without a key, or with a key the destination already has in keyed
 				// form, are added anyway. Any handling of duplicates is left to the storage's Add.
-				DestCertStorage.Add(SrcCertStorage.Certificates[i], true);
+				DestCertStorage.Add(SrcCertStorage.get_Certificates(i), true);
 			}
 		}
 

@@ -124,7 +124,7 @@ namespace SBSMIMECAdES
 				}
 				else
 				{
-					if (signature.Validate() == TSBCMSSignatureValidity.cmsSigValid)
+					if (signature.Validate() == SBPKICommon.TSBCMSSignatureValidity.csvValid)
 					{
 						fDecoderSignIsCorrectly = TElSMimeBoolState.Valid;
 					}

@@ -3,24 +3,14 @@ namespace SBSMIMECAdES{
 using System;
 using System.ComponentModel;
 using SBStrUtils;
-using SBMIMEStructures;
 using SBASN1Tree;
 using SBASN1;
 using SBX509;
 using SBSHA;
-using SBCertificateValidation;
 using SBCustomCertStorage;
 using SBMessages;
-using SBTS58;
-using SBTS11;
-using SBMessagesInternal;
 using SBPKCS7;
 using SBRDN;
-using SBSMIMECommon;
-using SBSMIMEMessages;
-using SBSMIMEProcessingInterfaces;
-using SBSMIMEReceiver;
-using SBSMIMESettings;
 
 
 public class __Global {

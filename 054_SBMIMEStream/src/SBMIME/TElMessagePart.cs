@@ -159,7 +159,8 @@ namespace SBMIME
 				if (HandlerClass != null)
 					MessagePartHandler = (TElMessagePartHandler)HandlerClass.@new(null);
 			}
-			int Result = CallParseHandler(TElOnParseState.AfterHeader, HeaderCharset, BodyCharset, AOptions, IgnoreHeaderNativeCharset, IgnoreBodyNativeCharset, bActivatePartHandlers);
+			// a multipart part's handler is called after its header once the subparts are read too
+			int Result = IsMultipart() ? 0 : CallParseHandler(TElOnParseState.AfterHeader, HeaderCharset, BodyCharset, AOptions, IgnoreHeaderNativeCharset, IgnoreBodyNativeCharset, bActivatePartHandlers);
 			if (IsMultipart())
 			{
 				byte[] Delimiter = SBUtils.__Global.BytesOfString("--" + FHeader.GetField("Content-Type", 0).GetParam("boundary"));
@@ -193,6 +194,9 @@ namespace SBMIME
 						Result = R;
 					Pos = Next;
 				}
+				int HeaderResult = CallParseHandler(TElOnParseState.AfterHeader, HeaderCharset, BodyCharset, AOptions, IgnoreHeaderNativeCharset, IgnoreBodyNativeCharset, bActivatePartHandlers);
+				if (Result == 0)
+					Result = HeaderResult;
 			}
 			else
 				Data = Decode(SBUtils.__Global.CloneArray(All, Begin, End - Begin), FHeader.GetField("Content-Transfer-Encoding", 0));
