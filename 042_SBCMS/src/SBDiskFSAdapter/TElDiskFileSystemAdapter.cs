@@ -44,7 +44,7 @@ namespace SBDiskFSAdapter
 			FileMode Mode = FileMode.Open;
 			FileAccess Access = FileAccess.Read;
 			if ((OpenMode & 16u) != 0)
-				Mode = FileMode.Truncate;
+				Mode = (OpenMode & 4u) != 0 ? FileMode.Create : FileMode.Truncate;
 			else if ((OpenMode & 8u) != 0)
 				Mode = FileMode.Append;
 			else if ((OpenMode & 4u) != 0)

@@ -159,11 +159,11 @@ namespace SBDataStorage
 				// Only SignedData and Custom messages carry a type that maps to a handler. A
 				// signed message gives its inner content type; a custom one gives its own type.
 				// Any other type throws EElDataStorageError.
-				if (Message.ContentType == TSBPKCS7MessageType.SignedData)
+				if (Message.ContentType == TSBPKCS7ContentType.ctSignedData)
 					Type = Message.SignedData.ContentType;
 				else
 				{
-					if (Message.ContentType == TSBPKCS7MessageType.Custom)
+					if (Message.ContentType == TSBPKCS7ContentType.ctCustom)
 						Type = Message.CustomContentType;
 					else
 						throw new EElDataStorageError("Bad content type");

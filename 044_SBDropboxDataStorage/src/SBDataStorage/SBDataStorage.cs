@@ -375,6 +375,24 @@ namespace SBDataStorage
 
 	public class TElDSCustomKeyProtectionHandler : SBUtils.TSBDisposableBase
 	{
+		/// <summary>
+		/// The key of Algorithm's length made from a generic key: the key itself when its length
+		/// fits, else SHA-256 of a counter byte and the key, block after block, cut to the length.
+		/// </summary>
+		protected static byte[] GenerateRawEncryptionKey(byte[] Key, int Algorithm)
+		{
+			int KeyLen = 0, BlockLen = 0;
+			if (!new SBSymmetricCrypto.TElSymmetricCryptoFactory().GetDefaultKeyAndBlockLengths(Algorithm, ref KeyLen, ref BlockLen) || KeyLen <= 0)
+				throw new EElKeyProtectionHandlerError("Unsupported key encryption algorithm");
+			if (Key != null && Key.Length == KeyLen)
+				return SBUtils.__Global.CloneArray(Key);
+			byte[] Result = new byte[0];
+			using (System.Security.Cryptography.SHA256 H = System.Security.Cryptography.SHA256.Create())
+				for (byte i = 0; Result.Length < KeyLen; i++)
+					Result = SBUtils.__Global.SBConcatArrays(Result, H.ComputeHash(SBUtils.__Global.SBConcatArrays(new byte[] { i }, Key ?? new byte[0])));
+			return SBUtils.__Global.CloneArray(Result, 0, KeyLen);
+		}
+
 		
 		#region Class MetaClass
 		
@@ -767,7 +785,7 @@ namespace SBDataStorage
 				for (int i = 0, __tmpTo = FMessDecr.CertIDCount - 1; i <= __tmpTo; i++)
 				{
 					TElPKCS7Issuer NewIssuer = new TElPKCS7Issuer();
-					NewIssuer.Assign(FMessDecr.get_CertIDs(i));
+					NewIssuer.Assign(FMessDecr[i]);
 					FCertIDs.Add(NewIssuer);
 				}
 			}

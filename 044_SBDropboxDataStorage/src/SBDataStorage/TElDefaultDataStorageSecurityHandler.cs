@@ -1219,6 +1219,15 @@ namespace SBDataStorage {
 			}
 		}
 
+		/// <summary>Checks and removes the 4 trailing CRC32 bytes AddChecksumToKey added.</summary>
+		protected internal byte[] ExtractKey(byte[] Key) {
+			int L = ((Key != null) ? (Key.Length) : (0)) - 4;
+			if (L < 0 || !SBUtils.__Global.CompareContent(SBUtils.__Global.CloneArray(Key, L, 4), SBUtils.__Global.GetBytes32(SBCRC.__Global.CRC32(Key, 0, L, 0xFEFF0123)))) {
+				throw new EElDataStorageSecurityHandlerError("Bad key material");
+			}
+			return SBUtils.__Global.CloneArray(Key, 0, L);
+		}
+
 		protected internal byte[] AddChecksumToKey(byte[] Key) {
 			TElDefaultDataStorageSecurityHandler this_ = this;
 			int L = (Key != null) ? (Key.Length) : (0);
@@ -1821,6 +1830,15 @@ namespace SBDataStorage {
 			// base value.
 			Key = this_.PerformDerivation(28932, BaseKey, SBUtils.__Global.BytesOfString("key"), (BaseKey != null) ? (BaseKey.Length) : (0));
 			IV = this_.PerformDerivation(28932, BaseIV, SBUtils.__Global.BytesOfString("iv"), (BaseIV != null) ? (BaseIV.Length) : (0));
+		}
+
+		/// <summary>Checks and removes the 4 trailing CRC32 bytes AddChecksumToProtUserData added.</summary>
+		protected internal byte[] CheckAndTrimChecksumFromProtUserData(byte[] Value) {
+			int L = ((Value != null) ? (Value.Length) : (0)) - 4;
+			if (L < 0 || !SBUtils.__Global.CompareContent(SBUtils.__Global.CloneArray(Value, L, 4), SBUtils.__Global.GetBytes32(SBCRC.__Global.CRC32(Value, 0, L)))) {
+				throw new EElDataStorageSecurityHandlerError("Bad user data checksum");
+			}
+			return SBUtils.__Global.CloneArray(Value, 0, L);
 		}
 
 		protected internal byte[] AddChecksumToProtUserData(byte[] Value) {

@@ -1,10 +1,7 @@
 using System;
 
-using SBArrayBuilder;
-using SBCustomCloudStorage;
 using SBConstants;
 using SBDataStorage;
-using SBFileDataStorageConsts;
 using SBStrUtils;
 using SBX509;
 

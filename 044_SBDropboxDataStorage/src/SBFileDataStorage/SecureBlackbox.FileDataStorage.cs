@@ -14,7 +14,6 @@ using SBPublicKeyCrypto;
 using SBPKCS12;
 using SBTypes;
 using SBHashFunction;
-using SBGSSAPI;
 using SBASN1Tree;
 using SBAES;
 using SBDSA;

@@ -454,7 +454,8 @@ namespace SBFileDataStorage {
 				// With PreserveMetadata the source metadata file is copied. Otherwise the given
 				// metadata, possibly empty, is written to the new metadata file.
 				if (PreserveMetadata) {
-					if (FS.FileCopy(InSrcMetaPath, InDstMetaPath) != 0) {
+					// an unprotected object has no metadata file to carry over
+					if (FS.FileExists(InSrcMetaPath) && FS.FileCopy(InSrcMetaPath, InDstMetaPath) != 0) {
 						throw new EElFileDataStorageError("Failed to copy object");
 					}
 				} else {
@@ -666,7 +667,7 @@ namespace SBFileDataStorage {
 			SBCustomFSAdapter.TElVFSEntryInformationList Files = null;
 			Path = FDirectory;
 			// Only entries matching "*.d" directly under Directory are enumerated.
-			CheckFileSystemAdapterError(Real.EnumDirectoryEntries(Path, "*.d", false, ref Files));
+			CheckFileSystemAdapterError(Real.EnumDirectoryEntries(Path, "*.d", false, out Files));
 			try {
 				string FullName;
 				int LastIndex = Files.Count - 1;

@@ -122,6 +122,10 @@ public class TElHashFunction : TSBDisposableBase {
         UpdateDigest(Buffer, StartIndex, Count);
     }
 
+    public void Update(byte[] Buffer) {
+        UpdateDigest(Buffer, 0, (Buffer != null) ? Buffer.Length : 0);
+    }
+
     /// <summary>
     /// Count 0 means the rest of the stream. Otherwise Count is limited to what remains. Reading
     /// uses 32 KB chunks, e.g. 70000 bytes take 32768 + 32768 + 4464.

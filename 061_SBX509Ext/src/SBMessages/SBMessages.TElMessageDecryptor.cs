@@ -13,7 +13,7 @@ namespace SBMessages
 {
 	
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElMessageDecryptor : TElMessageProcessor
+	public partial class TElMessageDecryptor : TElMessageProcessor
 	{
 		private TElCustomCertStorage FCertStorage;
 		private int FAlgorithm;

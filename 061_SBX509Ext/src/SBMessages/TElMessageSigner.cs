@@ -19,7 +19,7 @@ namespace SBMessages
 	/// </summary>
 	[ToolboxItem(true)]
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElMessageSigner : TElMessageProcessor
+	public partial class TElMessageSigner : TElMessageProcessor
 	{
 		protected TElCustomCertStorage FCertStorage;
 		protected int FHashAlgorithm;

@@ -18,7 +18,7 @@ namespace SBMessages
 	/// </summary>
 	[ToolboxItem(true)]
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElMessageVerifier : TElMessageProcessor
+	public partial class TElMessageVerifier : TElMessageProcessor
 	{
 		protected TElCustomCertStorage FCertStorage;
 		protected TElMemoryCertStorage FCertificates;

@@ -23,6 +23,7 @@ public class TElPKCS7Message : IDisposable
 
     private TSBPKCS7ContentType
         FContentType;
+    protected byte[] FCustomContentType = new byte[0];
 
     private byte[]
         FData;
@@ -206,6 +207,13 @@ public class TElPKCS7Message : IDisposable
             FContentType = TSBPKCS7ContentType.ctAuthenticatedData;
 
             ret = ProcessAuthenticatedData(ContentInfo);
+        }
+        else if (ContentTati != null)
+        {
+            // any other type is custom content, its octets kept as Data
+            FContentType = TSBPKCS7ContentType.ctCustom;
+            FCustomContentType = (ContentTati as TElASN1SimpleTag).Content;
+            ret = ProcessData(ContentInfo);
         }
         else
             ret = 7684;
@@ -1442,6 +1450,13 @@ public class TElPKCS7Message : IDisposable
             (tag as TElASN1SimpleTag).Content = (byte[])__Global.SB_OID_PKCS7_AUTHENTICATED_DATA;
             SaveAuthenticatedData(content);
         }
+        else if (FContentType == TSBPKCS7ContentType.ctCustom)
+        {
+            (tag as TElASN1SimpleTag).Content = SBUtils.__Global.CloneBuffer(FCustomContentType);
+            tag = (content.GetField(content.AddField(false)) as TElASN1SimpleTag);
+            tag.TagId = 4;
+            tag.Content = SBUtils.__Global.CloneBuffer(FData);
+        }
     }
 
     /// <summary>
@@ -1561,6 +1576,13 @@ public class TElPKCS7Message : IDisposable
     {
         get { return FContentType; }
         set { FContentType = value; }
+    }
+
+    /// <summary>The content type OID of a ctCustom message, whose content is kept as Data.</summary>
+    public byte[] CustomContentType
+    {
+        get { return FCustomContentType; }
+        set { FCustomContentType = value; }
     }
 
     public byte[] Data

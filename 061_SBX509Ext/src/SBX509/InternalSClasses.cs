@@ -150,6 +150,10 @@ namespace SBSymmetricCrypto {
         }
     }
 
+    public TElSymmetricKeyMaterial() : this((SBCryptoProv.TElCustomCryptoProvider)null)
+    {
+    }
+
     public TElSymmetricKeyMaterial([DefaultParameterValue(null)] SBCryptoProv.TElCustomCryptoProvider Prov)
       : base()
     {
