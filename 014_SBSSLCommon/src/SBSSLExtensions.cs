@@ -7,7 +7,6 @@ using SBTypes;
 using SBCustomCertStorage;
 using SBStrUtils;
 using SBX509;
-using SBCRLCommon;
 using SBASN1;
 using SBASN1Tree;
 using SBPKCS7;

@@ -48,8 +48,8 @@ namespace SBSSLCommon
 			{
 				UnlockArrays();
 			}
-			{ Object __temp_obj = FAllocatedArrays; __Global.FreeAndNil(ref __temp_obj); FAllocatedArrays = (ArrayList)(__temp_obj); }
-			{ Object __temp_obj = FSharedResource; __Global.FreeAndNil(ref __temp_obj); FSharedResource = (TElSharedResource)(__temp_obj); }
+			{ Object __temp_obj = FAllocatedArrays; SBUtils.__Global.FreeAndNil(ref __temp_obj); FAllocatedArrays = (ArrayList)(__temp_obj); }
+			{ Object __temp_obj = FSharedResource; SBUtils.__Global.FreeAndNil(ref __temp_obj); FSharedResource = (TElSharedResource)(__temp_obj); }
 			base.Destroy();
 
 		}
@@ -86,7 +86,7 @@ namespace SBSSLCommon
 					{
 						info = new TElSSLArrayInfo();
 						info.FOwner = this;
-						__Global.SetLength(ref info.FArray, Len);
+						SBUtils.__Global.SetLength(ref info.FArray, Len);
 						info.FLength = Len;
 						info.FVacant = false;
 						result = info.FArray;
@@ -100,7 +100,7 @@ namespace SBSSLCommon
 			}
 			else
 			{
-				__Global.SetLength(ref result, Len);
+				SBUtils.__Global.SetLength(ref result, Len);
 			}
 			return result;
 		}
@@ -140,7 +140,7 @@ namespace SBSSLCommon
 			}
 			else
 			{
-				__Global.SetLength(ref Arr, 0);
+				SBUtils.__Global.SetLength(ref Arr, 0);
 				Arr = null;
 			}
 		}
@@ -192,7 +192,7 @@ namespace SBSSLCommon
 					{
 						vacant = new TElSSLArrayInfo();
 						vacant.FOwner = this;
-						__Global.SetLength(ref vacant.FArray, NewSize);
+						SBUtils.__Global.SetLength(ref vacant.FArray, NewSize);
 						vacant.FLength = NewSize;
 						vacant.FVacant = false;
 						Arr = vacant.FArray;
@@ -201,8 +201,8 @@ namespace SBSSLCommon
 					// Copies the shorter of the two lengths, e.g. 16 bytes into a new 64-byte
 					// buffer, or the first 64 of 100 when shrinking; a null old array copies
 					// nothing.
-					count = (int)(__Global.Min(NewSize, oldArr == null ? 0 : oldArr.Length));
-					__Global.SBMove(oldArr, 0, Arr, 0, count);
+					count = (int)(SBUtils.__Global.Min(NewSize, oldArr == null ? 0 : oldArr.Length));
+					SBUtils.__Global.SBMove(oldArr, 0, Arr, 0, count);
 				}
 				finally
 				{
@@ -211,7 +211,7 @@ namespace SBSSLCommon
 			}
 			else
 			{
-				__Global.SetLength(ref Arr, NewSize);
+				SBUtils.__Global.SetLength(ref Arr, NewSize);
 			}
 		}
 

@@ -46,14 +46,14 @@ namespace SBSSLCommon
 
         internal bool FFallbackConnection;
 
-        internal TElCertificateTypeRequest FCertTypeServer;
+        internal TElClientCertificateTypeSSLExtension FCertTypeServer;
 
-        internal TElCertificateTypeRequest FCertTypeClient;
+        internal TElClientCertificateTypeSSLExtension FCertTypeClient;
 
         public TElClientSSLExtensions() : base()
         {
-            this.FCertTypeServer = new TElCertificateTypeRequest();
-            this.FCertTypeClient = new TElCertificateTypeRequest();
+            this.FCertTypeServer = new TElClientCertificateTypeSSLExtension();
+            this.FCertTypeClient = new TElClientCertificateTypeSSLExtension();
             this.FAcceptableCAs = new ArrayList();
             this.FFallbackConnection = false;
         }
@@ -73,13 +73,13 @@ namespace SBSSLCommon
                 {
                     object __temp__object1 = this.FCertTypeServer;
                     SBUtils.__Global.FreeAndNil(ref __temp__object1);
-                    this.FCertTypeServer = (TElCertificateTypeRequest)__temp__object1;
+                    this.FCertTypeServer = (TElClientCertificateTypeSSLExtension)__temp__object1;
                 }
 
                 {
                     object __temp__object2 = this.FCertTypeClient;
                     SBUtils.__Global.FreeAndNil(ref __temp__object2);
-                    this.FCertTypeClient = (TElCertificateTypeRequest)__temp__object2;
+                    this.FCertTypeClient = (TElClientCertificateTypeSSLExtension)__temp__object2;
                 }
 
                 base.Destroy();
@@ -168,12 +168,12 @@ namespace SBSSLCommon
             set { this.FFallbackConnection = value; }
         }
 
-        public TElCertificateTypeRequest ServerCertificateType
+        public TElClientCertificateTypeSSLExtension ServerCertificateType
         {
             get { return FCertTypeServer; }
         }
 
-        public TElCertificateTypeRequest ClientCertificateType
+        public TElClientCertificateTypeSSLExtension ClientCertificateType
         {
             get { return FCertTypeClient; }
         }

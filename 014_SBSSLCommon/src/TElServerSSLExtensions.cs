@@ -17,14 +17,14 @@ namespace SBSSLCommon
 
         internal string FPSKIdentityHint;
 
-        internal TElCertificateTypeResponse FCertTypeServer;
+        internal TElServerCertificateTypeSSLExtension FCertTypeServer;
 
-        internal TElCertificateTypeResponse FCertTypeClient;
+        internal TElServerCertificateTypeSSLExtension FCertTypeClient;
 
         public TElServerSSLExtensions() : base()
         {
-            this.FCertTypeServer = new TElCertificateTypeResponse();
-            this.FCertTypeClient = new TElCertificateTypeResponse();
+            this.FCertTypeServer = new TElServerCertificateTypeSSLExtension();
+            this.FCertTypeClient = new TElServerCertificateTypeSSLExtension();
         }
 
         public override void Destroy()
@@ -36,13 +36,13 @@ namespace SBSSLCommon
                 {
                     object __temp__object0 = this.FCertTypeServer;
                     SBUtils.__Global.FreeAndNil(ref __temp__object0);
-                    this.FCertTypeServer = (TElCertificateTypeResponse)__temp__object0;
+                    this.FCertTypeServer = (TElServerCertificateTypeSSLExtension)__temp__object0;
                 }
 
                 {
                     object __temp__object1 = this.FCertTypeClient;
                     SBUtils.__Global.FreeAndNil(ref __temp__object1);
-                    this.FCertTypeClient = (TElCertificateTypeResponse)__temp__object1;
+                    this.FCertTypeClient = (TElServerCertificateTypeSSLExtension)__temp__object1;
                 }
 
                 base.Destroy();
@@ -92,12 +92,12 @@ namespace SBSSLCommon
             set { this.FPSKIdentityHint = value; }
         }
 
-        public TElCertificateTypeResponse ServerCertificateType
+        public TElServerCertificateTypeSSLExtension ServerCertificateType
         {
             get { return FCertTypeServer; }
         }
 
-        public TElCertificateTypeResponse ClientCertificateType
+        public TElServerCertificateTypeSSLExtension ClientCertificateType
         {
             get { return FCertTypeClient; }
         }

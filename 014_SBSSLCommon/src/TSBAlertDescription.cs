@@ -125,5 +125,9 @@ namespace SBSSLCommon
 		adUnrecognizedName = 29,
 		adBadCertificateStatusResponse = 30,
 		adBadCertificateHashValue = 31,
+		/// <summary>
+		/// The server requires a client certificate and none came (RFC 8446).
+		/// </summary>
+		adCertificateRequired = 32,
 	}
 }

@@ -569,7 +569,7 @@ namespace SBSimpleFTPS
       FEODOccuredD = true;
       // A close counts as graceful only when the data channel was running TLS; plain data
       // connections always leave this false.
-      FSSLClosedGracefullyD = FDataClient.Enabled && CloseReason == TSBCloseReason.crClosedGracefully;
+      FSSLClosedGracefullyD = FDataClient.Enabled && CloseReason == TSBCloseReason.crClose;
     }
     
     protected internal void HandleSecureClientCertificateValidateD(

@@ -1,6 +1,5 @@
 using System;
 using SBUtils;
-using SBDTLSCommon;
 using SBHashFunction;
 using SBSharedResource;
 using SBSSLServer;

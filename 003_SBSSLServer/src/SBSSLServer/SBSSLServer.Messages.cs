@@ -2,10 +2,8 @@ using System;
 using System.Drawing;
 using SBConstants;
 using SBCustomCertStorage;
-using SBDNS;
 using SBHashFunction;
 using SBMessages;
-using SBMessageTypes;
 using SBPKCS10;
 using SBPublicKeyCrypto;
 using SBRandom;
@@ -13,7 +11,6 @@ using SBSocket;
 using SBSSHCommon;
 using SBSSLCommon;
 using SBSSLConstants;
-using SBSSLExtensions;
 using SBUtils;
 using SBX509;
 using Array = System.Array;
@@ -76,7 +73,7 @@ namespace SBSSLServer
 				if ((!((FServerState == TSBServerState.ssClientHelloReceived) || (FServerState == TSBServerState.ssServerFinishedReceived)) || FSecureHandshake) && (!FUseDTLS || (DTLSEpoch != 0))) {
 					buf = SBUtils.__Global.Copy(Buffer, 0 , (int) (Size));
 					bool isDecrypted;
-					if (enc != TSBEncryptAlgorithm.etaNone)
+					if (enc != TSBEncryptAlgorithm.eaNULL)
 					{
 						// The last argument tells TLS1Decrypt that the record belongs to the
 						// previous client epoch rather than the current one.
@@ -88,7 +85,7 @@ namespace SBSSLServer
 					
 					bool isValidMAC = false;
 					bool isPaddingValid = false;
-					bool explicitIV = (FVersion == SBSSLCommon.TSBProtocolVersion.pvTLS11) || (FVersion == SBSSLCommon.TSBProtocolVersion.pvTLS12);
+					bool explicitIV = (FVersion == 8) || (FVersion == 16);
 					// TLS 1.1 and 1.2 block ciphers put an explicit IV in front of the data, and
 					// it is removed here. AEAD suites check integrity inside decryption, so MAC
 					// and padding are treated as valid.
@@ -126,7 +123,7 @@ namespace SBSSLServer
 						}
 
 						int padLen;
-						if ((enc != TSBEncryptAlgorithm.etaRC4) && (enc != TSBEncryptAlgorithm.etaNone)) 
+						if ((enc != TSBEncryptAlgorithm.eaRC4) && (enc != TSBEncryptAlgorithm.eaNULL)) 
 						{
 							if ((Size > 0) && (Size <= ((buf != null) ? ((Array)buf).Length : 0)))
 							{
@@ -202,7 +199,7 @@ namespace SBSSLServer
 							// fatal, bad_record_mac
 							TLS1SendServerAlert(2, 20);
 							DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adBadRecordMac), true, false);
-							DoCloseConnection(TSBCloseReason.ccError);
+							DoCloseConnection(TSBCloseReason.crError);
 							FError = true;
 						}
 
@@ -222,7 +219,7 @@ namespace SBSSLServer
 								// fatal, decompression_failure
 								TLS1SendServerAlert(2, 30);
 								DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adDecompressionFailure), true, false);
-								DoCloseConnection(TSBCloseReason.ccError);
+								DoCloseConnection(TSBCloseReason.crError);
 								FError = true;
 								return;
 							}
@@ -349,7 +346,7 @@ namespace SBSSLServer
 			if (bufSize < 2) 
 			{
 				DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adBadRecordMac), true, false);
-				DoCloseConnection(TSBCloseReason.ccError);
+				DoCloseConnection(TSBCloseReason.crError);
 				FError = true;
 				return;
 			}
@@ -358,14 +355,14 @@ namespace SBSSLServer
 			if (Buffer[0] == 2) 
 			{
 				DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.__Global.ConvertSSLError(Buffer[1])), true, true);
-				DoCloseConnection(TSBCloseReason.ccError);
+				DoCloseConnection(TSBCloseReason.crError);
 				FError = true;
 			}
 			else
 			{
 				if (Buffer[1] == 0)
 				{
-					DoCloseConnection(TSBCloseReason.ccNormal);
+					DoCloseConnection(TSBCloseReason.crClose);
 				}
 				else
 				{
@@ -394,7 +391,7 @@ namespace SBSSLServer
 				if (bufSize < 12) 
 				{
 					DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adHandshakeFailure), true, false);
-					DoCloseConnection(TSBCloseReason.ccError);
+					DoCloseConnection(TSBCloseReason.crError);
 					FError = true;
 					return;
 				}
@@ -406,7 +403,7 @@ namespace SBSSLServer
 					// fatal, illegal_parameter
 					TLS1SendServerAlert(2, 47);
 					DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adIllegalParameter), true, false);
-					DoCloseConnection(TSBCloseReason.ccError);
+					DoCloseConnection(TSBCloseReason.crError);
 					return;
 				}
 				FLastClientVerify = finishedCheck;
@@ -473,11 +470,11 @@ namespace SBSSLServer
 				}
 				else 
 				{
-					if (ClientAuthentication && (AuthenticationLevel == TSBAuthenticationLevel.alMandatory) && 
+					if (ClientAuthentication && (AuthenticationLevel == TSBAuthenticationLevel.alRequireCert) && 
 						!FClientCertReceived) 
 					{
 						DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adHandshakeFailure), true, false);
-						DoCloseConnection(TSBCloseReason.ccError);
+						DoCloseConnection(TSBCloseReason.crError);
 						FError = true;
 						return;
 					}
@@ -748,7 +745,7 @@ namespace SBSSLServer
 						// fatal, internal_error
 						TLS1SendServerAlert(2, 80);
 						DoError(73733, true, false);
-						DoCloseConnection(TSBCloseReason.ccError);
+						DoCloseConnection(TSBCloseReason.crError);
 						FError = true;
 						return;
 					}
@@ -788,7 +785,7 @@ namespace SBSSLServer
                 SBUtils.__Global.SetLength(ref macBuf, 0);
             }
 
-			if (encAlg != TSBEncryptAlgorithm.etaNone) 
+			if (encAlg != TSBEncryptAlgorithm.eaNULL) 
 			{
 				TLS1Encrypt(ContentType, Buffer, macBuf, ref encBuf, ref encLen, applyPadding, Epoch);
 				SBUtils.__Global.SBMove(encBuf, 0 , FOutBuffer, 0, encLen);

@@ -2,36 +2,20 @@ using System.Security.Cryptography.X509Certificates;
 using SBConstants;
 using SBTypes;
 using SBPEM;
-using SBAsn1;
 using SBX509;
 using SBUtils;
 using SBSymmetricCrypto;
 using SBSessionPool;
-using SBTransportCommon;
-using SBStream;
-using SBMD5SHA1;
-using SBMD5;
-using SBSHA1;
 using SBHMAC;
-using SBRijndael;
-using SBSHA256;
-using SBSHA512;
 using System.Security.Cryptography;
-using SBKDF;
-using SBDH;
 using SBCustomCertStorage;
 using SBMessages;
-using SBPrivateKeyStorage;
 using SBRSA;
 using SBDSA;
-using SBServerCertManager;
 using SBRandom;
-using SBCECommon;
-using SBCP;
 using SBRC4;
 using SBSRP;
 using SBSSLCommon;
-using SBSSLPacket;
 using System.Collections.Generic;
 
 namespace SBSSLServer
@@ -161,6 +145,7 @@ namespace SBSSLServer
 		/// <summary>
 		///  Client Master Key message has been received by server (SSL 2.0).
 		/// </summary>
-		ssClientMasterKeyReceived
+		ssClientMasterKeyReceived,
+		ssServerFinishedReceived
 	}
 }

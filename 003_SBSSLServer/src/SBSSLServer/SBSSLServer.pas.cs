@@ -67,7 +67,7 @@ namespace SBSSLServer
             if (FInputCrypto == null || FOutputCrypto == null)
             {
                 Self.DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.adDecompressionFailure), true, false);
-                Self.DoCloseConnection(SBSSLCommon.TSBCloseReason.crInternalError);
+                Self.DoCloseConnection(SBSSLCommon.TSBCloseReason.crError);
                 FError = true;
                 return;
             }
@@ -94,7 +94,7 @@ namespace SBSSLServer
                     throw;
                 }
                 Self.DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.adDecompressionFailure), true, false);
-                Self.DoCloseConnection(SBSSLCommon.TSBCloseReason.crInternalError);
+                Self.DoCloseConnection(SBSSLCommon.TSBCloseReason.crError);
                 FError = true;
             }
         }
@@ -122,7 +122,7 @@ namespace SBSSLServer
 
             if (DigestAlgorithm == SBSSLCommon.TSBDigestAlgorithm.daMD5)
             {
-                HF = new SBHashFunction.TElHashFunction(28930, null);
+                HF = new SBHashFunction.TElHashFunction(28930, (SBCryptoProv.TElCustomCryptoProvider)null);
                 try
                 {
                     if (EndPoint == TSBEndPoint.epServer)
@@ -176,9 +176,9 @@ namespace SBSSLServer
                     SBUtils.__Global.FreeAndNil(ref HFObject);
                 }
             }
-            else if (DigestAlgorithm == SBSSLCommon.TSBDigestAlgorithm.daSHA1)
+            else if (DigestAlgorithm == SBSSLCommon.TSBDigestAlgorithm.daSHA)
             {
-                HF = new SBHashFunction.TElHashFunction(28929, null);
+                HF = new SBHashFunction.TElHashFunction(28929, (SBCryptoProv.TElCustomCryptoProvider)null);
                 try
                 {
                     if (EndPoint == TSBEndPoint.epServer)
@@ -256,7 +256,7 @@ namespace SBSSLServer
             HF1.Update(SENDER);
             HF2.Update(SENDER);
 
-            if (FSSL3SecureParams.CipherSuite.KeyExchangeAlgorithm != SBSSLCommon.TSBKeyExchangeAlgorithm.kaNullKeyExchange)
+            if (FSSL3SecureParams.CipherSuite.KeyExchangeAlgorithm != SBSSLCommon.TSBKeyExchangeAlgorithm.kaNULL)
             {
                 HF1.Update(FSSL3SecureParams.MasterSecret, 0, 48);
                 HF2.Update(FSSL3SecureParams.MasterSecret, 0, 48);
@@ -273,7 +273,7 @@ namespace SBSSLServer
             HF1.Reset();
             HF2.Reset();
             
-            if (FSSL3SecureParams.CipherSuite.KeyExchangeAlgorithm != SBSSLCommon.TSBKeyExchangeAlgorithm.kaNullKeyExchange)
+            if (FSSL3SecureParams.CipherSuite.KeyExchangeAlgorithm != SBSSLCommon.TSBKeyExchangeAlgorithm.kaNULL)
             {
                 HF1.Update(FSSL3SecureParams.MasterSecret, 0, 48);
                 HF2.Update(FSSL3SecureParams.MasterSecret, 0, 48);
@@ -398,7 +398,7 @@ namespace SBSSLServer
             }
             BufferLen = Buffer == null ? 0 : Buffer.Length;
             SBUtils.__Global.SetLength(ref ResultMAC, 20);
-            if (EncryptAlgorithm == SBSSLCommon.TSBEncryptAlgorithm.eaRC4_40 || EncryptAlgorithm == SBSSLCommon.TSBEncryptAlgorithm.eaRC4_128)
+            if (EncryptAlgorithm == SBSSLCommon.TSBEncryptAlgorithm.eaRC4 || EncryptAlgorithm == SBSSLCommon.TSBEncryptAlgorithm.eaRC4)
             {
                 PadLen = -1;
             }
@@ -427,7 +427,7 @@ namespace SBSSLServer
                     Result = (ResultSize >= 16) && SBUtils.__Global.CompareMem(ResultMAC, 0, Buffer, BufferLen - 16 - (PadLen + 1), 16);
                 }
             }
-            else if (DigestAlgorithm == SBSSLCommon.TSBDigestAlgorithm.daSHA1)
+            else if (DigestAlgorithm == SBSSLCommon.TSBDigestAlgorithm.daSHA)
             {
                 ResultSize = 20;
                 /* Padding oracle attack countermeasure */
@@ -514,7 +514,7 @@ namespace SBSSLServer
                 Buffer[1] = (byte)((FDTLSHandshakeMessageSeq >> 8) & 0xff);
                 Buffer[2] = (byte)(FDTLSHandshakeMessageSeq & 0xff);
             }
-            FDTLSFlight.Add(new SBSSLCommon.TElDTLSFlightItem(SBSSLCommon.TSSL3ContentType.ct_Change_Cipher_Spec, SBUtils.__Global.EmptyArray(), 0, 0, Buffer, StartIndex, Size, FTLS1ServerEpoch));
+            FDTLSFlight.Add(new SBSSLCommon.TElDTLSFlightItem(SBSSLCommon.TSSL3ContentType.ctChangeCipherSpec, SBUtils.__Global.EmptyArray(), 0, 0, Buffer, StartIndex, Size, FTLS1ServerEpoch));
 
             FTLS1ServerEpoch++;
             DTLSResetSequenceNumber(true);
@@ -531,7 +531,7 @@ namespace SBSSLServer
             TElSSLServer Self = this;
             DTLSSavePacketWindow();
             DTLSResetPacketWindow();
-            FDTLSIncomingFlight.Add(new SBSSLCommon.TElDTLSFlightItem(SBSSLCommon.TSSL3ContentType.ct_Change_Cipher_Spec));
+            FDTLSIncomingFlight.Add(new SBSSLCommon.TElDTLSFlightItem(SBSSLCommon.TSSL3ContentType.ctChangeCipherSpec));
             Self.DTLSAttemptProcessFlight();
         }
         protected internal void DTLSAttemptProcessFlight()
@@ -593,10 +593,10 @@ namespace SBSSLServer
             {
                 if (DTLSHandshakePacketPresent(HandshakeClientKeyExchange))
                 {
-                    if (FServerState != TSBServerState.ssCCSWritten)
+                    if (FServerState != TSBServerState.ssClientChangeCipherSpecReceived)
                     {
                         bool MultipartHandshake = DTLSHandshakePacketPresent(HandshakeCertificate) && DTLSHandshakePacketPresent(HandshakeCertificateVerify);
-                        if (FClientAuthentication && Self.AuthenticationLevel == TSBAuthenticationLevel.alForceClientAuthentication && !MultipartHandshake)
+                        if (FClientAuthentication && Self.AuthenticationLevel == TSBAuthenticationLevel.alRequireCert && !MultipartHandshake)
                         {
                             return;
                         }

@@ -95,7 +95,7 @@ namespace SBSSLServer
 			SBUtils.__Global.SetLength(ref OutBuffer, OutBufferSize);
 			// With the NULL cipher the MAC is simply appended to the plaintext. Otherwise
 			// SSL3Encrypt produces one buffer holding the ciphertext of data plus MAC.
-			if (EncryptAlgorithm != SBSSLCommon.TSBEncryptAlgorithm.encNULL)
+			if (EncryptAlgorithm != SBSSLCommon.TSBEncryptAlgorithm.eaNULL)
 			{
 				SSL3Encrypt(Buffer, MAC, ref OutBuffer, ref OutBufferSize);
 				SBUtils.__Global.SBMove(OutBuffer, 0, FOutBuffer, 0, OutBufferSize);
@@ -176,7 +176,7 @@ namespace SBSSLServer
 			SBUtils.__Global.ReleaseArray(ref sh_);
 			// The shared DH environment is prepared right after ServerHello so the DH parameters
 			// exist before ServerKeyExchange reads them.
-			if ((FSSL3SecureParams.CipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.keaDH) || (FSSL3SecureParams.CipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.keaDHE))
+			if ((FSSL3SecureParams.CipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaDH) || (FSSL3SecureParams.CipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaDHE))
 			{
 				__Global.PrepareSSLServerEnvironment();
 			}
@@ -328,7 +328,7 @@ namespace SBSSLServer
 					// the DH params, which gives 36 bytes. The local named md5 actually runs
 					// SHA-1.
 					SBUtils.__Global.SetLength(ref lhash, 16 + 20);
-					fshf = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_MD5, null);
+					fshf = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_MD5, (SBCryptoProv.TElCustomCryptoProvider)null);
 					try
 					{
 						fshf.Update(FSSL3SecureParams.ClientRandom, 0, 32);
@@ -344,7 +344,7 @@ namespace SBSSLServer
 						SBUtils.__Global.FreeAndNil(ref tempObj2);
 						fshf = (SBHashFunction.TElHashFunction)tempObj2;
 					}
-					md5 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, null);
+					md5 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, (SBCryptoProv.TElCustomCryptoProvider)null);
 					try
 					{
 						md5.Update(FSSL3SecureParams.ClientRandom, 0, 32);
@@ -373,7 +373,7 @@ namespace SBSSLServer
 						FError = true;
 						SSL3SendServerAlert(2, 80);
 						DoError(73735, true, false);
-						DoCloseConnection(SBSSLCommon.TSBCloseReason.crInternalError);
+						DoCloseConnection(SBSSLCommon.TSBCloseReason.crError);
 						return;
 					}
 					SBUtils.__Global.SBMove(shash, 0, FOutBuffer, pLen + gLen + yLen + 8, sign_length);
@@ -385,7 +385,7 @@ namespace SBSSLServer
 					// DSA signs only the 20-byte SHA-1 digest over the same input.
 					if (FSSL3SecureParams.CipherSuite.SignatureAlgorithm == TSBSignatureAlgorithm.saDSA)
 					{
-						md5 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, null);
+						md5 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, (SBCryptoProv.TElCustomCryptoProvider)null);
 						try
 						{
 							md5.Update(FSSL3SecureParams.ClientRandom, 0, 32);
@@ -428,7 +428,7 @@ namespace SBSSLServer
 							FError = true;
 							SSL3SendServerAlert(2, 80);
 							DoError(73735, true, false);
-							DoCloseConnection(SBSSLCommon.TSBCloseReason.crInternalError);
+							DoCloseConnection(SBSSLCommon.TSBCloseReason.crError);
 							return;
 						}
 						n = pLen + gLen + yLen + 6;
@@ -515,10 +515,10 @@ namespace SBSSLServer
 			{
 				// If a certificate is required but none arrived, the connection fails only after
 				// Finished has been sent. No session is stored in that case.
-				if ((ClientAuthentication) && (AuthenticationLevel == TSBAuthenticationLevel.calRequireCertificate) && (!FClientCertReceived))
+				if ((ClientAuthentication) && (AuthenticationLevel == TSBAuthenticationLevel.alRequireCert) && (!FClientCertReceived))
 				{
 					DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.adCertificateRequired), true, false);
-					DoCloseConnection(SBSSLCommon.TSBCloseReason.crInternalError);
+					DoCloseConnection(SBSSLCommon.TSBCloseReason.crError);
 					FError = true;
 					return;
 				}
@@ -565,7 +565,7 @@ namespace SBSSLServer
 			OutBuffer[1] = (byte)(AlertDescription);
 			// Alerts are encrypted once data is flowing or while a secure handshake is in
 			// progress.
-			if ((FServerState == TSBServerState.ssData) || (FSecureHandshake))
+			if ((FServerState == TSBServerState.ssApplicationDataTransfer) || (FSecureHandshake))
 			{
 				SSL3SendEncrypted((byte)21, OutBuffer);
 			}
@@ -589,8 +589,8 @@ namespace SBSSLServer
 				SBRandom.__Global.SBRndGenerate(FSSL3SecureParams.MasterSecret, 0, ((FSSL3SecureParams.MasterSecret == null)) ? (0) : (FSSL3SecureParams.MasterSecret.Length));
 				return;
 			}
-			md5 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_MD5, null);
-			sha1 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, null);
+			md5 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_MD5, (SBCryptoProv.TElCustomCryptoProvider)null);
+			sha1 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, (SBCryptoProv.TElCustomCryptoProvider)null);
 			try
 			{
 				// Three rounds, with prefixes of 1, 2 and 3 bytes, each give MD5(pre + SHA1(prefix
@@ -655,7 +655,7 @@ namespace SBSSLServer
 			SBHashFunction.TElHashFunction sha1;
 			SBHashFunction.TElHashFunction md5;
 			byte[] TempArray;
-			sha1 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, null);
+			sha1 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, (SBCryptoProv.TElCustomCryptoProvider)null);
 			try
 			{
 				sha1.Update(Prefix, 0, ((Prefix == null)) ? (0) : (Prefix.Length));
@@ -670,7 +670,7 @@ namespace SBSSLServer
 				SBUtils.__Global.FreeAndNil(ref tempObj);
 				sha1 = (SBHashFunction.TElHashFunction)tempObj;
 			}
-			md5 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_MD5, null);
+			md5 = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_MD5, (SBCryptoProv.TElCustomCryptoProvider)null);
 			try
 			{
 				md5.Update(FSSL3SecureParams.MasterSecret, 0, 48);

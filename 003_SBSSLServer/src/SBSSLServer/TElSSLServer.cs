@@ -1,30 +1,22 @@
 using System;
 using SBHashFunction;
 using SBSymmetricCrypto;
-using SBKeyedHashFunction;
 using SBRandom;
 using SBPublicKeyCrypto;
 using SBRSA;
 using SBDSA;
 using SBStrUtils;
-using SBTLSExtensions;
 using SBX509;
 using SBCryptoProv;
-using SBSNMP;
 using SBCustomCertStorage;
 using SBSSLConstants;
 using SBUtils;
 using SBASN1Tree;
 using SBASN1;
-using SBTLSECC;
 using SBCRL;
 using SBSSLCommon;
 using SBPEM;
-using SBBase64;
 using SBConstants;
-using SBByteBlockQueue;
-using SBSSLPSKCommon;
-using SBPointerList;
 
 namespace SBSSLServer
 {
@@ -42,7 +34,7 @@ namespace SBSSLServer
             {
                 _this.SSL2SendServerAlert(2);
                 _this.DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adNoCertificate), true, false);
-                _this.DoCloseConnection(TSBCloseReason.crLocal);
+                _this.DoCloseConnection(TSBCloseReason.crError);
                 return;
             }
             CertSize = _this.CertStorage.get_Certificates(FCertificateIndex).CertificateSize;
@@ -189,7 +181,7 @@ namespace SBSSLServer
             byte[] Auxiliary = null;
             byte[] Keys;
             SBUtils.__Global.SetLength(ref Auxiliary, 1);
-            if ((((FSSL2SecureParams.CipherSuite.EncryptAlgorithm == TSBEncryptAlgorithm.caRC4_128) || (FSSL2SecureParams.CipherSuite.EncryptAlgorithm == TSBEncryptAlgorithm.caRC2_128_CBC)) || (FSSL2SecureParams.CipherSuite.EncryptAlgorithm == TSBEncryptAlgorithm.caIDEA_128_CBC)))
+            if ((((FSSL2SecureParams.CipherSuite.EncryptAlgorithm == TSBEncryptAlgorithm.eaRC4) || (FSSL2SecureParams.CipherSuite.EncryptAlgorithm == TSBEncryptAlgorithm.eaRC2)) || (FSSL2SecureParams.CipherSuite.EncryptAlgorithm == TSBEncryptAlgorithm.eaIDEA)))
             {
                 Hash = new TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_MD5, (TElCustomCryptoProvider)null);
                 try
@@ -214,7 +206,7 @@ namespace SBSSLServer
                     Hash = (TElHashFunction)hashObject;}
 
             }
-            else if (FSSL2SecureParams.CipherSuite.EncryptAlgorithm == TSBEncryptAlgorithm.caDES_56_CBC_56)
+            else if (FSSL2SecureParams.CipherSuite.EncryptAlgorithm == TSBEncryptAlgorithm.eaDES)
             {
                 Hash = new TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_MD5, (TElCustomCryptoProvider)null);
                 try
@@ -237,7 +229,7 @@ namespace SBSSLServer
                 SBUtils.__Global.ReleaseArray(ref Keys);
 
             }
-            else if (FSSL2SecureParams.CipherSuite.EncryptAlgorithm == TSBEncryptAlgorithm.caDES_192_EDE3_CBC_56)
+            else if (FSSL2SecureParams.CipherSuite.EncryptAlgorithm == TSBEncryptAlgorithm.ea3DES)
             {
                 SBUtils.__Global.SetLength(ref FSSL2SecureParams.ClientWriteKey, 24);
                 SBUtils.__Global.SetLength(ref FSSL2SecureParams.ServerWriteKey, 24);
@@ -288,19 +280,19 @@ namespace SBSSLServer
             algorithm = 0x7FFF;
             switch (FSSL2SecureParams.CipherSuite.EncryptAlgorithm)
             {
-                case TSBEncryptAlgorithm.caRC4_128:
+                case TSBEncryptAlgorithm.eaRC4:
                     algorithm = 0x7001;
                     break;
-                case TSBEncryptAlgorithm.caRC2_128_CBC:
+                case TSBEncryptAlgorithm.eaRC2:
                     algorithm = 0x7004;
                     break;
-                case TSBEncryptAlgorithm.caDES_56_CBC_56:
+                case TSBEncryptAlgorithm.eaDES:
                     algorithm = 0x7002;
                     break;
-                case TSBEncryptAlgorithm.caIDEA_128_CBC:
+                case TSBEncryptAlgorithm.eaIDEA:
                     algorithm = 0x7014;
                     break;
-                case TSBEncryptAlgorithm.caDES_192_EDE3_CBC_56:
+                case TSBEncryptAlgorithm.ea3DES:
                     algorithm = 0x7003;
                     break;
             }
@@ -328,7 +320,7 @@ namespace SBSSLServer
             if ((FOutputCrypto == null) || (FInputCrypto == null))
             {
                 _this.DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adIllegalParameter), true, false);
-                _this.DoCloseConnection(TSBCloseReason.crLocal);
+                _this.DoCloseConnection(TSBCloseReason.crError);
                 FError = true;
                 return;
             }
@@ -491,13 +483,13 @@ namespace SBSSLServer
                 if (((FServerState == TSBServerState.ssClientChangeCipherSpecReceived) || (FServerState == TSBServerState.ssApplicationDataTransfer)) || FSecureHandshake)
                 {
                     DecryptBuffer = SBUtils.__Global.Copy(Buffer, 0, Size);
-                    if (encryptAlgorithm != TSBEncryptAlgorithm.caNone)
+                    if (encryptAlgorithm != TSBEncryptAlgorithm.eaNULL)
                         _this.SSL3Decrypt(ref DecryptBuffer);
                     bool MACOK;
                     int PaddingSize;
                     bool PaddingOK;
                     MACOK = _this.SSL3VerifyMAC(DecryptBuffer, FRecordContentType);
-                    if ((encryptAlgorithm == TSBEncryptAlgorithm.caNone) || (encryptAlgorithm == TSBEncryptAlgorithm.caRC4_128))
+                    if ((encryptAlgorithm == TSBEncryptAlgorithm.eaNULL) || (encryptAlgorithm == TSBEncryptAlgorithm.eaRC4))
                     {
                         PaddingSize = 0;
                         PaddingOK = true;
@@ -513,7 +505,7 @@ namespace SBSSLServer
                     {
                         _this.SSL3SendServerAlert(2, 20);
                         _this.DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adBadRecordMac), true, false);
-                        _this.DoCloseConnection(TSBCloseReason.crLocal);
+                        _this.DoCloseConnection(TSBCloseReason.crError);
                         FError = true;
                         return;
                     }
@@ -569,25 +561,25 @@ namespace SBSSLServer
             int BytesRead = Buffer != null ? Buffer.Length : 0;
             if (BytesRead < 2)
             {
-                _this.DoCloseConnection(TSBCloseReason.crLocal);
+                _this.DoCloseConnection(TSBCloseReason.crError);
                 FError = true;
                 return;
             }
             if (Buffer[0] != 1)
             {
                 _this.DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.__Global.ConvertSSLError(Buffer[1])), true, true);
-                _this.DoCloseConnection(TSBCloseReason.crLocal);
+                _this.DoCloseConnection(TSBCloseReason.crError);
                 FError = true;
             }
             else if (Buffer[1] == 0)
             {
-                _this.DoCloseConnection(TSBCloseReason.crCloseNotify);
+                _this.DoCloseConnection(TSBCloseReason.crClose);
             }
-            else if ((Buffer[1] == 41) && (FAuthenticationLevel == TSBAuthenticationLevel.alRequired))
+            else if ((Buffer[1] == 41) && (FAuthenticationLevel == TSBAuthenticationLevel.alRequireCert))
             {
                 _this.SSL3SendServerAlert(2, 40);
                 _this.DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adNoCertificate), true, false);
-                _this.DoCloseConnection(TSBCloseReason.crLocal);
+                _this.DoCloseConnection(TSBCloseReason.crError);
                 FError = true;
             }
         }
@@ -611,7 +603,7 @@ namespace SBSSLServer
                 if (BytesRead < 36)
                 {
                     _this.DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adHandshakeFailure), true, false);
-                    _this.DoCloseConnection(TSBCloseReason.crLocal);
+                    _this.DoCloseConnection(TSBCloseReason.crError);
                     FError = true;
                     return;
                 }
@@ -620,7 +612,7 @@ namespace SBSSLServer
                 {
                     _this.SSL3SendServerAlert(2, 47);
                     _this.DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adIllegalParameter), true, false);
-                    _this.DoCloseConnection(TSBCloseReason.crLocal);
+                    _this.DoCloseConnection(TSBCloseReason.crError);
                     FError = true;
                     return;
                 }
@@ -646,10 +638,10 @@ namespace SBSSLServer
                 }
                 else
                 {
-                    if ((_this.ClientAuthentication) && (_this.AuthenticationLevel == TSBAuthenticationLevel.alRequired) && !FClientCertReceived)
+                    if ((_this.ClientAuthentication) && (_this.AuthenticationLevel == TSBAuthenticationLevel.alRequireCert) && !FClientCertReceived)
                     {
                         _this.DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adHandshakeFailure), true, false);
-                        _this.DoCloseConnection(TSBCloseReason.crLocal);
+                        _this.DoCloseConnection(TSBCloseReason.crError);
                         FError = true;
                         return;
                     }

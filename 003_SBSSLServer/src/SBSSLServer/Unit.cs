@@ -2,7 +2,6 @@ using System;
 
 using SBSSLCommon;
 
-using SBSecureTransport;
 using SBUtils;
 using SBX509;
 using System.Security.Cryptography;
@@ -109,7 +108,7 @@ namespace SBSSLServer
             int result;
             switch (this.FKeyExchangeAlgorithm)
             {
-                case SBSSLCommon.TSBKeyExchangeAlgorithm.kaNull:
+                case SBSSLCommon.TSBKeyExchangeAlgorithm.kaNULL:
                 case SBSSLCommon.TSBKeyExchangeAlgorithm.kaPSK:
                     {
                         // Null and plain PSK exchanges carry no asymmetric key, so their key
@@ -127,7 +126,7 @@ namespace SBSSLServer
                     }
                 case SBSSLCommon.TSBKeyExchangeAlgorithm.kaDH:
                 case SBSSLCommon.TSBKeyExchangeAlgorithm.kaDHE:
-                case SBSSLCommon.TSBKeyExchangeAlgorithm.kaDHAnon:
+                case SBSSLCommon.TSBKeyExchangeAlgorithm.kaDHanon:
                 case SBSSLCommon.TSBKeyExchangeAlgorithm.kaDHEPSK:
                     {
                         // DH parameter sizes are only read when the owner is a TElSSLServer; with

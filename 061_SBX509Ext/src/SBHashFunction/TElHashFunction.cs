@@ -9,7 +9,7 @@ using System.IO;
 /// Hash or HMAC over a crypto provider. With a key, each context is built as an HMAC from
 /// FKey.FKey; without one, a plain hash is used.
 /// </summary>
-public class TElHashFunction : TSBDisposableBase {
+public partial class TElHashFunction : TSBDisposableBase {
     private TElCustomCryptoProvider FCryptoProvider;
     private TElCustomCryptoContext FContext;
     private TElHMACKeyMaterial FKey;

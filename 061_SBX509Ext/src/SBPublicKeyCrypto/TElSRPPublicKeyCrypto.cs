@@ -148,7 +148,7 @@ namespace SBPublicKeyCrypto
 			return MetaClass.instance.IsAlgorithmSupported(Alg);
 		}
         /// <exclude />
-        public new  class MetaClass : TElPublicKeyCrypto.MetaClass
+        public new  partial class MetaClass : TElPublicKeyCrypto.MetaClass
         {
             internal static readonly MetaClass instance;
 

@@ -18,7 +18,7 @@ using SBRDN;
 namespace SBSymmetricCrypto
 {
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElSymmetricCrypto : TElCustomCrypto
+	public partial class TElSymmetricCrypto : TElCustomCrypto
 	{
 		internal TElSymmetricKeyMaterial FKeyMaterial;
 		internal TSBProgressEvent FOnProgress;
@@ -35,7 +35,7 @@ namespace SBSymmetricCrypto
 		/// </summary>
 		internal TSBSymmetricCryptoMode GetMode()
 		{
-			return __Global.ConvertSymmetricCryptoMode(FContext.Mode);
+			return FContext == null ? FMode : __Global.ConvertSymmetricCryptoMode(FContext.Mode);
 		}
 
 		/// <summary>

@@ -12,7 +12,7 @@ namespace SBSymmetricCrypto {
     /// none is assigned.
     /// </summary>
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-	public class TElSymmetricCryptoFactory  {
+	public partial class TElSymmetricCryptoFactory  {
 		// *** Runtime fields ***
 		private TElCustomCryptoProvider FCryptoProvider;
 		// *** Constructor ***

@@ -9,6 +9,9 @@ namespace SBSymmetricCrypto
 		cmECB,
 		cmCBC,
 		cmCTR,
-		cmCFB8
+		cmCFB8,
+		/// <summary>AEAD modes: GCM (NIST SP 800-38D) and the ChaCha20-Poly1305 construction (RFC 7539).</summary>
+		cmGCM,
+		cmChaCha20Poly1305
 	}
 }

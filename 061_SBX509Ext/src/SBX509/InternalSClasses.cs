@@ -72,7 +72,7 @@ namespace SBX509Ext
 
 namespace SBSymmetricCrypto {
 	[StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]
-	public class TElSymmetricKeyMaterial : SBCustomCrypto.TElKeyMaterial
+	public partial class TElSymmetricKeyMaterial : SBCustomCrypto.TElKeyMaterial
 	{
 		internal uint FWin32Handle;
 		

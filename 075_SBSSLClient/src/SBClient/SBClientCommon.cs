@@ -5,9 +5,8 @@ using SBConstants;
 using SBX509;
 using SBMath;
 using SBCustomCertStorage;
-using SBWinCertStorage;
 
-namespace SBClient
+namespace SBSSLCommon
 {
     public struct TDSSParams
     {

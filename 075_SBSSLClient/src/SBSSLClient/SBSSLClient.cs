@@ -1,4 +1,4 @@
-namespace SBSSLClient
+namespace SBSSLCommon
 {
 	/// <summary>
 	/// Raised once a connection has closed; CloseReason tells an error from a normal close.

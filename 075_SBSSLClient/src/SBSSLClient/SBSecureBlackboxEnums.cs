@@ -1,4 +1,4 @@
-namespace SBSSLClient
+namespace SBSSLCommon
 {
         public enum TSBCloseReason : int
         {
@@ -34,7 +34,8 @@ namespace SBSSLClient
 		eaCamellia256,
 		eaSeed,
 		eaAES128GCM,
-		eaAES256GCM
+		eaAES256GCM,
+		eaChaCha20Poly1305
 	}
 
 	public enum TSBKeyExchangeAlgorithm : int 
@@ -48,11 +49,15 @@ namespace SBSSLClient
 		kaDHEPSK,
 		kaRSAPSK,
 		kaSRP,
-		kaECDH_ECDSA,
-		kaECDHE_ECDSA,
-		kaECDH_RSA,
-		kaECDHE_RSA,
-		kaECDH_anon
+		kaECDH,
+		kaECDHE,
+		kaECDHAnon,
+		kaECDHEPSK,
+		kaECMQV,
+		kaECMQVAnon,
+		kaGOSTPSK,
+		kaGOST2012_256,
+		kaECDHEd25519
 	}
 
 	public enum TSBSignatureAlgorithm : int 

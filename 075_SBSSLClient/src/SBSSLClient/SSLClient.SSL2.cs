@@ -1,22 +1,18 @@
 using System;
 using System.Collections;
-using SBMD5;
 using SBSHA;
 using SBSSLCommon;
-using SBSHA0;
 using SBX509;
 using SBCryptoProv;
 using SBRSA;
 using SBDSA;
-using SBCryptoProvInterface;
-using SBSSLExtensionsCommon;
 using SBXMLDefs;
 using SBSymmetricCrypto;
 using SBHashFunction;
 using SBUtils;
 using static SBUtils.__Global;
 using static SBSSLCommon.__Global;
-using static SBSSLClient.__Global;
+using static SBSSLConstants.__Global;
 
 namespace SBSSLClient
 {
@@ -200,7 +196,7 @@ TSSL2SequenceNumberOwner.snServer, ref Hash);
                     return;
                 }
 
-                if (FSSL2State == TSSL2State.stData)
+                if (FSSL2State == TSSL2State.stEncryptedDataTransfer)
                 {
                     // Only application data in the data state reaches DoData; the MAC prefix and
                     // trailing padding are stripped. Example: 40 decrypted bytes with 8 padding
@@ -230,7 +226,7 @@ FSSL2CurrentCipherSuite.HashSize));
         protected internal void SSL2Finalize()
         {
             FSessionClosed = true;
-            DoCloseConnection(TSBCloseReason.crClean);
+            DoCloseConnection(TSBCloseReason.crClose);
         }
 
         protected internal void SSL2GenerateKeys()
@@ -245,7 +241,7 @@ FSSL2CurrentCipherSuite.HashSize));
             {
                 // Block ciphers here run in CBC mode with an all-zero 8-byte IV; RC4 is a stream
                 // cipher and gets an empty IV.
-                if (FSSL2CurrentCipherSuite.EncryptAlgorithm != TSBEncryptAlgorithm.caRC4)
+                if (FSSL2CurrentCipherSuite.EncryptAlgorithm != TSBEncryptAlgorithm.eaRC4)
                 {
                     SetLength(ref IV, 8);
                     FillChar(IV, (IV != null) ? (IV.Length) : (0), (byte)0, 0);
@@ -261,9 +257,9 @@ FSSL2CurrentCipherSuite.HashSize));
                     factory.CryptoProviderManager = FCryptoProviderManager;
                     switch (FSSL2CurrentCipherSuite.EncryptAlgorithm)
                     {
-                        case TSBEncryptAlgorithm.caRC4:
-                        case TSBEncryptAlgorithm.caRC2:
-                        case TSBEncryptAlgorithm.caIDEA:
+                        case TSBEncryptAlgorithm.eaRC4:
+                        case TSBEncryptAlgorithm.eaRC2:
+                        case TSBEncryptAlgorithm.eaIDEA:
                             hash = new TElHashFunction(28930, (TElCustomCryptoProvider)null);
                             try
                             {
@@ -315,19 +311,19 @@ FSSL2CurrentCipherSuite.HashSize));
 
                             switch (FSSL2CurrentCipherSuite.EncryptAlgorithm)
                             {
-                                case TSBEncryptAlgorithm.caRC4:
+                                case TSBEncryptAlgorithm.eaRC4:
                                     FOutputCrypto = factory.CreateInstance(28673, TSBSymmetricCryptoMode.cmDefault);
                                     FOutputCrypto.KeyMaterial = FOutputKeyMaterial;
                                     FInputCrypto = factory.CreateInstance(28673, TSBSymmetricCryptoMode.cmDefault);
                                     FInputCrypto.KeyMaterial = FInputKeyMaterial;
                                     break;
-                                case TSBEncryptAlgorithm.caRC2:
+                                case TSBEncryptAlgorithm.eaRC2:
                                     FOutputCrypto = factory.CreateInstance(28676, TSBSymmetricCryptoMode.cmCBC);
                                     FOutputCrypto.KeyMaterial = FOutputKeyMaterial;
                                     FInputCrypto = factory.CreateInstance(28676, TSBSymmetricCryptoMode.cmCBC);
                                     FInputCrypto.KeyMaterial = FInputKeyMaterial;
                                     break;
-                                case TSBEncryptAlgorithm.caIDEA:
+                                case TSBEncryptAlgorithm.eaIDEA:
                                     FOutputCrypto = factory.CreateInstance(28692, TSBSymmetricCryptoMode.cmCBC);
                                     FOutputCrypto.KeyMaterial = FOutputKeyMaterial;
                                     FInputCrypto = factory.CreateInstance(28692, TSBSymmetricCryptoMode.cmCBC);
@@ -335,7 +331,7 @@ FSSL2CurrentCipherSuite.HashSize));
                                     break;
                             }
                             break;
-                        case TSBEncryptAlgorithm.caDES:
+                        case TSBEncryptAlgorithm.eaDES:
                             SetLength(ref FSSL2ClientReadKey, 8);
                             SetLength(ref FSSL2ClientWriteKey, 8);
                             hash = new TElHashFunction(28930, (TElCustomCryptoProvider)null);
@@ -371,7 +367,7 @@ FSSL2CurrentCipherSuite.HashSize));
                             FInputCrypto = factory.CreateInstance(28674, TSBSymmetricCryptoMode.cmCBC);
                             FInputCrypto.KeyMaterial = FInputKeyMaterial;
                             break;
-                        case TSBEncryptAlgorithm.caTripleDES:
+                        case TSBEncryptAlgorithm.ea3DES:
                             SetLength(ref FSSL2ClientReadKey, 24);
                             SetLength(ref FSSL2ClientWriteKey, 24);
                             hash = new TElHashFunction(28930, (TElCustomCryptoProvider)null);
@@ -549,7 +545,7 @@ i]).FPrivateIndex];
             FSSLVersion.Major = 2;
             FSSLVersion.Minor = 0;
             FSSL2ClientSequenceNumber = 0;
-            FSSL2ReceiveState = TSBReceiveState.brsRecord;
+            FSSL2ReceiveState = TSBReceiveState.rsRecordWanted;
             FSSL2ServerSequenceNumber = 0;
             FSSL2State = TSSL2State.stAlone;
             FSSL3State = TSSL3State.st3Alone;

@@ -138,7 +138,8 @@ namespace SBSSLClient
 	  stServerVerifyReceived,
 	  stClientFinishedSent,
 	  stServerFinishedReceived,
-	  stEncryptedDataTransfer
+	  stEncryptedDataTransfer,
+	  stClosed
 	}
 
 	public struct TSSL3CipherSuite

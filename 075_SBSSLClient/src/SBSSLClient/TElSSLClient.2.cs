@@ -30,7 +30,7 @@ namespace SBSSLClient {
 					SSL2DecryptRecord(ref bt);
 					int ofs = Size - FSSL2CurrentCipherSuite.HashSize - FSSL2PaddingLength;
 					if ((ofs < 0) || (FSSL2PaddingLength < 0) || (FSSL2CurrentCipherSuite.HashSize + ofs > SSL2Length(bt))) {
-						SSL2Error(SBSSLCommon.TSBAlertDescription.dcHandshakeFailure, false);
+						SSL2Error(SBSSLCommon.TSBAlertDescription.adHandshakeFailure, false);
 						return;
 					}
 					SBUtils.__Global.SBMove(bt, FSSL2CurrentCipherSuite.HashSize, bt, 0, ofs);
@@ -55,7 +55,7 @@ namespace SBSSLClient {
 						if (FSSL2State == TSSL2State.stClientHelloSent)
 							SSL2ParseServerHello(Buffer);
 						else
-							SSL2Error(SBSSLCommon.TSBAlertDescription.dcUnexpectedMessage, false);
+							SSL2Error(SBSSLCommon.TSBAlertDescription.adUnexpectedMessage, false);
 						break;
 					
 					
@@ -63,7 +63,7 @@ namespace SBSSLClient {
 						if ( (FSSL2State == TSSL2State.stClientFinishedSent) || (FSSL2State == TSSL2State.stClientMasterKeySent) )
 							SSL2ParseServerVerify(Buffer);
 						else
-							SSL2Error(SBSSLCommon.TSBAlertDescription.dcUnexpectedMessage, false);
+							SSL2Error(SBSSLCommon.TSBAlertDescription.adUnexpectedMessage, false);
 						break;
 					
 					
@@ -71,7 +71,7 @@ namespace SBSSLClient {
 						if ( (FSSL2State == TSSL2State.stClientFinishedSent) || (FSSL2State == TSSL2State.stServerVerifyReceived) )
 							SSL2ParseServerFinished(Buffer);
 						else
-							SSL2Error(SBSSLCommon.TSBAlertDescription.dcUnexpectedMessage, false);
+							SSL2Error(SBSSLCommon.TSBAlertDescription.adUnexpectedMessage, false);
 						break;
 					
 					
@@ -79,7 +79,7 @@ namespace SBSSLClient {
 						if ((FSSL2State == TSSL2State.stServerVerifyReceived) || (FSSL2State == TSSL2State.stClientFinishedSent) )
 							SSL2ParseRequestCertificate(Buffer);
 						else if (FSSL2State != TSSL2State.stClosed)
-							SSL2Error(SBSSLCommon.TSBAlertDescription.dcUnexpectedMessage, false);
+							SSL2Error(SBSSLCommon.TSBAlertDescription.adUnexpectedMessage, false);
 						break;
 					
 					default:
@@ -103,11 +103,11 @@ namespace SBSSLClient {
 		
 		protected internal void  SSL2ParseServerVerify(byte[]  Buffer) {
 			if (SSL2Length(Buffer) != SSL2Length(FSSL2Challenge) + 1) {
-				SSL2Error(SBSSLCommon.TSBAlertDescription.dcHandshakeFailure, false);
+				SSL2Error(SBSSLCommon.TSBAlertDescription.adHandshakeFailure, false);
 				return;
 			}
 			if (!SBUtils.__Global.CompareMem(Buffer, 1, FSSL2Challenge, 0)) {
-				SSL2Error(SBSSLCommon.TSBAlertDescription.dcHandshakeFailure, false);
+				SSL2Error(SBSSLCommon.TSBAlertDescription.adHandshakeFailure, false);
 				return;
 			}
 			
@@ -121,11 +121,11 @@ namespace SBSSLClient {
 			try {
 				int BufferLen = SSL2Length(Buffer);
 				if (BufferLen < 2) {
-					SSL2Error(SBSSLCommon.TSBAlertDescription.dcHandshakeFailure, false);
+					SSL2Error(SBSSLCommon.TSBAlertDescription.adHandshakeFailure, false);
 					return;
 				}
 				if (Buffer[1] != 1)
-					SSL2SendAlert(SBSSLCommon.TSBAlertDescription.dcHandshakeFailure);
+					SSL2SendAlert(SBSSLCommon.TSBAlertDescription.adHandshakeFailure);
 				
 				SBUtils.__Global.SetLength(ref FSSL2CertificateChallengeData, BufferLen - 2);
 				SBUtils.__Global.SBMove(Buffer, 2, FSSL2CertificateChallengeData, 0, BufferLen - 2);
@@ -144,8 +144,8 @@ namespace SBSSLClient {
 						SSL2SendClientCertificate();
 					else
 					{
-						DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.dcNoCertificate), true, false);
-						DoCloseConnection(SBSSLCommon.TSBCloseReason.crAlert);
+						DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.adNoCertificate), true, false);
+						DoCloseConnection(SBSSLCommon.TSBCloseReason.crError);
 					}
 				}
 				else
@@ -158,8 +158,8 @@ namespace SBSSLClient {
 					
 					if (certLen <= 0 || keyLen <= 0)
 					{
-						DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.dcBadCertificate), true, false);
-						DoCloseConnection(SBSSLCommon.TSBCloseReason.crAlert);
+						DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.adBadCertificate), true, false);
+						DoCloseConnection(SBSSLCommon.TSBCloseReason.crError);
 						return;
 					}
 
@@ -402,10 +402,10 @@ namespace SBSSLClient {
 			{
 				if (SBUtils.__Global.DefaultExceptionHandler(E))
 					throw ;
-				SSL2SendAlert(SBSSLCommon.TSBAlertDescription.dcHandshakeFailure);
+				SSL2SendAlert(SBSSLCommon.TSBAlertDescription.adHandshakeFailure);
 				
-				DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.dcHandshakeFailure), true, false);
-				DoCloseConnection(SBSSLCommon.TSBCloseReason.crAlert);
+				DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.adHandshakeFailure), true, false);
+				DoCloseConnection(SBSSLCommon.TSBCloseReason.crError);
 				return ;
 			}
 			
@@ -447,10 +447,10 @@ namespace SBSSLClient {
 				{
 					if (SBUtils.__Global.DefaultExceptionHandler(E))
 						throw;
-					SSL2SendAlert(SBSSLCommon.TSBAlertDescription.dcHandshakeFailure);
+					SSL2SendAlert(SBSSLCommon.TSBAlertDescription.adHandshakeFailure);
 					
-					DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.dcHandshakeFailure), true, false);
-					DoCloseConnection(SBSSLCommon.TSBCloseReason.crAlert);
+					DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.adHandshakeFailure), true, false);
+					DoCloseConnection(SBSSLCommon.TSBCloseReason.crError);
 					return ;
 				}
 				

@@ -15,27 +15,27 @@ namespace SBSSLClient {
          SetLength(ref info, 0);
          buf = Buffer;
          if ((Buffer == null) || (Buffer.LongLength < 2)) {
-            TLS1SendAlert(TSBAlertLevel.fatal, TSBAlertDescription.illegal_parameter);
+            TLS1SendAlert(TSBAlertLevel.alFatal, TSBAlertDescription.adIllegalParameter);
             FNegotiationFailed = true;
-            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.illegal_parameter), true, false);
-            DoCloseConnection(TSBCloseReason.crNegotiationFailed);
+            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adIllegalParameter), true, false);
+            DoCloseConnection(TSBCloseReason.crError);
             return;
          }
          FTLS1ServerVersion.Major = buf[0];
          FTLS1ServerVersion.Minor = buf[1];
          if ((FTLS1ServerVersion.Major == 3) && (FTLS1ServerVersion.Minor == 0)) {
-            TLS1SendAlert(TSBAlertLevel.fatal, TSBAlertDescription.insufficient_security);
+            TLS1SendAlert(TSBAlertLevel.alFatal, TSBAlertDescription.adInsufficientSecurity);
             FNegotiationFailed = true;
-            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.insufficient_security), true, false);
-            DoCloseConnection(TSBCloseReason.crNegotiationFailed);
+            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adInsufficientSecurity), true, false);
+            DoCloseConnection(TSBCloseReason.crError);
             return;
          }
          if ((!FUseDTLS && (FTLS1ServerVersion.Major != 3 || !(FTLS1ServerVersion.Minor == 1 || FTLS1ServerVersion.Minor == 2 || FTLS1ServerVersion.Minor == 3))) ||
             (FUseDTLS && ((FTLS1ServerVersion.Major != FDTLSVersionID.Major) || (FTLS1ServerVersion.Minor != FDTLSVersionID.Minor)))) {
-            TLS1SendAlert(TSBAlertLevel.fatal, TSBAlertDescription.illegal_parameter);
+            TLS1SendAlert(TSBAlertLevel.alFatal, TSBAlertDescription.adIllegalParameter);
             FNegotiationFailed = true;
-            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.illegal_parameter), true, false);
-            DoCloseConnection(TSBCloseReason.crNegotiationFailed);
+            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adIllegalParameter), true, false);
+            DoCloseConnection(TSBCloseReason.crError);
             return;
          }
          FSSLVersion = FTLS1ServerVersion;
@@ -49,29 +49,29 @@ namespace SBSSLClient {
                if ((FTLS1ServerVersion.Minor == 3) && ((FVersions & 16) == 16)) {
                   FVersion = 16;
                } else {
-                  TLS1SendAlert(TSBAlertLevel.fatal, TSBAlertDescription.protocol_version);
+                  TLS1SendAlert(TSBAlertLevel.alFatal, TSBAlertDescription.adProtocolVersion);
                   FNegotiationFailed = true;
-                  DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.protocol_version), true, false);
-                  DoCloseConnection(TSBCloseReason.crNegotiationFailed);
+                  DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adProtocolVersion), true, false);
+                  DoCloseConnection(TSBCloseReason.crError);
                   return;
                }
             }
          }
 
          if (Buffer.LongLength < 35) {
-            TLS1SendAlert(TSBAlertLevel.fatal, TSBAlertDescription.illegal_parameter);
+            TLS1SendAlert(TSBAlertLevel.alFatal, TSBAlertDescription.adIllegalParameter);
             FNegotiationFailed = true;
-            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.illegal_parameter), true, false);
-             DoCloseConnection(TSBCloseReason.crNegotiationFailed);
+            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adIllegalParameter), true, false);
+             DoCloseConnection(TSBCloseReason.crError);
              return;
          }
          SBMove(buf, 2, FTLS1ServerRandom, 0, 32);
          Length = buf[34];
          if ((Length > 32) || (Length > Buffer.Length - 38)) {
-            TLS1SendAlert(TSBAlertLevel.fatal, TSBAlertDescription.illegal_parameter);
+            TLS1SendAlert(TSBAlertLevel.alFatal, TSBAlertDescription.adIllegalParameter);
             FNegotiationFailed = true;
-            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.illegal_parameter), true, false);
-            DoCloseConnection(TSBCloseReason.crNegotiationFailed);
+            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adIllegalParameter), true, false);
+            DoCloseConnection(TSBCloseReason.crError);
             return;
          }
          bool val = FRenegotiating;
@@ -86,15 +86,15 @@ namespace SBSSLClient {
          SBMove(buf, 35, FTLS1SessionID, 0, Length);
          TLS1GetCipherSuite(buf[35 + Length], buf[36 + Length]);
          if (!CipherSuites[FTLS1CurrentCipherSuite.Index]) {
-            TLS1SendAlert(TSBAlertLevel.fatal, TSBAlertDescription.illegal_parameter);
+            TLS1SendAlert(TSBAlertLevel.alFatal, TSBAlertDescription.adIllegalParameter);
             FNegotiationFailed = true;
-            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.illegal_parameter), true, false);
-            DoCloseConnection(TSBCloseReason.crNegotiationFailed);
+            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adIllegalParameter), true, false);
+            DoCloseConnection(TSBCloseReason.crError);
             return;
          }
          byte compressionAlgorithm = buf[37 + Length];
          if (compressionAlgorithm == 1) {
-            FCompressionAlgorithm = 1;
+            FCompressionAlgorithm = TSBCompressionAlgorithm.caDeflate;
          }
          if ((Versions & 1) == 0 &&
              (Versions & 2) == 0) {
@@ -135,10 +135,10 @@ namespace SBSSLClient {
             }
 
             if (!attackMitigated) {
-               TLS1SendAlert(TSBAlertLevel.fatal, TSBAlertDescription.handshake_failure);
+               TLS1SendAlert(TSBAlertLevel.alFatal, TSBAlertDescription.adHandshakeFailure);
                FNegotiationFailed = true;
-               DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.handshake_failure), true, false);
-               DoCloseConnection(TSBCloseReason.crNegotiationFailed);
+               DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adHandshakeFailure), true, false);
+               DoCloseConnection(TSBCloseReason.crError);
                return;
             }
          }
@@ -147,26 +147,27 @@ namespace SBSSLClient {
 
       protected internal void TLS1ParseServerKeyExchange(byte[] Buffer)
       {
-         if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxDH ||
-            FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxDHE) {
+         if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaDH ||
+            FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaDHE ||
+            FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaDHanon) {
             SSLParseDHEKeyExchange(Buffer);
-         } else if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxRSA &&
+         } else if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaRSA &&
                     FTLS1CurrentCipherSuite.Exportable) {
             SSLParseRSAKeyExchange(Buffer);
-         } else if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxPSK ||
-                  FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxGostPSK) {
+         } else if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaPSK ||
+                  FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaGOSTPSK) {
             SSLParsePSKKeyExchange(Buffer);
-         } else if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxDHEPSK) {
+         } else if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaDHEPSK) {
             SSLParseDHEPSKKeyExchange(Buffer);
-         } else if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxECDHEPSK) {
+         } else if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaECDHEPSK) {
             SSLParseECDHEPSKKeyExchange(Buffer);
-         } else if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxSRP) {
+         } else if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaSRP) {
             SSLParseSRPKeyExchange(Buffer);
-         } else if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxECDH ||
-                    FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxECDHE ||
-                    FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxECDHAnon ||
-                    FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxECMQV ||
-                    FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kxECMQVAnon) {
+         } else if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaECDH ||
+                    FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaECDHE ||
+                    FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaECDHAnon ||
+                    FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaECMQV ||
+                    FTLS1CurrentCipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaECMQVAnon) {
             SSLParseECKeyExchange(FTLS1CurrentCipherSuite.KeyExchangeAlgorithm, Buffer, true);
          }
       }
@@ -179,24 +180,24 @@ namespace SBSSLClient {
             FKeyAvailable = false;
          }
          if (FCertificateRequestReceived &&
-             (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kxDH) &&
-             (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kxNone) &&
-             (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kxSRP)) {
+             (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kaDH) &&
+             (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kaNULL) &&
+             (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kaSRP)) {
             if (!sentUrl) {
                TLS1SendClientCertificate();
             } else {
                TLS1SendClientCertificateURLs();
             }
          }
-         if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kxNone) {
+         if (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kaNULL) {
             TLS1SendClientKeyExchange();
          }
          if ((FCertificateRequestReceived) &&
              (FClientCertificates.Count > 0 || sentUrl ||
-              (FPeerExtensions.ClientCertificateType.Enabled && FPeerExtensions.ClientCertificateType.CertType != TSBCertificateType.ctUnknown)) &&
-             (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kxDH) &&
-             (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kxNone) &&
-             (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kxSRP)) {
+              (FPeerExtensions.ClientCertificateType.Enabled && FPeerExtensions.ClientCertificateType.CertType != SBSSLConstants.TElSSLCertificateType.ctUnknown)) &&
+             (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kaDH) &&
+             (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kaNULL) &&
+             (FTLS1CurrentCipherSuite.KeyExchangeAlgorithm != TSBKeyExchangeAlgorithm.kaSRP)) {
             TLS1SendCertificateVerify();
          }
          TLS1SendChangeCipherSpec();
@@ -220,8 +221,8 @@ namespace SBSSLClient {
                DTLSFlushFlight();
             }
          } else {
-            TLS1SendAlert(TSBAlertLevel.warning, TSBAlertDescription.no_renegotiation);
-            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.no_renegotiation), false, false);
+            TLS1SendAlert(TSBAlertLevel.alWarning, TSBAlertDescription.adNoRenegotiation);
+            DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adNoRenegotiation), false, false);
          }
       }
 
@@ -234,9 +235,9 @@ namespace SBSSLClient {
             int bufferLen = (Buffer == null) ? 0 : Buffer.Length;
             int digestLen = (b1 == null) ? 0 : b1.Length;
             if ((bufferLen != digestLen) || (!CompareMem(b1, 0, Buffer, 0, digestLen))) {
-               TLS1SendAlert(TSBAlertLevel.fatal, TSBAlertDescription.decrypt_error);
-               DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.decrypt_error), true, false);
-               DoCloseConnection(TSBCloseReason.crNegotiationFailed);
+               TLS1SendAlert(TSBAlertLevel.alFatal, TSBAlertDescription.adDecryptError);
+               DoError(ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adDecryptError), true, false);
+               DoCloseConnection(TSBCloseReason.crError);
                return;
             }
             FLastServerVerify = CloneArray(b1);
@@ -304,12 +305,12 @@ namespace SBSSLClient {
 
             if (scr == null) {
                DoError(73734, true, false);
-               DoCloseConnection(TSBCloseReason.crNegotiationFailed);
+               DoCloseConnection(TSBCloseReason.crError);
                return result;
             }
 
             SetLength(ref aBuf, Len);
-            if (scr.Mode == TSBCryptoImplSymmetricMode.Stream) {
+            if (scr.Mode == TSBSymmetricCryptoMode.cmChaCha20Poly1305) {
                if (Len < 16) {
                   Len = 0;
                   return false;
@@ -343,7 +344,7 @@ namespace SBSSLClient {
                   Len = 0;
                   result = false;
                }
-            } else if (scr.Mode == TSBCryptoImplSymmetricMode.AEAD) {
+            } else if (scr.Mode == TSBSymmetricCryptoMode.cmGCM) {
                // this is AEAD cipher, we have to decode using associated data aka header
                if (Len < 8) {
                   Len = 0;
@@ -393,7 +394,7 @@ namespace SBSSLClient {
                RealHashSize = FTLS1CurrentCipherSuite.RealHashSize;
                IVSize = FTLS1CurrentCipherSuite.IVSize;
             }
-            if (DigestAlgorithm == TSBDigestAlgorithm.daNone) {
+            if (DigestAlgorithm == TSBDigestAlgorithm.daNULL) {
                return true;
             }
 

@@ -198,7 +198,7 @@ namespace SBSSLClient
 			// Reading a certificate type also enables the extension and sets its wire type to 9,
 			// so even a read from the getter makes the extension be sent.
 			FExtensions.ServerCertificateType.Enabled = true;
-			SBSSLConstants.TElSSLCertificateType ct = FExtensions.ServerCertificateType.get_CertTypes(Index);
+			SBSSLConstants.TElSSLCertificateType ct = FExtensions.ServerCertificateType.GetCertType(Index);
 			FExtensions.ServerCertificateType.ExtensionType = 9;
 			return ct;
 		}
@@ -206,14 +206,14 @@ namespace SBSSLClient
 		protected internal void FSetCertType(int Index, SBSSLConstants.TElSSLCertificateType Value)
 		{
 			FExtensions.ServerCertificateType.Enabled = true;
-			FExtensions.ServerCertificateType.set_CertTypes(Index, Value);
+			FExtensions.ServerCertificateType.SetCertType(Index, Value);
 			FExtensions.ServerCertificateType.ExtensionType = 9;
 		}
 
 		protected internal SBSSLConstants.TElSSLCertificateType FGetClientCertType(int Index)
 		{
 			FExtensions.ClientCertificateType.Enabled = true;
-			SBSSLConstants.TElSSLCertificateType ct = FExtensions.ClientCertificateType.get_CertTypes(Index);
+			SBSSLConstants.TElSSLCertificateType ct = FExtensions.ClientCertificateType.GetCertType(Index);
 			FExtensions.ClientCertificateType.ExtensionType = 9;
 			return ct;
 		}
@@ -221,7 +221,7 @@ namespace SBSSLClient
 		protected internal void FSetClientCertType(int Index, SBSSLConstants.TElSSLCertificateType Value)
 		{
 			FExtensions.ClientCertificateType.Enabled = true;
-			FExtensions.ClientCertificateType.set_CertTypes(Index, Value);
+			FExtensions.ClientCertificateType.SetCertType(Index, Value);
 			FExtensions.ClientCertificateType.ExtensionType = 9;
 		}
 
@@ -520,7 +520,7 @@ namespace SBSSLClient
 
 				Self.SSLSendAlert(SBSSLCommon.TSBAlertLevel.alDefault, SBSSLCommon.TSBAlertDescription.adDecodeError);
 				Self.DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.adDecodeError), true, false);
-				DoCloseConnection(SBSSLCommon.TSBCloseReason.crInvalidParameters);
+				DoCloseConnection(SBSSLCommon.TSBCloseReason.crError);
 				return;
 			}
 
@@ -529,7 +529,7 @@ namespace SBSSLClient
 			{
 				Self.SSLSendAlert(SBSSLCommon.TSBAlertLevel.alDefault, SBSSLCommon.TSBAlertDescription.adHandshakeFailure);
 				Self.DoError(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(SBSSLCommon.TSBAlertDescription.adHandshakeFailure), true, false);
-				DoCloseConnection(SBSSLCommon.TSBCloseReason.crInvalidParameters);
+				DoCloseConnection(SBSSLCommon.TSBCloseReason.crError);
 				return;
 			}
 
@@ -685,7 +685,7 @@ namespace SBSSLClient
 					// to expect an SSLv3/TLS record header.
 					FSSLVersion.Major = 2;
 					FSSLVersion.Minor = 31;
-					FTLS1ReceiveState = TSBReceiveState.rsRecordHeaderReceiving;
+					FTLS1ReceiveState = TSBReceiveState.rsRecordHeaderWanted;
 				}
 				else
 				{
@@ -697,7 +697,7 @@ namespace SBSSLClient
 						Self.SSL3AddToHash(prependedHandshakeMessage);
 						FSSLVersion.Major = 2;
 						FSSLVersion.Minor = 30;
-						FSSL3ReceiveState = TSBReceiveState.rsRecordHeaderReceiving;
+						FSSL3ReceiveState = TSBReceiveState.rsRecordHeaderWanted;
 					}
 				}
 				// The reader restarts and waits for a single byte, since the reply's record format

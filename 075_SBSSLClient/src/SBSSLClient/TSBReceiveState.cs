@@ -1,4 +1,4 @@
-namespace SBSSLClient
+namespace SBSSLCommon
 {
 	// Describes possible receive states of a communication object.
 	public enum TSBReceiveState
