@@ -1,11 +1,8 @@
-using System.Runtime.InteropServices;
-
 namespace SBCRL
 {
 	/// <summary>
-	/// Creates the revocation-list objects that lists of encoded CRLs parse into.
+	/// Creates the revocation list objects that lists of revocation data fill.
 	/// </summary>
-	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public class TElCRLObjectFactory
 	{
 		public TElAbstractCRL CreateDefaultCRLObject()
