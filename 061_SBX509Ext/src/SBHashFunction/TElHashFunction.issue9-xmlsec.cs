@@ -1,7 +1,5 @@
 namespace SBHashFunction {
 using SBCryptoProv;
-using System;
-using System.IO;
 
 public partial class TElHashFunction {
     /// <summary>
