@@ -963,8 +963,17 @@ namespace SBSSHKeyStorage
 				return 3333;
 			FKeyBlob = SBUtils.__Global.CloneArray(Der, 0, DerSize);
 			FKeyFormat = TSBSSHKeyFormat.kfOpenSSH;
-			// A wrong passphrase deciphers to bytes that are no key.
-			if (!LoadKeyBlob())
+			// A wrong passphrase deciphers to bytes that are no key (or that the key parser refuses).
+			bool Loaded;
+			try
+			{
+				Loaded = LoadKeyBlob();
+			}
+			catch (Exception) when (Passphrase.Length > 0)
+			{
+				Loaded = false;
+			}
+			if (!Loaded)
 				return Passphrase.Length > 0 ? 3337 : 3330;
 			return 0;
 		}
