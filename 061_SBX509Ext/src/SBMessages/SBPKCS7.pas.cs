@@ -304,15 +304,6 @@ namespace SBMessages
 
 		public int Encrypt(byte[] InBuffer, ref byte[] OutBuffer, ref int OutSize)
         {
-            int result;
-            TElPKCS7Message Message;
-            TElPKCS7EnvelopedData EnvData;
-            TElPKCS7Recipient Recipient;
-            byte[] Key = null;
-            byte[] IV = null;
-            byte[] Data = null;
-            int Size = 0, I, Index, LocalSize;
-
             CheckLicenseKey();
             if (!TSBLicenseTypes.op_In(TSBLicenseType.ltPKI, GetLicense()))
                 throw new ESecureBlackboxError("SecureBlackbox license doesn't cover the requested functionality.");
@@ -322,6 +313,23 @@ namespace SBMessages
                 ShowNagScreen();
                 System.Threading.Thread.Sleep(1500);
             }
+
+            return EncryptBuffer(InBuffer, ref OutBuffer, ref OutSize);
+        }
+
+		/// <summary>
+		/// Encrypt's work after its licence check.
+		/// </summary>
+		internal int EncryptBuffer(byte[] InBuffer, ref byte[] OutBuffer, ref int OutSize)
+        {
+            int result;
+            TElPKCS7Message Message;
+            TElPKCS7EnvelopedData EnvData;
+            TElPKCS7Recipient Recipient;
+            byte[] Key = null;
+            byte[] IV = null;
+            byte[] Data = null;
+            int Size = 0, I, Index, LocalSize;
 
             FErrorInfo = "";
 

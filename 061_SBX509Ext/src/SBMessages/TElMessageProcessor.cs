@@ -90,7 +90,8 @@ namespace SBMessages
 				Recipient.Issuer.Issuer.Assign(Cert.IssuerRDN);
 				Recipient.Issuer.SerialNumber = SBUtils.__Global.CloneBuffer(Cert.SerialNumber);
 				Recipient.KeyEncryptionAlgorithm = FUseOAEP ? (byte[])SBConstants.__Global.SB_OID_RSAOAEP : (byte[])SBConstants.__Global.SB_OID_RSAENCRYPTION;
-				Recipient.KeyEncryptionAlgorithmParams = SBUtils.__Global.EmptyArray();
+				// RSAES-OAEP with its default parameters: an empty RSAES-OAEP-params SEQUENCE (RFC 3560)
+				Recipient.KeyEncryptionAlgorithmParams = FUseOAEP ? new byte[] { 0x30, 0x00 } : SBUtils.__Global.EmptyArray();
 				Recipient.EncryptedKey = SBUtils.__Global.CloneBuffer(Enc, 0, Size);
 				return true;
 			}
