@@ -2,7 +2,6 @@ using System;
 
 namespace TalteNia {
     
-    [Serializable()]
     internal partial struct CharSet {
         public static bool operator !=(CharSet aFirst, CharSet aSecond) {
             // Negating == keeps both operators consistent.
