@@ -227,8 +227,11 @@ namespace SBHTTPSServer
 							SendError(400);
 						return;
 					}
-					Used = End + 4;
+					FInput.SetLength(0);
+					FInput.Write(Data, End + 4, Data.Length - End - 4);
 					ParseHeaders(Encoding.UTF8.GetString(Data, 0, End));
+					Data = FInput.ToArray();
+					Used = 0;
 				}
 				else
 				{
