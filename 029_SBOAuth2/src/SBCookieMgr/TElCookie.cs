@@ -50,6 +50,16 @@ namespace SBCookieMgr
 		private const int cfModernRFC = 3;
 		private const int cfNetscape = 4;
 
+		/// <summary>The number of folders a cookie path names ("/" one, "/a" and "/a/" two): deeper paths sort first (RFC 6265 5.4).</summary>
+		static int CountFoldersInPath(string Path)
+		{
+			int Result = Path[Path.Length - 1] == '/' ? 0 : 1;
+			foreach (char c in Path)
+				if (c == '/')
+					Result++;
+			return Result;
+		}
+
 		protected internal int CompareTo(object Obj)
 		{
 			int q = StringIsEmpty(this.Path) ? 1 : CountFoldersInPath(this.Path);

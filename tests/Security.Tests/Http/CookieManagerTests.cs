@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using SBCookieMgr;
+using SBStringList;
+using Xunit;
+
+namespace Security.Tests.Http
+{
+	/// J029.2: the cookie jar.
+	public class CookieManagerTests
+	{
+		static TElStringList List(params string[] Lines)
+		{
+			var l = new TElStringList();
+			foreach (var s in Lines)
+				l.Add(s);
+			return l;
+		}
+
+		[Fact]
+		public void CookiesAreMatchedByDomainPathAndSecurityAndSurviveSaveAndLoad()
+		{
+			var m = new TElCookieManager();
+			int format;
+			string exp = DateTime.UtcNow.AddDays(2).ToString("R");
+			m.SetCookiesForURL("http://www.example.com/app/login", List(
+				"sid=abc; Path=/app",
+				"theme=dark; Domain=example.com; Path=/; Expires=" + exp,
+				"tok=t1; Path=/app/admin; Secure; Expires=" + exp,
+				"bad=1; Domain=other.org"), DateTime.UtcNow, 1);
+			// a path outside the request's is refused (RFC 2109 4.3.2)
+			Assert.Equal("sid=abc; theme=dark", m.GetCookiesForURL("https://www.example.com/app/admin/x", false, out format));
+			m.SetCookiesForURL("https://www.example.com/app/admin/login", List("tok=t1; Path=/app/admin; Secure; Expires=" + exp), DateTime.UtcNow, 1);
+			Assert.Equal("sid=abc; theme=dark", m.GetCookiesForURL("http://www.example.com/app/page", false, out format));
+			Assert.Equal("tok=t1; sid=abc; theme=dark", m.GetCookiesForURL("https://www.example.com/app/admin/x", false, out format));
+			Assert.Equal("theme=dark", m.GetCookiesForURL("http://shop.example.com/", false, out format));
+			Assert.Equal("", m.GetCookiesForURL("http://other.org/", false, out format));
+
+			// a cookie set again with a past date is removed
+			m.SetCookiesForURL("http://www.example.com/", List("theme=x; Domain=example.com; Path=/; Expires=" + DateTime.UtcNow.AddDays(-1).ToString("R")), DateTime.UtcNow, 1);
+			Assert.Equal("sid=abc", m.GetCookiesForURL("http://www.example.com/app/", false, out format));
+
+			// only persistent cookies are saved
+			var ms = new MemoryStream();
+			m.SaveToStream(ms);
+			ms.Position = 0;
+			var m2 = new TElCookieManager();
+			m2.LoadFromStream(ms);
+			Assert.Equal("", m2.GetCookiesForURL("http://www.example.com/app/", false, out format));
+			Assert.Equal("tok=t1", m2.GetCookiesForURL("https://www.example.com/app/admin/", false, out format));
+		}
+	}
+}
