@@ -241,5 +241,24 @@ namespace SBPublicKeyCrypto
 		{
 			return TElDSAPublicKeyCrypto.MetaClass.instance;
 		}
+	
+		/// <summary>
+		/// R and S of a DER signature; they are written only when both fit, and RSize and SSize
+		/// always come back as the lengths.
+		/// </summary>
+		public void DecodeSignature(byte[] Sig, int SigIndex, int SigSize, ref byte[] R, int RIndex, ref int RSize, ref byte[] S, int SIndex, ref int SSize)
+		{
+			byte[] RV = new byte[SigSize], SV = new byte[SigSize];
+			int RL = SigSize, SL = SigSize;
+			if (!SBDSA.__Global.DecodeSignature(SBUtils.__Global.CloneBuffer(Sig, SigIndex, SigSize), ref RV, ref RL, ref SV, ref SL))
+				throw new EElPublicKeyCryptoError("Invalid signature");
+			if ((R != null) && (S != null) && (RL <= RSize) && (SL <= SSize))
+			{
+				SBUtils.__Global.Move(RV, 0, R, RIndex, RL);
+				SBUtils.__Global.Move(SV, 0, S, SIndex, SL);
+			}
+			RSize = RL;
+			SSize = SL;
+		}
 	}
 }

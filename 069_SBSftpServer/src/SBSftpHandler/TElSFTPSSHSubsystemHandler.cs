@@ -105,7 +105,7 @@ namespace SBSftpHandler
 
         public override TSBSSHSubsystemHandlerType HandlerType()
         {
-            return TSBSSHSubsystemHandlerType.Sftp;
+            return TSBSSHSubsystemHandlerType.shtSynchronous;
         }
 
 

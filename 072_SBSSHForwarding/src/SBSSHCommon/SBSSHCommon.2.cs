@@ -45,6 +45,11 @@ namespace SBSSHCommon {
 
 	public delegate void TSSHChannelCloseEvent(System.Object Sender,TSSHCloseType CloseType);
 
+	/// <summary>
+	/// The peer will send no more data on the channel; the handler may set CloseChannel.
+	/// </summary>
+	public delegate void TSSHEOFEvent(System.Object Sender, ref bool CloseChannel);
+
 	public delegate void TTunnelEvent(System.Object Sender,TElSSHTunnelConnection TunnelConnection);
 
 	public delegate void TTunnelDataEvent(object Sender,TElSSHTunnelConnection TunnelConnection, byte[] Buffer);

@@ -24,15 +24,24 @@ namespace SBSSHCommon
 		public event TSSHDataEvent OnData;
 		public event TSSHDataEvent OnExtendedData;
 		public event TSSHChannelCloseEvent OnClose;
-		public event TSSHOpenConnectionEvent OnEOF;
-		public event TTunnelErrorEvent OnError;
+		public event TSSHEOFEvent OnEOF;
+		public event TSSHErrorEvent OnError;
 		public event TSSHWindowChangedEvent OnWindowChanged;
 
 		protected internal void DoData(byte[] Buffer) => OnData?.Invoke(this, Buffer);
 		protected internal void DoExtendedData(byte[] Buffer) => OnExtendedData?.Invoke(this, Buffer);
 		protected internal void DoClose(TSSHCloseType CloseType) => OnClose?.Invoke(this, CloseType);
-		protected internal void DoEOF() => OnEOF?.Invoke(this);
-		protected internal void DoError(int Error) => OnError?.Invoke(this, Error, Data);
+		/// <summary>
+		/// The peer has sent EOF; a handler may ask for the channel to be closed then.
+		/// </summary>
+		protected internal bool DoEOF()
+		{
+			bool CloseChannel = false;
+			OnEOF?.Invoke(this, ref CloseChannel);
+			return CloseChannel;
+		}
+
+		protected internal void DoError(int Error) => OnError?.Invoke(this, Error);
 		protected internal void DoWindowChanged(int Cols, int Rows, int Width, int Height) => OnWindowChanged?.Invoke(this, Cols, Rows, Width, Height);
 
 		/// <summary>
@@ -40,7 +49,11 @@ namespace SBSSHCommon
 		/// </summary>
 		public void SendData(byte[] Buffer) => FParent.SendChannelData(this, Buffer, -1);
 
+		public void SendData(byte[] Buffer, int Offset, int Size) => SendData(SBUtils.__Global.CloneArray(Buffer, Offset, Size));
+
 		public void SendExtendedData(byte[] Buffer) => FParent.SendChannelData(this, Buffer, 1);
+
+		public void SendExtendedData(byte[] Buffer, int Offset, int Size) => SendExtendedData(SBUtils.__Global.CloneArray(Buffer, Offset, Size));
 
 		/// <summary>
 		/// Tells the peer that no more data comes from this side.
@@ -51,11 +64,22 @@ namespace SBSSHCommon
 
 		public void Close() => Close(false);
 
+		/// <summary>
+		/// Sends the command's exit status, then closes the channel.
+		/// </summary>
+		public void Close(int ExitStatus, bool FlushCachedData)
+		{
+			FParent.SendChannelExitStatus(this, ExitStatus);
+			Close(FlushCachedData);
+		}
+
 		public virtual void Dispose()
 		{
 		}
 
-		public bool CanSend => FWindowSize > 0 && !FRemoteChannelClosed;
+		public void Free() => Dispose();
+
+		public bool CanSend() => FWindowSize > 0 && !FRemoteChannelClosed;
 		public int LocalChannel => FLocalChannel;
 		public int RemoteChannel => FRemoteChannel;
 		public int WindowSize => FWindowSize;

@@ -90,6 +90,12 @@ namespace SBSSHCommon
 			SendMessage(SSH_MSG_CHANNEL_EOF, U32(Conn.FRemoteChannel));
 		}
 
+		protected internal void SendChannelExitStatus(TElSSHTunnelConnection Conn, int ExitStatus)
+		{
+			if (!Conn.FLocalChannelClosed && FActive)
+				SendMessage(SSH_MSG_CHANNEL_REQUEST, U32(Conn.FRemoteChannel), Str("exit-status"), Bool(false), U32(ExitStatus));
+		}
+
 		protected internal void CloseChannel(TElSSHTunnelConnection Conn)
 		{
 			if (Conn.FLocalChannelClosed || !FActive)
@@ -170,7 +176,8 @@ namespace SBSSHCommon
 					}
 					break;
 				case SSH_MSG_CHANNEL_EOF:
-					Conn.DoEOF();
+					if (Conn.DoEOF())
+						CloseChannel(Conn);
 					break;
 				case SSH_MSG_CHANNEL_CLOSE:
 					Conn.FRemoteChannelClosed = true;

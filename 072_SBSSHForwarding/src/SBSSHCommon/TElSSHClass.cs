@@ -15,7 +15,7 @@ namespace SBSSHCommon
 	/// go out through OnSend and come in through OnReceive, which DataAvailable calls; the
 	/// descendants handle the messages after the key exchange (HandleMessage).
 	/// </summary>
-	public abstract partial class TElSSHClass : System.ComponentModel.Component, System.IDisposable
+	public abstract partial class TElSSHClass : System.ComponentModel.Component, System.IDisposable, IElSSHAuthHandlerContainer
 	{
 		protected TSSHSendEvent FOnSend;
 		protected TSSHReceiveEvent FOnReceive;
@@ -48,6 +48,8 @@ namespace SBSSHCommon
 		protected int FPacketLength = -1;
 		protected byte[] FFirstBlock;
 		protected TElStringList FKexAlgorithms, FHostKeyAlgorithms, FEncryptionAlgorithms, FMacAlgorithms;
+		protected internal TSSH2Params FSSH2Params = new TSSH2Params();
+		protected internal ArrayList FAuthHandlers = new ArrayList();
 		protected int FCloseReason;
 		protected bool FDisposed;
 
@@ -88,6 +90,27 @@ namespace SBSSHCommon
 			FDisposed = true;
 			base.Dispose();
 		}
+
+		public virtual void Destroy() => Dispose();
+
+		public void AddAuthHandler(TElSSHAuthHandler Handler)
+		{
+			if (!FAuthHandlers.Contains(Handler))
+				FAuthHandlers.Add(Handler);
+			Handler.FOwner = this;
+		}
+
+		public void RemoveAuthHandler(TElSSHAuthHandler Handler)
+		{
+			FAuthHandlers.Remove(Handler);
+			if (Handler.FOwner == this)
+				Handler.FOwner = null;
+		}
+
+		/// <summary>
+		/// The Index-th auth handler, or null past the last one.
+		/// </summary>
+		protected internal TElSSHAuthHandler GetAuthHandler(int Index) => Index >= 0 && Index < FAuthHandlers.Count ? (TElSSHAuthHandler)FAuthHandlers[Index] : null;
 
 		#region Bytes in and out
 
@@ -338,6 +361,16 @@ namespace SBSSHCommon
 
 		protected void InitializeTransport()
 		{
+			ResetTransport();
+			SendIdentificationString();
+			SSH2SendKexInit();
+		}
+
+		/// <summary>
+		/// A new connection's transport state: no keys, no identification from the peer yet.
+		/// </summary>
+		protected void ResetTransport()
+		{
 			FActive = true;
 			FIdentificationReceived = false;
 			FInBuffer = new byte[0];
@@ -348,8 +381,10 @@ namespace SBSSHCommon
 			FSessionID = null;
 			FEncryptor = new TElSSHCipherState();
 			FDecryptor = new TElSSHCipherState();
-			SendIdentificationString();
-			SSH2SendKexInit();
+			FExchangeHash = null;
+			FLocalKexInit = null;
+			FPendingEncryptor = FPendingDecryptor = null;
+			FSSH2Params = new TSSH2Params();
 		}
 
 		protected void SSH2SendKexInit()
@@ -396,6 +431,31 @@ namespace SBSSHCommon
 				FEncAlgorithmCS = Negotiate(LEncCS, EncCS, "cipher"); FEncAlgorithmSC = Negotiate(LEncSC, EncSC, "cipher");
 				FMacAlgorithmCS = Negotiate(LMacCS, MacCS, "MAC"); FMacAlgorithmSC = Negotiate(LMacSC, MacSC, "MAC");
 			}
+			FSSH2Params.ServerHostKeyAlgorithm = HostKeyAlgorithmId(FServerHostKeyAlgorithm);
+			FSSH2Params.HashAlgorithm = FKexAlgorithm.EndsWith("sha512") ? SBConstants.__Global.SB_ALGORITHM_DGST_SHA512 :
+				FKexAlgorithm.EndsWith("sha256") ? SBConstants.__Global.SB_ALGORITHM_DGST_SHA256 : SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
+			FSSH2Params.EncryptionAlgorithmCS = Array.IndexOf(SBSSHConstants.__Global.SSH2CipherStrings, FEncAlgorithmCS.Replace("-ctr", "-cbc"));
+			FSSH2Params.EncryptionAlgorithmSC = Array.IndexOf(SBSSHConstants.__Global.SSH2CipherStrings, FEncAlgorithmSC.Replace("-ctr", "-cbc"));
+			FSSH2Params.EncCSBlockSize = FSSH2Params.EncSCBlockSize = 16;
+		}
+
+		/// <summary>
+		/// The number of a host-key algorithm: 0-7 as SSH2PublicStrings, 8 + i for ECDSA on curve i,
+		/// 21-23 for the RFC 6187 RSA/DSA names, 24 + i for X.509 ECDSA on curve i; rsa-sha2-*
+		/// counts as ssh-rsa.
+		/// </summary>
+		public static int HostKeyAlgorithmId(string Name)
+		{
+			int i = Array.IndexOf(SBSSHConstants.__Global.SSH2PublicStrings, Name);
+			if (i >= 0)
+				return i;
+			if (Name.StartsWith("rsa-sha2-"))
+				return 1;
+			if (Name.StartsWith("ecdsa-sha2-") && (i = Array.IndexOf(SBSSHConstants.__Global.SSH2CurveIdentifierStrings, Name.Substring(11))) >= 0)
+				return 8 + i;
+			if (Name.StartsWith("x509v3-ecdsa-sha2-") && (i = Array.IndexOf(SBSSHConstants.__Global.SSH2CurveIdentifierStrings, Name.Substring(18))) >= 0)
+				return 24 + i;
+			return Name == "x509v3-ssh-rsa" ? 21 : Name == "x509v3-ssh-dss" ? 22 : Name == "x509v3-rsa2048-sha256" ? 23 : -1;
 		}
 
 		/// <summary>
@@ -446,6 +506,7 @@ namespace SBSSHCommon
 		{
 			if (FSessionID == null)
 				FSessionID = FExchangeHash;
+			FSSH2Params.SessionID = FSessionID;
 			byte[] KB = MPInt(K);
 			Func<char, int, byte[]> Key = (Letter, Size) =>
 			{

@@ -68,5 +68,23 @@ namespace SBSSHCommon
 			+ "88719A10BDBA5B2699C327186AF4E23C1A946834B6150BDA2583E9CA2AD44CE8DBBBC2DB04DE8EF92E8EFC141FBECAA6"
 			+ "287C59474E6BC05D99B2964FA090C3A2233BA186515BE7ED1F612970CEE2D7AFB81BDD762170481CD0069127D5B05AA9"
 			+ "93B4EA988D8FDDC186FFB7DC90A6C08F4DF435C934063199FFFFFFFFFFFFFFFF";
+	
+		static readonly TElSSHMemoryManager FMemoryManager = new TElSSHMemoryManager();
+
+		/// <summary>
+		/// The buffer manager the SSH components grow their buffers with.
+		/// </summary>
+		public static TElSSHMemoryManager SSHMemoryManager() => FMemoryManager;
+	}
+
+	/// <summary>
+	/// Grows buffers, keeping their content.
+	/// </summary>
+	public class TElSSHMemoryManager
+	{
+		public void ResizeArray(ref byte[] Buffer, int Size)
+		{
+			System.Array.Resize(ref Buffer, Size);
+		}
 	}
 }

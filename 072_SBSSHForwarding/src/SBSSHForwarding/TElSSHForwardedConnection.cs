@@ -67,7 +67,7 @@ namespace SBSSHForwarding
 					else
 						WriteToSocketBuffer(Data, 0, Data.Length);
 				};
-				value.OnEOF += S => CloseSocket(false);
+				value.OnEOF += (object S, ref bool CloseChannel) => CloseSocket(false);
 				FChannelReady.Set();
 			}
 		}

@@ -3,7 +3,6 @@ using SBSSHHandlers;
 using global::System;
 using System.Threading;
 using SBSSHKeyStorage;
-using SBSSHKeys;
 using SBSocket;
 using SBUtils;
 

@@ -2,7 +2,6 @@ using SBSSHCommon;
 using SBSSHHandlers;
 using global::System;
 using SBSSHKeyStorage;
-using SBSSHKeys;
 using SBSSHPubKeyServer;
 using SBSSHPubKeyCommon;
 using SBSharedResource;

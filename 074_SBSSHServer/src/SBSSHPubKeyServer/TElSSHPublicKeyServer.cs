@@ -5,10 +5,8 @@ using SBUtils;
 using SBConstants;
 using SBSSHUtils;
 using SBStringList;
-using SBSSHVariables;
 using SBSSHPubKeyCommon;
 using SBSSHKeyStorage;
-using SBSSHPublicKeys;
 using SBX509;
 
 namespace SBSSHPubKeyServer
@@ -81,7 +79,7 @@ namespace SBSSHPubKeyServer
 		protected void SendReply(byte[] Buffer)
 		{
 			SBUtils.__Global.SBMove(Buffer, 0, FOutBuffer, 4, (Buffer != null) ? Buffer.Length : 0);
-			SendReply(4 + ((Buffer != null) ? Buffer.Length : 0));
+			SendReply((Buffer != null) ? Buffer.Length : 0);
 		}
 
 		/// <summary>
@@ -100,7 +98,7 @@ namespace SBSSHPubKeyServer
 				{
 					accept = false;
 					if (FOnAttributeSupported != null)
-						FOnAttributeSupported(this, attrs.get_Names(I), ref accept);
+						FOnAttributeSupported(this, attrs[I], ref accept);
 					if (!accept)
 					{
 						retVal = false;
@@ -136,9 +134,6 @@ namespace SBSSHPubKeyServer
 					return retVal;
 				}
 
-				// The value from ReadLength is byte-swapped before the range check, so the check
-				// runs on the swapped order.
-				S = SBUtils.__Global.SwapInt32(S);
 				// The payload must fit FInBuffer, which holds 16384 bytes, and it may not be
 				// empty.
 				if (S < 1 || S > 16384)
@@ -476,7 +471,7 @@ namespace SBSSHPubKeyServer
 										data = SBUtils.__Global.GetBytes32((uint)(attrs.Count));
 										for (s = 0; s <= attrs.Count - 1; s++)
 										{
-											data = SBUtils.__Global.SBConcatMultipleArrays(new [] {data, SBSSHUtils.__Global.WriteString(SBUtils.__Global.BytesOfString(attrs.get_Names(s)), false), SBSSHUtils.__Global.WriteString(SBUtils.__Global.BytesOfString(attrs.get_Values(s)), false)});
+											data = SBUtils.__Global.SBConcatMultipleArrays(new [] {data, SBSSHUtils.__Global.WriteString(SBUtils.__Global.BytesOfString(attrs[s]), false), SBSSHUtils.__Global.WriteString(SBUtils.__Global.BytesOfString(attrs.get_Values(s)), false)});
 										}
 									}
 									else
@@ -490,7 +485,7 @@ namespace SBSSHPubKeyServer
 									{
 										for (s = 0; s <= attrs.Count - 1; s++)
 										{
-											if (SBUtils.__Global.CompareStr(attrs.get_Names(s), "comment") == 0)
+											if (SBUtils.__Global.CompareStr(attrs[s], "comment") == 0)
 											{
 												comp = SBUtils.__Global.BytesOfString(attrs.get_Values(s));
 												break;
@@ -621,6 +616,16 @@ namespace SBSSHPubKeyServer
 			{
 				SBUtils.__Global.ReleaseArray(ref buffer);
 			}
+		}
+
+		/// <summary>
+		/// Reads one request through OnReceive and answers it.
+		/// </summary>
+		public void DataAvailable()
+		{
+			int Size = 0;
+			if (FActive && GetDataPacket(ref FInBuffer, ref Size))
+				DispatchDataPacket(Size);
 		}
 
 		protected virtual void DoClose()

@@ -3,19 +3,13 @@ using System;
 using SBSSHCommon;
 using SBCryptoProv;
 using SBHashFunction;
-using SBSSHTypes;
 using SBTypes;
 using SBUtils;
 using SBStrUtils;
-using SBArrayUtils;
 using SBPEM;
 using SBX509;
-using SBX520Common;
-using SBX509Types;
-using SBX520Attributes;
 using SBASN1;
 using SBASN1Tree;
-using SBASN1Types;
 
 namespace SBSSHServer
 {

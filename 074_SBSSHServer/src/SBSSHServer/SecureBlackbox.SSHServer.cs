@@ -5,7 +5,6 @@ using SBSSHTerm;
 using SBSSHCommon;
 using SBSSHKeyStorage;
 using SBX509;
-using SBX509Extensions;
 using SBStringList;
 using SBOCSPCommon;
 using SBOCSPClient;
@@ -14,18 +13,13 @@ using SBUtils;
 using SBZlib;
 using SBConstants;
 using SBSSHUtils;
-using SBSSHCrypto;
 using SBSSHConstants;
 using SBRandom;
-using SBSSHPasswordGeneralizedHandler;
-using SBSSHPublicKeyHandler;
 using SBSharedResource;
 using SBCustomCertStorage;
 using SBHashFunction;
 using SBASN1Tree;
 using SBASN1;
-using SBBinaryTreeBase;
-using SBSSHAuthenticationHandlerBase;
 using SBStrUtils;
 namespace SBSSHServer
 {
@@ -615,7 +609,7 @@ namespace SBSSHServer
                 return Res;
             }
 
-            if (key.KeyFormat == TSBKeyStorageFormat.kfCertificate && IsX509Algorithm(FSSH2Params.ServerHostKeyAlgorithm))
+            if (key.KeyFormat == TSBSSHKeyFormat.sshkfX509v3Certificate && IsX509Algorithm(FSSH2Params.ServerHostKeyAlgorithm))
             {
     
                 if (IsNewX509Algorithm(FSSH2Params.ServerHostKeyAlgorithm))

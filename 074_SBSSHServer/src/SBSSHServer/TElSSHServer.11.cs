@@ -4,7 +4,6 @@ using SBSSHKeyStorage;
 using SBSSHCommon;
 using SBStringList;
 using SBSSHConstants;
-using SBPipeChannel;
 using SBX509;
 using SBSharedResource;
 using SBUtils;

@@ -1,5 +1,4 @@
 using System;
-using SBSSHTunnel;
 using SBUtils;
 
 namespace SBSSHServer

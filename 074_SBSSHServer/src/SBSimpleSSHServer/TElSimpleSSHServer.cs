@@ -7,25 +7,17 @@ using SBUtils;
 using SBSocket;
 using SBSharedResource;
 using SBConstants;
-using SBAlgorithm;
-using SBVersionInfo;
 using SBASN1;
 using SBASN1Tree;
-using SBRTCore;
 using SBStrUtils;
 using SBTypes;
 using SBStreams;
 using SBHashFunction;
-using SBDHU;
 using SBPEM;
 using SBSSHConstants;
-using SBSSHAlgorithms;
 using SBSSHKeyStorage;
-using SBSSHPacketStream;
 using SBSSHCommon;
 using SBCryptoProv;
-using SBPEMKeyStorage;
-using SBSSHKeyUtils;
 
 namespace SBSimpleSSHServer
 {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using SBSftpCommon;
 using SBSftpServer;
 using Xunit;
@@ -115,12 +116,15 @@ namespace Security.Tests.Ssh
 					var Server = Serve(Root, Pipe);
 					var Loop = new Thread(() => { try { while (Server.Active) Server.DataAvailable(); } catch (Exception) { } });
 					Loop.Start();
-					string Out = P.StandardOutput.ReadToEnd() + P.StandardError.ReadToEnd();
-					P.WaitForExit(20000);
+					var Out = P.StandardOutput.ReadToEndAsync();
+					var Err = P.StandardError.ReadToEndAsync();
+					if (!P.WaitForExit(20000))
+						P.Kill();
+					Task.WaitAll(new Task[] { Out, Err }, 5000);
 					Client.Close();
 					Loop.Join(5000);
 					Listener.Stop();
-					return (P.ExitCode, Out);
+					return (P.HasExited ? P.ExitCode : -1, Out.Result + Err.Result);
 				}
 			}
 		}

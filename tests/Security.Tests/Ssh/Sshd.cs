@@ -77,8 +77,14 @@ namespace Security.Tests.Ssh
 		public static string Run(string File, string Args)
 		{
 			var P = Process.Start(new ProcessStartInfo(File, Args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-			string Output = P.StandardOutput.ReadToEnd() + P.StandardError.ReadToEnd();
-			P.WaitForExit();
+			var Out = P.StandardOutput.ReadToEndAsync();
+			var Err = P.StandardError.ReadToEndAsync();
+			if (!P.WaitForExit(30000) || !Out.Wait(5000) || !Err.Wait(5000))
+			{
+				try { P.Kill(); } catch (InvalidOperationException) { }
+				throw new TimeoutException(File + " " + Args);
+			}
+			string Output = Out.Result + Err.Result;
 			if (P.ExitCode != 0)
 				throw new InvalidOperationException(File + " " + Args + ": " + Output);
 			return Output.Trim();

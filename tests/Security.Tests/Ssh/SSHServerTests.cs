@@ -1,0 +1,152 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using SBSSHCommon;
+using SBSSHKeyStorage;
+using SBSSHServer;
+using Xunit;
+
+namespace Security.Tests.Ssh
+{
+	/// <summary>
+	/// The SSH server engine (074) on the shared transport, with OpenSSH's ssh as the client.
+	/// </summary>
+	public class SSHServerTests
+	{
+		/// <summary>Opened the way Open opens it, past its licence check.</summary>
+		public class OpenedServer : TElSSHServer
+		{
+			public void Start()
+			{
+				FInBufferIndex = 0;
+				FInBufferNeeded = 255;
+				FServerState = TSSHServerState.ssBefore;
+				SendIdentificationString();
+			}
+		}
+
+		/// <summary>The simple server whose sessions open their engine past the licence check.</summary>
+		public class OpenedSimpleServer : SBSimpleSSHServer.TElSimpleSSHServer
+		{
+			public OpenedSimpleServer() : base(null) { }
+
+			class Session : SBSimpleSSHServer.TElSimpleSSHServerSessionThread
+			{
+				protected override TElSSHServer CreateServer() => new OpenedServer();
+				protected override void OpenServer() => ((OpenedServer)FSSHServer).Start();
+			}
+
+			protected internal override SBSimpleSSHServer.TElSimpleSSHServerSessionThread CreateSessionThread() => new Session();
+		}
+
+		/// <summary>
+		/// The host's part: one accepted connection read in a thread of its own.
+		/// </summary>
+		public static void Serve(TcpListener Listener, OpenedServer S)
+		{
+			new Thread(() =>
+			{
+				using (var C = Listener.AcceptTcpClient())
+				{
+					C.ReceiveTimeout = 15000;
+					var N = C.GetStream();
+					S.OnSend += (o, b) => { try { N.Write(b, 0, b.Length); } catch (IOException) { } };
+					S.OnReceive += (object o, ref byte[] b, int max, out int w) => { try { w = N.Read(b, 0, max); } catch (IOException) { w = 0; } if (w == 0) throw new EndOfStreamException(); };
+					S.Start();
+					try { while (S.Active) S.DataAvailable(); }
+					catch (EndOfStreamException) { }
+				}
+			}) { IsBackground = true }.Start();
+		}
+
+		public static TElSSHKey Key(string Dir, string Name, string Type)
+		{
+			Sshd.Run("ssh-keygen", "-q -t " + Type + " -N \"\" -C " + Name + " -f " + Dir + "/" + Name);
+			var K = new TElSSHKey();
+			Assert.Equal(0, K.LoadPrivateKey(Dir + "/" + Name, ""));
+			return K;
+		}
+
+		/// <summary>OpenSSH's ssh with the options a test server needs (its DSA host key, no known_hosts).</summary>
+		public static string Ssh(int Port, string Args, string Password = null)
+		{
+			var P = new ProcessStartInfo("ssh", "-p " + Port + " -o HostKeyAlgorithms=+ssh-dss -o StrictHostKeyChecking=no -o UserKnownHostsFile=/dev/null -o LogLevel=ERROR -o ConnectTimeout=20 " + Args)
+			{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
+			if (Password != null)
+			{
+				string Askpass = Path.Combine(Path.GetTempPath(), "askpass-" + Guid.NewGuid().ToString("N") + ".sh");
+				File.WriteAllText(Askpass, "#!/bin/sh\necho '" + Password + "'\n");
+				Sshd.Run("chmod", "700 " + Askpass);
+				P.EnvironmentVariables["SSH_ASKPASS"] = Askpass;
+				P.EnvironmentVariables["SSH_ASKPASS_REQUIRE"] = "force";
+				P.EnvironmentVariables["DISPLAY"] = ":0";
+			}
+			var Proc = Process.Start(P);
+			Proc.StandardInput.Close();
+			var Out = Proc.StandardOutput.ReadToEndAsync();
+			var Err = Proc.StandardError.ReadToEndAsync();
+			if (!Proc.WaitForExit(20000))
+			{
+				Proc.Kill();
+				return "ssh timed out";
+			}
+			Task.WaitAll(new Task[] { Out, Err }, 5000);
+			return Out.Result + "|exit=" + Proc.ExitCode + (Err.Result.Trim().Length > 0 ? "|" + Err.Result.Trim() : "");
+		}
+
+		[Fact]
+		public void OpenIsRefusedWithoutLicence()
+		{
+			Assert.Throws<SBUtils.EElLicenseError>(() => new TElSSHServer().Open());
+		}
+
+		/// J074.1: public-key and password logins, a command's output and exit status.
+		[Fact]
+		public void CommandsOverOpenSSH()
+		{
+			string D = Sshd.Temp("srv");
+			TElSSHKey Host = Key(D, "host", "dsa"), User = Key(D, "user", "ecdsa");
+			var L = new TcpListener(IPAddress.Loopback, 0);
+			L.Start();
+			int Port = ((IPEndPoint)L.LocalEndpoint).Port;
+			for (int Round = 0; Round < 2; Round++)
+			{
+				var S = new OpenedServer { KeyStorage = Keys.Of(Host) };
+				S.OnAuthPublicKey += (object o, string u, TElSSHKey k, ref bool a) => a = u == "alice" && k.FingerprintSHA256String == User.FingerprintSHA256String;
+				S.OnAuthPassword += (object o, string u, string p, ref bool a, ref bool c) => a = u == "bob" && p == "s3cret";
+				S.OnOpenCommand += (o, c, cmd) => { c.SendData(Encoding.UTF8.GetBytes("ran " + cmd + "\n")); c.Close(5, true); };
+				Serve(L, S);
+				if (Round == 0)
+					Assert.Equal("ran hostname -f\n|exit=5", Ssh(Port, "-o BatchMode=yes -i " + D + "/user alice@127.0.0.1 hostname -f"));
+				else
+					Assert.Equal("ran id\n|exit=5", Ssh(Port, "-o PreferredAuthentications=password -o PubkeyAuthentication=no bob@127.0.0.1 id", "s3cret"));
+			}
+			L.Stop();
+		}
+
+		/// J074.2: the socket server logs a user of its list in by password and runs a command in a session thread.
+		[Fact]
+		public void SimpleServerServesItsUsers()
+		{
+			string D = Sshd.Temp("simple");
+			var S = new OpenedSimpleServer { Host = "127.0.0.1", Port = Sshd.FreePort(), KeyStorage = Keys.Of(Key(D, "host", "dsa")), SessionTimeout = 15000 };
+			S.Users.Add(new SBSimpleSSHServer.TElSSHUser { Name = "carol", Password = "pw" });
+			S.OnOpenCommand += (o, c, cmd) => { c.SendData(Encoding.UTF8.GetBytes("ran " + cmd + "\n")); c.Close(0, true); };
+			S.Active = true;
+			try
+			{
+				Assert.Equal("ran uptime\n|exit=0", Ssh(S.Port, "-o PreferredAuthentications=password -o PubkeyAuthentication=no carol@127.0.0.1 uptime", "pw"));
+				Assert.Contains("Permission denied", Ssh(S.Port, "-o PreferredAuthentications=password -o PubkeyAuthentication=no -o NumberOfPasswordPrompts=1 carol@127.0.0.1 uptime", "wrong"));
+			}
+			finally
+			{
+				S.Active = false;
+			}
+		}
+	}
+}
