@@ -20,7 +20,7 @@ namespace SBSftp
 			SSH_FXP_WRITE = 6, SSH_FXP_LSTAT = 7, SSH_FXP_FSTAT = 8, SSH_FXP_SETSTAT = 9, SSH_FXP_OPENDIR = 11,
 			SSH_FXP_READDIR = 12, SSH_FXP_REMOVE = 13, SSH_FXP_MKDIR = 14, SSH_FXP_RMDIR = 15, SSH_FXP_REALPATH = 16,
 			SSH_FXP_STAT = 17, SSH_FXP_RENAME = 18, SSH_FXP_SYMLINK = 20, SSH_FXP_STATUS = 101, SSH_FXP_HANDLE = 102,
-			SSH_FXP_DATA = 103, SSH_FXP_NAME = 104, SSH_FXP_ATTRS = 105, SSH_FXP_EXTENDED = 200;
+			SSH_FXP_DATA = 103, SSH_FXP_NAME = 104, SSH_FXP_ATTRS = 105, SSH_FXP_EXTENDED = 200, SSH_FXP_EXTENDED_REPLY = 201;
 
 		protected TElSubsystemSSHTunnel FTunnel;
 		protected TElSSHTunnelConnection FConnection;
@@ -287,6 +287,25 @@ namespace SBSftp
 				Res.Add(I);
 			}
 			return Res;
+		}
+
+		/// <summary>
+		/// Sends an extended request and gives the data of its EXTENDED_REPLY (empty for a plain OK).
+		/// </summary>
+		public byte[] ExtendedRequestSync(string Request, byte[] Data)
+		{
+			TElSftpReply R = this.Request(SSH_FXP_EXTENDED, Str(Request), Data);
+			CheckStatus(R);
+			return R.Type == SSH_FXP_EXTENDED_REPLY ? R.Data : SBUtils.__Global.EmptyArray();
+		}
+
+		/// <summary>
+		/// An extended request answered with NAME: its entries go to Entries.
+		/// </summary>
+		public void ExtendedNameRequestSync(string Request, byte[] Data, ArrayList Entries)
+		{
+			foreach (TElSftpFileInfo I in Names(Expect(this.Request(SSH_FXP_EXTENDED, Str(Request), Data), SSH_FXP_NAME)))
+				Entries.Add(I);
 		}
 
 		public string RequestAbsolutePathSync(string Path)

@@ -218,7 +218,7 @@ namespace SBSSHClient
 
 		#region Authentication
 
-		static int AuthTypeOf(string Method) => Method == "publickey" ? SSH_AUTH_TYPE_PUBLICKEY : Method == "password" ? SSH_AUTH_TYPE_PASSWORD : SSH_AUTH_TYPE_KEYBOARD;
+		protected static int AuthTypeOf(string Method) => Method == "publickey" ? SSH_AUTH_TYPE_PUBLICKEY : Method == "password" ? SSH_AUTH_TYPE_PASSWORD : SSH_AUTH_TYPE_KEYBOARD;
 
 		/// <summary>
 		/// Tries the next method that both sides allow: each key of KeyStorage, then the

@@ -41,6 +41,10 @@ namespace SBSSHCommon {
 	/// Echo holds one flag per entry in Prompts, by index. The handler adds one answer to Responses
 	/// per prompt in the same order.
 	/// </summary>
+	public delegate void TSSHAuthenticationStartEvent(System.Object Sender, int SupportedAuths);
+
+	public delegate void TSSHAuthenticationAttemptEvent(System.Object Sender, int AuthType, System.Object AuthParam);
+
 	public delegate void TSSHAuthenticationKeyboardEvent(System.Object Sender, TElStringList Prompts, bool[] Echo, TElStringList Responses);
 
 	public delegate void TSSHChannelCloseEvent(System.Object Sender,TSSHCloseType CloseType);
