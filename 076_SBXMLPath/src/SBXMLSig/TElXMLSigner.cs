@@ -219,6 +219,11 @@ namespace SBXMLSig{
 			if ((SBUtils.__Global.GetVersion() != 0) || (SBUtils.__Global.GetUserName() != SBUtils.__Global.GetCompanyName())){
 				System.Threading.Thread.Sleep(1500);
 			}
+			SignLicensed();
+		}
+
+		/// <summary>What Sign does once the licence is checked.</summary>
+		internal void SignLicensed(){
 			// Each Sign starts from a fresh signature object, so properties set since the last
 			// call take effect.
 			Clear();

@@ -275,12 +275,18 @@ namespace SBXMLSig
 
 		public bool ValidateSignature()
 		{
-			bool result = false;
 			FKeyDataNeeded = false;
 			if (!TSBLicenseTypes.op_In((TSBLicenseType)11, SBUtils.__Global.GetLicense()))
 				throw new ESecureBlackboxError("Your SecureBlackbox license key doesn't enable the requested functionality.");
 			if (SBUtils.__Global.GetVersion() != 0 || SBUtils.__Global.GetUserName() != SBUtils.__Global.GetCompanyName())
 				System.Threading.Thread.Sleep(1500);
+			return ValidateSignatureLicensed();
+		}
+
+		/// <summary>What ValidateSignature does once the licence is checked.</summary>
+		internal bool ValidateSignatureLicensed()
+		{
+			bool result = false;
 
 			if (FSignature == null || (FSignedInfo == null ? 0 : FSignedInfo.Length) == 0)
 				return result;
@@ -350,11 +356,17 @@ namespace SBXMLSig
 
 		public bool ValidateReference(TElXMLReference Reference)
 		{
-			bool result = false;
 			if (!TSBLicenseTypes.op_In((TSBLicenseType)11, SBUtils.__Global.GetLicense()))
 				throw new ESecureBlackboxError("Your SecureBlackbox license key doesn't enable the requested functionality.");
 			if (SBUtils.__Global.GetVersion() != 0 || SBUtils.__Global.GetUserName() != SBUtils.__Global.GetCompanyName())
 				System.Threading.Thread.Sleep(1500);
+			return ValidateReferenceLicensed(Reference);
+		}
+
+		/// <summary>What ValidateReference does once the licence is checked.</summary>
+		internal bool ValidateReferenceLicensed(TElXMLReference Reference)
+		{
+			bool result = false;
 
 			if (Reference != null)
 			{

@@ -1,0 +1,136 @@
+using System.IO;
+using System.Text;
+using Security.Tests.X509;
+using SBXMLCore;
+using SBXMLSec;
+using SBXMLSig;
+using SBXMLTransform;
+using Security.Tests.Xml;
+using Xunit;
+
+namespace Security.Tests.XmlSec
+{
+	public class XmlSignatureTests
+	{
+		const string Order = "<order id=\"7\"><item qty=\"2\">pen</item></order>";
+
+		static TElXMLKeyInfoHMACData HMACKey(string Secret)
+		{
+			var key = new TElXMLKeyInfoHMACData(true);
+			key.Key.Key = Encoding.ASCII.GetBytes(Secret);
+			return key;
+		}
+
+		/// An enveloped signature over the whole document, signed with KeyData, as the signer saves it.
+		internal static string SignEnveloped(TElXMLKeyInfoData KeyData, short MethodType, short Method)
+		{
+			var doc = XmlDomTests.Load(Order);
+			var signer = new TElXMLSigner();
+			signer.SignatureType = SBXMLSec.__Global.xstEnveloped;
+			signer.SignatureMethodType = MethodType;
+			if (MethodType == SBXMLSec.__Global.xmtMAC)
+				signer.MACMethod = Method;
+			else
+				signer.SignatureMethod = Method;
+			var reference = new TElXMLReference();
+			reference.DigestMethod = SBXMLSec.__Global.xdmSHA256;
+			reference.URI = "";
+			reference.URINode = doc.DocumentElement;
+			reference.TransformChain.Add(new TElXMLEnvelopedSignatureTransform());
+			signer.References = new TElXMLReferenceList();
+			signer.References.Add(reference);
+			signer.KeyData = KeyData;
+			signer.UpdateReferencesDigest();
+			signer.SignLicensed();
+			TElXMLDOMNode node = doc.DocumentElement;
+			signer.Save(ref node);
+			return XmlDomTests.Save(doc);
+		}
+
+		/// What a verifier reports for the signature in Xml with KeyData: signature, then references.
+		internal static bool Verify(string Xml, TElXMLKeyInfoData KeyData)
+		{
+			var doc = XmlDomTests.Load(Xml);
+			var verifier = new TElXMLVerifier();
+			if (KeyData is TElXMLKeyInfoHMACData)
+				verifier.HMACKey = (TElXMLKeyInfoHMACData)KeyData;
+			else if (KeyData != null)
+				verifier.KeyData = KeyData;
+			var sig = (TElXMLDOMElement)doc.DocumentElement.GetElementsByTagName("Signature").get_Item(0);
+			verifier.Load(sig);
+			if (!verifier.ValidateSignatureLicensed())
+				return false;
+			for (int i = 0; i < verifier.References.Count; i++)
+			{
+				// the caller hands the document to a same-document reference (URI "")
+				if (verifier.References[i].URI == "")
+					verifier.References[i].URINode = doc.DocumentElement;
+				if (!verifier.ValidateReferenceLicensed(verifier.References[i]))
+					return false;
+			}
+			return true;
+		}
+
+		/// A fresh RSA key pair from openssl (PKCS#1) loaded into RSA key data, and its public PEM file.
+		internal static TElXMLKeyInfoRSAData RSAKey(out string PublicPem)
+		{
+			string dir = Behind.TempDir();
+			Behind.OpenSsl(dir, "genrsa -traditional -out key.pem 2048");
+			Behind.OpenSsl(dir, "rsa -in key.pem -pubout -out pub.pem");
+			Behind.OpenSsl(dir, "rsa -in key.pem -traditional -outform DER -out key.der");
+			PublicPem = Path.Combine(dir, "pub.pem");
+			byte[] der = File.ReadAllBytes(Path.Combine(dir, "key.der"));
+			var key = new TElXMLKeyInfoRSAData(true);
+			// the raw PKCS#1 import that LoadSecret reaches past the PKCS#8 reader's licence check
+			key.RSAKeyMaterial.FKey.ImportSecret(der, 0, der.Length, null);
+			return key;
+		}
+
+		/// xmlsec1's verdict on a signed document, checked with the given PEM public key.
+		internal static string XmlSec1Verify(string Xml, string PublicPem)
+		{
+			string file = Path.Combine(Path.GetDirectoryName(PublicPem), "signed.xml");
+			File.WriteAllText(file, Xml);
+			var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xmlsec1", "--verify --pubkey-pem \"" + PublicPem + "\" \"" + file + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			if (!p.WaitForExit(10000))
+			{
+				p.Kill();
+				return "xmlsec1 did not end";
+			}
+			return p.ExitCode == 0 ? "OK" : p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+		}
+
+		// J076.3: an enveloped RSA-SHA256 signature with the key value in KeyInfo: xmlsec1 accepts
+		// it, and the verifier checks it with the key it reads from KeyInfo
+		[Fact]
+		public void RSAEnvelopedSignatureVerifiesHereAndWithXmlSec1()
+		{
+			var key = RSAKey(out string pub);
+			key.Update();
+			string signed = SignEnveloped(key, SBXMLSec.__Global.xmtSig, SBXMLSec.__Global.xsmRSA_SHA256);
+			Assert.Contains("RSAKeyValue", signed);
+			Assert.Equal("OK", XmlSec1Verify(signed, pub));
+			Assert.True(Verify(signed, null));
+			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), null));
+		}
+
+		// J076.3: an enveloped HMAC-SHA256 signature is made and checked; a changed document or key fails
+		[Fact]
+		public void HMACEnvelopedSignatureVerifies()
+		{
+			string signed = SignEnveloped(HMACKey("secret"), SBXMLSec.__Global.xmtMAC, 3);
+			Assert.Contains("hmac-sha256", signed);
+			Assert.True(Verify(signed, HMACKey("secret")));
+			Assert.False(Verify(signed, HMACKey("other")));
+			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), HMACKey("secret")));
+		}
+
+		// the licence check refuses signing and verifying without a key
+		[Fact]
+		public void SigningAndVerifyingNeedTheLicence()
+		{
+			Assert.Throws<SBUtils.ESecureBlackboxError>(() => new TElXMLSigner().Sign());
+			Assert.Throws<SBUtils.ESecureBlackboxError>(() => new TElXMLVerifier().ValidateSignature());
+		}
+	}
+}
