@@ -21,12 +21,14 @@ namespace Security.Tests.XmlSec
 			return key;
 		}
 
-		/// An enveloped signature over the whole document, signed with KeyData, as the signer saves it.
-		internal static string SignEnveloped(TElXMLKeyInfoData KeyData, short MethodType, short Method)
+		/// An enveloped signature over the whole document (or an enveloping one over the order element,
+		/// referenced by its Id), signed with KeyData, as the signer saves it.
+		internal static string Sign(TElXMLKeyInfoData KeyData, short MethodType, short Method, short SignatureType = SBXMLSec.__Global.xstEnveloped)
 		{
-			var doc = XmlDomTests.Load(Order);
+			bool enveloped = SignatureType == SBXMLSec.__Global.xstEnveloped;
+			var doc = XmlDomTests.Load(enveloped ? Order : Order.Replace("<order ", "<order Id=\"data\" "));
 			var signer = new TElXMLSigner();
-			signer.SignatureType = SBXMLSec.__Global.xstEnveloped;
+			signer.SignatureType = SignatureType;
 			signer.SignatureMethodType = MethodType;
 			if (MethodType == SBXMLSec.__Global.xmtMAC)
 				signer.MACMethod = Method;
@@ -34,9 +36,10 @@ namespace Security.Tests.XmlSec
 				signer.SignatureMethod = Method;
 			var reference = new TElXMLReference();
 			reference.DigestMethod = SBXMLSec.__Global.xdmSHA256;
-			reference.URI = "";
+			reference.URI = enveloped ? "" : "#data";
 			reference.URINode = doc.DocumentElement;
-			reference.TransformChain.Add(new TElXMLEnvelopedSignatureTransform());
+			if (enveloped)
+				reference.TransformChain.Add(new TElXMLEnvelopedSignatureTransform());
 			signer.References = new TElXMLReferenceList();
 			signer.References.Add(reference);
 			signer.KeyData = KeyData;
@@ -56,7 +59,7 @@ namespace Security.Tests.XmlSec
 				verifier.HMACKey = (TElXMLKeyInfoHMACData)KeyData;
 			else if (KeyData != null)
 				verifier.KeyData = KeyData;
-			var sig = (TElXMLDOMElement)doc.DocumentElement.GetElementsByTagName("Signature").get_Item(0);
+			var sig = doc.DocumentElement.LocalName == "Signature" ? doc.DocumentElement : (TElXMLDOMElement)doc.DocumentElement.GetElementsByTagName("Signature").get_Item(0);
 			verifier.Load(sig);
 			if (!verifier.ValidateSignatureLicensed())
 				return false;
@@ -91,7 +94,7 @@ namespace Security.Tests.XmlSec
 		{
 			string file = Path.Combine(Path.GetDirectoryName(PublicPem), "signed.xml");
 			File.WriteAllText(file, Xml);
-			var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xmlsec1", "--verify --pubkey-pem \"" + PublicPem + "\" \"" + file + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xmlsec1", "--verify --id-attr:Id order --pubkey-pem \"" + PublicPem + "\" \"" + file + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
 			if (!p.WaitForExit(10000))
 			{
 				p.Kill();
@@ -107,8 +110,23 @@ namespace Security.Tests.XmlSec
 		{
 			var key = RSAKey(out string pub);
 			key.Update();
-			string signed = SignEnveloped(key, SBXMLSec.__Global.xmtSig, SBXMLSec.__Global.xsmRSA_SHA256);
+			string signed = Sign(key, SBXMLSec.__Global.xmtSig, SBXMLSec.__Global.xsmRSA_SHA256);
 			Assert.Contains("RSAKeyValue", signed);
+			Assert.Equal("OK", XmlSec1Verify(signed, pub));
+			Assert.True(Verify(signed, null));
+			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), null));
+		}
+
+		// J076.3: an enveloping RSA-SHA256 signature holds the order in its Object: xmlsec1 and the
+		// verifier accept it; a changed order inside the signature fails
+		[Fact]
+		public void RSAEnvelopingSignatureVerifiesHereAndWithXmlSec1()
+		{
+			var key = RSAKey(out string pub);
+			key.Update();
+			string signed = Sign(key, SBXMLSec.__Global.xmtSig, SBXMLSec.__Global.xsmRSA_SHA256, SBXMLSec.__Global.xstEnveloping);
+			Assert.StartsWith("<ds:Signature", signed);
+			Assert.Contains("<ds:Object><order Id=\"data\"", signed);
 			Assert.Equal("OK", XmlSec1Verify(signed, pub));
 			Assert.True(Verify(signed, null));
 			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), null));
@@ -118,7 +136,7 @@ namespace Security.Tests.XmlSec
 		[Fact]
 		public void HMACEnvelopedSignatureVerifies()
 		{
-			string signed = SignEnveloped(HMACKey("secret"), SBXMLSec.__Global.xmtMAC, 3);
+			string signed = Sign(HMACKey("secret"), SBXMLSec.__Global.xmtMAC, 3);
 			Assert.Contains("hmac-sha256", signed);
 			Assert.True(Verify(signed, HMACKey("secret")));
 			Assert.False(Verify(signed, HMACKey("other")));
