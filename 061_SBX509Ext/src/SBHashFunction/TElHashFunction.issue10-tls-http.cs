@@ -1,6 +1,0 @@
-namespace SBHashFunction {
-
-public partial class TElHashFunction {
-}
-
-}

@@ -1,8 +1,0 @@
-using System;
-
-namespace SBMessages
-{
-	public partial class TElMessageSigner
-	{
-	}
-}

@@ -1,6 +1,0 @@
-namespace SBSymmetricCrypto
-{
-	public partial class TElSymmetricCryptoFactory
-	{
-	}
-}
