@@ -23,7 +23,7 @@ namespace Security.Tests.XmlSec
 
 		/// An enveloped signature over the whole document (or an enveloping one over the order element,
 		/// referenced by its Id), signed with KeyData, as the signer saves it.
-		internal static string Sign(TElXMLKeyInfoData KeyData, short MethodType, short Method, short SignatureType = SBXMLSec.__Global.xstEnveloped)
+		internal static string Sign(TElXMLKeyInfoData KeyData, short MethodType, short Method, short SignatureType = SBXMLSec.__Global.xstEnveloped, SBXMLAdESIntf.TElXAdESSigner XAdES = null)
 		{
 			bool enveloped = SignatureType == SBXMLSec.__Global.xstEnveloped;
 			var doc = XmlDomTests.Load(enveloped ? Order : Order.Replace("<order ", "<order Id=\"data\" "));
@@ -43,6 +43,9 @@ namespace Security.Tests.XmlSec
 			signer.References = new TElXMLReferenceList();
 			signer.References.Add(reference);
 			signer.KeyData = KeyData;
+			signer.XAdESProcessor = XAdES;
+			// X.509 key info clones the certificate, whose load is behind the certificate licence check
+			signer.IncludeKey = !(KeyData is TElXMLKeyInfoX509Data);
 			signer.UpdateReferencesDigest();
 			signer.SignLicensed();
 			TElXMLDOMNode node = doc.DocumentElement;
@@ -51,10 +54,11 @@ namespace Security.Tests.XmlSec
 		}
 
 		/// What a verifier reports for the signature in Xml with KeyData: signature, then references.
-		internal static bool Verify(string Xml, TElXMLKeyInfoData KeyData)
+		internal static bool Verify(string Xml, TElXMLKeyInfoData KeyData, SBXMLAdESIntf.TElXAdESVerifier XAdES = null)
 		{
 			var doc = XmlDomTests.Load(Xml);
 			var verifier = new TElXMLVerifier();
+			verifier.XAdESProcessor = XAdES;
 			if (KeyData is TElXMLKeyInfoHMACData)
 				verifier.HMACKey = (TElXMLKeyInfoHMACData)KeyData;
 			else if (KeyData != null)
@@ -90,11 +94,11 @@ namespace Security.Tests.XmlSec
 		}
 
 		/// xmlsec1's verdict on a signed document, checked with the given PEM public key.
-		internal static string XmlSec1Verify(string Xml, string PublicPem)
+		internal static string XmlSec1Verify(string Xml, string PublicPem, string KeyOption = "--pubkey-pem", string IdOption = "--id-attr:Id order")
 		{
 			string file = Path.Combine(Path.GetDirectoryName(PublicPem), "signed.xml");
 			File.WriteAllText(file, Xml);
-			var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xmlsec1", "--verify --id-attr:Id order --pubkey-pem \"" + PublicPem + "\" \"" + file + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xmlsec1", "--verify " + IdOption + " " + KeyOption + " \"" + PublicPem + "\" \"" + file + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
 			if (!p.WaitForExit(10000))
 			{
 				p.Kill();
