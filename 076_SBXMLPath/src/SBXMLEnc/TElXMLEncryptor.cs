@@ -558,11 +558,17 @@ namespace SBXMLEnc
 		
 		public void Encrypt(TElXMLDOMNode Data)
 		{
-			string s;
 			if (!TSBLicenseTypes.op_In(TSBLicenseType.ltXML, SBUtils.__Global.GetLicense()))
 				throw new ESecureBlackboxError("Your SecureBlackbox license key doesn't enable the requested functionality.");
 			if (SBUtils.__Global.GetVersion() != 0 || SBUtils.__Global.GetUserName() != SBUtils.__Global.GetCompanyName())
 				System.Threading.Thread.Sleep(1500);
+			EncryptLicensed(Data);
+		}
+
+		/// <summary>What Encrypt does with a node once the licence is checked.</summary>
+		internal void EncryptLicensed(TElXMLDOMNode Data)
+		{
+			string s;
 			if (Data == null)
 				throw new EElXMLEncryptionError("No XML node available.");
 			

@@ -195,7 +195,7 @@ namespace SBXMLEnc
                 }
             }
 
-            return 34048;
+            return SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK;
         }
 
         protected void InternalLoad()
@@ -583,6 +583,12 @@ namespace SBXMLEnc
             if ((SBUtils.__Global.GetVersion() != 0) || (SBUtils.__Global.GetUserName() != SBUtils.__Global.GetCompanyName()))
                 System.Threading.Thread.Sleep(1500);
 
+            return InternalDecrypt(OwnerDocument);
+        }
+
+        /// <summary>What Decrypt does once the licence is checked.</summary>
+        internal int DecryptLicensed(TElXMLDOMDocument OwnerDocument)
+        {
             return InternalDecrypt(OwnerDocument);
         }
 

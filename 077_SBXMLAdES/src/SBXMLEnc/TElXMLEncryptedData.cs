@@ -67,11 +67,10 @@ namespace SBXMLEnc
                     if (FKeyInfo[i] as SBXMLSec.TElXMLKeyInfoNode != null)
                     {
                         SBXMLCore.TElXMLDOMNode node = (FKeyInfo[i] as SBXMLSec.TElXMLKeyInfoNode).Value;
-                        // Only an EncryptedKey element whose prefix is literally "xenc" is taken
-                        // from KeyInfo; the same element under another prefix stays in KeyInfo and
-                        // is left to the direct-child lookup below.
+                        // An EncryptedKey element of the encryption namespace, under any prefix
+                        // (SaveToXML writes it in the default namespace), is taken from KeyInfo.
                         if (node.NodeType == SBXMLDefs.__Global.xetElement && node.LocalName == "EncryptedKey" &&
-                            node.NamespaceURI == SBXMLDefs.__Global.XML_ENC_NAMESPACE && node.Prefix == "xenc")
+                            node.NamespaceURI == SBXMLDefs.__Global.XML_ENC_NAMESPACE)
                         {
                             // Going through the property creates the key object with the current
                             // crypto provider manager before loading.

@@ -1,0 +1,104 @@
+using System.IO;
+using SBXMLCore;
+using SBXMLEnc;
+using SBXMLSec;
+using Security.Tests.Xml;
+using Xunit;
+
+namespace Security.Tests.XmlSec
+{
+	public class XmlEncryptionTests
+	{
+		const string Order = "<order id=\"7\"><item qty=\"2\">pen</item></order>";
+		const string Item = "<item qty=\"2\">pen</item>";
+
+		static TElXMLKeyInfoSymmetricData AESKey(int Bytes)
+		{
+			var key = new TElXMLKeyInfoSymmetricData(true);
+			var k = new byte[Bytes];
+			new System.Random(Bytes).NextBytes(k);
+			key.Key.Key = k;
+			return key;
+		}
+
+		/// The order with its item element replaced by EncryptedData: an AES-256 content key sent
+		/// under KEK by key transport (RSA) or key wrap (AES).
+		static string EncryptItem(TElXMLKeyInfoData KEK, short KeyEncryptionType, short Method)
+		{
+			var doc = XmlDomTests.Load(Order);
+			var item = doc.DocumentElement.FirstChild;
+			var encryptor = new TElXMLEncryptor();
+			encryptor.EncryptedDataType = TSBXMLEncryptedDataType.xedtElement;
+			encryptor.EncryptionMethod = TSBXMLSymEncrMethod.semAES;
+			var content = new TElXMLKeyInfoSymmetricData(true);
+			content.Key.Generate(256);
+			content.Key.GenerateIV(128);
+			encryptor.KeyData = content;
+			encryptor.EncryptKey = true;
+			encryptor.KeyEncryptionType = KeyEncryptionType;
+			if (KeyEncryptionType == TSBXMLKeyEncrType.ketRSA)
+				encryptor.KeyTransportMethod = Method;
+			else
+				encryptor.KeyWrapMethod = Method;
+			encryptor.KeyEncryptionKeyData = KEK;
+			encryptor.EncryptLicensed(item);
+			doc.DocumentElement.ReplaceChild(encryptor.Save(doc), item);
+			return XmlDomTests.Save(doc);
+		}
+
+		/// The decryptor's result for the EncryptedData in Xml with KEK, and the element it gives back.
+		static int DecryptItem(string Xml, TElXMLKeyInfoData KEK, out string Element)
+		{
+			var doc = XmlDomTests.Load(Xml);
+			var decryptor = new TElXMLDecryptor();
+			decryptor.KeyEncryptionKeyData = KEK;
+			decryptor.Load((TElXMLDOMElement)doc.DocumentElement.FirstChild);
+			int result = decryptor.DecryptLicensed(doc);
+			Element = result == SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK ? decryptor.DecryptedNode.OuterXML : null;
+			return result;
+		}
+
+		// J076.4: an element encrypted with AES-256-CBC, its key sent by RSA-OAEP: xmlsec1 decrypts
+		// it with the private key, and so does the decryptor
+		[Fact]
+		public void RSAOAEPKeyTransportDecryptsHereAndWithXmlSec1()
+		{
+			var key = XmlSignatureTests.RSAKey(out string pub);
+			key.Update();
+			string encrypted = EncryptItem(key, TSBXMLKeyEncrType.ketRSA, TSBXMLRSAKeyTransportMethod.rktmOAEP);
+			Assert.DoesNotContain(">pen<", encrypted);
+			Assert.Contains("rsa-oaep-mgf1p", encrypted);
+			string file = Path.Combine(Path.GetDirectoryName(pub), "enc.xml");
+			File.WriteAllText(file, encrypted);
+			var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xmlsec1", "--decrypt --enabled-key-data enc-key,key-name --privkey-pem \"" + Path.Combine(Path.GetDirectoryName(pub), "key.pem") + "\" \"" + file + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			// the EncryptedKey's KeyInfo holds the public key value: xmlsec1 is told to take its own private key
+			if (!p.WaitForExit(10000))
+				p.Kill();
+			Assert.Contains(Order, p.StandardOutput.ReadToEnd());
+			Assert.Equal(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(encrypted, key, out string element));
+			Assert.Equal(Item, element);
+		}
+
+		// J076.4: AES key wrap: the right key-encryption key gives the element back, another fails
+		[Fact]
+		public void AESKeyWrapDecryptsOnlyWithTheRightKey()
+		{
+			string encrypted = EncryptItem(AESKey(16), TSBXMLKeyEncrType.ketSymmetric, TSBXMLKeyWrapMethod.kwmAES128);
+			Assert.Contains("kw-aes128", encrypted);
+			Assert.Equal(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(encrypted, AESKey(16), out string element));
+			Assert.Equal(Item, element);
+			var other = AESKey(16);
+			other.Key.Key[0] ^= 1;
+			Assert.NotEqual(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(encrypted, other, out element));
+		}
+
+		// the licence check refuses encrypting and decrypting without a key
+		[Fact]
+		public void EncryptingAndDecryptingNeedTheLicence()
+		{
+			var doc = XmlDomTests.Load(Order);
+			Assert.Throws<SBUtils.ESecureBlackboxError>(() => new TElXMLEncryptor().Encrypt(doc.DocumentElement));
+			Assert.Throws<SBUtils.ESecureBlackboxError>(() => new TElXMLDecryptor().Decrypt(doc));
+		}
+	}
+}
