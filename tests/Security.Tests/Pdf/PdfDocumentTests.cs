@@ -105,5 +105,52 @@ namespace Security.Tests.Pdf
 			Assert.Equal(2, report.Split(new[] { "Signature is Valid" }, System.StringSplitOptions.None).Length - 1);
 			Assert.Contains("No syntax or stream encoding errors", PdfSigning.Run(d, "qpdf", "--check signed.pdf"));
 		}
+
+		/// <summary>
+		/// The first step of two-step signing (InitiateAsyncOperation's body, behind Close's check):
+		/// a pre-signature whose message digest is the hash of the signed byte ranges, and a PKCS#1
+		/// request for the DC server. The second step opens the pre-signed document again, which
+		/// loads its PKCS#7 past issue 4's licence check, so it is not run here.
+		/// </summary>
+		[Fact]
+		public void AsyncSigningLeavesAPreSignatureOverTheDocumentAndARequestForItsHash()
+		{
+			string d = PdfSigning.KeyPair();
+			var stream = PdfSamples.Writable(PdfSamples.OnePage());
+			var doc = PdfSigning.Open(stream);
+			var sig = doc.get_Signatures(doc.AddSignature());
+			var handler = new TElPDFPublicKeySecurityHandler();
+			handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
+			handler.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+			sig.Handler = handler;
+			sig.ExtraSpace = 8192;
+			// InitiateAsyncOperation(UserData) with Close's body in place of Close
+			doc.FAsyncMode = true;
+			doc.FAsyncSignMethod = SBDC.TSBDCAsyncSignMethod.asmPKCS1;
+			doc.FAsyncUserData = new byte[] { 5, 6 };
+			doc.CloseDocument(true);
+			var state = doc.FAsyncState;
+
+			Assert.True(state.SubtypePresent("pkcs1sig"));
+			var request = (SBDC.TElDCOperationRequestMessage)state.Messages.get_Messages(0);
+			Assert.Equal(32, request.Source.Length);
+			Assert.Equal(new byte[] { 5, 6 }, TElPDFDocument.ExtractAdditionalDataFromAsyncState(handler, state));
+
+			// the pre-signature sits in the reserved place; its message digest is the hash of the
+			// signed byte ranges
+			byte[] file = stream.ToArray();
+			string text = System.Text.Encoding.GetEncoding(28591).GetString(file);
+			var m = System.Text.RegularExpressions.Regex.Match(text, @"/ByteRange \[0 (\d+) (\d+) (\d+)");
+			int a = int.Parse(m.Groups[1].Value), b = int.Parse(m.Groups[2].Value), c = int.Parse(m.Groups[3].Value);
+			Assert.Equal(file.Length, b + c);
+			var sha = System.Security.Cryptography.SHA256.Create();
+			sha.TransformBlock(file, 0, a, null, 0);
+			sha.TransformFinalBlock(file, b, c);
+			byte[] presig = SBUtils.__Global.StringToBinary(text.Substring(a + 1, b - a - 2).TrimEnd('0'));
+			File.WriteAllBytes(Path.Combine(d, "presig.der"), presig);
+			string parsed = PdfSigning.Run(d, "openssl", "asn1parse -inform DER -in presig.der");
+			Assert.Contains("messageDigest", parsed);
+			Assert.Contains(System.BitConverter.ToString(sha.Hash).Replace("-", ""), parsed);
+		}
 	}
 }

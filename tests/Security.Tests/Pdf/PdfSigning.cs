@@ -19,11 +19,18 @@ namespace Security.Tests.Pdf
 		public static string Run(string Dir, string File, string Args, bool Check = true)
 		{
 			var p = Process.Start(new ProcessStartInfo(File, Args) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-			string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+			var output = p.StandardOutput.ReadToEndAsync();
+			var error = p.StandardError.ReadToEndAsync();
+			if (!p.WaitForExit(30000))
+			{
+				p.Kill();
+				throw new TimeoutException(File + " " + Args);
+			}
 			p.WaitForExit();
+			string text = output.Result + error.Result;
 			if (Check && p.ExitCode != 0)
-				throw new InvalidOperationException(File + " " + Args + ": " + output);
-			return output;
+				throw new InvalidOperationException(File + " " + Args + ": " + text);
+			return text;
 		}
 
 		public static string KeyPair()
