@@ -44,14 +44,19 @@ namespace SBDCPKCS7
 		/// </summary>
 		protected internal override byte[] Sign(byte[] Data, byte[] HashAlg, TSBDCRequestedCertificatesOption RequestedCertificates, TElRelativeDistinguishedName SigningCertInfo, TElRelativeDistinguishedName InputPars, TElRelativeDistinguishedName Keys, TElRelativeDistinguishedName OutputPars)
 		{
-			byte[] Sign = null;
-			TElX509Certificate CertAlias = null;
-
 			// The license checks run before any object is created, so a rejected call allocates
 			// nothing that would need freeing.
 			CheckLicenseKey(4);
 			if (!SwSPackageIncluded(26))
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
+			return SignChecked(Data, HashAlg, RequestedCertificates, SigningCertInfo, InputPars, Keys, OutputPars);
+		}
+
+		/// <summary>What Sign does once the licence is checked.</summary>
+		internal byte[] SignChecked(byte[] Data, byte[] HashAlg, TSBDCRequestedCertificatesOption RequestedCertificates, TElRelativeDistinguishedName SigningCertInfo, TElRelativeDistinguishedName InputPars, TElRelativeDistinguishedName Keys, TElRelativeDistinguishedName OutputPars)
+		{
+			byte[] Sign = null;
+			TElX509Certificate CertAlias = null;
 
 			if ((FCertStorage == null))
 				throw new EElDCPKCS7SignOperationHandlerError("No signing certificate");

@@ -24,6 +24,12 @@ namespace SBDCPKI {
             if (!SBUtils.__Global.SwSPackageIncluded(26)) {
                 throw new SBUtils.EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
             }
+            return SignChecked(Data, HashAlg, RequestedCertificates, SigningCertInfo, InputPars, Keys, OutputPars);
+        }
+
+        /// <summary>What Sign does once the licence is checked.</summary>
+        internal byte[] SignChecked(byte[] Data, byte[] HashAlg, TSBDCRequestedCertificatesOption RequestedCertificates, TElRelativeDistinguishedName SigningCertInfo, TElRelativeDistinguishedName InputPars, TElRelativeDistinguishedName Keys, TElRelativeDistinguishedName OutputPars)
+        {
             // Nothing can be signed without a storage to pick the certificate from.
             if (FCertStorage == null)
                 throw new EElDCX509SignOperationHandlerError("No signing certificate");
