@@ -41,7 +41,7 @@ namespace SBEncStream
 			if (FStream)
 			{
 				// the stream runs on from the block before, or starts over
-				if (Index != FBlockIndex + 1)
+				if (FBlockIndex < 0 || Index != FBlockIndex + 1)
 				{
 					FCipher.InitializeEncryption();
 					for (long i = 0; i < Index; i++)

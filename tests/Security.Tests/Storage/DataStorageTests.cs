@@ -64,5 +64,48 @@ namespace Security.Tests.Storage
 				Directory.Delete(Dir, true);
 			}
 		}
+		// J044.1: an object written through the default security handler is protected on write
+		// (security info, per-block digests) and checked on read; the identity data cipher and
+		// plain key protection stand in for the certificate and key ciphers, which sit behind licence checks
+		[Theory]
+		[InlineData(TSBDSDigestLocation.dlAppended)]
+		[InlineData(TSBDSDigestLocation.dlLocal)]
+		public void Security_handler_protects_on_write_and_verifies_on_read(TSBDSDigestLocation Location)
+		{
+			string Dir = TempDir();
+			try
+			{
+				TElDefaultDataStorageSecurityHandler H = new TElDefaultDataStorageSecurityHandler();
+				H.DataEncryptionAlgorithm = 0x700A;
+				H.AuthInfoType = TSBDSDataAuthInfoType.aitExtended;
+				H.AuthDigestLocation = Location;
+				TElFileDataStorage S = new TElFileDataStorage { Directory = Dir, Overwrite = true };
+				S.WriteObject("p", new MemoryStream(Text), H);
+				Assert.True(S.AcquireObject("p").Secured);
+
+				// the security info is read as Load reads it after TElPKCS7Message.LoadFromBuffer's licence check
+				TElFileDataStorage R = new TElFileDataStorage { Directory = Dir };
+				byte[] Meta = null;
+				Assert.True(R.DSGetSecMetadata(null, new TElFileDataStorageParams("p"), ref Meta));
+				Assert.Throws<SBUtils.EElLicenseError>(() => Read(R, "p"));
+				SBPKCS7.TElPKCS7Message Msg = new SBPKCS7.TElPKCS7Message();
+				Assert.Equal(0, X509.Messages.Behind.LoadPKCS7(Msg, Meta));
+				R.OnSecurityHandlerNeeded += (object Sender, TElCustomDataStorageObject Obj, object Data, ref TElCustomDataStorageSecurityHandler Handler) =>
+				{
+					Handler = new TElDefaultDataStorageSecurityHandler();
+					Handler.ProcessSecContent(Msg.CustomContentType, Msg.Data);
+				};
+				Assert.Equal(Text, Read(R, "p"));
+
+				byte[] Stored = File.ReadAllBytes(Path.Combine(Dir, "p.d"));
+				Stored[5] ^= 1;
+				File.WriteAllBytes(Path.Combine(Dir, "p.d"), Stored);
+				Assert.Equal("Data authentication failed", Assert.Throws<EElDataStorageSecurityHandlerError>(() => Read(R, "p")).Message);
+			}
+			finally
+			{
+				Directory.Delete(Dir, true);
+			}
+		}
 	}
 }
