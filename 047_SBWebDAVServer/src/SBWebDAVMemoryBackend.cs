@@ -517,7 +517,7 @@ namespace SBWebDAVServer
     /// <summary>
     /// A param filter is empty when it holds neither is-not-defined nor text-match.
     /// </summary>
-    protected override bool IsEmpty()
+    protected internal override bool IsEmpty()
     {
       return !FIsNotDefined && FTextMatch == null;
     }
@@ -682,7 +682,7 @@ namespace SBWebDAVServer
     private TElWebDAVTimeRange FTimeRange;
     private TElCalDavTextMatchFilter FTextMatch;
 
-    protected override bool IsEmpty()
+    protected internal override bool IsEmpty()
     {
       return !FIsNotDefined && FSubFilters.Count == 0 && FTimeRange == null && FTextMatch == null;
     }
@@ -852,7 +852,7 @@ namespace SBWebDAVServer
     private bool FIsNotDefined;
     private TElWebDAVTimeRange FTimeRange;
 
-    protected override bool IsEmpty()
+    protected internal override bool IsEmpty()
     {
       return !FIsNotDefined && FSubFilters.Count == 0 && FTimeRange == null;
     }

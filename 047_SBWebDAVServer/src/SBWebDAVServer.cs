@@ -4,33 +4,16 @@ using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using SBSSLConstants;
 using SBSSLCommon;
-using SBHTTPServerBase;
-using SBHTTPServer;
 using SBX509;
 using SBHTTPSServer;
-using SBHTTPCommon;
 using SBWebDAVCommon;
-using SBStreamImpl;
-using SBIndexedTree;
 using SBStrUtils;
-using SBDateTime;
-using SBSHD;
 using SBUtils;
-using SBMD5;
-using SBPasswordsIntf;
 using SBSHA;
 using SBCustomCertStorage;
-using SBWebDAVXMLUtils;
-using SBX509Crt;
-using SBSimpleBufferedStream;
-using SBXMLEx;
-using SBWebDAVConstants;
-using SBWebDAVUtils;
 using SBConstants;
-using SBWin32;
 using SBSSLServer;
 using SBASN1Tree;
-using SBXML;
 using SBX509Ext;
 
 namespace SBWebDAVServer
@@ -167,7 +150,7 @@ public class TElWebDavProperty : TSBDisposableBase
 			else
 			{
 				// Reached only when no veto happened and no write handler is attached.
-				throw new EElWebDavServerError("Not all WebDav property handlers set");
+				throw new EElWebDAVServerError("Not all WebDav property handlers set");
 			}
 		}
 		return Result;
@@ -205,7 +188,7 @@ public class TElWebDavProperty : TSBDisposableBase
 		}
 		else
 		{
-			throw new EElWebDavServerError("Not all WebDav property handlers set [" + FNamespace + ":" + FName + "]");
+			throw new EElWebDAVServerError("Not all WebDav property handlers set [" + FNamespace + ":" + FName + "]");
 		}
 		if (FLive && (FOnAfterReadValue != null))
 			FOnAfterReadValue(this, URL, FNamespace, FName, ref Value);
@@ -221,7 +204,7 @@ public class TElWebDavProperty : TSBDisposableBase
 		if (FOnRemove != null)
 			FOnRemove(this, URL, FNamespace, FName, ref Result);
 		else
-			throw new EElWebDavServerError("Not all WebDav property handlers set");
+			throw new EElWebDAVServerError("Not all WebDav property handlers set");
 		return Result;
 	}
 	

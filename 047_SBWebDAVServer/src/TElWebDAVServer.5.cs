@@ -8,8 +8,6 @@ using SBWebDAVCommon;
 using SBHTTPSServer;
 using SBHTTPSCommon;
 using SBStrUtils;
-using SBChunkedInput;
-using SBWebDAVProperty;
 using SBCustomFSAdapter;
 using SBVCard;
 using SBSSLCommon;
@@ -28,8 +26,7 @@ using static SBWebDAVServer.__Global;
 
 namespace SBWebDAVServer
 {
-    [ToolboxItem(true)]
-    public class TElWebDAVServer : TSBDisposableBase
+    public partial class TElWebDAVServer : TSBDisposableBase
     {
         protected internal void DoData(Object Sender, byte[] Buffer)
         {

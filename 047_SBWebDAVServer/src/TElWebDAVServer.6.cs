@@ -8,26 +8,15 @@ using SBXMLCore;
 using SBXMLDefs;
 using SBXMLUtils;
 using SBVCard;
-using SBAlgorithm;
-using SBHTTP;
-using SBHTTPCommon;
-using SBHTTPConnectionFactory;
-using SBHTTPServer;
-using SBHTTPSConnectionFactory;
 using SBSSLConstants;
 using SBSSLCommon;
 using SBSSLServer;
-using SBSSLSessionCache;
 using SBHTTPSServer;
-using SBWebDAVConstants;
 using SBWebDAVCommon;
 using SBCustomFSAdapter;
 using SBStrUtils;
 using SBStringList;
-using SBVariantUtils;
 using SBTypes;
-using SBBinaryReader;
-using SBBinaryWriter;
 
 namespace SBWebDAVServer
 {

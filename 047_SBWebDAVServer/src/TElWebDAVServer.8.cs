@@ -4,24 +4,14 @@ using SBUtils;
 using SBHashFunction;
 using SBXMLCore;
 using SBXMLUtils;
-using SBRadix32;
 using SBPEM;
 using SBASN1;
 using SBHTTPSServer;
 using SBX509;
 using SBStrUtils;
-using SBDateTime;
 using SBWebDAVCommon;
-using SBSimpleSSLServer;
 using SBStringList;
-using SBSimpleSSLServerWS;
-using SBCustomWebSocketServer;
-using SBHTTPServer;
 using SBCustomFSAdapter;
-using SBDirInfo;
-using SBJSONCommon;
-using SBJSONBase;
-using SBJSONWriter;
 using SBVCard;
 
 namespace SBWebDAVServer

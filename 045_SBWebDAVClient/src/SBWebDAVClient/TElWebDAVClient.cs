@@ -224,7 +224,7 @@ namespace SBWebDAVClient
 			String Result;
 			if (this.FEncodeURL)
 			{
-				Result = SBWebDAVCommon.URLEncodeEx(S, this.FAllowHashSignInURL);
+				Result = SBWebDAVCommon.__Global.URLEncodeEx(S, this.FAllowHashSignInURL);
 			}
 			else
 			{
@@ -329,7 +329,7 @@ namespace SBWebDAVClient
 				// namespace.
 				for (var I = 1; I <= 10; I++)
 				{
-					InfoList.Add(new TElWebDAVPropertyInfo("DAV:", SBWebDAVCommon.WebDAVStandardProperties[I - 1], ""));
+					InfoList.Add(new TElWebDAVPropertyInfo("DAV:", SBWebDAVCommon.__Global.WebDAVStandardProperties[I - 1], ""));
 				}
 				this.FHTTPSWebDAVClient.OutputStream = (Stream)(ST);
 				var VAL = this.FHTTPSWebDAVClient.PropFind(this.URLEncodeInt(URL), InfoList, false, Depth);
@@ -648,7 +648,7 @@ namespace SBWebDAVClient
 			var WDAVOverwrite = Overwrite;
 			// Whether the source counts as a collection is worked out from the URL itself and
 			// passed to the copy.
-			var WDAVIsCollection = SBWebDAVCommon.CollectionURL(SrcURL);
+			var WDAVIsCollection = SBWebDAVCommon.__Global.CollectionURL(SrcURL);
 			try
 			{
 				this.FHTTPSWebDAVClient.OutputStream = (Stream)(ST);
@@ -775,7 +775,7 @@ namespace SBWebDAVClient
 				{
 					// The new URL is the old URL's parent plus NewName, and any existing target is
 					// not overwritten.
-					this.MoveObject(URL, SBWebDAVCommon.URLExtractParent(URL) + NewName, false, Locks, null);
+					this.MoveObject(URL, SBWebDAVCommon.__Global.URLExtractParent(URL) + NewName, false, Locks, null);
 				}
 				catch (EElWebDAVClientError E)
 				{
@@ -1758,7 +1758,7 @@ namespace SBWebDAVClient
 				FSAError = FSAdapter.GetFileStream(LocalFileName, 4u, TSBFileShareMode.smShareRead, ref Strm);
 				if (FSAError != 0)
 				{
-					SBCustomFSAdapter.RaiseVFSAdapterError(FSAError, LocalFileName);
+					SBCustomFSAdapter.__Global.RaiseVFSAdapterError(FSAError, LocalFileName);
 				}
 			}
 			else if (Mode == TSBFileTransferMode.ftmAppendToEnd)
@@ -1766,7 +1766,7 @@ namespace SBWebDAVClient
 				FSAError = FSAdapter.GetFileStream(LocalFileName, 10u, TSBFileShareMode.smShareRead, ref Strm);
 				if (FSAError != 0)
 				{
-					SBCustomFSAdapter.RaiseVFSAdapterError(FSAError, LocalFileName);
+					SBCustomFSAdapter.__Global.RaiseVFSAdapterError(FSAError, LocalFileName);
 				}
 			}
 			else if (Mode == TSBFileTransferMode.ftmResume)
@@ -1774,7 +1774,7 @@ namespace SBWebDAVClient
 				FSAError = FSAdapter.GetFileStream(LocalFileName, 10u, TSBFileShareMode.smShareRead, ref Strm);
 				if (FSAError != 0)
 				{
-					SBCustomFSAdapter.RaiseVFSAdapterError(FSAError, LocalFileName);
+					SBCustomFSAdapter.__Global.RaiseVFSAdapterError(FSAError, LocalFileName);
 				}
 				// For resume, the requested offset may not go past the local file size. The stream
 				// is closed before the error is raised so the file is not left open.
@@ -1910,7 +1910,7 @@ namespace SBWebDAVClient
 			var FSAError = FSAdapter.GetFileStream(LocalFileName, 1u, TSBFileShareMode.smShareRead, ref Strm);
 			if (FSAError != 0)
 			{
-				SBCustomFSAdapter.RaiseVFSAdapterError(FSAError, LocalFileName);
+				SBCustomFSAdapter.__Global.RaiseVFSAdapterError(FSAError, LocalFileName);
 			}
 			try
 			{
@@ -2128,7 +2128,7 @@ namespace SBWebDAVClient
 				// and an unparsable value gives -1.
 				this.ReadProperties(URL, InfoList);
 				var PInfo = InfoList[0];
-				if (!SBWebDAVCommon.CheckStatusCode(PInfo.Status))
+				if (!SBWebDAVCommon.__Global.CheckStatusCode(PInfo.Status))
 				{
 					throw new EElWebDAVClientError(178436, "Status code error: %s", PInfo.Status);
 				}
@@ -2179,7 +2179,7 @@ namespace SBWebDAVClient
 				InfoList.Add(new TElWebDAVPropertyInfo("DAV:", "resourcetype", ""));
 				this.ReadProperties(URL, InfoList);
 				var PInfo = InfoList[0];
-				if (!SBWebDAVCommon.CheckStatusCode(PInfo.Status))
+				if (!SBWebDAVCommon.__Global.CheckStatusCode(PInfo.Status))
 				{
 					throw new EElWebDAVClientError(178436, "Status code error: %s", PInfo.Status);
 				}
@@ -2405,7 +2405,7 @@ namespace SBWebDAVClient
 				Ls.Add(new TElWebDAVPropertyInfo("DAV:", "principal-collection-set", ""));
 				this.ReadProperties(URL, Ls);
 				var L = Ls[0];
-				if (!SBWebDAVCommon.CheckStatusCode(L.Status))
+				if (!SBWebDAVCommon.__Global.CheckStatusCode(L.Status))
 				{
 					throw new EElWebDAVClientError(178436, "Status code error: %s", L.Status);
 				}
@@ -2823,7 +2823,7 @@ namespace SBWebDAVClient
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
 					}
-					ELN = SBWebDAVCommon.SingleChildElement(ELN);
+					ELN = SBWebDAVCommon.__Global.SingleChildElement(ELN);
 					if (ELN == null)
 					{
 						throw new EElWebDAVClientError(178177, "Invalid XML structure");
@@ -2858,7 +2858,7 @@ namespace SBWebDAVClient
 				Ls.Add(new TElWebDAVPropertyInfo("DAV:", "inherited-acl-set", ""));
 				this.ReadProperties(URL, Ls);
 				var L = Ls[0];
-				if (!SBWebDAVCommon.CheckStatusCode(L.Status))
+				if (!SBWebDAVCommon.__Global.CheckStatusCode(L.Status))
 				{
 					throw new EElWebDAVClientError(178436, "Status code error: %s", L.Status);
 				}
@@ -2891,7 +2891,7 @@ namespace SBWebDAVClient
 				Ls.Add(new TElWebDAVPropertyInfo("DAV:", "acl-restrictions", ""));
 				this.ReadProperties(URL, Ls);
 				L = Ls[0];
-				if (!SBWebDAVCommon.CheckStatusCode(L.Status))
+				if (!SBWebDAVCommon.__Global.CheckStatusCode(L.Status))
 				{
 					throw new EElWebDAVClientError(178436, "Status code error: %s", L.Status);
 				}
@@ -2934,7 +2934,7 @@ namespace SBWebDAVClient
 				Ls.Add(new TElWebDAVPropertyInfo("DAV:", "supported-privilege-set", ""));
 				this.ReadProperties(URL, Ls);
 				L = Ls[0];
-				if (!SBWebDAVCommon.CheckStatusCode(L.Status))
+				if (!SBWebDAVCommon.__Global.CheckStatusCode(L.Status))
 				{
 					throw new EElWebDAVClientError(178436, "Status code error: %s", L.Status);
 				}
@@ -2976,7 +2976,7 @@ namespace SBWebDAVClient
 				Ls.Add(new TElWebDAVPropertyInfo("DAV:", "current-user-privilege-set", ""));
 				this.ReadProperties(URL, Ls);
 				L = Ls[0];
-				if (!SBWebDAVCommon.CheckStatusCode(L.Status))
+				if (!SBWebDAVCommon.__Global.CheckStatusCode(L.Status))
 				{
 					throw new EElWebDAVClientError(178436, "Status code error: %s", L.Status);
 				}
@@ -3022,7 +3022,7 @@ namespace SBWebDAVClient
 				Ls.Add(new TElWebDAVPropertyInfo("DAV:", "acl", ""));
 				this.ReadProperties(URL, Ls);
 				L = Ls[0];
-				if (!SBWebDAVCommon.CheckStatusCode(L.Status))
+				if (!SBWebDAVCommon.__Global.CheckStatusCode(L.Status))
 				{
 					throw new EElWebDAVClientError(178436, "Status code error: %s", L.Status);
 				}
@@ -3056,7 +3056,7 @@ namespace SBWebDAVClient
 			// Protected and inherited ACEs are rejected before any request is sent.
 			for (var I = 0; I <= NewAcl.Count - 1; I++)
 			{
-				if (NewAcl.get_ACEs(I)._Protected || NewAcl.get_ACEs(I)._Inherited)
+				if (NewAcl[I]._Protected || NewAcl[I]._Inherited)
 				{
 					throw new EElWebDAVClientError(178440, "Protected and inherited ACEs can't be used in ACL change request");
 				}
@@ -3144,7 +3144,7 @@ namespace SBWebDAVClient
 						{
 							throw new EElWebDAVClientError(178177, "Invalid XML structure");
 						}
-						if (!SBWebDAVCommon.CheckStatusCode(ELN.TextContent))
+						if (!SBWebDAVCommon.__Global.CheckStatusCode(ELN.TextContent))
 						{
 							throw new EElWebDAVClientError(178441, 0, "HTTP error: " + ELN.TextContent);
 						}
@@ -3315,19 +3315,19 @@ namespace SBWebDAVClient
 				L = Ls.Find("urn:ietf:params:xml:ns:carddav", "addressbook-description");
 				// Each property is applied only when its own propstat status passes. The others
 				// leave Info unchanged.
-				if (SBWebDAVCommon.CheckStatusCode(L.Status))
+				if (SBWebDAVCommon.__Global.CheckStatusCode(L.Status))
 				{
 					Info.FDescription = L.Value;
 				}
 				L = Ls.Find("urn:ietf:params:xml:ns:carddav", "max-resource-size");
-				if (SBWebDAVCommon.CheckStatusCode(L.Status))
+				if (SBWebDAVCommon.__Global.CheckStatusCode(L.Status))
 				{
 					Info.FMaxResourceSize = SBStrUtils.__Global.StrToInt(L.Value);
 				}
 				L = Ls.Find("urn:ietf:params:xml:ns:carddav", "supported-address-data");
 				// Without a usable supported-address-data value, the method returns after filling
 				// the description and maximum size.
-				if (!SBWebDAVCommon.CheckStatusCode(L.Status))
+				if (!SBWebDAVCommon.__Global.CheckStatusCode(L.Status))
 				{
 					return;
 				}

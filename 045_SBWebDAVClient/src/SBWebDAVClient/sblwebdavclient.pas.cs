@@ -53,7 +53,7 @@ namespace SBWebDAVClient
 			SBXMLCore.TElXMLDOMNode N = SBXMLUtils.__Global.FindChildElement(Node as SBXMLCore.TElXMLDOMElement, "href", "DAV:", "");
 			if (N == null)
 			{
-				throw new SBWebDAVCommon.EElWebDavClientError("Invalid response XML structure", 0, 0);
+				throw new SBWebDAVCommon.EElWebDAVClientError("Invalid response XML structure", 0, 0);
 			}
 			
 			// The href arrives percent-encoded in the XML, so it is URL-decoded here and URL
@@ -63,7 +63,7 @@ namespace SBWebDAVClient
 			N = SBXMLUtils.__Global.FindChildElement(Node as SBXMLCore.TElXMLDOMElement, "status", "DAV:", "");
 			if (N == null)
 			{
-				throw new SBWebDAVCommon.EElWebDavClientError("Invalid response XML structure", 0, 0);
+				throw new SBWebDAVCommon.EElWebDAVClientError("Invalid response XML structure", 0, 0);
 			}
 			
 			FStatus = (N as SBXMLCore.TElXMLDOMElement).TextContent;
