@@ -34,7 +34,8 @@ namespace SBSMIMECAdES
 		static TElMessagePartHandlerSMimeCAdES()
 		{
 			// Replacing the base S/MIME handler in the registry means parts it would have claimed
-			// are given to this class instead once the type is initialised.
+			// are given to this class instead once the type is initialised; the base registers first.
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElMessagePartHandlerSMime).TypeHandle);
 			SBMIME.__Global.RegisteredMessagePartHandlers.RemoveHandler(TElMessagePartHandlerSMime.MetaClass.Instance);
 			SBMIME.__Global.RegisteredMessagePartHandlers.AddHandler(TElMessagePartHandlerSMimeCAdES.MetaClass.Instance);
 		}

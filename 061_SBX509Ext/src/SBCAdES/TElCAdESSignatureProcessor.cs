@@ -11,7 +11,7 @@ namespace SBCAdES
 	/// <summary>
 	/// CAdES (ETSI EN 319 122-1) over one CMS signature. Sign makes it a basic signature: signed
 	/// attributes with the signing time, the content type and the signing-certificate attribute,
-	/// and the signer's certificate in the message. Validate checks the signature over the content,
+	/// and the signer's certificate in the message unless SigningOptions leave it out. Validate checks the signature over the content,
 	/// then validates the signer's certificate chain with a TElX509CertificateValidator at the
 	/// current time, revocation (unless PerformRevocationCheck is off) against the CRLs and OCSP
 	/// responses of CustomRevocationInfo and what the validator's CRL retrievers fetch. The chain's
@@ -36,11 +36,14 @@ namespace SBCAdES
 
 		/// <summary>
 		/// Signs Signature with Certificate's private key; Chain's certificates go into the message
-		/// too. The signing time is now unless Signature has one.
+		/// too, and the signed attributes hold the signing time and the signing-certificate attribute
+		/// naming Certificate. The signing time is now unless Signature has one; the other SigningOptions
+		/// (by default: the certificate in the message) stand.
 		/// </summary>
 		public void Sign(TElX509Certificate Certificate, TElCustomCertStorage Chain)
 		{
-			FSignature.SigningOptions = FSignature.SigningOptions | 1 | 2 | 4 | 16 | 32;
+			FSignature.SigningOptions = FSignature.SigningOptions | 1 | 2 | 32;
+			FSignature.SigningCertificate.Included = true;
 			if (SBUtils.__Global.IsEmptyDateTime(FSignature.SigningTime))
 				FSignature.SigningTime = DateTime.UtcNow;
 			FSignature.Sign(Certificate, Chain);

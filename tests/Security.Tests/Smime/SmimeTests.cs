@@ -27,14 +27,15 @@ namespace Security.Tests.Smime
 		/// signer's certificate put in the message first, as Sign puts it past the storage's check),
 		/// saved as Save saves it, and the handler's MIME entity around it.
 		/// </summary>
-		internal static byte[] SignedBehind(TElMessagePartHandlerSMime Handler, TElMessage Msg, TElX509Certificate Signer)
+		internal static byte[] SignedBehind(TElMessagePartHandlerSMime Handler, TElMessage Msg, TElX509Certificate Signer, bool WithCertificate = true)
 		{
 			Msg.MainPart.MessagePartHandler = Handler;
 			int Result = 0;
 			byte[] Entity = Handler.InnerEntity("utf-8", TElHeaderEncoding.heBase64, "base64", "base64", false, ref Result);
 			TElSignedCMSMessage Cms = CmsTests.NewMessage(Entity);
 			Cms.Detached = Handler.EncoderSignOnlyClearFormat;
-			X509.Behind.Put(Cms.Certificates, Signer);
+			if (WithCertificate)
+				X509.Behind.Put(Cms.Certificates, Signer);
 			TElCMSSignature Signature = Handler.NewSignature(Cms, Handler.MicalgAlgorithm());
 			Signature.SigningOptions &= ~16; // the certificate is in the message already
 			Signature.Sign(Signer, null);
