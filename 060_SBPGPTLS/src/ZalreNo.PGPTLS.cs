@@ -25,6 +25,8 @@ namespace SBPGPTLS
 
 		protected internal TElPGPKeyring FKeyring;
 
+		protected internal int FKeyIndex;
+
 		protected internal void FSetKeyIndex(int KeyIndex)
 		{
 			// Out-of-range indices are ignored without any error.
@@ -280,13 +282,13 @@ namespace SBPGPTLS
 
 				case TSBKeyExchangeAlgorithm.DHE_DSS:
 					{
-						keyAlg = 6;
+						keyAlg = 4;
 						break;
 					}
 
 				case TSBKeyExchangeAlgorithm.DHE_RSA:
 					{
-						keyAlg = 4;
+						keyAlg = 0;
 						break;
 					}
 			}

@@ -57,7 +57,11 @@ namespace SBSSLCommon
 		kaECMQVAnon,
 		kaGOSTPSK,
 		kaGOST2012_256,
-		kaECDHEd25519
+		kaECDHEd25519,
+		/// <summary>The key exchanges of RFC 6091's OpenPGP suites, as the PGP certificate-type handler names them.</summary>
+		RSA = kaRSA,
+		DHE_DSS = kaECDHEd25519 + 1,
+		DHE_RSA
 	}
 
 	public enum TSBSignatureAlgorithm : int 

@@ -38,7 +38,7 @@ namespace Security.Tests.Pgp
 			{
 				try
 				{
-					Process.Start(new ProcessStartInfo("gpgconf", "--homedir \"" + S.Home + "\" --kill gpg-agent") { UseShellExecute = false }).WaitForExit();
+					Process.Start(new ProcessStartInfo("gpgconf", "--homedir \"" + S.Home + "\" --kill gpg-agent") { UseShellExecute = false }).WaitForExit(10000);
 					Directory.Delete(S.Home, true);
 				}
 				catch (Exception)
@@ -86,9 +86,17 @@ namespace Security.Tests.Pgp
 				string Err = null;
 				System.Threading.Thread T = new System.Threading.Thread(() => Err = P.StandardError.ReadToEnd());
 				T.Start();
-				string Out = P.StandardOutput.ReadToEnd();
-				P.WaitForExit();
-				T.Join();
+				string Out = null;
+				System.Threading.Thread O = new System.Threading.Thread(() => Out = P.StandardOutput.ReadToEnd());
+				O.Start();
+				// key generation waits on the agent: a bounded wait, the process killed past it
+				if (!P.WaitForExit(60000))
+				{
+					P.Kill();
+					throw new TimeoutException("gpg " + string.Join(" ", Args) + " did not end");
+				}
+				O.Join(5000);
+				T.Join(5000);
 				if (P.ExitCode != 0)
 					throw new InvalidOperationException("gpg " + string.Join(" ", Args) + " failed: " + Err);
 				return Out;
