@@ -1,6 +1,5 @@
 using System.Text;
 using RentaRel.CustomActionApi;
-using RentaRel.FileSystem.FTP;
 
 namespace RentaRel.SFTP
 {

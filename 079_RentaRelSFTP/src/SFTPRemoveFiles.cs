@@ -29,7 +29,7 @@ namespace RentaRel.SFTP
 			{
 				if (!_caseSensitive.HasValue)
 				{
-					_caseSensitive = GetProperty("CaseSensitive");
+					_caseSensitive = (bool)GetProperty("CaseSensitive");
 				}
 				return _caseSensitive.Value;
 			}
@@ -41,7 +41,7 @@ namespace RentaRel.SFTP
 			{
 				if (!_recursive.HasValue)
 				{
-					_recursive = GetProperty("Recursive");
+					_recursive = (bool)GetProperty("Recursive");
 				}
 				return _recursive.Value;
 			}

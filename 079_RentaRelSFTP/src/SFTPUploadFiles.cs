@@ -26,10 +26,10 @@ namespace RentaRel.SFTP
 			string localPath = FBSFTPUtils.IncludeTrailingSlash(ExpandProperty("LocalPath"));
 			string localMask = ExpandProperty("LocalMask");
 			string remotePath = ExpandProperty("RemotePath");
-			bool caseSensitive = GetProperty("CaseSensitive");
-			bool recursive = GetProperty("Recursive");
-			int mode = GetProperty("UploadMode");
-			int caseConversion = GetProperty("CaseConversion");
+			bool caseSensitive = (bool)GetProperty("CaseSensitive");
+			bool recursive = (bool)GetProperty("Recursive");
+			int mode = (int)GetProperty("UploadMode");
+			int caseConversion = (int)GetProperty("CaseConversion");
 
 			connectionObject.AsciiMode = AsciiMode;
 			StartMessageGroup("Uploading files from: " + localPath + localMask);
