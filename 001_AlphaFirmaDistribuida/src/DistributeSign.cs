@@ -55,19 +55,19 @@ namespace Alpha.FirmaDistribuida
                     pdfSign.WidgetProps.Height = widget.Height;
                 }
 
-                pdfSign.WidgetProps.BackgroundStyle = TSBPDFWidgetBackgroundStyle.bsCustomImage;
+                pdfSign.WidgetProps.BackgroundStyle = TSBPDFWidgetBackgroundStyle.pbsCustom;
                 pdfSign.WidgetProps.Rotate = widget.Rotate;
 
                 if (widget.BackgroundImage != null)
                 {
-                    pdfSign.WidgetProps.BackgroundStyle = TSBPDFWidgetBackgroundStyle.bsCustomImage;
+                    pdfSign.WidgetProps.BackgroundStyle = TSBPDFWidgetBackgroundStyle.pbsCustom;
                     var img = byteArrayToImage(widget.BackgroundImage);
 
                     pdfSign.WidgetProps.Background.Width = img.Width;
                     pdfSign.WidgetProps.Background.Height = img.Height;
                     pdfSign.WidgetProps.Background.Data = widget.BackgroundImage;
 
-                    pdfSign.WidgetProps.Background.ImageType = TSBPDFImageType.itJPEG;
+                    pdfSign.WidgetProps.Background.ImageType = TSBPDFImageType.pitJPEG;
                     pdfSign.WidgetProps.AutoStretchBackground = false;
                 }
 
@@ -145,18 +145,18 @@ namespace Alpha.FirmaDistribuida
                     s.WidgetProps.Height = firmaDatos.Height;
                 }
 
-                s.WidgetProps.BackgroundStyle = TSBPDFWidgetBackgroundStyle.bsCustomImage;
+                s.WidgetProps.BackgroundStyle = TSBPDFWidgetBackgroundStyle.pbsCustom;
 
                 if (firmaDatos.BackgroundImage != null)
                 {
-                    s.WidgetProps.BackgroundStyle = TSBPDFWidgetBackgroundStyle.bsCustomImage;
+                    s.WidgetProps.BackgroundStyle = TSBPDFWidgetBackgroundStyle.pbsCustom;
                     var img = byteArrayToImage(firmaDatos.BackgroundImage);
 
                     s.WidgetProps.Background.Width = img.Width;
                     s.WidgetProps.Background.Height = img.Height;
                     s.WidgetProps.Background.Data = firmaDatos.BackgroundImage;
 
-                    s.WidgetProps.Background.ImageType = TSBPDFImageType.itJPEG;
+                    s.WidgetProps.Background.ImageType = TSBPDFImageType.pitJPEG;
                     s.WidgetProps.AutoStretchBackground = false;
                 }
 
@@ -215,7 +215,7 @@ namespace Alpha.FirmaDistribuida
                 using (TElPDFPublicKeySecurityHandler handler = new TElPDFPublicKeySecurityHandler())
                 {
                     docPreSigned.Open(pdfPreSign);
-                    handler.SignatureType = TSBPDFPublicKeySignatureType.pktPKCS7;
+                    handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
                     handler.HashAlgorithm = 28929;
                     handler.CustomName = "Adobe.PPKMS";
                     TElPDFSignature signatureX = docPreSigned.Signatures[docPreSigned.AddSignature()];
@@ -270,7 +270,7 @@ namespace Alpha.FirmaDistribuida
                     using (handler = new TElPDFPublicKeySecurityHandler())
                     {
                         docPreSigned.Open(fileStreamPreSigned);
-                        handler.SignatureType = TSBPDFPublicKeySignatureType.pktPKCS7;
+                        handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
                         handler.HashAlgorithm = 28929;
                         handler.CustomName = "Adobe.PPKMS";
                         TElPDFSignature signatureX = docPreSigned.Signatures[docPreSigned.AddSignature()];
@@ -331,7 +331,7 @@ namespace Alpha.FirmaDistribuida
                     using (handler = new TElPDFPublicKeySecurityHandler())
                     {
                         docPreSigned.Open(fileStreamPreSigned);
-                        handler.SignatureType = TSBPDFPublicKeySignatureType.pktPKCS7;
+                        handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
                         handler.HashAlgorithm = 28929;
                         handler.CustomName = "Adobe.PPKMS";
                         TElPDFSignature signatureX = docPreSigned.Signatures[docPreSigned.AddSignature()];
@@ -376,7 +376,7 @@ namespace Alpha.FirmaDistribuida
 
             try
             {
-                handler.SignatureType = TSBPDFPublicKeySignatureType.pktPKCS7;
+                handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
 
                 Stream outStream = pdfToSigned;
                 outPdf.CompleteAsyncOperation(outStream, asyncState, handler);
@@ -407,7 +407,7 @@ namespace Alpha.FirmaDistribuida
 
             try
             {
-                handler.SignatureType = TSBPDFPublicKeySignatureType.pktPKCS7;
+                handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
                 var outStream = new FileStream(fullPathPreSignedPdf, FileMode.Open, FileAccess.ReadWrite);
 
                 using (outStream)
