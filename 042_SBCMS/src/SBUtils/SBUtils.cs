@@ -463,6 +463,21 @@ namespace SBUtils
 		}
 
 		/// <summary>
+		/// Hex text in pairs with Separator between them: "0A1B2C" gives "0A 1B 2C".
+		/// </summary>
+		public static string BeautifyBinaryString(string Str, char Separator)
+		{
+			StringBuilder SB = new StringBuilder(Str.Length * 3 / 2);
+			for (int i = 0; i < Str.Length; i += 2)
+			{
+				if (i > 0)
+					SB.Append(Separator);
+				SB.Append(Str, i, Math.Min(2, Str.Length - i));
+			}
+			return SB.ToString();
+		}
+
+		/// <summary>
 		/// Hex text into Buffer; when Buffer is too small, Size is set to the size needed and false
 		/// comes back (false too when S isn't hex).
 		/// </summary>

@@ -29,6 +29,7 @@ namespace SBXMLAdESIntf
         protected   ArrayList /*of TElCustomTSPClient*/ FSigAndRefsTSPClients;
         protected   ArrayList /*of TElCustomTSPClient*/ FArchiveTSPClients;
         protected   bool FIgnoreTimestampFailure;
+        protected   short FSigningCertificatesDigestMethod = 1;
         protected void SetSigningCertificates(TElCustomCertStorage Value)
         {
             // The storage is only referenced, never copied or freed here, so the caller keeps
@@ -365,7 +366,7 @@ namespace SBXMLAdESIntf
             if (FSigningCertificates != null)
             {
                 for (i = 0; i <= FSigningCertificates.Count - 1; i++)
-                    SSP_0.SigningCertificate.AddCertificate(FSigningCertificates.get_Certificates(i), FXAdESVersion);
+                    SSP_0.SigningCertificate.AddCertificate(FSigningCertificates.get_Certificates(i), FSigningCertificatesDigestMethod, FXAdESVersion);
             }
         }
 
@@ -458,6 +459,9 @@ public int Included { get { return FIncluded; } set { FIncluded = value; } }
 public SBTSPClient.TElCustomTSPClient TSPClient { get { return FTSPClient; } set { SetTSPClient(value); } }
 
 public bool IgnoreTimestampFailure { get { return FIgnoreTimestampFailure; } set { FIgnoreTimestampFailure = value; } }
+
+/// <summary>The digest method of the signing certificates' digests (1: SHA-1, 3: SHA-256).</summary>
+public short SigningCertificatesDigestMethod { get { return FSigningCertificatesDigestMethod; } set { FSigningCertificatesDigestMethod = value; } }
 
 /// <summary>
 /// Setting this validates the value against the current XAdESVersion and throws EElXMLAdESError on

@@ -222,6 +222,11 @@ namespace SBXMLSig{
 			SignLicensed();
 		}
 
+		/// <summary>The signature as Sign makes it; Save then computes its value.</summary>
+		public void GenerateSignature(){
+			Sign();
+		}
+
 		/// <summary>What Sign does once the licence is checked.</summary>
 		internal void SignLicensed(){
 			// Each Sign starts from a fresh signature object, so properties set since the last
