@@ -136,6 +136,9 @@ public class TElPDFFileAttachment : TSBDisposableBase
 
 	protected internal short FAssociatedFileRelationship;
 
+	/// <summary>AssociatedFileRelationship codes (the AF relationships of ISO 32000-2, 7.11.3); frtCustom goes with AssociatedFileRelationshipName.</summary>
+	public enum TElPDFFileAttachmentRelType { frtUnspecified, frtSource, frtData, frtAlternative, frtSupplement, frtCustom }
+
 	protected internal String FAssociatedFileRelationshipName;
 	
 	protected internal bool FModified;

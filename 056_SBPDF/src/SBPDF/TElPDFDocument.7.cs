@@ -248,13 +248,16 @@ namespace SBPDF
 
 		/// <summary>
 		/// Writes changed descriptions and names of attachments back to their file specifications;
-		/// true when anything was changed.
+		/// a new attachment first gets its embedded file stream and file specification, listed in the
+		/// catalog's EmbeddedFiles name tree. True when anything was changed.
 		/// </summary>
 		protected internal bool RefreshAttachedFiles()
 		{
 			bool Result = false;
 			foreach (TElPDFFileAttachment a in FAttachedFiles)
 			{
+				if (a.FAttObj == null && a.FDataStream != null)
+					CreateAttachedFileObjects(a);
 				if (!a.FModified || a.FAttObj == null)
 					continue;
 				a.FAttObj.AddString("F", SBUtils.__Global.StringOfBytes(SBPDFCore.__Global.EncodeTextString(a.FFilename)));
@@ -266,6 +269,55 @@ namespace SBPDF
 				Result = true;
 			}
 			return Result || FRemovedAttachedFiles.Count > 0;
+		}
+
+		/// <summary>
+		/// The EmbeddedFile stream (with its Params) and the Filespec of a new attachment, both
+		/// indirect, with AFRelationship from its relationship code (ISO 32000-2, 7.11.3).
+		/// </summary>
+		private void CreateAttachedFileObjects(TElPDFFileAttachment a)
+		{
+			int Num = 0, Gen = 0;
+			a.FStreamObj = new TElPDFStream(FPDFFile) { Dict = new TElPDFDictionary(FPDFFile) { Render = true }, Stream = a.FDataStream.ToArray() };
+			a.FStreamObj.Dict.SetItemByName("Type", new TElPDFName(FPDFFile) { Name = "EmbeddedFile" });
+			if (!string.IsNullOrEmpty(a.FSubType))
+				a.FStreamObj.Dict.SetItemByName("Subtype", new TElPDFName(FPDFFile) { Name = a.FSubType });
+			TElPDFDictionary Params = new TElPDFDictionary(FPDFFile) { Render = true };
+			Params.SetItemByName("Size", new TElPDFReal(FPDFFile) { IntValue = (int)a.FSize });
+			Params.AddString("CheckSum", SBUtils.__Global.StringOfBytes(a.FMD5Checksum));
+			a.FStreamObj.Dict.SetItemByName("Params", Params);
+			CreateIndirectObject(a.FStreamObj, ref Num, ref Gen);
+			a.FAttObj = new TElPDFDictionary(FPDFFile) { Render = true };
+			a.FAttObj.SetItemByName("Type", new TElPDFName(FPDFFile) { Name = "Filespec" });
+			TElPDFDictionary EF = new TElPDFDictionary(FPDFFile) { Render = true };
+			EF.SetItemByName("F", CreateReference(Num, Gen));
+			a.FAttObj.SetItemByName("EF", EF);
+			string[] Relationships = { "Unspecified", "Source", "Data", "Alternative", "Supplement", a.FAssociatedFileRelationshipName };
+			if (a.FAssociatedFileRelationship > 0 && a.FAssociatedFileRelationship < Relationships.Length && !string.IsNullOrEmpty(Relationships[a.FAssociatedFileRelationship]))
+				a.FAttObj.SetItemByName("AFRelationship", new TElPDFName(FPDFFile) { Name = Relationships[a.FAssociatedFileRelationship] });
+			CreateIndirectObject(a.FAttObj, ref Num, ref Gen);
+			TElPDFDictionary Names = GetDocumentNameDictionary();
+			if (Names == null)
+			{
+				Names = new TElPDFDictionary(FPDFFile) { Render = true };
+				GetDocumentCatalog().SetItemByName("Names", Names);
+			}
+			TElPDFDictionary Tree = SBPDFCore.__Global.GetDictionaryObjectFromDictionary(Names, "EmbeddedFiles", false);
+			if (Tree == null)
+			{
+				Tree = new TElPDFDictionary(FPDFFile) { Render = true };
+				Names.SetItemByName("EmbeddedFiles", Tree);
+			}
+			TElPDFArray Leaves = SBPDFCore.__Global.GetArrayObjectFromDictionary(Tree, "Names", false);
+			if (Leaves == null)
+			{
+				Leaves = new TElPDFArray(FPDFFile) { Render = true };
+				Tree.SetItemByName("Names", Leaves);
+			}
+			Leaves.Add(new TElPDFString(FPDFFile) { Str = string.IsNullOrEmpty(a.FObjectName) ? a.FFilename : a.FObjectName });
+			Leaves.Add(CreateReference(Num, Gen));
+			a.FNamesObj = Leaves;
+			a.FModified = true;
 		}
 
 		/// <summary>

@@ -531,7 +531,11 @@ namespace SBX509
 		public TElX509CertificateChain Chain
 		{
 			get { return FChain; }
+			set { FChain = value; }
 		}
+
+		/// <summary>The label of the certificate's object on a PKCS#11 token, when it came from one.</summary>
+		public string PKCS11Label { get; set; }
 
 		public TElPublicKeyMaterial KeyMaterial
 		{

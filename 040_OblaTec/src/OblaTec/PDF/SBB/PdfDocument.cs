@@ -92,7 +92,7 @@ namespace OblaTec.PDF.SBB
             var sourcePageObject = elPDFPageInfo.PageObject;
             for (int i = 0; i < sourcePageObject.Count; i++)
             {
-                var name = sourcePageObject.get_Names(i);
+                var name = sourcePageObject[(long)i];
                 var item = sourcePageObject.GetItemByName(name);
                 // Parent is not copied recursively, since following it would pull in the whole
                 // source page tree.
@@ -116,7 +116,7 @@ namespace OblaTec.PDF.SBB
             // (Kids) gets the reference; this assumes the root node holds the pages directly.
             for (int i = 0; i < cnt; i++)
             {
-                var obj = pages.get_Items(i);
+                var obj = pages[i];
                 if (obj is TElPDFReal real)
                 {
                     real.RealValue++;
@@ -175,10 +175,10 @@ namespace OblaTec.PDF.SBB
                 var d = new TElPDFDictionary(pdf);
                 for (int i = 0; i < dict.Count; i++)
                 {
-                    var name = dict.get_Names(i);
-                    var item = dict.GetItemByName(name);
+                    var key = dict[(long)i];
+                    var item = dict.GetItemByName(key);
 
-                    d.Add(name, MakeCopy(item, pdf, refCaches));
+                    d.Add(key, MakeCopy(item, pdf, refCaches));
                 }
 
                 d.Render = true;
@@ -190,7 +190,7 @@ namespace OblaTec.PDF.SBB
                 var arr = new TElPDFArray(pdf);
                 for (int i = 0; i < arrary.Count; i++)
                 {
-                    var item = arrary.get_Items(i);
+                    var item = arrary[i];
 
                     arr.Add(MakeCopy(item, pdf, refCaches));
                 }
@@ -518,7 +518,7 @@ namespace OblaTec.PDF.SBB
             var names = new List<string>();
             for (int i = 0; i < cnt; ++i)
             {
-                names.Add(docInfo.get_Names(i));
+                names.Add(docInfo[(long)i]);
             }
             foreach (String dicKey in names)
             {

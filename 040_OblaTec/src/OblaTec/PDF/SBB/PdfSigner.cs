@@ -109,8 +109,8 @@ public class PdfSigner : SignerBase
         }
         else if (pageDisplay.Page > 1)
         {
-            sig.WidgetProps.set_PagesToPlaceOn(0, false);
-            sig.WidgetProps.set_PagesToPlaceOn(pageDisplay.Page - 1, true);
+            sig.WidgetProps[0] = false;
+            sig.WidgetProps[pageDisplay.Page - 1] = true;
         }
         sig.WidgetProps.OffsetX = (int)pageDisplay.PosX;
         sig.WidgetProps.OffsetY = (int)pageDisplay.PosY;
@@ -127,7 +127,7 @@ public class PdfSigner : SignerBase
         // the stored format becomes a real line break.
         var signatureText = (pageDisplay.DisplayTextFormat ?? sig.AuthorName)
             .Replace(SignatureTextSubjectPlaceholder, sig.AuthorName)
-            .Replace("\\r\\n", "\r\n");
+            .Replace("\\r\\n", Environment.NewLine);
         // handle timestamp
         var matchTimestampFormat = timestampFormat.Match(signatureText);
         if (matchTimestampFormat.Success)
@@ -182,7 +182,7 @@ public class PdfSigner : SignerBase
                     img.Data = imgData.ToArray();
                 }
             }
-            img.ImageType = TSBPDFImageType.itJPEG;
+            img.ImageType = TSBPDFImageType.pitJPEG;
             sig.WidgetProps.AddImage(img, 2, 2, imgSize, imgSize);
             leftMargin = sig.WidgetProps.Height;
         }
@@ -191,22 +191,22 @@ public class PdfSigner : SignerBase
         // top.
         var lines = signatureText
             .Split(new[] { Environment.NewLine }, StringSplitOptions.None)
-            .Reverse().ToArray();
+            .AsEnumerable().Reverse().ToArray();
         var numText = lines.Length;
         // Centers the text block vertically; e.g. height 60, font 10, 3 lines gives a 15 margin.
         var textMargin = (sig.WidgetProps.Height - (int)(fontSize * numText)) / 2;
         for (int i = 0; i < numText; i++)
         {
             sig.WidgetProps.CustomText.Add(
-                text: lines[i]
-                , x: leftMargin
-                , y: (i * fontSize) + textMargin
-                , fontSize: fontSize
+                Text: lines[i]
+                , X: leftMargin
+                , Y: (i * fontSize) + textMargin
+                , FontSize: fontSize
             );
         }
 
         sig.WidgetProps.AddTrueTypeFont(
-            ttfName: sap.FontName ?? "angsau"
+            fontName: sap.FontName ?? "angsau"
             , text: signatureText.Replace(Environment.NewLine, "")
         );
     }
@@ -325,7 +325,7 @@ public class PdfSigner : SignerBase
         // is not part of the key, so the same label in another partition returns the cached one.
         if (certLabelIndex.ContainsKey(certificateLabel))
         {
-            return localCertStorage.GetCertificates(certLabelIndex[certificateLabel]);
+            return localCertStorage[certLabelIndex[certificateLabel]];
         }
         var x509crt = await GetCertificateAsync(partitionNo, certificateLabel);
         lock (certLabelIndexLock)
@@ -341,7 +341,7 @@ public class PdfSigner : SignerBase
     {
         if (certLabelIndex.ContainsKey(certificateLabel))
         {
-            return localCertStorage.GetCertificates(certLabelIndex[certificateLabel]);
+            return localCertStorage[certLabelIndex[certificateLabel]];
         }
         lock (certLabelIndexLock)
         {
@@ -498,7 +498,7 @@ public class PdfSigner : SignerBase
                 // collect signature chain
                 for (int i = 1; i < signingCertificate.Chain.Count; i++)
                 {
-                    signaturehandler.CustomRevocationInfo.Certificates.Add(signingCertificate.Chain.GetCertificate(i), false);
+                    signaturehandler.CustomRevocationInfo.Certificates.Add(signingCertificate.Chain[i], false);
                 }
                 signaturehandler.AutoCollectRevocationInfo = true;
                 signaturehandler.ForceCompleteChainValidation = true;

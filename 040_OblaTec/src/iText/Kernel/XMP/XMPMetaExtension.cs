@@ -11,7 +11,7 @@ namespace iText.Kernel.XMP
         /// </summary>
         public static void SetPdfAConformanceLevel(this XMPMeta xmpMeta, PdfAConformanceLevel pdfAConformanceLevel)
         {
-            if (pdfAConformanceLevel == PdfAConformanceLevel.None) {
+            if (pdfAConformanceLevel == PdfAConformanceLevel.NONE) {
                 return;
             }
 
