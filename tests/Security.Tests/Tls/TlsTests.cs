@@ -146,13 +146,15 @@ namespace Security.Tests.Tls
 			byte[] pending = null;
 			string got = "";
 			int created = 0;
-			f.OnSend += (o, b, id) => udp.Send(b, b.Length, peer);
+			// a late retransmission may come after the socket is closed: it goes nowhere
+			Action<byte[]> send = b => { try { udp.Send(b, b.Length, peer); } catch (ObjectDisposedException) { } };
+			f.OnSend += (o, b, id) => send(b);
 			f.OnServerCreated += (o, s, id) =>
 			{
 				srv = s;
 				created++;
 				Only(s, ADH_AES128_GCM);
-				s.OnSend += (x, b) => udp.Send(b, b.Length, peer);
+				s.OnSend += (x, b) => send(b);
 				s.OnReceive += (object x, ref byte[] b, int m, out int w) => { w = 0; if (pending != null) { Array.Copy(pending, b, pending.Length); w = pending.Length; pending = null; } };
 				s.OnData += (x, b) => { got += Encoding.ASCII.GetString(b); s.SendText("pong\n"); };
 			};
