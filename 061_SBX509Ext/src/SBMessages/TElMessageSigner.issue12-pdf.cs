@@ -25,6 +25,7 @@ namespace SBMessages
 		protected TSBMessageSignatureType FSignatureType;
 		protected DateTime FSigningTime;
 		protected byte[] FPendingDigest;
+		protected byte[] FSizedInput, FSizedOutput;
 
 		/// <summary>As Sign, over InCount bytes of InBuffer from InStartIndex, into OutBuffer from OutStartIndex.</summary>
 		public int Sign(byte[] InBuffer, int InStartIndex, int InCount, byte[] OutBuffer, int OutStartIndex, ref int OutSize, bool Detached)
@@ -33,11 +34,22 @@ namespace SBMessages
 			TElX509Certificate Certificate = FindSigningCertificate();
 			if (Certificate == null)
 				return __Global.SB_MESSAGE_ERROR_NO_CERTIFICATE;
+			byte[] Input = SBUtils.__Global.CloneArray(InBuffer, InStartIndex, InCount);
 			byte[] Encoded = null;
-			int Result = SignMessage(Certificate, SBUtils.__Global.CloneArray(InBuffer, InStartIndex, InCount), Detached, ref Encoded);
-			if (Result != 0)
-				return Result;
-			return PutOutput(Encoded, ref OutBuffer, OutStartIndex, ref OutSize);
+			// a call that only learnt the size is followed by one with the buffer: it gets the same
+			// message (a second time-stamp may differ in size)
+			if ((FSizedOutput != null) && SBUtils.__Global.CompareContent(FSizedInput, Input))
+				Encoded = FSizedOutput;
+			else
+			{
+				int Result = SignMessage(Certificate, Input, Detached, ref Encoded);
+				if (Result != 0)
+					return Result;
+			}
+			int Put = PutOutput(Encoded, ref OutBuffer, OutStartIndex, ref OutSize);
+			FSizedInput = (Put == __Global.SB_MESSAGE_ERROR_BUFFER_TOO_SMALL) ? Input : null;
+			FSizedOutput = (Put == __Global.SB_MESSAGE_ERROR_BUFFER_TOO_SMALL) ? Encoded : null;
+			return Put;
 		}
 
 		void AddSigningTime(TElPKCS7Attributes Attrs)

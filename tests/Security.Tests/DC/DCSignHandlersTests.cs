@@ -11,7 +11,8 @@ namespace Security.Tests.DC
 	/// <summary>
 	/// J015.2: the DC server's own signing handlers sign a remote hash with a certificate of their
 	/// storage (Sign after its licence check): PKCS#1 over the hash, and a detached PKCS#7 whose
-	/// message digest is the hash; the signing certificate goes back in Keys.
+	/// message digest is the hash, time-stamped by the tree's TSA; the signing certificate goes back
+	/// in Keys.
 	/// </summary>
 	public class DCSignHandlersTests
 	{
@@ -38,15 +39,22 @@ namespace Security.Tests.DC
 			Assert.Contains("CN=Messages-signer", cert.Subject);
 			Assert.True(cert.GetRSAPublicKey().VerifyHash(hash, pkcs1, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
 
-			// the request's parameters: the certificate stays out of the message (copying it in
-			// reads it past issue 4's licence check); openssl gets it with -certfile
-			var pars = new SBDCDef.TElDCPKCS7SignParameters { IncludeCertsToSgnData = false };
+			// the request's parameters: a time-stamp from the tree's TSA (on loopback HTTP); the
+			// certificate stays out of the message (copying it in reads it past issue 4's licence
+			// check), openssl gets it with -certfile
+			var pars = new SBDCDef.TElDCPKCS7SignParameters { IncludeCertsToSgnData = false, Timestamp = true };
 			var input = new TElRelativeDistinguishedName();
 			pars.SaveToRDN(input);
 			var pkcs7 = new SBDCPKCS7.TElDCPKCS7SignOperationHandler { CertStorage = CmsTests.Storage(Pki.Cert("signer")) };
-			File.WriteAllBytes(Pki.FileName("dc.p7s"), pkcs7.SignChecked(hash, sha256, TSBDCRequestedCertificatesOption.rcoSignerOnly, new TElRelativeDistinguishedName(), input, new TElRelativeDistinguishedName(), new TElRelativeDistinguishedName()));
+			SBTSPServer.TElFileTSPServer tsa = TspTests.Authority();
+			using (var host = new LoopbackHttp(r => TspTests.Answer(tsa, r), "application/timestamp-reply"))
+			{
+				pkcs7.OnTSPClientNeeded += (object s, byte[] id, ref SBTSPClient.TElCustomTSPClient c, ref bool ok) => c = new CmsTests.LoopbackTSPClient { Host = host };
+				File.WriteAllBytes(Pki.FileName("dc.p7s"), pkcs7.SignChecked(hash, sha256, TSBDCRequestedCertificatesOption.rcoSignerOnly, new TElRelativeDistinguishedName(), input, new TElRelativeDistinguishedName(), new TElRelativeDistinguishedName()));
+			}
 			File.WriteAllBytes(Pki.FileName("dc.txt"), Content);
 			Assert.Contains("Verification successful", Behind.Run("openssl", "cms -verify -binary -inform DER -in dc.p7s -content dc.txt -certfile signer.pem -CAfile ca.pem -out dc.out"));
+			Assert.Contains("id-smime-aa-timeStampToken", Behind.Run("openssl", "cms -cmsout -print -inform DER -in dc.p7s"));
 		}
 
 		[Fact]

@@ -107,7 +107,7 @@ namespace Security.Tests.X509.Messages
 		/// A TSP client that asks the loopback TSA and reads its reply as the file client does,
 		/// without the token check that starts behind the message verifier's licence check.
 		/// </summary>
-		class LoopbackTSPClient : SBTSPClient.TElCustomTSPClient
+		internal class LoopbackTSPClient : SBTSPClient.TElCustomTSPClient
 		{
 			public LoopbackHttp Host;
 			public byte[] Token;
