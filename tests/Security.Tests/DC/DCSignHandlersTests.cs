@@ -58,11 +58,12 @@ namespace Security.Tests.DC
 		}
 
 		[Fact]
-		public void HandlersRefuseWithoutAPrivateKeyOrAStorage()
+		public void HandlersRefuseWithoutAPrivateKeyOrAStorageOrALicenceKey()
 		{
 			var none = new TElRelativeDistinguishedName();
 			var x509 = new SBDCPKI.TElDCX509SignOperationHandler { CertStorage = CmsTests.Storage(Pki.Cert("signer", false)) };
 			Assert.Contains("No signing certificate", Assert.ThrowsAny<SBDCServer.EElDCServerError>(() => x509.SignChecked(new byte[32], SBConstants.__Global.SB_OID_SHA256, TSBDCRequestedCertificatesOption.rcoSignerOnly, none, none, none, none)).Message);
+			Assert.Throws<SBUtils.EElLicenseError>(() => x509.Sign(new byte[32], SBConstants.__Global.SB_OID_SHA256, TSBDCRequestedCertificatesOption.rcoSignerOnly, none, none, none, none));
 			var pkcs7 = new SBDCPKCS7.TElDCPKCS7SignOperationHandler();
 			Assert.Contains("No signing certificate", Assert.ThrowsAny<SBDCServer.EElDCServerError>(() => pkcs7.SignChecked(new byte[32], SBConstants.__Global.SB_OID_SHA256, TSBDCRequestedCertificatesOption.rcoSignerOnly, none, none, none, none)).Message);
 		}

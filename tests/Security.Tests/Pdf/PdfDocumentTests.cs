@@ -28,6 +28,7 @@ namespace Security.Tests.Pdf
 		[Fact]
 		public void OpenedDocumentListsPagesAttachmentsAndEncryption()
 		{
+			Assert.Throws<SBUtils.EElLicenseError>(() => new TElPDFDocument().Open(PdfSamples.Writable(PdfSamples.OnePage())));
 			string d = PdfSigning.KeyPair();
 			File.WriteAllBytes(Path.Combine(d, "a.txt"), System.Text.Encoding.ASCII.GetBytes("attached text"));
 			File.WriteAllBytes(Path.Combine(d, "in.pdf"), PdfSamples.OnePage());
