@@ -1144,9 +1144,9 @@ namespace SBDataStorage {
 					TempDest = new SBAuthDataStream.TElAuthenticatedDataReadStream(DestStream, FAuthDigestAlgInt, FAuthBlockSize, FAuthHashSize, Location, MACKey, Offset / FAuthBlockSize, null);
 					result = TempDest;
 					IsChunkedInput = true;
-					if (FAuthDigestLocation == TSBDSDigestLocation.dlEmbedded) {
+					if (FAuthDigestLocation == TSBDSDigestLocation.dlEmbedded && Count > 0) {
 						// The same widening to stored-block units as in ReadBlock, applied to the
-						// decrypting stream's own offset and count.
+						// decrypting stream's own offset and count (a whole-object read, Count 0, stays so).
 						Count = ((Count - 1) / FAuthBlockSize + 1) * (FAuthBlockSize + FAuthHashSize);
 						Offset = (Offset / FAuthBlockSize) * (FAuthBlockSize + FAuthHashSize);
 					}

@@ -68,6 +68,7 @@ namespace Security.Tests.Storage
 		// (security info, per-block digests) and checked on read; the identity data cipher and
 		// plain key protection stand in for the certificate and key ciphers, which sit behind licence checks
 		[Theory]
+		[InlineData(TSBDSDigestLocation.dlEmbedded)]
 		[InlineData(TSBDSDigestLocation.dlAppended)]
 		[InlineData(TSBDSDigestLocation.dlLocal)]
 		public void Security_handler_protects_on_write_and_verifies_on_read(TSBDSDigestLocation Location)
