@@ -44,7 +44,8 @@ namespace Security.Tests.Storage
 				try { using (new TcpClient("127.0.0.1", Port)) return; }
 				catch (SocketException) { System.Threading.Thread.Sleep(50); }
 			}
-			throw new Exception("lighttpd did not start: " + File.ReadAllText(Path.Combine(Dir, "error.log")));
+			Dispose();
+			throw new Exception("lighttpd did not start");
 		}
 
 		public void Dispose()
