@@ -216,7 +216,7 @@ namespace SBPGPSSH
 						FreeAndNil(ref Stream);
 						MemStream = null;
 					}
-					TElHashFunction H = new TElHashFunction(HashAlg, null);
+					TElHashFunction H = new TElHashFunction(HashAlg, (SBCryptoProv.TElCustomCryptoProvider)null);
 					H.Update(Hash, 0, Hash == null ? 0 : Hash.Length);
 					bool Valid = PGPKey.Verify(H, PGPSig);
 					if (!Valid)
@@ -375,7 +375,7 @@ namespace SBPGPSSH
 			{
 				// Always SHA-1, matching what ServerValidateClientSignature uses on the other
 				// side.
-				TElHashFunction H = new TElHashFunction(HashAlgorithmSHA1, null);
+				TElHashFunction H = new TElHashFunction(HashAlgorithmSHA1, (SBCryptoProv.TElCustomCryptoProvider)null);
 				H.Update(aHash, 0, aHash == null ? 0 : aHash.Length);
 
 				TElPGPSignature PGPSig = new TElPGPSignature();
@@ -450,7 +450,7 @@ namespace SBPGPSSH
 	
 				// The client signature is always checked with SHA-1 over the session hash,
 				// whatever the key algorithm.
-				TElHashFunction H = new TElHashFunction(HashAlgorithmSHA1, null);
+				TElHashFunction H = new TElHashFunction(HashAlgorithmSHA1, (SBCryptoProv.TElCustomCryptoProvider)null);
 				H.Update(Hash, 0, Hash == null ? 0 : Hash.Length);
 				if (PGPKey != null && PGPSig != null && PGPKey.Verify(H, PGPSig))
 				{

@@ -167,5 +167,39 @@ namespace SBPGPKeys
 			FKey = null;
 			base.Destroy();
 		}
+	
+
+		/// <summary>
+		/// Whether Signature, made by this key, signs what Hash was fed with; Hash is finished.
+		/// RSA and DSA keys.
+		/// </summary>
+		public bool Verify(SBHashFunction.TElHashFunction Hash, TElPGPSignature Signature)
+		{
+			PgpSignature S = Signature.Signature;
+			if (S.KeyId != Key.KeyId)
+				return false;
+			byte[] D = TElPGPSignature.Digest(Hash, S.GetSignatureTrailer());
+			byte[] Sig = S.GetSignature();
+			try
+			{
+				if (Key.GetKey() is RsaKeyParameters)
+				{
+					Org.BouncyCastle.Crypto.Encodings.Pkcs1Encoding E = new Org.BouncyCastle.Crypto.Encodings.Pkcs1Encoding(new Org.BouncyCastle.Crypto.Engines.RsaBlindedEngine());
+					E.Init(false, Key.GetKey());
+					return SBUtils.__Global.CompareContent(E.ProcessBlock(Sig, 0, Sig.Length), TElPGPSignature.DigestInfo((int)S.HashAlgorithm, D));
+				}
+				if (Key.GetKey() is DsaPublicKeyParameters)
+				{
+					Org.BouncyCastle.Asn1.Asn1Sequence RS = Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(Sig);
+					Org.BouncyCastle.Crypto.Signers.DsaSigner V = new Org.BouncyCastle.Crypto.Signers.DsaSigner();
+					V.Init(false, Key.GetKey());
+					return V.VerifySignature(D, Org.BouncyCastle.Asn1.DerInteger.GetInstance(RS[0]).Value, Org.BouncyCastle.Asn1.DerInteger.GetInstance(RS[1]).Value);
+				}
+			}
+			catch (Org.BouncyCastle.Crypto.InvalidCipherTextException)
+			{
+			}
+			return false;
+		}
 	}
 }

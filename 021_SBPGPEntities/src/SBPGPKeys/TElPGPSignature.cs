@@ -102,5 +102,32 @@ namespace SBPGPKeys
 		{
 			return FSubpackets[Index];
 		}
+	
+
+		/// <summary>
+		/// The digest a v4 signature signs: Hash (fed with the signed data) continued with the
+		/// signature's trailer (RFC 4880, 5.2.4) and finished.
+		/// </summary>
+		internal static byte[] Digest(SBHashFunction.TElHashFunction Hash, byte[] Trailer)
+		{
+			Hash.Update(Trailer, 0, Trailer.Length);
+			return Hash.Finish();
+		}
+
+		/// <summary>The OpenPGP number of an SB digest algorithm, or -1.</summary>
+		internal static int PGPHashAlgorithm(int Algorithm)
+		{
+			for (int i = 1; i <= 11; i++)
+				if (SBPGPUtils.__Global.TranslateMDAlgorithmFromPGP(i) == Algorithm)
+					return i;
+			return -1;
+		}
+
+		/// <summary>The DER DigestInfo of Digest under the OpenPGP hash algorithm (PKCS #1 v1.5 signatures).</summary>
+		internal static byte[] DigestInfo(int PGPHash, byte[] Digest)
+		{
+			string Oid = Org.BouncyCastle.Security.DigestUtilities.GetObjectIdentifier(PgpUtilities.GetDigestName((HashAlgorithmTag)PGPHash)).Id;
+			return new Org.BouncyCastle.Asn1.X509.DigestInfo(new Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier(new Org.BouncyCastle.Asn1.DerObjectIdentifier(Oid), Org.BouncyCastle.Asn1.DerNull.Instance), Digest).GetDerEncoded();
+		}
 	}
 }

@@ -83,6 +83,42 @@ namespace Security.Tests.Pgp
 			Assert.Contains("bob@example.org", Listed);
 		}
 
+		static SBHashFunction.TElHashFunction Hashed(int PGPHash, byte[] Data)
+		{
+			SBHashFunction.TElHashFunction H = new SBHashFunction.TElHashFunction(SBPGPUtils.__Global.TranslateMDAlgorithmFromPGP(PGPHash), (SBCryptoProv.TElCustomCryptoProvider)null);
+			H.Update(Data, 0, Data.Length);
+			return H;
+		}
+
+		/// <summary>
+		/// 059's signatures over a hash the caller fed (SSH's exchange hash): made by the RSA and
+		/// the DSA key, checked by gpg; gpg's own signature checked by the public key.
+		/// </summary>
+		[Fact]
+		public void SignaturesOverAFedHashAreMadeForGpgAndGpgsAreVerified()
+		{
+			TElPGPKeyring Ring = new TElPGPKeyring();
+			Ring.Load(GpgKeys.Stream(GpgKeys.RsaPublic + GpgKeys.DsaPublic), GpgKeys.Stream(GpgKeys.RsaSecret + GpgKeys.DsaSecret), true);
+			Ring.SecretKeys[0].Passphrase = GpgKeys.Passphrase;
+			byte[] Data = Encoding.ASCII.GetBytes("exchange hash stand-in");
+			File.WriteAllBytes(Path.Combine(GpgKeys.Home, "data.bin"), Data);
+			for (int i = 0; i < 2; i++)
+			{
+				TElPGPSignature Sig = new TElPGPSignature();
+				Ring.SecretKeys[i].Sign(Hashed(8, Data), Sig, 0);
+				Assert.True(Ring.PublicKeys[i].Verify(Hashed(8, Data), Sig));
+				Assert.False(Ring.PublicKeys[i].Verify(Hashed(8, new byte[] { 1 }), Sig));
+				Assert.False(Ring.PublicKeys[1 - i].Verify(Hashed(8, Data), Sig));
+				using (FileStream F = File.Create(Path.Combine(GpgKeys.Home, "data.sig")))
+					Sig.SaveToStream(F);
+				GpgKeys.Gpg(GpgKeys.Home, null, "--verify", Path.Combine(GpgKeys.Home, "data.sig"), Path.Combine(GpgKeys.Home, "data.bin"));
+			}
+			TElPGPSignature Gpgs = new TElPGPSignature();
+			Gpgs.LoadFromStream(GpgKeys.Stream(GpgKeys.Gpg(GpgKeys.Home, null, "--passphrase", GpgKeys.Passphrase, "--armor", "--local-user", "alice@example.org", "--detach-sign", "--output", "-", Path.Combine(GpgKeys.Home, "data.bin"))));
+			Assert.True(Ring.PublicKeys[0].Verify(Hashed(Gpgs.HashAlgorithm, Data), Gpgs));
+			Assert.False(Ring.PublicKeys[0].Verify(Hashed(Gpgs.HashAlgorithm, new byte[] { 1 }), Gpgs));
+		}
+
 		[Fact]
 		public void KeyIDsPrintInFullOrShort()
 		{
