@@ -93,14 +93,24 @@ namespace Security.Tests.Pgp
 				if (!P.WaitForExit(60000))
 				{
 					P.Kill();
+					StopAgent(Home);
 					throw new TimeoutException("gpg " + string.Join(" ", Args) + " did not end");
 				}
 				O.Join(5000);
 				T.Join(5000);
+				StopAgent(Home);
 				if (P.ExitCode != 0)
 					throw new InvalidOperationException("gpg " + string.Join(" ", Args) + " failed: " + Err);
 				return Out;
 			}
+		}
+
+		/// <summary>Stops the agent gpg started for the home (the next gpg call starts it again), so none outlives a call.</summary>
+		static void StopAgent(string Home)
+		{
+			using (Process P = Process.Start(new ProcessStartInfo("gpgconf", "--homedir \"" + Home + "\" --kill gpg-agent") { UseShellExecute = false }))
+				if (!P.WaitForExit(10000))
+					P.Kill();
 		}
 
 		public static MemoryStream Stream(string Text)
