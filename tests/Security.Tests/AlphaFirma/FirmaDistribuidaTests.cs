@@ -59,6 +59,39 @@ namespace Security.Tests.AlphaFirma
 			Assert.Contains("(Motivo: Aprobado)Tj", text);
 		}
 
+		/// <summary>
+		/// signInitiateAsyncOperation's steps past the document's checks (Open, and the Close that
+		/// InitiateAsyncOperation runs): its handler settings and widget, then the async state.
+		/// </summary>
+		[Fact]
+		public void InitiatedSigningGivesAStateForTheServer()
+		{
+			var stream = PdfSamples.Writable(PdfSamples.OnePage());
+			var doc = PdfSigning.Open(stream);
+			var handler = new TElPDFPublicKeySecurityHandler { SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1, HashAlgorithm = 28929, CustomName = "Adobe.PPKMS" };
+			TElPDFSignature sig = doc.Signatures[doc.AddSignature()];
+			sig.SignatureType = 1;
+			sig.Handler = handler;
+			var widget = new Widget { Visible = true, X = 40, Y = 40, Width = 200, Height = 80, Header = "Firma", Reason = new Reason("Motivo:", "Aprobado", 5, 10, 8) };
+			typeof(DistributeSign).GetMethod("configurarFormatoFirma", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { sig, widget });
+			doc.FAsyncMode = true;
+			doc.FAsyncSignMethod = SBDC.TSBDCAsyncSignMethod.asmPKCS1;
+			doc.FAsyncUserData = new byte[0];
+			doc.CloseDocument(true);
+			SBDC.TElDCAsyncState state = doc.FAsyncState;
+
+			var xml = new MemoryStream();
+			state.SaveToStream(xml, SBDCXMLEnc.__Global.DCXMLEncoding());
+			var back = new SBDC.TElDCAsyncState();
+			back.LoadFromStream(new MemoryStream(xml.ToArray()), SBDCXMLEnc.__Global.DCXMLEncoding());
+			// a PKCS#1 signing request that the DC server answers
+			Assert.True(back.SubtypePresent("pkcs1sig"));
+			// the pre-signed document keeps its place for the signature and draws the widget
+			string pdf = System.Text.Encoding.GetEncoding(28591).GetString(stream.ToArray());
+			Assert.Contains("/ByteRange", pdf);
+			Assert.Contains("/Subtype /Widget", pdf.Replace("/Subtype/Widget", "/Subtype /Widget"));
+		}
+
 		[Fact]
 		public void EntriesRefuseWithoutALicenceKey()
 		{
