@@ -41,9 +41,18 @@ namespace SBSSHCommon {
 	/// Echo holds one flag per entry in Prompts, by index. The handler adds one answer to Responses
 	/// per prompt in the same order.
 	/// </summary>
+	public delegate void TSSHAuthenticationStartEvent(System.Object Sender, int SupportedAuths);
+
+	public delegate void TSSHAuthenticationAttemptEvent(System.Object Sender, int AuthType, System.Object AuthParam);
+
 	public delegate void TSSHAuthenticationKeyboardEvent(System.Object Sender, TElStringList Prompts, bool[] Echo, TElStringList Responses);
 
 	public delegate void TSSHChannelCloseEvent(System.Object Sender,TSSHCloseType CloseType);
+
+	/// <summary>
+	/// The peer will send no more data on the channel; the handler may set CloseChannel.
+	/// </summary>
+	public delegate void TSSHEOFEvent(System.Object Sender, ref bool CloseChannel);
 
 	public delegate void TTunnelEvent(System.Object Sender,TElSSHTunnelConnection TunnelConnection);
 
