@@ -26,7 +26,7 @@ namespace SBSimpleSftp
 	public partial class TElSimpleSFTPClient
 	{
 		protected TElSocket FSocket;
-		protected TElSimpleSFTPEngine FSSHClient;
+		protected TElSimpleSFTPEngine FSSHClient, FLastClose;
 		protected TElSSHClientTunnelList FTunnelList;
 		protected TElSubsystemSSHTunnel FTunnel;
 		protected TElSftpClient FSftpClient;
@@ -114,7 +114,7 @@ namespace SBSimpleSftp
 			var Client = new TElSimpleSFTPEngine { Owner = this, UserName = Username, Password = Password, KeyStorage = KeyStorage, SoftwareName = SoftwareName, AuthenticationTypes = AuthenticationTypes };
 			foreach (TElSSHAuthHandler H in FAuthHandlers)
 				Client.AddAuthHandler(H);
-			FSSHClient = Client;
+			FSSHClient = FLastClose = Client;
 			Client.OnSend += (S, Buffer) =>
 			{
 				int Pos = 0, Written = 0;
@@ -529,7 +529,8 @@ namespace SBSimpleSftp
 		public TSBSSHAuthOrder SSHAuthOrder { get; set; }
 		public TElSSHCustomKeyStorage KeyStorage { get; set; }
 		public int LastSyncError => FLastSyncError;
-		public int ServerCloseReason => FSSHClient?.ServerCloseReason ?? 0;
+		/// <summary>Why the server closed the connection: its DISCONNECT text, else the reason code.</summary>
+		public string ServerCloseReason => FLastClose == null || FLastClose.ServerCloseDescription != "" || FLastClose.ServerCloseReason == 0 ? FLastClose?.ServerCloseDescription ?? "" : FLastClose.ServerCloseReason.ToString();
 		public string ServerSoftwareName => FSSHClient?.ServerSoftwareName ?? "";
 		public int Version => FSftpClient?.Version ?? 0;
 		public short Versions { get; set; } = 8;

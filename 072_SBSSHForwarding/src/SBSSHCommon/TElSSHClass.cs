@@ -51,6 +51,7 @@ namespace SBSSHCommon
 		protected internal TSSH2Params FSSH2Params = new TSSH2Params();
 		protected internal ArrayList FAuthHandlers = new ArrayList();
 		protected int FCloseReason;
+		protected string FCloseDescription = "";
 		protected bool FDisposed;
 
 		public const int SSH_MSG_DISCONNECT = 1, SSH_MSG_IGNORE = 2, SSH_MSG_UNIMPLEMENTED = 3, SSH_MSG_DEBUG = 4,
@@ -554,6 +555,7 @@ namespace SBSSHCommon
 					{
 						var R = new TElSSHMessageReader(Payload, 1);
 						FCloseReason = (int)R.UInt32();
+						FCloseDescription = R.String();
 						DoCloseConnection();
 						return;
 					}
@@ -655,6 +657,8 @@ namespace SBSSHCommon
 		public string SoftwareName { get => FSoftwareName; set => FSoftwareName = value; }
 		public string ServerSoftwareName => FRemoteSoftwareName;
 		public int ServerCloseReason => FCloseReason;
+		/// <summary>The text of the server's DISCONNECT message.</summary>
+		public string ServerCloseDescription => FCloseDescription;
 		public TElSSHCustomKeyStorage KeyStorage { get => FKeyStorage; set => FKeyStorage = value; }
 		public TElSSHTunnelList TunnelList { get => FTunnelList; set { FTunnelList = value; if (value != null) value.SSHClass = this; } }
 		public string KexAlgorithm => FKexAlgorithm;
