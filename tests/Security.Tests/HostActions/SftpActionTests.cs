@@ -1,0 +1,83 @@
+using System.IO;
+using System.Reflection;
+using RentaRel.CustomActionApi.Host;
+using RentaRel.CustomActionApi.Interop;
+using RentaRel.SFTP;
+using SBSSHKeyStorage;
+using Security.Tests.Ssh;
+using Xunit;
+
+namespace Security.Tests.HostActions
+{
+	/// <summary>
+	/// Part 079's SFTP actions run by the stand-in host against a test-owned sshd: the connection
+	/// they share is opened past the SFTP client's licence check, and SFTPConnect shows the check refusing.
+	/// </summary>
+	public class SftpActionTests
+	{
+		readonly ActionHost Host = new ActionHost();
+
+		class OpenedClient : SBSimpleSftp.TElSimpleSFTPClient
+		{
+			public void Start() => InternalOpen();
+		}
+
+		bool Run(ICustomAction Action, params string[] Properties)
+		{
+			var store = new PropertyStore();
+			foreach (var p in Properties)
+				store.SetText(p.Substring(0, p.IndexOf('=')), p.Substring(p.IndexOf('=') + 1));
+			return Host.Run(Action, store);
+		}
+
+		[Fact]
+		public void ConnectIsRefusedWithoutALicenceKey()
+		{
+			Assert.False(Run(new SFTPConnect(), "ConnectionName=build", "Hostname=127.0.0.1", "Port=22", "Username=user", "Token=", "PrivateKeyFile=", "PrivateToken=",
+				"ServerPublicKey=", "SocketTimeout=5000", "MaintainTimestamp=false", "AutoAdjustCiphers=true", "CompressionLevel=6", "ForceCompression=false",
+				"DisableCompression=false", "ForceSFTP4OrHigher=false", "AllowSFTPProtocol1=false", "AllowSFTPProtocol2=false", "AllowSFTPProtocol3=false",
+				"AllowSFTPProtocol4=false", "AllowSFTPProtocol5=false", "AllowSFTPProtocol6=false", "KeepAlive=false", "KeepAlivePeriod=0", "CachePublicKey=false"));
+			Assert.Contains(Host.Log, l => l.Contains("Failed to connect to remote server.") && l.Contains("licence"));
+			// the connection is registered under its name at design time all the same
+			Assert.NotNull(Host.AquireProjectObject("build", "SFTP"));
+		}
+
+		[Fact]
+		public void ActionsUploadRenameListAndReadTheHomeDirectory()
+		{
+			using (var Server = new Sshd())
+			{
+				var client = new OpenedClient { Address = "127.0.0.1", Port = Server.Port, Username = Server.User, KeyStorage = Keys.Of(Server.UserKey()), SocketTimeout = 20000 };
+				client.OnKeyValidate += (object o, TElSSHKey k, ref bool v) => v = true;
+				client.Start();
+				var connection = new FBSFTPObject("build");
+				typeof(FBSFTPObject).GetField("_sFTPClient", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(connection, client);
+				Host.RegisterObject(connection);
+				try
+				{
+					string remote = Server.Dir + "/remote", local = Sshd.Temp("sftp-actions");
+					Directory.CreateDirectory(remote);
+					File.WriteAllText(local + "/a.txt", "hello");
+					// J079.2
+					Assert.True(Run(new SFTPUploadFile(), "ConnectionName=build", "TryReconnect=false", "SourceFile=" + local + "/a.txt", "DestinationFile=" + remote + "/a.txt", "UploadMode=0"));
+					Assert.Equal("hello", File.ReadAllText(remote + "/a.txt"));
+					// J079.3
+					Assert.True(Run(new SFTPRenameFile(), "ConnectionName=build", "TryReconnect=false", "OldRemoteFile=" + remote + "/a.txt", "NewRemoteFile=" + remote + "/b.txt"));
+					Assert.True(File.Exists(remote + "/b.txt"));
+					Assert.True(Run(new SFTPListDirectory(), "ConnectionName=build", "TryReconnect=false", "RemotePath=" + remote, "RemoteMask=*.txt", "CaseSensitive=false",
+						"IncludeFiles=true", "IncludeDirectories=false", "SuppressParentDirectories=true", "LongFilenames=false", "LogListingToVariable=LIST"));
+					Assert.Equal("b.txt", ((string)Host.Variables["LIST"]).Trim());
+					// J079.4
+					Assert.True(Run(new SFTPGetHomeDirectory(), "ConnectionName=build", "TryReconnect=false", "Username=" + Server.User, "UseLongPath=false", "HomeDirPath=HOME"));
+					Assert.StartsWith("/", (string)Host.Variables["HOME"]);
+					// a missing file fails the step with the library's reason
+					Assert.False(Run(new SFTPRenameFile(), "ConnectionName=build", "TryReconnect=false", "OldRemoteFile=" + remote + "/none", "NewRemoteFile=" + remote + "/c.txt"));
+				}
+				finally
+				{
+					connection.Dispose();
+				}
+			}
+		}
+	}
+}
