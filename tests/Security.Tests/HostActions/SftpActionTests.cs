@@ -43,7 +43,7 @@ namespace Security.Tests.HostActions
 		}
 
 		[Fact]
-		public void ActionsUploadRenameListAndReadTheHomeDirectory()
+		public void ActionsUploadRenameListReadTheHomeDirectoryAndDisconnect()
 		{
 			using (var Server = new Sshd())
 			{
@@ -72,6 +72,10 @@ namespace Security.Tests.HostActions
 					Assert.StartsWith("/", (string)Host.Variables["HOME"]);
 					// a missing file fails the step with the library's reason
 					Assert.False(Run(new SFTPRenameFile(), "ConnectionName=build", "TryReconnect=false", "OldRemoteFile=" + remote + "/none", "NewRemoteFile=" + remote + "/c.txt"));
+					// J079.1
+					Assert.True(Run(new SFTPCheckIfConnected(), "ConnectionName=build", "TryReconnect=false", "ReconnectIfNotConnected=false"));
+					Assert.True(Run(new SFTPDisconnect(), "ConnectionName=build", "TryReconnect=false"));
+					Assert.False(Run(new SFTPCheckIfConnected(), "ConnectionName=build", "TryReconnect=false", "ReconnectIfNotConnected=false"));
 				}
 				finally
 				{
