@@ -14,7 +14,6 @@ namespace SBLDAPSKeyserverClient
     using SBLDAPSCore;
     using SBLDAPSClient;
     using SBPGPUtils;
-    using SBX509Utils;
 
     /// <summary>
     /// Exception class associated with 

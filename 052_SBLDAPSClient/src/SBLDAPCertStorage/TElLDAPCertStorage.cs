@@ -187,7 +187,7 @@ namespace SBLDAPCertStorage
         }
 
         [EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        public override TElX509Certificate GetCertificates(int Index)
+        protected override TElX509Certificate GetCertificates(int Index)
         {
             this.LoadFromLDAP();
 

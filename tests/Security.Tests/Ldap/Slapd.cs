@@ -64,8 +64,9 @@ namespace Security.Tests.Ldap
 		static void Run(string File_, string Args)
 		{
 			var P = Process.Start(new ProcessStartInfo(File_, Args) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
+			if (!P.WaitForExit(30000))
+				P.Kill();
 			string Err = P.StandardError.ReadToEnd();
-			P.WaitForExit();
 			if (P.ExitCode != 0)
 				throw new InvalidOperationException(File_ + " failed: " + Err);
 		}
