@@ -274,30 +274,30 @@ namespace SBLDAPSKeyserverClient
 
             try
             {
-                SearchResult = Search("", TSBLDAPScope.lsbssBaseObject, "", new [] { "namingContexts" }, false);
+                SearchResult = Search("", TSBLDAPScope.scBase, "", new [] { "namingContexts" }, false);
 
                 if (SearchResult != null && SearchResult.Count > 0)
                 {
-                    NamingContexts = (SearchResult.get_Messages(0) as TElLDAPSearchEntryMessage).get_ByType("namingContexts");
+                    NamingContexts = (SearchResult[0] as TElLDAPSearchEntryMessage).get_ByType("namingContexts");
                     if (NamingContexts.Count > 0)
                     {
                         for (I = 0; I <= NamingContexts.Count - 1; I++)
                         {
                             try
                             {
-                                ActualSearchResult = Search("cn=pgpServerInfo," + NamingContexts.get_Values(I).ToString(), TSBLDAPScope.lsbssBaseObject, "", new [] { "pgpBaseKeySpaceDN", "pgpVersion", "pgpSoftware" }, false);
+                                ActualSearchResult = Search("cn=pgpServerInfo," + NamingContexts[I].ToString(), TSBLDAPScope.scBase, "", new [] { "pgpBaseKeySpaceDN", "pgpVersion", "pgpSoftware" }, false);
 
                                 if (ActualSearchResult != null && ActualSearchResult.Count > 0)
                                 {
-                                    Attr = (ActualSearchResult.get_Messages(0) as TElLDAPSearchEntryMessage).get_ByType("pgpBaseKeySpaceDN");
+                                    Attr = (ActualSearchResult[0] as TElLDAPSearchEntryMessage).get_ByType("pgpBaseKeySpaceDN");
                                     if (Attr.Count > 0)
-                                        FBaseKeyspaceDN = Attr.get_Values(0).ToString();
-                                    Attr = (ActualSearchResult.get_Messages(0) as TElLDAPSearchEntryMessage).get_ByType("pgpVersion");
+                                        FBaseKeyspaceDN = Attr[0].ToString();
+                                    Attr = (ActualSearchResult[0] as TElLDAPSearchEntryMessage).get_ByType("pgpVersion");
                                     if (Attr.Count > 0)
-                                        FServerSoftwareVersion = Attr.get_Values(0).ToString();
-                                    Attr = (ActualSearchResult.get_Messages(0) as TElLDAPSearchEntryMessage).get_ByType("pgpSoftware");
+                                        FServerSoftwareVersion = Attr[0].ToString();
+                                    Attr = (ActualSearchResult[0] as TElLDAPSearchEntryMessage).get_ByType("pgpSoftware");
                                     if (Attr.Count > 0)
-                                        FServerSoftwareName = Attr.get_Values(0).ToString();
+                                        FServerSoftwareName = Attr[0].ToString();
                                 }
                             }
                             catch (EElLDAPSClientError E)
@@ -321,19 +321,19 @@ namespace SBLDAPSKeyserverClient
                 {
                     try
                     {
-                        ActualSearchResult = Search("cn=pgpServerInfo", TSBLDAPScope.lsbssBaseObject, "", new [] { "baseKeySpaceDN", "version", "software" }, false);
+                        ActualSearchResult = Search("cn=pgpServerInfo", TSBLDAPScope.scBase, "", new [] { "baseKeySpaceDN", "version", "software" }, false);
                         if (ActualSearchResult != null && ActualSearchResult.Count > 0)
                         {
-                            Attr = (ActualSearchResult.get_Messages(0) as TElLDAPSearchEntryMessage).get_ByType("baseKeySpaceDN");
+                            Attr = (ActualSearchResult[0] as TElLDAPSearchEntryMessage).get_ByType("baseKeySpaceDN");
                             if (Attr.Count > 0)
-                                FBaseKeyspaceDN = Attr.get_Values(0).ToString();
-                            Attr = (ActualSearchResult.get_Messages(0) as TElLDAPSearchEntryMessage).get_ByType("version");
+                                FBaseKeyspaceDN = Attr[0].ToString();
+                            Attr = (ActualSearchResult[0] as TElLDAPSearchEntryMessage).get_ByType("version");
                             if (Attr.Count > 0)
                             {
-                                FServerSoftwareVersion = Attr.get_Values(0).ToString();
+                                FServerSoftwareVersion = Attr[0].ToString();
                                 try 
                                 {
-                                    if (SBStrUtils.__Global.StrToInt(Attr.get_Values(0).ToString()) > 0)
+                                    if (SBStrUtils.__Global.StrToInt(Attr[0].ToString()) > 0)
                                         FPGPKeyStr = "pgpKeyV2";
                                 }
                                 catch (Exception E)
@@ -344,9 +344,9 @@ namespace SBLDAPSKeyserverClient
 	                                }
                                 }
                             }
-                            Attr = (ActualSearchResult.get_Messages(0) as TElLDAPSearchEntryMessage).get_ByType("software");
+                            Attr = (ActualSearchResult[0] as TElLDAPSearchEntryMessage).get_ByType("software");
                             if (Attr.Count > 0)
-                                FServerSoftwareName = Attr.get_Values(0).ToString();
+                                FServerSoftwareName = Attr[0].ToString();
 
                         }
                     }
@@ -406,7 +406,7 @@ namespace SBLDAPSKeyserverClient
                 {
                     try
                     {
-                        SearchResult = Search(FBaseKeyspaceDN, TSBLDAPScope.lsbssWholeSubtree, FilterStr, new [] { FPGPKeyStr }, false);
+                        SearchResult = Search(FBaseKeyspaceDN, TSBLDAPScope.scSubTree, FilterStr, new [] { FPGPKeyStr }, false);
 
                         if (SearchResult != null && SearchResult.Count > 0)
                         {
@@ -414,7 +414,7 @@ namespace SBLDAPSKeyserverClient
                             {
                                 try
                                 {
-                                    Buf = ((SearchResult.get_Messages(I) as TElLDAPSearchEntryMessage).get_ByType(FPGPKeyStr).get_Values(0).Value);
+                                    Buf = ((SearchResult[I] as TElLDAPSearchEntryMessage).get_ByType(FPGPKeyStr)[0].Value);
                                     S = new MemoryStream(Buf);
                                     Keyring2.Load(S, null, false);
                                 }
@@ -726,8 +726,8 @@ namespace SBLDAPSKeyserverClient
             try
             {
                 NeedAdd = false;
-                AddAttrs = BuildAttrs(Key, TSBLDAPModifyOperation.locAdd);
-                ModAttrs = BuildAttrs(Key, TSBLDAPModifyOperation.locReplace);
+                AddAttrs = BuildAttrs(Key, TSBLDAPModifyOperation.moAdd);
+                ModAttrs = BuildAttrs(Key, TSBLDAPModifyOperation.moReplace);
                 KeyID = ((TElPGPCustomPublicKey)Key).KeyID();
 
                 ObjectDN = "pgpCertID=" + SBPGPUtils.__Global.KeyID2Str(KeyID, false) + "," + FBaseKeyspaceDN;
