@@ -31,7 +31,7 @@ namespace Security.Tests.Http
 		{
 			var l = new TcpListener(IPAddress.Loopback, Port);
 			l.Start();
-			var certs = Ssl ? TlsPeers.ServerCertificate(CertDir, "rsa") : null;
+			var certs = Ssl && CertDir != null ? TlsPeers.ServerCertificate(CertDir, "rsa") : null;
 			new Thread(() =>
 			{
 				while (true)
@@ -41,6 +41,8 @@ namespace Security.Tests.Http
 					var h = new TElHTTPSServer();
 					h.SSLMode = Ssl;
 					h.CertStorage = certs;
+					if (Ssl && certs == null)
+						TlsPeers.Only(h.SSLServer, TlsPeers.ADH_AES128_GCM);
 					h.OnSend += (o, b) => { try { sock.Send(b); } catch (SocketException) { } };
 					h.OnReceive += (object o, ref byte[] b, int m, out int w) => { try { w = sock.Receive(b, 0, m, SocketFlags.None); } catch (SocketException) { w = 0; } };
 					var body = new MemoryStream();
@@ -114,6 +116,41 @@ namespace Security.Tests.Http
 			finally
 			{
 				l.Stop();
+				t.Stop();
+			}
+		}
+
+		/// <summary>The HTTP client with an anonymous suite (a certified server stops at the certificate licence check).</summary>
+		class AnonymousTlsClient : TElHTTPSClient
+		{
+			protected internal override TElSSLClient CreateSSLClient()
+			{
+				var c = base.CreateSSLClient();
+				TlsPeers.Only(c, TlsPeers.ADH_AES128_GCM);
+				return c;
+			}
+		}
+
+		[Fact]
+		public void HttpsClientRunsOverTheTlsClient()
+		{
+			int anonPort = Loopback.FreePort(), certPort = Loopback.FreePort();
+			var a = Serve(anonPort, true, null);
+			var t = Serve(certPort, true, Behind.TempDir());
+			try
+			{
+				var c = new AnonymousTlsClient();
+				c.OutputStream = new MemoryStream();
+				Assert.Equal(200, c.Post("https://127.0.0.1:" + anonPort + "/tls", "over tls"));
+				Assert.Equal("hmPost /tls  over tls", Encoding.UTF8.GetString(((MemoryStream)c.OutputStream).ToArray()));
+				c.OutputStream = new MemoryStream();
+				Assert.Equal(200, c.Get("https://127.0.0.1:" + anonPort + "/again"));
+				Assert.Equal("hmGet /again  ", Encoding.UTF8.GetString(((MemoryStream)c.OutputStream).ToArray()));
+				Assert.Throws<EElLicenseError>(() => new TElHTTPSClient().Get("https://127.0.0.1:" + certPort + "/"));
+			}
+			finally
+			{
+				a.Stop();
 				t.Stop();
 			}
 		}
