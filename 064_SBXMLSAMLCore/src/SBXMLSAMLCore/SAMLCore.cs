@@ -8,6 +8,12 @@ namespace SBXMLSAMLCore
 	
 	public class __Global
 	{
+		/// <summary>The unit's initialization (namespace map, strict transforms), before its first use.</summary>
+		static __Global()
+		{
+			Initialize();
+		}
+
 		/// <summary>
 		/// Read buffer size used by the stream helpers: 100 KiB.
 		/// </summary>

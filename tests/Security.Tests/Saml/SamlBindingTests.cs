@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using SBXMLCore;
+using SBXMLSAMLBind;
+using SBXMLSAMLProtocol;
+using Security.Tests.Xml;
+using Xunit;
+
+namespace Security.Tests.Saml
+{
+	public class SamlBindingTests
+	{
+		// J064.1/J064.3: an authentication request saved to XML goes out through the Redirect
+		// binding (raw deflate, base64, URL-encoded); an outside inflate reads it, and the binding
+		// and the request element read it back
+		[Fact]
+		public void AuthnRequestTravelsThroughTheRedirectBinding()
+		{
+			var request = new TElSAMLAuthnRequestElement();
+			request.ID = "_req42";
+			request.Version = "2.0";
+			request.IssueInstant = new DateTime(2026, 12, 14, 9, 0, 0, DateTimeKind.Utc);
+			request.AssertionConsumerServiceURL = "https://sp.example/acs";
+			request.Issuer = new SBXMLSAMLCore.TElSAMLIssuerElement();
+			request.Issuer.Value = "https://sp.example";
+			var doc = new TElXMLDOMDocument();
+			doc.AppendChild(request.SaveToXML(doc, null));
+
+			var binding = new TElSAMLRedirectBinding();
+			binding.URL = "https://idp.example/sso";
+			binding.RelayState = "page 7";
+			string url = binding.SaveRequest(doc);
+			Assert.StartsWith("https://idp.example/sso?SAMLRequest=", url);
+			Assert.Contains("RelayState=page", url);
+
+			string param = url.Substring(url.IndexOf('=') + 1);
+			param = Uri.UnescapeDataString(param.Substring(0, param.IndexOf('&')));
+			using (var inflate = new DeflateStream(new MemoryStream(Convert.FromBase64String(param)), CompressionMode.Decompress))
+			using (var reader = new StreamReader(inflate, Encoding.UTF8))
+				Assert.Contains("AssertionConsumerServiceURL=\"https://sp.example/acs\"", reader.ReadToEnd());
+
+			var incoming = new TElSAMLRedirectBinding();
+			string xml = incoming.LoadRequest(url);
+			Assert.Equal("page 7", incoming.RelayState);
+			var read = new TElSAMLAuthnRequestElement();
+			read.LoadFromXML(XmlDomTests.Load(xml).DocumentElement);
+			Assert.Equal("_req42", read.ID);
+			Assert.Equal("https://sp.example/acs", read.AssertionConsumerServiceURL);
+			Assert.Equal("https://sp.example", read.Issuer.Value);
+		}
+	}
+}
