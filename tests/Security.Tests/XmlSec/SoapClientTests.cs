@@ -88,5 +88,37 @@ namespace Security.Tests.XmlSec
 				Assert.Contains("Client", client.FaultCode);
 			}
 		}
+
+		// J070.2: the envelope and an attachment go out as multipart/related (RFC 2387), the envelope
+		// first and named as start; the peer finds the attachment by its Content-ID
+		[Fact]
+		public void AttachmentTravelsWithTheEnvelope()
+		{
+			int port = Loopback.FreePort();
+			string contentType = null;
+			using (Loopback.Serve(port, ctx =>
+			{
+				contentType = ctx.Request.ContentType;
+				string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
+				string boundary = "--" + contentType.Substring(contentType.IndexOf("boundary=") + 9).Split(';')[0].Trim('"');
+				string[] parts = body.Split(new[] { boundary }, System.StringSplitOptions.None);
+				string attachment = System.Array.Find(parts, x => x.Contains("<att1>"));
+				string envelope = parts[1];
+				attachment = attachment.Substring(attachment.IndexOf("\r\n\r\n") + 4).TrimEnd('\r', '\n');
+				string reply = envelope.Contains("Store") ? "<c:StoreResponse xmlns:c=\"urn:calc\"><got>" + attachment + "</got></c:StoreResponse>" : "";
+				byte[] b = Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>" + reply + "</s:Body></s:Envelope>");
+				ctx.Response.ContentType = "text/xml; charset=utf-8";
+				ctx.Response.OutputStream.Write(b, 0, b.Length);
+				ctx.Response.Close();
+			}))
+			{
+				var client = Client(port, "Store");
+				client.AddStringParameter("name", "note.txt");
+				client.SendMessageWithAttachment("env0", "att1", "text/plain", new MemoryStream(Encoding.ASCII.GetBytes("attached text")), true);
+				Assert.StartsWith("multipart/related", contentType);
+				Assert.Contains("start=\"<env0>\"", contentType);
+				Assert.Equal("attached text", client.get_ResponseParameterValues(0));
+			}
+		}
 	}
 }
