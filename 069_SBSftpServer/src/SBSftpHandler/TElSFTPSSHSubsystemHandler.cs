@@ -25,8 +25,15 @@ namespace SBSftpHandler
 		private void SftpServerReceive(System.Object sender, 
 			ref System.Byte[] Buffer, int maxSize, ref int Written)
 		{
-			// Always fills from offset 0 of the buffer, never past maxSize.
-			Written = ReceiveData(ref Buffer, 0, maxSize);
+			// The engine reads whole fields: waits until maxSize bytes came or the channel ended.
+			Written = 0;
+			while (Written < maxSize && !Terminated() && Connected)
+			{
+				int N = ReceiveData(ref Buffer, Written, maxSize - Written);
+				Written += N;
+				if (N == 0)
+					WaitForInputData(100);
+			}
 		}
 
 		private void SftpServerSend(System.Object sender, 

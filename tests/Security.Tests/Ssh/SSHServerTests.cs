@@ -44,6 +44,27 @@ namespace Security.Tests.Ssh
 			protected internal override SBSimpleSSHServer.TElSimpleSSHServerSessionThread CreateSessionThread() => new Session();
 		}
 
+		/// <summary>The SFTP subsystem handler over an engine opened past its licence check, serving Root.</summary>
+		class OpenedSftpHandler : SBSftpHandler.TElSFTPSSHSubsystemHandler
+		{
+			/// <summary>The folder served (Initialize runs inside the base constructor).</summary>
+			public static string Root;
+
+			public OpenedSftpHandler(TElSSHTunnelConnection C) : base(C, true) { }
+
+			protected override void Initialize()
+			{
+				Server = SftpServerTests.Serve(Root, null);
+				Server.OnReceive += (object o, ref byte[] B, int Max, ref int W) =>
+				{
+					for (W = 0; W < Max && !Terminated() && Connected; )
+						if ((W += ReceiveData(ref B, W, Max - W)) < Max)
+							WaitForInputData(100);
+				};
+				Server.OnSend += (o, B, Off, N) => SendData(B, Off, N);
+			}
+		}
+
 		/// <summary>
 		/// The host's part: one accepted connection read in a thread of its own.
 		/// </summary>
@@ -73,9 +94,9 @@ namespace Security.Tests.Ssh
 		}
 
 		/// <summary>OpenSSH's ssh with the options a test server needs (its DSA host key, no known_hosts).</summary>
-		public static string Ssh(int Port, string Args, string Password = null)
+		public static string Ssh(int Port, string Args, string Password = null, string Program = "ssh")
 		{
-			var P = new ProcessStartInfo("ssh", "-p " + Port + " -o HostKeyAlgorithms=+ssh-dss -o StrictHostKeyChecking=no -o UserKnownHostsFile=/dev/null -o LogLevel=ERROR -o ConnectTimeout=20 " + Args)
+			var P = new ProcessStartInfo(Program, (Program == "sftp" ? "-P " : "-p ") + Port + " -o HostKeyAlgorithms=+ssh-dss -o StrictHostKeyChecking=no -o UserKnownHostsFile=/dev/null -o LogLevel=ERROR -o ConnectTimeout=20 " + Args)
 			{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
 			if (Password != null)
 			{
@@ -147,6 +168,28 @@ namespace Security.Tests.Ssh
 			{
 				S.Active = false;
 			}
+		}
+
+		/// J069.2: OpenSSH's sftp gets and puts files through the SFTP subsystem handler of the server engine.
+		[Fact]
+		public void SftpSubsystemOverOpenSSH()
+		{
+			string D = Sshd.Temp("sub"), Root = Directory.CreateDirectory(D + "/root").FullName;
+			File.WriteAllText(Root + "/hello.txt", new string('h', 70000));
+			TElSSHKey Host = Key(D, "host", "dsa"), User = Key(D, "user", "ecdsa");
+			var L = new TcpListener(IPAddress.Loopback, 0);
+			L.Start();
+			var S = new OpenedServer { KeyStorage = Keys.Of(Host) };
+			S.OnAuthPublicKey += (object o, string u, TElSSHKey k, ref bool a) => a = k.FingerprintSHA256String == User.FingerprintSHA256String;
+			S.AllowedSubsystems.Add("sftp");
+			OpenedSftpHandler.Root = Root;
+			S.OnOpenSubsystem += (o, c, Name) => new SBSSHHandlers.TElSSHSubsystemThread(new OpenedSftpHandler(c), c, false);
+			Serve(L, S);
+			File.WriteAllText(D + "/batch", "get hello.txt " + D + "/got.txt\nput " + D + "/got.txt back.txt\n");
+			string Out = Ssh(((IPEndPoint)L.LocalEndpoint).Port, "-b " + D + "/batch -i " + D + "/user alice@127.0.0.1", null, "sftp");
+			L.Stop();
+			Assert.True(Out.Contains("|exit=0"), Out);
+			Assert.Equal(70000, new FileInfo(Root + "/back.txt").Length);
 		}
 	}
 }

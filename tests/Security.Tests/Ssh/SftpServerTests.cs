@@ -20,7 +20,7 @@ namespace Security.Tests.Ssh
 		/// <summary>
 		/// Opened the way Open opens it, past its licence check (there is no licence key).
 		/// </summary>
-		class OpenServer : TElSFTPServer
+		internal class OpenServer : TElSFTPServer
 		{
 			public OpenServer() { FActive = true; }
 		}
@@ -28,22 +28,25 @@ namespace Security.Tests.Ssh
 		/// <summary>
 		/// The host's part: the server's file events served from one folder.
 		/// </summary>
-		static OpenServer Serve(string Root, Stream Pipe)
+		internal static OpenServer Serve(string Root, Stream Pipe, OpenServer Given = null)
 		{
 			string Local(string P) => Path.Combine(Root, P.TrimStart('/', '.'));
-			var S = new OpenServer();
-			S.OnReceive += (object Sender, ref byte[] Buffer, int MaxSize, ref int Written) =>
+			var S = Given ?? new OpenServer();
+			if (Pipe != null)
 			{
-				Written = 0;
-				int N;
-				while (Written < MaxSize)
+				S.OnReceive += (object Sender, ref byte[] Buffer, int MaxSize, ref int Written) =>
 				{
-					if ((N = Pipe.Read(Buffer, Written, MaxSize - Written)) == 0)
-						throw new EndOfStreamException();
-					Written += N;
-				}
-			};
-			S.OnSend += (Sender, Buffer, Offset, Size) => Pipe.Write(Buffer, Offset, Size);
+					Written = 0;
+					int N;
+					while (Written < MaxSize)
+					{
+						if ((N = Pipe.Read(Buffer, Written, MaxSize - Written)) == 0)
+							throw new EndOfStreamException();
+						Written += N;
+					}
+				};
+				S.OnSend += (Sender, Buffer, Offset, Size) => Pipe.Write(Buffer, Offset, Size);
+			}
 			S.OnRequestAbsolutePath += (object Sender, string P, ref string Abs, TSBSftpRealpathControl C, SBStringList.TElStringList L, ref int E, ref string Cm) =>
 				(E, Abs) = (0, P == "." || P == "" ? "/" : "/" + P.TrimStart('/', '.'));
 			S.OnRequestAttributes += (object Sender, string P, bool F, TElSftpFileAttributes A, ref int E, ref string Cm) =>
