@@ -162,7 +162,7 @@ namespace Security.Tests.Ssh
 			try
 			{
 				Assert.Equal("ran uptime\n|exit=0", Ssh(S.Port, "-o PreferredAuthentications=password -o PubkeyAuthentication=no carol@127.0.0.1 uptime", "pw"));
-				Assert.Contains("Permission denied", Ssh(S.Port, "-o PreferredAuthentications=password -o PubkeyAuthentication=no -o NumberOfPasswordPrompts=1 carol@127.0.0.1 uptime", "wrong"));
+				Assert.StartsWith("|exit=255", Ssh(S.Port, "-o PreferredAuthentications=password -o PubkeyAuthentication=no -o NumberOfPasswordPrompts=1 carol@127.0.0.1 uptime", "wrong"));
 			}
 			finally
 			{
