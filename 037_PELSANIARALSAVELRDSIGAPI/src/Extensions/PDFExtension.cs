@@ -54,9 +54,9 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Extensions
         /// </summary>
         public static void Assign(this TElPDFImage image, Bitmap bitmap)
         {
-            image.ColorSpaceType = TSBPDFColorSpaceType.sptDeviceRGB;
+            image.ColorSpaceType = TSBPDFColorSpaceType.pcstRGB;
             image.BitsPerComponent = 24;
-            image.ImageType = TSBPDFImageType.itColorImage;
+            image.ImageType = TSBPDFImageType.pitCustom;
             image.Width = bitmap.Width;
             image.Height = bitmap.Height;
 
@@ -86,9 +86,9 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Extensions
         /// </summary>
         public static void Fill(this TElPDFImage image, Color borderColor, Color fillColor)
         {
-            image.ColorSpaceType = TSBPDFColorSpaceType.sptDeviceRGB;
+            image.ColorSpaceType = TSBPDFColorSpaceType.pcstRGB;
             image.BitsPerComponent = 24;
-            image.ImageType = TSBPDFImageType.itColorImage;
+            image.ImageType = TSBPDFImageType.pitCustom;
 
             // A zero width or height yields empty data.
             byte[] data = new byte[image.Width * image.Height * 3];

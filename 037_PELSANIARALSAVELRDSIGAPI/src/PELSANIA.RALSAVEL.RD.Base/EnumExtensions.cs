@@ -11,5 +11,18 @@ namespace PELSANIA.RALSAVEL.RD.Base
         {
             return Type.GetType("System." + value.GetTypeCode());
         }
+
+        /// <summary>
+        /// The text of the member's [Description] (else [Display(Name)]), else its name.
+        /// </summary>
+        public static string Description(this Enum value)
+        {
+            var member = value.GetType().GetField(value.ToString());
+            var description = member == null ? null : (System.ComponentModel.DescriptionAttribute)Attribute.GetCustomAttribute(member, typeof(System.ComponentModel.DescriptionAttribute));
+            if (description != null)
+                return description.Description;
+            var display = member == null ? null : (System.ComponentModel.DataAnnotations.DisplayAttribute)Attribute.GetCustomAttribute(member, typeof(System.ComponentModel.DataAnnotations.DisplayAttribute));
+            return display?.GetName() ?? value.ToString();
+        }
     }
 }
