@@ -223,5 +223,48 @@ namespace Security.Tests.OblaTecPdf
 				Assert.Throws<AggregateException>(() => signer.SignHashAsync(9, "unknown", digestInfo).Result);
 			}
 		}
+
+		[Fact]
+		public void CrlRetrieversFetchHttpLocationsOnly()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/ca.crl";
+			probe.Stop();
+			int requests = 0;
+			using (var listener = new HttpListener())
+			{
+				listener.Prefixes.Add(url.Substring(0, url.LastIndexOf('/') + 1));
+				listener.Start();
+				var server = new Thread(() =>
+				{
+					try
+					{
+						while (listener.IsListening)
+						{
+							var c = listener.GetContext();
+							Interlocked.Increment(ref requests);
+							byte[] body = Encoding.ASCII.GetBytes(c.Request.Url.AbsolutePath);
+							c.Response.OutputStream.Write(body, 0, body.Length);
+							c.Response.Close();
+						}
+					}
+					catch (Exception) { }
+				}) { IsBackground = true };
+				server.Start();
+				foreach (SBCRLStorage.TElCustomCRLRetriever retriever in new SBCRLStorage.TElCustomCRLRetriever[] { SolrabexCrlRetriever.Instance, new SBHTTPCRL.TElHTTPCRLRetriever() })
+				{
+					Assert.True(retriever.Supports(SBX509Ext.TSBGeneralName.gnUniformResourceIdentifier, url));
+					Assert.False(retriever.Supports(SBX509Ext.TSBGeneralName.gnRFC822Name, "ca@example.com"));
+					// The downloaded list is handed to TElCertificateRevocationList.LoadFromBuffer, behind its licence check.
+					Assert.Throws<SBUtils.EElLicenseError>(() => retriever.GetCRL(null, null, SBX509Ext.TSBGeneralName.gnUniformResourceIdentifier, url));
+				}
+				Assert.Equal(2, requests);
+				Assert.Equal(0, ((SBCRL.TElCertificateRevocationList)SolrabexCrlRetriever.Instance.GetCRL(null, null, SBX509Ext.TSBGeneralName.gnDirectoryName, "CN=Other CA")).Count);
+				Assert.Equal(2, requests);
+				listener.Stop();
+				server.Join(5000);
+			}
+		}
 	}
 }
