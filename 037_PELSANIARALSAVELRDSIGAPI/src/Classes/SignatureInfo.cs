@@ -19,6 +19,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using System.Xml;
+using ItemsChoiceType = PELSANIA.RALSAVEL.RD.SIG.API.Schemes.XAdES.ItemsChoiceType;
 
 namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
 {
@@ -448,7 +449,7 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
             {
                 using (TElCMSSignature signature = cMS.get_Signatures(i))
                 {
-                    if (signature.State == TSBCMSSignatureState.ssVALID)
+                    if (signature.State == TSBCMSSignatureState.cssSigned)
                     {
                         Assign(signature.SigningTime);
                         serialNumber = signature.Signer.SerialNumber;

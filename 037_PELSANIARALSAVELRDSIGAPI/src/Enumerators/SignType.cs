@@ -12,6 +12,10 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Enumerators
         /// </summary>
         [Description("Podpis nieznanego typu")]
         Nieznany = 0,
+        /// <summary>
+        /// Brak podpisu (typ nieustawiony).
+        /// </summary>
+        Brak = Nieznany,
 
         /// <summary>
         /// Podpis kwalifikowany.
