@@ -165,7 +165,7 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
                 {
                     // Only pages listed here are switched on; pages that are not listed keep
                     // whatever state they already had.
-                    Widget.set_PagesToPlaceOn(pageIdx, true);
+                    Widget[pageIdx] = true;
                 }
             }
             Widget.Print = Parameters.Print;
@@ -266,11 +266,11 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
             switch (source)
             {
                 case PDFWidgetBackgroudStyle.Default:
-                    return TSBPDFWidgetBackgroundStyle.pwbsDefault;
+                    return TSBPDFWidgetBackgroundStyle.pbsDefault;
                 case PDFWidgetBackgroudStyle.NoBackground:
-                    return TSBPDFWidgetBackgroundStyle.pwbsNoBackground;
+                    return TSBPDFWidgetBackgroundStyle.pbsNoBackground;
                 case PDFWidgetBackgroudStyle.Custom:
-                    return TSBPDFWidgetBackgroundStyle.pwbsCustom;
+                    return TSBPDFWidgetBackgroundStyle.pbsCustom;
                 default:
                     throw new SignerException($"Unknown BackgroundStyle {source}");
             }
@@ -281,13 +281,13 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
             switch (source)
             {
                 case PDFColorSpaceType.None:
-                    return TSBPDFColorSpaceType.sbptNone;
+                    return TSBPDFColorSpaceType.pcstNone;
                 case PDFColorSpaceType.Gray:
-                    return TSBPDFColorSpaceType.sbptGray;
+                    return TSBPDFColorSpaceType.pcstGray;
                 case PDFColorSpaceType.RGB:
-                    return TSBPDFColorSpaceType.sbptRGB;
+                    return TSBPDFColorSpaceType.pcstRGB;
                 case PDFColorSpaceType.CMYK:
-                    return TSBPDFColorSpaceType.sbptCMYK;
+                    return TSBPDFColorSpaceType.pcstCMYK;
                 default:
                     throw new SignerException($"Unknown ColorSpaceType {source}");
             }
@@ -298,15 +298,15 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
             switch (source)
             {
                 case PDFImageType.JPEG2000:
-                    return TSBPDFImageType.sbptJPEG2000;
+                    return TSBPDFImageType.pitJPEG2000;
                 case PDFImageType.JPEG:
-                    return TSBPDFImageType.sbptJPEG;
+                    return TSBPDFImageType.pitJPEG;
                 case PDFImageType.Mask:
-                    return TSBPDFImageType.sbptMask;
+                    return TSBPDFImageType.pitMask;
                 case PDFImageType.MaskInverted:
-                    return TSBPDFImageType.sbptMaskInverted;
+                    return TSBPDFImageType.pitMaskInverted;
                 case PDFImageType.Custom:
-                    return TSBPDFImageType.sbptCustom;
+                    return TSBPDFImageType.pitCustom;
 
                 default:
                     throw new SignerException($"Unknown ImageType {source}");
@@ -456,7 +456,7 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
 
             if (source.ItalicAngleSpecified)
             {
-                target.ItalicAngle = source.ItalicAngle;
+                target.ItalicAngle = (int)source.ItalicAngle;
             }
 
             target.Leading = source.Leading;
@@ -610,7 +610,7 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
                     ImageType = PDFImageType.JPEG,
                     Height = bitmap.Height,
                     Width = bitmap.Width,
-                    ColorSpaceType = Assign(bitmap.Flags),
+                    ColorSpaceType = Assign((System.Drawing.Imaging.ImageFlags)bitmap.Flags),
                     Data = stream.ToArray()
                 };
             }
@@ -695,7 +695,7 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
                     SizeY = bitmap.Height,
                     Height = bitmap.Height,
                     Width = bitmap.Width,
-                    ColorSpaceType = Assign(bitmap.Flags),
+                    ColorSpaceType = Assign((System.Drawing.Imaging.ImageFlags)bitmap.Flags),
                     Data = stream.ToArray()
                 };
             }
