@@ -105,7 +105,8 @@ namespace DataCollection.Rpc.Handler
                 }
 
                 List<string> startups = AutoStartupHelper.GetStartupApps();
-                List<string> processNames = Process.GetProcesses().Select(p => p.ProcessName).ToList();
+                // A process that ends while the list is read has no name left to give: it is skipped.
+                List<string> processNames = Process.GetProcesses().Select(p => { try { return p.ProcessName; } catch (InvalidOperationException) { return null; } }).ToList();
 
                 foreach (var predict in presult_list)
                 {
