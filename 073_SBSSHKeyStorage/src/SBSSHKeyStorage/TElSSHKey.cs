@@ -1125,7 +1125,8 @@ namespace SBSSHKeyStorage
 			}
 			else if (Cipher != "none")
 				return 3338;
-			int DataLen = (int)SBSSHUtils.__Global.ReadLength(Data, 0, Data.Length);
+			// A wrong passphrase deciphers to a length that doesn't fit the data (as an int, half of them negative).
+			long DataLen = SBSSHUtils.__Global.ReadLength(Data, 0, Data.Length);
 			if (DataLen + 4 > Data.Length)
 				return 3337;
 			Pos = 4;

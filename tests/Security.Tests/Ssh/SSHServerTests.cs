@@ -161,6 +161,8 @@ namespace Security.Tests.Ssh
 			S.Active = true;
 			try
 			{
+				// Active starts the listening thread, which binds the port when it runs
+				Sshd.WaitForPort(S.Port);
 				Assert.Equal("ran uptime\n|exit=0", Ssh(S.Port, "-o PreferredAuthentications=password -o PubkeyAuthentication=no carol@127.0.0.1 uptime", "pw"));
 				Assert.StartsWith("|exit=255", Ssh(S.Port, "-o PreferredAuthentications=password -o PubkeyAuthentication=no -o NumberOfPasswordPrompts=1 carol@127.0.0.1 uptime", "wrong"));
 			}
