@@ -45,6 +45,8 @@ namespace Security.Tests.Potpis
 			}
 			finally
 			{
+				// the token's login is the process's: end it, so later token tests start logged out
+				((TElPKCS11SessionInfo)typeof(g2bpotpis).GetField("_Session", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(p))?.Logout();
 				p.SetPKCS11Dll("");
 			}
 		}
