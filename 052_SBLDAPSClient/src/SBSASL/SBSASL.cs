@@ -32,5 +32,19 @@ namespace SBSASL
 			}
 			return null;
 		}
+
+		/// <summary>
+		/// The client of the first served mechanism of the array (in its order), or null.
+		/// </summary>
+		public static TElSASLClient CreateSASLClient(string[] Mechanisms)
+		{
+			for (int i = 0; Mechanisms != null && i < Mechanisms.Length; i++)
+			{
+				TElSASLClient Result = CreateSASLClient(Mechanisms[i]);
+				if (Result != null)
+					return Result;
+			}
+			return null;
+		}
 	}
 }

@@ -83,15 +83,14 @@ namespace SBIMAPClient
                     {
                         RespTok = FClient.ReceiveResponse(FUpdate);
                         // Unknown responses are skipped without copying state or calling handlers.
-                        if (RespTok == TSBIMAPToken.itUnknownResponse)
+                        if (RespTok == TSBIMAPToken.imapUnknownToken)
                             continue;
-                        // A completion, BYE or end-of-IDLE response ends this IDLE loop. FStop is
-                        // then set and the thread waits for the next Start.
-                        if (RespTok == TSBIMAPToken.itOkResponse ||
-                            RespTok == TSBIMAPToken.itNoResponse ||
-                            RespTok == TSBIMAPToken.itBadResponse ||
-                            RespTok == TSBIMAPToken.itByeResponse ||
-                            RespTok == TSBIMAPToken.itIdleEnded)
+                        // A completion (the tagged answer to DONE) or BYE ends this IDLE loop. FStop
+                        // is then set and the thread waits for the next Start.
+                        if (RespTok == TSBIMAPToken.imapOkFinalToken ||
+                            RespTok == TSBIMAPToken.imapNoFinalToken ||
+                            RespTok == TSBIMAPToken.imapBadFinalToken ||
+                            RespTok == TSBIMAPToken.imapByeToken)
                             break;
                         // The client's mailbox state is copied into the update before the handlers
                         // run, so they see it together with this response's changes.

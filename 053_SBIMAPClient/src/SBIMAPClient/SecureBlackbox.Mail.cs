@@ -879,7 +879,7 @@ namespace SBIMAPClient {
 			int err;
 			ms ret = new ms();
 			try{
-				err = Message.AssembleMessage(ret, false);
+				err = Message.AssembleMessage(ret);
 				if (err != 0)
 					throw new SBMIME.EElMIMEError(161794, err, "Mail message assembly failed", err);
 				
@@ -896,7 +896,7 @@ namespace SBIMAPClient {
 		protected internal ms GetStreamFromSimpleMessage(SBSimpleMIME.TElSimpleMIMEMessage Message){
 			ms ret = new ms();
 			try{
-				Message.SaveToStream(ret);
+				Message.AssembleMessage(ret);
 				
 				ret.Position = 0;
 			} catch (Exception){
@@ -1140,9 +1140,9 @@ namespace SBIMAPClient {
 			
 			FFetchResponse = Response;
 			try{
-				if (Operation == TSBIMAPStoreFlagsOperation.imapFlagsAdd)
+				if (Operation == TSBIMAPStoreFlagsOperation.imapAddFlags)
 					cmd = Command + "+";
-				else if (Operation == TSBIMAPStoreFlagsOperation.imapFlagsRemove)
+				else if (Operation == TSBIMAPStoreFlagsOperation.imapRemoveFlags)
 					cmd = Command + "-";
 				else
 					cmd = Command;
@@ -1480,7 +1480,7 @@ namespace SBIMAPClient {
 			FTagCounter = 1;
 			FLastTag = SBStrUtils.__Global.EmptyString;
 			ClearCapabilities();
-			if ((FAutoCAPA == TSBIMAPAutoCAPAMode.capaBeforeLogin) || (FAutoCAPA == TSBIMAPAutoCAPAMode.capaBoth))
+			if ((FAutoCAPA == TSBIMAPAutoCAPAMode.capaOnConnect) || (FAutoCAPA == TSBIMAPAutoCAPAMode.capaBoth))
 				InternalGetCapabilities();
 		}
 		
@@ -1523,7 +1523,7 @@ namespace SBIMAPClient {
 			if (FState != TSBIMAPState.imapAuthenticated)
 				throw new EElIMAPError(92174, "Authorization failed. %sServer says: %s", "", FServerResponse);
 			
-			if ((FAutoCAPA == TSBIMAPAutoCAPAMode.capaAfterLogin) || (FAutoCAPA == TSBIMAPAutoCAPAMode.capaBoth))
+			if ((FAutoCAPA == TSBIMAPAutoCAPAMode.capaOnLogin) || (FAutoCAPA == TSBIMAPAutoCAPAMode.capaBoth))
 				InternalGetCapabilities();
 		}
 		

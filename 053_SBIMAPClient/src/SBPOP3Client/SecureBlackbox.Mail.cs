@@ -1010,7 +1010,7 @@ namespace SBPOP3Client
                RaiseMailboxInfoError(S);
             if (!SBStrUtils.__Global.TryStrToInt(S.Substring(0, i - 0).TrimStart(), out Messages))
                RaiseMailboxInfoError(S);
-            if (!SBStrUtils.__Global.TryStrToInt64(S.Substring(i + 1).Trim(), ref TotalSize))
+            if (!SBStrUtils.__Global.TryStrToInt64(S.Substring(i + 1).Trim(), out TotalSize))
                RaiseMailboxInfoError(S);
          }
          finally
@@ -1214,7 +1214,7 @@ namespace SBPOP3Client
                if (!SBStrUtils.__Global.TryStrToInt(SBStrUtils.__Global.StringSubstring(S, 0, Pos - 0), out Index))
                   throw new EElPOP3Error(108552, "Invalid format of server reply: %s", S);
                // Sizes are parsed as 64-bit values. For "1 120", Index is 1 and Size is 120.
-               if (!SBStrUtils.__Global.TryStrToInt64(SBStrUtils.__Global.StringTrimStart(SBStrUtils.__Global.StringSubstring(S, Pos + 1)), ref Size))
+               if (!SBStrUtils.__Global.TryStrToInt64(SBStrUtils.__Global.StringTrimStart(SBStrUtils.__Global.StringSubstring(S, Pos + 1)), out Size))
                   throw new EElPOP3Error(108552, "Invalid format of server reply: %s", S);
                T = new TSBPOP3MessageSize();
                T.Index = Index;
@@ -1256,7 +1256,7 @@ namespace SBPOP3Client
          int SpacePos, ReportedIndex;
          SpacePos = SBStrUtils.__Global.StringIndexOf(S, ' ');
          long Result = default;
-         if (SpacePos >= 0 && SBStrUtils.__Global.TryStrToInt(SBStrUtils.__Global.StringSubstring(S, 0, SpacePos - 0), out ReportedIndex) && ReportedIndex == Index && SBStrUtils.__Global.TryStrToInt64(SBStrUtils.__Global.StringSubstring(S, SpacePos + 1), ref Result))
+         if (SpacePos >= 0 && SBStrUtils.__Global.TryStrToInt(SBStrUtils.__Global.StringSubstring(S, 0, SpacePos - 0), out ReportedIndex) && ReportedIndex == Index && SBStrUtils.__Global.TryStrToInt64(SBStrUtils.__Global.StringSubstring(S, SpacePos + 1), out Result))
          {
             SBUtils.__Global.ReleaseString(ref S);
             return Result;
@@ -1349,7 +1349,7 @@ namespace SBPOP3Client
          }
          // Post-login CAPA catches extensions that a server advertises only in the transaction
          // state. A refusal here is ignored.
-         if ((FAutoCAPA == TSBPOP3AutoCAPAMode.capaAfterAuthorization) || (FAutoCAPA == TSBPOP3AutoCAPAMode.capaBoth))
+         if ((FAutoCAPA == TSBPOP3AutoCAPAMode.capaOnLogin) || (FAutoCAPA == TSBPOP3AutoCAPAMode.capaBoth))
             InternalGetCapabilities(false);
       }
       public override void Open()
@@ -1377,7 +1377,7 @@ namespace SBPOP3Client
          SBUtils.__Global.ReleaseString(ref S);
          // CAPA after connecting runs after the greeting has been consumed. A refusal from an
          // older server is ignored.
-         if ((FAutoCAPA == TSBPOP3AutoCAPAMode.capaAfterConnect) || (FAutoCAPA == TSBPOP3AutoCAPAMode.capaBoth))
+         if ((FAutoCAPA == TSBPOP3AutoCAPAMode.capaOnConnect) || (FAutoCAPA == TSBPOP3AutoCAPAMode.capaBoth))
             InternalGetCapabilities(false);
       }
       /// <summary>
