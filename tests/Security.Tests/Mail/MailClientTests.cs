@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Reflection.Emit;
+using System.Text;
+using SBIMAPClient;
+using SBPOP3Client;
+using SBSimpleSSL;
+using SBUtils;
+using Xunit;
+
+namespace Security.Tests.Mail
+{
+	public class MailClientTests
+	{
+		const string Letter = "From: bob@example.com\r\nTo: alice@example.com\r\nSubject: Tea\r\n\r\nTea at five?\r\nBob\r\n";
+
+		/// <summary>Connects as TElCustomSimpleSSLClient.Open, the step that the clients' Open takes after its licence check.</summary>
+		static void Connect(TElCustomSimpleSSLClient c, int Port)
+		{
+			c.Address = "127.0.0.1";
+			c.Port = Port;
+			c.SocketTimeout = 5000;
+			var m = new DynamicMethod("BaseOpen", null, new[] { typeof(TElCustomSimpleSSLClient) }, typeof(MailClientTests).Module, true);
+			var il = m.GetILGenerator();
+			il.Emit(OpCodes.Ldarg_0);
+			il.Emit(OpCodes.Call, typeof(TElCustomSimpleSSLClient).GetMethod("Open", Type.EmptyTypes));
+			il.Emit(OpCodes.Ret);
+			((Action<TElCustomSimpleSSLClient>)m.CreateDelegate(typeof(Action<TElCustomSimpleSSLClient>)))(c);
+		}
+
+		[Fact]
+		public void OpenIsRefusedWithoutALicence()
+		{
+			using (var server = new Dovecot())
+			using (var imap = new TElIMAPClient())
+			using (var pop3 = new TElPOP3Client())
+			{
+				imap.Address = pop3.Address = "127.0.0.1";
+				imap.Port = server.ImapPort;
+				pop3.Port = server.Pop3Port;
+				Assert.Throws<EElLicenseError>(() => imap.Open());
+				Assert.Throws<EElLicenseError>(() => pop3.Open());
+			}
+		}
+
+		[Fact]
+		public void ImapLoginAppendSelectFetchStoreAgainstDovecot()
+		{
+			using (var server = new Dovecot())
+			using (var c = new TElIMAPClient())
+			{
+				Connect(c, server.ImapPort);
+				// The rest of TElIMAPClient.Open: the greeting, then CAPABILITY.
+				c.FState = TSBIMAPState.imapNotAuthenticated;
+				c.ReceiveLine();
+				c.FTagCounter = 1;
+				c.InternalGetCapabilities();
+				c.Username = Dovecot.User;
+				c.Password = Dovecot.Password;
+				c.Login();
+				Assert.Equal(TSBIMAPState.imapAuthenticated, c.FState);
+
+				c.Append("INBOX", 0, new MemoryStream(Encoding.ASCII.GetBytes(Letter)));
+				Assert.Equal(1, c.SelectBox("INBOX").TotalMessages);
+				var body = c.Fetch(1, 1, false, "BODY[]");
+				Assert.Contains("Tea at five?", body[0]["BODY[]"].Value);
+
+				c.Store(1, 1, false, TSBIMAPStoreFlagsOperation.imapAddFlags, SBIMAPClient.__Global.imapFlaggedFlag, false, null);
+				var flags = c.Fetch(1, 1, false, "FLAGS");
+				Assert.Equal(SBIMAPClient.__Global.imapFlaggedFlag, (short)(flags[0]["FLAGS"].Flags & SBIMAPClient.__Global.imapFlaggedFlag));
+				c.Close();
+			}
+		}
+
+		[Fact]
+		public void Pop3LoginListUidlRetrieveTopDeleteAgainstDovecot()
+		{
+			using (var server = new Dovecot(Letter))
+			{
+				using (var c = new TElPOP3Client())
+				{
+					Connect(c, server.Pop3Port);
+					c.ReceiveLine();
+					c.InternalGetCapabilities(false);
+					c.Username = Dovecot.User;
+					c.Password = Dovecot.Password;
+					c.Login();
+					var list = c.GetMessageList();
+					Assert.Single(list);
+					Assert.Equal(1, list[0].Index);
+					Assert.Single(c.GetMessageIDList());
+
+					var whole = new MemoryStream();
+					c.ReceiveMessage(1, whole);
+					Assert.Contains("Tea at five?\r\nBob", Encoding.ASCII.GetString(whole.ToArray()));
+					Assert.Equal(list[0].Size, whole.Length);
+					var top = new MemoryStream();
+					c.ReceiveMessageLines(1, 0, top);
+					string head = Encoding.ASCII.GetString(top.ToArray());
+					Assert.Contains("Subject: Tea", head);
+					Assert.DoesNotContain("Tea at five?", head);
+
+					c.DeleteMessage(1);
+					c.Close();
+				}
+				using (var c = new TElPOP3Client())
+				{
+					Connect(c, server.Pop3Port);
+					c.ReceiveLine();
+					c.Username = Dovecot.User;
+					c.Password = Dovecot.Password;
+					c.Login();
+					Assert.Equal(0, c.GetMessageCount());
+					c.Close();
+				}
+			}
+		}
+	}
+}
