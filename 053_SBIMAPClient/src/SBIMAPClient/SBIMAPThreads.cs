@@ -249,17 +249,17 @@ namespace SBIMAPClient
                 if (Terminated) break;
                 // FIdleTimeout is in seconds and WaitOne takes milliseconds, so a timeout of 60
                 // waits up to 60000 ms. The result is true only if Stop was signalled within that
-                // time; on timeout the thread just goes back to waiting for the next Start.
+                // time; then the thread just goes back to waiting for the next Start.
                 T = FStop.WaitOne(FClient.FIdleTimeout * 1000, false);
                 FStop.Reset();
                 // Destroy also signals Stop, so this check keeps TryIdle from running during
                 // shutdown.
                 if (Terminated) break;
-                if (T)
+                if (!T)
                 {
                     try
                     {
-                        // TryIdle runs only when Stop arrived before the timeout.
+                        // TryIdle renews the IDLE only when the timeout passed without a Stop.
                         FClient.TryIdle(true, true, false);
                     }
                     finally

@@ -2014,7 +2014,7 @@ namespace SBIMAPClient {
 		
 		public event TSBIMAPIdleEvent OnIdle{
 			add{
-				FOnIdle = (TSBIMAPIdleEvent) Delegate.Combine(FOnIdle, value);
+				SetOnIdle((TSBIMAPIdleEvent) Delegate.Combine(FOnIdle, value));
 			}
 			
 			remove{

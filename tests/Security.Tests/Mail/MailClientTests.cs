@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection.Emit;
 using System.Text;
+using System.Threading;
 using SBIMAPClient;
 using SBPOP3Client;
 using SBSimpleSSL;
@@ -28,6 +29,19 @@ namespace Security.Tests.Mail
 			((Action<TElCustomSimpleSSLClient>)m.CreateDelegate(typeof(Action<TElCustomSimpleSSLClient>)))(c);
 		}
 
+		static void Login(TElIMAPClient c, int Port)
+		{
+			Connect(c, Port);
+			// The rest of TElIMAPClient.Open: the greeting, then CAPABILITY.
+			c.FState = TSBIMAPState.imapNotAuthenticated;
+			c.ReceiveLine();
+			c.FTagCounter = 1;
+			c.InternalGetCapabilities();
+			c.Username = Dovecot.User;
+			c.Password = Dovecot.Password;
+			c.Login();
+		}
+
 		[Fact]
 		public void OpenIsRefusedWithoutALicence()
 		{
@@ -44,20 +58,12 @@ namespace Security.Tests.Mail
 		}
 
 		[Fact]
-		public void ImapLoginAppendSelectFetchStoreAgainstDovecot()
+		public void ImapLoginAppendSelectFetchStoreIdleAgainstDovecot()
 		{
 			using (var server = new Dovecot())
 			using (var c = new TElIMAPClient())
 			{
-				Connect(c, server.ImapPort);
-				// The rest of TElIMAPClient.Open: the greeting, then CAPABILITY.
-				c.FState = TSBIMAPState.imapNotAuthenticated;
-				c.ReceiveLine();
-				c.FTagCounter = 1;
-				c.InternalGetCapabilities();
-				c.Username = Dovecot.User;
-				c.Password = Dovecot.Password;
-				c.Login();
+				Login(c, server.ImapPort);
 				Assert.Equal(TSBIMAPState.imapAuthenticated, c.FState);
 
 				c.Append("INBOX", 0, new MemoryStream(Encoding.ASCII.GetBytes(Letter)));
@@ -68,6 +74,18 @@ namespace Security.Tests.Mail
 				c.Store(1, 1, false, TSBIMAPStoreFlagsOperation.imapAddFlags, SBIMAPClient.__Global.imapFlaggedFlag, false, null);
 				var flags = c.Fetch(1, 1, false, "FLAGS");
 				Assert.Equal(SBIMAPClient.__Global.imapFlaggedFlag, (short)(flags[0]["FLAGS"].Flags & SBIMAPClient.__Global.imapFlaggedFlag));
+
+				// IDLE: a handler starts it; another session's append comes in as EXISTS.
+				var got = new ManualResetEvent(false);
+				c.OnIdle += (s, u) => { if (u.MailBoxState.TotalMessages == 2) got.Set(); };
+				using (var other = new TElIMAPClient())
+				{
+					Login(other, server.ImapPort);
+					other.Append("INBOX", 0, new MemoryStream(Encoding.ASCII.GetBytes(Letter)));
+					other.Close();
+				}
+				Assert.True(got.WaitOne(5000));
+				Assert.Equal(2, c.Fetch(1, 2, false, "FLAGS").Count);
 				c.Close();
 			}
 		}
