@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection.Emit;
 using System.Text;
 using System.Threading;
@@ -65,6 +66,12 @@ namespace Security.Tests.Mail
 			{
 				Login(c, server.ImapPort);
 				Assert.Equal(TSBIMAPState.imapAuthenticated, c.FState);
+
+				// Mailbox names go in IMAP's modified UTF-7 and come back decoded.
+				c.CreateBox("Tea & Café");
+				var boxes = new TElIMAPMailBoxesList();
+				c.List("", "*", boxes);
+				Assert.Contains("Tea & Café", Enumerable.Range(0, boxes.Count).Select(i => boxes.Get(i).Name));
 
 				c.Append("INBOX", 0, new MemoryStream(Encoding.ASCII.GetBytes(Letter)));
 				Assert.Equal(1, c.SelectBox("INBOX").TotalMessages);
