@@ -83,15 +83,14 @@ namespace SBIMAPClient
                     {
                         RespTok = FClient.ReceiveResponse(FUpdate);
                         // Unknown responses are skipped without copying state or calling handlers.
-                        if (RespTok == TSBIMAPToken.itUnknownResponse)
+                        if (RespTok == TSBIMAPToken.imapUnknownToken)
                             continue;
-                        // A completion, BYE or end-of-IDLE response ends this IDLE loop. FStop is
-                        // then set and the thread waits for the next Start.
-                        if (RespTok == TSBIMAPToken.itOkResponse ||
-                            RespTok == TSBIMAPToken.itNoResponse ||
-                            RespTok == TSBIMAPToken.itBadResponse ||
-                            RespTok == TSBIMAPToken.itByeResponse ||
-                            RespTok == TSBIMAPToken.itIdleEnded)
+                        // A completion (the tagged answer to DONE) or BYE ends this IDLE loop. FStop
+                        // is then set and the thread waits for the next Start.
+                        if (RespTok == TSBIMAPToken.imapOkFinalToken ||
+                            RespTok == TSBIMAPToken.imapNoFinalToken ||
+                            RespTok == TSBIMAPToken.imapBadFinalToken ||
+                            RespTok == TSBIMAPToken.imapByeToken)
                             break;
                         // The client's mailbox state is copied into the update before the handlers
                         // run, so they see it together with this response's changes.
@@ -250,17 +249,17 @@ namespace SBIMAPClient
                 if (Terminated) break;
                 // FIdleTimeout is in seconds and WaitOne takes milliseconds, so a timeout of 60
                 // waits up to 60000 ms. The result is true only if Stop was signalled within that
-                // time; on timeout the thread just goes back to waiting for the next Start.
+                // time; then the thread just goes back to waiting for the next Start.
                 T = FStop.WaitOne(FClient.FIdleTimeout * 1000, false);
                 FStop.Reset();
                 // Destroy also signals Stop, so this check keeps TryIdle from running during
                 // shutdown.
                 if (Terminated) break;
-                if (T)
+                if (!T)
                 {
                     try
                     {
-                        // TryIdle runs only when Stop arrived before the timeout.
+                        // TryIdle renews the IDLE only when the timeout passed without a Stop.
                         FClient.TryIdle(true, true, false);
                     }
                     finally
