@@ -536,6 +536,8 @@ namespace SBSSHClient
 		public bool Authenticated => FAuthenticated;
 		public TElSSHKey ServerKey => FServerKey;
 
+		protected internal void DoKeyValidate(TElSSHKey Key, ref bool Validate) => FOnKeyValidate?.Invoke(this, Key, ref Validate);
+
 		public event TSSHKeyValidateEvent OnKeyValidate { add => FOnKeyValidate += value; remove => FOnKeyValidate -= value; }
 		public event TSSHAuthenticationFailedEvent OnAuthenticationFailed { add => FOnAuthenticationFailed += value; remove => FOnAuthenticationFailed -= value; }
 		public event TSSHAuthenticationKeyboardEvent OnAuthenticationKeyboard { add => FOnAuthenticationKeyboard += value; remove => FOnAuthenticationKeyboard -= value; }

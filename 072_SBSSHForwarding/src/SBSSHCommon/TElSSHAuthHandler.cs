@@ -70,6 +70,9 @@ namespace SBSSHCommon
 		/// <summary>Server: true when the handler checked a client's signature (result in Valid).</summary>
 		public virtual bool ServerValidateClientSignature(byte[] AlgName, byte[] KeyBlob, byte[] Signature, byte[] Hash, ref bool Valid) => false;
 
+		/// <summary>Client: hands a host key the handler checked to the owner's OnKeyValidate.</summary>
+		protected void DoKeyValidate(TElSSHKey Key, ref bool Validate) => (FOwner as SBSSHClient.TElSSHClient)?.DoKeyValidate(Key, ref Validate);
+
 		public TElSSHClass Owner => FOwner;
 	}
 }

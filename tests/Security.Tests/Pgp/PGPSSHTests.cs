@@ -1,0 +1,96 @@
+using System.Text;
+using SBPGPKeys;
+using SBPGPSSH;
+using SBSSHKeyStorage;
+using Xunit;
+
+namespace Security.Tests.Pgp
+{
+	/// <summary>
+	/// 059: gpg's keys wrapped as SSH keys (J059.1), and the auth handler signing and checking
+	/// as the SSH server and client ask it (J059.2).
+	/// </summary>
+	public class PGPSSHTests
+	{
+		const int HostKeyAlgorithmPGPRSA = 6, HostKeyAlgorithmPGPDSS = 7, SHA1 = 28929;
+
+		static TElPGPKeyring Ring()
+		{
+			TElPGPKeyring R = new TElPGPKeyring();
+			R.Load(GpgKeys.Stream(GpgKeys.RsaPublic + GpgKeys.DsaPublic), GpgKeys.Stream(GpgKeys.RsaSecret + GpgKeys.DsaSecret), true);
+			R.get_SecretKeys(0).Passphrase = GpgKeys.Passphrase;
+			return R;
+		}
+
+		static TElSSHPGPKey Wrap(TElPGPKeyring R, int i)
+		{
+			TElSSHPGPKey K = new TElSSHPGPKey();
+			K.Import(R.get_SecretKeys(i));
+			K.Import(R.get_PublicKeys(i));
+			return K;
+		}
+
+		[Fact]
+		public void GpgKeysAreWrappedAsSSHKeysOfTheirAlgorithm()
+		{
+			TElPGPKeyring R = Ring();
+			TElSSHPGPKey Pub = new TElSSHPGPKey();
+			Pub.Import(R.get_PublicKeys(0));
+			Assert.Equal(TSBSSHKeyFormat.kfPGP, Pub.KeyFormat);
+			Assert.Equal(0, Pub.Algorithm);
+			Assert.False(Pub.IsPrivate);
+			TElSSHPGPKey Dsa = Wrap(R, 1);
+			Assert.Equal(1, Dsa.Algorithm);
+			Assert.True(Dsa.IsPrivate);
+			TElSSHPGPAuthHandler H = new TElSSHPGPAuthHandler();
+			Assert.Equal(SHA1, H.HashAlgFromKey(Dsa));
+			Assert.Equal(-1, H.HashAlgFromKey(Pub));
+			byte[] Blob = H.GetKeyBlob(Pub);
+			Assert.Equal("\0\0\0\u000cpgp-sign-rsa", Encoding.ASCII.GetString(Blob, 0, 16));
+			Assert.Empty(H.GetKeyBlob(new TElSSHKey()));
+		}
+
+		[Fact]
+		public void PGPSignaturesAreMadeAndCheckedAsTheSSHServerAndClientAskThem()
+		{
+			TElPGPKeyring R = Ring();
+			TElSSHPGPAuthHandler Server = new TElSSHPGPAuthHandler();
+			new SBSSHServer.TElSSHServer().AddAuthHandler(Server);
+			byte[] Hash = Encoding.ASCII.GetBytes("session exchange hash"), Other = Encoding.ASCII.GetBytes("another hash");
+			for (int i = 0; i < 2; i++)
+			{
+				TElSSHPGPKey K = Wrap(R, i);
+				byte[] Name = SBPGPConstants.__Global.C_PGP_SIGN_RSA, Blob = Server.GetKeyBlob(K);
+				if (i == 1)
+					Name = SBPGPConstants.__Global.C_PGP_SIGN_DSS;
+				byte[] Sig = Server.CalculateServerSignature(K, Hash);
+				bool Valid = false;
+				// the server checking a client's publickey request signed by this key
+				Assert.True(Server.ServerValidateClientSignature(Name, Blob, Sig, Hash, ref Valid));
+				Assert.True(Valid);
+				Assert.True(Server.ServerValidateClientSignature(Name, Blob, Sig, Other, ref Valid));
+				Assert.False(Valid);
+				Assert.False(Server.ServerValidateClientSignature(Encoding.ASCII.GetBytes("ssh-rsa"), Blob, Sig, Hash, ref Valid));
+				// the client checking the server's host key signature; its OnKeyValidate has the last word
+				foreach (bool Accept in new[] { true, false })
+				{
+					SBSSHClient.TElSSHClient Client = new SBSSHClient.TElSSHClient();
+					TElSSHKey Seen = null;
+					Client.OnKeyValidate += (object S, TElSSHKey Key, ref bool Validate) => { Seen = Key; Validate = Accept; };
+					TElSSHPGPAuthHandler H = new TElSSHPGPAuthHandler();
+					Client.AddAuthHandler(H);
+					int Err = 0;
+					string Msg = "";
+					Assert.True(H.ValidateServerSignature(5 + i, Blob, Sig, Hash, SHA1, ref Err, ref Msg));
+					Assert.Equal(Accept ? 0 : 109, Err);
+					Assert.Equal(K.PGPPublicKey.KeyID(), ((TElSSHPGPKey)Seen).PGPPublicKey.KeyID());
+					Assert.Equal(1 - i, Seen.Algorithm == 0 ? 1 : 0);
+				}
+				int E = 0;
+				string M = "";
+				new TElSSHPGPAuthHandler().ValidateServerSignature(5 + i, Blob, Sig, Other, SHA1, ref E, ref M);
+				Assert.Equal(109, E);
+			}
+		}
+	}
+}
