@@ -753,7 +753,7 @@ namespace SBSimpleFTPS
 
 			// Explicit mode by default: the connection starts in plain FTP on port 21 and is
 			// upgraded with AUTH, instead of negotiating TLS as soon as it connects.
-			FSSLMode = TSBSSLMode.smExplicit;
+			FSSLMode = SBSSLCommon.TSBSSLMode.sslmSSLExplicit;
 			FState = (int)TSBFtpState.fsNone;
 			FUseSSL = true;
 			FUseIPv6 = false;

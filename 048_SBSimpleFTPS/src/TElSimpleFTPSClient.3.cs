@@ -3,8 +3,6 @@ using System.Security;
 
 namespace SBSimpleFTPS
 {
-    [System.ComponentModel.ToolboxItem(true)]
-    [SBTypes.PopulateAsyncMethods(true)]
     public partial class TElSimpleFTPSClient : SBUtils.TSBComponentBase
     {
         

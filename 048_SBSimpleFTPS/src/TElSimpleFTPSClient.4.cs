@@ -565,7 +565,7 @@ namespace SBSimpleFTPS
 			string sTime = this.LastReceivedReply;
 			// In explicit mode, TLS is negotiated after the greeting and before any credentials,
 			// so USER and PASS never travel in clear text.
-			if (FUseSSL && (FSSLMode == SBSSLCommon.TSBSSLMode.smExplicit))
+			if (FUseSSL && (FSSLMode == SBSSLCommon.SBSSLCommon.TSBSSLMode.sslmSSLExplicit))
 				EstablishSSLSession();
 			
 			if (FExtHOSTSupported)

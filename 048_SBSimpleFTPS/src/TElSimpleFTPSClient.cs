@@ -16,7 +16,6 @@ using SBSSLCommon;
 using SBSSLClient;
 using SBASN1;
 using SBPEM;
-using SBX500DN;
 using SBChSConv;
 using SBCustomFSAdapter;
 using SBZlib;
@@ -257,7 +256,7 @@ namespace SBSimpleFTPS
 
 		// In implicit mode the SSL/TLS handshake follows the TCP connect at once, before any FTP
 		// command is exchanged.
-		if (FUseSSL && (FSSLMode == SBSSLCommon.TSBSSLMode.sslmImplicit))
+		if (FUseSSL && (FSSLMode == SBSSLCommon.TSBSSLMode.sslmSSLImplicit))
 		{
 			if (!self.EstablishImplicitSession())
 				throw new EElFTPSError(75782, "Server cannot perform SSL/TLS negotiation");
