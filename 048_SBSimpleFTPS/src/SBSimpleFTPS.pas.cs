@@ -63,7 +63,7 @@ namespace SBSimpleFTPS
           // error-handling mode.
           if (DefaultExceptionHandler(E))
             throw;
-          if (OperationErrorHandling == TSBSimpleFTPSOperationErrorHandling.heRaiseException)
+          if (OperationErrorHandling == SBTypes.TSBOperationErrorHandling.oehThrowException)
             throw;
           else
           {
@@ -104,7 +104,7 @@ namespace SBSimpleFTPS
         {
           if (DefaultExceptionHandler(E))
             throw;
-          if (OperationErrorHandling == TSBSimpleFTPSOperationErrorHandling.heRaiseException)
+          if (OperationErrorHandling == SBTypes.TSBOperationErrorHandling.oehThrowException)
             throw;
           else
           {
@@ -185,7 +185,7 @@ namespace SBSimpleFTPS
         if (UsingIPv6)
         {
           SendCmd("EPSV", EPasvAccCodes);
-          ParseEPasvInfo(ref s, ref n);
+          ParseExtendedPassiveReply(ref s, ref n);
         }
         else
         {
@@ -208,7 +208,7 @@ namespace SBSimpleFTPS
         // For active mode, the local listener must be bound before PORT or EPRT, because the
         // command carries the bound address and port.
         BindData();
-        CreatePortCommand(ref s);
+        FormatPortArgument(ref s);
         if (UsingIPv6)
           SendCmd("EPRT " + s, OKAccCodes);
         else
@@ -219,8 +219,8 @@ namespace SBSimpleFTPS
       FZTextBufferLen = 0;
       if (FModeZ && FModeZSupported)
       {
-        InitializeCompression(ref FZSendContext, (int)FZCompressionLevel);
-        InitializeDecompression(ref FZReceiveContext);
+        SBZlib.__Global.InitializeCompressionEx(ref FZSendContext, (int)FZCompressionLevel);
+        SBZlib.__Global.InitializeDecompressionEx(ref FZReceiveContext);
         FZSendContextInitialized = true;
         FZReceiveContextInitialized = true;
       }
@@ -245,7 +245,7 @@ namespace SBSimpleFTPS
         {
           // Scan for the first CR LF pair in the unconsumed part of the buffer; -1 means no
           // complete line has arrived yet.
-          m = SBHelperByteInString(FZTextBuffer, FZTextBufferLen, (byte)13, (byte)10);
+          m = IndexOfBytePair(FZTextBuffer, FZTextBufferLen, (byte)13, (byte)10);
           int L = FZTextBufferLen;
           // When option bit 8 is set, a partial line with no CR LF is also returned, so the caller
           // sees data as it arrives instead of waiting for a terminator.
@@ -269,7 +269,7 @@ namespace SBSimpleFTPS
             }
             // TextBuf receives the first n bytes as one line, without its terminator; K is the
             // terminator length to skip over.
-            TextBuf = SBCutBytes(FZTextBuffer, n);
+            TextBuf = CopyBytes(FZTextBuffer, n);
             if (NeedString)
               s = ConvertFromRemoteEncoding(TextBuf);
             else
@@ -338,7 +338,7 @@ namespace SBSimpleFTPS
         // a false result, so the last unterminated line is not lost.
         if (!(Result) && (TextBuf == null || TextBuf.Length == 0) && FZTextBufferLen > 0)
         {
-          TextBuf = SBCutBytes(FZTextBuffer, FZTextBufferLen);
+          TextBuf = CopyBytes(FZTextBuffer, FZTextBufferLen);
           if (NeedString)
             s = ConvertFromRemoteEncoding(TextBuf);
           else
@@ -390,7 +390,7 @@ namespace SBSimpleFTPS
           // that, and clen is then trimmed to the real size.
           uint clen = (uint)(255 + (d == null ? 0 : d.Length));
           SetLength(ref cbuf, (int)(clen));
-          Compress(ref FZSendContext, d, (uint)(d == null ? 0 : d.Length), ref cbuf, ref clen);
+          SBZlib.__Global.CompressEx(ref FZSendContext, d, (uint)(d == null ? 0 : d.Length), ref cbuf, ref clen, true);
           SetLength(ref cbuf, (int)(clen));
           SendEnc(false, cbuf);
         }
@@ -469,10 +469,10 @@ namespace SBSimpleFTPS
       while (!(FClient.Active) && !(FErrorOccuredC))
         DataAvailable(false);
       if (FClient.Active)
-        FState = TSBSimpleFTPSState.ssConnected;
+        FState = 1;
       else
       {
-        FState = TSBSimpleFTPSState.ssDisconnected;
+        FState = 0;
         return Result;
       }
       return true;
@@ -495,7 +495,7 @@ namespace SBSimpleFTPS
     
     protected internal void HandleSecureClientReceive(object Sender, ref byte[] Buffer, int MaxSize, out int Written)
     {
-      ReceiveViaProxy(true, ref Buffer, MaxSize, false, out Written);
+      Written = 0; ReceiveViaProxy(true, ref Buffer, MaxSize, false, ref Written);
     }
     
     protected internal void HandleSecureClientData(object Sender, byte[] Buffer)
@@ -549,7 +549,7 @@ namespace SBSimpleFTPS
     
     protected internal void HandleSecureClientReceiveD(object Sender, ref byte[] Buffer, int MaxSize, out int Written)
     {
-      ReceiveViaProxy(false, ref Buffer, MaxSize, false, out Written);
+      Written = 0; ReceiveViaProxy(false, ref Buffer, MaxSize, false, ref Written);
     }
     
     protected internal void HandleSecureClientDataD(object Sender, byte[] Buffer)

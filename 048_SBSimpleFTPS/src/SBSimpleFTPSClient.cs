@@ -491,6 +491,56 @@ namespace SBSimpleFTPS
 		}
 
 		/// <summary>
+		/// Takes one whole reply off FInBuffer: a line "NNN text", or a multi-line reply from
+		/// "NNN-text" to the line that starts with the same code and a space. False while the
+		/// reply is not complete yet.
+		/// </summary>
+		protected internal bool ReadReply(ref string Reply)
+		{
+			int Len = FInBuffer != null ? FInBuffer.Length : 0;
+			int Start = 0;
+			while (Start < Len)
+			{
+				int Eol = IndexOfByte(SBUtils.__Global.CloneArray(FInBuffer, Start, Len - Start), 10);
+				if (Eol < 0)
+					return false;
+				Eol += Start;
+				if (Eol - Start >= 4 && FInBuffer[Start + 3] == (byte)' ' && FInBuffer[Start] == FInBuffer[0]
+					&& FInBuffer[Start + 1] == FInBuffer[1] && FInBuffer[Start + 2] == FInBuffer[2])
+				{
+					byte[] ReplyBuf = SBUtils.__Global.CloneArray(FInBuffer, 0, Eol + 1);
+					Reply = DecodeRemoteString(ReplyBuf, Eol + 1);
+					FInBuffer = SBUtils.__Global.CloneArray(FInBuffer, Eol + 1, Len - Eol - 1);
+					DoControlReceive(Reply, ReplyBuf);
+					return true;
+				}
+				Start = Eol + 1;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Parses a passive reply "227 ... (h1,h2,h3,h4,p1,p2)" of FLastGotString into the host
+		/// and port of the data connection.
+		/// </summary>
+		private void ParsePasvInfo(ref string host, ref int port)
+		{
+			int openPos = SBStrUtils.__Global.StringIndexOf(FLastGotString, '(');
+			int closePos = SBStrUtils.__Global.StringIndexOf(FLastGotString, ')');
+			string[] parts = openPos >= 0 && closePos > openPos ? FLastGotString.Substring(openPos + 1, closePos - openPos - 1).Split(',') : new string[0];
+			if (parts.Length != 6)
+				throw new EElFTPSError("Invalid server reply");
+			host = string.Join(".", parts, 0, 4).Replace(" ", "");
+			port = (SBStrUtils.__Global.StrToInt(parts[4].Trim()) << 8) + SBStrUtils.__Global.StrToInt(parts[5].Trim());
+		}
+
+		/// <summary>Sets option bit 8 (lines of data handed on as they arrive) to Value.</summary>
+		private void LogData(bool Value)
+		{
+			FOptions = Value ? FOptions | 8 : FOptions & ~8;
+		}
+
+		/// <summary>
 		/// The secure data-channel setup runs only in passive mode, and only when a data connection
 		/// is being opened and data encryption is enabled.
 		/// </summary>
@@ -506,7 +556,7 @@ namespace SBSimpleFTPS
 		private bool IsEntryInDirectory(SBCustomFSAdapter.TElVFSEntryInformation Entry, string DirName, SBCustomFSAdapter.TElCustomFileSystemAdapter FSAdapter)
 		{
 			string entryName = Entry.FullName;
-			if (Entry.FileType == 2 && !SBStrUtils.__Global.StringEndsWith(Entry.FullName, new string(FSAdapter.PathSeparator, 1)) && !SBStrUtils.__Global.StringEndsWith(Entry.FullName, new string(FSAdapter.PathSeparator2, 1))) entryName += new string(FSAdapter.PathSeparator, 1);
+			if (Entry.FileType == SBCustomFSAdapter.TSBFileType.ftDirectory && !SBStrUtils.__Global.StringEndsWith(Entry.FullName, new string(FSAdapter.PathSeparator, 1)) && !SBStrUtils.__Global.StringEndsWith(Entry.FullName, new string(FSAdapter.PathSeparator2, 1))) entryName += new string(FSAdapter.PathSeparator, 1);
 			// This is a plain prefix test, so "/a/bc" counts as being inside "/a/b" when DirName
 			// has no trailing separator.
 			return SBStrUtils.__Global.StringIndexOf(entryName, DirName) == 0;

@@ -147,7 +147,7 @@ namespace SBSimpleFTPS
                                     {
                                         continue;
                                     }
-                                    else if (Info.FileType == (int)TSBElFTPFileType.ftDirectory)
+                                    else if (Info.FileType == 1)
                                     {
                                         if (!Recursive)
                                             continue;
@@ -315,7 +315,7 @@ namespace SBSimpleFTPS
 					    			if (SBUtils.__Global.DefaultExceptionHandler(FileEx))
 										throw;
 					    			
-					    			if (OperationErrorHandling == TSBFileCopyErrorHandlingMode.fcehRaiseException)
+					    			if (OperationErrorHandling == SBTypes.TSBOperationErrorHandling.oehThrowException)
 					    				throw;
 					    			
                                     FileFailed = true;
@@ -416,7 +416,7 @@ namespace SBSimpleFTPS
 
 			// Skip mode suppresses the summary error. Other modes raise the last recorded code and
 			// message once every file has been attempted.
-			if (AnyFailure && OperationErrorHandling != TSBFileCopyErrorHandlingMode.fcehSkip)
+			if (AnyFailure && OperationErrorHandling != SBTypes.TSBOperationErrorHandling.oehIgnoreErrors)
 				throw new EElFTPSError(ErrC, ErrM);
 		}
 
@@ -488,7 +488,7 @@ namespace SBSimpleFTPS
 				try
 				{
 					fs.GetEntryInformation(LocalFileName, info);
-					if ((info.FileType == SBCustomFSAdapter.TSBFileAttributes.faFile))
+					if ((info.FileType == SBCustomFSAdapter.TSBFileType.ftFile))
 					{
 						ls = info.Size;
 						lr = GetFileSize(RemoteFileName);
@@ -749,12 +749,12 @@ namespace SBSimpleFTPS
             // defined by the TElSSLClient.Versions bit set.
             FClient.Versions = 28;
 
-			FFTPState = (int)TSBFtpState.fsNone;
+			FFTPState = 0;
 
 			// Explicit mode by default: the connection starts in plain FTP on port 21 and is
 			// upgraded with AUTH, instead of negotiating TLS as soon as it connects.
 			FSSLMode = SBSSLCommon.TSBSSLMode.sslmSSLExplicit;
-			FState = (int)TSBFtpState.fsNone;
+			FState = 0;
 			FUseSSL = true;
 			FUseIPv6 = false;
 			FFTPBufferSize = 32768;
@@ -795,7 +795,7 @@ namespace SBSimpleFTPS
 			FSocksPort = 1080;
 			FSocksUserCode = SBStrUtils.__Global.EmptyString;
 			FSocksPassword = SBStrUtils.__Global.EmptyString;
-			FSocksVersion = (int)TSBSocksVersion.svSocks5;
+			FSocksVersion = (int)SBSocket.TSBSocksVersion.svSocks5;
 			FSocksUseIPv6 = false;
 
 			FWebTunnelPort = 3128;
@@ -934,8 +934,8 @@ namespace SBSimpleFTPS
             {
                 if (SBStrUtils.__Global.StringIndexOf(Entry, "total") == 0)
                 {
-                    FileInfo.EntryFormat = (int)TSBFileListEntryFormat.foUnknown;
-                    FileInfo.FileType = (int)TSBElFTPFileType.ftUnknown;
+                    FileInfo.EntryFormat = 0;
+                    FileInfo.FileType = 0;
                     FileInfo.FileSize = 0;
                     FileInfo.RawData = Entry;
                 }

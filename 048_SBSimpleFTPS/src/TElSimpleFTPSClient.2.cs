@@ -62,7 +62,7 @@ namespace SBSimpleFTPS
 							{
 								try
 								{
-									AssociateDataConnection(EstablishDataConnection);
+									TuneSecureDataIfNeeded(EstablishDataConnection);
 								}
 								catch (Exception )
 								{
@@ -296,7 +296,7 @@ namespace SBSimpleFTPS
 			{
 				s = SBUtils.__Global.AnsiStringOfBytes(Value);
 				SBUtils.__Global.SetLength(ref buf, 0);
-				FRemoteEncodingToLocal.Convert(s, out buf, 0);
+				FRemoteEncodingToLocal.Convert(s, ref buf, 0);
 				result = Encoding.Unicode.GetString(buf, 0, buf != null ? buf.Length : 0);
 				SBUtils.__Global.ReleaseString(ref s);
 				SBUtils.__Global.ReleaseString(ref buf);
@@ -315,11 +315,11 @@ namespace SBSimpleFTPS
 		protected internal byte[] ConvertToRemoteEncoding(string Value)
 		{
 			byte[] result;
-			byte[] s, buf;
+			byte[] s, buf = null;
 			if (FRemoteEncodingFromLocal != null)
 			{
 				s = Encoding.Unicode.GetBytes(Value);
-				FRemoteEncodingFromLocal.Convert(s, out buf, 0);
+				FRemoteEncodingFromLocal.Convert(s, ref buf, 0);
 				result = SBUtils.__Global.BytesOfAnsiString(buf);
 				SBUtils.__Global.ReleaseString(ref s);
 				SBUtils.__Global.ReleaseString(ref buf);
@@ -592,7 +592,7 @@ namespace SBSimpleFTPS
 
 		protected internal short GetCompressionAlgorithm()
 		{
-			return FClient.CompressionAlgorithm;
+			return (short)FClient.CompressionAlgorithm;
 		}
 
 		protected internal SBSSLCommon.TElClientSSLExtensions GetExtensions()
@@ -713,7 +713,7 @@ namespace SBSimpleFTPS
 
 		protected internal void SetSRPUsername(string Username)
 		{
-			FClient.SRPUsername = Username;
+			FClient.SRPUserName = Username;
 		}
 
 		protected internal void SetSRPPassword(string Password)
@@ -723,7 +723,7 @@ namespace SBSimpleFTPS
 
 		protected internal string GetSRPUsername()
 		{
-			return FClient.SRPUsername;
+			return FClient.SRPUserName;
 		}
 
 		protected internal string GetSRPPassword()
@@ -738,7 +738,7 @@ namespace SBSimpleFTPS
 
 		protected internal short GetSSLOptions()
 		{
-			return FClient.Options;
+			return (short)FClient.Options;
 		}
 
 		/// <summary>
@@ -923,7 +923,7 @@ namespace SBSimpleFTPS
 			}
 			catch (Exception e)
 			{
-				if ((OperationErrorHandling == TSBFileOperationErrorHandling.foeStopOnError) || SBUtils.__Global.DefaultExceptionHandler(e))
+				if ((OperationErrorHandling == SBTypes.TSBOperationErrorHandling.oehStopOnFailure) || SBUtils.__Global.DefaultExceptionHandler(e))
 				{
 					throw;
 				}
@@ -970,7 +970,7 @@ namespace SBSimpleFTPS
 			}
 			catch (Exception e)
 			{
-				if ((OperationErrorHandling == TSBFileOperationErrorHandling.foeStopOnError) || SBUtils.__Global.DefaultExceptionHandler(e))
+				if ((OperationErrorHandling == SBTypes.TSBOperationErrorHandling.oehStopOnFailure) || SBUtils.__Global.DefaultExceptionHandler(e))
 				{
 					throw;
 				}
@@ -1015,7 +1015,7 @@ namespace SBSimpleFTPS
 					// getting local file stat.
 					fsadapter.GetEntryInformation(LocalFileName, localstat);
 					// if it is really a file
-					if (localstat.FileType == SBCustomFSAdapter.TSBVFSEntryType.vfseFIL)
+					if (localstat.FileType == SBCustomFSAdapter.TSBFileType.ftFile)
 					{
 						localsize = localstat.Size;
 						// getting the size of remote file.

@@ -565,7 +565,7 @@ namespace SBSimpleFTPS
 			string sTime = this.LastReceivedReply;
 			// In explicit mode, TLS is negotiated after the greeting and before any credentials,
 			// so USER and PASS never travel in clear text.
-			if (FUseSSL && (FSSLMode == SBSSLCommon.SBSSLCommon.TSBSSLMode.sslmSSLExplicit))
+			if (FUseSSL && (FSSLMode == SBSSLCommon.TSBSSLMode.sslmSSLExplicit))
 				EstablishSSLSession();
 			
 			if (FExtHOSTSupported)
@@ -674,11 +674,11 @@ namespace SBSimpleFTPS
 			{
 				// PBSZ 0 is sent before PROT because the protection level is only negotiated after
 				// the buffer size has been set.
-				r1 = ProtectCommands("PBSZ 0", SBSimpleFTPS.__Global.PbszAccCodes);
+				r1 = TrySendSecurityCommand("PBSZ 0", SBSimpleFTPS.__Global.PbszAccCodes);
 				if (FEncryptDataChannel)
-					r2 = ProtectCommands("PROT P", SBSimpleFTPS.__Global.OKAccCodes);
+					r2 = TrySendSecurityCommand("PROT P", SBSimpleFTPS.__Global.OKAccCodes);
 				else
-					r2 = ProtectCommands("PROT C", SBSimpleFTPS.__Global.OKAccCodes);
+					r2 = TrySendSecurityCommand("PROT C", SBSimpleFTPS.__Global.OKAccCodes);
 				
 				// With option bit 4 set, a server that rejects both PBSZ and PROT is treated as if
 				// the requested protection were accepted, so no error is raised. Otherwise a

@@ -844,7 +844,7 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                         SBCustomFSAdapter.__Global.RaiseVFSAdapterError(EnumResult, LocalPath);
                     }
                     for (System.Int32 i = 0, Last = ffd.Count - 1; i <= Last; i += 1) {
-                        if ((ffd[i].FileType == TElVFSEntryType.vetDirectory)) {
+                        if ((ffd[i].FileType == SBCustomFSAdapter.TSBFileType.ftDirectory)) {
                             s = ffd[i].FullName;
                             // Directory names get a trailing separator so that the prefix test
                             // below matches only entries inside that directory, and "a" does not
@@ -911,7 +911,7 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                         if ((du)) {
                             System.Int32 pp = 0;
                             while (pp < ffd.Count) {
-                                if ((self.ab(ffd[pp], s1, fs))) {
+                                if ((self.IsEntryInDirectory(ffd[pp], s1, fs))) {
                                     ffd.Remove(pp);
                                 } else {
                                     pp++;
@@ -921,7 +921,7 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                             // stay valid for the loop.
                             pp = i + 1;
                             while (pp < dirs_list.Count) {
-                                if ((self.ac(dirs_list.get_Strings(pp), s1))) {
+                                if ((self.IsNameInDirectory(dirs_list.get_Strings(pp), s1))) {
                                     dirs_list.RemoveAt(pp);
                                 } else {
                                     pp++;
@@ -930,7 +930,7 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                         }
                     }
                     for (System.Int32 i = 0, Last = ffd.Count - 1; i <= Last; i += 1) {
-                        if ((ffd[i].FileType == TElVFSEntryType.vetDirectory)) {
+                        if ((ffd[i].FileType == SBCustomFSAdapter.TSBFileType.ftDirectory)) {
                             continue;
                         }
                         s1 = ffd[i].FullName;

@@ -26,9 +26,9 @@ namespace SBSimpleFTPS
 	[System.ComponentModel.ToolboxItem(true)]
 	public partial class TElSimpleFTPSClient: SBUtils.TSBComponentBase
 	{
-	private const int SocketStateBound = 3;
-	private const int SocketStateConnected = 4;
-	private const int SocketStateListening = 5;
+	private const SBSocket.TSBSocketState SocketStateBound = SBSocket.TSBSocketState.ssBound;
+	private const SBSocket.TSBSocketState SocketStateConnected = SBSocket.TSBSocketState.ssConnected;
+	private const SBSocket.TSBSocketState SocketStateListening = SBSocket.TSBSocketState.ssListening;
 
 	protected internal SBSSLClient.TElSSLClient FClient;
 	protected internal SBSSLClient.TElSSLClient FDataClient;

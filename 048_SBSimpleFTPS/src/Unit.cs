@@ -541,6 +541,16 @@ internal static bool ParseWindowsFileListEntry(String Entry, ref TSBFTPFileInfo 
 }
 
 static internal long G_TickCounter = 0;
+
+  /// <summary>A size written with separators ("1,234"): its digits as a number.</summary>
+  public static long StrMixToInt64(string S)
+  {
+    long Result = 0;
+    foreach (char C in S)
+      if (C >= '0' && C <= '9')
+        Result = Result * 10 + (C - '0');
+    return Result;
+  }
 }
 #endregion
 
