@@ -437,7 +437,12 @@ namespace SBSimpleFTPS
 			SBUtils.__Global.CheckLicenseKey(5);
 			if ((!SBUtils.__Global.SwSPackageIncluded(9) && (!SBUtils.__Global.SwSPackageIncluded(10))))
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
-			
+			InternalOpen();
+		}
+
+		/// <summary>Open past its licence check: connects to the server.</summary>
+		protected internal void InternalOpen()
+		{
 			// The generator is seeded and all negotiated extension flags are cleared before
 			// connecting, so a reopened client never keeps feature flags from an earlier server.
 			SBRandom.__Global.SBRndSeed(SBUtils.__Global.EmptyArray());
