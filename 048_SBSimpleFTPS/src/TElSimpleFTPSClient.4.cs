@@ -437,7 +437,12 @@ namespace SBSimpleFTPS
 			SBUtils.__Global.CheckLicenseKey(5);
 			if ((!SBUtils.__Global.SwSPackageIncluded(9) && (!SBUtils.__Global.SwSPackageIncluded(10))))
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
-			
+			InternalOpen();
+		}
+
+		/// <summary>Open past its licence check: connects to the server.</summary>
+		protected internal void InternalOpen()
+		{
 			// The generator is seeded and all negotiated extension flags are cleared before
 			// connecting, so a reopened client never keeps feature flags from an earlier server.
 			SBRandom.__Global.SBRndSeed(SBUtils.__Global.EmptyArray());
@@ -565,7 +570,7 @@ namespace SBSimpleFTPS
 			string sTime = this.LastReceivedReply;
 			// In explicit mode, TLS is negotiated after the greeting and before any credentials,
 			// so USER and PASS never travel in clear text.
-			if (FUseSSL && (FSSLMode == SBSSLCommon.TSBSSLMode.smExplicit))
+			if (FUseSSL && (FSSLMode == SBSSLCommon.TSBSSLMode.sslmSSLExplicit))
 				EstablishSSLSession();
 			
 			if (FExtHOSTSupported)
@@ -674,11 +679,11 @@ namespace SBSimpleFTPS
 			{
 				// PBSZ 0 is sent before PROT because the protection level is only negotiated after
 				// the buffer size has been set.
-				r1 = ProtectCommands("PBSZ 0", SBSimpleFTPS.__Global.PbszAccCodes);
+				r1 = TrySendSecurityCommand("PBSZ 0", SBSimpleFTPS.__Global.PbszAccCodes);
 				if (FEncryptDataChannel)
-					r2 = ProtectCommands("PROT P", SBSimpleFTPS.__Global.OKAccCodes);
+					r2 = TrySendSecurityCommand("PROT P", SBSimpleFTPS.__Global.OKAccCodes);
 				else
-					r2 = ProtectCommands("PROT C", SBSimpleFTPS.__Global.OKAccCodes);
+					r2 = TrySendSecurityCommand("PROT C", SBSimpleFTPS.__Global.OKAccCodes);
 				
 				// With option bit 4 set, a server that rejects both PBSZ and PROT is treated as if
 				// the requested protection were accepted, so no error is raised. Otherwise a

@@ -16,7 +16,6 @@ using SBSSLCommon;
 using SBSSLClient;
 using SBASN1;
 using SBPEM;
-using SBX500DN;
 using SBChSConv;
 using SBCustomFSAdapter;
 using SBZlib;
@@ -27,9 +26,9 @@ namespace SBSimpleFTPS
 	[System.ComponentModel.ToolboxItem(true)]
 	public partial class TElSimpleFTPSClient: SBUtils.TSBComponentBase
 	{
-	private const int SocketStateBound = 3;
-	private const int SocketStateConnected = 4;
-	private const int SocketStateListening = 5;
+	private const SBSocket.TSBSocketState SocketStateBound = SBSocket.TSBSocketState.ssBound;
+	private const SBSocket.TSBSocketState SocketStateConnected = SBSocket.TSBSocketState.ssConnected;
+	private const SBSocket.TSBSocketState SocketStateListening = SBSocket.TSBSocketState.ssListening;
 
 	protected internal SBSSLClient.TElSSLClient FClient;
 	protected internal SBSSLClient.TElSSLClient FDataClient;
@@ -257,7 +256,7 @@ namespace SBSimpleFTPS
 
 		// In implicit mode the SSL/TLS handshake follows the TCP connect at once, before any FTP
 		// command is exchanged.
-		if (FUseSSL && (FSSLMode == SBSSLCommon.TSBSSLMode.sslmImplicit))
+		if (FUseSSL && (FSSLMode == SBSSLCommon.TSBSSLMode.sslmSSLImplicit))
 		{
 			if (!self.EstablishImplicitSession())
 				throw new EElFTPSError(75782, "Server cannot perform SSL/TLS negotiation");
