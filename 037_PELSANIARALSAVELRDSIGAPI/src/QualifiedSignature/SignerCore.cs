@@ -302,7 +302,7 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature
             using (var handler = new TElPDFPublicKeySecurityHandler
             {
                 CertStorage = memoryStorage, 
-                SignatureType = TSBPDFPublicKeySignatureType.pkstPKCS7
+                SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1
             })
             {
                 cert.FromX509Certificate2(certificate);

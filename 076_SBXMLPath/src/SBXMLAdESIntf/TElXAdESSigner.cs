@@ -19,7 +19,7 @@ namespace SBXMLAdESIntf
 {
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     [System.ComponentModel.ToolboxItem(true)]
-    public class TElXAdESSigner : TElXAdESProcessor
+    public partial class TElXAdESSigner : TElXAdESProcessor
     {
         private bool FDisposed;
         protected   ArrayList /*of TElXMLSigProcessor*/ FCounterSignatures;

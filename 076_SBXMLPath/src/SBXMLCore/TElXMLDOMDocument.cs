@@ -12,7 +12,7 @@ namespace SBXMLCore
 	/// as text children, so a document that is loaded and saved unchanged comes back byte for byte
 	/// apart from its encoding.
 	/// </summary>
-	public class TElXMLDOMDocument : TElXMLDOMNode
+	public partial class TElXMLDOMDocument : TElXMLDOMNode
 	{
 		private const int XMLDeclTag = 1;
 		private const int DocTypeTag = 2;
@@ -363,8 +363,8 @@ namespace SBXMLCore
 
 		/// <summary>
 		/// Writes the document with the given method (0 for plain XML, see SBXMLDefs.cDOMMethod*)
-		/// through the codec, which the caller keeps; a null codec means UTF-8 without a byte order
-		/// mark. The output goes through the parser's output codec, so nodes that are not loaded
+		/// through the codec, which the caller keeps; a null codec means UTF-8, with a byte order
+		/// mark only when WriteBOM is set. The output goes through the parser's output codec, so nodes that are not loaded
 		/// yet can still be read from the source stream while saving.
 		/// </summary>
 		public void SaveToStream(Stream Stream, short Method, TElXMLCodec Codec)
@@ -373,7 +373,7 @@ namespace SBXMLCore
 			if (ownCodec)
 			{
 				Codec = new TElXMLUTF8Codec();
-				Codec.WriteBOM = false;
+				Codec.WriteBOM = FWriteBOM;
 			}
 			if (fParser == null)
 				fParser = new TElXMLParser(this, false, "", true);

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace SBXMLSig{
 	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet=System.Runtime.InteropServices.CharSet.Auto)]
 	[System.ComponentModel.ToolboxItem(true)]
-	public class TElXMLSigner : TElXMLSigProcessor{
+	public partial class TElXMLSigner : TElXMLSigProcessor{
 		private bool FDisposed;
 		protected SBXMLAdESIntf.TElXAdESSigner FXAdESProcessor;
 		protected short FSignatureType;
@@ -304,6 +304,8 @@ namespace SBXMLSig{
 				Signature.FQualifyingProperties = FXAdESProcessor.QualifyingProperties;
 				Signature.FQualifyingPropertiesReferences = FXAdESProcessor.QualifyingPropertiesReferences;
 				Signature.SetSignaturePropertiesReference();
+				if ((FXAdESProcessor is SBXMLAdESIntf.TElXAdESSigner XS) && (Signature.SignedInfo.SigPropRef != null))
+					Signature.SignedInfo.SigPropRef.DigestMethod = XS.SignedPropertiesReferenceDigestMethod;
 			}
 			// Key material is refreshed only for public-key signing; HMAC uses KeyData directly.
 			if (FSignatureMethodType == 0){
@@ -374,6 +376,7 @@ namespace SBXMLSig{
 							throw new SBXMLDefs.EElXMLSecurityError("Invalid XML element.");
 						}
 						O = new TElXMLObject();
+						O.ID = FEnvelopingObjectID;
 						// A node that already has a parent is cloned into the Object, because the
 						// original node is replaced by the signature element further down.
 						if (Node.ParentNode != null) O.DataList.Add(Node.CloneNode(true));
