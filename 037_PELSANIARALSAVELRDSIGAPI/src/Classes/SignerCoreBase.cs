@@ -44,7 +44,7 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
 		{
 			this.parameters = parameters ?? throw new ArgumentNullException(nameof(parameters));
 			if (string.IsNullOrEmpty(fileNameSigned))
-				fileNameSigned = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(fileNameToSign)), Path.GetFileNameWithoutExtension(fileNameToSign) + ".signed" + Path.GetExtension(fileNameToSign));
+				fileNameSigned = BuildSignedFileName(fileNameToSign);
 			attachmentFileName = Path.GetFileName(fileNameToSign);
 			ContentType = contentType != ContentType.Nieznany ? contentType : FromFileName(fileNameToSign);
 			streamToSign = new FileStream(fileNameToSign, FileMode.Open, FileAccess.Read, FileShare.Read);
@@ -53,6 +53,20 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
 			streamSigned = new FileStream(fileNameSigned, FileMode.Create, FileAccess.ReadWrite);
 			fileNameToDelete = fileNameSigned;
 			ownsStreams = true;
+		}
+
+		/// <summary>The signed file's name: beside the input, ".signed" before the extension.</summary>
+		public static string BuildSignedFileName(string fileNameToSign) =>
+			Path.Combine(Path.GetDirectoryName(Path.GetFullPath(fileNameToSign)), Path.GetFileNameWithoutExtension(fileNameToSign) + ".signed" + Path.GetExtension(fileNameToSign));
+
+		/// <summary>A file's content type, from its extension, else from its first bytes.</summary>
+		public static ContentType DetectContentType(string fileName)
+		{
+			ContentType type = FromFileName(fileName);
+			if (type != ContentType.Nieznany)
+				return type;
+			using (var stream = File.OpenRead(fileName))
+				return FromContent(stream);
 		}
 
 		private static ContentType FromFileName(string fileName)
