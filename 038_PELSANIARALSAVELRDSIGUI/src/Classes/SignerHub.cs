@@ -19,7 +19,7 @@ public static class SignerHub
 {
 	private static readonly RegistryKey settingKey = RALSAVELRegistry.CurrentUser.Key(ComponentCodeId.oprp, Array.Empty<string>());
 
-	public static bool Sign(IWin32Window owner, SignType signType, Parameters parameters, string fileNameToSign, string fileNameSigned = "", ContentType contentType = ContentType.Standard)
+	public static bool Sign(IWin32Window owner, SignType signType, Parameters parameters, string fileNameToSign, string fileNameSigned = "", ContentType contentType = ContentType.Nieznany)
 	{
 		try
 		{
@@ -27,7 +27,7 @@ public static class SignerHub
 			parameters.ClearSessionOutput();
 			switch (signType)
 			{
-			case SignType.QualifiedSignature:
+			case SignType.PodpisKwalifikowany:
 			{
 				QualifiedSignature.Forms.SignerForm signerForm = new QualifiedSignature.Forms.SignerForm(settingKey, parameters, fileNameToSign, fileNameSigned, contentType);
 				try
@@ -39,14 +39,14 @@ public static class SignerHub
 					signerForm?.Dispose();
 				}
 			}
-			case SignType.Profil_Zaufany:
+			case SignType.ProfilZaufany:
 			{
 				using (PELSANIA.RALSAVEL.RD.SIG.UI.TrustedProfile.Forms.SignerForm signerForm2 = new PELSANIA.RALSAVEL.RD.SIG.UI.TrustedProfile.Forms.SignerForm(settingKey, parameters, fileNameToSign, fileNameSigned, contentType))
 				{
 					return signerForm2.ShowDialog(owner) == DialogResult.OK;
 				}
 			}
-			case SignType.DaneUpowazniajace:
+			case SignType.DaneAutoryzujace:
 			{
 				using (PELSANIA.RALSAVEL.RD.SIG.UI.AuthorizingData.Forms.SignerForm signerForm3 = new PELSANIA.RALSAVEL.RD.SIG.UI.AuthorizingData.Forms.SignerForm(settingKey, parameters, fileNameToSign, fileNameSigned, contentType))
 				{
@@ -68,14 +68,14 @@ public static class SignerHub
 		}
 	}
 
-	public static bool Sign(IWin32Window owner, SignType signType, Parameters parameters, Stream streamToSign, Stream streamSigned, string attachmentFileName, ContentType contentType = ContentType.Standard)
+	public static bool Sign(IWin32Window owner, SignType signType, Parameters parameters, Stream streamToSign, Stream streamSigned, string attachmentFileName, ContentType contentType = ContentType.Nieznany)
 	{
 		try
 		{
 			parameters.ClearSessionOutput();
 			switch (signType)
 			{
-			case SignType.QualifiedSignature:
+			case SignType.PodpisKwalifikowany:
 			{
 				QualifiedSignature.Forms.SignerForm signerForm = new QualifiedSignature.Forms.SignerForm(settingKey, parameters, streamToSign, streamSigned, attachmentFileName, contentType);
 				try
@@ -87,14 +87,14 @@ public static class SignerHub
 					signerForm?.Dispose();
 				}
 			}
-			case SignType.Profil_Zaufany:
+			case SignType.ProfilZaufany:
 			{
 				using (PELSANIA.RALSAVEL.RD.SIG.UI.TrustedProfile.Forms.SignerForm signerForm2 = new PELSANIA.RALSAVEL.RD.SIG.UI.TrustedProfile.Forms.SignerForm(settingKey, parameters, streamToSign, streamSigned, attachmentFileName, contentType))
 				{
 					return signerForm2.ShowDialog(owner) == DialogResult.OK;
 				}
 			}
-			case SignType.DaneUpowazniajace:
+			case SignType.DaneAutoryzujace:
 			{
 				using (PELSANIA.RALSAVEL.RD.SIG.UI.AuthorizingData.Forms.SignerForm signerForm3 = new PELSANIA.RALSAVEL.RD.SIG.UI.AuthorizingData.Forms.SignerForm(settingKey, parameters, streamToSign, streamSigned, attachmentFileName, contentType))
 				{

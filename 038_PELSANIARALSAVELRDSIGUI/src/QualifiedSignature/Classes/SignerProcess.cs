@@ -17,12 +17,12 @@ public class SignerProcess : IDisposable
 
 	public readonly SignerCore signerCore;
 
-	public SignerProcess(Parameters parameters, string fileNameToSign, string fileNameSigned = "", ContentType contentType = ContentType.Standard)
+	public SignerProcess(Parameters parameters, string fileNameToSign, string fileNameSigned = "", ContentType contentType = ContentType.Nieznany)
 	{
 		signerCore = new SignerCore(parameters, fileNameToSign, fileNameSigned, contentType);
 	}
 
-	public SignerProcess(Parameters parameters, Stream streamToSign, Stream streamSigned, string attachmentFileName, ContentType contentType = ContentType.Standard)
+	public SignerProcess(Parameters parameters, Stream streamToSign, Stream streamSigned, string attachmentFileName, ContentType contentType = ContentType.Nieznany)
 	{
 		signerCore = new SignerCore(parameters, streamToSign, streamSigned, attachmentFileName, contentType);
 	}
