@@ -103,6 +103,20 @@ namespace SBCMS
 			}
 		}
 
+		/// <summary>
+		/// The content of a signed-and-enveloped message as it stands: its encrypted parts.
+		/// </summary>
+		public TElCMSContent(SBPKCS7.TElPKCS7SignedAndEnvelopedData Data)
+		{
+			FSources = new ArrayList();
+			for (int i = 0; i < Data.EncryptedContent.EncryptedContentPartCount; i++)
+			{
+				SBASN1Tree.TElASN1DataSource Src = new SBASN1Tree.TElASN1DataSource();
+				Data.EncryptedContent[i].Clone(Src);
+				FSources.Add(Src);
+			}
+		}
+
 		// Public methods
 		public void Clear()
 		{

@@ -48,7 +48,7 @@ namespace SBCMS
 			TElX509Certificate Cert;
 			TElPKCS7Recipient Recipient = null;
 			byte[] Key = null;
-			if (FMessage.ContentType != TSBPKCS7ContentType.SBP7_ENVELOPED_SIGNED) 
+			if (FMessage.ContentType != TSBPKCS7ContentType.ctSignedAndEnvelopedData) 
 				throw new EElCMSError(9254, "No signed and enveloped data found");
 			// Signature objects are built from the loaded signers first, so they exist even when
 			// no recipient is configured and the content stays encrypted.
@@ -84,7 +84,7 @@ namespace SBCMS
 					else 
 						success = true;
 				}
-				while (!(success || crti >= FCertStorage.Count));
+				while (!(success || crti >= FRecipients.Count));
 				// Reaching here without success means every candidate certificate failed, which
 				// differs from the case above where no matching certificate exists at all.
 				if (!(success)) 
@@ -95,7 +95,7 @@ namespace SBCMS
 					// recovery path succeeded.
 					int Code = DecryptContentAndSignersDigest(Key, contentKey);
 					if (Code != 0) 
-						throw new EElCMSError(9267, Code, "Error decryption content");
+						throw new EElCMSError(9267, "Error decryption content", Code);
 				}
 				finally 
 				{
@@ -124,9 +124,9 @@ namespace SBCMS
 			base.Reset();
 			// These three assignments run after base.Reset so the base defaults cannot overwrite
 			// the signed-and-enveloped type, version 1 and the data content type.
-			FMessage.ContentType = TSBPKCS7ContentType.SBP7_ENVELOPED_SIGNED;
+			FMessage.ContentType = TSBPKCS7ContentType.ctSignedAndEnvelopedData;
 			FMessage.SignedAndEnvelopedData.Version = 1;
-			FMessage.SignedAndEnvelopedData.EncryptedContent.ContentType = (byte[]) SB_OID_PKCS7_DATA;
+			FMessage.SignedAndEnvelopedData.EncryptedContent.ContentType = (byte[]) SBConstants.__Global.SB_OID_PKCS7_DATA;
 		}
 		
 		/// <summary>
@@ -150,11 +150,11 @@ namespace SBCMS
 			}
 		}
 		
-		protected internal override TElCustomCertStorage GetCertificates()
+		protected internal override TElMemoryCertStorage GetCertificates()
 		{
 			// Each of these getters returns null rather than throwing when the message or its
 			// store is missing.
-			TElCustomCertStorage result = null;
+			TElMemoryCertStorage result = null;
 			if ((FMessage != null) && ((FMessage.SignedAndEnvelopedData != null) && (FMessage.SignedAndEnvelopedData.Certificates != null))) 
 				result = FMessage.SignedAndEnvelopedData.Certificates;
 			return result;
@@ -192,11 +192,16 @@ namespace SBCMS
 				result = EncryptRSA(Key, Certificate, ref EncryptedKey);
 				return result;
 			}
+			// GOST R 34.10-2001 key transport: this tree holds no GOST key material, crypto or
+			// algorithm identifier (its certificates never carry algorithm 24), so these branches
+			// and the two GOST methods below stay out of the build (README, issue 4).
+#if SB_GOST_UNITS
 			if (Certificate.PublicKeyAlgorithm == 24)
 			{
 				result = EncryptGOST2001(Key, Certificate, ref EncryptedKey);
 				return result;
 			}
+#endif
 			// Any other public key algorithm is unsupported and reports false instead of throwing.
 			result = false;
 			return result;
@@ -218,11 +223,13 @@ namespace SBCMS
 				result = DecryptRSAOAEP(Certificate, Recipient, ref Key);
 				return result;
 			}
+#if SB_GOST_UNITS
 			if (PKAIndex == 24)
 			{
 				result = DecryptGOST2001(Certificate, Recipient, ref Key);
 				return result;
 			}
+#endif
 			result = false;
 			return result;
 		}
@@ -315,7 +322,6 @@ namespace SBCMS
 			int j;
 			byte[] ek = null;
 			byte[] serial_ = null;
-			TElRSAOAEPAlgorithmIdentifier rsaAlgId;
 			bool result = false;
 			Recipient.Version = 0;
 			// The serial number is taken in its original encoding so the recipient matches the
@@ -341,28 +347,11 @@ namespace SBCMS
 			}
 			if ((Certificate.PublicKeyAlgorithm == 12) || ((Certificate.PublicKeyAlgorithm == 0) && FUseOAEP))
 			{
-				rsaAlgId = new TElRSAOAEPAlgorithmIdentifier();
-				try 
-				{
-					// The same hash is used for the OAEP digest and for MGF1, derived from the
-					// certificate key's MGF setting.
-					j = HashAlgorithmByMGF1(((TElRSAKeyMaterial)(Certificate.KeyMaterial as TElRSAKeyMaterial)).MGFAlgorithm);
-					rsaAlgId.Assign(Certificate.PublicKeyAlgorithmIdentifier);
-					rsaAlgId.MGF = 513;
-					rsaAlgId.MGFHashAlgorithm = j;
-					rsaAlgId.HashAlgorithm = j;
-					// Default-valued parameters are written explicitly, so readers that assume
-					// other defaults still get the intended hash.
-					rsaAlgId.WriteDefaults = true;
-					Recipient.KeyEncryptionAlgorithm = (byte[]) SB_OID_RSAOAEP;
-					Recipient.KeyEncryptionAlgorithmParams = rsaAlgId.WriteParameters();
-				}
-				finally 
-				{
-					object obj = rsaAlgId;
-					FreeAndNil(ref obj);
-					rsaAlgId = (TElRSAOAEPAlgorithmIdentifier)obj;
-				}
+				// The same hash is used for the OAEP digest and for MGF1: the certificate key's
+				// hash, which the key transport below encrypts with.
+				j = ((TElRSAKeyMaterial)(Certificate.KeyMaterial as TElRSAKeyMaterial)).HashAlgorithm;
+				Recipient.KeyEncryptionAlgorithm = (byte[]) SB_OID_RSAOAEP;
+				Recipient.KeyEncryptionAlgorithmParams = TElRSAKeyMaterial.WriteOAEPParams(j, j, "");
 				if (!(EncryptKey(Key, Certificate, ref ek)))
 					return result;
 				Recipient.EncryptedKey = AlignEncrypted(ek, Certificate);
@@ -375,6 +364,7 @@ namespace SBCMS
 					return result;
 				Recipient.EncryptedKey = AlignEncrypted(ek, Certificate);
 			}
+#if SB_GOST_UNITS
 			else if (Certificate.PublicKeyAlgorithm == 24)
 			{
 				Recipient.KeyEncryptionAlgorithmIdentifier = new TElGOST3410AlgorithmIdentifier();
@@ -391,6 +381,7 @@ namespace SBCMS
 				// alignment.
 				Recipient.EncryptedKey = ek;
 			}
+#endif
 			else 
 				return result;
 			return true;
@@ -401,14 +392,14 @@ namespace SBCMS
 			bool result;
 			// An RDN issuer needs both the issuer name and the serial number to match; a key
 			// identifier issuer compares only the identifier; any other type never matches.
-			if (Issuer.IssuerType == TSBPKCS7IssuerType.itRDN)
+			if (Issuer.IssuerType == TSBPKCS7IssuerType.itIssuerAndSerialNumber)
 			{
 				if (CompareRDN(Cert.IssuerRDN, Issuer.Issuer))
 					result = SerialNumberCorresponds(Cert, Issuer.SerialNumber);
 				else
 					result = false;
 			}
-			else if (Issuer.IssuerType == TSBPKCS7IssuerType.itSKI)
+			else if (Issuer.IssuerType == TSBPKCS7IssuerType.itSubjectKeyIdentifier)
 				result = CompareContent(Issuer.SubjectKeyIdentifier, Cert.Extensions.SubjectKeyIdentifier.KeyIdentifier);
 			else
 				result = false;
@@ -437,10 +428,10 @@ namespace SBCMS
 							if (j <= stop)
 								do 
 								{
-									if ((FRecipients.get_Certificates(j).PrivateKeyExists) && (CertCorrespondsToIssuer(FRecipients.get_Certificates(j), Msg.SignedAndEnvelopedData.get_Recipients(i).Issuer))) 
+									if ((FRecipients.get_Certificates(j).PrivateKeyExists) && (CertCorrespondsToIssuer(FRecipients.get_Certificates(j), Msg.SignedAndEnvelopedData[i].Issuer))) 
 									{
 										result = FRecipients.get_Certificates(j);
-										Recipient = Msg.SignedAndEnvelopedData.get_Recipients(i);
+										Recipient = Msg.SignedAndEnvelopedData[i];
 										// CertIndex is written back so the caller can resume the
 										// search after this certificate.
 										CertIndex = j;
@@ -465,13 +456,13 @@ namespace SBCMS
 		{
 			uint result;
 			if ((Id != null ? Id.Length : 0) > 1)
-				result = (uint)(__Global.RC2Identifiers2KeyLength[Id[(Id != null ? Id.Length : 0) - 1]]);
+				result = (uint)(SBMessages.__Global.RC2Identifiers2KeyLength[Id[(Id != null ? Id.Length : 0) - 1]]);
 			else
 			{
 				if ((Id != null ? Id.Length : 0) == 1)
-					result = (uint)(__Global.RC2Identifiers2KeyLength[Id[0]]);
+					result = (uint)(SBMessages.__Global.RC2Identifiers2KeyLength[Id[0]]);
 				else
-					result = __Global.RC2Identifiers2KeyLength[0];
+					result = SBMessages.__Global.RC2Identifiers2KeyLength[0];
 			}
 			return result;
 		}
@@ -487,7 +478,7 @@ namespace SBCMS
 			TElASN1SimpleTag Tag;
 			byte[] Out = null;
 			if (FAlgorithm == 28676) 
-				EnvData.EncryptedContent.ContentEncryptionAlgorithmParams = FillRC2Params(Key != null ? Key.Length : 0, IV);
+				EnvData.EncryptedContent.ContentEncryptionAlgorithmParams = SBMessages.TElMessageEncryptor.FillRC2Params(Key != null ? Key.Length : 0, IV);
 			else if (FAlgorithm == 28673) 
 				EnvData.EncryptedContent.ContentEncryptionAlgorithmParams = BytesOfString("\x05\x00");
 			else if (FAlgorithm == 28707) 
@@ -540,7 +531,7 @@ namespace SBCMS
 						// crypto type cannot change the certificate's key.
 						Key_.Assign(Certificate.KeyMaterial);
 						Crypto.KeyMaterial = Key_;
-						Crypto.CryptoType = TSBRSAPublicKeyCryptoType.rsaEncryption;
+						Crypto.CryptoType = TSBRSAPublicKeyCryptoType.rsapktPKCS1;
 						CierSize = 0;
 						// The first Encrypt call only reports the needed size in CierSize; the
 						// second fills the buffer, and the final SetLength trims it to the size
@@ -589,7 +580,7 @@ namespace SBCMS
 					{
 						Key_.Assign(Certificate.KeyMaterial);
 						Crypto.KeyMaterial = Key_;
-						Crypto.CryptoType = TSBRSAPublicKeyCryptoType.rsaOAEP;
+						Crypto.CryptoType = TSBRSAPublicKeyCryptoType.rsapktOAEP;
 						CierSize = 0;
 						Crypto.Encrypt(Key, 0, Key != null ? Key.Length : 0, ref EncryptedKey, 0, ref CierSize);
 						SetLength(ref EncryptedKey, CierSize);
@@ -619,6 +610,7 @@ namespace SBCMS
 			return result;
 		}
 		
+#if SB_GOST_UNITS
 		/// <summary>
 		/// Builds the encoded key transport structure: the encrypted key and its MAC, then the
 		/// parameter set, the originator algorithm and public key, and the UKM. Returns false when
@@ -740,6 +732,7 @@ namespace SBCMS
 			}
 			return result;
 		}
+#endif
 		
 		protected internal void SetGOSTParamSet(byte[] V)
 		{
@@ -805,7 +798,8 @@ namespace SBCMS
 			TElRSAPublicKeyCrypto Crypto = null;
 			TElRSAKeyMaterial Key_ = null;
 			byte[] ek;
-			TElRSAOAEPAlgorithmIdentifier idntf;
+			int hash = 0, mgfHash = 0;
+			string label = "";
 			bool result;
 			try 
 			{
@@ -818,14 +812,10 @@ namespace SBCMS
 						Key_.Assign(Certificate.KeyMaterial);
 						// OAEP hash settings come from the recipient's algorithm parameters when
 						// present; otherwise the certificate key's own settings stay in force.
-						if (Recipient.KeyEncryptionAlgorithmIdentifier is TElRSAOAEPAlgorithmIdentifier)
-						{
-							idntf = Recipient.KeyEncryptionAlgorithmIdentifier as TElRSAOAEPAlgorithmIdentifier;
-							Key_.MGFAlgorithm = MGF1AlgorithmByHash(idntf.MGFHashAlgorithm);
-							Key_.HashAlgorithm = idntf.HashAlgorithm;
-						}
+						if (TElRSAKeyMaterial.ReadOAEPParams(Recipient.KeyEncryptionAlgorithmParams, 0, Recipient.KeyEncryptionAlgorithmParams != null ? Recipient.KeyEncryptionAlgorithmParams.Length : 0, ref hash, ref mgfHash, ref label))
+							Key_.HashAlgorithm = hash;
 						Crypto.KeyMaterial = Key_;
-						Crypto.CryptoType = TSBRSAPublicKeyCryptoType.rsaOAEP;
+						Crypto.CryptoType = TSBRSAPublicKeyCryptoType.rsapktOAEP;
 						ek = CloneArray(Recipient.EncryptedKey);
 						dummy = 0;
 						Crypto.Decrypt(ek, 0, ek != null ? ek.Length : 0, ref Key, 0, ref dummy);
@@ -857,6 +847,7 @@ namespace SBCMS
 			return result;
 		}
 		
+#if SB_GOST_UNITS
 		/// <summary>
 		/// Parses the structure built by EncryptGOST2001 and returns false on any shape mismatch
 		/// instead of throwing.
@@ -960,6 +951,7 @@ namespace SBCMS
 			}
 			return result;
 		}
+#endif
 		
 		/// <summary>
 		/// Expects the content algorithm parameters to be one sequence of an octet string IV and an
@@ -1049,7 +1041,7 @@ namespace SBCMS
 					Fac.CryptoProviderManager = FCryptoProviderManager;
 					// Algorithm 28673 runs without a block mode and all others use CBC, matching
 					// the NULL parameters written for it.
-					Crypto = Fac.CreateInstance(FAlgorithm, (FAlgorithm == 28673) ? TSBSymmetricCryptoMode.cmNone : TSBSymmetricCryptoMode.cmCBC);
+					Crypto = Fac.CreateInstance(FAlgorithm, (FAlgorithm == 28673) ? TSBSymmetricCryptoMode.cmDefault : TSBSymmetricCryptoMode.cmCBC);
 				}
 				finally 
 				{
@@ -1070,7 +1062,7 @@ namespace SBCMS
 							Crypto.KeyMaterial = Key_;
 							// PKCS#5 padding means the output is always longer than the input, by
 							// one to a full block.
-							Crypto.Padding = TSBSymmetricCipherPadding.spPKCS5;
+							Crypto.Padding = TSBSymmetricCipherPadding.cpPKCS5;
 							Crypto.Encrypt(InBuffer, 0, InBuffer != null ? InBuffer.Length : 0, ref OutBuffer, 0, ref OutSize);
 						}
 						finally 
@@ -1113,6 +1105,125 @@ namespace SBCMS
 			FCryptoProviderManager = Value;
 		}
 		
+		/// <summary>
+		/// Signs and envelopes (PKCS#7 section 11.1): a fresh content key goes to each recipient,
+		/// each signature is made over the plain content and its encrypted digest is encrypted
+		/// again with the content key, and the content is encrypted.
+		/// </summary>
+		protected internal override void BeforeSave()
+		{
+			TElPKCS7SignedAndEnvelopedData EnvData = FMessage.SignedAndEnvelopedData;
+			byte[] Key = null, IV = null, Data = null;
+			int KeyLen = 0, IVLen = 0, Size;
+			FMessage.ContentType = TSBPKCS7ContentType.ctSignedAndEnvelopedData;
+			EnvData.Version = 1;
+			if ((FAlgorithm == 28676) || (FAlgorithm == 28673))
+			{
+				KeyLen = (FBitsInKey > 0 ? FBitsInKey : 128) >> 3;
+				IVLen = FAlgorithm == 28676 ? 8 : 0;
+			}
+			else if (!new TElSymmetricCryptoFactory().GetDefaultKeyAndBlockLengths(FAlgorithm, ref KeyLen, ref IVLen))
+				throw new EElCMSError("Unsupported algorithm: " + FAlgorithm.ToString());
+			SetLength(ref Key, KeyLen);
+			SetLength(ref IV, IVLen);
+			GenerateContentKey(ref Key, ref IV);
+			while (EnvData.RecipientCount > 0)
+				EnvData.RemoveRecipient(0);
+			for (int i = 0; i < FRecipients.Count; i++)
+			{
+				int Index = EnvData.AddRecipient();
+				if (!FillRecipient(EnvData[Index], FRecipients.get_Certificates(i), Key))
+					EnvData.RemoveRecipient(Index);
+			}
+			if (EnvData.RecipientCount == 0)
+				throw new EElCMSError(9253, "No recipients certificate found");
+			while (EnvData.SignerCount > 0)
+				EnvData.RemoveSigner(0);
+			for (int i = 0; i < SignatureCount; i++)
+			{
+				this[i].BeforeSave();
+				TElPKCS7Signer Signer = EnvData.get_Signers(EnvData.AddSigner());
+				Signer.Assign(this[i].FPKCS7Signer);
+				byte[] Digest = Signer.EncryptedDigest;
+				Size = (Digest != null ? Digest.Length : 0) + 2 * IVLen + 16;
+				SetLength(ref Data, Size);
+				if (!EncryptContent(Digest, ref Data, ref Size, Key, IV))
+					throw new EElCMSError("Failed to encrypt the signer's digest");
+				Signer.EncryptedDigest = CloneBuffer(Data, 0, Size);
+			}
+			if (FMessage.SignedData.Certificates.Count > 0)
+				FMessage.SignedData.Certificates.ExportTo(EnvData.Certificates);
+			byte[] Plain = Content.ReadAll();
+			Size = Plain.Length + 2 * IVLen + 16;
+			SetLength(ref Data, Size);
+			if (!EncryptContent(Plain, ref Data, ref Size, Key, IV))
+				throw new EElCMSError("Failed to encrypt the content");
+			EnvData.EncryptedContent.ContentType = FContentType;
+			EnvData.EncryptedContent.ContentEncryptionAlgorithm = GetOIDByAlgorithm(FAlgorithm);
+			EnvData.EncryptedContent.UseImplicitContentEncoding = FUseImplicitContentEncoding;
+			SetupAlgorithmParams(EnvData, Key, IV);
+			EnvData.EncryptedContent.EncryptedContent = CloneBuffer(Data, 0, Size);
+		}
+
+		/// <summary>
+		/// Decrypts the content into FContent and each signer's encrypted digest in place, with
+		/// the content key (Key, or the key material a crypto provider imported) and the IV of
+		/// the content algorithm's parameters. 0 on success, else an error code.
+		/// </summary>
+		protected internal int DecryptContentAndSignersDigest(byte[] Key, TElSymmetricKeyMaterial KeyMaterial)
+		{
+			TElPKCS7EncryptedContent Enc = FMessage.SignedAndEnvelopedData.EncryptedContent;
+			int Alg = GetAlgorithmByOID(Enc.ContentEncryptionAlgorithm, false);
+			byte[] Params = Enc.ContentEncryptionAlgorithmParams;
+			byte[] Plain;
+			try
+			{
+				TElSymmetricKeyMaterial Material = KeyMaterial;
+				if (Material == null)
+				{
+					Material = new TElSymmetricKeyMaterial(null);
+					Material.Key = Key;
+					// the IV ends the parameters: the OCTET STRING, or RC2's SEQUENCE {version, IV}
+					int KeyLen = 0, IVLen = 0;
+					if (Alg != 28673)
+						new TElSymmetricCryptoFactory().GetDefaultKeyAndBlockLengths(Alg, ref KeyLen, ref IVLen);
+					if ((Params != null ? Params.Length : 0) < IVLen)
+						return 9268;
+					Material.IV = CloneBuffer(Params, Params.Length - IVLen, IVLen);
+				}
+				Plain = DecryptWith(Alg, Material, Enc.EncryptedContent);
+				for (int i = 0; i < SignatureCount; i++)
+					this[i].FPKCS7Signer.EncryptedDigest = DecryptWith(Alg, Material, this[i].FPKCS7Signer.EncryptedDigest);
+			}
+			catch (Exception E)
+			{
+				if (DefaultExceptionHandler(E))
+					throw;
+				return 9267;
+			}
+			FContent = new TElCMSContent();
+			FContent.Init(Plain, 0, Plain.Length);
+			return 0;
+		}
+
+		byte[] DecryptWith(int Alg, TElSymmetricKeyMaterial Material, byte[] Data)
+		{
+			TElSymmetricCryptoFactory Fac = new TElSymmetricCryptoFactory();
+			Fac.CryptoProviderManager = FCryptoProviderManager;
+			TElSymmetricCrypto Crypto = Fac.CreateInstance(Alg, (Alg == 28673) ? TSBSymmetricCryptoMode.cmDefault : TSBSymmetricCryptoMode.cmCBC);
+			if (Crypto == null)
+				throw new EElCMSError("Unsupported algorithm: " + Alg.ToString());
+			Crypto.KeyMaterial = Material;
+			Crypto.Padding = TSBSymmetricCipherPadding.cpPKCS5;
+			byte[] Out = null;
+			int Size = 0;
+			Crypto.Decrypt(Data, 0, Data.Length, ref Out, 0, ref Size);
+			SetLength(ref Out, Size);
+			Crypto.Decrypt(Data, 0, Data.Length, ref Out, 0, ref Size);
+			SetLength(ref Out, Size);
+			return Out;
+		}
+
 	// public:
 		public TElSignedAndEnvelopedCMSMessage() : base()
 		{

@@ -105,7 +105,7 @@ namespace SBMessages
             return result;
         }
 
-		protected byte[] FillRC2Params(int KeyLen, byte[] IV)
+		protected internal static byte[] FillRC2Params(int KeyLen, byte[] IV)
         {
             byte[] result;
 

@@ -20,6 +20,8 @@ namespace SBPKCS7
         internal ArrayList FSignerList;
         internal TElPKCS7EncryptedContent FEncryptedContent;
         internal SBCustomCertStorage.TElMemoryCertStorage FCertStorage;
+        internal SBCRLStorage.TElMemoryCRLStorage FCRLs = new SBCRLStorage.TElMemoryCRLStorage();
+        internal SBOCSPStorage.TElOCSPResponseStorage FOCSPs = new SBOCSPStorage.TElOCSPResponseStorage();
         internal bool FDisposed;
         /// <summary>
         /// PKCS#7 SignedAndEnvelopedData handler class constructor
@@ -186,6 +188,9 @@ namespace SBPKCS7
 
             }
         }
+        /// <summary>CRLs and OCSP responses kept with the message (the CMS message's revocation data).</summary>
+        public SBCRLStorage.TElMemoryCRLStorage CRLs { get { return FCRLs; } }
+        public SBOCSPStorage.TElOCSPResponseStorage OCSPs { get { return FOCSPs; } }
         /// <summary>
         /// Returns the signer of the message by its index
         /// </summary>

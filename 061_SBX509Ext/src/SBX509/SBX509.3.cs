@@ -12,6 +12,12 @@ namespace SBX509
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	public partial class __Global
 	{
+		/// <summary>The certificate's serial number as its INTEGER holds it (leading zeros kept).</summary>
+		public static byte[] GetOriginalSerialNumber(TElX509Certificate Cert)
+		{
+			return SBUtils.__Global.CloneArray(Cert.SerialNumber);
+		}
+
 		public const short cfUnknown = 0;
 		public const short cfDER = 1;
 		public const short cfPEM = 2;
