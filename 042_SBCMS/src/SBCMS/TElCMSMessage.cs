@@ -62,7 +62,6 @@ namespace SBCMS
 		/// </summary>
 		public void CreateNew(byte[] Buffer, int StartIndex, int Count)
 		{
-			SBUtils.__Global.CheckLicenseKey();
 			Reset();
 			FContent = new TElCMSContent();
 			FContent.Init(Buffer, StartIndex, Count);
@@ -73,7 +72,6 @@ namespace SBCMS
 		/// </summary>
 		public void CreateNew(Stream Stream, long Offset, long Size)
 		{
-			SBUtils.__Global.CheckLicenseKey();
 			Reset();
 			if (Size == 0)
 				Size = Stream.Length - Offset;
@@ -87,7 +85,6 @@ namespace SBCMS
 		/// </summary>
 		public void Open(Stream Stream, Stream DataStream, long Offset, long Size)
 		{
-			SBUtils.__Global.CheckLicenseKey();
 			Reset();
 			if (Size == 0)
 				Size = Stream.Length - Offset;
@@ -115,7 +112,6 @@ namespace SBCMS
 		/// </summary>
 		public void Save(Stream Stream)
 		{
-			SBUtils.__Global.CheckLicenseKey();
 			BeforeSave();
 			FMessage.UseUndefSize = FUseUndefSize;
 			FMessage.SaveToStream(Stream);

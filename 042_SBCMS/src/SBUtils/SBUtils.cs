@@ -95,16 +95,16 @@ namespace SBUtils
 
 		public static void ReleaseArray<T>(ref T[] A)
 		{
-			if (A != null && A.Length > 0)
-				Array.Clear(A, 0, A.Length);
 			A = null;
 		}
 
 		/// <summary>
-		/// Lets go of A; the contents are zeroed first (always, so Zeroize changes nothing).
+		/// Lets go of A; with Zeroize the contents are zeroed first (others holding A see zeros).
 		/// </summary>
 		public static void ReleaseArray<T>(ref T[] A, bool Zeroize)
 		{
+			if (Zeroize && A != null)
+				Array.Clear(A, 0, A.Length);
 			ReleaseArray(ref A);
 		}
 

@@ -35,28 +35,18 @@ namespace Security.Tests.Smime
 			return H;
 		}
 
-		/// <summary>Sign's steps from CreateNew's check on (the capabilities aside), then Save's.</summary>
-		static byte[] SignBehind(TElMessagePartHandlerSMimeCAdES H, byte[] Data)
-		{
-			TElSignedCMSMessage Cms = CmsTests.NewMessage(Data);
-			Cms.Detached = true;
-			TElCMSSignature Signature = Cms.get_Signatures(Cms.AddSignature());
-			Signature.DigestAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
-			H.DoSign(new TElCAdESSignatureProcessor { Signature = Signature });
-			return CmsTests.Save(Cms);
-		}
-
 		[Fact]
 		public void CAdESSignatureIsMadeThroughOnSignAndVerifiedByOpenssl()
 		{
 			TElX509Certificate Signer = Pki.Cert("signer");
 			TElMessagePartHandlerSMimeCAdES H = Handler(Signer);
-			Assert.Throws<SBUtils.EElLicenseError>(() => H.Sign(new MemoryStream(Entity), new MemoryStream(), CmsTests.Storage(Signer), SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, false, true));
+			MemoryStream Signed = new MemoryStream();
+			H.Sign(new MemoryStream(Entity), Signed, CmsTests.Storage(Signer), SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, false, true);
 			// no certificate with a private key: refused before any message is made
 			SBSMIMECore.ElSMimeException E = Assert.Throws<SBSMIMECore.ElSMimeException>(() => H.Sign(new MemoryStream(Entity), new MemoryStream(), CmsTests.Storage(Pki.Cert("signer", false)), 0, false, true));
 			Assert.Equal(81922, E.ErrorCode);
 
-			File.WriteAllBytes(Pki.FileName("cades.p7s"), SignBehind(H, Entity));
+			File.WriteAllBytes(Pki.FileName("cades.p7s"), Signed.ToArray());
 			File.WriteAllBytes(Pki.FileName("cades.txt"), Entity);
 			Assert.Contains("Verification successful", Behind.Run("openssl", "cms -verify -inform DER -in cades.p7s -content cades.txt -binary -CAfile ca.pem -out cades.out"));
 			// the signing-certificate attribute of a basic CAdES signature
