@@ -15,26 +15,11 @@ using SBDSA;
 using SBSymmetricCrypto;
 using SBConstants;
 using SBCMS;
-using SBTimestampStatusInfo;
-using SBTimestampTokenInfo;
-using SBTSTInfo;
-using SBX520Attributes;
-using SBESSCertIDv2;
-using SBESSCertID;
-using SBASN1Utils;
-using SBCMSConstants;
-using SBTimestampClient;
 using SBOCSPClient;
 using SBOCSPCommon;
-using SBASN1SequenceGeneric;
-using SBECSPBlob;
 using SBWinCrypt;
 using SBMIME;
-using SBASN1Common;
-using SBMemoryStreamW;
-using SBURI;
 using SBPDFCore;
-using SBRDNsAndExtensions;
 using SBCryptoProv;
 
 namespace SBCMS {

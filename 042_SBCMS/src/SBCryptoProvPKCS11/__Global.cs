@@ -2,8 +2,6 @@ using System.Runtime.InteropServices;
 
 using SBCryptoProv;
 using SBPKCS11Common;
-using SBDSAKeyStorage;
-using SBRSAKeyStorage;
 using SBCustomCertStorage;
 using SBConstants;
 using SBStrUtils;

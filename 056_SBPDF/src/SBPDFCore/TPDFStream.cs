@@ -16,7 +16,6 @@ using static SBPDFCore.TXrefBlockType;
 using static SBTSPClient.TElTSPClient;
 using static SBUtils.__Global;
 using static SBPDFCore.__Global;
-using SBEC;
 
 namespace SBPDFCore
 {

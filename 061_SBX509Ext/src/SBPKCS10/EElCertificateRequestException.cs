@@ -4,7 +4,6 @@ using SBASN1;
 using SBASN1Tree;
 using SBX509;
 using SBCustomCertStorage;
-using SBYarrow;
 using SBPEM;
 using SBX509Ext;
 using SBRandom;

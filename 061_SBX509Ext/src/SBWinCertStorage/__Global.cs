@@ -2,29 +2,19 @@ using System.Runtime.InteropServices;
 using System;
 using SBASN1Tree;
 using SBSharedResource;
-using SBBlackboxCLR;
 using SBUtils;
-using SBFM;
 #if !CLR11
 #endif
-using SBSystem;
 using SBTypes;
 using SBConstants;
-using SBBase;
-using SBWinApi;
-using SBCertStorage;
 using SBASN1;
 using SBX509;
-using SBProperties;
-using SBLDAPV3;
 using SBWinCrypt;
 using SBStringList;
-using SBLDAP;
 using SBPublicKeyCrypto;
 using SBPKCS7;
 using SBPKCS8;
 using SBRDN;
-using SBPKI;
 namespace SBWinCertStorage
 {
 	[StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto)]

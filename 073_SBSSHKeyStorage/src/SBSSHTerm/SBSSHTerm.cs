@@ -1,10 +1,8 @@
 namespace SBSSHTerm
 {
     using SBSSHConstants;
-    using SBSSHTypes;
     using SBSSHUtils;
     using SBUtils;
-    using SBVT100Terminal;
     using SysUtils;
     using System;
     using System.Runtime.Serialization;

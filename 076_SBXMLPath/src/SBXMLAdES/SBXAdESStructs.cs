@@ -8,11 +8,6 @@ using SBConstants;
 using SBAttrCert;
 using SBXMLCore;
 using SBXMLDefs;
-using SBXMLAttrCertWrite;
-using SBXMLAttrCertRead;
-using SBXMLCertRead;
-using SBXMLPub;
-using SBXMLTSP;
 using SBXMLSec;
 
 namespace SBXMLAdES

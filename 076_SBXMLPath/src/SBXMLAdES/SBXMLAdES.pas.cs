@@ -3,9 +3,7 @@ using SBUtils;
 using SBConstants;
 using SBXMLDefs;
 using SBXMLParser;
-using SBXMLWriter;
 using SBXMLCore;
-using SBDSUtils;
 
 #pragma warning disable 219
 #pragma warning disable 675

@@ -11,7 +11,6 @@ using SBPGPKeys;
 using SBCryptoProv;
 using SBPublicKeyCrypto;
 using SBPKCS7;
-using SBX509Extensions;
 using System.Collections;
 using System.IO;
 using System.Resources;
@@ -22,7 +21,6 @@ using SBCryptoProv;
 using SBCustomCrypto;
 using SBPublicKeyCrypto;
 using SBX509;
-using SBX509Extensions;
 using SBPGPKeys;
 using SBPKCS10;
 using SBPKCS7;
@@ -37,7 +35,6 @@ using SBCryptoProv;
 using SBCustomCrypto;
 using SBPublicKeyCrypto;
 using SBStrUtils;
-using SBX509Extensions;
 using SBX509;
 using SBPGPKeys;
 using SBSharedResource;
@@ -66,7 +63,6 @@ using SBXMLConsts;
 using SBXMLDefs;
 using SBXMLCore;
 using SBXMLTransform;
-using SBPGPDefs;
 
 namespace SBXMLSec
 {

@@ -4,8 +4,6 @@ using System.Runtime.InteropServices;
 using SBUtils;
 using SBXMLDefs;
 using SBXMLCore;
-using SBXMLRetr;
-using SBXMLStMng;
 
 using static SBXMLSec.__Global;
 
