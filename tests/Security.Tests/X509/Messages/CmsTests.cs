@@ -13,23 +13,17 @@ namespace Security.Tests.X509.Messages
 	{
 		static readonly byte[] Content = Encoding.ASCII.GetBytes("content signed by the CMS unit\n");
 
-		/// <summary>CreateNew, after its check.</summary>
 		internal static TElSignedCMSMessage NewMessage(byte[] Data)
 		{
 			TElSignedCMSMessage Msg = new TElSignedCMSMessage();
-			Msg.Reset();
-			Msg.FContent = new TElCMSContent();
-			Msg.FContent.Init(Data, 0, Data.Length);
+			Msg.CreateNew(Data, 0, Data.Length);
 			return Msg;
 		}
 
-		/// <summary>Save, after its check.</summary>
-		internal static byte[] Save(TElSignedCMSMessage Msg)
+		internal static byte[] Save(TElCMSMessage Msg)
 		{
 			MemoryStream Out = new MemoryStream();
-			Msg.BeforeSave();
-			Msg.Message.UseUndefSize = Msg.UseUndefSize;
-			Msg.Message.SaveToStream(Out);
+			Msg.Save(Out);
 			return Out.ToArray();
 		}
 

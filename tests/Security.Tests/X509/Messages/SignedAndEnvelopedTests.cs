@@ -13,25 +13,19 @@ namespace Security.Tests.X509.Messages
 	{
 		static readonly byte[] Secret = Encoding.ASCII.GetBytes("signed and enveloped for the signer\n");
 
-		/// <summary>CreateNew, signature and Save, after their checks.</summary>
 		static byte[] SignAndEnvelope(int Algorithm, bool OAEP)
 		{
 			TElSignedAndEnvelopedCMSMessage Msg = new TElSignedAndEnvelopedCMSMessage { Algorithm = Algorithm, UseOAEP = OAEP };
-			Msg.Reset();
-			Msg.FContent = new TElCMSContent();
-			Msg.FContent.Init(Secret, 0, Secret.Length);
+			Msg.CreateNew(Secret, 0, Secret.Length);
 			Msg.Recipients = CmsTests.Storage(Pki.Cert("signer", false));
 			TElCMSSignature Sig = Msg[Msg.AddSignature()];
 			Sig.SigningOptions = 1 | 2 | 4;
 			Sig.DigestAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
 			Sig.Sign(Pki.Cert("signer"), null);
-			MemoryStream Out = new MemoryStream();
-			Msg.BeforeSave();
-			Msg.Message.SaveToStream(Out);
-			return Out.ToArray();
+			return CmsTests.Save(Msg);
 		}
 
-		/// <summary>Open, after its check, with the recipient certificates given.</summary>
+		/// <summary>Open, after the PKCS#7 loading check, with the recipient certificates given.</summary>
 		static TElSignedAndEnvelopedCMSMessage Open(byte[] Data, params SBX509.TElX509Certificate[] Recipients)
 		{
 			TElSignedAndEnvelopedCMSMessage Msg = new TElSignedAndEnvelopedCMSMessage();
