@@ -81,35 +81,35 @@ namespace
     protected internal abstract TElSmartCardCryptoObject InternalCreateCryptoObject(TElSmartCardCryptoProvider CryptoProvider);
     protected internal abstract TElSmartCardCryptoKeyContainer InternalCreateKeyContainer(TElSmartCardCryptoProvider CryptoProvider);
     protected internal abstract TElSmartCardCryptoKey InternalCreateCryptoKey(TElSmartCardCryptoProvider CryptoProvider);
-    protected internal abstract TElSmartCardCryptoContext InternalCreateCryptoContext(int Algorithm, int Mode, TElCustomCryptoKey Key, TSBSmartCardCryptoContextOperation Operation, TElCustomCryptoProvider Prov, TElCPParameters Params);
-    protected internal abstract TElSmartCardCryptoContext InternalCreateCryptoContext(byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, TSBSmartCardCryptoContextOperation Operation, TElCustomCryptoProvider Prov, TElCPParameters Params);
-    protected internal abstract void InternalHashInit(TElSmartCardCryptoContext Context, int Algorithm, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    protected internal abstract TElSmartCardCryptoContext InternalCreateCryptoContext(int Algorithm, int Mode, TElCustomCryptoKey Key, TSBSmartCardCryptoContextOperation Operation, TElCustomCryptoProvider Prov, SBRDN.TElRelativeDistinguishedName Params);
+    protected internal abstract TElSmartCardCryptoContext InternalCreateCryptoContext(byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, TSBSmartCardCryptoContextOperation Operation, TElCustomCryptoProvider Prov, SBRDN.TElRelativeDistinguishedName Params);
+    protected internal abstract void InternalHashInit(TElSmartCardCryptoContext Context, int Algorithm, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null);
-    protected internal abstract void InternalHashUpdate(TElSmartCardCryptoContext Context, byte[] Buffer, int StartIndex, int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    protected internal abstract void InternalHashUpdate(TElSmartCardCryptoContext Context, byte[] Buffer, int StartIndex, int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null);
-    protected internal abstract TElCustomCryptoContext InternalEncryptInit(TElSmartCardCryptoContext Context, int Algorithm, int Mode, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    protected internal abstract TElCustomCryptoContext InternalEncryptInit(TElSmartCardCryptoContext Context, int Algorithm, int Mode, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null);
-    protected internal abstract TElCustomCryptoContext InternalDecryptInit(TElSmartCardCryptoContext Context, int Algorithm, int Mode, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    protected internal abstract TElCustomCryptoContext InternalDecryptInit(TElSmartCardCryptoContext Context, int Algorithm, int Mode, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null);
-    protected internal abstract TElCustomCryptoContext InternalVerifyInit(TElSmartCardCryptoContext Context, int Algorithm, TElCustomCryptoKey Key, byte[] Buffer, int StartIndex, int Size, TElCPParameters Params = null,
+    protected internal abstract TElCustomCryptoContext InternalVerifyInit(TElSmartCardCryptoContext Context, int Algorithm, TElCustomCryptoKey Key, byte[] Buffer, int StartIndex, int Size, SBRDN.TElRelativeDistinguishedName Params = null,
       TSBProgressFunc ProgressFunc = null, object ProgressData = null);
-    protected internal abstract TElCustomCryptoContext InternalVerifyInit(TElSmartCardCryptoContext Context, byte[] AlgOID, byte[] AlgParams, TElCustomCryptoKey Key, byte[] Buffer, int StartIndex, int Size, TElCPParameters Params = null,
+    protected internal abstract TElCustomCryptoContext InternalVerifyInit(TElSmartCardCryptoContext Context, byte[] AlgOID, byte[] AlgParams, TElCustomCryptoKey Key, byte[] Buffer, int StartIndex, int Size, SBRDN.TElRelativeDistinguishedName Params = null,
       TSBProgressFunc ProgressFunc = null, object ProgressData = null);
     protected internal abstract void InternalEncryptUpdate(TElSmartCardCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize,
-      TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null);
+      SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null);
     protected internal abstract void InternalDecryptUpdate(TElSmartCardCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize,
-      TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null);
+      SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null);
     protected internal abstract void InternalSignUpdate(TElSmartCardCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize,
-      TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null);
-    protected internal abstract void InternalEncryptFinalSym(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+      SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null);
+    protected internal abstract void InternalEncryptFinalSym(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null);
-    protected internal abstract void InternalEncryptFinalPKI(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    protected internal abstract void InternalEncryptFinalPKI(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null);
-    protected internal abstract void InternalDecryptFinalSym(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    protected internal abstract void InternalDecryptFinalSym(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null);
-    protected internal abstract int InternalVerifyFinal(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    protected internal abstract int InternalVerifyFinal(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null);
-    protected internal abstract byte[] InternalHashFinal(TElSmartCardCryptoContext Context, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    protected internal abstract byte[] InternalHashFinal(TElSmartCardCryptoContext Context, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null);
     protected internal abstract void InternalDeleteKey(TElCustomCryptoKey Key);
     protected internal abstract void InternalDeleteObject(TElCustomCryptoObject Obj);
@@ -232,7 +232,7 @@ namespace
     }
 
     [SecurityCriticalAttribute]
-    protected internal TElCustomCryptoContext EncryptInitInt(int Algorithm, int Mode, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+    protected internal TElCustomCryptoContext EncryptInitInt(int Algorithm, int Mode, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       TElCustomCryptoContext Result = null;
       if (this.IsOperationSupported(1, Algorithm, Mode, Key, Params))
@@ -268,7 +268,7 @@ namespace
     }
 
     [SecurityCriticalAttribute]
-    protected internal TElCustomCryptoContext DecryptInitInt(int Algorithm, int Mode, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+    protected internal TElCustomCryptoContext DecryptInitInt(int Algorithm, int Mode, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       TElCustomCryptoContext Result = null;
       if (this.IsOperationSupported(2, Algorithm, Mode, Key, Params))
@@ -296,7 +296,7 @@ namespace
 
     [SecurityCriticalAttribute]
     protected internal void EncryptUpdateInt(TElCustomCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize,
-      TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+      SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       if (Context is TElSmartCardCryptoContext)
       {
@@ -304,12 +304,12 @@ namespace
         TElSmartCardCryptoContext CrContext = Context as TElSmartCardCryptoContext;
         switch (CrContext.FContextType)
         {
-          case TSBSmartCardCryptoContextType.sccktSym:
+          case TSBSmartCardCryptoContextType.scctSymCrypto:
             {
               this.InternalEncryptUpdate(CrContext, InBuffer, InStartIndex, InSize, ref OutBuffer, OutStartIndex, ref OutSize, Params, ProgressFunc, ProgressData);
             }
             break;
-          case TSBSmartCardCryptoContextType.sccktPKI:
+          case TSBSmartCardCryptoContextType.scctPKICrypto:
             {
               // A null OutBuffer means the caller is only asking for the size. PKI output appears
               // only at the final step, so 1 is returned as a placeholder. Otherwise the input is
@@ -333,7 +333,7 @@ namespace
 
     [SecurityCriticalAttribute]
     protected internal void DecryptUpdateInt(TElCustomCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize,
-      TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+      SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       if (!(Context is TElSmartCardCryptoContext))
         throw new EElSmartCardCryptoProviderError(88074, "Invalid context");
@@ -341,7 +341,7 @@ namespace
       TElSmartCardCryptoContext CrContext = Context as TElSmartCardCryptoContext;
       switch (CrContext.FContextType)
       {
-        case TSBSmartCardCryptoContextType.sccktPKI:
+        case TSBSmartCardCryptoContextType.scctPKICrypto:
           {
             // This follows the same size-probe rule as EncryptUpdateInt. PKI ciphertext is spooled
             // and decrypted only at the final step.
@@ -356,7 +356,7 @@ namespace
               OutSize = 1;
           }
           break;
-        case TSBSmartCardCryptoContextType.sccktSym:
+        case TSBSmartCardCryptoContextType.scctSymCrypto:
           {
             this.InternalDecryptUpdate(CrContext, InBuffer, InStartIndex, InSize, ref OutBuffer, OutStartIndex, ref OutSize, Params, ProgressFunc, ProgressData);
           }
@@ -369,7 +369,7 @@ namespace
     }
 
     [SecurityCriticalAttribute]
-    protected internal void EncryptFinalInt(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    protected internal void EncryptFinalInt(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       if (Context is TElSmartCardCryptoContext)
@@ -377,12 +377,12 @@ namespace
         TElSmartCardCryptoContext CrContext = Context as TElSmartCardCryptoContext;
         switch (CrContext.FContextType)
         {
-          case TSBSmartCardCryptoContextType.sccktSym:
+          case TSBSmartCardCryptoContextType.scctSymCrypto:
             {
               this.InternalEncryptFinalSym(CrContext, ref Buffer, StartIndex, ref Size, Params, ProgressFunc, ProgressData);
             }
             break;
-          case TSBSmartCardCryptoContextType.sccktPKI:
+          case TSBSmartCardCryptoContextType.scctPKICrypto:
             {
               this.InternalEncryptFinalPKI(CrContext, ref Buffer, StartIndex, ref Size, Params, ProgressFunc, ProgressData);
             }
@@ -394,7 +394,7 @@ namespace
     }
 
     [SecurityCriticalAttribute]
-    protected internal void DecryptFinalInt(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    protected internal void DecryptFinalInt(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       if (!(Context is TElSmartCardCryptoContext))
@@ -402,7 +402,7 @@ namespace
       TElSmartCardCryptoContext CrContext = Context as TElSmartCardCryptoContext;
       switch (CrContext.FContextType)
       {
-        case TSBSmartCardCryptoContextType.sccktPKI:
+        case TSBSmartCardCryptoContextType.scctPKICrypto:
           {
             int PlainSize = 0;
             byte[] Plain = null;
@@ -427,7 +427,7 @@ namespace
             }
           }
           break;
-        case TSBSmartCardCryptoContextType.sccktSym:
+        case TSBSmartCardCryptoContextType.scctSymCrypto:
           {
             this.InternalDecryptFinalSym(CrContext, ref Buffer, StartIndex, ref Size, Params, ProgressFunc, ProgressData);
           }
@@ -443,7 +443,7 @@ namespace
     }
 
     [SecurityCriticalAttribute]
-    protected internal int VerifyFinalInt(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    protected internal int VerifyFinalInt(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       if (!(Context is TElSmartCardCryptoContext))
@@ -454,7 +454,7 @@ namespace
     }
 
     [SecurityCriticalAttribute]
-    protected internal TElCustomCryptoContext HashInitInt(int Algorithm, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+    protected internal TElCustomCryptoContext HashInitInt(int Algorithm, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       TElCustomCryptoContext Result = null;
       // Operation code 7 is passed for hashing, the same way encrypt uses 1, decrypt uses 2, sign
@@ -480,7 +480,7 @@ namespace
     }
 
     [SecurityCriticalAttribute]
-    protected internal TElCustomCryptoContext HashInitInt(byte[] AlgOID, byte[] AlgParams, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+    protected internal TElCustomCryptoContext HashInitInt(byte[] AlgOID, byte[] AlgParams, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       int Algorithm = SBConstants.__Global.GetHashAlgorithmByOID(AlgOID);
       // GetHashAlgorithmByOID returns 32767 for an OID it does not recognise.
@@ -490,7 +490,7 @@ namespace
     }
 
     [SecurityCriticalAttribute]
-    protected internal void HashUpdateInt(TElCustomCryptoContext Context, byte[] Buffer, int StartIndex, int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    protected internal void HashUpdateInt(TElCustomCryptoContext Context, byte[] Buffer, int StartIndex, int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       {
@@ -501,7 +501,7 @@ namespace
     }
 
     [SecurityCriticalAttribute]
-    protected internal byte[] HashFinalInt(TElCustomCryptoContext Context, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+    protected internal byte[] HashFinalInt(TElCustomCryptoContext Context, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       if (Context is TElSmartCardCryptoContext)
       {
@@ -579,7 +579,7 @@ namespace
     }
 
     [SecuritySafeCritical]
-    override public bool IsOperationSupported(int Operation, byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, TElCPParameters Params)
+    override public bool IsOperationSupported(int Operation, byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params)
     {
       // Mode is dropped here and 0 is passed to the numeric check.
       return this.IsOperationSupported(Operation, SBConstants.__Global.GetAlgorithmByOID(AlgOID, true), 0, Key, Params);
@@ -810,7 +810,7 @@ namespace
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoKey CreateKey(int Algorithm, int Mode, TElCPParameters Params = null)
+    override public TElCustomCryptoKey CreateKey(int Algorithm, int Mode, SBRDN.TElRelativeDistinguishedName Params = null)
     {
       // The constant is normalised before the support check, so aliases of one algorithm map to
       // the same key algorithm.
@@ -840,7 +840,7 @@ namespace
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoKey CreateKey(byte[] AlgOID, byte[] AlgParams, TElCPParameters Params = null)
+    override public TElCustomCryptoKey CreateKey(byte[] AlgOID, byte[] AlgParams, SBRDN.TElRelativeDistinguishedName Params = null)
     {
       TElCustomCryptoKey Result;
       if (this.IsAlgorithmSupported(AlgOID, AlgParams, 0))
@@ -945,7 +945,7 @@ namespace
 
     [SecuritySafeCritical]
     override public TElCustomCryptoKey DecryptKey(byte[] EncKey, int EncKeyStartIndex, int EncKeySize, byte[] EncKeyAlgOID, byte[] EncKeyAlgParams, TElCustomCryptoKey Key, byte[] KeyAlgOID,
-      byte[] KeyAlgParams, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+      byte[] KeyAlgParams, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       if (!(Key is TElSmartCardCryptoKey))
         throw new EElSmartCardCryptoProviderError(88085, "Unsupported key material");
@@ -964,7 +964,7 @@ namespace
       return ClearKey;
     }
 
-    public override TElCustomCryptoObject CreateObject(TElCPParameters Params = null)
+    public override TElCustomCryptoObject CreateObject(SBRDN.TElRelativeDistinguishedName Params = null)
     {
       TElCustomCryptoObject Result = this.InternalCreateCryptoObject(this);
       if (this.FOptions.StoreKeys)
@@ -1048,28 +1048,28 @@ namespace
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoContext EncryptInit(int Algorithm, int Mode, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    override public TElCustomCryptoContext EncryptInit(int Algorithm, int Mode, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       return this.EncryptInitInt(Algorithm, Mode, Key, Params, ProgressFunc, ProgressData);
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoContext EncryptInit(byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    override public TElCustomCryptoContext EncryptInit(byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       return this.EncryptInit(SBConstants.__Global.GetAlgorithmByOID(AlgOID, false), Mode, Key, Params, ProgressFunc, ProgressData);
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoContext DecryptInit(int Algorithm, int Mode, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    override public TElCustomCryptoContext DecryptInit(int Algorithm, int Mode, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       return this.DecryptInitInt(Algorithm, Mode, Key, Params, ProgressFunc, ProgressData);
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoContext DecryptInit(byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    override public TElCustomCryptoContext DecryptInit(byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       TElCustomCryptoContext Result;
@@ -1097,7 +1097,7 @@ namespace
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoContext SignInit(int Algorithm, TElCustomCryptoKey Key, bool Detached, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    override public TElCustomCryptoContext SignInit(int Algorithm, TElCustomCryptoKey Key, bool Detached, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       TElCustomCryptoContext Result;
@@ -1127,7 +1127,7 @@ namespace
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoContext SignInit(byte[] AlgOID, byte[] AlgParams, TElCustomCryptoKey Key, bool Detached, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    override public TElCustomCryptoContext SignInit(byte[] AlgOID, byte[] AlgParams, TElCustomCryptoKey Key, bool Detached, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       TElCustomCryptoContext Result;
@@ -1155,7 +1155,7 @@ namespace
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoContext VerifyInit(int Algorithm, TElCustomCryptoKey Key, byte[] SigBuffer, int SigStartIndex, int SigSize, TElCPParameters Params = null,
+    override public TElCustomCryptoContext VerifyInit(int Algorithm, TElCustomCryptoKey Key, byte[] SigBuffer, int SigStartIndex, int SigSize, SBRDN.TElRelativeDistinguishedName Params = null,
       TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       TElCustomCryptoContext Result = null;
@@ -1211,7 +1211,7 @@ namespace
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoContext VerifyInit(byte[] AlgOID, byte[] AlgParams, TElCustomCryptoKey Key, byte[] SigBuffer, int SigStartIndex, int SigSize, TElCPParameters Params = null,
+    override public TElCustomCryptoContext VerifyInit(byte[] AlgOID, byte[] AlgParams, TElCustomCryptoKey Key, byte[] SigBuffer, int SigStartIndex, int SigSize, SBRDN.TElRelativeDistinguishedName Params = null,
       TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       TElCustomCryptoContext Result = null;
@@ -1265,7 +1265,7 @@ namespace
 
     [SecuritySafeCritical]
     override public void EncryptUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize,
-      TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+      SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       this.EncryptUpdateInt(Context, InBuffer, InStartIndex, InSize, ref OutBuffer, OutStartIndex, ref OutSize,
           Params, ProgressFunc, ProgressData);
@@ -1273,7 +1273,7 @@ namespace
 
     [SecuritySafeCritical]
     override public void DecryptUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize,
-      TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+      SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       this.DecryptUpdateInt(Context, InBuffer, InStartIndex, InSize, ref OutBuffer, OutStartIndex, ref OutSize,
           Params, ProgressFunc, ProgressData);
@@ -1281,12 +1281,12 @@ namespace
 
     [SecuritySafeCritical]
     override public void SignUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize,
-      TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+      SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       if (!(Context is TElSmartCardCryptoContext))
         throw (new EElSmartCardCryptoProviderError(88074, "Invalid context"));
       // Updates on a context type other than PKI are ignored, and OutSize is left unchanged.
-      if ((Context as TElSmartCardCryptoContext).FContextType == TSBSmartCardCryptoContextType.sccktPKI)
+      if ((Context as TElSmartCardCryptoContext).FContextType == TSBSmartCardCryptoContextType.scctPKICrypto)
       {
         if (OutBuffer != null)
         {
@@ -1325,11 +1325,11 @@ namespace
 
     [SecuritySafeCritical]
     override public void VerifyUpdate(TElCustomCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize,
-      TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+      SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       if (!(Context is TElSmartCardCryptoContext))
         throw (new EElSmartCardCryptoProviderError(88074, "Invalid context"));
-      if ((Context as TElSmartCardCryptoContext).FContextType == TSBSmartCardCryptoContextType.sccktPKI)
+      if ((Context as TElSmartCardCryptoContext).FContextType == TSBSmartCardCryptoContextType.scctPKICrypto)
       {
         if (OutBuffer != null)
         {
@@ -1355,26 +1355,26 @@ namespace
     }
 
     [SecuritySafeCritical]
-    override public void EncryptFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    override public void EncryptFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       this.EncryptFinalInt(Context, ref Buffer, StartIndex, ref Size, Params, ProgressFunc, ProgressData);
     }
 
     [SecuritySafeCritical]
-    override public void DecryptFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    override public void DecryptFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       this.DecryptFinalInt(Context, ref Buffer, StartIndex, ref Size, Params, ProgressFunc, ProgressData);
     }
 
     [SecuritySafeCritical]
-    override public void SignFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    override public void SignFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       if (!(Context is TElSmartCardCryptoContext))
         throw new EElSmartCardCryptoProviderError(88074, "Invalid context");
-      if ((Context as TElSmartCardCryptoContext).FContextType == TSBSmartCardCryptoContextType.sccktPKI)
+      if ((Context as TElSmartCardCryptoContext).FContextType == TSBSmartCardCryptoContextType.scctPKICrypto)
       {
         TElSmartCardCryptoContext CrContext = Context as TElSmartCardCryptoContext;
         // The sign source is built only once. SignFinal is called twice, once to size the output
@@ -1434,34 +1434,34 @@ namespace
     }
 
     [SecuritySafeCritical]
-    override public int VerifyFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    override public int VerifyFinal(TElCustomCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       return this.VerifyFinalInt(Context, ref Buffer, StartIndex, ref Size, Params, ProgressFunc, ProgressData);
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoContext HashInit(int Algorithm, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+    override public TElCustomCryptoContext HashInit(int Algorithm, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       return this.HashInitInt(Algorithm, Key, Params, ProgressFunc, ProgressData);
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoContext HashInit(byte[] AlgOID, byte[] AlgParams, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    override public TElCustomCryptoContext HashInit(byte[] AlgOID, byte[] AlgParams, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       return this.HashInitInt(AlgOID, AlgParams, Key, Params, ProgressFunc, ProgressData);
     }
 
     [SecuritySafeCritical]
-    override public void HashUpdate(TElCustomCryptoContext Context, byte[] Buffer, int StartIndex, int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null,
+    override public void HashUpdate(TElCustomCryptoContext Context, byte[] Buffer, int StartIndex, int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null,
       object ProgressData = null)
     {
       this.HashUpdateInt(Context, Buffer, StartIndex, Size, Params, ProgressFunc, ProgressData);
     }
 
     [SecuritySafeCritical]
-    override public byte[] HashFinal(TElCustomCryptoContext Context, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+    override public byte[] HashFinal(TElCustomCryptoContext Context, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
     {
       return this.HashFinalInt((TElSmartCardCryptoContext)Context, Params, ProgressFunc, ProgressData);
     }
@@ -1491,13 +1491,13 @@ namespace
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoKeyContainer CreateKeyContainer(bool Persistent, string ID, TSBKeyContainerAccessMode AccessMode, TElCPParameters Params = null)
+    override public TElCustomCryptoKeyContainer CreateKeyContainer(bool Persistent, string ID, TSBKeyContainerAccessMode AccessMode, SBRDN.TElRelativeDistinguishedName Params = null)
     {
       throw new EElSmartCardCryptoProviderError(88066, "Feature not available");
     }
 
     [SecuritySafeCritical]
-    override public TElCustomCryptoKeyContainer OpenKeyContainer(string ID, TSBKeyContainerAccessMode AccessMode, bool ReadOnly, TElCPParameters Params = null)
+    override public TElCustomCryptoKeyContainer OpenKeyContainer(string ID, TSBKeyContainerAccessMode AccessMode, bool ReadOnly, SBRDN.TElRelativeDistinguishedName Params = null)
     {
       // The card exposes one unnamed container. Any non-empty ID is reported as not found.
       if (((ID != null) ? ID.Length : 0) != 0)
@@ -1505,7 +1505,7 @@ namespace
 
       // Only the open modes are allowed. Creating a container is unsupported, as
       // CreateKeyContainer shows.
-      if ((AccessMode != TSBKeyContainerAccessMode.camOpenExisting) && (AccessMode != TSBKeyContainerAccessMode.camOpenOrCreate))
+      if ((AccessMode != TSBKeyContainerAccessMode.acOpenExisting) && (AccessMode != TSBKeyContainerAccessMode.acOpenOrCreate))
       {
         throw new EElSmartCardCryptoProviderError(88115, "Unsupported key container access mode");
       }
@@ -1513,7 +1513,7 @@ namespace
       TElCustomCryptoKeyContainer Result = this.InternalCreateKeyContainer(this);
       try
       {
-        (Result as TElSmartCardCryptoKeyContainer).Open(ID, AccessMode, ReadOnly, Params);
+        (Result as TElSmartCardCryptoKeyContainer).Open(ID, AccessMode, ReadOnly, Params as TElCPParameters);
       }
       catch (System.Exception)
       {
@@ -1566,7 +1566,7 @@ namespace
     /// This always reports a single container with an empty ID, matching what OpenKeyContainer
     /// accepts.
     /// </summary>
-    public override int ListKeyContainers(TElStringList IDList, TElCPParameters Params = null)
+    public override int ListKeyContainers(TElStringList IDList, SBRDN.TElRelativeDistinguishedName Params = null)
     {
       int Result = 1;
       if (IDList != null)
@@ -1576,7 +1576,7 @@ namespace
       return Result;
     }
 
-    public override int ListKeyContainers(TElStringList IDList, int StartIndex, int MaxCount, TElCPParameters Params = null)
+    public override int ListKeyContainers(TElStringList IDList, int StartIndex, int MaxCount, SBRDN.TElRelativeDistinguishedName Params = null)
     {
       int Result;
       // The single entry is returned only for a page that starts at 0 and has room for at least

@@ -199,6 +199,7 @@ namespace SBCryptoProvManager
 			try
 			{
 				result =  FProviders.Add(Prov);
+				Prov.FCryptoProviderManager = this;
 				// The first provider ever registered becomes the default, so the default is never
 				// null once anything has been registered.
 				if (FDefaultProvider == null)

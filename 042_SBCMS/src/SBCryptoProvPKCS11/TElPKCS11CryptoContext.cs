@@ -257,11 +257,11 @@ namespace SBCryptoProvPKCS11
 				return FHashFuncOID;
 			else if (CompareContent(PropID, SB_CTXPROP_ALGORITHM_SCHEME))
 				if (FUseOAEP)
-					return SB_ALGSCHEME_OAEP;
+					return SBCryptoProv.__Global.SB_ALGSCHEME_OAEP;
 				else if (FUsePSS)
-					return SB_ALGSCHEME_PSS;
+					return SBCryptoProv.__Global.SB_ALGSCHEME_PSS;
 				else
-					return SB_ALGSCHEME_PKCS1;
+					return SBCryptoProv.__Global.SB_ALGSCHEME_PKCS1;
 			else
 				return Default;
 		}
@@ -281,17 +281,17 @@ namespace SBCryptoProvPKCS11
 			else if (CompareContent(PropID, SB_CTXPROP_USE_ALGORITHM_PREFIX))
 				FUseAlgorithmPrefix = GetBoolFromBuffer(Value, false);
 			else if (CompareContent(PropID, SB_CTXPROP_ALGORITHM_SCHEME))
-				if (CompareContent(Value, SB_ALGSCHEME_PKCS1))
+				if (CompareContent(Value, SBCryptoProv.__Global.SB_ALGSCHEME_PKCS1))
 				{
 					FUseOAEP = false;
 					FUsePSS = false;
 				}
-				else if (CompareContent(Value, SB_ALGSCHEME_OAEP))
+				else if (CompareContent(Value, SBCryptoProv.__Global.SB_ALGSCHEME_OAEP))
 				{
 					FUseOAEP = true;
 					FUsePSS = false;
 				}
-				else if (CompareContent(Value, SB_ALGSCHEME_PSS))
+				else if (CompareContent(Value, SBCryptoProv.__Global.SB_ALGSCHEME_PSS))
 				{
 					FUseOAEP = false;
 					FUsePSS = true;

@@ -386,6 +386,11 @@ namespace SBUtils
 			return A == null ? 0 : A.Length;
 		}
 
+		public static int ConstLength(IntPtr[] A)
+		{
+			return A == null ? 0 : A.Length;
+		}
+
 		public static byte[] GetByteArrayFromByte(byte Value)
 		{
 			return new byte[] { Value };

@@ -10,6 +10,8 @@ namespace SBCryptoProv
 		{
 		}
 
+		public EElCryptoKeyError(int ErrorCode, string Message) : base(ErrorCode, Message) {}
+
 		public EElCryptoKeyError(string Message, int Code, [Optional][DefaultParameterValue(0)] int Fake)
 			: base(Message, Code, Fake)
 		{

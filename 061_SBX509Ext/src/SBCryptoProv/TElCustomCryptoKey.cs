@@ -23,7 +23,7 @@ namespace SBCryptoProv
 		protected abstract bool GetIsValid();
 		protected abstract int GetBits();
 		protected abstract int GetAlgorithm();
-		protected abstract TElCustomCryptoKeyStorage GetKeyStorage();
+		protected virtual TElCustomCryptoKeyStorage GetKeyStorage() { return null; }
 		protected abstract int GetMode();
 		protected abstract void SetMode(int Value);
 		protected abstract byte[] GetIV();

@@ -53,6 +53,30 @@ namespace SBCryptoProv
 			}
 		}
 
+		/// <summary>
+		/// A new provider of the same class with these options; a provider that can be copied
+		/// overrides this.
+		/// </summary>
+		public virtual TElCustomCryptoProvider Clone()
+		{
+			throw new EElCryptoProviderError("Feature not available");
+		}
+
+		/// <summary>
+		/// The provider manager this provider is registered with.
+		/// </summary>
+		protected internal TElCustomCryptoProviderManager FCryptoProviderManager;
+
+		/// <summary>
+		/// Whether Obj is a key, object or context that this provider made.
+		/// </summary>
+		public bool OwnsObject(object Obj)
+		{
+			return ((Obj is TElCustomCryptoKey) && ((Obj as TElCustomCryptoKey).CryptoProvider == this))
+				|| ((Obj is TElCustomCryptoObject) && ((Obj as TElCustomCryptoObject).CryptoProvider == this))
+				|| ((Obj is TElCustomCryptoContext) && ((Obj as TElCustomCryptoContext).CryptoProvider == this));
+		}
+
 		static void Join(byte[] Upd, int UpdSize, byte[] Fin, int FinSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize)
 		{
 			if ((OutBuffer == null) || (OutSize < UpdSize + FinSize))

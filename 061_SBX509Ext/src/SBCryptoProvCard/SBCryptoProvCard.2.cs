@@ -131,7 +131,7 @@ namespace SBCryptoProvCard
         }
 
         [System.Security.SecuritySafeCritical]  // auto-generated
-        protected internal void Init(SBCryptoProv.TElCPParameters Params)
+        protected internal void Init(SBRDN.TElRelativeDistinguishedName Params)
         {
             // The context type comes from the algorithm family, checked in this order: public key,
             // symmetric, hash, MAC. An algorithm that matches none is marked undefined rather than
@@ -189,7 +189,7 @@ namespace SBCryptoProvCard
 
         public TElSmartCardCryptoContext(int Algorithm, int Mode, SBCryptoProv.TElCustomCryptoKey Key,
             TSBSmartCardCryptoContextOperation Operation, SBCryptoProv.TElCustomCryptoProvider Prov,
-            SBCryptoProv.TElCPParameters Params) : base()
+            SBRDN.TElRelativeDistinguishedName Params) : base()
         {
             FKey = Key;
             FAlgorithm = Algorithm;
@@ -215,7 +215,7 @@ namespace SBCryptoProvCard
 
         public TElSmartCardCryptoContext(byte[] AlgOID, byte[] AlgParams, int Mode, SBCryptoProv.TElCustomCryptoKey Key,
             TSBSmartCardCryptoContextOperation Operation, SBCryptoProv.TElCustomCryptoProvider Prov,
-            SBCryptoProv.TElCPParameters Params) : base()
+            SBRDN.TElRelativeDistinguishedName Params) : base()
         {
             // The algorithm is resolved from the OID. AlgParams is not read in this constructor.
             int A = SBConstants.__Global.GetAlgorithmByOID(AlgOID, true);
@@ -260,7 +260,7 @@ namespace SBCryptoProvCard
         }
 
         [System.Security.SecuritySafeCritical]  // auto-generated
-        public override SBCryptoProv.TElCustomCryptoContext Clone(SBCryptoProv.TElCPParameters Params = null)
+        public override SBCryptoProv.TElCustomCryptoContext Clone(SBRDN.TElRelativeDistinguishedName Params = null)
         {
             // Card contexts hold device state that cannot be duplicated, so cloning always fails.
             throw new EElSmartCardCryptoProviderError(88093, "Cannot clone a context");

@@ -1,6 +1,7 @@
 using System;
 using SBUtils;
 using SBCryptoProv;
+using SBECCommon;
 
 namespace SBCryptoProvCard
 {
@@ -199,7 +200,7 @@ namespace SBCryptoProvCard
 	    /// not read here; Matches is the check for public parts only.
 	    /// </summary>
 	    [System.Security.SecuritySafeCritical]
-	    public override bool Equals(TElCustomCryptoKey Source, bool PublicOnly, TElCPParameters Params = null)
+	    public override bool Equals(TElCustomCryptoKey Source, bool PublicOnly, SBRDN.TElRelativeDistinguishedName Params = null)
 	    {
 	        byte[] Value = SBUtils.__Global.EmptyArray();
             byte[] Value2 = SBUtils.__Global.EmptyArray();
@@ -308,7 +309,7 @@ namespace SBCryptoProvCard
 	    /// EC curve and Q. There is no exportability check, so secret keys that cannot be exported
 	    /// can still be matched.
 	    /// </summary>
-	    public override bool Matches(TElCustomCryptoKey Source, TElCPParameters Params = null)
+	    public override bool Matches(TElCustomCryptoKey Source, SBRDN.TElRelativeDistinguishedName Params = null)
 	    {
 	        byte[] Value;
 	        bool Result = false;

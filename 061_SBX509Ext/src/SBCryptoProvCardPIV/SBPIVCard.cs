@@ -291,12 +291,12 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecurityCritical]  // auto-generated
-		protected internal void GenerateRSA(int Bits, SBCryptoProv.TElCPParameters Params) {
+		protected internal void GenerateRSA(int Bits, SBRDN.TElRelativeDistinguishedName Params) {
 			byte[] M = null;
 			byte[] E = null;
 			// The card connection comes from the provider and the slot from this key's handle; the
 			// native call takes the slot as a uint.
-			long CardHandle = (FCryptoProvider as TElSmartCardCryptoProvider).CardHandle;
+			long CardHandle = (long)(FCryptoProvider as TElSmartCardCryptoProvider).CardHandle;
 			long KeyHandle = (long) FHandle;
 			SBPIVKey.__Global.PivGenerateRSAKeyPair((IntPtr) CardHandle, (uint) KeyHandle, ref M, ref E);
 			// The returned modulus and exponent are released rather than stored, so the key's
@@ -306,7 +306,7 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecurityCritical]  // auto-generated
-		protected internal void GenerateECDSA(int Bits, byte[] CurveOID, SBCryptoProv.TElCPParameters Params) {
+		protected internal void GenerateECDSA(int Bits, byte[] CurveOID, SBRDN.TElRelativeDistinguishedName Params) {
 			long AHandle = 0;
 			long KHandle = 0;
 			byte[] Q = null;
@@ -363,12 +363,12 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override bool GetIsPublic() {
+		protected override bool GetIsPublic() {
 			return true;
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override bool GetIsSecret() {
+		protected override bool GetIsSecret() {
 			bool Result;
 			// A key backed by a certificate is treated as having a card-held private part.
 			if (!(FX509CertObj == null)) {
@@ -380,7 +380,7 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override bool GetIsExportable() {
+		protected override bool GetIsExportable() {
 			bool Result;
 			// Only a key carrying a non-empty private blob counts as exportable.
 			byte[] PrivBlob = FPrivateKeyBlob;
@@ -393,17 +393,17 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override bool GetIsPersistent() {
+		protected override bool GetIsPersistent() {
 			return true;
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override bool GetIsValid() {
+		protected override bool GetIsValid() {
 			return true;
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override int GetBits() {
+		protected override int GetBits() {
 			int Result;
 			if (!(FX509CertObj == null)) {
 				Result = FX509CertObj.GetPublicKeySize();
@@ -414,7 +414,7 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override int GetAlgorithm() {
+		protected override int GetAlgorithm() {
 			return FAlgorithm;
 		}
 
@@ -424,33 +424,33 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override int GetMode() {
+		protected override int GetMode() {
 			throw new SBCryptoProvCard.EElSmartCardCryptoProviderError(88066, "Feature not available");
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override void SetMode(int Value) {
+		protected override void SetMode(int Value) {
 			throw new SBCryptoProvCard.EElSmartCardCryptoProviderError(88066, "Feature not available");
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override byte[] GetIV() {
+		protected override byte[] GetIV() {
 			return FIV;
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override void SetIV(byte[] Value) {
+		protected override void SetIV(byte[] Value) {
 			// The caller's array is copied, so later changes by the caller do not reach the key.
 			FIV = SBUtils.__Global.CloneArray(Value);
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override byte[] GetValue() {
+		protected override byte[] GetValue() {
 			return FValue;
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		protected internal override void SetValue(byte[] Value) {
+		protected override void SetValue(byte[] Value) {
 			FValue = SBUtils.__Global.CloneArray(Value);
 		}
 
@@ -517,7 +517,7 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		public override void Generate(int Bits, SBCryptoProv.TElCPParameters Params = null, SBUtils.TSBProgressFunc ProgressFunc = null, object ProgressData = null) {
+		public override void Generate(int Bits, SBRDN.TElRelativeDistinguishedName Params = null, SBUtils.TSBProgressFunc ProgressFunc = null, object ProgressData = null) {
 			int Alg = FAlgorithm;
 			// Symmetric and MAC keys cannot be generated on the card.
 			if (SBConstants.__Global.IsSymmetricKeyAlgorithm(Alg) || SBConstants.__Global.IsMACAlgorithm(Alg)) {
@@ -552,7 +552,7 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		public override void ImportPublic(byte[] Buffer, int StartIndex, int Size, SBCryptoProv.TElCPParameters Params = null) {
+		public override void ImportPublic(byte[] Buffer, int StartIndex, int Size, SBRDN.TElRelativeDistinguishedName Params = null) {
 			// Copies Size bytes starting at StartIndex; the buffer must hold at least StartIndex +
 			// Size bytes.
 			SBUtils.__Global.SetLength(ref FPublicKeyBlob, Size);
@@ -561,12 +561,12 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		public override void ImportSecret(byte[] Buffer, int StartIndex, int Size, SBCryptoProv.TElCPParameters Params = null) {
+		public override void ImportSecret(byte[] Buffer, int StartIndex, int Size, SBRDN.TElRelativeDistinguishedName Params = null) {
 			throw new SBCryptoProvCard.EElSmartCardCryptoProviderError("Feature not available");
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, SBCryptoProv.TElCPParameters Params = null) {
+		public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null) {
 			// Size 0 or a null buffer is a length query: only Size is set and nothing is copied.
 			if (Size == 0 || (Buffer == null)) {
 				Size = FPublicKeyBlob != null ? FPublicKeyBlob.Length : 0;
@@ -579,12 +579,12 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		public override void ExportSecret(ref byte[] Buffer, int StartIndex, ref int Size, SBCryptoProv.TElCPParameters Params = null) {
+		public override void ExportSecret(ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null) {
 			throw new SBCryptoProvCard.EElSmartCardCryptoProviderError(88066, "Feature not available");
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		public override SBCryptoProv.TElCustomCryptoKey Clone(SBCryptoProv.TElCPParameters Params = null) {
+		public override SBCryptoProv.TElCustomCryptoKey Clone(SBRDN.TElRelativeDistinguishedName Params = null) {
 			// The clone shares the card handle but gets its own copies of every array.
 			SBCryptoProv.TElCustomCryptoKey Result = CryptoProvider.CreateKey(FAlgorithm, 0, Params);
 			TElPIVCardCryptoKey Key = Result as TElPIVCardCryptoKey;
@@ -609,7 +609,7 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		public override SBCryptoProv.TElCustomCryptoKey ClonePublic(SBCryptoProv.TElCPParameters Params = null) {
+		public override SBCryptoProv.TElCustomCryptoKey ClonePublic(SBRDN.TElRelativeDistinguishedName Params = null) {
 			// No private material is held in memory, so a public clone is the same as a full
 			// clone.
 			return Clone(Params);
@@ -694,26 +694,26 @@ namespace SBCryptoProvCardPIV {
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		public override bool Equals(SBCryptoProv.TElCustomCryptoKey Source, bool PublicOnly, SBCryptoProv.TElCPParameters Params = null) {
+		public override bool Equals(SBCryptoProv.TElCustomCryptoKey Source, bool PublicOnly, SBRDN.TElRelativeDistinguishedName Params = null) {
 			return base.Equals(Source, PublicOnly, Params);
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		public override bool Matches(SBCryptoProv.TElCustomCryptoKey Source, SBCryptoProv.TElCPParameters Params = null) {
+		public override bool Matches(SBCryptoProv.TElCustomCryptoKey Source, SBRDN.TElRelativeDistinguishedName Params = null) {
 			return base.Matches(Source, Params);
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		public override void Persistentiate(SBCryptoProv.TElCPParameters Params = null) {
+		public override void Persistentiate(SBRDN.TElRelativeDistinguishedName Params = null) {
 			throw new SBCryptoProvCard.EElSmartCardCryptoProviderError(88066, "Feature not available");
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		public override void Update(SBCryptoProv.TElCPParameters Params = null) {
+		public override void Update(SBRDN.TElRelativeDistinguishedName Params = null) {
 		}
 
 		[System.Security.SecuritySafeCritical]  // auto-generated
-		public override void Commit(SBCryptoProv.TElCPParameters Params = null) {
+		public override void Commit(SBRDN.TElRelativeDistinguishedName Params = null) {
 		}
 
 		public TElPIVCardCryptoKey(SBCryptoProv.TElCustomCryptoProvider CryptoProvider) : base(CryptoProvider) {

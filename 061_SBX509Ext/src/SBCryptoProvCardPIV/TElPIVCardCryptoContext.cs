@@ -106,14 +106,14 @@ namespace SBCryptoProvCardPIV
 		}
 
 		[SecuritySafeCritical]
-		public TElPIVCardCryptoContext(int Algorithm, int Mode, TElCustomCryptoKey Key, TSBSmartCardCryptoContextOperation Operation, TElCustomCryptoProvider Prov, TElCPParameters Params) : base(Algorithm, Mode, Key, Operation, Prov, Params)
+		public TElPIVCardCryptoContext(int Algorithm, int Mode, TElCustomCryptoKey Key, TSBSmartCardCryptoContextOperation Operation, TElCustomCryptoProvider Prov, SBRDN.TElRelativeDistinguishedName Params) : base(Algorithm, Mode, Key, Operation, Prov, Params)
 		{
 		}
 
 
 
 		[SecuritySafeCritical]
-		public TElPIVCardCryptoContext(byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, TSBSmartCardCryptoContextOperation Operation, TElCustomCryptoProvider Prov, TElCPParameters Params) : base(AlgOID, AlgParams, Mode, Key, Operation, Prov, Params)
+		public TElPIVCardCryptoContext(byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, TSBSmartCardCryptoContextOperation Operation, TElCustomCryptoProvider Prov, SBRDN.TElRelativeDistinguishedName Params) : base(AlgOID, AlgParams, Mode, Key, Operation, Prov, Params)
 		{
 		}
     }

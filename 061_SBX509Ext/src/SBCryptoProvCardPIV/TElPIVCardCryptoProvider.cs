@@ -38,7 +38,7 @@ namespace SBCryptoProvCardPIV
 		{
 		}
 
-		protected internal override TElCustomCryptoProviderOptions CreateOptions()
+		protected override TElCustomCryptoProviderOptions CreateOptions()
 		{
 			return new TElPIVCardCryptoProviderOptions();
 		}
@@ -72,12 +72,12 @@ namespace SBCryptoProvCardPIV
 			return Result;
 		}
 
-		protected internal override TElSmartCardCryptoContext InternalCreateCryptoContext(int Algorithm, int Mode, TElCustomCryptoKey Key, TSBSmartCardCryptoContextOperation Operation, TElCustomCryptoProvider Prov, TElCPParameters Params)
+		protected internal override TElSmartCardCryptoContext InternalCreateCryptoContext(int Algorithm, int Mode, TElCustomCryptoKey Key, TSBSmartCardCryptoContextOperation Operation, TElCustomCryptoProvider Prov, SBRDN.TElRelativeDistinguishedName Params)
 		{
 			return new TElPIVCardCryptoContext(Algorithm, Mode, Key, Operation, Prov, Params);
 		}
 
-		protected internal override TElSmartCardCryptoContext InternalCreateCryptoContext(byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, TSBSmartCardCryptoContextOperation Operation, TElCustomCryptoProvider Prov, TElCPParameters Params)
+		protected internal override TElSmartCardCryptoContext InternalCreateCryptoContext(byte[] AlgOID, byte[] AlgParams, int Mode, TElCustomCryptoKey Key, TSBSmartCardCryptoContextOperation Operation, TElCustomCryptoProvider Prov, SBRDN.TElRelativeDistinguishedName Params)
 		{
 			return new TElPIVCardCryptoContext(AlgOID, AlgParams, Mode, Key, Operation, Prov, Params);
 		}
@@ -85,52 +85,52 @@ namespace SBCryptoProvCardPIV
 		/// <summary>
 		/// Hashing is not done on the card, so every hash entry point throws.
 		/// </summary>
-		protected internal override void InternalHashInit(TElSmartCardCryptoContext Context, int Algorithm, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		protected internal override void InternalHashInit(TElSmartCardCryptoContext Context, int Algorithm, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
 			throw new EElSmartCardCryptoProviderError(SB_ERROR_CP_UNSUPPORTED_OPERATION, "Unsupported operation");
 		}
 
-		protected internal override void InternalHashUpdate(TElSmartCardCryptoContext Context, byte[] Buffer, int StartIndex, int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		protected internal override void InternalHashUpdate(TElSmartCardCryptoContext Context, byte[] Buffer, int StartIndex, int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
 			throw new EElSmartCardCryptoProviderError(SB_ERROR_CP_UNSUPPORTED_OPERATION, "Unsupported operation");
 		}
 
-		protected internal override TElCustomCryptoContext InternalEncryptInit(TElSmartCardCryptoContext Context, int Algorithm, int Mode, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		protected internal override TElCustomCryptoContext InternalEncryptInit(TElSmartCardCryptoContext Context, int Algorithm, int Mode, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
 			TElCustomCryptoContext Result = default(TElCustomCryptoContext);
 
         return Result;
 		}
 
-		protected internal override TElCustomCryptoContext InternalDecryptInit(TElSmartCardCryptoContext Context, int Algorithm, int Mode, TElCustomCryptoKey Key, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		protected internal override TElCustomCryptoContext InternalDecryptInit(TElSmartCardCryptoContext Context, int Algorithm, int Mode, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
 			TElCustomCryptoContext Result = default(TElCustomCryptoContext);
 
         return Result;
 		}
 
-		protected internal override TElCustomCryptoContext InternalVerifyInit(TElSmartCardCryptoContext Context, int Algorithm, TElCustomCryptoKey Key, byte[] Buffer, int StartIndex, int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		protected internal override TElCustomCryptoContext InternalVerifyInit(TElSmartCardCryptoContext Context, int Algorithm, TElCustomCryptoKey Key, byte[] Buffer, int StartIndex, int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
 			TElCustomCryptoContext Result = default(TElCustomCryptoContext);
         return Result;
 		}
 
-		protected internal override TElCustomCryptoContext InternalVerifyInit(TElSmartCardCryptoContext Context, byte[] AlgOID, byte[] AlgParams, TElCustomCryptoKey Key, byte[] Buffer, int StartIndex, int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		protected internal override TElCustomCryptoContext InternalVerifyInit(TElSmartCardCryptoContext Context, byte[] AlgOID, byte[] AlgParams, TElCustomCryptoKey Key, byte[] Buffer, int StartIndex, int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
 			TElCustomCryptoContext Result = default(TElCustomCryptoContext);
         return Result;
 		}
 
-		protected internal override void InternalEncryptUpdate(TElSmartCardCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		protected internal override void InternalEncryptUpdate(TElSmartCardCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
 
 		}
 
-		protected internal override void InternalDecryptUpdate(TElSmartCardCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		protected internal override void InternalDecryptUpdate(TElSmartCardCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
 		}
 
-		protected internal override void InternalSignUpdate(TElSmartCardCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		protected internal override void InternalSignUpdate(TElSmartCardCryptoContext Context, byte[] InBuffer, int InStartIndex, int InSize, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
 		}
 
@@ -138,14 +138,14 @@ namespace SBCryptoProvCardPIV
         /// Encrypts the buffer in place on the card, picking the card routine by algorithm
         /// constant; Size is left unchanged.
         /// </summary>
-        protected internal override void InternalEncryptFinalSym(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+        protected internal override void InternalEncryptFinalSym(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
 			if (Context is TElPIVCardCryptoContext) {
 				TElPIVCardCryptoContext SContext = (TElPIVCardCryptoContext) Context;
 				// Only symmetric contexts reach the card; non-symmetric ones throw, and any other
 				// context type returns without touching the buffer.
 				if ((int)SContext.FContextType == CONTEXT_TYPE_SYM) {
-					long CardHandle = ((TElSmartCardCryptoProvider) SContext.CryptoProvider).CardHandle;
+					long CardHandle = (long)((TElSmartCardCryptoProvider) SContext.CryptoProvider).CardHandle;
 					// Starts as all ones so an algorithm matching none of the four branches fails
 					// the success check below and throws.
 					uint ErrorCode = 0xFFFFFFFF;
@@ -175,14 +175,14 @@ namespace SBCryptoProvCardPIV
 			throw new EElSmartCardCryptoProviderError(SB_ERROR_INVALID_CONTEXT, "Invalid context");
 		}
 
-		protected internal override void InternalEncryptFinalPKI(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		protected internal override void InternalEncryptFinalPKI(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
         }
 
         /// <summary>
         /// Decrypts the buffer in place on the card; mirrors the encrypt path.
         /// </summary>
-        protected internal override void InternalDecryptFinalSym(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+        protected internal override void InternalDecryptFinalSym(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
 			if (Context is TElPIVCardCryptoContext) {
 				TElPIVCardCryptoContext SContext = (TElPIVCardCryptoContext) Context;
@@ -192,7 +192,7 @@ namespace SBCryptoProvCardPIV
 					throw new EElSmartCardCryptoProviderError(SB_ERROR_CP_UNSUPPORTED_OPERATION, "Unsupported operation");
 
 				if ((int)SContext.FContextType == CONTEXT_TYPE_SYM) {
-					long CardHandle = ((TElSmartCardCryptoProvider) SContext.CryptoProvider).CardHandle;
+					long CardHandle = (long)((TElSmartCardCryptoProvider) SContext.CryptoProvider).CardHandle;
 					// All ones makes an unrecognised algorithm fail the success check and throw.
 					uint ErrorCode = 0xFFFFFFFF;
 					if (SContext.Algorithm == SB_ALGORITHM_SYMM_AES128) {
@@ -220,7 +220,7 @@ namespace SBCryptoProvCardPIV
 			throw new EElSmartCardCryptoProviderError(SB_ERROR_INVALID_CONTEXT, "Invalid context");
 		}
 
-		protected internal override byte[] InternalHashFinal(TElSmartCardCryptoContext Context, TElCPParameters Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		protected internal override byte[] InternalHashFinal(TElSmartCardCryptoContext Context, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
 		{
 			throw new EElSmartCardCryptoProviderError(SB_ERROR_CP_UNSUPPORTED_OPERATION, "Unsupported operation");
 		}
@@ -233,6 +233,60 @@ namespace SBCryptoProvCardPIV
             return Result;
 		}
 
+
+		/// <summary>
+		/// Signs the prepared sign source with the private key in the key's slot (after the PIN
+		/// when one is set): RSA gets the PKCS#1 type 1 block around it, ECDSA the hash cut to
+		/// the curve size. With no room in OutBuffer, OutSize receives the largest signature size.
+		/// </summary>
+		[SecurityCritical]
+		protected internal override bool InternalSignPKI(TElSmartCardCryptoContext Context, byte[] Buffer, int StartIndex, int Size, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize)
+		{
+			TElPIVCardCryptoKey Key = Context.FKey as TElPIVCardCryptoKey;
+			if (Key == null)
+				throw new EElSmartCardCryptoProviderError(SB_ERROR_INVALID_CONTEXT, "Invalid context");
+			int Bytes = (Key.Bits + 7) / 8;
+			bool RSA = Context.Algorithm == 29697;
+			int MaxSize = RSA ? Bytes : 2 * (Bytes + 3) + 3;
+			if ((OutBuffer == null) || (OutSize < MaxSize))
+			{
+				OutSize = MaxSize;
+				return false;
+			}
+			byte[] Data;
+			byte Alg;
+			if (RSA)
+			{
+				if (Size > Bytes - 11)
+					return false;
+				Data = new byte[Bytes];
+				Data[1] = 1;
+				for (int i = 2; i < Bytes - Size - 1; i++)
+					Data[i] = 0xFF;
+				Array.Copy(Buffer, StartIndex, Data, Bytes - Size, Size);
+				Alg = (byte)((Bytes == 128) ? 0x06 : (Bytes == 256) ? 0x07 : (Bytes == 384) ? 0x05 : 0x16);
+			}
+			else
+			{
+				Data = SBUtils.__Global.CloneArray(Buffer, StartIndex, Math.Min(Size, Bytes));
+				Alg = (byte)((Bytes == 32) ? 0x11 : 0x14);
+			}
+			OptionallyAuthenticateOperation();
+			byte[] Signature = null;
+			if (!SBSCWin.__Global.SCSuccess(SBPIVKey.__Global.PivSign(FCardHandle, Alg, (uint)(long)Key.FHandle, Data, ref Signature)) || (Signature.Length > OutSize))
+				return false;
+			Array.Copy(Signature, 0, OutBuffer, OutStartIndex, Signature.Length);
+			OutSize = Signature.Length;
+			return true;
+		}
+
+		/// <summary>
+		/// Verification is a public key operation that the card does not do.
+		/// </summary>
+		protected internal override int InternalVerifyFinal(TElSmartCardCryptoContext Context, ref byte[] Buffer, int StartIndex, ref int Size, SBRDN.TElRelativeDistinguishedName Params = null, TSBProgressFunc ProgressFunc = null, object ProgressData = null)
+		{
+			throw new EElSmartCardCryptoProviderError(SB_ERROR_CP_UNSUPPORTED_OPERATION, "Unsupported operation");
+		}
 		
         /// <summary>
         /// Always throws, so PSS signing is never performed by this provider.
@@ -332,7 +386,7 @@ namespace SBCryptoProvCardPIV
 		/// operations.
 		/// </summary>
 		[SecuritySafeCritical]
-		public override bool IsOperationSupported(int Operation, int Algorithm, int Mode, TElCustomCryptoKey Key, TElCPParameters Params)
+		public override bool IsOperationSupported(int Operation, int Algorithm, int Mode, TElCustomCryptoKey Key, SBRDN.TElRelativeDistinguishedName Params)
 		{
 			TElPIVCardCryptoProviderOptions Opts;
 
@@ -354,7 +408,7 @@ namespace SBCryptoProvCardPIV
 		/// The card provider supplies no random generator; every random entry point throws.
 		/// </summary>
 		[SecuritySafeCritical]
-		public override void RandomInit(byte[] BaseData, int BaseStartIndex, int BaseDataSize, TElCPParameters Params = null)
+		public override void RandomInit(byte[] BaseData, int BaseStartIndex, int BaseDataSize, SBRDN.TElRelativeDistinguishedName Params = null)
 		{
 			throw new EElSmartCardCryptoProviderError(SB_ERROR_CP_UNSUPPORTED_OPERATION, "Unsupported operation");
 		}

@@ -15,6 +15,11 @@ namespace SBPublicKeyCrypto
 
 		protected internal TElCustomCryptoKey FKey;
 
+		/// <summary>
+		/// The algorithm of the key (an SB_ALGORITHM_ value).
+		/// </summary>
+		public int Algorithm { get { return FKey.Algorithm; } }
+
 		protected internal TSBKeyStoreFormat FStoreFormat;
 
 		protected internal bool FAsyncOperationFinished;

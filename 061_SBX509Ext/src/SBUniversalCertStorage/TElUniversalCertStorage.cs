@@ -1,0 +1,10 @@
+namespace SBUniversalCertStorage
+{
+	/// <summary>
+	/// The certificate view of a universal key storage: the certificates of a crypto provider's
+	/// key container.
+	/// </summary>
+	public class TElUniversalCertStorage : SBUniversalKeyStorage.TElUniversalKeyStorage
+	{
+	}
+}
