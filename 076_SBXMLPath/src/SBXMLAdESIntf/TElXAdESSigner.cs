@@ -85,6 +85,8 @@ namespace SBXMLAdESIntf
                     if (Disposing)
                     {
                         object CS_0;
+                        if (OwnSigningCertificates && (FSigningCertificates != null))
+                            FSigningCertificates.Dispose();
                         // FreeAndNil works on an object reference, so each field passes through
                         // CS_0 and is read back. The read-back leaves the field null.
                         CS_0 = FCounterSignatures;
@@ -448,6 +450,8 @@ public SBXMLAdES.TElXMLQualifyingProperties QualifyingProperties { get { return 
 public SBXMLAdES.TElXMLQualifyingPropertiesReferenceList QualifyingPropertiesReferences { get { return FQualifyingPropertiesReferences; } }
 
 public SBCustomCertStorage.TElCustomCertStorage SigningCertificates { get { return FSigningCertificates; } set { SetSigningCertificates(value); } }
+/// <summary>When set, the signer frees SigningCertificates when it is disposed.</summary>
+public bool OwnSigningCertificates { get; set; }
 
 public DateTime SigningTime { get { return FSigningTime; } set { FSigningTime = value; } }
 
