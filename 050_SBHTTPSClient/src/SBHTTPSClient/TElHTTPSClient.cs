@@ -206,6 +206,8 @@ namespace SBHTTPSClient
 		protected internal int Request(string Method, string URL, Stream Body, long Size)
 		{
 			FCancelRequest = false;
+			if (FSAMLAdapter != null)
+				return AdapterRequest(Method, URL, Body, Size);
 			long BodyStart = Body != null && Body.CanSeek ? Body.Position : 0;
 			string CurrentURL = URL;
 			string CurrentMethod = Method;
@@ -588,6 +590,8 @@ namespace SBHTTPSClient
 				if (Count <= 0)
 					return;
 				FTarget.Write(Buffer, Offset, Count);
+				if (FOwner.FSAMLAdapter != null)
+					FOwner.FSAMLAdapter.HandleReadyData(SBUtils.__Global.CloneArray(Buffer, Offset, Count));
 				if (FOwner.FOnData != null)
 				{
 					byte[] Piece = new byte[Count];

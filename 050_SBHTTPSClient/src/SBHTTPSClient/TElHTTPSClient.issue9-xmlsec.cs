@@ -56,5 +56,80 @@ namespace SBHTTPSClient
 				FRequestParameters.ContentType = OldType;
 			}
 		}
+
+		protected internal TElCustomSAMLAdapter FSAMLAdapter;
+
+		/// <summary>The SAML adapter each exchange is handed to (web single sign-on); null for none.</summary>
+		public TElCustomSAMLAdapter SAMLAdapter
+		{
+			get { return FSAMLAdapter; }
+			set { FSAMLAdapter = value; }
+		}
+
+		/// <summary>
+		/// Request through the SAML adapter: each document and redirection is handed to it, and a
+		/// request it queues at a document's end (a form POST to the IdP or back to the SP) is
+		/// sent next, up to MaxRedirections exchanges.
+		/// </summary>
+		int AdapterRequest(string Method, string URL, Stream Body, long Size)
+		{
+			long BodyStart = Body != null && Body.CanSeek ? Body.Position : 0;
+			string CurrentURL = URL, CurrentMethod = Method, OldType = FRequestParameters.ContentType;
+			try
+			{
+				for (int Exchanges = 0; ; Exchanges++)
+				{
+					TElHTTPSClientParams P = new TElHTTPSClientParams();
+					P.URL = CurrentURL;
+					P.RequestMethod = CurrentMethod == "POST" ? 2 : 0;
+					FSAMLAdapter.HandlePerformExchange(P);
+					FSAMLAdapter.Reset();
+					int Code = DoRequest(CurrentMethod, CurrentURL, Body, Size);
+					P.ServerStatusCode = Code;
+					if (Exchanges >= FMaxRedirections)
+						return Code;
+					string Location = GetHeaderByName(FResponseHeaders, "Location");
+					if ((Code == 301 || Code == 302 || Code == 303 || Code == 307 || Code == 308) && Location.Length > 0)
+					{
+						string NewURL = new Uri(new Uri(CurrentURL), Location).AbsoluteUri;
+						bool Allow = true;
+						if (FOnRedirection != null)
+							FOnRedirection(this, CurrentURL, ref NewURL, ref Allow);
+						P.NewURL = NewURL;
+						P.AllowRedirection = Allow;
+						FSAMLAdapter.HandleRedirection(P);
+						if (!P.AllowRedirection)
+							return Code;
+						if (Code == 303 || ((Code == 301 || Code == 302) && CurrentMethod == "POST"))
+						{
+							CurrentMethod = "GET";
+							Body = null;
+							Size = 0;
+						}
+						else if (Body != null)
+							Body.Position = BodyStart;
+						CurrentURL = P.NewURL;
+						continue;
+					}
+					FSAMLAdapter.HandleDocumentEnd(P);
+					if (!P.DoReconnect)
+						return Code;
+					MemoryStream Queued = new MemoryStream();
+					foreach (SBStreams.TElDataStream D in P.DataStreams)
+						D.Stream.CopyTo(Queued);
+					Queued.Position = 0;
+					CurrentURL = new Uri(new Uri(CurrentURL), P.RelocationURL).AbsoluteUri;
+					CurrentMethod = P.RequestMethod == 2 ? "POST" : "GET";
+					FRequestParameters.ContentType = P.ContentType;
+					Body = Queued;
+					Size = Queued.Length;
+					BodyStart = 0;
+				}
+			}
+			finally
+			{
+				FRequestParameters.ContentType = OldType;
+			}
+		}
 	}
 }

@@ -92,7 +92,7 @@ namespace SBXMLSAMLCommon
 			if (FSAMLSettings.State == 1)
 			{
 				Type = SBXMLSAMLBind.TElSAMLPOSTBinding.Detect(FSAMLBuf, out Param1);
-				if (Type != SBXMLSAMLBind.TSBSAMLDataType._sdtRequest)
+				if (Type != SBXMLSAMLBind.TSBSAMLDataType.sdtRequest)
 				{
 					return;
 				}
@@ -155,7 +155,7 @@ namespace SBXMLSAMLCommon
 				{
 					// The identity provider returned a SAML response without asking for a login,
 					// so it is forwarded at once.
-					case SBXMLSAMLBind.TSBSAMLDataType._sdtResponse:
+					case SBXMLSAMLBind.TSBSAMLDataType.sdtResponse:
 						DoSAMLChangeState(5);
 						DoSAMLReceive(Param);
 						break;
@@ -237,7 +237,7 @@ namespace SBXMLSAMLCommon
 			{
 				switch (SBXMLSAMLBind.TElSAMLPOSTBinding.Detect(FSAMLBuf, out Param1))
 				{
-					case SBXMLSAMLBind.TSBSAMLDataType._sdtResponse:
+					case SBXMLSAMLBind.TSBSAMLDataType.sdtResponse:
 						DoSAMLReceive(Param);
 						break;
 				}
@@ -301,7 +301,7 @@ namespace SBXMLSAMLCommon
 		/// </summary>
 		void GetNameValue(string Param, ref string ParamName, ref string ParamValue, ref bool ValueExists)
 		{
-			ValueExists = SBStrUtils.__Global.StringSplitPV(Param, ref ParamName, ref ParamValue);
+			ValueExists = SBStrUtils.__Global.StringSplitPV(Param, out ParamName, out ParamValue);
 			if (!ValueExists)
 				ParamName = Param;
 
@@ -349,7 +349,7 @@ namespace SBXMLSAMLCommon
 				Param.AllowRedirection = true;
 				if (FSAMLSettings.State == 1)
 				{
-					if (SBXMLSAMLBind.TElSAMLRedirectBinding.Detect(Param.NewURL, out Proto) == SBXMLSAMLBind.TSBSAMLDataType._sdtRequest)
+					if (SBXMLSAMLBind.TElSAMLRedirectBinding.Detect(Param.NewURL, out Proto) == SBXMLSAMLBind.TSBSAMLDataType.sdtRequest)
 						DoSAMLChangeState(2);
 					// Proto is overwritten on every idle redirect, including ones that carry no
 					// SAML request.
