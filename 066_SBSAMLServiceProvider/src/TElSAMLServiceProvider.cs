@@ -361,7 +361,7 @@ namespace SBSAMLServiceProvider
 
 					s = FSAMLSessionCookieName + "=" + FCurrentSession.SAMLSession;
 
-					if (FAccessLevel == TSBSAMLAccessLevel.salResource)
+					if (FAccessLevel == TSBSAMLAccessLevel.salDomain)
 						s = s + "; Path=/";
 					else
 						s = s + "; Path=" + FCurrentSession.URL;
@@ -541,7 +541,7 @@ namespace SBSAMLServiceProvider
 			
 			switch (FCurrentSession.Stage)
 			{
-				case TSBSAMLSPStage.spsInit :
+				case TSBSAMLSPStage.spsStart :
 					
 					if (SBStrUtils.__Global.StringEquals(FACS, FCurrentRequest.URL))
 					{
@@ -806,7 +806,7 @@ namespace SBSAMLServiceProvider
 									{
 										Binding.OnXMLPrepared += FOnBindingXMLPreparedEvent;
 										((TElSAMLPOSTBinding)Binding).URL = Destination.Location;
-										((TElSAMLPOSTBinding)Binding).Mode = TSBSAMLPOSTBindingMode.pbmRequest;
+										((TElSAMLPOSTBinding)Binding).Mode = TSBSAMLPOSTBindingMode.spmClient;
 										
 										if (FOnBeforeBindingUse != null)
 											FOnBeforeBindingUse(this, Binding);
@@ -1043,9 +1043,9 @@ namespace SBSAMLServiceProvider
 				if (Resp.AssertionCount == 1)
 				{
 					
-					if (Resp.get_Assertions(0) is TElSAMLEncryptedAssertionElement)
+					if (Resp[0] is TElSAMLEncryptedAssertionElement)
 					{
-						EncAssertion = (TElSAMLEncryptedAssertionElement)Resp.get_Assertions(0);
+						EncAssertion = (TElSAMLEncryptedAssertionElement)Resp[0];
 						
 						EncryptionHandler = new TElSAMLEncryptionHandler();
 						
@@ -1072,7 +1072,7 @@ namespace SBSAMLServiceProvider
 						}
 					}
 					else
-						Assertion = Resp.get_Assertions(0) as TElSAMLAssertionElement;
+						Assertion = Resp[0] as TElSAMLAssertionElement;
 					
 					if (FAssertionsOneTimeUseCache != null)
 					{
@@ -1095,9 +1095,9 @@ namespace SBSAMLServiceProvider
 					}
 					
 					for (i = 0; i <= Assertion.StatementCount - 1; i++)
-						if (Assertion.get_Statements(i) is TElSAMLAuthnStatementElement)
+						if (Assertion[i] is TElSAMLAuthnStatementElement)
 						{
-							AuthnStatement = (TElSAMLAuthnStatementElement)Assertion.get_Statements(i);
+							AuthnStatement = (TElSAMLAuthnStatementElement)Assertion[i];
 							FCurrentSession.SessionIndexes.Add(AuthnStatement.SessionIndex);
 						}
 				}
@@ -1240,7 +1240,7 @@ namespace SBSAMLServiceProvider
 							Binding.OnXMLPrepared += FOnBindingXMLPreparedEvent;
 
 							((TElSAMLPOSTBinding)Binding).URL = Destination.Location;
-							((TElSAMLPOSTBinding)Binding).Mode = TSBSAMLPOSTBindingMode.pbmRequest;
+							((TElSAMLPOSTBinding)Binding).Mode = TSBSAMLPOSTBindingMode.spmClient;
 							((TElSAMLPOSTBinding)Binding).RelayState = FURL + FCurrentRequest.URL;
 							
 							if (FOnBeforeBindingUse != null)
@@ -1411,7 +1411,7 @@ namespace SBSAMLServiceProvider
 
 			FCurrentRequest = RequestInfo;
 			FCurrentResponse = new TElHTTPServerResponseParams();
-			FCurrentRequest.URL = __Global.URLExtractPath(FCurrentRequest.URL);
+			FCurrentRequest.URL = SBSAMLIdentityProvider.__Global.URLExtractPath(FCurrentRequest.URL);
 			FCurrentResponse.ContentLength = 0;
 			FCurrentResponse.UseChunkedTransfer = false;
 			
@@ -1444,7 +1444,7 @@ namespace SBSAMLServiceProvider
 				if (I >= 0)
 				{
 					
-					FCurrentSession = FSessionMgr.get_Sessions(I) as TElSAMLSPSession;
+					FCurrentSession = FSessionMgr[I] as TElSAMLSPSession;
 				}
 			}
 			
@@ -1613,7 +1613,7 @@ namespace SBSAMLServiceProvider
 				
 				for (i = 0; i <= Count - 1; i++)
 				{
-					if (SBStrUtils.__Global.StringEquals(S, (FSessionMgr.get_Sessions(i) as TElSAMLSPSession).SAMLSession))
+					if (SBStrUtils.__Global.StringEquals(S, (FSessionMgr[i] as TElSAMLSPSession).SAMLSession))
 					{
 						Result = i;
 						return Result;
@@ -1762,7 +1762,7 @@ namespace SBSAMLServiceProvider
 					
 					
 					TimeDif = SBUtils.__Global.DateTimeToUnixTime(Result.IssueInstant) - SBUtils.__Global.DateTimeToUnixTime(SBXMLSAMLCore.__Global.CurrentDateTime());
-					if (Math.Pelsania(TimeDif) > FMaxIssueInstantTimeDiff)
+					if (Math.Abs(TimeDif) > FMaxIssueInstantTimeDiff)
 					{
 						CreateResponse("urn:oasis:names:tc:SAML:2.0:status:Responder", "urn:oasis:names:tc:SAML:2.0:status:RequestDenied");
 						return null;
@@ -1894,7 +1894,7 @@ namespace SBSAMLServiceProvider
 				try
 				{
 					Binding.OnXMLPrepared += FOnBindingXMLPreparedEvent;
-					((TElSAMLPOSTBinding)Binding).Mode = TSBSAMLPOSTBindingMode.pbmRequest;
+					((TElSAMLPOSTBinding)Binding).Mode = TSBSAMLPOSTBindingMode.spmClient;
 					
 					if (FOnBeforeBindingUse != null)
 						FOnBeforeBindingUse(this, Binding);
@@ -1980,7 +1980,7 @@ namespace SBSAMLServiceProvider
 					
 					TimeDif = SBUtils.__Global.DateTimeToUnixTime(Result.IssueInstant) - SBUtils.__Global.DateTimeToUnixTime(SBXMLSAMLCore.__Global.CurrentDateTime());
 					
-					if (Math.Pelsania(TimeDif) > FMaxIssueInstantTimeDiff)
+					if (Math.Abs(TimeDif) > FMaxIssueInstantTimeDiff)
 					{
 						StatusCode = 400;
 						
@@ -2047,13 +2047,13 @@ namespace SBSAMLServiceProvider
 			
 			
 			DataType = TElSAMLRedirectBinding.Detect(FCurrentRequest.URL, out S);
-			if (DataType == TSBSAMLDataType.dtSAMLResponse)
+			if (DataType == TSBSAMLDataType.sdtResponse)
 			{
 				Result = SAML_BINDING_HTTP_REDIRECT;
 				return Result;
 			}
 			
-			if (DataType == TSBSAMLDataType.dtSAMLArtifact)
+			if (DataType == TSBSAMLDataType.sdtArtifact)
 			{
 				Result = SAML_BINDING_HTTP_ARTIFACT;
 				return Result;
@@ -2064,7 +2064,7 @@ namespace SBSAMLServiceProvider
 			try
 			{
 				FData.Position = 0;
-				if (TElSAMLPOSTBinding.Detect(B, out S) == TSBSAMLDataType.dtSAMLResponse)
+				if (TElSAMLPOSTBinding.Detect(B, out S) == TSBSAMLDataType.sdtResponse)
 				{
 					Result = SAML_BINDING_HTTP_POST;
 					
@@ -2090,7 +2090,7 @@ namespace SBSAMLServiceProvider
 			Int16 Result = SAML_BINDING_UNDEFINED;
 			
 			
-			if (TElSAMLRedirectBinding.Detect(FCurrentRequest.URL, out Str) == TSBSAMLDataType.dtSAMLRequest)
+			if (TElSAMLRedirectBinding.Detect(FCurrentRequest.URL, out Str) == TSBSAMLDataType.sdtRequest)
 			{
 				Result = SAML_BINDING_HTTP_REDIRECT;
 			}
@@ -2101,14 +2101,14 @@ namespace SBSAMLServiceProvider
 				try
 				{
 					FData.Position = 0;
-					if (TElSAMLPOSTBinding.Detect(B, out Str) == TSBSAMLDataType.dtSAMLRequest)
+					if (TElSAMLPOSTBinding.Detect(B, out Str) == TSBSAMLDataType.sdtRequest)
 					{
 						Result = SAML_BINDING_HTTP_POST;
 					}
 					else
 					{
 						S = SBUtils.__Global.StringOfBytes(B);
-						if (TElSAMLSOAPBinding.Detect(S, out Str) == TSBSAMLDataType.dtSAMLRequest)
+						if (TElSAMLSOAPBinding.Detect(S, out Str) == TSBSAMLDataType.sdtRequest)
 						{
 							Result = SAML_BINDING_SOAP;
 						}
@@ -2138,7 +2138,7 @@ namespace SBSAMLServiceProvider
 		protected internal void SupplyResource()
 		{
 			String Path;
-			if (FAccessLevel == TSBSAMLAccessLevel.salConverted)
+			if (FAccessLevel == TSBSAMLAccessLevel.salExactURL)
 			{
 				Path = GetRequestedResourceURL();
 				try
@@ -2561,7 +2561,7 @@ namespace SBSAMLServiceProvider
 						
 						TimeDif = SBUtils.__Global.DateTimeToUnixTime(Response.IssueInstant) - SBUtils.__Global.DateTimeToUnixTime(SBXMLSAMLCore.__Global.CurrentDateTime());
 						
-						if (Math.Pelsania(TimeDif) > FMaxIssueInstantTimeDiff)
+						if (Math.Abs(TimeDif) > FMaxIssueInstantTimeDiff)
 							return Result;
 						
 						if (!String.IsNullOrEmpty(Response.InResponseTo) && !SBStrUtils.__Global.StringEquals(Response.InResponseTo, Message))
@@ -2992,7 +2992,7 @@ namespace SBSAMLServiceProvider
 				
 				FSPToIDPBinding = SAML_BINDING_HTTP_REDIRECT;
 				FPreferredIDPToSPBinding = SAML_BINDING_HTTP_POST;
-				FAccessLevel = TSBSAMLAccessLevel.salResource;
+				FAccessLevel = TSBSAMLAccessLevel.salDomain;
 				FSessionTTL = 2 * 60 * 60 * 1000;
 				FMaxIssueInstantTimeDiff = 30 * 1000;
 				

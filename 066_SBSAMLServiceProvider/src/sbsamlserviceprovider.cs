@@ -1,11 +1,7 @@
 using SBXMLSAMLProtocol;
-using SBSAML;
 using SBXMLDefs;
-using SBXML;
 using SBUtils;
 using SBHTTPSServer;
-using SBHTTPCommon;
-using SBSpecProc;
 namespace SBSAMLServiceProvider
 {
 	/// <summary>

@@ -33,6 +33,8 @@ namespace SBHTTPSClient
 			};
 			FSSLClient.OnData += (o, b) => { FSSLData.Seek(0, SeekOrigin.End); FSSLData.Write(b, 0, b.Length); };
 			FSSLClient.OnCloseConnection += (o, r) => FSSLEnded = true;
+			if (FOnCertificateValidate != null)
+				FSSLClient.OnCertificateValidate += FOnCertificateValidate;
 			FSSLClient.Open();
 			while (!FSSLClient.Active && !FSSLEnded)
 				FSSLClient.DataAvailable();

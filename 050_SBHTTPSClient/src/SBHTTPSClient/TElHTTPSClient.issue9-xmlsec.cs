@@ -58,6 +58,14 @@ namespace SBHTTPSClient
 		}
 
 		protected internal TElCustomSAMLAdapter FSAMLAdapter;
+		protected internal SBX509.TSBCertificateValidateEvent FOnCertificateValidate;
+
+		/// <summary>The TLS client's check of the server certificate on an https connection.</summary>
+		public event SBX509.TSBCertificateValidateEvent OnCertificateValidate
+		{
+			add { FOnCertificateValidate = (SBX509.TSBCertificateValidateEvent)Delegate.Combine(FOnCertificateValidate, value); }
+			remove { FOnCertificateValidate = (SBX509.TSBCertificateValidateEvent)Delegate.Remove(FOnCertificateValidate, value); }
+		}
 
 		/// <summary>The SAML adapter each exchange is handed to (web single sign-on); null for none.</summary>
 		public TElCustomSAMLAdapter SAMLAdapter

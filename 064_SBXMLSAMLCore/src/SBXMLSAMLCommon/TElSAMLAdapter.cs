@@ -103,7 +103,7 @@ namespace SBXMLSAMLCommon
 				POST = new SBXMLSAMLBind.TElSAMLPOSTBinding();
 				try
 				{
-					POST.Mode = SBXMLSAMLBind.TSBSAMLPOSTBindingMode.spmClient;
+					POST.Mode = SBXMLSAMLBind.TSBSAMLPOSTBindingMode.spmServer;
 					POST.OnParseForm += FOnSAMLParseForm;
 					Request = SBUtils.__Global.StringOfBytes(FSAMLBuf);
 					POST.LoadRequest(Request);
@@ -257,7 +257,7 @@ namespace SBXMLSAMLCommon
 			SBXMLSAMLBind.TElSAMLPOSTBinding POST = new SBXMLSAMLBind.TElSAMLPOSTBinding();
 			try
 			{
-				POST.Mode = SBXMLSAMLBind.TSBSAMLPOSTBindingMode.spmClient;
+				POST.Mode = SBXMLSAMLBind.TSBSAMLPOSTBindingMode.spmServer;
 				POST.OnParseForm += FOnSAMLParseForm;
 				MemoryStream strIn;
 				String Response;
