@@ -412,6 +412,62 @@ namespace SBOfficePackage
 			FManifest.IsModified = false;
 		}
 
+		/// <summary>
+		/// Writes the package back to its stream: the manifest is flushed, then the mimetype entry
+		/// (first and stored), every entry of the opened archive that was not deleted and every
+		/// stream created since are compressed into a new archive that replaces the old bytes.
+		/// </summary>
+		public void Flush()
+		{
+			Stream Temp = null;
+			bool FreeTemp = false;
+			TElZipWriter ZipWriter;
+			if (!FOpened || FIsReadOnly)
+				return;
+			FlushManifest();
+			DoCreateTemporaryStream(1000000, ref Temp, ref FreeTemp);
+			ZipWriter = new TElZipWriter(null);
+			try
+			{
+				ZipWriter.CreateArchive();
+				ZipWriter.OnCompressionStreamNeeded += HandleCompressionStreamNeeded;
+				ZipWriter.OnCompressionFinished += HandleCompressionFinished;
+				if (StreamExists("mimetype"))
+					SetupEntryCompression(ZipWriter.Directory.AddEntry("mimetype"));
+				AddDirectoryEntries(ZipWriter, FZipReader.Directory);
+				for (int I = 0; I <= FStreamList.Count - 1; I++)
+				{
+					string Path = (FStreamList[I] as TElOfficeZipStreamInfo).Path;
+					if (ZipWriter.Directory.EntryWithPath(Path) == null)
+						SetupEntryCompression(ZipWriter.Directory.AddEntry(Path));
+				}
+				ZipWriter.Compress(Temp);
+				FZipReader.Close();
+				FStream.Position = FStreamOffset;
+				SBStreams.__Global.CopyStream(Temp, FStream, 0, Temp.Length, true);
+				FStream.SetLength(FStream.Position);
+			}
+			finally
+			{
+				object TempObj = ZipWriter;
+				SBUtils.__Global.FreeAndNil(ref TempObj);
+				DoCloseTemporaryStream(Temp, FreeTemp);
+			}
+			// The cached streams and deleted paths described the old bytes: they are dropped and
+			// the reader is reopened on the new archive.
+			for (int I = 0; I <= FStreamList.Count - 1; I++)
+			{
+				TElOfficeZipStreamInfo StreamInfo = FStreamList[I] as TElOfficeZipStreamInfo;
+				if (!StreamInfo.CustomData)
+					DoCloseTemporaryStream(StreamInfo.Stream, StreamInfo.FreeOnClose);
+				StreamInfo.Stream = null;
+			}
+			FStreamList.Clear();
+			FDeletedPathes.Clear();
+			FStream.Position = FStreamOffset;
+			FZipReader.Open(FStream);
+		}
+
 		public void Close()
 		{
 			if (!FOpened)
@@ -839,7 +895,7 @@ namespace SBOfficePackage
 			TElZipArchiveDirectoryEntry Entry;
 			for (int I = 0; I <= DirEntry.EntriesCount - 1; I++)
 			{
-				Entry = DirEntry.get_Entries(I);
+				Entry = DirEntry[I];
 				if (Entry.IsDirectory)
 				{
 					ZipWriter.Directory.AddEntry(Entry.Path).IsDirectory = true;

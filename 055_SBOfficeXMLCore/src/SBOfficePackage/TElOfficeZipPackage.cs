@@ -535,6 +535,64 @@ namespace SBOfficePackage {
             FCompressionLevel = 6;
         }
 
+        /// <summary>
+        /// Builds the package as a new ZIP archive: the model parts are flushed first, then every
+        /// entry of the opened archive that was not deleted and every stream created since is
+        /// written. The result is cached until CloseZipPackageStream.
+        /// </summary>
+        public override Stream GetZipPackageStream()
+        {
+            TElZipWriter ZipWriter;
+
+            if (FZipPackageStream != null)
+            {
+                FZipPackageStream.Position = 0;
+                return FZipPackageStream;
+            }
+            FlushCoreProperties();
+            FlushRelationships();
+            FlushPackageRelationships();
+            FlushContentTypes();
+            DoCreateTemporaryStream(1000000, ref FZipPackageStream, ref FOwnZipPackageStream);
+            ZipWriter = new TElZipWriter(null);
+            try
+            {
+                ZipWriter.CreateArchive();
+                ZipWriter.OnCompressionStreamNeeded += HandleCompressionStreamNeeded;
+                ZipWriter.OnCompressionFinished += HandleCompressionFinished;
+                AddDirectoryEntries(ZipWriter, FZipReader.Directory);
+                for (int _ = 0; _ < FStreamList.Count; _++)
+                {
+                    string Path = (FStreamList[_] as TElOfficeZipStreamInfo).Path;
+                    if (ZipWriter.Directory.EntryWithPath(Path) == null)
+                        SetupZipEntry(ZipWriter.Directory.AddEntry(Path));
+                }
+                FZipPackageStream.Position = 0;
+                ZipWriter.Compress(FZipPackageStream);
+                FZipPackageStream.SetLength(FZipPackageStream.Position);
+            }
+            finally
+            {
+                object Freed = ZipWriter;
+                SBUtils.__Global.FreeAndNil(ref Freed);
+            }
+            FZipPackageStream.Position = 0;
+            return FZipPackageStream;
+        }
+
+        private void AddDirectoryEntries(TElZipWriter ZipWriter, TElZipArchiveDirectoryEntry DirEntry)
+        {
+            TElZipArchiveDirectoryEntry Entry;
+            for (int I = 0; I < DirEntry.EntriesCount; I++)
+            {
+                Entry = DirEntry[I];
+                if (Entry.IsDirectory)
+                    AddDirectoryEntries(ZipWriter, Entry);
+                else if (FDeletedPathes.IndexOf(Entry.Path) < 0)
+                    SetupZipEntry(ZipWriter.Directory.AddEntry(Entry.Path));
+            }
+        }
+
         public override void CloseZipPackageStream()
         {
             if (FZipPackageStream == null)
@@ -636,7 +694,7 @@ namespace SBOfficePackage {
             {
                 for (int _ = 0; _ < DirEntry.EntriesCount; _++)
                 {
-                    Entry = DirEntry.get_Entries(_);
+                    Entry = DirEntry[_];
                     s = SBStrUtils.__Global.PathLastComponent(Entry.Path);
                     // Names starting with '[' are package-level items such as
                     // "[Content_Types].xml", not parts.

@@ -82,7 +82,7 @@ namespace SBOfficeXMLCore
 			FSourceIds = new TElStringList();
 			FSourceTypes = new TElStringList();
             // The transform is marked as producing no comments.
-            FTransformProperties = new SBUtils.TElSet(SBXMLTransform.__Global.xmtNoComments);
+            FTransformProperties = new SBUtils.TElSet(new object[] { SBXMLTransform.__Global.xmtNoComments });
 		}
 
 		public override void Destroy() 
