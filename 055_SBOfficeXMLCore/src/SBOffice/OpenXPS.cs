@@ -470,7 +470,7 @@ namespace SBOffice
 			
 			SDPart = null;
 			Rel = Part.Relationships.GetRelationshipByType("http://schemas.microsoft.com/xps/2005/06/signature-definitions");
-			if ((Rel != null) && (Rel.TargetMode == TSBOfficeOpenXMLTargetMode.Internal) && ((SBUtils.__Global.GetStrLen(Rel.Target)) != 0))
+			if ((Rel != null) && (Rel.TargetMode == SBOfficeXMLCore.TargetModeEnum.tmInternal) && ((SBUtils.__Global.GetStrLen(Rel.Target)) != 0))
 				SDPart = FPackage.GetPart(SBOfficeXMLCore.__Global.ResolveRelativePartURI(SBOfficeXMLCore.__Global.GetPartURIPath(Part.URI), SBOfficeXMLCore.__Global.ConvertPartIRIToURI(Rel.Target)));
 			if (SDPart == null)
 			{

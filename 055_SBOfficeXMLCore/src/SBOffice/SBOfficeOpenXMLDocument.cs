@@ -12,6 +12,7 @@ using SBXMLCore;
 using SBOfficeXMLCore;
 using SBOfficePackage;
 using SBOfficeBinaryCore;
+using SBCompoundFile;
 using SBStrUtils;
 
 

@@ -81,7 +81,7 @@ namespace SBOffice
 
 					// An external origin target cannot be resolved inside the package, so it is
 					// reported as a corrupted signature.
-					if (Relationship.TargetMode != TSBOfficeURITargetMode.Internal)
+					if (Relationship.TargetMode != TargetModeEnum.tmInternal)
 					{
 						throw new SBOfficeCommon.EElOfficeSecurityError(SB_OFFICE_SECURITY_PACKAGE_CORRUPTED, 
 							"Package signature corrupted");
@@ -491,7 +491,7 @@ namespace SBOffice
 					// matched.
 					for (int i = FOriginPart.Relationships.Count - 1; i >= 0; i--)
 					{
-						if ((FOriginPart.Relationships[i].TargetMode == TSBOfficeURITargetMode.Internal) &&
+						if ((FOriginPart.Relationships[i].TargetMode == TargetModeEnum.tmInternal) &&
 							(FOriginPart.Relationships[i].RelationshipType == "http://schemas.openxmlformats.org/package/2006/relationships/digital-signature/signature") &&
 						    (FOriginPart.Relationships[i].Target == Handler.SignaturePart.URI || 
 						     FOriginPart.Relationships[i].Target == 

@@ -61,7 +61,7 @@ namespace SBOffice
 			}
 			
 			Relationship = Part.Relationships.GetRelationshipById(FImageDataID);
-			if (Relationship == null || Relationship.TargetMode != SBOfficeCommon.TSBOfficeURITargetMode.Internal || Relationship.Target == null || Relationship.Target.Length == 0)
+			if (Relationship == null || Relationship.TargetMode != TargetModeEnum.tmInternal || Relationship.Target == null || Relationship.Target.Length == 0)
 			{
 				return Result;
 			}

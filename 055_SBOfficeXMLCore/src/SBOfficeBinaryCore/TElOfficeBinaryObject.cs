@@ -51,6 +51,21 @@ namespace SBOfficeBinaryCore
 			return Sb.ToString();
 		}
 
+		/// <summary>A UNICODE-LP-P4 string: byte length, UTF-16LE characters, zero padding to 4 bytes.</summary>
+		protected internal void WriteUnicodeLPP4(Stream Stream, string Value)
+		{
+			byte[] B = Encoding.Unicode.GetBytes(Value ?? "");
+			GetBytes32(Stream, (uint)B.Length);
+			Stream.Write(B, 0, B.Length);
+			Stream.Write(new byte[3], 0, (4 - B.Length % 4) % 4);
+		}
+
+		protected internal void WriteVersion(Stream Stream, TSBOfficeVersion Version)
+		{
+			GetBytes16(Stream, Version.Major);
+			GetBytes16(Stream, Version.Minor);
+		}
+
 		protected internal void WriteUnicodeStringPtr(Stream Stream, string Value)
 		{
 			byte[] B = Encoding.Unicode.GetBytes((Value ?? "") + "\0");

@@ -12,6 +12,7 @@ using SBPublicKeyCrypto;
 using SBDC;
 using SBDCSec;
 using SBOfficeBinaryCore;
+using SBCompoundFile;
 
 namespace SBOfficeSecurity
 {

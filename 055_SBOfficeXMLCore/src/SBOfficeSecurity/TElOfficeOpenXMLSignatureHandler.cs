@@ -38,7 +38,7 @@ namespace SBOfficeSecurity
                 Rel = FPackage.Relationships[i];
                 if (!__self.IsOptionalRelationshipType(Rel.RelationshipType))
                 {
-                    if (Rel.TargetMode == TElOfficePackageRelationshipTargetMode.rtmInternal)
+                    if (Rel.TargetMode == TargetModeEnum.tmInternal)
                     {
                         // Package-level targets are resolved against the root "/", while
                         // part-level targets below are resolved against the path of the owning
@@ -66,7 +66,7 @@ namespace SBOfficeSecurity
                     Rel = Part.Relationships[j];
                     if (!__self.IsOptionalRelationshipType(Rel.RelationshipType))
                     {
-                        if (Rel.TargetMode == TElOfficePackageRelationshipTargetMode.rtmInternal)
+                        if (Rel.TargetMode == TargetModeEnum.tmInternal)
                         {
                             PartURI = SBOfficeXMLCore.__Global.ResolveRelativePartURI(SBOfficeXMLCore.__Global.GetPartURIPath(Part.URI), SBOfficeXMLCore.__Global.ConvertPartIRIToURI(Rel.Target));
                             if ((Parts.IndexOf(PartURI) < 0) && (FPackage.GetPart(PartURI) != null))
@@ -261,7 +261,7 @@ namespace SBOfficeSecurity
             rel = FPackage.Relationships.GetRelationshipByType("http://schemas.openxmlformats.org/package/2006/relationships/metadata/core-properties");
             // A missing, external or empty core-properties relationship is silently ignored rather
             // than treated as an error.
-            if ((rel == null) || (rel.TargetMode != TElOfficePackageRelationshipTargetMode.rtmInternal) || (rel.Target == null) || (rel.Target.Length == 0))
+            if ((rel == null) || (rel.TargetMode != TargetModeEnum.tmInternal) || (rel.Target == null) || (rel.Target.Length == 0))
                 return;
 
             part = FPackage.GetPart(SBOfficeXMLCore.__Global.ResolveRelativePartURI("/", SBOfficeXMLCore.__Global.ConvertPartIRIToURI(rel.Target)));
@@ -386,7 +386,7 @@ namespace SBOfficeSecurity
             if (signedPart != null)
             {
                 rel = FPackage.Relationships.GetRelationshipByType("http://schemas.openxmlformats.org/package/2006/relationships/metadata/core-properties");
-                if ((rel == null) || (rel.TargetMode != TElOfficePackageRelationshipTargetMode.rtmInternal) || (rel.Target == null) || (rel.Target.Length == 0))
+                if ((rel == null) || (rel.TargetMode != TargetModeEnum.tmInternal) || (rel.Target == null) || (rel.Target.Length == 0))
                     return Result;
                 part = FPackage.GetPart(SBOfficeXMLCore.__Global.ResolveRelativePartURI("/", SBOfficeXMLCore.__Global.ConvertPartIRIToURI(rel.Target)));
                 if(part != null)
