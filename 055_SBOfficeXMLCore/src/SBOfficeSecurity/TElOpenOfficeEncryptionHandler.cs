@@ -385,7 +385,7 @@ namespace SBOfficeSecurity
 				TZlibContext vZlibContext = new SBZlib.TZlibContext();
 				SBZlib.__Global.InitializeDecompressionEx(ref vZlibContext, false);
 				TElHashFunction vHashObj = new TElHashFunction(__Global.OpenOfficeChecksumStringToAlgorithm(FileEntry.EncryptionData.ChecksumType), (SBCryptoProv.TElCPParameters)null, FCryptoProviderManager);
-				TElSymmetricKeyMaterial vKeyMaterial = new TElSymmetricKeyMaterial(FCryptoProviderManager);
+				TElSymmetricKeyMaterial vKeyMaterial = new TElSymmetricKeyMaterial(FCryptoProviderManager, null);
 				TElSymmetricCrypto vCrypto = GetSymmetricCrypto(FileEntry);
 				try 
 				{
@@ -393,13 +393,14 @@ namespace SBOfficeSecurity
 					vKeyMaterial.IV = FileEntry.EncryptionData.Algorithm.IV;
 					vCrypto.KeyMaterial = vKeyMaterial;
 					vCrypto.InitializeDecryption();
+					int vOutSize;
 					while (vBytesLeft > 0)
 					{
 						// Reads at most 16384 bytes. A short read just shrinks vBytesLeft by what
 						// was actually read.
 						int vInSize = Source.Read(vBlock, 0, (int)SBUtils.__Global.Min(16384, vBytesLeft));
 						vBytesLeft -= vInSize;
-						int vOutSize = 16384;
+						vOutSize = 16384;
 						vCrypto.DecryptUpdate(vBlock, 0, vInSize, ref vOutBuffer, 0, ref vOutSize);
 						if (vOutSize > 0)
 						{
@@ -489,7 +490,7 @@ namespace SBOfficeSecurity
 				}
 				SBZlib.__Global.InitializeCompressionEx(ref vZlibContext, 6);
 				vHashObj = new TElHashFunction(__Global.OpenOfficeChecksumStringToAlgorithm(FileEntry.EncryptionData.ChecksumType), (SBCryptoProv.TElCPParameters)null, FCryptoProviderManager);
-				vKeyMaterial = new TElSymmetricKeyMaterial(FCryptoProviderManager);
+				vKeyMaterial = new TElSymmetricKeyMaterial(FCryptoProviderManager, null);
 				vCrypto = GetSymmetricCrypto(FileEntry);
 				try 
 				{

@@ -1,0 +1,80 @@
+using System;
+
+namespace SBOfficeSecurity
+{
+	/// <summary>
+	/// The ODF manifest names of the encryption, digest and checksum algorithms (ODF 1.2, part 3,
+	/// 4.8) and the library's algorithm constants they stand for.
+	/// </summary>
+	public static partial class __Global
+	{
+		private const int AES128 = 28677, AES192 = 28678, AES256 = 28679, Blowfish = 28688, SHA1 = 28929, SHA256 = 28932;
+
+		public static string OpenOfficeEncryptionAlgorithmToString(int Algorithm)
+		{
+			switch (Algorithm)
+			{
+				case AES128: return "http://www.w3.org/2001/04/xmlenc#aes128-cbc";
+				case AES192: return "http://www.w3.org/2001/04/xmlenc#aes192-cbc";
+				case AES256: return "http://www.w3.org/2001/04/xmlenc#aes256-cbc";
+				default: return "Blowfish CFB";
+			}
+		}
+
+		public static int OpenOfficeEncryptionStringToAlgorithm(string Name)
+		{
+			switch (Name)
+			{
+				case "http://www.w3.org/2001/04/xmlenc#aes128-cbc": return AES128;
+				case "http://www.w3.org/2001/04/xmlenc#aes192-cbc": return AES192;
+				case "http://www.w3.org/2001/04/xmlenc#aes256-cbc": return AES256;
+				case "Blowfish CFB": return Blowfish;
+			}
+			throw new SBOfficeCommon.EElOfficeSecurityError("Unsupported encryption algorithm " + Name);
+		}
+
+		public static string OpenOfficeDigestAlgorithmToString(int Algorithm)
+		{
+			return Algorithm == SHA256 ? "http://www.w3.org/2000/09/xmldsig#sha256" : "SHA1";
+		}
+
+		public static int OpenOfficeDigestStringToAlgorithm(string Name)
+		{
+			switch (Name)
+			{
+				case "SHA1":
+				case "http://www.w3.org/2000/09/xmldsig#sha1": return SHA1;
+				case "SHA256":
+				case "http://www.w3.org/2000/09/xmldsig#sha256":
+				case "http://www.w3.org/2001/04/xmlenc#sha256": return SHA256;
+			}
+			throw new SBOfficeCommon.EElOfficeSecurityError("Unsupported digest algorithm " + Name);
+		}
+
+		/// <summary>Is1K: the checksum covers only the first 1024 bytes of the plain data.</summary>
+		public static string OpenOfficeChecksumAlgorithmToString(int Algorithm, bool Is1K)
+		{
+			if (Algorithm == SHA256)
+				return "urn:oasis:names:tc:opendocument:xmlns:manifest:1.0#sha256" + (Is1K ? "-1k" : "");
+			return Is1K ? "SHA1/1K" : "SHA1";
+		}
+
+		public static int OpenOfficeChecksumStringToAlgorithm(string Name)
+		{
+			switch (Name)
+			{
+				case "SHA1/1K":
+				case "SHA1":
+				case "urn:oasis:names:tc:opendocument:xmlns:manifest:1.0#sha1-1k": return SHA1;
+				case "urn:oasis:names:tc:opendocument:xmlns:manifest:1.0#sha256-1k":
+				case "urn:oasis:names:tc:opendocument:xmlns:manifest:1.0#sha256": return SHA256;
+			}
+			throw new SBOfficeCommon.EElOfficeSecurityError("Unsupported checksum algorithm " + Name);
+		}
+
+		public static bool OpenOfficeChecksumStringIs1K(string Name)
+		{
+			return Name != null && (Name.EndsWith("/1K") || Name.EndsWith("-1k"));
+		}
+	}
+}
