@@ -157,7 +157,7 @@ public partial class TElFTPSServer : TSBControlBase
 		} else {
 			if (FileInfo.AttributeIncluded(32)) {
 				Result = SBFTPSCommon.__Global.UnixPermissionsToStringRwx((uint)FileInfo.UnixPermissions);
-			} else if (FileInfo.FileType == TSBFTPSServerFileType.sbfiDirectory) {
+			} else if (FileInfo.FileType == TSBFTPSServerFileType.fstDirectory) {
 				Result = SBFTPSCommon.__Global.UnixPermissionsToStringRwx(0x3FF);
 			} else {
 				Result = SBFTPSCommon.__Global.UnixPermissionsToStringRwx(0x1FF);
@@ -200,16 +200,16 @@ public partial class TElFTPSServer : TSBControlBase
 		string Result = "";
 
 		if (FileInfo.AttributeIncluded(4)) {
-			if (FileInfo.FileType == TSBFTPSServerFileType.sbfiDirectory) {
+			if (FileInfo.FileType == TSBFTPSServerFileType.fstDirectory) {
 				Result += "type=dir;";
-			} else if (FileInfo.FileType == TSBFTPSServerFileType.sbfiFile) {
+			} else if (FileInfo.FileType == TSBFTPSServerFileType.fstFile) {
 				Result += "type=file;";
-			} else if (FileInfo.FileType == TSBFTPSServerFileType.sbfiRootDirectory) {
+			} else if (FileInfo.FileType == TSBFTPSServerFileType.fstCurrentDirectory) {
 				Result += "type=cdir;";
 			}
 		}
 		if (FileInfo.AttributeIncluded(1)
-			&& FileInfo.FileType != TSBFTPSServerFileType.sbfiDirectory)
+			&& FileInfo.FileType != TSBFTPSServerFileType.fstDirectory)
 			Result += "size=" + SBStrUtils.__Global.IntToStr(FileInfo.Size) + ";";
 		if (FileInfo.AttributeIncluded(8))
 			Result += "modify=" + SBFTPSCommon.__Global.DateTimeToFTPTimeVal(FileInfo.ModificationDate) + ";";
@@ -298,8 +298,14 @@ public partial class TElFTPSServer : TSBControlBase
 
 	protected internal virtual void ProcessCommand(byte[] Command, int Index, int Size)
 	{
-		byte[] ByteBuf = null;
 		SBUtils.__Global.CheckLicenseKey();
+		InternalProcessCommand(Command, Index, Size);
+	}
+
+	/// <summary>ProcessCommand past its licence check.</summary>
+	protected internal void InternalProcessCommand(byte[] Command, int Index, int Size)
+	{
+		byte[] ByteBuf = null;
 
 		string cmd;
 		string strU;
@@ -1415,7 +1421,7 @@ public partial class TElFTPSServer : TSBControlBase
 			SendCommandReply("STAT", Param, 450);
 			return;
 		}
-		if (FTemporaryFileInfo.FileType == TSBFTPSServerFileType.sbfiDirectory) {
+		if (FTemporaryFileInfo.FileType == TSBFTPSServerFileType.fstDirectory) {
 			if (FOnFileListRequest == null || FOnFileListItemRequest == null) {
 				SendCommandReply("STAT", Param, 450);
 				return;
@@ -1593,6 +1599,56 @@ public partial class TElFTPSServer : TSBControlBase
 			SendCommandReply("MODE", Param, 501);
 		} else {
 			SendCommandReply("MODE", Param, 200);
+		}
+	}
+
+	protected internal virtual void ProcessCommandPort(string Param)
+	{
+		bool okay;
+		string[] parts;
+		int I;
+		int J;
+		int[] values = new int[6];
+		if (!FAuthenticated) {
+			SendCommandReply("PORT", "", 530);
+			return;
+		}
+		if (FExtPassiveOnly) {
+			SendCommandReply("PORT", "", 550);
+			return;
+		}
+		if (SBUtils.__Global.GetTimeLen() != 1 && !__Global.TickCounter()) {
+			SendCommandReply("PORT", "", 421);
+			Close();
+			return;
+		}
+		// h1,h2,h3,h4,p1,p2 (RFC 959): the client's IPv4 address and port, each a byte
+		parts = SBStrUtils.__Global.StringSplit(Param, ',', true);
+		if (length(parts) != 6) {
+			SendCommandReply("PORT", "", 501);
+			return;
+		}
+		for (I = 0; I <= 5; I++) {
+			if (!(SBStrUtils.__Global.TryStrToInt(parts[I].Trim(), out J) && J >= 0 && J <= 255)) {
+				SendCommandReply("PORT", "", 501);
+				return;
+			}
+			values[I] = J;
+		}
+		J = (values[4] << 8) | values[5];
+		if (J == 0) {
+			SendCommandReply("PORT", "", 501);
+			return;
+		}
+		okay = false;
+		if (FOnDataPortChange != null) {
+			FOnDataPortChange(this, values[0] + "." + values[1] + "." + values[2] + "." + values[3], J, ref okay);
+		}
+		if (!okay) {
+			SendCommandReply("PORT", "", 425);
+		} else {
+			FPassiveMode = false;
+			SendCommandReply("PORT", "", 200);
 		}
 	}
 
@@ -1806,9 +1862,9 @@ public partial class TElFTPSServer : TSBControlBase
 		if (FOnDataConnectionNeeded != null) {
 			OldStatus = FDataChannelStatus;
 			FOnDataConnectionNeeded(this, ref CurStatus);
-			if (CurStatus == TSBFTPSConnectionStatus.sbdcNoConnection) {
+			if (CurStatus == TSBFTPSConnectionStatus.fcsDisconnected) {
 				FDataChannelStatus = TSBFTPSInternalConnectionStatus.fcisNotConnected;
-			} else if (CurStatus == TSBFTPSConnectionStatus.sbdcPending) {
+			} else if (CurStatus == TSBFTPSConnectionStatus.fcsPending) {
 				FDataChannelStatus = TSBFTPSInternalConnectionStatus.fcisPending;
 			} else {
 				FDataChannelStatus = TSBFTPSInternalConnectionStatus.fcisConnected;
@@ -1865,6 +1921,76 @@ public partial class TElFTPSServer : TSBControlBase
 			}
 			SendData();
 		}
+	}
+
+	/// <summary>
+	/// Reads what the data connection has (OnDataReceive) into the spool the transfer takes it
+	/// from: the TLS record spool on an encrypted channel, else the plain one.
+	/// </summary>
+	protected internal void ReceiveData()
+	{
+		int Size = 0;
+		FOnDataReceive(this, ref FTmpBuffer, length(FTmpBuffer), out Size);
+		if (Size <= 0)
+			return;
+		if (FDataChannelEncrypted) {
+			if (length(FDataInSSLSpool) < FDataInSSLSpoolLen + Size)
+				SBUtils.__Global.SetLength(ref FDataInSSLSpool, FDataInSSLSpoolLen + Size);
+			SBUtils.__Global.SBMove(FTmpBuffer, 0, FDataInSSLSpool, FDataInSSLSpoolLen, Size);
+			FDataInSSLSpoolLen += Size;
+		} else {
+			if (length(FDataInSpool) < FDataInSpoolLen + Size)
+				SBUtils.__Global.SetLength(ref FDataInSpool, FDataInSpoolLen + Size);
+			SBUtils.__Global.SBMove(FTmpBuffer, 0, FDataInSpool, FDataInSpoolLen, Size);
+			FDataInSpoolLen += Size;
+		}
+	}
+
+	/// <summary>
+	/// Takes the next block of a download: up to TransferListItems entries of a listing (LIST,
+	/// NLST or MLSD lines; the listing ends when OnFileListItemRequest gives an error code), or
+	/// up to TransferBlockSize bytes of a file from OnTransferDataNeeded; then hands them on
+	/// to the data spool.
+	/// </summary>
+	protected internal void TransferDataNeeded()
+	{
+		int Code = 0;
+		int Size = 0;
+		byte[] Line;
+		if (FListInProgress) {
+			for (int I = 0; I < FTransferListItems && !FListCompleted; I++) {
+				FTemporaryFileInfo.IncludedAttributes = FMLSDFileAttributes;
+				FOnFileListItemRequest(this, FTemporaryFileInfo, ref Code);
+				if (Code != 0) {
+					FListCompleted = true;
+					break;
+				}
+				if (SBUtils.__Global.CompareStr(FLastTransferCommand, "NLST") == 0)
+					Line = ConvertStringFromLocal(FTemporaryFileInfo.Name + "\r\n");
+				else if (SBUtils.__Global.CompareStr(FLastTransferCommand, "MLSD") == 0)
+					Line = ConvertStringFromLocal(MListLineForFile(FTemporaryFileInfo));
+				else
+					Line = ConvertStringFromLocal(ListLineForFile(FTemporaryFileInfo));
+				if (length(FTransferSpool) < FTransferSpoolLen + length(Line))
+					SBUtils.__Global.SetLength(ref FTransferSpool, FTransferSpoolLen + length(Line) + 16 * 1024);
+				SBUtils.__Global.SBMove(Line, 0, FTransferSpool, FTransferSpoolLen, length(Line));
+				FTransferSpoolLen += length(Line);
+			}
+			if (FListCompleted)
+				TransferDataFinished();
+			else
+				ProcessTransferData(false);
+			return;
+		}
+		FOnTransferDataNeeded(this, ref FTmpBuffer, Math.Min(FTransferBlockSize, length(FTmpBuffer)), out Size);
+		if (Size > 0) {
+			if (length(FTransferSpool) < FTransferSpoolLen + Size)
+				SBUtils.__Global.SetLength(ref FTransferSpool, FTransferSpoolLen + Size);
+			SBUtils.__Global.SBMove(FTmpBuffer, 0, FTransferSpool, FTransferSpoolLen, Size);
+			FTransferSpoolLen += Size;
+		}
+		// the handler may have called TransferDataFinished before these last bytes came in
+		ProcessTransferData(FTransferDataFinished);
 	}
 
 	protected internal void ProcessTransferData(bool Last)
@@ -2505,7 +2631,7 @@ public	void SetCompressionAlgorithms(short Index, bool Value)
 	public short GetControlChannelSSLCompressionAlgorithm()
 	{
 		if (FCmdSSLServer != null) {
-			return FCmdSSLServer.CompressionAlgorithm;
+			return (short)FCmdSSLServer.CompressionAlgorithm;
 		} else {
 			return 0;
 		}
@@ -2514,7 +2640,7 @@ public	void SetCompressionAlgorithms(short Index, bool Value)
 	public short GetControlChannelSSLCipherSuite()
 	{
 		if (FCmdSSLServer != null) {
-			return FCmdSSLServer.CipherSuite;
+			return FCmdSSLServer.CipherSuite.Index;
 		} else {
 			return 0;
 		}
@@ -2541,7 +2667,7 @@ public	void SetCompressionAlgorithms(short Index, bool Value)
 	public short GetDataChannelSSLCompressionAlgorithm()
 	{
 		if (FDataSSLServer != null) {
-			return FDataSSLServer.CompressionAlgorithm;
+			return (short)FDataSSLServer.CompressionAlgorithm;
 		} else {
 			return 0;
 		}
@@ -2550,7 +2676,7 @@ public	void SetCompressionAlgorithms(short Index, bool Value)
 	public short GetDataChannelSSLCipherSuite()
 	{
 		if (FDataSSLServer != null) {
-			return FDataSSLServer.CipherSuite;
+			return FDataSSLServer.CipherSuite.Index;
 		} else {
 			return 0;
 		}
@@ -2657,12 +2783,18 @@ public	void SetCompressionAlgorithms(short Index, bool Value)
 	{
 	}
 
-	public void Open()
+	public virtual void Open()
 	{
 		SBUtils.__Global.CheckLicenseKey(5);
 		if (!SBUtils.__Global.SwSPackageIncluded(10)) {
 			throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 		}
+		InternalOpen();
+	}
+
+	/// <summary>Open past its licence check: checks the handlers, greets the client.</summary>
+	protected internal void InternalOpen()
+	{
 		if (FOnCmdReceive == null || FOnCmdSend == null) {
 			throw new EElFTPSServerError("Receive or send handler not set");
 		}

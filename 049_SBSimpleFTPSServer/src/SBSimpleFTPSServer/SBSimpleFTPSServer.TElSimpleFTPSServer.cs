@@ -274,28 +274,28 @@ namespace SBSimpleFTPSServer
 							_Self.Stop();
 						}
 						object Obj = FUsers;
-						__Global.FreeAndNil(ref Obj);
+						SBUtils.__Global.FreeAndNil(ref Obj);
 						FUsers = (TElFTPSUsers)Obj;
 						Obj = FSessionThreads;
-						__Global.FreeAndNil(ref Obj);
+						SBUtils.__Global.FreeAndNil(ref Obj);
 						FSessionThreads = (System.Collections.ArrayList)Obj;
 						Obj = FDefaultFSAdapter;
-						__Global.FreeAndNil(ref Obj);
+						SBUtils.__Global.FreeAndNil(ref Obj);
 						FDefaultFSAdapter = (TElCustomFileSystemAdapter)Obj;
 						Obj = FLocalBinding;
-						__Global.FreeAndNil(ref Obj);
+						SBUtils.__Global.FreeAndNil(ref Obj);
 						FLocalBinding = (TElClientSocketBinding)Obj;
 						Obj = FMessageTable;
-						__Global.FreeAndNil(ref Obj);
+						SBUtils.__Global.FreeAndNil(ref Obj);
 						FMessageTable = (TElFTPSServerMessageTable)Obj;
 						Obj = FSocketSettings;
-						__Global.FreeAndNil(ref Obj);
+						SBUtils.__Global.FreeAndNil(ref Obj);
 						FSocketSettings = (TElSocketSettings)Obj;
 						Obj = FTplServer;
-						__Global.FreeAndNil(ref Obj);
+						SBUtils.__Global.FreeAndNil(ref Obj);
 						FTplServer = (TElSSLServer)Obj;
 						Obj = FSharedResource;
-						__Global.FreeAndNil(ref Obj);
+						SBUtils.__Global.FreeAndNil(ref Obj);
 						FSharedResource = (TElSharedResource)Obj;
 						GC.SuppressFinalize(this);
 					}
@@ -311,12 +311,12 @@ namespace SBSimpleFTPSServer
 		
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public Boolean GetCipherSuite(Int16 Index)
-		{	return FTplServer[Index];
+		{	return FTplServer.get_CipherSuites(Index);
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void SetCipherSuite(Int16 Index, Boolean Value)
-		{	FTplServer[Index] = Value;
+		{	FTplServer.set_CipherSuites(Index, Value);
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
@@ -469,10 +469,16 @@ namespace SBSimpleFTPSServer
 		{
 			TElSimpleFTPSServer _Self = this;
 			
-			__Global.CheckLicenseKey(5);
-			if (!__Global.SwSPackageIncluded(10))
+			SBUtils.__Global.CheckLicenseKey(5);
+			if (!SBUtils.__Global.SwSPackageIncluded(10))
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
-			
+			InternalStart();
+		}
+
+		/// <summary>Start past its licence check: binds, listens and starts the listening thread.</summary>
+		protected internal void InternalStart()
+		{
+			TElSimpleFTPSServer _Self = this;
 			if  (_Self.Active)
 				_Self.Stop();
 
@@ -580,7 +586,7 @@ namespace SBSimpleFTPSServer
 		{	FTplServer.AssignFromTemplate(Tpl);
 		}
 
-		public void ConfigureTLS(TSBServerSSLPredefinedConfiguration Configuration)
+		public void ConfigureTLS(SBSSLServer.TSBServerSSLPredefinedConfiguration Configuration)
 		{	FTplServer.Configure(Configuration);
 		}
 

@@ -164,7 +164,8 @@ public class TElSimpleFTPSServerSessionThread : SBThreading.TElThread
 					spoolLen = spool.Length;
 				else
 					spoolLen = 0;
-				if (spoolLen > 0 && FSocket.State == SBSocket.TSBSocketState.ssConnected && FSocket.CanSend(0))
+				// a transfer's last reply goes after its data connection has sent all and closed
+				if (spoolLen > 0 && !(FCloseDataConnection && DataConnectionOpened) && FSocket.State == SBSocket.TSBSocketState.ssConnected && FSocket.CanSend(0))
 				{
 					sent = FCmdSpool.Length;
 					if (FSocket.Send(FCmdSpool, 0, sent, ref sent) != 0)
@@ -234,7 +235,7 @@ public class TElSimpleFTPSServerSessionThread : SBThreading.TElThread
 					}
 				}
 
-				if (FSocket.State != 4 && FFTPSServer.Active)
+				if (FSocket.State != SBSocket.TSBSocketState.ssConnected && FFTPSServer.Active)
 					FFTPSServer.Close();
 
 				if (Terminated)

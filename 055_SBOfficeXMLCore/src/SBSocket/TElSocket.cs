@@ -234,7 +234,7 @@ namespace SBSocket
 			Socket S = SocketType == TElSocketType.istDatagram
 				? new Socket(Family, System.Net.Sockets.SocketType.Dgram, ProtocolType.Udp)
 				: new Socket(Family, System.Net.Sockets.SocketType.Stream, ProtocolType.Tcp);
-			if (DualStack && Family == AddressFamily.InterNetworkV6)
+			if ((DualStack || FListenBinding.DualStack) && Family == AddressFamily.InterNetworkV6)
 				S.DualMode = true;
 			return S;
 		}
@@ -474,7 +474,7 @@ namespace SBSocket
 			Close(true);
 			try
 			{
-				IPAddress Local = string.IsNullOrEmpty(FListenBinding.LocalIntfAddress) ? (DualStack || UseIPv6 ? IPAddress.IPv6Any : IPAddress.Any) : IPAddress.Parse(FListenBinding.LocalIntfAddress);
+				IPAddress Local = string.IsNullOrEmpty(FListenBinding.LocalIntfAddress) ? (DualStack || FListenBinding.DualStack || UseIPv6 ? IPAddress.IPv6Any : IPAddress.Any) : IPAddress.Parse(FListenBinding.LocalIntfAddress);
 				FSocket = NewSocket(Local.AddressFamily);
 				BindTo(Local, FListenBinding);
 				FState = TSBSocketState.ssBound;

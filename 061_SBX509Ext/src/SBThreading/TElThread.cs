@@ -17,6 +17,7 @@ namespace SBThreading
 		readonly Thread FThread;
 		volatile bool FTerminated;
 		volatile bool FFinished;
+		volatile bool FExecuted;
 		bool FStarted;
 		protected int FReturnValue;
 
@@ -37,6 +38,7 @@ namespace SBThreading
 
 		void Run()
 		{
+			FExecuted = true;
 			try
 			{
 				Execute();
@@ -75,6 +77,12 @@ namespace SBThreading
 		public bool Terminated
 		{
 			get { return FTerminated; }
+		}
+
+		/// <summary>Whether Execute has begun.</summary>
+		public bool Executed
+		{
+			get { return FExecuted; }
 		}
 
 		public bool Finished

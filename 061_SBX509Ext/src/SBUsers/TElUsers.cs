@@ -61,6 +61,17 @@ namespace SBUsers
 			FUsers.Clear();
 		}
 
+		/// <summary>Holds the list for the calling thread until Unlock.</summary>
+		public void Lock()
+		{
+			System.Threading.Monitor.Enter(FUsers);
+		}
+
+		public void Unlock()
+		{
+			System.Threading.Monitor.Exit(FUsers);
+		}
+
 		public TElCustomUser get_Users(int Index)
 		{
 			return (TElCustomUser)FUsers[Index];

@@ -1,0 +1,28 @@
+namespace SBSSLServer
+{
+	/// <summary>Ready-made server settings (TElSSLServer.Configure), the counterpart of the client's.</summary>
+	public enum TSBServerSSLPredefinedConfiguration
+	{
+		sspcDefault,
+		sspcComprehensive,
+		sspcHighlySecure,
+		sspcOld
+	}
+
+	public partial class TElSSLServer
+	{
+		/// <summary>
+		/// Sets the protocol versions of a predefined configuration: TLS 1.0-1.2 by default and
+		/// comprehensive, TLS 1.2 alone highly secure, SSL 3.0 added for old peers.
+		/// </summary>
+		public void Configure(TSBServerSSLPredefinedConfiguration Configuration)
+		{
+			switch (Configuration)
+			{
+				case TSBServerSSLPredefinedConfiguration.sspcHighlySecure: Versions = 16; break;
+				case TSBServerSSLPredefinedConfiguration.sspcOld: Versions = 30; break;
+				default: Versions = 28; break;
+			}
+		}
+	}
+}
