@@ -65,6 +65,10 @@ namespace SBSSLServer
 		protected internal bool FClientCertReceived;
 		protected internal TElSSLServerCertificateList FLastChain = new TElSSLServerCertificateList();
 		protected internal TElSSLServerCertificateList FClientCerts = new TElSSLServerCertificateList();
+		/// <summary>The handler of the certificate type agreed other than X.509 (RFC 6091), else null; the client's key and its certificate-algorithm code.</summary>
+		protected internal TElSSLCertificateTypeHandler FCertTypeHandler;
+		protected internal TElPublicKeyMaterial FClientKey;
+		protected internal int FClientKeyAlgorithm;
 		protected internal TElSessionPool FSessionPool;
 		protected internal TElServerSSLExtensions FExtensions = new TElServerSSLExtensions();
 		protected internal TElClientSSLExtensions FPeerExtensions = new TElClientSSLExtensions();
@@ -433,6 +437,11 @@ namespace SBSSLServer
 				{
 					if (e.Key == 23)
 						FExtendedMasterSecretUsed = true;
+					else if (e.Key == 9 && e.Value.Length > 0)
+					{
+						FPeerExtensions.ServerCertificateType.ExtensionData = SBUtils.__Global.CloneArray(e.Value, 1, e.Value.Length - 1);
+						FPeerExtensions.ServerCertificateType.Enabled = true;
+					}
 					else if (e.Key == 13 && FVersion >= 16)
 					{
 						// the first RSA/ECDSA hash the client takes among SHA-256, SHA-384, SHA-512, SHA-1
@@ -458,6 +467,25 @@ namespace SBSSLServer
 					return;
 				}
 
+				// the certificate type (RFC 6091): the first of the client's list that is X.509 or has a handler
+				TElClientCertificateTypeSSLExtension Types = FPeerExtensions.ServerCertificateType;
+				FCertTypeHandler = null;
+				FExtensions.ServerCertificateType.Enabled = Types.Enabled;
+				if (Types.Enabled)
+				{
+					int t = 0;
+					while (t < Types.GetCertTypesCount() && Types[t] != TElSSLCertificateType.ctX509 && GetCertTypeHandler(Types[t]) == null)
+						t++;
+					if (t == Types.GetCertTypesCount())
+					{
+						TLS1Fail(TSBAlertDescription.adUnsupportedCertificate);
+						return;
+					}
+					FExtensions.ServerCertificateType.CertType = Types[t];
+					if (Types[t] != TElSSLCertificateType.ctX509)
+						FCertTypeHandler = GetCertTypeHandler(Types[t]);
+				}
+
 				// the suite
 				int Best = -1, BestPrio = int.MinValue;
 				for (int i = 0; i + 1 < Suites.Length; i += 2)
@@ -473,7 +501,10 @@ namespace SBSSLServer
 						continue;
 					if (K != TSBKeyExchangeAlgorithm.kaRSA && K != TSBKeyExchangeAlgorithm.kaDHE && K != TSBKeyExchangeAlgorithm.kaDHanon && !IsEC)
 						continue;
-					if (FindCertificate(SBSSLConstants.__Global.TLS1SuitesSignatures[Idx], K) < -1)
+					TSBSignatureAlgorithm SA = SBSSLConstants.__Global.TLS1SuitesSignatures[Idx];
+					byte[] Key = null;
+					if (FCertTypeHandler != null ? SA != TSBSignatureAlgorithm.saAnonymous && FCertTypeHandler.GetDataForRemote(Idx, SBSSLCommon.__Global.TLS1CertTypeExchange(K, SA), ref Key, 0) < 0
+						: FindCertificate(SA, K) < -1)
 						continue;
 					int Prio = get_CipherSuitePriorities((short)Idx);
 					if (Best < 0 || Prio > BestPrio)
@@ -537,6 +568,12 @@ namespace SBSSLServer
 			return -2;
 		}
 
+		/// <summary>The server's own key: of its certificate, or of the agreed certificate type's handler.</summary>
+		protected internal TElPublicKeyMaterial OwnKey()
+		{
+			return FCertTypeHandler != null ? (TElPublicKeyMaterial)FCertTypeHandler.GetKeyMaterial() : FCertStorage[FCertificateIndex].KeyMaterial;
+		}
+
 		protected internal TSSLCipherSuite TLS1GetCipherSuite(int Index)
 		{
 			TSSLCipherSuite S = default(TSSLCipherSuite);
@@ -561,6 +598,14 @@ namespace SBSSLServer
 		/// <summary>The client's certificate chain (RFC 5246 7.4.6), checked through OnCertificateValidate.</summary>
 		protected internal void TLS1ParseClientCertificate(byte[] Body)
 		{
+			if (FCertTypeHandler != null)
+			{
+				if (!SBSSLCommon.__Global.TLS1ReadCertTypeCertificate(FCertTypeHandler, Body, out FClientKey, out FClientKeyAlgorithm))
+					TLS1Fail(TSBAlertDescription.adBadCertificate);
+				else if (!(FClientCertReceived = FClientKey != null) && FAuthenticationLevel == TSBAuthenticationLevel.alRequireCert)
+					TLS1Fail(TSBAlertDescription.adHandshakeFailure);
+				return;
+			}
 			int Total = Body.Length >= 3 ? (Body[0] << 16) | (Body[1] << 8) | Body[2] : -1;
 			if (Total != Body.Length - 3)
 			{
@@ -590,6 +635,8 @@ namespace SBSSLServer
 			}
 			if (!DoCertificateValidate(FClientCerts[0]))
 				TLS1Fail(TSBAlertDescription.adBadCertificate);
+			FClientKey = FClientCerts[0].KeyMaterial;
+			FClientKeyAlgorithm = FClientCerts[0].PublicKeyAlgorithm;
 		}
 
 		/// <summary>
@@ -607,7 +654,7 @@ namespace SBSSLServer
 						byte[] Enc = FVersion >= 4 ? SBSSLCommon.__Global.ReadLengthPrefixedArray(Body, 0, Body.Length, 2, ref Len) : Body;
 						byte[] Fake = new byte[48];
 						SBRandom.__Global.SBRndGenerate(Fake, 0, 48);
-						byte[] Pre = SBSSLCommon.__Global.TLS1RSADecrypt(FCertStorage[FCertificateIndex].KeyMaterial, Enc);
+						byte[] Pre = SBSSLCommon.__Global.TLS1RSADecrypt(OwnKey(), Enc);
 						if (Pre == null || Pre.Length != 48)
 							Pre = Fake;
 						FTLS1PreMasterSecret = Pre;
@@ -665,8 +712,7 @@ namespace SBSSLServer
 				TLS1Fail(TSBAlertDescription.adDecodeError);
 				return;
 			}
-			TElX509Certificate C = FClientCerts[0];
-			if (!SBSSLCommon.__Global.TLS1VerifySignature(C.KeyMaterial, C.PublicKeyAlgorithm, Hash, Sig, FHandshakeBuffer.ToArray(), Signature))
+			if (!SBSSLCommon.__Global.TLS1VerifySignature(FClientKey, FClientKeyAlgorithm, Hash, Sig, FHandshakeBuffer.ToArray(), Signature))
 				TLS1Fail(TSBAlertDescription.adDecryptError);
 		}
 
@@ -693,7 +739,7 @@ namespace SBSSLServer
 			bool EC = FTLS1SecureParams.CipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaECDHE ||
 				FTLS1SecureParams.CipherSuite.KeyExchangeAlgorithm == TSBKeyExchangeAlgorithm.kaECDHAnon;
 			DoExtensionsPrepared();
-			byte[] Ext = SBSSLCommon.__Global.TLS1WriteExtensions(new TElCustomSSLExtension[] { FExtensions.RenegotiationInfo },
+			byte[] Ext = SBSSLCommon.__Global.TLS1WriteExtensions(new TElCustomSSLExtension[] { FExtensions.RenegotiationInfo, FExtensions.ServerCertificateType },
 				EC ? SBSSLCommon.__Global.TLS1ExtensionItem(11, new byte[] { 1, 0 }) : null,
 				FExtendedMasterSecretUsed ? SBSSLCommon.__Global.TLS1ExtensionItem(23, SBUtils.__Global.EmptyArray()) : null,
 				FExtensions.StatelessTLS && FPeerExtensions.StatelessTLS && FSessionPool != null ? SBSSLCommon.__Global.TLS1ExtensionItem(35, SBUtils.__Global.EmptyArray()) : null);
@@ -704,6 +750,12 @@ namespace SBSSLServer
 
 		protected internal void TLS1SendServerCertificate()
 		{
+			if (FCertTypeHandler != null)
+			{
+				TSSLCipherSuite CS = FTLS1SecureParams.CipherSuite;
+				TLS1SendOnHandshakeLayer(11, SBSSLCommon.__Global.TLS1CertTypeCertificate(FCertTypeHandler, CS.Index, CS.KeyExchangeAlgorithm, CS.SignatureAlgorithm));
+				return;
+			}
 			ArrayList Chain = new ArrayList();
 			if (FForceCertificateChain)
 				GetCertificateChain(Chain);
@@ -758,12 +810,12 @@ namespace SBSSLServer
 			}
 			if (FTLS1SecureParams.CipherSuite.SignatureAlgorithm != TSBSignatureAlgorithm.saAnonymous)
 			{
-				TElX509Certificate C = FCertStorage[FCertificateIndex];
+				int KeyAlg = FCertTypeHandler != null ? FCertTypeHandler.GetPublicKeyAlgorithm() : FCertStorage[FCertificateIndex].PublicKeyAlgorithm;
 				byte[] Signed = SBUtils.__Global.SBConcatArrays(FTLS1SecureParams.ClientRandom, FTLS1SecureParams.ServerRandom, Params);
 				byte[] Sig;
 				try
 				{
-					Sig = SBSSLCommon.__Global.TLS1Sign(C.KeyMaterial, C.PublicKeyAlgorithm, FTLS1PeerHashCode, Signed);
+					Sig = SBSSLCommon.__Global.TLS1Sign(OwnKey(), KeyAlg, FTLS1PeerHashCode, Signed);
 				}
 				catch (Exception E)
 				{
@@ -774,7 +826,7 @@ namespace SBSSLServer
 				}
 				byte[] SigField = SBSSLCommon.__Global.TLS1Prefixed(Sig, 2);
 				if (FVersion >= 16)
-					SigField = SBUtils.__Global.SBConcatArrays((byte)FTLS1PeerHashCode, (byte)(C.PublicKeyAlgorithm == 0 ? 1 : C.PublicKeyAlgorithm == 21 ? 3 : 2), SigField);
+					SigField = SBUtils.__Global.SBConcatArrays((byte)FTLS1PeerHashCode, (byte)(KeyAlg == 0 ? 1 : KeyAlg == 21 ? 3 : 2), SigField);
 				Params = SBUtils.__Global.SBConcatArrays(Params, SigField);
 			}
 			TLS1SendOnHandshakeLayer(12, Params);

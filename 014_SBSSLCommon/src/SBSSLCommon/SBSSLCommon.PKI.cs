@@ -117,6 +117,59 @@ namespace SBSSLCommon
 			}
 		}
 
+		/// <summary>
+		/// The key exchange as a certificate-type handler names it: DHE by the suite's signature
+		/// (DHE_RSA, DHE_DSS), the others as they are.
+		/// </summary>
+		public static TSBKeyExchangeAlgorithm TLS1CertTypeExchange(TSBKeyExchangeAlgorithm K, TSBSignatureAlgorithm S)
+		{
+			return K != TSBKeyExchangeAlgorithm.kaDHE ? K : S == TSBSignatureAlgorithm.saDSA ? TSBKeyExchangeAlgorithm.DHE_DSS : TSBKeyExchangeAlgorithm.DHE_RSA;
+		}
+
+		/// <summary>
+		/// The Certificate message of a negotiated certificate type other than X.509 (RFC 5081
+		/// 3.3): the handler's key for the suite (descriptor 2, 3-byte length), empty when none fits.
+		/// </summary>
+		public static byte[] TLS1CertTypeCertificate(TElSSLCertificateTypeHandler H, int Suite, TSBKeyExchangeAlgorithm K, TSBSignatureAlgorithm S)
+		{
+			byte[] Data = null;
+			if (H.GetDataForRemote(Suite, TLS1CertTypeExchange(K, S), ref Data, 0) < 0)
+				Data = SBUtils.__Global.EmptyArray();
+			return SBUtils.__Global.SBConcatArrays((byte)2, TLS1Prefixed(Data, 3));
+		}
+
+		/// <summary>
+		/// Reads such a Certificate message, a key fingerprint (descriptor 1) or a key (2): the
+		/// handler validates it and hands its key material and certificate-algorithm code (0 RSA,
+		/// 4 DSA). False when malformed or not valid; true with a null Key when it holds no key.
+		/// </summary>
+		public static bool TLS1ReadCertTypeCertificate(TElSSLCertificateTypeHandler H, byte[] Body, out TElPublicKeyMaterial Key, out int Algorithm)
+		{
+			Key = null;
+			Algorithm = -1;
+			int Len = 0, PKType = -1, KeyAlg = -1;
+			if (H == null || SBUtils.__Global.Length(Body) < 2 || Body[0] < 1 || Body[0] > 2)
+				return false;
+			byte[] Data;
+			try
+			{
+				Data = ReadLengthPrefixedArray(Body, 1, Body.Length - 1, Body[0] == 1 ? 1 : 3, ref Len);
+			}
+			catch (ESecureBlackboxError)
+			{
+				return false;
+			}
+			if (Data.Length == 0)
+				return true;
+			SBCustomCrypto.TElKeyMaterial KM = null;
+			if (!H.ValidateRemoteCert(Data, Body[0] - 1))
+				return false;
+			H.GetRemoteKeyMaterial(Data, Body[0] - 1, ref PKType, ref KeyAlg, ref KM);
+			Key = KM as TElPublicKeyMaterial;
+			Algorithm = PKType == 29698 ? 4 : 0; // SB_ALGORITHM_PK_DSA, else RSA
+			return Key != null;
+		}
+
 		/// <summary>PKCS#1 v1.5 encryption of Data to the RSA key of Key (the RSA premaster secret).</summary>
 		public static byte[] TLS1RSAEncrypt(TElPublicKeyMaterial Key, byte[] Data)
 		{

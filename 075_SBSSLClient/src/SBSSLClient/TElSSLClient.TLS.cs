@@ -50,6 +50,10 @@ namespace SBSSLClient
 		protected internal byte[] FECDHPrivate;
 		protected internal int FTLS1ECCurve;
 		protected internal TElX509Certificate FServerCertificate;
+		/// <summary>The server's public key, from its certificate or its negotiated certificate type, and its certificate-algorithm code.</summary>
+		protected internal TElPublicKeyMaterial FServerKey;
+		protected internal int FServerKeyAlgorithm;
+		protected internal bool FCertTypeKeySent;
 		protected internal TElSymmetricCrypto FWriteCrypto;
 		protected internal TSSL3CipherSuite FTLS1WriteCipherSuite;
 
@@ -114,6 +118,7 @@ namespace SBSSLClient
 			FWriteEncrypted = false;
 			FExtendedMasterSecretUsed = false;
 			FServerCertificate = null;
+			FServerKey = null;
 			FChain = new TElX509CertificateChain();
 			FPeerExtensions.Clear();
 			ResetCryptos();
@@ -676,7 +681,7 @@ namespace SBSSLClient
 			if (FExtensions.StatelessTLS)
 				Ticket = TLS1ExtensionItem(35, FSessionTicket ?? EmptyArray());
 			byte[] Ext = TLS1WriteExtensions(new TElCustomSSLExtension[] { FExtensions.RenegotiationInfo, FExtensions.ECCurves, FExtensions.ECPoints,
-				FExtensions.ClientCertURLs }, Groups, Points, SigAlgs, EMS, Ticket);
+				FExtensions.ClientCertURLs, FExtensions.ServerCertificateType }, Groups, Points, SigAlgs, EMS, Ticket);
 			S.Write(Ext, 0, Ext.Length);
 			FClientHelloCache = S.ToArray();
 			TLS1SendHandshake(1, FClientHelloCache);
@@ -695,6 +700,21 @@ namespace SBSSLClient
 			foreach (var e in L)
 				if (e.Key == 23 && FUseExtendedMasterSecret)
 					FExtendedMasterSecretUsed = true;
+				else if (e.Key == 9)
+				{
+					// the one certificate type of RFC 6091, for the server's and the client's certificate
+					FPeerExtensions.ServerCertificateType.ExtensionData = e.Value;
+					FPeerExtensions.ServerCertificateType.Enabled = true;
+					FPeerExtensions.ClientCertificateType.Assign(FPeerExtensions.ServerCertificateType);
+					FUsedCertificateTypeExtension = TSBCertificateTypeExtension.cteCertType;
+				}
+		}
+
+		/// <summary>The handler of the certificate type the server chose other than X.509; null for X.509.</summary>
+		protected internal TElSSLCertificateTypeHandler TLS1CertTypeHandler()
+		{
+			TElServerCertificateTypeSSLExtension T = FPeerExtensions.ServerCertificateType;
+			return T.Enabled && T.CertType != TElSSLCertificateType.ctX509 ? GetCertTypeHandler(T.CertType) : null;
 		}
 
 		#endregion
@@ -704,6 +724,14 @@ namespace SBSSLClient
 		/// <summary>The server's certificate chain (RFC 5246 7.4.2), checked through OnCertificateValidate.</summary>
 		protected internal void TLS1ParseServerCertificate(byte[] Body)
 		{
+			if (FPeerExtensions.ServerCertificateType.Enabled && FPeerExtensions.ServerCertificateType.CertType != TElSSLCertificateType.ctX509)
+			{
+				if (!TLS1ReadCertTypeCertificate(TLS1CertTypeHandler(), Body, out FServerKey, out FServerKeyAlgorithm) || FServerKey == null)
+					TLS1Fail(TSBAlertDescription.adBadCertificate);
+				else
+					FTLS1State = TSSL3State.st3CertificateReceived;
+				return;
+			}
 			if (Length(Body) < 3)
 			{
 				TLS1Fail(TSBAlertDescription.adDecodeError);
@@ -728,6 +756,8 @@ namespace SBSSLClient
 				return;
 			}
 			FServerCertificate = FChain[0];
+			FServerKey = FServerCertificate.KeyMaterial;
+			FServerKeyAlgorithm = FServerCertificate.PublicKeyAlgorithm;
 			if (!DoCertificateValidate(FServerCertificate))
 			{
 				TLS1Fail(TSBAlertDescription.adBadCertificate);
@@ -881,7 +911,7 @@ namespace SBSSLClient
 		/// </summary>
 		protected internal bool SSL3ValidateKeyExchangeSignature(byte[] Params, int ParamsIndex, int ParamsSize, byte[] Sig, int SigIndex, int SigSize)
 		{
-			if (FServerCertificate == null)
+			if (FServerKey == null)
 				return false;
 			int HashAlg = -1, SigAlg = -1;
 			if (FVersion >= 16)
@@ -904,7 +934,7 @@ namespace SBSSLClient
 				return false;
 			}
 			byte[] Data = SBConcatArrays(FTLS1ClientRandom, FTLS1ServerRandom, CloneArray(Params, ParamsIndex, ParamsSize));
-			return TLS1VerifySignature(FServerCertificate.KeyMaterial, FServerCertificate.PublicKeyAlgorithm, HashAlg, SigAlg, Data, Signature);
+			return TLS1VerifySignature(FServerKey, FServerKeyAlgorithm, HashAlg, SigAlg, Data, Signature);
 		}
 
 		#endregion
@@ -928,7 +958,7 @@ namespace SBSSLClient
 						SBRandom.__Global.SBRndGenerate(Pre, 0, 48);
 						Pre[0] = FClientMaxVersion.Major;
 						Pre[1] = FClientMaxVersion.Minor;
-						TElPublicKeyMaterial Key = FRSAParams != null && FTLS1CurrentCipherSuite.Exportable ? (TElPublicKeyMaterial)FRSAParams : FServerCertificate.KeyMaterial;
+						TElPublicKeyMaterial Key = FRSAParams != null && FTLS1CurrentCipherSuite.Exportable ? (TElPublicKeyMaterial)FRSAParams : FServerKey;
 						byte[] Enc = TLS1RSAEncrypt(Key, Pre);
 						Body = FVersion >= 4 ? TLS1Prefixed(Enc, 2) : Enc;
 						break;
@@ -1028,6 +1058,15 @@ namespace SBSSLClient
 
 		protected internal void TLS1SendClientCertificate()
 		{
+			TElSSLCertificateTypeHandler H = TLS1CertTypeHandler();
+			if (H != null)
+			{
+				byte[] B = TLS1CertTypeCertificate(H, FTLS1CurrentCipherSuite.Index, FTLS1CurrentCipherSuite.KeyExchangeAlgorithm, FTLS1CurrentCipherSuite.SignatureAlgorithm);
+				FCertTypeKeySent = B.Length > 4;
+				TLS1SendHandshake(11, B);
+				FTLS1State = TSSL3State.st3CertificateSent;
+				return;
+			}
 			MemoryStream S = new MemoryStream();
 			for (int i = 0; i < FClientCertificates.Count; i++)
 			{
@@ -1056,12 +1095,15 @@ namespace SBSSLClient
 		/// <summary>CertificateVerify (RFC 5246 7.4.8): the transcript signed by the client's key.</summary>
 		protected internal void TLS1SendCertificateVerify()
 		{
+			TElSSLCertificateTypeHandler H = TLS1CertTypeHandler();
 			TElX509Certificate Cert = FClientCertificates.Count > 0 ? FClientCertificates[0] : null;
-			if (Cert == null || !Cert.PrivateKeyExists && FOnRemoteSign == null)
+			if (H != null ? !FCertTypeKeySent : Cert == null || !Cert.PrivateKeyExists && FOnRemoteSign == null)
 				return;
+			TElPublicKeyMaterial Key = H != null ? (TElPublicKeyMaterial)H.GetKeyMaterial() : Cert.KeyMaterial;
+			int KeyAlg = H != null ? H.GetPublicKeyAlgorithm() : Cert.PublicKeyAlgorithm;
 			byte[] Data = FTLS1Handshake.ToArray();
-			int SigAlg = Cert.PublicKeyAlgorithm == 21 ? 3 : Cert.PublicKeyAlgorithm == 0 ? 1 : 2;
-			byte[] Sig = TLS1Sign(Cert.KeyMaterial, Cert.PublicKeyAlgorithm, FVersion >= 16 ? 4 : -1, Data);
+			int SigAlg = KeyAlg == 21 ? 3 : KeyAlg == 0 ? 1 : 2;
+			byte[] Sig = TLS1Sign(Key, KeyAlg, FVersion >= 16 ? 4 : -1, Data);
 			byte[] Body = TLS1Prefixed(Sig, 2);
 			if (FVersion >= 16)
 				Body = SBConcatArrays((byte)4, (byte)SigAlg, Body);

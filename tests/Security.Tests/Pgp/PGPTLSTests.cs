@@ -5,15 +5,24 @@ using SBPGPStreams;
 using SBPublicKeyCrypto;
 using SBSSLCommon;
 using SBSSLConstants;
+using SBSSLClient;
+using SBSSLServer;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Xunit;
+using static Security.Tests.Tls.TlsPeers;
 
 namespace Security.Tests.Pgp
 {
 	/// <summary>
 	/// J060.1 as far as the handlers go: the server's OpenPGP certificate-type handler picks the
 	/// key for the suite's key exchange and sends it (or its fingerprint); the client's handler
-	/// validates what came and hands on its key material, which matches the server's secret key.
-	/// The TLS engine (issue 10) holds these handlers but its handshake doesn't ask them yet.
+	/// validates what came and hands on its key material, which matches the server's secret key;
+	/// the TLS engine's client and server agree on the OpenPGP certificate type (RFC 6091) and
+	/// authenticate each other with these handlers.
 	/// </summary>
 	public class PGPTLSTests
 	{
@@ -82,6 +91,110 @@ namespace Security.Tests.Pgp
 			Assert.False(Client.ValidateRemoteCert(Unknown, 0));
 			Client.OnKeyFind += (object Sender, byte[] KeyFP, ref TElPGPPublicKey Key) => Key = Server.Keyring.PublicKeys[0];
 			Assert.True(Client.ValidateRemoteCert(Unknown, 0));
+		}
+		/// <summary>
+		/// The handlers with their own key as GetKeyMaterial gives it after the licence check (the
+		/// private key's PKCS#8 reader holds it): the RSA key imported as a raw PKCS#1 key.
+		/// </summary>
+		class ServerBehind : TElSSLServerPGPCertificateTypeHandler
+		{
+			public override TElKeyMaterial GetKeyMaterial() { return Own(Keyring, FKeyIndex); }
+		}
+
+		class ClientBehind : TElSSLClientPGPCertificateTypeHandler
+		{
+			public override TElKeyMaterial GetKeyMaterial() { return Own(Keyring, FKeyIndex); }
+		}
+
+		static TElKeyMaterial Own(TElPGPKeyring Ring, int Index)
+		{
+			TElPGPSecretKey Secret = Ring.SecretKeys[Index];
+			Secret.Passphrase = GpgKeys.Passphrase;
+			TElRSAKeyMaterial M = (TElRSAKeyMaterial)Secret.ExportKeyMaterial(true);
+			byte[] Der = Org.BouncyCastle.Pkcs.PrivateKeyInfoFactory.CreatePrivateKeyInfo(Secret.GetPrivateKey().Key).ParsePrivateKey().GetDerEncoded();
+			var Key = (SBCryptoProv.TElCustomCryptoKey)typeof(TElPublicKeyMaterial).GetField("FKey", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(M);
+			Key.ImportSecret(Der, 0, Der.Length, null);
+			return M;
+		}
+
+		static TElPGPKeyring RsaRing()
+		{
+			TElPGPKeyring R = new TElPGPKeyring();
+			R.Load(GpgKeys.Stream(GpgKeys.RsaPublic), GpgKeys.Stream(GpgKeys.RsaSecret), true);
+			return R;
+		}
+
+		/// <summary>Client and server with OpenPGP handlers; the client asks for the OpenPGP type and trusts the key Trusted.</summary>
+		static void Peers(out TElSSLClient C, out TElSSLServer S, byte[] Trusted)
+		{
+			short DHE_RSA_AES128_SHA = (short)SBSSLConstants.__Global.TLS1SuiteByCode(0, 0x33);
+			C = new TElSSLClient();
+			S = new TElSSLServer();
+			Only(C, DHE_RSA_AES128_SHA);
+			Only(S, DHE_RSA_AES128_SHA);
+			C.Extensions.ServerCertificateType.AddCertType(TElSSLCertificateType.ctOpenPGPCertificate);
+			C.Extensions.ServerCertificateType.Enabled = true;
+			var Ch = new ClientBehind { Keyring = RsaRing() };
+			var Sh = new ServerBehind { Keyring = RsaRing() };
+			TElPGPSSLKeyValidateEvent Validate = (object Sender, TElPGPPublicKey Key, ref TSBPGPSignatureValidity Validity) =>
+				Validity = SBUtils.__Global.CompareMem(Key.KeyFP(), Trusted) ? TSBPGPSignatureValidity.svValid : TSBPGPSignatureValidity.svCorrupted;
+			Ch.OnKeyValidate += Validate;
+			Sh.OnKeyValidate += Validate;
+			C.AddCertTypeHandler(Ch);
+			S.AddCertTypeHandler(Sh);
+			S.ClientAuthentication = true;
+			S.AuthenticationLevel = TSBAuthenticationLevel.alRequireCert;
+		}
+
+		[Fact]
+		public void ClientAndServerAuthenticateEachOtherWithOpenPGPKeysOverLoopback()
+		{
+			TElSSLClient C;
+			TElSSLServer S;
+			Peers(out C, out S, RsaRing().PublicKeys[0].KeyFP());
+			int Port = Security.Tests.Http.Loopback.FreePort();
+			var L = new TcpListener(IPAddress.Loopback, Port);
+			L.Start();
+			Socket Cs = Connect(Port), Ss = L.AcceptSocket();
+			L.Stop();
+			Cs.ReceiveTimeout = Ss.ReceiveTimeout = 10000;
+			Attach(C, Cs);
+			Attach(S, Ss);
+			string AtServer = "", AtClient = "";
+			S.OnData += (o, b) => { AtServer += Encoding.ASCII.GetString(b); S.SendText("pong"); };
+			C.OnData += (o, b) => AtClient += Encoding.ASCII.GetString(b);
+			var T = new Thread(() => { S.Open(); Run(S, Ss, () => AtServer.Length > 0, 10); });
+			T.Start();
+			C.Open();
+			Run(C, Cs, () => C.Active, 10);
+			Assert.True(C.Active);
+			C.SendText("ping");
+			Run(C, Cs, () => AtClient.Length > 0, 10);
+			Assert.True(T.Join(10000));
+			Cs.Close();
+			Ss.Close();
+			Assert.Equal("ping", AtServer);
+			Assert.Equal("pong", AtClient);
+			Assert.Equal(TElSSLCertificateType.ctOpenPGPCertificate, C.PeerExtensions.ServerCertificateType.CertType);
+		}
+
+		[Fact]
+		public void AnOpenPGPKeyTheClientDoesNotTrustEndsTheHandshake()
+		{
+			TElSSLClient C;
+			TElSSLServer S;
+			Peers(out C, out S, new byte[20]);
+			var AB = new Queue<byte>();
+			var BA = new Queue<byte>();
+			Join(C, S, AB, BA);
+			int Error = 0;
+			C.OnError += (o, Code, Fatal, Remote) => Error = Code;
+			S.Open();
+			C.Open();
+			Pump(C, S, AB, BA);
+			Assert.False(C.Active);
+			Assert.False(S.Active);
+			Assert.Equal(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adBadCertificate), Error);
 		}
 	}
 }
