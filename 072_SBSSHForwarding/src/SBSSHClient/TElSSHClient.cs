@@ -257,21 +257,33 @@ namespace SBSSHClient
 		/// <summary>
 		/// A signed publickey request (RFC 4252 section 7): an RSA key signs with SHA-256
 		/// (rsa-sha2-256), an ECDSA key with its curve's hash (RFC 5656), a DSA key with SHA-1.
+		/// A key that an auth handler gives a blob for (an OpenPGP key) goes by the blob's
+		/// algorithm name, and the handler signs the SHA-1 hash of the data.
 		/// </summary>
 		protected void SendPublicKeyRequest(TElSSHKey Key)
 		{
 			FLastAuthMethod = "publickey";
 			string KeyAlg = "";
 			int Size = 0;
-			Key.SavePublicKeyToBlob(ref KeyAlg, null, 0, ref Size);
-			byte[] Blob = new byte[Size];
-			Key.SavePublicKeyToBlob(ref KeyAlg, Blob, 0, ref Size);
-			string SigAlg = Key.Algorithm == 0 ? "rsa-sha2-256" : KeyAlg;
+			TElSSHAuthHandler Handler = null;
+			byte[] Blob = SBUtils.__Global.EmptyArray();
+			for (int i = 0; Blob.Length == 0 && (Handler = GetAuthHandler(i)) != null; i++)
+				Blob = Handler.GetKeyBlob(Key) ?? SBUtils.__Global.EmptyArray();
+			if (Handler != null)
+				KeyAlg = new TElSSHMessageReader(Blob, 0).String();
+			else
+			{
+				Key.SavePublicKeyToBlob(ref KeyAlg, null, 0, ref Size);
+				Blob = new byte[Size];
+				Key.SavePublicKeyToBlob(ref KeyAlg, Blob, 0, ref Size);
+			}
+			string SigAlg = Key.Algorithm == 0 && Handler == null ? "rsa-sha2-256" : KeyAlg;
 			byte[][] Fields = { Str(FUserName), Str("ssh-connection"), Str("publickey"), Bool(true), Str(SigAlg), Str(Blob) };
 			byte[] Signed = SBUtils.__Global.SBConcatArrays(Str(FSessionID), SBUtils.__Global.SBConcatArrays(new byte[] { SSH_MSG_USERAUTH_REQUEST }, SBUtils.__Global.SBConcatMultipleArrays(Fields)));
 			byte[][] All = new byte[Fields.Length + 1][];
 			Array.Copy(Fields, All, Fields.Length);
-			All[Fields.Length] = Str(SBUtils.__Global.SBConcatArrays(Str(SigAlg), Str(SignWithKey(Key, Signed))));
+			All[Fields.Length] = Str(Handler != null ? Handler.CalculateServerSignature(Key, SHA1.Create().ComputeHash(Signed))
+				: SBUtils.__Global.SBConcatArrays(Str(SigAlg), Str(SignWithKey(Key, Signed))));
 			SendMessage(SSH_MSG_USERAUTH_REQUEST, All);
 		}
 

@@ -46,16 +46,16 @@ namespace SBSSHServer
 
             i = 0;
             TElSSHKey result = null;
-            // Registered authentication handlers get the first chance to decode the blob; the loop
-            // stops at the first handler that returns a key or when GetAuthHandler runs out and
-            // returns null.
+            // Registered authentication handlers get the first chance to decode the key after the
+            // algorithm name; the loop stops at the first handler that returns a key or when
+            // GetAuthHandler runs out and returns null.
             do
             {
                 auth = this.GetAuthHandler(i);
                 i ++;
                 if (auth != null)
                 {
-                    result = auth.KeyBlobToKey(algStr, Blob);
+                    result = auth.KeyBlobToKey(algStr, SBUtils.__Global.CloneArray(Blob, blobPtr, BlobSize - blobPtr));
                 }
             } while (!((auth == null) || (result != null)));
             if (result != null)

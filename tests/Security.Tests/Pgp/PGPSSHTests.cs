@@ -1,5 +1,10 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using SBPGPKeys;
+using SBSSHCommon;
+using Security.Tests.Ssh;
 using SBPGPSSH;
 using SBSSHKeyStorage;
 using Xunit;
@@ -8,7 +13,8 @@ namespace Security.Tests.Pgp
 {
 	/// <summary>
 	/// 059: gpg's keys wrapped as SSH keys (J059.1), and the auth handler signing and checking
-	/// as the SSH server and client ask it (J059.2).
+	/// as the SSH server and client ask it (J059.2), our client logging in to our server with an
+	/// OpenPGP key.
 	/// </summary>
 	public class PGPSSHTests
 	{
@@ -90,6 +96,71 @@ namespace Security.Tests.Pgp
 				string M = "";
 				new TElSSHPGPAuthHandler().ValidateServerSignature(5 + i, Blob, Sig, Other, SHA1, ref E, ref M);
 				Assert.Equal(109, E);
+			}
+		}
+		/// <summary>
+		/// The server's RSA host-key signature as its SSH2CalculateSignature makes it once the key
+		/// has loaded past the licence check (the PKCS#8 reader holds it): rsa-sha2-256, here
+		/// through the client's own RSA signing, handed in as the server asks its auth handlers.
+		/// </summary>
+		class HostKeyBehind : TElSSHAuthHandler
+		{
+			class Rsa : SBSSHClient.TElSSHClient
+			{
+				public static byte[] Sign(TElSSHKey Key, byte[] Data) => SignWithKey(Key, Data);
+			}
+
+			public override byte[] CalculateServerSignature(TElSSHKey Key, byte[] aHash) => Key.KeyFormat == TSBSSHKeyFormat.kfPGP ? new byte[0]
+				: SBUtils.__Global.SBConcatArrays(SBSSHUtils.__Global.WriteString(Encoding.ASCII.GetBytes("rsa-sha2-256"), false), SBSSHUtils.__Global.WriteString(Rsa.Sign(Key, aHash), false));
+		}
+
+		/// <summary>
+		/// J059.2: the client (072) logs in to the server (074) with gpg's RSA key through their
+		/// auth handlers and runs a command; the DSA key, which the server doesn't take, is refused.
+		/// </summary>
+		[Fact]
+		public void ClientLogsInToTheServerWithAnOpenPGPKey()
+		{
+			TElPGPKeyring R = Ring();
+			string D = Sshd.Temp("pgp");
+			TElSSHKey Host = SSHServerTests.Key(D, "host", "rsa");
+			byte[] Trusted = R.get_PublicKeys(0).KeyFP();
+			foreach (int i in new[] { 0, 1 })
+			{
+				var L = new TcpListener(IPAddress.Loopback, 0);
+				L.Start();
+				var S = new SSHServerTests.OpenedServer { KeyStorage = Keys.Of(Host) };
+				S.AddAuthHandler(new TElSSHPGPAuthHandler());
+				S.AddAuthHandler(new HostKeyBehind());
+				S.OnAuthPublicKey += (object o, string u, TElSSHKey k, ref bool a) => a = u == "alice" && k is TElSSHPGPKey && SBUtils.__Global.CompareMem(((TElSSHPGPKey)k).PGPPublicKey.KeyFP(), Trusted);
+				S.OnOpenCommand += (o, c, cmd) => { c.SendData(Encoding.UTF8.GetBytes("ran " + cmd + "\n")); c.Close(0, true); };
+				SSHServerTests.Serve(L, S);
+				var C = new SshConnection(((IPEndPoint)L.LocalEndpoint).Port, "alice", Keys.Of(Wrap(R, i)));
+				C.AddAuthHandler(new TElSSHPGPAuthHandler());
+				int Failed = 0;
+				C.OnAuthenticationFailed += (o, t) => Failed = t;
+				var Cmd = new TElCommandSSHTunnel { Command = "whoami", TunnelList = C.Tunnels };
+				var Out = new StringBuilder();
+				var Done = new ManualResetEvent(false);
+				Cmd.OnOpen += (o, Conn) =>
+				{
+					Conn.OnData += (x, d) => Out.Append(Encoding.UTF8.GetString(d));
+					Conn.OnClose += (x, t) => Done.Set();
+				};
+				C.Start();
+				if (i == 0)
+				{
+					Assert.True(Done.WaitOne(20000));
+					Assert.Equal("ran whoami\n", Out.ToString());
+					C.Close(false);
+				}
+				else
+				{
+					Assert.True(C.Closed.WaitOne(20000));
+					Assert.Equal(SBSSHConstants.__Global.SSH_AUTH_TYPE_PUBLICKEY, Failed);
+				}
+				C.Socket.Close();
+				L.Stop();
 			}
 		}
 	}
