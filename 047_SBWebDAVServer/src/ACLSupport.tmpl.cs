@@ -57,7 +57,7 @@ namespace SBWebDAVServer
 
 					// Every ACE needs a principal wrapper. An ACE with ptUnknown aborts the whole
 					// property with an exception, but the finally block still frees the list.
-					if (ACE.PrincipalType != TSBPrincipalType.ptUnknown)
+					if (ACE.PrincipalType != TSBPrincipalType.wptNone)
 					{
 						// An inverted ACE puts its principal under DAV:invert instead of
 						// DAV:principal. Elem1 holds whichever wrapper was made, and the switch
@@ -82,27 +82,27 @@ namespace SBWebDAVServer
 					
 					switch (ACE.PrincipalType)
 					{
-						case TSBPrincipalType.ptAll:
+						case TSBPrincipalType.wptAll:
 							Elem = Doc.CreateElementNS("DAV:",
 								This.AppendPrefix("DAV:", "all")) as TElXMLDOMElement;
 							Elem1.AppendChild(Elem);
 							break;
-						case TSBPrincipalType.ptAuthenticated:
+						case TSBPrincipalType.wptAuthenticated:
 							Elem = Doc.CreateElementNS("DAV:",
 								This.AppendPrefix("DAV:", "authenticated")) as TElXMLDOMElement;
 							Elem1.AppendChild(Elem);
 							break;
-						case TSBPrincipalType.ptUnauthenticated:
+						case TSBPrincipalType.wptUnauthenticated:
 							Elem = Doc.CreateElementNS("DAV:",
 								This.AppendPrefix("DAV:", "unauthenticated")) as TElXMLDOMElement;
 							Elem1.AppendChild(Elem);
 							break;
-						case TSBPrincipalType.ptSelf:
+						case TSBPrincipalType.wptSelf:
 							Elem = Doc.CreateElementNS("DAV:",
 								This.AppendPrefix("DAV:", "self")) as TElXMLDOMElement;
 							Elem1.AppendChild(Elem);
 							break;
-						case TSBPrincipalType.ptProperty:
+						case TSBPrincipalType.wptPropertyOwner:
 							{
 								Elem = Doc.CreateElementNS("DAV:",
 									This.AppendPrefix("DAV:", "property")) as TElXMLDOMElement;
@@ -115,7 +115,7 @@ namespace SBWebDAVServer
 								Elem.AppendChild(Elem2);
 								break;
 							}
-						case TSBPrincipalType.ptGroupProperty:
+						case TSBPrincipalType.wptPropertyGroup:
 							{
 								Elem = Doc.CreateElementNS("DAV:",
 									This.AppendPrefix("DAV:", "property")) as TElXMLDOMElement;
@@ -128,7 +128,7 @@ namespace SBWebDAVServer
 								Elem.AppendChild(Elem2);
 								break;
 							}
-						case TSBPrincipalType.ptProperties:
+						case TSBPrincipalType.wptHref:
 							{
 								// ACE.Value is written as an href text node, so it must hold a
 								// principal URL.
@@ -138,7 +138,7 @@ namespace SBWebDAVServer
 								Elem1.AppendChild(Elem);
 								break;
 							}
-						case TSBPrincipalType.ptGroupProperties:
+						case TSBPrincipalType.wptProperty:
 							{
 								Elem = Doc.CreateElementNS("DAV:",
 									This.AppendPrefix("DAV:", "property")) as TElXMLDOMElement;

@@ -20,14 +20,14 @@ namespace SBWebDAVServer
 		/// </summary>
 		protected internal bool EvaluateSubFilter(TElVCard VCard, TElCardDavPropFilter SubFilter)
 		{
-			TElDirInfoPropertiesList PropList = (VCard as TElDirInfo).get_Properties(SubFilter.Name);
+			TElDirInfoPropertiesList PropList = (VCard as TElDirInfo)[SubFilter.Name];
 			if (PropList == null)
 				return SubFilter.IsNotDefined;
 			if (SubFilter.SubFilterCount == 0)
 				return true;
 			// Seeds the result so an all-of loop that never fails ends true and an any-of loop
 			// that never succeeds ends false. The loop returns early on the first decisive child.
-			bool Result = SubFilter.Test == SBWebDAVCommon.TSBWebDAVFilterTest.ftAllOf;
+			bool Result = SubFilter.Test == SBWebDAVCommon.TSBWebDAVFilterTest.wdftAllOf;
 			int Bound = SubFilter.SubFilterCount - 1;
 			int i = 0;
 			// The count-minus-one bound with a do/while skips the body entirely when there are no
@@ -38,17 +38,17 @@ namespace SBWebDAVServer
 				Bound++;
 				do
 				{
-					TElWebDAVFilter Filter = SubFilter.get_SubFilters(i);
+					TElWebDAVFilter Filter = SubFilter[i];
 					
 					if (Filter is TElWebDAVTextMatchFilter)
 					{
 						TElWebDAVTextMatchFilter TextMatch = (Filter as TElWebDAVTextMatchFilter);
-						if (SubFilter.Test == SBWebDAVCommon.TSBWebDAVFilterTest.ftAnyOf)
+						if (SubFilter.Test == SBWebDAVCommon.TSBWebDAVFilterTest.wdftAnyOf)
 						{
 							if (EvaluateTextMatch(PropList, TextMatch))
 								return true;
 						}
-						else if (SubFilter.Test == SBWebDAVCommon.TSBWebDAVFilterTest.ftAllOf)
+						else if (SubFilter.Test == SBWebDAVCommon.TSBWebDAVFilterTest.wdftAllOf)
 						{
 							if (!EvaluateTextMatch(PropList, TextMatch))
 								return false;
@@ -57,12 +57,12 @@ namespace SBWebDAVServer
 					else if (Filter is TElCardDavParamFilter)
 					{
 						TElCardDavParamFilter ParamFilter = (Filter as TElCardDavParamFilter);
-						if (SubFilter.Test == SBWebDAVCommon.TSBWebDAVFilterTest.ftAnyOf)
+						if (SubFilter.Test == SBWebDAVCommon.TSBWebDAVFilterTest.wdftAnyOf)
 						{
 							if (EvaluateParamFilter(PropList, ParamFilter))
 								return true;
 						}
-						else if (SubFilter.Test == SBWebDAVCommon.TSBWebDAVFilterTest.ftAllOf)
+						else if (SubFilter.Test == SBWebDAVCommon.TSBWebDAVFilterTest.wdftAllOf)
 						{
 							if (!EvaluateParamFilter(PropList, ParamFilter))
 								return false;
@@ -106,20 +106,20 @@ namespace SBWebDAVServer
 							switch (TextMatch.MatchType)
 							{
 								
-								case SBWebDAVCommon.TSBWebDAVTextMatch.mtEquals: 
-									Result = Result || Coll.Equals(PropList.get_SubProperties(i).Value, TextMatch.Value);
+								case SBWebDAVCommon.TSBWebDAVFilterTextMatchType.wdfmEquals: 
+									Result = Result || Coll.Equals(PropList[i].Value, TextMatch.Value);
 									break;
 								
-								case SBWebDAVCommon.TSBWebDAVTextMatch.mtContains: 
-									Result = Result || Coll.IndexOf(PropList.get_SubProperties(i).Value, TextMatch.Value) >= 0;
+								case SBWebDAVCommon.TSBWebDAVFilterTextMatchType.wdfmContains: 
+									Result = Result || Coll.IndexOf(PropList[i].Value, TextMatch.Value) >= 0;
 									break;
 								
-								case SBWebDAVCommon.TSBWebDAVTextMatch.mtStarts: 
-									Result = Result || Coll.StartsWith(PropList.get_SubProperties(i).Value, TextMatch.Value);
+								case SBWebDAVCommon.TSBWebDAVFilterTextMatchType.wdfmStartsWith: 
+									Result = Result || Coll.StartsWith(PropList[i].Value, TextMatch.Value);
 									break;
 								
-								case SBWebDAVCommon.TSBWebDAVTextMatch.mtEnds: 
-									Result = Result || Coll.EndsWith(PropList.get_SubProperties(i).Value, TextMatch.Value);
+								case SBWebDAVCommon.TSBWebDAVFilterTextMatchType.wdfmEndsWith: 
+									Result = Result || Coll.EndsWith(PropList[i].Value, TextMatch.Value);
 									break;
 							}
 							// Stops at the first matching value. Further values could not change
@@ -164,19 +164,19 @@ namespace SBWebDAVServer
 					switch (TextMatch.MatchType)
 					{
 						
-						case SBWebDAVCommon.TSBWebDAVTextMatch.mtEquals: 
+						case SBWebDAVCommon.TSBWebDAVFilterTextMatchType.wdfmEquals: 
 							Result = Result || Coll.Equals(Prop.Value, TextMatch.Value);
 							break;
 						
-						case SBWebDAVCommon.TSBWebDAVTextMatch.mtContains: 
+						case SBWebDAVCommon.TSBWebDAVFilterTextMatchType.wdfmContains: 
 							Result = Result || Coll.IndexOf(Prop.Value, TextMatch.Value) >= 0;
 							break;
 						
-						case SBWebDAVCommon.TSBWebDAVTextMatch.mtStarts: 
+						case SBWebDAVCommon.TSBWebDAVFilterTextMatchType.wdfmStartsWith: 
 							Result = Result || Coll.StartsWith(Prop.Value, TextMatch.Value);
 							break;
 						
-						case SBWebDAVCommon.TSBWebDAVTextMatch.mtEnds: 
+						case SBWebDAVCommon.TSBWebDAVFilterTextMatchType.wdfmEndsWith: 
 							Result = Result || Coll.EndsWith(Prop.Value, TextMatch.Value);
 							break;
 					}
@@ -211,19 +211,19 @@ namespace SBWebDAVServer
 					switch (TextMatch.MatchType)
 					{
 						
-						case SBWebDAVCommon.TSBWebDAVTextMatch.mtEquals: 
+						case SBWebDAVCommon.TSBWebDAVFilterTextMatchType.wdfmEquals: 
 							Result = Result || Coll.Equals(Attr.Value, TextMatch.Value);
 							break;
 						
-						case SBWebDAVCommon.TSBWebDAVTextMatch.mtContains: 
+						case SBWebDAVCommon.TSBWebDAVFilterTextMatchType.wdfmContains: 
 							Result = Result || Coll.IndexOf(Attr.Value, TextMatch.Value) >= 0;
 							break;
 						
-						case SBWebDAVCommon.TSBWebDAVTextMatch.mtStarts: 
+						case SBWebDAVCommon.TSBWebDAVFilterTextMatchType.wdfmStartsWith: 
 							Result = Result || Coll.StartsWith(Attr.Value, TextMatch.Value);
 							break;
 						
-						case SBWebDAVCommon.TSBWebDAVTextMatch.mtEnds: 
+						case SBWebDAVCommon.TSBWebDAVFilterTextMatchType.wdfmEndsWith: 
 							Result = Result || Coll.EndsWith(Attr.Value, TextMatch.Value);
 							break;
 					}
@@ -260,7 +260,7 @@ namespace SBWebDAVServer
 				Bound++;
 				do
 				{
-					Value = PropList.get_SubProperties(i).Value;
+					Value = PropList[i].Value;
 					PropDT = SBWebDAVCommon.__Global.CalDAVTimeToDateTime(Value);
 					
 					Result = (SBUtils.__Global.DateTimeCompare(TimeRange.Start, PropDT) <= 0) && (SBUtils.__Global.DateTimeCompare(TimeRange.End_, PropDT) > 0);
@@ -329,19 +329,19 @@ namespace SBWebDAVServer
 			
 			if ((SBStrUtils.__Global.StringEquals(Section.Name, "VEVENT")))
 			{
-				PropList = Section.get_Properties("DTEND");
+				PropList = Section["DTEND"];
 				DTEndPresent = ((PropList != null) && PropList.IsSingle);
 				if (DTEndPresent)
 				{
 					ComponentEnd = SBWebDAVCommon.__Global.CalDAVTimeToDateTime(PropList.SingleProperty.Value);
 				}
-				PropList = Section.get_Properties("DURATION");
+				PropList = Section["DURATION"];
 				DurationPresent = ((PropList != null) && PropList.IsSingle);
 				if (DurationPresent)
 				{
 					try
 					{
-						if (!DurationToPart(PropList.SingleProperty.Value, ref DurationNegative, ref DurationWeeks, ref DurationDays, ref DurationHours, ref DurationMinutes, ref DurationSeconds))
+						if (!ParseDuration(PropList.SingleProperty.Value, ref DurationNegative, ref DurationWeeks, ref DurationDays, ref DurationHours, ref DurationMinutes, ref DurationSeconds))
 							return Valid;
 						// A duration counts as non-zero only if a field is positive. Sign is kept
 						// separately, so a negative duration still counts as non-zero here.
@@ -355,11 +355,11 @@ namespace SBWebDAVServer
 				IsDateTime = false;
 				try
 				{
-					PropList = Section.get_Properties("DTSTART");
+					PropList = Section["DTSTART"];
 					DTStartPresent = ((PropList != null) && PropList.IsSingle);
 					if (DTStartPresent)
 					{
-						ComponentStart = Prop2DateTime(PropList, ref IsDateTime);
+						ComponentStart = GetDirInfoDateTime(PropList, ref IsDateTime);
 					}
 				}
 				catch (Exception E1)
@@ -383,7 +383,7 @@ namespace SBWebDAVServer
 				{
 					// The end is derived as start plus duration. For example, start 10:00 plus
 					// PT1H gives 11:00, so a range of 10:30 to 12:00 matches.
-					Valid = ((SBUtils.__Global.DateTimeCompare(TimeRange.Start, AddDurationToDateTime(ComponentStart, DurationNegative, DurationWeeks, DurationDays, DurationHours, DurationMinutes, DurationSeconds)) < 0) && (SBUtils.__Global.DateTimeCompare(TimeRange.End_, ComponentStart) > 0));
+					Valid = ((SBUtils.__Global.DateTimeCompare(TimeRange.Start, AddDuration(ComponentStart, DurationNegative, DurationWeeks, DurationDays, DurationHours, DurationMinutes, DurationSeconds)) < 0) && (SBUtils.__Global.DateTimeCompare(TimeRange.End_, ComponentStart) > 0));
 				}
 				else if ((!DTEndPresent && DurationPresent) && !DurationNonZero)
 				{
@@ -403,23 +403,23 @@ namespace SBWebDAVServer
 			}
 			else if ((SBStrUtils.__Global.StringEquals(Section.Name, "VTODO")))
 			{
-				PropList = Section.get_Properties("DTSTART");
+				PropList = Section["DTSTART"];
 				DTStartPresent = ((PropList != null) && PropList.IsSingle);
 				if (DTStartPresent)
 				{
 					ComponentStart = SBWebDAVCommon.__Global.CalDAVTimeToDateTime(PropList.SingleProperty.Value);
 				}
-				PropList = Section.get_Properties("DURATION");
+				PropList = Section["DURATION"];
 				DurationPresent = ((PropList != null) && PropList.IsSingle);
-				if (DurationPresent && !DurationToPart(PropList.SingleProperty.Value, ref DurationNegative, ref DurationWeeks, ref DurationDays, ref DurationHours, ref DurationMinutes, ref DurationSeconds))
+				if (DurationPresent && !ParseDuration(PropList.SingleProperty.Value, ref DurationNegative, ref DurationWeeks, ref DurationDays, ref DurationHours, ref DurationMinutes, ref DurationSeconds))
 					return Valid;
-				PropList = Section.get_Properties("DUE");
+				PropList = Section["DUE"];
 				DuePresent = ((PropList != null) && PropList.IsSingle);
 				if (DuePresent)
 				{
 					try
 					{
-						Due = Prop2DateTime(PropList, ref IsDateTime);
+						Due = GetDirInfoDateTime(PropList, ref IsDateTime);
 					}
 					catch (Exception E2)
 					{
@@ -428,13 +428,13 @@ namespace SBWebDAVServer
 						return Valid;
 					}
 				}
-				PropList = Section.get_Properties("COMPLETED");
+				PropList = Section["COMPLETED"];
 				CompletedPresent = ((PropList != null) && PropList.IsSingle);
 				if (CompletedPresent)
 				{
 					Completed = SBWebDAVCommon.__Global.CalDAVTimeToDateTime(PropList.SingleProperty.Value);
 				}
-				PropList = Section.get_Properties("CREATED");
+				PropList = Section["CREATED"];
 				CreatedPresent = ((PropList != null) && PropList.IsSingle);
 				if (CreatedPresent)
 				{
@@ -445,7 +445,7 @@ namespace SBWebDAVServer
 				// none of these, CREATED and COMPLETED decide instead.
 				if ((DTStartPresent && DurationPresent) && !DuePresent)
 				{
-					Valid = ((SBUtils.__Global.DateTimeCompare(TimeRange.Start, AddDurationToDateTime(ComponentStart, DurationNegative, DurationWeeks, DurationDays, DurationHours, DurationMinutes, DurationSeconds)) <= 0) && ((SBUtils.__Global.DateTimeCompare(TimeRange.End_, ComponentStart) <= 0) ? (SBUtils.__Global.DateTimeCompare(TimeRange.End_, AddDurationToDateTime(ComponentStart, DurationNegative, DurationWeeks, DurationDays, DurationHours, DurationMinutes, DurationSeconds)) >= 0) : true));
+					Valid = ((SBUtils.__Global.DateTimeCompare(TimeRange.Start, AddDuration(ComponentStart, DurationNegative, DurationWeeks, DurationDays, DurationHours, DurationMinutes, DurationSeconds)) <= 0) && ((SBUtils.__Global.DateTimeCompare(TimeRange.End_, ComponentStart) <= 0) ? (SBUtils.__Global.DateTimeCompare(TimeRange.End_, AddDuration(ComponentStart, DurationNegative, DurationWeeks, DurationDays, DurationHours, DurationMinutes, DurationSeconds)) >= 0) : true));
 				}
 				else if ((DTStartPresent && !DurationPresent) && DuePresent)
 				{
@@ -485,11 +485,11 @@ namespace SBWebDAVServer
 				IsDateTime = false;
 				try
 				{
-					PropList = Section.get_Properties("DTSTART");
+					PropList = Section["DTSTART"];
 					DTStartPresent = ((PropList != null) && PropList.IsSingle);
 					if (DTStartPresent)
 					{
-						ComponentStart = Prop2DateTime(PropList, ref IsDateTime);
+						ComponentStart = GetDirInfoDateTime(PropList, ref IsDateTime);
 					}
 				}
 				catch (Exception E3)
@@ -519,17 +519,17 @@ namespace SBWebDAVServer
 				IsDateTime = false;
 				try
 				{
-					PropList = Section.get_Properties("DTSTART");
+					PropList = Section["DTSTART"];
 					DTStartPresent = ((PropList != null) && PropList.IsSingle);
 					if (DTStartPresent)
 					{
-						ComponentStart = Prop2DateTime(PropList, ref IsDateTime);
+						ComponentStart = GetDirInfoDateTime(PropList, ref IsDateTime);
 					}
-					PropList = Section.get_Properties("DTEND");
+					PropList = Section["DTEND"];
 					DTEndPresent = ((PropList != null) && PropList.IsSingle);
 					if (DTEndPresent)
 					{
-						ComponentEnd = Prop2DateTime(PropList, ref IsDateTime);
+						ComponentEnd = GetDirInfoDateTime(PropList, ref IsDateTime);
 					}
 				}
 				catch (Exception E4)
@@ -541,7 +541,7 @@ namespace SBWebDAVServer
 				
 				// Any number of FREEBUSY lines counts as present. The period list is consulted
 				// only when DTSTART and DTEND are not both given.
-				PropList = Section.get_Properties("FREEBUSY");
+				PropList = Section["FREEBUSY"];
 				FBPresent = (PropList != null);
 				
 				if ((DTStartPresent && DTEndPresent))
@@ -559,11 +559,11 @@ namespace SBWebDAVServer
 						Bound++;
 						do
 						{
-							Prop = PropList.get_SubProperties(i);
+							Prop = PropList[i];
 							// Every FREEBUSY period must parse and overlap the range. The first
 							// period that fails to parse or does not overlap makes the whole
 							// component fail.
-							if (!PropToPeriod(Prop.Value, ref ProcessedStart, ref ProcessedEnd))
+							if (!ParseFreeBusyPeriod(Prop.Value, ref ProcessedStart, ref ProcessedEnd))
 								return Valid;
 							Valid = ((SBUtils.__Global.DateTimeCompare(TimeRange.Start, ProcessedEnd) < 0) && (SBUtils.__Global.DateTimeCompare(TimeRange.End_, ProcessedStart) > 0));
 							if (!Valid)
@@ -585,17 +585,17 @@ namespace SBWebDAVServer
 				// from that parent.
 				if (((Parent == null) ? true : (!SBStrUtils.__Global.StringEquals(Parent.Name, "VEVENT") && !SBStrUtils.__Global.StringEquals(Parent.Name, "VTODO"))))
 					return Valid;
-				PropList = Section.get_Properties("TRIGGER");
+				PropList = Section["TRIGGER"];
 				if (((PropList == null) ? true : !PropList.IsSingle))
 					return Valid;
 				try
 				{
 					// A TRIGGER that parses as a date is absolute. An empty result means it is a
 					// relative duration, which is then split into parts.
-					Trigger = Prop2DateTime(PropList, ref IsDateTime);
+					Trigger = GetDirInfoDateTime(PropList, ref IsDateTime);
 					if (SBUtils.__Global.DateTimeEquals(Trigger, SBUtils.__Global.EmptyDateTime()))
 					{
-						if (!DurationToPart(PropList.SingleProperty.Value, ref TriggerNegative, ref TriggerWeeks, ref TriggerDays, ref TriggerHours, ref TriggerMinutes, ref TriggerSeconds))
+						if (!ParseDuration(PropList.SingleProperty.Value, ref TriggerNegative, ref TriggerWeeks, ref TriggerDays, ref TriggerHours, ref TriggerMinutes, ref TriggerSeconds))
 							return Valid;
 					}
 					RelatedAttribute = PropList.SingleProperty.AttributeByName("RELATED");
@@ -610,7 +610,7 @@ namespace SBWebDAVServer
 						// parent's start.
 						Related = "START";
 					}
-					PropList = Section.get_Properties("REPEAT");
+					PropList = Section["REPEAT"];
 					if (((PropList != null) && PropList.IsSingle))
 					{
 						RepeatCount = SBStrUtils.__Global.StrToInt(PropList.SingleProperty.Value);
@@ -621,34 +621,34 @@ namespace SBWebDAVServer
 						// repeat loop below.
 						RepeatCount = -1;
 					}
-					PropList = Section.get_Properties("DURATION");
+					PropList = Section["DURATION"];
 					AlarmDurationPresent = ((PropList != null) && PropList.IsSingle);
-					if (AlarmDurationPresent && !DurationToPart(PropList.SingleProperty.Value, ref AlarmDurationNegative, ref AlarmDurationWeeks, ref AlarmDurationDays, ref AlarmDurationHours, ref AlarmDurationMinutes, ref AlarmDurationSeconds))
+					if (AlarmDurationPresent && !ParseDuration(PropList.SingleProperty.Value, ref AlarmDurationNegative, ref AlarmDurationWeeks, ref AlarmDurationDays, ref AlarmDurationHours, ref AlarmDurationMinutes, ref AlarmDurationSeconds))
 						return Valid;
 					// IsDateTime is reset because the parent's dates are read through the same
 					// flag.
 					IsDateTime = false;
-					PropList = Parent.get_Properties("DTSTART");
+					PropList = Parent["DTSTART"];
 					DTStartPresent = ((PropList != null) && PropList.IsSingle);
 					if (DTStartPresent)
 					{
-						ComponentStart = Prop2DateTime(PropList, ref IsDateTime);
+						ComponentStart = GetDirInfoDateTime(PropList, ref IsDateTime);
 					}
-					PropList = Parent.get_Properties("DTEND");
+					PropList = Parent["DTEND"];
 					DTEndPresent = ((PropList != null) && PropList.IsSingle);
 					if (DTEndPresent)
 					{
-						ComponentEnd = Prop2DateTime(PropList, ref IsDateTime);
+						ComponentEnd = GetDirInfoDateTime(PropList, ref IsDateTime);
 					}
-					PropList = Parent.get_Properties("DURATION");
+					PropList = Parent["DURATION"];
 					DurationPresent = ((PropList != null) && PropList.IsSingle);
-					if (DurationPresent && !DurationToPart(PropList.SingleProperty.Value, ref DurationNegative, ref DurationWeeks, ref DurationDays, ref DurationHours, ref DurationMinutes, ref DurationSeconds))
+					if (DurationPresent && !ParseDuration(PropList.SingleProperty.Value, ref DurationNegative, ref DurationWeeks, ref DurationDays, ref DurationHours, ref DurationMinutes, ref DurationSeconds))
 						return Valid;
-					PropList = Parent.get_Properties("DUE");
+					PropList = Parent["DUE"];
 					DuePresent = ((PropList != null) && PropList.IsSingle);
 					if (DuePresent)
 					{
-						Due = Prop2DateTime(PropList, ref IsDateTime);
+						Due = GetDirInfoDateTime(PropList, ref IsDateTime);
 					}
 				}
 				catch (Exception E5)
@@ -668,20 +668,20 @@ namespace SBWebDAVServer
 					// DURATION.
 					if (((SBStrUtils.__Global.StringEquals(Related, "START") && DTStartPresent) && AlarmDurationPresent))
 					{
-						Trigger = AddDurationToDateTime(ComponentStart, TriggerNegative, TriggerWeeks, TriggerDays, TriggerHours, TriggerMinutes, TriggerSeconds);
+						Trigger = AddDuration(ComponentStart, TriggerNegative, TriggerWeeks, TriggerDays, TriggerHours, TriggerMinutes, TriggerSeconds);
 					}
 					else if ((SBStrUtils.__Global.StringEquals(Parent.Name, "VEVENT") && SBStrUtils.__Global.StringEquals(Related, "END")))
 					{
 						if (DTEndPresent)
 						{
-							Trigger = AddDurationToDateTime(ComponentEnd, TriggerNegative, TriggerWeeks, TriggerDays, TriggerHours, TriggerMinutes, TriggerSeconds);
+							Trigger = AddDuration(ComponentEnd, TriggerNegative, TriggerWeeks, TriggerDays, TriggerHours, TriggerMinutes, TriggerSeconds);
 						}
 						else if ((DTStartPresent && DurationPresent))
 						{
 							// An event without DTEND gets its end as start plus the event
 							// duration. The trigger offset is then applied to that end.
-							ComponentEnd = AddDurationToDateTime(ComponentStart, DurationNegative, DurationWeeks, DurationDays, DurationHours, DurationMinutes, DurationSeconds);
-							Trigger = AddDurationToDateTime(ComponentEnd, TriggerNegative, TriggerWeeks, TriggerDays, TriggerHours, TriggerMinutes, TriggerSeconds);
+							ComponentEnd = AddDuration(ComponentStart, DurationNegative, DurationWeeks, DurationDays, DurationHours, DurationMinutes, DurationSeconds);
+							Trigger = AddDuration(ComponentEnd, TriggerNegative, TriggerWeeks, TriggerDays, TriggerHours, TriggerMinutes, TriggerSeconds);
 						}
 						else
 						{
@@ -698,8 +698,8 @@ namespace SBWebDAVServer
 						}
 						else if ((DTStartPresent && DurationPresent))
 						{
-							ComponentEnd = AddDurationToDateTime(ComponentStart, DurationNegative, DurationWeeks, DurationDays, DurationHours, DurationMinutes, DurationSeconds);
-							Trigger = AddDurationToDateTime(ComponentEnd, TriggerNegative, TriggerWeeks, TriggerDays, TriggerHours, TriggerMinutes, TriggerSeconds);
+							ComponentEnd = AddDuration(ComponentStart, DurationNegative, DurationWeeks, DurationDays, DurationHours, DurationMinutes, DurationSeconds);
+							Trigger = AddDuration(ComponentEnd, TriggerNegative, TriggerWeeks, TriggerDays, TriggerHours, TriggerMinutes, TriggerSeconds);
 						}
 						else
 						{
@@ -725,7 +725,7 @@ namespace SBWebDAVServer
 								// Each repetition adds the alarm duration to the previous firing.
 								// For example, trigger 09:00, DURATION PT15M and REPEAT 2 test
 								// 09:15 and 09:30.
-								Trigger = AddDurationToDateTime(Trigger, AlarmDurationNegative, AlarmDurationWeeks, AlarmDurationDays, AlarmDurationHours, AlarmDurationMinutes, AlarmDurationSeconds);
+								Trigger = AddDuration(Trigger, AlarmDurationNegative, AlarmDurationWeeks, AlarmDurationDays, AlarmDurationHours, AlarmDurationMinutes, AlarmDurationSeconds);
 								Valid = ((SBUtils.__Global.DateTimeCompare(TimeRange.Start, Trigger) <= 0) && (SBUtils.__Global.DateTimeCompare(TimeRange.End_, Trigger) > 0));
 								if (Valid)
 									return Valid;
@@ -763,7 +763,7 @@ namespace SBWebDAVServer
 			{
 				for (Index = 0; Index < ARR.Length; Index++)
 				{
-					Pl = Di.get_Properties(ARR[Index]);
+					Pl = Di[ARR[Index]];
 					// Assumes every name from GetPropertyNames resolves to a non-null list.
 					int Bound = Pl.SubPropertyCount - 1;
 					ArrLength = 0;
@@ -772,7 +772,7 @@ namespace SBWebDAVServer
 						Bound++;
 						do
 						{
-							Prop = Pl.get_SubProperties(ArrLength);
+							Prop = Pl[ArrLength];
 							Dt = SBWebDAVCommon.__Global.CalDAVTimeToDateTime(Prop.Value);
 							// Values that do not parse as dates come back empty and are skipped,
 							// so text properties never affect the result.
@@ -826,7 +826,7 @@ namespace SBWebDAVServer
 			TElDirInfoPropertiesList Pl;
 			int Idx;
 			
-			Pl = Di.get_Properties("ATTENDEE");
+			Pl = Di["ATTENDEE"];
 			if (Pl != null)
 			{
 				Count = Count + Pl.SubPropertyCount;
@@ -886,7 +886,7 @@ namespace SBWebDAVServer
 						{
 							TElWebDAVACE ACE = (ACL[idx] as TElWebDAVACE);
 							
-							if (ACE.PrincipalType == SBWebDAVCommon.TSBWebDAVACEPrincipalType.ptHref)
+							if (ACE.PrincipalType == SBWebDAVCommon.TSBPrincipalType.wptHref)
 							{
 								// Principals are kept unique, so an href named by several ACEs
 								// produces one response.
@@ -895,7 +895,7 @@ namespace SBWebDAVServer
 									Principals.Add(ACE.Value);
 								}
 							}
-							else if (ACE.PrincipalType == SBWebDAVCommon.TSBWebDAVACEPrincipalType.ptOwner)
+							else if (ACE.PrincipalType == SBWebDAVCommon.TSBPrincipalType.wptPropertyOwner)
 							{
 								// Owner and group entries are resolved to a principal value
 								// through the read callbacks. The same Value variable is reused
@@ -913,7 +913,7 @@ namespace SBWebDAVServer
 									Principals.Add(Value);
 								}
 							}
-							else if (ACE.PrincipalType == SBWebDAVCommon.TSBWebDAVACEPrincipalType.ptGroup)
+							else if (ACE.PrincipalType == SBWebDAVCommon.TSBPrincipalType.wptPropertyGroup)
 							{
 								DoGroupReadValue(this, FCurrentRequest.URL, SBStrUtils.__Global.EmptyString, SBStrUtils.__Global.EmptyString, ref Value, null, ref Readed);
 								if (!Readed)
@@ -1008,7 +1008,7 @@ namespace SBWebDAVServer
 										}
 										P = P.NextSibling;
 									}
-									MSR = GenMultiStatusResponse400(Doc, Principals.get_Strings(idx), PrList, NFList);
+									MSR = BuildPropResponse(Doc, Principals.get_Strings(idx), PrList, NFList);
 									MultiStatus.AppendChild(MSR);
 								}
 								finally

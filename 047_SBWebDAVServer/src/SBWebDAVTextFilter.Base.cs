@@ -36,11 +36,11 @@ namespace SBWebDAVServer
 		public static TElWebDAVCollation CreateInstance(TSBWebDAVFilterTextMatchCollation Collation)
 		{
 			TElWebDAVCollation result;
-			if (Collation == TSBWebDAVFilterTextMatchCollation.fcAscii)
+			if (Collation == TSBWebDAVFilterTextMatchCollation.wdfcAscii)
 				result = new TElWebDAVAsciiCollation();
-			else if (Collation == TSBWebDAVFilterTextMatchCollation.fcUnicode)
+			else if (Collation == TSBWebDAVFilterTextMatchCollation.wdfcUnicode)
 				result = new TElWebDAVUnicodeCollation();
-			else if (Collation == TSBWebDAVFilterTextMatchCollation.fcOctet)
+			else if (Collation == TSBWebDAVFilterTextMatchCollation.wdfcOctet)
 				result = new TElWebDAVOctetCollation();
 			else
 				throw new EElWebDAVError("Unsupported collation");

@@ -21,7 +21,7 @@ namespace SBWebDAVServer
 
         public TElWebDAVAddressBookRequest() : base()
         {
-            FTest = TSBWebDAVFilterTest.attAny;
+            FTest = TSBWebDAVFilterTest.wdftAnyOf;
             FFilters = new ArrayList();
             // -1 means no limit; it stays -1 unless a limit element with nresults is present.
             FLimit = -1;
@@ -95,9 +95,9 @@ namespace SBWebDAVServer
                 if (_testNode != null)
                 {
                     if (SBStrUtils.__Global.StringEquals(_testNode.Value, "anyof"))
-                        FTest = TSBWebDAVFilterTest.attAny;
+                        FTest = TSBWebDAVFilterTest.wdftAnyOf;
                     else if (SBStrUtils.__Global.StringEquals(_testNode.Value, "allof"))
-                        FTest = TSBWebDAVFilterTest.attAll;
+                        FTest = TSBWebDAVFilterTest.wdftAllOf;
                     else
                         return result;
                 }

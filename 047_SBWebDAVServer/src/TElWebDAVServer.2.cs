@@ -155,7 +155,7 @@ namespace SBWebDAVServer
           {
             TElStringList Names;
 
-            Names = BuildCalDavAddrDataNameList(Request.Names);
+            Names = PreparseVCardFilter(Request.Names);
             try
             {
               VCard.Include.Assign(Names);
@@ -624,7 +624,7 @@ namespace SBWebDAVServer
       // Written starts at zero, so nothing counts as received when no handler is set.
       Written = 0;
       if (FOnReceive != null)
-        FOnReceive(this, ref Buffer, MaxSize, ref Written);
+        FOnReceive(this, ref Buffer, MaxSize, out Written);
     }
 
     /// <summary>
@@ -781,12 +781,12 @@ namespace SBWebDAVServer
       // The starting value is what the loop leaves in place when nothing ends it early: true for
       // all-of, where no filter failed, and false for any-of, where no filter matched. Any other
       // test value never changes it inside the loop and so yields false.
-      Result = (Filter.Test == TSBWebDAVFilterTest.wdtAllOf);
+      Result = (Filter.Test == TSBWebDAVFilterTest.wdftAllOf);
 
       for (i = 0; i < Filter.Filters.Count; i++)
       {
         PropFilter = Filter.Filters[i] as TElCardDavPropFilter;
-        if (Filter.Test == TSBWebDAVFilterTest.wdtAnyOf)
+        if (Filter.Test == TSBWebDAVFilterTest.wdftAnyOf)
         {
           if (EvaluateSubFilter(VCard, PropFilter))
           {
@@ -794,7 +794,7 @@ namespace SBWebDAVServer
             return Result;
           }
         }
-        else if (Filter.Test == TSBWebDAVFilterTest.wdtAllOf)
+        else if (Filter.Test == TSBWebDAVFilterTest.wdftAllOf)
         {
           if (!EvaluateSubFilter(VCard, PropFilter))
           {
@@ -888,7 +888,7 @@ namespace SBWebDAVServer
       // or text-match check or returns it as false.
       Boolean Result = false;
 
-      PropList = Section.get_Properties(Filter.Name);
+      PropList = Section[Filter.Name];
       // An empty prop-filter only asks whether the property exists, so any property of that name
       // matches without looking at parameters or values.
       if (PropList != null && Filter.Empty)
@@ -912,7 +912,7 @@ namespace SBWebDAVServer
       // that fails any parameter filter rejects the whole prop-filter.
       for (i = 0; i < PropList.SubPropertyCount; i++)
       {
-        Prop = PropList.get_SubProperties(i);
+        Prop = PropList[i];
 
         for (j = 0; j < Filter.SubFilters.Count; j++)
         {
@@ -978,7 +978,7 @@ namespace SBWebDAVServer
       // instance that matches ends the loop.
       for (i = 0; i < PropList.SubPropertyCount; i++)
       {
-        Prop = PropList.get_SubProperties(i);
+        Prop = PropList[i];
         Parameter = Prop.AttributeByName(ParamFilter.Name);
         if (Parameter != null && ParamFilter.Empty)
         {

@@ -188,7 +188,7 @@ namespace SBWebDAVServer
                                 pmp.Read(principals.get_Strings(i), ref pmv);
                                 if (StringEquals(pmv, FPrincipal.URL))
                                 {
-                                    mr = CreatePrincipalMatchResponse(reqDoc, principals.get_Strings(i), Privileges, sourceProps, unknownProps);
+                                    mr = BuildPropResponseWithPrivileges(reqDoc, principals.get_Strings(i), Privileges, sourceProps, unknownProps);
                                     child.AppendChild(mr);
                                 }
                                 i++;
@@ -440,7 +440,7 @@ namespace SBWebDAVServer
                                 ct2++;
                                 do
                                 {
-                                    if (!(PrincipalPropertyMatches(principals.get_Strings(i), testedProps[j] as TElWebDAVProperty, match.get_Strings(j))))
+                                    if (!(PropertyContains(principals.get_Strings(i), testedProps[j] as TElWebDAVProperty, match.get_Strings(j))))
                                     {
                                         test = false;
                                         break;
@@ -506,11 +506,11 @@ namespace SBWebDAVServer
                                     // writes only the limit element.
                                     if (i == ACLOptions.MatchingPrincipalsLimit)
                                     {
-                                        el = CreateLimitExceededResponse(reqDoc, FCurrentRequest.URL);
+                                        el = CreateLimitedMatchesResponse(reqDoc, FCurrentRequest.URL);
                                         resp.AppendChild(el);
                                         break;
                                     }
-                                    el = CreatePrincipalResponse(reqDoc, enumlist.get_Strings(i), Privileges, sourceProps, unknownProps);
+                                    el = BuildPropResponseWithPrivileges(reqDoc, enumlist.get_Strings(i), Privileges, sourceProps, unknownProps);
                                     resp.AppendChild(el);
                                     i++;
                                 }

@@ -70,7 +70,7 @@ namespace SBWebDAVServer
 				// The If header for a refresh must hold exactly one list with exactly one state
 				// token. Anything else, even if it passed evaluation, is rejected with 400 because
 				// no single lock can be identified.
-				if (ifh.Count == 1 && ifh[0].Count == 1 && ifh[0][0].AType == TSBWebDAVIfTokenType.wdtState)
+				if (ifh.Count == 1 && ifh[0].Count == 1 && ifh[0][0].AType == TSBWebDAVIfStateType.stLockToken)
 					Lock = FGlobalLockList.Find(ifh[0][0].Value);
 				else
 				{
@@ -372,28 +372,28 @@ namespace SBWebDAVServer
 								}
 							}
 
-							if (restrictions.RequiredPrincipal != TSBWebDAVPrincipalType.wdprNone)
+							if (restrictions.RequiredPrincipal != TSBPrincipalType.wptNone)
 							{
 								bool fg = false;
 								for (int i = 0, u = aces.Count - 1; i <= u; i++)
 								{
-									if (restrictions.RequiredPrincipal == TSBWebDAVPrincipalType.wdprAll && (aces [i] as TElWebDAVACE).PrincipalType == TSBWebDAVPrincipalType.wdprAll ||
-										restrictions.RequiredPrincipal == TSBWebDAVPrincipalType.wdprAuthenticated &&
-										(aces [i] as TElWebDAVACE).PrincipalType == TSBWebDAVPrincipalType.wdprAuthenticated ||
-										restrictions.RequiredPrincipal == TSBWebDAVPrincipalType.wdprUnauthenticated &&
-										(aces [i] as TElWebDAVACE).PrincipalType == TSBWebDAVPrincipalType.wdprUnauthenticated ||
-										restrictions.RequiredPrincipal == TSBWebDAVPrincipalType.wdprSelf &&
-										(aces [i] as TElWebDAVACE).PrincipalType == TSBWebDAVPrincipalType.wdprSelf ||
-										restrictions.RequiredPrincipal == TSBWebDAVPrincipalType.wdprOwner &&
-										(aces [i] as TElWebDAVACE).PrincipalType == TSBWebDAVPrincipalType.wdprOwner ||
-										restrictions.RequiredPrincipal == TSBWebDAVPrincipalType.wdprGroup &&
-										(aces [i] as TElWebDAVACE).PrincipalType == TSBWebDAVPrincipalType.wdprGroup)
+									if (restrictions.RequiredPrincipal == TSBPrincipalType.wptAll && (aces [i] as TElWebDAVACE).PrincipalType == TSBPrincipalType.wptAll ||
+										restrictions.RequiredPrincipal == TSBPrincipalType.wptAuthenticated &&
+										(aces [i] as TElWebDAVACE).PrincipalType == TSBPrincipalType.wptAuthenticated ||
+										restrictions.RequiredPrincipal == TSBPrincipalType.wptUnauthenticated &&
+										(aces [i] as TElWebDAVACE).PrincipalType == TSBPrincipalType.wptUnauthenticated ||
+										restrictions.RequiredPrincipal == TSBPrincipalType.wptSelf &&
+										(aces [i] as TElWebDAVACE).PrincipalType == TSBPrincipalType.wptSelf ||
+										restrictions.RequiredPrincipal == TSBPrincipalType.wptPropertyOwner &&
+										(aces [i] as TElWebDAVACE).PrincipalType == TSBPrincipalType.wptPropertyOwner ||
+										restrictions.RequiredPrincipal == TSBPrincipalType.wptPropertyGroup &&
+										(aces [i] as TElWebDAVACE).PrincipalType == TSBPrincipalType.wptPropertyGroup)
 									{
 										fg = true;
 										break							;
 									}
-									else if (restrictions.RequiredPrincipal == TSBWebDAVPrincipalType.wdprHref &&
-										(aces [i] as TElWebDAVACE).PrincipalType == TSBWebDAVPrincipalType.wdprHref && SBStrUtils.__Global.StringEquals((aces [i] as TElWebDAVACE).Value, restrictions.Hrefs.get_Strings(0)))
+									else if (restrictions.RequiredPrincipal == TSBPrincipalType.wptHref &&
+										(aces [i] as TElWebDAVACE).PrincipalType == TSBPrincipalType.wptHref && SBStrUtils.__Global.StringEquals((aces [i] as TElWebDAVACE).Value, restrictions.Hrefs.get_Strings(0)))
 									{
 										fg = true;
 										break							;
@@ -416,7 +416,7 @@ namespace SBWebDAVServer
 					if (this.ACLOptions.FOnSetACL != null)
 					{
 						int SCode = 200;
-						TSBWebDAVACLError ACLError = TSBWebDAVACLError.wdaeNone;
+						TSBWebDAVACLError ACLError = TSBWebDAVACLError.waeNone;
 						this.ACLOptions.FOnSetACL(this, FCurrentRequest.URL, FPrincipal, aces, ref ACLError, ref SCode);
 
 						// The handler reports success by leaving SCode at 200. Any other value is
@@ -424,9 +424,9 @@ namespace SBWebDAVServer
 						if (SCode != 200)
 						{
 							DoStatusCode(SCode);
-							if (ACLError != TSBWebDAVACLError.wdaeNone)
+							if (ACLError != TSBWebDAVACLError.waeNone)
 								FRespXML = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:error xmlns:D=\"DAV:\"><D:" +
-									GetACLErrorName(ACLError) +
+									ACLErrorToString(ACLError) +
 									"/></D:error>";
 							return;
 						}
@@ -674,7 +674,7 @@ namespace SBWebDAVServer
 					}
 				}
 
-				Prop2 = this.FillProps(Doc2, FCurrentRequest.URL, PropList, PropValues);
+				Prop2 = this.WritePropertiesReportStatus(Doc2, FCurrentRequest.URL, PropList, PropValues);
 				if (Prop2 != null)
 				{
 					Resp.AppendChild(Prop2);
@@ -721,21 +721,18 @@ namespace SBWebDAVServer
 			
 			if (FOnResponse != null)
 				FOnResponse(this, FCurrentResponse, FResponse);
-			// The connection is closed only for an explicit "close" value. A missing Connection
-			// header keeps the socket open but turns keep-alive off in the response.
-			DoClose = SBStrUtils.__Global.StringEquals(FCurrentRequest.Connection, "CLOSE");
-			if (DoClose || ((FCurrentRequest.Connection != null ? FCurrentRequest.Connection.Length : 0) == 0))
-				FCurrentResponse.UseKeepAlive = false;
-			else
-				FCurrentResponse.UseKeepAlive = true;
+			// The connection is closed when the request's Connection header (as the HTTP server
+			// read it into KeepAlive) does not keep it alive.
+			DoClose = !FCurrentRequest.KeepAlive;
+			FCurrentResponse.UseKeepAlive = !DoClose;
 		}
 
 		protected internal void SendResponse()
 		{
 			bool doClose = false;
 
-			// No response is sent for a request with an unknown method.
-			if (FCurrentRequest.Method == TSBHTTPRequestMethod.wrmUNKNOWN)
+			// No response is sent when no request came through IntProcessHeaders.
+			if (FCurrentRequest == null)
 				return;
 
 			byte[] Bts;

@@ -181,7 +181,7 @@ namespace SBWebDAVServer
             // Description as passed in. The optional handler may still override both the text and
             // the language.
             Language = "en";
-            if (Privilege == wdpWriteProperties)
+            if (Privilege == wdpWriteProps)
                 Description = "Write properties";
             else if (Privilege == wdpWriteContent)
                 Description = "Write resource content";
@@ -193,7 +193,7 @@ namespace SBWebDAVServer
                 Description = "Unbind";
             else if (Privilege == wdpReadACL)
                 Description = "Read ACL";
-            else if (Privilege == wdpReadCurrentUserPrivilegeSet)
+            else if (Privilege == wdpReadCurrUserPrivilegeSet)
                 Description = "Read current user privilege set property";
             else if (Privilege == wdpUnlock)
                 Description = "Unlock resource";
@@ -768,7 +768,7 @@ namespace SBWebDAVServer
 
             res = ResourceExists(URL, ref ad);
             // The upload is refused if the URL already exists as a collection or as a file.
-            if (res && (!ad ? ResourceType(URL) == wdrtFile : true))
+            if (res && (!ad ? ResourceType(URL) == TSBFileType.ftFile : true))
                 throw new EElWebDAVError(178693, "Resource already exists or is protected");
 
             parent = SBWebDAVCommon.__Global.URLExtractParent(URL);

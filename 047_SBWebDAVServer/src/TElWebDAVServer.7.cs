@@ -59,7 +59,7 @@ namespace SBWebDAVServer
 				rcnt = CalDAVOptions.MaxRecurrenceInstances;
 				// On Err this returns before any element is created, so the caller gets the
 				// default null element.
-				ExpandCalendar = u(Doc, URL, Param, true, ref Err);
+				ExpandCalendar = ReadExtendedData(Doc, URL, Param, true, ref Err);
 				if (Err)
 				{
 					return result;
@@ -173,7 +173,7 @@ namespace SBWebDAVServer
 							// in the same way.
 							if ((address_index < 0) && (Param != null))
 							{
-								u(Doc, URL, Param, false, ref Err);
+								ReadExtendedData(Doc, URL, Param, false, ref Err);
 								if (Err)
 								{
 									break;

@@ -55,7 +55,7 @@ namespace SBWebDAVServer
                     // The value element is appended before reading because Read may fill it
                     // directly. On refusal it is detached again so that the name appears only in
                     // the 403 block.
-                    if (denied || !prop.Read(URL, ref value, valueElem))
+                    if (denied || !prop.Read(URL, ref value, valueElem, null))
                     {
                         forbidden.Add(prop);
                         propElem.RemoveChild(valueElem);
@@ -338,40 +338,40 @@ namespace SBWebDAVServer
             string result = default;
             switch (ErrorCode)
             {
-                case TSBWebDAVACLError.acleNoACEConflict:
+                case TSBWebDAVACLError.waeNoACEConflict:
                   result = "no-ace-conflict";
                   break;
-                case TSBWebDAVACLError.acleNoProtectedACEConflict:
+                case TSBWebDAVACLError.waeNoProtectedACEConflict:
                   result = "no-protected-ace-conflict";
                   break;
-                case TSBWebDAVACLError.acleNoInheritedACEConflict:
+                case TSBWebDAVACLError.waeNoInheritedACEConflict:
                   result = "no-inherited-ace-conflict";
                   break;
-                case TSBWebDAVACLError.acleLimitedNumberOfACE:
+                case TSBWebDAVACLError.waeLimitedNumberOfACEs:
                   result = "limited-number-of-aces";
                   break;
-                case TSBWebDAVACLError.acleDenyBeforeGrant:
+                case TSBWebDAVACLError.waeDenyBeforeGrant:
                   result = "deny-before-grant";
                   break;
-                case TSBWebDAVACLError.acleGrantOnly:
+                case TSBWebDAVACLError.waeGrantOnly:
                   result = "grant-only";
                   break;
-                case TSBWebDAVACLError.acleNoInvert:
+                case TSBWebDAVACLError.waeNoInvert:
                   result = "no-invert";
                   break;
-                case TSBWebDAVACLError.acleNoAbstract:
+                case TSBWebDAVACLError.waeNoAbstract:
                   result = "no-abstract";
                   break;
-                case TSBWebDAVACLError.acleNotSupportedPrivilege:
+                case TSBWebDAVACLError.waeNoSupportedPrivilege:
                   result = "not-supported-privilege";
                   break;
-                case TSBWebDAVACLError.acleMissingRequiredPrincipal:
+                case TSBWebDAVACLError.waeMissingRequiredPrincipal:
                   result = "missing-required-principal";
                   break;
-                case TSBWebDAVACLError.acleRecognizedPrincipal:
+                case TSBWebDAVACLError.waeRecognizedPrincipal:
                   result = "recognized-principal";
                   break;
-                case TSBWebDAVACLError.acleAllowedPrincipal:
+                case TSBWebDAVACLError.wasAllowedPrincipal:
                   result = "allowed-principal";
                   break;
             }

@@ -221,7 +221,7 @@ namespace SBWebDAVServer
 			int stop0 = Header.Count - 1;
 			for (I = 0; I <= (stop0); I++)
 			{
-				Result = EvaluateIfClause(Header[I], Header);
+				Result = CheckIfResource(Header[I], Header);
 				if (Result)
 				{
 					return Result;
@@ -253,7 +253,7 @@ namespace SBWebDAVServer
 					{
 						// Only token conditions can name a lock; other condition types in the list
 						// are skipped.
-						if (IfHeader[I][J].AType == SBWebDAVCommon.__Global.itToken)
+						if (IfHeader[I][J].AType == TSBWebDAVIfStateType.stLockToken)
 						{
 							Result = __Global.FindLockInList(LockList, IfHeader[I][J].Value);
 							if (Result != null)
@@ -1051,7 +1051,7 @@ namespace SBWebDAVServer
 			Doc = Element.OwnerDocument;
 			if ((Privilege & __Global.wdpAll) > 0)
 			{
-				PrivilegeNode = EWS.CreatePrivilegeElement(Doc, __Global.wdpAll);
+				PrivilegeNode = EWS.CreateSupportedPrivilege(Doc, __Global.wdpAll);
 				Element.AppendChild(PrivilegeNode);
 			}
 			else
@@ -1067,7 +1067,7 @@ namespace SBWebDAVServer
 				int stop0 = T1.Length - 1;
 				for (int I = 0; I <= stop0; I++)
 				{
-					PrivilegeNode2 = EWS.CreatePrivilegeElement(Doc, T1[I]);
+					PrivilegeNode2 = EWS.CreateSupportedPrivilege(Doc, T1[I]);
 					PrivilegeNode.AppendChild(PrivilegeNode2);
 					if (T1[I] == __Global.wdpRead)
 					{
@@ -1089,7 +1089,7 @@ namespace SBWebDAVServer
 						int stop1 = (Privileges2 == null ? -1 : Privileges2.Length - 1);
 						for (int J = 0; J <= stop1; J++)
 						{
-							Element = EWS.CreatePrivilegeElement(Doc, Privileges2[J]);
+							Element = EWS.CreateSupportedPrivilege(Doc, Privileges2[J]);
 							PrivilegeNode2.AppendChild(Element);
 						}
 					}
@@ -1125,5 +1125,514 @@ namespace SBWebDAVServer
 				ACLRestrictions = (SBWebDAVCommon.TElWebDAVACLRestrictions)TMP0;
 			}
 		}
+			#region Request handlers and helpers that the other pieces call
+
+		/// <summary>Depth header: a missing header means infinity (RFC 4918 9.1, 9.8).</summary>
+		protected internal SBWebDAVCommon.TSBWebDAVDepth RequestDepth()
+		{
+			string S = SBHTTPSCommon.TElHTTPUtils.GetHeaderByName(FCurrentRequest.CustomHeaders, "Depth");
+			return SBStrUtils.__Global.StringIsEmpty(S) ? SBWebDAVCommon.TSBWebDAVDepth.wddInfinity : SBWebDAVCommon.__Global.StrToDepth(S);
+		}
+
+		/// <summary>False, with 403 set, when the user lacks the privilege on the URL.</summary>
+		protected internal bool HasPrivilege(string URL, short Privilege)
+		{
+			int Privileges = -1;
+			if (DoGetUserPrivileges(URL, ref Privileges) && ((Privileges & Privilege) != Privilege))
+			{
+				ReportNeedPrivileges(URL, Privilege);
+				return false;
+			}
+			return true;
+		}
+
+		/// <summary>False, with 423 or 412 set, when a lock on the URL is not matched by the If header.</summary>
+		protected internal bool LockPermits(string URL)
+		{
+			ArrayList Locks = null;
+			SBWebDAVCommon.TElWebDAVLock Lock = null;
+			int StatusCode = 423;
+			if (FGlobalLockList == null)
+				return true;
+			FGlobalLockList.Enter(false);
+			try
+			{
+				if (UnlockURL(URL, SBHTTPSCommon.TElHTTPUtils.GetHeaderByName(FCurrentRequest.CustomHeaders, "If"), ref Locks, ref Lock, ref StatusCode, ref FRespXML))
+					return true;
+				DoStatusCode(StatusCode);
+				return false;
+			}
+			finally
+			{
+				FGlobalLockList.Done();
+			}
+		}
+
+		protected internal void ProcessOptionsReq()
+		{
+			FCurrentResponse.CustomHeaders.Add("DAV: 1, 2" + (ACLOptions.UseACL ? ", access-control" : "") + (CardDAVOptions.UseCardDAV ? ", addressbook" : "") + (CalDAVOptions.UseCalDAV ? ", calendar-access" : ""));
+			FCurrentResponse.CustomHeaders.Add("Allow: OPTIONS, GET, HEAD, PUT, POST, DELETE, MKCOL, COPY, MOVE, PROPFIND, PROPPATCH, LOCK, UNLOCK, REPORT" + (ACLOptions.UseACL ? ", ACL" : "") + (CalDAVOptions.UseCalDAV ? ", MKCALENDAR" : ""));
+			FCurrentResponse.CustomHeaders.Add("MS-Author-Via: DAV");
+			DoStatusCode(200);
+		}
+
+		/// <summary>GET: the file's content with its content type and entity tag; HEAD stops before the body.</summary>
+		protected internal void ProcessGetReq(bool WithBody)
+		{
+			string URL = FCurrentRequest.URL, Value = null;
+			bool Allow = true;
+			if (FOnBeforeDownload != null)
+				FOnBeforeDownload(this, ref URL, ref Allow);
+			if (!Allow)
+			{
+				DoStatusCode(403);
+				return;
+			}
+			if (!FFSAdapter.FileExists(URL))
+			{
+				DoStatusCode(FFSAdapter.DirectoryExists(URL) ? 405 : 404);
+				return;
+			}
+			if (!HasPrivilege(URL, __Global.wdpRead))
+				return;
+			TElWebDAVProperty Prop = GetProperty("DAV:", "getcontenttype");
+			if (Prop != null && Prop.Read(URL, ref Value) && !SBStrUtils.__Global.StringIsEmpty(Value))
+				FCurrentResponse.ContentType = Value;
+			else
+				FCurrentResponse.ContentType = "application/octet-stream";
+			Prop = GetProperty("DAV:", "getetag");
+			if (Prop != null && Prop.Read(URL, ref Value) && !SBStrUtils.__Global.StringIsEmpty(Value))
+				FCurrentResponse.CustomHeaders.Add("ETag: \"" + Value + "\"");
+			if (WithBody && !ReadAllFile(URL, FResponse))
+			{
+				FResponse.SetLength(0);
+				DoStatusCode(500);
+				return;
+			}
+			DoStatusCode(200);
+			if (WithBody && FOnTransferFinished != null)
+				FOnTransferFinished(this);
+		}
+
+		protected internal void ProcessGetReq()
+		{
+			ProcessGetReq(true);
+		}
+
+		protected internal void ProcessHeadReq()
+		{
+			ProcessGetReq(false);
+		}
+
+		/// <summary>PUT after the body: the file is closed and its entity tag is the digest of what was written.</summary>
+		protected internal void ProcessPutReq()
+		{
+			bool Created = FCurrentFile != null && FUploaded == 0 && FFSAdapter.FileGetSize(FCurrentFile) == 0;
+			if (FCurrentFile == null)
+				return;
+			try
+			{
+				if ((FPutVCard || FPutCal) && FCurrentResponse.StatusCode < 400)
+				{
+					FData.Position = 0;
+					WriteBodyToFile(FData);
+				}
+			}
+			finally
+			{
+				FFSAdapter.FileClose(FCurrentFile);
+				FCurrentFile = null;
+				if (FCurrentLock != null)
+					FCurrentLock.EndUse();
+			}
+			if (FCurrentResponse.StatusCode >= 400)
+				return;
+			TElWebDAVProperty Prop = GetProperty("DAV:", "getetag");
+			Prop.Write(FPutURL, SBUtils.__Global.BinaryToString(FCurrentHash.Finish()));
+			DoStatusCode(Created || FCurrentRequest.ContentRangeStart < 0 ? 201 : 204);
+			if (FOnTransferFinished != null)
+				FOnTransferFinished(this);
+		}
+
+		protected internal void ProcessMkColReq()
+		{
+			string URL = FCurrentRequest.URL;
+			bool IsPrincipal = false;
+			if (FData.Length > 0)
+			{
+				DoStatusCode(415);
+				return;
+			}
+			if (ResourceExists(URL, ref IsPrincipal))
+			{
+				DoStatusCode(405);
+				return;
+			}
+			if (!FFSAdapter.DirectoryExists(SBWebDAVCommon.__Global.URLExtractParent(URL)))
+			{
+				DoStatusCode(409);
+				return;
+			}
+			if (!HasPrivilege(SBWebDAVCommon.__Global.URLExtractParent(URL), __Global.wdpBind) || !LockPermits(URL))
+				return;
+			if (FFSAdapter.DirectoryMake(URL) != 0)
+			{
+				DoStatusCode(500);
+				return;
+			}
+			GetProperty("DAV:", "displayname").Write(URL, SBWebDAVCommon.__Global.URLExtractResourceName(URL));
+			DoStatusCode(201);
+		}
+
+		protected internal void ProcessDeleteReq()
+		{
+			string URL = FCurrentRequest.URL;
+			bool IsPrincipal = false;
+			if (!ResourceExists(URL, ref IsPrincipal) || IsPrincipal)
+			{
+				DoStatusCode(IsPrincipal ? 403 : 404);
+				return;
+			}
+			if (!HasPrivilege(SBWebDAVCommon.__Global.URLExtractParent(URL), __Global.wdpUnbind) || !LockPermits(URL))
+				return;
+			if (ResourceType(URL) == SBCustomFSAdapter.TSBFileType.ftDirectory)
+			{
+				SBCustomFSAdapter.TElVFSEntryInformationList Entries;
+				FFSAdapter.EnumDirectoryEntries(URL, "*", true, out Entries);
+				for (int I = Entries.Count - 1; I >= 0; I--)
+					ResourceDelete(SBWebDAVCommon.__Global.URLAddPostfixSlash(URL) + SBWebDAVCommon.__Global.URLFixSlashes(Entries[I].FullName));
+			}
+			DoStatusCode(ResourceDelete(URL) == 0 ? 204 : 500);
+		}
+
+		/// <summary>COPY and MOVE to the Destination header, folders with their children (Depth infinity).</summary>
+		protected internal void ProcessCopyReq(bool MoveOp)
+		{
+			string Src = FCurrentRequest.URL;
+			string Dest = SBWebDAVCommon.__Global.URLExtractPath(SBEncoding.__Global.URLDecode(SBHTTPSCommon.TElHTTPUtils.GetHeaderByName(FCurrentRequest.CustomHeaders, "Destination"), false));
+			bool Overwrite = !SBStrUtils.__Global.StringEquals(SBHTTPSCommon.TElHTTPUtils.GetHeaderByName(FCurrentRequest.CustomHeaders, "Overwrite"), "F");
+			bool IsPrincipal = false, Existed;
+			if (SBStrUtils.__Global.StringIsEmpty(Dest) || SBWebDAVCommon.__Global.URLComparePaths(Src, Dest))
+			{
+				DoStatusCode(SBStrUtils.__Global.StringIsEmpty(Dest) ? 400 : 403);
+				return;
+			}
+			if (!ResourceExists(Src, ref IsPrincipal) || IsPrincipal)
+			{
+				DoStatusCode(IsPrincipal ? 403 : 404);
+				return;
+			}
+			if (!FFSAdapter.DirectoryExists(SBWebDAVCommon.__Global.URLExtractParent(Dest)))
+			{
+				DoStatusCode(409);
+				return;
+			}
+			Existed = ResourceExists(Dest, ref IsPrincipal);
+			if (Existed && !Overwrite)
+			{
+				DoStatusCode(412);
+				return;
+			}
+			if (!HasPrivilege(Src, __Global.wdpRead) || (MoveOp && !LockPermits(Src)) || !LockPermits(Dest))
+				return;
+			SBStringList.TElStringList ToDelete = new SBStringList.TElStringList();
+			int Res = ResourceCopy(Src, Dest, MoveOp, ToDelete, Overwrite);
+			if (Res == 0 && ResourceType(Src) == SBCustomFSAdapter.TSBFileType.ftDirectory && RequestDepth() != SBWebDAVCommon.TSBWebDAVDepth.wddZero)
+			{
+				SBCustomFSAdapter.TElVFSEntryInformationList Entries;
+				FFSAdapter.EnumDirectoryEntries(Src, "*", true, out Entries);
+				for (int I = 0; I <= Entries.Count - 1 && Res == 0; I++)
+				{
+					string Rel = SBWebDAVCommon.__Global.URLFixSlashes(Entries[I].FullName);
+					Res = ResourceCopy(SBWebDAVCommon.__Global.URLAddPostfixSlash(Src) + Rel, SBWebDAVCommon.__Global.URLAddPostfixSlash(Dest) + Rel, MoveOp, ToDelete, Overwrite);
+				}
+			}
+			for (int I = ToDelete.Count - 1; I >= 0 && Res == 0; I--)
+				Res = ResourceDelete(ToDelete.get_Strings(I));
+			DoStatusCode(Res != 0 ? 500 : (Existed ? 204 : 201));
+		}
+
+		/// <summary>PROPFIND (or a REPORT that lists properties): the request body, if any, is read first.</summary>
+		protected internal void ProcessPropfindReq()
+		{
+			SBXMLCore.TElXMLDOMDocument Req = new SBXMLCore.TElXMLDOMDocument();
+			SBXMLCore.TElXMLDOMElement Base = null;
+			if (FData.Length > 0)
+			{
+				try
+				{
+					FData.Position = 0;
+					Req.LoadFromStream(FData);
+					Base = Req.DocumentElement;
+				}
+				catch (Exception E)
+				{
+					if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
+				}
+				if (Base == null)
+				{
+					DoStatusCode(400);
+					return;
+				}
+			}
+			ProcessPropfindReq(Base, Base != null && !(Base.LocalName == "propfind" && Base.NamespaceURI == "DAV:"));
+		}
+
+		/// <summary>
+		/// Answers a PROPFIND body (allprop when Base is null), or with IsReport a CardDAV or CalDAV
+		/// query or multiget REPORT, whose filter drops the resources it does not match: the
+		/// resource and, by Depth, its members (or the report's hrefs), each through
+		/// BuildPropFindResponse.
+		/// </summary>
+		protected internal void ProcessPropfindReq(SBXMLCore.TElXMLDOMElement Base, bool IsReport)
+		{
+			bool IsPrincipal = false, WithValues = true;
+			int Privileges = -1;
+			string URL = FCurrentRequest.URL;
+			TElWebDAVExtendedRequest Param = null;
+			ArrayList Requested = null;
+			SBUtils.TSBDisposableObjectList NotFound = new SBUtils.TSBDisposableObjectList();
+			if (!ResourceExists(URL, ref IsPrincipal))
+			{
+				DoStatusCode(404);
+				return;
+			}
+			if (DoGetUserPrivileges(URL, ref Privileges) && ((Privileges & __Global.wdpRead) == 0))
+			{
+				ReportNeedPrivileges(URL, __Global.wdpRead);
+				return;
+			}
+			SBWebDAVCommon.TSBWebDAVDepth Depth = RequestDepth();
+			if (IsReport && SBStrUtils.__Global.StringIsEmpty(SBHTTPSCommon.TElHTTPUtils.GetHeaderByName(FCurrentRequest.CustomHeaders, "Depth")))
+				Depth = SBWebDAVCommon.TSBWebDAVDepth.wddZero;
+			if (Depth == SBWebDAVCommon.TSBWebDAVDepth.wddInfinity && !FAllowInfinity)
+			{
+				DoStatusCode(403);
+				FRespXML = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:error xmlns:D=\"DAV:\"><D:propfind-finite-depth/></D:error>";
+				return;
+			}
+			if (IsReport)
+			{
+				if (Base.NamespaceURI == "urn:ietf:params:xml:ns:carddav")
+					Param = new TElWebDAVAddressBookRequest();
+				else if (Base.NamespaceURI == "urn:ietf:params:xml:ns:caldav")
+					Param = new TElWebDAVCalendarRequest();
+				if (Param == null || !Param.LoadFromXML(Base))
+				{
+					DoStatusCode(400);
+					return;
+				}
+			}
+			SBXMLCore.TElXMLDOMElement PropElem = Base == null ? null : SBXMLUtils.__Global.FindChildElementByLocalName(Base, "prop");
+			if (Base != null && SBXMLUtils.__Global.FindChildElementByLocalName(Base, "propname") != null)
+				WithValues = false;
+			else if (PropElem != null)
+			{
+				Requested = new ArrayList();
+				for (SBXMLCore.TElXMLDOMNode N = PropElem.FirstChild; N != null; N = N.NextSibling)
+					if (N.NodeType == 1)
+					{
+						TElWebDAVProperty Prop = GetProperty(N.NamespaceURI, N.LocalName);
+						if (Prop != null)
+							Requested.Add(Prop);
+						else
+							NotFound.Add(new SBWebDAVCommon.TElWebDAVPropertyInfo(N.NamespaceURI, N.LocalName, ""));
+					}
+			}
+			SBStringList.TElStringList URLs = new SBStringList.TElStringList();
+			if (Param != null && Param.Hrefs.Count > 0)
+			{
+				for (int I = 0; I <= Param.Hrefs.Count - 1; I++)
+					URLs.Add(SBWebDAVCommon.__Global.URLExtractPath(SBEncoding.__Global.URLDecode(Param.Hrefs.get_Strings(I), false)));
+			}
+			else
+			{
+				URLs.Add(URL);
+				SBCustomFSAdapter.TElVFSEntryInformationList Entries;
+				if (Depth != SBWebDAVCommon.TSBWebDAVDepth.wddZero && FFSAdapter.DirectoryExists(URL) &&
+					FFSAdapter.EnumDirectoryEntries(URL, "*", Depth == SBWebDAVCommon.TSBWebDAVDepth.wddInfinity, out Entries) == 0)
+					for (int I = 0; I <= Entries.Count - 1; I++)
+						URLs.Add(SBWebDAVCommon.__Global.URLAddPostfixSlash(URL) + SBWebDAVCommon.__Global.URLFixSlashes(Entries[I].FullName) + (Entries[I].FileType == SBCustomFSAdapter.TSBFileType.ftDirectory ? "/" : ""));
+			}
+			SBXMLCore.TElXMLDOMDocument Doc = new SBXMLCore.TElXMLDOMDocument();
+			SBXMLCharsets.TElXMLCodec Codec = new SBXMLCharsets.TElXMLUTF8Codec();
+			Codec.WriteBOM = false;
+			SBXMLCore.TElXMLDOMElement MultiStatus = Doc.CreateElementNS("DAV:", AppendPrefix("DAV:", "multistatus"));
+			Doc.AppendChild(MultiStatus);
+			for (int I = 0; I <= URLs.Count - 1; I++)
+			{
+				ArrayList List = Requested;
+				if (List == null)
+				{
+					List = new ArrayList();
+					BuildPropnameList(URLs.get_Strings(I), List);
+				}
+				SBXMLCore.TElXMLDOMElement Resp = BuildPropFindResponse(Doc, URLs.get_Strings(I), Privileges, List, NotFound, WithValues, Param != null, Param);
+				if (Resp != null)
+					MultiStatus.AppendChild(Resp);
+			}
+			Doc.SaveToStream(FResponse, 0, Codec);
+			DoStatusCode(207);
+		}
+
+		/// <summary>PROPPATCH: the properties set, then those removed, all or none (BuildPropPatchResponse).</summary>
+		protected internal void ProcessProppatchReq()
+		{
+			bool IsPrincipal = false;
+			string URL = FCurrentRequest.URL;
+			if (!ResourceExists(URL, ref IsPrincipal))
+			{
+				DoStatusCode(404);
+				return;
+			}
+			if (!HasPrivilege(URL, __Global.wdpWriteProps) || !LockPermits(URL))
+				return;
+			SBXMLCore.TElXMLDOMDocument Req = new SBXMLCore.TElXMLDOMDocument();
+			SBXMLCore.TElXMLDOMElement Base = null;
+			try
+			{
+				FData.Position = 0;
+				Req.LoadFromStream(FData);
+				Base = Req.DocumentElement;
+			}
+			catch (Exception E)
+			{
+				if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
+			}
+			if (Base == null || Base.LocalName != "propertyupdate" || Base.NamespaceURI != "DAV:")
+			{
+				DoStatusCode(400);
+				return;
+			}
+			ArrayList List = new ArrayList(), Removed = new ArrayList();
+			SBStringList.TElStringList NewValues = new SBStringList.TElStringList();
+			SBUtils.TSBDisposableObjectList NotFound = new SBUtils.TSBDisposableObjectList();
+			for (SBXMLCore.TElXMLDOMNode Op = Base.FirstChild; Op != null; Op = Op.NextSibling)
+			{
+				SBXMLCore.TElXMLDOMElement PropElem = Op.NodeType == 1 ? SBXMLUtils.__Global.FindChildElementByLocalName(Op as SBXMLCore.TElXMLDOMElement, "prop") : null;
+				for (SBXMLCore.TElXMLDOMNode N = PropElem == null ? null : PropElem.FirstChild; N != null; N = N.NextSibling)
+				{
+					if (N.NodeType != 1)
+						continue;
+					TElWebDAVProperty Prop = GetProperty(N.NamespaceURI, N.LocalName);
+					if (Prop == null)
+						NotFound.Add(new SBWebDAVCommon.TElWebDAVPropertyInfo(N.NamespaceURI, N.LocalName, ""));
+					else if (Op.LocalName == "set")
+					{
+						List.Add(Prop);
+						NewValues.Add((N as SBXMLCore.TElXMLDOMElement).InnerXML);
+					}
+					else
+						Removed.Add(Prop);
+				}
+			}
+			List.AddRange(Removed);
+			SBXMLCore.TElXMLDOMDocument Doc = new SBXMLCore.TElXMLDOMDocument();
+			SBXMLCharsets.TElXMLCodec Codec = new SBXMLCharsets.TElXMLUTF8Codec();
+			Codec.WriteBOM = false;
+			SBXMLCore.TElXMLDOMElement MultiStatus = Doc.CreateElementNS("DAV:", AppendPrefix("DAV:", "multistatus"));
+			Doc.AppendChild(MultiStatus);
+			MultiStatus.AppendChild(BuildPropPatchResponse(Doc, URL, List, NewValues, NotFound));
+			Doc.SaveToStream(FResponse, 0, Codec);
+			DoStatusCode(207);
+		}
+
+		/// <summary>
+		/// LOCK with a lockinfo body: a new lock in the global list (an unmapped URL gets an empty
+		/// file), refused with 423 when it conflicts with a lock there; the answer carries the
+		/// Lock-Token header and DAV:lockdiscovery.
+		/// </summary>
+		protected internal void ProcessLockReq()
+		{
+			bool IsPrincipal = false;
+			int Status = 200;
+			string URL = FCurrentRequest.URL, Owner = "", Str = null;
+			if (FGlobalLockList == null)
+			{
+				DoStatusCode(405);
+				return;
+			}
+			if (!HasPrivilege(URL, __Global.wdpWriteContent))
+				return;
+			SBWebDAVCommon.TSBWebDAVDepth Depth = RequestDepth();
+			SBWebDAVCommon.TSBWebDAVLockScope Scope = SBWebDAVCommon.TSBWebDAVLockScope.wlsExclusive;
+			SBXMLCore.TElXMLDOMDocument Req = new SBXMLCore.TElXMLDOMDocument();
+			SBXMLCore.TElXMLDOMElement Base = null;
+			try
+			{
+				FData.Position = 0;
+				Req.LoadFromStream(FData);
+				Base = Req.DocumentElement;
+			}
+			catch (Exception E)
+			{
+				if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
+			}
+			if (Base == null || Base.LocalName != "lockinfo" || Base.NamespaceURI != "DAV:")
+			{
+				DoStatusCode(400);
+				return;
+			}
+			SBXMLCore.TElXMLDOMElement E1 = SBXMLUtils.__Global.FindChildElementByLocalName(Base, "lockscope");
+			if (E1 != null && SBXMLUtils.__Global.FindChildElementByLocalName(E1, "shared") != null)
+				Scope = SBWebDAVCommon.TSBWebDAVLockScope.wlsShared;
+			E1 = SBXMLUtils.__Global.FindChildElementByLocalName(Base, "owner");
+			if (E1 != null)
+				Owner = E1.InnerXML;
+			long Timeout = FDefaultLockTimeout;
+			try
+			{
+				string T = SBHTTPSCommon.TElHTTPUtils.GetHeaderByName(FCurrentRequest.CustomHeaders, "Timeout");
+				if (!SBStrUtils.__Global.StringIsEmpty(T) && SBWebDAVCommon.TElWebDAVLock.StringToTimeout(T) != 0)
+					Timeout = SBWebDAVCommon.TElWebDAVLock.StringToTimeout(T);
+			}
+			catch (Exception E)
+			{
+				if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
+			}
+			SBWebDAVCommon.TElWebDAVLock Lock = new SBWebDAVCommon.TElWebDAVLock(URL, Owner, Scope, Depth, Timeout, "opaquelocktoken:" + Guid.NewGuid().ToString());
+			FGlobalLockList.Enter(false);
+			try
+			{
+				ArrayList Held = FGlobalLockList.FindAll(URL);
+				for (int I = 0; I <= FGlobalLockList.Count - 1; I++)
+					if (!Held.Contains(FGlobalLockList[I]) && Lock.LocksURL(FGlobalLockList[I].URL))
+						Held.Add(FGlobalLockList[I]);
+				foreach (SBWebDAVCommon.TElWebDAVLock L in Held)
+					if (Lock.ConflictsWith(L))
+					{
+						DoStatusCode(423);
+						return;
+					}
+				if (!ResourceExists(URL, ref IsPrincipal))
+				{
+					if (!FFSAdapter.DirectoryExists(SBWebDAVCommon.__Global.URLExtractParent(URL)))
+					{
+						DoStatusCode(409);
+						return;
+					}
+					Status = CreateEmptyFile();
+					if (Status != 201)
+					{
+						DoStatusCode(Status);
+						return;
+					}
+				}
+				FGlobalLockList.Add(Lock);
+			}
+			finally
+			{
+				FGlobalLockList.Done();
+			}
+			FCurrentResponse.CustomHeaders.Add("Lock-Token: <" + Lock.Token + ">");
+			GetProperty("DAV:", "lockdiscovery").Read(URL, ref Str);
+			FRespXML = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><" + FNSMap.GetPrefix("DAV:") +
+				":prop xmlns:" + FNSMap.GetPrefix("DAV:") + "=\"DAV:\">" +
+				"<" + FNSMap.GetPrefix("DAV:") + ":lockdiscovery>" + Str + "</" + FNSMap.GetPrefix("DAV:") + ":lockdiscovery>" +
+				"</" + FNSMap.GetPrefix("DAV:") + ":prop>";
+			DoStatusCode(Status);
+		}
+
+		#endregion
 	}
 }

@@ -23,7 +23,7 @@ public partial class TElWebDAVServer : SBUtils.TSBDisposableBase
 
 		// Well-known address book and calendar paths are intercepted only when well-known URIs and
 		// ACL are both enabled; otherwise the path falls through to normal method dispatch.
-		if ((e.IsWellKnownPath(ref isCardRoot, ref isCalRoot) && (FUseWellKnownURIs)) && (e.ACLOptions.UseACL))
+		if ((e.IsWellKnownURL(ref isCardRoot, ref isCalRoot) && (FUseWellKnownURIs)) && (e.ACLOptions.UseACL))
 		{
 			
 			if ((e.CardDAVOptions.UseCardDAV) && (isCardRoot))
@@ -38,24 +38,24 @@ public partial class TElWebDAVServer : SBUtils.TSBDisposableBase
 		
 		switch (FCurrentRequest.Method)
 		{
-			case TSBHTTPRequestMethod.hrmGET:
+			case TSBHTTPMethod.hmGet:
 				e.ProcessGetReq();
 				break;
-			case TSBHTTPRequestMethod.hrmHEAD:
+			case TSBHTTPMethod.hmHead:
 				e.ProcessHeadReq();
 				break;
-			case TSBHTTPRequestMethod.hrmOPTIONS:
+			case TSBHTTPMethod.hmOptions:
 				e.ProcessOptionsReq();
 				break;
-			case TSBHTTPRequestMethod.hrmDELETE:
+			case TSBHTTPMethod.hmDelete:
 				e.ProcessDeleteReq();
 				break;
-			case TSBHTTPRequestMethod.hrmPOST:
+			case TSBHTTPMethod.hmPost:
 			// POST is handled the same way as PUT.
-			case TSBHTTPRequestMethod.hrmPUT:
+			case TSBHTTPMethod.hmPut:
 				e.ProcessPutReq();
 				break;
-			case TSBHTTPRequestMethod.hrmCustom:
+			case TSBHTTPMethod.hmCustom:
 				// The custom method name is matched in invariant upper case, so the match ignores
 				// the case the client used.
 				switch (method = SBStrUtils.__Global.StringToUpperInvariant(FCurrentRequest.CustomMethod))
@@ -507,6 +507,17 @@ public partial class TElWebDAVServer : SBUtils.TSBDisposableBase
 		{
 			throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 		}
+		e.IntProcessLicensedHeaders(RequestInfo, SendHeaders, ref Accepted);
+	}
+
+	/// <summary>What IntProcessHeaders does once the licence check has passed.</summary>
+	protected internal void IntProcessLicensedHeaders(TElHTTPServerRequestParams RequestInfo, bool SendHeaders, ref bool Accepted)
+	{
+		TElWebDAVServer e = this;
+
+		int TmpResult;
+		int ResultCode;
+		string ResultString;
 
 		FSendHeaders = SendHeaders;
 
@@ -707,7 +718,7 @@ public partial class TElWebDAVServer : SBUtils.TSBDisposableBase
 
 		// For POST and PUT the target is prepared before the body arrives. If that fails, the
 		// error is sent now and the body is skipped.
-		if (((FCurrentRequest.Method == TSBHTTPRequestMethod.hrmPOST) || (FCurrentRequest.Method == TSBHTTPRequestMethod.hrmPUT)) && (!e.InitProcessPutReq()))
+		if (((FCurrentRequest.Method == TSBHTTPMethod.hmPost) || (FCurrentRequest.Method == TSBHTTPMethod.hmPut)) && (!e.InitProcessPutReq()))
 		{
 			e.SendResponse();
 			FSkipData = true;

@@ -346,6 +346,8 @@ namespace SBWebDAVServer
 		/// wdpRead is 0x20|0x40|0x100 = 0x160 and wdpWrite is 0x1F. Together with unlock, wdpAll is
 		/// 0x1FF.
 		/// </summary>
+		static __Global() { Initialize(); }
+
 		public static void Initialize()
 		{
 			wdpRead = (short)(wdpReadACL | wdpReadCurrUserPrivilegeSet | wdpCalReadFreeBusy);

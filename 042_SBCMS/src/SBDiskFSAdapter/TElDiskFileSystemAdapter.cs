@@ -227,6 +227,44 @@ namespace SBDiskFSAdapter
 			});
 		}
 
+		[System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+		static extern int setxattr(string path, string name, byte[] value, UIntPtr size, int flags);
+		[System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+		static extern IntPtr getxattr(string path, string name, byte[] value, UIntPtr size);
+		[System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+		static extern int removexattr(string path, string name);
+
+		/// <summary>An errno of the xattr calls as a VFS error: ENOTSUP, ENOENT, ENODATA (no such tag).</summary>
+		static int XAttrError()
+		{
+			int E = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
+			return E == 95 ? SBCustomFSAdapter.__Global.SB_VFS_ERROR_NOT_SUPPORTED : E == 2 ? SBCustomFSAdapter.__Global.SB_VFS_ERROR_PATH_NOT_FOUND :
+				E == 61 ? SBCustomFSAdapter.__Global.SB_VFS_ERROR_FILE_NOT_FOUND : SBCustomFSAdapter.__Global.SB_VFS_ERROR_GENERAL_FAILURE;
+		}
+
+		/// <summary>File tags are the file's extended attributes: "user." and the tag name, the value in UTF-8.</summary>
+		public override int WriteFileTag(string Path, string TagName, string TagValue)
+		{
+			byte[] V = System.Text.Encoding.UTF8.GetBytes(TagValue ?? "");
+			return setxattr(AdjustPath(Path), "user." + TagName, V, (UIntPtr)V.Length, 0) == 0 ? 0 : XAttrError();
+		}
+
+		public override int ReadFileTag(string Path, string TagName, ref string TagValue)
+		{
+			string Real = AdjustPath(Path);
+			long N = (long)getxattr(Real, "user." + TagName, null, UIntPtr.Zero);
+			byte[] V = new byte[N < 0 ? 0 : N];
+			if (N < 0 || (N = (long)getxattr(Real, "user." + TagName, V, (UIntPtr)V.Length)) < 0)
+				return XAttrError();
+			TagValue = System.Text.Encoding.UTF8.GetString(V, 0, (int)N);
+			return 0;
+		}
+
+		public override int DeleteFileTag(string Path, string TagName)
+		{
+			return removexattr(AdjustPath(Path), "user." + TagName) == 0 ? 0 : XAttrError();
+		}
+
 		public override string GetFullPath(string FileName)
 		{
 			return System.IO.Path.GetFullPath(AdjustPath(FileName));

@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using SBHTTPSServer;
+using SBWebDAVClient;
+using SBWebDAVCommon;
+using SBWebDAVServer;
+using SBHTTPSWebDAVClient;
+using Xunit;
+
+namespace Security.Tests.Storage
+{
+	/// <summary>
+	/// The WebDAV server (047) serving a temporary folder through the disk adapter, its locks in
+	/// the memory lock list, on a loopback socket (the host's part: one connection after another),
+	/// with the WebDAV client (045) as its peer.
+	/// </summary>
+	public class WebDAVServerTests : IDisposable
+	{
+		readonly string Root = Path.Combine(Path.GetTempPath(), "storage-davsrv-" + Guid.NewGuid().ToString("N"));
+		readonly TElWebDAVMemoryLockList Locks = new TElWebDAVMemoryLockList();
+		readonly TcpListener Listener = new TcpListener(IPAddress.Loopback, 0);
+		readonly string Base;
+		Exception Failure;
+
+		public WebDAVServerTests()
+		{
+			Directory.CreateDirectory(Root);
+			Listener.Start();
+			Base = "http://127.0.0.1:" + ((IPEndPoint)Listener.LocalEndpoint).Port + "/";
+		}
+
+		public void Dispose()
+		{
+			Listener.Stop();
+			Directory.Delete(Root, true);
+		}
+
+		/// <summary>
+		/// Serves each connection with a new server on the shared folder and lock list; PastLicence
+		/// starts each request behind the licence check, as IntProcessHeaders goes on after it.
+		/// </summary>
+		void Serve(bool PastLicence)
+		{
+			new Thread(() =>
+			{
+				for (int n = 0; n < 50; n++)
+				{
+					Socket Sock;
+					try { Sock = Listener.AcceptSocket(); } catch (Exception) { return; }
+					new Thread(() => Connection(Sock, PastLicence)) { IsBackground = true }.Start();
+				}
+			}) { IsBackground = true }.Start();
+		}
+
+		void Connection(Socket Sock, bool PastLicence)
+		{
+			var S = new TElWebDAVServer();
+			S.FileSystemAdapter = new SBDiskFSAdapter.TElDiskFileSystemAdapter { BasePath = Root };
+			S.GlobalLockList = Locks;
+			S.OnSend += (o, b) => { try { Sock.Send(b); } catch (SocketException) { } };
+			S.OnReceive += (object o, ref byte[] b, int m, out int w) => { try { w = Sock.Receive(b, 0, m, SocketFlags.None); } catch (SocketException) { w = 0; } };
+			if (PastLicence)
+			{
+				S.FHTTPSServer.OnRequestHeadersReceived -= S.DoRequestHeadersReceived;
+				S.FHTTPSServer.OnRequestHeadersReceived += (object o, TElHTTPServerRequestParams r, ref bool a) => S.IntProcessLicensedHeaders(r, true, ref a);
+			}
+			try
+			{
+				S.Open();
+				while (Sock.Poll(5000000, SelectMode.SelectRead) && Sock.Available > 0)
+					S.DataAvailable();
+			}
+			catch (Exception E)
+			{
+				Failure = E;
+			}
+			Sock.Close();
+		}
+
+		TElWebDAVClient Client()
+		{
+			return new TElWebDAVClient { HTTPSWebDAVClient = new TElHTTPSWebDAVClient(), BaseURL = Base };
+		}
+
+		// J047.1: MKCOL, PUT, PROPFIND (the client's List), GET, DELETE of a folder served over WebDAV
+		[Fact]
+		public void Server_serves_a_folder_to_the_WebDAV_client()
+		{
+			Serve(true);
+			TElWebDAVClient C = Client();
+			C.CreateCollection(Base + "docs/");
+			Assert.True(Directory.Exists(Path.Combine(Root, "docs")));
+			byte[] Data = Encoding.ASCII.GetBytes("served by the WebDAV server");
+			Assert.Equal(201, C.HTTPSWebDAVClient.Put(Base + "docs/a.txt", Data));
+			Assert.Equal(Data, File.ReadAllBytes(Path.Combine(Root, "docs", "a.txt")));
+
+			TElWebDAVObjectList Objects = new TElWebDAVObjectList();
+			C.List(Base + "docs/", Objects);
+			string Names = "";
+			for (int i = 0; i < Objects.Count; i++)
+				Names += Objects[i].DisplayName + "=" + (Objects[i].Collection ? "dir" : Objects[i].ContentLength.ToString()) + ";";
+			Assert.Contains("a.txt=" + Data.Length + ";", Names);
+
+			MemoryStream Got = new MemoryStream();
+			C.HTTPSWebDAVClient.OutputStream = Got;
+			Assert.Equal(200, C.HTTPSWebDAVClient.Get(Base + "docs/a.txt"));
+			Assert.Equal(Data, Got.ToArray());
+			Assert.Equal(404, C.HTTPSWebDAVClient.Get(Base + "docs/none.txt"));
+			C.DeleteObject(Base + "docs/");
+			Assert.False(Directory.Exists(Path.Combine(Root, "docs")));
+			Assert.Null(Failure);
+		}
+
+		// J047.1: a lock in the memory lock list refuses a delete without its token until the holder unlocks
+		[Fact]
+		public void Lock_keeps_others_out_until_unlocked()
+		{
+			Serve(true);
+			File.WriteAllText(Path.Combine(Root, "l.txt"), "x");
+			TElWebDAVClient C = Client();
+			TElWebDAVLock Lock = C.Lock(Base + "l.txt", "tester", TSBWebDAVLockScope.wlsExclusive, TSBWebDAVDepth.wddZero, 300);
+			Assert.StartsWith("<opaquelocktoken:", Lock.Token);
+			Assert.NotNull(Locks.Find(Lock.Token.Trim('<', '>')));
+			// Refused as a 207 multistatus that reports 423 Locked for the resource
+			TElHTTPSWebDAVClient Other = new TElHTTPSWebDAVClient { OutputStream = new MemoryStream() };
+			Assert.Equal(207, Other.Delete(Base + "l.txt"));
+			Assert.Contains("423 Locked", Encoding.UTF8.GetString(((MemoryStream)Other.OutputStream).ToArray()));
+			Assert.True(File.Exists(Path.Combine(Root, "l.txt")));
+			C.Unlock(Base + "l.txt", Lock);
+			Assert.Null(Locks.Find(Lock.Token.Trim('<', '>')));
+			Client().DeleteObject(Base + "l.txt");
+			Assert.False(File.Exists(Path.Combine(Root, "l.txt")));
+			Assert.Null(Failure);
+		}
+
+		// Every request passes the licence check first: with no licence key the server refuses it
+		[Fact]
+		public void Server_refuses_requests_without_a_licence_key()
+		{
+			Serve(false);
+			Assert.ThrowsAny<Exception>(() => Client().CreateCollection(Base + "docs/"));
+			Assert.IsType<SBUtils.EElLicenseError>(Failure);
+			Assert.False(Directory.Exists(Path.Combine(Root, "docs")));
+		}
+	}
+}
