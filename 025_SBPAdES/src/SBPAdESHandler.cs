@@ -1171,9 +1171,9 @@ namespace SBPAdES {
 								try {
 									Resp.Load(RevInfo.get_OCSPResponses(i), 0, (RevInfo.get_OCSPResponses(i) != null) ? RevInfo.get_OCSPResponses(i).Length : 0);
 									Bytes = 0;
-									Resp.Save(ref OcspData, 0, ref Bytes);
+									Resp.SaveFull(ref OcspData, 0, ref Bytes);
 									SBUtils.__Global.SetLength(ref OcspData, Bytes);
-									Resp.Save(ref OcspData, 0, ref Bytes);
+									Resp.SaveFull(ref OcspData, 0, ref Bytes);
 									SBUtils.__Global.SetLength(ref OcspData, Bytes);
 								}
 								finally {

@@ -34,7 +34,8 @@ namespace SBPDFSecurity
 public class __Global
 {
 
-	public static readonly TByteArrayConst SB_OID_ADBE_REVOCATION_INFO_ARCHIVAL;
+	/// <summary>1.2.840.113583.1.1.8, the signed attribute holding revocation data in PDF signatures.</summary>
+	public static readonly TByteArrayConst SB_OID_ADBE_REVOCATION_INFO_ARCHIVAL = new byte[] { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x2F, 0x01, 0x01, 0x08 };
 
 	internal const string SPDFNoCertificateForEncryptionFound = "No proper certificate for encryption found";
 

@@ -108,6 +108,13 @@ public partial class TElOCSPResponse: TSBDisposableBase
 	public void Load(byte[] Buffer, int StartIndex, int Size)
 	{
 		Clear();
+		byte[] Basic = BasicResponseOf(Buffer, StartIndex, Size);
+		if (Basic != null)
+		{
+			Buffer = Basic;
+			StartIndex = 0;
+			Size = Basic.Length;
+		}
 		
 		SBUtils.__Global.SetLength(ref FData, Size);
 		SBUtils.__Global.Move(Buffer,  StartIndex, FData,  0, SBUtils.__Global.GetArrayLength(FData));

@@ -22,5 +22,26 @@ public partial class TElOCSPResponse
 		SBUtils.__Global.Move(Full, 0, Buffer, StartIndex, Size);
 		return true;
 	}
+
+	/// <summary>
+	/// The basic response that a full OCSPResponse carries in its responseBytes, or null when
+	/// Buffer holds no full response (Load takes both forms, as PDF revocation data has the full one).
+	/// </summary>
+	static byte[] BasicResponseOf(byte[] Buffer, int StartIndex, int Size)
+	{
+		SBASN1Tree.TElASN1ConstrainedTag Tag = new SBASN1Tree.TElASN1ConstrainedTag();
+		if (!Tag.LoadFromBuffer(Buffer, StartIndex, Size) || (Tag.Count != 1) || !Tag.GetField(0).CheckType(0x30, true))
+			return null;
+		SBASN1Tree.TElASN1ConstrainedTag Body = (SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(0);
+		if ((Body.Count != 2) || !Body.GetField(0).CheckType(0x0A, false) || !Body.GetField(1).CheckType(0xA0, true))
+			return null;
+		SBASN1Tree.TElASN1ConstrainedTag Bytes = (SBASN1Tree.TElASN1ConstrainedTag)Body.GetField(1);
+		if ((Bytes.Count != 1) || !Bytes.GetField(0).CheckType(0x30, true))
+			return null;
+		Bytes = (SBASN1Tree.TElASN1ConstrainedTag)Bytes.GetField(0);
+		if ((Bytes.Count != 2) || !Bytes.GetField(1).CheckType(0x04, false))
+			return null;
+		return ((SBASN1Tree.TElASN1SimpleTag)Bytes.GetField(1)).Content;
+	}
 }
 }

@@ -11,7 +11,7 @@ namespace Security.Tests.X509.Messages
 	public class OcspTests
 	{
 		/// <summary>The responder, signing with the OCSP certificate: the TSA certificate is revoked, others are good.</summary>
-		static TElOCSPServer Responder()
+		internal static TElOCSPServer Responder()
 		{
 			TElOCSPServer Server = new TElOCSPServer();
 			Server.SigningCertStorage = CmsTests.Storage(Pki.Cert("ocsp"));
@@ -28,7 +28,7 @@ namespace Security.Tests.X509.Messages
 			return Server;
 		}
 
-		static byte[] Answer(TElOCSPServer Server, byte[] Request)
+		internal static byte[] Answer(TElOCSPServer Server, byte[] Request)
 		{
 			byte[] Reply = null;
 			Server.ProcessRequest(Request, ref Reply);

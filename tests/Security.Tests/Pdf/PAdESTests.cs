@@ -1,0 +1,182 @@
+using System.IO;
+using SBPAdES;
+using SBPDF;
+using Security.Tests.X509.Messages;
+using Xunit;
+
+namespace Security.Tests.Pdf
+{
+	/// <summary>
+	/// J025.1 to J025.3: PAdES signatures made by the advanced handler (its SignHash and ValidateHash
+	/// after their licence checks), over the test PKI of issue 4 (signer, TSA and OCSP responder).
+	/// </summary>
+	public class PAdESTests
+	{
+		/// <summary>The handler as the document calls it, from behind SignHash's checks.</summary>
+		public class Handler : TElPDFAdvancedPublicKeySecurityHandler
+		{
+			protected internal override byte[] SignHash(byte[] Hash, int StartIndex, int Count)
+			{
+				return InternalSignHash(Hash, StartIndex, Count, false);
+			}
+		}
+
+		/// <summary>
+		/// A message's certificate list as IndexOf and Add run after their licence checks (the CMS
+		/// signer looks its chain up there and copies it in).
+		/// </summary>
+		public class Certificates : SBCustomCertStorage.TElMemoryCertStorage
+		{
+			public override int IndexOf(SBX509.TElX509Certificate Certificate)
+			{
+				for (int i = 0; i < Count; i++)
+					if (SBUtils.__Global.CompareMem(this[i].CertificateBinary, Certificate.CertificateBinary))
+						return i;
+				return -1;
+			}
+
+			public override void Add(SBX509.TElX509Certificate Certificate, bool CopyPrivateKey = true)
+			{
+				X509.Behind.Put(this, Certificate);
+			}
+
+			public override void ExportTo(SBCustomCertStorage.TElCustomCertStorage Storage)
+			{
+				for (int i = 0; i < Count; i++)
+					X509.Behind.Put((SBCustomCertStorage.TElMemoryCertStorage)Storage, this[i]);
+			}
+		}
+
+		/// <summary>A handler whose message and collected revocation info keep their certificates in such lists.</summary>
+		static Handler NewHandler()
+		{
+			var h = new Handler { CertStorage = CmsTests.Storage(Pki.Cert("signer"), Pki.Cert("ca", false)) };
+			Behind.Set(h.CMS.Message.SignedData, "FCertStorage", new Certificates());
+			Behind.Set(h.CMS[0], "FCertificateValues", new Certificates());
+			Behind.Set(h.FCollectedRevocationInfo, "FCertificates", new Certificates());
+			return h;
+		}
+
+		/// <summary>The printed CMS of the document's last signature.</summary>
+		static string Cms(string Pdf)
+		{
+			string text = System.Text.Encoding.GetEncoding(28591).GetString(Pki.Bytes(Pdf));
+			int at = text.LastIndexOf("/Contents", System.StringComparison.Ordinal);
+			at = text.IndexOf('<', at) + 1;
+			string hex = text.Substring(at, text.IndexOf('>', at) - at);
+			byte[] der = new byte[hex.Length / 2];
+			for (int i = 0; i < der.Length; i++)
+				der[i] = System.Convert.ToByte(hex.Substring(2 * i, 2), 16);
+			var tag = SBASN1Tree.TElASN1ConstrainedTag.CreateInstance();
+			File.WriteAllBytes(Pki.FileName("contents.der"), SBUtils.__Global.CloneArray(der, 0, tag.LoadFromBufferSingle(der)));
+			return Behind.Run("openssl", "cms -cmsout -print -inform DER -in contents.der");
+		}
+
+		[Fact]
+		public void TimestampedEnhancedSignatureVerifiesWithPoppler()
+		{
+			Assert.Throws<SBUtils.EElLicenseError>(() => new TElPDFAdvancedPublicKeySecurityHandler().SignHash(new byte[20], 0, 20));
+			var stream = PdfSamples.Writable(PdfSamples.OnePage());
+			var doc = PdfSigning.Open(stream);
+			var sig = doc.get_Signatures(doc.AddSignature());
+			var h = NewHandler();
+			h.AutoCollectRevocationInfo = false;
+			h.SignatureSizeEstimationStrategy = TSBPAdESSignatureSizeEstimationStrategy.psesSimple;
+			SBTSPServer.TElFileTSPServer tsa = TspTests.Authority();
+			using (var host = new LoopbackHttp(r => TspTests.Answer(tsa, r), "application/timestamp-reply"))
+			{
+				// the signature time-stamp of the tree's TSA, as AddTimestamp adds it after reading
+				// the token (which starts behind the PKCS#7 loading check)
+				h.OnAfterSign += (object s, SBCMS.TElSignedCMSMessage cms) =>
+				{
+					var client = new CmsTests.LoopbackTSPClient { Host = host, HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256 };
+					int status, info;
+					byte[] token;
+					Assert.Equal(0, client.Timestamp(System.Security.Cryptography.SHA256.Create().ComputeHash(cms[0].FPKCS7Signer.EncryptedDigest), out status, out info, out token));
+					var ts = new SBCMS.TElCMSTimestamp(cms[0]);
+					var pkcs7 = new SBPKCS7.TElPKCS7Message();
+					Assert.Equal(0, Behind.LoadPKCS7(pkcs7, token));
+					ts.FSignatures.Add(new SBCMS.TElCMSSignature(ts, pkcs7.SignedData[0]));
+					ts.FTSTInfo = pkcs7.SignedData.Content;
+					ts.ReadTSTInfo(ts.FTSTInfo);
+					ts.FCMS = token;
+					cms[0].FTimestamps.Add(ts);
+				};
+				sig.Handler = h;
+				doc.CloseDocument(true);
+			}
+			File.WriteAllBytes(Pki.FileName("pades.pdf"), stream.ToArray());
+			string report = PdfSigning.Run(Pki.Dir, "pdfsig", "pades.pdf", false);
+			Assert.Contains("ETSI.CAdES.detached", report);
+			Assert.Contains("Signature is Valid", report);
+			Assert.Contains("Common Name: Messages-signer", report);
+			Assert.Contains("id-smime-aa-timeStampToken", Cms("pades.pdf"));
+		}
+
+		/// <summary>The tree's OCSP responder's answer about the signer, read as the client reads it (ProcessReply up to its licence check).</summary>
+		static SBOCSPClient.TElOCSPResponse OcspAboutSigner()
+		{
+			SBOCSPServer.TElOCSPServer server = OcspTests.Responder();
+			server.IncludeCertificates = false;
+			using (var host = new LoopbackHttp(r => OcspTests.Answer(server, r), "application/ocsp-response"))
+			{
+				var client = new SBOCSPClient.TElOCSPClient { CertStorage = CmsTests.Storage(Pki.Cert("signer", false)), IssuerCertStorage = CmsTests.Storage(Pki.Cert("ca", false)) };
+				byte[] request = null;
+				short result = -1;
+				Assert.Equal(0, client.CreateRequest(ref request));
+				Assert.Throws<SBUtils.EElLicenseError>(() => client.ProcessReply(host.Post(request, "application/ocsp-request"), ref result));
+				return client.Response;
+			}
+		}
+
+		[Fact]
+		public void SignatureCarriesTheResponderAnswerAndTheDocumentGetsADSS()
+		{
+			var stream = PdfSamples.Writable(PdfSamples.OnePage());
+			var doc = PdfSigning.Open(stream);
+			var sig = doc.get_Signatures(doc.AddSignature());
+			SBOCSPClient.TElOCSPResponse ocsp = OcspAboutSigner();
+			var h = NewHandler();
+			h.SignatureSizeEstimationStrategy = TSBPAdESSignatureSizeEstimationStrategy.psesPredefined;
+			h.PredefinedSignatureSize = 32768;
+			h.OnCertValidatorPrepared += (object s, ref SBCertValidator.TElX509CertificateValidator v, SBX509.TElX509Certificate c) =>
+			{
+				v.CheckCRL = false;
+				v.UseSystemStorages = false;
+				v.ImplicitlyTrustSelfSignedCertificates = true;
+				v.AddKnownCertificates(CmsTests.Storage(Pki.Cert("ca", false), Pki.Cert("ocsp", false)));
+				v.AddKnownOCSPResponses(ocsp);
+			};
+			sig.Handler = h;
+			// the responder's answer and the CA also go to the document's security store
+			var dss = new TElPDFPublicKeyRevocationInfo();
+			Behind.Set(dss, "FCertificates", new Certificates());
+			X509.Behind.Put(dss.Certificates, Pki.Cert("ca", false));
+			byte[] full = null;
+			int size = 0;
+			ocsp.SaveFull(ref full, 0, ref size);
+			full = new byte[size];
+			ocsp.SaveFull(ref full, 0, ref size);
+			dss.set_OCSPResponses(dss.AddOCSPResponse(), full);
+			h.FPDFFile = doc.PDFFile; // as UpdateSignature binds it
+			Assert.True(h.AppendRevocationInfoToDSS(dss, dss));
+			doc.CloseDocument(true);
+			File.WriteAllBytes(Pki.FileName("pades-lt.pdf"), stream.ToArray());
+			string report = PdfSigning.Run(Pki.Dir, "pdfsig", "pades-lt.pdf", false);
+			Assert.Contains("Signature is Valid", report);
+			Assert.Equal(1, h.FCollectedRevocationInfo.OCSPResponseCount);
+			string cms = Cms("pades-lt.pdf");
+			Assert.Contains("id-smime-aa-ets-revocationValues", cms);
+			Assert.Contains("1.2.840.113583.1.1.8", cms);
+			// the store: the CA and the responder's answer, which openssl reads as a good status
+			PdfSigning.Run(Pki.Dir, "qpdf", "--qdf --object-streams=disable pades-lt.pdf pades-lt-qdf.pdf");
+			var dssText = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Pki.FileName("pades-lt-qdf.pdf")), @"/Certs \[\s*\d+ 0 R\s*\]\s*/OCSPs \[\s*(\d+) 0 R");
+			Assert.True(dssText.Success);
+			File.WriteAllText(Pki.FileName("dss-ocsp.sh"), "qpdf --show-object=" + dssText.Groups[1].Value + " --filtered-stream-data pades-lt-qdf.pdf > dss-ocsp.der");
+			PdfSigning.Run(Pki.Dir, "sh", "dss-ocsp.sh");
+			Assert.Contains("Cert Status: good", PdfSigning.Run(Pki.Dir, "openssl", "ocsp -respin dss-ocsp.der -resp_text -noverify"));
+			// validating reads the signature's CMS, past the PKCS#7 loading check
+			Assert.Throws<SBUtils.EElLicenseError>(() => PdfSigning.Open(new MemoryStream(stream.ToArray())));
+		}
+	}
+}
