@@ -283,7 +283,8 @@ namespace SBIMAPClient
         /// </summary>
         public void Start()
         {
-            if (FStart != null) FStart.Set();
+            // Execute frees the events when it ends, which may happen between the check and Set.
+            try { if (FStart != null) FStart.Set(); } catch (ObjectDisposedException) { }
         }
         
         /// <summary>
@@ -291,8 +292,8 @@ namespace SBIMAPClient
         /// </summary>
         public void Stop()
         {
-            // The events are set to null when Execute finishes, so Stop is a no-op after shutdown.
-            if (FStop != null) FStop.Set();
+            // The events are freed and set to null when Execute finishes, so Stop is a no-op after shutdown.
+            try { if (FStop != null) FStop.Set(); } catch (ObjectDisposedException) { }
         }
 
         public override SBThreading.TElThread.MetaClass GetMetaClass()

@@ -108,7 +108,7 @@ namespace Security.Tests.Tls
 			}
 			finally
 			{
-				if (!p.HasExited) p.Kill();
+				try { p.Kill(); } catch (InvalidOperationException) { } // it may have ended on its own
 			}
 		}
 
@@ -130,7 +130,7 @@ namespace Security.Tests.Tls
 			}
 			finally
 			{
-				if (!p.HasExited) p.Kill();
+				try { p.Kill(); } catch (InvalidOperationException) { } // it may have ended on its own
 			}
 		}
 
