@@ -207,6 +207,7 @@ namespace SBCryptoProvCard
             FOperationDone = false;
             // -1 stands for "no result yet" until an operation has completed.
             FOperationResult = -1;
+            FSpecSignMechanism = -1;
 
             // Init must come last, because it reads FAlgorithm and calls the abstract
             // PrepareOperation, which may use any field set above.

@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
-using System.Numerics;
+using System.Security.Cryptography;
+using SBCryptoProv;
+using SBCryptoProvCard;
+using SBCryptoProvCardPIV;
 using System.Threading;
 using SBCardManager;
 using SBUtils;
@@ -62,34 +65,44 @@ namespace Security.Tests.X509.Tokens
 		}
 
 		[Fact]
-		public void CardSignsWithTheSlotKeyOnlyAfterTheRightPin()
+		public void CardProviderSignsWithTheSlotKeyAfterThePin()
 		{
 			TElCryptoCardManager mgr = Manager();
+			var prov = new TElPIVCardCryptoProvider();
 			try
 			{
 				IntPtr card = mgr[0].FCardHandle;
-				byte tries = 0;
-				// A PKCS#1 type 1 block: 00 01 FF.. 00 and 56 bytes of data.
-				byte[] block = new byte[256];
-				new Random(4).NextBytes(block);
-				block[0] = 0;
-				block[1] = 1;
-				for (int i = 2; i < 199; i++)
-					block[i] = 0xFF;
-				block[199] = 0;
+				prov.SetProviderProp(SBCryptoProv.__Global.SB_PROVPROP_SC_HANDLE, SBCryptoProvUtils.__Global.GetBufferFromInt64((long)card));
+				// The key of slot 9A as the key container makes it, with its certificate read behind
+				// the licence check.
+				var key = (TElPIVCardCryptoKey)prov.CreateKey(0x7401, 0, null);
+				key.FX509CertObj = Behind.LoadCert(FCard.CertDer);
+				key.SetKeyProp(SBCryptoProv.__Global.SB_OBJPROP_SC_KEY_HANDLE, SBCryptoProvUtils.__Global.GetBufferFromInt64(0x9A));
+				Assert.Equal(2048, key.Bits);
+				var pars = new TElCPParameters();
+				pars.Add(SBCryptoProv.__Global.SB_CTXPROP_HASH_ALGORITHM, SBConstants.__Global.SB_OID_SHA256);
+				byte[] data = System.Text.Encoding.ASCII.GetBytes("signed on the card");
 				byte[] sig = null;
-				Assert.Equal(0x6982u, SBPIVKey.__Global.PivSign(card, 0x07, 0x9A, block, ref sig));
-				Assert.True(SBPIVKey.__Global.PivIsVerifyNeeded(card, ref tries));
-				Assert.Equal(3, tries);
+				int size = 0;
+				// No PIN: the card refuses the key.
+				Assert.Throws<EElSmartCardCryptoProviderError>(() => prov.Sign(0x7401, key, true, data, 0, data.Length, ref sig, 0, ref size, pars));
+				byte tries = 0;
 				Assert.Equal(0x63C2u, SBPIVKey.__Global.PivVerifyCardApp(card, "000000"));
-				Assert.Equal(0u, SBPIVKey.__Global.PivVerifyCardApp(card, VirtualPivCard.Pin));
-				Assert.False(SBPIVKey.__Global.PivIsVerifyNeeded(card, ref tries));
-				// The 256-byte block goes out in two chained commands, the signature comes back in
-				// two parts (61xx, GET RESPONSE).
-				Assert.Equal(0u, SBPIVKey.__Global.PivSign(card, 0x07, 0x9A, block, ref sig));
-				Assert.Equal(256, sig.Length);
-				BigInteger m = BigInteger.ModPow(VirtualPivCard.Big(sig), VirtualPivCard.Big(FCard.Key.Exponent), VirtualPivCard.Big(FCard.Key.Modulus));
-				Assert.Equal(VirtualPivCard.Big(block), m);
+				Assert.True(SBPIVKey.__Global.PivIsVerifyNeeded(card, ref tries));
+				Assert.Equal(2, tries);
+				// With the PIN in the options the provider verifies it first; the 256-byte block goes
+				// out in two chained commands and the signature comes back in two parts (61xx).
+				((TElPIVCardCryptoProviderOptions)prov.Options).OperationPIN = VirtualPivCard.Pin;
+				size = 0;
+				sig = null;
+				prov.Sign(0x7401, key, true, data, 0, data.Length, ref sig, 0, ref size, pars);
+				sig = new byte[size];
+				prov.Sign(0x7401, key, true, data, 0, data.Length, ref sig, 0, ref size, pars);
+				using (var rsa = new RSACryptoServiceProvider())
+				{
+					rsa.ImportParameters(new RSAParameters { Modulus = FCard.Key.Modulus, Exponent = FCard.Key.Exponent });
+					Assert.True(rsa.VerifyData(data, "SHA256", sig.Take(size).ToArray()));
+				}
 			}
 			finally
 			{

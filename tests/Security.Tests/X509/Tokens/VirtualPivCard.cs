@@ -29,6 +29,7 @@ namespace Security.Tests.X509.Tokens
 		readonly TcpClient FClient;
 		readonly Thread FThread;
 		bool FVerified;
+		int FTries = 3;
 		byte[] FPending = new byte[0];
 		MemoryStream FChained = new MemoryStream();
 
@@ -38,7 +39,10 @@ namespace Security.Tests.X509.Tokens
 				Key = rsa.ExportParameters(true);
 			FDir = Path.Combine(Path.GetTempPath(), "piv-" + System.Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(FDir, "conf"));
-			Run("openssl", "req -x509 -newkey rsa:1024 -nodes -keyout key.pem -outform DER -out cert.der -subj /CN=PIV -days 30");
+			// The slot's certificate carries the card's key (PKCS#1 RSAPrivateKey for openssl).
+			Func<byte[], byte[]> Int = v => Tlv(0x02, (v[0] >= 0x80) ? new byte[] { 0 }.Concat(v).ToArray() : v);
+			File.WriteAllBytes(Path.Combine(FDir, "key.der"), Tlv(0x30, new[] { new byte[] { 0 }, Key.Modulus, Key.Exponent, Key.D, Key.P, Key.Q, Key.DP, Key.DQ, Key.InverseQ }.SelectMany(Int).ToArray()));
+			Run("openssl", "req -x509 -new -key key.der -keyform DER -outform DER -out cert.der -subj /CN=PIV -days 30");
 			CertDer = File.ReadAllBytes(Path.Combine(FDir, "cert.der"));
 			int port = FreePort();
 			File.WriteAllText(Path.Combine(FDir, "conf", "vpcd"), string.Format(
@@ -137,9 +141,10 @@ namespace Security.Tests.X509.Tokens
 					return Sw(0x6A82);
 				case 0x20:
 					if (data.Length == 0)
-						return Sw(FVerified ? 0x9000 : 0x63C3);
+						return Sw(FVerified ? 0x9000 : 0x63C0 | FTries);
 					FVerified = data.SequenceEqual(System.Text.Encoding.ASCII.GetBytes(Pin).Concat(new byte[] { 0xFF, 0xFF }));
-					return Sw(FVerified ? 0x9000 : 0x63C2);
+					FTries = FVerified ? 3 : FTries - 1;
+					return Sw(FVerified ? 0x9000 : 0x63C0 | FTries);
 				case 0x87:
 					if (!FVerified)
 						return Sw(0x6982);
