@@ -244,23 +244,17 @@ namespace SBPIVKey
 			return Res;
 		}
 
-		public static uint PivGenerateECDSA256KeyPair(IntPtr Card, uint KeyRef, ref byte[] Q)
+		static uint GenerateEC(IntPtr Card, uint KeyRef, byte Alg, ref byte[] Q)
 		{
 			byte[] Pub = null;
-			uint Res = Generate(Card, KeyRef, 0x11, ref Pub);
+			uint Res = Generate(Card, KeyRef, Alg, ref Pub);
 			if (Res == 0)
 				Q = FindTag(Pub, 0x86);
 			return Res;
 		}
 
-		public static uint PivGenerateECDSA384KeyPair(IntPtr Card, uint KeyRef, ref byte[] Q)
-		{
-			byte[] Pub = null;
-			uint Res = Generate(Card, KeyRef, 0x14, ref Pub);
-			if (Res == 0)
-				Q = FindTag(Pub, 0x86);
-			return Res;
-		}
+		public static uint PivGenerateECDSA256KeyPair(IntPtr Card, uint KeyRef, ref byte[] Q) { return GenerateEC(Card, KeyRef, 0x11, ref Q); }
+		public static uint PivGenerateECDSA384KeyPair(IntPtr Card, uint KeyRef, ref byte[] Q) { return GenerateEC(Card, KeyRef, 0x14, ref Q); }
 
 		/// <summary>
 		/// Encrypts Size bytes of Buffer in place with the card management key (GENERAL
