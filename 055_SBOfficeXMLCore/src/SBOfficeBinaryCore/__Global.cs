@@ -15,6 +15,21 @@ namespace SBOfficeBinaryCore
 			Array.Copy(BitConverter.GetBytes(Value), 0, Buffer, Index, 4);
 		}
 
+		public static long BufferToInt64(byte[] Buffer, int Index)
+		{
+			return BitConverter.ToInt64(Buffer, Index);
+		}
+
+		public static void Int64ToBuffer(ref byte[] Buffer, int Index, long Value)
+		{
+			Array.Copy(BitConverter.GetBytes(Value), 0, Buffer, Index, 8);
+		}
+
+		public static void UInt32ToBuffer(ref byte[] Buffer, int Index, uint Value)
+		{
+			Array.Copy(BitConverter.GetBytes(Value), 0, Buffer, Index, 4);
+		}
+
 		/// <summary>A reversed copy (CryptoAPI keeps signatures little-endian).</summary>
 		public static byte[] ReverseBuffer(byte[] Buffer)
 		{

@@ -22,7 +22,7 @@ namespace SBOfficeSecurity {
 		/// <summary>
 		/// Creates a new random salt and a random 16-byte verifier. It stores the verifier
 		/// encrypted, along with its digest encrypted under the same key. The verifier and digest
-		/// are encrypted in one continuous CBC pass, so they must be decrypted in the same order.
+		/// are encrypted with AES in ECB mode (MS-OFFCRYPTO standard encryption), as is the package.
 		/// </summary>
 		private void GenerateEncryptionInfo()
 		{
@@ -39,7 +39,7 @@ namespace SBOfficeSecurity {
 				SBUtils.__Global.SetLength(ref B, 16);
 				SBRandom.__Global.SBRndGenerate(ref FSalt, 0 < FSalt.Length ? FSalt.Length : 0);
 				SBRandom.__Global.SBRndGenerate(ref B, 0 < B.Length ? B.Length : 0);
-				Hash = new SBHashFunction.TElHashFunction(28929, null, FCryptoProviderManager, null);
+				Hash = new SBHashFunction.TElHashFunction(28929, (SBCryptoProv.TElCPParameters)null, FCryptoProviderManager, null);
 				try 
 				{
 					Hash.Update(B, 0, 0 < B.Length ? B.Length : 0);
@@ -55,7 +55,7 @@ namespace SBOfficeSecurity {
 				// IsPasswordValid compares against this length.
 				_this.FVerifierHashSize = hash == null ? 0 : hash.Length;
 				KeyMaterial = new SBSymmetricCrypto.TElSymmetricKeyMaterial(FCryptoProviderManager, null);
-				Crypto = new SBSymmetricCrypto.TElAESSymmetricCrypto(FEncryptionAlgorithm, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC, FCryptoProviderManager, null);
+				Crypto = new SBSymmetricCrypto.TElAESSymmetricCrypto(FEncryptionAlgorithm, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmECB, FCryptoProviderManager, null);
 				try 
 				{
 					// The key depends on the new salt, so the salt must be set before this call.
@@ -105,7 +105,7 @@ namespace SBOfficeSecurity {
 			byte[] padding = null;
 			try 
 			{
-				Hash = new SBHashFunction.TElHashFunction(28929, null, FCryptoProviderManager, null);
+				Hash = new SBHashFunction.TElHashFunction(28929, (SBCryptoProv.TElCPParameters)null, FCryptoProviderManager, null);
 				Hash.Update(FSalt, 0, FSalt == null ? 0 : FSalt.Length);
 				// The password is encoded as UTF-16 little-endian. A different encoding would
 				// derive a different key.
@@ -393,7 +393,7 @@ namespace SBOfficeSecurity {
 					throw new EElOfficeSecurityError(733445, "Invalid EncryptedPackage stream size value");
 				}
 				KeyMaterial = new SBSymmetricCrypto.TElSymmetricKeyMaterial(FCryptoProviderManager, null);
-				Crypto = new SBSymmetricCrypto.TElAESSymmetricCrypto(FEncryptionAlgorithm, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC, FCryptoProviderManager, null);
+				Crypto = new SBSymmetricCrypto.TElAESSymmetricCrypto(FEncryptionAlgorithm, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmECB, FCryptoProviderManager, null);
 				try 
 				{
 					KeyMaterial.Key = _this.GenerateEncryptionKey();
@@ -445,7 +445,7 @@ namespace SBOfficeSecurity {
 				SBOfficeBinaryCore.__Global.Int64ToBuffer(ref c, 0, size);
 				Dest.Write(c, 0, 8);
 				KeyMaterial = new SBSymmetricCrypto.TElSymmetricKeyMaterial(FCryptoProviderManager, null);
-				Crypto = new SBSymmetricCrypto.TElAESSymmetricCrypto(FEncryptionAlgorithm, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC, FCryptoProviderManager, null);
+				Crypto = new SBSymmetricCrypto.TElAESSymmetricCrypto(FEncryptionAlgorithm, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmECB, FCryptoProviderManager, null);
 				try 
 				{
 					KeyMaterial.Key = _this.GenerateEncryptionKey();
@@ -478,11 +478,11 @@ namespace SBOfficeSecurity {
 			: base(Owner)
 		{
 			FEncryptionAlgorithm = 0;
-			FSalt = SBUtils.__Global.EmptyArray<Byte>();
-			FEncryptedVerifier = SBUtils.__Global.EmptyArray<Byte>();
-			FEncryptedVerifierHash = SBUtils.__Global.EmptyArray<Byte>();
+			FSalt = SBUtils.__Global.EmptyArray();
+			FEncryptedVerifier = SBUtils.__Global.EmptyArray();
+			FEncryptedVerifierHash = SBUtils.__Global.EmptyArray();
 			FVerifierHashSize = 0;
-			FEncryptionKey = SBUtils.__Global.EmptyArray<Byte>();
+			FEncryptionKey = SBUtils.__Global.EmptyArray();
 			FPassword = "";
 			FPasswordValid = false;
 			FPasswordChecked = false;
@@ -544,7 +544,7 @@ namespace SBOfficeSecurity {
 			try 
 			{
 				KeyMaterial = new SBSymmetricCrypto.TElSymmetricKeyMaterial(FCryptoProviderManager, null);
-				Crypto = new SBSymmetricCrypto.TElAESSymmetricCrypto(FEncryptionAlgorithm, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmCBC, FCryptoProviderManager, null);
+				Crypto = new SBSymmetricCrypto.TElAESSymmetricCrypto(FEncryptionAlgorithm, SBSymmetricCrypto.TSBSymmetricCryptoMode.cmECB, FCryptoProviderManager, null);
 				try 
 				{
 					KeyMaterial.Key = _this.GenerateEncryptionKey();
@@ -569,7 +569,7 @@ namespace SBOfficeSecurity {
 					SBUtils.__Global.FreeAndNil(ref tempKeyMaterial);
 					KeyMaterial = (SBSymmetricCrypto.TElSymmetricKeyMaterial)tempKeyMaterial;
 				}
-				Hash = new SBHashFunction.TElHashFunction(28929, null, FCryptoProviderManager, null);
+				Hash = new SBHashFunction.TElHashFunction(28929, (SBCryptoProv.TElCPParameters)null, FCryptoProviderManager, null);
 				try 
 				{
 					Hash.Update(Verifier, 0, Verifier == null ? 0 : Verifier.Length);

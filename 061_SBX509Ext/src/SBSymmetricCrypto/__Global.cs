@@ -106,9 +106,11 @@ namespace SBSymmetricCrypto
         /// <returns>Converted padding.</returns>
         internal static int ConvertSymmetricCipherPadding(TSBSymmetricCipherPadding Padding)
         {
-            // Any padding except PKCS5 is sent as none.
+            // PKCS7 is PKCS5's padding to the cipher's block size, which the providers apply; any
+            // other padding is sent as none.
             switch (Padding)
             {
+                case TSBSymmetricCipherPadding.cpPKCS7:
                 case TSBSymmetricCipherPadding.cpPKCS5:
                     return SB_PADDING_VALUE_PKCS5;
                 default:
