@@ -59,10 +59,11 @@ namespace Security.Tests.DataCollection
 			try
 			{
 				new Controller().DeleteAllToken();
+				// a client of an earlier test may still be waiting (5 s) for the pipe: the last two are DeleteAllToken's
 				var folders = requests.Select(JObject.Parse).ToList();
 				Assert.All(folders, r => Assert.Equal("DeleteFolder", (string)r["command"]));
 				Assert.Equal(new[] { Constant.GOOGLE_MEETING_TOKEN_FOLDER, Constant.OUTLOOK_MEETING_TOKEN_FOLDER },
-					folders.Select(r => (string)JObject.Parse((string)r["payload"])["path"]));
+					folders.Skip(folders.Count - 2).Select(r => (string)JObject.Parse((string)r["payload"])["path"]));
 			}
 			finally
 			{
