@@ -233,9 +233,14 @@ namespace SBConstants
 			return SB_ALGORITHM_UNKNOWN;
 		}
 
+		/// <summary>
+		/// The certificate algorithm of a public-key and hash pair; 65535 for a pair that has none
+		/// (as the universal storage reads it).
+		/// </summary>
 		public static int GetCertAlgorithmFromNormalizedAlgorithms(int PublicKeyAlgorithm, int HashAlgorithm)
 		{
-			return GetSigAlgorithmByHashAlgorithm(PublicKeyAlgorithm, HashAlgorithm);
+			int Result = GetSigAlgorithmByHashAlgorithm(PublicKeyAlgorithm, HashAlgorithm);
+			return Result == SB_ALGORITHM_UNKNOWN ? 65535 : Result;
 		}
 
 		/// <summary>

@@ -15,6 +15,9 @@ namespace SBPublicKeyCrypto
 
 		protected internal TElCustomCryptoKey FKey;
 
+		/// <summary>The ID a key storage keeps the key under.</summary>
+		public byte[] KeyID { get; set; }
+
 		/// <summary>
 		/// The algorithm of the key (an SB_ALGORITHM_ value).
 		/// </summary>

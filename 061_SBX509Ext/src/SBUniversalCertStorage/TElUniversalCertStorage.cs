@@ -4,7 +4,7 @@ namespace SBUniversalCertStorage
 	/// The certificate view of a universal key storage: the certificates of a crypto provider's
 	/// key container.
 	/// </summary>
-	public class TElUniversalCertStorage : SBUniversalKeyStorage.TElUniversalKeyStorage
+	public partial class TElUniversalCertStorage : SBUniversalKeyStorage.TElUniversalKeyStorage
 	{
 	}
 }

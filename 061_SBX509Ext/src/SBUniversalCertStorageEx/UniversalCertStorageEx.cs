@@ -9,9 +9,7 @@ using SBCryptoProv;
 using SBConstants;
 using SBPEM;
 using SBUniversalKeyStorage;
-using SBUniversalDesignTimeUtils;
 using SBStrUtils;
-using SBBlackbox;
 
 namespace SBUniversalCertStorageEx
 {

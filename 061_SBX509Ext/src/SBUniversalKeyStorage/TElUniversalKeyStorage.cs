@@ -8,7 +8,7 @@ namespace SBUniversalKeyStorage
 	/// A storage over a crypto provider's key container (a token or a card): setting
 	/// CryptoProvider loads the certificates the container holds.
 	/// </summary>
-	public class TElUniversalKeyStorage : SBCustomCertStorage.TElMemoryCertStorage
+	public partial class TElUniversalKeyStorage : SBCustomCertStorage.TElMemoryCertStorage
 	{
 		protected internal TElCustomCryptoProvider FCryptoProvider;
 
