@@ -663,5 +663,12 @@ namespace SBDropboxDataStorage
 		ditPath = 0, 
 		ditID = 1, 
 		ditRevision = 2, 
+		// The same values under the names of the file-sync store's other generations.
+		sitPath = ditPath,
+		sitID = ditID,
+		sitRevision = ditRevision,
+		ditRev = ditRevision,
+		didtFileRev = ditRevision,
+		sditOldStyleRevision = ditRevision,
     }
 }

@@ -16,6 +16,7 @@ namespace SBDropboxDataStorage
 	public partial class TElDropboxDataStorage : TElCustomDataStorage
 	{
 		protected internal String FAccessToken;
+		protected internal String FServiceURL = "";
 		protected internal DateTime FAccessTokenExpiresAt;
 		protected internal TElDropboxAccountInfo FAccountInfo;
 		protected internal String FClientID;
@@ -91,12 +92,25 @@ namespace SBDropboxDataStorage
 			}
 		}
 		
+		/// <summary>
+		/// The request URL with its scheme and host replaced by ServiceURL when that is set (a
+		/// local stand-in of the service); else the URL as given.
+		/// </summary>
+		protected internal String ToServiceURL(String Url)
+		{
+			if (SBStrUtils.__Global.StringIsEmpty(FServiceURL))
+				return Url;
+			int p = Url.IndexOf('/', Url.IndexOf("//") + 2);
+			return FServiceURL.TrimEnd('/') + (p < 0 ? "" : Url.Substring(p));
+		}
+
 		protected internal TElJsonEntity PerformPost(String Url, TElJsonObject Data, String DataType, int ExpectedStatus, 
 			bool AllowEmptyResponse) 
 		{
 			String v;
 			byte[] b = null;
 			
+			Url = ToServiceURL(Url);
 			CheckTransport();
 			// Headers are cleared on every call so a Dropbox-API-Arg header left by an earlier
 			// PerformContentPost is not sent with this request.
@@ -158,6 +172,7 @@ namespace SBDropboxDataStorage
 			String v;
 			byte[] b = null;
 			
+			Url = ToServiceURL(Url);
 			CheckTransport();
 			bool isBuffered = ResponseStream == null;
 			try

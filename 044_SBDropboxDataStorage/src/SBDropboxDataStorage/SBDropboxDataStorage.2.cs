@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 
-using SBCharset;
 using SBConstants;
 using SBCustomCertStorage;
 using SBDataStorage;

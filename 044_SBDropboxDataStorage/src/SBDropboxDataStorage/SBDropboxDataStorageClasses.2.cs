@@ -5,16 +5,10 @@ using System.IO;
 
 using SBUtils;
 using SBStrUtils;
-using SBArrayUtils;
-using SBUtilsCore;
 using SBJSON;
 using SBDataStorage;
 using SBStringList;
-using SBClient;
-using SBHTTPConnectionClient;
-using SBRedirectHelpers;
 using SBConstants;
-using SBCloudUtils;
 
 #pragma warning disable 1591
 namespace SBDropboxDataStorage

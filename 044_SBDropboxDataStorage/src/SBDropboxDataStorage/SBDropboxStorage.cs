@@ -8,7 +8,6 @@ using SBStrUtils;
 using SBSharedResource;
 using SBDataStorage;
 using SBHTTPSClient;
-using SBHTTPCommon;
 using SBJSON;
 
 using static SBUtils.__Global;
@@ -176,6 +175,22 @@ namespace SBDropboxDataStorage
 			set
 			{
 				FAccessToken = value;
+			}
+		}
+
+		/// <summary>
+		/// Empty for the service's own hosts; else the scheme and host, such as
+		/// "http://127.0.0.1:8080", that every API and content request goes to instead.
+		/// </summary>
+		public string ServiceURL
+		{
+			get
+			{
+				return FServiceURL;
+			}
+			set
+			{
+				FServiceURL = value ?? "";
 			}
 		}
 

@@ -4,17 +4,12 @@ using SBDataStorage;
 using SBStringList;
 using SBUtils;
 using SBJSON;
-using SBHTTPClient;
-using SBHTTPConnection;
-using SBHTTPCommon;
 using SBMIME;
 
 
 
 
-using SBHTTPSConsts;
 using SBSSLClient;
-using SBPlatform;
 
 
 using System;
@@ -24,12 +19,9 @@ using System;
 
 using SBTypes;
 using SBStrUtils;
-using SBHTTPSUtils;
 using SBSocket;
 
 using SBSHA;
-using SBTime;
-using SBDropboxDataStorageCore;
 namespace SBDropboxDataStorage
 {
 	public partial class TElDropboxDataStorage : SBDataStorage.TElCustomDataStorage
@@ -145,7 +137,7 @@ namespace SBDropboxDataStorage
 				}
 				lReq.SetStringValue("path", lID);
 				lReq.SetStringValue("format", ImageFormat);
-				lReq.SetStringValue("size", SBDropboxDataStorageCore.__Global.ImageSizeToStr(Size));
+				lReq.SetStringValue("size", __Global.ImageSizeToStr(Size));
 				
 				// Stream is handed to PerformContentPost, and the JSON entity it returns is loaded
 				// below as the file's metadata.
@@ -562,9 +554,9 @@ namespace SBDropboxDataStorage
 
 			using (SBJSON.TElJsonObject lReq = new SBJSON.TElJsonObject())
 			{
-				lReq.SetStringValue("filter_by", SBDropboxDataStorageCore.__Global.DocumentFilterToStr(FilterBy));
-				lReq.SetStringValue("sort_by", SBDropboxDataStorageCore.__Global.DocumentSortModeToStr(SortBy));
-				lReq.SetStringValue("sort_order", SBDropboxDataStorageCore.__Global.DocumentSortOrderToStr(SortOrder));
+				lReq.SetStringValue("filter_by", __Global.DocumentFilterToStr(FilterBy));
+				lReq.SetStringValue("sort_by", __Global.DocumentSortModeToStr(SortBy));
+				lReq.SetStringValue("sort_order", __Global.DocumentSortOrderToStr(SortOrder));
 				lReq.SetIntegerValue("limit", MaxCount);
 				
 				SBJSON.TElJsonEntity lResp = PerformPost("https://api.dropboxapi.com/2/paper/docs/list", lReq, "application/json", 200, false);
@@ -722,7 +714,7 @@ namespace SBDropboxDataStorage
 					lReq.SetStringValue("custom_message", InvitationMessage);
 				}
 				lReq.SetBooleanValue("quiet", Quiet);
-				lReq.SetStringValue("access_level", SBDropboxDataStorageCore.__Global.ObjectAccessLevelToStr(AccessLevel));
+				lReq.SetStringValue("access_level", __Global.ObjectAccessLevelToStr(AccessLevel));
 				lReq.SetBooleanValue("add_message_as_comment", IsComment);
 				
 				// The reply body is not inspected. Only PerformPost's own checks apply before the
@@ -840,7 +832,7 @@ namespace SBDropboxDataStorage
 					lReq.SetObject("member", lJsonUser);
 
 				}
-				lReq.SetStringValue("access_level", SBDropboxDataStorageCore.__Global.ObjectAccessLevelToStr(AccessLevel));
+				lReq.SetStringValue("access_level", __Global.ObjectAccessLevelToStr(AccessLevel));
 				
 				SBJSON.TElJsonEntity lResp = PerformPost("https://api.dropboxapi.com/2/sharing/update_file_member", lReq, "application/json", 200, true);
 				try
@@ -891,7 +883,7 @@ namespace SBDropboxDataStorage
 							// Folder membership sends the access level as a tagged object,
 							// {".tag": level}, whereas the file-member calls send it as a plain
 							// string.
-							lJsonAccessLevel.SetStringValue(".tag", SBDropboxDataStorageCore.__Global.ObjectAccessLevelToStr(AccessLevel));
+							lJsonAccessLevel.SetStringValue(".tag", __Global.ObjectAccessLevelToStr(AccessLevel));
 							lOne.SetObject("access_level", lJsonAccessLevel);
 
 						}

@@ -324,7 +324,7 @@ namespace SBDropboxDataStorage
             CheckTransport();
             FHttpClient.MaxRedirections = 3;
             FHttpClient.KeepAlivePolicy = SBHTTPSClient.TSBHTTPKeepAlivePolicy.kapPreferKeepAlive;
-            FHttpClient.HTTPVersion = SBHTTPSConstants.TSBHTTPVersion.hv11;
+            FHttpClient.HTTPVersion = SBHTTPSConstants.TSBHTTPVersion.hvHTTP11;
             // A stored token is reused when it is non-empty and either has no expiry recorded or
             // has not yet expired. RefreshSpaceUsage doubles as a live check of it. On success the
             // empty string is returned, meaning no browser step is needed.
@@ -355,7 +355,7 @@ namespace SBDropboxDataStorage
             FOAuth.AuthURL = "https://www.dropbox.com/oauth2/authorize";
             FOAuth.ClientID = FClientID;
             FOAuth.ClientSecret = FClientSecret;
-            FOAuth.GrantType = TSBOAuth2GrantType.gtAuthorizationCode;
+            FOAuth.GrantType = TSBOAuth2GrantType.oauthAuthorizationCode;
             if (SBStrUtils.StringIsEmpty(FRedirectUrl))
             {
                 // Without a configured redirect URL, the service's own redirect receiver is used.
@@ -366,7 +366,7 @@ namespace SBDropboxDataStorage
                 FOAuth.RedirectURL = FRedirectUrl;
             }
             FOAuth.TokenURL = "https://api.dropboxapi.com/oauth2/token";
-            FOAuth.UseURLParams = false;
+            FOAuth.UseClientParams = false;
             request = FOAuth.Start();
             res = request.URL;
             // Only the URL string is kept; the request object is freed here.

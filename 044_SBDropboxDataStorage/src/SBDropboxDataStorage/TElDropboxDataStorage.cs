@@ -741,6 +741,16 @@ Object _ = Request; SBUtils.__Global.FreeAndNil(ref _); Request = (SBJSON.TElJso
 }}
 return Result;
 }
+/// <summary>
+/// The path of the Index-th copy beside SrcPath: "/a/b.txt" gives "/a/b (copy).txt", then
+/// "/a/b (copy 2).txt" and so on.
+/// </summary>
+protected internal static string ConstructCopyPath(string SrcPath, int Index) {
+int Slash = SrcPath.LastIndexOf('/');
+int Dot = SrcPath.LastIndexOf('.');
+if (Dot <= Slash + 1) Dot = SrcPath.Length;
+return SrcPath.Substring(0, Dot) + (Index == 0 ? " (copy)" : " (copy " + (Index + 1).ToString() + ")") + SrcPath.Substring(Dot);
+}
 }
 
 

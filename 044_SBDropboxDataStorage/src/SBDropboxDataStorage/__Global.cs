@@ -1,7 +1,5 @@
 using System;
 using SBUtils;
-using SBHTTPClient;
-using SBHTTPCommon;
 using SBJSON;
 using SBStrUtils;
 using static SBStrUtils.__Global;

@@ -1,0 +1,9 @@
+namespace SBDropboxDataStorage
+{
+	/// <summary>Values of the file-sync service's JSON field of this name.</summary>
+	public enum TSBDropboxDocumentFilter
+	{
+		dfAccessed,
+		dfCreated
+	}
+}

@@ -1,0 +1,12 @@
+namespace SBDropboxDataStorage
+{
+	/// <summary>Values of the file-sync service's JSON field of this name.</summary>
+	public enum TSBDropboxMetadataLocation
+	{
+		dmlColocatedObjects,
+		dmlDataOnly,
+		dmlMetadataDir,
+		dmlMetadataSubdir,
+		dmlSameDir
+	}
+}

@@ -1,0 +1,8 @@
+namespace SBDropboxDataStorage
+{
+	/// <summary>Values of the file-sync service's JSON field of this name.</summary>
+	public enum TSBDropboxSearchMatchType
+	{
+		dsmtUnspecified
+	}
+}

@@ -1,0 +1,14 @@
+namespace SBDropboxDataStorage
+{
+	/// <summary>Values of the file-sync service's JSON field of this name.</summary>
+	public enum TSBDropboxSharedFileAction
+	{
+		sfaUnknown,
+		sfaCreateLink,
+		sfaEditContents,
+		sfaInviteViewer,
+		sfaInviteViewerNoComment,
+		sfaRelinquishMembership,
+		sfaUnshare
+	}
+}

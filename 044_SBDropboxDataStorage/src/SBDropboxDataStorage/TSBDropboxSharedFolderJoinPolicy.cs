@@ -1,0 +1,10 @@
+namespace SBDropboxDataStorage
+{
+	/// <summary>Values of the file-sync service's JSON field of this name.</summary>
+	public enum TSBDropboxSharedFolderJoinPolicy
+	{
+		djpUnknown,
+		djpFromAnyone,
+		djpFromTeamOnly
+	}
+}

@@ -1,0 +1,13 @@
+namespace SBDropboxDataStorage
+{
+	/// <summary>Values of the file-sync service's JSON field of this name.</summary>
+	public enum TSBDropboxSharedObjectAccessFailureReason
+	{
+		afrUnknown,
+		afrEmailVerifyRequired,
+		afrLoginRequired,
+		afrOwnerOnly,
+		afrPasswordRequired,
+		afrTeamOnly
+	}
+}

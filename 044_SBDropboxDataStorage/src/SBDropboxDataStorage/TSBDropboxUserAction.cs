@@ -1,0 +1,14 @@
+namespace SBDropboxDataStorage
+{
+	/// <summary>Values of the file-sync service's JSON field of this name.</summary>
+	public enum TSBDropboxUserAction
+	{
+		uaUnknown,
+		uaLeaveACopy,
+		uaMakeEditor,
+		uaMakeOwner,
+		uaMakeViewer,
+		uaMakeViewerNoComment,
+		uaRemove
+	}
+}
