@@ -20,7 +20,7 @@ namespace Security.Tests.Storage
 	/// </summary>
 	public class WebDAVServerTests : IDisposable
 	{
-		readonly string Root = Path.Combine(Path.GetTempPath(), "storage-davsrv-" + Guid.NewGuid().ToString("N"));
+		readonly string Root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "storage-davsrv-" + Guid.NewGuid().ToString("N"));
 		readonly TElWebDAVMemoryLockList Locks = new TElWebDAVMemoryLockList();
 		readonly TcpListener Listener = new TcpListener(IPAddress.Loopback, 0);
 		readonly string Base;
