@@ -44,6 +44,20 @@ namespace SBDCCMS
 			TElRelativeDistinguishedName SigningCertInfo, TElRelativeDistinguishedName InputPars, TElRelativeDistinguishedName Keys,
 			TElRelativeDistinguishedName OutputPars)
 		{
+			SBUtils.__Global.CheckLicenseKey(4);
+			if (!SBUtils.__Global.SwSPackageIncluded(26))
+			{
+				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. " +
+					"Please check if you have a license for the components that you are trying to use.");
+			}
+			return SignChecked(Data, HashAlg, RequestedCertificates, SigningCertInfo, InputPars, Keys, OutputPars);
+		}
+
+		/// <summary>What Sign does once the licence is checked.</summary>
+		internal byte[] SignChecked(byte[] Data, byte[] HashAlg, TSBDCRequestedCertificatesOption RequestedCertificates,
+			TElRelativeDistinguishedName SigningCertInfo, TElRelativeDistinguishedName InputPars, TElRelativeDistinguishedName Keys,
+			TElRelativeDistinguishedName OutputPars)
+		{
 			byte[] Result = null;
 			TElMemoryCertStorage CertStorage;
 			TElX509Certificate SignCert = null;
@@ -54,12 +68,6 @@ namespace SBDCCMS
 			bool CreateTSPClient;
 			TElCustomTSPClient TSPClient = null;
 			MemoryStream ms;
-			SBUtils.__Global.CheckLicenseKey(4);
-			if (!SBUtils.__Global.SwSPackageIncluded(26))
-			{
-				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. " +
-					"Please check if you have a license for the components that you are trying to use.");
-			}
 			if (FCertStorage == null)
 			{
 				throw new EElDCCMSSignOperationHandlerError("No signing certificate");
@@ -633,7 +641,7 @@ namespace SBDCCMSClient
 				{
 					FOnBeforeSign(this, Sig);
 				}
-				if (Sig.State != TSBCMSSignatureState.cssUnsigned)
+				if (Sig.State == TSBCMSSignatureState.cssUnsigned)
 				{
 					Sig.Sign(SignCert, Pars.SecurityParameters.CertStorage);
 				}

@@ -178,5 +178,46 @@ namespace Security.Tests.Pdf
 			// validating reads the signature's CMS, past the PKCS#7 loading check
 			Assert.Throws<SBUtils.EElLicenseError>(() => PdfSigning.Open(new MemoryStream(stream.ToArray())));
 		}
+	
+		[Fact]
+		public void RemoteSignatureVerifiesAndAsyncSigningStopsAtThePreSignatureReading()
+		{
+			// remote: the handler hands the signed attributes' hash to OnRemoteSign, whose signer
+			// (openssl with the key the handler never sees) gives the PKCS#1 value back
+			var stream = PdfSamples.Writable(PdfSamples.OnePage());
+			var doc = PdfSigning.Open(stream);
+			var sig = doc.get_Signatures(doc.AddSignature());
+			var h = NewHandler();
+			h.CertStorage = CmsTests.Storage(Pki.Cert("signer", false));
+			h.AutoCollectRevocationInfo = false;
+			h.SignatureSizeEstimationStrategy = TSBPAdESSignatureSizeEstimationStrategy.psesSimple;
+			h.RemoteSigningMode = true;
+			h.RemoteSigningCertIndex = 0;
+			h.OnRemoteSign += (object s, byte[] hash, ref byte[] signed) =>
+			{
+				File.WriteAllBytes(Pki.FileName("remote.hash"), hash);
+				Behind.Run("openssl", "pkeyutl -sign -inkey signer.key -pkeyopt digest:sha1 -in remote.hash -out remote.sig");
+				signed = Pki.Bytes("remote.sig");
+			};
+			sig.Handler = h;
+			doc.CloseDocument(true);
+			File.WriteAllBytes(Pki.FileName("pades-remote.pdf"), stream.ToArray());
+			Assert.Contains("Signature is Valid", PdfSigning.Run(Pki.Dir, "pdfsig", "pades-remote.pdf", false));
+
+			// two steps: the pre-signature and the DC request for its hash are made (InitiateAsyncSign
+			// has no check); completing reopens the pre-signature through the PKCS#7 loading check
+			stream = PdfSamples.Writable(PdfSamples.OnePage());
+			doc = PdfSigning.Open(stream);
+			sig = doc.get_Signatures(doc.AddSignature());
+			h = NewHandler();
+			h.AutoCollectRevocationInfo = false;
+			h.SignatureSizeEstimationStrategy = TSBPAdESSignatureSizeEstimationStrategy.psesSimple;
+			sig.Handler = h;
+			doc.FAsyncMode = true;
+			doc.FAsyncSignMethod = SBDC.TSBDCAsyncSignMethod.asmPKCS1;
+			doc.CloseDocument(true);
+			Assert.True(doc.FAsyncState.SubtypePresent("pkcs1sig"));
+			Assert.Throws<SBUtils.EElLicenseError>(() => h.CompleteAsyncSign(h.CMS.SaveToBuffer(), doc.FAsyncState));
+		}
 	}
 }
