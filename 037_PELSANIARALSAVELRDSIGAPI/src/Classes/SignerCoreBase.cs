@@ -24,6 +24,21 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
 		private readonly bool ownsStreams;
 
 		public ContentType ContentType { get; protected set; }
+		private SignaturesInfo signatures;
+		/// <summary>Podpisy, które treść do podpisania już ma (czytane raz, strumień wraca na swoje miejsce).</summary>
+		public SignaturesInfo Signatures
+		{
+			get
+			{
+				if (signatures == null)
+				{
+					long position = streamToSign.Position;
+					signatures = new SignaturesReader(streamToSign, ContentType).Signatures;
+					streamToSign.Position = position;
+				}
+				return signatures;
+			}
+		}
 
 		protected SignerCoreBase(Parameters parameters, Stream streamToSign, Stream streamSigned, string attachmentFileName, ContentType contentType = ContentType.Nieznany)
 		{

@@ -68,22 +68,22 @@ internal class CertificateInfo : API.Classes.CertificateInfo
 	}
 
 	/// <summary>
-	/// Checks run from most to least serious: missing TrustedList first, then Untrusted, then
-	/// WrongTime, so only the first matching state decides the icon.
+	/// Checks run from most to least serious: not ForSigning first, then ExpireSoon, then
+	/// Expired (037's flags), so only the first matching state decides the icon.
 	/// </summary>
 	private Image GetStatusIcon()
 	{
 		try
 		{
-			if (!base.Flags.HasFlag(CertificateFlags.TrustedList))
+			if (!base.Flags.HasFlag(CertificateFlags.ForSigning))
 			{
 				return Resources.certificate_business_remove;
 			}
-			if (base.Flags.HasFlag(CertificateFlags.Untrusted))
+			if (base.Flags.HasFlag(CertificateFlags.ExpireSoon))
 			{
 				return Resources.certificate_business_warning;
 			}
-			if (base.Flags.HasFlag(CertificateFlags.WrongTime))
+			if (base.Flags.HasFlag(CertificateFlags.Expired))
 			{
 				return Resources.certificate_business_time;
 			}
@@ -105,7 +105,7 @@ internal class CertificateInfo : API.Classes.CertificateInfo
 	}
 
 	/// <summary>
-	/// Sort key for ascending string order: trusted-list certificates ("A") before others ("B"),
+	/// Sort key for ascending string order: signing certificates ("A") before others ("B"),
 	/// then higher rank first because uint.MaxValue - Rank shrinks as Rank grows (rank 5 gives
 	/// FFFFFFFA, rank 0 gives FFFFFFFF), then holder name, then later expiry first. The hex parts
 	/// are not zero-padded, so string order matches numeric order only when they have the same
@@ -113,6 +113,6 @@ internal class CertificateInfo : API.Classes.CertificateInfo
 	/// </summary>
 	private string GetOrder()
 	{
-		return (base.Flags.HasFlag(CertificateFlags.TrustedList) ? "A" : "B") + (uint.MaxValue - Rank).ToString("X") + base.ForWho.ToUpper() + (long.MaxValue - base.ValidTo.ToBinary()).ToString("X");
+		return (base.Flags.HasFlag(CertificateFlags.ForSigning) ? "A" : "B") + (uint.MaxValue - Rank).ToString("X") + base.ForWho.ToUpper() + (long.MaxValue - base.ValidTo.ToBinary()).ToString("X");
 	}
 }

@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Windows.Forms;
+using PELSANIA.RALSAVEL.RD.SIG.API.Enumerators;
+using PELSANIA.RALSAVEL.RD.SIG.API.Schemes;
+using Security.Tests.Pdf;
+using Xunit;
+
+namespace Security.Tests.SigUi
+{
+	/// <summary>
+	/// Part 038 under Xvfb: the qualified-signature dialog (J038.2) over a document that already has
+	/// a signature, and the list of that document's signatures (J038.5).
+	/// </summary>
+	public class SignerFormTests
+	{
+		/// <summary>An XML document with one XAdES signature by "Jan Kowalski".</summary>
+		static byte[] SignedXml()
+		{
+			string d = Path.Combine(Path.GetTempPath(), "sigui-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(d);
+			PdfSigning.Run(d, "openssl", "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 30 -sha256 -subj \"/CN=Jan Kowalski/serialNumber=PNOPL-44051401359\"");
+			string cert = Convert.ToBase64String(new X509Certificate2(Path.Combine(d, "c.pem")).RawData);
+			return Encoding.UTF8.GetBytes("<Deklaracja xmlns=\"urn:example:tax\"><Pozycja>1</Pozycja>" +
+				"<ds:Signature xmlns:ds=\"http://www.w3.org/2000/09/xmldsig#\" Id=\"S1\"><ds:SignedInfo/><ds:SignatureValue>AA==</ds:SignatureValue>" +
+				"<ds:KeyInfo><ds:X509Data><ds:X509Certificate>" + cert + "</ds:X509Certificate></ds:X509Data></ds:KeyInfo>" +
+				"<ds:Object><xades:QualifyingProperties xmlns:xades=\"http://uri.etsi.org/01903/v1.3.2#\" Target=\"#S1\"><xades:SignedProperties>" +
+				"<xades:SignedSignatureProperties><xades:SigningTime>2026-03-01T10:15:00Z</xades:SigningTime></xades:SignedSignatureProperties>" +
+				"</xades:SignedProperties></xades:QualifyingProperties></ds:Object></ds:Signature></Deklaracja>");
+		}
+
+		static T Find<T>(Form Form, string Name) where T : Control
+		{
+			return (T)Form.Controls.Find(Name, true).Single();
+		}
+
+		[Fact]
+		public void QualifiedSignerDialogShowsTheDocumentsSignaturesAndStaysOpenWithoutACertificate()
+		{
+			var parameters = new Parameters();
+			var output = new MemoryStream();
+			using (var form = new PELSANIA.RALSAVEL.RD.SIG.UI.QualifiedSignature.Forms.SignerForm(null, parameters, new MemoryStream(SignedXml()), output, "a.xml"))
+			{
+				form.Show();
+				Application.DoEvents();
+				var existing = Find<Button>(form, "buttonSignatures");
+				Assert.Equal("Istniejące podpisy (1)", existing.Text);
+				Assert.True(existing.Enabled);
+				// no certificate chosen (or an unknown one asked for): nothing is signed, the dialog stays
+				form.AutoSelectCertificate("00");
+				form.panelButtons.Controls.OfType<Button>().Single(b => b.Text == "Podpisz").PerformClick();
+				Assert.Equal(DialogResult.None, form.DialogResult);
+				Assert.False(form.SignSuccess);
+				Assert.Equal(0, output.Length);
+
+				// the list of its signatures
+				using (var list = new PELSANIA.RALSAVEL.RD.SIG.UI.Forms.SignaturesListForm(form.signerCore.Signatures))
+				{
+					list.Show();
+					Application.DoEvents();
+					var grid = list.Controls.OfType<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())).OfType<DataGridView>().Single();
+					Assert.Equal(1, grid.Rows.Count);
+					Assert.Contains(grid.Rows[0].Cells.Cast<DataGridViewCell>(), c => "Jan Kowalski".Equals(c.Value));
+				}
+			}
+		}
+	}
+}
