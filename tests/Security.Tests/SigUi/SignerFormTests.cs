@@ -67,5 +67,29 @@ namespace Security.Tests.SigUi
 				}
 			}
 		}
+	
+		[Fact]
+		public void AuthorizingDataDialogAppendsTheEnteredData()
+		{
+			var output = new MemoryStream();
+			var input = new MemoryStream(Encoding.UTF8.GetBytes("<Deklaracja xmlns=\"urn:example:tax\"><Pozycja>1</Pozycja></Deklaracja>"));
+			using (var form = new PELSANIA.RALSAVEL.RD.SIG.UI.AuthorizingData.Forms.SignerForm(null, new Parameters(), input, output, "PIT-11.xml"))
+			{
+				form.Show();
+				Application.DoEvents();
+				var record = form.DataRecord;
+				record.Identyfikator = "44051401359";
+				record.PierwszeImie = "Jan";
+				record.Nazwisko = "Kowalski";
+				record.DataUrodzenia = new DateTime(1944, 5, 14);
+				record.Kwota = 1234.56m;
+				form.buttonSign.PerformClick();
+				Assert.True(form.SignSuccess);
+				Assert.Equal(DialogResult.OK, form.DialogResult);
+			}
+			string signed = Encoding.UTF8.GetString(output.ToArray());
+			Assert.Contains("<Pozycja>1</Pozycja>", signed);
+			Assert.Contains("1234.56", signed);
+		}
 	}
 }
