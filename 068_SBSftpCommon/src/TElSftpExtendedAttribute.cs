@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace SBSftpCommon
@@ -356,18 +357,31 @@ namespace SBSftpCommon
 	/// </summary>
 	public class TElSftpCheckFileReply : TElSftpExtendedReply
 	{
-		public override void SaveToBuffer() => FExtData = (HashAlgorithm ?? "").Length == 0 ? SBUtils.__Global.EmptyArray()
-			: SBUtils.__Global.SBConcatArrays(Str(SBUtils.__Global.BytesOfString(HashAlgorithm)), Hashes ?? SBUtils.__Global.EmptyArray());
+		/// <summary>The check-file names of the hash algorithms (SB_ALGORITHM_DGST_*) and their digest sizes.</summary>
+		static readonly int[] Algorithms = { 28930, 28929, 28935, 28932, 28933, 28934 };
+		static readonly string[] Names = { "md5", "sha1", "sha224", "sha256", "sha384", "sha512" };
+		static readonly int[] Sizes = { 16, 20, 28, 32, 48, 64 };
+
+		public override void SaveToBuffer()
+		{
+			int i = Array.IndexOf(Algorithms, HashAlgorithm);
+			FExtData = i < 0 ? SBUtils.__Global.EmptyArray()
+				: SBUtils.__Global.SBConcatArrays(Str(SBUtils.__Global.BytesOfString(Names[i])), SBUtils.__Global.SBConcatMultipleArrays(Hashes.ToArray()));
+		}
 
 		protected override void Parse()
 		{
 			int i = 0;
-			HashAlgorithm = SBUtils.__Global.StringOfBytes(NextBuffer(ref i));
-			Hashes = SBUtils.__Global.CloneArray(FExtData, i, FExtData.Length - i);
+			int a = Array.IndexOf(Names, SBUtils.__Global.StringOfBytes(NextBuffer(ref i)));
+			HashAlgorithm = a < 0 ? 0 : Algorithms[a];
+			Hashes.Clear();
+			for (; a >= 0 && i + Sizes[a] <= FExtData.Length; i += Sizes[a])
+				Hashes.Add(SBUtils.__Global.CloneArray(FExtData, i, Sizes[a]));
 		}
 
-		public string HashAlgorithm { get; set; } = "";
-		public byte[] Hashes { get; set; }
+		public int HashAlgorithm { get; set; }
+		/// <summary>One digest per block, in order.</summary>
+		public System.Collections.Generic.List<byte[]> Hashes { get; } = new System.Collections.Generic.List<byte[]>();
 	}
 
 	/// <summary>

@@ -64,6 +64,12 @@ namespace SBSftpHandler
 
         protected override void Initialize()
 		{
+			// The base constructor runs this before the server given to the constructor is stored.
+			if (FServer == null)
+			{
+				FServer = GGivenServer;
+				GGivenServer = null;
+			}
 			// With no server assigned, one is created here and marked owned, so NFinalize will
 			// free it.
 			if (FServer == null)
@@ -102,6 +108,16 @@ namespace SBSftpHandler
 			}
 		}
 
+		[ThreadStatic]
+		static TElSFTPServer GGivenServer;
+
+		/// <summary>Keeps the server given to a constructor for Initialize, which the base constructor calls.</summary>
+		static bool Given(TElSFTPServer AServer, bool Delayed)
+		{
+			GGivenServer = AServer;
+			return Delayed;
+		}
+
 		protected void SetServer(TElSFTPServer Value)
 		{
 			if (FServer != Value)
@@ -134,7 +150,7 @@ namespace SBSftpHandler
         public TElSFTPSSHSubsystemHandler(TElSSHTunnelConnection Connection, bool Delayed, 
 			TElSFTPServer AServer)
 			 : 
-			base(Connection, Delayed)
+			base(Connection, Given(AServer, Delayed))
         {
 			// A null server is ignored here, leaving creation to Initialize.
 			if (AServer != null)

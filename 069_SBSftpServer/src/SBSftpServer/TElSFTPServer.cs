@@ -3219,13 +3219,19 @@ namespace SBSftpServer {
 			}
 		}
 
-		public void Open()
+		public virtual void Open()
 		{
 			SBUtils.__Global.CheckLicenseKey(3);
 			if (!SBUtils.__Global.SwSPackageIncluded(16))
 			{
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
+			InternalOpen();
+		}
+
+		/// <summary>Open past its licence check.</summary>
+		protected internal void InternalOpen()
+		{
 			SBRandom.__Global.SBRndSeed(SBUtils.__Global.EmptyArray());
 			FSharedResource.WaitToWrite();
 			try

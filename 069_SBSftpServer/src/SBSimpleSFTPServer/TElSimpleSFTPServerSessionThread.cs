@@ -1113,7 +1113,7 @@ namespace SBSimpleSFTPServer
 		{
             string result;
 
-            ushort Y = 0, M = 0, DD = 0, HH = 0, MM = 0, SS = 0, MS = 0;
+            int Y = 0, M = 0, DD = 0, HH = 0, MM = 0, SS = 0, MS = 0;
             try
             {
                 SBStrUtils.__Global.DecodeDateTime(D, ref Y, ref M, ref DD, ref HH, ref MM, ref SS, ref MS);
