@@ -15,6 +15,17 @@ namespace SBSSLServer
 		/// Sets the protocol versions of a predefined configuration: TLS 1.0-1.2 by default and
 		/// comprehensive, TLS 1.2 alone highly secure, SSL 3.0 added for old peers.
 		/// </summary>
+		/// <summary>The template's settings, its certificates among them (servers made per connection from one template).</summary>
+		public override void AssignFromTemplate(SBSSLCommon.TElSSLClass Template)
+		{
+			base.AssignFromTemplate(Template);
+			if (Template is TElSSLServer Server)
+			{
+				FCertStorage = Server.FCertStorage;
+				FClientCertStorage = Server.FClientCertStorage;
+			}
+		}
+
 		public void Configure(TSBServerSSLPredefinedConfiguration Configuration)
 		{
 			switch (Configuration)

@@ -90,6 +90,28 @@ namespace Security.Tests.Ftp
 			}
 		}
 
+		/// J049.1: explicit FTPS (AUTH TLS, protected data channel) through the TLS server engine, curl the client.
+		[Fact]
+		public void ServesOverTls()
+		{
+			string Root = Sshd.Temp("ftps-tls");
+			File.WriteAllText(Root + "/a.txt", "over tls\n");
+			var S = new OpenedServer { Host = "127.0.0.1", Port = Sshd.FreePort(), RootDirectory = Root, SessionTimeout = 10000 };
+			S.CertStorage = Tls.TlsPeers.ServerCertificate(Root, "rsa");
+			S.Users.AddFTPSUser("bob", "pw");
+			S.Begin();
+			try
+			{
+				Sshd.WaitForPort(S.Port);
+				Assert.Equal("over tls\n", Curl("-s -m 8 --ssl-reqd -k ftp://bob:pw@127.0.0.1:" + S.Port + "/a.txt"));
+			}
+			finally
+			{
+				S.Stop();
+				Directory.Delete(Root, true);
+			}
+		}
+
 		static string Curl(string Args)
 		{
 			var P = Process.Start(new ProcessStartInfo("curl", Args) { UseShellExecute = false, RedirectStandardOutput = true });
