@@ -81,6 +81,24 @@ namespace SBHTTPSClient
 		/// </summary>
 		int AdapterRequest(string Method, string URL, Stream Body, long Size)
 		{
+			// only the last document reaches OutputStream; the pages of the exchange before it don't
+			Stream Output = FOutputStream;
+			FOutputStream = null;
+			try
+			{
+				int Code = AdapterExchanges(Method, URL, Body, Size);
+				if (Output != null)
+					FResponseBody.WriteTo(Output);
+				return Code;
+			}
+			finally
+			{
+				FOutputStream = Output;
+			}
+		}
+
+		int AdapterExchanges(string Method, string URL, Stream Body, long Size)
+		{
 			long BodyStart = Body != null && Body.CanSeek ? Body.Position : 0;
 			string CurrentURL = URL, CurrentMethod = Method, OldType = FRequestParameters.ContentType;
 			try

@@ -389,6 +389,8 @@ namespace SBXMLSAMLBind
 				if (Result != TSBSAMLDataType.sdtNone)
 				{
 					TElSAMLPOSTBinding Binding = new TElSAMLPOSTBinding();
+					// the mode whose Load parses an HTML form (the default one parses a posted body)
+					Binding.Mode = TSBSAMLPOSTBindingMode.spmServer;
 
 					try
 					{
