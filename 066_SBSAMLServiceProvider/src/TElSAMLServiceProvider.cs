@@ -1404,7 +1404,12 @@ namespace SBSAMLServiceProvider
 			SBUtils.__Global.CheckLicenseKey(1);
 			if (!SBUtils.__Global.SwSPackageIncluded(25))
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
-			
+			ProcessHeadersLicensed(RequestInfo, ref Accepted);
+		}
+
+		/// <summary>What ProcessHeaders does once the licence is checked.</summary>
+		protected internal void ProcessHeadersLicensed(TElHTTPServerRequestParams RequestInfo, ref Boolean Accepted)
+		{
 			if (FSessionMgr == null)
 				throw new EElSAMLSPError("SessionManager property is not assigned");
 
