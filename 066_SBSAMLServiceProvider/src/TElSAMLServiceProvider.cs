@@ -1387,7 +1387,9 @@ namespace SBSAMLServiceProvider
 		
 		protected internal void DoRequestBodyReceived(System.Object Sender, TElHTTPServerRequestParams RequestInfo)
 		{
-			
+			// a request without a body was answered in ProcessHeaders already
+			if (FCurrentRequest == null || FCurrentRequest.ContentLength <= 0)
+				return;
 			FData.Position = 0;
 			ProcessRequest();
 			

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Text;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -36,40 +38,96 @@ namespace Security.Tests.Saml
 			return t;
 		}
 
-		// J066.1: a request for a protected resource without a session is sent on to the IdP's
-		// single sign-on service with an AuthnRequest in the Redirect binding, naming the SP's ACS
-		[Fact]
-		public void ProtectedResourceRedirectsToTheIdPWithAnAuthnRequest()
+		static TElSAMLServiceProvider NewSP(string Root, string IdP, SBXMLSAMLCommon.TElMemorySessionManager Sessions)
 		{
-			int port = Loopback.FreePort();
-			string root = "http://127.0.0.1:" + port;
 			var sp = new TElSAMLServiceProvider();
-			sp.URL = root;
-			sp.SessionManager = new SBXMLSAMLCommon.TElMemorySessionManager();
+			sp.URL = Root;
+			sp.SessionManager = Sessions;
 			sp.ProtectedResources.Add("/private/report.txt");
-			sp.AddIDPSingleSignOnService(new TElSAMLEndpoint { Binding = 8, Location = "http://127.0.0.1:1/idp/sso" });
+			sp.AddIDPSingleSignOnService(new TElSAMLEndpoint { Binding = 8, Location = IdP });
+			sp.OnResourceOpen += (object o, string url, ref object handle) => handle = new System.IO.MemoryStream(Encoding.ASCII.GetBytes("report for " + url));
+			sp.OnResourceRead += (object o, object handle, ref byte[] buf, ref int size) => size = ((System.IO.Stream)handle).Read(buf, 0, size);
+			sp.OnResourceClose += (o, handle) => ((System.IO.Stream)handle).Dispose();
+			return sp;
+		}
+
+		/// The IdP's answer to an AuthnRequest in the Redirect binding: a Response with an assertion
+		/// about alice, posted to the request's ACS.
+		static string IdPAnswer(string RequestURL)
+		{
+			var binding = new TElSAMLRedirectBinding();
+			var request = new SBXMLSAMLProtocol.TElSAMLAuthnRequestElement();
+			var doc = new SBXMLCore.TElXMLDOMDocument();
+			doc.LoadFromStream(new System.IO.MemoryStream(Encoding.UTF8.GetBytes(binding.LoadRequest(RequestURL))));
+			request.LoadFromXML(doc.DocumentElement);
+			var resp = new SBXMLSAMLProtocol.TElSAMLResponseElement { ID = "_resp1", Version = "2.0", IssueInstant = DateTime.UtcNow, InResponseTo = request.ID, Destination = request.AssertionConsumerServiceURL };
+			resp.Status = new SBXMLSAMLProtocol.TElSAMLStatusElement();
+			resp.Status.StatusCode = new SBXMLSAMLProtocol.TElSAMLStatusCodeElement { Value = "urn:oasis:names:tc:SAML:2.0:status:Success" };
+			var assertion = new SBXMLSAMLCore.TElSAMLAssertionElement { ID = "_a1", Version = "2.0", IssueInstant = DateTime.UtcNow };
+			assertion.Issuer = new SBXMLSAMLCore.TElSAMLIssuerElement { Value = "http://idp.test" };
+			assertion.Subject = new SBXMLSAMLCore.TElSAMLSubjectElement { ID = new SBXMLSAMLCore.TElSAMLNameIDElement { Value = "alice" } };
+			resp.AddAssertion(assertion);
+			var outDoc = new SBXMLCore.TElXMLDOMDocument();
+			outDoc.AppendChild(resp.SaveToXML(outDoc, null));
+			return new TElSAMLPOSTBinding { URL = request.AssertionConsumerServiceURL, RelayState = binding.RelayState }.SaveResponse(outDoc);
+		}
+
+		// J066.1/J064.5: a browser-like client (the HTTPS client with a SAML adapter) asks the SP for
+		// a protected resource; the SP redirects it to the IdP with an AuthnRequest, the IdP's
+		// Response is posted to the SP's ACS, and the SP accepts it and supplies the resource
+		[Fact]
+		public void ServiceProviderSignsOnThroughTheIdPAndSuppliesTheResource()
+		{
+			int port = Loopback.FreePort(), idpPort = Loopback.FreePort();
+			string root = "http://127.0.0.1:" + port, idp = "http://127.0.0.1:" + idpPort + "/idp/sso";
+			var sessions = new SBXMLSAMLCommon.TElMemorySessionManager();
 			var listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
+			var idpListener = Loopback.Serve(idpPort, ctx =>
+			{
+				byte[] b = Encoding.UTF8.GetBytes(IdPAnswer(ctx.Request.Url.AbsoluteUri));
+				ctx.Response.ContentType = "text/html";
+				ctx.Response.ContentLength64 = b.Length;
+				ctx.Response.OutputStream.Write(b, 0, b.Length);
+				ctx.Response.Close();
+			});
 			try
 			{
-				Thread server = Serve(listener, sp);
-				var client = new TElHTTPSClient();
-				client.SocketTimeout = 5000;
-				string target = null;
-				client.OnRedirection += (object s, string old, ref string url, ref bool allow) => { target = url; allow = false; };
-				Assert.Equal(302, client.Get(root + "/private/report.txt"));
+				var servers = new List<Thread>();
+				for (int i = 0; i < 3; i++)
+					servers.Add(Serve(listener, NewSP(root, idp, sessions)));
+				var adapter = new SBXMLSAMLCommon.TElSAMLAdapter();
+				adapter.SAMLSettings.Enabled = true;
+				var client = new TElHTTPSClient { SAMLAdapter = adapter, SocketTimeout = 5000 };
+				// the browser's cookie jar
+				var cookies = new Dictionary<string, string>();
+				client.OnRedirection += (object s, string old, ref string url, ref bool allow) =>
+				{
+					for (int i = 0; i < client.ResponseHeaders.Count; i++)
+					{
+						string h = client.ResponseHeaders.get_Strings(i);
+						if (h.StartsWith("Set-Cookie:", StringComparison.OrdinalIgnoreCase))
+						{
+							string c = h.Substring(11).Split(';')[0].Trim();
+							cookies[c.Substring(0, c.IndexOf('='))] = c;
+						}
+					}
+					client.RequestHeaders.Clear();
+					if (cookies.Count > 0)
+						client.RequestHeaders.Add("Cookie: " + string.Join("; ", cookies.Values));
+				};
+				var output = new System.IO.MemoryStream();
+				client.OutputStream = output;
+				Assert.Equal(200, client.Get(root + "/private/report.txt"));
+				Assert.Equal("report for /private/report.txt", Encoding.ASCII.GetString(output.ToArray()));
+				Assert.True(cookies.ContainsKey("SBBSESSION"));
+				Assert.Equal(1, adapter.SAMLSettings.State);
 				client.Close(true);
-				Assert.True(server.Join(10000));
-				Assert.StartsWith("http://127.0.0.1:1/idp/sso?SAMLRequest=", target);
-				var binding = new TElSAMLRedirectBinding();
-				string xml = binding.LoadRequest(target);
-				Assert.Contains("AuthnRequest", xml);
-				Assert.Contains("AssertionConsumerServiceURL=\"" + root + "/sp/AssertionConsumerService\"", xml);
-				Assert.Equal(root + "/private/report.txt", binding.RelayState);
 			}
 			finally
 			{
 				listener.Stop();
+				idpListener.Close();
 			}
 		}
 	}
