@@ -123,6 +123,9 @@ namespace Security.Tests.Saml
 				Assert.True(cookies.ContainsKey("SBBSESSION"));
 				Assert.Equal(1, adapter.SAMLSettings.State);
 				client.Close(true);
+				// the SP's request handling starts behind the licence check
+				bool accepted = false;
+				Assert.Throws<SBUtils.EElLicenseError>(() => NewSP(root, idp, sessions).ProcessHeaders(new TElHTTPServerRequestParams(), ref accepted));
 			}
 			finally
 			{
