@@ -10,17 +10,9 @@ using System;
 using System.Runtime.InteropServices;
 using SBDataStorage;
 using SBStringList;
-using SBByteArrayStorage;
 using SBWinCrypt;
-using SBHTTPCommon;
 using SBHTTPSClient;
 using System.IO;
-using SBHTTPUrlProcessor;
-using SBSimpleXMLParser;
-using SBXMLTypes;
-using SBXMLWriter;
-using SBMultipartParser;
-using SBMultipartWriter;
 namespace SBWinAzureDataStorage
 {
 	#region TElWinAzureDataStorage

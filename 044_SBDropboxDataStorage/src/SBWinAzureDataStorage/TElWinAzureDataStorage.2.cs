@@ -112,15 +112,15 @@ namespace SBWinAzureDataStorage {
 							}
 							CustomHeaders.Add("x-ms-range:" + Op);
 						}
-						if (ReadParams != null && ReadParams.Condition == SBWinAzureDataStorage.TSBWinAzureObjectCondition.ifModifiedSince) {
+						if (ReadParams != null && ReadParams.Condition == TSBWinAzureObjectAccessCondition.msoaIfModifiedSince) {
 							Op = SBXMLUtils.__Global.DateTimeToXMLString(ReadParams.DateTime);
 							CustomHeaders.Add("If-Modified-Since: " + Op);
-						} else if (ReadParams != null && ReadParams.Condition == SBWinAzureDataStorage.TSBWinAzureObjectCondition.ifUnmodifiedSince) {
+						} else if (ReadParams != null && ReadParams.Condition == TSBWinAzureObjectAccessCondition.msoaIfUnmodifiedSince) {
 							Op = SBXMLUtils.__Global.DateTimeToXMLString(ReadParams.DateTime);
 							CustomHeaders.Add("If-Unmodified-Since: " + Op);
-						} else if (ReadParams != null && ReadParams.Condition == SBWinAzureDataStorage.TSBWinAzureObjectCondition.ifMatch) {
+						} else if (ReadParams != null && ReadParams.Condition == TSBWinAzureObjectAccessCondition.msoaIfMatch) {
 							CustomHeaders.Add("If-Match: " + ReadParams.ETag);
-						} else if (ReadParams != null && ReadParams.Condition == SBWinAzureDataStorage.TSBWinAzureObjectCondition.ifNoneMatch) {
+						} else if (ReadParams != null && ReadParams.Condition == TSBWinAzureObjectAccessCondition.msoaIfNoneMatch) {
 							CustomHeaders.Add("If-None-Match: " + ReadParams.ETag);
 						}
 						
@@ -380,28 +380,28 @@ namespace SBWinAzureDataStorage {
 				// Source conditions use the x-ms-source-* headers. DestCondition uses the plain
 				// If-* headers, which apply to the destination object being written.
 				if (CopyParams != null) {
-					if (((TElWinAzureObjectCopyParams)Data).Condition == SBWinAzureDataStorage.TSBWinAzureObjectCondition.ifModifiedSince) {
+					if (((TElWinAzureObjectCopyParams)Data).Condition == TSBWinAzureObjectAccessCondition.msoaIfModifiedSince) {
 						H = SBXMLUtils.__Global.DateTimeToXMLString(((TElWinAzureObjectCopyParams)Data).DateTime);
 						CustomHeaders.Add("x-ms-source-if-modified-since: " + H);
-					} else if (((TElWinAzureObjectCopyParams)Data).Condition == SBWinAzureDataStorage.TSBWinAzureObjectCondition.ifUnmodifiedSince) {
+					} else if (((TElWinAzureObjectCopyParams)Data).Condition == TSBWinAzureObjectAccessCondition.msoaIfUnmodifiedSince) {
 						H = SBXMLUtils.__Global.DateTimeToXMLString(((TElWinAzureObjectCopyParams)Data).DateTime);
 						CustomHeaders.Add("x-ms-source-if-unmodified-since: " + H);
-					} else if (((TElWinAzureObjectCopyParams)Data).Condition == SBWinAzureDataStorage.TSBWinAzureObjectCondition.ifMatch) {
+					} else if (((TElWinAzureObjectCopyParams)Data).Condition == TSBWinAzureObjectAccessCondition.msoaIfMatch) {
 						CustomHeaders.Add("x-ms-source-if-match: " + ((TElWinAzureObjectCopyParams)Data).ETag);
-					} else if (((TElWinAzureObjectCopyParams)Data).Condition == SBWinAzureDataStorage.TSBWinAzureObjectCondition.ifNoneMatch) {
+					} else if (((TElWinAzureObjectCopyParams)Data).Condition == TSBWinAzureObjectAccessCondition.msoaIfNoneMatch) {
 						CustomHeaders.Add("x-ms-source-if-none-match: " + ((TElWinAzureObjectCopyParams)Data).ETag);
 					}
 					
 					
-					if (((TElWinAzureObjectCopyParams)Data).DestCondition == SBWinAzureDataStorage.TSBWinAzureObjectCondition.ifModifiedSince) {
+					if (((TElWinAzureObjectCopyParams)Data).DestCondition == TSBWinAzureObjectAccessCondition.msoaIfModifiedSince) {
 						H = SBXMLUtils.__Global.DateTimeToXMLString(((TElWinAzureObjectCopyParams)Data).DestDateTime);
 						CustomHeaders.Add("If-Modified-Since: " + H);
-					} else if (((TElWinAzureObjectCopyParams)Data).DestCondition == SBWinAzureDataStorage.TSBWinAzureObjectCondition.ifUnmodifiedSince) {
+					} else if (((TElWinAzureObjectCopyParams)Data).DestCondition == TSBWinAzureObjectAccessCondition.msoaIfUnmodifiedSince) {
 						H = SBXMLUtils.__Global.DateTimeToXMLString(((TElWinAzureObjectCopyParams)Data).DestDateTime);
 						CustomHeaders.Add("If-Unmodified-Since: " + H);
-					} else if (((TElWinAzureObjectCopyParams)Data).DestCondition == SBWinAzureDataStorage.TSBWinAzureObjectCondition.ifMatch) {
+					} else if (((TElWinAzureObjectCopyParams)Data).DestCondition == TSBWinAzureObjectAccessCondition.msoaIfMatch) {
 						CustomHeaders.Add("If-Match: " + ((TElWinAzureObjectCopyParams)Data).DestETag);
-					} else if (((TElWinAzureObjectCopyParams)Data).DestCondition == SBWinAzureDataStorage.TSBWinAzureObjectCondition.ifNoneMatch) {
+					} else if (((TElWinAzureObjectCopyParams)Data).DestCondition == TSBWinAzureObjectAccessCondition.msoaIfNoneMatch) {
 						CustomHeaders.Add("If-None-Match: " + ((TElWinAzureObjectCopyParams)Data).DestETag);
 					}
 					

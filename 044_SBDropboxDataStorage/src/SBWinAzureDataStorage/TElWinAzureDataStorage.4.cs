@@ -4,14 +4,8 @@ using System.IO;
 using SBDataStorage;
 using SBStringList;
 #if !SB_NO_HTTP
-using SBHTTPUtils;
 #endif
 
-using SBS3DataStorage;
-using SBWebUtils;
-using SBHTTPSecurity;
-using SBWebDataStorage;
-using SBSimpleSSLClient;
 using SBPKCS11;
 using SBUtils;
 

@@ -2,18 +2,15 @@ using System;
 using System.IO;
 
 using SBDataStorage;
-using SBRASN1;
 using SBSimpleSSL;
 using SBConstants;
 using SBUtils;
-using SBWinAzureCommon;
 using SBCustomCertStorage;
 using SBHashFunction;
 using SBHMAC;
 using SBHTTPSClient;
 using SBHTTPSCommon;
 using SBHTTPSConstants;
-using SBHTTPClient;
 using SBEncoding;
 using SBPEM;
 using SBStringList;
@@ -22,7 +19,6 @@ using SBX509;
 using SBXMLParser;
 using SBXMLUtils;
 using SBXMLCore;
-using SBXMLConstants;
 
 namespace SBWinAzureDataStorage {
 [System.ComponentModel.ToolboxItem(true)]

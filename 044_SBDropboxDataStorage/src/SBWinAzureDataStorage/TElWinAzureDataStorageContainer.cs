@@ -7,15 +7,8 @@ using SBDataStorage;
 using SBHMAC;
 using SBWinAzureDataStorage;
 using SBStringList;
-using SBHTTP;
-using SBHTTPUtils;
-using SBHTTPConnectionClient;
-using SBHTTPClient;
-using SBHTTPConstants;
-using SBCloud;
 using SBXMLDefs;
 using SBXMLParser;
-using SBXMLWriter;
 using SBASN1Tree;
 using SBX509;
 

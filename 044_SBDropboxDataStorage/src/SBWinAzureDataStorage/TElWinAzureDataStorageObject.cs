@@ -74,7 +74,7 @@ namespace SBWinAzureDataStorage
 		/// FDisposed guards against freeing twice. Base.Dispose runs in the finally block, so it
 		/// still runs if freeing a list throws.
 		/// </summary>
-		protected internal override void Dispose(bool Disposing)
+		protected override void Dispose(bool Disposing)
 		{
 			if (!FDisposed)
 				try

@@ -2,19 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using SBUtils;
-using SBClient;
 using SBTypes;
 using SBXMLCore;
 using SBConstants;
 using System.Collections;
 using SBX509;
 using SBStringList;
-using SBCRLCommon;
 using SBDataStorageUtils;
 using SBEncoding;
 using SBStrUtils;
 using SBCryptoProv;
-using SBBlobReaderWriter;
 
 namespace SBWinAzureDataStorage
 {
@@ -39,7 +36,7 @@ namespace SBWinAzureDataStorage
         /// Frees only the two lists this object created. The caller's lists were copied, never
         /// taken over.
         /// </summary>
-        protected internal override void Dispose(bool Disposing)
+        protected override void Dispose(bool Disposing)
         {
             if (!FDisposed)
             {
@@ -135,7 +132,7 @@ namespace SBWinAzureDataStorage
             }
         }
 
-        protected internal override void Dispose(bool Disposing)
+        protected override void Dispose(bool Disposing)
         {
             base.Dispose(Disposing);
         }
