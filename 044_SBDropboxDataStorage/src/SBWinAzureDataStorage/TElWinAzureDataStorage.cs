@@ -65,6 +65,9 @@ public partial class TElWinAzureDataStorage : TElCustomDataStorage
 
 	protected internal bool FDisposed;
 
+	/// <summary>Host and port of the local emulator that dev mode talks to.</summary>
+	protected internal string FDevModeHost = "127.0.0.1:10000";
+
 	protected internal string GetHTTPPrefix()
 	{
 		string result;
@@ -95,7 +98,7 @@ public partial class TElWinAzureDataStorage : TElCustomDataStorage
 			{
 				// Dev mode targets the local emulator. The "/devstoreaccount1" path is added even
 				// without a host, so signed resource strings include it too.
-				tmpStr = "127.0.0.1:10000";
+				tmpStr = FDevModeHost;
 			}
 			else
 			{
@@ -325,6 +328,13 @@ public partial class TElWinAzureDataStorage : TElCustomDataStorage
 		{
 			throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 		}
+		IntPrepareHTTPRequest(Verb, AccName, Container, BlobName, QueryParams, ContentType, ContentMD5, ContentLength, Headers, SharedAccessSignature, Version, OutputStream);
+	}
+
+	/// <summary>What PrepareHTTPRequest does once the licence check has passed.</summary>
+	protected internal void IntPrepareHTTPRequest(string Verb, string AccName, string Container, string BlobName, TElStringList QueryParams, string ContentType, string ContentMD5, long ContentLength, TElStringList Headers, string SharedAccessSignature, string Version, Stream OutputStream)
+	{
+		TElWinAzureDataStorage self = this;
 		if (FHTTPClient == null)
 		{
 			throw new EElWinAzureDataStorageError(129039, "HTTP client not found");
@@ -526,6 +536,7 @@ public partial class TElWinAzureDataStorage : TElCustomDataStorage
 		{
 			throw new EElWinAzureDataStorageError(129040, "Invalid container name");
 		}
+		char[] ai = "abcdefghijklmnopqrstuvwxyz0123456789".ToCharArray(), aj = new char[] { '-' };
 		// The first character must be in ai, the last must not be in aj, and every other character
 		// must be in ai or aj.
 		if (!self.CharInSet(Name[0], ai))
@@ -814,6 +825,384 @@ public partial class TElWinAzureDataStorage : TElCustomDataStorage
 	protected internal override void DSRawWriteBlock(Stream Stream, long Count, long Offset, byte[] SecMetadata, bool OverwriteMetadata, ref long Written, TElCustomDataStorageObject Obj, object Data, TSBDataStorageProgressFunc ProgressFunc)
 	{
 		throw new EElWinAzureDataStorageError(129026, "Unsupported operation");
+	}
+
+	/// <summary>
+	/// Uploads the whole object as one block blob: content properties from the write params, the
+	/// custom metadata and (outside embedded mode) the security metadata as x-ms-meta- headers.
+	/// </summary>
+	protected internal override void DSRawWriteObject(Stream Stream, long Count, byte[] SecMetadata, TElCustomDataStorageObject Obj, object Data, TSBDataStorageProgressFunc ProgressFunc)
+	{
+		TElWinAzureObjectWriteParams P = Data as TElWinAzureObjectWriteParams;
+		string ContainerName = P != null ? P.ContainerName : ((TElWinAzureDataStorageObject)Obj).ContainerName;
+		string Name = P != null ? P.Name : ((TElWinAzureDataStorageObject)Obj).Name;
+		string SharedAccessSignature = P != null ? P.SharedAccessSignature : "";
+		if (Count < 0)
+			Count = Stream.Length - Stream.Position;
+		byte[] Body = new byte[Count];
+		int Read = 0, N;
+		while (Read < Count && (N = Stream.Read(Body, Read, (int)Count - Read)) > 0)
+			Read += N;
+		TElStringList Headers = new TElStringList();
+		Headers.Add("x-ms-blob-type: BlockBlob");
+		if (P != null)
+		{
+			if (!string.IsNullOrEmpty(P.ContentEncoding)) Headers.Add("Content-Encoding: " + P.ContentEncoding);
+			if (!string.IsNullOrEmpty(P.ContentLanguage)) Headers.Add("Content-Language: " + P.ContentLanguage);
+			if (!string.IsNullOrEmpty(P.ContentMD5)) Headers.Add("Content-MD5: " + P.ContentMD5);
+			if (!string.IsNullOrEmpty(P.LeaseID)) Headers.Add("x-ms-lease-id: " + P.LeaseID);
+			for (int i = 0; P.Metadata != null && i <= P.Metadata.Count - 1; i++)
+			{
+				string K, V;
+				if (SBStrUtils.__Global.StringSplitPV(P.Metadata.get_Strings(i), out K, out V))
+					Headers.Add("x-ms-meta-" + K + ": " + V);
+			}
+			for (int i = 0; P.Headers != null && i <= P.Headers.Count - 1; i++)
+				Headers.Add(P.Headers.get_Strings(i));
+		}
+		if (!FEmbeddedMetadataMode && SecMetadata != null && SecMetadata.Length > 0)
+			Headers.Add("x-ms-meta-" + FSecMetadataID + ": " + SBEncoding.__Global.Base64EncodeArray(SecMetadata, false));
+		PrepareHTTPRequest("PUT", FAccountName, ContainerName, Name, null, P != null ? P.ContentType : "", P != null ? P.ContentMD5 : "", Count, Headers, SharedAccessSignature, "", null);
+		int Code;
+		try
+		{
+			Code = FHTTPClient.Put(GetHTTPPrefix() + GetResourceURL(true, FAccountName, ContainerName, Name, null, SharedAccessSignature, false), Body, 0, Read);
+		}
+		finally
+		{
+			FinalizeHTTPRequest();
+		}
+		if (Code != 201)
+			throw new EElWinAzureDataStorageError(129029, Code, "HTTP request failed with code {0}, message is {1}", Code, FHTTPClient.ServerReasonPhrase);
+		bool Cancel = false;
+		if (ProgressFunc != null)
+			ProgressFunc(TSBDataStorageOperation.dsoWrite, Read, Read, Data, ref Cancel);
+	}
+
+	/// <summary>Sends one request whose answer is read from the response headers or FOutputStream.</summary>
+	protected internal int ContainerRequest(string Verb, string ContainerName, string Name, TElStringList QueryParams, string SharedAccessSignature, TElStringList Headers, byte[] Body)
+	{
+		PrepareHTTPRequest(Verb, FAccountName, ContainerName, Name, QueryParams, "", "", Body != null ? Body.Length : 0, Headers, SharedAccessSignature, "", null);
+		string URL = GetHTTPPrefix() + GetResourceURL(true, FAccountName, ContainerName, Name, QueryParams, SharedAccessSignature, false);
+		try
+		{
+			if (Verb == "PUT")
+				return FHTTPClient.Put(URL, Body ?? new byte[0]);
+			if (Verb == "HEAD")
+				return FHTTPClient.Head(URL);
+			if (Verb == "DELETE")
+				return FHTTPClient.Delete(URL);
+			return FHTTPClient.Get(URL);
+		}
+		finally
+		{
+			FinalizeHTTPRequest();
+		}
+	}
+
+	protected internal void CheckCode(int Code, int Expected)
+	{
+		if (Code != Expected)
+			throw new EElWinAzureDataStorageError(129029, Code, "HTTP request failed with code {0}, message is {1}", Code, FHTTPClient.ServerReasonPhrase);
+	}
+
+	protected internal static TElStringList ContainerQuery(string Comp)
+	{
+		TElStringList L = new TElStringList();
+		L.Add("restype=container");
+		if (Comp != null)
+			L.Add("comp=" + Comp);
+		return L;
+	}
+
+	public void CreateContainer(string ContainerName)
+	{
+		ValidateContainerName(ContainerName);
+		CheckCode(ContainerRequest("PUT", ContainerName, "", ContainerQuery(null), "", null, null), 201);
+	}
+
+	public void DeleteContainer(string ContainerName)
+	{
+		DeleteContainer(ContainerName, "");
+	}
+
+	public void DeleteContainer(string ContainerName, string SharedAccessSignature)
+	{
+		CheckCode(ContainerRequest("DELETE", ContainerName, "", ContainerQuery(null), SharedAccessSignature, null, null), 202);
+	}
+
+	public bool ContainerExists(string ContainerName)
+	{
+		return ContainerExists(ContainerName, "");
+	}
+
+	public bool ContainerExists(string ContainerName, string SharedAccessSignature)
+	{
+		int Code = ContainerRequest("HEAD", ContainerName, "", ContainerQuery(null), SharedAccessSignature, null, null);
+		if (Code == 404)
+			return false;
+		CheckCode(Code, 200);
+		return true;
+	}
+
+	/// <summary>Names of the account's containers.</summary>
+	public void ListContainers(TElStringList Names, TElStringList Headers)
+	{
+		TElWinAzureDataStorageContainerList List = new TElWinAzureDataStorageContainerList(this);
+		string Marker = "";
+		InternalListContainers("", "", List, Headers, -1, true, ref Marker);
+		for (int i = 0; i <= List.Count - 1; i++)
+			Names.Add(List.get_Containers(i).FName);
+	}
+
+	public TSBWinAzureContainerAccessLevel GetContainerACL(string ContainerName, TElWinAzureAccessPolicy Policy)
+	{
+		return GetContainerACL(ContainerName, "", Policy);
+	}
+
+	/// <summary>Reads the container's public access level and, into Policy, its stored access policies.</summary>
+	public TSBWinAzureContainerAccessLevel GetContainerACL(string ContainerName, string SharedAccessSignature, TElWinAzureAccessPolicy Policy)
+	{
+		CheckCode(ContainerRequest("GET", ContainerName, "", ContainerQuery("acl"), SharedAccessSignature, null, null), 200);
+		if (Policy != null)
+			Policy.LoadFromXml(FOutputStream);
+		string Access = "";
+		for (int i = 0; i <= FHTTPClient.ResponseHeaders.Count - 1; i++)
+			if (SBStrUtils.__Global.StringStartsWith(FHTTPClient.ResponseHeaders.get_Strings(i), "x-ms-blob-public-access:", true))
+				Access = SBStrUtils.__Global.StringTrim(SBStrUtils.__Global.StringSubstring(FHTTPClient.ResponseHeaders.get_Strings(i), 25));
+		if (Access == "container")
+			return TSBWinAzureContainerAccessLevel.walContainer;
+		if (Access == "blob")
+			return TSBWinAzureContainerAccessLevel.walBlob;
+		return TSBWinAzureContainerAccessLevel.walPrivate;
+	}
+
+	public void SetContainerACL(string ContainerName, TSBWinAzureContainerAccessLevel Level, TElWinAzureAccessPolicy Policy)
+	{
+		SetContainerACL(ContainerName, "", Level, Policy);
+	}
+
+	public void SetContainerACL(string ContainerName, string SharedAccessSignature, TSBWinAzureContainerAccessLevel Level, TElWinAzureAccessPolicy Policy)
+	{
+		TElStringList Headers = new TElStringList();
+		if (Level == TSBWinAzureContainerAccessLevel.walContainer)
+			Headers.Add("x-ms-blob-public-access: container");
+		else if (Level == TSBWinAzureContainerAccessLevel.walBlob)
+			Headers.Add("x-ms-blob-public-access: blob");
+		byte[] Body = SBStrUtils.__Global.StrToUTF8(Policy != null ? Policy.SaveToXml() : "<?xml version=\"1.0\" encoding=\"utf-8\"?><SignedIdentifiers />");
+		CheckCode(ContainerRequest("PUT", ContainerName, "", ContainerQuery("acl"), SharedAccessSignature, Headers, Body), 200);
+	}
+
+	/// <summary>Blobs carry no access list of their own here: access is set per container.</summary>
+	public string GetObjectACL(string ContainerName, string Name)
+	{
+		throw new EElWinAzureDataStorageError(129026, "Unsupported operation");
+	}
+
+	public string GetObjectACL(TElWinAzureDataStorageObject Obj)
+	{
+		return GetObjectACL(Obj.ContainerName, Obj.Name);
+	}
+
+	public void SetObjectACL(string ContainerName, string Name, string ACL)
+	{
+		throw new EElWinAzureDataStorageError(129026, "Unsupported operation");
+	}
+
+	public void SetObjectACL(TElWinAzureDataStorageObject Obj, string ACL)
+	{
+		SetObjectACL(Obj.ContainerName, Obj.Name, ACL);
+	}
+
+	public string GetRemoteETag(string ContainerName, string Name)
+	{
+		TElStringList Metadata = new TElStringList();
+		string CT = "", CE = "", CL = "", MD5 = "", ETag = "", CopyID = "", CopyStatus = "";
+		long SeqNum = 0, Size = 0, Allocated = 0;
+		DateTime LastModified = DateTime.Now;
+		bool Locked = false;
+		byte[] CondMetadata = null;
+		GetObjectInfo(ContainerName, Name, "", null, Metadata, ref CT, ref CE, ref CL, ref MD5, ref ETag, ref SeqNum, ref LastModified, ref Size, ref Allocated, ref Locked, ref CopyID, ref CopyStatus, ref CondMetadata);
+		return ETag;
+	}
+
+	public string GetRemoteETag(TElWinAzureDataStorageObject Obj)
+	{
+		return GetRemoteETag(Obj.ContainerName, Obj.Name);
+	}
+
+	/// <summary>The Content-MD5 value (Base64 MD5) the service keeps for a blob with this content.</summary>
+	public string GetLocalETag(Stream Stream)
+	{
+		using (System.Security.Cryptography.MD5 H = System.Security.Cryptography.MD5.Create())
+			return Convert.ToBase64String(H.ComputeHash(Stream));
+	}
+
+	public string GetLocalETag(string Filename)
+	{
+		using (FileStream F = new FileStream(Filename, FileMode.Open, FileAccess.Read))
+			return GetLocalETag(F);
+	}
+
+	/// <summary>Resizes a page blob (x-ms-blob-content-length).</summary>
+	public void SetObjectAllocatedSize(string ContainerName, string Name, long NewSize)
+	{
+		TElStringList Q = new TElStringList();
+		Q.Add("comp=properties");
+		TElStringList Headers = new TElStringList();
+		Headers.Add("x-ms-blob-content-length: " + SBStrUtils.__Global.IntToStr(NewSize));
+		CheckCode(ContainerRequest("PUT", ContainerName, Name, Q, "", Headers, null), 200);
+	}
+
+	public string CreateSharedAccessSignature(TElWinAzureDataStorageContainer Container, TElWinAzureSingleAccessPolicy Policy)
+	{
+		return SharedAccessSignature("c", "/blob/" + FAccountName + "/" + Container.FName, Policy);
+	}
+
+	public string CreateSharedAccessSignature(TElWinAzureDataStorageObject Obj, TElWinAzureSingleAccessPolicy Policy)
+	{
+		return SharedAccessSignature("b", "/blob/" + FAccountName + "/" + Obj.ContainerName + "/" + Obj.Name, Policy);
+	}
+
+	/// <summary>A service SAS (version 2015-04-05) signed with the account key.</summary>
+	protected internal string SharedAccessSignature(string Resource, string CanonicalizedResource, TElWinAzureSingleAccessPolicy Policy)
+	{
+		string St = Policy.StartTime == DateTime.FromOADate(0) ? "" : Policy.StartTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+		string Se = Policy.ExpiryTime == DateTime.FromOADate(0) ? "" : Policy.ExpiryTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+		string Sp = Policy.Permissions ?? "", Si = Policy.ID ?? "";
+		string ToSign = Sp + "\n" + St + "\n" + Se + "\n" + CanonicalizedResource + "\n" + Si + "\n\n\n2015-04-05\n\n\n\n\n";
+		string Sig;
+		using (System.Security.Cryptography.HMACSHA256 H = new System.Security.Cryptography.HMACSHA256(Convert.FromBase64String(FAccountKey)))
+			Sig = Convert.ToBase64String(H.ComputeHash(System.Text.Encoding.UTF8.GetBytes(ToSign)));
+		string R = "sv=2015-04-05&sr=" + Resource;
+		if (St.Length > 0) R += "&st=" + Uri.EscapeDataString(St);
+		if (Se.Length > 0) R += "&se=" + Uri.EscapeDataString(Se);
+		if (Sp.Length > 0) R += "&sp=" + Sp;
+		if (Si.Length > 0) R += "&si=" + Uri.EscapeDataString(Si);
+		return R + "&sig=" + Uri.EscapeDataString(Sig);
+	}
+
+	protected internal bool CharInSet(char C, char[] CharSet)
+	{
+		return Array.IndexOf(CharSet, C) >= 0;
+	}
+
+	/// <summary>A header value as signed: trimmed, runs of white space folded to one space.</summary>
+	protected internal string NormalizeHeader(string Value)
+	{
+		return System.Text.RegularExpressions.Regex.Replace((Value ?? "").Trim(), "\\s+", " ");
+	}
+
+	/// <summary>Adds the value of one standard request header (empty when not sent) and LF to the string to sign.</summary>
+	protected internal void UpdateHashWithHeaderValue(string HeaderName, TElHashFunction Hash)
+	{
+		TElStringList H = FHTTPClient.RequestParameters.CustomHeaders;
+		for (int i = 0; i <= H.Count - 1; i++)
+		{
+			string K, V;
+			if (SBStrUtils.__Global.StringSplitPV(H.get_Strings(i), out K, out V, ':') && string.Equals(K.Trim(), HeaderName, StringComparison.OrdinalIgnoreCase))
+			{
+				byte[] B = SBStrUtils.__Global.StrToUTF8(V.Trim());
+				Hash.Update(B);
+				break;
+			}
+		}
+		Hash.Update(SBConstants.__Global.LFByteArray);
+	}
+
+	/// <summary>Copies a blob by the service's Copy Blob call, under the given preconditions.</summary>
+	protected internal TElCustomDataStorageObject InternalCopyObject(string ContainerName, string Name, string SharedAccessSignature,
+		string DestContainerName, string DestName, string DestSharedAccessSignature, TSBWinAzureObjectAccessCondition Condition,
+		DateTime DateTime, string ETag, TSBWinAzureObjectAccessCondition DestCondition, DateTime DestDateTime, string DestETag,
+		bool UseHandler, TElCustomDataStorageSecurityHandler NewHandler, bool PreserveMetadata, TElStringList Metadata, TElStringList Headers)
+	{
+		TElWinAzureObjectCopyParams P = new TElWinAzureObjectCopyParams(ContainerName, Name, SharedAccessSignature, DestContainerName,
+			DestName, DestSharedAccessSignature, Condition, DateTime, ETag, DestCondition, DestDateTime, DestETag, Metadata, Headers, "", false);
+		TElCustomDataStorageObject Src = AcquireObject(ContainerName, Name, SharedAccessSignature);
+		try
+		{
+			if (!UseHandler)
+				return DSRawCopyObject(Src, P, SBUtils.__Global.EmptyArray(), PreserveMetadata, new TSBDataStorageProgressFunc(DSDefaultProgressFunc));
+			TElCustomDataStorageSecurityHandler Handler = null;
+			return DSCopyObject(Src, P, ref Handler, NewHandler);
+		}
+		finally
+		{
+			DSReleaseObject(ref Src, null);
+		}
+	}
+
+	public TElCustomDataStorageObject CopyObject(TElWinAzureDataStorageObject Obj, string DestContainerName, string DestName, TElCustomDataStorageSecurityHandler NewHandler)
+	{
+		return CopyObject(Obj.ContainerName, Obj.Name, DestContainerName, DestName, NewHandler);
+	}
+
+	public TElCustomDataStorageObject CopyObject(string ContainerName, string Name, string DestContainerName, string DestName, TElCustomDataStorageSecurityHandler NewHandler)
+	{
+		return CopyObject(ContainerName, Name, "", DestContainerName, DestName, "", NewHandler);
+	}
+
+	public TElCustomDataStorageObject CopyObject(string ContainerName, string Name, string SharedAccessSignature, string DestContainerName, string DestName,
+		string DestSharedAccessSignature, TElCustomDataStorageSecurityHandler NewHandler)
+	{
+		return InternalCopyObject(ContainerName, Name, SharedAccessSignature, DestContainerName, DestName, DestSharedAccessSignature,
+			TSBWinAzureObjectAccessCondition.msoaNone, DateTime.Now, "", TSBWinAzureObjectAccessCondition.msoaNone, DateTime.Now, "", true, NewHandler, true, null, null);
+	}
+
+	public TElCustomDataStorageObject CopyObject(string ContainerName, string Name, string DestContainerName, string DestName, bool PreserveMetadata, TElStringList Metadata)
+	{
+		return CopyObject(ContainerName, Name, "", DestContainerName, DestName, "", PreserveMetadata, Metadata);
+	}
+
+	public TElCustomDataStorageObject CopyObject(string ContainerName, string Name, string SharedAccessSignature, string DestContainerName, string DestName,
+		string DestSharedAccessSignature, bool PreserveMetadata, TElStringList Metadata)
+	{
+		return CopyObject(ContainerName, Name, SharedAccessSignature, DestContainerName, DestName, DestSharedAccessSignature,
+			TSBWinAzureObjectAccessCondition.msoaNone, DateTime.Now, "", TSBWinAzureObjectAccessCondition.msoaNone, DateTime.Now, "", PreserveMetadata, Metadata, null);
+	}
+
+	public TElCustomDataStorageObject CopyObject(string ContainerName, string Name, string DestContainerName, string DestName,
+		TSBWinAzureObjectAccessCondition Condition, DateTime DateTime, string ETag, TSBWinAzureObjectAccessCondition DestCondition,
+		DateTime DestDateTime, string DestETag, bool PreserveMetadata, TElStringList Metadata, TElStringList Headers)
+	{
+		return CopyObject(ContainerName, Name, "", DestContainerName, DestName, "", Condition, DateTime, ETag, DestCondition, DestDateTime, DestETag,
+			PreserveMetadata, Metadata, Headers);
+	}
+
+	public TElCustomDataStorageObject CopyObject(string ContainerName, string Name, string SharedAccessSignature, string DestContainerName, string DestName,
+		string DestSharedAccessSignature, TSBWinAzureObjectAccessCondition Condition, DateTime DateTime, string ETag,
+		TSBWinAzureObjectAccessCondition DestCondition, DateTime DestDateTime, string DestETag, bool PreserveMetadata, TElStringList Metadata, TElStringList Headers)
+	{
+		return InternalCopyObject(ContainerName, Name, SharedAccessSignature, DestContainerName, DestName, DestSharedAccessSignature,
+			Condition, DateTime, ETag, DestCondition, DestDateTime, DestETag, false, null, PreserveMetadata, Metadata, Headers);
+	}
+
+	public string AccountName { get { return FAccountName; } set { FAccountName = value; } }
+
+	/// <summary>The account's shared key, Base64-encoded.</summary>
+	public string AccountKey { get { return FAccountKey; } set { FAccountKey = value; } }
+
+	/// <summary>Talk to the local emulator at DevModeHost (path-style, account devstoreaccount1).</summary>
+	public bool DevMode { get { return FDevMode; } set { FDevMode = value; } }
+
+	public string DevModeHost { get { return FDevModeHost; } set { FDevModeHost = value; } }
+
+	public bool UseSSL { get { return FUseSSL; } set { FUseSSL = value; } }
+
+	public TElHTTPSClient HTTPClient { get { return FHTTPClient; } set { SetHTTPClient(value); } }
+
+	public bool UsePadding { get { return FUsePadding; } set { FUsePadding = value; } }
+
+	public bool UseURLEncoding { get { return FUseURLEncoding; } set { FUseURLEncoding = value; } }
+
+	public int CopyTimeout { get { return FCopyTimeout; } set { FCopyTimeout = value; } }
+
+	public event TSBWinAzureBeforeRequestSigningEvent OnBeforeRequestSigning { add { FOnBeforeRequestSigning += value; } remove { FOnBeforeRequestSigning -= value; } }
+
+	/// <summary>The name of the Index-th copy of a blob made in its own container.</summary>
+	protected internal string GetCopyObjectName(string Name, int Index)
+	{
+		return Index == 0 ? "Copy of " + Name : "Copy (" + SBStrUtils.__Global.IntToStr(Index + 1) + ") of " + Name;
 	}
 }
 

@@ -54,7 +54,7 @@ namespace SBWinAzureDataStorage
 			FMetadata.Clear();
 			FCopyStatus = "";
 			FLeaseStatus = "";
-			FPlainSecMetadata = __Global.EmptyArray();
+			FPlainSecMetadata = SBUtils.__Global.EmptyArray();
 		}
 
 		/// <summary>
@@ -84,10 +84,10 @@ namespace SBWinAzureDataStorage
 						// FreeAndNil takes an object by ref, so each field goes through an object
 						// temporary and is cast back. This leaves the field null afterwards.
 						object tmpMetadata = FMetadata;
-						__Global.FreeAndNil(ref tmpMetadata);
+						SBUtils.__Global.FreeAndNil(ref tmpMetadata);
 						FMetadata = (TElStringList)tmpMetadata;
 						object tmpFCustomHeaders = FCustomHeaders;
-						__Global.FreeAndNil(ref tmpFCustomHeaders);
+						SBUtils.__Global.FreeAndNil(ref tmpFCustomHeaders);
 						FCustomHeaders = (TElStringList)tmpFCustomHeaders;
 					}
 					FDisposed = true;
@@ -146,7 +146,7 @@ namespace SBWinAzureDataStorage
 			// Copies the entries into this object's own list rather than sharing the source's
 			// list, which the source frees on Dispose.
 			FMetadata.Assign(((Source as TElWinAzureDataStorageObject).FMetadata));
-			FPlainSecMetadata = __Global.CloneArray((Source as TElWinAzureDataStorageObject).FPlainSecMetadata);
+			FPlainSecMetadata = SBUtils.__Global.CloneArray((Source as TElWinAzureDataStorageObject).FPlainSecMetadata);
 		}
 
 		/// <summary>
