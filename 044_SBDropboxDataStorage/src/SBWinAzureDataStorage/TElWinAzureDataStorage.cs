@@ -828,7 +828,7 @@ public partial class TElWinAzureDataStorage : TElCustomDataStorage
 	}
 
 	/// <summary>
-	/// Uploads the whole object as one block blob: content properties from the write params, the
+	/// Uploads the whole object (Count 0: the rest of the stream) as one block blob: content properties from the write params, the
 	/// custom metadata and (outside embedded mode) the security metadata as x-ms-meta- headers.
 	/// </summary>
 	protected internal override void DSRawWriteObject(Stream Stream, long Count, byte[] SecMetadata, TElCustomDataStorageObject Obj, object Data, TSBDataStorageProgressFunc ProgressFunc)
@@ -837,7 +837,7 @@ public partial class TElWinAzureDataStorage : TElCustomDataStorage
 		string ContainerName = P != null ? P.ContainerName : ((TElWinAzureDataStorageObject)Obj).ContainerName;
 		string Name = P != null ? P.Name : ((TElWinAzureDataStorageObject)Obj).Name;
 		string SharedAccessSignature = P != null ? P.SharedAccessSignature : "";
-		if (Count < 0)
+		if (Count <= 0)
 			Count = Stream.Length - Stream.Position;
 		byte[] Body = new byte[Count];
 		int Read = 0, N;
