@@ -31,6 +31,13 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Schemes
             }
         }
 
+        /// <summary>Starts a request's session output afresh: each dialog writes what it did (certificate chosen, used) in its own part.</summary>
+        public void ClearSessionOutput()
+        {
+            Session = Session ?? new SessionParameters();
+            Session.Output = new SessionParametersOutput { AuthorizingData = new SessionParametersOutputAuthorizingData(), QualifiedSignature = new SessionParametersOutputQualifiedSignature(), TrustedProfile = new SessionParametersOutputTrustedProfile() };
+        }
+
         /// <summary>Sets the property at a dotted path (e.g. "XAdES.Signature.Format"), creating the parts on the way; false when the path names no writable property.</summary>
         public bool SetPropertyValueByPath(string path, object value)
         {

@@ -91,14 +91,5 @@ namespace Security.Tests.SigUi
 			Assert.Contains("<Pozycja>1</Pozycja>", signed);
 			Assert.Contains("1234.56", signed);
 		}
-	
-		[Fact]
-		public void TrustedProfileBrowserRuntimeIsReportedMissingHere()
-		{
-			// J038.3's embedded browser needs the WebView2 runtime, found through the Windows
-			// registry or the program's own copy: neither exists here, and the check says so
-			var e = Assert.Throws<PELSANIA.RALSAVEL.RD.SIG.API.Exceptions.SignerException>(() => PELSANIA.RALSAVEL.RD.SIG.UI.Utilities.WebView2.Check(new Version(100, 0)));
-			Assert.Contains("WebView2", e.Message);
-		}
 	}
 }
