@@ -166,15 +166,28 @@ namespace SBSSHClient
 			}
 			BigInteger K = BigInteger.ModPow(F, FDHPrivate, P);
 			FExchangeHash = ComputeExchangeHash(HostKey, FDHPublic, F, K);
-			if (!VerifyHostSignature(HostKey, Signature, FExchangeHash))
+			// a host key of an auth handler's algorithm (an OpenPGP key) is checked by that
+			// handler, which hands it to OnKeyValidate; its signature is over SHA-1 of H
+			TElSSHAuthHandler Handler = null;
+			int Alg = -1, Err = 0;
+			string Msg = "";
+			byte[] HostAlg = new TElSSHMessageReader(HostKey, 0).Bytes();
+			for (int i = 0; Alg < 0 && (Handler = GetAuthHandler(i)) != null; i++)
+				Alg = Handler.GetAlgorithmFromClientKexDHReply(HostAlg);
+			if (Handler != null)
+				Handler.ValidateServerSignature(Alg, HostKey, Signature, FExchangeHash, SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, ref Err, ref Msg);
+			else if (!VerifyHostSignature(HostKey, Signature, FExchangeHash))
 			{
 				CloseByError(3, SBSSHCommon.Unit.SDisconnectKeyExchangeFailed);
 				return;
 			}
-			FServerKey = new TElSSHKey();
-			FServerKey.LoadPublicKeyFromBlob("", HostKey, 0, HostKey.Length);
-			bool Validate = false;
-			FOnKeyValidate?.Invoke(this, FServerKey, ref Validate);
+			bool Validate = Handler != null && Err == 0;
+			if (Handler == null)
+			{
+				FServerKey = new TElSSHKey();
+				FServerKey.LoadPublicKeyFromBlob("", HostKey, 0, HostKey.Length);
+				FOnKeyValidate?.Invoke(this, FServerKey, ref Validate);
+			}
 			if (!Validate)
 			{
 				CloseByError(9, SBSSHCommon.Unit.SDisconnectHostKeyNotVerifiable);
@@ -548,7 +561,11 @@ namespace SBSSHClient
 		public bool Authenticated => FAuthenticated;
 		public TElSSHKey ServerKey => FServerKey;
 
-		protected internal void DoKeyValidate(TElSSHKey Key, ref bool Validate) => FOnKeyValidate?.Invoke(this, Key, ref Validate);
+		protected internal void DoKeyValidate(TElSSHKey Key, ref bool Validate)
+		{
+			FServerKey = Key;
+			FOnKeyValidate?.Invoke(this, Key, ref Validate);
+		}
 
 		public event TSSHKeyValidateEvent OnKeyValidate { add => FOnKeyValidate += value; remove => FOnKeyValidate -= value; }
 		public event TSSHAuthenticationFailedEvent OnAuthenticationFailed { add => FOnAuthenticationFailed += value; remove => FOnAuthenticationFailed -= value; }

@@ -61,7 +61,7 @@ namespace SBSSHCommon
 		public TElSSHClass() : base()
 		{
 			FKexAlgorithms = Names("diffie-hellman-group14-sha256", "diffie-hellman-group16-sha512", "diffie-hellman-group14-sha1", "diffie-hellman-group1-sha1");
-			FHostKeyAlgorithms = Names("rsa-sha2-256", "rsa-sha2-512", "ssh-rsa");
+			FHostKeyAlgorithms = Names("rsa-sha2-256", "rsa-sha2-512", "ssh-rsa", "pgp-sign-rsa", "pgp-sign-dss");
 			FEncryptionAlgorithms = Names("aes128-ctr", "aes192-ctr", "aes256-ctr", "aes128-cbc", "aes256-cbc");
 			FMacAlgorithms = Names("hmac-sha2-256", "hmac-sha2-512", "hmac-sha1");
 		}

@@ -110,6 +110,8 @@ namespace SBSSHServer
 			{
 				TElSSHKey Key = FKeyStorage.get_Keys(i);
 				string Name = Key.Algorithm == 0 ? "ssh-rsa" : Key.Algorithm == 1 ? "ssh-dss" : Key.Algorithm == 2 && Key.CurveID >= 0 ? "ecdsa-sha2-" + SBSSHConstants.__Global.SSH2CurveIdentifierStrings[Key.CurveID] : null;
+				if (Key.KeyFormat == TSBSSHKeyFormat.kfPGP)
+					Name = Key.Algorithm == 0 ? "pgp-sign-rsa" : "pgp-sign-dss";
 				if (Name != null && FHostKeyAlgorithms.IndexOf(Name) < 0)
 					FHostKeyAlgorithms.Add(Name);
 			}
@@ -131,10 +133,13 @@ namespace SBSSHServer
 			for (int i = 0; FKeyStorage != null && i < FKeyStorage.Count && FKexKeyIndex < 0; i++)
 			{
 				TElSSHKey Key = FKeyStorage.get_Keys(i);
-				int Id = Key.Algorithm == 0 ? 1 : Key.Algorithm == 1 ? 0 : Key.Algorithm == 2 ? 8 + Key.CurveID : -1;
+				int Id = Key.KeyFormat == TSBSSHKeyFormat.kfPGP ? -1 : Key.Algorithm == 0 ? 1 : Key.Algorithm == 1 ? 0 : Key.Algorithm == 2 ? 8 + Key.CurveID : -1;
 				if (Id == FSSH2Params.ServerHostKeyAlgorithm)
 					FKexKeyIndex = i;
 			}
+			// a key of an auth handler's algorithm (pgp-sign-*): the handler finds it
+			for (int i = 0; FKexKeyIndex < 0 && GetAuthHandler(i) != null; i++)
+				FKexKeyIndex = GetAuthHandler(i).FindKeyByAlgorithm(FKeyStorage, FSSH2Params.ServerHostKeyAlgorithm);
 		}
 
 		/// <summary>

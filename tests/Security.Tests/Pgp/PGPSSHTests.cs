@@ -99,39 +99,21 @@ namespace Security.Tests.Pgp
 			}
 		}
 		/// <summary>
-		/// The server's RSA host-key signature as its SSH2CalculateSignature makes it once the key
-		/// has loaded past the licence check (the PKCS#8 reader holds it): rsa-sha2-256, here
-		/// through the client's own RSA signing, handed in as the server asks its auth handlers.
-		/// </summary>
-		class HostKeyBehind : TElSSHAuthHandler
-		{
-			class Rsa : SBSSHClient.TElSSHClient
-			{
-				public static byte[] Sign(TElSSHKey Key, byte[] Data) => SignWithKey(Key, Data);
-			}
-
-			public override byte[] CalculateServerSignature(TElSSHKey Key, byte[] aHash) => Key.KeyFormat == TSBSSHKeyFormat.kfPGP ? new byte[0]
-				: SBUtils.__Global.SBConcatArrays(SBSSHUtils.__Global.WriteString(Encoding.ASCII.GetBytes("rsa-sha2-256"), false), SBSSHUtils.__Global.WriteString(Rsa.Sign(Key, aHash), false));
-		}
-
-		/// <summary>
-		/// J059.2: the client (072) logs in to the server (074) with gpg's RSA key through their
-		/// auth handlers and runs a command; the DSA key, which the server doesn't take, is refused.
+		/// J059.2: the client (072) checks the server's (074) OpenPGP host key (pgp-sign-rsa) and
+		/// logs in with gpg's RSA key through their auth handlers and runs a command; the DSA key,
+		/// which the server doesn't take, is refused.
 		/// </summary>
 		[Fact]
 		public void ClientLogsInToTheServerWithAnOpenPGPKey()
 		{
 			TElPGPKeyring R = Ring();
-			string D = Sshd.Temp("pgp");
-			TElSSHKey Host = SSHServerTests.Key(D, "host", "rsa");
 			byte[] Trusted = R.get_PublicKeys(0).KeyFP();
 			foreach (int i in new[] { 0, 1 })
 			{
 				var L = new TcpListener(IPAddress.Loopback, 0);
 				L.Start();
-				var S = new SSHServerTests.OpenedServer { KeyStorage = Keys.Of(Host) };
+				var S = new SSHServerTests.OpenedServer { KeyStorage = Keys.Of(Wrap(R, 0)) };
 				S.AddAuthHandler(new TElSSHPGPAuthHandler());
-				S.AddAuthHandler(new HostKeyBehind());
 				S.OnAuthPublicKey += (object o, string u, TElSSHKey k, ref bool a) => a = u == "alice" && k is TElSSHPGPKey && SBUtils.__Global.CompareMem(((TElSSHPGPKey)k).PGPPublicKey.KeyFP(), Trusted);
 				S.OnOpenCommand += (o, c, cmd) => { c.SendData(Encoding.UTF8.GetBytes("ran " + cmd + "\n")); c.Close(0, true); };
 				SSHServerTests.Serve(L, S);
@@ -159,6 +141,7 @@ namespace Security.Tests.Pgp
 					Assert.True(C.Closed.WaitOne(20000));
 					Assert.Equal(SBSSHConstants.__Global.SSH_AUTH_TYPE_PUBLICKEY, Failed);
 				}
+				Assert.Equal(Trusted, ((TElSSHPGPKey)C.ServerKey).PGPPublicKey.KeyFP());
 				C.Socket.Close();
 				L.Stop();
 			}
