@@ -101,14 +101,15 @@ namespace Security.Tests.Pgp
 		/// <summary>
 		/// J059.2: the client (072) checks the server's (074) OpenPGP host key (pgp-sign-rsa) and
 		/// logs in with gpg's RSA key through their auth handlers and runs a command; the DSA key,
-		/// which the server doesn't take, is refused.
+		/// which the server doesn't take, is refused; a host key that OnKeyValidate refuses ends the
+		/// connection before authentication.
 		/// </summary>
 		[Fact]
 		public void ClientLogsInToTheServerWithAnOpenPGPKey()
 		{
 			TElPGPKeyring R = Ring();
 			byte[] Trusted = R.get_PublicKeys(0).KeyFP();
-			foreach (int i in new[] { 0, 1 })
+			foreach (int i in new[] { 0, 1, 2 })
 			{
 				var L = new TcpListener(IPAddress.Loopback, 0);
 				L.Start();
@@ -117,7 +118,7 @@ namespace Security.Tests.Pgp
 				S.OnAuthPublicKey += (object o, string u, TElSSHKey k, ref bool a) => a = u == "alice" && k is TElSSHPGPKey && SBUtils.__Global.CompareMem(((TElSSHPGPKey)k).PGPPublicKey.KeyFP(), Trusted);
 				S.OnOpenCommand += (o, c, cmd) => { c.SendData(Encoding.UTF8.GetBytes("ran " + cmd + "\n")); c.Close(0, true); };
 				SSHServerTests.Serve(L, S);
-				var C = new SshConnection(((IPEndPoint)L.LocalEndpoint).Port, "alice", Keys.Of(Wrap(R, i)));
+				var C = new SshConnection(((IPEndPoint)L.LocalEndpoint).Port, "alice", Keys.Of(Wrap(R, i % 2))) { AcceptHostKey = i < 2 };
 				C.AddAuthHandler(new TElSSHPGPAuthHandler());
 				int Failed = 0;
 				C.OnAuthenticationFailed += (o, t) => Failed = t;
@@ -139,7 +140,7 @@ namespace Security.Tests.Pgp
 				else
 				{
 					Assert.True(C.Closed.WaitOne(20000));
-					Assert.Equal(SBSSHConstants.__Global.SSH_AUTH_TYPE_PUBLICKEY, Failed);
+					Assert.Equal(i == 1 ? SBSSHConstants.__Global.SSH_AUTH_TYPE_PUBLICKEY : 0, Failed);
 				}
 				Assert.Equal(Trusted, ((TElSSHPGPKey)C.ServerKey).PGPPublicKey.KeyFP());
 				C.Socket.Close();
