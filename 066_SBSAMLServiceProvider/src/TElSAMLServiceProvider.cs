@@ -1387,7 +1387,9 @@ namespace SBSAMLServiceProvider
 		
 		protected internal void DoRequestBodyReceived(System.Object Sender, TElHTTPServerRequestParams RequestInfo)
 		{
-			
+			// a request without a body was answered in ProcessHeaders already
+			if (FCurrentRequest == null || FCurrentRequest.ContentLength <= 0)
+				return;
 			FData.Position = 0;
 			ProcessRequest();
 			
@@ -1404,7 +1406,12 @@ namespace SBSAMLServiceProvider
 			SBUtils.__Global.CheckLicenseKey(1);
 			if (!SBUtils.__Global.SwSPackageIncluded(25))
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
-			
+			ProcessHeadersLicensed(RequestInfo, ref Accepted);
+		}
+
+		/// <summary>What ProcessHeaders does once the licence is checked.</summary>
+		protected internal void ProcessHeadersLicensed(TElHTTPServerRequestParams RequestInfo, ref Boolean Accepted)
+		{
 			if (FSessionMgr == null)
 				throw new EElSAMLSPError("SessionManager property is not assigned");
 
