@@ -267,10 +267,8 @@ namespace SBOfficeSecurity
 				// At this point the signature is only built. The package object, manifest and
 				// properties are attached afterwards, and the actual signing happens in Save or
 				// InitiateAsyncSign.
-				if (FAsyncMode)
-					Signer.GenerateSignatureAsync();
-				else
-					Signer.GenerateSignature();
+				// Every Sign overload has checked the licence before it gets here.
+				Signer.SignLicensed();
 				Signer.Signature.ID = FSignatureId;
 				TElXMLObject PackageObject = new TElXMLObject();
 				Signer.Signature.Objects.Add(PackageObject);
@@ -330,7 +328,7 @@ namespace SBOfficeSecurity
 			TSBOfficeOpenXMLSignatureValidationStatus Result;
 			// The reference checks run only if the signature value verifies. Otherwise
 			// KeyDataNeeded decides between NoCertificate and InvalidSignature.
-			if (FVerifier.ValidateSignature())
+			if (FVerifier.ValidateSignatureLicensed())
 			{
 				Result = TSBOfficeOpenXMLSignatureValidationStatus.Valid;
 				bool DigestFound = false;
@@ -341,7 +339,7 @@ namespace SBOfficeSecurity
 					// A bad package-object digest ends the loop with the stronger status. A bad
 					// digest on another reference is recorded, but the remaining references are
 					// still checked.
-					if (!FVerifier.ValidateReference(FVerifier.References[I]))
+					if (!FVerifier.ValidateReferenceLicensed(FVerifier.References[I]))
 					{
 						if (FVerifier.References[I].URI == "#idPackageObject")
 						{
@@ -587,6 +585,13 @@ namespace SBOfficeSecurity
 			Utils.ReleaseString(ref ContentType);
 		} // !!
 
+		/// <summary>The package's Relationship transform is known to the transform chains that load signatures.</summary>
+		static TElOfficeOpenXMLBaseSignatureHandler()
+		{
+			if (SBXMLTransform.__Global.FindTransformClass(TElOfficeOpenXMLRelationshipTransform.GetDefaultTransformAlgorithmURI()) == null)
+				SBXMLTransform.__Global.RegisterTransformClass(TElOfficeOpenXMLRelationshipTransform.MetaClass.Instance);
+		}
+
 		public TElOfficeOpenXMLBaseSignatureHandler(TSBComponentBase Owner) : base(Owner)
 		{
 			FSignedParts = new System.Collections.ArrayList();
@@ -659,6 +664,15 @@ namespace SBOfficeSecurity
 		} // !!
 
 		public void Sign(TElX509Certificate Certificate, TSBOfficeOpenXMLEmbedCertificate EmbedCertificate)
+		{
+			Utils.CheckLicenseKey(15);
+			if (!Utils.SwSPackageIncluded(21))
+				throw new EElLicenseError("Your ZalreNo license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
+			SignLicensed(Certificate, EmbedCertificate);
+		}
+
+		/// <summary>What Sign(Certificate, EmbedCertificate) does once the licence is checked.</summary>
+		internal void SignLicensed(TElX509Certificate Certificate, TSBOfficeOpenXMLEmbedCertificate EmbedCertificate)
 		{
 			if (IsCalculated)
 			{
@@ -761,6 +775,9 @@ namespace SBOfficeSecurity
 		public void Sign(TElCustomCertStorage CertStorage,
 			TSBOfficeOpenXMLEmbedCertificate EmbedCertificate)
 		{
+			Utils.CheckLicenseKey(15);
+			if (!Utils.SwSPackageIncluded(21))
+				throw new EElLicenseError("Your ZalreNo license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			if (IsCalculated)
 			{
 				throw new EElOfficeSecurityError(733473,
@@ -854,6 +871,9 @@ namespace SBOfficeSecurity
 		public void Sign(TElXMLKeyInfoData KeyData, short SignatureMethod,
 			bool EmbedKeyInSignature)
 		{
+			Utils.CheckLicenseKey(15);
+			if (!Utils.SwSPackageIncluded(21))
+				throw new EElLicenseError("Your ZalreNo license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			if (IsCalculated)
 			{
 				throw new EElOfficeSecurityError(733473,
@@ -995,6 +1015,12 @@ namespace SBOfficeSecurity
 			Utils.CheckLicenseKey(15);
 			if (!Utils.SwSPackageIncluded(21))
 				throw new EElLicenseError("Your ZalreNo license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
+			return ValidateLicensed(Certificate);
+		}
+
+		/// <summary>What Validate(Certificate) does once the licence is checked.</summary>
+		internal TSBOfficeOpenXMLSignatureValidationStatus ValidateLicensed(TElX509Certificate Certificate)
+		{
 			FSignerCertificate = null;
 			FSignerKeyData = null;
 			if (FPackage == null)

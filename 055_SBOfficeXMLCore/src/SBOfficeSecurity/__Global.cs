@@ -76,5 +76,19 @@ namespace SBOfficeSecurity
 		{
 			return Name != null && (Name.EndsWith("/1K") || Name.EndsWith("-1k"));
 		}
+
+		/// <summary>The signer's certificate that a DC server's PKCS#1 answer carries (the caller frees it), or null.</summary>
+		public static SBX509.TElX509Certificate ExtractCertificateFromAsyncState(SBDC.TElDCAsyncState State)
+		{
+			byte[] Hash = null, Signature = null, Data = null;
+			int HashAlgorithm = 0;
+			SBUtils.TElByteArrayList Certs = new SBUtils.TElByteArrayList();
+			SBDCDef.__Global.DefaultDCRequestFactory().ProcessPKCS1SignResponse(State, ref Hash, ref HashAlgorithm, ref Signature, ref Data, null, Certs);
+			if (Certs.Count == 0)
+				return null;
+			SBX509.TElX509Certificate Result = new SBX509.TElX509Certificate(null);
+			Result.LoadFromBuffer(Certs[0]);
+			return Result;
+		}
 	}
 }

@@ -253,7 +253,10 @@ namespace SBOfficeXMLCore
 				doc = SBXMLTransform.__Global.LoadDocumentFromData(Data);
 				try
 				{
-					return TransformData(doc.DocumentElement, null);
+					short Result = TransformData(doc.DocumentElement, null);
+					// The parsed document is freed below, so the new element stands alone.
+					FReferenceNode = null;
+					return Result;
 				}
 				finally
 				{

@@ -76,6 +76,28 @@ namespace SBOfficeXMLCore
 			return I <= 0 ? "" : S.Substring(0, I);
 		}
 
+		/// <summary>The query of a part URI ("ContentType=..." of "/a.xml?ContentType=..."), or "".</summary>
+		public static string GetPartURIQueryComponent(string URI)
+		{
+			int I = (URI ?? "").IndexOf('?');
+			return I < 0 ? "" : URI.Substring(I + 1);
+		}
+
+		public static string RemovePartURIQueryComponent(string URI)
+		{
+			int I = (URI ?? "").IndexOf('?');
+			return I < 0 ? (URI ?? "") : URI.Substring(0, I);
+		}
+
+		/// <summary>The value of Name in a query "a=1&amp;b=2", or "".</summary>
+		public static string GetValueFromQueryComponent(string Query, string Name)
+		{
+			foreach (string Pair in (Query ?? "").Split('&'))
+				if (Pair.StartsWith(Name + "=", StringComparison.OrdinalIgnoreCase))
+					return Uri.UnescapeDataString(Pair.Substring(Name.Length + 1));
+			return "";
+		}
+
 		/// <summary>The relationships part of a part: "/word/document.xml" gives "/word/_rels/document.xml.rels", the root "/_rels/.rels".</summary>
 		public static string GetRelationshipURI(string URI)
 		{

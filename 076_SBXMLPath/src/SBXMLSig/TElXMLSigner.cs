@@ -18,6 +18,7 @@ namespace SBXMLSig{
 		/// EElXMLSecurityError is thrown.
 		/// </summary>
 		protected void CalculateSignatureValue(System.Byte[] Buf){
+			if (FAsyncSign) return;
 			if (FSignatureMethodType == 1){
 				if(!(KeyData is SBXMLSec.TElXMLKeyInfoHMACData)){
 					throw new SBXMLDefs.EElXMLSecurityError("HMAC key data expected.");
@@ -207,6 +208,8 @@ namespace SBXMLSig{
 			// The default is canonicalization method 1, with the key included in KeyInfo.
 			FCanonicalizationMethod = 1;
 			FIncludeKey = true;
+			// Callers (055, 037) add to References straight away.
+			FReferences = new SBXMLSec.TElXMLReferenceList();
 		}
 
 		public TElXMLSigner():this(null){

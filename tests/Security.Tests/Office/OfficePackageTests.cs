@@ -51,7 +51,12 @@ namespace Security.Tests.Office
 			Open.Remove(Stream);
 		}
 
-		protected internal override void CloseStream(string Path) { }
+		protected internal override void CloseStream(string Path)
+		{
+			foreach (var S in new List<Stream>(Open.Keys))
+				if (Open[S] == Path)
+					CloseStream(S);
+		}
 		protected internal override void DeleteStream(string Path) { Files.Remove(Path); }
 		protected internal override string GetPathFromURI(string URI) { return URI.Substring(1); }
 
