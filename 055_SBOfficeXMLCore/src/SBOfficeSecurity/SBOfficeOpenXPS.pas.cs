@@ -349,7 +349,7 @@ namespace SBOfficeSecurity
 		{
 			// Certificates for these signatures are embedded in a separate certificate part by
 			// default.
-			FEmbedCertificateDefault = TSBOfficeOpenXMLEmbedCertificate.InCertificatePart;
+			FEmbedCertificateDefault = SBOfficeCommon.TSBOfficeOpenXMLEmbedCertificate.InCertificatePart;
 		}
 
 		public TElOfficeOpenXPSSignatureHandler() : this(null)

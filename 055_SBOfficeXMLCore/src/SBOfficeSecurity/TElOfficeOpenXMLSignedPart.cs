@@ -104,6 +104,8 @@ public class TElOfficeOpenXMLSignedPart : SBUtils.TSBDisposableBase
 		base.Destroy();
 	}
 
+	public virtual bool IsRelationshipPart { get { return false; } }
+
 	public string URI { get { return FURI; } }
 
 	public string ContentType { get { return FContentType; } }

@@ -72,6 +72,11 @@ public class TElOfficeOpenXMLSignedRelationshipPart : TElOfficeOpenXMLSignedPart
 
 	public bool HasSourceType(string SourceType) { return FSourceTypes.IndexOf(SourceType) >= 0; }
 
+	public override bool IsRelationshipPart { get { return true; } }
+
+	/// <summary>The source type at Index.</summary>
+	public string this[int Index] { get { return FSourceTypes.get_Strings(Index); } }
+
 	/// <summary>The part whose relationships these are ("/" for the package).</summary>
 	public string PartURI { get { return FPartURI; } }
 
