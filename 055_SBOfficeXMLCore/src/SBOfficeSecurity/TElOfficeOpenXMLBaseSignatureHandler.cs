@@ -268,7 +268,10 @@ namespace SBOfficeSecurity
 				// properties are attached afterwards, and the actual signing happens in Save or
 				// InitiateAsyncSign.
 				// Every Sign overload has checked the licence before it gets here.
-				Signer.SignLicensed();
+				if (FAsyncMode)
+					Signer.SignAsyncLicensed();
+				else
+					Signer.SignLicensed();
 				Signer.Signature.ID = FSignatureId;
 				TElXMLObject PackageObject = new TElXMLObject();
 				Signer.Signature.Objects.Add(PackageObject);

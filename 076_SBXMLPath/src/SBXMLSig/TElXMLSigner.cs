@@ -316,7 +316,7 @@ namespace SBXMLSig{
 			}
 			// Validation runs after the algorithm URI has been chosen, so an unsupported method
 			// always fails before any key data is attached.
-			TestSigning();
+			if (!FAsyncSign) TestSigning();
 			if (FIncludeKey){
 				Signature.KeyInfo.SetKeyData(KeyData);
 			}

@@ -9,6 +9,14 @@ namespace SBXMLSig
 	{
 		private bool FAsyncSign;
 
+		/// <summary>What Sign does once the licence is checked, for a signature whose value a DC server makes: the key needs no private part.</summary>
+		internal void SignAsyncLicensed()
+		{
+			FAsyncSign = true;
+			try { SignLicensed(); }
+			finally { FAsyncSign = false; }
+		}
+
 		public SBDC.TElDCAsyncState InitiateAsyncSign(SBDCSec.TElDCParameters Pars, ref SBXMLCore.TElXMLDOMNode Node, byte[] AdditionalData)
 		{
 			FAsyncSign = true;

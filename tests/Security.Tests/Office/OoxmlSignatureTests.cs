@@ -11,16 +11,20 @@ namespace Security.Tests.Office
 		/// its package relationship, and the handler bound to both.
 		static TElOfficeOpenXMLSignatureHandler Attach(MemoryPackage Pkg)
 		{
+			return Bind(Pkg, new TElOfficeOpenXMLSignatureHandler());
+		}
+
+		internal static TElOfficeOpenXMLSignatureHandler Bind(MemoryPackage Pkg, TElOfficeOpenXMLSignatureHandler H)
+		{
 			var Origin = Pkg.CreatePart("/_xmlsignatures/origin.sigs", "application/vnd.openxmlformats-package.digital-signature-origin");
 			Pkg.Relationships.Add(SBOfficeXMLCore.__Global.GenerateUniqueIdForRelationship(Pkg.Relationships), "_xmlsignatures/origin.sigs",
 				"http://schemas.openxmlformats.org/package/2006/relationships/digital-signature/origin");
-			var H = new TElOfficeOpenXMLSignatureHandler();
 			H.FPackage = Pkg;
 			H.FOriginPart = Origin;
 			return H;
 		}
 
-		static TElOfficeOpenXMLSignatureHandler Reopen(MemoryPackage Pkg, out MemoryPackage Again)
+		internal static TElOfficeOpenXMLSignatureHandler Reopen(MemoryPackage Pkg, out MemoryPackage Again)
 		{
 			Again = new MemoryPackage();
 			foreach (var F in Pkg.Files)
