@@ -1,3 +1,4 @@
+using System.Linq;
 using System.IO;
 using SBPDF;
 using SBPDFSecurity;
@@ -147,7 +148,12 @@ namespace Security.Tests.Pdf
 			var sha = System.Security.Cryptography.SHA256.Create();
 			sha.TransformBlock(file, 0, a, null, 0);
 			sha.TransformFinalBlock(file, b, c);
-			byte[] presig = SBUtils.__Global.StringToBinary(text.Substring(a + 1, b - a - 2).TrimEnd('0'));
+			// the DER value's own length tells where the zero padding of the reserved place begins
+			byte[] presig = SBUtils.__Global.StringToBinary(text.Substring(a + 1, b - a - 2));
+			int n = presig[1] & 0x7f, len = 0;
+			for (int i = 0; i < n; i++)
+				len = (len << 8) | presig[2 + i];
+			presig = presig.Take(presig[1] < 0x80 ? 2 + presig[1] : 2 + n + len).ToArray();
 			File.WriteAllBytes(Path.Combine(d, "presig.der"), presig);
 			string parsed = PdfSigning.Run(d, "openssl", "asn1parse -inform DER -in presig.der");
 			Assert.Contains("messageDigest", parsed);
