@@ -380,6 +380,13 @@ namespace SBDCCMS
 		/// </summary>
 		public override void ValidateSignature(byte[] Signature, byte[] Hash, int HashAlgorithm, TElStringList SigParams)
 		{
+			SBUtils.__Global.CheckLicenseKey();
+			ValidateSignatureChecked(Signature, Hash, HashAlgorithm, SigParams);
+		}
+
+		/// <summary>What ValidateSignature does once the licence is checked (the PKCS#7 load's check).</summary>
+		internal void ValidateSignatureChecked(byte[] Signature, byte[] Hash, int HashAlgorithm, TElStringList SigParams)
+		{
 			TElDCServerCMSRequestSignatureHandler Self = this;
 			TElSignedCMSMessage SignedMsg;
 			MemoryStream ms;
@@ -402,7 +409,7 @@ namespace SBDCCMS
 						ms.Write(Signature, 0, Signature != null ? Signature.Length : 0);
 						data.Position = 0;
 						ms.Position = 0;
-						SignedMsg.Open(ms, data, 0, 0);
+						SignedMsg.OpenChecked(ms, data, 0, 0);
 						if (SignedMsg.SignatureCount != 1)
 							throw new EElDCServerError("Unsupported signature form");
 						CertStorage = new TElMemoryCertStorage(null);

@@ -416,6 +416,12 @@ namespace SBPAdES {
 	/// adds a timestamp if a TSP client is set, and returns the saved CMS.
 	/// </summary>
 	protected internal override byte[] CompleteAsyncSign(byte[] PreSig, SBDC.TElDCAsyncState State) {
+		SBUtils.__Global.CheckLicenseKey();
+		return CompleteAsyncSignChecked(PreSig, State);
+	}
+
+	/// <summary>What CompleteAsyncSign does once the licence is checked (the PKCS#7 load's check).</summary>
+	internal byte[] CompleteAsyncSignChecked(byte[] PreSig, SBDC.TElDCAsyncState State) {
 		SBCMS.TElSignedCMSMessage CMS;
 		System.IO.MemoryStream PreSigStream;
 		System.IO.MemoryStream OutSigStream;
@@ -428,7 +434,7 @@ namespace SBPAdES {
 		try {
 			PreSigStream.Write(PreSig, 0, (PreSig != null) ? PreSig.Length : 0);
 			PreSigStream.Position = 0;
-			((SBCMS.TElCMSMessage) CMS).Open(PreSigStream, null, 0L, 0L);
+			((SBCMS.TElCMSMessage) CMS).OpenChecked(PreSigStream, null, 0L, 0L);
 			// A pre-signature without a signer cannot be completed.
 			if (CMS.SignatureCount < 1) {
 				throw new SBPDF.EElPDFSecurityHandlerError(721409, "Pre-signature is bad");
@@ -687,8 +693,6 @@ namespace SBPAdES {
 	/// ValidationDetails and ValidationMessage.
 	/// </summary>
 	protected internal override bool ValidateHash(byte[] Hash, int StartIndex, int Count) {
-		bool tmpRes;
-
 		SBUtils.__Global.CheckLicenseKey(32);
 		if (!SBUtils.__Global.SwSPackageIncluded(5)) {
 			throw new SBUtils.EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
@@ -697,6 +701,12 @@ namespace SBPAdES {
 		if (!SBUtils.__Global.SwSPackageIncluded(1)) {
 			throw new SBUtils.EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 		}
+		return ValidateHashChecked(Hash, StartIndex, Count);
+	}
+
+	/// <summary>What ValidateHash does once the licence is checked.</summary>
+	internal bool ValidateHashChecked(byte[] Hash, int StartIndex, int Count) {
+		bool tmpRes;
 		SBCMS.TElCMSSignature Sig;
 		byte[] HashedContent = null;
 		byte[] PureHashedContent = null;
@@ -709,7 +719,7 @@ namespace SBPAdES {
 			FValidationMessage = "";
 
 			SBUtils.__Global.SetLength(ref HashedContent, 0);
-			LoadCMS(Hash, StartIndex, Count);
+			LoadCMSChecked(Hash, StartIndex, Count);
 			ExtractCertIDs();
 			Sig = FCMS.get_Signatures(0);
 			// Revocation data is read from the Adobe attribute for basic signatures, and from the
@@ -888,6 +898,12 @@ namespace SBPAdES {
 	/// in the reserved space, and opens it as CMS.
 	/// </summary>
 	protected internal void LoadCMS(byte[] Hash, int StartIndex, int Count) {
+		SBUtils.__Global.CheckLicenseKey();
+		LoadCMSChecked(Hash, StartIndex, Count);
+	}
+
+	/// <summary>What LoadCMS does once the licence is checked (the PKCS#7 load's check).</summary>
+	internal void LoadCMSChecked(byte[] Hash, int StartIndex, int Count) {
 		SBASN1Tree.TElASN1ConstrainedTag ASN1Tag;
 		int Length;
 		byte[] Signature = null;
@@ -914,11 +930,11 @@ namespace SBPAdES {
 			// without it.
 			if (Count > 0 && FPAdESSignatureType != TSBPAdESSignatureType.pastDocumentTimestamp && !(FPAdESSignatureType == TSBPAdESSignatureType.pastBasic && FLegacyNonDetachedSig)) {
 				MakeStream(Hash, StartIndex, Count, FCMSDataStream);
-				((SBCMS.TElCMSMessage) FCMS).Open(FCMSStream, FCMSDataStream, 0L, 0L);
+				((SBCMS.TElCMSMessage) FCMS).OpenChecked(FCMSStream, FCMSDataStream, 0L, 0L);
 				((SBCMS.TElCMSMessage) FCMS).Content.ContentIsHash = true;
 			}
 			else {
-				((SBCMS.TElCMSMessage) FCMS).Open(FCMSStream, null, 0L, 0L);
+				((SBCMS.TElCMSMessage) FCMS).OpenChecked(FCMSStream, null, 0L, 0L);
 			}
 			if (FCMS.SignatureCount < 1) {
 				throw new EElPDFAdvancedPublicKeySecurityHandlerError(721410, "Signature not found");

@@ -85,11 +85,18 @@ namespace SBCMS
 		/// </summary>
 		public void Open(Stream Stream, Stream DataStream, long Offset, long Size)
 		{
+			SBUtils.__Global.CheckLicenseKey();
+			OpenChecked(Stream, DataStream, Offset, Size);
+		}
+
+		/// <summary>What Open does once the licence is checked (the PKCS#7 load's check).</summary>
+		internal void OpenChecked(Stream Stream, Stream DataStream, long Offset, long Size)
+		{
 			Reset();
 			if (Size == 0)
 				Size = Stream.Length - Offset;
 			Stream.Position = Offset;
-			int res = FMessage.LoadFromStream(Stream, (int)Size);
+			int res = FMessage.LoadFromStreamChecked(Stream, (int)Size);
 			if (res != 0)
 				throw new EElCMSError(res, "Failed to load the CMS message, error " + res.ToString());
 			if (DataStream != null)

@@ -912,7 +912,7 @@ public class TElPKCS7Message : IDisposable
                 Tag.GetField(i).SaveToBuffer(ref certValue, ref size);
                 SBUtils.__Global.SetLength(ref certValue, size);
                 Tag.GetField(i).SaveToBuffer(ref certValue, ref size);
-                cert.LoadFromBuffer(certValue);
+                cert.LoadFromBufferChecked(certValue, 0, size);
                 Storage.Add(cert, true);
                 i++;
             } while (i != _stop);
@@ -1525,6 +1525,12 @@ public class TElPKCS7Message : IDisposable
         // The tree and the payload are cleared before parsing, so a failed load never leaves data
         // from an earlier message.
         SBUtils.__Global.CheckLicenseKey();
+        return LoadFromBufferChecked(Buffer);
+    }
+
+    /// <summary>What LoadFromBuffer does once the licence is checked.</summary>
+    internal int LoadFromBufferChecked(byte[] Buffer)
+    {
         FMessage.Clear();
         Clear();
         // LoadFromBufferSingle returns -1 on a parse failure. The tree is cleared again here so a
@@ -1552,6 +1558,12 @@ public class TElPKCS7Message : IDisposable
     public int LoadFromStream(Stream Stream, [DefaultParameterValue(0)]int Count)
     {
         SBUtils.__Global.CheckLicenseKey();
+        return LoadFromStreamChecked(Stream, Count);
+    }
+
+    /// <summary>What LoadFromStream does once the licence is checked.</summary>
+    internal int LoadFromStreamChecked(Stream Stream, int Count)
+    {
         FMessage.Clear();
         Clear();
         // This limits the length of a single primitive tag read from a stream to 8192 bytes. It is

@@ -628,6 +628,12 @@ namespace SBX509
 		}
 
         public void LoadFromBuffer(byte[] Buffer, int StartIndex, int Count) {
+			CheckLicenseKey();
+			LoadFromBufferChecked(Buffer, StartIndex, Count);
+		}
+
+		/// <summary>What LoadFromBuffer does once the licence is checked (ReadCertificate's check).</summary>
+		internal void LoadFromBufferChecked(byte[] Buffer, int StartIndex, int Count) {
 			byte[] b = null;
 			byte[] a = null;
 
@@ -667,7 +673,7 @@ namespace SBX509
 
 			// FErrorCode stays 255 if ReadCertificate throws, and is reset to 0 only on success.
 			FErrorCode = 255;
-			ReadCertificate();
+			ReadCertificateChecked();
 			FErrorCode = 0;
 		}
         

@@ -101,6 +101,12 @@ namespace SBX509
 		protected void ReadCertificate()
 		{
 			SBUtils.__Global.CheckLicenseKey();
+			ReadCertificateChecked();
+		}
+
+		/// <summary>What ReadCertificate does once the licence is checked.</summary>
+		internal void ReadCertificateChecked()
+		{
 			FCertificateOffset = 0;
 			FCertificateSize = 0;
 			BelongsTo = 0;
