@@ -424,7 +424,7 @@ namespace SBDCCMS
 								Self.DoCertificateNeeded(ref SignerCert, ref FreeCert);
 								if (SignerCert == null)
 									throw new EElDCServerError("Originator's certificate was not found");
-								CertStorage.Add(SignerCert, true);
+								CertStorage.AddChecked(SignerCert, true);
 								SignedMsg.CertStorage = CertStorage;
 							}
 							try 
@@ -438,7 +438,7 @@ namespace SBDCCMS
 								CertStorage2 = new TElMemoryCertStorage(null);
 								try 
 								{
-									SignedMsg.ExtractAllCertificates(CertStorage2);
+									SignedMsg.ExtractAllCertificates(CertStorage2, true);
 									if (!Self.DoCertificateValidate(SignerCert, CertStorage2))
 										throw new EElDCServerError("Failed to validate the originator's certificate");
 								}

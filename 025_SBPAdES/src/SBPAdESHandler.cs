@@ -440,7 +440,7 @@ namespace SBPAdES {
 				throw new SBPDF.EElPDFSecurityHandlerError(721409, "Pre-signature is bad");
 			}
 			Sig = CMS.get_Signatures(0);
-			Sig.CompleteAsyncSign(State);
+			Sig.CompleteAsyncSignChecked(State);
 			if (TSPClient != null) {
 				Sig.AddTimestamp(TSPClient);
 			}
@@ -944,7 +944,7 @@ namespace SBPAdES {
 				FHashAlgorithm = FCMS.get_Signatures(0).DigestAlgorithm;
 			}
 			FCMSLoaded = true;
-			FCMS.ExtractAllCertificates(FCertificates);
+			FCMS.ExtractAllCertificates(FCertificates, true);
 		}
 		finally {
 			SBUtils.__Global.ReleaseArray(ref Signature);
@@ -1970,7 +1970,7 @@ namespace SBPAdES {
         int i, Size, Index, Count;
 
 		try {
-			FCMS.ExtractAllCertificates(FRevocationInfo.Certificates);
+			FCMS.ExtractAllCertificates(FRevocationInfo.Certificates, true);
 			Count = FCMS.CRLs.Count - 1;
 			i = 0;
 			if (i <= Count) {

@@ -48,6 +48,13 @@ namespace SBCMS
 		/// </summary>
 		protected internal void Load(byte[] Value)
 		{
+			SBUtils.__Global.CheckLicenseKey();
+			LoadChecked(Value);
+		}
+
+		/// <summary>What Load does once the licence is checked (the PKCS#7 load's check).</summary>
+		internal void LoadChecked(byte[] Value)
+		{
 			TElPKCS7Message pk7;
 			int PK;
 			
@@ -56,11 +63,11 @@ namespace SBCMS
 			{
 				pk7.NoOuterContentInfo = false;
 				pk7.ContentType = TSBPKCS7ContentType.ctSignedData;
-				PK = pk7.LoadFromBuffer(Value);
+				PK = pk7.LoadFromBufferChecked(Value);
 				if (PK != 0)
 					throw new EElCMSError((string.Format("Invalid TSP CMS (error {0})", PK)));
 				FCertificates.Clear();
-				pk7.SignedData.Certificates.ExportTo(FCertificates);
+				pk7.SignedData.Certificates.ExportToChecked(FCertificates);
 				int lastIndex = pk7.SignedData.SignerCount - 1;
 				for (int i = 0; i <= lastIndex; i++)
 				{

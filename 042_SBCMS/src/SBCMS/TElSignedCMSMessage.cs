@@ -276,8 +276,17 @@ namespace SBCMS
 		/// </summary>
 		public void ExtractAllCertificates(TElMemoryCertStorage Storage)
 		{
+			ExtractAllCertificates(Storage, false);
+		}
+
+		/// <summary>
+		/// ExtractAllCertificates for a reader past the licence check of its own (Checked: each
+		/// ExportTo is what follows its check).
+		/// </summary>
+		internal void ExtractAllCertificates(TElMemoryCertStorage Storage, bool Checked)
+		{
 			if (Certificates != null)
-				Certificates.ExportTo(Storage);
+				Export(Certificates, Storage, Checked);
 			int SigIdx;
 			int stop__2 = SignatureCount - 1;
             SigIdx = 0;
@@ -286,7 +295,7 @@ namespace SBCMS
                 stop__2++;
 				do
 				{
-					ExtractCertsFromSignature(this[SigIdx], Storage);
+					ExtractCertsFromSignature(this[SigIdx], Storage, Checked);
 					SigIdx++;
 				} while(SigIdx != stop__2);
 			}
@@ -417,9 +426,17 @@ namespace SBCMS
 		/// Recursion follows the nesting: countersignatures are signatures in their own right, and
 		/// timestamps carry signatures of their own.
 		/// </summary>
-		void ExtractCertsFromSignature(TElCMSSignature Sig, TElMemoryCertStorage Storage)
+		static void Export(TElCustomCertStorage From, TElMemoryCertStorage Storage, bool Checked)
 		{
-			Sig.CertificateValues.ExportTo(Storage);
+			if (Checked)
+				From.ExportToChecked(Storage);
+			else
+				From.ExportTo(Storage);
+		}
+
+		void ExtractCertsFromSignature(TElCMSSignature Sig, TElMemoryCertStorage Storage, bool Checked)
+		{
+			Export(Sig.CertificateValues, Storage, Checked);
 			int AttrIdx;
 			int stop__1 = Sig.CountersignatureCount - 1;
             AttrIdx = 0;
@@ -428,7 +445,7 @@ namespace SBCMS
                 stop__1++;
 				do
 				{
-					ExtractCertsFromSignature(Sig[AttrIdx], Storage);
+					ExtractCertsFromSignature(Sig[AttrIdx], Storage, Checked);
 					AttrIdx++;
 				} while(AttrIdx != stop__1);
 			}
@@ -439,7 +456,7 @@ namespace SBCMS
                 stop__1++;
 				do
 				{
-					ExtractCertsFromTimestamp(Sig.get_Timestamps(AttrIdx), Storage);
+					ExtractCertsFromTimestamp(Sig.get_Timestamps(AttrIdx), Storage, Checked);
 					AttrIdx++;
 				} while(AttrIdx != stop__1);
 			}
@@ -450,7 +467,7 @@ namespace SBCMS
                 stop__1++;
 				do
 				{
-					ExtractCertsFromTimestamp(Sig.get_ValidationTimestamps(AttrIdx), Storage);
+					ExtractCertsFromTimestamp(Sig.get_ValidationTimestamps(AttrIdx), Storage, Checked);
 					AttrIdx++;
 				} while(AttrIdx != stop__1);
 			}
@@ -459,9 +476,9 @@ namespace SBCMS
 		/// <summary>
 		/// Exports the timestamp's own certificates, then those of every signature inside it.
 		/// </summary>
-		void ExtractCertsFromTimestamp(TElCMSTimestamp Tsp, TElMemoryCertStorage Storage)
+		void ExtractCertsFromTimestamp(TElCMSTimestamp Tsp, TElMemoryCertStorage Storage, bool Checked)
 		{
-			Tsp.FCertificates.ExportTo(Storage);
+			Export(Tsp.FCertificates, Storage, Checked);
 			int SigIdx;
 			int stop__2 = Tsp.SignatureCount - 1;
             SigIdx = 0;
@@ -470,7 +487,7 @@ namespace SBCMS
                 stop__2++;
 				do
 				{
-					ExtractCertsFromSignature(Tsp[SigIdx], Storage);
+					ExtractCertsFromSignature(Tsp[SigIdx], Storage, Checked);
 					SigIdx++;
 				} while(SigIdx != stop__2);
 			}

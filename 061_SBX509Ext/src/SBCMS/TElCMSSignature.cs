@@ -44,6 +44,13 @@ public partial class TElCMSSignature : SBUtils.TSBDisposableBase {
 /// </summary>
 public void CompleteAsyncSign(SBDC.TElDCAsyncState AsyncState)
 {
+    SBUtils.__Global.CheckLicenseKey();
+    CompleteAsyncSignChecked(AsyncState);
+}
+
+/// <summary>What CompleteAsyncSign does once the licence is checked (its certificate and PKCS#7 loads' check).</summary>
+internal void CompleteAsyncSignChecked(SBDC.TElDCAsyncState AsyncState)
+{
     byte[] Data = null;
     byte[] Nonce = null;
     byte[] CorrelationId = null;
@@ -143,11 +150,11 @@ public void CompleteAsyncSign(SBDC.TElDCAsyncState AsyncState)
                         if (TempCert == null && SBUtils.__Global.CompareContent(Response.KeysRDN.get_OIDs(i), SBDCPKIConstants.__Global.SB_OID_DC_SIGNING_CERTIFICATE))
                         {
                             TempCert = new SBX509.TElX509Certificate(null);
-                            TempCert.LoadFromBuffer(Cert);
+                            TempCert.LoadFromBufferChecked(Cert, 0, Cert != null ? Cert.Length : 0);
                             // When bit 16 of SigningOptions is set, the signing certificate also
                             // goes into CertStorage so that it is added to the message.
                             if ((FSigningOptions & 16) == 16)
-                                CertStorage.Add(TempCert, false);
+                                CertStorage.AddChecked(TempCert, false);
                             else
                                 break;
                         }
@@ -156,8 +163,8 @@ public void CompleteAsyncSign(SBDC.TElDCAsyncState AsyncState)
                         {
                             // The same TempUserCert instance is reloaded for every entry. Each one
                             // is added to CertStorage with the flag false.
-                            TempUserCert.LoadFromBuffer(Cert);
-                            CertStorage.Add(TempUserCert, false);
+                            TempUserCert.LoadFromBufferChecked(Cert, 0, Cert != null ? Cert.Length : 0);
+                            CertStorage.AddChecked(TempUserCert, false);
                         }
                     }
 
@@ -174,8 +181,8 @@ public void CompleteAsyncSign(SBDC.TElDCAsyncState AsyncState)
                     {
                         // Certificates already in the message are skipped, so completing twice or
                         // getting repeated entries adds no duplicates.
-                        if (Msg.Certificates.IndexOf(CertStorage.get_Certificates(i)) < 0)
-                            Msg.Certificates.Add(CertStorage.get_Certificates(i), false);
+                        if (Msg.Certificates.IndexOfChecked(CertStorage.get_Certificates(i)) < 0)
+                            Msg.Certificates.AddChecked(CertStorage.get_Certificates(i), false);
                     }
                 }
                 finally
@@ -210,7 +217,7 @@ public void CompleteAsyncSign(SBDC.TElDCAsyncState AsyncState)
             BaseMsg = new SBPKCS7.TElPKCS7Message();
             try
             {
-                if (BaseMsg.LoadFromBuffer(Response.OperationResult) != 0)
+                if (BaseMsg.LoadFromBufferChecked(Response.OperationResult) != 0)
                     throw new EElCMSError(131074, "Bad asynchronous data");
                 GetMessage().SwitchBaseMessage(BaseMsg);
             }

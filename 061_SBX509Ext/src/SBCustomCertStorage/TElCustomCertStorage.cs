@@ -325,15 +325,23 @@ namespace SBCustomCertStorage {
         public virtual void Add(SBX509.TElX509Certificate Certificate, bool CopyPrivateKey = true) {
             FRebuildChains = true;
         }
+        /// <summary>What Add does once the licence is checked (a storage whose Add copies through Clone's check).</summary>
+        internal virtual void AddChecked(SBX509.TElX509Certificate Certificate, bool CopyPrivateKey) {
+            Add(Certificate, CopyPrivateKey);
+        }
         public virtual void Remove(int Index) {
         }
         public virtual void ExportTo(TElCustomCertStorage Storage) {
             SBUtils.__Global.CheckLicenseKey();
+            ExportToChecked(Storage);
+        }
+        /// <summary>What ExportTo does once the licence is checked.</summary>
+        internal void ExportToChecked(TElCustomCertStorage Storage) {
             int i, Cnt = GetCount();
             {
                 int stop = Cnt - 1;
                 for (i = 0; i <= stop; i++)
-                    Storage.Add(this[i]);
+                    Storage.AddChecked(this[i], true);
             }
         }
         /// <summary>
@@ -688,6 +696,10 @@ namespace SBCustomCertStorage {
         }
         public virtual int IndexOf(SBX509.TElX509Certificate Certificate) {
             SBUtils.__Global.CheckLicenseKey();
+            return IndexOfChecked(Certificate);
+        }
+        /// <summary>What IndexOf does once the licence is checked.</summary>
+        internal int IndexOfChecked(SBX509.TElX509Certificate Certificate) {
             int i;
             SBX509.TElX509Certificate Cert;
             {

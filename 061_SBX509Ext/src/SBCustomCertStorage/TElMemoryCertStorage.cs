@@ -54,9 +54,15 @@ public partial class TElMemoryCertStorage : TElCustomCertStorage {
     }
 
     public override void Add(TElX509Certificate Certificate, bool CopyPrivateKey = true) {
+        SBUtils.__Global.CheckLicenseKey();
+        AddChecked(Certificate, CopyPrivateKey);
+    }
+
+    /// <summary>What Add does once the licence is checked (Clone's check).</summary>
+    internal override void AddChecked(TElX509Certificate Certificate, bool CopyPrivateKey) {
         base.Add(Certificate, CopyPrivateKey);
         TElX509Certificate Cert = new TElX509Certificate(null);
-        Certificate.Clone(Cert, CopyPrivateKey);
+        Certificate.CloneChecked(Cert, CopyPrivateKey);
         FSharedResource.WaitToWrite();
         try {
             FCertificateList.Add(Cert);

@@ -913,7 +913,7 @@ public class TElPKCS7Message : IDisposable
                 SBUtils.__Global.SetLength(ref certValue, size);
                 Tag.GetField(i).SaveToBuffer(ref certValue, ref size);
                 cert.LoadFromBufferChecked(certValue, 0, size);
-                Storage.Add(cert, true);
+                Storage.AddChecked(cert, true);
                 i++;
             } while (i != _stop);
         }

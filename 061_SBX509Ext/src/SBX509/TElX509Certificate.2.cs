@@ -589,6 +589,12 @@ namespace SBX509
         /// one's; if this certificate has none, Dest ends with none.
         /// </summary>
         public void Clone(TElX509Certificate Dest, [DefaultParameterValue(true)] bool CopyPrivateKey) {
+			CheckLicenseKey();
+			CloneChecked(Dest, CopyPrivateKey);
+		}
+
+		/// <summary>What Clone does once the licence is checked (LoadFromBuffer's check).</summary>
+		internal void CloneChecked(TElX509Certificate Dest, bool CopyPrivateKey) {
 			if (FAllSize == 0)
 				return;
 
@@ -600,7 +606,7 @@ namespace SBX509
 			int dataLen = FPData != null ? FPData.Length : 0;
 			SetLength(ref b, dataLen);
 			Move(FPData, 0, b, 0, dataLen);
-			Dest.LoadFromBuffer(b);
+			Dest.LoadFromBufferChecked(b, 0, dataLen);
 			Dest.StorageName = StorageName;
 			if (Dest.FKeyMaterial != null) {
 				object o = Dest.FKeyMaterial;
@@ -618,8 +624,9 @@ namespace SBX509
 			}
 
 			// CertDuplicateCertificateContext adds a reference to the same CryptoAPI context, so
-			// each holder releases it separately.
-			Dest.FCertHandle = CertDuplicateCertificateContext(FCertHandle);
+			// each holder releases it separately (a certificate without one has none to share).
+			if (FCertHandle != IntPtr.Zero)
+				Dest.FCertHandle = CertDuplicateCertificateContext(FCertHandle);
 		}
 
 		public void LoadFromBuffer(byte[] Buffer)

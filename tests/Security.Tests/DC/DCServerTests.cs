@@ -60,7 +60,7 @@ namespace Security.Tests.DC
 		}
 
 		/// <summary>TElDCStandardServer.Process after its licence check: BeginProcess's body, then EndProcess.</summary>
-		static byte[] Process(TElDCStandardServer Server, byte[] Request)
+		internal static byte[] Process(TElDCStandardServer Server, byte[] Request)
 		{
 			var enc = SBDCXMLEnc.__Global.DCXMLEncoding();
 			var nd = new TElDCNode();

@@ -57,19 +57,53 @@ namespace Security.Tests.Pdf
 			return h;
 		}
 
-		/// <summary>The printed CMS of the document's last signature.</summary>
-		static string Cms(string Pdf)
+		/// <summary>The document's last signature value (its reserved space, padding included) and the bytes its byte range covers.</summary>
+		static byte[] Contents(byte[] Pdf, out byte[] Signed)
 		{
-			string text = System.Text.Encoding.GetEncoding(28591).GetString(Pki.Bytes(Pdf));
-			int at = text.LastIndexOf("/Contents", System.StringComparison.Ordinal);
+			string text = System.Text.Encoding.GetEncoding(28591).GetString(Pdf);
+			int at = text.LastIndexOf("/ByteRange", System.StringComparison.Ordinal);
+			string[] range = text.Substring(at + 10, text.IndexOf(']', at) - at - 10).Trim(' ', '[').Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
+			int a = int.Parse(range[0]), b = int.Parse(range[1]), c = int.Parse(range[2]), d = int.Parse(range[3]);
+			Signed = new byte[b + d];
+			System.Array.Copy(Pdf, a, Signed, 0, b);
+			System.Array.Copy(Pdf, c, Signed, b, d);
+			at = text.LastIndexOf("/Contents", System.StringComparison.Ordinal);
 			at = text.IndexOf('<', at) + 1;
 			string hex = text.Substring(at, text.IndexOf('>', at) - at);
 			byte[] der = new byte[hex.Length / 2];
 			for (int i = 0; i < der.Length; i++)
 				der[i] = System.Convert.ToByte(hex.Substring(2 * i, 2), 16);
+			return der;
+		}
+
+		/// <summary>The printed CMS of the document's last signature.</summary>
+		static string Cms(string Pdf)
+		{
+			byte[] der = Contents(Pki.Bytes(Pdf), out byte[] signed);
 			var tag = SBASN1Tree.TElASN1ConstrainedTag.CreateInstance();
 			File.WriteAllBytes(Pki.FileName("contents.der"), SBUtils.__Global.CloneArray(der, 0, tag.LoadFromBufferSingle(der)));
 			return Behind.Run("openssl", "cms -cmsout -print -inform DER -in contents.der");
+		}
+
+		/// <summary>
+		/// J025.2: the document's last signature (or Cms in its place) validated by a fresh handler as
+		/// the document's validation calls it (ValidateHash after its licence check), over the
+		/// SHA-1 of the signed ranges (the handler's default digest).
+		/// </summary>
+		static TElPDFAdvancedPublicKeySecurityHandler Validated(byte[] Pdf, byte[] Cms, bool Tamper)
+		{
+			byte[] der = Contents(Pdf, out byte[] signed);
+			if (Tamper)
+				signed[signed.Length / 2] ^= 1;
+			byte[] hash = System.Security.Cryptography.SHA1.Create().ComputeHash(signed);
+			var v = new TElPDFAdvancedPublicKeySecurityHandler();
+			v.FSignature = Cms ?? der;
+			v.FDeepValidation = false;
+			// the handler's signatures carry no ESS signing-certificate attribute (see README);
+			// option 16 lets such a signature on
+			v.FPAdESOptions |= 16;
+			Assert.Equal(!Tamper, v.ValidateHashChecked(hash, 0, hash.Length));
+			return v;
 		}
 
 		[Fact]
@@ -86,7 +120,7 @@ namespace Security.Tests.Pdf
 			using (var host = new LoopbackHttp(r => TspTests.Answer(tsa, r), "application/timestamp-reply"))
 			{
 				// the signature time-stamp of the tree's TSA, as AddTimestamp adds it after reading
-				// the token (which starts behind the PKCS#7 loading check)
+				// the token (the reading from behind the PKCS#7 loading check)
 				h.OnAfterSign += (object s, SBCMS.TElSignedCMSMessage cms) =>
 				{
 					var client = new CmsTests.LoopbackTSPClient { Host = host, HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256 };
@@ -94,11 +128,9 @@ namespace Security.Tests.Pdf
 					byte[] token;
 					Assert.Equal(0, client.Timestamp(System.Security.Cryptography.SHA256.Create().ComputeHash(cms[0].FPKCS7Signer.EncryptedDigest), out status, out info, out token));
 					var ts = new SBCMS.TElCMSTimestamp(cms[0]);
-					var pkcs7 = new SBPKCS7.TElPKCS7Message();
-					Assert.Equal(0, Behind.LoadPKCS7(pkcs7, token));
-					ts.FSignatures.Add(new SBCMS.TElCMSSignature(ts, pkcs7.SignedData[0]));
-					ts.FTSTInfo = pkcs7.SignedData.Content;
-					ts.ReadTSTInfo(ts.FTSTInfo);
+					Assert.Throws<SBUtils.EElLicenseError>(() => ts.Load(token));
+					ts.LoadChecked(token);
+					Assert.Equal(1, ts.FSignatures.Count);
 					ts.FCMS = token;
 					cms[0].FTimestamps.Add(ts);
 				};
@@ -175,12 +207,18 @@ namespace Security.Tests.Pdf
 			File.WriteAllText(Pki.FileName("dss-ocsp.sh"), "qpdf --show-object=" + dssText.Groups[1].Value + " --filtered-stream-data pades-lt-qdf.pdf > dss-ocsp.der");
 			PdfSigning.Run(Pki.Dir, "sh", "dss-ocsp.sh");
 			Assert.Contains("Cert Status: good", PdfSigning.Run(Pki.Dir, "openssl", "ocsp -respin dss-ocsp.der -resp_text -noverify"));
-			// validating reads the signature's CMS, past the PKCS#7 loading check
+			// validating reads the signature's CMS, past the PKCS#7 loading check (opening the
+			// document too); from behind it the signature and its revocation values are read back
 			Assert.Throws<SBUtils.EElLicenseError>(() => PdfSigning.Open(new MemoryStream(stream.ToArray())));
+			Assert.Throws<SBUtils.EElLicenseError>(() => new TElPDFAdvancedPublicKeySecurityHandler().ValidateHash(new byte[20], 0, 20));
+			var v = Validated(stream.ToArray(), null, false);
+			Assert.Equal(SBPKICommon.TSBCMSAdvancedSignatureValidity.casvValid, v.FValidationDetails);
+			Assert.Equal(2, v.FRevocationInfo.OCSPResponseCount); // from revocationValues and from the Adobe attribute
+			Assert.Equal(SBPKICommon.TSBCMSAdvancedSignatureValidity.casvSignatureCorrupted, Validated(stream.ToArray(), null, true).FValidationDetails);
 		}
 	
 		[Fact]
-		public void RemoteSignatureVerifiesAndAsyncSigningStopsAtThePreSignatureReading()
+		public void RemoteAndTwoStepSignaturesVerify()
 		{
 			// remote: the handler hands the signed attributes' hash to OnRemoteSign, whose signer
 			// (openssl with the key the handler never sees) gives the PKCS#1 value back
@@ -218,6 +256,25 @@ namespace Security.Tests.Pdf
 			doc.CloseDocument(true);
 			Assert.True(doc.FAsyncState.SubtypePresent("pkcs1sig"));
 			Assert.Throws<SBUtils.EElLicenseError>(() => h.CompleteAsyncSign(h.CMS.SaveToBuffer(), doc.FAsyncState));
+			// the DC server signs the request's hash with the signer's key; completing (from behind
+			// the PKCS#7 loading check) gives a CMS that validates over the pre-signed document
+			var request = new MemoryStream();
+			doc.FAsyncState.SaveToStream(request, SBDCXMLEnc.__Global.DCXMLEncoding());
+			var server = new SBDCServer.TElDCStandardServer();
+			server.AddOperationHandler(new X509Signer { CertStorage = CmsTests.Storage(Pki.Cert("signer")) });
+			var answer = new SBDC.TElDCAsyncState();
+			answer.LoadFromStream(new MemoryStream(DC.DCServerTests.Process(server, request.ToArray())), SBDCXMLEnc.__Global.DCXMLEncoding());
+			Validated(stream.ToArray(), h.CompleteAsyncSignChecked(h.CMS.SaveToBuffer(), answer), false);
+		}
+
+		/// <summary>The DC server's PKCS#1 signing handler after its licence check.</summary>
+		class X509Signer : SBDCPKI.TElDCX509SignOperationHandler
+		{
+			protected internal override byte[] Sign(byte[] Data, byte[] HashAlg, SBDC.TSBDCRequestedCertificatesOption RequestedCertificates, SBRDN.TElRelativeDistinguishedName SigningCertInfo,
+				SBRDN.TElRelativeDistinguishedName InputPars, SBRDN.TElRelativeDistinguishedName Keys, SBRDN.TElRelativeDistinguishedName OutputPars)
+			{
+				return SignChecked(Data, HashAlg, RequestedCertificates, SigningCertInfo, InputPars, Keys, OutputPars);
+			}
 		}
 	}
 }
