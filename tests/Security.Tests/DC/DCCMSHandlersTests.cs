@@ -58,6 +58,11 @@ namespace Security.Tests.DC
 			// the server's validator opens the CMS, which reads it through the PKCS#7 loading check
 			var validator = new TElDCServerCMSRequestSignatureHandler();
 			Assert.Throws<SBUtils.EElLicenseError>(() => validator.ValidateSignature(signature, hash, SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, new SBStringList.TElStringList()));
+			// J008.2 from behind that check: the signature checks out over the hash, not over another
+			validator.OnCertificateValidate += (object s, SBX509.TElX509Certificate c, SBCustomCertStorage.TElMemoryCertStorage other, ref bool valid) => { valid = other.Count == 1; };
+			validator.ValidateSignatureChecked(signature, hash, SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, new SBStringList.TElStringList());
+			hash[0] ^= 1;
+			Assert.Contains("Invalid signature", Assert.Throws<SBDCServer.EElDCServerError>(() => validator.ValidateSignatureChecked(signature, hash, SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, new SBStringList.TElStringList())).Message);
 		}
 	}
 }
