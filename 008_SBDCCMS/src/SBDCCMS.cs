@@ -380,6 +380,13 @@ namespace SBDCCMS
 		/// </summary>
 		public override void ValidateSignature(byte[] Signature, byte[] Hash, int HashAlgorithm, TElStringList SigParams)
 		{
+			SBUtils.__Global.CheckLicenseKey();
+			ValidateSignatureChecked(Signature, Hash, HashAlgorithm, SigParams);
+		}
+
+		/// <summary>What ValidateSignature does once the licence is checked (the PKCS#7 load's check).</summary>
+		internal void ValidateSignatureChecked(byte[] Signature, byte[] Hash, int HashAlgorithm, TElStringList SigParams)
+		{
 			TElDCServerCMSRequestSignatureHandler Self = this;
 			TElSignedCMSMessage SignedMsg;
 			MemoryStream ms;
@@ -402,7 +409,7 @@ namespace SBDCCMS
 						ms.Write(Signature, 0, Signature != null ? Signature.Length : 0);
 						data.Position = 0;
 						ms.Position = 0;
-						SignedMsg.Open(ms, data, 0, 0);
+						SignedMsg.OpenChecked(ms, data, 0, 0);
 						if (SignedMsg.SignatureCount != 1)
 							throw new EElDCServerError("Unsupported signature form");
 						CertStorage = new TElMemoryCertStorage(null);
@@ -417,7 +424,7 @@ namespace SBDCCMS
 								Self.DoCertificateNeeded(ref SignerCert, ref FreeCert);
 								if (SignerCert == null)
 									throw new EElDCServerError("Originator's certificate was not found");
-								CertStorage.Add(SignerCert, true);
+								CertStorage.AddChecked(SignerCert, true);
 								SignedMsg.CertStorage = CertStorage;
 							}
 							try 
@@ -431,7 +438,7 @@ namespace SBDCCMS
 								CertStorage2 = new TElMemoryCertStorage(null);
 								try 
 								{
-									SignedMsg.ExtractAllCertificates(CertStorage2);
+									SignedMsg.ExtractAllCertificates(CertStorage2, true);
 									if (!Self.DoCertificateValidate(SignerCert, CertStorage2))
 										throw new EElDCServerError("Failed to validate the originator's certificate");
 								}
