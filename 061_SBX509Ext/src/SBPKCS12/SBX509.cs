@@ -149,6 +149,11 @@ namespace SBPKCS8
 		public int LoadFromBuffer(byte[] Buffer, int StartIndex, int Count)
 		{
 			SBUtils.__Global.CheckLicenseKey();
+			return LoadFromBufferChecked(Buffer, StartIndex, Count);
+		}
+
+		internal int LoadFromBufferChecked(byte[] Buffer, int StartIndex, int Count)
+		{
 			Clear();
 			var result = 0;
 			var ASN1Tag = new TElASN1ConstrainedTag();
@@ -215,6 +220,11 @@ namespace SBPKCS8
 		public bool SaveToBuffer(byte[] Buffer, int StartIndex, ref int Count)
 		{
 			SBUtils.__Global.CheckLicenseKey();
+			return SaveToBufferChecked(Buffer, StartIndex, ref Count);
+		}
+
+		internal bool SaveToBufferChecked(byte[] Buffer, int StartIndex, ref int Count)
+		{
 			var ASN1Main = new TElASN1ConstrainedTag();
 			ASN1Main.TagId = ASN1_SEQUENCE;
 			var IntTag = (TElASN1SimpleTag)(ASN1Main.GetField(ASN1Main.AddField(false)));

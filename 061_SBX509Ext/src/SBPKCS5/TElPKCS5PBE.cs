@@ -791,6 +791,11 @@ namespace SBPKCS5
 		public void Decrypt(byte[] InBuffer, int InStartIndex, int InCount, byte[] OutBuffer, int OutStartIndex, ref int OutCount, string Password)
 		{
 			SBUtils.__Global.CheckLicenseKey();
+			DecryptChecked(InBuffer, InStartIndex, InCount, OutBuffer, OutStartIndex, ref OutCount, Password);
+		}
+
+		internal void DecryptChecked(byte[] InBuffer, int InStartIndex, int InCount, byte[] OutBuffer, int OutStartIndex, ref int OutCount, string Password)
+		{
 			if (OutCount == 0)
 			{
 				OutCount = InCount;
@@ -820,6 +825,11 @@ namespace SBPKCS5
 		public void Encrypt(byte[] InBuffer, int InStartIndex, int InCount, byte[] OutBuffer, int OutStartIndex, ref int OutCount, string Password)
 		{
 			SBUtils.__Global.CheckLicenseKey();
+			EncryptChecked(InBuffer, InStartIndex, InCount, OutBuffer, OutStartIndex, ref OutCount, Password);
+		}
+
+		internal void EncryptChecked(byte[] InBuffer, int InStartIndex, int InCount, byte[] OutBuffer, int OutStartIndex, ref int OutCount, string Password)
+		{
 			if (OutCount == 0)
 			{
 				OutCount = InCount + 32;

@@ -30,10 +30,15 @@ namespace SBPKCS8
     
     public int LoadFromBuffer(byte[] Buffer, int StartIndex, int Count)
     {
+      SBUtils.__Global.CheckLicenseKey();
+      return LoadFromBufferChecked(Buffer, StartIndex, Count);
+    }
+
+    internal int LoadFromBufferChecked(byte[] Buffer, int StartIndex, int Count)
+    {
       TElASN1ConstrainedTag main, tag;
       int ret;
       
-      SBUtils.__Global.CheckLicenseKey();
       main = new TElASN1ConstrainedTag();
       if (!((TElASN1CustomTag)main).LoadFromBuffer(Buffer, StartIndex, Count))
       {
@@ -53,10 +58,15 @@ namespace SBPKCS8
     
     public bool SaveToBuffer(byte[] Buffer, int StartIndex, ref int Count)
     {
+      SBUtils.__Global.CheckLicenseKey();
+      return SaveToBufferChecked(Buffer, StartIndex, ref Count);
+    }
+
+    internal bool SaveToBufferChecked(byte[] Buffer, int StartIndex, ref int Count)
+    {
       TElASN1ConstrainedTag tag;
       bool ret;
       
-      SBUtils.__Global.CheckLicenseKey();
       tag = new TElASN1ConstrainedTag();
       SaveToTag(tag);
       

@@ -59,9 +59,9 @@ public class TElPKCS8PrivateKey {
                 enc = new SBPKCS5.TElPKCS5PBE(FEncryptedKeyInfo.FEncryptionAlgorithm, FEncryptedKeyInfo.FEncryptionAlgorithmParams);
                 try {
                     len = 0;
-                    enc.Decrypt(FEncryptedKeyInfo.FEncryptedData, 0, (FEncryptedKeyInfo.FEncryptedData == null) ? 0 : FEncryptedKeyInfo.FEncryptedData.Length, res, 0, ref len, Password);
+                    enc.DecryptChecked(FEncryptedKeyInfo.FEncryptedData, 0, (FEncryptedKeyInfo.FEncryptedData == null) ? 0 : FEncryptedKeyInfo.FEncryptedData.Length, res, 0, ref len, Password);
                     SBUtils.__Global.SetLength(ref res, len);
-                    enc.Decrypt(FEncryptedKeyInfo.FEncryptedData, 0, (FEncryptedKeyInfo.FEncryptedData == null) ? 0 : FEncryptedKeyInfo.FEncryptedData.Length, res, 0, ref len, Password);
+                    enc.DecryptChecked(FEncryptedKeyInfo.FEncryptedData, 0, (FEncryptedKeyInfo.FEncryptedData == null) ? 0 : FEncryptedKeyInfo.FEncryptedData.Length, res, 0, ref len, Password);
                     SBUtils.__Global.SetLength(ref res, len);
                     FAlgorithm = enc.Algorithm;
                     FUseNewFeatures = enc.Version == SBPKCS5.TSBPKCS5Version.sbP5v2;
@@ -103,7 +103,7 @@ public class TElPKCS8PrivateKey {
             }
         }
         if (Result == 0) {
-            Result = FKeyInfo.LoadFromBuffer(res, 0, (res == null) ? 0 : res.Length);
+            Result = FKeyInfo.LoadFromBufferChecked(res, 0, (res == null) ? 0 : res.Length);
             if (Result == ErrorInvalidKeyData) {
                 Result = ErrorInvalidPassword;
             }
@@ -118,12 +118,16 @@ public class TElPKCS8PrivateKey {
     }
 
     public int LoadFromBuffer(byte[] Buffer, int StartIndex, int Count, string Passphrase = "") {
+        SBUtils.__Global.CheckLicenseKey();
+        return LoadFromBufferChecked(Buffer, StartIndex, Count, Passphrase);
+    }
+
+    internal int LoadFromBufferChecked(byte[] Buffer, int StartIndex, int Count, string Passphrase) {
         int Result = 0;
         byte[] bufDecoded = null;
         byte[] pemDecoded = null;
         string hdr = null;
 
-        SBUtils.__Global.CheckLicenseKey();
         FAlgorithm = AlgorithmUnknown;
 
         int initBufLen = Count;
@@ -149,9 +153,9 @@ public class TElPKCS8PrivateKey {
         }
 
         // Now we should try to load either encrypted or not info.  
-        Result = FKeyInfo.LoadFromBuffer(bufDecoded, 0, initBufLen);
+        Result = FKeyInfo.LoadFromBufferChecked(bufDecoded, 0, initBufLen);
         if (Result != 0) {
-            Result = FEncryptedKeyInfo.LoadFromBuffer(bufDecoded, 0, initBufLen);
+            Result = FEncryptedKeyInfo.LoadFromBufferChecked(bufDecoded, 0, initBufLen);
             if (Result != 0) {
                 return Result;
             }
@@ -167,6 +171,11 @@ public class TElPKCS8PrivateKey {
     }
 
     public int SaveToBuffer(byte[] Buffer, int StartIndex, ref int Count, string Passphrase = "", bool UsePEMEnvelope = true) {
+        SBUtils.__Global.CheckLicenseKey();
+        return SaveToBufferChecked(Buffer, StartIndex, ref Count, Passphrase, UsePEMEnvelope);
+    }
+
+    internal int SaveToBufferChecked(byte[] Buffer, int StartIndex, ref int Count, string Passphrase, bool UsePEMEnvelope) {
         int Result = 0;
         byte[] buf = null;
         byte[] CurBuf = null;
@@ -183,9 +192,9 @@ public class TElPKCS8PrivateKey {
         if (((Passphrase == null) ? 0 : Passphrase.Length) > 0) {
             if (FAlgorithm == AlgorithmRC4) {
                 int len = 0;
-                FKeyInfo.SaveToBuffer(buf, 0, ref len);
+                FKeyInfo.SaveToBufferChecked(buf, 0, ref len);
                 SBUtils.__Global.SetLength(ref buf, len);
-                FKeyInfo.SaveToBuffer(buf, 0, ref len);
+                FKeyInfo.SaveToBufferChecked(buf, 0, ref len);
                 SBUtils.__Global.SetLength(ref buf, len);
                 key = SBUtils.__Global.DigestToBinary128(SBMD.__Global.HashMD5(SBUtils.__Global.BytesOfString(Passphrase)));
                 SBRC4.__Global.Initialize(ref ctx, key);
@@ -198,9 +207,9 @@ public class TElPKCS8PrivateKey {
             }
             else {
                 int len = 0;
-                FKeyInfo.SaveToBuffer(buf, 0, ref len);
+                FKeyInfo.SaveToBufferChecked(buf, 0, ref len);
                 SBUtils.__Global.SetLength(ref buf, len);
-                FKeyInfo.SaveToBuffer(buf, 0, ref len);
+                FKeyInfo.SaveToBufferChecked(buf, 0, ref len);
                 SBUtils.__Global.SetLength(ref buf, len);
                 SBPKCS5.TElPKCS5PBE pbe = CreatePBE();
                 if (pbe == null) {
@@ -210,9 +219,9 @@ public class TElPKCS8PrivateKey {
                 try {
                     try {
                         int outLen = 0;
-                        pbe.Encrypt(buf, 0, len, CurBuf, 0, ref outLen, Passphrase);
+                        pbe.EncryptChecked(buf, 0, len, CurBuf, 0, ref outLen, Passphrase);
                         SBUtils.__Global.SetLength(ref CurBuf, outLen);
-                        pbe.Encrypt(buf, 0, len, CurBuf, 0, ref outLen, Passphrase);
+                        pbe.EncryptChecked(buf, 0, len, CurBuf, 0, ref outLen, Passphrase);
                         SBUtils.__Global.SetLength(ref CurBuf, outLen);
                         FEncryptedKeyInfo.FEncryptionAlgorithm = pbe.EncryptionAlgorithmOID;
                         FEncryptedKeyInfo.FEncryptionAlgorithmParams = pbe.EncryptionAlgorithmParams;
@@ -230,16 +239,16 @@ public class TElPKCS8PrivateKey {
                 }
             }
             privKeyLen = 0;
-            FEncryptedKeyInfo.SaveToBuffer(CurBuf, 0, ref privKeyLen);
+            FEncryptedKeyInfo.SaveToBufferChecked(CurBuf, 0, ref privKeyLen);
             SBUtils.__Global.SetLength(ref CurBuf, privKeyLen);
-            FEncryptedKeyInfo.SaveToBuffer(CurBuf, 0, ref privKeyLen);
+            FEncryptedKeyInfo.SaveToBufferChecked(CurBuf, 0, ref privKeyLen);
             PEMHeader = "ENCRYPTED PRIVATE KEY";
         }
         else {
             privKeyLen = 0;
-            FKeyInfo.SaveToBuffer(CurBuf, 0, ref privKeyLen);
+            FKeyInfo.SaveToBufferChecked(CurBuf, 0, ref privKeyLen);
             SBUtils.__Global.SetLength(ref CurBuf, privKeyLen);
-            FKeyInfo.SaveToBuffer(CurBuf, 0, ref privKeyLen);
+            FKeyInfo.SaveToBufferChecked(CurBuf, 0, ref privKeyLen);
             PEMHeader = "PRIVATE KEY";
         }
         if (UsePEMEnvelope) {
