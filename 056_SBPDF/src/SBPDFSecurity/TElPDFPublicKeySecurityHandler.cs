@@ -457,7 +457,7 @@ namespace SBPDFSecurity
 						// checked against the signed message-digest attribute.
 						verifier.InputIsDigest = true;
 						inData = CloneArray(Hash, StartIndex, Count);
-						verifyResult = verifier.VerifyDetached(inData, iterMD);
+						verifyResult = verifier.VerifyDetachedChecked(inData, iterMD);
 						
 						FLastValidationResult = verifyResult;
 						if (verifyResult == 0)

@@ -70,7 +70,7 @@ namespace SBMessages
 			if (Message.ContentType != TSBPKCS7ContentType.ctSignedData)
 				return __Global.SB_MESSAGE_ERROR_NO_SIGNED_DATA;
 			TElPKCS7SignedData Data = Message.SignedData;
-			Data.Certificates.ExportTo(FCertificates);
+			Data.Certificates.ExportToChecked(FCertificates);
 			if (Data.SignerCount == 0)
 				return __Global.SB_MESSAGE_ERROR_NO_SIGNED_DATA;
 			TElPKCS7Signer Signer = Data[0];
@@ -158,11 +158,18 @@ namespace SBMessages
 		/// </summary>
 		public virtual int VerifyDetached(byte[] Buffer, byte[] Signature)
 		{
+			SBUtils.__Global.CheckLicenseKey();
+			return VerifyDetachedChecked(Buffer, Signature);
+		}
+
+		/// <summary>What VerifyDetached does once the licence is checked (the PKCS#7 load's check).</summary>
+		internal int VerifyDetachedChecked(byte[] Buffer, byte[] Signature)
+		{
 			FErrorInfo = "";
 			TElPKCS7Message Message = new TElPKCS7Message();
 			try
 			{
-				if (Message.LoadFromBuffer(Signature) != 0)
+				if (Message.LoadFromBufferChecked(Signature) != 0)
 					return __Global.SB_MESSAGE_ERROR_INVALID_FORMAT;
 				return VerifyMessage(Message, Buffer ?? SBUtils.__Global.EmptyArray());
 			}

@@ -58,7 +58,7 @@ namespace Security.Tests.Pdf
 		}
 
 		/// <summary>The document's last signature value (its reserved space, padding included) and the bytes its byte range covers.</summary>
-		static byte[] Contents(byte[] Pdf, out byte[] Signed)
+		internal static byte[] Contents(byte[] Pdf, out byte[] Signed)
 		{
 			string text = System.Text.Encoding.GetEncoding(28591).GetString(Pdf);
 			int at = text.LastIndexOf("/ByteRange", System.StringComparison.Ordinal);

@@ -23,6 +23,16 @@ namespace Security.Tests.Pdf
 			Assert.Contains("No syntax or stream encoding errors", PdfSigning.Run(d, "qpdf", "--check signed.pdf"));
 			// appended as an incremental update: the original bytes stay as they were
 			Assert.Equal(original, new System.ArraySegment<byte>(signed, 0, original.Length));
+			// J056.4: ValidateHash's body (behind its licence check) checks the detached PKCS#7 over
+			// the SHA-256 of the signed ranges; a changed byte fails
+			Assert.Throws<SBUtils.EElLicenseError>(() => new TElPDFPublicKeySecurityHandler().ValidateHash(new byte[32], 0, 32));
+			byte[] der = PAdESTests.Contents(signed, out byte[] ranges);
+			foreach (bool tamper in new[] { false, true })
+			{
+				ranges[0] ^= (byte)(tamper ? 1 : 0);
+				byte[] hash = System.Security.Cryptography.SHA256.Create().ComputeHash(ranges);
+				Assert.Equal(!tamper, new TElPDFPublicKeySecurityHandler { FSignature = der }.ValidateHashPKCS7Detached(hash, 0, hash.Length, true));
+			}
 		}
 	
 
