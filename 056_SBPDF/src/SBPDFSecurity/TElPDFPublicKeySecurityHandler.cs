@@ -1167,14 +1167,14 @@ namespace SBPDFSecurity
 					TElPKCS7Message msg = new TElPKCS7Message();
 					try
 					{
-						int R = msg.LoadFromBuffer(CloneArray(FSignature, 0, P));
+						int R = msg.LoadFromBufferChecked(CloneArray(FSignature, 0, P));
 						if (R != 0 || !(msg.ContentType == TSBPKCS7ContentType.ctSignedData))
 						{
 							throw new EElPDFPublicKeySecurityHandlerError(721199, R, "Invalid PKCS#7 data (error {0})", R);
 						}
 						for (int i = 0;i <= ((TElCustomCertStorage) msg.SignedData.Certificates).Count - 1; i++)
 						{
-							FCertificates.Add(((TElCustomCertStorage) msg.SignedData.Certificates).get_Certificates(i), true);
+							FCertificates.AddChecked(((TElCustomCertStorage) msg.SignedData.Certificates).get_Certificates(i), true);
 						}
 						
 						if (msg.SignedData.SignerCount > 0)
@@ -2736,14 +2736,14 @@ namespace SBPDFSecurity
 				byte[] arr = BytesOfString(CertStr.Str);
 				try
 				{
-					Cert.LoadFromBuffer(arr);
+					Cert.LoadFromBufferChecked(arr, 0, arr.Length);
 				}
 				finally
 				{
 					ReleaseArray(ref arr);
 				}
 				// The storage receives a copy, so the local certificate is freed whatever happens.
-				FCertificates.Add(Cert, true);
+				FCertificates.AddChecked(Cert, true);
 			}
 			finally
 			{

@@ -54,6 +54,14 @@ namespace Security.Tests.Pdf
 			doc = PdfSigning.Open(new MemoryStream(File.ReadAllBytes(Path.Combine(d, "enc.pdf"))));
 			Assert.True(doc.Encrypted);
 			Assert.IsType<TElPDFPasswordSecurityHandler>(doc.EncryptionHandler);
+			// J056.2, a signed document: its signature is listed with the PKCS#7's certificate and digest
+			doc = PdfSigning.Open(new MemoryStream(PdfSigning.SignOnce(d, PdfSamples.OnePage())));
+			Assert.Equal(1, doc.SignatureCount);
+			Assert.Equal("Signer", doc.get_Signatures(0).AuthorName);
+			var handler = (TElPDFPublicKeySecurityHandler)doc.get_Signatures(0).Handler;
+			Assert.Equal(TSBPDFPublicKeySignatureType.pstPKCS7SHA1, handler.SignatureType);
+			Assert.Equal(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, handler.HashAlgorithm);
+			Assert.Equal(1, handler.Certificates.Count);
 		}
 	
 
