@@ -421,7 +421,7 @@ namespace SBPAdES {
 	}
 
 	/// <summary>What CompleteAsyncSign does once the licence is checked (the PKCS#7 load's check).</summary>
-	internal byte[] CompleteAsyncSignChecked(byte[] PreSig, SBDC.TElDCAsyncState State) {
+	internal override byte[] CompleteAsyncSignChecked(byte[] PreSig, SBDC.TElDCAsyncState State) {
 		SBCMS.TElSignedCMSMessage CMS;
 		System.IO.MemoryStream PreSigStream;
 		System.IO.MemoryStream OutSigStream;

@@ -504,7 +504,10 @@ namespace SBPDF
 				if (!Sig.FCalculated || Sig.Handler == null || Sig.FContentsObj == null)
 					continue;
 				bool ValueChanged = false, DocChanged = false;
-				byte[] Value = Sig.Handler.UpdateSignature(ref ValueChanged, ref DocChanged);
+				byte[] Value;
+				// a handler that cannot update its signature (721203) leaves it as it is
+				try { Value = Sig.Handler.UpdateSignature(ref ValueChanged, ref DocChanged); }
+				catch (EElPDFSecurityHandlerError E) when (E.ErrorCode == 721203) { continue; }
 				if (ValueChanged && Sig.FByteRanges.Count == 2)
 				{
 					long ContentsStart = Sig.get_ByteRangeLengths(0);
@@ -547,7 +550,16 @@ namespace SBPDF
 		/// </summary>
 		public void CompleteAsyncOperation(Stream Stream, TElDCAsyncState State, TElPDFSecurityHandler Handler)
 		{
-			Open(Stream);
+			SBUtils.__Global.CheckLicenseKey(32);
+			if (!SBUtils.__Global.SwSPackageIncluded(5))
+				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
+			CompleteAsyncOperationChecked(Stream, State, Handler);
+		}
+
+		/// <summary>What CompleteAsyncOperation does once the licence is checked (Open's and Close's check).</summary>
+		internal void CompleteAsyncOperationChecked(Stream Stream, TElDCAsyncState State, TElPDFSecurityHandler Handler)
+		{
+			OpenDocument(Stream);
 			try
 			{
 				TElPDFSignature Sig = null;
@@ -558,13 +570,13 @@ namespace SBPDF
 					throw new EElPDFError(721211, "Bad asynchronous operation state");
 				Handler.FDocument = this;
 				byte[] PreSig = SBUtils.__Global.BytesOfString(Sig.FContentsObj.Str);
-				byte[] Value = Handler.CompleteAsyncSign(PreSig, State);
+				byte[] Value = Handler.CompleteAsyncSignChecked(PreSig, State);
 				WriteSignatureValue(Sig, Sig.get_ByteRangeLengths(0), Sig.get_ByteRangeOffsets(1), Value);
 				FSignatureUpdatePerformed = true;
 			}
 			finally
 			{
-				Close(true);
+				CloseDocument(true);
 			}
 		}
 

@@ -1787,6 +1787,12 @@ namespace SBPDF
             return SBUtils.__Global.EmptyArray();
         }
 
+        /// <summary>What CompleteAsyncSign does once the licence is checked (handlers that load the pre-signature).</summary>
+        internal virtual byte[] CompleteAsyncSignChecked(byte[] PreSig, SBDC.TElDCAsyncState State)
+        {
+            return CompleteAsyncSign(PreSig, State);
+        }
+
         protected internal virtual byte[] ExtractAsyncData(SBDC.TElDCAsyncState State)
         {
             return SBUtils.__Global.EmptyArray();

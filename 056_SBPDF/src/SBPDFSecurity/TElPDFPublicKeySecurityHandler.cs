@@ -1727,6 +1727,13 @@ namespace SBPDFSecurity
 		
 		protected internal override byte[] CompleteAsyncSign(byte[] PreSig, TElDCAsyncState State)
 		{
+			SBUtils.__Global.CheckLicenseKey();
+			return CompleteAsyncSignChecked(PreSig, State);
+		}
+
+		/// <summary>What CompleteAsyncSign does once the licence is checked (the PKCS#7 load's check).</summary>
+		internal override byte[] CompleteAsyncSignChecked(byte[] PreSig, TElDCAsyncState State)
+		{
 			byte[] result = null;
 			TElASN1SimpleTag tag = null;
 			TElDCBaseMessage rawMsg = null;
@@ -1777,10 +1784,10 @@ namespace SBPDFSecurity
 				{
 					signer.TSPClient = TSPClient;
 					
-					signer.CompleteAsyncSign(PreSig, 0, ((byte[]) PreSig).Length, ref result, 0, ref outLen, State);
+					signer.CompleteAsyncSignChecked(PreSig, 0, ((byte[]) PreSig).Length, ref result, 0, ref outLen, State);
 					SetLength(ref result, outLen);
 					
-					stResult = signer.CompleteAsyncSign(PreSig, 0, ((byte[]) PreSig).Length, ref result, 0, ref outLen, State);
+					stResult = signer.CompleteAsyncSignChecked(PreSig, 0, ((byte[]) PreSig).Length, ref result, 0, ref outLen, State);
 					
 					if (stResult == 0)
 					{

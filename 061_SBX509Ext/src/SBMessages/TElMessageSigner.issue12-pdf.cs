@@ -183,6 +183,13 @@ namespace SBMessages
 		/// </summary>
 		public int CompleteAsyncSign(byte[] InBuffer, int InStartIndex, int InCount, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize, TElDCAsyncState State)
 		{
+			SBUtils.__Global.CheckLicenseKey();
+			return CompleteAsyncSignChecked(InBuffer, InStartIndex, InCount, ref OutBuffer, OutStartIndex, ref OutSize, State);
+		}
+
+		/// <summary>What CompleteAsyncSign does once the licence is checked (the PKCS#7 load's check).</summary>
+		internal int CompleteAsyncSignChecked(byte[] InBuffer, int InStartIndex, int InCount, ref byte[] OutBuffer, int OutStartIndex, ref int OutSize, TElDCAsyncState State)
+		{
 			FErrorInfo = "";
 			TElDCOperationResponseMessage Response = null;
 			for (int i = 0; (i < State.Messages.Count) && (Response == null); i++)
@@ -202,7 +209,7 @@ namespace SBMessages
 			try
 			{
 				bool PKCS1 = State.SubtypePresent("pkcs1sig");
-				if (Message.LoadFromBuffer(PKCS1 ? SBUtils.__Global.CloneArray(InBuffer, InStartIndex, InCount) : Response.OperationResult) != 0)
+				if (Message.LoadFromBufferChecked(PKCS1 ? SBUtils.__Global.CloneArray(InBuffer, InStartIndex, InCount) : Response.OperationResult) != 0)
 					return __Global.SB_MESSAGE_ERROR_INVALID_FORMAT;
 				if ((Message.ContentType != TSBPKCS7ContentType.ctSignedData) || (Message.SignedData.SignerCount == 0))
 					return __Global.SB_MESSAGE_ERROR_NO_SIGNED_DATA;
@@ -222,11 +229,11 @@ namespace SBMessages
 						if (!Signing && !SBUtils.__Global.CompareContent(Response.KeysRDN.get_OIDs(i), SBDCPKIConstants.__Global.SB_OID_DC_CERTIFICATE))
 							continue;
 						TElX509Certificate Item = new TElX509Certificate(null);
-						Item.LoadFromBuffer(Response.KeysRDN.get_Values(i));
+						Item.LoadFromBufferChecked(Response.KeysRDN.get_Values(i), 0, Response.KeysRDN.get_Values(i).Length);
 						if (Signing && (Cert == null))
 							Cert = Item;
-						if (FIncludeCertificates && (Message.SignedData.Certificates.IndexOf(Item) < 0))
-							Message.SignedData.Certificates.Add(Item, true);
+						if (FIncludeCertificates && (Message.SignedData.Certificates.IndexOfChecked(Item) < 0))
+							Message.SignedData.Certificates.AddChecked(Item, true);
 					}
 					if (Cert == null)
 						return __Global.SB_MESSAGE_ERROR_NO_CERTIFICATE;

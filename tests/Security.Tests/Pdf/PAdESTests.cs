@@ -268,7 +268,7 @@ namespace Security.Tests.Pdf
 		}
 
 		/// <summary>The DC server's PKCS#1 signing handler after its licence check.</summary>
-		class X509Signer : SBDCPKI.TElDCX509SignOperationHandler
+		internal class X509Signer : SBDCPKI.TElDCX509SignOperationHandler
 		{
 			protected internal override byte[] Sign(byte[] Data, byte[] HashAlg, SBDC.TSBDCRequestedCertificatesOption RequestedCertificates, SBRDN.TElRelativeDistinguishedName SigningCertInfo,
 				SBRDN.TElRelativeDistinguishedName InputPars, SBRDN.TElRelativeDistinguishedName Keys, SBRDN.TElRelativeDistinguishedName OutputPars)

@@ -129,8 +129,8 @@ namespace Security.Tests.Pdf
 		/// <summary>
 		/// The first step of two-step signing (InitiateAsyncOperation's body, behind Close's check):
 		/// a pre-signature whose message digest is the hash of the signed byte ranges, and a PKCS#1
-		/// request for the DC server. The second step opens the pre-signed document again, which
-		/// loads its PKCS#7 past issue 4's licence check, so it is not run here.
+		/// request for the DC server; then the second step (CompleteAsyncOperation's body) with the DC
+		/// server's answer, which pdfsig verifies.
 		/// </summary>
 		[Fact]
 		public void AsyncSigningLeavesAPreSignatureOverTheDocumentAndARequestForItsHash()
@@ -176,6 +176,21 @@ namespace Security.Tests.Pdf
 			string parsed = PdfSigning.Run(d, "openssl", "asn1parse -inform DER -in presig.der");
 			Assert.Contains("messageDigest", parsed);
 			Assert.Contains(System.BitConverter.ToString(sha.Hash).Replace("-", ""), parsed);
+
+			// J056.6, the second step from behind the check: the DC server signs the request's hash;
+			// CompleteAsyncOperation's body writes the completed PKCS#7 into the reserved place
+			var xml = new MemoryStream();
+			state.SaveToStream(xml, SBDCXMLEnc.__Global.DCXMLEncoding());
+			var server = new SBDCServer.TElDCStandardServer();
+			server.AddOperationHandler(new PAdESTests.X509Signer { CertStorage = X509.Messages.CmsTests.Storage(X509.Messages.Pki.Cert("signer")) });
+			var answer = new SBDC.TElDCAsyncState();
+			answer.LoadFromStream(new MemoryStream(DC.DCServerTests.Process(server, xml.ToArray())), SBDCXMLEnc.__Global.DCXMLEncoding());
+			var second = new TElPDFPublicKeySecurityHandler { SignatureType = handler.SignatureType, HashAlgorithm = handler.HashAlgorithm };
+			Assert.Throws<SBUtils.EElLicenseError>(() => new TElPDFDocument().CompleteAsyncOperation(new MemoryStream(file), answer, second));
+			stream.Position = 0;
+			new TElPDFDocument().CompleteAsyncOperationChecked(stream, answer, second);
+			File.WriteAllBytes(Path.Combine(d, "completed.pdf"), stream.ToArray());
+			Assert.Contains("Signature is Valid", PdfSigning.Run(d, "pdfsig", "completed.pdf", false));
 		}
 	}
 }
