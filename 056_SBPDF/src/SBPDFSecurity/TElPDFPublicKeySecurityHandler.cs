@@ -457,7 +457,7 @@ namespace SBPDFSecurity
 						// checked against the signed message-digest attribute.
 						verifier.InputIsDigest = true;
 						inData = CloneArray(Hash, StartIndex, Count);
-						verifyResult = verifier.VerifyDetached(inData, iterMD);
+						verifyResult = verifier.VerifyDetachedChecked(inData, iterMD);
 						
 						FLastValidationResult = verifyResult;
 						if (verifyResult == 0)
@@ -1167,14 +1167,14 @@ namespace SBPDFSecurity
 					TElPKCS7Message msg = new TElPKCS7Message();
 					try
 					{
-						int R = msg.LoadFromBuffer(CloneArray(FSignature, 0, P));
+						int R = msg.LoadFromBufferChecked(CloneArray(FSignature, 0, P));
 						if (R != 0 || !(msg.ContentType == TSBPKCS7ContentType.ctSignedData))
 						{
 							throw new EElPDFPublicKeySecurityHandlerError(721199, R, "Invalid PKCS#7 data (error {0})", R);
 						}
 						for (int i = 0;i <= ((TElCustomCertStorage) msg.SignedData.Certificates).Count - 1; i++)
 						{
-							FCertificates.Add(((TElCustomCertStorage) msg.SignedData.Certificates).get_Certificates(i), true);
+							FCertificates.AddChecked(((TElCustomCertStorage) msg.SignedData.Certificates).get_Certificates(i), true);
 						}
 						
 						if (msg.SignedData.SignerCount > 0)
@@ -1727,6 +1727,13 @@ namespace SBPDFSecurity
 		
 		protected internal override byte[] CompleteAsyncSign(byte[] PreSig, TElDCAsyncState State)
 		{
+			SBUtils.__Global.CheckLicenseKey();
+			return CompleteAsyncSignChecked(PreSig, State);
+		}
+
+		/// <summary>What CompleteAsyncSign does once the licence is checked (the PKCS#7 load's check).</summary>
+		internal override byte[] CompleteAsyncSignChecked(byte[] PreSig, TElDCAsyncState State)
+		{
 			byte[] result = null;
 			TElASN1SimpleTag tag = null;
 			TElDCBaseMessage rawMsg = null;
@@ -1777,10 +1784,10 @@ namespace SBPDFSecurity
 				{
 					signer.TSPClient = TSPClient;
 					
-					signer.CompleteAsyncSign(PreSig, 0, ((byte[]) PreSig).Length, ref result, 0, ref outLen, State);
+					signer.CompleteAsyncSignChecked(PreSig, 0, ((byte[]) PreSig).Length, ref result, 0, ref outLen, State);
 					SetLength(ref result, outLen);
 					
-					stResult = signer.CompleteAsyncSign(PreSig, 0, ((byte[]) PreSig).Length, ref result, 0, ref outLen, State);
+					stResult = signer.CompleteAsyncSignChecked(PreSig, 0, ((byte[]) PreSig).Length, ref result, 0, ref outLen, State);
 					
 					if (stResult == 0)
 					{
@@ -2736,14 +2743,14 @@ namespace SBPDFSecurity
 				byte[] arr = BytesOfString(CertStr.Str);
 				try
 				{
-					Cert.LoadFromBuffer(arr);
+					Cert.LoadFromBufferChecked(arr, 0, arr.Length);
 				}
 				finally
 				{
 					ReleaseArray(ref arr);
 				}
 				// The storage receives a copy, so the local certificate is freed whatever happens.
-				FCertificates.Add(Cert, true);
+				FCertificates.AddChecked(Cert, true);
 			}
 			finally
 			{

@@ -23,6 +23,16 @@ namespace Security.Tests.Pdf
 			Assert.Contains("No syntax or stream encoding errors", PdfSigning.Run(d, "qpdf", "--check signed.pdf"));
 			// appended as an incremental update: the original bytes stay as they were
 			Assert.Equal(original, new System.ArraySegment<byte>(signed, 0, original.Length));
+			// J056.4: ValidateHash's body (behind its licence check) checks the detached PKCS#7 over
+			// the SHA-256 of the signed ranges; a changed byte fails
+			Assert.Throws<SBUtils.EElLicenseError>(() => new TElPDFPublicKeySecurityHandler().ValidateHash(new byte[32], 0, 32));
+			byte[] der = PAdESTests.Contents(signed, out byte[] ranges);
+			foreach (bool tamper in new[] { false, true })
+			{
+				ranges[0] ^= (byte)(tamper ? 1 : 0);
+				byte[] hash = System.Security.Cryptography.SHA256.Create().ComputeHash(ranges);
+				Assert.Equal(!tamper, new TElPDFPublicKeySecurityHandler { FSignature = der }.ValidateHashPKCS7Detached(hash, 0, hash.Length, true));
+			}
 		}
 	
 
@@ -44,6 +54,14 @@ namespace Security.Tests.Pdf
 			doc = PdfSigning.Open(new MemoryStream(File.ReadAllBytes(Path.Combine(d, "enc.pdf"))));
 			Assert.True(doc.Encrypted);
 			Assert.IsType<TElPDFPasswordSecurityHandler>(doc.EncryptionHandler);
+			// J056.2, a signed document: its signature is listed with the PKCS#7's certificate and digest
+			doc = PdfSigning.Open(new MemoryStream(PdfSigning.SignOnce(d, PdfSamples.OnePage())));
+			Assert.Equal(1, doc.SignatureCount);
+			Assert.Equal("Signer", doc.get_Signatures(0).AuthorName);
+			var handler = (TElPDFPublicKeySecurityHandler)doc.get_Signatures(0).Handler;
+			Assert.Equal(TSBPDFPublicKeySignatureType.pstPKCS7SHA1, handler.SignatureType);
+			Assert.Equal(SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, handler.HashAlgorithm);
+			Assert.Equal(1, handler.Certificates.Count);
 		}
 	
 
@@ -111,8 +129,8 @@ namespace Security.Tests.Pdf
 		/// <summary>
 		/// The first step of two-step signing (InitiateAsyncOperation's body, behind Close's check):
 		/// a pre-signature whose message digest is the hash of the signed byte ranges, and a PKCS#1
-		/// request for the DC server. The second step opens the pre-signed document again, which
-		/// loads its PKCS#7 past issue 4's licence check, so it is not run here.
+		/// request for the DC server; then the second step (CompleteAsyncOperation's body) with the DC
+		/// server's answer, which pdfsig verifies.
 		/// </summary>
 		[Fact]
 		public void AsyncSigningLeavesAPreSignatureOverTheDocumentAndARequestForItsHash()
@@ -158,6 +176,21 @@ namespace Security.Tests.Pdf
 			string parsed = PdfSigning.Run(d, "openssl", "asn1parse -inform DER -in presig.der");
 			Assert.Contains("messageDigest", parsed);
 			Assert.Contains(System.BitConverter.ToString(sha.Hash).Replace("-", ""), parsed);
+
+			// J056.6, the second step from behind the check: the DC server signs the request's hash;
+			// CompleteAsyncOperation's body writes the completed PKCS#7 into the reserved place
+			var xml = new MemoryStream();
+			state.SaveToStream(xml, SBDCXMLEnc.__Global.DCXMLEncoding());
+			var server = new SBDCServer.TElDCStandardServer();
+			server.AddOperationHandler(new PAdESTests.X509Signer { CertStorage = X509.Messages.CmsTests.Storage(X509.Messages.Pki.Cert("signer")) });
+			var answer = new SBDC.TElDCAsyncState();
+			answer.LoadFromStream(new MemoryStream(DC.DCServerTests.Process(server, xml.ToArray())), SBDCXMLEnc.__Global.DCXMLEncoding());
+			var second = new TElPDFPublicKeySecurityHandler { SignatureType = handler.SignatureType, HashAlgorithm = handler.HashAlgorithm };
+			Assert.Throws<SBUtils.EElLicenseError>(() => new TElPDFDocument().CompleteAsyncOperation(new MemoryStream(file), answer, second));
+			stream.Position = 0;
+			new TElPDFDocument().CompleteAsyncOperationChecked(stream, answer, second);
+			File.WriteAllBytes(Path.Combine(d, "completed.pdf"), stream.ToArray());
+			Assert.Contains("Signature is Valid", PdfSigning.Run(d, "pdfsig", "completed.pdf", false));
 		}
 	}
 }
