@@ -81,6 +81,11 @@ namespace Security.Tests.Ssh
 					S.Start();
 					try { while (S.Active) S.DataAvailable(); }
 					catch (EndOfStreamException) { }
+					// a close with the client's last messages unread would reset the connection and
+					// could lose what was sent before it: end sending, then read to the client's end
+					try { C.Client.Shutdown(SocketShutdown.Send); C.ReceiveTimeout = 2000; var Rest = new byte[4096]; while (N.Read(Rest, 0, Rest.Length) > 0) { } }
+					catch (IOException) { }
+					catch (SocketException) { }
 				}
 			}) { IsBackground = true }.Start();
 		}
