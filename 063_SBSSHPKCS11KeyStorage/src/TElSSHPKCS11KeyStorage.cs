@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using SBSSHUtils;
-using SBSSHTypes;
 using SBSSHKeyStorage;
 using SBSSHCommon;
 using SBSSHConstants;
@@ -10,71 +9,29 @@ using SBStrUtils;
 using SBX509;
 using SBUtils;
 using SBRDN;
-using SBBlackboxCompatibility;
-using SBMD5;
-using SBSHA1;
-using SBSHA256;
-using SBSHA512;
 using SBBlowfish;
 using SBTypes;
 using SBCustomCrypto;
-using SBSHA384;
 using SBRandom;
 using SBRC4;
 using SBRC2;
-using SBerrors;
 using SBTwofish;
 using SBPKCS11;
-using SBPKCS11Constants;
 using SBPKCS11Base;
 using SBPublicKeyCrypto;
-using SBRSAProvider;
 using SBDSA;
-using SBDHGroups;
 using SBECC;
-using SBECCProvider;
-using SBMerkleProvider;
 using SBAES;
-using SBAESCommon;
-using SBECCCommon;
-using SBRSAProviderOAEP;
-using SBPublicKeyCryptoConsts;
-using SBAESConsts;
-using SBDHGroupsConsts;
-using SBQueue;
 using SBHashFunction;
 using SBASN1Tree;
-using SBCMSAttributes;
-using SBBlowfishConsts;
 using SBPKCS8;
 using SBASN1;
-using SBPEMKeyPair;
 using SBPKCS7;
-using SBRC4Consts;
-using SBPublicKeyCryptoMaterials;
-using SBMerkleConsts;
-using SBPublicKeyCryptoDSAConsts;
-using SBRC2Consts;
-using SBTwofishConsts;
-using SBCMSEnvelopedData;
 using SBCryptoProv;
 using SBThreading;
 using SBCryptoProvPKCS11;
-using SBDSAKeyMaterial;
-using SBPublicKeyKeyMaterial;
-using SBAESPublicKeyMaterial;
-using SBPublicKeyCryptoModule;
 using SBCryptoProvUtils;
-using SBPKCS11ConfigKeywordConsts;
-using SBRSAOAEPKeyMaterial;
-using SBConstantsCrypt32BlobHeaders;
-using SBCryptoProvPKCS11Consts;
-using SBConstantsSSHPubKey;
 using SBPEM;
-using SBGF2m;
-using SBX690;
-using SBGOSTR3410;
-using SBPKCSUtils;
 
 namespace SBSSHPKCS11KeyStorage
 {
@@ -400,11 +357,11 @@ namespace SBSSHPKCS11KeyStorage
 					// Only key objects become contexts; a failure on one object goes to
 					// DefaultExceptionHandler and, unless it asks to rethrow, the remaining
 					// objects are still added.
-					if (SessionInfo.get_Objects(i) is SBPKCS11Base.TElPKCS11KeyObject)
+					if (SessionInfo[i] is SBPKCS11Base.TElPKCS11KeyObject)
 					{
 						try
 						{
-							Self.AddKeyContext(SessionInfo, SessionInfo.get_Objects(i));
+							Self.AddKeyContext(SessionInfo, SessionInfo[i]);
 						}
 						catch (Exception E)
 						{
@@ -569,7 +526,7 @@ namespace SBSSHPKCS11KeyStorage
 					}
 					if (Key == null)
 					{
-						KeyType = ((SBPKCS11Base.TElPKCS11KeyObject) Obj).KeyType;
+						KeyType = ((SBPKCS11Base.TElPKCS11KeyObject) Obj).KeyType switch { 0 => KeyTypeRSA, 1 => KeyTypeDSA, _ => KeyTypeUnknown }; // CKK_RSA, CKK_DSA
 						IsPrivate = false;
 						// KeyTypeUnknown objects are skipped entirely rather than stored with an
 						// unknown algorithm.
@@ -876,7 +833,7 @@ namespace SBSSHPKCS11KeyStorage
 			return result;
 		}
 		
-		public override SBSSHKeyStorage.TElSSHKey GetKeys(int Index)
+		protected internal override SBSSHKeyStorage.TElSSHKey GetKeys(int Index)
 		{
 			return FKeyCtxList[Index] as SBSSHKeyStorage.TElSSHKey;
 		}
@@ -937,12 +894,20 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		public void Open()
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			SBUtils.__Global.CheckLicenseKey(LicenseProductID);
 			if (!SBUtils.__Global.SwSPackageIncluded(LicensePackageSSHStorages))
 			{
 				throw new SBUtils.EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
+			OpenChecked();
+		}
+
+		/// <summary>
+		/// Open past its licence checks.
+		/// </summary>
+		internal void OpenChecked()
+		{
+			TElSSHPKCS11KeyStorage Self = this;
 			if (FOpened)
 			{
 				return;
@@ -1138,15 +1103,23 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		public void Add(int SessionIndex, SBSSHKeyStorage.TElSSHKey Key, bool CopyPrivateKey, bool Exportable, byte[] ID, byte[] KeyLabel)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
-			byte[] _KeyLabel = default;
-			byte[] _ID = default;
-			byte[] FPB = null;
 			SBUtils.__Global.CheckLicenseKey(LicenseProductID);
 			if (!SBUtils.__Global.SwSPackageIncluded(LicensePackageSSHStorages))
 			{
 				throw new SBUtils.EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
+			AddChecked(SessionIndex, Key, CopyPrivateKey, Exportable, ID, KeyLabel);
+		}
+
+		/// <summary>
+		/// Add past its licence checks.
+		/// </summary>
+		internal void AddChecked(int SessionIndex, SBSSHKeyStorage.TElSSHKey Key, bool CopyPrivateKey, bool Exportable, byte[] ID, byte[] KeyLabel)
+		{
+			TElSSHPKCS11KeyStorage Self = this;
+			byte[] _KeyLabel = default;
+			byte[] _ID = default;
+			byte[] FPB = null;
 			if (!FOpened)
 			{
 				throw new SBSSHKeyStorage.EElSSHKeyStorageError(88104, "PKCS#11 storage is not opened");

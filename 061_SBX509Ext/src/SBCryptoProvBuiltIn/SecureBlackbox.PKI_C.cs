@@ -315,6 +315,19 @@ namespace SBPublicKeyCrypto
 			return CreateKeyInstance(BA, 0, Count, Password);
 		}
 		
+		/// <summary>
+		/// An empty key material of the algorithm (SB_ALGORITHM_PK_RSA or _DSA) over the
+		/// factory's crypto provider.
+		/// </summary>
+		public TElPublicKeyMaterial CreateKeyInstance(int Alg)
+		{
+			if (Alg == 29697)
+				return new TElRSAKeyMaterial(FCryptoProvider);
+			if (Alg == 29698)
+				return new TElDSAKeyMaterial(FCryptoProvider);
+			throw new EElPublicKeyCryptoError("Unsupported algorithm");
+		}
+
 		public void RegisterClass(TElPublicKeyCrypto.MetaClass Cls)
 		{
 			FRegisteredClasses.Add(Cls);

@@ -27,6 +27,11 @@ namespace SBCustomCrypto
 			return false;
 		}
 
+		protected internal virtual SBCryptoProv.TElCustomCryptoKey GetCryptoKey()
+		{
+			return null;
+		}
+
 		public TElKeyMaterial() : base()
 		{
 		}
@@ -69,6 +74,14 @@ namespace SBCustomCrypto
 		public bool Exportable
 		{
 			get { return GetExportable(); }
+		}
+
+		/// <summary>
+		/// The provider's key that holds the material (none in the base).
+		/// </summary>
+		public SBCryptoProv.TElCustomCryptoKey CryptoKey
+		{
+			get { return GetCryptoKey(); }
 		}
 
 		/// <summary>

@@ -188,8 +188,8 @@ namespace SBPKCS11Base
                         procAccess = TSBPKCS11ProcAccess.ppaGetProcAddr;
                     else if (ProcAccess == TSBPKCS11ProcAccess.ppaManual)
                         procAccess = TSBPKCS11ProcAccess.ppaManual;
-                    else if (ProcAccess == TSBPKCS11ProcAccess.ppaSystemModule)
-                        procAccess = TSBPKCS11ProcAccess.ppaSystemModule;
+                    else if (ProcAccess == TSBPKCS11ProcAccess.ppaSystemModule || ProcAccess == TSBPKCS11ProcAccess.paAppLocks || ProcAccess == TSBPKCS11ProcAccess.paNoLocks)
+                        procAccess = ProcAccess;
                     else
                         procAccess = TSBPKCS11ProcAccess.ppaAuto;
 

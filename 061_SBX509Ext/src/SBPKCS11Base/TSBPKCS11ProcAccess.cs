@@ -8,6 +8,10 @@ namespace SBPKCS11Base
 		ppaAuto,
 		ppaGetProcAddr,
 		ppaManual,
-		ppaSystemModule
+		ppaSystemModule,
+		/// <summary>Reached as ppaAuto; C_Initialize lets the module use the system's locks (CKF_OS_LOCKING_OK).</summary>
+		paAppLocks,
+		/// <summary>Reached as ppaAuto; C_Initialize asks for no locking (the caller does not call it from several threads at once).</summary>
+		paNoLocks
 	}
 }

@@ -70,6 +70,7 @@ namespace SBPKCS11Base
 			public Delegate[] Delegates = new Delegate[FunctionNames.Length];
 			public int LongIntSize, PointerSize, Alignment;
 			public byte[] NSSParams;
+			public bool NoLocks;
 		}
 
 		static readonly Dictionary<long, TPKCS11Library> Libraries = new Dictionary<long, TPKCS11Library>();
@@ -184,6 +185,7 @@ namespace SBPKCS11Base
 				{
 					Lib.NSSParams = r.GetFirstValueByOID(SB_LOADEXTMODULEPAR_NSS_PARAMS);
 					Access = (TSBPKCS11ProcAccess)SBCryptoProvUtils.__Global.GetIntegerPropFromBuffer(r.GetFirstValueByOID(SB_LOADEXTMODULEPAR_USE_SYSTEM_PROC_ADDRESSES), 0);
+					Lib.NoLocks = Access == TSBPKCS11ProcAccess.paNoLocks;
 				}
 			}
 			Lib.Handle = LibOpen(ModuleName);
@@ -306,8 +308,8 @@ namespace SBPKCS11Base
 		static uint RV(nuint rv) { return (uint)(ulong)rv; }
 
 		/// <summary>
-		/// Initializes the module, letting it use the system's locks (CKF_OS_LOCKING_OK), or
-		/// without arguments where it can't lock.
+		/// Initializes the module, letting it use the system's locks (CKF_OS_LOCKING_OK) unless
+		/// it was loaded with paNoLocks, or without arguments where it can't lock.
 		/// </summary>
 		public static uint C_Initialize(long HLib)
 		{
@@ -316,7 +318,7 @@ namespace SBPKCS11Base
 			IntPtr Nss = IntPtr.Zero;
 			try
 			{
-				Args.flags = 2;
+				Args.flags = Lib.NoLocks ? 0u : 2u;
 				if ((Lib.NSSParams != null) && (Lib.NSSParams.Length > 0))
 				{
 					Nss = Marshal.AllocHGlobal(Lib.NSSParams.Length + 1);
@@ -602,6 +604,17 @@ namespace SBPKCS11Base
 		public static uint C_SignInit(long HLib, uint hSession, IntPtr pMechanism, uint hKey) { return RV(Fn<FnUPU>(HLib, 42)(hSession, pMechanism, hKey)); }
 
 		public static uint C_Sign(long HLib, uint hSession, IntPtr pData, uint Len, IntPtr pOut, ref uint OutLen) { return OneShot(HLib, 43, hSession, pData, Len, pOut, ref OutLen); }
+
+		/// <summary>
+		/// Waits for a slot event (CKF_DONT_BLOCK in Flags: only asks); SlotID gets the slot's ID.
+		/// </summary>
+		public static uint C_WaitForSlotEvent(long HLib, uint Flags, ref uint SlotID)
+		{
+			IntPtr p = NewULong(HLib, 0);
+			uint rv = RV(Fn<FnUPP>(HLib, 67)(Flags, p, IntPtr.Zero));
+			SlotID = FreeULong(HLib, p);
+			return rv;
+		}
 
 		static uint OneShot(long HLib, int Index, uint hSession, IntPtr pData, uint Len, IntPtr pOut, ref uint OutLen)
 		{

@@ -100,6 +100,11 @@ namespace SBPublicKeyCrypto
 			return result;
 		}
 
+		protected internal override TElCustomCryptoKey GetCryptoKey()
+		{
+			return FKey;
+		}
+
 		protected internal override bool GetExportable()
 		{
 			bool result;

@@ -11,6 +11,9 @@ namespace SBSSHKeyStorage
 	{
 		protected bool Disposed_;
 
+		/// <summary>The lock that storages hold while their key list changes.</summary>
+		protected SBSharedResource.TElSharedResource FSharedResource = new SBSharedResource.TElSharedResource();
+
 		public TElSSHCustomKeyStorage() : base()
 		{
 		}

@@ -1,0 +1,7 @@
+namespace SBPKCS11Base
+{
+	/// <summary>
+	/// The slot ID that C_WaitForSlotEvent reported.
+	/// </summary>
+	public delegate void TElSlotEventMonitoringThreadEvent(object Sender, uint SlotID);
+}
