@@ -318,6 +318,7 @@ public class TElPKCS11CryptoKey : TElCustomCryptoKey
 
         // Must follow the copy so the cached RSA modulus and exponent match the new blob.
         RefreshPublicKeyValues();
+        CreateTokenObjects(Params, false);
     }
 
     public override void ImportSecret(byte[] Buffer, int StartIndex, int Size, TElRelativeDistinguishedName Params = null)
@@ -326,6 +327,139 @@ public class TElPKCS11CryptoKey : TElCustomCryptoKey
         Move(
             Buffer, StartIndex, FPrivateKeyBlob, 0, 
             ((FPrivateKeyBlob != null) ? FPrivateKeyBlob.Length : 0)	);
+        CreateTokenObjects(Params, true);
+    }
+
+    /// <summary>
+    /// With SB_KEYPROP_PKCS11_PERSISTENT in Params, writes the imported RSA key to the token in
+    /// the provider's session: the private key object (and, with SB_KEYPROP_PKCS11_CREATE_PUBLIC,
+    /// its public key object) from a secret import, the public key object from a public one.
+    /// CKA_ID, CKA_LABEL, CKA_SUBJECT, CKA_PRIVATE and CKA_SENSITIVE come from Params. The new
+    /// handles become the key's (KEY_HANDLE, PUBKEY_HANDLE) and the session lists the objects.
+    /// </summary>
+    protected internal void CreateTokenObjects(TElRelativeDistinguishedName Params, bool Secret)
+    {
+        if (Params == null || !SBCryptoProvUtils.__Global.GetBoolFromBuffer(Params.GetFirstValueByOID(SB_KEYPROP_PKCS11_PERSISTENT), false))
+            return;
+        if (FAlgorithm != 29697)
+            throw new EElPKCS11CryptoProviderError("Unsupported algorithm");
+        SBPKCS11Base.TElPKCS11Module Module = (CryptoProvider as TElPKCS11CryptoProvider).FModule;
+        byte[] M = FRSAM, E = FRSAE;
+        Org.BouncyCastle.Asn1.Pkcs.RsaPrivateKeyStructure K = null;
+        if (Secret)
+        {
+            K = Org.BouncyCastle.Asn1.Pkcs.RsaPrivateKeyStructure.GetInstance(FPrivateKeyBlob);
+            M = K.Modulus.ToByteArrayUnsigned();
+            E = K.PublicExponent.ToByteArrayUnsigned();
+        }
+        Func<byte[], byte[]> Opt = ID => Params.GetFirstValueByOID(ID);
+        byte[] KeyID = Opt(SB_KEYPROP_PKCS11_ID);
+        if (KeyID == null || KeyID.Length == 0)
+            KeyID = Opt(SB_KEYPROP_ID);
+        byte[] Label = Opt(SB_KEYPROP_PKCS11_LABEL);
+        if (Label == null || Label.Length == 0)
+            Label = Opt(SB_KEYPROP_LABEL);
+        byte[] Subject = Opt(SB_KEYPROP_PKCS11_SUBJECT);
+        var Common = new System.Collections.Generic.List<Tuple<uint, byte[]>>();
+        Action<uint, byte[]> Add = (Type, Value) => { if (Value != null && Value.Length > 0) Common.Add(Tuple.Create(Type, Value)); };
+        Add(0x100, ULong(Module, 0)); // CKA_KEY_TYPE: CKK_RSA
+        Add(0x1, new byte[] { 1 }); // CKA_TOKEN
+        Add(0x102, KeyID);
+        Add(0x3, Label);
+        Add(0x101, Subject);
+        Add(0x120, M); // CKA_MODULUS
+        Add(0x122, E); // CKA_PUBLIC_EXPONENT
+        var Pub = new System.Collections.Generic.List<Tuple<uint, byte[]>>(Common);
+        Pub.Add(Tuple.Create(0x0u, ULong(Module, 2))); // CKA_CLASS: CKO_PUBLIC_KEY
+        Pub.Add(Tuple.Create(0x10Au, new byte[] { 1 })); // CKA_VERIFY
+        if (Secret)
+        {
+            var Priv = Common;
+            Priv.Add(Tuple.Create(0x0u, ULong(Module, 3))); // CKA_CLASS: CKO_PRIVATE_KEY
+            Priv.Add(Tuple.Create(0x2u, new byte[] { (byte)(SBCryptoProvUtils.__Global.GetBoolFromBuffer(Opt(SB_KEYPROP_PKCS11_PRIVATE), true) ? 1 : 0) }));
+            Priv.Add(Tuple.Create(0x103u, new byte[] { (byte)(SBCryptoProvUtils.__Global.GetBoolFromBuffer(Opt(SB_KEYPROP_PKCS11_SENSITIVE), true) ? 1 : 0) }));
+            Priv.Add(Tuple.Create(0x108u, new byte[] { 1 })); // CKA_SIGN
+            Priv.Add(Tuple.Create(0x105u, new byte[] { 1 })); // CKA_DECRYPT
+            Priv.Add(Tuple.Create(0x123u, K.PrivateExponent.ToByteArrayUnsigned()));
+            Priv.Add(Tuple.Create(0x124u, K.Prime1.ToByteArrayUnsigned()));
+            Priv.Add(Tuple.Create(0x125u, K.Prime2.ToByteArrayUnsigned()));
+            Priv.Add(Tuple.Create(0x126u, K.Exponent1.ToByteArrayUnsigned()));
+            Priv.Add(Tuple.Create(0x127u, K.Exponent2.ToByteArrayUnsigned()));
+            Priv.Add(Tuple.Create(0x128u, K.Coefficient.ToByteArrayUnsigned()));
+            FHandle = CreateObject(Module, Priv);
+            if (SBCryptoProvUtils.__Global.GetBoolFromBuffer(Opt(SB_KEYPROP_PKCS11_CREATE_PUBLIC), false))
+                FPubHandle = CreateObject(Module, Pub);
+        }
+        else
+            FPubHandle = CreateObject(Module, Pub);
+    }
+
+    /// <summary>
+    /// A CK_ULONG attribute value at the module's width.
+    /// </summary>
+    static byte[] ULong(SBPKCS11Base.TElPKCS11Module Module, uint Value)
+    {
+        byte[] Result = new byte[Module.PlatformLongIntSize];
+        Array.Copy(BitConverter.GetBytes((ulong)Value), Result, Result.Length);
+        return Result;
+    }
+
+    uint CreateObject(SBPKCS11Base.TElPKCS11Module Module, System.Collections.Generic.List<Tuple<uint, byte[]>> Attrs)
+    {
+        SBPKCS11Common.TPKCS11Attribute[] Template = null;
+        var Values = new IntPtr[Attrs.Count];
+        uint Handle = 0;
+        try
+        {
+            for (int i = 0; i < Attrs.Count; i++)
+            {
+                Values[i] = System.Runtime.InteropServices.Marshal.AllocHGlobal(Attrs[i].Item2.Length);
+                System.Runtime.InteropServices.Marshal.Copy(Attrs[i].Item2, 0, Values[i], Attrs[i].Item2.Length);
+                SBPKCS11Base.__Global.PKCS11AddAttribute(ref Template, Attrs[i].Item1, Values[i], (uint)Attrs[i].Item2.Length);
+            }
+            SBPKCS11Base.__Global.PKCS11CheckError(Module.HLib, 20, SBPKCS11Base.__Global.C_CreateObject(Module.HLib, FSessionHandle, Template, (uint)Template.Length, ref Handle));
+        }
+        finally
+        {
+            foreach (IntPtr p in Values)
+                if (p != IntPtr.Zero)
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(p);
+        }
+        SBPKCS11Base.TElPKCS11SessionInfo Session = Module.GetSessionByHandle(FSessionHandle);
+        if (Session != null)
+            Session.AddGeneratedObject(Handle);
+        return Handle;
+    }
+
+    /// <summary>
+    /// Reads the public values of the token key with this handle (RSA modulus and exponent; DSA
+    /// domain parameters, and the public value of a public key object) unless the key has them.
+    /// </summary>
+    protected internal void LoadPublicValues(uint Handle)
+    {
+        byte[] a = FPublicKeyBlob;
+        if (Handle == 0 || (a != null && a.Length > 0) || (FDSAP != null && FDSAP.Length > 0))
+            return;
+        SBPKCS11Base.TElPKCS11Module Module = (CryptoProvider as TElPKCS11CryptoProvider).FModule;
+        Func<uint, byte[]> Attr = Type => SBPKCS11Base.__Global.GetAttributeValue(Module.HLib, FSessionHandle, Handle, Type);
+        if (FAlgorithm == 29697)
+        {
+            byte[] Blob = null;
+            int Size = 0;
+            SBRSA.__Global.EncodePublicKey(Attr(0x120), Attr(0x122), null, ref Blob, ref Size, true);
+            SetLength(ref Blob, Size);
+            SBRSA.__Global.EncodePublicKey(Attr(0x120), Attr(0x122), null, ref Blob, ref Size, true);
+            FRawPublicKey = true;
+            ImportPublic(Blob, 0, Size, null);
+        }
+        else if (FAlgorithm == 29698)
+        {
+            FDSAP = Attr(0x130);
+            FDSAQ = Attr(0x131);
+            FDSAG = Attr(0x132);
+            if (Handle == FPubHandle)
+                FDSAY = Attr(0x11); // CKA_VALUE
+        }
     }
 
     public override void ExportPublic(ref byte[] Buffer, int StartIndex, ref int Size, TElRelativeDistinguishedName Params = null)
@@ -439,6 +573,10 @@ public class TElPKCS11CryptoKey : TElCustomCryptoKey
         {
             result = SBCryptoProvUtils.__Global.GetBufferFromInteger((int) FSessionHandle);
         }
+        else if (CompareContent(PropID, SB_KEYPROP_PKCS11_PUBKEY_HANDLE)) 
+        {
+            result = SBCryptoProvUtils.__Global.GetBufferFromInteger((int) FPubHandle);
+        }
         else if (CompareContent(PropID, SB_KEYPROP_KEYFORMAT)) 
         {
             result = Prop;
@@ -500,15 +638,21 @@ public class TElPKCS11CryptoKey : TElCustomCryptoKey
         if (CompareContent(PropID, SB_KEYPROP_PKCS11_KEY_HANDLE)) 
         {
             unchecked {
-                // Wraps the signed int back to uint without an overflow check, which undoes the
-                // cast made in Clone and GetKeyProp.
-                FHandle = (uint) SBCryptoProvUtils.__Global.GetIntegerPropFromBuffer(Value, 0);
+                // Wraps the signed number back to uint without an overflow check, which undoes the
+                // cast made in Clone and GetKeyProp; a handle may come in four or eight bytes.
+                FHandle = (uint) SBCryptoProvUtils.__Global.GetInt64PropFromBuffer(Value, 0);
             }
+            LoadPublicValues(FHandle);
+        }
+        else if (CompareContent(PropID, SB_KEYPROP_PKCS11_PUBKEY_HANDLE)) 
+        {
+            FPubHandle = (uint) SBCryptoProvUtils.__Global.GetInt64PropFromBuffer(Value, 0);
+            LoadPublicValues(FPubHandle);
         }
         else if (CompareContent(PropID, SB_KEYPROP_PKCS11_SESSION_HANDLE)) 
         {
             unchecked {
-                FSessionHandle = (uint) SBCryptoProvUtils.__Global.GetIntegerPropFromBuffer(Value, 0);
+                FSessionHandle = (uint) SBCryptoProvUtils.__Global.GetInt64PropFromBuffer(Value, 0);
             }
         }
         else if (CompareContent(PropID, SB_KEYPROP_RSA_RAWKEY)) 

@@ -571,6 +571,18 @@ namespace SBCryptoProvPKCS11
 		}
 
 		/// <summary>
+		/// A provider over the same driver and session, with a storage of its own.
+		/// </summary>
+		public override SBCryptoProv.TElCustomCryptoProvider Clone()
+		{
+			TElPKCS11CryptoProvider Result = new TElPKCS11CryptoProvider();
+			if (!string.IsNullOrEmpty(FDLLPath))
+				Result.SetProviderProp(SBCryptoProv.__Global.SB_PROVPROP_DLL_PATH, SBUtils.__Global.BytesOfString(FDLLPath));
+			Result.FSessionHandle = FSessionHandle;
+			return Result;
+		}
+
+		/// <summary>
 		/// CreateKey
 		/// </summary>
 		/// <param name="Algorithm"></param>
@@ -585,6 +597,7 @@ namespace SBCryptoProvPKCS11
             {
                 result = new TElPKCS11CryptoKey(this);
                 (result as TElPKCS11CryptoKey).FAlgorithm = Algorithm;
+                (result as TElPKCS11CryptoKey).FSessionHandle = FSessionHandle;
                 // Keys are tracked so that ReleaseKey frees only keys this provider created.
                 FLock.WaitToWrite();
                 try
