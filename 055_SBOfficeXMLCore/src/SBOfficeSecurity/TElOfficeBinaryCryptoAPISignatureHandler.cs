@@ -376,7 +376,7 @@ namespace SBOfficeSecurity
                 if (SBUtils.__Global.DateTimeEquals(SignTime, SBUtils.__Global.EmptyDateTime()))
                     SignTime = SBUtils.__Global.UTCNow();
 
-				TElHashFunction HashFunc = new TElHashFunction(28930, null, FCryptoProviderManager, null);
+				TElHashFunction HashFunc = new TElHashFunction(28930, (SBCryptoProv.TElCPParameters)null, FCryptoProviderManager, null);
 				try
 				{
 					GenerateSignatureHash(FStorage.RootEntry, HashFunc);
@@ -471,7 +471,12 @@ namespace SBOfficeSecurity
 			SBUtils.__Global.CheckLicenseKey(15);
 			if (!SBUtils.__Global.SwSPackageIncluded(21))
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
+			return ValidateLicensed();
+		}
 
+		/// <summary>What Validate does once the licence check has passed.</summary>
+		internal TSBOfficeBinarySignatureValidationStatus ValidateLicensed()
+		{
             if (FStorage == null)
                 throw new EElOfficeSecurityError(733205, "The signature handler is not attached to a document");
             
@@ -490,7 +495,7 @@ namespace SBOfficeSecurity
 				if (FCertificate == null)
 				    return TSBOfficeBinarySignatureValidationStatus.NoCertificate;
 				
-				TElHashFunction HashFunc = new TElHashFunction(28930, null, FCryptoProviderManager, null);
+				TElHashFunction HashFunc = new TElHashFunction(28930, (SBCryptoProv.TElCPParameters)null, FCryptoProviderManager, null);
 				TElRSAPublicKeyCrypto RSA = new TElRSAPublicKeyCrypto(2, FCryptoProviderManager, null);
 				try
 				{

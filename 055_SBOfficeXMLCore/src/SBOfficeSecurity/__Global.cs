@@ -90,5 +90,53 @@ namespace SBOfficeSecurity
 			Result.LoadFromBuffer(Certs[0]);
 			return Result;
 		}
+
+		/// <summary>
+		/// Root entries the binary (CryptoAPI) signature leaves out of its digest: the stream that
+		/// holds that signature, and the storage of the XML signatures beside it (MS-OFFCRYPTO 2.5).
+		/// </summary>
+		internal static readonly string[] EXCLUDE_CRYPTOAPI_SIG_STREAM_ENTRIES = new string[] { "_signatures" };
+		internal static readonly string[] EXCLUDE_CRYPTOAPI_SIG_STORAGE_ENTRIES = new string[] { "_xmlsignatures" };
+
+		/// <summary>An entry name without its control characters ("\u0005SummaryInformation" sorts as "SummaryInformation").</summary>
+		internal static string GetPrintableName(string Name)
+		{
+			System.Text.StringBuilder Result = new System.Text.StringBuilder();
+			foreach (char C in Name ?? "")
+				if (C >= ' ')
+					Result.Append(C);
+			return Result.ToString();
+		}
+
+		/// <summary>
+		/// Hashes a BIFF8 Workbook stream record by record, leaving out each BoundSheet8 record's
+		/// lbPlyPos (the sheet's stream offset, which changes whenever the file is saved).
+		/// </summary>
+		internal static void UpdateDigestForWorkbookStream(System.IO.Stream Stream, SBHashFunction.TElHashFunction HashFunc)
+		{
+			byte[] Header = new byte[4];
+			while (true)
+			{
+				int Got = ReadFull(Stream, Header, 4);
+				HashFunc.Update(Header, 0, Got);
+				if (Got < 4)
+					return;
+				int Size = Header[2] | (Header[3] << 8);
+				byte[] Data = new byte[Size];
+				Got = ReadFull(Stream, Data, Size);
+				int Skip = ((Header[0] | (Header[1] << 8)) == 0x0085) ? System.Math.Min(4, Got) : 0;
+				HashFunc.Update(Data, Skip, Got - Skip);
+				if (Got < Size)
+					return;
+			}
+		}
+
+		private static int ReadFull(System.IO.Stream Stream, byte[] Buffer, int Count)
+		{
+			int Total = 0, N;
+			while (Total < Count && (N = Stream.Read(Buffer, Total, Count - Total)) > 0)
+				Total += N;
+			return Total;
+		}
 	}
 }
