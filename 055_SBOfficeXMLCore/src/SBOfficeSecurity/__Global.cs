@@ -131,7 +131,7 @@ namespace SBOfficeSecurity
 			}
 		}
 
-		private static int ReadFull(System.IO.Stream Stream, byte[] Buffer, int Count)
+		internal static int ReadFull(System.IO.Stream Stream, byte[] Buffer, int Count)
 		{
 			int Total = 0, N;
 			while (Total < Count && (N = Stream.Read(Buffer, Total, Count - Total)) > 0)
