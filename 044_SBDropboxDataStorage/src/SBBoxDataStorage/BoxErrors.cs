@@ -4,8 +4,6 @@ using System.ComponentModel;
 using SBStrUtils;
 using SBUtils;
 using SBJSON;
-using SBHTTPUtils;
-using SBHTTPServer;
 using SBDataStorage;
 
 namespace SBBoxDataStorage {
@@ -142,6 +140,21 @@ public partial class EElBoxServerError : ESecureBlackboxError
 
 	}
 	
+	/// <summary>
+	/// Reads the server's error body (code, message, help_url, request_id, status); a missing code
+	/// or message shows as "&lt;no code&gt;" or "&lt;no description&gt;" in the message.
+	/// </summary>
+	public EElBoxServerError(int AErrorCode, int AStatus, TElJsonObject AError) :
+		base(AErrorCode, AStatus, "Box server reports the following error.\r\nCode: {0}\r\nDescription: {1}",
+			AError.GetStringValue("code", "<no code>"), AError.GetStringValue("message", "<no description>"))
+	{
+		FCode = AError.GetStringValue("code", SBStrUtils.__Global.EmptyString);
+		FDescription = AError.GetStringValue("message", SBStrUtils.__Global.EmptyString);
+		FHelpURL = AError.GetStringValue("help_url", SBStrUtils.__Global.EmptyString);
+		FRequestID = AError.GetStringValue("request_id", SBStrUtils.__Global.EmptyString);
+		FStatus = (int)AError.GetIntegerValue("status", AStatus);
+	}
+
 	public string Code
 	{
 		get {return FCode;}

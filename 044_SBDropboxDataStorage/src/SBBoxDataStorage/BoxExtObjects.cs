@@ -4,7 +4,6 @@ using SBUtils;
 using SBConstants;
 using SBStrUtils;
 using SBJSON;
-using SBArrayBuilder;
 using SBX509;
 
 namespace SBBoxDataStorage {

@@ -1,13 +1,10 @@
 using System;
 
-using SBBoxCommon;
 using SBStrUtils;
 using SBUtils;
 
 namespace SBBoxDataStorage
 {
-	using TSBBoxCollaborationRole = SBBoxCommon.TSBBoxCollaborationRole;
-	using TSBBoxCollaborationStatus = SBBoxCommon.TSBBoxCollaborationStatus;
 	
 /// <summary>
 /// One sharing entry of a folder, holding either a user or a group. It stays attached to its owning
@@ -46,8 +43,8 @@ public class TElBoxCollaboration : SBUtils.TSBDisposableBase
 		FCreatedAt = SBUtils.__Global.EmptyDateTime();
 		FExpiresAt = SBUtils.__Global.EmptyDateTime();
 		FModifiedAt = SBUtils.__Global.EmptyDateTime();
-		FRole = SBBoxCommon.TSBBoxCollaborationRole.bcrUnknown;
-		FStatus = SBBoxCommon.TSBBoxCollaborationStatus.bcsUnknown;
+		FRole = TSBBoxCollaborationRole.bcrUnknown;
+		FStatus = TSBBoxCollaborationStatus.bcsUnknown;
 	}
 	
 	/// <summary>
@@ -177,8 +174,8 @@ public class TElBoxCollaboration : SBUtils.TSBDisposableBase
 		FExpiresAt = SBUtils.__Global.EmptyDateTime();
 		FID = SBStrUtils.__Global.EmptyString;
 		FModifiedAt = SBUtils.__Global.EmptyDateTime();
-		FRole = SBBoxCommon.TSBBoxCollaborationRole.bcrUnknown;
-		FStatus = SBBoxCommon.TSBBoxCollaborationStatus.bcsUnknown;
+		FRole = TSBBoxCollaborationRole.bcrUnknown;
+		FStatus = TSBBoxCollaborationStatus.bcsUnknown;
 	}
 	
 	/// <summary>

@@ -2,9 +2,6 @@ using System;
 using System.Collections;
 
 using SBUtils;
-using SBHTTPCommon;
-using SBHTTPServer;
-using SBHTTPUtils;
 using SBJSON;
 using SBStrUtils;
 using SBX509;

@@ -2421,15 +2421,15 @@ namespace SBBoxDataStorage
             FOAuth.AuthURL = "https://www.box.com/api/oauth2/authorize";
             FOAuth.ClientID = FClientID;
             FOAuth.ClientSecret = FClientSecret;
-            FOAuth.GrantType = TSBOAuth2GrantType.gtAuthorizationCode;
+            FOAuth.GrantType = TSBOAuth2GrantType.oauthAuthorizationCode;
             FOAuth.RedirectURL = FRedirectURL;
             FOAuth.TokenURL = "https://www.box.com/api/oauth2/token";
-            FOAuth.UseURLParams = false;
+            FOAuth.UseClientParams = false;
             // A stored refresh token is tried first. If the server does not return a new refresh
             // token, the old one is kept.
             if (!SBStrUtils.__Global.StringIsEmpty(FRefreshToken))
             {
-                FOAuth.RefreshToken = FRefreshToken;
+                FOAuth.FRefreshToken = FRefreshToken;
                 Req = FOAuth.Refresh();
                 try
                 {
