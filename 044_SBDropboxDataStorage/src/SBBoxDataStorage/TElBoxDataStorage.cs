@@ -43,6 +43,19 @@ namespace SBBoxDataStorage
         protected internal string FRefreshToken;
         protected internal bool FUseETags;
         protected internal TElBoxUsers FUsers;
+        protected internal string FServiceURL = "";
+        /// <summary>
+        /// The request URL with its scheme and host replaced by ServiceURL when that is set (a
+        /// local stand-in of the service); else the URL as given.
+        /// </summary>
+        protected internal string ToServiceURL(string Url)
+        {
+            if (SBStrUtils.__Global.StringIsEmpty(FServiceURL))
+                return Url;
+            int p = Url.IndexOf('/', Url.IndexOf("//") + 2);
+            return FServiceURL.TrimEnd('/') + (p < 0 ? "" : Url.Substring(p));
+        }
+
         /// <summary>
         /// Run before every request. Response bodies go to FHttpOutput only when the client has no
         /// output stream of its own. The buffer is created on first use, so it can be freed on
@@ -469,7 +482,7 @@ namespace SBBoxDataStorage
         protected internal string CollaborationComposeUrl(string CollaborationId, string Fields)
         {
             string result;
-            StringBuilder url = new StringBuilder("https://api.box.com/2.0/collaborations");
+            StringBuilder url = new StringBuilder(ToServiceURL("https://api.box.com/2.0/collaborations"));
             if (!SBStrUtils.__Global.StringIsEmpty(CollaborationId))
             {
                 url.Append('/');
@@ -628,7 +641,7 @@ namespace SBBoxDataStorage
         protected internal string CommentComposeUrl(string CommentId, string Fields)
         {
             string result;
-            StringBuilder url = new StringBuilder("https://api.box.com/2.0/comments");
+            StringBuilder url = new StringBuilder(ToServiceURL("https://api.box.com/2.0/comments"));
             if (!SBStrUtils.__Global.StringIsEmpty(CommentId))
             {
                 url.Append('/');
@@ -800,9 +813,9 @@ namespace SBBoxDataStorage
             string result;
             StringBuilder url;
             if (isUpload)
-                url = new StringBuilder("https://upload.box.com/api/2.0/files");
+                url = new StringBuilder(ToServiceURL("https://upload.box.com/api/2.0/files"));
             else
-                url = new StringBuilder("https://api.box.com/2.0/files");
+                url = new StringBuilder(ToServiceURL("https://api.box.com/2.0/files"));
             if (!SBStrUtils.__Global.StringIsEmpty(FileId))
             {
                 url.Append('/');
@@ -1067,7 +1080,7 @@ namespace SBBoxDataStorage
         protected internal string FolderComposeUrl(string FolderId, string AdditionalPath, string Fields)
         {
             string result;
-            StringBuilder url = new StringBuilder("https://api.box.com/2.0/folders");
+            StringBuilder url = new StringBuilder(ToServiceURL("https://api.box.com/2.0/folders"));
             if (!SBStrUtils.__Global.StringIsEmpty(FolderId))
             {
                 url.Append('/');
@@ -1220,7 +1233,7 @@ namespace SBBoxDataStorage
         protected internal string GroupComposeUrl(string GroupId, string AdditionalPath, string Fields)
         {
             string result;
-            StringBuilder url = new StringBuilder("https://api.box.com/2.0/groups");
+            StringBuilder url = new StringBuilder(ToServiceURL("https://api.box.com/2.0/groups"));
             if (!SBStrUtils.__Global.StringIsEmpty(GroupId))
             {
                 url.Append('/');
@@ -1352,7 +1365,7 @@ namespace SBBoxDataStorage
         protected internal string MembershipComposeUrl(string MembershipId, string Fields)
         {
             string result;
-            StringBuilder url = new StringBuilder("https://api.box.com/2.0/group_memberships");
+            StringBuilder url = new StringBuilder(ToServiceURL("https://api.box.com/2.0/group_memberships"));
             if (!SBStrUtils.__Global.StringIsEmpty(MembershipId))
             {
                 url.Append('/');
@@ -1650,7 +1663,7 @@ namespace SBBoxDataStorage
         protected internal string UserComposeUrl(string UserId, string AdditionalPath, string Fields)
         {
             string result;
-            StringBuilder url = new StringBuilder("https://api.box.com/2.0/users");
+            StringBuilder url = new StringBuilder(ToServiceURL("https://api.box.com/2.0/users"));
             if (!SBStrUtils.__Global.StringIsEmpty(UserId))
             {
                 url.Append('/');
@@ -2423,7 +2436,7 @@ namespace SBBoxDataStorage
             FOAuth.ClientSecret = FClientSecret;
             FOAuth.GrantType = TSBOAuth2GrantType.oauthAuthorizationCode;
             FOAuth.RedirectURL = FRedirectURL;
-            FOAuth.TokenURL = "https://www.box.com/api/oauth2/token";
+            FOAuth.TokenURL = ToServiceURL("https://www.box.com/api/oauth2/token");
             FOAuth.UseClientParams = false;
             // A stored refresh token is tried first. If the server does not return a new refresh
             // token, the old one is kept.
@@ -2893,6 +2906,22 @@ namespace SBBoxDataStorage
             set
             {
                 FPassthroughMode = value;
+            }
+        }
+
+        /// <summary>
+        /// Scheme and host (e.g. "http://127.0.0.1:8080") that every API, upload and token request
+        /// goes to instead of the service's own hosts; empty means those hosts.
+        /// </summary>
+        public string ServiceURL
+        {
+            get
+            {
+                return FServiceURL;
+            }
+            set
+            {
+                FServiceURL = value ?? "";
             }
         }
 

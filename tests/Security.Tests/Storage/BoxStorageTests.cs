@@ -1,0 +1,130 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using SBBoxDataStorage;
+using SBDataStorage;
+using Xunit;
+
+namespace Security.Tests.Storage
+{
+	/// <summary>
+	/// The REST cloud store (044's TElBoxDataStorage) against the stand-in of its API v2.0
+	/// (stubs/boxapi/boxapi.py) on 127.0.0.1, its ServiceURL pointing there and signed in with a
+	/// stored refresh token.
+	/// </summary>
+	public class BoxStorageTests : IDisposable
+	{
+		readonly Process Server;
+		readonly string URL;
+
+		public BoxStorageTests()
+		{
+			TcpListener L = new TcpListener(IPAddress.Loopback, 0);
+			L.Start();
+			int Port = ((IPEndPoint)L.LocalEndpoint).Port;
+			L.Stop();
+			string Stub = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/boxapi/boxapi.py"));
+			Server = Process.Start(new ProcessStartInfo("python3", "\"" + Stub + "\" " + Port + " refresh-1") { UseShellExecute = false, RedirectStandardError = true });
+			URL = "http://127.0.0.1:" + Port;
+			for (int i = 0; i < 100; i++)
+			{
+				try { using (new TcpClient("127.0.0.1", Port)) return; }
+				catch (SocketException) { Thread.Sleep(50); }
+			}
+			Dispose();
+			throw new Exception("the REST store stand-in did not start");
+		}
+
+		public void Dispose()
+		{
+			try { Server.Kill(); } catch (InvalidOperationException) { }
+			Server.WaitForExit(5000);
+		}
+
+		TElBoxDataStorage Store(string RefreshToken)
+		{
+			return new TElBoxDataStorage { HTTPClient = new SBHTTPSClient.TElHTTPSClient(), ServiceURL = URL, ClientID = "app", ClientSecret = "app-secret", RefreshToken = RefreshToken, RedirectURL = "http://127.0.0.1/done" };
+		}
+
+		static byte[] Read(TElBoxDataStorage S, TElCustomDataStorageObject Obj)
+		{
+			MemoryStream Got = new MemoryStream();
+			S.ReadObject(Obj, Got);
+			return Got.ToArray();
+		}
+
+		// J044.7: sign in by refresh token, folder create, upload, list, download, delete to the
+		// trash, restore, delete again and purge
+		[Fact]
+		public void Store_keeps_files_and_folders_through_the_trash()
+		{
+			TElBoxDataStorage S = Store("refresh-1");
+			Assert.Equal("", S.StartAuthorization());
+			Assert.NotEqual("refresh-1", S.RefreshToken);
+			Assert.Equal("user@example.org", S.GetAccountInfo().Login);
+
+			TElBoxFolder Docs = S.AcquireFolder("0").CreateFolder("docs");
+			byte[] Data = Encoding.ASCII.GetBytes("kept in the REST cloud store");
+			TElBoxFile F = Docs.WriteObject("a.txt", new MemoryStream(Data), null);
+			Assert.Equal("a.txt", F.Name);
+
+			TElDataStorageObjectList Objects = new TElDataStorageObjectList();
+			Docs.List(Objects);
+			Assert.Equal(1, Objects.Count);
+			TElBoxFile Listed = Assert.IsType<TElBoxFile>(Objects[0]);
+			Assert.Equal(F.ID, Listed.ID);
+			Assert.Equal(Data.Length, Listed.RawSize);
+			Assert.Equal(Data, Read(S, Listed));
+
+			TElCustomDataStorageObject Gone = S.AcquireFile(F.ID);
+			S.DeleteObject(ref Gone);
+			Assert.Throws<EElBoxServerError>(() => S.AcquireFile(F.ID));
+			Objects = new TElDataStorageObjectList();
+			S.ListTrashed(Objects);
+			TElBoxDataStorageObject Trashed = Assert.IsType<TElBoxFile>(Objects[0]);
+			Assert.Equal(TSBBoxObjectStatus.bosTrashed, Trashed.Status);
+
+			S.RestoreObject(Trashed);
+			Assert.Equal(TSBBoxObjectStatus.bosActive, Trashed.Status);
+			Assert.Equal(Data, Read(S, S.AcquireFile(F.ID)));
+
+			Gone = S.AcquireFile(F.ID);
+			S.DeleteObject(ref Gone);
+			TElBoxDataStorageObject Purged = S.AcquireTrashedFile(F.ID);
+			S.PurgeObject(ref Purged);
+			Objects = new TElDataStorageObjectList();
+			S.ListTrashed(Objects);
+			Assert.Equal(0, Objects.Count);
+		}
+
+		// With UseETags a write sends the file's ETag as If-Match: a copy made stale by another
+		// version is refused, and the server's error body comes back in EElBoxServerError
+		[Fact]
+		public void Stale_copy_is_refused_with_the_servers_error()
+		{
+			TElBoxDataStorage S = Store("refresh-1");
+			S.StartAuthorization();
+			TElBoxFile F = S.AcquireFolder("0").WriteObject("a.txt", new MemoryStream(new byte[] { 1 }), null);
+			TElBoxFile Stale = S.AcquireFile(F.ID);
+			S.WriteObject(F, new MemoryStream(new byte[] { 2, 2 }), null);
+			Assert.NotEqual(Stale.ETag, F.ETag);
+			EElBoxServerError E = Assert.Throws<EElBoxServerError>(() => S.WriteObject(Stale, new MemoryStream(new byte[] { 3 }), null));
+			Assert.Equal("precondition_failed", E.Code);
+			Assert.Equal(412, E.Status);
+			Assert.Equal(new byte[] { 2, 2 }, Read(S, F));
+		}
+
+		// A refresh token the service refuses is dropped, and authorization goes on to the browser step
+		[Fact]
+		public void Refused_refresh_token_leads_to_the_browser_step()
+		{
+			TElBoxDataStorage S = Store("stale-token");
+			Assert.StartsWith("https://www.box.com/api/oauth2/authorize", S.StartAuthorization());
+			Assert.Equal("", S.RefreshToken ?? "");
+		}
+	}
+}
