@@ -360,6 +360,8 @@ public class TElPKCS11CryptoKey : TElCustomCryptoKey
         if (Label == null || Label.Length == 0)
             Label = Opt(SB_KEYPROP_LABEL);
         byte[] Subject = Opt(SB_KEYPROP_PKCS11_SUBJECT);
+        if (Subject == null || Subject.Length == 0)
+            Subject = Opt(SB_KEYPROP_SUBJECT);
         var Common = new System.Collections.Generic.List<Tuple<uint, byte[]>>();
         Action<uint, byte[]> Add = (Type, Value) => { if (Value != null && Value.Length > 0) Common.Add(Tuple.Create(Type, Value)); };
         Add(0x100, ULong(Module, 0)); // CKA_KEY_TYPE: CKK_RSA

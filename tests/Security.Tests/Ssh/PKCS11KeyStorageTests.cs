@@ -83,6 +83,13 @@ namespace Security.Tests.Ssh
 				S.RefreshObjectList(0);
 				Assert.Equal(Objects, Session.ObjectCount);
 				Assert.Equal(-1, S.IndexOf(Added));
+				// Without its private part only the public key object is written.
+				S.AddChecked(0, Added, false, false, new byte[] { 8 }, SBUtils.__Global.EmptyArray());
+				Index = S.IndexOf(Added);
+				Assert.False(S.get_Keys(Index).IsPrivate);
+				Assert.Equal(Objects + 1, Session.ObjectCount);
+				S.Remove(Index);
+				Assert.Equal(Objects, Session.ObjectCount);
 				Assert.Throws<EElSSHKeyStorageError>(() => S.Remove(5));
 			}
 			finally
