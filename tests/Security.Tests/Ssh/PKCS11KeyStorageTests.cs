@@ -168,7 +168,7 @@ namespace Security.Tests.Ssh
 						Conn.OnClose += (x, t) => Done.Set();
 					};
 					C.Start();
-					Assert.True(WaitHandle.WaitAny(new WaitHandle[] { Done, C.Closed }, 20000) == 0);
+					Assert.True(WaitHandle.WaitAny(new WaitHandle[] { Done, C.Closed }, 20000) == 0, C.Failure?.ToString());
 					Assert.Equal("token\n", Out.ToString());
 					C.Close(false);
 				}

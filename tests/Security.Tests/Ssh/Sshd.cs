@@ -116,6 +116,7 @@ namespace Security.Tests.Ssh
 		public readonly ManualResetEvent Closed = new ManualResetEvent(false);
 		public string HostKeyFingerprint;
 		public bool AcceptHostKey = true;
+		public Exception Failure;
 
 		public SshConnection(int Port, string User, TElSSHCustomKeyStorage Keys)
 		{
@@ -133,7 +134,8 @@ namespace Security.Tests.Ssh
 		public void Start()
 		{
 			InitializeClient();
-			new Thread(() => { while (Active) DataAvailable(); }) { IsBackground = true }.Start();
+			// An error the client throws ends the connection (and the test that waits on it), not the runner.
+			new Thread(() => { try { while (Active) DataAvailable(); } catch (Exception E) { Failure = E; Closed.Set(); } }) { IsBackground = true }.Start();
 		}
 	}
 }
