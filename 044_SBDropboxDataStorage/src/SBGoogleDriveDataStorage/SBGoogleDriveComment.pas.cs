@@ -1,8 +1,6 @@
 using System;
 using SBDataStorage;
 using SBGoogleDriveDataStorage;
-using SBDateTime;
-using SBHTTPClient;
 using SBJSON;
 using SBStrUtils;
 using SBTypes;

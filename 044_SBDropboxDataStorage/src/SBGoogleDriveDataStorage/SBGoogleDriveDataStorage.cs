@@ -2,28 +2,11 @@ using System;
 using SBUtils;
 using SBConstants;
 using SBStrUtils;
-using SBBinaryReader;
-using SBBinaryWriter;
-using ASN1T;
 using SBASN1Tree;
 using SBASN1;
 using SBTSPClient;
-using SBASN1CER;
-using SBCRLCommon;
 using SBCRL;
 using SBStringList;
-using SBHTTPCommon;
-using SBHTTPConnectionFactory;
-using SBHTTPCustomConnection;
-using SBHTTPMessages;
-using SBHTTPServerConnection;
-using SBHTTPServerTransport;
-using SBHTTPTransport;
-using SBTransportServerTransport;
-using SBCloudCommon;
-using SBCloudMessages;
-using SBHTTP2Cloud;
-using SBGoogleDrive;
 using SBGoogleDriveDataStorage;
 
 namespace SBGoogleDriveDataStorage {

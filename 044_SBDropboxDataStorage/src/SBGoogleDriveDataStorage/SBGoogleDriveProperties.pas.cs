@@ -1,7 +1,6 @@
 using System;
 using SBDataStorage;
 using SBGoogleDriveDataStorage;
-using SBHTTPClient;
 using SBJSON;
 using SBStrUtils;
 using SBUtils;

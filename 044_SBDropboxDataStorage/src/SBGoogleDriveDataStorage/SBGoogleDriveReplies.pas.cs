@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using SBDataStorage;
 using SBGoogleDriveDataStorage;
-using SBHTTPClient;
 using SBJSON;
 using SBStrUtils;
 using SBTypes;

@@ -1,37 +1,20 @@
     using System;
     using System.IO;
-    using Org.Mentalis.Security.SSL;
-    using SBAlgorithmicUtils;
-    using SBArrayUtils;
     using SBASN1;
     using SBASN1Tree;
-    using SBCert;
-    using SBCertUtils;
-    using SBCertValidation;
     using SBConstants;
     using SBCustomCertStorage;
-    using SBDataAccess;
-    using SBHTTPClient;
-    using SBHTTPCommon;
     using SBHTTPSClient;
     using SBJSON;
     using SBPEM;
     using SBPKCS12;
-    using SBSASLConstants;
-    using SBSASLUtils;
     using SBSharedResource;
     using SBSocket;
-    using SBSSLSocketServer;
     using SBStrUtils;
     using SBSymmetricCrypto;
-    using SBSymmetricCryptoConstants;
     using SBUtils;
-    using SBUtilsCore;
-    using SBUTCTime;
     using SBX509;
     using SBX509Ext;
-    using SBX509Utils;
-    using SBJWT;
     using SBDataStorage;
 namespace SBGoogleDriveDataStorage
 {
@@ -595,6 +578,37 @@ namespace SBGoogleDriveDataStorage
         public EElGoogleDriveServerError(int AErrorCode, TElJsonObject AError) : this(AErrorCode, 0, AError)
         {
         }
+
+        /// <summary>
+        /// AError is the reply's "error" object; its first entry of "errors" gives the reason (Code),
+        /// message (Description) and domain. ASupplErrorCode carries the HTTP status.
+        /// </summary>
+        public EElGoogleDriveServerError(int AErrorCode, int ASupplErrorCode, TElJsonObject AError)
+            : base(AErrorCode, ASupplErrorCode, FormatMessage(AError))
+        {
+            TElJsonObject First = FirstError(AError);
+            FCode = First != null ? First.GetStringValue(SBGoogleDriveDataStorage.__Global.CReason) : SBStrUtils.__Global.EmptyString;
+            FDescription = First != null ? First.GetStringValue(SBGoogleDriveDataStorage.__Global.CMessage) : AError.GetStringValue(SBGoogleDriveDataStorage.__Global.CMessage);
+            FDomain = First != null ? First.GetStringValue(SBGoogleDriveDataStorage.__Global.CDomain) : SBStrUtils.__Global.EmptyString;
+        }
+
+        static TElJsonObject FirstError(TElJsonObject AError)
+        {
+            TElJsonArray Errors = AError.GetArrayIfExists(SBGoogleDriveDataStorage.__Global.CErrors);
+            return Errors != null && Errors.Length > 0 ? Errors.GetObjectIfExists(0) : null;
+        }
+
+        static string FormatMessage(TElJsonObject AError)
+        {
+            TElJsonArray Errors = AError.GetArrayIfExists(SBGoogleDriveDataStorage.__Global.CErrors);
+            TElJsonObject First = FirstError(AError);
+            string Code = First != null ? First.GetStringValue(SBGoogleDriveDataStorage.__Global.CReason) : SBStrUtils.__Global.EmptyString;
+            string Desc = First != null ? First.GetStringValue(SBGoogleDriveDataStorage.__Global.CMessage) : AError.GetStringValue(SBGoogleDriveDataStorage.__Global.CMessage);
+            return string.Format(Errors != null && Errors.Length > 1 ? SBGoogleDriveDataStorage.__Global.SMultipleServerErrorsTemlate : SBGoogleDriveDataStorage.__Global.SServerErrorTemplate,
+                SBStrUtils.__Global.StringIsEmpty(Code) ? SBGoogleDriveDataStorage.__Global.SServerErrorNoCode : Code,
+                SBStrUtils.__Global.StringIsEmpty(Desc) ? SBGoogleDriveDataStorage.__Global.SServerErrorNoDesc : Desc);
+        }
+
     }
     
     /// <summary>

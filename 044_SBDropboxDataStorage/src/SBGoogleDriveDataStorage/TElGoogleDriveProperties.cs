@@ -3,14 +3,9 @@ using System.Collections;
 using SBUtils;
 using SBStrUtils;
 using SBTypes;
-using SBDateTime;
 using SBConstants;
-using SBArrayUtils;
 using SBJSON;
-using SBHTTPConnection;
-using SBHTTPCommon;
 using SBDataStorage;
-using SBHTTPClient;
 using static SBUtils.__Global;
 using static SBStrUtils.__Global;
 

@@ -109,7 +109,8 @@ namespace SBJSON
 			get
 			{
 				long L;
-				if (FKind == TKind.Number && long.TryParse(FText, NumberStyles.Integer, CultureInfo.InvariantCulture, out L))
+				// int64 values may come as strings (the drive v2 API writes fileSize so)
+				if ((FKind == TKind.Number || FKind == TKind.String) && long.TryParse(FText, NumberStyles.Integer, CultureInfo.InvariantCulture, out L))
 					return L;
 				return (long)AsNumber;
 			}
