@@ -1,11 +1,13 @@
 namespace SBUtils
 {
 	/// <summary>
-	/// The line break put into encoded text: none, or CRLF.
+	/// The line break put into encoded text: none, CRLF, CR or LF.
 	/// </summary>
 	public enum TSBEOLMarker
 	{
 		emNone,
-		emCRLF
+		emCRLF,
+		emCR,
+		emLF
 	}
 }

@@ -3,6 +3,7 @@ using SBTypes;
 using SBConstants;
 using SBUtils;
 using SBEncoding;
+using SBPEM;
 namespace SBGoogleDataStorage {
 public enum TSBGoogleAuthType {gatClientLogin,gatAuthSub,gatOAuth}
 public enum TSBGDataVersion {gvV2,gvV3}
@@ -82,20 +83,19 @@ public class TElGoogleBase64EncodingStream : System.IO.Stream, System.IDisposabl
             FDocLen = SBUtils.__Global.Min(Count, FSourceStream.Length - FSourceStream.Position);
         }
         FLineLen = LineLen;
-        // The EOL value is matched by its ordinal, so the order of the TSBEOLMarker members
-        // matters here. The last case produces unbroken base64 with no line ends.
-        switch ( (int)(EOL) )
+        // The last case produces unbroken base64 with no line ends.
+        switch ( EOL )
         {
-            case 0:
+            case TSBEOLMarker.emCRLF:
                 FEOL = SBConstants.__Global.CRLFByteArray;
                 break;
-            case 1:
+            case TSBEOLMarker.emCR:
                 FEOL = SBConstants.__Global.CRByteArray;
                 break;
-            case 2:
+            case TSBEOLMarker.emLF:
                 FEOL = SBConstants.__Global.LFByteArray;
                 break;
-            case 3:
+            case TSBEOLMarker.emNone:
                 FEOL = SBUtils.__Global.EmptyArray();
                 break;
         }

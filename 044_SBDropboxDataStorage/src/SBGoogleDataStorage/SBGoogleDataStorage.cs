@@ -323,7 +323,7 @@ namespace SBGoogleDataStorage
 		/// Frees the owned categories, links and containing-folder lists. The owning storage is not
 		/// freed, because this object does not own it.
 		/// </summary>
-		protected internal override void Dispose(bool Disposing)
+		protected override void Dispose(bool Disposing)
 		{
 			if (!FDisposed)
 			{
