@@ -370,13 +370,14 @@ namespace SBGoogleDriveDataStorage
 		}
 
 		/// <summary>
-		/// Called before a file's ID is handed out: a resumable upload session left open would be
-		/// completed here. Uploads here go in one request (FileInsert, FileUpdateContent), so none is.
+		/// Called before a file's ID is handed out: a file left with a resumable upload URL is loaded
+		/// again from the service, which gives its final entry. Uploads here go in one request
+		/// (FileInsert, FileUpdateContent), so they leave none.
 		/// </summary>
 		protected internal void FinishUploading(TElGoogleDriveFile Obj)
 		{
 			if (!SBStrUtils.__Global.StringIsEmpty(Obj.FResumableUploadUrl))
-				throw new EElGoogleDriveDataStorageError(129069, __Global.SUploadNotStarted);
+				FileGet(Obj.FID, "", "", false, Obj);
 		}
 
 		protected internal TElGoogleDriveFolder CreateFolder(TElGoogleDriveFolder Parent, string Name, string Description)
