@@ -2,9 +2,9 @@
 """Stand-in for the drive v2 REST API (www.googleapis.com/drive/v2 and its /upload twin on one port),
 for 044's TElGoogleDriveDataStorage pointed at it by ServiceURL. Serves what the store's files,
 trash and permissions calls send: files get/insert (metadata or multipart)/patch (POST with
-X-HTTP-Method-Override)/update (uploadType=media)/copy/trash/untrash/touch/delete/list (q terms
-"'ID' in parents", "trashed = ...", "title = '...'", "mimeType = '...'"), content (alt=media, Range),
-permissions list/get/insert/patch/delete. Files live in memory; every call needs
+X-HTTP-Method-Override)/update (uploadType=media)/trash/untrash/list (q terms "'ID' in parents",
+"trashed = ...", "title = '...'", "mimeType = '...'"), content (alt=media), permissions
+list/get/insert/patch/delete. Files live in memory; every call needs
 "Authorization: Bearer <token>"; If-Match is checked against a file's etag.
 
     python3 driveapi.py TOKEN        (prints the port it listens on, on 127.0.0.1)
@@ -105,15 +105,13 @@ class Handler(http.server.BaseHTTPRequestHandler):
     def log_message(self, *args):
         pass
 
-    def reply(self, code, body=b"", ctype="application/json", headers=()):
+    def reply(self, code, body=b"", ctype="application/json"):
         if isinstance(body, (dict, list)):
             body = json.dumps(body).encode()
         self.send_response(code)
         if body:
             self.send_header("Content-Type", ctype)
         self.send_header("Content-Length", str(len(body)))
-        for k, v in headers:
-            self.send_header(k, v)
         self.end_headers()
         self.wfile.write(body)
 
@@ -129,7 +127,7 @@ class Handler(http.server.BaseHTTPRequestHandler):
             upload = path.startswith("/upload")
             if upload:
                 path = path[len("/upload"):]
-            m = re.fullmatch(r"/drive/v2/files(?:/([^/]+))?(?:/(trash|untrash|touch|copy|permissions))?(?:/([^/]+))?", path)
+            m = re.fullmatch(r"/drive/v2/files(?:/([^/]+))?(?:/(trash|untrash|permissions))?(?:/([^/]+))?", path)
             if not m:
                 raise Failure(404, "notFound", "Not Found")
             fid, action, sub = [urllib.parse.unquote(x) if x else x for x in m.groups()]
@@ -168,7 +166,7 @@ class Handler(http.server.BaseHTTPRequestHandler):
         if action is None:
             if method == "GET":
                 if query.get("alt") == "media":
-                    return self.content(f)
+                    return self.reply(200, f["content"], "application/octet-stream")
                 return self.reply(200, resource(f, host))
             if method == "PATCH":
                 self.check_etag(f)
@@ -180,33 +178,14 @@ class Handler(http.server.BaseHTTPRequestHandler):
                 f["content"] = body
                 self.changed(f)
                 return self.reply(200, resource(f, host))
-            if method == "DELETE":
-                self.check_etag(f)
-                del files[f["id"]]
-                return self.reply(204)
-        if action in ("trash", "untrash", "touch") and method == "POST":
+        if action in ("trash", "untrash") and method == "POST":
             self.check_etag(f)
-            if action != "touch":
-                f["labels"]["trashed"] = action == "trash"
+            f["labels"]["trashed"] = action == "trash"
             self.changed(f)
             return self.reply(200, resource(f, host))
-        if action == "copy" and method == "POST":
-            entry = json.loads(body or b"{}")
-            copy = new_file({"title": f["title"], "mimeType": f["mimeType"], "parents": [{"id": p} for p in f["parents"]]}, f["content"])
-            apply_entry(copy, entry)
-            return self.reply(200, resource(copy, host))
         if action == "permissions":
             return self.permissions(method, f, sub, body)
         raise Failure(405, "methodNotAllowed", "Method Not Allowed")
-
-    def content(self, f):
-        data = f["content"]
-        r = re.fullmatch(r"bytes=(\d+)-(\d*)", self.headers.get("Range") or "")
-        if r:
-            start, end = int(r.group(1)), int(r.group(2)) if r.group(2) else len(data) - 1
-            return self.reply(206, data[start:end + 1], "application/octet-stream",
-                              [("Content-Range", "bytes %d-%d/%d" % (start, min(end, len(data) - 1), len(data)))])
-        return self.reply(200, data, "application/octet-stream")
 
     def permissions(self, method, f, pid, body):
         shown = lambda p: dict(p, etag=perm_etag(p))
