@@ -170,7 +170,7 @@ namespace SBWebDAVServer
 					}
 
 					// The grant container is added only when the privilege array is non-empty.
-					short[] Privs = __Global.PrivilegesArray(ACE.Grant, true, true, true);
+					short[] Privs = SBWebDAVCommon.__Global.PrivilegesArray(ACE.Grant, true, true, true);
 					if ((Privs != null) && (Privs.Length > 0))
 					{
 						Elem = Doc.CreateElementNS("DAV:",
@@ -193,7 +193,7 @@ namespace SBWebDAVServer
 								Elem.AppendChild(Elem2);
 
 								TElXMLDOMElement Elem3 = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", __Global.PrivilegeToStr(Privs[j]))) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", SBWebDAVCommon.__Global.PrivilegeToStr(Privs[j]))) as TElXMLDOMElement;
 								Elem2.AppendChild(Elem3);
 							}
 						}
@@ -201,7 +201,7 @@ namespace SBWebDAVServer
 
 					// Deny privileges follow the same rules as grant: the container is added only
 					// when the array is non-empty, and abstract entries are skipped.
-					Privs = __Global.PrivilegesArray(ACE.Deny, true, true, true);
+					Privs = SBWebDAVCommon.__Global.PrivilegesArray(ACE.Deny, true, true, true);
 					if ((Privs != null) && (Privs.Length > 0))
 					{
 						Elem = Doc.CreateElementNS("DAV:",
@@ -220,7 +220,7 @@ namespace SBWebDAVServer
 								Elem.AppendChild(Elem2);
 
 								TElXMLDOMElement Elem3 = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", __Global.PrivilegeToStr(Privs[j]))) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", SBWebDAVCommon.__Global.PrivilegeToStr(Privs[j]))) as TElXMLDOMElement;
 								Elem2.AppendChild(Elem3);
 							}
 						}

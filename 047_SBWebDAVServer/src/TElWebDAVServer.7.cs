@@ -367,12 +367,16 @@ namespace SBWebDAVServer
 						hxtmp6_max++;
 						do {
 							// Current values are saved before anything changes, so a failure can
-							// be rolled back. If a read fails, Index is set and no write or remove
-							// is attempted.
+							// be rolled back. If a live property's read fails, Index is set and no
+							// write or remove is attempted; a dead property not set yet has no value.
 							if (!(((TElWebDAVProperty)List[j]).Read(URL, ref Val)))
 							{
-								Index = j;
-								break;
+								Val = null;
+								if (((TElWebDAVProperty)List[j]).Live)
+								{
+									Index = j;
+									break;
+								}
 							}
 							PropValues[j] = Val;
 							j++;

@@ -761,6 +761,14 @@ namespace SBWebDAVServer
 			bool Principal = false;
 			TMP0.ResourceType(URL, ref Principal);
 			TElWebDAVPrincipal Prin;
+			// A principal collection that the backend lists and the file system lacks is named by its last segment
+			if (!Principal && SBStrUtils.__Global.StringEquals(NS, "DAV:") && SBStrUtils.__Global.StringEquals(Name, "displayname") &&
+				ACLOptions.UseACL && ResourceType(URL) == SBCustomFSAdapter.TSBFileType.ftUnknown && ACLOptions.PrincipalBackend.CollectionExists(URL))
+			{
+				Value = SBWebDAVCommon.__Global.URLExtractResourceName(URL);
+				Success = true;
+				return;
+			}
 			if (Principal)
 			{
 				Success = true;
@@ -1453,6 +1461,8 @@ namespace SBWebDAVServer
 					FFSAdapter.EnumDirectoryEntries(URL, "*", Depth == SBWebDAVCommon.TSBWebDAVDepth.wddInfinity, out Entries) == 0)
 					for (int I = 0; I <= Entries.Count - 1; I++)
 						URLs.Add(SBWebDAVCommon.__Global.URLAddPostfixSlash(URL) + SBWebDAVCommon.__Global.URLFixSlashes(Entries[I].FullName) + (Entries[I].FileType == SBCustomFSAdapter.TSBFileType.ftDirectory ? "/" : ""));
+				if (Depth != SBWebDAVCommon.TSBWebDAVDepth.wddZero && ACLOptions.UseACL && ACLOptions.PrincipalBackend.CollectionExists(URL))
+					ACLOptions.PrincipalBackend.EnumPrincipals(URL, URLs);
 			}
 			SBXMLCore.TElXMLDOMDocument Doc = new SBXMLCore.TElXMLDOMDocument();
 			SBXMLCharsets.TElXMLCodec Codec = new SBXMLCharsets.TElXMLUTF8Codec();

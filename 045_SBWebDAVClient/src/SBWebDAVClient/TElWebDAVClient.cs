@@ -967,6 +967,9 @@ namespace SBWebDAVClient
 								}
 								else
 								{
+									// The prefix is declared on the element itself, as it was on the response's root
+									if (!string.IsNullOrEmpty(BLN2.Prefix) && !((BLN2 as TElXMLDOMElement)).HasAttribute("xmlns:" + BLN2.Prefix))
+										((BLN2 as TElXMLDOMElement)).SetAttributeNS("http://www.w3.org/2000/xmlns/", "xmlns:" + BLN2.Prefix, BLN2.NamespaceURI);
 									PR.Value = ((BLN2 as TElXMLDOMElement)).OuterXML;
 								}
 								var ELN2 = SBXMLUtils.__Global.FindChildElementByLocalName(BLN2 as TElXMLDOMElement, "href");

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -25,6 +27,8 @@ namespace Security.Tests.Storage
 		readonly TcpListener Listener = new TcpListener(IPAddress.Loopback, 0);
 		readonly string Base;
 		Exception Failure;
+		/// <summary>The host's settings for each connection's server, before Open and after it (Open registers the standard properties).</summary>
+		Action<TElWebDAVServer> Setup = S => { }, Started = S => { };
 
 		public WebDAVServerTests()
 		{
@@ -70,7 +74,9 @@ namespace Security.Tests.Storage
 			}
 			try
 			{
+				Setup(S);
 				S.Open();
+				Started(S);
 				while (Sock.Poll(5000000, SelectMode.SelectRead) && Sock.Available > 0)
 					S.DataAvailable();
 			}
@@ -134,6 +140,61 @@ namespace Security.Tests.Storage
 			Assert.Null(Locks.Find(Lock.Token.Trim('<', '>')));
 			Client().DeleteObject(Base + "l.txt");
 			Assert.False(File.Exists(Path.Combine(Root, "l.txt")));
+			Assert.Null(Failure);
+		}
+
+		// J047.2: principals of the in-memory backend listed by the client, an ACL set and read back
+		// through the host's handlers, and a custom dead property set and read
+		[Fact]
+		public void ACL_principals_and_custom_properties()
+		{
+			var Backend = new TElWebDAVPrincipalMemoryBackend();
+			Backend.AddPrincipal(new TElWebDAVInMemoryPrincipal { Username = "alice" });
+			Backend.AddPrincipal(new TElWebDAVInMemoryPrincipal { Username = "bob" });
+			var Acls = new Dictionary<string, TElWebDAVACE>();
+			Setup = S =>
+			{
+				S.ACLOptions.UseACL = true;
+				S.ACLOptions.PrincipalBackend = Backend;
+				S.ACLOptions.OnSetACL += (object o, string URL, SBWebDAVServer.TElWebDAVPrincipal P, ArrayList L, ref TSBWebDAVACLError E, ref int Code) =>
+				{
+					var A = (TElWebDAVACE)L[0];
+					lock (Acls) Acls[URL] = new TElWebDAVACE { PrincipalType = A.PrincipalType, Value = A.Value, Grant = A.Grant };
+				};
+				S.ACLOptions.OnGetACL += (object o, string URL, SBWebDAVServer.TElWebDAVPrincipal P, ArrayList L, ref bool Own) =>
+				{
+					lock (Acls) if (Acls.ContainsKey(URL)) L.Add(Acls[URL]);
+				};
+			};
+			Started = S =>
+			{
+				S.AddProperty(new TElWebDAVProperty(S, "urn:example:props", "color", false, false, false, false, false, false, false, true));
+			};
+			Serve(true);
+			Directory.CreateDirectory(Path.Combine(Root, "docs"));
+			TElWebDAVClient C = Client();
+
+			var Principals = new SBWebDAVClient.TElWebDAVPrincipalList();
+			C.ListPrincipals(Base + "users/", Principals, TSBWebDAVDepth.wddOne);
+			string Names = "";
+			for (int i = 0; i < Principals.Count; i++)
+				Names += Principals[i].DisplayName + "=" + Principals[i].URL + ";";
+			Assert.Contains("alice=/users/alice/;", Names);
+			Assert.Contains("bob=/users/bob/;", Names);
+
+			var Acl = new TElWebDAVACL();
+			Acl.Add(new TElWebDAVACE { PrincipalType = TSBPrincipalType.wptHref, Value = "/users/alice/", Grant = (short)SBWebDAVCommon.__Global.wdpcRead });
+			C.SetAcl(Base + "docs/", Acl);
+			var Got = new TElWebDAVACL();
+			C.GetAcl(Base + "docs/", Got);
+			Assert.Equal(1, Got.Count);
+			Assert.Equal("/users/alice/", Got[0].Value);
+			Assert.Equal(SBWebDAVCommon.__Global.wdpcRead, Got[0].Grant);
+			C.SetProperty(Base + "docs/", new TElWebDAVPropertyInfo("urn:example:props", "color", "blue"));
+			var Props = new TElWebDAVPropertyInfoList();
+			Props.Add(new TElWebDAVPropertyInfo("urn:example:props", "color", ""));
+			C.ReadProperties(Base + "docs/", Props);
+			Assert.Equal("blue", Props[0].Value);
 			Assert.Null(Failure);
 		}
 
