@@ -1360,29 +1360,38 @@ namespace SBWebDAVServer
 			DoStatusCode(Res != 0 ? 500 : (Existed ? 204 : 201));
 		}
 
-		/// <summary>PROPFIND (or a REPORT that lists properties): the request body, if any, is read first.</summary>
-		protected internal void ProcessPropfindReq()
+		/// <summary>
+		/// The request body's root element; null, with 400 set, when the body does not parse or,
+		/// with Name given, its root is not DAV:Name.
+		/// </summary>
+		protected internal SBXMLCore.TElXMLDOMElement RequestBodyRoot(string Name)
 		{
 			SBXMLCore.TElXMLDOMDocument Req = new SBXMLCore.TElXMLDOMDocument();
 			SBXMLCore.TElXMLDOMElement Base = null;
-			if (FData.Length > 0)
+			try
 			{
-				try
-				{
-					FData.Position = 0;
-					Req.LoadFromStream(FData);
-					Base = Req.DocumentElement;
-				}
-				catch (Exception E)
-				{
-					if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
-				}
-				if (Base == null)
-				{
-					DoStatusCode(400);
-					return;
-				}
+				FData.Position = 0;
+				Req.LoadFromStream(FData);
+				Base = Req.DocumentElement;
 			}
+			catch (Exception E)
+			{
+				if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
+			}
+			if (Base == null || (Name != null && (Base.LocalName != Name || Base.NamespaceURI != "DAV:")))
+			{
+				DoStatusCode(400);
+				return null;
+			}
+			return Base;
+		}
+
+		/// <summary>PROPFIND (or a REPORT that lists properties): the request body, if any, is read first.</summary>
+		protected internal void ProcessPropfindReq()
+		{
+			SBXMLCore.TElXMLDOMElement Base = null;
+			if (FData.Length > 0 && (Base = RequestBodyRoot(null)) == null)
+				return;
 			ProcessPropfindReq(Base, Base != null && !(Base.LocalName == "propfind" && Base.NamespaceURI == "DAV:"));
 		}
 
@@ -1497,23 +1506,9 @@ namespace SBWebDAVServer
 			}
 			if (!HasPrivilege(URL, __Global.wdpWriteProps) || !LockPermits(URL))
 				return;
-			SBXMLCore.TElXMLDOMDocument Req = new SBXMLCore.TElXMLDOMDocument();
-			SBXMLCore.TElXMLDOMElement Base = null;
-			try
-			{
-				FData.Position = 0;
-				Req.LoadFromStream(FData);
-				Base = Req.DocumentElement;
-			}
-			catch (Exception E)
-			{
-				if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
-			}
-			if (Base == null || Base.LocalName != "propertyupdate" || Base.NamespaceURI != "DAV:")
-			{
-				DoStatusCode(400);
+			SBXMLCore.TElXMLDOMElement Base = RequestBodyRoot("propertyupdate");
+			if (Base == null)
 				return;
-			}
 			ArrayList List = new ArrayList(), Removed = new ArrayList();
 			SBStringList.TElStringList NewValues = new SBStringList.TElStringList();
 			SBUtils.TSBDisposableObjectList NotFound = new SBUtils.TSBDisposableObjectList();
@@ -1566,23 +1561,9 @@ namespace SBWebDAVServer
 				return;
 			SBWebDAVCommon.TSBWebDAVDepth Depth = RequestDepth();
 			SBWebDAVCommon.TSBWebDAVLockScope Scope = SBWebDAVCommon.TSBWebDAVLockScope.wlsExclusive;
-			SBXMLCore.TElXMLDOMDocument Req = new SBXMLCore.TElXMLDOMDocument();
-			SBXMLCore.TElXMLDOMElement Base = null;
-			try
-			{
-				FData.Position = 0;
-				Req.LoadFromStream(FData);
-				Base = Req.DocumentElement;
-			}
-			catch (Exception E)
-			{
-				if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
-			}
-			if (Base == null || Base.LocalName != "lockinfo" || Base.NamespaceURI != "DAV:")
-			{
-				DoStatusCode(400);
+			SBXMLCore.TElXMLDOMElement Base = RequestBodyRoot("lockinfo");
+			if (Base == null)
 				return;
-			}
 			SBXMLCore.TElXMLDOMElement E1 = SBXMLUtils.__Global.FindChildElementByLocalName(Base, "lockscope");
 			if (E1 != null && SBXMLUtils.__Global.FindChildElementByLocalName(E1, "shared") != null)
 				Scope = SBWebDAVCommon.TSBWebDAVLockScope.wlsShared;
