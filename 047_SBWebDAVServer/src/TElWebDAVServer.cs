@@ -1266,9 +1266,18 @@ namespace SBWebDAVServer
 		{
 			string URL = FCurrentRequest.URL;
 			bool IsPrincipal = false;
-			if (FData.Length > 0)
+			SBXMLCore.TElXMLDOMElement Body = null, Elem;
+			// A body is an extended MKCOL (RFC 5689), taken only to make an address book
+			if (FData.Length > 0 && !(CardDAVOptions.UseCardDAV && CardDAVOptions.AllowExtendedMkCol))
 			{
 				DoStatusCode(415);
+				return;
+			}
+			if (FData.Length > 0 && (Body = RequestBodyRoot("mkcol")) == null)
+				return;
+			if (Body != null && SBXMLUtils.__Global.FindElementByName(Body, "addressbook", "urn:ietf:params:xml:ns:carddav") == null)
+			{
+				DoStatusCode(403);
 				return;
 			}
 			if (ResourceExists(URL, ref IsPrincipal))
@@ -1283,6 +1292,15 @@ namespace SBWebDAVServer
 			}
 			if (!HasPrivilege(SBWebDAVCommon.__Global.URLExtractParent(URL), __Global.wdpBind) || !LockPermits(URL))
 				return;
+			if (Body != null)
+			{
+				Elem = SBXMLUtils.__Global.FindElementByName(Body, "addressbook-description", "urn:ietf:params:xml:ns:carddav");
+				CreateAddressBook(URL, Elem == null ? "" : Elem.TextContent, FPrincipal);
+				if ((Elem = SBXMLUtils.__Global.FindElementByName(Body, "displayname", "DAV:")) != null)
+					GetProperty("DAV:", "displayname").Write(URL, Elem.TextContent);
+				DoStatusCode(201);
+				return;
+			}
 			if (FFSAdapter.DirectoryMake(URL) != 0)
 			{
 				DoStatusCode(500);

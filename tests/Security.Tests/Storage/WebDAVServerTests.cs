@@ -198,6 +198,79 @@ namespace Security.Tests.Storage
 			Assert.Null(Failure);
 		}
 
+		// J047.3: an address book made by the client's extended MKCOL (the server's CreateAddressBook), a
+		// vCard uploaded and found by an addressbook-query REPORT; a calendar made by the host's
+		// CreateCalendar, an event put and found by a calendar-query REPORT, and a free-busy-query
+		// answered by the host's handler
+		[Fact]
+		public void CardDAV_and_CalDAV_collections_and_reports()
+		{
+			var Books = new List<string>();
+			var Calendars = new List<string>();
+			Setup = S =>
+			{
+				S.CardDAVOptions.UseCardDAV = true;
+				S.CardDAVOptions.OnSetAsAddressBook += (object o, string URL, SBWebDAVServer.TElWebDAVPrincipal P, ref bool Ok) => { lock (Books) Books.Add(URL.TrimEnd('/')); Ok = true; };
+				S.CardDAVOptions.OnCheckIfAddressBook += (object o, string URL, ref bool Ok) => { lock (Books) Ok = Books.Contains(URL.TrimEnd('/')); };
+				S.CalDAVOptions.UseCalDAV = true;
+				S.CalDAVOptions.OnSetAsCalendar += (object o, string URL, SBWebDAVServer.TElWebDAVPrincipal P, ref bool Ok) => { lock (Calendars) Calendars.Add(URL.TrimEnd('/')); Ok = true; };
+				S.CalDAVOptions.OnCheckIfCalendar += (object o, string URL, ref bool Ok) => { lock (Calendars) Ok = Calendars.Contains(URL.TrimEnd('/')); };
+				S.CalDAVOptions.OnCalculateFreeBusy += (o, URL, Start, End) =>
+				{
+					var Busy = new SBVCard.TElVCalendar();
+					Busy.LoadFromString("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nBEGIN:VFREEBUSY\r\nFREEBUSY:20270105T090000Z/20270105T100000Z\r\nEND:VFREEBUSY\r\nEND:VCALENDAR\r\n");
+					return Busy;
+				};
+			};
+			Serve(true);
+			var Host = new TElWebDAVServer { FileSystemAdapter = new SBDiskFSAdapter.TElDiskFileSystemAdapter { BasePath = Root } };
+			Setup(Host);
+			Host.Open();
+			Host.CreateCalendar("/work/", "Work", null);
+			Assert.Contains("/work", Calendars);
+
+			TElWebDAVClient C = Client();
+			C.CreateAddressBook(Base + "contacts/", "Contacts", "Friends");
+			Assert.Contains("/contacts", Books);
+			string ETag = "";
+			C.UploadVCard(Base + "contacts/bob.vcf", new MemoryStream(Encoding.UTF8.GetBytes("BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Bob Builder\r\nN:Builder;Bob;;;\r\nEND:VCARD\r\n")), ref ETag);
+			C.UploadVCard(Base + "contacts/eve.vcf", new MemoryStream(Encoding.UTF8.GetBytes("BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Eve Adams\r\nN:Adams;Eve;;;\r\nEND:VCARD\r\n")), ref ETag);
+			var Filter = new TElCardDavFilter();
+			Filter.LoadFromXML(Xml("<C:filter xmlns:C=\"urn:ietf:params:xml:ns:carddav\"><C:prop-filter name=\"FN\"><C:text-match match-type=\"starts-with\">Bob</C:text-match></C:prop-filter></C:filter>"));
+			var Props = new TElWebDAVPropertyInfoList();
+			Props.Add(new TElWebDAVPropertyInfo("DAV:", "getetag", ""));
+			object Ctx = null;
+			Assert.True(C.AddressBookQueryFirst(ref Ctx, Base + "contacts/", Props, new SBStringList.TElStringList(), Filter, 10));
+			string Found = Props.Find("urn:ietf:params:xml:ns:carddav", "address-data").Value;
+			Assert.False(C.AddressBookQueryNext(Ctx, Props));
+			C.AddressBookQueryClose(Ctx);
+			Assert.Contains("FN:Bob Builder", Found);
+
+			var H = new TElHTTPSWebDAVClient { OutputStream = new MemoryStream() };
+			Assert.Equal(201, H.Put(Base + "work/meeting.ics", "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nBEGIN:VEVENT\r\nUID:m1\r\nDTSTART:20270105T090000Z\r\nDTEND:20270105T100000Z\r\nSUMMARY:Planning\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n"));
+			string Report(string Body, int Status = 207)
+			{
+				H.OutputStream = new MemoryStream();
+				H.RequestParameters.CustomHeaders.Clear();
+				H.RequestParameters.CustomHeaders.Add("Depth: 1");
+				Assert.Equal(Status, H.CustomRequest(Base + "work/", "REPORT", new MemoryStream(Encoding.UTF8.GetBytes(Body)), false));
+				return Encoding.UTF8.GetString(((MemoryStream)H.OutputStream).ToArray());
+			}
+			string Range(string From, string To) { return "<C:time-range start=\"" + From + "\" end=\"" + To + "\"/>"; }
+			string Query(string From, string To) { return Report("<C:calendar-query xmlns:D=\"DAV:\" xmlns:C=\"urn:ietf:params:xml:ns:caldav\"><D:prop><D:getetag/><C:calendar-data/></D:prop><C:filter><C:comp-filter name=\"VCALENDAR\"><C:comp-filter name=\"VEVENT\">" + Range(From, To) + "</C:comp-filter></C:comp-filter></C:filter></C:calendar-query>"); }
+			Assert.Contains("SUMMARY:Planning", Query("20270101T000000Z", "20270201T000000Z"));
+			Assert.DoesNotContain("meeting.ics", Query("20270201T000000Z", "20270301T000000Z"));
+			Assert.Contains("FREEBUSY:20270105T090000Z/20270105T100000Z", Report("<C:free-busy-query xmlns:C=\"urn:ietf:params:xml:ns:caldav\">" + Range("20270101T000000Z", "20270201T000000Z") + "</C:free-busy-query>", 200));
+			Assert.Null(Failure);
+		}
+
+		static SBXMLCore.TElXMLDOMElement Xml(string Text)
+		{
+			var Doc = new SBXMLCore.TElXMLDOMDocument();
+			Doc.LoadFromStream(new MemoryStream(Encoding.UTF8.GetBytes(Text)));
+			return Doc.DocumentElement;
+		}
+
 		// Every request passes the licence check first: with no licence key the server refuses it
 		[Fact]
 		public void Server_refuses_requests_without_a_licence_key()
