@@ -531,11 +531,14 @@ namespace SBSimpleFTPS
 		}
 
 		// Only a successful accept with no failure reply goes on to the SSL/TLS handshake on the
-		// data channel.
+		// data channel, and only when that channel is encrypted (as in passive mode).
 		if (Res == 0)
 		{
 			if (!FErrorOccured)
-				self.TuneSecureData();
+			{
+				if (FEncryptDataChannel)
+					self.TuneSecureData();
+			}
 			else
 				throw new EElFTPSError(115713, FAsyncReply, "Can't establish data connection due to unexpected response code %d", FAsyncReply);
 		}

@@ -44,8 +44,8 @@ namespace Security.Tests.Ftp
 		}
 
 		/// J049.1-2: a user of the list logs in, lists, uploads and downloads (passive data
-		/// connections); curl fetches over an active one (PORT); a wrong password and a missing
-		/// file are refused.
+		/// connections), lists and downloads over active ones (PORT); curl fetches over an active
+		/// one too; a wrong password and a missing file are refused.
 		[Fact]
 		public void ServesItsUsersToTheClient()
 		{
@@ -70,6 +70,14 @@ namespace Security.Tests.Ftp
 					var List = new ArrayList();
 					C.GetFileList("", List);
 					Assert.Contains(List.OfType<TElFTPFileInfo>(), I => I.Name == "a.txt" && I.Size == 18);
+					// Active mode (PORT): the server connects to the client's listener
+					C.PassiveMode = false;
+					List.Clear();
+					C.GetFileList("", List);
+					Assert.Contains(List.OfType<TElFTPFileInfo>(), I => I.Name == "a.txt" && I.Size == 18);
+					C.DownloadFile("a.txt", Local + "/active.txt");
+					Assert.Equal("line one\nline two\n", File.ReadAllText(Local + "/active.txt"));
+					C.PassiveMode = true;
 					C.UploadFile(Local + "/up.bin", "up.bin");
 					Assert.Equal(200000, new FileInfo(Root + "/up.bin").Length);
 					C.DownloadFile("a.txt", Local + "/a.txt");
