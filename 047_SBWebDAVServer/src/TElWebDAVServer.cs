@@ -1382,7 +1382,7 @@ namespace SBWebDAVServer
 		/// The request body's root element; null, with 400 set, when the body does not parse or,
 		/// with Name given, its root is not DAV:Name.
 		/// </summary>
-		protected internal SBXMLCore.TElXMLDOMElement RequestBodyRoot(string Name)
+		private SBXMLCore.TElXMLDOMElement RequestBodyRoot(string Name)
 		{
 			SBXMLCore.TElXMLDOMDocument Req = new SBXMLCore.TElXMLDOMDocument();
 			SBXMLCore.TElXMLDOMElement Base = null;

@@ -144,7 +144,7 @@ namespace Security.Tests.Storage
 		}
 
 		// J047.2: principals of the in-memory backend listed by the client, an ACL set and read back
-		// through the host's handlers, and a custom dead property set and read
+		// through the host's handlers, a custom dead property set and read, a custom live one read
 		[Fact]
 		public void ACL_principals_and_custom_properties()
 		{
@@ -169,6 +169,9 @@ namespace Security.Tests.Storage
 			Started = S =>
 			{
 				S.AddProperty(new TElWebDAVProperty(S, "urn:example:props", "color", false, false, false, false, false, false, false, true));
+				var Live = new TElWebDAVProperty(null, "urn:example:props", "served-by", true, true, false, false, false, false, false, false);
+				Live.OnReadValue += (object o, string URL, string NS, string Name, ref string Value, SBXMLCore.TElXMLDOMElement E, ref bool Ok) => { Value = "host:" + URL; Ok = true; };
+				S.AddProperty(Live);
 			};
 			Serve(true);
 			Directory.CreateDirectory(Path.Combine(Root, "docs"));
@@ -193,8 +196,10 @@ namespace Security.Tests.Storage
 			C.SetProperty(Base + "docs/", new TElWebDAVPropertyInfo("urn:example:props", "color", "blue"));
 			var Props = new TElWebDAVPropertyInfoList();
 			Props.Add(new TElWebDAVPropertyInfo("urn:example:props", "color", ""));
+			Props.Add(new TElWebDAVPropertyInfo("urn:example:props", "served-by", ""));
 			C.ReadProperties(Base + "docs/", Props);
 			Assert.Equal("blue", Props[0].Value);
+			Assert.Equal("host:/docs/", Props[1].Value);
 			Assert.Null(Failure);
 		}
 
