@@ -108,7 +108,7 @@ namespace Security.Tests.Tls
 			}
 			finally
 			{
-				try { p.Kill(); } catch (InvalidOperationException) { } // it may have ended on its own
+				try { p.Kill(); } catch (SystemException) { } // it may have ended on its own (Mono: InvalidOperationException or Win32Exception)
 			}
 		}
 
@@ -130,7 +130,7 @@ namespace Security.Tests.Tls
 			}
 			finally
 			{
-				try { p.Kill(); } catch (InvalidOperationException) { } // it may have ended on its own
+				try { p.Kill(); } catch (SystemException) { } // it may have ended on its own (Mono: InvalidOperationException or Win32Exception)
 			}
 		}
 
