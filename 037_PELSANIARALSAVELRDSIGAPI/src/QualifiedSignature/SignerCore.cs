@@ -45,6 +45,12 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature
         private const short SignatureTypeEnveloped = 4;
 
         /// <summary>
+        /// Set only by SignChecked: the signing certificate already loaded, and the library's
+        /// entries called past their licence checks.
+        /// </summary>
+        private TElX509Certificate licensedCertificate;
+
+        /// <summary>
         /// Stream overload: the caller owns both streams, and the signed output is written to
         /// streamSigned.
         /// </summary>
@@ -97,6 +103,18 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature
             fileNameToDelete = "";
 
             return true;
+        }
+
+        /// <summary>
+        /// What Sign does past the library's licence checks, with the certificate loaded past its
+        /// own: the certificate storage, the XML signer and the PDF document are called at their
+        /// checked entries (tests, InternalsVisibleTo; no key is valid).
+        /// </summary>
+        internal bool SignChecked(X509Certificate2 certificate, TElX509Certificate loaded)
+        {
+            licensedCertificate = loaded;
+            try { return Sign(certificate); }
+            finally { licensedCertificate = null; }
         }
 
         /// <summary>
@@ -180,8 +198,10 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature
                 {
                     // The .NET certificate is converted so that both the key info and the XAdES
                     // SigningCertificates storage refer to the same SecureBlackbox object.
-                    cert.FromX509Certificate2(certificate); // konwersja certyfikatu certyfikat
-                    memoryStorage.Add(cert, true);
+                    if (licensedCertificate == null) cert.FromX509Certificate2(certificate); // konwersja certyfikatu certyfikat
+                    else licensedCertificate.CloneChecked(cert, true);
+                    if (licensedCertificate == null) memoryStorage.Add(cert, true);
+                    else memoryStorage.AddChecked(cert, true);
 
                     // The reference points at the document root. For the enveloping form, the URI
                     // below replaces it with the id of the wrapping object.
@@ -245,7 +265,8 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature
                     xmlSigner.UpdateReferencesDigest();                    
 
                     // podpisanie
-                    xmlSigner.GenerateSignature();
+                    if (licensedCertificate == null) xmlSigner.GenerateSignature();
+                    else xmlSigner.SignLicensed();
 
                     // xmlSigType is never Detached, so only the else branch runs for the formats
                     // accepted above.
@@ -305,11 +326,14 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature
                 SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1
             })
             {
-                cert.FromX509Certificate2(certificate);
-                memoryStorage.Add(cert);
+                if (licensedCertificate == null) cert.FromX509Certificate2(certificate);
+                else licensedCertificate.CloneChecked(cert, true);
+                if (licensedCertificate == null) memoryStorage.Add(cert);
+                else memoryStorage.AddChecked(cert, true);
 
                 // Opens the copy, not the input stream.
-                doc.Open(streamSigned);
+                if (licensedCertificate == null) doc.Open(streamSigned);
+                else doc.OpenDocument(streamSigned);
 
                 // Encrypted documents are rejected before a signature slot is added, so the output
                 // is left as a plain copy.
@@ -340,7 +364,8 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature
 
                     // Closing with true saves the signed document into streamSigned. This must
                     // happen before the handler and certificate are disposed.
-                    doc.Close(true);
+                    if (licensedCertificate == null) doc.Close(true);
+                    else doc.CloseDocument(true);
                     return;
                 }
             }

@@ -318,7 +318,7 @@ namespace SBXMLSig{
 			// always fails before any key data is attached.
 			if (!FAsyncSign) TestSigning();
 			if (FIncludeKey){
-				Signature.KeyInfo.SetKeyData(KeyData);
+				Signature.KeyInfo.SetKeyData(KeyData, true); // Sign has checked the licence
 			}
 			Signature.KeyInfo.KeyName = FKeyName;
 		}

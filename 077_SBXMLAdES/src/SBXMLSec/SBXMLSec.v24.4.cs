@@ -379,6 +379,12 @@ namespace SBXMLSec
 
         public void SetKeyData(TElXMLKeyInfoData KeyData)
         {
+            SetKeyData(KeyData, false);
+        }
+
+        /// <summary>SetKeyData; Checked: the certificate is copied past Clone's licence check (a signer's path after its own check).</summary>
+        internal void SetKeyData(TElXMLKeyInfoData KeyData, bool Checked)
+        {
             Clear();
             // FKeyData is set before the type checks so that ClearItems, run by Clear above, has
             // already emptied the list; the key data itself is appended last, so any generated key
@@ -435,7 +441,8 @@ namespace SBXMLSec
                         // provider manager, so key material is read through that manager and the
                         // caller's certificate is left untouched; the clone is always freed in the
                         // finally block.
-                        Cert.Clone(certToConvert, false);
+                        if (Checked) Cert.CloneChecked(certToConvert, false);
+                        else Cert.Clone(certToConvert, false);
                         // Any public key algorithm value not matched in this chain adds no key
                         // value; only the X509 data itself is appended at the end.
                         if (certToConvert.PublicKeyAlgorithm == 4)

@@ -35,5 +35,35 @@ namespace Security.Tests.SigApi
 			}
 			Assert.Equal(0, output.Length);
 		}
+
+		// J037.1 past the licence checks: the enveloped XAdES-BES signature that SignerCore makes
+		// is accepted by xmlsec1 and read back by 037's reader (signer, signing time); a changed
+		// document fails
+		[Fact]
+		public void XmlIsSignedWithXAdESPastTheLicenceChecks()
+		{
+			string d = Behind.TempDir(), pem = Path.Combine(d, "c.pem");
+			Behind.OpenSsl(d, "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 30 -sha256 -subj \"/CN=Jan Kowalski/serialNumber=PNOPL-44051401359\"");
+			Behind.OpenSsl(d, "rsa -in k.pem -traditional -outform DER -out k.der");
+			var cert = new X509Certificate2(pem);
+			var loaded = Behind.LoadCert(cert.RawData);
+			Behind.ImportKey(loaded, File.ReadAllBytes(Path.Combine(d, "k.der")));
+			var output = new MemoryStream();
+			var parameters = new Parameters();
+			parameters.XAdES.Signature = new XAdESSignature { Format = XAdESSignatureFormat.Enveloped };
+			var before = DateTime.UtcNow.AddSeconds(-1);
+			using (var signer = new PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature.SignerCore(parameters, new MemoryStream(System.Text.Encoding.UTF8.GetBytes("<Dokument><Pozycja>1</Pozycja></Dokument>")), output, "a.xml"))
+				Assert.True(signer.SignChecked(cert, loaded));
+			string signed = System.Text.Encoding.UTF8.GetString(output.ToArray());
+			string id = "--id-attr:Id http://uri.etsi.org/01903/v1.3.2#:SignedProperties";
+			Assert.Equal("OK", Security.Tests.XmlSec.XmlSignatureTests.XmlSec1Verify(signed, pem, "--pubkey-cert-pem", id));
+			Assert.NotEqual("OK", Security.Tests.XmlSec.XmlSignatureTests.XmlSec1Verify(signed.Replace("<Pozycja>1<", "<Pozycja>2<"), pem, "--pubkey-cert-pem", id));
+			using (var reader = new PELSANIA.RALSAVEL.RD.SIG.API.Classes.SignaturesReader(new MemoryStream(output.ToArray()), ContentType.Xml))
+			{
+				var signature = Assert.Single(reader.Signatures);
+				Assert.Equal("Jan Kowalski", signature.Subject);
+				Assert.InRange(signature.SigningTime.Value.ToUniversalTime(), before, DateTime.UtcNow.AddSeconds(1));
+			}
+		}
 	}
 }
