@@ -331,7 +331,8 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature
                 if (licensedCertificate == null) memoryStorage.Add(cert);
                 else memoryStorage.AddChecked(cert, true);
 
-                // Opens the copy, not the input stream.
+                // Opens the copy, not the input stream, from its start (Open reads from the position).
+                streamSigned.Position = 0;
                 if (licensedCertificate == null) doc.Open(streamSigned);
                 else doc.OpenDocument(streamSigned);
 
