@@ -1059,6 +1059,12 @@ public class EElSAMLError : SBUtils.ESecureBlackboxError
 public abstract class TElSAMLSecurityHandler : SBUtils.TSBDisposableBase
 {
 	/// <summary>
+	/// Set only by a caller past the licence checks (tests): the XML signer, verifier, encryptor
+	/// and decryptor are called at their checked entries.
+	/// </summary>
+	internal bool FLicensed;
+
+	/// <summary>
 	/// Returns the element that stands for the protected form of Node within Document.
 	/// </summary>
 	public abstract TElXMLDOMElement Protect(TElXMLDOMDocument Document, TElXMLDOMElement Node);

@@ -72,7 +72,7 @@ namespace SBXMLSAMLCore
 							}
 						}
 						
-						Encryptor.Encrypt(Elem);
+						if (FLicensed) Encryptor.EncryptLicensed(Elem); else Encryptor.Encrypt(Elem);
 						return Encryptor.Save(Document);
 					}
 					finally
@@ -131,7 +131,7 @@ namespace SBXMLSAMLCore
 							}
 						}
 						
-						FDecryptionResult = Decryptor.Decrypt(Document);
+						FDecryptionResult = FLicensed ? Decryptor.DecryptLicensed(Document) : Decryptor.Decrypt(Document);
 						if (Decryptor.DecryptedNode != null)
 						{
 							Output = Decryptor.DecryptedNode as TElXMLDOMElement;

@@ -114,6 +114,9 @@ namespace SBXMLSAMLCore
 						}
 
 						Result = Elem;
+						// Save writes the signature that Sign builds over the digests taken here
+						Signer.UpdateReferencesDigest();
+						if (FLicensed) Signer.SignLicensed(); else Signer.Sign();
 						Signer.Save(ref Result);
 						if (FSignatureAfterIssuer)
 						{
@@ -207,7 +210,7 @@ namespace SBXMLSAMLCore
 					{
 						Verifier.Load(CurrentNode as TElXMLDOMElement);
 						if (FCertificate == null)
-							Result = Verifier.ValidateSignature();
+							Result = FLicensed ? Verifier.ValidateSignatureLicensed() : Verifier.ValidateSignature();
 						else
 						{
 							KeyInfo = new TElXMLKeyInfoX509Data(false);
@@ -230,7 +233,7 @@ namespace SBXMLSAMLCore
 									}
 								}
 								
-								Result = Verifier.ValidateSignature();
+								Result = FLicensed ? Verifier.ValidateSignatureLicensed() : Verifier.ValidateSignature();
 								if (!Result) return Result;
 							}
 							finally
@@ -241,7 +244,7 @@ namespace SBXMLSAMLCore
 						}
 						if (FValidateReferences)
 						{
-							Result = Verifier.ValidateReferences();
+							Result = FLicensed ? Verifier.ValidateReferencesLicensed() : Verifier.ValidateReferences();
 							if (!Result) return Result;
 						}
 						if (FValidateCertificate && (Verifier.KeyData != null) && (Verifier.KeyData is TElXMLKeyInfoX509Data))

@@ -28,7 +28,8 @@ namespace SBXMLEnc
 		protected TSBXMLFormatTextEvent FOnFormatText;
 		
 		
-		protected void InternalEncrypt(byte[] Data)
+		/// <summary>Checked: called past the licence check (EncryptLicensed), the key info copies certificates past Clone's.</summary>
+		protected void InternalEncrypt(byte[] Data, bool Checked = false)
 		{
 			byte[] TmpBuffer = null;
 			string s;
@@ -122,7 +123,7 @@ namespace SBXMLEnc
 			{
 				// do not encrypt the key, set key info
 				EncryptedData.KeyInfo.KeyName = FKeyName;
-				EncryptedData.KeyInfo.SetKeyData(FKeyData);
+				EncryptedData.KeyInfo.SetKeyData(FKeyData, Checked);
 				
 			}
 			else
@@ -255,7 +256,7 @@ namespace SBXMLEnc
 				// The same FKeyName is used for the data key's name and for the KEK's KeyInfo
 				// here.
 				EncryptedData.EncryptedKey.KeyInfo.KeyName = FKeyName;
-				EncryptedData.EncryptedKey.KeyInfo.SetKeyData(FKCKeyData);
+				EncryptedData.EncryptedKey.KeyInfo.SetKeyData(FKCKeyData, Checked);
 			}
 		}
 		
@@ -599,7 +600,7 @@ namespace SBXMLEnc
 			
 			// The markup is encoded as UTF-8 before encryption.
 			byte[] buf = SBStrUtils.__Global.StrToUTF8(s);
-			InternalEncrypt(buf);
+			InternalEncrypt(buf, true);
 		}
 		
 		public void Encrypt(TElXMLDOMNodeList Data)

@@ -354,6 +354,15 @@ namespace SBXMLSig
 			return true;
 		}
 
+		/// <summary>What ValidateReferences does past ValidateReference's licence check.</summary>
+		internal bool ValidateReferencesLicensed()
+		{
+			for (int i = 0; i < FReferences.Count; i++)
+				if (!ValidateReferenceLicensed(FReferences[i]))
+					return false;
+			return true;
+		}
+
 		public bool ValidateReference(TElXMLReference Reference)
 		{
 			if (!TSBLicenseTypes.op_In((TSBLicenseType)11, SBUtils.__Global.GetLicense()))
@@ -376,8 +385,13 @@ namespace SBXMLSig
 					try
 					{
 						string tmpid = SBXMLSec.__Global.ExtractIdFromLocalURI(Reference.URI);
+						// a same-document reference may point outside the signature (the enveloping
+						// element of an enveloped signature): the search starts at the top element
+						TElXMLDOMElement top = Signature.XMLElement;
+						while (top.ParentNode is TElXMLDOMElement)
+							top = (TElXMLDOMElement)top.ParentNode;
 						if ((tmpid == null ? 0 : tmpid.Length) > 0)
-							Reference.URINode = SBXMLSec.__Global.FindElementById(Signature.XMLElement, tmpid);
+							Reference.URINode = SBXMLSec.__Global.FindElementById(top, tmpid);
 					}
 					catch
 					{
