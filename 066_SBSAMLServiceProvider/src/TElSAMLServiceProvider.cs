@@ -66,6 +66,8 @@ namespace SBSAMLServiceProvider
 		protected internal String FSessionCookieName;
 		protected internal String FSAMLSessionCookieName;
 		protected internal TElX509Certificate FIDPSigningCertificate;
+		/// <summary>Set only past the licence checks (tests): the response's signature handler calls the XML verifier at its checked entries.</summary>
+		internal bool FLicensedHandlers;
 		protected internal TElX509Certificate FIDPEncryptionCertificate;
 		protected internal TElX509Certificate FIDPMetaSigningCertificate;
 		protected internal TElStringList FIDPNameIDFormats;
@@ -1973,6 +1975,7 @@ namespace SBSAMLServiceProvider
 					Result.Handler = new TElSAMLSignatureHandler();
 					((TElSAMLSignatureHandler)Result.Handler).Certificate = FIDPSigningCertificate;
 					((TElSAMLSignatureHandler)Result.Handler).ValidateReferences = true;
+					Result.Handler.FLicensed = FLicensedHandlers;
 					Result.LoadFromXML(Doc.DocumentElement);
 					
 					

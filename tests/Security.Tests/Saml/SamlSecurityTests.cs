@@ -45,7 +45,12 @@ namespace Security.Tests.Saml
 		{
 			Assertion.Handler = new TElSAMLSignatureHandler { Certificate = Cert, FLicensed = true };
 			Assertion.Signed = true;
-			return Regex.Replace(Save(Assertion), "<ds:KeyInfo>.*?</ds:KeyInfo>", "", RegexOptions.Singleline);
+			return Unkeyed(Save(Assertion));
+		}
+
+		internal static string Unkeyed(string Xml)
+		{
+			return Regex.Replace(Xml, "<ds:KeyInfo>.*?</ds:KeyInfo>", "", RegexOptions.Singleline);
 		}
 
 		// J064.2: the IdP's signature over an assertion (enveloped, exclusive c14n, RSA-SHA1) is

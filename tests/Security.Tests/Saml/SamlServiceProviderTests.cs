@@ -38,9 +38,11 @@ namespace Security.Tests.Saml
 			return t;
 		}
 
-		static TElSAMLServiceProvider NewSP(string Root, string IdP, SBXMLSAMLCommon.TElMemorySessionManager Sessions)
+		/// The IdP's certificate is given as the SP's copy of it (its setter copies behind Clone's
+		/// check), and the SP checks the response's signature past the XML verifier's checks.
+		static TElSAMLServiceProvider NewSP(string Root, string IdP, SBXMLSAMLCommon.TElMemorySessionManager Sessions, SBX509.TElX509Certificate IdPCert)
 		{
-			var sp = new TElSAMLServiceProvider();
+			var sp = new TElSAMLServiceProvider { FIDPSigningCertificate = IdPCert, FLicensedHandlers = true };
 			sp.URL = Root;
 			sp.SessionManager = Sessions;
 			sp.ProtectedResources.Add("/private/report.txt");
@@ -52,8 +54,8 @@ namespace Security.Tests.Saml
 		}
 
 		/// The IdP's answer to an AuthnRequest in the Redirect binding: a Response with an assertion
-		/// about alice, posted to the request's ACS.
-		static string IdPAnswer(string RequestURL)
+		/// about alice, signed with the IdP's key, posted to the request's ACS.
+		static string IdPAnswer(string RequestURL, SBX509.TElX509Certificate IdPCert)
 		{
 			var binding = new TElSAMLRedirectBinding();
 			var request = new SBXMLSAMLProtocol.TElSAMLAuthnRequestElement();
@@ -67,25 +69,28 @@ namespace Security.Tests.Saml
 			assertion.Issuer = new SBXMLSAMLCore.TElSAMLIssuerElement { Value = "http://idp.test" };
 			assertion.Subject = new SBXMLSAMLCore.TElSAMLSubjectElement { ID = new SBXMLSAMLCore.TElSAMLNameIDElement { Value = "alice" } };
 			resp.AddAssertion(assertion);
-			var outDoc = new SBXMLCore.TElXMLDOMDocument();
-			outDoc.AppendChild(resp.SaveToXML(outDoc, null));
+			resp.Handler = new SBXMLSAMLCore.TElSAMLSignatureHandler { Certificate = IdPCert, FLicensed = true };
+			resp.Signed = true;
+			var outDoc = SamlSecurityTests.Load(SamlSecurityTests.Unkeyed(SamlSecurityTests.Save(resp)));
 			return new TElSAMLPOSTBinding { URL = request.AssertionConsumerServiceURL, RelayState = binding.RelayState }.SaveResponse(outDoc);
 		}
 
-		// J066.1/J064.5: a browser-like client (the HTTPS client with a SAML adapter) asks the SP for
-		// a protected resource; the SP redirects it to the IdP with an AuthnRequest, the IdP's
-		// Response is posted to the SP's ACS, and the SP accepts it and supplies the resource
+		// J066.1/J064.5/J064.2: a browser-like client (the HTTPS client with a SAML adapter) asks the
+		// SP for a protected resource; the SP redirects it to the IdP with an AuthnRequest, the IdP's
+		// signed Response is posted to the SP's ACS, and the SP checks it with the IdP's certificate,
+		// accepts it and supplies the resource
 		[Fact]
 		public void ServiceProviderSignsOnThroughTheIdPAndSuppliesTheResource()
 		{
 			int port = Loopback.FreePort(), idpPort = Loopback.FreePort();
 			string root = "http://127.0.0.1:" + port, idp = "http://127.0.0.1:" + idpPort + "/idp/sso";
 			var sessions = new SBXMLSAMLCommon.TElMemorySessionManager();
+			Security.Tests.XmlSec.XadesTests.CertKey(out var idpCert, out _);
 			var listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 			var idpListener = Loopback.Serve(idpPort, ctx =>
 			{
-				byte[] b = Encoding.UTF8.GetBytes(IdPAnswer(ctx.Request.Url.AbsoluteUri));
+				byte[] b = Encoding.UTF8.GetBytes(IdPAnswer(ctx.Request.Url.AbsoluteUri, idpCert));
 				ctx.Response.ContentType = "text/html";
 				ctx.Response.ContentLength64 = b.Length;
 				ctx.Response.OutputStream.Write(b, 0, b.Length);
@@ -95,7 +100,7 @@ namespace Security.Tests.Saml
 			{
 				var servers = new List<Thread>();
 				for (int i = 0; i < 3; i++)
-					servers.Add(Serve(listener, NewSP(root, idp, sessions)));
+					servers.Add(Serve(listener, NewSP(root, idp, sessions, idpCert)));
 				var adapter = new SBXMLSAMLCommon.TElSAMLAdapter();
 				adapter.SAMLSettings.Enabled = true;
 				var client = new TElHTTPSClient { SAMLAdapter = adapter, SocketTimeout = 5000 };
@@ -125,7 +130,7 @@ namespace Security.Tests.Saml
 				client.Close(true);
 				// the SP's request handling starts behind the licence check
 				bool accepted = false;
-				Assert.Throws<SBUtils.EElLicenseError>(() => NewSP(root, idp, sessions).ProcessHeaders(new TElHTTPServerRequestParams(), ref accepted));
+				Assert.Throws<SBUtils.EElLicenseError>(() => NewSP(root, idp, sessions, idpCert).ProcessHeaders(new TElHTTPServerRequestParams(), ref accepted));
 			}
 			finally
 			{
