@@ -152,7 +152,7 @@ namespace SBDCCMS
 							if (TSPClient != null)
 							{
 								TSPClient.HashAlgorithm = OpPars.TimestampHashAlgorithm;
-								Sig.AddTimestamp(TSPClient);
+								Sig.AddTimestampChecked(TSPClient);
 							}
 						}
 						ms = new MemoryStream();

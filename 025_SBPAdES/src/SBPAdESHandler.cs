@@ -875,7 +875,8 @@ namespace SBPAdES {
 			throw new EElPDFAdvancedPublicKeySecurityHandlerError(721197, 
 				"Unsupported security handler subfilter ({0})", FSubfilter);
 		}
-		LoadCMS(null, 0, 0);
+		// reached from Open's body, past its licence check
+		LoadCMSChecked(null, 0, 0);
 	}
         
 	protected internal override bool GetSignatureInfo(ref string Header, ref string SignerInfo, ref string AlgoInfo) {
@@ -972,7 +973,7 @@ namespace SBPAdES {
 			}
 			SBUtils.__Global.SetLength(ref Result, Size);
 			SBUtils.__Global.SBMove(FSignature, 0, Result, 0, Size);
-			res = FDocTimestamp.ParseCMS(Result);
+			res = FDocTimestamp.ParseCMSChecked(Result);
             if (res != 0) {
 				throw new EElPDFAdvancedPublicKeySecurityHandlerError(721414, res, "Invalid TSP data");
 			}

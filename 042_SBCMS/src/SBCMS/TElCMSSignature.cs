@@ -1686,6 +1686,17 @@ namespace SBCMS
 		/// </summary>
 		public int AddTimestamp(TElCustomTSPClient TSPClient)
 		{
+			return AddTimestamp(TSPClient, false);
+		}
+
+		/// <summary>AddTimestamp for a caller past its own licence check: the token loads with the checked Load.</summary>
+		internal int AddTimestampChecked(TElCustomTSPClient TSPClient)
+		{
+			return AddTimestamp(TSPClient, true);
+		}
+
+		int AddTimestamp(TElCustomTSPClient TSPClient, bool Checked)
+		{
 			byte[] Imprint = null, Response = null;
 			TElCMSTimestamp ts = null;
 			int Idx = -1;
@@ -1706,7 +1717,12 @@ namespace SBCMS
 			if (Status != 0)
 				throw new EElCMSError(String.Format("Failed to timestamp signature (error {0})", new object[] {Status}));
 			if ((Response == null ? 0 : ((System.Array) Response).Length) > 0) {
-				ts = new TElCMSTimestamp(this, Response);
+				if (Checked) {
+					ts = new TElCMSTimestamp(this);
+					ts.LoadChecked(Response);
+					ts.FCMS = SBUtils.__Global.CloneBuffer(Response);
+				} else
+					ts = new TElCMSTimestamp(this, Response);
 				Idx = FTimestamps.Add(ts);
 			}
 			return Idx;

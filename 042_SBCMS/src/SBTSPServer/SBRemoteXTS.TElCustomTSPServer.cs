@@ -301,6 +301,8 @@ namespace SBTSPServer
 				FSigner.UseUndefSize = false;
 				FSigner.ContentType = (Byte[])SBConstants.__Global.SB_OID_TSTINFO;
 
+				// a fresh set per token: the signer is kept between requests
+				FSigner.AuthenticatedAttributes.Count = 0;
 				FSigner.AuthenticatedAttributes.Count = 2;
 				TElPKCS7Attributes Attributes = FSigner.AuthenticatedAttributes;
 				Attributes[0] = (Byte[])SBConstants.__Global.SB_OID_CONTENT_TYPE;

@@ -742,7 +742,8 @@ namespace SBPDF
 		/// <summary>
 		/// Rebuilds RevInfo from the catalog's DSS entry. Only array items that are references to
 		/// streams are read, and entries that fail to parse are dropped unless
-		/// DefaultExceptionHandler asks for a rethrow.
+		/// DefaultExceptionHandler asks for a rethrow. Its callers are past a licence check (Open's,
+		/// or ReloadRevocationInfoFromDSS's), so the entries load with the checked reads.
 		/// </summary>
 		protected internal void ExtractRevocationInfoFromDSS(TElPDFPublicKeyRevocationInfo RevInfo)
 		{
@@ -776,10 +777,10 @@ namespace SBPDF
 								{
 									try
 									{
-										Cert.LoadFromBuffer(Data, 0, Data != null ? Data.Length : 0);
+										Cert.LoadFromBufferChecked(Data, 0, Data != null ? Data.Length : 0);
 										// The collection is given its own copy, since Cert is
 										// freed in the finally block right after.
-										RevInfo.Certificates.Add(Cert, true);
+										RevInfo.Certificates.AddChecked(Cert, true);
 									}
 									catch (System.Exception E)
 									{
@@ -825,7 +826,7 @@ namespace SBPDF
 								ri = -1;
 								try
 								{
-									ri = RevInfo[ei].LoadFromBuffer(Data);
+									ri = RevInfo[ei].LoadFromBufferChecked(Data, 0, Data != null ? Data.Length : 0);
 								}
 								catch (System.Exception E)
 								{

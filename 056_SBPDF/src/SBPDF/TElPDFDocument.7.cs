@@ -585,6 +585,7 @@ namespace SBPDF
 		/// </summary>
 		public void ReloadRevocationInfoFromDSS()
 		{
+			SBUtils.__Global.CheckLicenseKey();
 			FDSSRevocationInfo.Clear();
 			ExtractRevocationInfoFromDSS(FDSSRevocationInfo);
 		}

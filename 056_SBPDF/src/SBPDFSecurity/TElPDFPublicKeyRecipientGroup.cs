@@ -145,9 +145,9 @@ namespace SBPDFSecurity {
 									i = 0;
 									// Same size-query-then-fill pattern: the first call measures
 									// the output, and the second decrypts into the sized buffer.
-									decr.Decrypt(msg, ref output, ref i);
+									decr.DecryptChecked(msg, ref output, ref i);
 									SBUtils.__Global.SetLength(ref output, i);
-									Int32 res = decr.Decrypt(msg, ref output, ref i);
+									Int32 res = decr.DecryptChecked(msg, ref output, ref i);
 									// Only a zero result counts as success; otherwise the next
 									// certificate is tried.
 									if (res == 0) {

@@ -80,13 +80,18 @@ namespace SBPDFSecurity
 		
 		protected internal void DecryptSessionKey()
 		{
-			
-			TElPDFPublicKeyRecipientGroup group = null;
 			if (FKeyDecrypted)
 			{
 				return;
 			}
-			
+			SBUtils.__Global.CheckLicenseKey();
+			DecryptSessionKeyChecked();
+		}
+
+		/// <summary>What DecryptSessionKey does once the licence is checked (the recipient envelope's decryption check).</summary>
+		internal void DecryptSessionKeyChecked()
+		{
+			TElPDFPublicKeyRecipientGroup group = null;
 			for (int i = 0;i <= RecipientGroupCount - 1; i++)
 			{
 				// A group that already holds a decryption seed is reused, which avoids another
@@ -537,7 +542,7 @@ namespace SBPDFSecurity
 					for (i = 0; i <= verifier.TimestampCount - 1; i++)
 					{
 						tspInfo = new TElClientTSPInfo();
-						tspInfo.ParseCMS(verifier.get_Timestamps(i).CMS);
+						tspInfo.ParseCMSChecked(verifier.get_Timestamps(i).CMS);
 						FTimestamps.Add(tspInfo);
 					}
 
@@ -815,10 +820,10 @@ namespace SBPDFSecurity
 						SetLength(ref input, Count);
 						SBMove(Hash, StartIndex, input, 0, Count);
 						
-						signer.Sign(input, ref result, ref outLen, Detached);
+						signer.SignChecked(input, ref result, ref outLen, Detached);
 						SetLength(ref result, outLen);
 						
-						stResult = signer.Sign(input, ref result, ref outLen, Detached);
+						stResult = signer.SignChecked(input, ref result, ref outLen, Detached);
 					}
 					else
 					{
@@ -834,10 +839,10 @@ namespace SBPDFSecurity
 					DoBeforeMessageSigning(signer);
 					if (!AsyncMode)
 					{
-						signer.Sign(FHashInput, ref result, ref outLen, Detached);
+						signer.SignChecked(FHashInput, ref result, ref outLen, Detached);
 						SetLength(ref result, outLen);
 						
-						stResult = signer.Sign(FHashInput, ref result, ref outLen, Detached);
+						stResult = signer.SignChecked(FHashInput, ref result, ref outLen, Detached);
 					}
 					else
 					{
@@ -921,7 +926,7 @@ namespace SBPDFSecurity
 									{
 										// A CRL that fails to load is removed again, so a damaged
 										// entry neither stops decoding nor stays in the list.
-										result = FRevocationInfo[k].LoadFromBuffer(output, 0, ((byte[]) output).Length);
+										result = FRevocationInfo[k].LoadFromBufferChecked(output, 0, ((byte[]) output).Length);
 									}
 									catch (Exception e)
 									{
@@ -1661,7 +1666,13 @@ namespace SBPDFSecurity
 			{
 				throw new EElLicenseError("Your SecureBlackbox license key doesn't enable the requested functionality. Please check if you have a license for the components that you are trying to use.");
 			}
-			
+			return SignHashChecked(Hash, StartIndex, Count);
+		}
+
+		/// <summary>What SignHash does once the licence is checked.</summary>
+		internal byte[] SignHashChecked(byte[] Hash, int StartIndex, int Count)
+		{
+			byte[] result = null;
 			if (FSignatureType == TSBPDFPublicKeySignatureType.pstX509RSASHA1)
 			{
 				result = SignHashPKCS1(Hash, StartIndex, Count, false, null, EmptyArray());
@@ -1907,7 +1918,7 @@ namespace SBPDFSecurity
 						{
 							
 							SetLength(ref content, 0);
-							signer.Sign(content, ref content, ref len, Detached);
+							signer.SignChecked(content, ref content, ref len, Detached);
 						}
 						else
 						{
@@ -2219,7 +2230,13 @@ namespace SBPDFSecurity
 		}
 		protected internal override void InitializeEncryption(TElPDFFile F)
 		{
-			
+			SBUtils.__Global.CheckLicenseKey();
+			InitializeEncryptionChecked(F);
+		}
+
+		/// <summary>What InitializeEncryption does once the licence is checked (the recipients' copy and envelope checks).</summary>
+		internal void InitializeEncryptionChecked(TElPDFFile F)
+		{
 			base.InitializeEncryption(F);
 			FPDFFile = F;
 			FGenerating = true;
@@ -2270,7 +2287,7 @@ namespace SBPDFSecurity
 						mcs.Clear();
 						for (int j = 0;j <= this[i].RecipientCount - 1; j++)
 						{
-							mcs.Add(this[i][j], true);
+							mcs.AddChecked(this[i][j], true);
 						}
 						enc.CertStorage = mcs;
 						
@@ -2309,10 +2326,10 @@ namespace SBPDFSecurity
 						}
 						
 						int OutLen = 0;
-						enc.Encrypt(r, ref result, ref OutLen);
+						enc.EncryptBuffer(r, ref result, ref OutLen);
 						SetLength(ref result, OutLen);
 						
-						int Res = enc.Encrypt(r, ref result, ref OutLen);
+						int Res = enc.EncryptBuffer(r, ref result, ref OutLen);
 						if (Res != 0)
 						{
 							throw new EElPDFPublicKeySecurityHandlerError(721208, Res, "Encryption failed (error {0})", Res);
@@ -2389,7 +2406,7 @@ namespace SBPDFSecurity
 						SetLength(ref FRecipientBlob, OldLen + ((byte[]) S).Length);
 						SBMove(S, 0, FRecipientBlob, OldLen, ((byte[]) S).Length);
 						msg = new TElPKCS7Message();
-						if (msg.LoadFromBuffer(S) == 0)
+						if (msg.LoadFromBufferChecked(S) == 0)
 						{
 							// Messages that parse but are not enveloped data add no group, though
 							// their bytes still count toward the key.

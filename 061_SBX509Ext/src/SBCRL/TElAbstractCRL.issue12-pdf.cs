@@ -43,6 +43,13 @@ namespace SBCRL
 			return LoadFromBuffer(SBUtils.__Global.CloneArray(Buffer, StartIndex, Count));
 		}
 
+		/// <summary>LoadFromBuffer for a reader past its own licence check (the PDF handlers' validation).</summary>
+		internal int LoadFromBufferChecked(byte[] Buffer, int StartIndex, int Count)
+		{
+			byte[] Data = SBUtils.__Global.CloneArray(Buffer, StartIndex, Count);
+			return (this is TElCertificateRevocationList) ? ((TElCertificateRevocationList)this).LoadCRL(Data) : LoadFromBuffer(Data);
+		}
+
 		public void Free()
 		{
 			Dispose();

@@ -365,12 +365,6 @@ namespace SBMessages
 		/// </summary>
 		public int Decrypt(byte[] InBuffer, ref byte[] OutBuffer, ref int OutSize)
 		{
-			TElPKCS7Message Msg;
-			TElX509Certificate Cert;
-			TElPKCS7Recipient Recipient;
-			byte[] Key = new byte[0];
-			TElSymmetricKeyMaterial KeyMaterial = null;
-			int result = 0;
 			SBUtils.__Global.CheckLicenseKey();
 			if (!SBUtils.TSBLicenseTypes.op_In(SBUtils.TSBLicenseType.ltPKI, SBUtils.__Global.GetLicense()))
 				throw new SBUtils.ESecureBlackboxError("SecureBlackbox license doesn't cover the requested functionality.");
@@ -379,13 +373,25 @@ namespace SBMessages
 				SBUtils.__Global.ShowNagScreen();
 				Thread.Sleep(1500);
 			}
+			return DecryptChecked(InBuffer, ref OutBuffer, ref OutSize);
+		}
+
+		/// <summary>What Decrypt does once the licence is checked.</summary>
+		internal int DecryptChecked(byte[] InBuffer, ref byte[] OutBuffer, ref int OutSize)
+		{
+			TElPKCS7Message Msg;
+			TElX509Certificate Cert;
+			TElPKCS7Recipient Recipient;
+			byte[] Key = new byte[0];
+			TElSymmetricKeyMaterial KeyMaterial = null;
+			int result = 0;
 			Msg = new TElPKCS7Message();
 			FUsedCertificate = -1;
 			bool KeyImported;
 			int index = -1;
 			Recipient = null;
 			FErrorInfo = "";
-			result = Msg.LoadFromBuffer(InBuffer);
+			result = Msg.LoadFromBufferChecked(InBuffer);
 			if (result != 0)
 			{
 				object tempObject;

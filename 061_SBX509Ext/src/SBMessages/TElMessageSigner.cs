@@ -174,7 +174,10 @@ namespace SBMessages
 					Data.Content = Content;
 				if ((FIncludeCertificates || FIncludeChain) && (FCertStorage != null))
 					for (int i = 0; i < FCertStorage.Count; i++)
-						Data.Certificates.Add(FCertStorage[i], false);
+						if (FAddChecked)
+							Data.Certificates.AddChecked(FCertStorage[i], false);
+						else
+							Data.Certificates.Add(FCertStorage[i], false);
 				TElPKCS7Signer Signer = Data[Data.AddSigner()];
 				Signer.Version = 1;
 				if (Certificate != null)

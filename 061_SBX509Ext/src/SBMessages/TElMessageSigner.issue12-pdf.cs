@@ -26,6 +26,24 @@ namespace SBMessages
 		protected DateTime FSigningTime;
 		protected byte[] FPendingDigest;
 		protected byte[] FSizedInput, FSizedOutput;
+		bool FAddChecked;
+
+		/// <summary>
+		/// Sign for a caller past its own licence check (the PDF handler's SignHash and the document's
+		/// Close): the certificates go into the message with the storage's checked Add.
+		/// </summary>
+		internal int SignChecked(byte[] InBuffer, ref byte[] OutBuffer, ref int OutSize, bool Detached)
+		{
+			FAddChecked = true;
+			try
+			{
+				return Sign(InBuffer, ref OutBuffer, ref OutSize, Detached);
+			}
+			finally
+			{
+				FAddChecked = false;
+			}
+		}
 
 		/// <summary>As Sign, over InCount bytes of InBuffer from InStartIndex, into OutBuffer from OutStartIndex.</summary>
 		public int Sign(byte[] InBuffer, int InStartIndex, int InCount, byte[] OutBuffer, int OutStartIndex, ref int OutSize, bool Detached)

@@ -125,11 +125,18 @@ namespace SBMessages
 		/// </summary>
 		public virtual int Verify(byte[] InBuffer, ref byte[] OutBuffer, ref int OutSize)
 		{
+			SBUtils.__Global.CheckLicenseKey();
+			return VerifyChecked(InBuffer, ref OutBuffer, ref OutSize);
+		}
+
+		/// <summary>What Verify does once the licence is checked (the PKCS#7 load's check).</summary>
+		internal int VerifyChecked(byte[] InBuffer, ref byte[] OutBuffer, ref int OutSize)
+		{
 			FErrorInfo = "";
 			TElPKCS7Message Message = new TElPKCS7Message();
 			try
 			{
-				if (Message.LoadFromBuffer(InBuffer) != 0)
+				if (Message.LoadFromBufferChecked(InBuffer) != 0)
 					return __Global.SB_MESSAGE_ERROR_INVALID_FORMAT;
 				byte[] Content = (Message.ContentType == TSBPKCS7ContentType.ctSignedData) ? Message.SignedData.Content : null;
 				int Result = VerifyMessage(Message, Content ?? SBUtils.__Global.EmptyArray());

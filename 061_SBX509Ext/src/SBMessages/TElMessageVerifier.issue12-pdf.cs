@@ -33,7 +33,7 @@ namespace SBMessages
 					foreach (object Value in Attrs.get_Values(i))
 					{
 						TElClientTSPInfo Info = new TElClientTSPInfo();
-						Info.ParseCMS((byte[])Value);
+						Info.ParseCMSChecked((byte[])Value);
 						FTimestamps.Add(Info);
 					}
 		}

@@ -81,11 +81,11 @@ namespace SBTSPClient {
 				// The first call runs with an empty output buffer; code 8196 means the buffer was
 				// too small and ToBeSignedDataStart now holds the needed size. Any other code,
 				// including 0, ends the parse here.
-				int ret = (FVerifier as TElMessageVerifier).Verify(CMSData, ref Content, ref ToBeSignedDataStart);
+				int ret = (FChecked ? (FVerifier as TElMessageVerifier).VerifyChecked(CMSData, ref Content, ref ToBeSignedDataStart) : (FVerifier as TElMessageVerifier).Verify(CMSData, ref Content, ref ToBeSignedDataStart));
 				if (ret == 8196)
 				{
 					SBUtils.__Global.SetLength(ref Content, ToBeSignedDataStart);
-					ret = (FVerifier as TElMessageVerifier).Verify(CMSData, ref Content, ref ToBeSignedDataStart);
+					ret = (FChecked ? (FVerifier as TElMessageVerifier).VerifyChecked(CMSData, ref Content, ref ToBeSignedDataStart) : (FVerifier as TElMessageVerifier).Verify(CMSData, ref Content, ref ToBeSignedDataStart));
 					// Code 8194 is tolerated only when the client did not ask the authority to
 					// include certificates.
 					if (ret != 0 && 

@@ -33,11 +33,19 @@ namespace Security.Tests.DC
 			Assert.Throws<SBUtils.EElLicenseError>(() => handler.Sign(hash, SBConstants.__Global.SB_OID_SHA256, TSBDCRequestedCertificatesOption.rcoSignerOnly, none, none, none, none));
 			handler.OnCMSPrepared += (object s, SBCMS.TElSignedCMSMessage m) => BehindChecks(m);
 			var input = new TElRelativeDistinguishedName();
-			new SBDCDef.TElDCPKCS7SignParameters { IncludeCertsToSgnData = true }.SaveToRDN(input);
+			new SBDCDef.TElDCPKCS7SignParameters { IncludeCertsToSgnData = true, Timestamp = true }.SaveToRDN(input);
 			var keys = new TElRelativeDistinguishedName();
-			File.WriteAllBytes(Pki.FileName("dccms.p7s"), handler.SignChecked(hash, SBConstants.__Global.SB_OID_SHA256, TSBDCRequestedCertificatesOption.rcoSignerOnly, none, input, keys, none));
+			// the optional time-stamp, from the tree's TSA on loopback HTTP (AddTimestamp's token
+			// read from behind the handler's check)
+			SBTSPServer.TElFileTSPServer tsa = TspTests.Authority();
+			using (var host = new LoopbackHttp(r => TspTests.Answer(tsa, r), "application/timestamp-reply"))
+			{
+				handler.OnTSPClientNeeded += (object s, byte[] id, ref SBTSPClient.TElCustomTSPClient c, ref bool ok) => c = new CmsTests.LoopbackTSPClient { Host = host };
+				File.WriteAllBytes(Pki.FileName("dccms.p7s"), handler.SignChecked(hash, SBConstants.__Global.SB_OID_SHA256, TSBDCRequestedCertificatesOption.rcoSignerOnly, none, input, keys, none));
+			}
 			File.WriteAllBytes(Pki.FileName("dccms.txt"), Content);
 			Assert.Contains("Verification successful", Behind.Run("openssl", "cms -verify -binary -inform DER -in dccms.p7s -content dccms.txt -CAfile ca.pem -out dccms.out"));
+			Assert.Contains("id-smime-aa-timeStampToken", Behind.Run("openssl", "cms -cmsout -print -inform DER -in dccms.p7s"));
 			Assert.Equal(1, keys.Count);
 		}
 

@@ -77,7 +77,7 @@ namespace Security.Tests.Pdf
 		}
 
 		/// <summary>The printed CMS of the document's last signature.</summary>
-		static string Cms(string Pdf)
+		internal static string Cms(string Pdf)
 		{
 			byte[] der = Contents(Pki.Bytes(Pdf), out byte[] signed);
 			var tag = SBASN1Tree.TElASN1ConstrainedTag.CreateInstance();
@@ -146,7 +146,7 @@ namespace Security.Tests.Pdf
 		}
 
 		/// <summary>The tree's OCSP responder's answer about the signer, read as the client reads it (ProcessReply up to its licence check).</summary>
-		static SBOCSPClient.TElOCSPResponse OcspAboutSigner()
+		internal static SBOCSPClient.TElOCSPResponse OcspAboutSigner()
 		{
 			SBOCSPServer.TElOCSPServer server = OcspTests.Responder();
 			server.IncludeCertificates = false;
@@ -159,6 +159,17 @@ namespace Security.Tests.Pdf
 				Assert.Throws<SBUtils.EElLicenseError>(() => client.ProcessReply(host.Post(request, "application/ocsp-request"), ref result));
 				return client.Response;
 			}
+		}
+
+		/// <summary>The answer in its full OCSPResponse form, as PDF revocation data keeps it.</summary>
+		internal static byte[] Full(SBOCSPClient.TElOCSPResponse Ocsp)
+		{
+			byte[] full = null;
+			int size = 0;
+			Ocsp.SaveFull(ref full, 0, ref size);
+			full = new byte[size];
+			Ocsp.SaveFull(ref full, 0, ref size);
+			return full;
 		}
 
 		[Fact]
@@ -184,11 +195,7 @@ namespace Security.Tests.Pdf
 			var dss = new TElPDFPublicKeyRevocationInfo();
 			Behind.Set(dss, "FCertificates", new Certificates());
 			X509.Behind.Put(dss.Certificates, Pki.Cert("ca", false));
-			byte[] full = null;
-			int size = 0;
-			ocsp.SaveFull(ref full, 0, ref size);
-			full = new byte[size];
-			ocsp.SaveFull(ref full, 0, ref size);
+			byte[] full = Full(ocsp);
 			dss.set_OCSPResponses(dss.AddOCSPResponse(), full);
 			h.FPDFFile = doc.PDFFile; // as UpdateSignature binds it
 			Assert.True(h.AppendRevocationInfoToDSS(dss, dss));
@@ -207,9 +214,13 @@ namespace Security.Tests.Pdf
 			File.WriteAllText(Pki.FileName("dss-ocsp.sh"), "qpdf --show-object=" + dssText.Groups[1].Value + " --filtered-stream-data pades-lt-qdf.pdf > dss-ocsp.der");
 			PdfSigning.Run(Pki.Dir, "sh", "dss-ocsp.sh");
 			Assert.Contains("Cert Status: good", PdfSigning.Run(Pki.Dir, "openssl", "ocsp -respin dss-ocsp.der -resp_text -noverify"));
-			// validating reads the signature's CMS, past the PKCS#7 loading check (opening the
-			// document too); from behind it the signature and its revocation values are read back
-			Assert.Throws<SBUtils.EElLicenseError>(() => PdfSigning.Open(new MemoryStream(stream.ToArray())));
+			// Open's body (behind its check) reads the store back: the CA and the responder's answer
+			var opened = PdfSigning.Open(new MemoryStream(stream.ToArray()));
+			Assert.Equal(1, opened.DSSRevocationInfo.Certificates.Count);
+			Assert.Equal(full, opened.DSSRevocationInfo.get_OCSPResponses(0));
+			Assert.IsType<TElPDFAdvancedPublicKeySecurityHandler>(opened.get_Signatures(0).Handler);
+			// validating reads the signature's CMS, past the PKCS#7 loading check; from behind it
+			// the signature and its revocation values are read back
 			Assert.Throws<SBUtils.EElLicenseError>(() => new TElPDFAdvancedPublicKeySecurityHandler().ValidateHash(new byte[20], 0, 20));
 			var v = Validated(stream.ToArray(), null, false);
 			Assert.Equal(SBPKICommon.TSBCMSAdvancedSignatureValidity.casvValid, v.FValidationDetails);

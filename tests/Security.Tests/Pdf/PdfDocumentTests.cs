@@ -2,36 +2,81 @@ using System.Linq;
 using System.IO;
 using SBPDF;
 using SBPDFSecurity;
+using Security.Tests.X509.Messages;
 using Xunit;
 
 namespace Security.Tests.Pdf
 {
 	public class PdfDocumentTests
 	{
+		/// <summary>
+		/// J056.3: the handler's own PKCS#7 (SignHash after its licence check), time-stamped by the
+		/// tree's TSA and carrying the tree's CRL and OCSP answer; J056.4: read back by its
+		/// validation (ValidateHash after its check).
+		/// </summary>
 		[Fact]
 		public void SignedDocumentVerifiesWithPoppler()
 		{
+			Assert.Throws<SBUtils.EElLicenseError>(() => new TElPDFPublicKeySecurityHandler().SignHash(new byte[32], 0, 32));
 			string d = PdfSigning.KeyPair();
 			byte[] original = PdfSamples.OnePage();
-			byte[] signed = PdfSigning.SignOnce(d, original);
+			var stream = PdfSamples.Writable(original);
+			var doc = PdfSigning.Open(stream);
+			var sig = doc.get_Signatures(doc.AddSignature());
+			var handler = new PdfSigning.OwnHandler();
+			var crl = (SBCRL.TElCertificateRevocationList)handler.RevocationInfo[handler.RevocationInfo.AddCRL()];
+			crl.Add(Pki.Cert("tsa", false).SerialNumber);
+			crl.ThisUpdate = System.DateTime.UtcNow;
+			crl.NextUpdate = System.DateTime.UtcNow.AddDays(7);
+			byte[] der = null;
+			int size = 0;
+			crl.SaveSignedCRL(ref der, ref size, Pki.Cert("ca"));
+			der = new byte[size];
+			Assert.Equal(0, crl.SaveSignedCRL(ref der, ref size, Pki.Cert("ca")));
+			handler.RevocationInfo.set_OCSPResponses(handler.RevocationInfo.AddOCSPResponse(), PAdESTests.Full(PAdESTests.OcspAboutSigner()));
+			sig.Handler = handler;
+			sig.AuthorName = "Signer";
+			SBTSPServer.TElFileTSPServer tsa = TspTests.Authority();
+			using (var host = new LoopbackHttp(r => TspTests.Answer(tsa, r), "application/timestamp-reply"))
+			{
+				handler.TSPClient = new CmsTests.LoopbackTSPClient { Host = host, HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256 };
+				doc.CloseDocument(true);
+			}
+			byte[] signed = stream.ToArray();
 			File.WriteAllBytes(Path.Combine(d, "signed.pdf"), signed);
 			string report = PdfSigning.Run(d, "pdfsig", "signed.pdf", false);
 			Assert.Contains("Signature Validation: Signature is Valid", report);
 			Assert.Contains("Total document signed", report);
-			Assert.Contains("Common Name: Signer", report);
+			Assert.Contains("Common Name: Messages-signer", report);
 			Assert.Contains("adbe.pkcs7.detached", report);
 			Assert.Contains("No syntax or stream encoding errors", PdfSigning.Run(d, "qpdf", "--check signed.pdf"));
+			File.WriteAllBytes(Pki.FileName("signed.pdf"), signed);
+			string cms = PAdESTests.Cms("signed.pdf");
+			Assert.Contains("id-smime-aa-timeStampToken", cms);
+			Assert.Contains("1.2.840.113583.1.1.8", cms);
 			// appended as an incremental update: the original bytes stay as they were
 			Assert.Equal(original, new System.ArraySegment<byte>(signed, 0, original.Length));
-			// J056.4: ValidateHash's body (behind its licence check) checks the detached PKCS#7 over
-			// the SHA-256 of the signed ranges; a changed byte fails
+			// J056.4: ValidateHash's body checks the detached PKCS#7 over the SHA-256 of the signed
+			// ranges and reads the time-stamp and the revocation info back; a changed byte fails
 			Assert.Throws<SBUtils.EElLicenseError>(() => new TElPDFPublicKeySecurityHandler().ValidateHash(new byte[32], 0, 32));
-			byte[] der = PAdESTests.Contents(signed, out byte[] ranges);
+			der = PAdESTests.Contents(signed, out byte[] ranges);
 			foreach (bool tamper in new[] { false, true })
 			{
 				ranges[0] ^= (byte)(tamper ? 1 : 0);
 				byte[] hash = System.Security.Cryptography.SHA256.Create().ComputeHash(ranges);
-				Assert.Equal(!tamper, new TElPDFPublicKeySecurityHandler { FSignature = der }.ValidateHashPKCS7Detached(hash, 0, hash.Length, true));
+				var v = new TElPDFPublicKeySecurityHandler { FSignature = der };
+				Assert.Equal(!tamper, v.ValidateHashPKCS7Detached(hash, 0, hash.Length, true));
+				Assert.Equal(1, v.TimestampCount);
+				Assert.Equal(1, v.RevocationInfo.CRLCount);
+				Assert.Equal(1, v.RevocationInfo.OCSPResponseCount);
+				if (!tamper) // the token read back stamps the signature value (openssl checks it against the CA)
+				{
+					var msg = new SBPKCS7.TElPKCS7Message();
+					Assert.Equal(0, Behind.LoadPKCS7(msg, der));
+					File.WriteAllBytes(Pki.FileName("token.der"), v.get_Timestamps(0).CMS);
+					string imprint = System.BitConverter.ToString(System.Security.Cryptography.SHA256.Create().ComputeHash(msg.SignedData[0].EncryptedDigest)).Replace("-", "");
+					Assert.Contains("Verification: OK", PdfSigning.Run(Pki.Dir, "openssl", "ts -verify -token_in -in token.der -digest " + imprint + " -CAfile ca.pem -untrusted tsa.pem"));
+				}
 			}
 		}
 	
@@ -65,8 +110,22 @@ namespace Security.Tests.Pdf
 		}
 	
 
+		/// <summary>The public-key handler whose encryption setup runs from behind its licence check.</summary>
+		class RecipientHandler : TElPDFPublicKeySecurityHandler
+		{
+			protected internal override void InitializeEncryption(SBPDFCore.TElPDFFile F)
+			{
+				InitializeEncryptionChecked(F);
+			}
+		}
+
+		/// <summary>
+		/// J056.5: password encryption against qpdf, and encryption for a certificate recipient: the
+		/// key's seed goes in a PKCS#7 envelope for the recipient, which openssl opens with the
+		/// recipient's key, and the document decrypts with that key (both after their licence checks).
+		/// </summary>
 		[Fact]
-		public void PasswordEncryptionInteroperatesWithQpdf()
+		public void PasswordAndRecipientEncryptionInteroperate()
 		{
 			string d = PdfSigning.KeyPair();
 			var stream = PdfSamples.Writable(PdfSamples.OnePage("Secret text"));
@@ -95,6 +154,32 @@ namespace Security.Tests.Pdf
 				doc.Decrypt();
 				Assert.Contains("(Secret text) Tj", PdfSigning.PageText(doc));
 			}
+
+			stream = PdfSamples.Writable(PdfSamples.OnePage("Secret text"));
+			doc = PdfSigning.Open(stream);
+			var pk = new RecipientHandler();
+			pk.StreamEncryptionAlgorithm = pk.StringEncryptionAlgorithm = SBConstants.__Global.SB_ALGORITHM_CNT_AES128;
+			pk[pk.AddRecipientGroup()].FRecipientCerts.Add(Pki.Cert("signer", false)); // AddRecipient after Clone's check
+			doc.EncryptionHandler = pk;
+			doc.Encrypt();
+			doc.CloseDocument(true);
+			File.WriteAllBytes(Pki.FileName("recipient.pdf"), stream.ToArray());
+			string text = System.Text.Encoding.GetEncoding(28591).GetString(stream.ToArray());
+			Assert.DoesNotContain("Secret text", text);
+			Assert.Contains("/adbe.pkcs7.s5", text);
+			doc = PdfSigning.Open(new MemoryStream(stream.ToArray()));
+			var reader = (TElPDFPublicKeySecurityHandler)doc.EncryptionHandler;
+			// the recipient's envelope as read from the file
+			File.WriteAllBytes(Pki.FileName("recipient.der"), reader.FRecipientBlob);
+			File.WriteAllText(Pki.FileName("recipient.sh"), "openssl cms -decrypt -inform DER -in recipient.der -inkey signer.key -recip signer.pem | wc -c");
+			Assert.Equal("24", PdfSigning.Run(Pki.Dir, "sh", "recipient.sh").Trim()); // the 20-byte seed and the 4 bytes of permissions
+			reader.CertStorage = CmsTests.Storage(Pki.Cert("tsa"));
+			Assert.Throws<SBUtils.EElLicenseError>(() => doc.Decrypt());
+			Assert.Equal(721210, Assert.Throws<EElPDFPublicKeySecurityHandlerError>(() => reader.DecryptSessionKeyChecked()).ErrorCode);
+			reader.CertStorage = CmsTests.Storage(Pki.Cert("signer"));
+			reader.DecryptSessionKeyChecked();
+			doc.Decrypt();
+			Assert.Contains("(Secret text) Tj", PdfSigning.PageText(doc));
 		}
 	
 
@@ -109,9 +194,7 @@ namespace Security.Tests.Pdf
 			foreach (int type in new[] { TSBPDFSignatureType.spDocMDP, TSBPDFSignatureType.spApprovalSignature })
 			{
 				var sig = doc.get_Signatures(doc.AddSignature());
-				var handler = new PdfSigning.OpenSslHandler { Dir = d };
-				handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
-				sig.Handler = handler;
+				sig.Handler = new PdfSigning.OwnHandler();
 				sig.SignatureType = type;
 				sig.AuthorName = "Signer";
 				sig.Invisible = false;

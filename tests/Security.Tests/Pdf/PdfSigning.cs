@@ -9,10 +9,10 @@ namespace Security.Tests.Pdf
 {
 	/// <summary>
 	/// Helpers for the signing tests: a key pair and certificate from openssl, a document opened
-	/// and closed behind the licence checks of Open and Close, and a public-key handler whose
-	/// signature value (past SignHash's licence check, where issue 4's certificate storages take
-	/// over and refuse without a key) is a detached CMS that openssl makes over the byte ranges
-	/// the document hands it.
+	/// and closed behind the licence checks of Open and Close, the public-key handler's own
+	/// signing from behind SignHash's check, and one whose signature value is a detached CMS that
+	/// openssl makes over the byte ranges the document hands it (for the tests of parts that sign
+	/// with their own keys).
 	/// </summary>
 	static class PdfSigning
 	{
@@ -55,9 +55,7 @@ namespace Security.Tests.Pdf
 			var stream = PdfSamples.Writable(Original);
 			var doc = Open(stream);
 			var sig = doc.get_Signatures(doc.AddSignature());
-			var handler = new OpenSslHandler { Dir = Dir };
-			handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
-			sig.Handler = handler;
+			sig.Handler = new OwnHandler();
 			sig.AuthorName = "Signer";
 			doc.CloseDocument(true);
 			return stream.ToArray();
@@ -71,6 +69,25 @@ namespace Security.Tests.Pdf
 			var page = (SBPDFCore.__Global.GetArrayObjectFromDictionary(pages, "Kids", true)[0] as TElPDFRef).Obj.Obj as TElPDFDictionary;
 			var content = (page.GetItemByName("Contents") as TElPDFRef).Obj.Obj as TElPDFStream;
 			return System.Text.Encoding.GetEncoding(28591).GetString(content.DecompressedStream);
+		}
+
+		/// <summary>
+		/// The public-key handler as the document calls it, from behind SignHash's licence check:
+		/// a detached PKCS#7 over SHA-256 by the test PKI's signer.
+		/// </summary>
+		public class OwnHandler : TElPDFPublicKeySecurityHandler
+		{
+			public OwnHandler()
+			{
+				SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
+				HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
+				CertStorage = X509.Messages.CmsTests.Storage(X509.Messages.Pki.Cert("signer"));
+			}
+
+			protected internal override byte[] SignHash(byte[] Hash, int StartIndex, int Count)
+			{
+				return SignHashChecked(Hash, StartIndex, Count);
+			}
 		}
 
 		public class OpenSslHandler : TElPDFPublicKeySecurityHandler
