@@ -524,9 +524,9 @@ namespace SBPDFSecurity
 						// The first call only learns the needed size; the second fills the resized
 						// buffer. The same two-call pattern is used in every SaveToBuffer, Sign
 						// and Encrypt call in this file.
-						verifier.Verify(iterMD, ref output, ref count);
+						verifier.VerifyChecked(iterMD, ref output, ref count);
 						SetLength(ref output, count);
-						verifyResult = verifier.Verify(iterMD, ref output, ref count);
+						verifyResult = verifier.VerifyChecked(iterMD, ref output, ref count);
 						
 						FLastValidationResult = verifyResult;
 						if (verifyResult == 0)

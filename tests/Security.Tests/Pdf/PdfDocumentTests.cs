@@ -195,6 +195,12 @@ namespace Security.Tests.Pdf
 			{
 				var sig = doc.get_Signatures(doc.AddSignature());
 				sig.Handler = new PdfSigning.OwnHandler();
+				if (type == TSBPDFSignatureType.spApprovalSignature)
+				{
+					// adbe.pkcs7.sha1: the SHA-1 of the signed ranges is the signed content
+					((TElPDFPublicKeySecurityHandler)sig.Handler).Detached = false;
+					((TElPDFPublicKeySecurityHandler)sig.Handler).HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
+				}
 				sig.SignatureType = type;
 				sig.AuthorName = "Signer";
 				sig.Invisible = false;
@@ -206,7 +212,14 @@ namespace Security.Tests.Pdf
 			Assert.Contains("Signature #2", report);
 			Assert.DoesNotContain("Signature is Invalid", report);
 			Assert.Equal(2, report.Split(new[] { "Signature is Valid" }, System.StringSplitOptions.None).Length - 1);
+			Assert.Contains("adbe.pkcs7.sha1", report);
 			Assert.Contains("No syntax or stream encoding errors", PdfSigning.Run(d, "qpdf", "--check signed.pdf"));
+			// J056.4, the embedded branch (ValidateHash's body): the content must be the ranges' digest
+			byte[] der = PAdESTests.Contents(stream.ToArray(), out byte[] ranges);
+			byte[] hash = System.Security.Cryptography.SHA1.Create().ComputeHash(ranges);
+			Assert.True(new TElPDFPublicKeySecurityHandler { FSignature = der }.ValidateHashPKCS7Detached(hash, 0, hash.Length, false));
+			hash[0] ^= 1;
+			Assert.False(new TElPDFPublicKeySecurityHandler { FSignature = der }.ValidateHashPKCS7Detached(hash, 0, hash.Length, false));
 		}
 
 		/// <summary>
