@@ -761,6 +761,14 @@ namespace SBWebDAVServer
 			bool Principal = false;
 			TMP0.ResourceType(URL, ref Principal);
 			TElWebDAVPrincipal Prin;
+			// A principal collection that the backend lists and the file system lacks is named by its last segment
+			if (!Principal && SBStrUtils.__Global.StringEquals(NS, "DAV:") && SBStrUtils.__Global.StringEquals(Name, "displayname") &&
+				ACLOptions.UseACL && ResourceType(URL) == SBCustomFSAdapter.TSBFileType.ftUnknown && ACLOptions.PrincipalBackend.CollectionExists(URL))
+			{
+				Value = SBWebDAVCommon.__Global.URLExtractResourceName(URL);
+				Success = true;
+				return;
+			}
 			if (Principal)
 			{
 				Success = true;
@@ -1258,9 +1266,18 @@ namespace SBWebDAVServer
 		{
 			string URL = FCurrentRequest.URL;
 			bool IsPrincipal = false;
-			if (FData.Length > 0)
+			SBXMLCore.TElXMLDOMElement Body = null, Elem;
+			// A body is an extended MKCOL (RFC 5689), taken only to make an address book
+			if (FData.Length > 0 && !(CardDAVOptions.UseCardDAV && CardDAVOptions.AllowExtendedMkCol))
 			{
 				DoStatusCode(415);
+				return;
+			}
+			if (FData.Length > 0 && (Body = RequestBodyRoot("mkcol")) == null)
+				return;
+			if (Body != null && SBXMLUtils.__Global.FindElementByName(Body, "addressbook", "urn:ietf:params:xml:ns:carddav") == null)
+			{
+				DoStatusCode(403);
 				return;
 			}
 			if (ResourceExists(URL, ref IsPrincipal))
@@ -1275,6 +1292,15 @@ namespace SBWebDAVServer
 			}
 			if (!HasPrivilege(SBWebDAVCommon.__Global.URLExtractParent(URL), __Global.wdpBind) || !LockPermits(URL))
 				return;
+			if (Body != null)
+			{
+				Elem = SBXMLUtils.__Global.FindElementByName(Body, "addressbook-description", "urn:ietf:params:xml:ns:carddav");
+				CreateAddressBook(URL, Elem == null ? "" : Elem.TextContent, FPrincipal);
+				if ((Elem = SBXMLUtils.__Global.FindElementByName(Body, "displayname", "DAV:")) != null)
+					GetProperty("DAV:", "displayname").Write(URL, Elem.TextContent);
+				DoStatusCode(201);
+				return;
+			}
 			if (FFSAdapter.DirectoryMake(URL) != 0)
 			{
 				DoStatusCode(500);
@@ -1352,29 +1378,38 @@ namespace SBWebDAVServer
 			DoStatusCode(Res != 0 ? 500 : (Existed ? 204 : 201));
 		}
 
-		/// <summary>PROPFIND (or a REPORT that lists properties): the request body, if any, is read first.</summary>
-		protected internal void ProcessPropfindReq()
+		/// <summary>
+		/// The request body's root element; null, with 400 set, when the body does not parse or,
+		/// with Name given, its root is not DAV:Name.
+		/// </summary>
+		private SBXMLCore.TElXMLDOMElement RequestBodyRoot(string Name)
 		{
 			SBXMLCore.TElXMLDOMDocument Req = new SBXMLCore.TElXMLDOMDocument();
 			SBXMLCore.TElXMLDOMElement Base = null;
-			if (FData.Length > 0)
+			try
 			{
-				try
-				{
-					FData.Position = 0;
-					Req.LoadFromStream(FData);
-					Base = Req.DocumentElement;
-				}
-				catch (Exception E)
-				{
-					if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
-				}
-				if (Base == null)
-				{
-					DoStatusCode(400);
-					return;
-				}
+				FData.Position = 0;
+				Req.LoadFromStream(FData);
+				Base = Req.DocumentElement;
 			}
+			catch (Exception E)
+			{
+				if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
+			}
+			if (Base == null || (Name != null && (Base.LocalName != Name || Base.NamespaceURI != "DAV:")))
+			{
+				DoStatusCode(400);
+				return null;
+			}
+			return Base;
+		}
+
+		/// <summary>PROPFIND (or a REPORT that lists properties): the request body, if any, is read first.</summary>
+		protected internal void ProcessPropfindReq()
+		{
+			SBXMLCore.TElXMLDOMElement Base = null;
+			if (FData.Length > 0 && (Base = RequestBodyRoot(null)) == null)
+				return;
 			ProcessPropfindReq(Base, Base != null && !(Base.LocalName == "propfind" && Base.NamespaceURI == "DAV:"));
 		}
 
@@ -1453,6 +1488,8 @@ namespace SBWebDAVServer
 					FFSAdapter.EnumDirectoryEntries(URL, "*", Depth == SBWebDAVCommon.TSBWebDAVDepth.wddInfinity, out Entries) == 0)
 					for (int I = 0; I <= Entries.Count - 1; I++)
 						URLs.Add(SBWebDAVCommon.__Global.URLAddPostfixSlash(URL) + SBWebDAVCommon.__Global.URLFixSlashes(Entries[I].FullName) + (Entries[I].FileType == SBCustomFSAdapter.TSBFileType.ftDirectory ? "/" : ""));
+				if (Depth != SBWebDAVCommon.TSBWebDAVDepth.wddZero && ACLOptions.UseACL && ACLOptions.PrincipalBackend.CollectionExists(URL))
+					ACLOptions.PrincipalBackend.EnumPrincipals(URL, URLs);
 			}
 			SBXMLCore.TElXMLDOMDocument Doc = new SBXMLCore.TElXMLDOMDocument();
 			SBXMLCharsets.TElXMLCodec Codec = new SBXMLCharsets.TElXMLUTF8Codec();
@@ -1487,23 +1524,9 @@ namespace SBWebDAVServer
 			}
 			if (!HasPrivilege(URL, __Global.wdpWriteProps) || !LockPermits(URL))
 				return;
-			SBXMLCore.TElXMLDOMDocument Req = new SBXMLCore.TElXMLDOMDocument();
-			SBXMLCore.TElXMLDOMElement Base = null;
-			try
-			{
-				FData.Position = 0;
-				Req.LoadFromStream(FData);
-				Base = Req.DocumentElement;
-			}
-			catch (Exception E)
-			{
-				if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
-			}
-			if (Base == null || Base.LocalName != "propertyupdate" || Base.NamespaceURI != "DAV:")
-			{
-				DoStatusCode(400);
+			SBXMLCore.TElXMLDOMElement Base = RequestBodyRoot("propertyupdate");
+			if (Base == null)
 				return;
-			}
 			ArrayList List = new ArrayList(), Removed = new ArrayList();
 			SBStringList.TElStringList NewValues = new SBStringList.TElStringList();
 			SBUtils.TSBDisposableObjectList NotFound = new SBUtils.TSBDisposableObjectList();
@@ -1556,23 +1579,9 @@ namespace SBWebDAVServer
 				return;
 			SBWebDAVCommon.TSBWebDAVDepth Depth = RequestDepth();
 			SBWebDAVCommon.TSBWebDAVLockScope Scope = SBWebDAVCommon.TSBWebDAVLockScope.wlsExclusive;
-			SBXMLCore.TElXMLDOMDocument Req = new SBXMLCore.TElXMLDOMDocument();
-			SBXMLCore.TElXMLDOMElement Base = null;
-			try
-			{
-				FData.Position = 0;
-				Req.LoadFromStream(FData);
-				Base = Req.DocumentElement;
-			}
-			catch (Exception E)
-			{
-				if (SBUtils.__Global.DefaultExceptionHandler(E)) throw;
-			}
-			if (Base == null || Base.LocalName != "lockinfo" || Base.NamespaceURI != "DAV:")
-			{
-				DoStatusCode(400);
+			SBXMLCore.TElXMLDOMElement Base = RequestBodyRoot("lockinfo");
+			if (Base == null)
 				return;
-			}
 			SBXMLCore.TElXMLDOMElement E1 = SBXMLUtils.__Global.FindChildElementByLocalName(Base, "lockscope");
 			if (E1 != null && SBXMLUtils.__Global.FindChildElementByLocalName(E1, "shared") != null)
 				Scope = SBWebDAVCommon.TSBWebDAVLockScope.wlsShared;

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -25,6 +27,8 @@ namespace Security.Tests.Storage
 		readonly TcpListener Listener = new TcpListener(IPAddress.Loopback, 0);
 		readonly string Base;
 		Exception Failure;
+		/// <summary>The host's settings for each connection's server, before Open and after it (Open registers the standard properties).</summary>
+		Action<TElWebDAVServer> Setup = S => { }, Started = S => { };
 
 		public WebDAVServerTests()
 		{
@@ -70,7 +74,9 @@ namespace Security.Tests.Storage
 			}
 			try
 			{
+				Setup(S);
 				S.Open();
+				Started(S);
 				while (Sock.Poll(5000000, SelectMode.SelectRead) && Sock.Available > 0)
 					S.DataAvailable();
 			}
@@ -135,6 +141,139 @@ namespace Security.Tests.Storage
 			Client().DeleteObject(Base + "l.txt");
 			Assert.False(File.Exists(Path.Combine(Root, "l.txt")));
 			Assert.Null(Failure);
+		}
+
+		// J047.2: principals of the in-memory backend listed by the client, an ACL set and read back
+		// through the host's handlers, a custom dead property set and read, a custom live one read
+		[Fact]
+		public void ACL_principals_and_custom_properties()
+		{
+			var Backend = new TElWebDAVPrincipalMemoryBackend();
+			Backend.AddPrincipal(new TElWebDAVInMemoryPrincipal { Username = "alice" });
+			Backend.AddPrincipal(new TElWebDAVInMemoryPrincipal { Username = "bob" });
+			var Acls = new Dictionary<string, TElWebDAVACE>();
+			Setup = S =>
+			{
+				S.ACLOptions.UseACL = true;
+				S.ACLOptions.PrincipalBackend = Backend;
+				S.ACLOptions.OnSetACL += (object o, string URL, SBWebDAVServer.TElWebDAVPrincipal P, ArrayList L, ref TSBWebDAVACLError E, ref int Code) =>
+				{
+					var A = (TElWebDAVACE)L[0];
+					lock (Acls) Acls[URL] = new TElWebDAVACE { PrincipalType = A.PrincipalType, Value = A.Value, Grant = A.Grant };
+				};
+				S.ACLOptions.OnGetACL += (object o, string URL, SBWebDAVServer.TElWebDAVPrincipal P, ArrayList L, ref bool Own) =>
+				{
+					lock (Acls) if (Acls.ContainsKey(URL)) L.Add(Acls[URL]);
+				};
+			};
+			Started = S =>
+			{
+				S.AddProperty(new TElWebDAVProperty(S, "urn:example:props", "color", false, false, false, false, false, false, false, true));
+				var Live = new TElWebDAVProperty(null, "urn:example:props", "served-by", true, true, false, false, false, false, false, false);
+				Live.OnReadValue += (object o, string URL, string NS, string Name, ref string Value, SBXMLCore.TElXMLDOMElement E, ref bool Ok) => { Value = "host:" + URL; Ok = true; };
+				S.AddProperty(Live);
+			};
+			Serve(true);
+			Directory.CreateDirectory(Path.Combine(Root, "docs"));
+			TElWebDAVClient C = Client();
+
+			var Principals = new SBWebDAVClient.TElWebDAVPrincipalList();
+			C.ListPrincipals(Base + "users/", Principals, TSBWebDAVDepth.wddOne);
+			string Names = "";
+			for (int i = 0; i < Principals.Count; i++)
+				Names += Principals[i].DisplayName + "=" + Principals[i].URL + ";";
+			Assert.Contains("alice=/users/alice/;", Names);
+			Assert.Contains("bob=/users/bob/;", Names);
+
+			var Acl = new TElWebDAVACL();
+			Acl.Add(new TElWebDAVACE { PrincipalType = TSBPrincipalType.wptHref, Value = "/users/alice/", Grant = (short)SBWebDAVCommon.__Global.wdpcRead });
+			C.SetAcl(Base + "docs/", Acl);
+			var Got = new TElWebDAVACL();
+			C.GetAcl(Base + "docs/", Got);
+			Assert.Equal(1, Got.Count);
+			Assert.Equal("/users/alice/", Got[0].Value);
+			Assert.Equal(SBWebDAVCommon.__Global.wdpcRead, Got[0].Grant);
+			C.SetProperty(Base + "docs/", new TElWebDAVPropertyInfo("urn:example:props", "color", "blue"));
+			var Props = new TElWebDAVPropertyInfoList();
+			Props.Add(new TElWebDAVPropertyInfo("urn:example:props", "color", ""));
+			Props.Add(new TElWebDAVPropertyInfo("urn:example:props", "served-by", ""));
+			C.ReadProperties(Base + "docs/", Props);
+			Assert.Equal("blue", Props[0].Value);
+			Assert.Equal("host:/docs/", Props[1].Value);
+			Assert.Null(Failure);
+		}
+
+		// J047.3: an address book made by the client's extended MKCOL (the server's CreateAddressBook), a
+		// vCard uploaded and found by an addressbook-query REPORT; a calendar made by the host's
+		// CreateCalendar, an event put and found by a calendar-query REPORT, and a free-busy-query
+		// answered by the host's handler
+		[Fact]
+		public void CardDAV_and_CalDAV_collections_and_reports()
+		{
+			var Books = new List<string>();
+			var Calendars = new List<string>();
+			Setup = S =>
+			{
+				S.CardDAVOptions.UseCardDAV = true;
+				S.CardDAVOptions.OnSetAsAddressBook += (object o, string URL, SBWebDAVServer.TElWebDAVPrincipal P, ref bool Ok) => { lock (Books) Books.Add(URL.TrimEnd('/')); Ok = true; };
+				S.CardDAVOptions.OnCheckIfAddressBook += (object o, string URL, ref bool Ok) => { lock (Books) Ok = Books.Contains(URL.TrimEnd('/')); };
+				S.CalDAVOptions.UseCalDAV = true;
+				S.CalDAVOptions.OnSetAsCalendar += (object o, string URL, SBWebDAVServer.TElWebDAVPrincipal P, ref bool Ok) => { lock (Calendars) Calendars.Add(URL.TrimEnd('/')); Ok = true; };
+				S.CalDAVOptions.OnCheckIfCalendar += (object o, string URL, ref bool Ok) => { lock (Calendars) Ok = Calendars.Contains(URL.TrimEnd('/')); };
+				S.CalDAVOptions.OnCalculateFreeBusy += (o, URL, Start, End) =>
+				{
+					var Busy = new SBVCard.TElVCalendar();
+					Busy.LoadFromString("BEGIN:VCALENDAR\r\nVERSION:2.0\r\nBEGIN:VFREEBUSY\r\nFREEBUSY:20270105T090000Z/20270105T100000Z\r\nEND:VFREEBUSY\r\nEND:VCALENDAR\r\n");
+					return Busy;
+				};
+			};
+			Serve(true);
+			var Host = new TElWebDAVServer { FileSystemAdapter = new SBDiskFSAdapter.TElDiskFileSystemAdapter { BasePath = Root } };
+			Setup(Host);
+			Host.Open();
+			Host.CreateCalendar("/work/", "Work", null);
+			Assert.Contains("/work", Calendars);
+
+			TElWebDAVClient C = Client();
+			C.CreateAddressBook(Base + "contacts/", "Contacts", "Friends");
+			Assert.Contains("/contacts", Books);
+			string ETag = "";
+			C.UploadVCard(Base + "contacts/bob.vcf", new MemoryStream(Encoding.UTF8.GetBytes("BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Bob Builder\r\nN:Builder;Bob;;;\r\nEND:VCARD\r\n")), ref ETag);
+			C.UploadVCard(Base + "contacts/eve.vcf", new MemoryStream(Encoding.UTF8.GetBytes("BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Eve Adams\r\nN:Adams;Eve;;;\r\nEND:VCARD\r\n")), ref ETag);
+			var Filter = new TElCardDavFilter();
+			Filter.LoadFromXML(Xml("<C:filter xmlns:C=\"urn:ietf:params:xml:ns:carddav\"><C:prop-filter name=\"FN\"><C:text-match match-type=\"starts-with\">Bob</C:text-match></C:prop-filter></C:filter>"));
+			var Props = new TElWebDAVPropertyInfoList();
+			Props.Add(new TElWebDAVPropertyInfo("DAV:", "getetag", ""));
+			object Ctx = null;
+			Assert.True(C.AddressBookQueryFirst(ref Ctx, Base + "contacts/", Props, new SBStringList.TElStringList(), Filter, 10));
+			string Found = Props.Find("urn:ietf:params:xml:ns:carddav", "address-data").Value;
+			Assert.False(C.AddressBookQueryNext(Ctx, Props));
+			C.AddressBookQueryClose(Ctx);
+			Assert.Contains("FN:Bob Builder", Found);
+
+			var H = new TElHTTPSWebDAVClient { OutputStream = new MemoryStream() };
+			Assert.Equal(201, H.Put(Base + "work/meeting.ics", "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nBEGIN:VEVENT\r\nUID:m1\r\nDTSTART:20270105T090000Z\r\nDTEND:20270105T100000Z\r\nSUMMARY:Planning\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n"));
+			string Report(string Body, int Status = 207)
+			{
+				H.OutputStream = new MemoryStream();
+				H.RequestParameters.CustomHeaders.Clear();
+				H.RequestParameters.CustomHeaders.Add("Depth: 1");
+				Assert.Equal(Status, H.CustomRequest(Base + "work/", "REPORT", new MemoryStream(Encoding.UTF8.GetBytes(Body)), false));
+				return Encoding.UTF8.GetString(((MemoryStream)H.OutputStream).ToArray());
+			}
+			string Range(string From, string To) { return "<C:time-range start=\"" + From + "\" end=\"" + To + "\"/>"; }
+			string Query(string From, string To) { return Report("<C:calendar-query xmlns:D=\"DAV:\" xmlns:C=\"urn:ietf:params:xml:ns:caldav\"><D:prop><D:getetag/><C:calendar-data/></D:prop><C:filter><C:comp-filter name=\"VCALENDAR\"><C:comp-filter name=\"VEVENT\">" + Range(From, To) + "</C:comp-filter></C:comp-filter></C:filter></C:calendar-query>"); }
+			Assert.Contains("SUMMARY:Planning", Query("20270101T000000Z", "20270201T000000Z"));
+			Assert.DoesNotContain("meeting.ics", Query("20270201T000000Z", "20270301T000000Z"));
+			Assert.Contains("FREEBUSY:20270105T090000Z/20270105T100000Z", Report("<C:free-busy-query xmlns:C=\"urn:ietf:params:xml:ns:caldav\">" + Range("20270101T000000Z", "20270201T000000Z") + "</C:free-busy-query>", 200));
+			Assert.Null(Failure);
+		}
+
+		static SBXMLCore.TElXMLDOMElement Xml(string Text)
+		{
+			var Doc = new SBXMLCore.TElXMLDOMDocument();
+			Doc.LoadFromStream(new MemoryStream(Encoding.UTF8.GetBytes(Text)));
+			return Doc.DocumentElement;
 		}
 
 		// Every request passes the licence check first: with no licence key the server refuses it
