@@ -320,12 +320,10 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature
             })
             using (var cert = new TElX509Certificate())
             using (var memoryStorage = new TElMemoryCertStorage())
-            using (var handler = new TElPDFPublicKeySecurityHandler
+            using (var handler = licensedCertificate == null ? new TElPDFPublicKeySecurityHandler() : new CheckedPdfHandler())
             {
-                CertStorage = memoryStorage, 
-                SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1
-            })
-            {
+                handler.CertStorage = memoryStorage;
+                handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
                 if (licensedCertificate == null) cert.FromX509Certificate2(certificate);
                 else licensedCertificate.CloneChecked(cert, true);
                 if (licensedCertificate == null) memoryStorage.Add(cert);
@@ -370,6 +368,14 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature
                     return;
                 }
             }
+        }
+
+        /// <summary>
+        /// The PDF handler of SignChecked: its signature value is made past SignHash's licence check.
+        /// </summary>
+        private class CheckedPdfHandler : TElPDFPublicKeySecurityHandler
+        {
+            protected internal override byte[] SignHash(byte[] Hash, int StartIndex, int Count) { return SignHashChecked(Hash, StartIndex, Count); }
         }
 
         /// <summary>

@@ -10,9 +10,10 @@ using Xunit;
 namespace Security.Tests.SigApi
 {
 	/// <summary>
-	/// Part 037, J037.1: XAdES signing of an XML document with a .NET certificate and its key. The
-	/// certificate's loading and the XML signer sit behind the library's licence checks, which no
-	/// key passes here: the signer runs up to them and reports the refusal as a SigningException.
+	/// Part 037, J037.1: XAdES signing of an XML document and PAdES signing of a PDF with a .NET
+	/// certificate and its key. The certificate's loading, the XML signer and the PDF document and
+	/// handler sit behind the library's licence checks, which no key passes here: the signer runs
+	/// up to them and reports the refusal as a SigningException.
 	/// </summary>
 	public class QualifiedSignatureTests
 	{
@@ -38,9 +39,9 @@ namespace Security.Tests.SigApi
 
 		// J037.1 past the licence checks: the enveloped XAdES-BES signature that SignerCore makes
 		// is accepted by xmlsec1 and read back by 037's reader (signer, signing time); a changed
-		// document fails
+		// document fails. The PAdES signature of a PDF, with its widget, is verified by pdfsig
 		[Fact]
-		public void XmlIsSignedWithXAdESPastTheLicenceChecks()
+		public void XmlAndPdfAreSignedPastTheLicenceChecks()
 		{
 			string d = Behind.TempDir(), pem = Path.Combine(d, "c.pem");
 			Behind.OpenSsl(d, "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 30 -sha256 -subj \"/CN=Jan Kowalski/serialNumber=PNOPL-44051401359\"");
@@ -59,6 +60,27 @@ namespace Security.Tests.SigApi
 			Assert.Equal("OK", Security.Tests.XmlSec.XmlSignatureTests.XmlSec1Verify(signed, pem, "--pubkey-cert-pem", id));
 			Assert.NotEqual("OK", Security.Tests.XmlSec.XmlSignatureTests.XmlSec1Verify(signed.Replace("<Pozycja>1<", "<Pozycja>2<"), pem, "--pubkey-cert-pem", id));
 			using (var reader = new PELSANIA.RALSAVEL.RD.SIG.API.Classes.SignaturesReader(new MemoryStream(output.ToArray()), ContentType.Xml))
+			{
+				var signature = Assert.Single(reader.Signatures);
+				Assert.Equal("Jan Kowalski", signature.Subject);
+				Assert.InRange(signature.SigningTime.Value.ToUniversalTime(), before, DateTime.UtcNow.AddSeconds(1));
+			}
+
+			// the PDF: 037's settings and visible widget, signed through the public-key handler's
+			// SignHashChecked; pdfsig verifies it and 037's reader lists the signer
+			output = new MemoryStream();
+			parameters.PAdES.Signature = new PDFSignature { Reason = "Akceptacja", Location = "Warszawa", Page = -1 };
+			parameters.PAdES.Widget = new PDFWidget { Header = "Podpis", OffsetX = 20, OffsetY = 20, Width = 160, Height = 60 };
+			using (var signer = new PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature.SignerCore(parameters, new MemoryStream(Security.Tests.Pdf.PdfSamples.OnePage()), output, "a.pdf"))
+				Assert.True(signer.SignChecked(cert, loaded));
+			File.WriteAllBytes(Path.Combine(d, "signed.pdf"), output.ToArray());
+			string report = Security.Tests.Pdf.PdfSigning.Run(d, "pdfsig", "signed.pdf", false);
+			Assert.Contains("Signature Validation: Signature is Valid", report);
+			Assert.Contains("Signer Certificate Common Name: Jan Kowalski", report);
+			Assert.Contains("Total document signed", report);
+			// the widget's appearance draws 037's captions (stored uncompressed by its default)
+			Assert.Contains("(Algorytm:)Tj", System.Text.Encoding.GetEncoding(28591).GetString(output.ToArray()));
+			using (var reader = new PELSANIA.RALSAVEL.RD.SIG.API.Classes.SignaturesReader(new MemoryStream(output.ToArray()), ContentType.Pdf, true))
 			{
 				var signature = Assert.Single(reader.Signatures);
 				Assert.Equal("Jan Kowalski", signature.Subject);
