@@ -3,19 +3,14 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using SBUtils;
 using SBStrUtils;
-using SBHTTPCommon;
 using SBWinCertStorage;
 using SBX509;
-using SBHTTP;
 using SBTypes;
 using SBJSON;
 using SBSSLCommon;
 using SBSSLClient;
-using SBHTTPClient;
-using SBMultipartParser;
 using SBEncoding;
 using SBDataStorage;
-using SBDataStorageCommon;
 namespace SBOneDriveDataStorage
 {
 /// <summary>

@@ -59,6 +59,7 @@ namespace SBOneDriveDataStorage {
 		protected internal bool FReadOnly;
 		protected internal string FRedirectUrl;
 		protected internal string FRefreshToken;
+		protected internal string FServiceURL = "";
 		protected internal TSBOneDriveDrivesUsage FUseCompanyDrives;
 		protected internal TSBOneDriveDrivesUsage FUseGroupsDrives;
 		protected internal TSBOneDriveDrivesUsage FUseUserDrives;
@@ -137,10 +138,10 @@ namespace SBOneDriveDataStorage {
 			FHttpClient.RequestParameters.Password = SBStrUtils.__Global.EmptyString;
 			FHttpClient.MaxRedirections = 3;
 			FHttpClient.KeepAlivePolicy = TSBHTTPKeepAlivePolicy.kapStatefulConnection;
-			FHttpClient.HTTPVersion = TSBHTTPVersion.mhHTTP11;
+			FHttpClient.HTTPVersion = TSBHTTPVersion.hvHTTP11;
 			FOAuth = CreateOAuthClient();
 			if (!SBStrUtils.__Global.StringIsEmpty(FRefreshToken)) {
-				FOAuth.RefreshToken = FRefreshToken;
+				FOAuth.FRefreshToken = FRefreshToken;
 				req = FOAuth.Refresh();
 				try {
 					FHttpClient.RequestParameters.CustomHeaders.Assign(req.Header);
@@ -461,6 +462,31 @@ namespace SBOneDriveDataStorage {
 			}
 		}
 
+		/// <summary>
+		/// Empty for the service's own hosts; else the scheme and host, such as
+		/// "http://127.0.0.1:8080", that every API and sign-in request goes to instead.
+		/// </summary>
+		public string ServiceURL {
+			get {
+				return FServiceURL;
+			}
+			set {
+				FServiceURL = value ?? "";
+			}
+		}
+
+		/// <summary>
+		/// The request URL with its scheme and host replaced by ServiceURL when that is set (a
+		/// local stand-in of the service); else the URL as given.
+		/// </summary>
+		protected internal string ToServiceURL(string Url) {
+			if (SBStrUtils.__Global.StringIsEmpty(FServiceURL)) {
+				return Url;
+			}
+			int p = Url.IndexOf('/', Url.IndexOf("//") + 2);
+			return FServiceURL.TrimEnd('/') + ((p < 0) ? "" : Url.Substring(p));
+		}
+
 		[DefaultValue(TSBOneDriveDrivesUsage.oduNone)]
 		public TSBOneDriveDrivesUsage UseCompanyDrives {
 			get {
@@ -690,6 +716,8 @@ namespace SBOneDriveDataStorage {
 				} finally {
 					FHttpClient.RequestParameters.Password = FAccessToken;
 					FHttpClient.UseOAuth2 = true;
+					// The range belongs to the chunk PUTs only, not to the requests that follow.
+					FHttpClient.RequestParameters.ContentRangeStart = -1L;
 				}
 			} catch (EElOneDriveDataStorageError e) {
 				// A cancel from the progress callback surfaces here as OPERATION_INTERRUPTED. The
@@ -755,10 +783,10 @@ namespace SBOneDriveDataStorage {
 		/// </summary>
 		protected internal TElOAuth2Client CreateOAuthClient() {
 			TElOAuth2Client cli = new TElOAuth2Client();
-			cli.AuthURL = "https://login.microsoftonline.com/common/oauth2/v2.0/authorize";
+			cli.AuthURL = ToServiceURL("https://login.microsoftonline.com/common/oauth2/v2.0/authorize");
 			cli.ClientID = FClientId;
 			cli.ClientSecret = FClientSecret;
-			cli.GrantType = TSBOAuth2GrantType.gtAuthorizationCode;
+			cli.GrantType = TSBOAuth2GrantType.oauthAuthorizationCode;
 			if (SBStrUtils.__Global.StringIsEmpty(FRedirectUrl)) {
 				cli.RedirectURL = "urn:ietf:wg:oauth:2.0:oob";
 			} else {
@@ -778,8 +806,8 @@ namespace SBOneDriveDataStorage {
 			} else {
 				cli.Scope = "files.readwrite.all offline_access directory.read.all";
 			}
-			cli.TokenURL = "https://login.microsoftonline.com/common/oauth2/v2.0/token";
-			cli.UseURLParams = false;
+			cli.TokenURL = ToServiceURL("https://login.microsoftonline.com/common/oauth2/v2.0/token");
+			cli.UseClientParams = false;
 			return cli;
 		}
 
@@ -810,7 +838,8 @@ namespace SBOneDriveDataStorage {
 		}
 
 		protected internal TElProxyStream CreateProxyStream(Stream BaseStream, long StartOffset, long TotalBytes, bool UploadMode, TSBDataStorageProgressFunc ProgressFunc) {
-			TElProxyStream res = new TElProxyStream(BaseStream, StartOffset, TotalBytes, true);
+			// Only an upload reads from StartOffset; a download writes at the destination's own position.
+			TElProxyStream res = new TElProxyStream(BaseStream, StartOffset, TotalBytes, UploadMode);
 			if (UploadMode) {
 				res.OnAfterRead += new TSBProxyStreamReadWriteEvent(HandleProxyAfterRead);
 			} else {
@@ -1266,6 +1295,7 @@ namespace SBOneDriveDataStorage {
 		/// this type.
 		/// </summary>
 		protected internal TElJsonObject PerformGet(string Url, int ExpectedStatus, bool AllowEmptyResponse) {
+			Url = ToServiceURL(Url);
 			TElJsonObject result = null;
 			CheckTransport();
 			CheckAccessToken();
@@ -1288,6 +1318,7 @@ namespace SBOneDriveDataStorage {
 		}
 
 		protected internal void PerformDelete(string Url, int ExpectedStatus) {
+			Url = ToServiceURL(Url);
 			CheckTransport();
 			CheckAccessToken();
 			FHttpClient.Delete(Url);
@@ -1297,6 +1328,7 @@ namespace SBOneDriveDataStorage {
 		}
 
 		protected internal TElJsonObject PerformPatch(string Url, TElJsonObject Data, int ExpectedStatus, bool AllowEmptyResponse) {
+			Url = ToServiceURL(Url);
 			CheckTransport();
 			CheckAccessToken();
 			MemoryStream mem = new MemoryStream();
@@ -1322,6 +1354,7 @@ namespace SBOneDriveDataStorage {
 		}
 
 		protected internal TElJsonObject PerformPost(string Url, TElJsonObject Data, int ExpectedStatus, bool AllowEmptyResponse) {
+			Url = ToServiceURL(Url);
 			CheckTransport();
 			CheckAccessToken();
 			if (Data == null) {
@@ -1360,6 +1393,7 @@ namespace SBOneDriveDataStorage {
 		}
 
 		protected internal TElJsonObject PerformPut(string Url, Stream Stream, int ExpectedStatus, bool AllowEmptyResponse) {
+			Url = ToServiceURL(Url);
 			CheckTransport();
 			CheckAccessToken();
 			FHttpClient.RequestParameters.ContentType = "application/octet-stream";

@@ -1,0 +1,89 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using SBDataStorage;
+using SBOneDriveDataStorage;
+using Xunit;
+
+namespace Security.Tests.Storage
+{
+	/// <summary>
+	/// The drive store (044's TElOneDriveDataStorage) against the stand-in of the drive REST API and
+	/// its sign-in host (stubs/driveapi/driveapi.py) on 127.0.0.1, its ServiceURL pointing there.
+	/// </summary>
+	public class OneDriveStorageTests : IDisposable
+	{
+		readonly string Root = Path.Combine(Path.GetTempPath(), "storage-drive-" + Guid.NewGuid().ToString("N"));
+		readonly Process Server;
+		readonly string URL;
+
+		public OneDriveStorageTests()
+		{
+			Directory.CreateDirectory(Root);
+			TcpListener L = new TcpListener(IPAddress.Loopback, 0);
+			L.Start();
+			int Port = ((IPEndPoint)L.LocalEndpoint).Port;
+			L.Stop();
+			string Stub = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/driveapi/driveapi.py"));
+			Server = Process.Start(new ProcessStartInfo("python3", "\"" + Stub + "\" " + Port + " \"" + Root + "\" the-code") { UseShellExecute = false, RedirectStandardError = true });
+			URL = "http://127.0.0.1:" + Port;
+			for (int i = 0; i < 100; i++)
+			{
+				try { using (new TcpClient("127.0.0.1", Port)) return; }
+				catch (SocketException) { Thread.Sleep(50); }
+			}
+			Dispose();
+			throw new Exception("the drive stand-in did not start");
+		}
+
+		public void Dispose()
+		{
+			try { Server.Kill(); } catch (InvalidOperationException) { }
+			Server.WaitForExit(5000);
+			Directory.Delete(Root, true);
+		}
+
+		TElOneDriveDataStorage Store()
+		{
+			return new TElOneDriveDataStorage { HTTPClient = new SBHTTPSClient.TElHTTPSClient(), ServiceURL = URL, ClientID = "app" };
+		}
+
+		// J044.8: sign in with the code, list drives, browse, chunked upload, download
+		[Fact]
+		public void Signs_in_browses_and_moves_files_in_chunks()
+		{
+			Directory.CreateDirectory(Path.Combine(Root, "docs"));
+			File.WriteAllText(Path.Combine(Root, "docs", "a.txt"), "kept on the drive");
+			TElOneDriveDataStorage S = Store();
+			Assert.StartsWith(URL + "/common/oauth2/v2.0/authorize?", S.StartAuthorization());
+			S.CompleteAuthorization("the-code");
+			Assert.Equal(1, S.DriveCount);
+			Assert.Equal(TSBOneDriveDriveType.odtPersonal, S.DefaultDrive.DriveType);
+			Assert.Equal(17, S.DefaultDrive.QuotaUsed);
+
+			TElDataStorageObjectList L = new TElDataStorageObjectList();
+			S.DefaultDrive.Root.List(L);
+			Assert.Equal(1, L.Count);
+			TElOneDriveFolder Docs = Assert.IsType<TElOneDriveFolder>(L[0]);
+			Assert.Equal("docs", Docs.Name);
+
+			S.ChunkedUploadThreshold = 0;
+			byte[] Data = new byte[700000];
+			new Random(7).NextBytes(Data);
+			TElOneDriveFile F = Docs.CreateObject("big.bin");
+			F.Write(new MemoryStream(Data));
+			Assert.Equal(Data, File.ReadAllBytes(Path.Combine(Root, "docs", "big.bin")));
+			Assert.Equal(Data.Length, F.Size);
+
+			MemoryStream Got = new MemoryStream();
+			Assert.IsType<TElOneDriveFile>(Docs.AcquireObject("a.txt")).Read(Got);
+			Assert.Equal("kept on the drive", System.Text.Encoding.ASCII.GetString(Got.ToArray()));
+			Got.SetLength(0);
+			F.Read(Got);
+			Assert.Equal(Data, Got.ToArray());
+		}
+	}
+}
