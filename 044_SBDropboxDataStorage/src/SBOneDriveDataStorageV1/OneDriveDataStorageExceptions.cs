@@ -4,7 +4,7 @@ using SBUtils;
 using SBConstants;
 using SBDataStorage;
 
-namespace SBOneDriveDataStorageV1
+namespace SBSkyDriveDataStorage
 {
     #region Auxiliary types         
 
@@ -13,33 +13,33 @@ namespace SBOneDriveDataStorageV1
     /// <summary>
     /// An exception raised when errors occur in OneDrive Data Storage component.
     /// </summary>
-    public class EElOneDriveDataStorageError : EElDataStorageError
+    public class EElSkyDriveDataStorageError : EElDataStorageError
     {
         /// <summary>
         /// Every overload passes its arguments unchanged to EElDataStorageError. The class adds no
         /// state of its own.
         /// </summary>
-        public EElOneDriveDataStorageError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, string Param1, string Param2)
+        public EElSkyDriveDataStorageError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, string Param1, string Param2)
             : base(AErrorCode, ASupplErrorCode, AMessageFormat, Param1, Param2)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, int Param1, string Param2)
+        public EElSkyDriveDataStorageError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, int Param1, string Param2)
             : base(AErrorCode, ASupplErrorCode, AMessageFormat, Param1, Param2)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, int Param1, int Param2)
+        public EElSkyDriveDataStorageError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, int Param1, int Param2)
             : base(AErrorCode, ASupplErrorCode, AMessageFormat, Param1, Param2)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, int Param1)
+        public EElSkyDriveDataStorageError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, int Param1)
             : base(AErrorCode, ASupplErrorCode, AMessageFormat, Param1)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, string Param1)
+        public EElSkyDriveDataStorageError(int AErrorCode, int ASupplErrorCode, string AMessageFormat, string Param1)
             : base(AErrorCode, ASupplErrorCode, AMessageFormat, Param1)
         {
         }
@@ -48,52 +48,52 @@ namespace SBOneDriveDataStorageV1
         /// These overloads carry no supplementary code. The Param values go to the base together
         /// with the message format, and their order and types pick the overload.
         /// </summary>
-        public EElOneDriveDataStorageError(int AErrorCode, string AMessageFormat, int Param1, int Param2, int Param3, int Param4)
+        public EElSkyDriveDataStorageError(int AErrorCode, string AMessageFormat, int Param1, int Param2, int Param3, int Param4)
             : base(AErrorCode, AMessageFormat, Param1, Param2, Param3, Param4)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, string AMessageFormat, int Param1, int Param2, int Param3)
+        public EElSkyDriveDataStorageError(int AErrorCode, string AMessageFormat, int Param1, int Param2, int Param3)
             : base(AErrorCode, AMessageFormat, Param1, Param2, Param3)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, string AMessageFormat, string Param1, int Param2, int Param3)
+        public EElSkyDriveDataStorageError(int AErrorCode, string AMessageFormat, string Param1, int Param2, int Param3)
             : base(AErrorCode, AMessageFormat, Param1, Param2, Param3)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, string AMessageFormat, string Param1, string Param2)
+        public EElSkyDriveDataStorageError(int AErrorCode, string AMessageFormat, string Param1, string Param2)
             : base(AErrorCode, AMessageFormat, Param1, Param2)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, string AMessageFormat, int Param1, int Param2)
+        public EElSkyDriveDataStorageError(int AErrorCode, string AMessageFormat, int Param1, int Param2)
             : base(AErrorCode, AMessageFormat, Param1, Param2)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, string AMessageFormat, int Param1, string Param2)
+        public EElSkyDriveDataStorageError(int AErrorCode, string AMessageFormat, int Param1, string Param2)
             : base(AErrorCode, AMessageFormat, Param1, Param2)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, string AMessageFormat, string Param1, int Param2)
+        public EElSkyDriveDataStorageError(int AErrorCode, string AMessageFormat, string Param1, int Param2)
             : base(AErrorCode, AMessageFormat, Param1, Param2)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, string AMessageFormat, int Param1)
+        public EElSkyDriveDataStorageError(int AErrorCode, string AMessageFormat, int Param1)
             : base(AErrorCode, AMessageFormat, Param1)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, string AMessageFormat, string Param1)
+        public EElSkyDriveDataStorageError(int AErrorCode, string AMessageFormat, string Param1)
             : base(AErrorCode, AMessageFormat, Param1)
         {
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, string AMessage, bool AInsertErrorCodeToMessage)
+        public EElSkyDriveDataStorageError(int AErrorCode, string AMessage, bool AInsertErrorCodeToMessage)
             : base(AErrorCode, AMessage, AInsertErrorCodeToMessage)
         {
         }
@@ -101,7 +101,7 @@ namespace SBOneDriveDataStorageV1
         /// <summary>
         /// Keeps the original exception as InnerException, so the cause survives the wrap.
         /// </summary>
-        public EElOneDriveDataStorageError(int AErrorCode, string AMessage, Exception InnerException)
+        public EElSkyDriveDataStorageError(int AErrorCode, string AMessage, Exception InnerException)
             : base(AErrorCode, AMessage, InnerException)
         {
         }
@@ -109,13 +109,13 @@ namespace SBOneDriveDataStorageV1
         /// <summary>
         /// Takes a fixed message plus a supplementary code, with no format parameters.
         /// </summary>
-        public EElOneDriveDataStorageError(int AErrorCode, int ASupplErrorCode, string AMessage)
+        public EElSkyDriveDataStorageError(int AErrorCode, int ASupplErrorCode, string AMessage)
             : base(AErrorCode, ASupplErrorCode, AMessage)
         {
 
         }
 
-        public EElOneDriveDataStorageError(int AErrorCode, string AMessage)
+        public EElSkyDriveDataStorageError(int AErrorCode, string AMessage)
             : base(AErrorCode, AMessage)
         {
         }
@@ -123,7 +123,7 @@ namespace SBOneDriveDataStorageV1
         /// <summary>
         /// Takes a message only; no error code is passed to the base.
         /// </summary>
-        public EElOneDriveDataStorageError(string AMessage)
+        public EElSkyDriveDataStorageError(string AMessage)
             : base(AMessage)
         {
 
@@ -136,7 +136,7 @@ namespace SBOneDriveDataStorageV1
 	/// An exception raised when errors occur on SkyDrive server.
 	/// </summary>
 	
-    public partial class EElOneDriveServerError : ESecureBlackboxError
+    public partial class EElSkyDriveServerError : ESecureBlackboxError
     {
         /// <summary>
         /// Both fields are exposed read-only, through Code and Description; neither property has a
@@ -148,7 +148,7 @@ namespace SBOneDriveDataStorageV1
         /// <summary>
         /// Forwards to the three-argument constructor with a supplementary code of 0.
         /// </summary>
-        public EElOneDriveServerError(int AErrorCode, TElJsonObject AError)
+        public EElSkyDriveServerError(int AErrorCode, TElJsonObject AError)
             : this(AErrorCode, 0, AError)
         {
 

@@ -2,7 +2,7 @@ using SBConstants;
 using SBUtils;
 using TSBUtils = SBUtils.__Global;
 
-namespace SBOneDriveDataStorageV1
+namespace SBSkyDriveDataStorage
 {
     #region Auxiliary types
 
@@ -10,7 +10,7 @@ namespace SBOneDriveDataStorageV1
     /// The base for the per-operation parameter bundles. Every value is fixed at construction, and
     /// the properties have getters only.
     /// </summary>
-    internal class TElOneDriveOperationParams : TSBDisposableBase
+    internal class TElSkyDriveOperationParams : TSBDisposableBase
     {
         #region Private properties
 
@@ -19,7 +19,7 @@ namespace SBOneDriveDataStorageV1
 
         #endregion
 
-        public TElOneDriveOperationParams(string AObjectID, string ALocale)
+        public TElSkyDriveOperationParams(string AObjectID, string ALocale)
             : base()
         {
             FObjectID = AObjectID;
@@ -48,16 +48,16 @@ namespace SBOneDriveDataStorageV1
     /// Parameters for listing an object's contents. Limit and Offset are stored as given; the
     /// constructor checks no range and rejects neither zero nor negative values.
     /// </summary>
-    internal class TElOneDriveListParams : TElOneDriveOperationParams
+    internal class TElSkyDriveListParams : TElSkyDriveOperationParams
     {
         protected string FFilter;
         protected int FLimit;
         protected int FOffset;
         protected string FSortBy;
         protected string FSortOrder;
-        protected TSBOneDriveListWhere FWhere;
+        protected TSBSkyDriveListWhere FWhere;
 
-        public TElOneDriveListParams(string AObjectID, TSBOneDriveListWhere AWhere,
+        public TElSkyDriveListParams(string AObjectID, TSBSkyDriveListWhere AWhere,
             string AFilter, int ALimit, int AOffset, string ASortBy, string ASortOrder,
             string ALocale)
             : base(AObjectID, ALocale)
@@ -89,16 +89,16 @@ namespace SBOneDriveDataStorageV1
         public string SortOrder { get { return FSortOrder; } }
 
 
-        public TSBOneDriveListWhere Where { get { return FWhere; } }
+        public TSBSkyDriveListWhere Where { get { return FWhere; } }
     }
 
     /// <summary>
     /// Adds only a flag and no strings, so it needs no Destroy override.
     /// </summary>
-    internal class TElOneDriveReadParams : TElOneDriveOperationParams
+    internal class TElSkyDriveReadParams : TElSkyDriveOperationParams
     {
         protected bool FReportProgress;
-        public TElOneDriveReadParams(string AObjectID,
+        public TElSkyDriveReadParams(string AObjectID,
             string ALocale, bool AReportProgress)
             : base(AObjectID, ALocale)
         {
@@ -114,12 +114,12 @@ namespace SBOneDriveDataStorageV1
     /// <summary>
     /// Like the read parameters, it adds no strings to release.
     /// </summary>
-    internal class TElOneDriveWriteParams : TElOneDriveOperationParams
+    internal class TElSkyDriveWriteParams : TElSkyDriveOperationParams
     {
         protected bool FOverwrite;
         protected bool FReportProgress;
 
-        public TElOneDriveWriteParams(string AObjectID,
+        public TElSkyDriveWriteParams(string AObjectID,
             string ALocale, bool AOverwrite, bool AReportProgress)
             : base(AObjectID, ALocale)
         {
@@ -138,7 +138,7 @@ namespace SBOneDriveDataStorageV1
         }
     }
 
-    internal class TElOneDriveCreateParams : TElOneDriveOperationParams
+    internal class TElSkyDriveCreateParams : TElSkyDriveOperationParams
     {
         protected string FName;
         protected bool FOverwrite;
@@ -149,7 +149,7 @@ namespace SBOneDriveDataStorageV1
         /// An object being created has no ID yet, so the base gets an empty ID. The target is
         /// ParentObjID together with Name.
         /// </summary>
-        public TElOneDriveCreateParams(string AParentObjID, string AName,
+        public TElSkyDriveCreateParams(string AParentObjID, string AName,
             string ALocale, bool AOverwrite, bool AReportProgress)
             : base("", ALocale)
         {
@@ -193,7 +193,7 @@ namespace SBOneDriveDataStorageV1
     /// <summary>
     /// One type serves both copy and move; the MoveObject flag tells them apart.
     /// </summary>
-    internal class TElOneDriveCopyParams : TElOneDriveOperationParams
+    internal class TElSkyDriveCopyParams : TElSkyDriveOperationParams
     {
         protected string FDestinationObjID;
         protected bool FIsFolder;
@@ -203,7 +203,7 @@ namespace SBOneDriveDataStorageV1
         /// ObjectID is the source and ADestinationObjID the target. AIsFolder is stored as given,
         /// and the constructor does not check it against the object.
         /// </summary>
-        public TElOneDriveCopyParams(string AObjectID, string ADestinationObjID,
+        public TElSkyDriveCopyParams(string AObjectID, string ADestinationObjID,
             string ALocale, bool AIsFolder, bool AMove)
             : base(AObjectID, ALocale)
         {

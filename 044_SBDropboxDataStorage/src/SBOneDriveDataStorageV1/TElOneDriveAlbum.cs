@@ -4,17 +4,17 @@ using SBUtils;
 using SBJSON;
 using SBDataStorage;
 
-namespace SBOneDriveDataStorageV1
+namespace SBSkyDriveDataStorage
 {
     #region Auxiliary types
 
     #endregion
     /// <summary>
-    /// Adds no fields to TElOneDriveFolderV1. It differs only in its metaclass and in what Clone
+    /// Adds no fields to TElSkyDriveFolder. It differs only in its metaclass and in what Clone
     /// builds.
     /// </summary>
     [SBTypes.PopulateAsyncMethods(true)]
-    public class TElOneDriveAlbum : TElOneDriveFolderV1
+    public class TElSkyDriveAlbum : TElSkyDriveFolder
     {
         /// <summary>
         /// Overridden so that a clone is still an album and not a plain folder.
@@ -22,45 +22,45 @@ namespace SBOneDriveDataStorageV1
         public override TElCustomDataStorageObject Clone()
         {
             TElCustomDataStorageObject Result;
-            Result = new TElOneDriveAlbum(FStorage);
+            Result = new TElSkyDriveAlbum(FStorage);
             Result.Assign(this);
             return Result;
         }
 
-        public override TElOneDriveDataStorageObjectV1.MetaClass GetMetaClass()
+        public override TElSkyDriveDataStorageObject.MetaClass GetMetaClass()
         {
-            return TElOneDriveAlbum.MetaClass.fInstance;
+            return TElSkyDriveAlbum.MetaClass.fInstance;
         }
 
-        public class MetaClass : TElOneDriveFolderV1.MetaClass
+        public class MetaClass : TElSkyDriveFolder.MetaClass
         {
-            internal static readonly TElOneDriveAlbum.MetaClass fInstance;
+            internal static readonly TElSkyDriveAlbum.MetaClass fInstance;
 
             public MetaClass()
                 : base()
             {
             }
 
-            public static TElOneDriveAlbum.MetaClass Instance { get { return fInstance; } }
+            public static TElSkyDriveAlbum.MetaClass Instance { get { return fInstance; } }
 
-            public override Type ActualType { get { return typeof(TElOneDriveAlbum); } }
+            public override Type ActualType { get { return typeof(TElSkyDriveAlbum); } }
 
             static MetaClass()
             {
-                fInstance = new TElOneDriveAlbum.MetaClass();
+                fInstance = new TElSkyDriveAlbum.MetaClass();
             }
 
             /// <summary>
             /// The factory used through the metaclass, so albums can be created without naming the
             /// class.
             /// </summary>
-            public override object @new(TElOneDriveDataStorageV1 Storage)
+            public override object @new(TElSkyDriveDataStorage Storage)
             {
-                return new TElOneDriveAlbum(Storage);
+                return new TElSkyDriveAlbum(Storage);
             }
         }
 
-        public TElOneDriveAlbum(TElOneDriveDataStorageV1 Storage)
+        public TElSkyDriveAlbum(TElSkyDriveDataStorage Storage)
             : base(Storage)
         {
         }

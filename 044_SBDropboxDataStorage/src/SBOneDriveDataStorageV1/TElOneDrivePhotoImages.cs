@@ -5,7 +5,7 @@ using SBUtils;
 using SBJSON;
 using TSBUtils = SBUtils.__Global;
 
-namespace SBOneDriveDataStorageV1
+namespace SBSkyDriveDataStorage
 {
     #region Auxiliary types
 
@@ -14,7 +14,7 @@ namespace SBOneDriveDataStorageV1
     // Transient, no need to make it Data Storage Object
 
     [SBTypes.PopulateAsyncMethods(true)]
-    public class TElOneDrivePhotoImages : TSBDisposableBase
+    public class TElSkyDrivePhotoImages : TSBDisposableBase
     {
         /// <summary>
         /// Owns every image it holds. Clear and Destroy free them, so an item must never sit in two
@@ -22,7 +22,7 @@ namespace SBOneDriveDataStorageV1
         /// </summary>
         protected internal ArrayList FItems;
 
-        protected internal TElOneDrivePhotoImage GetAlbum()
+        protected internal TElSkyDrivePhotoImage GetAlbum()
         {
             return GetItemByType("album");
         }
@@ -32,27 +32,27 @@ namespace SBOneDriveDataStorageV1
             return FItems.Count;
         }
 
-        protected internal TElOneDrivePhotoImage GetFull()
+        protected internal TElSkyDrivePhotoImage GetFull()
         {
             return GetItemByType("full");
         }
 
-        protected internal TElOneDrivePhotoImage GetItem(int Index)
+        protected internal TElSkyDrivePhotoImage GetItem(int Index)
         {
-            return (TElOneDrivePhotoImage)(FItems[Index]);
+            return (TElSkyDrivePhotoImage)(FItems[Index]);
         }
 
         /// <summary>
         /// Finds the first image whose type matches, ignoring case, or returns null when none does.
         /// If two images share a type, only the first can be reached this way.
         /// </summary>
-        protected internal TElOneDrivePhotoImage GetItemByType(string ImageType)
+        protected internal TElSkyDrivePhotoImage GetItemByType(string ImageType)
         {
             int i;
             {
                 for (i = 0; i <= FItems.Count - 1; i++)
                 {
-                    TElOneDrivePhotoImage Result = (TElOneDrivePhotoImage)(FItems[i]);
+                    TElSkyDrivePhotoImage Result = (TElSkyDrivePhotoImage)(FItems[i]);
                     if (SBStrUtils.__Global.StringEquals(Result.FType, ImageType, true))
                         return Result;
                 }
@@ -60,7 +60,7 @@ namespace SBOneDriveDataStorageV1
             }
         }
 
-        protected internal TElOneDrivePhotoImage GetNormal()
+        protected internal TElSkyDrivePhotoImage GetNormal()
         {
             return GetItemByType("normal");
         }
@@ -68,7 +68,7 @@ namespace SBOneDriveDataStorageV1
         /// <summary>
         /// Small maps to the "thumbnail" type; there is no "small" type.
         /// </summary>
-        protected internal TElOneDrivePhotoImage GetSmall()
+        protected internal TElSkyDrivePhotoImage GetSmall()
         {
             return GetItemByType("thumbnail");
         }
@@ -82,14 +82,14 @@ namespace SBOneDriveDataStorageV1
 
             int i;
             TElJsonEntity Item;
-            TElOneDrivePhotoImage Image;
+            TElSkyDrivePhotoImage Image;
             {
                 for (i = 0; i <= Data.Length - 1; i++)
                 {
                     Item = Data[i];
                     if (Item != null && Item is TElJsonObject)
                     {
-                        Image = new TElOneDrivePhotoImage();
+                        Image = new TElSkyDrivePhotoImage();
                         // If an image fails to load, it is freed and dropped unless
                         // DefaultExceptionHandler returns true, in which case the error is
                         // rethrown. Either way the other entries still get their chance to load.
@@ -112,7 +112,7 @@ namespace SBOneDriveDataStorageV1
             }
         }
 
-        public TElOneDrivePhotoImages()
+        public TElSkyDrivePhotoImages()
         {
             FItems = new ArrayList();
         }
@@ -133,24 +133,24 @@ namespace SBOneDriveDataStorageV1
         /// Copies each image through Clone, so the two lists never share an item that both would
         /// later free.
         /// </summary>
-        public void Assign(TElOneDrivePhotoImages Source)
+        public void Assign(TElSkyDrivePhotoImages Source)
         {
             Clear();
             int i;
             {
                 for (i = 0; i <= Source.FItems.Count - 1; i++)
-                    FItems.Add(((TElOneDrivePhotoImage)(Source.FItems[i])).Clone());
+                    FItems.Add(((TElSkyDrivePhotoImage)(Source.FItems[i])).Clone());
             }
         }
 
         public void Clear()
         {
             int i;
-            TElOneDrivePhotoImage Image;
+            TElSkyDrivePhotoImage Image;
             {
                 for (i = 0; i <= FItems.Count - 1; i++)
                 {
-                    Image = (TElOneDrivePhotoImage)(FItems[i]);
+                    Image = (TElSkyDrivePhotoImage)(FItems[i]);
                     // The slot is nulled before the image is freed, so the list never holds a
                     // freed object.
                     FItems[i] = null;
@@ -161,12 +161,12 @@ namespace SBOneDriveDataStorageV1
             FItems.Clear();
         }
 
-        public TElOneDrivePhotoImage Album { get { return GetAlbum(); } }
+        public TElSkyDrivePhotoImage Album { get { return GetAlbum(); } }
         public int Count { get { return GetCount(); } }
-        public TElOneDrivePhotoImage Full { get { return GetFull(); } }
+        public TElSkyDrivePhotoImage Full { get { return GetFull(); } }
         [System.Runtime.CompilerServices.IndexerName("Items")]
-        public TElOneDrivePhotoImage this[int Index] { get { return GetItem(Index); } }
-        public TElOneDrivePhotoImage Normal { get { return GetNormal(); } }
-        public TElOneDrivePhotoImage Small { get { return GetSmall(); } }
+        public TElSkyDrivePhotoImage this[int Index] { get { return GetItem(Index); } }
+        public TElSkyDrivePhotoImage Normal { get { return GetNormal(); } }
+        public TElSkyDrivePhotoImage Small { get { return GetSmall(); } }
     }
 }

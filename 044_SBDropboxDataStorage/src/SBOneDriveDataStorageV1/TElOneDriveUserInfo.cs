@@ -5,12 +5,12 @@ using SBConstants;
 using SBJSON;
 using TSBUtils = SBUtils.__Global;
 
-namespace SBOneDriveDataStorageV1
+namespace SBSkyDriveDataStorage
 {
     // Transient, no need to make it Data Storage Object
 
     [SBTypes.PopulateAsyncMethods(true)]
-    public class TElOneDriveUserInfo : TSBDisposableBase
+    public class TElSkyDriveUserInfo : TSBDisposableBase
     {
         #region Internal routines
 
@@ -24,17 +24,17 @@ namespace SBOneDriveDataStorageV1
         /// <summary>
         /// May be null. Only Refresh needs it, and it goes through GetStorage.
         /// </summary>
-        protected internal TElOneDriveDataStorageV1 FStorage;
+        protected internal TElSkyDriveDataStorage FStorage;
         protected internal DateTime FUpdatedTime;
 
         /// <summary>
         /// Throws error 129043 when the object was built without storage.
         /// </summary>
-        protected internal TElOneDriveDataStorageV1 GetStorage()
+        protected internal TElSkyDriveDataStorage GetStorage()
         {
             if (FStorage == null)
             {
-                throw new EElOneDriveDataStorageError(129043, "OneDrive data storage not found");
+                throw new EElSkyDriveDataStorageError(129043, "OneDrive data storage not found");
             }
             return FStorage;
         }
@@ -50,7 +50,7 @@ namespace SBOneDriveDataStorageV1
             // A missing or empty "id" throws error 129078. By then the other fields are already
             // cleared and ID is empty.
             if (SBStrUtils.__Global.StringIsEmpty(FID))
-                throw new EElOneDriveDataStorageError(129078, "No object ID specified");
+                throw new EElSkyDriveDataStorageError(129078, "No object ID specified");
             FName = Data.GetStringValue("name", "");
             FFirstName = Data.GetStringValue("first_name", "");
             FLastName = Data.GetStringValue("last_name", "");
@@ -58,12 +58,12 @@ namespace SBOneDriveDataStorageV1
             FLocale = Data.GetStringValue("locale", "");
             FLink = Data.GetStringValue("link", "");
             // The parse result is ignored, so a missing or unreadable time is not an error.
-            __Global.TryOneDriveStrToDateTime(Data.GetStringValue("updated_time", ""), out FUpdatedTime);
+            __Global.TrySkyDriveStrToDateTime(Data.GetStringValue("updated_time", ""), out FUpdatedTime);
         }
 
         #endregion
 
-        public TElOneDriveUserInfo(TElOneDriveDataStorageV1 AStorage)
+        public TElSkyDriveUserInfo(TElSkyDriveDataStorage AStorage)
             : base()
         {
             FStorage = AStorage;
@@ -89,10 +89,10 @@ namespace SBOneDriveDataStorageV1
             base.Destroy();
         }
 
-        public void Assign(TElOneDriveUserInfo Source)
+        public void Assign(TElSkyDriveUserInfo Source)
         {
             // This test fails only for a null Source, which leaves the object unchanged.
-            if (Source is TElOneDriveUserInfo)
+            if (Source is TElSkyDriveUserInfo)
             {
                 FFirstName = Source.FFirstName;
                 FGender = Source.FGender;
@@ -122,10 +122,10 @@ namespace SBOneDriveDataStorageV1
         /// <summary>
         /// The clone shares this object's storage.
         /// </summary>
-        public TElOneDriveUserInfo Clone()
+        public TElSkyDriveUserInfo Clone()
         {
-            TElOneDriveUserInfo Result;
-            Result = new TElOneDriveUserInfo(FStorage);
+            TElSkyDriveUserInfo Result;
+            Result = new TElSkyDriveUserInfo(FStorage);
             Result.Assign(this);
             return Result;
         }

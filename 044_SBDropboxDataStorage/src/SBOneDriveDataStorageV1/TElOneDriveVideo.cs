@@ -5,32 +5,32 @@ using SBJSON;
 using SBDataStorage;
 using TSBUtils = SBUtils.__Global;
 
-namespace SBOneDriveDataStorageV1
+namespace SBSkyDriveDataStorage
 {
     [SBTypes.PopulateAsyncMethods(true)]
-    public class TElOneDriveVideo : TElOneDriveTaggedObject
+    public class TElSkyDriveVideo : TElSkyDriveTaggedObject
     {
-        public class MetaClass : TElOneDriveTaggedObject.MetaClass
+        public class MetaClass : TElSkyDriveTaggedObject.MetaClass
         {
-            internal static readonly TElOneDriveVideo.MetaClass fInstance;
+            internal static readonly TElSkyDriveVideo.MetaClass fInstance;
 
             public MetaClass()
                 : base()
             {
             }
 
-            public static TElOneDriveVideo.MetaClass Instance { get { return fInstance; } }
+            public static TElSkyDriveVideo.MetaClass Instance { get { return fInstance; } }
 
-            public override Type ActualType { get { return typeof(TElOneDriveVideo); } }
+            public override Type ActualType { get { return typeof(TElSkyDriveVideo); } }
 
             static MetaClass()
             {
-                fInstance = new TElOneDriveVideo.MetaClass();
+                fInstance = new TElSkyDriveVideo.MetaClass();
             }
 
-            public override object @new(TElOneDriveDataStorageV1 Storage)
+            public override object @new(TElSkyDriveDataStorage Storage)
             {
-                return new TElOneDriveVideo(Storage);
+                return new TElSkyDriveVideo(Storage);
             }
         }
 
@@ -44,9 +44,9 @@ namespace SBOneDriveDataStorageV1
         /// Each field falls back to its current value when its key is missing, so a partial reply
         /// leaves the other values as they were.
         /// </summary>
-        protected internal override void Load(TElJsonObject Data, bool Update)
+        protected internal override void Load(TElJsonObject Data)
         {
-            base.Load(Data, Update);
+            base.Load(Data);
             // The JSON integer is narrowed to int by this cast, while Duration keeps the full
             // width as a long.
             FBitrate = (int)(Data.GetIntegerValue("bitrate", FBitrate));
@@ -56,7 +56,7 @@ namespace SBOneDriveDataStorageV1
             FWidth = (int)(Data.GetIntegerValue("width", FWidth));
         }
 
-        public TElOneDriveVideo(TElOneDriveDataStorageV1 Storage)
+        public TElSkyDriveVideo(TElSkyDriveDataStorage Storage)
             : base(Storage)
         {
             FType = "video";
@@ -75,18 +75,18 @@ namespace SBOneDriveDataStorageV1
 
         public override void Assign(TElCustomDataStorageObject Source)
         {
-            // The casts below require Source to be a TElOneDriveVideo; any other type is handed to
+            // The casts below require Source to be a TElSkyDriveVideo; any other type is handed to
             // AssignError first.
-            if (!(Source is TElOneDriveVideo))
+            if (!(Source is TElSkyDriveVideo))
             {
                 AssignError(Source, this);
             }
             base.Assign(Source);
-            FBitrate = ((TElOneDriveVideo)(Source)).FBitrate;
-            FDuration = ((TElOneDriveVideo)(Source)).FDuration;
-            FHeight = ((TElOneDriveVideo)(Source)).FHeight;
-            FPicture = ((TElOneDriveVideo)(Source)).FPicture;
-            FWidth = ((TElOneDriveVideo)(Source)).FWidth;
+            FBitrate = ((TElSkyDriveVideo)(Source)).FBitrate;
+            FDuration = ((TElSkyDriveVideo)(Source)).FDuration;
+            FHeight = ((TElSkyDriveVideo)(Source)).FHeight;
+            FPicture = ((TElSkyDriveVideo)(Source)).FPicture;
+            FWidth = ((TElSkyDriveVideo)(Source)).FWidth;
         }
 
         public override void Clear()
@@ -103,7 +103,7 @@ namespace SBOneDriveDataStorageV1
         {
             TElCustomDataStorageObject Result;
             // The clone is bound to the same storage and then filled through Assign.
-            Result = new TElOneDriveVideo(FStorage);
+            Result = new TElSkyDriveVideo(FStorage);
             Result.Assign(this);
             return Result;
         }
@@ -114,9 +114,9 @@ namespace SBOneDriveDataStorageV1
         public string Picture { get { return FPicture; } }
         public int Width { get { return FWidth; } }
 
-        public override TElOneDriveDataStorageObjectV1.MetaClass GetMetaClass()
+        public override TElSkyDriveDataStorageObject.MetaClass GetMetaClass()
         {
-            return TElOneDriveVideo.MetaClass.fInstance;
+            return TElSkyDriveVideo.MetaClass.fInstance;
         }
     }
 }

@@ -4,26 +4,14 @@ using SBConstants;
 using SBStrUtils;
 using SBUtils;
 using SBX509;
-using SBHTTPConnection;
-using SBHTTPConnector;
-using SBHTTPCommon;
-using SBSSLSessionCache;
 using SBHTTPSClient;
 using SBWinCertStorage;
-using SBHTTPS;
 using SBPKCS11;
 using SBPKCS11Manager;
 using SBSSLCommon;
 using SBSSLClient;
-using SBSSLTransport;
 using SBXMLDefs;
-using SBXMLTags;
-using SBXMLAttrValue;
-using SBXMLAttr;
-using SBXMLWriter;
 using SBXMLParser;
-using SBCloudCommon;
-using SBHTTPTransport;
 
 namespace SBSkyDriveDataStorage
 {

@@ -467,6 +467,11 @@ namespace SBSkyDriveDataStorage
 			}
 		}
 
+		protected internal void AssignError(object Source, object Target)
+		{
+			throw new EElSkyDriveDataStorageError(129030, "Cannot assign a \"{0}\" to a \"{1}\"", (Source == null) ? "NULL" : Source.GetType().FullName, Target.GetType().FullName);
+		}
+
 		protected internal TElSkyDriveDataStorage GetStorage()
 		{
 			if (FStorage == null)
