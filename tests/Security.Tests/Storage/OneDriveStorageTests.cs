@@ -85,5 +85,27 @@ namespace Security.Tests.Storage
 			F.Read(Got);
 			Assert.Equal(Data, Got.ToArray());
 		}
+
+		// A stored refresh token signs in without the browser step; a refused one is dropped for it; a wrong code is refused
+		[Fact]
+		public void Refresh_token_signs_in_and_refused_grants_fall_back_or_fail()
+		{
+			TElOneDriveDataStorage S = Store();
+			S.StartAuthorization();
+			Assert.Throws<SBOAuth2.EElOAuth2ServerError>(() => S.CompleteAuthorization("other-code"));
+			S.StartAuthorization();
+			S.CompleteAuthorization("the-code");
+
+			TElOneDriveDataStorage Again = Store();
+			Again.RefreshToken = S.RefreshToken;
+			Assert.Equal("", Again.StartAuthorization());
+			Assert.NotEqual("", Again.AccessToken);
+			Assert.Equal(1, Again.DriveCount);
+
+			TElOneDriveDataStorage Stale = Store();
+			Stale.RefreshToken = "stale";
+			Assert.StartsWith(URL + "/common/oauth2/v2.0/authorize?", Stale.StartAuthorization());
+			Assert.Equal("", Stale.RefreshToken ?? "");
+		}
 	}
 }
