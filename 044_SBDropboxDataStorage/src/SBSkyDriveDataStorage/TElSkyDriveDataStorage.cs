@@ -21,6 +21,7 @@ namespace SBSkyDriveDataStorage
 		protected internal TElHTTPSClient FHttpClient;
 		protected internal MemoryStream FHttpOutput;
 		protected internal string FLocale;
+		protected internal string FServiceURL = "";
 
 		public TElSkyDriveDataStorage() : base()
 		{
@@ -48,6 +49,24 @@ namespace SBSkyDriveDataStorage
 		{
 			get { return FLocale; }
 			set { FLocale = value ?? ""; }
+		}
+
+		/// <summary>
+		/// Empty for the service's own host; else the scheme and host, such as
+		/// "http://127.0.0.1:8080", that every request goes to instead.
+		/// </summary>
+		public string ServiceURL
+		{
+			get { return FServiceURL; }
+			set { FServiceURL = value ?? ""; }
+		}
+
+		protected internal string ToServiceURL(string URL)
+		{
+			if (SBStrUtils.__Global.StringIsEmpty(FServiceURL))
+				return URL;
+			int P = URL.IndexOf('/', URL.IndexOf("//") + 2);
+			return FServiceURL.TrimEnd('/') + ((P < 0) ? "" : URL.Substring(P));
 		}
 
 		protected internal void CheckTransport()
@@ -89,6 +108,7 @@ namespace SBSkyDriveDataStorage
 		protected internal int Perform(string Method, string URL, TElJsonObject Data, bool AllowEmptyResponse, out TElJsonObject Response)
 		{
 			CheckTransport();
+			URL = ToServiceURL(URL);
 			MemoryStream Body = new MemoryStream();
 			try
 			{
@@ -258,7 +278,7 @@ namespace SBSkyDriveDataStorage
 		protected internal TElSkyDriveFile Upload(string ParentID, string Name, bool Overwrite, Stream Data)
 		{
 			CheckTransport();
-			string URL = ObjectURL(ParentID) + "/files/" + SBEncoding.__Global.URLEncode(Name) + "?overwrite=" + (Overwrite ? "true" : "false");
+			string URL = ToServiceURL(ObjectURL(ParentID)) + "/files/" + SBEncoding.__Global.URLEncode(Name) + "?overwrite=" + (Overwrite ? "true" : "false");
 			FHttpClient.RequestParameters.ContentType = "application/octet-stream";
 			try
 			{
@@ -379,7 +399,7 @@ namespace SBSkyDriveDataStorage
 			FHttpClient.OutputStream = Stream;
 			try
 			{
-				FHttpClient.Get(ObjectURL((Obj as TElSkyDriveFile).ID) + __Global.SkyDriveContentPath);
+				FHttpClient.Get(ToServiceURL(ObjectURL((Obj as TElSkyDriveFile).ID) + __Global.SkyDriveContentPath));
 				if (FHttpClient.ServerStatusCode != 200)
 					throw new EElSkyDriveDataStorageError(string.Format(__Global.SHttpRequestFailed, FHttpClient.ServerStatusCode, FHttpClient.ServerReasonPhrase));
 			}

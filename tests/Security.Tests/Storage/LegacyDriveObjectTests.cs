@@ -21,7 +21,7 @@ namespace Security.Tests.Storage
 			return (TElJsonObject)TElJsonEntity.Read(Text);
 		}
 
-		// J044.10: a record becomes the class of its type, with its images, sender, comment and tag state; a clone keeps them
+		// A record becomes the class of its type (photo, album; none for an unknown type), with its images, sender, comment and tag state; a clone keeps them
 		[Fact]
 		public void Records_load_into_the_object_class_of_their_type()
 		{

@@ -1,0 +1,80 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using SBDataStorage;
+using SBSkyDriveDataStorage;
+using Xunit;
+
+namespace Security.Tests.Storage
+{
+	/// <summary>
+	/// The legacy drive unit's objects through its storage (TElSkyDriveDataStorage) against the
+	/// stand-in of the v5.0 API (stubs/legacydrive/liveapi.py) on 127.0.0.1, ServiceURL pointing there.
+	/// </summary>
+	public class LegacyDriveStorageTests : IDisposable
+	{
+		readonly string Root = Path.Combine(Path.GetTempPath(), "storage-legacydrive-" + Guid.NewGuid().ToString("N"));
+		readonly Process Server;
+		readonly string URL;
+
+		public LegacyDriveStorageTests()
+		{
+			Directory.CreateDirectory(Path.Combine(Root, "docs"));
+			TcpListener L = new TcpListener(IPAddress.Loopback, 0);
+			L.Start();
+			int Port = ((IPEndPoint)L.LocalEndpoint).Port;
+			L.Stop();
+			string Stub = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/legacydrive/liveapi.py"));
+			Server = Process.Start(new ProcessStartInfo("python3", "\"" + Stub + "\" " + Port + " \"" + Root + "\" the-token") { UseShellExecute = false, RedirectStandardError = true });
+			URL = "http://127.0.0.1:" + Port;
+			for (int i = 0; i < 100; i++)
+			{
+				try { using (new TcpClient("127.0.0.1", Port)) return; }
+				catch (SocketException) { Thread.Sleep(50); }
+			}
+			Dispose();
+			throw new Exception("the legacy drive stand-in did not start");
+		}
+
+		public void Dispose()
+		{
+			try { Server.Kill(); } catch (InvalidOperationException) { }
+			Server.WaitForExit(5000);
+			Directory.Delete(Root, true);
+		}
+
+		// J044.10: list the root, create a folder and a file, write, read, comment, rename, delete through the objects
+		[Fact]
+		public void Objects_list_write_read_comment_and_delete_through_the_service()
+		{
+			TElSkyDriveDataStorage S = new TElSkyDriveDataStorage { HTTPClient = new SBHTTPSClient.TElHTTPSClient(), ServiceURL = URL, AccessToken = "the-token" };
+			TElDataStorageObjectList L = new TElDataStorageObjectList();
+			S.List(L);
+			TElSkyDriveFolder Docs = Assert.IsType<TElSkyDriveFolder>(L[0]);
+			Assert.Equal("docs", Docs.Name);
+
+			TElSkyDriveFolder Sub = Docs.CreateFolder("sub", "");
+			TElSkyDriveFile F = Sub.CreateObject("a.txt", false);
+			byte[] Data = Encoding.ASCII.GetBytes("kept on the legacy drive");
+			F.Write(new MemoryStream(Data));
+			Assert.Equal(Data, File.ReadAllBytes(Path.Combine(Root, "docs", "sub", "a.txt")));
+			Assert.Equal(Data.Length, F.Size);
+			MemoryStream Got = new MemoryStream();
+			F.Read(Got);
+			Assert.Equal(Data, Got.ToArray());
+			Assert.Throws<EElSkyDriveServerError>(() => Sub.CreateObject("a.txt", false));
+
+			F.Comments.Add("looks right");
+			F.Comments.Refresh();
+			Assert.Equal("looks right", F.Comments[0].Message);
+			F.Rename("b.txt");
+			Assert.Equal("b.txt", F.Name);
+			F.Delete();
+			Assert.Empty(Directory.GetFiles(Path.Combine(Root, "docs", "sub")));
+		}
+	}
+}
