@@ -10,7 +10,7 @@ import http.server, json, os, shutil, sys, time, urllib.parse
 
 PORT, ROOT, TOKEN = int(sys.argv[1]), sys.argv[2], sys.argv[3]
 BASE = "http://127.0.0.1:%d/v5.0/" % PORT
-COMMENTS, IDS = {}, {}
+COMMENTS, IDS, DESCRIPTIONS = {}, {}, {}
 
 
 def local(path):
@@ -53,7 +53,7 @@ def record(path):
     i = obj_id(path)
     res = {"id": i, "name": os.path.basename(path) if path else "SkyDrive", "from": {"id": "user.1", "name": "Stand-in User"},
            "created_time": iso(os.path.getmtime(full)),
-           "updated_time": iso(os.path.getmtime(full)), "comments_count": len(COMMENTS.get(i, [])), "comments_enabled": True,
+           "updated_time": iso(os.path.getmtime(full)), "description": DESCRIPTIONS.get(i, ""), "comments_count": len(COMMENTS.get(i, [])), "comments_enabled": True,
            "shared_with": {"access": "Just me"}}
     if path:
         res["parent_id"] = obj_id(os.path.dirname(path))
@@ -121,6 +121,8 @@ class Handler(http.server.BaseHTTPRequestHandler):
                 os.mkdir(local(path + "/" + data["name"]))
                 return self.reply(201, record(path + "/" + data["name"]))
             if rest == [] and method == "PUT":
+                if "description" in data:
+                    DESCRIPTIONS[parts[0]] = data["description"]
                 if "name" in data:
                     target = (os.path.dirname(path) + "/" + data["name"]).strip("/")
                     os.rename(full, local(target))

@@ -793,11 +793,9 @@ namespace SBSkyDriveDataStorage
 				// if it throws, the local fields stay unchanged.
 				Data.SetStringValue(Name, Value);
 				GetStorage().SetObjectProperties(this, Data);
-				// The reply data sent to the service is loaded back into this object, which reruns
-				// the type check and resets every audio field not present in Data to its default,
-				// so after one setter call the other local fields hold defaults until the item is
-				// reloaded.
-				Load(Data);
+				// The item is reloaded from the service; the one-field request alone would fail
+				// the type check and clear the other fields.
+				GetStorage().RefreshObject(this);
 			}
 			finally
 			{

@@ -456,7 +456,8 @@ namespace SBSkyDriveDataStorage
 				{
 					D.SetStringValue("description", Value);
 					self.GetStorage().SetObjectProperties(this, D);
-					Load(D);
+					// Loading the one-field request in place of the record would clear the ID.
+					self.GetStorage().RefreshObject(this);
 				}
 				finally
 				{

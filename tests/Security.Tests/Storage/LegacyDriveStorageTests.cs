@@ -47,7 +47,7 @@ namespace Security.Tests.Storage
 			Directory.Delete(Root, true);
 		}
 
-		// J044.10: list the root, create a folder and a file, write, read, comment, rename, delete through the objects
+		// J044.10: list the root, create a folder and a file, write, read, comment, rename, describe, delete through the objects
 		[Fact]
 		public void Objects_list_write_read_comment_and_delete_through_the_service()
 		{
@@ -73,6 +73,10 @@ namespace Security.Tests.Storage
 			Assert.Equal("looks right", F.Comments[0].Message);
 			F.Rename("b.txt");
 			Assert.Equal("b.txt", F.Name);
+			string ID = F.ID;
+			F.Description = "notes";
+			Assert.Equal("notes", F.Description);
+			Assert.Equal(ID, F.ID);
 			F.Delete();
 			Assert.Empty(Directory.GetFiles(Path.Combine(Root, "docs", "sub")));
 		}
