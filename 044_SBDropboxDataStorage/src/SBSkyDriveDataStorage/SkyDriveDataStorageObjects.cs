@@ -456,7 +456,8 @@ namespace SBSkyDriveDataStorage
 				{
 					D.SetStringValue("description", Value);
 					self.GetStorage().SetObjectProperties(this, D);
-					Load(D);
+					// Loading the one-field request in place of the record would clear the ID.
+					self.GetStorage().RefreshObject(this);
 				}
 				finally
 				{
@@ -465,6 +466,11 @@ namespace SBSkyDriveDataStorage
 					D = (TElJsonObject)(tempObj);
 				}
 			}
+		}
+
+		protected internal void AssignError(object Source, object Target)
+		{
+			throw new EElSkyDriveDataStorageError(129030, "Cannot assign a \"{0}\" to a \"{1}\"", (Source == null) ? "NULL" : Source.GetType().FullName, Target.GetType().FullName);
 		}
 
 		protected internal TElSkyDriveDataStorage GetStorage()
