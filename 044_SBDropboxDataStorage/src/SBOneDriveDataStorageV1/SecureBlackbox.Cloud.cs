@@ -8,7 +8,6 @@ using SBJSON;
 using SBDataStorage;
 using SBOneDriveDataStorageV1;
 using SBConstants;
-using SBOneDriveCommon;
 
 namespace SBOneDriveDataStorageV1 {
 [PopulateAsyncMethods(true)]
