@@ -263,6 +263,9 @@ namespace SBCryptoProvBuiltInPKI
 					}
 				}
 				
+				// R and S keep only the i and j bytes written (a value shorter than Q leaves the rest)
+				SBUtils.__Global.SetLength(ref R, i);
+				SBUtils.__Global.SetLength(ref S, j);
 				// This uses the same size-query-then-fill pattern as SignEx. j = 0 asks for the
 				// encoded length before outp is allocated.
 				j = 0;
