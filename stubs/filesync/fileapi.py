@@ -1,13 +1,17 @@
 #!/usr/bin/env python3
 """Stand-in for the file-sync cloud's JSON API v2 (api and content hosts on one port), for
 044's TElDropboxDataStorage pointed at it by ServiceURL. Files live under a local folder;
-every call needs "Authorization: Bearer <token>".
+every call needs "Authorization: Bearer <token>". Revisions (content by rev), deleted
+paths, shared folders, their invitees and shared links are kept in memory while it runs;
+batch and forced-async jobs finish at once and report "complete" when checked.
 
     python3 fileapi.py PORT ROOT TOKEN
 """
-import hashlib, http.server, json, os, sys, time
+import hashlib, http.server, json, os, shutil, sys, time
 
 PORT, ROOT, TOKEN = int(sys.argv[1]), sys.argv[2], sys.argv[3]
+OWNER = "dbid:" + hashlib.sha1(TOKEN.encode()).hexdigest()[:20]
+REVS, DELETED, JOBS, SHARES, LINKS = {}, {}, {}, {}, {}
 
 
 def local(path):
@@ -30,11 +34,36 @@ def metadata(path):
         return {".tag": "folder", "name": name, "path_lower": display.lower(), "path_display": display, "id": "id:" + hashlib.sha1(display.lower().encode()).hexdigest()[:16]}
     st = os.stat(full)
     with open(full, "rb") as f:
-        digest = hashlib.sha256(f.read()).hexdigest()
+        data = f.read()
+    digest = hashlib.sha256(data).hexdigest()
+    REVS[digest[:16]] = data
     return {".tag": "file", "name": name, "path_lower": display.lower(), "path_display": display,
             "id": "id:" + hashlib.sha1(display.lower().encode()).hexdigest()[:16],
             "client_modified": iso(st.st_mtime), "server_modified": iso(st.st_mtime),
             "rev": digest[:16], "size": st.st_size, "content_hash": digest}
+
+
+def job(result):
+    JOBS[str(len(JOBS) + 1)] = result
+    return {".tag": "async_job_id", "async_job_id": str(len(JOBS))}
+
+
+def transfer(arg, move):
+    src, dst = local(arg["from_path"]), local(arg["to_path"])
+    if not os.path.exists(src) or os.path.exists(dst):
+        raise ValueError(arg["to_path"])
+    os.makedirs(os.path.dirname(dst), exist_ok=True)
+    if move:
+        shutil.move(src, dst)
+    elif os.path.isdir(src):
+        shutil.copytree(src, dst)
+    else:
+        shutil.copyfile(src, dst)
+    return metadata(arg["to_path"])
+
+
+def member(level, who):
+    return {"access_type": {".tag": level}, "permissions": [], "is_inherited": False, **who}
 
 
 class Handler(http.server.BaseHTTPRequestHandler):
@@ -95,9 +124,67 @@ class Handler(http.server.BaseHTTPRequestHandler):
                 base = "/" + arg.get("path", "").strip("/")
                 entries = [metadata(base.rstrip("/") + "/" + n) for n in sorted(os.listdir(full))]
                 return self.reply(200, {"entries": entries, "cursor": "", "has_more": False})
-            if op == "/2/files/create_folder_v2":
+            if op in ("/2/files/copy", "/2/files/move"):
+                return self.reply(200, transfer(arg, op.endswith("move")))
+            if op == "/2/files/copy_batch":
+                return self.reply(200, job({"entries": [transfer(e, False) for e in arg["entries"]]}))
+            if op in ("/2/files/copy_batch/check", "/2/sharing/check_share_job_status"):
+                return self.reply(200, {".tag": "complete", **JOBS[arg["async_job_id"]]})
+            if op == "/2/files/delete":
+                meta = metadata(arg["path"])
+                full = local(arg["path"])
+                shutil.rmtree(full) if os.path.isdir(full) else os.remove(full)
+                if meta[".tag"] == "file":
+                    DELETED[meta["path_lower"]] = {".tag": "deleted", "name": meta["name"], "path_lower": meta["path_lower"], "path_display": meta["path_display"]}
+                return self.reply(200, meta)
+            if op == "/2/files/restore":
+                full = local(arg["path"])
+                os.makedirs(os.path.dirname(full), exist_ok=True)
+                with open(full, "wb") as f:
+                    f.write(REVS[arg["rev"].replace("rev:", "")])
+                DELETED.pop(metadata(arg["path"])["path_lower"], None)
+                return self.reply(200, metadata(arg["path"]))
+            if op == "/2/files/search":
+                base, query = "/" + arg.get("path", "").strip("/"), arg["query"].lower()
+                if arg.get("mode") == "deleted_filename":
+                    found = [m for p, m in sorted(DELETED.items()) if p.startswith(base.lower().rstrip("/") + "/") and query in m["name"].lower()]
+                else:
+                    found = [metadata(os.path.relpath(os.path.join(d, n), ROOT)) for d, ds, fs in os.walk(local(base)) for n in sorted(ds + fs) if query in n.lower()]
+                start, count = arg.get("start", 0), arg.get("max_results", 100)
+                page = found[start:start + count]
+                return self.reply(200, {"matches": [{"metadata": m} for m in page], "more": start + count < len(found), "start": start + len(page)})
+            if op == "/2/files/create_folder":
                 os.makedirs(local(arg["path"]))
-                return self.reply(200, {"metadata": metadata(arg["path"])})
+                return self.reply(200, metadata(arg["path"]))
+            if op == "/2/sharing/share_folder":
+                meta = metadata(arg["path"])
+                if meta[".tag"] != "folder" or any(v["path_lower"] == meta["path_lower"] for v in SHARES.values()):
+                    return self.error(409, "bad_path")
+                done = {"shared_folder_id": str(1000 + len(SHARES)), "name": meta["name"], "path_lower": meta["path_lower"]}
+                SHARES[done["shared_folder_id"]] = dict(done, invitees={})
+                return self.reply(200, job(done) if arg.get("force_async") else {".tag": "complete", **done})
+            if op == "/2/sharing/add_folder_member":
+                share = SHARES[arg["shared_folder_id"]]
+                for m in arg["members"]:
+                    share["invitees"][m["member"].get("email") or m["member"]["dropbox_id"]] = m.get("access_level", {}).get(".tag", "viewer")
+                return self.reply(200, b"null")
+            if op == "/2/sharing/list_folder_members":
+                share = SHARES[arg["shared_folder_id"]]
+                return self.reply(200, {"users": [member("owner", {"user": {"account_id": OWNER, "same_team": False}})], "groups": [],
+                                        "invitees": [member(level, {"invitee": {".tag": "email", "email": who}}) for who, level in share["invitees"].items()]})
+            if op == "/2/sharing/create_shared_link_with_settings":
+                meta, settings = metadata(arg["path"]), arg.get("settings", {})
+                if meta["path_lower"] in LINKS:
+                    return self.error(409, "shared_link_already_exists")
+                visibility = settings.get("requested_visibility", "public")
+                if visibility == "password" and not settings.get("link_password"):
+                    return self.error(409, "settings_error")
+                link = {".tag": meta[".tag"], "url": "http://%s/s/%s/%s" % (self.headers["Host"], meta["id"][3:], meta["name"]), "name": meta["name"], "id": meta["id"],
+                        "path_lower": meta["path_lower"], "link_permissions": {"can_revoke": True, "resolved_visibility": {".tag": visibility}, "requested_visibility": {".tag": visibility}}}
+                if settings.get("expires"):
+                    link["expires"] = settings["expires"]
+                LINKS[meta["path_lower"]] = link
+                return self.reply(200, link)
             return self.error(400, "unknown_endpoint " + op)
         except (KeyError, ValueError, OSError):
             return self.error(409, "path")

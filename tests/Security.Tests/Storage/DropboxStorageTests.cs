@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -7,6 +8,7 @@ using System.Text;
 using System.Threading;
 using SBDataStorage;
 using SBDropboxDataStorage;
+using SBStringList;
 using Xunit;
 
 namespace Security.Tests.Storage
@@ -52,7 +54,8 @@ namespace Security.Tests.Storage
 			return new TElDropboxDataStorage { HTTPClient = new SBHTTPSClient.TElHTTPSClient(), ServiceURL = URL, AccessToken = Token };
 		}
 
-		// J044.3, J044.4: a stored token is taken without the browser step; upload, list, download
+		// J044.3, J044.4: a stored token is taken without the browser step; upload, list, search, download,
+		// folders, batch copy, rename, delete (then found among deleted names) and restore by revision
 		[Fact]
 		public void Store_uploads_lists_and_downloads_through_the_service()
 		{
@@ -72,6 +75,57 @@ namespace Security.Tests.Storage
 			S.ReadObject("/docs/a.txt", Got);
 			Assert.Equal(Data, Got.ToArray());
 			Assert.Throws<EElDropboxServerError>(() => S.ReadObject("/docs/none.txt", new MemoryStream()));
+
+			TElDataStorageObjectList Found = new TElDataStorageObjectList();
+			S.Search("/", "A.TX", Found);
+			Assert.Equal(1, Found.Count);
+			Assert.Equal("/docs/a.txt", Assert.IsType<TElDropboxDataStorageFile>(Found[0]).PathLower);
+
+			Assert.Equal("/backup", S.CreateFolder("/backup").PathDisplay);
+			TElStringList From = new TElStringList(), To = new TElStringList();
+			From.Add("/docs/a.txt");
+			To.Add("/backup/a.txt");
+			string Job = null;
+			S.CopyObjects(From, To, ref Job);
+			Assert.True(S.CopyObjectsCompleted(Job));
+			S.RenameObject("/backup/a.txt", "/backup/b.txt");
+			Assert.Equal(Data, File.ReadAllBytes(Path.Combine(Root, "backup", "b.txt")));
+			Assert.False(File.Exists(Path.Combine(Root, "backup", "a.txt")));
+
+			S.DeleteObject("/docs/a.txt");
+			Assert.False(File.Exists(Path.Combine(Root, "docs", "a.txt")));
+			Found = new TElDataStorageObjectList();
+			S.Search("/docs", "a.txt", true, Found);
+			Assert.Equal(1, Found.Count);
+			Assert.IsType<TElDropboxDataStorageDeletedObject>(Found[0]);
+			S.RestoreObject("/docs/a.txt", F.Revision);
+			Assert.Equal(Data, File.ReadAllBytes(Path.Combine(Root, "docs", "a.txt")));
+		}
+
+		// J044.5: a folder shared (the forced-async job polled), a member invited and listed beside the owner,
+		// a shared link made for a file in it
+		[Fact]
+		public void Folder_is_shared_with_a_member_and_a_link()
+		{
+			TElDropboxDataStorage S = Store("secret-token");
+			S.StartAuthorization();
+			S.CreateFolder("/team");
+			S.WriteObject("/team/plan.txt", new MemoryStream(Encoding.ASCII.GetBytes("plan")), null);
+			string ID = null;
+			S.ShareFolder("/team", TSBDropboxObjectUserPolicy.oupAnyone, TSBDropboxACLUpdatePolicy.aupEditors, TSBDropboxSharedLinkPolicy.slpAnyone, ref ID);
+			Assert.False(string.IsNullOrEmpty(ID));
+
+			TElStringList Users = new TElStringList();
+			Users.Add("bob@example.com");
+			S.InviteFolderUsers(ID, Users, TSBDropboxObjectAccessLevel.alEditor, "", true);
+			ArrayList Members = new ArrayList();
+			S.ListSharedFolderUsers(ID, Members);
+			Assert.Equal(2, Members.Count);
+			Assert.Equal(TSBDropboxObjectAccessLevel.alOwner, Assert.IsType<TElDropboxUserMembershipInfo>(Members[0]).AccessLevel);
+			TElDropboxInviteeMembershipInfo Bob = Assert.IsType<TElDropboxInviteeMembershipInfo>(Members[1]);
+			Assert.Equal(("bob@example.com", TSBDropboxObjectAccessLevel.alEditor), (Bob.InviteeEmail, Bob.AccessLevel));
+
+			Assert.StartsWith(URL + "/s/", S.CreateSharedLink("/team/plan.txt"));
 		}
 
 		// A token the service refuses is dropped, and authorization goes on to the browser step
