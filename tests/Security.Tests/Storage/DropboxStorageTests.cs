@@ -128,6 +128,18 @@ namespace Security.Tests.Storage
 			Assert.StartsWith(URL + "/s/", S.CreateSharedLink("/team/plan.txt"));
 		}
 
+		// Rules checked before any request: batch lists paired by index, link visibilities the call can ask for
+		[Fact]
+		public void Unpaired_batch_and_unsupported_link_visibility_are_refused()
+		{
+			TElDropboxDataStorage S = Store("secret-token");
+			TElStringList From = new TElStringList();
+			From.Add("/a.txt");
+			string Job = null;
+			Assert.Equal(129030, Assert.Throws<EElDropboxDataStorageError>(() => S.CopyObjects(From, new TElStringList(), ref Job)).ErrorCode);
+			Assert.Equal(129030, Assert.Throws<EElDropboxDataStorageError>(() => S.CreateSharedLink("/a.txt", TSBDropboxSharedObjectVisibility.sovSharedFolderOnly, "", DateTime.MinValue)).ErrorCode);
+		}
+
 		// A token the service refuses is dropped, and authorization goes on to the browser step
 		[Fact]
 		public void Refused_token_leads_to_the_browser_step()
