@@ -100,6 +100,31 @@ public override void Destroy()
 	base.Destroy();
 }
 
+/// <summary>
+/// Sets the object's shared link with the given access (a new link, or the access of the one it
+/// has) by updating the object; the reply is loaded, so SharedLink then holds the link.
+/// </summary>
+public TElBoxSharedLink CreateSharedLink(TSBBoxSharedLinkAccess Access)
+{
+	TElJsonObject LInfo = new TElJsonObject();
+	try
+	{
+		TElJsonObject LLink = new TElJsonObject();
+		LInfo.set_Value("shared_link", LLink);
+		LLink.SetStringValue("access", __Global.AccessToStr(Access));
+		if (this is TElBoxFolder)
+			GetStorage().FolderUpdate(FID, FETag, __Global.CFolderFieldsAll, LInfo, this);
+		else
+			GetStorage().FileUpdate(FID, FETag, __Global.CFileFieldsAll, LInfo, this);
+	}
+	finally
+	{
+		object LObj = LInfo;
+		SBUtils.__Global.FreeAndNil(ref LObj);
+	}
+	return FSharedLink;
+}
+
 public string ETag
 {
 	get

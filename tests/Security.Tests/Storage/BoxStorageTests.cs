@@ -101,6 +101,55 @@ namespace Security.Tests.Storage
 			Assert.Equal(0, Objects.Count);
 		}
 
+		// J044.7 sharing and accounts: a user created, listed and deleted; a group with the user as
+		// member; the folder shared with both and listed back; a file's shared link created and
+		// read back; a comment and its reply
+		[Fact]
+		public void Store_shares_folders_with_users_and_groups()
+		{
+			TElBoxDataStorage S = Store("refresh-1");
+			S.StartAuthorization();
+			TElBoxUser Ann = S.Users.Add("ann@example.org", "Ann");
+			S.Users.Refresh();
+			Assert.Equal(2, S.Users.Count);
+			Assert.Same(Ann, S.Users[S.Users.IndexOf(Ann.ID)]);
+
+			TElBoxGroup Team = S.Groups.Add("team");
+			Team.Members.Add(Ann);
+			Team.Members.Refresh();
+			Assert.Equal(1, Team.Members.Count);
+			Assert.Equal("ann@example.org", Team.Members[0].UserLogin);
+			Assert.Equal(Team.ID, Ann.Memberships[0].GroupID);
+
+			TElBoxFolder Docs = S.AcquireFolder("0").CreateFolder("docs");
+			Docs.Collaborations.Add(Ann, TSBBoxCollaborationRole.bcrEditor, false);
+			Docs.Collaborations.Add(Team, TSBBoxCollaborationRole.bcrViewer, false);
+			TElBoxCollaborations Shared = S.AcquireFolder(Docs.ID).Collaborations;
+			Assert.Equal(2, Shared.Count);
+			Assert.Equal("ann@example.org", Shared[0].User.Login);
+			Assert.Equal(TSBBoxCollaborationRole.bcrEditor, Shared[0].Role);
+			Assert.Equal("team", Shared[1].Group.Name);
+
+			TElBoxFile F = Docs.WriteObject("a.txt", new MemoryStream(new byte[] { 1 }), null);
+			string Link = F.CreateSharedLink(TSBBoxSharedLinkAccess.bslOpen).URL;
+			Assert.StartsWith(URL + "/s/", Link);
+			TElBoxFile Again = S.AcquireFile(F.ID);
+			Assert.Equal(Link, Again.SharedLink.URL);
+			Assert.Equal(TSBBoxSharedLinkAccess.bslOpen, Again.SharedLink.Access);
+
+			F.Comments.Add("looks good").Reply("thanks");
+			Again = S.AcquireFile(F.ID);
+			Assert.Equal(2, Again.Comments.Count);
+			Assert.Equal("looks good", Again.Comments[0].Message);
+			Assert.True(Again.Comments[1].IsReply);
+
+			Ann.Delete();
+			S.Users.Refresh();
+			Assert.Equal(-1, S.Users.IndexOf(Ann.ID));
+			Team.Members.Refresh();
+			Assert.Equal(0, Team.Members.Count);
+		}
+
 		// With UseETags a write sends the file's ETag as If-Match: a copy made stale by another
 		// version is refused, and the server's error body comes back in EElBoxServerError
 		[Fact]
