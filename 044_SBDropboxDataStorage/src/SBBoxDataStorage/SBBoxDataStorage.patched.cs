@@ -69,7 +69,7 @@ namespace SBBoxDataStorage {
 		public TElBoxUserEmailAlias Add(string Email)
 		{
 			// Loads the list first so it exists before the server call. The returned alias is
-			// built from the reply and is not added to FList here.
+			// built from the reply and joins FList once it has loaded.
 			if (FList == null) Refresh();
 			TElJsonObject data = GetStorage().UserEmailAliasAdd(FOwner.ID, Email, SBStrUtils.__Global.EmptyString);
 			try {
@@ -78,6 +78,7 @@ namespace SBBoxDataStorage {
 					// If Load throws, the new alias is freed and the error rethrown. The reply
 					// object is freed in every case.
 					result.Load(data, false);
+					FList.Add(result);
 				} catch (Exception) {
 					object obj = result;
 					SBUtils.__Global.FreeAndNil(ref obj);

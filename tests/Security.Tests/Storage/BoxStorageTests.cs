@@ -113,6 +113,8 @@ namespace Security.Tests.Storage
 			S.Users.Refresh();
 			Assert.Equal(2, S.Users.Count);
 			Assert.Same(Ann, S.Users[S.Users.IndexOf(Ann.ID)]);
+			Ann.EmailAliases.Add("ann.b@example.org");
+			Assert.Equal("ann.b@example.org", Ann.EmailAliases[0].Email);
 
 			TElBoxGroup Team = S.Groups.Add("team");
 			Team.Members.Add(Ann);
