@@ -101,9 +101,9 @@ namespace Security.Tests.Storage
 			Assert.Equal(0, Objects.Count);
 		}
 
-		// J044.7 sharing and accounts: a user created, listed and deleted; a group with the user as
-		// member; the folder shared with both and listed back; a file's shared link created and
-		// read back; a comment and its reply
+		// J044.7 sharing and accounts: a user created (with an e-mail alias), listed and deleted; a
+		// group with the user as member; the folder shared with both and listed back; a file's
+		// shared link created and read back; a comment and its reply
 		[Fact]
 		public void Store_shares_folders_with_users_and_groups()
 		{
