@@ -2,8 +2,8 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Accessory
 {
 	/// <summary>
 	/// Sets up the signing library's units before documents are read or signed: the PDF engine and
-	/// its password and public-key security handlers (the PAdES handler registers itself when a
-	/// signer first creates one).
+	/// its password, public-key and PAdES security handlers (SignatureInfo reads the PAdES handler's
+	/// CMS).
 	/// </summary>
 	public static class SecureBlackBoxHelper
 	{
@@ -11,6 +11,7 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Accessory
 		{
 			SBPDF.__Global.Initialize();
 			SBPDFSecurity.__Global.Initialize();
+			SBPAdES.__Global.Initialize();
 		}
 	}
 }

@@ -86,6 +86,27 @@ namespace Security.Tests.SigApi
 				Assert.Equal("Jan Kowalski", signature.Subject);
 				Assert.InRange(signature.SigningTime.Value.ToUniversalTime(), before, DateTime.UtcNow.AddSeconds(1));
 			}
+
+			// J037.3's CMS branch: the PDF re-signed as ETSI.CAdES.detached by openssl with another
+			// certificate; the reader takes signer and certificate from the PAdES handler's CMS
+			var latin = System.Text.Encoding.GetEncoding(28591);
+			string text = latin.GetString(output.ToArray()).Replace("/SubFilter /adbe.pkcs7.detached", "/SubFilter /ETSI.CAdES.detached");
+			text = System.Text.RegularExpressions.Regex.Replace(text, @"/Filter\s*/MivaZo\.SecureBlackbox\b", m => "/Filter /Adobe.PPKLite".PadRight(m.Length));
+			Security.Tests.Pdf.PAdESTests.Contents(latin.GetBytes(text), out byte[] range);
+			File.WriteAllBytes(Path.Combine(d, "range.bin"), range);
+			Behind.OpenSsl(d, "req -x509 -newkey rsa:2048 -nodes -keyout k2.pem -out c2.pem -days 30 -sha256 -subj \"/CN=Anna Nowak/serialNumber=PNOPL-02070803628\"");
+			Behind.OpenSsl(d, "cms -sign -binary -outform DER -in range.bin -signer c2.pem -inkey k2.pem -out cms.der");
+			string hex = BitConverter.ToString(File.ReadAllBytes(Path.Combine(d, "cms.der"))).Replace("-", "");
+			int from = text.IndexOf('<', text.LastIndexOf("/Contents", StringComparison.Ordinal)) + 1, to = text.IndexOf('>', from);
+			text = text.Substring(0, from) + hex.PadRight(to - from, '0') + text.Substring(to);
+			using (var reader = new PELSANIA.RALSAVEL.RD.SIG.API.Classes.SignaturesReader(new MemoryStream(latin.GetBytes(text)), ContentType.Pdf, true))
+			{
+				var signature = Assert.Single(reader.Signatures);
+				Assert.Equal("Anna Nowak", signature.Subject);
+				Assert.Equal("02070803628", signature.SubjectId.Id);
+				Assert.InRange(signature.SigningTime.Value.ToUniversalTime(), before, DateTime.UtcNow.AddSeconds(1));
+				Assert.Equal(new X509Certificate2(Path.Combine(d, "c2.pem")), Assert.Single(signature.Certificates));
+			}
 		}
 	}
 }
