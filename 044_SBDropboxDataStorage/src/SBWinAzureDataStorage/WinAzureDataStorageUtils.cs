@@ -122,11 +122,13 @@ namespace SBWinAzureDataStorage
                 TElXMLDOMNode N2 = N.FindNode("Start");
                 string T = __Global.GetNodeText(N2);
                 // The time is URL-decoded before parsing, so both plain and URL-encoded times can
-                // be read.
-                FStartTime = SBUtils.__Global.ISO8601TimeToDateTime(SBEncoding.__Global.URLDecode(T, false));
+                // be read. A time left out (as SaveToXml leaves an unset one out) stays unset.
+                if (N2 != null)
+                    FStartTime = SBUtils.__Global.ISO8601TimeToDateTime(SBEncoding.__Global.URLDecode(T, false));
                 N2 = N.FindNode("Expiry");
                 T = __Global.GetNodeText(N2);
-                FExpiryTime = SBUtils.__Global.ISO8601TimeToDateTime(SBEncoding.__Global.URLDecode(T, false));
+                if (N2 != null)
+                    FExpiryTime = SBUtils.__Global.ISO8601TimeToDateTime(SBEncoding.__Global.URLDecode(T, false));
                 N2 = N.FindNode("Permission");
                 FPermissions = __Global.GetNodeText(N2);
             }
