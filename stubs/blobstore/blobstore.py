@@ -128,6 +128,8 @@ class Handler(BaseHTTPRequestHandler):
         blobs = containers.get(cname)
         if blobs is None:
             return self.reply(404)
+        if q.get("comp"):
+            return self.reply(400)  # blob properties, leases and blocks are not served
         if self.command == "PUT":
             meta = {k[10:].lower(): v for k, v in self.headers.items() if k.lower().startswith("x-ms-meta-")}
             source = self.headers.get("x-ms-copy-source")
