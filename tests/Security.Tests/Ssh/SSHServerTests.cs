@@ -101,6 +101,22 @@ namespace Security.Tests.Ssh
 		/// <summary>OpenSSH's ssh with the options a test server needs (its DSA host key, no known_hosts).</summary>
 		public static string Ssh(int Port, string Args, string Password = null, string Program = "ssh")
 		{
+			var Proc = StartSsh(Port, Args, Password, Program);
+			Proc.StandardInput.Close();
+			var Out = Proc.StandardOutput.ReadToEndAsync();
+			var Err = Proc.StandardError.ReadToEndAsync();
+			if (!Proc.WaitForExit(20000))
+			{
+				Proc.Kill();
+				return "ssh timed out";
+			}
+			Task.WaitAll(new Task[] { Out, Err }, 5000);
+			return Out.Result + "|exit=" + Proc.ExitCode + (Err.Result.Trim().Length > 0 ? "|" + Err.Result.Trim() : "");
+		}
+
+		/// <summary>OpenSSH's client started as Ssh starts it, its input and output left to the caller.</summary>
+		public static Process StartSsh(int Port, string Args, string Password = null, string Program = "ssh")
+		{
 			var P = new ProcessStartInfo(Program, (Program == "sftp" ? "-P " : "-p ") + Port + " -o HostKeyAlgorithms=+ssh-dss -o StrictHostKeyChecking=no -o UserKnownHostsFile=/dev/null -o LogLevel=ERROR -o ConnectTimeout=20 " + Args)
 			{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
 			if (Password != null)
@@ -112,17 +128,7 @@ namespace Security.Tests.Ssh
 				P.EnvironmentVariables["SSH_ASKPASS_REQUIRE"] = "force";
 				P.EnvironmentVariables["DISPLAY"] = ":0";
 			}
-			var Proc = Process.Start(P);
-			Proc.StandardInput.Close();
-			var Out = Proc.StandardOutput.ReadToEndAsync();
-			var Err = Proc.StandardError.ReadToEndAsync();
-			if (!Proc.WaitForExit(20000))
-			{
-				Proc.Kill();
-				return "ssh timed out";
-			}
-			Task.WaitAll(new Task[] { Out, Err }, 5000);
-			return Out.Result + "|exit=" + Proc.ExitCode + (Err.Result.Trim().Length > 0 ? "|" + Err.Result.Trim() : "");
+			return Process.Start(P);
 		}
 
 		[Fact]
@@ -174,6 +180,56 @@ namespace Security.Tests.Ssh
 			finally
 			{
 				S.Active = false;
+			}
+		}
+
+		/// J074.3: ssh -L through the simple server: the session's TCP forwarding handler connects to
+		/// the target and carries data both ways; without AllowClientForwarding the channel is refused.
+		[Fact]
+		public void ForwardsTcpOverOpenSSH()
+		{
+			var Target = new TcpListener(IPAddress.Loopback, 0);
+			Target.Start();
+			int TargetPort = ((IPEndPoint)Target.LocalEndpoint).Port, LocalPort = Sshd.FreePort();
+			new Thread(() =>
+			{
+				try
+				{
+					for (;;)
+						using (var C = Target.AcceptTcpClient())
+						{
+							var B = new byte[4];
+							int R = C.GetStream().Read(B, 0, 4);
+							byte[] Reply = Encoding.ASCII.GetBytes("pong " + Encoding.ASCII.GetString(B, 0, R));
+							C.GetStream().Write(Reply, 0, Reply.Length);
+						}
+				}
+				catch (Exception) { }
+			}) { IsBackground = true }.Start();
+			var S = new OpenedSimpleServer { Host = "127.0.0.1", Port = Sshd.FreePort(), KeyStorage = Keys.Of(Key(Sshd.Temp("fwd"), "host", "dsa")), SessionTimeout = 15000, AllowClientForwarding = true };
+			S.Users.Add(new SBSimpleSSHServer.TElSSHUser { Name = "carol", Password = "pw" });
+			S.Active = true;
+			Process P = null;
+			try
+			{
+				Sshd.WaitForPort(S.Port);
+				string Login = "-o PreferredAuthentications=password -o PubkeyAuthentication=no carol@127.0.0.1";
+				P = StartSsh(S.Port, "-N -L " + LocalPort + ":127.0.0.1:" + TargetPort + " " + Login, "pw");
+				Sshd.WaitForPort(LocalPort);
+				using (var C = new TcpClient("127.0.0.1", LocalPort))
+				{
+					C.GetStream().Write(Encoding.ASCII.GetBytes("ping"), 0, 4);
+					C.ReceiveTimeout = 10000;
+					Assert.Equal("pong ping", new StreamReader(C.GetStream()).ReadToEnd());
+				}
+				S.AllowClientForwarding = false;
+				Assert.Contains("stdio forwarding failed", Ssh(S.Port, "-W 127.0.0.1:" + TargetPort + " " + Login, "pw"));
+			}
+			finally
+			{
+				try { P?.Kill(); } catch (InvalidOperationException) { }
+				S.Active = false;
+				Target.Stop();
 			}
 		}
 
