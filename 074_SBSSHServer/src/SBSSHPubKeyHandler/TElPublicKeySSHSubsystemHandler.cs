@@ -89,13 +89,16 @@ namespace SBSSHPubKeyHandler
 		protected bool FServerOwned;
 
 		/// <summary>
-		/// Pull callback for the public key server: it copies up to MaxSize bytes from the input
-		/// spool into the start of Buffer and reports the count in Written, which is 0 when the
-		/// spool is empty.
+		/// Pull callback for the public key server: it copies MaxSize bytes from the input spool
+		/// into the start of Buffer, waiting for those that have not come yet (the server asks for
+		/// a whole field, which may come in several channel messages); Written is less only when
+		/// the channel closes or the handler is terminated.
 		/// </summary>
 		private void PubKeyServerReceive(Object Sender, ref byte[] Buffer, int MaxSize, ref int Written)
 		{
-			Written = ReceiveData(ref Buffer, 0, MaxSize);
+			for (Written = 0; Written < MaxSize && !Terminated() && Connected; )
+				if ((Written += ReceiveData(ref Buffer, Written, MaxSize - Written)) < MaxSize)
+					WaitForInputData(100);
 		}
 
 		/// <summary>

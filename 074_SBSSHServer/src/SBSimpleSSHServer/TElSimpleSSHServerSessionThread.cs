@@ -99,6 +99,12 @@ namespace SBSimpleSSHServer
 				Accept = O.FAllowCommand;
 				O.FOnBeforeOpenCommand?.Invoke(this, C, Command, ref Accept);
 			};
+			// the public-key subsystem (GetInternalSubsystem) is offered when the host answers its requests
+			if (O.FOnPubKeyAdd != null || O.FOnPubKeyRemove != null || O.FOnPubKeyList != null)
+			{
+				FSSHServer.AllowedSubsystems.Add("publickey");
+				FSSHServer.AllowedSubsystems.Add("publickey@vandyke.com");
+			}
 			FSSHServer.OnBeforeOpenSubsystem += (object S, string Subsystem, TElSSHTunnelConnection C, ref bool Accept) =>
 			{
 				Accept = FSSHServer.AllowedSubsystems.IndexOf(Subsystem) >= 0;

@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -230,6 +233,110 @@ namespace Security.Tests.Ssh
 				try { P?.Kill(); } catch (InvalidOperationException) { }
 				S.Active = false;
 				Target.Stop();
+			}
+		}
+
+		static byte[] U32(int V) => new[] { (byte)(V >> 24), (byte)(V >> 16), (byte)(V >> 8), (byte)V };
+		static byte[] Field(string S) => Field(Encoding.ASCII.GetBytes(S));
+		static byte[] Field(byte[] B) => U32(B.Length).Concat(B).ToArray();
+
+		/// <summary>One packet of the public-key subsystem read from ssh's output.</summary>
+		static byte[] Packet(Process P)
+		{
+			Func<int, byte[]> Read = N =>
+			{
+				var B = new byte[N];
+				for (int R = 0; R < N; )
+				{
+					var T = P.StandardOutput.BaseStream.ReadAsync(B, R, N - R);
+					Assert.True(T.Wait(10000) && T.Result > 0, "no reply");
+					R += T.Result;
+				}
+				return B;
+			};
+			byte[] L = Read(4);
+			return Read(L[0] << 24 | L[1] << 16 | L[2] << 8 | L[3]);
+		}
+
+		static byte[] Ask(Process P, params byte[][] Fields) => Ask(P, 0, Fields);
+
+		/// <summary>Sends a request made of Fields, its first SplitAt bytes in a channel message of
+		/// their own; returns the first packet of the answer.</summary>
+		static byte[] Ask(Process P, int SplitAt, params byte[][] Fields)
+		{
+			byte[] Body = Fields.SelectMany(F => F).ToArray(), Out = U32(Body.Length).Concat(Body).ToArray();
+			var In = P.StandardInput.BaseStream;
+			In.Write(Out, 0, SplitAt);
+			In.Flush();
+			Thread.Sleep(SplitAt > 0 ? 300 : 0);
+			In.Write(Out, SplitAt, Out.Length - SplitAt);
+			In.Flush();
+			return Packet(P);
+		}
+
+		static int Status(byte[] R)
+		{
+			Assert.Equal("status", Encoding.ASCII.GetString(R, 4, 6));
+			return R[10] << 24 | R[11] << 16 | R[12] << 8 | R[13];
+		}
+
+		/// J074.4: the simple server's "publickey" subsystem (RFC 4819, version 2) over OpenSSH's
+		/// ssh -s: a key is added, listed and removed through the host's events; removing it again
+		/// gets the host's "not found" and a blob that is no key is refused.
+		[Fact]
+		public void PublicKeySubsystemAddsListsRemoves()
+		{
+			string D = Sshd.Temp("pubkey");
+			var S = new OpenedSimpleServer { Host = "127.0.0.1", Port = Sshd.FreePort(), KeyStorage = Keys.Of(Key(D, "host", "dsa")), SessionTimeout = 15000 };
+			S.Users.Add(new SBSimpleSSHServer.TElSSHUser { Name = "carol", Password = "pw" });
+			// the host keeps the blobs: the server frees the keys it hands over, and copying a key is licensed
+			var Stored = new List<string>();
+			Func<TElSSHKey, string> BlobOf = K =>
+			{
+				string Alg = null;
+				int N = 0;
+				K.SavePublicKeyToBlob(ref Alg, null, 0, ref N);
+				var B = new byte[N];
+				K.SavePublicKeyToBlob(ref Alg, B, 0, ref N);
+				return Convert.ToBase64String(B, 0, N);
+			};
+			S.OnPubKeyAdd += (object o, TElSSHKey K, SBSSHPubKeyCommon.TElSSHPublicKeyAttributes A, bool Overwrite, ref int E, ref string C) => Stored.Add(BlobOf(K));
+			S.OnPubKeyList += (object o, ArrayList Ks, ArrayList As, ref int E, ref string C) =>
+			{
+				foreach (string B in Stored)
+				{
+					var K = new TElSSHKey();
+					K.LoadPublicKeyFromBlob("ecdsa-sha2-nistp256", Convert.FromBase64String(B), 0, Convert.FromBase64String(B).Length);
+					Ks.Add(K);
+				}
+			};
+			S.OnPubKeyRemove += (object o, TElSSHKey K, ref int E, ref string C) =>
+			{
+				if (!Stored.Remove(BlobOf(K)))
+					E = 4;
+			};
+			Key(D, "user", "ecdsa");
+			byte[] Algo = Field("ecdsa-sha2-nistp256"), Blob = Field(Convert.FromBase64String(File.ReadAllText(D + "/user.pub").Split(' ')[1]));
+			S.Active = true;
+			Process P = null;
+			try
+			{
+				Sshd.WaitForPort(S.Port);
+				P = StartSsh(S.Port, "-s -o PreferredAuthentications=password -o PubkeyAuthentication=no carol@127.0.0.1 publickey", "pw");
+				Assert.Equal(Field("version").Concat(U32(2)), Ask(P, Field("version"), U32(2)));
+				Assert.Equal(0, Status(Ask(P, Field("add"), Algo, Blob, new byte[] { 0 }, U32(0))));
+				Assert.Equal(Field("publickey").Concat(Algo).Concat(Blob).Concat(U32(0)), Ask(P, Field("list")));
+				Assert.Equal(0, Status(Packet(P)));
+				Assert.Equal(0, Status(Ask(P, 6, Field("remove"), Algo, Blob)));
+				Assert.Equal(4, Status(Ask(P, Field("remove"), Algo, Blob)));
+				Assert.Equal(0, Status(Ask(P, Field("list"))));
+				Assert.Equal(5, Status(Ask(P, Field("add"), Algo, Field(new byte[] { 1, 2, 3 }), new byte[] { 0 }, U32(0))));
+				Assert.Empty(Stored);
+			}
+			finally
+			{
+				try { P?.Kill(); } catch (InvalidOperationException) { }
+				S.Active = false;
 			}
 		}
 
