@@ -68,12 +68,11 @@ namespace SBSSHServer
 				if (requestType == "tcpip-forward")
 				{
 					result = DoServerForwardingRequest(address, port, ref boundPort);
-					// Only a request for port 0 gets a reply, which carries the port the server
-					// chose; other outcomes send no reply.
-					if (port == 0 && result && wantReply)
-					{
-						SSH2SendRequestSuccess(SBUtils.__Global.GetBytes32((uint)(boundPort)));
-					}
+					// The reply to a request for port 0 carries the port the server chose.
+					if (wantReply && !result)
+						SSH2SendRequestFailure();
+					else if (wantReply)
+						SSH2SendRequestSuccess(port == 0 ? SBUtils.__Global.GetBytes32((uint)(boundPort)) : SBUtils.__Global.EmptyArray());
 					
 				}
 				else if (requestType == "cancel-tcpip-forward")

@@ -25,6 +25,8 @@ namespace SBSimpleSSHServer
 		protected internal TElSSHServer FSSHServer;
 		protected internal TElSocket FSocket;
 		protected internal ArrayList FSubsystems = new ArrayList();
+		/// <summary>The sockets listening for server (remote) forwardings, by "address:port".</summary>
+		protected internal Hashtable FForwardings = new Hashtable();
 		protected internal TNotifyEvent FOnSessionTerminate;
 		protected internal volatile bool FSocketClosed;
 
@@ -127,6 +129,34 @@ namespace SBSimpleSSHServer
 				else
 					StartSubsystem(new SBSSHForwardingHandlers.TElClientTCPForwardingSSHSubsystemHandler(C, true) { Host = DestHost, Port = DestPort }, C);
 			};
+			FSSHServer.OnServerForwardingRequest += (object S, string Address, int Port, ref bool Accept, ref int RealPort) =>
+			{
+				Accept = O.FAllowServerForwarding;
+				O.FOnServerForwardingRequest?.Invoke(this, Address, Port, ref Accept, ref RealPort);
+				if (Accept)
+					Accept = ListenForwarded(Address, Port, ref RealPort);
+			};
+			FSSHServer.OnOpenServerForwarding += (S, C) =>
+			{
+				if (O.FOnOpenServerForwarding != null)
+					O.FOnOpenServerForwarding(this, C);
+				else
+					StartSubsystem(new SBSSHForwardingHandlers.TElServerTCPForwardingSSHSubsystemHandler(C, true) { Socket = (TElSocket)C.Data }, C);
+			};
+			FSSHServer.OnServerForwardingFailed += (S, Data) =>
+			{
+				((TElSocket)Data).Close(true);
+				O.FOnServerForwardingFailed?.Invoke(this, Data);
+			};
+			FSSHServer.OnServerForwardingCancel += (S, Address, Port) =>
+			{
+				lock (FForwardings)
+				{
+					(FForwardings[Address + ":" + Port] as TElSocket)?.Close(true);
+					FForwardings.Remove(Address + ":" + Port);
+				}
+				O.FOnServerForwardingCancel?.Invoke(this, Address, Port);
+			};
 			FSSHServer.OnOpenShell += (S, C) => O.FOnOpenShell?.Invoke(this, C);
 			FSSHServer.OnOpenCommand += (S, C, Command) => O.FOnOpenCommand?.Invoke(this, C, Command);
 			FSSHServer.OnOpenSession += (S, C) => O.FOnOpenSession?.Invoke(this, C);
@@ -177,6 +207,41 @@ namespace SBSimpleSSHServer
 			return new TElSSHSubsystemThread(Handler, Conn, true);
 		}
 
+		/// <summary>
+		/// Listens on Address and Port for a server (remote) forwarding; each connection accepted
+		/// there goes to the client in a forwarded-tcpip channel, its socket in the channel's Data.
+		/// </summary>
+		protected bool ListenForwarded(string Address, int Port, ref int RealPort)
+		{
+			var L = new TElSocket { SocketType = TElSocketType.istStream };
+			// "" is every address; a name that can't be resolved is refused, not taken as that
+			L.ListenBinding.LocalIntfAddress = Address == "" ? "" : L.IPFromHost(Address, false);
+			L.ListenBinding.Port = Port;
+			if (Address != "" && L.ListenBinding.LocalIntfAddress == "" || L.Bind() != 0 || L.Listen() != 0)
+				return false;
+			int Bound = RealPort = L.BoundPort;
+			lock (FForwardings)
+				FForwardings[Address + ":" + Bound] = L;
+			new System.Threading.Thread(() =>
+			{
+				try
+				{
+					while (!FSocketClosed && L.State == TSBSocketState.ssListening)
+					{
+						TElSocket N = null;
+						if (L.Accept(250, ref N) == 0 && N != null)
+							FSSHServer.OpenServerForwarding(Address, Bound, N.RemoteAddress, 0, N);
+					}
+				}
+				catch (Exception)
+				{
+					// the forwarding was cancelled or the session closed while accepting
+				}
+				L.Close(true);
+			}) { IsBackground = true }.Start();
+			return true;
+		}
+
 		protected void StartSubsystem(TElCustomSSHSubsystemHandler Handler, TElSSHTunnelConnection Conn) => StartSubsystem(new TElSSHSubsystemThread(Handler, Conn, true));
 
 		protected void StartSubsystem(TElSSHSubsystemThread Thread)
@@ -215,6 +280,9 @@ namespace SBSimpleSSHServer
 				lock (FSubsystems)
 					foreach (TElSSHSubsystemThread T in FSubsystems)
 						T.Handler?.Terminate();
+				lock (FForwardings)
+					foreach (TElSocket L in FForwardings.Values)
+						L.Close(true);
 				FSocketClosed = true;
 				FSocket.Close(true);
 				FOnSessionTerminate?.Invoke(this);

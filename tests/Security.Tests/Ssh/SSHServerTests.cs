@@ -186,14 +186,16 @@ namespace Security.Tests.Ssh
 			}
 		}
 
-		/// J074.3: ssh -L through the simple server: the session's TCP forwarding handler connects to
-		/// the target and carries data both ways; without AllowClientForwarding the channel is refused.
+		/// J074.3: ssh -L and ssh -R through the simple server: the session's TCP forwarding handlers
+		/// (client side: it connects to the target; server side: it takes the socket the session
+		/// accepted on the forwarded port) carry data both ways; without AllowClientForwarding and
+		/// AllowServerForwarding both are refused.
 		[Fact]
 		public void ForwardsTcpOverOpenSSH()
 		{
 			var Target = new TcpListener(IPAddress.Loopback, 0);
 			Target.Start();
-			int TargetPort = ((IPEndPoint)Target.LocalEndpoint).Port, LocalPort = Sshd.FreePort();
+			int TargetPort = ((IPEndPoint)Target.LocalEndpoint).Port, LocalPort = Sshd.FreePort(), RemotePort = Sshd.FreePort();
 			new Thread(() =>
 			{
 				try
@@ -209,28 +211,35 @@ namespace Security.Tests.Ssh
 				}
 				catch (Exception) { }
 			}) { IsBackground = true }.Start();
-			var S = new OpenedSimpleServer { Host = "127.0.0.1", Port = Sshd.FreePort(), KeyStorage = Keys.Of(Key(Sshd.Temp("fwd"), "host", "dsa")), SessionTimeout = 15000, AllowClientForwarding = true };
+			var S = new OpenedSimpleServer { Host = "127.0.0.1", Port = Sshd.FreePort(), KeyStorage = Keys.Of(Key(Sshd.Temp("fwd"), "host", "dsa")), SessionTimeout = 15000, AllowClientForwarding = true, AllowServerForwarding = true };
 			S.Users.Add(new SBSimpleSSHServer.TElSSHUser { Name = "carol", Password = "pw" });
 			S.Active = true;
-			Process P = null;
-			try
+			Process P = null, R = null;
+			Func<int, string> Through = Port =>
 			{
-				Sshd.WaitForPort(S.Port);
-				string Login = "-o PreferredAuthentications=password -o PubkeyAuthentication=no carol@127.0.0.1";
-				P = StartSsh(S.Port, "-N -L " + LocalPort + ":127.0.0.1:" + TargetPort + " " + Login, "pw");
-				Sshd.WaitForPort(LocalPort);
-				using (var C = new TcpClient("127.0.0.1", LocalPort))
+				Sshd.WaitForPort(Port);
+				using (var C = new TcpClient("127.0.0.1", Port))
 				{
 					C.GetStream().Write(Encoding.ASCII.GetBytes("ping"), 0, 4);
 					C.ReceiveTimeout = 10000;
-					Assert.Equal("pong ping", new StreamReader(C.GetStream()).ReadToEnd());
+					return new StreamReader(C.GetStream()).ReadToEnd();
 				}
-				S.AllowClientForwarding = false;
-				Assert.Contains("stdio forwarding failed", Ssh(S.Port, "-W 127.0.0.1:" + TargetPort + " " + Login, "pw"));
+			};
+			try
+			{
+				Sshd.WaitForPort(S.Port);
+				string Login = " -o PreferredAuthentications=password -o PubkeyAuthentication=no carol@127.0.0.1";
+				P = StartSsh(S.Port, "-N -L " + LocalPort + ":127.0.0.1:" + TargetPort + Login, "pw");
+				Assert.Equal("pong ping", Through(LocalPort));
+				R = StartSsh(S.Port, "-N -R " + RemotePort + ":127.0.0.1:" + TargetPort + Login, "pw");
+				Assert.Equal("pong ping", Through(RemotePort));
+				S.AllowClientForwarding = S.AllowServerForwarding = false;
+				Assert.Contains("stdio forwarding failed", Ssh(S.Port, "-W 127.0.0.1:" + TargetPort + Login, "pw"));
+				Assert.Contains("remote port forwarding failed", Ssh(S.Port, "-N -o ExitOnForwardFailure=yes -R " + Sshd.FreePort() + ":127.0.0.1:" + TargetPort + Login, "pw"));
 			}
 			finally
 			{
-				try { P?.Kill(); } catch (InvalidOperationException) { }
+				try { P?.Kill(); R?.Kill(); } catch (InvalidOperationException) { }
 				S.Active = false;
 				Target.Stop();
 			}
