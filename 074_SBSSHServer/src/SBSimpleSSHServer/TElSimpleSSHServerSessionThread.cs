@@ -204,6 +204,10 @@ namespace SBSimpleSSHServer
 			if (O.FOnPubKeyList != null) Server.OnList += O.FOnPubKeyList;
 			if (O.FOnPubKeyListAttributes != null) Server.OnListAttributes += O.FOnPubKeyListAttributes;
 			if (O.FOnPubKeyAttributeSupported != null) Server.OnAttributeSupported += O.FOnPubKeyAttributeSupported;
+			if (O.FOnPubKeyOpen != null) Server.OnOpen += O.FOnPubKeyOpen;
+			if (O.FOnPubKeyClose != null) Server.OnClose += O.FOnPubKeyClose;
+			if (O.FOnPubKeyError != null) Server.OnError += O.FOnPubKeyError;
+			if (O.FOnPubKeyStatus != null) Server.OnStatus += O.FOnPubKeyStatus;
 			return new TElSSHSubsystemThread(Handler, Conn, true);
 		}
 

@@ -309,6 +309,8 @@ namespace Security.Tests.Ssh
 				K.SavePublicKeyToBlob(ref Alg, B, 0, ref N);
 				return Convert.ToBase64String(B, 0, N);
 			};
+			bool Opened = false;
+			S.OnPubKeyOpen += o => Opened = true;
 			S.OnPubKeyAdd += (object o, TElSSHKey K, SBSSHPubKeyCommon.TElSSHPublicKeyAttributes A, bool Overwrite, ref int E, ref string C) => Stored.Add(BlobOf(K));
 			S.OnPubKeyList += (object o, ArrayList Ks, ArrayList As, ref int E, ref string C) =>
 			{
@@ -333,6 +335,7 @@ namespace Security.Tests.Ssh
 				Sshd.WaitForPort(S.Port);
 				P = StartSsh(S.Port, "-s -o PreferredAuthentications=password -o PubkeyAuthentication=no carol@127.0.0.1 publickey", "pw");
 				Assert.Equal(Field("version").Concat(U32(2)), Ask(P, Field("version"), U32(2)));
+				Assert.True(Opened);
 				Assert.Equal(0, Status(Ask(P, Field("add"), Algo, Blob, new byte[] { 0 }, U32(0))));
 				Assert.Equal(Field("publickey").Concat(Algo).Concat(Blob).Concat(U32(0)), Ask(P, Field("list")));
 				Assert.Equal(0, Status(Packet(P)));
