@@ -239,7 +239,8 @@ namespace Security.Tests.Ssh
 			}
 			finally
 			{
-				try { P?.Kill(); R?.Kill(); } catch (InvalidOperationException) { }
+				foreach (var Proc in new[] { P, R })
+					try { Proc?.Kill(); } catch (InvalidOperationException) { }
 				S.Active = false;
 				Target.Stop();
 			}
@@ -339,6 +340,7 @@ namespace Security.Tests.Ssh
 				Assert.Equal(0, Status(Ask(P, Field("add"), Algo, Blob, new byte[] { 0 }, U32(0))));
 				Assert.Equal(Field("publickey").Concat(Algo).Concat(Blob).Concat(U32(0)), Ask(P, Field("list")));
 				Assert.Equal(0, Status(Packet(P)));
+				// this one split: its first 6 bytes come in a channel message of their own
 				Assert.Equal(0, Status(Ask(P, 6, Field("remove"), Algo, Blob)));
 				Assert.Equal(4, Status(Ask(P, Field("remove"), Algo, Blob)));
 				Assert.Equal(0, Status(Ask(P, Field("list"))));
