@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -101,6 +104,22 @@ namespace Security.Tests.Ssh
 		/// <summary>OpenSSH's ssh with the options a test server needs (its DSA host key, no known_hosts).</summary>
 		public static string Ssh(int Port, string Args, string Password = null, string Program = "ssh")
 		{
+			var Proc = StartSsh(Port, Args, Password, Program);
+			Proc.StandardInput.Close();
+			var Out = Proc.StandardOutput.ReadToEndAsync();
+			var Err = Proc.StandardError.ReadToEndAsync();
+			if (!Proc.WaitForExit(20000))
+			{
+				Proc.Kill();
+				return "ssh timed out";
+			}
+			Task.WaitAll(new Task[] { Out, Err }, 5000);
+			return Out.Result + "|exit=" + Proc.ExitCode + (Err.Result.Trim().Length > 0 ? "|" + Err.Result.Trim() : "");
+		}
+
+		/// <summary>OpenSSH's client started as Ssh starts it, its input and output left to the caller.</summary>
+		public static Process StartSsh(int Port, string Args, string Password = null, string Program = "ssh")
+		{
 			var P = new ProcessStartInfo(Program, (Program == "sftp" ? "-P " : "-p ") + Port + " -o HostKeyAlgorithms=+ssh-dss -o StrictHostKeyChecking=no -o UserKnownHostsFile=/dev/null -o LogLevel=ERROR -o ConnectTimeout=20 " + Args)
 			{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
 			if (Password != null)
@@ -112,17 +131,7 @@ namespace Security.Tests.Ssh
 				P.EnvironmentVariables["SSH_ASKPASS_REQUIRE"] = "force";
 				P.EnvironmentVariables["DISPLAY"] = ":0";
 			}
-			var Proc = Process.Start(P);
-			Proc.StandardInput.Close();
-			var Out = Proc.StandardOutput.ReadToEndAsync();
-			var Err = Proc.StandardError.ReadToEndAsync();
-			if (!Proc.WaitForExit(20000))
-			{
-				Proc.Kill();
-				return "ssh timed out";
-			}
-			Task.WaitAll(new Task[] { Out, Err }, 5000);
-			return Out.Result + "|exit=" + Proc.ExitCode + (Err.Result.Trim().Length > 0 ? "|" + Err.Result.Trim() : "");
+			return Process.Start(P);
 		}
 
 		[Fact]
@@ -173,6 +182,174 @@ namespace Security.Tests.Ssh
 			}
 			finally
 			{
+				S.Active = false;
+			}
+		}
+
+		/// J074.3: ssh -L and ssh -R through the simple server: the session's TCP forwarding handlers
+		/// (client side: it connects to the target; server side: it takes the socket the session
+		/// accepted on the forwarded port) carry data both ways; without AllowClientForwarding and
+		/// AllowServerForwarding both are refused.
+		[Fact]
+		public void ForwardsTcpOverOpenSSH()
+		{
+			var Target = new TcpListener(IPAddress.Loopback, 0);
+			Target.Start();
+			int TargetPort = ((IPEndPoint)Target.LocalEndpoint).Port, LocalPort = Sshd.FreePort(), RemotePort = Sshd.FreePort();
+			new Thread(() =>
+			{
+				try
+				{
+					for (;;)
+						using (var C = Target.AcceptTcpClient())
+						{
+							var B = new byte[4];
+							int R = C.GetStream().Read(B, 0, 4);
+							byte[] Reply = Encoding.ASCII.GetBytes("pong " + Encoding.ASCII.GetString(B, 0, R));
+							C.GetStream().Write(Reply, 0, Reply.Length);
+						}
+				}
+				catch (Exception) { }
+			}) { IsBackground = true }.Start();
+			var S = new OpenedSimpleServer { Host = "127.0.0.1", Port = Sshd.FreePort(), KeyStorage = Keys.Of(Key(Sshd.Temp("fwd"), "host", "dsa")), SessionTimeout = 15000, AllowClientForwarding = true, AllowServerForwarding = true };
+			S.Users.Add(new SBSimpleSSHServer.TElSSHUser { Name = "carol", Password = "pw" });
+			S.Active = true;
+			Process P = null, R = null;
+			Func<int, string> Through = Port =>
+			{
+				Sshd.WaitForPort(Port);
+				using (var C = new TcpClient("127.0.0.1", Port))
+				{
+					C.GetStream().Write(Encoding.ASCII.GetBytes("ping"), 0, 4);
+					C.ReceiveTimeout = 10000;
+					return new StreamReader(C.GetStream()).ReadToEnd();
+				}
+			};
+			try
+			{
+				Sshd.WaitForPort(S.Port);
+				string Login = " -o PreferredAuthentications=password -o PubkeyAuthentication=no carol@127.0.0.1";
+				P = StartSsh(S.Port, "-N -L " + LocalPort + ":127.0.0.1:" + TargetPort + Login, "pw");
+				Assert.Equal("pong ping", Through(LocalPort));
+				R = StartSsh(S.Port, "-N -R " + RemotePort + ":127.0.0.1:" + TargetPort + Login, "pw");
+				Assert.Equal("pong ping", Through(RemotePort));
+				S.AllowClientForwarding = S.AllowServerForwarding = false;
+				Assert.Contains("stdio forwarding failed", Ssh(S.Port, "-W 127.0.0.1:" + TargetPort + Login, "pw"));
+				Assert.Contains("remote port forwarding failed", Ssh(S.Port, "-N -o ExitOnForwardFailure=yes -R " + Sshd.FreePort() + ":127.0.0.1:" + TargetPort + Login, "pw"));
+			}
+			finally
+			{
+				foreach (var Proc in new[] { P, R })
+					try { Proc?.Kill(); } catch (InvalidOperationException) { }
+				S.Active = false;
+				Target.Stop();
+			}
+		}
+
+		static byte[] U32(int V) => new[] { (byte)(V >> 24), (byte)(V >> 16), (byte)(V >> 8), (byte)V };
+		static byte[] Field(string S) => Field(Encoding.ASCII.GetBytes(S));
+		static byte[] Field(byte[] B) => U32(B.Length).Concat(B).ToArray();
+
+		/// <summary>One packet of the public-key subsystem read from ssh's output.</summary>
+		static byte[] Packet(Process P)
+		{
+			Func<int, byte[]> Read = N =>
+			{
+				var B = new byte[N];
+				for (int R = 0; R < N; )
+				{
+					var T = P.StandardOutput.BaseStream.ReadAsync(B, R, N - R);
+					Assert.True(T.Wait(10000) && T.Result > 0, "no reply");
+					R += T.Result;
+				}
+				return B;
+			};
+			byte[] L = Read(4);
+			return Read(L[0] << 24 | L[1] << 16 | L[2] << 8 | L[3]);
+		}
+
+		static byte[] Ask(Process P, params byte[][] Fields) => Ask(P, 0, Fields);
+
+		/// <summary>Sends a request made of Fields, its first SplitAt bytes in a channel message of
+		/// their own; returns the first packet of the answer.</summary>
+		static byte[] Ask(Process P, int SplitAt, params byte[][] Fields)
+		{
+			byte[] Body = Fields.SelectMany(F => F).ToArray(), Out = U32(Body.Length).Concat(Body).ToArray();
+			var In = P.StandardInput.BaseStream;
+			In.Write(Out, 0, SplitAt);
+			In.Flush();
+			Thread.Sleep(SplitAt > 0 ? 300 : 0);
+			In.Write(Out, SplitAt, Out.Length - SplitAt);
+			In.Flush();
+			return Packet(P);
+		}
+
+		static int Status(byte[] R)
+		{
+			Assert.Equal("status", Encoding.ASCII.GetString(R, 4, 6));
+			return R[10] << 24 | R[11] << 16 | R[12] << 8 | R[13];
+		}
+
+		/// J074.4: the simple server's "publickey" subsystem (RFC 4819, version 2) over OpenSSH's
+		/// ssh -s: a key is added, listed and removed through the host's events; removing it again
+		/// gets the host's "not found" and a blob that is no key is refused.
+		[Fact]
+		public void PublicKeySubsystemAddsListsRemoves()
+		{
+			string D = Sshd.Temp("pubkey");
+			var S = new OpenedSimpleServer { Host = "127.0.0.1", Port = Sshd.FreePort(), KeyStorage = Keys.Of(Key(D, "host", "dsa")), SessionTimeout = 15000 };
+			S.Users.Add(new SBSimpleSSHServer.TElSSHUser { Name = "carol", Password = "pw" });
+			// the host keeps the blobs: the server frees the keys it hands over, and copying a key is licensed
+			var Stored = new List<string>();
+			Func<TElSSHKey, string> BlobOf = K =>
+			{
+				string Alg = null;
+				int N = 0;
+				K.SavePublicKeyToBlob(ref Alg, null, 0, ref N);
+				var B = new byte[N];
+				K.SavePublicKeyToBlob(ref Alg, B, 0, ref N);
+				return Convert.ToBase64String(B, 0, N);
+			};
+			bool Opened = false;
+			S.OnPubKeyOpen += o => Opened = true;
+			S.OnPubKeyAdd += (object o, TElSSHKey K, SBSSHPubKeyCommon.TElSSHPublicKeyAttributes A, bool Overwrite, ref int E, ref string C) => Stored.Add(BlobOf(K));
+			S.OnPubKeyList += (object o, ArrayList Ks, ArrayList As, ref int E, ref string C) =>
+			{
+				foreach (string B in Stored)
+				{
+					var K = new TElSSHKey();
+					K.LoadPublicKeyFromBlob("ecdsa-sha2-nistp256", Convert.FromBase64String(B), 0, Convert.FromBase64String(B).Length);
+					Ks.Add(K);
+				}
+			};
+			S.OnPubKeyRemove += (object o, TElSSHKey K, ref int E, ref string C) =>
+			{
+				if (!Stored.Remove(BlobOf(K)))
+					E = 4;
+			};
+			Key(D, "user", "ecdsa");
+			byte[] Algo = Field("ecdsa-sha2-nistp256"), Blob = Field(Convert.FromBase64String(File.ReadAllText(D + "/user.pub").Split(' ')[1]));
+			S.Active = true;
+			Process P = null;
+			try
+			{
+				Sshd.WaitForPort(S.Port);
+				P = StartSsh(S.Port, "-s -o PreferredAuthentications=password -o PubkeyAuthentication=no carol@127.0.0.1 publickey", "pw");
+				Assert.Equal(Field("version").Concat(U32(2)), Ask(P, Field("version"), U32(2)));
+				Assert.True(Opened);
+				Assert.Equal(0, Status(Ask(P, Field("add"), Algo, Blob, new byte[] { 0 }, U32(0))));
+				Assert.Equal(Field("publickey").Concat(Algo).Concat(Blob).Concat(U32(0)), Ask(P, Field("list")));
+				Assert.Equal(0, Status(Packet(P)));
+				// this one split: its first 6 bytes come in a channel message of their own
+				Assert.Equal(0, Status(Ask(P, 6, Field("remove"), Algo, Blob)));
+				Assert.Equal(4, Status(Ask(P, Field("remove"), Algo, Blob)));
+				Assert.Equal(0, Status(Ask(P, Field("list"))));
+				Assert.Equal(5, Status(Ask(P, Field("add"), Algo, Field(new byte[] { 1, 2, 3 }), new byte[] { 0 }, U32(0))));
+				Assert.Empty(Stored);
+			}
+			finally
+			{
+				try { P?.Kill(); } catch (InvalidOperationException) { }
 				S.Active = false;
 			}
 		}
