@@ -16,6 +16,18 @@ namespace SBDataStorage
 
 		protected internal bool FPassthroughMode;
 
+		/// <summary>
+		/// Url with its scheme and host replaced by ServiceURL when that is set (a local stand-in of the
+		/// service); else Url as given. The cloud stores' ServiceURL settings point their requests so.
+		/// </summary>
+		protected internal static string RedirectToServiceURL(string ServiceURL, string Url)
+		{
+			if (SBStrUtils.__Global.StringIsEmpty(ServiceURL))
+				return Url;
+			int p = Url.IndexOf('/', Url.IndexOf("//") + 2);
+			return ServiceURL.TrimEnd('/') + (p < 0 ? "" : Url.Substring(p));
+		}
+
 		protected internal bool FOverwrite;
 
 		protected internal TElCustomDataStorageSecurityHandler FSecurityHandler;

@@ -98,10 +98,7 @@ namespace SBDropboxDataStorage
 		/// </summary>
 		protected internal String ToServiceURL(String Url)
 		{
-			if (SBStrUtils.__Global.StringIsEmpty(FServiceURL))
-				return Url;
-			int p = Url.IndexOf('/', Url.IndexOf("//") + 2);
-			return FServiceURL.TrimEnd('/') + (p < 0 ? "" : Url.Substring(p));
+			return RedirectToServiceURL(FServiceURL, Url);
 		}
 
 		protected internal TElJsonEntity PerformPost(String Url, TElJsonObject Data, String DataType, int ExpectedStatus, 

@@ -39,10 +39,7 @@ namespace SBGoogleDataStorage
 		/// </summary>
 		protected internal string ToServiceURL(string Url)
 		{
-			if (SBStrUtils.__Global.StringIsEmpty(FServiceURL))
-				return Url;
-			int p = Url.IndexOf('/', Url.IndexOf("//") + 2);
-			return FServiceURL.TrimEnd('/') + (p < 0 ? "" : Url.Substring(p));
+			return RedirectToServiceURL(FServiceURL, Url);
 		}
 
 		/// <summary>

@@ -51,10 +51,7 @@ namespace SBGoogleDriveDataStorage
 		/// </summary>
 		protected internal string ToServiceURL(string Url)
 		{
-			if (SBStrUtils.__Global.StringIsEmpty(FServiceURL))
-				return Url;
-			int p = Url.IndexOf('/', Url.IndexOf("//") + 2);
-			return FServiceURL.TrimEnd('/') + (p < 0 ? "" : Url.Substring(p));
+			return RedirectToServiceURL(FServiceURL, Url);
 		}
 
 		/// <summary>

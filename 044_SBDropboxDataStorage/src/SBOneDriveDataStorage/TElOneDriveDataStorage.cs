@@ -480,11 +480,7 @@ namespace SBOneDriveDataStorage {
 		/// local stand-in of the service); else the URL as given.
 		/// </summary>
 		protected internal string ToServiceURL(string Url) {
-			if (SBStrUtils.__Global.StringIsEmpty(FServiceURL)) {
-				return Url;
-			}
-			int p = Url.IndexOf('/', Url.IndexOf("//") + 2);
-			return FServiceURL.TrimEnd('/') + ((p < 0) ? "" : Url.Substring(p));
+			return RedirectToServiceURL(FServiceURL, Url);
 		}
 
 		[DefaultValue(TSBOneDriveDrivesUsage.oduNone)]

@@ -63,10 +63,7 @@ namespace SBSkyDriveDataStorage
 
 		protected internal string ToServiceURL(string URL)
 		{
-			if (SBStrUtils.__Global.StringIsEmpty(FServiceURL))
-				return URL;
-			int P = URL.IndexOf('/', URL.IndexOf("//") + 2);
-			return FServiceURL.TrimEnd('/') + ((P < 0) ? "" : URL.Substring(P));
+			return RedirectToServiceURL(FServiceURL, URL);
 		}
 
 		protected internal void CheckTransport()
