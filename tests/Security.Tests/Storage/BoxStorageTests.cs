@@ -1,10 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using SBBoxDataStorage;
 using SBDataStorage;
 using Xunit;
@@ -18,31 +14,18 @@ namespace Security.Tests.Storage
 	/// </summary>
 	public class BoxStorageTests : IDisposable
 	{
-		readonly Process Server;
+		readonly StandIn Server;
 		readonly string URL;
 
 		public BoxStorageTests()
 		{
-			TcpListener L = new TcpListener(IPAddress.Loopback, 0);
-			L.Start();
-			int Port = ((IPEndPoint)L.LocalEndpoint).Port;
-			L.Stop();
-			string Stub = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/boxapi/boxapi.py"));
-			Server = Process.Start(new ProcessStartInfo("python3", "\"" + Stub + "\" " + Port + " refresh-1") { UseShellExecute = false, RedirectStandardError = true });
-			URL = "http://127.0.0.1:" + Port;
-			for (int i = 0; i < 100; i++)
-			{
-				try { using (new TcpClient("127.0.0.1", Port)) return; }
-				catch (SocketException) { Thread.Sleep(50); }
-			}
-			Dispose();
-			throw new Exception("the REST store stand-in did not start");
+			Server = new StandIn("boxapi/boxapi.py", "{port} refresh-1");
+			URL = Server.URL;
 		}
 
 		public void Dispose()
 		{
-			try { Server.Kill(); } catch (InvalidOperationException) { }
-			Server.WaitForExit(5000);
+			Server.Dispose();
 		}
 
 		TElBoxDataStorage Store(string RefreshToken)

@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
-using System.Threading.Tasks;
 using SBDataStorage;
 using SBGoogleDataStorage;
 using Xunit;
@@ -15,26 +13,18 @@ namespace Security.Tests.Storage
 	/// </summary>
 	public class GoogleDocFeedStorageTests : IDisposable
 	{
-		readonly Process Server;
+		readonly StandIn Server;
 		readonly TElGoogleDataStorage S;
 
 		public GoogleDocFeedStorageTests()
 		{
-			string Stub = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/docfeed/feedapi.py"));
-			Server = Process.Start(new ProcessStartInfo("python3", "\"" + Stub + "\" secret-token docs") { UseShellExecute = false, RedirectStandardOutput = true });
-			Task<string> Line = Server.StandardOutput.ReadLineAsync();
-			if (!Line.Wait(10000) || Line.Result == null)
-			{
-				Dispose();
-				throw new Exception("the document feed stand-in did not start");
-			}
-			S = new TElGoogleDataStorage { HTTPClient = new SBHTTPSClient.TElHTTPSClient(), ServiceURL = "http://127.0.0.1:" + Line.Result.Trim(), AccessToken = "secret-token" };
+			Server = new StandIn("docfeed/feedapi.py", "secret-token docs");
+			S = new TElGoogleDataStorage { HTTPClient = new SBHTTPSClient.TElHTTPSClient(), ServiceURL = Server.URL, AccessToken = "secret-token" };
 		}
 
 		public void Dispose()
 		{
-			try { Server.Kill(); } catch (InvalidOperationException) { }
-			Server.WaitForExit(5000);
+			Server.Dispose();
 		}
 
 		static byte[] Read(TElGoogleDataStorageObject O, TSBGoogleDataStorageEncoding Encoding = TSBGoogleDataStorageEncoding.gdeNone)

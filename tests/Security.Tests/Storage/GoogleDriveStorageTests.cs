@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
-using System.Threading.Tasks;
 using SBDataStorage;
 using SBGoogleDriveDataStorage;
 using Xunit;
@@ -15,26 +13,18 @@ namespace Security.Tests.Storage
 	/// </summary>
 	public class GoogleDriveStorageTests : IDisposable
 	{
-		readonly Process Server;
+		readonly StandIn Server;
 		readonly string URL;
 
 		public GoogleDriveStorageTests()
 		{
-			string Stub = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/gdrive/driveapi.py"));
-			Server = Process.Start(new ProcessStartInfo("python3", "\"" + Stub + "\" secret-token") { UseShellExecute = false, RedirectStandardOutput = true });
-			Task<string> Line = Server.StandardOutput.ReadLineAsync();
-			if (!Line.Wait(10000) || Line.Result == null)
-			{
-				Dispose();
-				throw new Exception("the drive v2 stand-in did not start");
-			}
-			URL = "http://127.0.0.1:" + Line.Result.Trim();
+			Server = new StandIn("gdrive/driveapi.py", "secret-token");
+			URL = Server.URL;
 		}
 
 		public void Dispose()
 		{
-			try { Server.Kill(); } catch (InvalidOperationException) { }
-			Server.WaitForExit(5000);
+			Server.Dispose();
 		}
 
 		TElGoogleDriveDataStorage Store(string Token)

@@ -1,10 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using SBDataStorage;
 using SBSkyDriveDataStorage;
 using Xunit;
@@ -18,32 +14,19 @@ namespace Security.Tests.Storage
 	public class LegacyDriveStorageTests : IDisposable
 	{
 		readonly string Root = Path.Combine(Path.GetTempPath(), "storage-legacydrive-" + Guid.NewGuid().ToString("N"));
-		readonly Process Server;
+		readonly StandIn Server;
 		readonly string URL;
 
 		public LegacyDriveStorageTests()
 		{
 			Directory.CreateDirectory(Path.Combine(Root, "docs"));
-			TcpListener L = new TcpListener(IPAddress.Loopback, 0);
-			L.Start();
-			int Port = ((IPEndPoint)L.LocalEndpoint).Port;
-			L.Stop();
-			string Stub = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/legacydrive/liveapi.py"));
-			Server = Process.Start(new ProcessStartInfo("python3", "\"" + Stub + "\" " + Port + " \"" + Root + "\" the-token") { UseShellExecute = false, RedirectStandardError = true });
-			URL = "http://127.0.0.1:" + Port;
-			for (int i = 0; i < 100; i++)
-			{
-				try { using (new TcpClient("127.0.0.1", Port)) return; }
-				catch (SocketException) { Thread.Sleep(50); }
-			}
-			Dispose();
-			throw new Exception("the legacy drive stand-in did not start");
+			Server = new StandIn("legacydrive/liveapi.py", "{port} \"" + Root + "\" the-token");
+			URL = Server.URL;
 		}
 
 		public void Dispose()
 		{
-			try { Server.Kill(); } catch (InvalidOperationException) { }
-			Server.WaitForExit(5000);
+			Server.Dispose();
 			Directory.Delete(Root, true);
 		}
 

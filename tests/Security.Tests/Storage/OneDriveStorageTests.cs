@@ -1,9 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using SBDataStorage;
 using SBOneDriveDataStorage;
 using Xunit;
@@ -17,32 +13,19 @@ namespace Security.Tests.Storage
 	public class OneDriveStorageTests : IDisposable
 	{
 		readonly string Root = Path.Combine(Path.GetTempPath(), "storage-drive-" + Guid.NewGuid().ToString("N"));
-		readonly Process Server;
+		readonly StandIn Server;
 		readonly string URL;
 
 		public OneDriveStorageTests()
 		{
 			Directory.CreateDirectory(Root);
-			TcpListener L = new TcpListener(IPAddress.Loopback, 0);
-			L.Start();
-			int Port = ((IPEndPoint)L.LocalEndpoint).Port;
-			L.Stop();
-			string Stub = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/driveapi/driveapi.py"));
-			Server = Process.Start(new ProcessStartInfo("python3", "\"" + Stub + "\" " + Port + " \"" + Root + "\" the-code") { UseShellExecute = false, RedirectStandardError = true });
-			URL = "http://127.0.0.1:" + Port;
-			for (int i = 0; i < 100; i++)
-			{
-				try { using (new TcpClient("127.0.0.1", Port)) return; }
-				catch (SocketException) { Thread.Sleep(50); }
-			}
-			Dispose();
-			throw new Exception("the drive stand-in did not start");
+			Server = new StandIn("driveapi/driveapi.py", "{port} \"" + Root + "\" the-code");
+			URL = Server.URL;
 		}
 
 		public void Dispose()
 		{
-			try { Server.Kill(); } catch (InvalidOperationException) { }
-			Server.WaitForExit(5000);
+			Server.Dispose();
 			Directory.Delete(Root, true);
 		}
 

@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
-using System.Threading.Tasks;
 using SBDataStorage;
 using SBHTTPSClient;
 using SBStringList;
@@ -16,20 +14,6 @@ namespace Security.Tests.Storage
 	{
 		const string Account = "devstoreaccount1";
 		static readonly string Key = Convert.ToBase64String(Encoding.ASCII.GetBytes("blob store test key"));
-
-		static Process StartStub(out int Port)
-		{
-			string Stub = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/blobstore/blobstore.py"));
-			Process P = Process.Start(new ProcessStartInfo("python3", "\"" + Stub + "\" " + Account + " " + Key) { UseShellExecute = false, RedirectStandardOutput = true });
-			Task<string> Line = P.StandardOutput.ReadLineAsync();
-			if (!Line.Wait(10000) || Line.Result == null)
-			{
-				P.Kill();
-				throw new Exception("blob store stand-in did not start");
-			}
-			Port = int.Parse(Line.Result);
-			return P;
-		}
 
 		static TElWinAzureDataStorage Store(int Port, string AccountKey)
 		{
@@ -54,8 +38,8 @@ namespace Security.Tests.Storage
 		[Fact]
 		public void Signed_requests_create_a_container_upload_list_and_download_a_blob()
 		{
-			int Port;
-			Process P = StartStub(out Port);
+			var P = new StandIn("blobstore/blobstore.py", Account + " " + Key);
+			int Port = P.Port;
 			try
 			{
 				TElWinAzureDataStorage S = Store(Port, Key);
@@ -85,8 +69,7 @@ namespace Security.Tests.Storage
 			}
 			finally
 			{
-				P.Kill();
-				P.WaitForExit(5000);
+				P.Dispose();
 			}
 		}
 
@@ -116,8 +99,8 @@ namespace Security.Tests.Storage
 		[Fact]
 		public void Containers_are_listed_ACLs_kept_SAS_honoured_a_blob_copied_and_a_container_deleted()
 		{
-			int Port;
-			Process P = StartStub(out Port);
+			var P = new StandIn("blobstore/blobstore.py", Account + " " + Key);
+			int Port = P.Port;
 			try
 			{
 				TElWinAzureDataStorage S = Store(Port, Key);
@@ -172,16 +155,15 @@ namespace Security.Tests.Storage
 			}
 			finally
 			{
-				P.Kill();
-				P.WaitForExit(5000);
+				P.Dispose();
 			}
 		}
 
 		[Fact]
 		public void SAS_with_a_wrong_signature_or_past_its_expiry_is_refused()
 		{
-			int Port;
-			Process P = StartStub(out Port);
+			var P = new StandIn("blobstore/blobstore.py", Account + " " + Key);
+			int Port = P.Port;
 			try
 			{
 				TElWinAzureDataStorage S = Store(Port, Key);
@@ -194,8 +176,7 @@ namespace Security.Tests.Storage
 			}
 			finally
 			{
-				P.Kill();
-				P.WaitForExit(5000);
+				P.Dispose();
 			}
 		}
 
