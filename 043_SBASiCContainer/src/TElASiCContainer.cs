@@ -145,7 +145,7 @@ namespace SBASiCContainer
 		}
 
 		/// <summary>What Sign does once the licence is checked.</summary>
-		protected internal void SignLicensed()
+		internal void SignLicensed()
 		{
 			if (FFiles.Count == 0)
 				throw new EElASiCError(737286, "No data files to sign");
@@ -484,7 +484,7 @@ namespace SBASiCContainer
 		}
 
 		/// <summary>What Verify does once the licence is checked.</summary>
-		protected internal bool VerifyLicensed()
+		internal bool VerifyLicensed()
 		{
 			bool Result = FSignatures.Count > 0;
 			foreach (TElASiCSignature Sig in FSignatures)

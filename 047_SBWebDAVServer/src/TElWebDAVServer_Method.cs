@@ -511,7 +511,7 @@ public partial class TElWebDAVServer : SBUtils.TSBDisposableBase
 	}
 
 	/// <summary>What IntProcessHeaders does once the licence check has passed.</summary>
-	protected internal void IntProcessLicensedHeaders(TElHTTPServerRequestParams RequestInfo, bool SendHeaders, ref bool Accepted)
+	internal void IntProcessLicensedHeaders(TElHTTPServerRequestParams RequestInfo, bool SendHeaders, ref bool Accepted)
 	{
 		TElWebDAVServer e = this;
 

@@ -441,7 +441,7 @@ namespace SBSimpleFTPS
 		}
 
 		/// <summary>Open past its licence check: connects to the server.</summary>
-		protected internal void InternalOpen()
+		internal void InternalOpen()
 		{
 			// The generator is seeded and all negotiated extension flags are cleared before
 			// connecting, so a reopened client never keeps feature flags from an earlier server.

@@ -1412,7 +1412,7 @@ namespace SBSAMLServiceProvider
 		}
 
 		/// <summary>What ProcessHeaders does once the licence is checked.</summary>
-		protected internal void ProcessHeadersLicensed(TElHTTPServerRequestParams RequestInfo, ref Boolean Accepted)
+		internal void ProcessHeadersLicensed(TElHTTPServerRequestParams RequestInfo, ref Boolean Accepted)
 		{
 			if (FSessionMgr == null)
 				throw new EElSAMLSPError("SessionManager property is not assigned");

@@ -332,7 +332,7 @@ public partial class TElWinAzureDataStorage : TElCustomDataStorage
 	}
 
 	/// <summary>What PrepareHTTPRequest does once the licence check has passed.</summary>
-	protected internal void IntPrepareHTTPRequest(string Verb, string AccName, string Container, string BlobName, TElStringList QueryParams, string ContentType, string ContentMD5, long ContentLength, TElStringList Headers, string SharedAccessSignature, string Version, Stream OutputStream)
+	internal void IntPrepareHTTPRequest(string Verb, string AccName, string Container, string BlobName, TElStringList QueryParams, string ContentType, string ContentMD5, long ContentLength, TElStringList Headers, string SharedAccessSignature, string Version, Stream OutputStream)
 	{
 		TElWinAzureDataStorage self = this;
 		if (FHTTPClient == null)

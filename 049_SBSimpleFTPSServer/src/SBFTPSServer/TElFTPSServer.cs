@@ -303,7 +303,7 @@ public partial class TElFTPSServer : TSBControlBase
 	}
 
 	/// <summary>ProcessCommand past its licence check.</summary>
-	protected internal void InternalProcessCommand(byte[] Command, int Index, int Size)
+	internal void InternalProcessCommand(byte[] Command, int Index, int Size)
 	{
 		byte[] ByteBuf = null;
 
@@ -2793,7 +2793,7 @@ public	void SetCompressionAlgorithms(short Index, bool Value)
 	}
 
 	/// <summary>Open past its licence check: checks the handlers, greets the client.</summary>
-	protected internal void InternalOpen()
+	internal void InternalOpen()
 	{
 		if (FOnCmdReceive == null || FOnCmdSend == null) {
 			throw new EElFTPSServerError("Receive or send handler not set");

@@ -476,7 +476,7 @@ namespace SBSimpleFTPSServer
 		}
 
 		/// <summary>Start past its licence check: binds, listens and starts the listening thread.</summary>
-		protected internal void InternalStart()
+		internal void InternalStart()
 		{
 			TElSimpleFTPSServer _Self = this;
 			if  (_Self.Active)

@@ -5,7 +5,7 @@ namespace SBCustomCertStorage
 	public partial class TElMemoryCertStorage
 	{
 		/// <summary>The certificates held, in order.</summary>
-		public ArrayList CertificateList
+		internal ArrayList CertificateList
 		{
 			get { return FCertificateList; }
 		}

@@ -51,7 +51,7 @@ namespace SBSimpleSftp
 			public TElSimpleSFTPClient Owner;
 			bool FAuthStarted;
 
-			public void Start() => InitializeClient();
+			internal void Start() => InitializeClient();
 
 			protected override void DispatchPacket(byte[] Payload)
 			{
@@ -97,7 +97,7 @@ namespace SBSimpleSftp
 			InternalOpen();
 		}
 
-		protected void InternalOpen()
+		internal void InternalOpen()
 		{
 			if (FOnKeyValidate == null)
 				throw new EElSimpleSFTPClientError(SBSimpleSSH.__Global.SUnassignedValidationHandler);

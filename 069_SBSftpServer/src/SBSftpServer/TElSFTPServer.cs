@@ -3230,7 +3230,7 @@ namespace SBSftpServer {
 		}
 
 		/// <summary>Open past its licence check.</summary>
-		protected internal void InternalOpen()
+		internal void InternalOpen()
 		{
 			SBRandom.__Global.SBRndSeed(SBUtils.__Global.EmptyArray());
 			FSharedResource.WaitToWrite();

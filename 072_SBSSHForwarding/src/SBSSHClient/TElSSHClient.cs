@@ -65,7 +65,7 @@ namespace SBSSHClient
 			InitializeClient();
 		}
 
-		protected void InitializeClient()
+		internal void InitializeClient()
 		{
 			FAuthenticated = false;
 			FAuthTried = 0;

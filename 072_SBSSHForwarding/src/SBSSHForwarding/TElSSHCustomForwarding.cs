@@ -48,7 +48,7 @@ namespace SBSSHForwarding
 			InternalOpen();
 		}
 
-		protected void InternalOpen()
+		internal void InternalOpen()
 		{
 			if (FOnKeyValidate == null)
 				throw new EElSSHForwardingError(__Global.SUnassignedValidationHandler);

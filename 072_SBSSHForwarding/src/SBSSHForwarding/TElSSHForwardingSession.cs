@@ -36,7 +36,7 @@ namespace SBSSHForwarding
 		/// <summary>The SSH client of the session, started past the component's own licence check.</summary>
 		protected internal class TElSessionClient : TElSSHClient
 		{
-			public void Start() => InitializeClient();
+			internal void Start() => InitializeClient();
 		}
 
 		public TElSSHForwardingSession(TElSSHCustomForwarding Owner) : base(true)

@@ -45,10 +45,10 @@ namespace SBSimpleSSH
 
 		protected class TElSimpleClientEngine : TElSSHClient
 		{
-			public void Start() => InitializeClient();
+			internal void Start() => InitializeClient();
 		}
 
-		protected void InternalOpen()
+		internal void InternalOpen()
 		{
 			if (FOnKeyValidate == null)
 				throw new EElSSHException(__Global.SUnassignedValidationHandler);

@@ -29,7 +29,9 @@ namespace SBXMLEnc
 		
 		
 		/// <summary>Checked: called past the licence check (EncryptLicensed), the key info copies certificates past Clone's.</summary>
-		protected void InternalEncrypt(byte[] Data, bool Checked = false)
+		protected void InternalEncrypt(byte[] Data) { InternalEncrypt(Data, false); }
+
+		internal void InternalEncrypt(byte[] Data, bool Checked)
 		{
 			byte[] TmpBuffer = null;
 			string s;
