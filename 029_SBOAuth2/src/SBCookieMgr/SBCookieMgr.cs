@@ -605,6 +605,7 @@ namespace SBCookieMgr
 					for (i = 0; i <= CookieList.Count - 1; i++)
 					{
 						Cookie.ParseServerCookie(CookieList.get_Strings(i), ReceivedAt, ref IsSession);
+						Cookie.FHostOnly = (Cookie.Included & 16) == 0;
 						if ((Cookie.Included & 16) == 0)
 						{
 							Cookie.Domain = Host;
@@ -612,7 +613,7 @@ namespace SBCookieMgr
 						}
 						if ((Cookie.Included & 32) == 0)
 						{
-							Cookie.Path = Path;
+							Cookie.Path = SBStrUtils.__Global.StringSubstring(Path, 0, Math.Max(SBStrUtils.__Global.StringLastIndexOf(Path, '/'), 1));
 							Cookie.FIncluded = Cookie.FIncluded | 32;
 						}
 						if (ForceFormat > 0)

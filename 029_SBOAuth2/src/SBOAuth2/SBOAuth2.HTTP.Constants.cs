@@ -474,7 +474,7 @@ internal static bool DomainsMatch(string Domain, string Match, bool Strict)
     	return Result;
 	I = SBStrUtils.__Global.StringIndexOf(SBStrUtils.__Global.StringToUpper(Domain1), SBStrUtils.__Global.StringToUpper(Match1));
 
-	if (I == (Domain1 != null ? Domain1.Length : 0) - (Match1 != null ? Match1.Length : 0) + 0)
+	if ((I >= 0) && (I == (Domain1 != null ? Domain1.Length : 0) - (Match1 != null ? Match1.Length : 0) + 0))
 		Result = true;			
 
 	Domain1 = "";

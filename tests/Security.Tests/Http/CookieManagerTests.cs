@@ -49,5 +49,18 @@ namespace Security.Tests.Http
 			Assert.Equal("", m2.GetCookiesForURL("http://www.example.com/app/", false, out format));
 			Assert.Equal("tok=t1", m2.GetCookiesForURL("https://www.example.com/app/admin/", false, out format));
 		}
+
+		[Fact]
+		public void DomainMustBeFoundInTheHostAndDefaultPathIsTheRequestsFolder()
+		{
+			var m = new TElCookieManager();
+			int format;
+			m.SetCookiesForURL("https://shop.test.net/login", List("sid=1", "pref=2; Domain=test.net; Path=/"), DateTime.UtcNow, 1);
+			// hosts one character shorter than the domain (".shop.test.net", ".test.net") are not in it
+			Assert.Equal("", m.GetCookiesForURL("https://elsewhere.org/", false, out format));
+			Assert.Equal("", m.GetCookiesForURL("https://other.io/", false, out format));
+			// RFC 6265 5.1.4: without Path the request's path up to its last '/', here "/"
+			Assert.Equal("sid=1; pref=2", m.GetCookiesForURL("https://shop.test.net/cart", false, out format));
+		}
 	}
 }
