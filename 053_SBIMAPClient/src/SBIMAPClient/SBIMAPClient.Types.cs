@@ -467,9 +467,8 @@ namespace SBIMAPClient
 		
 		protected internal string GetAsString()
 		{
-			// The Value property returns the unquoted text; RawValue keeps the string exactly as
-			// received.
-			return SBIMAPUtils.__Global.UnQuoteString(FValue, false);
+			// ParseFetch has already unquoted the value, so Value gives the text as RawValue does.
+			return FValue;
 		}
 
 		public TElIMAPFetchResponseItem(string AName, string AValue)

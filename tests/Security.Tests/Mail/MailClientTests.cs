@@ -76,7 +76,7 @@ namespace Security.Tests.Mail
 				c.Append("INBOX", 0, new MemoryStream(Encoding.ASCII.GetBytes(Letter)));
 				Assert.Equal(1, c.SelectBox("INBOX").TotalMessages);
 				var body = c.Fetch(1, 1, false, "BODY[]");
-				Assert.Contains("Tea at five?", body[0]["BODY[]"].Value);
+				Assert.Equal(Letter, body[0]["BODY[]"].Value);
 
 				c.Store(1, 1, false, TSBIMAPStoreFlagsOperation.imapAddFlags, SBIMAPClient.__Global.imapFlaggedFlag, false, null);
 				var flags = c.Fetch(1, 1, false, "FLAGS");
