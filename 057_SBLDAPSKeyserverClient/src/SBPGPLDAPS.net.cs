@@ -445,7 +445,7 @@ namespace SBLDAPSKeyserverClient
 
         private bool NoSuchObject(EElLDAPSClientError Ex)
         {
-            return Ex.ErrorCode == 32;
+            return Ex.SupplErrorCode == 32;
         }
 
         private string DateTime2LDAPTime(DateTime DT)
