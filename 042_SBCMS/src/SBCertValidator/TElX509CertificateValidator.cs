@@ -248,7 +248,7 @@ namespace SBCertValidator
 					TElOCSPSingleResponse Single = Response[Index];
 					if ((Single.ThisUpdate > Moment) && !PromoteLongOCSPResponses)
 						continue;
-					if ((Single.NextUpdate != DateTime.MinValue) && (Single.NextUpdate < Moment) && !PromoteLongOCSPResponses)
+					if ((Single.NextUpdate != DateTime.FromOADate(0)) && (Single.NextUpdate < Moment) && !PromoteLongOCSPResponses)
 						continue;
 					if (!FUsedOCSPResponses.Contains(Response))
 						FUsedOCSPResponses.Add(Response);

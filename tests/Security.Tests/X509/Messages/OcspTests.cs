@@ -91,5 +91,26 @@ namespace Security.Tests.X509.Messages
 				Assert.NotEqual(0, ServerResult);
 			}
 		}
+
+		[Fact]
+		public void Validator_takes_an_openssl_reply_without_nextUpdate_as_current()
+		{
+			// openssl's responder leaves nextUpdate out when no -ndays is given
+			string Serial = Behind.Run("openssl", "x509 -in tsa.pem -noout -serial").Trim().Substring(7);
+			string Now = DateTime.UtcNow.AddDays(-1).ToString("yyMMddHHmmss") + "Z";
+			System.IO.File.WriteAllText(Pki.FileName("nonext.txt"), "R\t" + DateTime.UtcNow.AddDays(300).ToString("yyMMddHHmmss") + "Z\t" + Now + "\t" + Serial + "\tunknown\t/CN=Messages-tsa/O=Security-Tests\n");
+			Behind.Run("openssl", "ocsp -issuer ca.pem -cert tsa.pem -no_nonce -reqout nonext.req");
+			Behind.Run("openssl", "ocsp -index nonext.txt -CA ca.pem -rsigner ocsp.pem -rkey ocsp.key -resp_no_certs -reqin nonext.req -respout nonext.der");
+			byte[] Reply = Pki.Bytes("nonext.der");
+			TElOCSPResponse Response = new TElOCSPResponse();
+			Response.Load(Reply, 0, Reply.Length);
+			TElX509CertificateValidator V = new TElX509CertificateValidator { CheckCRL = false, ImplicitlyTrustSelfSignedCertificates = true };
+			V.AddKnownCertificates(CmsTests.Storage(Pki.Cert("ca", false), Pki.Cert("ocsp", false)));
+			V.AddKnownOCSPResponses(Response);
+			TSBCertificateValidity Validity = TSBCertificateValidity.cvOk;
+			int Reason = 0;
+			V.Validate(Pki.Cert("tsa", false), null, false, DateTime.UtcNow, ref Validity, ref Reason);
+			Assert.Equal(SBX509.__Global.vrRevoked, Reason);
+		}
 	}
 }
