@@ -652,7 +652,7 @@ namespace SBSSLClient
 			S.WriteByte((byte)Sid.Length);
 			S.Write(Sid, 0, Sid.Length);
 			bool EC = false;
-			byte[] Suites = new byte[FTLS1CipherSuites.Length * 2];
+			byte[] Suites = new byte[FTLS1CipherSuites.Length * 2 + (FExtensions.FallbackConnection ? 2 : 0)];
 			for (int i = 0; i < FTLS1CipherSuites.Length; i++)
 			{
 				Suites[i * 2] = FTLS1CipherSuites[i].First;
@@ -660,6 +660,8 @@ namespace SBSSLClient
 				TSBKeyExchangeAlgorithm K = FTLS1CipherSuites[i].KeyExchangeAlgorithm;
 				EC |= K == TSBKeyExchangeAlgorithm.kaECDHE || K == TSBKeyExchangeAlgorithm.kaECDH || K == TSBKeyExchangeAlgorithm.kaECDHAnon;
 			}
+			if (FExtensions.FallbackConnection)
+				Suites[Suites.Length - 2] = 0x56; // TLS_FALLBACK_SCSV, 0x5600 (RFC 7507)
 			byte[] P = TLS1Prefixed(Suites, 2);
 			S.Write(P, 0, P.Length);
 			if (FCompressionEnabled)

@@ -113,6 +113,34 @@ namespace Security.Tests.Tls
 		}
 
 		[Fact]
+		public void FallbackConnectionIsRefusedByOpenSslServerThatCanDoMore()
+		{
+			string dir = Behind.TempDir();
+			int port = Loopback.FreePort();
+			var p = Start("s_server -nocert -naccept 1 -accept " + port + " -cipher ADH-AES128-SHA:@SECLEVEL=0", dir);
+			try
+			{
+				var sock = Connect(port);
+				var c = new TElSSLClient();
+				Only(c, ADH_AES128_SHA);
+				c.Versions = 4;
+				c.Extensions.FallbackConnection = true;
+				Attach(c, sock);
+				int alert = 0;
+				c.OnError += (o, e, fatal, remote) => { if (remote) alert = e; };
+				c.Open();
+				Run(c, sock, () => c.Active || alert != 0);
+				// TLS_FALLBACK_SCSV (RFC 7507) in a TLS 1.0 hello to a server that can do TLS 1.2
+				Assert.Equal(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adInappropriateFallback), alert);
+				sock.Close();
+			}
+			finally
+			{
+				try { p.Kill(); } catch (SystemException) { } // it may have ended on its own (Mono: InvalidOperationException or Win32Exception)
+			}
+		}
+
+		[Fact]
 		public void ClientStopsAtTheCertificateLicenceCheck()
 		{
 			string dir = Behind.TempDir();
