@@ -300,11 +300,12 @@ namespace SBSSLServer
                 case SBSSLCommon.TSBKeyExchangeAlgorithm.kaECDHEPSK:
                 case SBSSLCommon.TSBKeyExchangeAlgorithm.kaGOST2012_256:
                 case SBSSLCommon.TSBKeyExchangeAlgorithm.kaECDHEd25519:
-                    // Any other curve value is looked up as a TLS named curve; 25088 is passed
-                    // over, so FNamedECCurve then keeps whatever it held before this call.
+                    // The TLS group the server chose (x25519 has no curve of the EC key material);
+                    // for another owner the curve value is looked up as a TLS named curve; 25088 is
+                    // passed over, so FNamedECCurve then keeps whatever it held before this call.
                     if (ECCurve != 25088) 
                     {
-                        FNamedECCurve = SBSSLCommon.__Global.GetTlsCurveByCurve(ECCurve);
+                        FNamedECCurve = (FOwner is TElSSLServer) ? (FOwner as TElSSLServer).FTLS1ECCurve : SBSSLCommon.__Global.GetTlsCurveByCurve(ECCurve);
                     }
                     break;
             }

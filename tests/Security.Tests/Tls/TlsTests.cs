@@ -58,9 +58,9 @@ namespace Security.Tests.Tls
 		}
 
 		[Theory]
-		[InlineData("rsa", "AES128-SHA256")]
-		[InlineData("ec", "ECDHE-ECDSA-AES256-GCM-SHA384")]
-		public void ServerWithCertificateAnswersOpenSslClient(string kind, string cipher)
+		[InlineData("rsa", "AES128-SHA256", 0)]
+		[InlineData("ec", "ECDHE-ECDSA-AES256-GCM-SHA384", 29)] // openssl offers X25519 first
+		public void ServerWithCertificateAnswersOpenSslClient(string kind, string cipher, int curve)
 		{
 			string dir = Behind.TempDir();
 			var s = new TElSSLServer();
@@ -83,6 +83,7 @@ namespace Security.Tests.Tls
 			Assert.Equal("ping\n", got);
 			Assert.Contains("Cipher is " + cipher, output);
 			Assert.Contains("pong", output);
+			Assert.Equal(curve, s.ConnectionInfo.NamedECCurve);
 		}
 
 		[Fact]
