@@ -58,9 +58,9 @@ namespace Security.Tests.Tls
 		}
 
 		[Theory]
-		[InlineData("rsa", "AES128-SHA256")]
-		[InlineData("ec", "ECDHE-ECDSA-AES256-GCM-SHA384")]
-		public void ServerWithCertificateAnswersOpenSslClient(string kind, string cipher)
+		[InlineData("rsa", "AES128-SHA256", 0)]
+		[InlineData("ec", "ECDHE-ECDSA-AES256-GCM-SHA384", 29)] // openssl offers X25519 first
+		public void ServerWithCertificateAnswersOpenSslClient(string kind, string cipher, int curve)
 		{
 			string dir = Behind.TempDir();
 			var s = new TElSSLServer();
@@ -83,6 +83,7 @@ namespace Security.Tests.Tls
 			Assert.Equal("ping\n", got);
 			Assert.Contains("Cipher is " + cipher, output);
 			Assert.Contains("pong", output);
+			Assert.Equal(curve, s.ConnectionInfo.NamedECCurve);
 		}
 
 		[Fact]
@@ -104,6 +105,34 @@ namespace Security.Tests.Tls
 				Run(c, sock, () => got.Contains("\n"));
 				Assert.Equal("olleh\n", got);
 				Assert.Equal(ADH_AES128_SHA256, c.ConnectionInfo.Ciphersuite);
+				sock.Close();
+			}
+			finally
+			{
+				try { p.Kill(); } catch (SystemException) { } // it may have ended on its own (Mono: InvalidOperationException or Win32Exception)
+			}
+		}
+
+		[Fact]
+		public void FallbackConnectionIsRefusedByOpenSslServerThatCanDoMore()
+		{
+			string dir = Behind.TempDir();
+			int port = Loopback.FreePort();
+			var p = Start("s_server -nocert -naccept 1 -accept " + port + " -cipher ADH-AES128-SHA:@SECLEVEL=0", dir);
+			try
+			{
+				var sock = Connect(port);
+				var c = new TElSSLClient();
+				Only(c, ADH_AES128_SHA);
+				c.Versions = 4;
+				c.Extensions.FallbackConnection = true;
+				Attach(c, sock);
+				int alert = 0;
+				c.OnError += (o, e, fatal, remote) => { if (remote) alert = e; };
+				c.Open();
+				Run(c, sock, () => c.Active || alert != 0);
+				// TLS_FALLBACK_SCSV (RFC 7507) in a TLS 1.0 hello to a server that can do TLS 1.2
+				Assert.Equal(SBSSLCommon.__Global.ConvertAlertDescriptionToErrorCode(TSBAlertDescription.adInappropriateFallback), alert);
 				sock.Close();
 			}
 			finally
