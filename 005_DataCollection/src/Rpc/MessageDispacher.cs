@@ -80,6 +80,9 @@ namespace DataCollection.Rpc
                     case "BatteryAI":
                         resp = Handler.BatteryAIHandler.HandleCommand(_request.Command, _request.Payload);
                         break;
+                    case "Calender.Scan":
+                        resp = Handler.CalenderScanHandler.HandleCommand(_request.Command, _request.Payload);
+                        break;
                     // An unknown contract leaves resp null, so the response stays null while the
                     // method still returns true.
                     default:

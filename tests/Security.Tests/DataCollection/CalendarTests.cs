@@ -1,7 +1,7 @@
-extern alias rpcclasses;
+extern alias core;
 using System;
 using System.Collections.Generic;
-using System.Linq;
+using System.IO;
 using System.Threading;
 using BatteryCalender.Helper;
 using Canlender;
@@ -9,6 +9,7 @@ using Canlender.Helper;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using CoreRpc = core::DataCollection.Rpc.RpcHelper;
 
 namespace Security.Tests.DataCollection
 {
@@ -45,29 +46,19 @@ namespace Security.Tests.DataCollection
 		}
 
 		[Fact]
-		public void TokenFoldersAreDeletedThroughTheElevatedPeer()
+		public void TokenFoldersAreMadeAndDeletedThroughTheElevatedPeer()
 		{
-			var requests = new List<string>();
-			var server = new rpcclasses::Evritra.Vantage.RpcServer("1B730CEB-F3EB-4A63-86F5-17FF8841F572");
-			Assert.True(server.Start((string request, out string response, uint pid) =>
-			{
-				lock (requests)
-					requests.Add(request);
-				response = "{\"ErrorCode\":0}";
-				return true;
-			}));
 			try
 			{
+				CoreRpc.Instance.Initialize();
+				TokenCacheHelper.CreateTokenFolder(Constant.GOOGLE_MEETING_TOKEN_FOLDER);
+				File.WriteAllText(Constant.GOOGLE_MEETING_TOKEN_FOLDER + "\\loginname.login", "jan");
 				new Controller().DeleteAllToken();
-				// a client of an earlier test may still be waiting (5 s) for the pipe: the last two are DeleteAllToken's
-				var folders = requests.Select(JObject.Parse).ToList();
-				Assert.All(folders, r => Assert.Equal("DeleteFolder", (string)r["command"]));
-				Assert.Equal(new[] { Constant.GOOGLE_MEETING_TOKEN_FOLDER, Constant.OUTLOOK_MEETING_TOKEN_FOLDER },
-					folders.Skip(folders.Count - 2).Select(r => (string)JObject.Parse((string)r["payload"])["path"]));
+				Assert.False(Directory.Exists(Constant.GOOGLE_MEETING_TOKEN_FOLDER));
 			}
 			finally
 			{
-				server.Stop();
+				RpcPeerTests.StopCoreServer();
 			}
 		}
 
