@@ -1,5 +1,6 @@
 using System.IO;
 using Evritra.VantageService.Addin;
+using Evritra.VantageService.AutoUpdate;
 using Evritra.VantageService.AutoUpdate.Updater;
 using Evritra.VantageService.Utilities;
 using Evritra.VantageService.Utilities.Addin;
@@ -35,7 +36,7 @@ namespace Security.Tests.DeviceService
 		/// <summary>
 		/// Publishes manifest and cab under Addins/NAME/VERSION/ of the cloud stand-in.
 		/// </summary>
-		private static UpdateComponent Publish(string name, bool tamper = false, bool signCab = true)
+		internal static UpdateComponent Publish(string name, bool tamper = false, bool signCab = true)
 		{
 			var version = "1.0.0.0";
 			var target = Path.Combine(DeviceEnv.CloudRoot, "Addins", name, version);
@@ -62,6 +63,18 @@ namespace Security.Tests.DeviceService
 			var temp = VantageConfigUtil.ServiceConfigRoot + "\\Update\\Addins\\GoodAddin\\";
 			Assert.Equal("ready", File.ReadAllText(temp + "State"));
 			Assert.False(File.Exists(temp + component.File));
+			// the manifest now beside the version folder tells the next round that nothing is to do
+			Assert.False(updater.NeedUpdate());
+		}
+
+		[Fact]
+		public void ActivateUpdatesTheSubscribedAddin()
+		{
+			DeviceEnv.Ensure();
+			UpdateManager.Activate();
+			var folder = VantageConfigUtil.AddinRootFolder + "\\FooAddin\\";
+			Assert.True(DeviceEnv.WaitFor(() => File.Exists(folder + "AddinManifest.xml") && AddinValidator.ValidateAddin(folder + "1.0.0.0\\"), 30000));
+			Assert.Equal(DeviceEnv.FooAddin.ManifestHash, DeviceEnv.Sha256(folder + "AddinManifest.xml"));
 		}
 
 		[Fact]
@@ -71,6 +84,11 @@ namespace Security.Tests.DeviceService
 			var unsigned = new AddinComponentUpdater(Publish("UnsignedAddin", signCab: false), DeviceEnv.Cloud.Url.TrimEnd('/'));
 			Assert.False(unsigned.DoUpdate(out _));
 			Assert.False(Directory.Exists(VantageConfigUtil.AddinRootFolder + "\\\\UnsignedAddin\\1.0.0.0\\"));
+
+			var badHash = Publish("BadHashAddin");
+			badHash.Hash = "00";
+			Assert.False(new AddinComponentUpdater(badHash, DeviceEnv.Cloud.Url.TrimEnd('/')).DoUpdate(out _));
+			Assert.Equal("downloading", File.ReadAllText(VantageConfigUtil.ServiceConfigRoot + "\\Update\\Addins\\BadHashAddin\\State"));
 
 			var tampered = new AddinComponentUpdater(Publish("TamperedAddin", tamper: true), DeviceEnv.Cloud.Url.TrimEnd('/'));
 			Assert.False(tampered.DoUpdate(out var path));

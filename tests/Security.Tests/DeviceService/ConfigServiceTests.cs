@@ -29,7 +29,7 @@ namespace Security.Tests.DeviceService
 			Assert.Equal("3.0.0.0", service.Subscription.Service.Version);
 			var addin = Assert.Single(service.Subscription.Addins);
 			Assert.Equal("FooAddin", addin.Name);
-			Assert.Equal("CC", addin.ManifestHash);
+			Assert.Equal(DeviceEnv.FooAddin.ManifestHash, addin.ManifestHash);
 			Assert.True(File.Exists(Path.Combine(VantageConfigUtil.ConfigurationRoot, "SystemData", "ConfigService", "ConfigCache.json")));
 			// The refresh thread asks again with the ETag and is told nothing changed.
 			Assert.True(DeviceEnv.WaitFor(() => DeviceEnv.Cloud.Count(304, DeviceEnv.ConfigPath) > 0));

@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Xml;
+using Evritra.VantageService.Utilities.Addin;
 using VantageCloud;
 
 namespace Security.Tests.DeviceService
@@ -24,6 +25,10 @@ namespace Security.Tests.DeviceService
 		public static string CloudRoot => Path.Combine(Root, "cloud");
 		public static CloudServer Cloud { get; private set; }
 		public static X509Certificate2 Signer { get; private set; }
+		/// <summary>
+		/// The add-in that the config subscribes to, published on the cloud stand-in.
+		/// </summary>
+		public static UpdateComponent FooAddin { get; private set; }
 
 		public static void Ensure()
 		{
@@ -49,19 +54,22 @@ namespace Security.Tests.DeviceService
 
 				Directory.CreateDirectory(Path.Combine(CloudRoot, "config"));
 				Directory.CreateDirectory(Path.Combine(CloudRoot, "certhash"));
-				File.WriteAllText(Path.Combine(CloudRoot, "config", "Default.xml"), Sign(Config));
+				FooAddin = AddinUpdateTests.Publish("FooAddin");
+				File.WriteAllText(Path.Combine(CloudRoot, "config", "Default.xml"), Sign(Config.Replace("BB", FooAddin.Hash).Replace("CC", FooAddin.ManifestHash)));
 				File.WriteAllText(Path.Combine(CloudRoot, "certhash", "VantageCertHash.xml"),
 					Sign("<VantageCertHash><Hash>A1B2</Hash><Hash>C3D4</Hash></VantageCertHash>"));
 				Cloud = new CloudServer(CloudRoot);
 				Cloud.Start();
 				Environment.SetEnvironmentVariable("VANTAGE_CONFIG_LOCATION", Cloud.Url + "config/");
 				Environment.SetEnvironmentVariable("VANTAGE_CERTHASH_URL", Cloud.Url + "certhash/VantageCertHash.xml");
+				Environment.SetEnvironmentVariable("VANTAGE_PACKAGES_LOCATION", Cloud.Url.TrimEnd('/'));
 				_ready = true;
 			}
 		}
 
 		/// <summary>
 		/// Every entry at 100 % (or 0 %), so the rolls are certain; one feature is filtered out.
+		/// FooAddin's hashes (BB, CC) are replaced by those of the published add-in.
 		/// </summary>
 		private const string Config =
 			"<VantageConfig>" +

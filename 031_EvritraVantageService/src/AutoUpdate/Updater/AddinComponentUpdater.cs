@@ -119,6 +119,8 @@ namespace Evritra.VantageService.AutoUpdate.Updater
 
         protected override bool GenerateMaintainRecords()
         {
+            // The manifest beside the version folders is what NeedUpdate checks the subscription against.
+            File.Copy(_manifestSavePath, AddinFolder + "\\" + _updateComponentInfo.Name + "\\AddinManifest.xml", true);
             return UpdateMaintainRecord("ready");
         }
 
@@ -128,6 +130,7 @@ namespace Evritra.VantageService.AutoUpdate.Updater
             {
                 // The State file under the add-in's temp folder holds the last step reached:
                 // downloading, extracting or ready.
+                Directory.CreateDirectory(UpdateTempFolder + @"Addins\" + _updateComponentInfo.Name);
                 File.WriteAllText(UpdateTempFolder + @"Addins\" + _updateComponentInfo.Name + @"\State", state);
                 return true;
             }

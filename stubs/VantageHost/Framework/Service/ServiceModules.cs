@@ -1,5 +1,5 @@
-// Stand-ins for modules of the host service beside the config service: subscriptions, updates,
-// metrics, hypothesis groups, long-term custody, and the cloud settings (Evritra.VantageService.*).
+// Stand-ins for modules of the host service beside the config service: subscriptions, metrics,
+// hypothesis groups, long-term custody, and the cloud settings (Evritra.VantageService.*).
 // The cloud addresses are settings (environment variables), so a run points them at a local
 // server; unset, they are null and every download fails and is logged.
 using System;
@@ -30,23 +30,6 @@ namespace Evritra.VantageService.Subscription
 					yield return new UpdateComponent { Name = addin.Name, Version = version.Name };
 				}
 			}
-		}
-	}
-}
-
-namespace Evritra.VantageService.AutoUpdate
-{
-	public static class UpdateManager
-	{
-		public static int Activations { get; private set; }
-
-		/// <summary>
-		/// Asks for an update round; the stand-in counts and logs it.
-		/// </summary>
-		public static void Activate()
-		{
-			Activations++;
-			Utilities.LogUtil.Logger.Info("UpdateManager activated");
 		}
 	}
 }
@@ -97,6 +80,11 @@ namespace Evritra.VantageService.Configurations
 		public static string ConfigLocation => Environment.GetEnvironmentVariable("VANTAGE_CONFIG_LOCATION");
 
 		public static string VantageCertHash => Environment.GetEnvironmentVariable("VANTAGE_CERTHASH_URL");
+
+		/// <summary>
+		/// Base address of the component packages (svc/ and Addins/ lie below it), without a closing "/".
+		/// </summary>
+		public static string PackagesLocation => Environment.GetEnvironmentVariable("VANTAGE_PACKAGES_LOCATION");
 	}
 
 	public static class Constants
