@@ -75,28 +75,26 @@ namespace VantageCloud
 			var path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
 			var file = Path.GetFullPath(Path.Combine(_root, path.TrimStart('/')));
 			var status = 404;
+			byte[] content = null;
 			if (file.StartsWith(_root, StringComparison.Ordinal) && File.Exists(file))
 			{
-				var content = File.ReadAllBytes(file);
+				content = File.ReadAllBytes(file);
 				string etag;
 				using (var sha = SHA256.Create())
 				{
 					etag = "\"" + BitConverter.ToString(sha.ComputeHash(content)).Replace("-", "") + "\"";
 				}
 				context.Response.Headers[HttpResponseHeader.ETag] = etag;
-				if (context.Request.Headers["If-None-Match"] == etag)
-				{
-					status = 304;
-				}
-				else
-				{
-					status = 200;
-					context.Response.ContentLength64 = content.Length;
-					context.Response.OutputStream.Write(content, 0, content.Length);
-				}
+				status = context.Request.Headers["If-None-Match"] == etag ? 304 : 200;
 			}
+			// The status goes first: writing the body sends the headers.
 			context.Response.StatusCode = status;
 			Hits.AddOrUpdate(status + " " + path, 1, (k, n) => n + 1);
+			if (status == 200)
+			{
+				context.Response.ContentLength64 = content.Length;
+				context.Response.OutputStream.Write(content, 0, content.Length);
+			}
 		}
 
 		private static int FreePort()

@@ -31,6 +31,7 @@ namespace Security.Tests.DeviceService
 			Assert.Equal("FooAddin", addin.Name);
 			Assert.Equal(DeviceEnv.FooAddin.ManifestHash, addin.ManifestHash);
 			Assert.True(File.Exists(Path.Combine(VantageConfigUtil.ConfigurationRoot, "SystemData", "ConfigService", "ConfigCache.json")));
+			Assert.Equal(1, DeviceEnv.Cloud.Count(200, DeviceEnv.ConfigPath));
 			// The refresh thread asks again with the ETag and is told nothing changed.
 			Assert.True(DeviceEnv.WaitFor(() => DeviceEnv.Cloud.Count(304, DeviceEnv.ConfigPath) > 0));
 		}
