@@ -115,7 +115,8 @@ namespace VantageCloud
 	public static class Program
 	{
 		/// <summary>
-		/// VantageCloud ROOT [PORT]: serves ROOT until Enter is pressed.
+		/// VantageCloud ROOT [PORT]: serves ROOT until its process is ended; it reads no input, so it
+		/// runs alike from a terminal, in the background and from a script.
 		/// </summary>
 		public static int Main(string[] args)
 		{
@@ -128,7 +129,7 @@ namespace VantageCloud
 			{
 				server.Start();
 				Console.WriteLine(server.Url);
-				Console.ReadLine();
+				Thread.Sleep(Timeout.Infinite);
 			}
 			return 0;
 		}
