@@ -55,7 +55,7 @@ namespace Security.Tests.DeviceService
 				Directory.CreateDirectory(Path.Combine(CloudRoot, "config"));
 				Directory.CreateDirectory(Path.Combine(CloudRoot, "certhash"));
 				FooAddin = AddinUpdateTests.Publish("FooAddin");
-				File.WriteAllText(Path.Combine(CloudRoot, "config", "Default.xml"), Sign(Config.Replace("BB", FooAddin.Hash).Replace("CC", FooAddin.ManifestHash)));
+				File.WriteAllText(Path.Combine(CloudRoot, "config", "Default.xml"), Sign(Config.Replace("{cab}", FooAddin.Hash).Replace("{manifest}", FooAddin.ManifestHash)));
 				File.WriteAllText(Path.Combine(CloudRoot, "certhash", "VantageCertHash.xml"),
 					Sign("<VantageCertHash><Hash>A1B2</Hash><Hash>C3D4</Hash></VantageCertHash>"));
 				Cloud = new CloudServer(CloudRoot);
@@ -69,12 +69,12 @@ namespace Security.Tests.DeviceService
 
 		/// <summary>
 		/// Every entry at 100 % (or 0 %), so the rolls are certain; one feature is filtered out.
-		/// FooAddin's hashes (BB, CC) are replaced by those of the published add-in.
+		/// FooAddin's hashes are those of the add-in published on the stand-in.
 		/// </summary>
 		private const string Config =
 			"<VantageConfig>" +
 			"<Subscription><Services><Service name=\"Evritra Vantage Service\"><Choices><Choice version=\"3.0.0.0\" percent=\"100\" file=\"VantageService.3.0.0.0.cab\" hash=\"AA\" /></Choices></Service></Services>" +
-			"<Addins><Addin name=\"FooAddin\" runAs=\"User\"><Choices><Choice version=\"1.0.0.0\" percent=\"100\" file=\"FooAddin.1.0.0.0.cab\" hash=\"BB\" manifestHash=\"CC\" /></Choices></Addin></Addins></Subscription>" +
+			"<Addins><Addin name=\"FooAddin\" runAs=\"User\"><Choices><Choice version=\"1.0.0.0\" percent=\"100\" file=\"FooAddin.1.0.0.0.cab\" hash=\"{cab}\" manifestHash=\"{manifest}\" /></Choices></Addin></Addins></Subscription>" +
 			"<FrontEnd><Entries><MainApp name=\"Main\"><Choices><Choice version=\"2.0\" percent=\"100\" /></Choices></MainApp></Entries></FrontEnd>" +
 			"<Features><Feature name=\"FeatureOn\" percent=\"100\" /><Feature name=\"FeatureOff\" percent=\"0\" />" +
 			"<Feature name=\"FeatureFiltered\" percent=\"100\"><Filter><![CDATA[{\"==\":[1,2]}]]></Filter></Feature></Features>" +
