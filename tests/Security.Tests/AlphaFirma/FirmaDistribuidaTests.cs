@@ -92,6 +92,33 @@ namespace Security.Tests.AlphaFirma
 			Assert.Contains("/Subtype /Widget", pdf.Replace("/Subtype/Widget", "/Subtype /Widget"));
 		}
 
+		/// <summary>
+		/// J001.2: sign from its start, the library's entries called past their checks. pdfsig lists the
+		/// signature but can't check adbe.x509.rsa_sha1: its Contents (a DER OCTET STRING holding the
+		/// PKCS#1 signature over the SHA-1 of the signed ranges) is checked with BouncyCastle.
+		/// </summary>
+		[Fact]
+		public void SignPastTheLicenceChecksWritesASignedCopy()
+		{
+			string d = PdfSigning.KeyPair();
+			PdfSigning.Run(d, "openssl", "rsa -in k.pem -traditional -outform DER -out k.der");
+			var cert = X509.Behind.LoadCert(new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(d, "c.pem")).RawData);
+			X509.Behind.ImportKey(cert, File.ReadAllBytes(Path.Combine(d, "k.der")));
+			File.WriteAllBytes(Path.Combine(d, "in.pdf"), PdfSamples.OnePage());
+			var widget = new Widget { Visible = true, X = 40, Y = 40, Width = 200, Height = 80, Reason = new Reason("Motivo:", "Aprobado", 5, 10, 8) };
+			Assert.True(Certificados.signChecked(cert, Path.Combine(d, "in.pdf"), Path.Combine(d, "out.pdf"), widget));
+			Assert.Contains("Signature Field Name: Signature1", PdfSigning.Run(d, "pdfsig", "out.pdf", false));
+			byte[] pdf = File.ReadAllBytes(Path.Combine(d, "out.pdf"));
+			var range = System.Text.RegularExpressions.Regex.Match(System.Text.Encoding.ASCII.GetString(pdf), @"/ByteRange\s*\[\s*0\s+(\d+)\s+(\d+)").Groups;
+			int end = int.Parse(range[1].Value), start = int.Parse(range[2].Value);
+			var value = (Org.BouncyCastle.Asn1.Asn1OctetString)new Org.BouncyCastle.Asn1.Asn1InputStream(Org.BouncyCastle.Utilities.Encoders.Hex.Decode(System.Text.Encoding.ASCII.GetString(pdf, end + 1, start - end - 2))).ReadObject();
+			var verifier = Org.BouncyCastle.Security.SignerUtilities.GetSigner("SHA1withRSA");
+			verifier.Init(false, new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(d, "c.pem"))).GetPublicKey());
+			verifier.BlockUpdate(pdf, 0, end);
+			verifier.BlockUpdate(pdf, start, pdf.Length - start);
+			Assert.True(verifier.VerifySignature(value.GetOctets()));
+		}
+
 		[Fact]
 		public void EntriesRefuseWithoutALicenceKey()
 		{
