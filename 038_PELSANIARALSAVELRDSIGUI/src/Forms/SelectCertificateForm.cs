@@ -41,7 +41,7 @@ public class SelectCertificateForm : Form
 		viewCertificates = new DataGridView { Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect, MultiSelect = false };
 		buttonSelect = new Button { Text = "Wybierz", Anchor = AnchorStyles.Bottom | AnchorStyles.Right, Location = new System.Drawing.Point(520, 13), Size = new System.Drawing.Size(125, 25) };
 		buttonCancel = new Button { Text = "Anuluj", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Bottom | AnchorStyles.Right, Location = new System.Drawing.Point(650, 13), Size = new System.Drawing.Size(125, 25) };
-		panelButtons = new Panel { Dock = DockStyle.Bottom, Height = 50 };
+		panelButtons = new Panel { Dock = DockStyle.Bottom, Size = new System.Drawing.Size(784, 50) };
 		panelButtons.Controls.Add(buttonSelect);
 		panelButtons.Controls.Add(buttonCancel);
 		Controls.Add(viewCertificates);

@@ -37,34 +37,66 @@ namespace Security.Tests.SigUi
 			return (T)Form.Controls.Find(Name, true).Single();
 		}
 
+		/// <summary>Each button lies inside its panel (the user can press it).</summary>
+		static void AssertInside(Control Panel)
+		{
+			foreach (Control button in Panel.Controls)
+				Assert.True(Panel.ClientRectangle.Contains(button.Bounds), button.Text + " at " + button.Bounds + " in " + Panel.ClientRectangle);
+		}
+
+		static void Store(X509Certificate2 Certificate, bool Add)
+		{
+			using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+			{
+				store.Open(OpenFlags.ReadWrite);
+				if (Add) store.Add(Certificate); else store.Remove(Certificate);
+			}
+		}
+
 		[Fact]
 		public void QualifiedSignerDialogShowsTheDocumentsSignaturesAndStaysOpenWithoutACertificate()
 		{
 			var parameters = new Parameters();
 			var output = new MemoryStream();
-			using (var form = new PELSANIA.RALSAVEL.RD.SIG.UI.QualifiedSignature.Forms.SignerForm(null, parameters, new MemoryStream(SignedXml()), output, "a.xml"))
+			// a personal certificate of the user (in Mono's store for the test's run), listed with its icons
+			var mine = new X509Certificate2(Path.Combine(PdfSigning.KeyPair(), "c.pem"));
+			Store(mine, true);
+			try
 			{
-				form.Show();
-				Application.DoEvents();
-				var existing = Find<Button>(form, "buttonSignatures");
-				Assert.Equal("Istniejące podpisy (1)", existing.Text);
-				Assert.True(existing.Enabled);
-				// no certificate chosen (or an unknown one asked for): nothing is signed, the dialog stays
-				form.AutoSelectCertificate("00");
-				form.panelButtons.Controls.OfType<Button>().Single(b => b.Text == "Podpisz").PerformClick();
-				Assert.Equal(DialogResult.None, form.DialogResult);
-				Assert.False(form.SignSuccess);
-				Assert.Equal(0, output.Length);
-
-				// the list of its signatures
-				using (var list = new PELSANIA.RALSAVEL.RD.SIG.UI.Forms.SignaturesListForm(form.signerCore.Signatures))
+				using (var form = new PELSANIA.RALSAVEL.RD.SIG.UI.QualifiedSignature.Forms.SignerForm(null, parameters, new MemoryStream(SignedXml()), output, "a.xml"))
 				{
-					list.Show();
+					form.Show();
 					Application.DoEvents();
-					var grid = list.Controls.OfType<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())).OfType<DataGridView>().Single();
-					Assert.Equal(1, grid.Rows.Count);
-					Assert.Contains(grid.Rows[0].Cells.Cast<DataGridViewCell>(), c => "Jan Kowalski".Equals(c.Value));
+					var certificates = form.Controls.OfType<DataGridView>().Single();
+					var row = certificates.Rows.Cast<DataGridViewRow>().Single(r => ((PELSANIA.RALSAVEL.RD.SIG.UI.Classes.CertificateInfo)r.DataBoundItem).Certificate.Equals(mine));
+					Assert.Equal(2, row.Cells.Cast<DataGridViewCell>().Count(c => c.Value is System.Drawing.Image));
+					Assert.True(form.Visible);
+					AssertInside(form.panelButtons);
+					var existing = Find<Button>(form, "buttonSignatures");
+					Assert.Equal("Istniejące podpisy (1)", existing.Text);
+					Assert.True(existing.Enabled);
+					// no certificate chosen (or an unknown one asked for): nothing is signed, the dialog stays
+					certificates.CurrentCell = null;
+					form.AutoSelectCertificate("00");
+					form.panelButtons.Controls.OfType<Button>().Single(b => b.Text == "Podpisz").PerformClick();
+					Assert.Equal(DialogResult.None, form.DialogResult);
+					Assert.False(form.SignSuccess);
+					Assert.Equal(0, output.Length);
+
+					// the list of its signatures
+					using (var list = new PELSANIA.RALSAVEL.RD.SIG.UI.Forms.SignaturesListForm(form.signerCore.Signatures))
+					{
+						list.Show();
+						Application.DoEvents();
+						var grid = list.Controls.OfType<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())).OfType<DataGridView>().Single();
+						Assert.Equal(1, grid.Rows.Count);
+						Assert.Contains(grid.Rows[0].Cells.Cast<DataGridViewCell>(), c => "Jan Kowalski".Equals(c.Value));
+					}
 				}
+			}
+			finally
+			{
+				Store(mine, false);
 			}
 		}
 	
@@ -77,6 +109,7 @@ namespace Security.Tests.SigUi
 			{
 				form.Show();
 				Application.DoEvents();
+				AssertInside(form.buttonSign.Parent);
 				var record = form.DataRecord;
 				record.Identyfikator = "44051401359";
 				record.PierwszeImie = "Jan";

@@ -41,7 +41,7 @@ public class SignerForm : Form
 		PropertyGrid grid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = DataRecord, ToolbarVisible = false };
 		buttonSign = new Button { Text = "Podpisz", Anchor = AnchorStyles.Bottom | AnchorStyles.Right, Location = new System.Drawing.Point(270, 13), Size = new System.Drawing.Size(100, 25) };
 		Button buttonCancel = new Button { Text = "Anuluj", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Bottom | AnchorStyles.Right, Location = new System.Drawing.Point(375, 13), Size = new System.Drawing.Size(100, 25) };
-		Panel panelButtons = new Panel { Dock = DockStyle.Bottom, Height = 50 };
+		Panel panelButtons = new Panel { Dock = DockStyle.Bottom, Size = new System.Drawing.Size(480, 50) };
 		panelButtons.Controls.Add(buttonSign);
 		panelButtons.Controls.Add(buttonCancel);
 		Controls.Add(grid);
