@@ -2,6 +2,7 @@ using PELSANIA.RALSAVEL.RD.Base;
 using PELSANIA.RALSAVEL.RD.Entity;
 using PELSANIA.RALSAVEL.RD.SIG.API.Enumerators;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 
 namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
@@ -54,6 +55,18 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
             CountryCode = null;
             // The identifier must not be null; type and country are then inferred from its format.
             Id = id ?? throw new ArgumentNullException();
+
+            {
+                // A certificate serial number's form ("PNOPL-85030912343") gives its type, country and identifier.
+                List<SubjectId> decoded = SignatureInfo.DecodeSerialNumber(id);
+                if (decoded.Count > 0)
+                {
+                    Type = decoded[0].Type;
+                    CountryCode = decoded[0].CountryCode;
+                    Id = decoded[0].Id;
+                    return;
+                }
+            }
 
             {
                 // PESEL is tried before NIP; a value valid as PESEL is never treated as NIP.

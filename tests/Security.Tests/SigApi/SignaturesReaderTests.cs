@@ -40,6 +40,15 @@ namespace Security.Tests.SigApi
 				Assert.Equal(new DateTime(2026, 3, 1, 10, 15, 0, DateTimeKind.Utc), signature.SigningTime.Value.ToUniversalTime());
 				Assert.Single(signature.Certificates);
 			}
+			// a signer named by X509SubjectName alone: its serial number is read as the certificate's is
+			string named = xml.Replace("<ds:X509Certificate>" + cert + "</ds:X509Certificate>", "<ds:X509SubjectName>CN=Jan Kowalski,SERIALNUMBER=PNOPL-44051401359</ds:X509SubjectName>");
+			using (var reader = new SignaturesReader(new MemoryStream(Encoding.UTF8.GetBytes(named)), ContentType.Xml))
+			{
+				var signature = Assert.Single(reader.Signatures);
+				Assert.Equal("Jan Kowalski", signature.Subject);
+				Assert.Equal(SubjectIdType.PESEL, signature.SubjectId.Type);
+				Assert.Equal("PL:44051401359", signature.IdFull);
+			}
 			Assert.Empty(new SignaturesReader(new MemoryStream(Encoding.UTF8.GetBytes("<a><b/></a>")), ContentType.Xml).Signatures);
 		}
 	}
