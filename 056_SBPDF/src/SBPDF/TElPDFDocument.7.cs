@@ -314,8 +314,13 @@ namespace SBPDF
 				Leaves = new TElPDFArray(FPDFFile) { Render = true };
 				Tree.SetItemByName("Names", Leaves);
 			}
-			Leaves.Add(new TElPDFString(FPDFFile) { Str = string.IsNullOrEmpty(a.FObjectName) ? a.FFilename : a.FObjectName });
-			Leaves.Add(CreateReference(Num, Gen));
+			// the names of a name tree are kept sorted (ISO 32000-1, 7.9.6): the new one goes before the first greater
+			string Name = string.IsNullOrEmpty(a.FObjectName) ? a.FFilename : a.FObjectName;
+			int At = 0;
+			while (At < Leaves.Count && !(Leaves[At] is TElPDFString && string.CompareOrdinal((Leaves[At] as TElPDFString).Str, Name) > 0))
+				At += 2;
+			Leaves.Insert(new TElPDFString(FPDFFile) { Str = Name }, At);
+			Leaves.Insert(CreateReference(Num, Gen), At + 1);
 			a.FNamesObj = Leaves;
 			a.FModified = true;
 		}

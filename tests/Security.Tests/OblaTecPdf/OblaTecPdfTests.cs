@@ -87,13 +87,19 @@ namespace Security.Tests.OblaTecPdf
 		public void PdfA3GetsAttachmentOutputIntentAndXmp()
 		{
 			string d = PdfSigning.KeyPair();
-			var doc = Opened(PdfSamples.OnePage());
+			// a document whose trailer has no /Info: SetCreator makes it
+			var doc = Opened(Encoding.GetEncoding(28591).GetBytes(Encoding.GetEncoding(28591).GetString(PdfSamples.OnePage()).Replace("/Info << /Producer (test) >>", "")));
 			doc.SetCreator("Invoicing", true);
 			doc.MakePdfA3WithAttachment(Encoding.UTF8.GetBytes("<invoice id=\"42\"/>"), "invoice.xml", "Invoice data", PdfAConformanceLevel.PDF_A_3B);
+			// a second file joins the catalog's one AF array, and its name is sorted into the EmbeddedFiles tree
+			doc.AddAttachedFile(new MemoryStream(Encoding.UTF8.GetBytes("a;b")), "data.csv", "Dane faktury");
 			byte[] output = Saved(doc);
 
 			string plain = Plain(d, output);
-			Assert.Contains("/AFRelationship", plain.Replace("/AF [", "")); // the AF array names the file spec
+			Assert.DoesNotContain("WARNING", PdfSigning.Run(d, "qpdf", "--check out.pdf", false));
+			Assert.Matches(@"/AF \[\s*\d+ 0 R\s+\d+ 0 R\s*\]", plain);
+			Assert.Equal(2, plain.Split(new[] { "/AFRelationship /Alternative" }, StringSplitOptions.None).Length - 1);
+			Assert.Equal("Invoicing", PdfSigning.Run(d, "pdfinfo", "out.pdf").Split('\n').Single(l => l.StartsWith("Creator:")).Substring(8).Trim());
 			Assert.Contains("/S /GTS_PDFA1", plain);
 			Assert.Contains("/OutputConditionIdentifier (sRGB IEC61966-2.1)", plain);
 			Assert.Contains("/Alternate /DeviceRGB", plain);
@@ -113,9 +119,10 @@ namespace Security.Tests.OblaTecPdf
 			Assert.Equal("application/pdf", xmp.SelectSingleNode("//dc:format", ns).InnerText);
 
 			var reread = PdfSigning.Open(new MemoryStream(output));
-			Assert.Equal(1, reread.AttachedFileCount);
-			Assert.Equal("invoice.xml", reread.get_AttachedFiles(0).Filename);
+			Assert.Equal(2, reread.AttachedFileCount);
+			Assert.Equal("data.csv", reread.get_AttachedFiles(0).Filename);
 			Assert.Equal("<invoice id=\"42\"/>", PdfSigning.Run(d, "qpdf", "\"--show-attachment=Invoice data\" out.pdf"));
+			Assert.Equal("a;b", PdfSigning.Run(d, "qpdf", "\"--show-attachment=Dane faktury\" out.pdf"));
 		}
 
 		[Fact]

@@ -307,7 +307,7 @@ namespace OblaTec.PDF.SBB
                 subtype = "text/xml";
             }
 
-            TElPDFArray af_array = new TElPDFArray(PDFFile);
+            TElPDFArray af_array = DocumentCatalog.GetItemByName("AF") as TElPDFArray ?? new TElPDFArray(PDFFile);
         
             PdfEmbedded fileAttachment = new PdfEmbedded()
             {
@@ -315,9 +315,9 @@ namespace OblaTec.PDF.SBB
                 UnicodeFilename = fileName,
                 Description = description,
                 SubType = subtype,
+                AssociatedFileRelationshipName = description,
                 AssociatedFileRelationship = (short)TElPDFFileAttachment.TElPDFFileAttachmentRelType.frtAlternative,
                 ObjectName = description,
-                AssociatedFileRelationshipName = description,
             };
             fileAttachment.Init(attachmentStream);
 
@@ -339,9 +339,8 @@ namespace OblaTec.PDF.SBB
             af_array.Add(fileSpecRef);
             af_array.Render = true;
 
-            // Add does not merge with an AF array the catalog may already hold, so calling this
-            // twice adds a second AF entry.
-            DocumentCatalog.Add("AF", af_array);
+            // The catalog keeps one AF array, which each attached file joins.
+            DocumentCatalog.SetItemByName("AF", af_array);
         }
 
         /// <summary>
@@ -604,7 +603,7 @@ namespace OblaTec.PDF.SBB
             }
 
             // The attachment, output intent and metadata are all needed; calling this twice
-            // duplicates the AF and OutputIntents entries.
+            // duplicates the OutputIntents entry.
             AddAttachedFile(attachmentStream, fileName, description);
             AddPdfA3OutputIntent();
             AddXmpMetadata(pdfAConformanceLevel, xmpTemplate);
@@ -664,11 +663,19 @@ namespace OblaTec.PDF.SBB
 
         /// <summary>
         /// Producer and Creator entries that are missing, or are not strings, get a new string
-        /// entry added for them.
+        /// entry added for them; a trailer without Info gets a new information dictionary.
         /// </summary>
         private void SetCreatorInfo(string name, bool applyToCreator = false, bool applyToProducer = false)
         {
             var info = GetDocumentInfoDictionary();
+            if (info == null)
+            {
+                info = new TElPDFDictionary(PDFFile) { Render = true };
+                var number = 0;
+                var gen = 0;
+                CreateIndirectObject(info, ref number, ref gen);
+                PDFFile.Trailer.SetItemByName("Info", CreateReference(number, gen));
+            }
             if (applyToProducer)
             {
                 var producer = info.GetItemByName("Producer") as TElPDFString;
