@@ -174,33 +174,18 @@ namespace Security.Tests.OblaTecPdf
 			return service;
 		}
 
-		/// <summary>
-		/// A PdfSigner as its constructor leaves it once the licence check in the class constructor of
-		/// the PAdES handler (SBPAdES.__Global.Initialize) has passed. Tests leave that class alone:
-		/// after its refusal, Mono aborts on the next use of the type.
-		/// </summary>
-		static PdfSigner Signer(string Endpoint)
-		{
-			var signer = (PdfSigner)FormatterServices.GetUninitializedObject(typeof(PdfSigner));
-			var flags = BindingFlags.NonPublic | BindingFlags.Instance;
-			typeof(OblaTec.Signer.SignerBase).GetConstructor(flags, null, new[] { typeof(string) }, null).Invoke(signer, new object[] { Endpoint });
-			typeof(PdfSigner).GetField("localCertStorage", flags).SetValue(signer, new SBCustomCertStorage.TElMemoryCertStorage());
-			typeof(PdfSigner).GetField("certLabelIndexLock", flags).SetValue(signer, new object());
-			typeof(PdfSigner).GetField("certLabelIndex", flags).SetValue(signer, new System.Collections.Concurrent.ConcurrentDictionary<string, int>());
-			return signer;
-		}
-
 		[Fact]
 		public void RemoteSigningGetsCertificateAppearanceAndSignatureFromTheService()
 		{
 			string d = PdfSigning.KeyPair();
 			using (var service = Service(d))
 			{
-				var signer = Signer(service.BaseURL);
+				var signer = new PdfSigner(serviceEndpoint: service.BaseURL);
 				var flags = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 				Certificate cert = signer.GetCertificate(11);
 				// GetSigningCertificate loads these bytes into the engine, behind TElX509Certificate's licence check.
 				Assert.Equal(new X509Certificate2(Path.Combine(d, "c.pem")).RawData, signer.GetCertificateBinary(cert.PartitionNo, cert.CertificateLabel));
+				Assert.Throws<SBUtils.EElLicenseError>(() => signer.Sign(PdfSamples.OnePage(), cert, null, 0));
 
 				// The visible widget the appearance asks for, on a signature of a document behind Open's check.
 				SbbSignatureExtensions.FontLocation = "/usr/share/fonts/truetype/dejavu/";
