@@ -87,13 +87,19 @@ namespace Security.Tests.OblaTecPdf
 		public void PdfA3GetsAttachmentOutputIntentAndXmp()
 		{
 			string d = PdfSigning.KeyPair();
-			var doc = Opened(PdfSamples.OnePage());
+			// a document whose trailer has no /Info: SetCreator makes it
+			var doc = Opened(Encoding.GetEncoding(28591).GetBytes(Encoding.GetEncoding(28591).GetString(PdfSamples.OnePage()).Replace("/Info << /Producer (test) >>", "")));
 			doc.SetCreator("Invoicing", true);
 			doc.MakePdfA3WithAttachment(Encoding.UTF8.GetBytes("<invoice id=\"42\"/>"), "invoice.xml", "Invoice data", PdfAConformanceLevel.PDF_A_3B);
+			// a second file joins the catalog's one AF array, and its name is sorted into the EmbeddedFiles tree
+			doc.AddAttachedFile(new MemoryStream(Encoding.UTF8.GetBytes("a;b")), "data.csv", "Dane faktury");
 			byte[] output = Saved(doc);
 
 			string plain = Plain(d, output);
-			Assert.Contains("/AFRelationship", plain.Replace("/AF [", "")); // the AF array names the file spec
+			Assert.DoesNotContain("WARNING", PdfSigning.Run(d, "qpdf", "--check out.pdf", false));
+			Assert.Matches(@"/AF \[\s*\d+ 0 R\s+\d+ 0 R\s*\]", plain);
+			Assert.Equal(2, plain.Split(new[] { "/AFRelationship /Alternative" }, StringSplitOptions.None).Length - 1);
+			Assert.Equal("Invoicing", PdfSigning.Run(d, "pdfinfo", "out.pdf").Split('\n').Single(l => l.StartsWith("Creator:")).Substring(8).Trim());
 			Assert.Contains("/S /GTS_PDFA1", plain);
 			Assert.Contains("/OutputConditionIdentifier (sRGB IEC61966-2.1)", plain);
 			Assert.Contains("/Alternate /DeviceRGB", plain);
@@ -113,9 +119,10 @@ namespace Security.Tests.OblaTecPdf
 			Assert.Equal("application/pdf", xmp.SelectSingleNode("//dc:format", ns).InnerText);
 
 			var reread = PdfSigning.Open(new MemoryStream(output));
-			Assert.Equal(1, reread.AttachedFileCount);
-			Assert.Equal("invoice.xml", reread.get_AttachedFiles(0).Filename);
+			Assert.Equal(2, reread.AttachedFileCount);
+			Assert.Equal("data.csv", reread.get_AttachedFiles(0).Filename);
 			Assert.Equal("<invoice id=\"42\"/>", PdfSigning.Run(d, "qpdf", "\"--show-attachment=Invoice data\" out.pdf"));
+			Assert.Equal("a;b", PdfSigning.Run(d, "qpdf", "\"--show-attachment=Dane faktury\" out.pdf"));
 		}
 
 		[Fact]
@@ -167,33 +174,18 @@ namespace Security.Tests.OblaTecPdf
 			return service;
 		}
 
-		/// <summary>
-		/// A PdfSigner as its constructor leaves it once the licence check in the class constructor of
-		/// the PAdES handler (SBPAdES.__Global.Initialize) has passed. Tests leave that class alone:
-		/// after its refusal, Mono aborts on the next use of the type.
-		/// </summary>
-		static PdfSigner Signer(string Endpoint)
-		{
-			var signer = (PdfSigner)FormatterServices.GetUninitializedObject(typeof(PdfSigner));
-			var flags = BindingFlags.NonPublic | BindingFlags.Instance;
-			typeof(OblaTec.Signer.SignerBase).GetConstructor(flags, null, new[] { typeof(string) }, null).Invoke(signer, new object[] { Endpoint });
-			typeof(PdfSigner).GetField("localCertStorage", flags).SetValue(signer, new SBCustomCertStorage.TElMemoryCertStorage());
-			typeof(PdfSigner).GetField("certLabelIndexLock", flags).SetValue(signer, new object());
-			typeof(PdfSigner).GetField("certLabelIndex", flags).SetValue(signer, new System.Collections.Concurrent.ConcurrentDictionary<string, int>());
-			return signer;
-		}
-
 		[Fact]
 		public void RemoteSigningGetsCertificateAppearanceAndSignatureFromTheService()
 		{
 			string d = PdfSigning.KeyPair();
 			using (var service = Service(d))
 			{
-				var signer = Signer(service.BaseURL);
+				var signer = new PdfSigner(serviceEndpoint: service.BaseURL);
 				var flags = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 				Certificate cert = signer.GetCertificate(11);
 				// GetSigningCertificate loads these bytes into the engine, behind TElX509Certificate's licence check.
 				Assert.Equal(new X509Certificate2(Path.Combine(d, "c.pem")).RawData, signer.GetCertificateBinary(cert.PartitionNo, cert.CertificateLabel));
+				Assert.Throws<SBUtils.EElLicenseError>(() => signer.Sign(PdfSamples.OnePage(), cert, null, 0));
 
 				// The visible widget the appearance asks for, on a signature of a document behind Open's check.
 				SbbSignatureExtensions.FontLocation = "/usr/share/fonts/truetype/dejavu/";
