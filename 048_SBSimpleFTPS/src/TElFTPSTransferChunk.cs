@@ -28,6 +28,8 @@ namespace SBSimpleFTPS
 
 		protected internal TElSimpleFTPSClient FOwner;
 		protected internal bool FTerminate;
+		/// <summary>The error that ended the chunk and must end the transfer (a refused licence).</summary>
+		protected internal System.Exception FError;
 
 		/// <summary>
 		/// Runs on the transfer thread when it finishes. The state set here ends the wait in

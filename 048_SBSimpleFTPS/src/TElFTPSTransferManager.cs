@@ -323,12 +323,15 @@ namespace SBSimpleFTPS
 								ChunkState = ((TElFTPSTransferChunk)FChunks[i]).FState;
 
 								// A failed range is retried once, on this thread with the owner
-								// client, while the list lock is held. If the retry fails, the
-								// active chunks are stopped and the exception propagates.
+								// client, while the list lock is held. If the retry fails, or the
+								// chunk kept an error that must go on up, the active chunks are
+								// stopped and the exception propagates.
 								if (ChunkState == TSBFTPSTransferChunkState.tcsFailed)
 								{
 									try
 									{
+										if (((TElFTPSTransferChunk)FChunks[i]).FError != null)
+											throw ((TElFTPSTransferChunk)FChunks[i]).FError;
 										FOwner.FForceSingleConnection = true;
 										try
 										{

@@ -20,8 +20,9 @@ namespace SBSimpleFTPS
 			Exception Ex;
 			try
 			{
-				// Any exception the default handler does not ask to rethrow is recorded as
-				// failure, which makes Execute retry the range on its own thread.
+				// Any exception is recorded as failure, which makes the manager's Execute retry
+				// the range on its own thread; one the default handler asks to rethrow is kept as
+				// the chunk's error instead, and the transfer ends with it.
 				FChunk.FClient.Open();
 				try
 				{
@@ -49,7 +50,7 @@ namespace SBSimpleFTPS
 			catch (Exception E)
 			{
 				Ex = E;
-				if (SBUtils.__Global.DefaultExceptionHandler(Ex)) throw;
+				if (SBUtils.__Global.DefaultExceptionHandler(Ex)) FChunk.FError = Ex;
 
 				FSucceeded = false;
 			}

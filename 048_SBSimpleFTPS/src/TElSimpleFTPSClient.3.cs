@@ -1010,8 +1010,8 @@ namespace SBSimpleFTPS
                 if (CheckMethod == 0)
                 {
                     // The CRC is printed as exactly 8 hex digits, so leading zeros are kept when
-                    // it is compared with a server checksum.
-                    Result = SBUtils.__Global.IntToHex(((int)(crc ^ 0xFFFFFFFF)), 8);
+                    // it is compared with a server checksum; it goes to IntToHex unsigned.
+                    Result = SBUtils.__Global.IntToHex(crc ^ 0xFFFFFFFF, 8);
                 }
                 else
                 {

@@ -118,58 +118,59 @@ namespace SBSftpCommon
 			return LoadFromBuffer(Buffer, 0, Size, Version);
 		}
 
+		/// <summary>Size is the end of the data counted from the start of Buffer; each field reader gets what is left of it.</summary>
 		public int LoadFromBuffer(byte[] Buffer, int Index, int Size, int Version)
 		{
 			int Start = Index;
 			FIncludedAttributes = 0;
 			FExtended.Clear();
-			uint Flags = SBSSHUtils.__Global.ReadLength(Buffer, Index, Size); Index += 4;
+			uint Flags = SBSSHUtils.__Global.ReadLength(Buffer, Index, Size - Index); Index += 4;
 			if (Version <= 3)
 			{
-				if ((Flags & 1) != 0) { FSize = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size); Index += 8; Include(1); }
+				if ((Flags & 1) != 0) { FSize = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size - Index); Index += 8; Include(1); }
 				if ((Flags & 2) != 0)
 				{
-					FUID = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size);
-					FGID = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index + 4, Size); Index += 8; Include(8 | 16);
+					FUID = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size - Index);
+					FGID = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index + 4, Size - Index - 4); Index += 8; Include(8 | 16);
 				}
-				if ((Flags & 4) != 0) { Permissions = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size); Index += 4; Include(32); }
+				if ((Flags & 4) != 0) { Permissions = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size - Index); Index += 4; Include(32); }
 				if ((Flags & 8) != 0)
 				{
-					FATime = SBSSHUtils.__Global.ReadLength(Buffer, Index, Size);
-					FMTime = SBSSHUtils.__Global.ReadLength(Buffer, Index + 4, Size); Index += 8; Include(64 | 128);
+					FATime = SBSSHUtils.__Global.ReadLength(Buffer, Index, Size - Index);
+					FMTime = SBSSHUtils.__Global.ReadLength(Buffer, Index + 4, Size - Index - 4); Index += 8; Include(64 | 128);
 				}
 			}
 			else
 			{
 				if (Index >= Size) throw new EElSFTPError(5, "Invalid attributes");
 				FFileType = (TSBSftpFileType)Math.Max(0, Buffer[Index] - 1); Index++;
-				if ((Flags & 1) != 0) { FSize = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size); Index += 8; Include(1); }
-				if ((Flags & 0x400) != 0) { FAllocationSize = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size); Index += 8; Include(16384); }
+				if ((Flags & 1) != 0) { FSize = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size - Index); Index += 8; Include(1); }
+				if ((Flags & 0x400) != 0) { FAllocationSize = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size - Index); Index += 8; Include(16384); }
 				if ((Flags & 0x80) != 0)
 				{
 					FOwner = SBSSHUtils.__Global.ReadBuffer(Buffer, Index, Size); Index += 4 + FOwner.Length;
 					FGroup = SBSSHUtils.__Global.ReadBuffer(Buffer, Index, Size); Index += 4 + FGroup.Length; Include(2 | 4);
 				}
-				if ((Flags & 4) != 0) { Permissions = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size); Index += 4; Include(32); }
+				if ((Flags & 4) != 0) { Permissions = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size - Index); Index += 4; Include(32); }
 				bool Nsec = (Flags & 0x100) != 0;
-				if ((Flags & 8) != 0) { FATime = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size); Index += Nsec ? 12 : 8; Include(64); }
-				if ((Flags & 0x10) != 0) { FCTime = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size); Index += Nsec ? 12 : 8; Include(256); }
-				if ((Flags & 0x20) != 0) { FMTime = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size); Index += Nsec ? 12 : 8; Include(128); }
-				if ((Flags & 0x8000) != 0) { FCATime = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size); Index += Nsec ? 12 : 8; Include(8192); }
+				if ((Flags & 8) != 0) { FATime = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size - Index); Index += Nsec ? 12 : 8; Include(64); }
+				if ((Flags & 0x10) != 0) { FCTime = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size - Index); Index += Nsec ? 12 : 8; Include(256); }
+				if ((Flags & 0x20) != 0) { FMTime = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size - Index); Index += Nsec ? 12 : 8; Include(128); }
+				if ((Flags & 0x8000) != 0) { FCATime = SBSSHUtils.__Global.ReadUINT64(Buffer, Index, Size - Index); Index += Nsec ? 12 : 8; Include(8192); }
 				if ((Flags & 0x40) != 0) { FACL = SBSSHUtils.__Global.ReadBuffer(Buffer, Index, Size); Index += 4 + FACL.Length; Include(512); }
 				if ((Flags & 0x200) != 0)
 				{
-					FAttribBits = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size); Index += 4; Include(1024);
-					if (Version >= 6) { FAttribBitsValid = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size); Index += 4; }
+					FAttribBits = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size - Index); Index += 4; Include(1024);
+					if (Version >= 6) { FAttribBitsValid = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size - Index); Index += 4; }
 				}
 				if ((Flags & 0x800) != 0) { FTextHint = (TSBSftpTextHint)Buffer[Index]; Index++; Include(32768); }
 				if ((Flags & 0x1000) != 0) { byte[] S = SBSSHUtils.__Global.ReadBuffer(Buffer, Index, Size); Index += 4 + S.Length; FMimeType = SBStrUtils.__Global.UTF8ToStr(S); Include(65536); }
-				if ((Flags & 0x2000) != 0) { FLinkCount = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size); Index += 4; Include(131072); }
+				if ((Flags & 0x2000) != 0) { FLinkCount = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size - Index); Index += 4; Include(131072); }
 				if ((Flags & 0x4000) != 0) { byte[] S = SBSSHUtils.__Global.ReadBuffer(Buffer, Index, Size); Index += 4 + S.Length; FUntranslatedName = SBStrUtils.__Global.UTF8ToStr(S); Include(262144); }
 			}
 			if ((Flags & 0x80000000) != 0)
 			{
-				uint Count = SBSSHUtils.__Global.ReadLength(Buffer, Index, Size); Index += 4;
+				uint Count = SBSSHUtils.__Global.ReadLength(Buffer, Index, Size - Index); Index += 4;
 				for (uint i = 0; i < Count * 2; i++)
 				{
 					byte[] S = SBSSHUtils.__Global.ReadBuffer(Buffer, Index, Size);

@@ -23,6 +23,16 @@ namespace Security.Tests.Ftp
 			Assert.Throws<SBUtils.EElLicenseError>(() => new TElSimpleFTPSClient().Open());
 		}
 
+		/// J048.3: the local CRC32 is the standard one (its check value, top bit set, in 8 digits).
+		[Fact]
+		public void LocalChecksumIsTheStandardCrc32()
+		{
+			string F = Path.GetTempFileName();
+			File.WriteAllText(F, "123456789");
+			Assert.Equal("CBF43926", new TElSimpleFTPSClient().GetLocalChecksum(F, 0));
+			File.Delete(F);
+		}
+
 		/// J048.1-3: logs in, makes a folder and goes into it, uploads, renames and downloads
 		/// (passive), and a missing folder is refused.
 		[Fact]
@@ -52,6 +62,12 @@ namespace Security.Tests.Ftp
 					C.DownloadFile("moved.txt", Local + "/back.txt");
 					Assert.Equal("ftp data", File.ReadAllText(Local + "/back.txt"));
 					Assert.Throws<EElFTPSUnacceptedReplyError>(() => C.Cwd("/none"));
+					// Over two connections the second one's Open meets the licence check: the download ends with that error
+					C.ConcurrentConnections = 2;
+					C.MinSizeForConcurrentDownload = 1;
+					var Two = System.Threading.Tasks.Task.Run(() => C.DownloadFile("moved.txt", Local + "/two.txt"));
+					Assert.True(((System.IAsyncResult)Two).AsyncWaitHandle.WaitOne(20000), "the download did not end");
+					Assert.IsType<SBUtils.EElLicenseError>(Two.Exception.InnerException);
 				}
 				finally
 				{

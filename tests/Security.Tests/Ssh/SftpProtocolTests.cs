@@ -65,6 +65,9 @@ namespace Security.Tests.Ssh
 			Assert.True(B.UserRead && B.UserWrite && !B.UserExecute && B.OtherRead && !B.OtherWrite);
 			Assert.Equal(1700000000u, B.MTimeCardinal);
 			Assert.False(B.IsAttributeIncluded(2));
+			// Read within the size given: the form cut inside its file size is refused by the readers
+			Assert.Throws<SBSSHCommon.EElSSHException>(() => new TElSftpFileAttributes().LoadFromBuffer(V3, 8, 3));
+			Assert.Throws<SBSSHCommon.EElSSHException>(() => new TElSftpFileAttributes().LoadFromBuffer(SBUtils.__Global.CloneArray(V3, 0, 8), 8, 3));
 			byte[] V6 = A.SaveToBuffer(6);
 			var C = new TElSftpFileAttributes();
 			Assert.Equal(V6.Length, C.LoadFromBuffer(V6, V6.Length, 6));
