@@ -455,14 +455,14 @@ namespace SBWebDAVServer
 				{
 
 					// Rollback rewrites every property in List with its saved value, including
-					// ones that were removed. It stops at the first write that fails, and Index is
-					// moved to that property.
+					// ones that were removed, but not protected ones (never written). It stops at
+					// the first write that fails, and Index is moved to that property.
 					int hxtmp10_max = List.Count - 1;
 					i = 0;
 					if (i <= hxtmp10_max) {
 						hxtmp10_max++;
 						do {
-							if (!(((TElWebDAVProperty)(List[i])).Write(URL, PropValues[i])))
+							if (!((TElWebDAVProperty)(List[i])).Protect && !(((TElWebDAVProperty)(List[i])).Write(URL, PropValues[i])))
 							{
 								Index = i;
 								break;
@@ -522,10 +522,9 @@ namespace SBWebDAVServer
 					if (i <= hxtmp12_max) {
 						hxtmp12_max++;
 						do {
-							// Unlike the PROPFIND builders, NotFound entries here are cast to
-							// TElWebDAVProperty.
-							Prop = (TElWebDAVProperty)(NotFound[i]);
-							TmpElem2 = Doc.CreateElementNS(Prop.NS, AppendPrefix(Prop.NS, Prop.Name));
+							// As in the PROPFIND builders, NotFound entries are property infos.
+							TElWebDAVPropertyInfo pi = (TElWebDAVPropertyInfo)(NotFound[i]);
+							TmpElem2 = Doc.CreateElementNS(pi.NS, AppendPrefix(pi.NS, pi.Name));
 							PropElem.AppendChild(TmpElem2);
 							i++;
 						} while (i != hxtmp12_max);

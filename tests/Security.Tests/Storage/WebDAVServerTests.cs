@@ -200,6 +200,17 @@ namespace Security.Tests.Storage
 			C.ReadProperties(Base + "docs/", Props);
 			Assert.Equal("blue", Props[0].Value);
 			Assert.Equal("host:/docs/", Props[1].Value);
+			// PROPPATCH of a property no handler serves answers 404 for it, of a protected live one 403
+			string Patch(string Name)
+			{
+				var L = new TElWebDAVPropertyInfoList();
+				L.Add(new TElWebDAVPropertyInfo("urn:example:props", Name, "x"));
+				C.HTTPSWebDAVClient.OutputStream = new MemoryStream();
+				Assert.Equal(207, C.HTTPSWebDAVClient.PropPatch(Base + "docs/", L, null));
+				return Encoding.UTF8.GetString(((MemoryStream)C.HTTPSWebDAVClient.OutputStream).ToArray());
+			}
+			Assert.Contains("404 Not Found", Patch("shape"));
+			Assert.Contains("403 Forbidden", Patch("served-by"));
 			Assert.Null(Failure);
 		}
 
