@@ -2250,7 +2250,18 @@ namespace SBWebDAVClient
 			var J = TSBFileType.ftUnknown;
 			if (I == 200)
 			{
-				J = this.GetResourceType(URL);
+				// OPTIONS may answer 200 for a missing path too: then PROPFIND's 404 tells there is no folder.
+				try
+				{
+					J = this.GetResourceType(URL);
+				}
+				catch (EElWebDAVClientError E)
+				{
+					if (E.SupplErrorCode != 404)
+					{
+						throw;
+					}
+				}
 			}
 			return I == 200 && J == TSBFileType.ftDirectory;
 		}

@@ -92,7 +92,7 @@ namespace Security.Tests.Storage
 			return new TElWebDAVClient { HTTPSWebDAVClient = new TElHTTPSWebDAVClient(), BaseURL = Base };
 		}
 
-		// J047.1: MKCOL, PUT, PROPFIND (the client's List), GET, DELETE of a folder served over WebDAV
+		// J047.1: MKCOL, PUT, PROPFIND (the client's List, DirectoryExists), GET, DELETE of a folder served over WebDAV
 		[Fact]
 		public void Server_serves_a_folder_to_the_WebDAV_client()
 		{
@@ -110,6 +110,9 @@ namespace Security.Tests.Storage
 			for (int i = 0; i < Objects.Count; i++)
 				Names += Objects[i].DisplayName + "=" + (Objects[i].Collection ? "dir" : Objects[i].ContentLength.ToString()) + ";";
 			Assert.Contains("a.txt=" + Data.Length + ";", Names);
+			C.UseOptionsForExistenceCheck = true;
+			Assert.True(C.DirectoryExists(Base + "docs/"));
+			Assert.False(C.DirectoryExists(Base + "none/"));
 
 			MemoryStream Got = new MemoryStream();
 			C.HTTPSWebDAVClient.OutputStream = Got;
