@@ -1178,8 +1178,15 @@ namespace SBArcTar
 			{
 				Parent = this.Directory;
 			}
-			// The trailing backslash marks the new entry as a directory.
-			return Parent.AddEntry(SBStrUtils.__Global.ZipPathTrim(Path) + "\\");
+			// The trailing backslash marks the new entry as a directory. It and the folders made
+			// on the way to it get mode 0755 and the time of now, as Add gives a new entry.
+			TElTarArchiveDirectoryEntry Result = Parent.AddEntry(SBStrUtils.__Global.ZipPathTrim(Path) + "\\");
+			for (TElTarArchiveDirectoryEntry Entry = Result; Entry != null && Entry != Parent; Entry = Entry.Parent)
+			{
+				Entry.Attributes.Mode = 493;
+				Entry.Attributes.ModifyTime = SBArcBase.__Global.GetUseUTCTimeInNewEntries() ? SBUtils.__Global.DateTimeUtcNow() : SBUtils.__Global.DateTimeNow();
+			}
+			return Result;
 		}
 		
 		public void Remove(string Mask)

@@ -44,6 +44,9 @@ namespace Security.Tests.Storage
 			{
 				File.WriteAllBytes(Path.Combine(Dir, "t.tar"), Tar);
 				Assert.Equal(Encoding.ASCII.GetString(Text), Run("tar", "xOf t.tar docs/a.txt", Dir));
+				string Listed = Run("tar", "tvf t.tar empty", Dir);
+				Assert.StartsWith("drwxr-xr-x", Listed);
+				Assert.DoesNotContain("1970-01-01", Listed);
 
 				TElTarReader R = ArchiveHelpers.OpenTar(Tar);
 				TElTarArchiveDirectoryEntry Entry = R.Directory.EntryWithPath("docs/a.txt");
