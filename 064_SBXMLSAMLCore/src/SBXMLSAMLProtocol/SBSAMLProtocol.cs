@@ -218,13 +218,12 @@ namespace SBXMLSAMLProtocol
         protected String[] FBaseElementNames;
 
 		/// <summary>
-		/// FVersion is not released here, so Clear keeps the version and only Destroy drops it.
+		/// FElementName and FVersion are not released here, so Clear keeps them and only Destroy drops them.
 		/// FConsent is reset to EmptyString rather than left released, because SaveToXML compares
 		/// against EmptyString.
 		/// </summary>
 		private void Cleanup()
 		{
-			ReleaseString(ref FElementName);
 			ReleaseString(ref FID);
 			ReleaseString(ref FInResponseTo);
 			ReleaseString(ref FDestination);
@@ -268,6 +267,7 @@ namespace SBXMLSAMLProtocol
 		public override void Destroy()
 		{
 			Cleanup();
+			ReleaseString(ref FElementName);
 			ReleaseString(ref FVersion);
 			base.Destroy();
 		}

@@ -50,5 +50,16 @@ namespace Security.Tests.Saml
 			Assert.Equal("https://sp.example/acs", read.AssertionConsumerServiceURL);
 			Assert.Equal("https://sp.example", read.Issuer.Value);
 		}
+
+		// J064.1: a loaded response keeps its element name when it is written back
+		[Fact]
+		public void LoadedLogoutResponseIsWrittenBackUnderItsName()
+		{
+			var read = new TElSAMLLogoutResponseElement();
+			read.LoadFromXML(XmlDomTests.Load("<samlp:LogoutResponse xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" ID=\"_r1\" Version=\"2.0\" IssueInstant=\"2026-12-14T09:00:00Z\"><samlp:Status><samlp:StatusCode Value=\"urn:oasis:names:tc:SAML:2.0:status:Success\"/></samlp:Status></samlp:LogoutResponse>").DocumentElement);
+			var doc = new TElXMLDOMDocument();
+			doc.AppendChild(read.SaveToXML(doc, null));
+			Assert.EndsWith("</samlp:LogoutResponse>", XmlDomTests.Save(doc).TrimEnd());
+		}
 	}
 }
