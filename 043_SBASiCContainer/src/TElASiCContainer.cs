@@ -527,7 +527,11 @@ namespace SBASiCContainer
 					{
 						TElXMLReference Ref = Entry.FVerifier.References[j];
 						if ((Ref.RefType != null) && Ref.RefType.EndsWith("#SignedProperties"))
+						{
+							if (!Entry.FVerifier.ValidateReferenceLicensed(Ref))
+								Entry.Validity = TSBASiCSignatureValidity.asvReferenceCorrupted;
 							continue;
+						}
 						TElZipArchiveDirectoryEntry File = FindFile(Ref.URI);
 						if (File == null)
 						{

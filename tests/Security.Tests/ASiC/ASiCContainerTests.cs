@@ -65,7 +65,7 @@ namespace Security.Tests.ASiC
 		}
 
 		// J043.2: an ASiC-E container with two data files and a XAdES signature is written, read
-		// back and verified; a changed data file breaks its reference
+		// back and verified; a changed data file or signing time breaks its reference
 		[Fact]
 		public void XAdES_ASiCE_container_is_signed_opened_and_verified()
 		{
@@ -91,6 +91,11 @@ namespace Security.Tests.ASiC
 			Assert.Equal(2, Entry.ReferenceCount);
 			Assert.True(Entry[0].HashValid && Entry[1].HashValid);
 			Assert.Equal("text/plain", Opened.FMediaTypes[Opened.Archive.Directory.EntryWithPath("doc.txt")]);
+
+			// a signing time changed after signing breaks the SignedProperties reference
+			Hashtable Retimed = (Hashtable)Files.Clone();
+			Retimed["META-INF/signatures001.xml"] = Encoding.UTF8.GetBytes(Regex.Replace(Encoding.UTF8.GetString((byte[])Files["META-INF/signatures001.xml"]), "SigningTime>\\d{4}", "SigningTime>1999"));
+			Assert.False(Load(Retimed, Cert).VerifyLicensed());
 
 			Files["data/img.bin"] = Encoding.ASCII.GetBytes("second data filE");
 			TElASiCContainer Changed = Load(Files, Cert);
