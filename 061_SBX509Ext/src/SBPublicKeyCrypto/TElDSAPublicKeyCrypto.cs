@@ -70,7 +70,7 @@ namespace SBPublicKeyCrypto
 
 			protected internal override bool IsAlgorithmSupported(int Alg)
 			{
-				return (Alg == DsaAlgorithm) || (SBConstants.__Global.GetPKAlgorithmByOID(SBConstants.__Global.GetOIDByPKAlgorithm(Alg)) == DsaAlgorithm);
+				return SBConstants.__Global.NormalizeAlgorithmConstant(Alg) == DsaAlgorithm;
 			}
 		}
 

@@ -102,6 +102,12 @@ namespace SBXMLSig{
 				SBUtils.__Global.SetLength(ref Result, Count);
 				Crypto.SignDetached(_result, 0, (_result == null) ? 0 : _result.Length, ref Result, 0, ref Count);
 				SBUtils.__Global.SetLength(ref Result, Count);
+				// XML-DSig writes R and S (DER from the crypto) as two big-endian values of Q's size
+				System.Byte[] R = null, S = null;int RSize = 0, SSize = 0, Half = KeyMaterial.QBits >> 3;
+				SBUtils.__Global.DecodeDSASignature(Result, ref R, ref RSize, ref S, ref SSize);
+				Result = new System.Byte[2 * Half];
+				SBUtils.__Global.Move(R, 0, Result, Half - RSize, RSize);
+				SBUtils.__Global.Move(S, 0, Result, 2 * Half - SSize, SSize);
 			}finally{
 				object tmpRefParam1 = Crypto;
 				SBUtils.__Global.FreeAndNil(ref tmpRefParam1);

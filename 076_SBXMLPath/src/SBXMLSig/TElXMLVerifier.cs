@@ -56,8 +56,13 @@ namespace SBXMLSig
 				crypto.OutputEncoding = TSBPublicKeyCryptoEncoding.pkeBinary;
 				crypto.InputIsHash = true;
 				crypto.HashAlgorithm = 28929;
-				return crypto.VerifyDetached(tmpdigest, 0, tmpdigest == null ? 0 : tmpdigest.Length, Sig, 
-					0, Sig == null ? 0 : Sig.Length);
+				// XML-DSig gives R and S as two halves; the crypto takes them DER encoded
+				int half = (Sig == null) ? 0 : Sig.Length / 2, size = 0;
+				byte[] der = null;
+				SBUtils.__Global.EncodeDSASignature(SBUtils.__Global.CloneArray(Sig, 0, half), SBUtils.__Global.CloneArray(Sig, half, half), ref der, ref size);
+				der = new byte[size];
+				SBUtils.__Global.EncodeDSASignature(SBUtils.__Global.CloneArray(Sig, 0, half), SBUtils.__Global.CloneArray(Sig, half, half), ref der, ref size);
+				return crypto.VerifyDetached(tmpdigest, 0, tmpdigest == null ? 0 : tmpdigest.Length, der, 0, size);
 			}
 			finally
 			{

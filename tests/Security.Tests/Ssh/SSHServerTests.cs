@@ -140,26 +140,26 @@ namespace Security.Tests.Ssh
 			Assert.Throws<SBUtils.EElLicenseError>(() => new TElSSHServer().Open());
 		}
 
-		/// J074.1: public-key and password logins, a command's output and exit status.
+		/// J074.1: public-key (ECDSA, DSA) and password logins, a command's output and exit status.
 		[Fact]
 		public void CommandsOverOpenSSH()
 		{
 			string D = Sshd.Temp("srv");
-			TElSSHKey Host = Key(D, "host", "dsa"), User = Key(D, "user", "ecdsa");
+			TElSSHKey Host = Key(D, "host", "dsa"), User = Key(D, "user", "ecdsa"), Dss = Key(D, "dss", "dsa");
 			var L = new TcpListener(IPAddress.Loopback, 0);
 			L.Start();
 			int Port = ((IPEndPoint)L.LocalEndpoint).Port;
-			for (int Round = 0; Round < 2; Round++)
+			for (int Round = 0; Round < 3; Round++)
 			{
 				var S = new OpenedServer { KeyStorage = Keys.Of(Host) };
-				S.OnAuthPublicKey += (object o, string u, TElSSHKey k, ref bool a) => a = u == "alice" && k.FingerprintSHA256String == User.FingerprintSHA256String;
+				S.OnAuthPublicKey += (object o, string u, TElSSHKey k, ref bool a) => a = u == "alice" && k.FingerprintSHA256String == (Round == 2 ? Dss : User).FingerprintSHA256String;
 				S.OnAuthPassword += (object o, string u, string p, ref bool a, ref bool c) => a = u == "bob" && p == "s3cret";
 				S.OnOpenCommand += (o, c, cmd) => { c.SendData(Encoding.UTF8.GetBytes("ran " + cmd + "\n")); c.Close(5, true); };
 				Serve(L, S);
-				if (Round == 0)
-					Assert.Equal("ran hostname -f\n|exit=5", Ssh(Port, "-o BatchMode=yes -i " + D + "/user alice@127.0.0.1 hostname -f"));
-				else
+				if (Round == 1)
 					Assert.Equal("ran id\n|exit=5", Ssh(Port, "-o PreferredAuthentications=password -o PubkeyAuthentication=no bob@127.0.0.1 id", "s3cret"));
+				else
+					Assert.Equal("ran hostname -f\n|exit=5", Ssh(Port, "-o BatchMode=yes -o PubkeyAcceptedAlgorithms=+ssh-dss -i " + D + (Round == 0 ? "/user" : "/dss") + " alice@127.0.0.1 hostname -f"));
 			}
 			L.Stop();
 		}

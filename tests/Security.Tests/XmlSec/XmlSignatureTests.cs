@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using Security.Tests.X509;
 using SBXMLCore;
 using SBXMLSec;
@@ -119,6 +120,40 @@ namespace Security.Tests.XmlSec
 			Assert.Equal("OK", XmlSec1Verify(signed, pub));
 			Assert.True(Verify(signed, null));
 			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), null));
+		}
+
+		/// xmlsec1 run in Dir with Args: what it writes, or "failed: " and its errors.
+		internal static string XmlSec1(string Dir, string Args)
+		{
+			var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xmlsec1", Args) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			string output = p.StandardOutput.ReadToEnd(), errors = p.StandardError.ReadToEnd();
+			p.WaitForExit();
+			return p.ExitCode == 0 ? output : "failed: " + errors;
+		}
+
+		// J076.3: an enveloped DSA-SHA1 signature: xmlsec1 accepts it and the verifier checks it;
+		// the verifier accepts xmlsec1's signature with the same key too
+		[Fact]
+		public void DSAEnvelopedSignatureVerifiesHereAndWithXmlSec1()
+		{
+			string dir = Behind.TempDir();
+			Behind.OpenSsl(dir, "genpkey -genparam -algorithm DSA -pkeyopt dsa_paramgen_bits:1024 -pkeyopt dsa_paramgen_q_bits:160 -out p.pem");
+			Behind.OpenSsl(dir, "genpkey -paramfile p.pem -out key.pem");
+			Behind.OpenSsl(dir, "dsa -in key.pem -pubout -out pub.pem");
+			Behind.OpenSsl(dir, "dsa -in key.pem -outform DER -out key.der");
+			byte[] der = File.ReadAllBytes(Path.Combine(dir, "key.der"));
+			var key = new TElXMLKeyInfoDSAData(true);
+			key.DSAKeyMaterial.FKey.ImportSecret(der, 0, der.Length, null);
+			key.Update();
+			string signed = Sign(key, SBXMLSec.__Global.xmtSig, SBXMLSec.__Global.xsmDSS);
+			Assert.Equal("OK", XmlSec1Verify(signed, Path.Combine(dir, "pub.pem")));
+			Assert.True(Verify(signed, null));
+			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), null));
+			// our signature made a template again: xmlsec1 fills in its value and the key
+			File.WriteAllText(Path.Combine(dir, "tpl.xml"), Regex.Replace(signed, "<ds:SignatureValue>.*</ds:KeyInfo>", "<ds:SignatureValue/><ds:KeyInfo><ds:KeyValue/></ds:KeyInfo>"));
+			string theirs = XmlSec1(dir, "--sign --privkey-pem key.pem tpl.xml");
+			Assert.StartsWith("<?xml", theirs);
+			Assert.True(Verify(theirs, null));
 		}
 
 		// J076.3: an enveloping RSA-SHA256 signature holds the order in its Object: xmlsec1 and the
