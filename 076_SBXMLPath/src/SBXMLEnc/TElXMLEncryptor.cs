@@ -471,7 +471,7 @@ namespace SBXMLEnc
 				sizeT = result?.Length ?? 0;
 				// This reverses the whole buffer in place, swapping byte i with byte length-1-i.
 				// The byte order matters for the second encryption.
-				for (i = 0; i <= (sizeT >> 1) - 1; i++)
+				for (i = 0; i < ((result?.Length ?? 0) >> 1); i++)
 				{
 					sizeT--;
 					TmpByte = result[i];

@@ -315,8 +315,12 @@ namespace SBXMLEnc
                     Crypto.KeyMaterial = KeyMaterial;
                     OutputLen = Buf.Length - Crypto.BlockSize;
                     SBUtils.__Global.SetLength(ref Output, OutputLen);
+                    // XML Encryption pads with arbitrary bytes and a last byte giving their count
+                    Crypto.Padding = TSBSymmetricCipherPadding.cpNone;
                     Crypto.Decrypt(Buf, Crypto.BlockSize, Buf.Length - Crypto.BlockSize, ref Output, 0, ref OutputLen);
-                    SBUtils.__Global.SetLength(ref Output, OutputLen);
+                    if ((Output[OutputLen - 1] == 0) || (Output[OutputLen - 1] > Crypto.BlockSize))
+                        throw new EElXMLDecryptionError("The encrypted data is corrupted or Key is incorrect.");
+                    SBUtils.__Global.SetLength(ref Output, OutputLen - Output[OutputLen - 1]);
                 }
             }
             finally

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using SBXMLCore;
 using SBXMLEnc;
 using SBXMLSec;
@@ -90,6 +91,27 @@ namespace Security.Tests.XmlSec
 			var other = AESKey(16);
 			other.Key.Key[0] ^= 1;
 			Assert.NotEqual(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(encrypted, other, out element));
+		}
+
+		// J076.4: 3DES key wrap (RFC 3217): xmlsec1 decrypts ours with the key-encryption key; the
+		// decryptor opens ours, and what xmlsec1 encrypts (random padding) with ours as template
+		[Fact]
+		public void TripleDESKeyWrapDecryptsHereAndWithXmlSec1()
+		{
+			var kek = AESKey(24);
+			string encrypted = EncryptItem(kek, TSBXMLKeyEncrType.ketSymmetric, TSBXMLKeyWrapMethod.kwm3DES);
+			Assert.Contains("kw-tripledes", encrypted);
+			string dir = Security.Tests.X509.Behind.TempDir();
+			File.WriteAllBytes(Path.Combine(dir, "kek.bin"), kek.Key.Key);
+			File.WriteAllText(Path.Combine(dir, "enc.xml"), encrypted);
+			File.WriteAllText(Path.Combine(dir, "order.xml"), Order);
+			File.WriteAllText(Path.Combine(dir, "tpl.xml"), Regex.Replace(encrypted, "<CipherValue>[^<]*</CipherValue>", "<CipherValue/>"));
+			Assert.Contains(Order, XmlSignatureTests.XmlSec1(dir, "--decrypt --deskey kek.bin enc.xml"));
+			Assert.Equal(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(encrypted, kek, out string element));
+			Assert.Equal(Item, element);
+			string theirs = XmlSignatureTests.XmlSec1(dir, "--encrypt --deskey kek.bin --session-key aes-256 --xml-data order.xml --node-name item tpl.xml");
+			Assert.Equal(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(theirs, kek, out element));
+			Assert.Equal(Item, element);
 		}
 
 		// the licence check refuses encrypting and decrypting without a key
