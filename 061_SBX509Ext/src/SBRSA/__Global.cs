@@ -1529,6 +1529,9 @@ public static bool EncryptOAEP(byte[] InBuffer, int InStartIndex, int InSize, by
 					{
 						return result;
 					}
+					// the masked seed may begin with zero bytes too: EM's k-1 bytes are the value zero-filled in front
+					em = emByte = SBUtils.__Global.SBConcatArrays(new byte[PublicModulusSize - 1 - emLen], SBUtils.__Global.CloneArray(emByte, i, emLen));
+					i = 0;
 					hash = new SBHashFunction.TElHashFunction(HashAlg, (SBCryptoProv.TElCustomCryptoProvider)null);
 					hash.Update(Salt, SaltStartIndex, SaltSize);
 					sHash = hash.Finish();

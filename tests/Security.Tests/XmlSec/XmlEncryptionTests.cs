@@ -80,6 +80,17 @@ namespace Security.Tests.XmlSec
 			Assert.Equal(Item, element);
 		}
 
+		// J076.4: RSA-OAEP key transport decrypts every time: about one round in 256 has a masked
+		// seed beginning with a zero byte (a decoded block shorter than k-1), which 1200 rounds meet
+		[Fact]
+		public void RSAOAEPKeyTransportDecryptsEveryRound()
+		{
+			var key = XmlSignatureTests.RSAKey(out _, 768);
+			key.Update();
+			for (int i = 0; i < 1200; i++)
+				Assert.Equal(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(EncryptItem(key, TSBXMLKeyEncrType.ketRSA, TSBXMLRSAKeyTransportMethod.rktmOAEP), key, out _));
+		}
+
 		// J076.4: AES key wrap: the right key-encryption key gives the element back, another fails
 		[Fact]
 		public void AESKeyWrapDecryptsOnlyWithTheRightKey()

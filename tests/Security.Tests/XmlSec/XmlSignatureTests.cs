@@ -80,10 +80,10 @@ namespace Security.Tests.XmlSec
 		}
 
 		/// A fresh RSA key pair from openssl (PKCS#1) loaded into RSA key data, and its public PEM file.
-		internal static TElXMLKeyInfoRSAData RSAKey(out string PublicPem)
+		internal static TElXMLKeyInfoRSAData RSAKey(out string PublicPem, int Bits = 2048)
 		{
 			string dir = Behind.TempDir();
-			Behind.OpenSsl(dir, "genrsa -traditional -out key.pem 2048");
+			Behind.OpenSsl(dir, "genrsa -traditional -out key.pem " + Bits);
 			Behind.OpenSsl(dir, "rsa -in key.pem -pubout -out pub.pem");
 			Behind.OpenSsl(dir, "rsa -in key.pem -traditional -outform DER -out key.der");
 			PublicPem = Path.Combine(dir, "pub.pem");
