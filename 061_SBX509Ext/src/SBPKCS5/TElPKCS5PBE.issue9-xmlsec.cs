@@ -21,7 +21,7 @@ namespace SBPKCS5
 			set
 			{
 				FPseudoRandomFunction = value;
-				FPseudoRandomFunctionSize = SBHashFunction.TElHashFunction.GetDigestSizeBits(value) >> 3;
+				FPseudoRandomFunctionSize = SBConstants.__Global.GetDigestSizeBits(value) >> 3;
 			}
 		}
 

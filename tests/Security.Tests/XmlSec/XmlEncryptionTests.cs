@@ -125,6 +125,17 @@ namespace Security.Tests.XmlSec
 			Assert.Equal(Item, element);
 		}
 
+		// J077.4: a DerivedKey with a PBKDF2 method (XML Encryption 1.1) gives the PBKDF2-HMAC-SHA256
+		// key of "password" and "salt" in 4096 rounds (as Python's hashlib.pbkdf2_hmac gives it)
+		[Fact]
+		public void PBKDF2DerivedKeyIsDerived()
+		{
+			var key = new TElXMLKeyInfoDerivedKeyData(true);
+			key.LoadFromXML(XmlDomTests.Load("<DerivedKey xmlns=\"http://www.w3.org/2009/xmlenc11#\"><KeyDerivationMethod Algorithm=\"http://www.w3.org/2009/xmlenc11#pbkdf2\"><PBKDF2-params><Salt><Specified>c2FsdA==</Specified></Salt><IterationCount>4096</IterationCount><KeyLength>32</KeyLength><PRF Algorithm=\"http://www.w3.org/2001/04/xmldsig-more#hmac-sha256\"/></PBKDF2-params></KeyDerivationMethod></DerivedKey>").DocumentElement);
+			key.Derive(System.Text.Encoding.ASCII.GetBytes("password"), 32);
+			Assert.Equal("C5E478D59288C841AA530DB6845C4C8D962893A001CE4E11A4963873AA98134A", System.BitConverter.ToString(key.Key.Key).Replace("-", ""));
+		}
+
 		// the licence check refuses encrypting and decrypting without a key
 		[Fact]
 		public void EncryptingAndDecryptingNeedTheLicence()
