@@ -99,12 +99,15 @@ namespace SBXMLSec
 						"Algorithm"));
 			}
 
-			// SaltLength and TrailerField are parsed as integers from the strict element text, and
-			// an absent element keeps the default.
+			// SaltLength and TrailerField are parsed as integers from the strict element text; an
+			// absent SaltLength is the digest size in bytes (what SaveToXML leaves out), an absent
+			// TrailerField keeps the default.
 			TmpElement = SBXMLUtils.__Global.FindChildElement(Element, "SaltLength"
 				, "http://www.w3.org/2007/05/xmldsig-more#", "pss");
 			if (TmpElement != null)
 				FSaltLength = SBStrUtils.__Global.StrToInt(SBXMLUtils.__Global.GetStrictTextFromXMLElement(TmpElement));
+			else
+				FSaltLength = SBConstants.__Global.GetDigestSizeBits(SBXMLSec.__Global.DigestMethodToHashAlgorithm(FDigestMethod)) >> 3;
 
 			TmpElement = SBXMLUtils.__Global.FindChildElement(Element, "TrailerField"
 				, "http://www.w3.org/2007/05/xmldsig-more#", "pss");

@@ -182,6 +182,18 @@ namespace Security.Tests.XmlSec
 			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), HMACKey("secret")));
 		}
 
+		// J077.4: RSA-PSS parameters leave out a SaltLength equal to the digest size, and read that size back
+		[Fact]
+		public void RSAPSSParametersKeepTheirSaltLength()
+		{
+			var pss = new TElXMLRSAPSSParameters { DigestMethod = SBXMLSec.__Global.xdmSHA512, SaltLength = 64 };
+			var element = pss.SaveToXML(new TElXMLDOMDocument(), null);
+			Assert.Null(SBXMLUtils.__Global.FindChildElement(element, "SaltLength", "http://www.w3.org/2007/05/xmldsig-more#", "pss"));
+			var read = new TElXMLRSAPSSParameters();
+			read.LoadFromXML(element);
+			Assert.Equal(64, read.SaltLength);
+		}
+
 		// the licence check refuses signing and verifying without a key
 		[Fact]
 		public void SigningAndVerifyingNeedTheLicence()
