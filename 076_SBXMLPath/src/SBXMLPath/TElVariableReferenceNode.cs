@@ -39,9 +39,9 @@ public class TElVariableReferenceNode : TElXPathNode {
 		if (sQuery[0] != '$')
 			return Result;
 
-		// GetNCName is given the query starting with '$' and returns the remainder through the
-		// same reference.
-		sLocalPart = GetNCName(sQuery, ref sQuery);
+		// GetNCName is given the query after '$' and returns the remainder through the same
+		// reference.
+		sLocalPart = GetNCName(__Global.XElCopy(sQuery, 1, __Global.ElLength(sQuery) - 1), ref sQuery);
 		if (__Global.ElLength(sLocalPart) == 0)
 			return Result;
 

@@ -32,6 +32,20 @@ namespace Security.Tests.Xml
 			Assert.Equal(0, root.SelectNodes("book", map).Count);
 		}
 
+		// J076.2: a variable reference ($name, $prefix:name) takes its value from the variable map
+		[Fact]
+		public void VariablesTakeTheirValues()
+		{
+			var map = new TElXMLNamespaceMap();
+			map.AddNamespace("k", "urn:cat");
+			var vars = new SBXMLPath.TElXMLVarMap();
+			vars.Add("id", new SBXMLPath.TElString { m_sValue = "b2", m_bIsNaN = false });
+			vars.Add("k:title", new SBXMLPath.TElString { m_sValue = "Gamma", m_bIsNaN = false });
+			var found = new TElXMLNodeSet(false);
+			new SBXMLPath.TElXPath().ProcessQuery("k:book[@id = $id] | k:book[k:title = $k:title]", found, XmlDomTests.Load(Catalog).DocumentElement, map, vars);
+			Assert.Equal("b2,b3", Ids(found));
+		}
+
 		[Fact]
 		public void ComparisonsFollowXPathConversions()
 		{
