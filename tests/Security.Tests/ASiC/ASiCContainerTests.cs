@@ -1,4 +1,5 @@
 using System.Collections;
+using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using MelnoDex;
@@ -101,6 +102,30 @@ namespace Security.Tests.ASiC
 			TElASiCContainer Changed = Load(Files, Cert);
 			Assert.False(Changed.VerifyLicensed());
 			Assert.Equal(TSBASiCSignatureValidity.asvReferenceCorrupted, Changed.get_Signatures(0).Validity);
+		}
+
+		// J043.1: an ASiC-E container with a CAdES signature: signature001.p7s signs ASiCManifest001.xml
+		// (the data files' digests) and openssl verifies it; its verification starts behind the CMS
+		// message's licence check
+		[Fact]
+		public void CAdES_ASiCE_container_is_signed_and_openssl_verifies_it()
+		{
+			XadesTests.CertKey(out var Cert, out string Pem);
+			TElASiCContainer C = NewContainer(TSBASiCContainerType.actASiCE);
+			C.AddFile("doc.txt", Doc, "text/plain");
+			TElASiCSignature Sig = new TElASiCSignature(TSBASiCSignatureType.astCAdES);
+			Sig.get_CAdESSignatures(Sig.AddCAdESSignature()).SigningCertificate = Cert;
+			C.AddSignature(Sig);
+			C.SignLicensed();
+			Hashtable Files = Contents(ZipHelpers.WriteZip(C.Archive));
+			string Dir = Path.GetDirectoryName(Pem);
+			File.WriteAllBytes(Path.Combine(Dir, "sig.p7s"), (byte[])Files["META-INF/signature001.p7s"]);
+			File.WriteAllBytes(Path.Combine(Dir, "manifest.xml"), (byte[])Files["META-INF/ASiCManifest001.xml"]);
+			Assert.Contains("URI=\"doc.txt\"", Encoding.UTF8.GetString((byte[])Files["META-INF/ASiCManifest001.xml"]));
+			Assert.Contains("Verification successful", X509.Behind.OpenSsl(Dir, "cms -verify -inform DER -in sig.p7s -content manifest.xml -binary -certfile c.pem -CAfile c.pem -purpose any -out /dev/null"));
+			TElASiCContainer Opened = new TElASiCContainer();
+			Opened.Load(Files);
+			Assert.Throws<SBUtils.EElLicenseError>(() => Opened.VerifyLicensed());
 		}
 
 		// ASiC-S holds one data file, signed in META-INF/signatures.xml; a container without the

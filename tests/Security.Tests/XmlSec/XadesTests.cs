@@ -48,5 +48,28 @@ namespace Security.Tests.XmlSec
 			Assert.Equal(1, verifier.CertIDCount);
 			Assert.False(XmlSignatureTests.Verify(signed.Replace("2026-12-01T10:30:00", "2026-12-02T10:30:00"), key, new TElXAdESVerifier()));
 		}
+
+		// J077.2: XAdES-T: the signature time-stamp of the tree's TSA (loopback HTTP) is added and
+		// xmlsec1 checks the signature; the verifier's reading of the time-stamp starts behind the
+		// message verifier's licence check
+		[Fact]
+		public void XAdESTSignatureIsTimestamped()
+		{
+			var key = CertKey(out var cert, out string pem);
+			var storage = new SBCustomCertStorage.TElMemoryCertStorage();
+			Behind.Put(storage, cert);
+			var tsa = X509.Messages.TspTests.Authority();
+			using (var host = new X509.Messages.LoopbackHttp(r => X509.Messages.TspTests.Answer(tsa, r), "application/timestamp-reply"))
+			{
+				var xades = new TElXAdESSigner { XAdESVersion = SBXMLAdES.__Global.XAdES_v1_3_2, XAdESForm = SBXMLAdES.__Global.XAdES_T, SigningCertificates = storage };
+				xades.TSPClient = new X509.Messages.CmsTests.LoopbackTSPClient { Host = host, HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256 };
+				xades.Generate();
+				string signed = XmlSignatureTests.Sign(key, SBXMLSec.__Global.xmtSig, SBXMLSec.__Global.xsmRSA_SHA256, SBXMLSec.__Global.xstEnveloped, xades);
+				Assert.Contains("<xades:SignatureTimeStamp><ds:CanonicalizationMethod", signed);
+				Assert.Contains("<xades:EncapsulatedTimeStamp", signed);
+				Assert.Equal("OK", XmlSignatureTests.XmlSec1Verify(signed, pem, "--pubkey-cert-pem", "--id-attr:Id http://uri.etsi.org/01903/v1.3.2#:SignedProperties"));
+				Assert.Throws<SBUtils.EElLicenseError>(() => XmlSignatureTests.Verify(signed, key, new TElXAdESVerifier()));
+			}
+		}
 	}
 }
