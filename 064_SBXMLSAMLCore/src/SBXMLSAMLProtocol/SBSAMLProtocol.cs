@@ -218,7 +218,8 @@ namespace SBXMLSAMLProtocol
         protected String[] FBaseElementNames;
 
 		/// <summary>
-		/// FElementName and FVersion are not released here, so Clear keeps them and only Destroy drops them.
+		/// FElementName and FVersion are not released here, so Clear (run by LoadFromXML) keeps them
+		/// and only Destroy drops them.
 		/// FConsent is reset to EmptyString rather than left released, because SaveToXML compares
 		/// against EmptyString.
 		/// </summary>
