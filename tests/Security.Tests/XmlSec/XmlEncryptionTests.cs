@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using SBXMLCore;
 using SBXMLEnc;
 using SBXMLSec;
@@ -79,6 +80,17 @@ namespace Security.Tests.XmlSec
 			Assert.Equal(Item, element);
 		}
 
+		// J076.4: RSA-OAEP key transport decrypts every time: about one round in 256 has a masked
+		// seed beginning with a zero byte (a decoded block shorter than k-1), which 1200 rounds meet
+		[Fact]
+		public void RSAOAEPKeyTransportDecryptsEveryRound()
+		{
+			var key = XmlSignatureTests.RSAKey(out _, 768);
+			key.Update();
+			for (int i = 0; i < 1200; i++)
+				Assert.Equal(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(EncryptItem(key, TSBXMLKeyEncrType.ketRSA, TSBXMLRSAKeyTransportMethod.rktmOAEP), key, out _));
+		}
+
 		// J076.4: AES key wrap: the right key-encryption key gives the element back, another fails
 		[Fact]
 		public void AESKeyWrapDecryptsOnlyWithTheRightKey()
@@ -90,6 +102,38 @@ namespace Security.Tests.XmlSec
 			var other = AESKey(16);
 			other.Key.Key[0] ^= 1;
 			Assert.NotEqual(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(encrypted, other, out element));
+		}
+
+		// J076.4: 3DES key wrap (RFC 3217): xmlsec1 decrypts ours with the key-encryption key; the
+		// decryptor opens ours, and what xmlsec1 encrypts (random padding) with ours as template
+		[Fact]
+		public void TripleDESKeyWrapDecryptsHereAndWithXmlSec1()
+		{
+			var kek = AESKey(24);
+			string encrypted = EncryptItem(kek, TSBXMLKeyEncrType.ketSymmetric, TSBXMLKeyWrapMethod.kwm3DES);
+			Assert.Contains("kw-tripledes", encrypted);
+			string dir = Security.Tests.X509.Behind.TempDir();
+			File.WriteAllBytes(Path.Combine(dir, "kek.bin"), kek.Key.Key);
+			File.WriteAllText(Path.Combine(dir, "enc.xml"), encrypted);
+			File.WriteAllText(Path.Combine(dir, "order.xml"), Order);
+			File.WriteAllText(Path.Combine(dir, "tpl.xml"), Regex.Replace(encrypted, "<CipherValue>[^<]*</CipherValue>", "<CipherValue/>"));
+			Assert.Contains(Order, XmlSignatureTests.XmlSec1(dir, "--decrypt --deskey kek.bin enc.xml"));
+			Assert.Equal(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(encrypted, kek, out string element));
+			Assert.Equal(Item, element);
+			string theirs = XmlSignatureTests.XmlSec1(dir, "--encrypt --deskey kek.bin --session-key aes-256 --xml-data order.xml --node-name item tpl.xml");
+			Assert.Equal(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(theirs, kek, out element));
+			Assert.Equal(Item, element);
+		}
+
+		// J077.4: a DerivedKey with a PBKDF2 method (XML Encryption 1.1) gives the PBKDF2-HMAC-SHA256
+		// key of "password" and "salt" in 4096 rounds (as Python's hashlib.pbkdf2_hmac gives it)
+		[Fact]
+		public void PBKDF2DerivedKeyIsDerived()
+		{
+			var key = new TElXMLKeyInfoDerivedKeyData(true);
+			key.LoadFromXML(XmlDomTests.Load("<DerivedKey xmlns=\"http://www.w3.org/2009/xmlenc11#\"><KeyDerivationMethod Algorithm=\"http://www.w3.org/2009/xmlenc11#pbkdf2\"><PBKDF2-params><Salt><Specified>c2FsdA==</Specified></Salt><IterationCount>4096</IterationCount><KeyLength>32</KeyLength><PRF Algorithm=\"http://www.w3.org/2001/04/xmldsig-more#hmac-sha256\"/></PBKDF2-params></KeyDerivationMethod></DerivedKey>").DocumentElement);
+			key.Derive(System.Text.Encoding.ASCII.GetBytes("password"), 32);
+			Assert.Equal("C5E478D59288C841AA530DB6845C4C8D962893A001CE4E11A4963873AA98134A", System.BitConverter.ToString(key.Key.Key).Replace("-", ""));
 		}
 
 		// the licence check refuses encrypting and decrypting without a key

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using Security.Tests.X509;
 using SBXMLCore;
 using SBXMLSec;
@@ -79,10 +80,10 @@ namespace Security.Tests.XmlSec
 		}
 
 		/// A fresh RSA key pair from openssl (PKCS#1) loaded into RSA key data, and its public PEM file.
-		internal static TElXMLKeyInfoRSAData RSAKey(out string PublicPem)
+		internal static TElXMLKeyInfoRSAData RSAKey(out string PublicPem, int Bits = 2048)
 		{
 			string dir = Behind.TempDir();
-			Behind.OpenSsl(dir, "genrsa -traditional -out key.pem 2048");
+			Behind.OpenSsl(dir, "genrsa -traditional -out key.pem " + Bits);
 			Behind.OpenSsl(dir, "rsa -in key.pem -pubout -out pub.pem");
 			Behind.OpenSsl(dir, "rsa -in key.pem -traditional -outform DER -out key.der");
 			PublicPem = Path.Combine(dir, "pub.pem");
@@ -121,6 +122,40 @@ namespace Security.Tests.XmlSec
 			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), null));
 		}
 
+		/// xmlsec1 run in Dir with Args: what it writes, or "failed: " and its errors.
+		internal static string XmlSec1(string Dir, string Args)
+		{
+			var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xmlsec1", Args) { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			string output = p.StandardOutput.ReadToEnd(), errors = p.StandardError.ReadToEnd();
+			p.WaitForExit();
+			return p.ExitCode == 0 ? output : "failed: " + errors;
+		}
+
+		// J076.3: an enveloped DSA-SHA1 signature: xmlsec1 accepts it and the verifier checks it;
+		// the verifier accepts xmlsec1's signature with the same key too
+		[Fact]
+		public void DSAEnvelopedSignatureVerifiesHereAndWithXmlSec1()
+		{
+			string dir = Behind.TempDir();
+			Behind.OpenSsl(dir, "genpkey -genparam -algorithm DSA -pkeyopt dsa_paramgen_bits:1024 -pkeyopt dsa_paramgen_q_bits:160 -out p.pem");
+			Behind.OpenSsl(dir, "genpkey -paramfile p.pem -out key.pem");
+			Behind.OpenSsl(dir, "dsa -in key.pem -pubout -out pub.pem");
+			Behind.OpenSsl(dir, "dsa -in key.pem -outform DER -out key.der");
+			byte[] der = File.ReadAllBytes(Path.Combine(dir, "key.der"));
+			var key = new TElXMLKeyInfoDSAData(true);
+			key.DSAKeyMaterial.FKey.ImportSecret(der, 0, der.Length, null);
+			key.Update();
+			string signed = Sign(key, SBXMLSec.__Global.xmtSig, SBXMLSec.__Global.xsmDSS);
+			Assert.Equal("OK", XmlSec1Verify(signed, Path.Combine(dir, "pub.pem")));
+			Assert.True(Verify(signed, null));
+			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), null));
+			// our signature made a template again: xmlsec1 fills in its value and the key
+			File.WriteAllText(Path.Combine(dir, "tpl.xml"), Regex.Replace(signed, "<ds:SignatureValue>.*</ds:KeyInfo>", "<ds:SignatureValue/><ds:KeyInfo><ds:KeyValue/></ds:KeyInfo>"));
+			string theirs = XmlSec1(dir, "--sign --privkey-pem key.pem tpl.xml");
+			Assert.StartsWith("<?xml", theirs);
+			Assert.True(Verify(theirs, null));
+		}
+
 		// J076.3: an enveloping RSA-SHA256 signature holds the order in its Object: xmlsec1 and the
 		// verifier accept it; a changed order inside the signature fails
 		[Fact]
@@ -145,6 +180,18 @@ namespace Security.Tests.XmlSec
 			Assert.True(Verify(signed, HMACKey("secret")));
 			Assert.False(Verify(signed, HMACKey("other")));
 			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), HMACKey("secret")));
+		}
+
+		// J077.4: RSA-PSS parameters leave out a SaltLength equal to the digest size, and read that size back
+		[Fact]
+		public void RSAPSSParametersKeepTheirSaltLength()
+		{
+			var pss = new TElXMLRSAPSSParameters { DigestMethod = SBXMLSec.__Global.xdmSHA512, SaltLength = 64 };
+			var element = pss.SaveToXML(new TElXMLDOMDocument(), null);
+			Assert.Null(SBXMLUtils.__Global.FindChildElement(element, "SaltLength", "http://www.w3.org/2007/05/xmldsig-more#", "pss"));
+			var read = new TElXMLRSAPSSParameters();
+			read.LoadFromXML(element);
+			Assert.Equal(64, read.SaltLength);
 		}
 
 		// the licence check refuses signing and verifying without a key
