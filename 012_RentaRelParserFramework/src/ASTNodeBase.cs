@@ -158,8 +158,7 @@ namespace RentaRel.ParserFramework
         }
 
         /// <summary>
-        /// Delegates to TextRange.IntersectsWith(int), which always returns false, so this is
-        /// always false.
+        /// True when the node's offset range contains the offset, both ends inclusive.
         /// </summary>
         public bool IntersectsWith(int offset)
         {

@@ -105,7 +105,10 @@ namespace RentaRel.ParserFramework
         protected IToken<TTokenKind> CreateToken(TTokenKind tokenKind, bool incrementLineCount = false, string displayString = "")
         {
             if (incrementLineCount)
+            {
                 _state.CurrentLine++;
+                _state.CurrentLineStartOffset = TextReader.Offset;
+            }
 
             _state.TokenEndOffset = TextReader.Offset;
 
@@ -124,6 +127,7 @@ namespace RentaRel.ParserFramework
             _state.TokenIndex++;
             _state.TokenStartOffset = _state.TokenEndOffset;
             _state.TokenLine = line;
+            _state.TokenLineStartOffset = _state.CurrentLineStartOffset;
 
             return result;
         }

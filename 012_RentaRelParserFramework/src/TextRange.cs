@@ -158,12 +158,12 @@ namespace RentaRel.ParserFramework
 
         public bool IntersectsWith(TextRange value)
         {
-            return false;
+            return Contains(value.FirstOffset()) || value.Contains(FirstOffset());
         }
 
         public bool IntersectsWith(int value)
         {
-            return false;
+            return Contains(value);
         }
 
         public bool OverlapsWith(TextRange value)

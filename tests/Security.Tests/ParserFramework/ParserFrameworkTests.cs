@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Security.Tests.ParserFramework
 {
-	public enum TokenKind { None, Number, Plus, Invalid, End }
+	public enum TokenKind { None, Number, Plus, Invalid, End, NewLine }
 	public enum NodeType { Sum, Number }
 	public enum ErrorType { UnexpectedToken }
 
@@ -19,6 +19,7 @@ namespace Security.Tests.ParserFramework
 			if (IsAtEnd()) return CreateToken(TokenKind.End);
 			char c = TextReader.Read();
 			if (c == '+') return CreateToken(TokenKind.Plus);
+			if (c == '\n') return CreateToken(TokenKind.NewLine, true);
 			if (char.IsDigit(c))
 			{
 				while (char.IsDigit(TextReader.Current())) TextReader.Read();
@@ -74,6 +75,18 @@ namespace Security.Tests.ParserFramework
 			var node = result.AST.FindNode(6);
 			Assert.NotNull(node);
 			Assert.Equal(5, node.TextPositionRange.StartPosition.Offset);
+			Assert.True(node.IntersectsWith(6));
+			Assert.False(node.IntersectsWith(2));
+		}
+
+		[Fact]
+		public void ColumnsCountFromTheStartOfTheirLine()
+		{
+			var lexer = new SumLexer(new RentaRel.ParserFramework.TextReader("12 +\n 345"));
+			lexer.Next(); lexer.Next(); lexer.Next();
+			var number = lexer.Next().TextPositionRange;
+			Assert.Equal(new[] { 6, 2, 1, 9, 2, 4 }, new[] { number.StartPosition.Offset, number.StartPosition.Line, number.StartPosition.Character,
+				number.EndPosition.Offset, number.EndPosition.Line, number.EndPosition.Character });
 		}
 
 		[Fact]
@@ -97,6 +110,8 @@ namespace Security.Tests.ParserFramework
 			Assert.True(range.BordersOn(later));
 			Assert.True(range.IntersectsWith(later));
 			Assert.False(range.IntersectsWith(new TextPositionRange(21, 4, 0, 30, 5, 0)));
+			Assert.True(new TextRange(23, 0).IntersectsWith(new TextRange(19, 30)));
+			Assert.False(new TextRange(0, 23).OverlapsWith(new TextRange(24, 30)));
 			Assert.True(range.Equals(new TextPositionRange(0, 0, 0, 10, 2, 5)));
 			Assert.Equal(2, range.Lines());
 		}
