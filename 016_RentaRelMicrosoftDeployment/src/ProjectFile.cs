@@ -35,6 +35,10 @@ namespace RentaRel.MicrosoftDeployment
             }
             else if (allBytes[0] == 0xfe && allBytes[1] == 0xff)
             {
+                encoding = Encoding.BigEndianUnicode;
+            }
+            else if (allBytes[0] == 0xff && allBytes[1] == 0xfe)
+            {
                 encoding = Encoding.Unicode;
             }
             else if (allBytes[0] == 0 && allBytes[1] == 0 && allBytes[2] == 0xfe && allBytes[3] == 0xff)
@@ -102,23 +106,21 @@ namespace RentaRel.MicrosoftDeployment
             // Create truncates the file, so the whole content is rewritten from memory.
             using (FileStream fs = new FileStream(_path, FileMode.Create))
             {
-                using (StreamWriter sw = new StreamWriter(fs, _fileEncoding))
+                // We need to preseve any byte order marks
+                if (_hasBOM)
                 {
-                    // We need to preseve any byte order marks
-                    if (_hasBOM)
+                    byte[] bom = _fileEncoding.GetPreamble();
+                    if (bom.Length > 0)
                     {
-                        byte[] bom = _fileEncoding.GetPreamble();
-                        if (bom.Length > 0)
-                        {
-                            // The preamble is written straight to the stream before any text, so
-                            // it is the first thing in the file.
-                            fs.Write(bom, 0, bom.Length);
-                        }
+                        // The preamble is written straight to the stream before any text, so
+                        // it is the first thing in the file, and only here: the text's bytes
+                        // carry none.
+                        fs.Write(bom, 0, bom.Length);
                     }
-                    sw.Write(_content);
-                    sw.Flush();
-                    fs.Flush();
                 }
+                byte[] text = _fileEncoding.GetBytes(_content);
+                fs.Write(text, 0, text.Length);
+                fs.Flush();
             }
         }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -14,18 +15,26 @@ namespace Security.Tests.HostActions
 			"        \"RestartWWWService\" = \"11:FALSE\"\n        \"RemovePreviousVersions\" = \"11:FALSE\"\n        \"InstallAllUsers\" = \"11:FALSE\"\n" +
 			"        }\n    }\n}\n";
 
-		[Fact]
-		public void UpdatesFieldsAndKeepsTheByteOrderMark()
+		/// <summary>UTF-8 with and without its mark, UTF-16LE and UTF-16BE come back as they were, with one mark at most.</summary>
+		[Theory]
+		[InlineData("utf-8", false)]
+		[InlineData("utf-8", true)]
+		[InlineData("utf-16", true)]
+		[InlineData("utf-16BE", true)]
+		public void UpdatesFieldsAndKeepsTheEncoding(string name, bool mark)
 		{
+			var encoding = name == "utf-8" ? new UTF8Encoding(mark) : Encoding.GetEncoding(name);
 			var path = InFolder("Setup.vdproj");
-			File.WriteAllText(path, Project, new UTF8Encoding(true));
+			File.WriteAllText(path, Project, encoding);
 			Host.Variables["BUILD"] = "7";
 
 			Assert.True(Run(Action, "FilePath=" + path, "ProductVersion=2.5.%BUILD%", "EnsureVersionFormat=true", "ProductName=Demo Pro", "InstallAllUsers=true"));
 
 			var bytes = File.ReadAllBytes(path);
-			Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, new[] { bytes[0], bytes[1], bytes[2] });
-			var text = File.ReadAllText(path);
+			var preamble = encoding.GetPreamble();
+			Assert.Equal(preamble, bytes.Take(preamble.Length));
+			var text = encoding.GetString(bytes, preamble.Length, bytes.Length - preamble.Length);
+			Assert.StartsWith("\"DeployProject\"", text, System.StringComparison.Ordinal);
 			Assert.Contains("\"ProductVersion\" = \"8:02.05.0007\"", text);
 			Assert.Contains("\"ProductName\" = \"8:Demo Pro\"", text);
 			Assert.Contains("\"Manufacturer\" = \"8:Old\"", text);
