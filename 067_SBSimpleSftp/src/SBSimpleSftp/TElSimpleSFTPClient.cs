@@ -686,8 +686,7 @@ namespace SBSimpleSftp
 		}
 
 		/// <summary>
-		/// Uploads one file with the same mode rules as downloads. There is no ftmSkip check here,
-		/// so Skip must be handled by InternalUploadStream.
+		/// Uploads one file with the same mode rules as downloads.
 		/// </summary>
 		protected void InternalUploadFile(string LocalFileName, string RemoteFileName, SBTypes.TSBFileTransferMode Mode, long RestartFrom, bool CalledWithinMultiFileOperation)
 		{
@@ -712,6 +711,12 @@ namespace SBSimpleSftp
 			FSAdapter = this.CurrentFSAdapter();
 			TimesSaved = false;
 			FErrorCode = 0;
+			// ftmSkip checks only whether the remote file exists; size and date play no part.
+			if (Mode == SBTypes.TSBFileTransferMode.ftmSkip && this.FileExists(RemoteFileName))
+			{
+				FErrorCode = 120837;
+				return;
+			}
 			// Unlike the download path, the remote file's existence is checked first, which costs
 			// a server round trip even when no local file exists.
 			if (Mode == SBTypes.TSBFileTransferMode.ftmOverwriteIfDiffSize && this.FileExists(RemoteFileName) && FSAdapter.FileExists(LocalFileName))
