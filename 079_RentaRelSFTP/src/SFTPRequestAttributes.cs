@@ -159,7 +159,8 @@ namespace RentaRel.SFTP
 
 		/// <summary>
 		/// Gives the IncludedAttributes flag for each attribute. All permission attributes share
-		/// one flag, so any of them counts as present when that flag is set.
+		/// one flag, so any of them counts as present when that flag is set; the file type (and
+		/// so Directory) and the sticky bit are read from the permissions too.
 		/// </summary>
 		private static int AttributeIncludedBitMask(SFTPAttribute sftpAttribute)
 		{
@@ -174,11 +175,9 @@ namespace RentaRel.SFTP
 				case SFTPAttribute.CTime:
 					return 256;
 				case SFTPAttribute.Directory:
-					// A mask of 0 can never pass the presence test, so this attribute is always
-					// reported as not returned.
-					return 0;
+					return 32;
 				case SFTPAttribute.FileType:
-					return 0;
+					return 32;
 				case SFTPAttribute.GID:
 					return 16;
 				case SFTPAttribute.Group:
@@ -206,7 +205,7 @@ namespace RentaRel.SFTP
 				case SFTPAttribute.Size:
 					return 1;
 				case SFTPAttribute.StickyBit:
-					return 0;
+					return 32;
 				case SFTPAttribute.TextHint:
 					return -32768;
 				case SFTPAttribute.UID:
