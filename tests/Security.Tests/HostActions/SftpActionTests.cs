@@ -58,8 +58,11 @@ namespace Security.Tests.HostActions
 					string remote = Server.Dir + "/remote", local = Sshd.Temp("sftp-actions");
 					Directory.CreateDirectory(remote);
 					File.WriteAllText(local + "/a.txt", "hello");
-					// J079.2
+					// J079.2; UploadMode 1 (Skip) leaves an existing file alone
 					Assert.True(Run(new SFTPUploadFile(), "ConnectionName=build", "TryReconnect=false", "SourceFile=" + local + "/a.txt", "DestinationFile=" + remote + "/a.txt", "UploadMode=0"));
+					Assert.Equal("hello", File.ReadAllText(remote + "/a.txt"));
+					File.WriteAllText(local + "/a.txt", "changed");
+					Assert.True(Run(new SFTPUploadFile(), "ConnectionName=build", "TryReconnect=false", "SourceFile=" + local + "/a.txt", "DestinationFile=" + remote + "/a.txt", "UploadMode=1"));
 					Assert.Equal("hello", File.ReadAllText(remote + "/a.txt"));
 					// J079.3
 					Assert.True(Run(new SFTPRenameFile(), "ConnectionName=build", "TryReconnect=false", "OldRemoteFile=" + remote + "/a.txt", "NewRemoteFile=" + remote + "/b.txt"));
@@ -70,6 +73,11 @@ namespace Security.Tests.HostActions
 					// J079.4
 					Assert.True(Run(new SFTPGetHomeDirectory(), "ConnectionName=build", "TryReconnect=false", "Username=" + Server.User, "UseLongPath=false", "HomeDirPath=HOME"));
 					Assert.StartsWith("/", (string)Host.Variables["HOME"]);
+					// a directory's type and sticky bit, read from its permissions
+					Sshd.Run("chmod", "+t " + remote);
+					Assert.True(Run(new SFTPRequestAttributes(), "ConnectionName=build", "TryReconnect=false", "RemoteFile=" + remote, "FailOnVariableSetErrors=true",
+						"FailOnAttributeGetErrors=true", "AttributeVariablePairs=is\u00A0directory=DIR\nsticky\u00A0bit=STICKY\nfile\u00A0type=TYPE"));
+					Assert.Equal(new object[] { true, true, SBSftpCommon.TSBSftpFileType.ftDirectory }, new[] { Host.Variables["DIR"], Host.Variables["STICKY"], Host.Variables["TYPE"] });
 					// a missing file fails the step with the library's reason
 					Assert.False(Run(new SFTPRenameFile(), "ConnectionName=build", "TryReconnect=false", "OldRemoteFile=" + remote + "/none", "NewRemoteFile=" + remote + "/c.txt"));
 					// J079.1
