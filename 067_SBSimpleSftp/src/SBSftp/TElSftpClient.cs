@@ -10,9 +10,11 @@ namespace SBSftp
 	public delegate void TSBSftpFileAttributesEvent(object Sender, TElSftpFileAttributes Attributes);
 
 	/// <summary>
-	/// The SFTP client (version 3 of the protocol, as OpenSSH speaks it) over the channel of a
+	/// The SFTP client (versions 3 and 4 of the protocol; OpenSSH speaks 3) over the channel of a
 	/// subsystem tunnel: each request carries an id and its answer wakes the caller. The *Sync
 	/// methods send a request and wait for its answer; a status other than OK raises EElSFTPError.
+	/// Versions holds the allowed versions as bits (1 shl n): INIT asks for the highest of them up
+	/// to 4, and a server that answers with a version outside them is not used.
 	/// </summary>
 	public class TElSftpClient : SBUtils.TSBDisposableBase
 	{
@@ -28,6 +30,8 @@ namespace SBSftp
 		protected uint FNextId = 1;
 		protected Dictionary<uint, TElSftpReply> FPending = new Dictionary<uint, TElSftpReply>();
 		protected int FVersion;
+		protected short FVersions = 8;
+		protected string FNewLine = "\n";
 		protected bool FActive;
 		protected bool FSynchronousMode = true;
 		protected int FTimeout = 30000;
@@ -74,7 +78,10 @@ namespace SBSftp
 		{
 			FConnection = Conn;
 			Conn.OnData += ChannelData;
-			Conn.SendData(Packet(SSH_FXP_INIT, SBUtils.__Global.GetBytes32(3)));
+			int Ask = 4;
+			while (Ask > 0 && (FVersions & (1 << Ask)) == 0)
+				Ask--;
+			Conn.SendData(Packet(SSH_FXP_INIT, SBUtils.__Global.GetBytes32((uint)Ask)));
 		}
 
 		void TunnelClose(object Sender, TElSSHTunnelConnection Conn)
@@ -108,9 +115,20 @@ namespace SBSftp
 				if (Type == SSH_FXP_VERSION)
 				{
 					FVersion = (int)SBSSHUtils.__Global.ReadLength(FInBuffer, 5, Len + 4);
-					FActive = true;
+					// the extensions that follow: the server's line end for text files ("newline")
+					for (int P = 9; P < Len + 4; )
+					{
+						byte[] Name = SBSSHUtils.__Global.ReadBuffer(FInBuffer, P, Len + 4), Data = SBSSHUtils.__Global.ReadBuffer(FInBuffer, P + 4 + Name.Length, Len + 4);
+						P += 8 + Name.Length + Data.Length;
+						if (SBStrUtils.__Global.UTF8ToStr(Name) == "newline")
+							FNewLine = SBStrUtils.__Global.UTF8ToStr(Data);
+					}
+					FActive = FVersion < 16 && (FVersions & (1 << FVersion)) != 0;
+					if (!FActive)
+						OnError?.Invoke(this, 100, "Unsupported version");
 					FVersionReceived.Set();
-					OnOpenConnection?.Invoke(this);
+					if (FActive)
+						OnOpenConnection?.Invoke(this);
 				}
 				else
 				{
@@ -241,9 +259,15 @@ namespace SBSftp
 		/// <summary>
 		/// The attributes of an open file; OnFileAttributes has them too.
 		/// </summary>
-		public TElSftpFileAttributes RequestAttributesSync(byte[] Handle) => Attrs(Request(SSH_FXP_FSTAT, Str(Handle)));
+		public TElSftpFileAttributes RequestAttributesSync(byte[] Handle) => Attrs(Request(SSH_FXP_FSTAT, Str(Handle), StatFlags()));
 
-		public TElSftpFileAttributes RequestAttributesSync(string Path, bool FollowSymLinks) => Attrs(Request(FollowSymLinks ? SSH_FXP_STAT : SSH_FXP_LSTAT, Str(Path)));
+		public TElSftpFileAttributes RequestAttributesSync(string Path, bool FollowSymLinks) => Attrs(Request(FollowSymLinks ? SSH_FXP_STAT : SSH_FXP_LSTAT, Str(Path), StatFlags()));
+
+		/// <summary>
+		/// From version 4 a stat request names the attributes it wants: size, permissions, times,
+		/// ACL, owner and group.
+		/// </summary>
+		byte[] StatFlags() => FVersion >= 4 ? SBUtils.__Global.GetBytes32(0x1FD) : SBUtils.__Global.EmptyArray();
 
 		public void SetAttributesSync(string Path, TElSftpFileAttributes Attributes) => CheckStatus(Request(SSH_FXP_SETSTAT, Str(Path), Attributes.SaveToBuffer(FVersion)));
 
@@ -327,6 +351,9 @@ namespace SBSftp
 
 		public bool Active => FActive;
 		public int Version => FVersion;
+		public short Versions { get => FVersions; set => FVersions = value; }
+		/// <summary>The server's line end for text files ("newline" in its VERSION), "\n" when it names none.</summary>
+		public string NewLine => FNewLine;
 		public bool SynchronousMode { get => FSynchronousMode; set => FSynchronousMode = value; }
 		public int Timeout { get => FTimeout; set => FTimeout = value; }
 

@@ -21,7 +21,10 @@ namespace SBSimpleSftp
 	/// <summary>
 	/// An SFTP client on a socket of its own: Open connects to Address:Port, logs in over SSH,
 	/// opens the sftp subsystem and then serves the file calls through TElSftpClient; a thread
-	/// reads the connection meanwhile.
+	/// reads the connection meanwhile, and with KeepAlivePeriod (seconds) a timer sends an
+	/// SSH_MSG_IGNORE that often. In ASCIIMode transfers turn each line end (CR LF or LF) into
+	/// the server's ("newline" of its VERSION, else LF) on the way up and into
+	/// Environment.NewLine on the way down.
 	/// </summary>
 	public partial class TElSimpleSFTPClient
 	{
@@ -31,6 +34,7 @@ namespace SBSimpleSftp
 		protected TElSubsystemSSHTunnel FTunnel;
 		protected TElSftpClient FSftpClient;
 		protected Thread FReader;
+		protected Timer FKeepAliveTimer;
 		protected int FErrorCode, FLastSyncError;
 		protected bool FCopyEmptyDirs, FPreserveExistingFileTimes, FAdjustFileTimes, FDeleteFailedDownloads;
 		protected SBCustomFSAdapter.TElCustomFileSystemAdapter FFileSystemAdapter, FDefaultFSAdapter = new SBDiskFSAdapter.TElDiskFileSystemAdapter();
@@ -52,6 +56,18 @@ namespace SBSimpleSftp
 			bool FAuthStarted;
 
 			public void Start() => InitializeClient();
+
+			public void KeepAlive()
+			{
+				try
+				{
+					if (Active)
+						SendMessage(SSH_MSG_IGNORE, Str(""));
+				}
+				catch (Exception E) when (!SBUtils.__Global.DefaultExceptionHandler(E))
+				{
+				}
+			}
 
 			protected override void DispatchPacket(byte[] Payload)
 			{
@@ -111,7 +127,10 @@ namespace SBSimpleSftp
 				FLastSyncError = Res;
 				throw new EElSimpleSFTPClientError(Res, SBSimpleSSH.__Global.SConnFailed + " (" + Res + ")");
 			}
-			var Client = new TElSimpleSFTPEngine { Owner = this, UserName = Username, Password = Password, KeyStorage = KeyStorage, SoftwareName = SoftwareName, AuthenticationTypes = AuthenticationTypes };
+			var Client = new TElSimpleSFTPEngine { Owner = this, UserName = Username, Password = Password, KeyStorage = KeyStorage, SoftwareName = SoftwareName, AuthenticationTypes = AuthenticationTypes,
+				AuthAttempts = AuthAttempts, CompressionLevel = CompressionLevel, ForceCompression = ForceCompression };
+			for (int i = 0; i < FCompressionAlgorithms.Length; i++)
+				Client.set_CompressionAlgorithms(i, FCompressionAlgorithms[i]);
 			foreach (TElSSHAuthHandler H in FAuthHandlers)
 				Client.AddAuthHandler(H);
 			FSSHClient = FLastClose = Client;
@@ -138,7 +157,8 @@ namespace SBSimpleSftp
 			FTunnel = new TElSubsystemSSHTunnel();
 			FTunnel.TunnelList = FTunnelList;
 			FTunnel.OnError += (S, E, D) => FLastSyncError = E;
-			FSftpClient = new TElSftpClient { Tunnel = FTunnel, Timeout = SocketTimeout > 0 ? SocketTimeout : 60000 };
+			FSftpClient = new TElSftpClient { Tunnel = FTunnel, Timeout = SocketTimeout > 0 ? SocketTimeout : 60000, Versions = Versions };
+			FSftpClient.OnError += (S, E, M) => FLastSyncError = E;
 			Client.Start();
 			FReader = new Thread(() =>
 			{
@@ -154,6 +174,8 @@ namespace SBSimpleSftp
 				}
 			}) { IsBackground = true };
 			FReader.Start();
+			if (KeepAlivePeriod > 0)
+				FKeepAliveTimer = new Timer(S => Client.KeepAlive(), null, KeepAlivePeriod * 1000, KeepAlivePeriod * 1000);
 			if (!FSftpClient.WaitForVersion(SocketTimeout > 0 ? SocketTimeout : 60000))
 			{
 				int Reason = Client.ServerCloseReason;
@@ -166,6 +188,8 @@ namespace SBSimpleSftp
 
 		public void Close(bool Forced)
 		{
+			FKeepAliveTimer?.Dispose();
+			FKeepAliveTimer = null;
 			if (FSSHClient != null && FSSHClient.Active)
 				FSSHClient.Close(Forced);
 			FSocket?.Close(Forced);
@@ -331,6 +355,7 @@ namespace SBSimpleSftp
 			if (Mode == TSBFileTransferMode.ftmAppendToEnd || Mode == TSBFileTransferMode.ftmResume)
 				Stream.Seek(0, SeekOrigin.End);
 			byte[] Handle = Sftp.OpenFileSync(RemoteFileName, 1, null);
+			Stream Target = ASCIIMode ? new MemoryStream() : Stream;
 			try
 			{
 				long Total = GetFileSize(RemoteFileName), Done = Offset;
@@ -339,11 +364,16 @@ namespace SBSimpleSftp
 				bool Cancel = false;
 				while ((N = Sftp.ReadSync(Handle, Done, Buffer, 0, Buffer.Length)) > 0)
 				{
-					Stream.Write(Buffer, 0, N);
+					Target.Write(Buffer, 0, N);
 					Done += N;
 					OnProgress?.Invoke(this, Total, Done, ref Cancel);
 					if (Cancel)
 						throw new EElSimpleSFTPClientError(120838, "Transfer cancelled");
+				}
+				if (ASCIIMode)
+				{
+					byte[] Text = ConvertLineEnds(((MemoryStream)Target).ToArray(), Environment.NewLine);
+					Stream.Write(Text, 0, Text.Length);
 				}
 			}
 			finally
@@ -353,10 +383,25 @@ namespace SBSimpleSftp
 		}
 
 		/// <summary>
+		/// Each CR LF or LF of Data as NewLine; the other bytes stay.
+		/// </summary>
+		static byte[] ConvertLineEnds(byte[] Data, string NewLine)
+		{
+			var Latin1 = System.Text.Encoding.GetEncoding(28591);
+			return Latin1.GetBytes(System.Text.RegularExpressions.Regex.Replace(Latin1.GetString(Data), "\r?\n", NewLine));
+		}
+
+		/// <summary>
 		/// Writes Stream to a remote file (ftmAppendToEnd / ftmResume: after what it holds).
 		/// </summary>
 		protected void InternalUploadStream(Stream Stream, string RemoteFileName, TSBFileTransferMode Mode, long RestartFrom, bool CalledWithinMultiFileOperation)
 		{
+			if (ASCIIMode)
+			{
+				var Text = new MemoryStream();
+				Stream.CopyTo(Text);
+				Stream = new MemoryStream(ConvertLineEnds(Text.ToArray(), Sftp.NewLine));
+			}
 			bool Append = Mode == TSBFileTransferMode.ftmAppendToEnd || Mode == TSBFileTransferMode.ftmResume;
 			long Offset = 0;
 			if (Append && FileExists(RemoteFileName))
@@ -532,7 +577,8 @@ namespace SBSimpleSftp
 		/// <summary>Why the server closed the connection: its DISCONNECT text, else the reason code.</summary>
 		public string ServerCloseReason => FLastClose == null || FLastClose.ServerCloseDescription != "" || FLastClose.ServerCloseReason == 0 ? FLastClose?.ServerCloseDescription ?? "" : FLastClose.ServerCloseReason.ToString();
 		public string ServerSoftwareName => FSSHClient?.ServerSoftwareName ?? "";
-		public int Version => FSftpClient?.Version ?? 0;
+		/// <summary>The negotiated SFTP version as a bit of Versions (1 shl n), 0 when not connected.</summary>
+		public int Version => FSftpClient != null && FSftpClient.Active ? 1 << FSftpClient.Version : 0;
 		public short Versions { get; set; } = 8;
 		public bool ASCIIMode { get; set; }
 		public int PipelineLength { get; set; } = 32;

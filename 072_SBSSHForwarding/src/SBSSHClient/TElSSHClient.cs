@@ -32,7 +32,8 @@ namespace SBSSHClient
 
 		protected string FUserName = "", FPassword = "";
 		protected int FAuthenticationTypes = SSH_AUTH_TYPE_PUBLICKEY | SSH_AUTH_TYPE_PASSWORD | SSH_AUTH_TYPE_KEYBOARD;
-		protected int FAuthTried;
+		protected int FAuthTried, FPasswordTried, FKeyboardTried;
+		protected int FAuthAttempts = 1;
 		protected int FKeyIndex;
 		protected bool FAuthenticated;
 		protected string FLastAuthMethod = "";
@@ -68,7 +69,7 @@ namespace SBSSHClient
 		protected void InitializeClient()
 		{
 			FAuthenticated = false;
-			FAuthTried = 0;
+			FAuthTried = FPasswordTried = FKeyboardTried = 0;
 			FKeyIndex = 0;
 			lock (FChannels)
 				FChannels.Clear();
@@ -112,6 +113,8 @@ namespace SBSSHClient
 					break;
 				case SSH_MSG_USERAUTH_SUCCESS:
 					FAuthenticated = true;
+					StartCompression("zlib@openssh.com", true);
+					StartCompression("zlib@openssh.com", false);
 					FOnAuthenticationSuccess?.Invoke(this, EventArgs.Empty);
 					DoOpenConnection();
 					OpenAutoTunnels();
@@ -235,7 +238,8 @@ namespace SBSSHClient
 
 		/// <summary>
 		/// Tries the next method that both sides allow: each key of KeyStorage, then the
-		/// password, then keyboard-interactive; closes the connection when none is left.
+		/// password, then keyboard-interactive, each of these two up to AuthAttempts times;
+		/// closes the connection when none is left.
 		/// </summary>
 		protected virtual void TryNextAuthentication(string Allowed)
 		{
@@ -252,14 +256,16 @@ namespace SBSSHClient
 						return;
 					}
 				}
-			if ((FAuthenticationTypes & SSH_AUTH_TYPE_PASSWORD) != 0 && May("password") && FLastAuthMethod != "password" && !string.IsNullOrEmpty(FPassword))
+			if ((FAuthenticationTypes & SSH_AUTH_TYPE_PASSWORD) != 0 && May("password") && FLastAuthMethod != "password" && FPasswordTried < FAuthAttempts && !string.IsNullOrEmpty(FPassword))
 			{
+				FPasswordTried++;
 				FLastAuthMethod = "password";
 				SendMessage(SSH_MSG_USERAUTH_REQUEST, Str(FUserName), Str("ssh-connection"), Str("password"), Bool(false), Str(FPassword));
 				return;
 			}
-			if ((FAuthenticationTypes & SSH_AUTH_TYPE_KEYBOARD) != 0 && May("keyboard-interactive") && FLastAuthMethod != "keyboard-interactive" && FOnAuthenticationKeyboard != null)
+			if ((FAuthenticationTypes & SSH_AUTH_TYPE_KEYBOARD) != 0 && May("keyboard-interactive") && FLastAuthMethod != "keyboard-interactive" && FKeyboardTried < FAuthAttempts && FOnAuthenticationKeyboard != null)
 			{
+				FKeyboardTried++;
 				FLastAuthMethod = "keyboard-interactive";
 				SendMessage(SSH_MSG_USERAUTH_REQUEST, Str(FUserName), Str("ssh-connection"), Str("keyboard-interactive"), Str(""), Str(""));
 				return;
@@ -558,6 +564,16 @@ namespace SBSSHClient
 		public string UserName { get => FUserName; set => FUserName = value; }
 		public string Password { get => FPassword; set => FPassword = value; }
 		public int AuthenticationTypes { get => FAuthenticationTypes; set => FAuthenticationTypes = value; }
+		public int AuthAttempts { get => FAuthAttempts; set => FAuthAttempts = value; }
+		public int CompressionLevel { get => FCompressionLevel; set => FCompressionLevel = value; }
+		public bool ForceCompression { get => FForceCompression; set => FForceCompression = value; }
+
+		/// <summary>Index 1 zlib, 2 zlib@openssh.com; "none" is offered unless ForceCompression.</summary>
+		[System.Runtime.CompilerServices.SpecialName]
+		public bool get_CompressionAlgorithms(int Index) => FCompressionAlgorithms[Index];
+
+		[System.Runtime.CompilerServices.SpecialName]
+		public void set_CompressionAlgorithms(int Index, bool Value) => FCompressionAlgorithms[Index] = Value;
 		public bool Authenticated => FAuthenticated;
 		public TElSSHKey ServerKey => FServerKey;
 

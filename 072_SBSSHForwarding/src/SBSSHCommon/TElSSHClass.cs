@@ -11,7 +11,8 @@ namespace SBSSHCommon
 	/// <summary>
 	/// The SSH-2 transport that the client and the server share: the identification strings,
 	/// the binary packet protocol (RFC 4253: padding, aes-ctr/cbc encryption, HMAC), the key
-	/// exchange (diffie-hellman-group14/16/1 over SHA-2 or SHA-1) and the keys it derives. Bytes
+	/// exchange (diffie-hellman-group14/16/1 over SHA-2 or SHA-1), the keys it derives and zlib
+	/// compression (RFC 4253 section 6.2; zlib@openssh.com once the user is logged in). Bytes
 	/// go out through OnSend and come in through OnReceive, which DataAvailable calls; the
 	/// descendants handle the messages after the key exchange (HandleMessage).
 	/// </summary>
@@ -53,6 +54,12 @@ namespace SBSSHCommon
 		protected int FCloseReason;
 		protected string FCloseDescription = "";
 		protected bool FDisposed;
+		protected bool[] FCompressionAlgorithms = { true, false, false };
+		protected int FCompressionLevel = 9;
+		protected bool FForceCompression;
+		protected string FCompAlgorithmCS = "none", FCompAlgorithmSC = "none";
+		protected ICSharpCode.SharpZipLib.Zip.Compression.Deflater FCompressor;
+		protected ICSharpCode.SharpZipLib.Zip.Compression.Inflater FDecompressor;
 
 		public const int SSH_MSG_DISCONNECT = 1, SSH_MSG_IGNORE = 2, SSH_MSG_UNIMPLEMENTED = 3, SSH_MSG_DEBUG = 4,
 			SSH_MSG_SERVICE_REQUEST = 5, SSH_MSG_SERVICE_ACCEPT = 6, SSH_MSG_EXT_INFO = 7, SSH_MSG_KEXINIT = 20,
@@ -263,7 +270,22 @@ namespace SBSSHCommon
 			int Padding = Plain[4];
 			byte[] Payload = new byte[FPacketLength2(Total, Padding)];
 			Array.Copy(Plain, 5, Payload, 0, Payload.Length);
-			return Payload;
+			if (FDecompressor == null)
+				return Payload;
+			FDecompressor.SetInput(Payload);
+			return Drain(B => FDecompressor.Inflate(B));
+		}
+
+		/// <summary>
+		/// What Step puts out, called until it gives nothing more.
+		/// </summary>
+		static byte[] Drain(Func<byte[], int> Step)
+		{
+			var Res = new System.IO.MemoryStream();
+			byte[] Buffer = new byte[65536];
+			for (int N; (N = Step(Buffer)) > 0; )
+				Res.Write(Buffer, 0, N);
+			return Res.ToArray();
 		}
 
 		static int FPacketLength2(int Total, int Padding) => Math.Max(0, Total - 5 - Padding);
@@ -275,6 +297,12 @@ namespace SBSSHCommon
 		{
 			lock (FSendLock)
 			{
+				if (FCompressor != null)
+				{
+					FCompressor.SetInput(Payload);
+					FCompressor.Flush();
+					Payload = Drain(B => FCompressor.Deflate(B));
+				}
 				int Block = Math.Max(8, FEncryptor.BlockSize);
 				int Padding = Block - ((Payload.Length + 5) % Block);
 				if (Padding < 4)
@@ -386,17 +414,43 @@ namespace SBSSHCommon
 			FLocalKexInit = null;
 			FPendingEncryptor = FPendingDecryptor = null;
 			FSSH2Params = new TSSH2Params();
+			FCompressor = null;
+			FDecompressor = null;
 		}
 
 		protected void SSH2SendKexInit()
 		{
 			byte[] Cookie = new byte[16];
 			SBRandom.__Global.SBRndGenerate(Cookie, 0, 16);
-			string Enc = Join(FEncryptionAlgorithms), Mac = Join(FMacAlgorithms);
+			string Enc = Join(FEncryptionAlgorithms), Mac = Join(FMacAlgorithms), Comp = CompressionNames();
 			FLocalKexInit = SBUtils.__Global.SBConcatMultipleArrays(new byte[][] { new byte[] { SSH_MSG_KEXINIT }, Cookie,
 				Str(Join(FKexAlgorithms) + (FIsServer ? "" : ",ext-info-c")), Str(Join(FHostKeyAlgorithms)), Str(Enc), Str(Enc), Str(Mac), Str(Mac),
-				Str("none"), Str("none"), Str(""), Str(""), Bool(false), U32(0) });
+				Str(Comp), Str(Comp), Str(""), Str(""), Bool(false), U32(0) });
 			SendPacket(FLocalKexInit);
+		}
+
+		/// <summary>
+		/// The compression offered: zlib@openssh.com and zlib as CompressionAlgorithms 2 and 1
+		/// allow, after "none", which ForceCompression leaves out.
+		/// </summary>
+		protected string CompressionNames()
+		{
+			string Zlib = (FCompressionAlgorithms[2] ? ",zlib@openssh.com" : "") + (FCompressionAlgorithms[1] ? ",zlib" : "");
+			return Zlib == "" ? "none" : FForceCompression ? Zlib.Substring(1) : "none" + Zlib;
+		}
+
+		/// <summary>
+		/// Compresses what goes out (Out) or decompresses what comes in from now on when that
+		/// direction negotiated Name; a started direction stays so through later key exchanges.
+		/// </summary>
+		protected void StartCompression(string Name, bool Out)
+		{
+			if ((Out ^ FIsServer ? FCompAlgorithmCS : FCompAlgorithmSC) != Name)
+				return;
+			if (Out && FCompressor == null)
+				FCompressor = new ICSharpCode.SharpZipLib.Zip.Compression.Deflater(FCompressionLevel);
+			else if (!Out && FDecompressor == null)
+				FDecompressor = new ICSharpCode.SharpZipLib.Zip.Compression.Inflater();
 		}
 
 		/// <summary>
@@ -415,15 +469,16 @@ namespace SBSSHCommon
 		{
 			FRemoteKexInit = Payload;
 			var R = new TElSSHMessageReader(Payload, 17);
-			string Kex = R.String(), HostKey = R.String(), EncCS = R.String(), EncSC = R.String(), MacCS = R.String(), MacSC = R.String();
+			string Kex = R.String(), HostKey = R.String(), EncCS = R.String(), EncSC = R.String(), MacCS = R.String(), MacSC = R.String(), CompCS = R.String(), CompSC = R.String();
 			var LR = new TElSSHMessageReader(FLocalKexInit, 17);
-			string LKex = LR.String(), LHostKey = LR.String(), LEncCS = LR.String(), LEncSC = LR.String(), LMacCS = LR.String(), LMacSC = LR.String();
+			string LKex = LR.String(), LHostKey = LR.String(), LEncCS = LR.String(), LEncSC = LR.String(), LMacCS = LR.String(), LMacSC = LR.String(), LCompCS = LR.String(), LCompSC = LR.String();
 			if (FIsServer)
 			{
 				FKexAlgorithm = Negotiate(Kex, LKex, "key exchange");
 				FServerHostKeyAlgorithm = Negotiate(HostKey, LHostKey, "host key");
 				FEncAlgorithmCS = Negotiate(EncCS, LEncCS, "cipher"); FEncAlgorithmSC = Negotiate(EncSC, LEncSC, "cipher");
 				FMacAlgorithmCS = Negotiate(MacCS, LMacCS, "MAC"); FMacAlgorithmSC = Negotiate(MacSC, LMacSC, "MAC");
+				FCompAlgorithmCS = Negotiate(CompCS, LCompCS, "compression"); FCompAlgorithmSC = Negotiate(CompSC, LCompSC, "compression");
 			}
 			else
 			{
@@ -431,6 +486,7 @@ namespace SBSSHCommon
 				FServerHostKeyAlgorithm = Negotiate(LHostKey, HostKey, "host key");
 				FEncAlgorithmCS = Negotiate(LEncCS, EncCS, "cipher"); FEncAlgorithmSC = Negotiate(LEncSC, EncSC, "cipher");
 				FMacAlgorithmCS = Negotiate(LMacCS, MacCS, "MAC"); FMacAlgorithmSC = Negotiate(LMacSC, MacSC, "MAC");
+				FCompAlgorithmCS = Negotiate(LCompCS, CompCS, "compression"); FCompAlgorithmSC = Negotiate(LCompSC, CompSC, "compression");
 			}
 			FSSH2Params.ServerHostKeyAlgorithm = HostKeyAlgorithmId(FServerHostKeyAlgorithm);
 			FSSH2Params.HashAlgorithm = FKexAlgorithm.EndsWith("sha512") ? SBConstants.__Global.SB_ALGORITHM_DGST_SHA512 :
@@ -536,6 +592,7 @@ namespace SBSSHCommon
 		{
 			SendMessage(SSH_MSG_NEWKEYS);
 			FEncryptor = FPendingEncryptor;
+			StartCompression("zlib", true);
 		}
 
 		/// <summary>
@@ -568,6 +625,7 @@ namespace SBSSHCommon
 				case SSH_MSG_NEWKEYS:
 					FDecryptor = FPendingDecryptor;
 					FPendingDecryptor = null;
+					StartCompression("zlib", false);
 					NewKeysReceived();
 					return;
 			}
