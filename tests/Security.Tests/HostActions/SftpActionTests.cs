@@ -55,6 +55,7 @@ namespace Security.Tests.HostActions
 				Host.RegisterObject(connection);
 				try
 				{
+					Assert.Equal(3, connection.ServerSFTPVersion);
 					string remote = Server.Dir + "/remote", local = Sshd.Temp("sftp-actions");
 					Directory.CreateDirectory(remote);
 					File.WriteAllText(local + "/a.txt", "hello");
@@ -64,6 +65,10 @@ namespace Security.Tests.HostActions
 					File.WriteAllText(local + "/a.txt", "changed");
 					Assert.True(Run(new SFTPUploadFile(), "ConnectionName=build", "TryReconnect=false", "SourceFile=" + local + "/a.txt", "DestinationFile=" + remote + "/a.txt", "UploadMode=1"));
 					Assert.Equal("hello", File.ReadAllText(remote + "/a.txt"));
+					// in text mode CR LF goes up as the server's LF
+					File.WriteAllText(local + "/t.txt", "a\r\nb\n");
+					Assert.True(Run(new SFTPUploadFile(), "ConnectionName=build", "TryReconnect=false", "SourceFile=" + local + "/t.txt", "DestinationFile=" + Server.Dir + "/t.txt", "UploadMode=0", "AsciiMode=true"));
+					Assert.Equal("a\nb\n", File.ReadAllText(Server.Dir + "/t.txt"));
 					// J079.3
 					Assert.True(Run(new SFTPRenameFile(), "ConnectionName=build", "TryReconnect=false", "OldRemoteFile=" + remote + "/a.txt", "NewRemoteFile=" + remote + "/b.txt"));
 					Assert.True(File.Exists(remote + "/b.txt"));

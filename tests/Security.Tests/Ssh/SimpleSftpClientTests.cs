@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using SBSimpleSftp;
 using SBSSHKeyStorage;
 using SBTypes;
@@ -13,7 +15,14 @@ namespace Security.Tests.Ssh
 	{
 		class OpenedClient : TElSimpleSFTPClient
 		{
-			public void Start() => InternalOpen();
+			/// <summary>The bytes the connection has sent since it logged in.</summary>
+			public long Sent;
+
+			public void Start()
+			{
+				InternalOpen();
+				FSSHClient.OnSend += (S, B) => Interlocked.Add(ref Sent, B.Length);
+			}
 		}
 
 		[Fact]
@@ -53,6 +62,64 @@ namespace Security.Tests.Ssh
 				{
 					C.Close(true);
 				}
+			}
+		}
+
+		/// J079.1: what 079's SFTPConnect sets reaches the connection: zlib compression (1 MB of
+		/// zeros goes up in few bytes and comes back whole), a keep-alive each second while idle,
+		/// the version as the bit of Versions.
+		[Fact]
+		public void SettingsReachTheConnection()
+		{
+			using (var Server = new Sshd())
+			{
+				string R = Server.Dir + "/remote", L = Sshd.Temp("sftp-settings");
+				Directory.CreateDirectory(R);
+				var C = new OpenedClient { Address = "127.0.0.1", Port = Server.Port, Username = Server.User, KeyStorage = Keys.Of(Server.UserKey()), SocketTimeout = 20000,
+					Versions = 127, CompressionLevel = 6, ForceCompression = true, KeepAlivePeriod = 1 };
+				C.set_CompressionAlgorithms(1, true);
+				C.set_CompressionAlgorithms(2, true);
+				C.OnKeyValidate += (object o, TElSSHKey k, ref bool v) => v = true;
+				C.Start();
+				try
+				{
+					Assert.Equal(8, C.Version);
+					File.WriteAllBytes(L + "/zero", new byte[1 << 20]);
+					long Sent = C.Sent;
+					C.UploadFile(L + "/zero", R + "/zero");
+					Assert.InRange(C.Sent - Sent, 1, 100000);
+					C.DownloadFile(R + "/zero", L + "/back");
+					Assert.Equal(new byte[1 << 20], File.ReadAllBytes(L + "/back"));
+					Sent = C.Sent;
+					Thread.Sleep(2500);
+					Assert.True(C.Sent > Sent);
+				}
+				finally
+				{
+					C.Close(true);
+				}
+			}
+		}
+
+		/// J079.1: a Versions set without OpenSSH's 3 is refused; AuthAttempts 1 tries the password
+		/// and keyboard-interactive once each (both through PAM here, refused; the server would
+		/// allow a third try, and the open waits SocketTimeout for the SFTP version).
+		[Fact]
+		public void VersionsAndAuthAttemptsBoundTheLogin()
+		{
+			using (var Server = new Sshd("rsa", "UsePAM yes\nPasswordAuthentication yes\nKbdInteractiveAuthentication yes\nMaxAuthTries 3\n"))
+			{
+				var V = new OpenedClient { Address = "127.0.0.1", Port = Server.Port, Username = Server.User, KeyStorage = Keys.Of(Server.UserKey()), SocketTimeout = 20000, Versions = 1 | 16 | 32 | 64 };
+				V.OnKeyValidate += (object o, TElSSHKey k, ref bool v) => v = true;
+				Assert.Throws<EElSimpleSFTPClientError>(() => V.Start());
+				Assert.Equal(100, V.LastSyncError);
+				var A = new OpenedClient { Address = "127.0.0.1", Port = Server.Port, Username = Server.User, Password = "wrong", AuthenticationTypes = 4 | 16, AuthAttempts = 1, SocketTimeout = 12000 };
+				var Tried = new List<int>();
+				A.OnKeyValidate += (object o, TElSSHKey k, ref bool v) => v = true;
+				A.OnAuthenticationKeyboard += (o, Prompts, Echo, Responses) => Responses.Add("wrong");
+				A.OnAuthenticationAttempt += (o, Type, Param) => Tried.Add(Type);
+				Assert.Throws<EElSimpleSFTPClientError>(() => A.Start());
+				Assert.Equal(new[] { 4, 16 }, Tried);
 			}
 		}
 	}

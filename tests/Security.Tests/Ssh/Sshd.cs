@@ -12,7 +12,8 @@ namespace Security.Tests.Ssh
 {
 	/// <summary>
 	/// A test-owned OpenSSH server on 127.0.0.1 and a free port: an RSA host key and the user's
-	/// key (ssh-keygen makes both, in a temporary folder), public-key login only, sftp inside.
+	/// key (ssh-keygen makes both, in a temporary folder), public-key login only unless Options
+	/// (sshd_config lines, which win over the defaults) say otherwise, sftp inside.
 	/// </summary>
 	public sealed class Sshd : IDisposable
 	{
@@ -21,12 +22,12 @@ namespace Security.Tests.Ssh
 		public readonly string User = Environment.UserName;
 		Process FProcess;
 
-		public Sshd(string UserKeyType = "rsa")
+		public Sshd(string UserKeyType = "rsa", string Options = "")
 		{
 			Run("ssh-keygen", "-q -t rsa -b 2048 -N \"\" -f " + Dir + "/host_rsa");
 			Run("ssh-keygen", "-q -t " + UserKeyType + " -N \"\" -C user -f " + Dir + "/user");
 			File.Copy(Dir + "/user.pub", Dir + "/authorized_keys");
-			File.WriteAllText(Dir + "/sshd_config", "Port " + Port + "\nListenAddress 127.0.0.1\nHostKey " + Dir + "/host_rsa\nAuthorizedKeysFile " + Dir +
+			File.WriteAllText(Dir + "/sshd_config", Options + "Port " + Port + "\nListenAddress 127.0.0.1\nHostKey " + Dir + "/host_rsa\nAuthorizedKeysFile " + Dir +
 				"/authorized_keys\nStrictModes no\nPasswordAuthentication no\nKbdInteractiveAuthentication no\nUsePAM no\nPermitRootLogin yes\nAllowTcpForwarding yes\nPidFile " +
 				Dir + "/sshd.pid\nSubsystem sftp internal-sftp\n");
 			FProcess = Process.Start(new ProcessStartInfo("/usr/sbin/sshd", "-D -e -f " + Dir + "/sshd_config") { UseShellExecute = false, RedirectStandardError = true });
