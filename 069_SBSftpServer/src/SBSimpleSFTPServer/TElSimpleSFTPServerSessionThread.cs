@@ -219,6 +219,23 @@ namespace SBSimpleSFTPServer
 		}
 
 		/// <summary>
+		/// Returns true when Path climbs above the base folder through "..", which the FTP server's
+		/// sessions refuse too; ErrCode and ErrComment are then filled in for the client.
+		/// </summary>
+		protected internal bool CheckOutsideBase(string Path, ref int ErrCode, ref string ErrComment)
+		{
+			int Depth = 0;
+			foreach (string S in SBStrUtils.__Global.StringSplit(SBStrUtils.__Global.PathNormalizeSlashes(Path), '/', true))
+				if ((Depth += S == ".." ? -1 : S == "." ? 0 : 1) < 0)
+				{
+					ErrCode = 3;
+					ErrComment = "Permission denied";
+					return true;
+				}
+			return false;
+		}
+
+		/// <summary>
 		/// Copies the client's open-mode bits into the adapter's layout. Bits 1, 2 and 16 pass
 		/// through unchanged, while bits 4 and 8 are swapped. Any other bit is dropped.
 		/// </summary>
@@ -518,7 +535,7 @@ namespace SBSimpleSFTPServer
 			{
 				if (FSFTPServer.FOnSFTPCreateDirectory != null)
 					FSFTPServer.FOnSFTPCreateDirectory(this, Path, Attributes, ref ErrCode, ref ErrComment);
-				else
+				else if (!CheckOutsideBase(Path, ref ErrCode, ref ErrComment))
 					ErrCode = ConvertSftpError(GetFSAdapter().DirectoryMake(Path));
 			}
 		}
@@ -544,7 +561,7 @@ namespace SBSimpleSFTPServer
 		{
 			if (FSFTPServer.FOnSFTPFindFirst != null)
 				FSFTPServer.FOnSFTPFindFirst(this, Path, ref Data, Info, ref ErrCode, ref ErrComment);
-			else
+			else if (!CheckOutsideBase(Path, ref ErrCode, ref ErrComment))
 			{
 				TElVFSEntryInformationList InfoList;
 				ErrCode = ConvertSftpError(GetFSAdapter().EnumDirectoryEntries(Path, "*.*", false, out InfoList));
@@ -601,7 +618,7 @@ namespace SBSimpleSFTPServer
 			{
 				if (FSFTPServer.FOnSFTPOpenFile != null)
 					FSFTPServer.FOnSFTPOpenFile(this, Path, Modes, Access, DesiredAccess, Attributes, ref Data, ref ErrCode, ref ErrComment);
-				else
+				else if (!CheckOutsideBase(Path, ref ErrCode, ref ErrComment))
 					ErrCode = ConvertSftpError(GetFSAdapter().FileOpen(Path, (uint)fModes, ConvertSftpAccess(Access), ref Data));
 			}
 		}
@@ -638,7 +655,7 @@ namespace SBSimpleSFTPServer
 			{
 				if (FSFTPServer.FOnSFTPRemove != null)
 					FSFTPServer.FOnSFTPRemove(this, Path, ref ErrCode, ref ErrComment);
-				else
+				else if (!CheckOutsideBase(Path, ref ErrCode, ref ErrComment))
 				{
 					// Files are tried before folders. A path that is neither reports code 2.
 					if (GetFSAdapter().FileExists(Path))
@@ -661,7 +678,7 @@ namespace SBSimpleSFTPServer
 			{
 				if (FSFTPServer.FOnSFTPRenameFile != null)
 					FSFTPServer.FOnSFTPRenameFile(this, OldPath, NewPath, Flags, ref ErrCode, ref ErrComment);
-				else
+				else if (!CheckOutsideBase(OldPath, ref ErrCode, ref ErrComment) && !CheckOutsideBase(NewPath, ref ErrCode, ref ErrComment))
 					ErrCode = ConvertSftpError(GetFSAdapter().FileMove(OldPath, NewPath));
 			}
 		}
@@ -690,7 +707,7 @@ namespace SBSimpleSFTPServer
 		{
 			if (FSFTPServer.FOnSFTPRequestAttributes != null)
 				FSFTPServer.FOnSFTPRequestAttributes(this, Path, FollowSymLinks, Attributes, ref ErrCode, ref ErrComment);
-			else
+			else if (!CheckOutsideBase(Path, ref ErrCode, ref ErrComment))
 			{
 				TElVFSEntryInformation Info = new TElVFSEntryInformation();
 				try
@@ -726,7 +743,7 @@ namespace SBSimpleSFTPServer
 			{
 				if (FSFTPServer.FOnSFTPSetAttributes != null)
 					FSFTPServer.FOnSFTPSetAttributes(this, Path, Attributes, ref ErrCode, ref ErrComment);
-				else
+				else if (!CheckOutsideBase(Path, ref ErrCode, ref ErrComment))
 				{
 					TElVFSEntryInformation Info = new TElVFSEntryInformation();
 					try
@@ -806,7 +823,7 @@ namespace SBSimpleSFTPServer
 			object Handle = null;
 			if (FSFTPServer.FOnSFTPRequestFileHash != null)
 				FSFTPServer.FOnSFTPRequestFileHash(this, Extension, Reply, ref ErrCode, ref ErrComment);
-			else
+			else if (!CheckOutsideBase(Extension.Name, ref ErrCode, ref ErrComment))
 			{
 				ErrCode = 0;
 

@@ -36,12 +36,13 @@ namespace Security.Tests.Ssh
 		}
 
 		/// J069.3: sftp logs in by password, lists, gets, puts, makes a folder and renames in the
-		/// user's BasePath; a read-only server refuses the put.
+		/// user's BasePath; ".." reaches nothing outside it; a read-only server refuses the put.
 		[Fact]
 		public void ServesAUsersFolderToOpenSSH()
 		{
 			string D = Sshd.Temp("simplesftp"), Root = Directory.CreateDirectory(D + "/root").FullName;
 			File.WriteAllText(Root + "/hello.txt", new string('h', 70000));
+			File.WriteAllText(D + "/secret.txt", "beside the base");
 			var S = new OpenedSimpleServer { Host = "127.0.0.1", Port = Sshd.FreePort(), KeyStorage = Keys.Of(SSHServerTests.Key(D, "host", "dsa")), SessionTimeout = 15000 };
 			S.Users.Add(new SBSimpleSSHServer.TElSSHUser { Name = "dave", Password = "pw", BasePath = Root });
 			S.OnGetServerObject += (object o, ref TElSFTPServer Server) => Server = new OpenedEngine();
@@ -49,11 +50,12 @@ namespace Security.Tests.Ssh
 			try
 			{
 				Sshd.WaitForPort(S.Port);
-				File.WriteAllText(D + "/batch", "ls -l\nget hello.txt " + D + "/got.txt\nput " + D + "/got.txt back.txt\nmkdir sub\nrename back.txt sub/moved.txt\n");
+				File.WriteAllText(D + "/batch", "ls -l\nget hello.txt " + D + "/got.txt\nput " + D + "/got.txt back.txt\nmkdir sub\nrename back.txt sub/moved.txt\n-get ../secret.txt " + D + "/leak.txt\n-put " + D + "/got.txt sub/../../escaped.txt\n");
 				string Out = SSHServerTests.Ssh(S.Port, "-o BatchMode=no -o PreferredAuthentications=password -o PubkeyAuthentication=no -b " + D + "/batch dave@127.0.0.1", "pw", "sftp");
 				Assert.True(Out.Contains("|exit=0") && Out.Contains("hello.txt"), Out);
 				Assert.Equal(70000, new FileInfo(D + "/got.txt").Length);
 				Assert.Equal(70000, new FileInfo(Root + "/sub/moved.txt").Length);
+				Assert.False(File.Exists(D + "/leak.txt") || File.Exists(D + "/escaped.txt"), Out);
 				S.ReadOnly = true;
 				File.WriteAllText(D + "/batch", "put " + D + "/got.txt again.txt\n");
 				Out = SSHServerTests.Ssh(S.Port, "-o BatchMode=no -o PreferredAuthentications=password -o PubkeyAuthentication=no -b " + D + "/batch dave@127.0.0.1", "pw", "sftp");
