@@ -103,6 +103,12 @@ namespace SBSolFSAdapter
 			{
 				L = MaskList.Count;
 			}
+			// The walk starts at the base-adjusted path (no trailing separator but the root's); the
+			// recursive calls pass paths already adjusted.
+			if (SBStrUtils.__Global.StringIsEmpty(SubPath))
+			{
+				Path = SBStrUtils.__Global.PathTrim(AdjustPath(Path));
+			}
 
 			i = 0;
 			while (i != (L))
@@ -178,7 +184,7 @@ namespace SBSolFSAdapter
 			return result;
 		}
 		/// <summary>
-		/// Open-mode bits are checked in priority order 16, 8, 4, then the 1/2 read-write
+		/// Open-mode bits are checked in priority order 16 (with 4: created), 8, 4, then the 1/2 read-write
 		/// combinations. A value with none of these bits set leaves FileMode and FileAccess at 0.
 		/// </summary>
 		protected internal override int DoOpenFile(string Path, uint OpenMode, _TSBFileShareMode ShareMode, ref object FileHandle)
@@ -194,7 +200,7 @@ namespace SBSolFSAdapter
 			RealName = AdjustPath(Path);
 			if ((OpenMode & 16u) != 0)
 			{
-				FileMode = System.IO.FileMode.Truncate;
+				FileMode = (OpenMode & 4u) != 0 ? System.IO.FileMode.Create : System.IO.FileMode.Truncate;
 				FileAccess = System.IO.FileAccess.Write;
 			}
 			else if ((OpenMode & 8u) != 0)

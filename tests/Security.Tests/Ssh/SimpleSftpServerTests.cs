@@ -68,5 +68,34 @@ namespace Security.Tests.Ssh
 				Directory.Delete(D, true);
 			}
 		}
+
+		/// J071.1 serving J069.3: a user whose BasePath is "/docs" in a container storage lists
+		/// that folder and puts a new file into it.
+		[Fact]
+		public void ServesAStorageThroughTheContainerAdapter()
+		{
+			string D = Sshd.Temp("solfssftp");
+			Directory.CreateDirectory(D + "/store/docs");
+			File.WriteAllText(D + "/store/docs/a.txt", "alpha");
+			File.WriteAllText(D + "/store/top.txt", "top");
+			var S = new OpenedSimpleServer { Host = "127.0.0.1", Port = Sshd.FreePort(), KeyStorage = Keys.Of(SSHServerTests.Key(D, "host", "dsa")), SessionTimeout = 15000,
+				FileSystemAdapter = new SBSolFSAdapter.TElSolidFileSystemAdapter { Storage = new CBFS_Storage.SolFSStorage(D + "/store") } };
+			S.Users.Add(new SBSimpleSSHServer.TElSSHUser { Name = "erin", Password = "pw", BasePath = "/docs" });
+			S.OnGetServerObject += (object o, ref TElSFTPServer Server) => Server = new OpenedEngine();
+			S.Active = true;
+			try
+			{
+				Sshd.WaitForPort(S.Port);
+				File.WriteAllText(D + "/batch", "ls\nput " + D + "/batch new.txt\n");
+				string Out = SSHServerTests.Ssh(S.Port, "-o BatchMode=no -o PreferredAuthentications=password -o PubkeyAuthentication=no -b " + D + "/batch erin@127.0.0.1", "pw", "sftp");
+				Assert.True(Out.Contains("|exit=0") && Out.Contains("a.txt") && !Out.Contains("top.txt"), Out);
+				Assert.True(File.Exists(D + "/store/docs/new.txt"), Out);
+			}
+			finally
+			{
+				S.Active = false;
+				Directory.Delete(D, true);
+			}
+		}
 	}
 }
