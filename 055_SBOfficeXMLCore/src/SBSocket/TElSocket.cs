@@ -648,6 +648,20 @@ namespace SBSocket
 			S.Close();
 		}
 
+		/// <summary>
+		/// Ends sending only: the peer reads the end, and receiving goes on.
+		/// </summary>
+		public void ShutdownSend()
+		{
+			try
+			{
+				FSocket?.Shutdown(SocketShutdown.Send);
+			}
+			catch (SocketException)
+			{
+			}
+		}
+
 		#endregion
 	}
 }

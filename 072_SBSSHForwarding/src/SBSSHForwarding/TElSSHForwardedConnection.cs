@@ -9,7 +9,8 @@ namespace SBSSHForwarding
 {
 	/// <summary>
 	/// One forwarded connection: a socket on this machine joined to an SSH channel. Its thread
-	/// reads the socket into the channel; what the channel brings is written to the socket. For
+	/// reads the socket into the channel; what the channel brings is written to the socket. After
+	/// one side's end (EOF) the other direction goes on until it ends too. For
 	/// dynamic forwarding it first answers the SOCKS (4, 4a, 5) request that names the destination.
 	/// </summary>
 	public class TElSSHForwardedConnection : TElThread
@@ -21,7 +22,7 @@ namespace SBSSHForwarding
 		protected internal int FForwardedPort, FDestPort, FBoundPort;
 		protected internal bool FForwardedUsingIPv6, FUseDynamicForwarding, FResolveDynamicForwardingAddresses;
 		protected internal TElLocalPortForwardSSHTunnel FDynForwardingTunnel;
-		protected internal volatile bool FChannelClosed, FSocketClosed;
+		protected internal volatile bool FChannelClosed, FSocketClosed, FEOFReceived;
 		readonly object FSocketLock = new object();
 		readonly System.Threading.ManualResetEvent FChannelReady = new System.Threading.ManualResetEvent(false);
 		readonly System.Threading.ManualResetEvent FSocketReady = new System.Threading.ManualResetEvent(false);
@@ -67,7 +68,14 @@ namespace SBSSHForwarding
 					else
 						WriteToSocketBuffer(Data, 0, Data.Length);
 				};
-				value.OnEOF += (object S, ref bool CloseChannel) => CloseSocket(false);
+				value.OnEOF += (object S, ref bool CloseChannel) =>
+				{
+					FEOFReceived = true;
+					FSocketReady.WaitOne();
+					lock (FSocketLock)
+						if (!FSocketClosed)
+							Socket.ShutdownSend();
+				};
 				FChannelReady.Set();
 			}
 		}
@@ -112,7 +120,11 @@ namespace SBSSHForwarding
 				}
 				if (!FChannelClosed && FConnection != null)
 				{
+					// the socket's end goes to the peer as EOF; the peer's data still goes to the
+					// socket until its EOF or the channel's close
 					FConnection.SendEOF();
+					while (!Terminated && !FChannelClosed && !FEOFReceived)
+						System.Threading.Thread.Sleep(50);
 					FConnection.Close(true);
 				}
 			}

@@ -102,6 +102,12 @@ namespace SBSSHForwardingHandlers
             }
 		}
 
+		/// <inheritdoc cref="TElCustomSocketForwardingSSHSubsystemHandler.SocketShutdown"/>
+		protected override void SocketShutdown()
+		{
+			FSocket.ShutdownSend();
+		}
+
 		/// <inheritdoc cref="TElCustomSocketForwardingSSHSubsystemHandler.SocketReadable"/>
 		protected override bool SocketReadable(int Timeout)
 		{
@@ -480,6 +486,12 @@ namespace SBSSHForwardingHandlers
 			// Unlike the non-builtin handler, this passes false, and any exception from Close
 			// reaches the caller.
 			FSocket.Close(false);
+		}
+
+		/// <inheritdoc cref="TElCustomSocketForwardingSSHSubsystemHandler.SocketShutdown"/>
+		protected override void SocketShutdown()
+		{
+			FSocket.ShutdownSend();
 		}
 
 		/// <inheritdoc cref="TElCustomSocketForwardingSSHSubsystemHandler.SocketReadable"/>

@@ -19,7 +19,7 @@ namespace Security.Tests.Ssh
 		class Local : TElSSHLocalPortForwarding { public void Start() => InternalOpen(); }
 		class Remote : TElSSHRemotePortForwarding { public void Start() => InternalOpen(); }
 
-		/// <summary>An echo service: what a connection sends comes back upper-cased.</summary>
+		/// <summary>An echo service: what a connection sends comes back upper-cased, and "." once it has ended its sending.</summary>
 		sealed class Echo : IDisposable
 		{
 			readonly TcpListener L = new TcpListener(IPAddress.Loopback, 0);
@@ -39,7 +39,7 @@ namespace Security.Tests.Ssh
 								var S = C.GetStream();
 								byte[] B = new byte[4096];
 								int N;
-								try { while ((N = S.Read(B, 0, B.Length)) > 0) { byte[] U = Encoding.ASCII.GetBytes(Encoding.ASCII.GetString(B, 0, N).ToUpperInvariant()); S.Write(U, 0, U.Length); } }
+								try { while ((N = S.Read(B, 0, B.Length)) > 0) { byte[] U = Encoding.ASCII.GetBytes(Encoding.ASCII.GetString(B, 0, N).ToUpperInvariant()); S.Write(U, 0, U.Length); } S.WriteByte((byte)'.'); }
 								catch (System.IO.IOException) { }
 								C.Close();
 							}) { IsBackground = true }.Start();
@@ -77,6 +77,17 @@ namespace Security.Tests.Ssh
 			}
 		}
 
+		/// <summary>Sends Text, ends its sending half and reads the answer to its end.</summary>
+		static string HalfClosed(int Port, string Text)
+		{
+			using (var C = new TcpClient("127.0.0.1", Port) { ReceiveTimeout = 20000 })
+			{
+				C.GetStream().Write(Encoding.ASCII.GetBytes(Text), 0, Text.Length);
+				C.Client.Shutdown(SocketShutdown.Send);
+				return new System.IO.StreamReader(C.GetStream()).ReadToEnd();
+			}
+		}
+
 		static T Connect<T>(T F, Sshd Server) where T : TElSSHCustomForwarding
 		{
 			F.Address = "127.0.0.1";
@@ -110,6 +121,7 @@ namespace Security.Tests.Ssh
 				Assert.True(F.Active);
 				Assert.Equal(2, Opened);
 				Assert.Equal("HELLO THROUGH SSH", Exchange(Fixed.BoundPort, "hello through ssh"));
+				Assert.Equal("HALF CLOSED.", HalfClosed(Fixed.BoundPort, "half closed"));
 				byte[] Socks4 = { 4, 1, (byte)(E.Port >> 8), (byte)E.Port, 127, 0, 0, 1, 0 };
 				Assert.Equal("VIA SOCKS4", Exchange(Socks.BoundPort, "via socks4", Socks4, 8).Replace("\0", ""));
 				Assert.Equal("127.0.0.1:" + E.Port, Allowed);
@@ -120,6 +132,32 @@ namespace Security.Tests.Ssh
 				F.Close();
 				Assert.False(F.Active);
 				Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", Fixed.BoundPort));
+			}
+		}
+
+		/// After the far side has ended its sending (EOF), what the near side still sends reaches it.
+		[Fact]
+		public void FarSideEndsFirst()
+		{
+			using (var Server = new Sshd())
+			{
+				var L = new TcpListener(IPAddress.Loopback, 0);
+				L.Start();
+				var Got = System.Threading.Tasks.Task.Run(() => { using (var C = L.AcceptTcpClient()) { C.GetStream().WriteByte(33); C.Client.Shutdown(SocketShutdown.Send); return new System.IO.StreamReader(C.GetStream()).ReadToEnd(); } });
+				var F = Connect(new Local(), Server);
+				var T = new TElSSHForwardingTunnel(F) { ForwardedHost = "127.0.0.1", DestHost = "127.0.0.1", DestPort = ((IPEndPoint)L.LocalEndpoint).Port };
+				F.Start();
+				using (var C = new TcpClient("127.0.0.1", T.BoundPort) { ReceiveTimeout = 20000 })
+				{
+					Assert.Equal(33, C.GetStream().ReadByte());
+					Assert.Equal(-1, C.GetStream().ReadByte());
+					C.GetStream().Write(Encoding.ASCII.GetBytes("after its end"), 0, 13);
+					C.Client.Shutdown(SocketShutdown.Send);
+					Assert.True(Got.Wait(20000));
+					Assert.Equal("after its end", Got.Result);
+				}
+				F.Close();
+				L.Stop();
 			}
 		}
 

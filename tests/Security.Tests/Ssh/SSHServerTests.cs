@@ -188,8 +188,8 @@ namespace Security.Tests.Ssh
 
 		/// J074.3: ssh -L and ssh -R through the simple server: the session's TCP forwarding handlers
 		/// (client side: it connects to the target; server side: it takes the socket the session
-		/// accepted on the forwarded port) carry data both ways; without AllowClientForwarding and
-		/// AllowServerForwarding both are refused.
+		/// accepted on the forwarded port) carry data both ways, the answer after the sender has
+		/// ended its half too; without AllowClientForwarding and AllowServerForwarding both are refused.
 		[Fact]
 		public void ForwardsTcpOverOpenSSH()
 		{
@@ -203,9 +203,7 @@ namespace Security.Tests.Ssh
 					for (;;)
 						using (var C = Target.AcceptTcpClient())
 						{
-							var B = new byte[4];
-							int R = C.GetStream().Read(B, 0, 4);
-							byte[] Reply = Encoding.ASCII.GetBytes("pong " + Encoding.ASCII.GetString(B, 0, R));
+							byte[] Reply = Encoding.ASCII.GetBytes("pong " + new StreamReader(C.GetStream()).ReadToEnd());
 							C.GetStream().Write(Reply, 0, Reply.Length);
 						}
 				}
@@ -221,6 +219,7 @@ namespace Security.Tests.Ssh
 				using (var C = new TcpClient("127.0.0.1", Port))
 				{
 					C.GetStream().Write(Encoding.ASCII.GetBytes("ping"), 0, 4);
+					C.Client.Shutdown(SocketShutdown.Send);
 					C.ReceiveTimeout = 10000;
 					return new StreamReader(C.GetStream()).ReadToEnd();
 				}
