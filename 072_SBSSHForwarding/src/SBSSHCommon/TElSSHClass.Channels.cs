@@ -82,12 +82,19 @@ namespace SBSSHCommon
 			}
 		}
 
+		/// <summary>
+		/// EOF and CLOSE of a channel are sent under its lock: a handler's thread and the thread that
+		/// answers the peer's CLOSE send one CLOSE between them, and no EOF after it.
+		/// </summary>
 		protected internal void SendChannelEOF(TElSSHTunnelConnection Conn)
 		{
-			if (Conn.FEOFSent || Conn.FLocalChannelClosed)
-				return;
-			Conn.FEOFSent = true;
-			SendMessage(SSH_MSG_CHANNEL_EOF, U32(Conn.FRemoteChannel));
+			lock (Conn.FWindowLock)
+			{
+				if (Conn.FEOFSent || Conn.FLocalChannelClosed)
+					return;
+				Conn.FEOFSent = true;
+				SendMessage(SSH_MSG_CHANNEL_EOF, U32(Conn.FRemoteChannel));
+			}
 		}
 
 		protected internal void SendChannelExitStatus(TElSSHTunnelConnection Conn, int ExitStatus)
@@ -98,10 +105,13 @@ namespace SBSSHCommon
 
 		protected internal void CloseChannel(TElSSHTunnelConnection Conn)
 		{
-			if (Conn.FLocalChannelClosed || !FActive)
-				return;
-			Conn.FLocalChannelClosed = true;
-			SendMessage(SSH_MSG_CHANNEL_CLOSE, U32(Conn.FRemoteChannel));
+			lock (Conn.FWindowLock)
+			{
+				if (Conn.FLocalChannelClosed || !FActive)
+					return;
+				Conn.FLocalChannelClosed = true;
+				SendMessage(SSH_MSG_CHANNEL_CLOSE, U32(Conn.FRemoteChannel));
+			}
 			if (Conn.FRemoteChannelClosed)
 				ChannelClosed(Conn);
 		}
@@ -180,13 +190,15 @@ namespace SBSSHCommon
 						CloseChannel(Conn);
 					break;
 				case SSH_MSG_CHANNEL_CLOSE:
-					Conn.FRemoteChannelClosed = true;
 					lock (Conn.FWindowLock)
-						Monitor.PulseAll(Conn.FWindowLock);
-					if (!Conn.FLocalChannelClosed)
 					{
-						Conn.FLocalChannelClosed = true;
-						SendMessage(SSH_MSG_CHANNEL_CLOSE, U32(Conn.FRemoteChannel));
+						Conn.FRemoteChannelClosed = true;
+						Monitor.PulseAll(Conn.FWindowLock);
+						if (!Conn.FLocalChannelClosed)
+						{
+							Conn.FLocalChannelClosed = true;
+							SendMessage(SSH_MSG_CHANNEL_CLOSE, U32(Conn.FRemoteChannel));
+						}
 					}
 					ChannelClosed(Conn);
 					break;

@@ -208,18 +208,18 @@ namespace SBSSHHandlers
         }
 
         /// <summary>
-        /// Unhooks every connection event and drops the reference. Calling it twice is harmless
-        /// because of the null check.
+        /// Unhooks every connection event and drops the reference. Calling it twice, also from the
+        /// handler's thread and the connection's at once, is harmless: the reference is taken once.
         /// </summary>
         void UnbindConnection()
         {
-            if (FConnection != null)
+            TElSSHTunnelConnection Conn = Interlocked.Exchange(ref FConnection, null);
+            if (Conn != null)
             {
-                FConnection.OnData -= ConnData;
-                FConnection.OnClose -= ConnClose;
-                FConnection.OnError -= ConnError;
-                FConnection.OnEOF -= ConnEOF;
-                FConnection = null;
+                Conn.OnData -= ConnData;
+                Conn.OnClose -= ConnClose;
+                Conn.OnError -= ConnError;
+                Conn.OnEOF -= ConnEOF;
             }
         }
 

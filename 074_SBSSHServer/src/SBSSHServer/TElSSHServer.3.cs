@@ -40,12 +40,16 @@ namespace SBSSHServer
             }
 
 			// The remote side is marked closed first; then our close is sent only if it has not
-			// been sent yet, so each side sends exactly one close.
-			tunnelConnection.RemoteChannelClosed = true;
-			if (!tunnelConnection.LocalChannelClosed)
+			// been sent yet (under the channel's lock, which a handler's close takes too), so each
+			// side sends exactly one close.
+			lock (tunnelConnection.FWindowLock)
 			{
-				SSH2SendChannelClose(tunnelConnection.RemoteChannel);
-                tunnelConnection.LocalChannelClosed = true;
+				tunnelConnection.RemoteChannelClosed = true;
+				if (!tunnelConnection.LocalChannelClosed)
+				{
+					SSH2SendChannelClose(tunnelConnection.RemoteChannel);
+					tunnelConnection.LocalChannelClosed = true;
+				}
 			}
 
 			// The channel is destroyed only after both sides are marked closed.
