@@ -981,7 +981,7 @@ namespace SBCMS
 		/// <summary>
 		/// Appends one certificate ID to the signing-certificate attribute. The ID holds the serial
 		/// number, a hash of the full DER certificate using FingerprintAlgorithm, and the issuer as
-		/// a directory name. The ID type follows the fingerprint algorithm.
+		/// a directory name. The ID and attribute types follow the fingerprint algorithm.
 		/// </summary>
 		protected internal void AddSigningCertificateAttribute(TElX509Certificate Cert)
 		{
@@ -990,12 +990,14 @@ namespace SBCMS
 			byte[] Buf1 = null, Buf2 = null;
 			TElCMSSignerIdentifier CertID;
 			int i = FSigningCertificate.AddCertID();
+			FSigningCertificate.Included = true;
 			CertID = FSigningCertificate[i];
 			CertID.FSerialNumber = SBUtils.__Global.CloneBuffer(Cert.SerialNumber);
 			CertID.FHash.HashAlgorithm = FFingerprintAlgorithm;
 			if (FFingerprintAlgorithm == 28929)
 				CertID.SignerIdentifierType = TSBCMSSignerIdentifierType.sitESSCertID; else
 				CertID.SignerIdentifierType = TSBCMSSignerIdentifierType.sitOtherCertID;
+			FSigningCertificate.SigningCertificateType = FFingerprintAlgorithm == 28929 ? TSBCMSSigningCertificateType.sctESSSigningCertificate : TSBCMSSigningCertificateType.sctOtherSigningCertificate;
 			Size = 0;
 			Cert.SaveToBuffer(ref Buf1, ref Size);
 			SBUtils.__Global.SetLength(ref Buf1, Size);

@@ -99,9 +99,6 @@ namespace Security.Tests.Pdf
 			var v = new TElPDFAdvancedPublicKeySecurityHandler();
 			v.FSignature = Cms ?? der;
 			v.FDeepValidation = false;
-			// the handler's signatures carry no ESS signing-certificate attribute (see README);
-			// option 16 lets such a signature on
-			v.FPAdESOptions |= 16;
 			Assert.Equal(!Tamper, v.ValidateHashChecked(hash, 0, hash.Length));
 			return v;
 		}

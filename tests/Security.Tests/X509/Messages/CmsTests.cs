@@ -95,6 +95,7 @@ namespace Security.Tests.X509.Messages
 			string Out = Behind.Run("openssl", "cms -verify -inform DER -in cms.p7s -certfile signer.pem -CAfile ca.pem -out cms.out");
 			Assert.Contains("Verification successful", Out);
 			Assert.Equal(Content, Pki.Bytes("cms.out"));
+			Assert.Contains("id-smime-aa-signingCertificate", Behind.Run("openssl", "cms -cmsout -print -inform DER -in cms.p7s"));
 		}
 
 		/// <summary>
