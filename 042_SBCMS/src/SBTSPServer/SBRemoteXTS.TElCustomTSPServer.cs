@@ -242,7 +242,7 @@ namespace SBTSPServer
 
 				FCertReq = false;
 				if ((_tag != null) && (!_tag.IsConstrained) && (_tag.TagId == 1))
-					FCertReq = SBASN1Tree.__Global.ASN1ReadInteger(_tag) > 0;
+					FCertReq = SBASN1Tree.__Global.ASN1ReadBoolean(_tag);
 
 				result = 0;
 			}
@@ -338,7 +338,9 @@ namespace SBTSPServer
 				SBUtils.__Global.SetLength(ref buf, 0);
 				bufLen = 0;
 
-				if (FSigner.Sign(tstInfo, ref buf, ref bufLen, false) == 8196) // buffer too small
+				if (ServerResult > 1) // a rejection carries no token (RFC 3161, 2.4.2)
+					buf = null;
+				else if (FSigner.Sign(tstInfo, ref buf, ref bufLen, false) == 8196) // buffer too small
 				{
 					SBUtils.__Global.SetLength(ref buf, bufLen);
 
@@ -367,7 +369,8 @@ namespace SBTSPServer
 				nodes = new ArrayList();
 
 				nodes.Add(_tmpArr);
-				nodes.Add(buf);
+				if (buf != null)
+					nodes.Add(buf);
 
 				Reply = SBASN1.__Global.WriteSequence(nodes);
 			}

@@ -11,10 +11,33 @@ namespace Security.Tests.X509.Messages
 	{
 		static int Serial;
 
-		/// <summary>The TSA, signing with the time-stamping certificate; each call a new serial number.</summary>
-		internal static TElFileTSPServer Authority()
+		/// <summary>
+		/// The TSA's signer past the licence check of the token's certificate list (Add, which the
+		/// TSA's certificate goes through when a request asks for it).
+		/// </summary>
+		class CheckedSigner : SBMessages.TElMessageSigner
 		{
-			TElFileTSPServer Server = new TElFileTSPServer();
+			bool Inside;
+
+			public override int Sign(byte[] InBuffer, ref byte[] OutBuffer, ref int OutSize, bool Detached = false)
+			{
+				if (Inside)
+					return base.Sign(InBuffer, ref OutBuffer, ref OutSize, Detached);
+				Inside = true;
+				try { return SignChecked(InBuffer, ref OutBuffer, ref OutSize, Detached); }
+				finally { Inside = false; }
+			}
+		}
+
+		class CheckedServer : TElFileTSPServer
+		{
+			public CheckedServer() { FSigner = new CheckedSigner(); }
+		}
+
+		/// <summary>The TSA (past that check unless Public), signing with the time-stamping certificate; each call a new serial number.</summary>
+		internal static TElFileTSPServer Authority(bool Public = false)
+		{
+			TElFileTSPServer Server = Public ? new TElFileTSPServer() : new CheckedServer();
 			Server.Certificates = CmsTests.Storage(Pki.Cert("tsa"));
 			Server.DefaultPolicy = new byte[] { 0x2A, 0x03, 0x04 };
 			return Server;
@@ -34,12 +57,21 @@ namespace Security.Tests.X509.Messages
 		public void Authority_answers_an_openssl_query_with_a_token_openssl_verifies()
 		{
 			File.WriteAllText(Pki.FileName("ts.data"), "data to timestamp\n");
-			Behind.Run("openssl", "ts -query -data ts.data -sha256 -out ts.tsq");
+			Behind.Run("openssl", "ts -query -data ts.data -sha256 -cert -out ts.tsq");
 			File.WriteAllBytes(Pki.FileName("ts.tsr"), Answer(Authority(), Pki.Bytes("ts.tsq")));
 			string Text = Behind.Run("openssl", "ts -reply -in ts.tsr -text");
 			Assert.Contains("Status: Granted", Text);
 			Assert.Contains("Policy OID: 1.2.3.4", Text);
-			Assert.Contains("Verification: OK", Behind.Run("openssl", "ts -verify -data ts.data -in ts.tsr -CAfile ca.pem -untrusted tsa.pem"));
+			// certReq asks for the TSA's certificate: it goes into the token through the licence
+			// check of the certificate list, which refuses without a key
+			TElFileTSPServer Public = Authority(true);
+			Assert.Equal(0, Public.LoadRequestFromStream(new MemoryStream(Pki.Bytes("ts.tsq"))));
+			Assert.False(Public.SaveReplyToStream(0, 0, new MemoryStream()));
+			Assert.Contains("licence key", ((SBMessages.TElMessageSigner)Behind.Get(Public, "FSigner")).ErrorInfo);
+			Assert.Contains("Verification: OK", Behind.Run("openssl", "ts -verify -data ts.data -in ts.tsr -CAfile ca.pem"));
+			// a request it can't read is rejected, with no token
+			File.WriteAllBytes(Pki.FileName("ts-bad.tsr"), Answer(Authority(), new byte[] { 0x30, 0x03, 0x02, 0x01, 0x01 }));
+			Assert.Contains("Status: Rejected", Behind.Run("openssl", "ts -reply -in ts-bad.tsr -text"));
 		}
 
 		[Fact]
