@@ -27,7 +27,8 @@ namespace SBPEM
 		/// <summary>
 		/// Wraps InBuffer as a PEM block labelled Header; with Encrypt, the data is enciphered
 		/// with DES-EDE3-CBC under a key derived from PassPhrase (OpenSSL's key derivation with
-		/// MD5 over the passphrase and the first 8 bytes of the IV).
+		/// MD5 over the passphrase and the first 8 bytes of the IV). An OutSize of -1 asks for a
+		/// new OutBuffer of the encoded size.
 		/// </summary>
 		public static bool Encode(byte[] InBuffer, ref byte[] OutBuffer, ref int OutSize, string Header, bool Encrypt, string PassPhrase)
 		{
@@ -46,6 +47,8 @@ namespace SBPEM
 				S.Append(B64, i, Math.Min(64, B64.Length - i)).Append("\r\n");
 			S.Append("-----END ").Append(Header).Append("-----\r\n");
 			byte[] Result = Encoding.ASCII.GetBytes(S.ToString());
+			if (OutSize == -1)
+				SBUtils.__Global.SetLength(ref OutBuffer, OutSize = Result.Length);
 			if ((OutBuffer == null) || (OutBuffer.Length < Result.Length) || (OutSize < Result.Length))
 			{
 				OutSize = Result.Length;

@@ -654,7 +654,9 @@ namespace SBX509
                 a = Buffer;
             }
 
-			// Unicode Base64 is tested first, and Count becomes the decoded length.
+			// Unicode Base64 is tested first, and Count becomes the decoded length (no more than
+			// the input's, which b is sized to).
+			SetLength(ref b, Count);
 			if (IsBase64UnicodeSequence(a))
 				Base64UnicodeDecode(a, ref b, ref Count);
 			else if (IsBase64Sequence(a))

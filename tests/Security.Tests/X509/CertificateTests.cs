@@ -100,13 +100,18 @@ namespace Security.Tests.X509
 			Assert.True(cert.PrivateKeyExists);
 			Assert.True(cert.SelfSigned);
 			Assert.True(cert.ValidateWithCA(cert));
-			byte[] der;
-			cert.SaveToBuffer(out der);
+			Assert.True(cert.SaveToBufferPEM(out byte[] pem, ""));
 			string d = Behind.TempDir();
-			File.WriteAllBytes(Path.Combine(d, "c.der"), der);
-			Behind.OpenSsl(d, "x509 -inform DER -in c.der -out c.pem");
+			File.WriteAllBytes(Path.Combine(d, "c.pem"), pem);
 			Assert.Contains("c.pem: OK", Behind.OpenSsl(d, "verify -CAfile c.pem c.pem"));
 			Assert.Contains("CN = Generated", Behind.OpenSsl(d, "x509 -in c.pem -noout -subject -nameopt oneline"));
+			// openssl's Base64 of the DER loads back (LoadFromBuffer after its check)
+			Behind.OpenSsl(d, "x509 -in c.pem -outform DER -out c.der");
+			Behind.OpenSsl(d, "base64 -in c.der -out c.b64");
+			byte[] b64 = File.ReadAllBytes(Path.Combine(d, "c.b64"));
+			var back = new TElX509Certificate(null);
+			back.LoadFromBufferChecked(b64, 0, b64.Length);
+			Assert.Equal(File.ReadAllBytes(Path.Combine(d, "c.der")), back.CertificateBinary);
 		}
 
 		[Fact]
