@@ -304,7 +304,7 @@ namespace SBOTPCommon
 		public string GeneratePassword(System.DateTime Time)
 		{
 			var ACounter = new byte[]{};
-			int ACountervalue;
+			long ACountervalue;
 			string S;
 			DateTime StartDate;
 			TimeSpan T;
@@ -320,9 +320,8 @@ namespace SBOTPCommon
 			StartDate = System.DateTime.FromOADate(25569);
 			T = Time.Subtract(StartDate);
 
-			// Whole seconds; milliseconds are dropped. The int result overflows once T passes
-			// about 68 years.
-			ACountervalue = (((T.Days * 86400) + (T.Hours * 3600)) + (T.Minutes * 60)) + T.Seconds;
+			// Whole seconds; milliseconds are dropped.
+			ACountervalue = ((((long)T.Days * 86400) + (T.Hours * 3600)) + (T.Minutes * 60)) + T.Seconds;
 			// Integer division gives the step index, e.g. 95 seconds with a 30-second interval
 			// gives step 3. A TimeInterval of zero throws DivideByZeroException.
 			ACountervalue = ACountervalue / FTimeInterval;
