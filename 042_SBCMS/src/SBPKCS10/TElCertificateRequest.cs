@@ -1040,6 +1040,9 @@ namespace SBPKCS10
 			{
 				return SB_ERROR_PEM_INVALID_FORMAT;
 			}
+			// the factory answers null for data no key material reads
+			if (keyMat == null)
+				return SB_ERROR_PEM_INVALID_FORMAT;
 			if (FKeyMaterial != null)
 				FreeObject(ref FKeyMaterial);
 			FKeyMaterial = keyMat;
@@ -1066,6 +1069,9 @@ namespace SBPKCS10
 			{
 				return SB_ERROR_PEM_INVALID_FORMAT;
 			}
+			// the factory answers null for data no key material reads
+			if (keyMat == null)
+				return SB_ERROR_PEM_INVALID_FORMAT;
 			if (FKeyMaterial != null)
 				FreeObject(ref FKeyMaterial);
 			FKeyMaterial = keyMat;

@@ -17,6 +17,12 @@ namespace Security.Tests.X509.Messages
 			Req.Subject.set_OIDs(0, SBConstants.__Global.SB_CERT_OID_COMMON_NAME);
 			Req.Subject.set_Values(0, SBStrUtils.__Global.StrToUTF8("Request-Subject"));
 			Req.Subject.set_Tags(0, 12);
+			// a raw RSA key (PKCS#1) loads after the PKCS#8 reader's try, whose licence check stops
+			// LoadKeyFromBuffer here: the key is refused
+			Behind.Run("openssl", "rsa -in signer.key -traditional -outform DER -out signer-rsa.der");
+			byte[] Key = Pki.Bytes("signer-rsa.der"), KeyPem = Pki.Bytes("signer.rsa");
+			Assert.NotEqual(0, Req.LoadKeyFromBuffer(Key, 0, Key.Length));
+			Assert.NotEqual(0, Req.LoadKeyFromBufferPEM(KeyPem, 0, KeyPem.Length, ""));
 			// Generate, after its licence check
 			// with the key kept (PreserveKeyMaterial): the signer's key from the test PKI
 			Behind.Set(Req, "FKeyMaterial", Pki.Cert("signer").KeyMaterial);
