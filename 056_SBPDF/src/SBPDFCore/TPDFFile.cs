@@ -844,8 +844,6 @@ namespace SBPDFCore
                 SBUtils.__Global.SetLength(ref db, l + b.Length);
                 SBUtils.__Global.Move(b, 0, db, l, b.Length);
             }
-            str.CR2 = SBUtils.__Global.BytesOfString(FNewLine);
-            str.Stream = db;
             for (j = 0; j <= fTrailer.Count - 1; j++)
             {
                 if ((SBUtils.__Global.CompareStr(fTrailer[j], "Size") == 0) && ((TElPDFArray)fTrailer)[j] is TElPDFReal)
@@ -865,6 +863,14 @@ namespace SBPDFCore
                       ((TElPDFArray)fTrailer)[j]);
             }
             mx = mx + 1;
+            // the stream's own entry (at p), which Size counts
+            __Global.AddIntObjectToArray(ar_pr, mx);
+            __Global.AddIntObjectToArray(ar_pr, 1);
+            SBUtils.__Global.SetLength(ref db, db.Length + 6);
+            for (j = 0; j <= 4; j++)
+                db[db.Length - 6 + j] = (Byte)(j == 0 ? 1 : (p >> (32 - 8 * j)) & 0xff);
+            str.CR2 = SBUtils.__Global.BytesOfString(FNewLine);
+            str.Stream = db;
             str.Dict.Add(SBUtils.__Global.BytesOfString("Index"), ar_pr);
             ar_w = new TElPDFArray(this);
             __Global.AddIntObjectToArray(ar_w, 1);

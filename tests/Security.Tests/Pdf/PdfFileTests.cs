@@ -74,6 +74,11 @@ namespace Security.Tests.Pdf
 			var g = Load(ms);
 			Assert.Equal("UseNone", __Global.GetNameObjectFromDictionary(Catalog(g), "PageMode", "", true));
 			Assert.Equal(407, __Global.GetIntObjectFromDictionary(g.Trailer, "Prev", 0, true));
+			// qpdf finds its /Size one more than the highest object number in the xref
+			string d = Path.Combine(Path.GetTempPath(), "pdf-xref-" + System.Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(d);
+			File.WriteAllBytes(Path.Combine(d, "x.pdf"), ms.ToArray());
+			Assert.Contains("No syntax or stream encoding errors", PdfSigning.Run(d, "qpdf", "--check x.pdf"));
 		}
 
 		[Fact]
