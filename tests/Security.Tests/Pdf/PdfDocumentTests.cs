@@ -71,6 +71,9 @@ namespace Security.Tests.Pdf
 				Assert.Equal(1, v.RevocationInfo.OCSPResponseCount);
 				if (!tamper) // the token read back stamps the signature value (openssl checks it against the CA)
 				{
+					// its time and serial, read once its signature checks out with the TSA certificate it carries
+					Assert.True(System.Math.Abs((v.get_Timestamps(0).Time - System.DateTime.UtcNow).TotalMinutes) < 5);
+					Assert.NotEmpty(v.get_Timestamps(0).SerialNumber);
 					var msg = new SBPKCS7.TElPKCS7Message();
 					Assert.Equal(0, Behind.LoadPKCS7(msg, der));
 					File.WriteAllBytes(Pki.FileName("token.der"), v.get_Timestamps(0).CMS);
