@@ -152,7 +152,7 @@ namespace SBCookieMgr
 			CookiePath = Cookie.Path;
 			if (SBStrUtils.__Global.StringIsEmpty(CookiePath) || SBStrUtils.__Global.StringIsEmpty(Path) || ((Cookie.Included & 32) == 0))
 					return Result;
-			if (CookiePath[CookiePath.Length - 1] != '/')
+			if ((CookiePath[CookiePath.Length - 1] != '/') && (Path != CookiePath))
 				CookiePath += "/";
 			if (!SBStrUtils.__Global.StringStartsWith(Path, CookiePath))
 				return Result;

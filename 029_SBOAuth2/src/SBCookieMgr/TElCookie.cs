@@ -360,6 +360,7 @@ namespace SBCookieMgr
 			FSecure = false;
 			FVersion = 0;	
 			FIncluded = 0; 
+			FPersistent = true;
 			DiscardCookie = false;
 
 			str = ACookie;

@@ -382,36 +382,26 @@ namespace SBIMAPClient {
 			string s = Literal.Line;
 			Literal.IsLiteral = false;
 			
-			SBIMAPUtils.TElIMAPParser a = new SBIMAPUtils.TElIMAPParser(s);
-			try{
-				string token = SBStrUtils.__Global.EmptyString;
-				p = 0;
-				
-				while (a.HasMoreTokens()){
-					p = a.CurrentPosition;
-					token = a.NextToken();
-				}
-				
-				if (!SBStrUtils.__Global.StringIsEmpty(token)){
-					len = SBIMAPUtils.__Global.IsLiteralToken(token);
-					if (len > 0){
-						Literal.IsLiteral = true;
-						lenZero = FLiteralStream == null;
-						if (lenZero){
-							string l = ReceiveBuffer(len);
-							
-							s = SBStrUtils.__Global.StringRemove(s, p, token.Length) + SBIMAPUtils.__Global.QuoteString(l, '\"');
-						}
-						else
-							ReceiveStream(FLiteralStream, len);
+			// The marker ends the line, also where no space stands before it, as in "(({7}".
+			p = Math.Max(SBStrUtils.__Global.StringLastIndexOf(s, '{'), 0);
+			string token = SBStrUtils.__Global.StringSubstring(s, p, ((s == null) ? 0 : s.Length) - p);
+			
+			if (!SBStrUtils.__Global.StringIsEmpty(token)){
+				len = SBIMAPUtils.__Global.IsLiteralToken(token);
+				if (len > 0){
+					Literal.IsLiteral = true;
+					lenZero = FLiteralStream == null;
+					if (lenZero){
+						string l = ReceiveBuffer(len);
+						
+						s = SBStrUtils.__Global.StringRemove(s, p, token.Length) + SBIMAPUtils.__Global.QuoteString(l, '\"');
 					}
+					else
+						ReceiveStream(FLiteralStream, len);
 				}
-				
-				Literal.Line = s;
 			}
-			finally{
-				a = null;
-			}
+			
+			Literal.Line = s;
 		}
 		
 		protected internal TSBIMAPToken ParseResponse(){
@@ -778,10 +768,8 @@ namespace SBIMAPClient {
 						while (p.HasMoreTokens()){
 							t = p.NextToken();
 							
-							if (SBStrUtils.__Global.StringEquals(t, "FLAGS", true))
-								r = p.NextToken();
-							else
-								r = SBIMAPUtils.__Global.UnQuoteString(p.NextToken(), true);
+							// NextToken has already unescaped a quoted value.
+							r = p.NextToken();
 							
 							if (l.GetByName(t) == null)
 								l.Add(new TElIMAPFetchResponseItem(t, r));

@@ -36,23 +36,11 @@ namespace SBXMLPath
                     {
                         if (rest[0] == '/')
                         {
-                            // For "//", one slash is dropped and the rest still starts with '/'.
-                            // The relative path then gets an empty first step, which TElStepNode
-                            // turns into descendant-or-self::node(). Example: "f()//a" gives rest
-                            // "/a", so the steps are "" and "a".
-                            if (rest[1] == '/') 
-                                rest = __Global.XElCopy(rest, 1, rest.Length - 1);
-                            else 
-                            {
-                                if (FExpr.m_iNodeType != 20)
-                                {
-                                    rest = "descendant-or-self::node()" + __Global.XElCopy(rest, 1, rest.Length - 1);
-                                }
-                                else
-                                {
-                                    rest = __Global.XElCopy(rest, 1, rest.Length - 1);
-                                }
-                            }
+                            // One slash is dropped. For "//" the rest still starts with '/', so the
+                            // relative path gets an empty first step, which TElStepNode turns into
+                            // descendant-or-self::node(). Example: "f()//a" gives rest "/a", so the
+                            // steps are "" and "a"; "$v/a" gives "a".
+                            rest = __Global.XElCopy(rest, 1, rest.Length - 1);
 
                             // The filter goes in as child 0 and the relative path as child 1;
                             // GetResList depends on this order.

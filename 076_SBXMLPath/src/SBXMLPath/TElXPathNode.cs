@@ -1623,12 +1623,14 @@ namespace SBXMLPath
 					Result = (this as TElFilterExprNode).GetResList(List);
 					break;
 				case TElXPathNode.NODE_FUNCTION_CALL:
-					// A function call uses List[0] as its context, so List must be non-empty. Only
-					// the list result is kept; any boolean, number or string result is freed.
+				case TElXPathNode.NODE_VARIABLE_REFERENCE:
+					// A function call or a variable uses List[0] as its context, so List must be
+					// non-empty. Only the list result is kept; any boolean, number or string result
+					// is freed.
 					StringResult = null;
 					BooleanResult = null;
 					NumberResult = null;
-					(this as TElFunctionCallNode).GetResult(List[0] as TElXMLDOMNode, List, ref iResultType, ref Result, ref BooleanResult, ref NumberResult, ref StringResult);
+					GetResult(List[0] as TElXMLDOMNode, List, ref iResultType, ref Result, ref BooleanResult, ref NumberResult, ref StringResult);
 					object tempObject = BooleanResult;
 					SBUtils.__Global.FreeAndNil(ref tempObject);
 					BooleanResult = (TElBoolean)tempObject;
@@ -1672,6 +1674,7 @@ namespace SBXMLPath
 					Result = (this as TElNumberNode).GetResNumber();
 					break;
 				case TElXPathNode.NODE_FUNCTION_CALL:
+				case TElXPathNode.NODE_VARIABLE_REFERENCE:
 				case TElXPathNode.NODE_UNION_EXPR:
 				case TElXPathNode.NODE_PATH_EXPR:
 				case TElXPathNode.NODE_ABSOLUTE_LOCATION_PATH:
@@ -1764,6 +1767,7 @@ namespace SBXMLPath
 					Result = (this as TElRelationalExprNode).GetResBoolean(Context, List);
 					break;
 				case TElXPathNode.NODE_FUNCTION_CALL:
+				case TElXPathNode.NODE_VARIABLE_REFERENCE:
 				case TElXPathNode.NODE_UNION_EXPR:
 				case TElXPathNode.NODE_PATH_EXPR:
 				case TElXPathNode.NODE_ABSOLUTE_LOCATION_PATH:
@@ -1848,6 +1852,7 @@ namespace SBXMLPath
 					break;
 				case TElXPathNode.NODE_NUMBER:
 				case TElXPathNode.NODE_FUNCTION_CALL:
+				case TElXPathNode.NODE_VARIABLE_REFERENCE:
 				case TElXPathNode.NODE_UNION_EXPR:
 				case TElXPathNode.NODE_PATH_EXPR:
 				case TElXPathNode.NODE_OR_EXPR:

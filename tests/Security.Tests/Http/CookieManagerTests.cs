@@ -62,5 +62,28 @@ namespace Security.Tests.Http
 			// RFC 6265 5.1.4: without Path the request's path up to its last '/', here "/"
 			Assert.Equal("sid=1; pref=2", m.GetCookiesForURL("https://shop.test.net/cart", false, out format));
 		}
+
+		[Fact]
+		public void AHostOrPathEqualToTheCookiesMatchesAndEachCookieOfABatchStartsPersistent()
+		{
+			var m = new TElCookieManager();
+			int format;
+			// RFC 6265 5.1.3 and 5.1.4: identical strings match
+			m.SetCookiesForURL("http://test.net/app", List("tok=5; Path=/app", "d=1; Domain=test.net; Path=/"), DateTime.UtcNow, 1);
+			Assert.Equal("tok=5; d=1", m.GetCookiesForURL("http://test.net/app", false, out format));
+			Assert.Equal("tok=5; d=1", m.GetCookiesForURL("http://test.net/app/x", false, out format));
+			Assert.Equal("d=1", m.GetCookiesForURL("http://test.net/application", false, out format));
+			Assert.Equal("", m.GetCookiesForURL("http://nottest.net/app", false, out format));
+			Assert.Equal("", m.GetCookiesForURL("http://shop.test.net.evil.com/app", false, out format));
+
+			// a session cookie before a persistent one in the same batch leaves it persistent
+			m.SetCookiesForURL("http://test.net/", List("sess=1", "keep=2; Expires=" + DateTime.UtcNow.AddDays(3).ToString("R")), DateTime.UtcNow, 1);
+			var ms = new MemoryStream();
+			m.SaveToStream(ms);
+			ms.Position = 0;
+			var m2 = new TElCookieManager();
+			m2.LoadFromStream(ms);
+			Assert.Equal("keep=2", m2.GetCookiesForURL("http://test.net/", false, out format));
+		}
 	}
 }

@@ -97,6 +97,34 @@ namespace Security.Tests.Mail
 			}
 		}
 
+		// Quoted values and literals are unescaped once; a FETCH list with literals inside gives its items
+		[Fact]
+		public void FetchValuesKeepBackslashesAndQuotes()
+		{
+			const string Escaped = "From: \"Bob \\\"B\\\"\" <bob@example.com>\r\nSubject: He said \"hi\" in C:\\temp\\new\r\n\r\nPath C:\\temp\\new\r\n";
+			using (var server = new Dovecot(Escaped))
+			using (var c = new TElIMAPClient())
+			{
+				Login(c, server.ImapPort);
+				c.SelectBox("INBOX");
+				var r = c.Fetch(1, 1, false, "RFC822.SIZE BODY[] BODY[TEXT] BODY[HEADER.FIELDS (SUBJECT)] ENVELOPE")[0];
+				Assert.Equal(Escaped, r["BODY[]"].Value);
+				Assert.Equal("Path C:\\temp\\new\r\n", r["BODY[TEXT]"].RawValue);
+				Assert.StartsWith("Subject: He said \"hi\" in C:\\temp\\new", r["BODY[HEADER.FIELDS (SUBJECT)]"].Value);
+				Assert.Equal(Escaped.Length, r["RFC822.SIZE"].Number);
+				// the envelope (date, subject, from...) came with the subject and each name as a literal
+				var envelope = new SBIMAPUtils.TElIMAPParser(r["ENVELOPE"].Value);
+				Assert.Equal("", envelope.NextToken());
+				Assert.Equal("He said \"hi\" in C:\\temp\\new", envelope.NextToken());
+				var from = new SBIMAPUtils.TElIMAPParser(new SBIMAPUtils.TElIMAPParser(envelope.NextToken()).NextToken());
+				Assert.Equal("Bob \"B\"", from.NextToken());
+				var whole = new MemoryStream();
+				c.FetchMessage(1, false, whole);
+				Assert.Equal(Escaped, Encoding.ASCII.GetString(whole.ToArray()));
+				c.Close();
+			}
+		}
+
 		[Fact]
 		public void Pop3LoginListUidlRetrieveTopDeleteAgainstDovecot()
 		{

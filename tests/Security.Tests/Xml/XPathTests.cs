@@ -46,6 +46,37 @@ namespace Security.Tests.Xml
 			Assert.Equal("b2,b3", Ids(found));
 		}
 
+		// Variables of each type reach the string, number, boolean and node-set conversions
+		[Fact]
+		public void VariablesReachEveryConversion()
+		{
+			var map = new TElXMLNamespaceMap();
+			map.AddNamespace("k", "urn:cat");
+			var root = XmlDomTests.Load(Catalog).DocumentElement;
+			var vars = new SBXMLPath.TElXMLVarMap();
+			vars.Add("w", new SBXMLPath.TElString { m_sValue = "et", m_bIsNaN = false });
+			vars.Add("max", new SBXMLPath.TElNumber { m_sInt = "20", m_bIsNaN = false });
+			vars.Add("on", new SBXMLPath.TElBoolean { m_bValue = false, m_bIsNaN = false });
+			var s = new TElXMLNodeSet(false);
+			s.Add(root);
+			vars.Add("s", s);
+			System.Func<string, TElXMLNodeSet> Query = q =>
+			{
+				var found = new TElXMLNodeSet(false);
+				new SBXMLPath.TElXPath().ProcessQuery(q, found, root, map, vars);
+				return found;
+			};
+			Assert.Equal("b2", Ids(Query("k:book[contains(k:title, $w)]")));
+			Assert.Equal("b2", Ids(Query("k:book[k:title = concat('B', $w, 'a')]")));
+			Assert.Equal("b1,b3", Ids(Query("k:book[@price < floor($max)]")));
+			Assert.Equal("b2", Ids(Query("k:book[@price > -$max + 45]")));
+			Assert.Equal("b1,b2,b3", Ids(Query("k:book[not($on)]")));
+			Assert.Equal(1, Query("$s").Count);
+			Assert.Equal("b2", Ids(Query("$s/k:book[2]")));
+			Assert.Equal("b1,b2,b3", Ids(Query("k:book[count($s) = 1]")));
+			Assert.Equal("b1", Ids(Query("k:book[@id = $s/k:book[1]/@id]")));
+		}
+
 		[Fact]
 		public void ComparisonsFollowXPathConversions()
 		{
