@@ -18,12 +18,13 @@ namespace Security.Tests.SigUi
 	public class SignerFormTests
 	{
 		/// <summary>An XML document with one XAdES signature by "Jan Kowalski".</summary>
-		static byte[] SignedXml()
+		static byte[] SignedXml(out X509Certificate2 Signer)
 		{
 			string d = Path.Combine(Path.GetTempPath(), "sigui-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(d);
 			PdfSigning.Run(d, "openssl", "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 30 -sha256 -subj \"/CN=Jan Kowalski/serialNumber=PNOPL-44051401359\"");
-			string cert = Convert.ToBase64String(new X509Certificate2(Path.Combine(d, "c.pem")).RawData);
+			Signer = new X509Certificate2(Path.Combine(d, "c.pem"));
+			string cert = Convert.ToBase64String(Signer.RawData);
 			return Encoding.UTF8.GetBytes("<Deklaracja xmlns=\"urn:example:tax\"><Pozycja>1</Pozycja>" +
 				"<ds:Signature xmlns:ds=\"http://www.w3.org/2000/09/xmldsig#\" Id=\"S1\"><ds:SignedInfo/><ds:SignatureValue>AA==</ds:SignatureValue>" +
 				"<ds:KeyInfo><ds:X509Data><ds:X509Certificate>" + cert + "</ds:X509Certificate></ds:X509Data></ds:KeyInfo>" +
@@ -60,10 +61,12 @@ namespace Security.Tests.SigUi
 			var output = new MemoryStream();
 			// a personal certificate of the user (in Mono's store for the test's run), listed with its icons
 			var mine = new X509Certificate2(Path.Combine(PdfSigning.KeyPair(), "c.pem"));
+			byte[] document = SignedXml(out X509Certificate2 signer);
 			Store(mine, true);
+			Store(signer, true);
 			try
 			{
-				using (var form = new PELSANIA.RALSAVEL.RD.SIG.UI.QualifiedSignature.Forms.SignerForm(null, parameters, new MemoryStream(SignedXml()), output, "a.xml"))
+				using (var form = new PELSANIA.RALSAVEL.RD.SIG.UI.QualifiedSignature.Forms.SignerForm(null, parameters, new MemoryStream(document), output, "a.xml"))
 				{
 					form.Show();
 					Application.DoEvents();
@@ -82,6 +85,14 @@ namespace Security.Tests.SigUi
 					Assert.Equal(DialogResult.None, form.DialogResult);
 					Assert.False(form.SignSuccess);
 					Assert.Equal(0, output.Length);
+					// the certificate that already signed it: "No" to signing again leaves the dialog open
+					var answer = new Timer { Interval = 300 };
+					answer.Tick += (s, a) => Application.OpenForms.Cast<Form>().Where(f => f != form).SelectMany(f => f.Controls.OfType<Button>()).FirstOrDefault(b => b.Text == "No")?.PerformClick();
+					answer.Start();
+					form.AutoSelectCertificate(signer.Thumbprint);
+					answer.Stop();
+					Assert.Equal(DialogResult.None, form.DialogResult);
+					Assert.Equal(0, output.Length);
 
 					// the list of its signatures
 					using (var list = new PELSANIA.RALSAVEL.RD.SIG.UI.Forms.SignaturesListForm(form.signerCore.Signatures))
@@ -97,6 +108,7 @@ namespace Security.Tests.SigUi
 			finally
 			{
 				Store(mine, false);
+				Store(signer, false);
 			}
 		}
 	

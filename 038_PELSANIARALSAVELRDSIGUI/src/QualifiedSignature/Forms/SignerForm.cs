@@ -97,7 +97,10 @@ namespace PELSANIA.RALSAVEL.RD.SIG.UI.QualifiedSignature.Forms
         // other than Yes leaves the dialog open.
         if (this.signerCore.Signatures.Contains(this.SelectedCertificate))
           if (MessageBox.Show($"Istnieje już podpis wykonany tym certyfikatem!\nCzy na pewno podpisać ponownie?", "Pytanie", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
+          {
+            e.Cancel = true;
             return;
+          }
 
         // The thumbprint is recorded as selected even if signing later fails;
         // SignedUsingCertificate is set only on success.
