@@ -135,19 +135,23 @@ namespace SBSSHHandlers
         /// <summary>
         /// Data callback from the connection. Asynchronous handlers get the data at once in Read;
         /// synchronous handlers have it appended to the spool under the write lock. A null buffer
-        /// counts as 0 bytes.
+        /// counts as 0 bytes. Data that comes while the handler's thread runs Destroy is dropped.
         /// </summary>
         void ConnData(object Sender, byte[] Buffer)
         {
             int Size = (Buffer == null) ? 0 : Buffer.Length;
+            TElSharedResource Resource = FSharedResource;
 
             if (HandlerType() == TSBSSHSubsystemHandlerType.shtAsynchronous)
                 Read(Buffer, Size);
-            else
+            else if (Resource != null)
             {
-                FSharedResource.WaitToWrite();
+                Resource.WaitToWrite();
                 try
                 {
+                    // Destroy frees the flag under this lock
+                    if (FActivityFlag == null)
+                        return;
                     int i = (FInputSpool == null) ? 0 : FInputSpool.Length;
                     // The spool grows by Size and the new bytes go at the end. For example, a
                     // spool of 5 bytes plus 3 incoming bytes becomes 8 bytes, with the new data at
@@ -160,7 +164,7 @@ namespace SBSSHHandlers
                 }
                 finally
                 {
-                    FSharedResource.Done();
+                    Resource.Done();
                 }
             }
         }
@@ -525,12 +529,18 @@ namespace SBSSHHandlers
         override public void Destroy()
         {
             // NFinalize runs before the event and the lock are freed, so cleanup in subclasses can
-            // still use them.
+            // still use them. The event is freed under the lock, as ConnData may be spooling data.
             NFinalize();
+            FSharedResource?.WaitToWrite();
+            try
             {
                 object Obj = FActivityFlag;
                 SBUtils.__Global.FreeAndNil(ref Obj);
                 FActivityFlag = Obj as ManualResetEvent;
+            }
+            finally
+            {
+                FSharedResource?.Done();
             }
 
             {

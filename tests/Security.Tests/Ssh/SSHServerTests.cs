@@ -245,6 +245,19 @@ namespace Security.Tests.Ssh
 			}
 		}
 
+		/// J074.3: data that reaches a forwarding handler while its thread destroys it (its connect
+		/// failed) is dropped; before, the null reference ended the whole session.
+		[Fact]
+		public void DataForAnEndingHandlerIsDropped()
+		{
+			var C = new TElSSHServerTunnelConnection();
+			SBSSHHandlers.TElCustomSSHSubsystemHandler H = null;
+			// the session thread has taken the channel's data handlers when the handler's thread runs Destroy
+			C.OnData += (o, B) => H.Destroy();
+			H = new SBSSHForwardingHandlers.TElClientTCPForwardingSSHSubsystemHandler(C, true);
+			C.DoData(new byte[] { 1 });
+		}
+
 		static byte[] U32(int V) => new[] { (byte)(V >> 24), (byte)(V >> 16), (byte)(V >> 8), (byte)V };
 		static byte[] Field(string S) => Field(Encoding.ASCII.GetBytes(S));
 		static byte[] Field(byte[] B) => U32(B.Length).Concat(B).ToArray();
