@@ -1178,11 +1178,14 @@ namespace SBArcTar
 			{
 				Parent = this.Directory;
 			}
-			// The trailing backslash marks the new entry as a directory. It and the folders made
-			// on the way to it get mode 0755 and the time of now, as Add gives a new entry.
+			// The trailing backslash marks the new entry as a directory. The folders it makes (they
+			// join FArchiveEntries at its end) get mode 0755 and the time of now, as Add gives a new
+			// entry; folders already there keep theirs.
+			int Count = FArchiveEntries.Count;
 			TElTarArchiveDirectoryEntry Result = Parent.AddEntry(SBStrUtils.__Global.ZipPathTrim(Path) + "\\");
-			for (TElTarArchiveDirectoryEntry Entry = Result; Entry != null && Entry != Parent; Entry = Entry.Parent)
+			for (int i = Count; i < FArchiveEntries.Count; i++)
 			{
+				var Entry = FArchiveEntries[i] as TElTarArchiveDirectoryEntry;
 				Entry.Attributes.Mode = 493;
 				Entry.Attributes.ModifyTime = SBArcBase.__Global.GetUseUTCTimeInNewEntries() ? SBUtils.__Global.DateTimeUtcNow() : SBUtils.__Global.DateTimeNow();
 			}

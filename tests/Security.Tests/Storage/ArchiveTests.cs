@@ -35,6 +35,10 @@ namespace Security.Tests.Storage
 			TElTarWriter W = ArchiveHelpers.NewTar();
 			W.Add(Text, 0, Text.Length, "docs/a.txt", 420);
 			W.MakeDir("empty");
+			TElTarArchiveDirectoryEntry Private = W.MakeDir("private");
+			Private.Attributes.Mode = 448;
+			Private.Attributes.ModifyTime = new DateTime(2020, 5, 1, 12, 0, 0);
+			W.MakeDir("private/sub");
 			byte[] Tar = ArchiveHelpers.WriteTar(W);
 			Assert.Equal(0, Tar.Length % 512);
 
@@ -47,6 +51,7 @@ namespace Security.Tests.Storage
 				string Listed = Run("tar", "tvf t.tar empty", Dir);
 				Assert.StartsWith("drwxr-xr-x", Listed);
 				Assert.DoesNotContain("1970-01-01", Listed);
+				Assert.Matches(@"^drwx------ .* 2020-05-01 .* private/\ndrwxr-xr-x .* private/sub/\n$", Run("tar", "tvf t.tar private", Dir));
 
 				TElTarReader R = ArchiveHelpers.OpenTar(Tar);
 				TElTarArchiveDirectoryEntry Entry = R.Directory.EntryWithPath("docs/a.txt");
