@@ -126,6 +126,27 @@ namespace Security.Tests.OblaTecPdf
 		}
 
 		[Fact]
+		public void PdfA3WithoutInfoKeepsTheFilesOfAnIndirectAF()
+		{
+			string d = PdfSigning.KeyPair();
+			// no /Info and no SetProducer; the catalog's /AF is an indirect array holding one file
+			var doc = Opened(PdfSamples.Build("",
+				"<< /Type /Catalog /Pages 2 0 R /AF 4 0 R /Names << /EmbeddedFiles << /Names [(Umowa) 5 0 R] >> >> >>",
+				"<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+				"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] >>",
+				"[5 0 R]",
+				"<< /Type /Filespec /F (umowa.txt) /UF (umowa.txt) /Desc (Umowa) /AFRelationship /Alternative /EF << /F 6 0 R >> >>",
+				"<< /Type /EmbeddedFile /Length 5 >>\nstream\numowa\nendstream"));
+			doc.MakePdfA3WithAttachment(Encoding.UTF8.GetBytes("aneks"), "aneks.txt", "Aneks", PdfAConformanceLevel.PDF_A_3B);
+			File.WriteAllBytes(Path.Combine(d, "out.pdf"), Saved(doc));
+			Assert.DoesNotContain("WARNING", PdfSigning.Run(d, "qpdf", "--check out.pdf", false));
+			Assert.Contains("/AF 4 0 R", PdfSigning.Run(d, "qpdf", "--show-object=1 out.pdf"));
+			Assert.Matches(@"^\[ 5 0 R \d+ 0 R \]", PdfSigning.Run(d, "qpdf", "--show-object=4 out.pdf"));
+			Assert.Equal("umowa", PdfSigning.Run(d, "qpdf", "--show-attachment=Umowa out.pdf"));
+			Assert.Equal("aneks", PdfSigning.Run(d, "qpdf", "--show-attachment=Aneks out.pdf"));
+		}
+
+		[Fact]
 		public void CustomXmpTemplateIsRequiredAndKeepsItsProperties()
 		{
 			var doc = Opened(PdfSamples.OnePage());

@@ -244,9 +244,8 @@ namespace OblaTec.PDF.SBB
         /// <returns>The producer associated with this <see cref="PdfDocument"/>.</returns>
         protected string GetProducer()
         {
-            // Throws if the info dictionary has no Producer entry, because Data is read from a
-            // null item.
-            return SBPDFCore.__Global.DecodeTextString((GetDocumentInfoDictionary().GetItemByName("Producer")).Data);
+            // A document without an info dictionary or a Producer entry gives an empty name.
+            return SBPDFCore.__Global.DecodeTextString(GetDocumentInfoDictionary()?.GetItemByName("Producer")?.Data);
         }
 
         /// <summary>
@@ -307,7 +306,9 @@ namespace OblaTec.PDF.SBB
                 subtype = "text/xml";
             }
 
-            TElPDFArray af_array = DocumentCatalog.GetItemByName("AF") as TElPDFArray ?? new TElPDFArray(PDFFile);
+            // An indirect AF array is followed, and the catalog keeps its reference to it.
+            TElPDFObject af = DocumentCatalog.GetItemByName("AF");
+            TElPDFArray af_array = ((af as TElPDFRef)?.Obj?.Obj ?? af) as TElPDFArray ?? new TElPDFArray(PDFFile);
         
             PdfEmbedded fileAttachment = new PdfEmbedded()
             {
@@ -340,7 +341,7 @@ namespace OblaTec.PDF.SBB
             af_array.Render = true;
 
             // The catalog keeps one AF array, which each attached file joins.
-            DocumentCatalog.SetItemByName("AF", af_array);
+            DocumentCatalog.SetItemByName("AF", af_array.Parent is TElPDFIndirect ? af : af_array);
         }
 
         /// <summary>
