@@ -118,7 +118,7 @@ namespace SBSftpCommon
 			return LoadFromBuffer(Buffer, 0, Size, Version);
 		}
 
-		/// <summary>Size is the end of the data counted from the start of Buffer; each field reader gets what is left of it.</summary>
+		/// <summary>Size is the end of the data counted from the start of Buffer; the number readers get what is left of it, ReadBuffer the end itself.</summary>
 		public int LoadFromBuffer(byte[] Buffer, int Index, int Size, int Version)
 		{
 			int Start = Index;
@@ -163,7 +163,7 @@ namespace SBSftpCommon
 					FAttribBits = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size - Index); Index += 4; Include(1024);
 					if (Version >= 6) { FAttribBitsValid = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size - Index); Index += 4; }
 				}
-				if ((Flags & 0x800) != 0) { FTextHint = (TSBSftpTextHint)Buffer[Index]; Index++; Include(32768); }
+				if ((Flags & 0x800) != 0) { if (Index >= Size) throw new EElSFTPError(5, "Invalid attributes"); FTextHint = (TSBSftpTextHint)Buffer[Index]; Index++; Include(32768); }
 				if ((Flags & 0x1000) != 0) { byte[] S = SBSSHUtils.__Global.ReadBuffer(Buffer, Index, Size); Index += 4 + S.Length; FMimeType = SBStrUtils.__Global.UTF8ToStr(S); Include(65536); }
 				if ((Flags & 0x2000) != 0) { FLinkCount = (int)SBSSHUtils.__Global.ReadLength(Buffer, Index, Size - Index); Index += 4; Include(131072); }
 				if ((Flags & 0x4000) != 0) { byte[] S = SBSSHUtils.__Global.ReadBuffer(Buffer, Index, Size); Index += 4 + S.Length; FUntranslatedName = SBStrUtils.__Global.UTF8ToStr(S); Include(262144); }

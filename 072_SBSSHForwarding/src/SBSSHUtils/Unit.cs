@@ -216,7 +216,7 @@ namespace SBSSHUtils
 		/// </summary>
 		public static byte[] ReadBuffer(byte[] Buffer, int AIndex, int Size)
 		{
-			if ((Size) < (4))
+			if ((Size - AIndex) < (4))
 				throw new EElSSHException(SecureBlackbox.System.Unit.GetResourceString(typeof(__Global), SInvalidSize));
 			int i = Buffer[AIndex] << 24 | Buffer[AIndex + 1] << 16 | Buffer[AIndex + 2] << 8 | Buffer[AIndex + 3];
 			byte[] _ReadBuffer = default;

@@ -18,6 +18,17 @@ namespace Security.Tests.Ssh
 			public OpenServer() { FActive = true; }
 		}
 
+		/// <summary>Every field of every version: ACL, attribute bits and an extended pair besides A's.</summary>
+		class Full : TElSftpFileAttributes
+		{
+			public Full(TElSftpFileAttributes A)
+			{
+				A.CopyTo(this); UID = 7; CTimeCardinal = 1; CATime = MTime; TextHint = TSBSftpTextHint.thKnownText;
+				MimeType = "text/plain"; LinkCount = 2; UntranslatedName = "a"; FACL = new byte[] { 1 };
+				FExtended.Add(new byte[] { 107 }); FExtended.Add(new byte[] { 118 }); IncludedAttributes |= 512 | 1024 | 2048;
+			}
+		}
+
 		static byte[] U32(int V) => new byte[] { (byte)(V >> 24), (byte)(V >> 16), (byte)(V >> 8), (byte)V };
 
 		static byte[] Packet(params byte[][] Parts)
@@ -68,6 +79,16 @@ namespace Security.Tests.Ssh
 			// Read within the size given: the form cut inside its file size is refused by the readers
 			Assert.Throws<SBSSHCommon.EElSSHException>(() => new TElSftpFileAttributes().LoadFromBuffer(V3, 8, 3));
 			Assert.Throws<SBSSHCommon.EElSSHException>(() => new TElSftpFileAttributes().LoadFromBuffer(SBUtils.__Global.CloneArray(V3, 0, 8), 8, 3));
+			for (int V = 3; V <= 6; V++)
+			{
+				byte[] W = new Full(A).SaveToBuffer(V);
+				Assert.Equal(W.Length, new TElSftpFileAttributes().LoadFromBuffer(W, W.Length, V));
+				for (int L = 0; L < W.Length; L++)
+				{
+					Exception E = Record.Exception(() => new TElSftpFileAttributes().LoadFromBuffer(SBUtils.__Global.CloneArray(W, 0, L), L, V));
+					Assert.True(E is SBSSHCommon.EElSSHException || E is EElSFTPError, "version " + V + " cut at " + L + ": " + E);
+				}
+			}
 			byte[] V6 = A.SaveToBuffer(6);
 			var C = new TElSftpFileAttributes();
 			Assert.Equal(V6.Length, C.LoadFromBuffer(V6, V6.Length, 6));
