@@ -1335,7 +1335,7 @@ namespace SBWebDAVServer
 		protected internal void ProcessCopyReq(bool MoveOp)
 		{
 			string Src = FCurrentRequest.URL;
-			string Dest = SBWebDAVCommon.__Global.URLExtractPath(SBEncoding.__Global.URLDecode(SBHTTPSCommon.TElHTTPUtils.GetHeaderByName(FCurrentRequest.CustomHeaders, "Destination"), false));
+			string Dest = NormalizeURLPath(SBEncoding.__Global.URLDecode(SBHTTPSCommon.TElHTTPUtils.GetHeaderByName(FCurrentRequest.CustomHeaders, "Destination"), false));
 			bool Overwrite = !SBStrUtils.__Global.StringEquals(SBHTTPSCommon.TElHTTPUtils.GetHeaderByName(FCurrentRequest.CustomHeaders, "Overwrite"), "F");
 			bool IsPrincipal = false, Existed;
 			if (SBStrUtils.__Global.StringIsEmpty(Dest) || SBWebDAVCommon.__Global.URLComparePaths(Src, Dest))
@@ -1478,7 +1478,7 @@ namespace SBWebDAVServer
 			if (Param != null && Param.Hrefs.Count > 0)
 			{
 				for (int I = 0; I <= Param.Hrefs.Count - 1; I++)
-					URLs.Add(SBWebDAVCommon.__Global.URLExtractPath(SBEncoding.__Global.URLDecode(Param.Hrefs.get_Strings(I), false)));
+					URLs.Add(NormalizeURLPath(SBEncoding.__Global.URLDecode(Param.Hrefs.get_Strings(I), false)));
 			}
 			else
 			{

@@ -540,9 +540,9 @@ public partial class TElWebDAVServer : SBUtils.TSBDisposableBase
 		// new request can see values left over from the previous one.
 		FCurrentRequest = RequestInfo;
 		FCurrentResponse = new TElHTTPServerResponseParams();
-		// The URL is decoded and reduced to its path once here, so every handler works on the
-		// decoded path and not on the raw request target.
-		FCurrentRequest.URL = SBWebDAVCommon.__Global.URLExtractPath(SBEncoding.__Global.URLDecode(FCurrentRequest.URL, false));
+		// The URL is decoded and reduced to its path, its ".." dropped, once here, so every handler
+		// works on the decoded path and not on the raw request target.
+		FCurrentRequest.URL = NormalizeURLPath(SBEncoding.__Global.URLDecode(FCurrentRequest.URL, false));
 		FCurrentResponse.ContentLength = 0;
 		FCurrentResponse.UseChunkedTransfer = false;
 		FData.SetLength(0);

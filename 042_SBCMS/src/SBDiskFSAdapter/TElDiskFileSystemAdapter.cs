@@ -233,6 +233,8 @@ namespace SBDiskFSAdapter
 		static extern IntPtr getxattr(string path, string name, byte[] value, UIntPtr size);
 		[System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
 		static extern int removexattr(string path, string name);
+		[System.Runtime.InteropServices.DllImport("libc", SetLastError = true)]
+		static extern IntPtr listxattr(string path, byte[] list, UIntPtr size);
 
 		/// <summary>An errno of the xattr calls as a VFS error: ENOTSUP, ENOENT, ENODATA (no such tag).</summary>
 		static int XAttrError()
@@ -263,6 +265,21 @@ namespace SBDiskFSAdapter
 		public override int DeleteFileTag(string Path, string TagName)
 		{
 			return removexattr(AdjustPath(Path), "user." + TagName) == 0 ? 0 : XAttrError();
+		}
+
+		/// <summary>The copy takes the source's tags along, as a move keeps them (where the file system has none, the bytes alone).</summary>
+		public override int FileCopy(string FromName, string ToName)
+		{
+			int Result = base.FileCopy(FromName, ToName);
+			string From = AdjustPath(FromName), Value = null;
+			long N = Result == 0 ? (long)listxattr(From, null, UIntPtr.Zero) : -1;
+			byte[] L = new byte[N < 0 ? 0 : N];
+			if (N > 0 && (long)listxattr(From, L, (UIntPtr)L.Length) < 0)
+				return XAttrError();
+			foreach (string Name in System.Text.Encoding.UTF8.GetString(L).Split('\0'))
+				if (Result == 0 && Name.StartsWith("user.") && (Result = ReadFileTag(FromName, Name.Substring(5), ref Value)) == 0)
+					Result = WriteFileTag(ToName, Name.Substring(5), Value);
+			return Result;
 		}
 
 		public override string GetFullPath(string FileName)

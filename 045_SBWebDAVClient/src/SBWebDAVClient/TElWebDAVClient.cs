@@ -2226,7 +2226,18 @@ namespace SBWebDAVClient
 			var J = TSBFileType.ftUnknown;
 			if (I == 200)
 			{
-				J = this.GetResourceType(URL);
+				// OPTIONS may answer 200 for a missing path too: then PROPFIND's 404 tells there is no file.
+				try
+				{
+					J = this.GetResourceType(URL);
+				}
+				catch (EElWebDAVClientError E)
+				{
+					if (E.SupplErrorCode != 404)
+					{
+						throw;
+					}
+				}
 			}
 			// True only for a non-collection. DirectoryExists is the mirror check.
 			return I == 200 && J == TSBFileType.ftRegular;

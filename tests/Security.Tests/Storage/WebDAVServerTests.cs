@@ -41,6 +41,7 @@ namespace Security.Tests.Storage
 		{
 			Listener.Stop();
 			Directory.Delete(Root, true);
+			File.Delete(Root + ".txt");
 		}
 
 		/// <summary>
@@ -92,7 +93,7 @@ namespace Security.Tests.Storage
 			return new TElWebDAVClient { HTTPSWebDAVClient = new TElHTTPSWebDAVClient(), BaseURL = Base };
 		}
 
-		// J047.1: MKCOL, PUT, PROPFIND (the client's List, DirectoryExists), GET, DELETE of a folder served over WebDAV
+		// J047.1: MKCOL, PUT, PROPFIND (the client's List, DirectoryExists, FileExists), GET, COPY, DELETE of a folder served over WebDAV
 		[Fact]
 		public void Server_serves_a_folder_to_the_WebDAV_client()
 		{
@@ -113,12 +114,24 @@ namespace Security.Tests.Storage
 			C.UseOptionsForExistenceCheck = true;
 			Assert.True(C.DirectoryExists(Base + "docs/"));
 			Assert.False(C.DirectoryExists(Base + "none/"));
+			Assert.False(C.FileExists(Base + "docs/none.txt"));
+			// A copy keeps the source's tags (its ETag among them), as a move does
+			C.CopyObject(Base + "docs/a.txt", Base + "docs/b.txt");
+			Assert.Equal(C.ReadProperty(Base + "docs/a.txt", "getetag").Value, C.ReadProperty(Base + "docs/b.txt", "getetag").Value);
 
 			MemoryStream Got = new MemoryStream();
 			C.HTTPSWebDAVClient.OutputStream = Got;
 			Assert.Equal(200, C.HTTPSWebDAVClient.Get(Base + "docs/a.txt"));
 			Assert.Equal(Data, Got.ToArray());
 			Assert.Equal(404, C.HTTPSWebDAVClient.Get(Base + "docs/none.txt"));
+			// No request path, nor a COPY's Destination, reaches the file beside the served folder
+			File.WriteAllText(Root + ".txt", "beside");
+			string Up = Base + "../" + Path.GetFileName(Root) + ".txt";
+			Assert.Equal(404, C.HTTPSWebDAVClient.Get(Up));
+			Assert.Equal(404, C.HTTPSWebDAVClient.Get(Up.Replace("..", "%2e%2e")));
+			Assert.Equal(201, C.HTTPSWebDAVClient.Put(Up, Data));
+			Assert.Equal(204, C.HTTPSWebDAVClient.Copy(Base + "docs/a.txt", Up, TSBWebDAVDepth.wddZero, true));
+			Assert.Equal("beside", File.ReadAllText(Root + ".txt"));
 			C.DeleteObject(Base + "docs/");
 			Assert.False(Directory.Exists(Path.Combine(Root, "docs")));
 			Assert.Null(Failure);
