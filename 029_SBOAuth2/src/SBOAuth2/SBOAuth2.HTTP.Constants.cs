@@ -439,7 +439,6 @@ internal static bool DomainsMatch(string Domain, string Match, bool Strict)
 {
 	string Domain1;
 	string Match1;
-    int I;
 	bool Result = false;
 
 	// An empty or null Match never matches any domain.
@@ -472,10 +471,8 @@ internal static bool DomainsMatch(string Domain, string Match, bool Strict)
     // that exact comparison, so no suffix search follows.
     if (Result || ((Match[0] != '.') && Strict))
     	return Result;
-	// The search runs in "." + Domain1, so a host equal to Match without its leading dot matches too.
-	I = SBStrUtils.__Global.StringIndexOf(SBStrUtils.__Global.StringToUpper("." + Domain1), SBStrUtils.__Global.StringToUpper(Match1));
-
-	if ((I >= 0) && (I == (Domain1 != null ? Domain1.Length : 0) - (Match1 != null ? Match1.Length : 0) + 1))
+	// The suffix test runs in "." + Domain1, so a host equal to Match without its leading dot matches too.
+	if (SBStrUtils.__Global.StringEndsWith(SBStrUtils.__Global.StringToUpper("." + Domain1), SBStrUtils.__Global.StringToUpper(Match1)))
 		Result = true;			
 
 	Domain1 = "";

@@ -59,6 +59,10 @@ namespace Security.Tests.Http
 			// hosts one character shorter than the domain (".shop.test.net", ".test.net") are not in it
 			Assert.Equal("", m.GetCookiesForURL("https://elsewhere.org/", false, out format));
 			Assert.Equal("", m.GetCookiesForURL("https://other.io/", false, out format));
+			// a host that begins with the domain's labels is in it where it ends with them
+			Assert.Equal("pref=2", m.GetCookiesForURL("https://test.net.a.test.net/", false, out format));
+			Assert.Equal("pref=2", m.GetCookiesForURL("https://test.net.test.net/", false, out format));
+			Assert.Equal("", m.GetCookiesForURL("https://test.net.evil.com/", false, out format));
 			// RFC 6265 5.1.4: without Path the request's path up to its last '/', here "/"
 			Assert.Equal("sid=1; pref=2", m.GetCookiesForURL("https://shop.test.net/cart", false, out format));
 		}
