@@ -388,11 +388,11 @@ namespace SBIMAPClient {
 			
 			if (!SBStrUtils.__Global.StringIsEmpty(token)){
 				len = SBIMAPUtils.__Global.IsLiteralToken(token);
-				if (len > 0){
+				if (len >= 0){
 					Literal.IsLiteral = true;
 					lenZero = FLiteralStream == null;
 					if (lenZero){
-						string l = ReceiveBuffer(len);
+						string l = (len > 0) ? ReceiveBuffer(len) : String.Empty;
 						
 						s = SBStrUtils.__Global.StringRemove(s, p, token.Length) + SBIMAPUtils.__Global.QuoteString(l, '\"');
 					}

@@ -93,6 +93,11 @@ namespace Security.Tests.Mail
 				}
 				Assert.True(got.WaitOne(5000));
 				Assert.Equal(2, c.Fetch(1, 2, false, "FLAGS").Count);
+				// a letter with no body comes as the empty literal {0}, beside its FLAGS
+				c.Append("INBOX", 0, new MemoryStream(Encoding.ASCII.GetBytes("Subject: Empty\r\n\r\n")));
+				var empty = c.Fetch(3, 3, false, "BODY[TEXT]")[0];
+				Assert.Equal("", empty["BODY[TEXT]"].Value);
+				Assert.Equal(SBIMAPClient.__Global.imapSeenFlag, (short)(empty["FLAGS"].Flags & SBIMAPClient.__Global.imapSeenFlag));
 				c.Close();
 			}
 		}
