@@ -141,17 +141,7 @@ namespace SBXMLPath
 				case 15:
 				case 19:
 					iType = 2;
-					ContextList = new ArrayList();
-					try
-					{
-						ContextList.Add(Context);
-						Number = Operand.GetResultNumber(Context, ContextList);
-					}
-					finally
-					{
-						o = ContextList;
-						SBUtils.__Global.FreeAndNil(ref o);
-					}
+					Number = Operand.GetResultNumber(Context, List);
 					break;
 				case 9:
 				case 10:

@@ -85,7 +85,7 @@ public class TElFilterExprNode : TElXPathNode {
 				if (__Global.ElLength(sPrimaryExpr) == 0)
 					sPrimaryExpr = CutSpaceHead(CutSpaceTail(__Global.XElCopy(sQuery, 0, i - 0)));
 				else
-					sPredicate = CutSpaceHead(CutSpaceTail((__Global.XElCopy(sQuery, __Global.ElLength(sPrimaryExpr) + 0, i - 0))));
+					sPredicate = CutSpaceHead(CutSpaceTail((__Global.XElCopy(sQuery, __Global.ElLength(sPrimaryExpr) + 0, i - __Global.ElLength(sPrimaryExpr)))));
 			}
 			else {
 				Result = null;

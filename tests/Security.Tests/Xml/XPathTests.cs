@@ -29,6 +29,9 @@ namespace Security.Tests.Xml
 			Assert.Equal("b1,b3", Ids(root.SelectNodes("k:book[@price < 20]", map)));
 			Assert.Equal("b2,b3", Ids(root.SelectNodes("k:book[@price >= 7 and @id != 'b1']", map)));
 			Assert.Equal("b2", Ids(root.SelectNodes("k:book[2]", map)));
+			Assert.Equal("b2", Ids(root.SelectNodes("(//k:book)[2]/k:title/..", map)));
+			Assert.Equal("b1,b3", Ids(root.SelectNodes("//k:book[position() mod 2 = 1]", map)));
+			Assert.Equal("b3", Ids(root.SelectNodes("//k:book[last() - position() = 0]", map)));
 			Assert.Equal(0, root.SelectNodes("book", map).Count);
 		}
 
@@ -73,6 +76,7 @@ namespace Security.Tests.Xml
 			Assert.Equal("b1,b2,b3", Ids(Query("k:book[not($on)]")));
 			Assert.Equal(1, Query("$s").Count);
 			Assert.Equal("b2", Ids(Query("$s/k:book[2]")));
+			Assert.Equal("b1,b2,b3", Ids(Query("$s[1]/k:book")));
 			Assert.Equal("b1,b2,b3", Ids(Query("k:book[count($s) = 1]")));
 			Assert.Equal("b1", Ids(Query("k:book[@id = $s/k:book[1]/@id]")));
 		}
