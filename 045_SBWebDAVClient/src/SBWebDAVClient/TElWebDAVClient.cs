@@ -2217,11 +2217,11 @@ namespace SBWebDAVClient
 			{
 				// Only status 200 counts as existing. The resource type is then queried with a
 				// second request.
-				I = this.FHTTPSWebDAVClient.Options(URL);
+				I = this.FHTTPSWebDAVClient.Options(this.URLEncodeInt(URL));
 			}
 			else
 			{
-				I = this.FHTTPSWebDAVClient.Head(URL);
+				I = this.FHTTPSWebDAVClient.Head(this.URLEncodeInt(URL));
 			}
 			var J = TSBFileType.ftUnknown;
 			if (I == 200)
@@ -2252,11 +2252,11 @@ namespace SBWebDAVClient
 			Int32 I;
 			if (this.FUseOptionsForExistenceCheck)
 			{
-				I = this.FHTTPSWebDAVClient.Options(URL);
+				I = this.FHTTPSWebDAVClient.Options(this.URLEncodeInt(URL));
 			}
 			else
 			{
-				I = this.FHTTPSWebDAVClient.Head(URL);
+				I = this.FHTTPSWebDAVClient.Head(this.URLEncodeInt(URL));
 			}
 			var J = TSBFileType.ftUnknown;
 			if (I == 200)

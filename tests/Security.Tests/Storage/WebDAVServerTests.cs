@@ -115,6 +115,13 @@ namespace Security.Tests.Storage
 			Assert.True(C.DirectoryExists(Base + "docs/"));
 			Assert.False(C.DirectoryExists(Base + "none/"));
 			Assert.False(C.FileExists(Base + "docs/none.txt"));
+			// J045.1: names that need escaping are found as any other, by OPTIONS and by HEAD (which 047 answers on a folder with 405)
+			C.CreateCollection(Base + "docs/my docs/");
+			Assert.Equal(201, C.HTTPSWebDAVClient.Put(Base + "docs/my%20notes.txt", Data));
+			Assert.True(C.DirectoryExists(Base + "docs/my docs/"));
+			Assert.True(C.FileExists(Base + "docs/my notes.txt"));
+			C.UseOptionsForExistenceCheck = false;
+			Assert.True(C.FileExists(Base + "docs/my notes.txt"));
 			// A copy keeps the source's tags (its ETag among them), as a move does
 			C.CopyObject(Base + "docs/a.txt", Base + "docs/b.txt");
 			Assert.Equal(C.ReadProperty(Base + "docs/a.txt", "getetag").Value, C.ReadProperty(Base + "docs/b.txt", "getetag").Value);
