@@ -73,7 +73,7 @@ public class TElFilterExprNode : TElXPathNode {
 						iBrkLSqBrCount++;
 						// The text before the first top-level '[' becomes the primary expression.
 						// Later brackets belong to the predicate.
-						if (iBrkLBrCount == 0 && iBrkLSqBrCount == 1)
+						if (iBrkLBrCount == 0 && iBrkLSqBrCount == 1 && sPrimaryExpr == null)
 							sPrimaryExpr = CutSpaceTail(__Global.XElCopy(sQuery, 0, i - 0));
 						break;
 				}

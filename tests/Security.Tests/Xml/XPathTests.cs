@@ -30,6 +30,7 @@ namespace Security.Tests.Xml
 			Assert.Equal("b2,b3", Ids(root.SelectNodes("k:book[@price >= 7 and @id != 'b1']", map)));
 			Assert.Equal("b2", Ids(root.SelectNodes("k:book[2]", map)));
 			Assert.Equal("b2", Ids(root.SelectNodes("(//k:book)[2]/k:title/..", map)));
+			Assert.Equal("b3", Ids(root.SelectNodes("(//k:book)[@price < 20][2]/k:title/..", map)));
 			Assert.Equal("b1,b3", Ids(root.SelectNodes("//k:book[position() mod 2 = 1]", map)));
 			Assert.Equal("b3", Ids(root.SelectNodes("//k:book[last() - position() = 0]", map)));
 			Assert.Equal(0, root.SelectNodes("book", map).Count);
