@@ -165,11 +165,11 @@ namespace solvetra
 			string return_data = genFunc.readRequest(departmentsUrl + ParamsParser.departmentName, "application/json", "GET", null, driver, new string[] { "NF_WID: " + sessionID });
 			string searched_part = "";
 			// Template for the form-data POST. Each bracketed token is replaced by plain string
-			// substitution, so any token that is never matched, for example when the office lookup
-			// or personal-data read throws, is sent as literal bracket text.
+			// substitution, so any token that is never matched, for example when the
+			// personal-data read throws, is sent as literal bracket text.
 			string postData = @"{""Dokument"":{""DaneDokumentu"":{""idWybranegoBankuDlaPlatnosciKIR"":null,""Adresat"":{""Instytucja"":{""Id"":""[Id]"",""NazwaInstytucji"":""[NazwaInstytucji]"",""Adres"":{""KodPocztowy"":""[KodPocztowy]"",""Poczta"":""[Poczta]"",""Miejscowosc"":""[Miejscowosc]"",""Ulica"":""[Ulica]"",""Budynek"":""[Budynek]"",""Lokal"":""[Lokal]"",""Kraj"":""[Kraj]"",""Wojewodztwo"":""[Wojewodztwo]"",""Powiat"":""[Powiat]"",""Gmina"":""[Gmina]""},""Kontakt"":{""Email"":"""",""Telefon"":""""}},""platnoscOnlineDostepna"":false},""Adresaci"":[{""name"":null,""value"":null}],""Nadawca"":{""Osoba"":{""PESEL"":""[PESEL]"",""Imie"":""[Imie]"",""ImieDrugie"":""[DrugieImie]"",""Nazwisko"":""[Nazwisko]"",""Adres"":{""KodPocztowy"":"""",""Poczta"":"""",""Miejscowosc"":"""",""Ulica"":"""",""Budynek"":"""",""Lokal"":"""",""SkrytkaPocztowa"":"""",""Kraj"":"""",""Wojewodztwo"":"""",""Powiat"":"""",""Gmina"":""""},""Kontakt"":{""Email"":""[Email]"",""Telefon"":""[Telefon]""}}}},""TrescDokumentu"":{""PowodZlozeniaWniosku"":1,""K1"":{""Imie"":""[Imie]"",""Nazwisko"":""[Nazwisko]"",""NazwiskoCzlonPierwszy"":""[Nazwisko]"",""PESEL"":""[PESEL]"",""ZalacznikiDoPisma"":[[ZalacznikiDoPisma]],""RodzajPisma"":""[RodzajPisma]"",""NazwaInnegoRodzajuPisma"":""[NazwaInnegoRodzajuPisma]"",""TytulPisma"":""[TytulPisma]"",""TrescPisma"":""[TrescPisma]"",""RezygnacjaEpuap"":false,""RezygnacjaEpuapTekst"":null,""AdresDoKorespondencji"":{""wojewodztwo"":"""",""powiat"":"""",""gmina"":"""",""miejscowosc"":"""",""kodPocztowy"":"""",""ulica"":"""",""numerDomu"":"""",""numerLokalu"":""""}}},""Zalaczniki"":[[Zalaczniki]]}}";
-			// Neither this catch nor the personal-data catch below sets the result to false; only
-			// a null reply from the final POST makes this method report failure.
+			// A failed office lookup makes this method report failure at once. The personal-data
+			// catch below does not; otherwise only a null reply from the final POST does.
 			try
 			{
 				// Deserialize JSON with C#
@@ -207,6 +207,7 @@ namespace solvetra
 			catch (Exception e)
 			{
 				LogWriter.ResultFile("Błąd wczytywania danych. Nie udało się wczytać danych urzędu: " + ParamsParser.departmentName+ ". Prosimy zgłosić ten błąd w firmie calvitro (" + searched_part + ")", true);
+				return false;
 			}
 			
 			//wczytanie danych zalacznikow
@@ -348,13 +349,14 @@ namespace solvetra
 		}
 		
 		/// <summary>
-		/// This escapes double quotes for use inside a JSON string. Backslashes and control
-		/// characters are left as they are, and null becomes an empty string.
+		/// This escapes double quotes, backslashes and control characters for use inside a
+		/// JSON string, and null becomes an empty string.
 		/// </summary>
 		private String str(String s)
 		{
 			if (s != null) {
-				return s.Replace("\"", "\\\"");
+				string quoted = JsonConvert.ToString(s);
+				return quoted.Substring(1, quoted.Length - 2);
 			} else {
 				return "";
 			}

@@ -97,8 +97,8 @@ namespace Security.Tests.Portal
 				run.WaitFor(() => run.Log.Contains("ERRORS occured while scraping AppStatus"), "the end of the workflow");
 				Assert.Contains("Can't fiil and upload form", run.Log);
 				Assert.Contains("Nie udało się wczytać danych urzędu: Urząd", run.Result);
-				Assert.Contains("Nie udało się zapisać pisma w ePUAP", run.Result);
-				Assert.Contains("letters: refused: Nieznany adresat", run.ReceivedText);
+				Assert.DoesNotContain("Nie udało się zapisać pisma w ePUAP", run.Result);
+				Assert.DoesNotContain("letters: refused", run.ReceivedText);
 			}
 		}
 
