@@ -123,7 +123,7 @@ namespace evnedor.WPF.BatterySaver
         {
             // In WQL string literals a backslash is doubled, so each \\ in KeyPath is a single
             // separator.
-            string query = @"SELECT * FROM RegistryValueChangeEvent WHERE Hive='HKEY_LOCAL_MACHINE' AND KeyPath='SOFTWARE\\CALTETIX\\NPSpeed\\PowerSavingMode\\' AND ValueName='WorkModelType'";
+            string query = @"SELECT * FROM RegistryValueChangeEvent WHERE Hive='HKEY_LOCAL_MACHINE' AND KeyPath='SOFTWARE\\CALTETIX\\NPSpeed\\PowerSavingMode' AND ValueName='WorkModelType'";
             WqlEventQuery evtQuery = new WqlEventQuery(query);
             _workTypeWatcher = new ManagementEventWatcher(evtQuery);
             _workTypeWatcher.EventArrived += RegChangedHandleEvent;

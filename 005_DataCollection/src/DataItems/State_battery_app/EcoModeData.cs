@@ -150,7 +150,7 @@ namespace DataCollection.DataItems.State_battery_app
                 {
                     // Backslashes are doubled inside the verbatim string because WQL string
                     // literals need escaped backslashes.
-                    string registry_eco_mode_monitor = @"SELECT * FROM RegistryValueChangeEvent WHERE Hive='HKEY_LOCAL_MACHINE' AND KeyPath='SOFTWARE\\CALTETIX\\NPSpeed\\PowerSavingMode\\' AND ValueName='WorkModelType'";
+                    string registry_eco_mode_monitor = @"SELECT * FROM RegistryValueChangeEvent WHERE Hive='HKEY_LOCAL_MACHINE' AND KeyPath='SOFTWARE\\CALTETIX\\NPSpeed\\PowerSavingMode' AND ValueName='WorkModelType'";
                     _ecomode_watcher = new ManagementEventWatcher(new WqlEventQuery(registry_eco_mode_monitor));
                     _ecomode_watcher.EventArrived += new EventArrivedEventHandler(RegChangedHandleEvent);
                     _ecomode_watcher.Start();

@@ -61,7 +61,7 @@ namespace DataCollection.DataItems.State_overall
                 base.WatchData();
 
                 // do something here to monitor energy saver state
-                WqlEventQuery energysaver_query = new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive='HKEY_LOCAL_MACHINE' AND KeyPath='SOFTWARE\\\\CALTETIX\\\\NPSpeed\\\\PowerSavingMode\\\\' AND ValueName='aSystemEnergySaver'");
+                WqlEventQuery energysaver_query = new WqlEventQuery("SELECT * FROM RegistryValueChangeEvent WHERE Hive='HKEY_LOCAL_MACHINE' AND KeyPath='SOFTWARE\\\\CALTETIX\\\\NPSpeed\\\\PowerSavingMode' AND ValueName='aSystemEnergySaver'");
                 // The WMI query watches only the one registry value; other values under the same
                 // key raise no event.
                 _energysaver_watcher = new ManagementEventWatcher(energysaver_query);
