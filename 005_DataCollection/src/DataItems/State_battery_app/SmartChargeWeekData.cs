@@ -110,9 +110,8 @@ namespace DataCollection.DataItems.State_battery_app
             {
                 base.WatchData();
 
-                // The guard checks the Calender key, but the watcher is set on the SmartCharge
-                // key.
-                if (RegistryUtils.IsRegKeyExisting(RegistryHive.LocalMachine, @"SOFTWARE\CALTETIX\NPSpeed", @"Calender"))
+                // The guard checks the SmartCharge key, the same key the watcher is set on.
+                if (RegistryUtils.IsRegKeyExisting(RegistryHive.LocalMachine, @"SOFTWARE\CALTETIX\NPSpeed", @"SmartCharge"))
                 {
                     _registry_watcher = new RegistryWatcher(RegistryHive.LocalMachine,
                         @"SOFTWARE\CALTETIX\NPSpeed\SmartCharge");
