@@ -33,7 +33,7 @@ namespace DataCollection.DataItems.State_overall
 
                 // All three states start equal, so no change is reported until a later
                 // notification differs.
-                _new_ExecutionState = GetSystemExecutionState();
+                _new_ExecutionState = GetSystemExecutionState() & SystemExecutionState.ACTIVE;
                 _old_ExecutionState = _new_ExecutionState;
                 _report_ExecutionState = _old_ExecutionState;
             }
@@ -64,7 +64,7 @@ namespace DataCollection.DataItems.State_overall
             try
             {
                 base.RefreshData();
-                _new_ExecutionState = GetSystemExecutionState();
+                _new_ExecutionState = GetSystemExecutionState() & SystemExecutionState.ACTIVE;
                 _old_ExecutionState = _new_ExecutionState;
                 _report_ExecutionState = _old_ExecutionState;
             }
@@ -80,8 +80,7 @@ namespace DataCollection.DataItems.State_overall
         {
             get
             {
-                // Only an exact ACTIVE matches; a reported state that combines ACTIVE with other
-                // flags reads as "off".
+                // The stored states keep only the ACTIVE flag, so an exact ACTIVE reads as "on".
                 string movieFlag = _report_ExecutionState == SystemExecutionState.ACTIVE ? "on" : "off";
 
                 // update report value
@@ -177,8 +176,8 @@ namespace DataCollection.DataItems.State_overall
         {
             SystemExecutionState executionState = SystemExecutionState.NONE;
 
-            // Unlike MovieFlag, this checks the flag bit, so a state combining ACTIVE with other
-            // flags gives "on".
+            // Like the stored states of MovieFlag, this checks the flag bit, so a state combining
+            // ACTIVE with other flags gives "on".
             if ((GetSystemExecutionState() & SystemExecutionState.ACTIVE) == SystemExecutionState.ACTIVE)
             {
                 executionState = SystemExecutionState.ACTIVE;    // occupied execution state
