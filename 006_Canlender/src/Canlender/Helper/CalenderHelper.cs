@@ -280,7 +280,9 @@ namespace Canlender.Helper
             int dwFlags = 0;
             // Information level 16 is read into a 0x20-byte output buffer, and bit 0x02 of its
             // first int is the flag that is tested.
-            Win32Helper.CallNtPowerInformation(16, IntPtr.Zero, 0, ref dwFlags, 0x20);
+            int[] outBuffer = new int[0x20 / sizeof(int)];
+            Win32Helper.CallNtPowerInformation(16, IntPtr.Zero, 0, ref outBuffer[0], 0x20);
+            dwFlags = outBuffer[0];
 
             return (dwFlags & 0x02) == 0x02;
         }
