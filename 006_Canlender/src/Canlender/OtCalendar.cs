@@ -146,10 +146,10 @@ namespace Canlender
                 if (graphClient != null)
                 {
                     var tz = TimeZoneInfo.Local.Id;
-                    // The "r" format gives an RFC1123 UTC time, so the start and end of the view
+                    // The "o" format gives an ISO 8601 UTC time, so the start and end of the view
                     // read as the same instant whatever the local culture.
-                    var nowTime = DateTime.UtcNow.ToString("r");
-                    var tomorrowTime = DateTime.UtcNow.AddDays(1).ToString("r");
+                    var nowTime = DateTime.UtcNow.ToString("o");
+                    var tomorrowTime = DateTime.UtcNow.AddDays(1).ToString("o");
                     var options = new List<Option>
                         {
                             new QueryOption("StartDateTime", nowTime.ToString()),
@@ -267,8 +267,8 @@ namespace Canlender
             this.cTimer.Interval = TimeSpan.FromSeconds(timeINterval).TotalMilliseconds;
             var events = (IUserCalendarViewCollectionPage)obj;
 
-            otMeeting.Clear();
-            ngMeeting.Clear();
+            var newOtMeeting = new List<MeetingData>();
+            var newNgMeeting = new List<MeetingData>();
 
             var allMeetingDatas = new List<MeetingData>();
 
@@ -282,10 +282,13 @@ namespace Canlender
             }
 
             // Meeting Data Analysis
-            otMeeting.AddRange(MeetingHelper.DataAnalysis(allMeetingDatas));
+            newOtMeeting.AddRange(MeetingHelper.DataAnalysis(allMeetingDatas));
 
             // copy all meeting
-            ngMeeting.AddRange(allMeetingDatas);
+            newNgMeeting.AddRange(allMeetingDatas);
+
+            otMeeting = newOtMeeting;
+            ngMeeting = newNgMeeting;
 
             LogUtil.Logger.Info("==================== ProcessMeetingEvents Exit. ====================");
         }
