@@ -141,7 +141,7 @@ namespace RentaRel.ParserFramework
                     return true;
                 AdvanceToNext();
             }
-            return false;
+            return CurrentToken != null && tokenKinds.Any(x => Equals(CurrentToken.TokenKind, x));
         }
 
         /// <summary>
