@@ -132,6 +132,8 @@ namespace RentaRel.ParserFramework
         /// </summary>
         public bool Contains(int offset)
         {
+            if (EndOffset == -1)
+                return offset == StartOffset;
             try
             {
                 Push();

@@ -114,6 +114,8 @@ namespace Security.Tests.ParserFramework
 			Assert.False(new TextRange(0, 23).OverlapsWith(new TextRange(24, 30)));
 			Assert.True(range.Equals(new TextPositionRange(0, 0, 0, 10, 2, 5)));
 			Assert.Equal(2, range.Lines());
+			Assert.True(new TextRange(5).Contains(5));
+			Assert.False(new TextRange(5).Contains(3));
 		}
 
 		[Fact]
