@@ -223,7 +223,7 @@ namespace RentaRel.ParserFramework
 
         public bool IsAtEnd()
         {
-            return Offset >= Length;
+            return Offset >= Length || Offset == -1;
         }
 
         public bool IsAtStart()
@@ -238,29 +238,32 @@ namespace RentaRel.ParserFramework
         public int Line { get; set; }
 
         /// <summary>
-        /// Scans to the end of the text, not only the current line, then needs the current
-        /// character not to be a line break.
+        /// Scans from the current character to the end of the current line.
         /// </summary>
         public bool IsWhiteSpaceOnlyAfterOnLine()
         {
-            for (int i = Offset; i < Length; i++)
+            for (int i = Math.Max(Offset, 0); i < Length; i++)
             {
+                if ((_theString[i] == '\r') || (_theString[i] == '\n'))
+                    break;
                 if (!char.IsWhiteSpace(_theString[i]))
                     return false;
             }
 
-            return ((_theString[Offset] != '\r') && (_theString[Offset] != '\n'));
+            return true;
         }
 
         public bool IsWhiteSpaceOnlyBeforeOnLine()
         {
-            for (int i = Offset; i > 0; i--)
+            for (int i = Math.Min(Offset, Length) - 1; i >= 0; i--)
             {
+                if ((_theString[i] == '\r') || (_theString[i] == '\n'))
+                    break;
                 if (!char.IsWhiteSpace(_theString[i]))
                     return false;
             }
 
-            return ((_theString[Offset] != '\r') && (_theString[Offset] != '\n'));
+            return true;
 
         }
 

@@ -128,5 +128,19 @@ namespace Security.Tests.ParserFramework
 			Assert.Equal(0, reader.Offset);
 			Assert.False(reader.ReadTo('x'));
 		}
+
+		[Fact]
+		public void ReaderLooksForWhiteSpaceOnlyOnTheCurrentLine()
+		{
+			var reader = new RentaRel.ParserFramework.TextReader("a  \n b");
+			reader.Offset = 1;
+			Assert.True(reader.IsWhiteSpaceOnlyAfterOnLine());
+			Assert.False(reader.IsWhiteSpaceOnlyBeforeOnLine());
+			reader.Offset = 5;
+			Assert.True(reader.IsWhiteSpaceOnlyBeforeOnLine());
+			Assert.False(reader.IsWhiteSpaceOnlyAfterOnLine());
+			reader.Offset = 6;
+			Assert.True(reader.IsWhiteSpaceOnlyAfterOnLine());
+		}
 	}
 }
