@@ -77,6 +77,7 @@ namespace SBDCPKCS7
 				{
 					SignPars.LoadFromRDN(InputPars);
 					TElMessageSigner Signer = new TElMessageSigner(null);
+					TElMemoryCertStorage SignerCerts = new TElMemoryCertStorage(null);
 					try
 					{
 						// Data is treated as a hash, so HashAlg must name the algorithm that
@@ -84,7 +85,13 @@ namespace SBDCPKCS7
 						Signer.InputIsHash = true;
 						Signer.SignatureType = TSBMessageSignatureType.mstPublicKey;
 
-						Signer.CertStorage = FCertStorage;
+						// Only the chosen certificate keeps its private key, so it alone signs; the
+						// storage's other certificates are copied without theirs.
+						SignerCerts.AddChecked(CertAlias, true);
+						for (int j = 0, _forj = FCertStorage.Count - 1; j <= _forj; j++)
+							if (FCertStorage.get_Certificates(j) != CertAlias)
+								SignerCerts.AddChecked(FCertStorage.get_Certificates(j), false);
+						Signer.CertStorage = SignerCerts;
 						Signer.HashAlgorithm = GetHashAlgorithmByOID(HashAlg);
 
 						// The custom attributes are copied into the signer's collections before
@@ -152,6 +159,9 @@ namespace SBDCPKCS7
 						Object TempObject1 = Signer;
 						FreeAndNil(ref TempObject1);
 						Signer = (TElMessageSigner)TempObject1;
+						Object TempObject4 = SignerCerts;
+						FreeAndNil(ref TempObject4);
+						SignerCerts = (TElMemoryCertStorage)TempObject4;
 					}
 				}
 				finally

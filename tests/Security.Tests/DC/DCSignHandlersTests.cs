@@ -58,6 +58,23 @@ namespace Security.Tests.DC
 		}
 
 		[Fact]
+		public void PKCS7HandlerSignsWithTheChosenOfTwoKeys()
+		{
+			// two certificates with keys; the request names the signer's
+			byte[] hash = SHA256.Create().ComputeHash(Content);
+			var chosen = new TElRelativeDistinguishedName();
+			chosen.Count = 1;
+			chosen.set_OIDs(0, SBConstants.__Global.SB_CERT_OID_COMMON_NAME);
+			chosen.set_Values(0, System.Text.Encoding.ASCII.GetBytes("Messages-signer"));
+			var input = new TElRelativeDistinguishedName();
+			new SBDCDef.TElDCPKCS7SignParameters { IncludeCertsToSgnData = false }.SaveToRDN(input);
+			var pkcs7 = new SBDCPKCS7.TElDCPKCS7SignOperationHandler { CertStorage = CmsTests.Storage(Pki.Cert("tsa"), Pki.Cert("signer")) };
+			File.WriteAllBytes(Pki.FileName("dc-chosen.p7s"), pkcs7.SignChecked(hash, SBConstants.__Global.SB_OID_SHA256, TSBDCRequestedCertificatesOption.rcoSignerOnly, chosen, input, new TElRelativeDistinguishedName(), new TElRelativeDistinguishedName()));
+			File.WriteAllBytes(Pki.FileName("dc.txt"), Content);
+			Assert.Contains("Verification successful", Behind.Run("openssl", "cms -verify -binary -inform DER -in dc-chosen.p7s -content dc.txt -certfile signer.pem -CAfile ca.pem -out dc.out"));
+		}
+
+		[Fact]
 		public void HandlersRefuseWithoutAPrivateKeyOrAStorageOrALicenceKey()
 		{
 			var none = new TElRelativeDistinguishedName();
