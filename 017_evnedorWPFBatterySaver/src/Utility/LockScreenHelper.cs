@@ -25,8 +25,12 @@ namespace evnedor.WPF.BatterySaver.Utility
             int flags = 0;
             IntPtr ppbbcoder = IntPtr.Zero;
             // IntPtr.Zero is the current-server handle.
-            LockScreenHelper.WTSQuerySessionInformationW(IntPtr.Zero, session, WTS_INFO_CLASS.WTSSessionInfoEx, ref ppbbcoder, ref returned);
+            if (!LockScreenHelper.WTSQuerySessionInformationW(IntPtr.Zero, session, WTS_INFO_CLASS.WTSSessionInfoEx, ref ppbbcoder, ref returned) || ppbbcoder == IntPtr.Zero)
+            {
+                return flags;
+            }
             WTSINFOEXW wtsInfo = Marshal.PtrToStructure<WTSINFOEXW>(ppbbcoder);
+            LockScreenHelper.WTSFreeMemory(ppbbcoder);
             if (wtsInfo.Level == 1)
             {
                 flags = wtsInfo.Data.WTSInfoExLevel1.SessionFlags;
