@@ -63,10 +63,11 @@ namespace RentaRel.TeamFoundation.WorkItems
 			{
 				Context.SendLogMessage("Checking to see if work item already exists...", StatusType.statusNoChange);
 
-				// The match is on type and title only, across every project the query can see. If
+				// The match is on project, type and title. If
 				// several match, the first one is edited.
-				string testQuery = "SELECT Id FROM WorkItems WHERE [Work Item Type] = @itemType AND [Title] = @itemTitle";
+				string testQuery = "SELECT Id FROM WorkItems WHERE [Team Project] = @projectName AND [Work Item Type] = @itemType AND [Title] = @itemTitle";
 				Dictionary<string, string> testParameters = new Dictionary<string, string>();
+				testParameters.Add("projectName", project.Name);
 				testParameters.Add("itemType", itemTypeField);
 				testParameters.Add("itemTitle", itemName);
 				if (store.QueryCount(testQuery, testParameters) > 0)

@@ -98,9 +98,9 @@ namespace RentaRel.VSTS
 
                 // Single quotes are doubled so a title such as O'Brien stays inside the WIQL
                 // string literal.
-                var query = string.Format("SELECT Id FROM WorkItems WHERE [Work Item Type] = '{0}' AND [Title] = '{1}'", (type ?? "").Replace("'", "''"), (title ?? "").Replace("'", "''"));
-                // An empty project name makes the query collection-wide, so a match in any project
-                // counts.
+                var query = string.Format("SELECT Id FROM WorkItems WHERE [Team Project] = '{2}' AND [Work Item Type] = '{0}' AND [Title] = '{1}'", (type ?? "").Replace("'", "''"), (title ?? "").Replace("'", "''"), (subpath ?? "").Replace("'", "''"));
+                // The query names the project, as the service answers it across the whole collection,
+                // so an item with that title in another project does not count as existing.
                 var queryResource = string.IsNullOrEmpty(subpath) ? "_apis/wit/wiql?api-version=3.0" : subpath + "/_apis/wit/wiql?api-version=3.0";
 
                 SendMessage(string.Format("Querying resource : {0}{1}", client.BaseAddress, queryResource), MessageType.Both);

@@ -117,10 +117,10 @@ namespace RentaRel.VSTS {
 
         // Single quotes are doubled so a name such as O'Brien stays inside the WIQL string
         // literal, e.g. 'O''Brien'.
-        var query = "SELECT Id FROM WorkItems WHERE [Work Item Type] = '" + (witName ?? "").Replace("'", "''") + "' AND [Title] = '" + (title ?? "").Replace("'", "''") + "'";
+        var query = "SELECT Id FROM WorkItems WHERE [Team Project] = '" + (projectName ?? "").Replace("'", "''") + "' AND [Work Item Type] = '" + (witName ?? "").Replace("'", "''") + "' AND [Title] = '" + (title ?? "").Replace("'", "''") + "'";
 
-        // Without a project name the query runs against the whole collection, so an item with that
-        // title in another project also counts as existing.
+        // The query names the project, as the service answers it across the whole collection, so
+        // an item with that title in another project does not count as existing.
         requestUri = String.IsNullOrEmpty(projectName) ? "_apis/wit/wiql?api-version=3.0" : projectName + "/_apis/wit/wiql?api-version=3.0";
 
         SendMessage(string.Format("Querying resource : {0}{1}", client.BaseAddress, requestUri), MessageType.Verbose);

@@ -65,6 +65,15 @@ namespace Security.Tests.HostActions
 		}
 
 		[Fact]
+		public void AnItemOfTheSameTitleInAnotherProjectIsNotThisProjectsItem()
+		{
+			File.WriteAllText(InFolder("server.xml"), "<workItemServer token='pat'><project name='Web Site'><type name='Bug'/></project>" +
+				"<project name='Shop'><type name='Bug'/><item type='Bug' System.Title='Crash' System.State='Active'/></project></workItemServer>");
+			Assert.True(Run(Create, "useDefaultServer=true", "Token=x", "projectName=Web Site", "workItemName=Crash", "workItemTypeName=Bug", "FailIfExists=true"));
+			Assert.True(Logged("Success: Workitem with id : 2 created."));
+		}
+
+		[Fact]
 		public void ReportsServiceAndQueryFailures()
 		{
 			Assert.False(Run(Query, "overrideCredentials=true", "Token=wrong", "serverName=" + _service.Url, "workItemID=1"));

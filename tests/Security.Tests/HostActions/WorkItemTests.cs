@@ -64,6 +64,15 @@ namespace Security.Tests.HostActions
 		}
 
 		[Fact]
+		public void AnItemOfTheSameTitleInAnotherProjectIsNotThisProjectsItem()
+		{
+			File.WriteAllText(InFolder("server.xml"), "<workItemServer token='secret'><project name='Demo'><type name='Bug'/></project>" +
+				"<project name='Web'><type name='Bug'/><item type='Bug' System.Title='Crash' System.State='Active'/></project></workItemServer>");
+			Assert.True(Run(Create, "useDefaultServer=true", "projectName=Demo", "workItemName=Crash", "workItemTypeName=Bug", "FailIfExists=true"));
+			Assert.True(LoggedStart("Success: New work item saved with Id 2"));
+		}
+
+		[Fact]
 		public void CopiesAndEditsTheSelectedItems()
 		{
 			Assert.True(Run(Copy, "useDefaultServer=true", "workItemID=1", "SetNewWorkItemType=true", "NewItemProject=Demo", "NewItemType=Task", "fields=Title", "values=Follow up"));
