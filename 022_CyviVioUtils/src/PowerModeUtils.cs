@@ -253,6 +253,10 @@ namespace CyviVio.Utils
         private static extern uint PowerUnregisterSuspendResumeNotification(
           ref IntPtr registrationHandle);
 
+        [DllImport("Powrprof.dll", SetLastError = true)]
+        private static extern uint PowerUnregisterSuspendResumeNotification(
+          IntPtr registrationHandle);
+
         private const int DEVICE_NOTIFY_CALLBACK = 2;
         private static IntPtr _registrationHandle;
         private static DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS _recipient;
@@ -454,7 +458,7 @@ namespace CyviVio.Utils
 
             if (_registrationHandle != IntPtr.Zero)
             {
-                PowerUnregisterSuspendResumeNotification(ref _registrationHandle);
+                PowerUnregisterSuspendResumeNotification(_registrationHandle);
                 _registrationHandle = IntPtr.Zero;
 
             }
