@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Security.Tests.HostActions
@@ -30,6 +32,23 @@ namespace Security.Tests.HostActions
 			Assert.True(LoggedStart("Metric Unit_Tests/Test_Results = <FBUnitTestRun "));
 			Assert.True(File.Exists(InFolder("results.xml")), "the -xml report switch reaches the runner");
 			Assert.True(File.Exists(InFolder("nunit.xml")), "a results file that was named is kept");
+		}
+
+		[Fact]
+		public void ReadsTheRunnersTimesUnderACommaCulture()
+		{
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.True(Run(Action, Join(Switches, "ConsoleRunnerPath=" + Runner, "AssemblyFile=" + Sample, "IgnoreFailure=true")));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
+			string time = Host.Log.Single(l => l.StartsWith("Metric Unit_Tests/Tests_Run_Time = "));
+			Assert.InRange(int.Parse(time.Substring(time.IndexOf('=') + 2)), 0, 60000);
 		}
 
 		[Fact]

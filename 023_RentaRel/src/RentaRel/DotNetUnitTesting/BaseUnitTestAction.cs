@@ -312,7 +312,7 @@ namespace RentaRel.DotNetUnitTesting
 						{
 							// Seconds to milliseconds, rounded; a missing or unparsable time
 							// counts as 0.
-							resultElement.Time = (long)Math.Round(Decimal.Parse(node.Attributes["time"].Value) * 1000);
+							resultElement.Time = (long)Math.Round(Decimal.Parse(node.Attributes["time"].Value, System.Globalization.CultureInfo.InvariantCulture) * 1000);
 						}
 						catch
 						{
