@@ -53,14 +53,19 @@ public class TElNativeStreamHelper
   }
 
   /// <summary>
-  /// Treats any short read as an error, so a stream that returns data in several chunks fails here
-  /// even when more data remains.
+  /// Keeps reading until Count bytes arrive, and treats the stream ending before that as an
+  /// error.
   /// </summary>
   public static void ReadBuffer(System.IO.Stream Stream, byte[] Buffer, int Offset, int Count)
   {
-    if (Count > 0)
-      if (Stream.Read(Buffer, Offset, Count) != Count)
+    while (Count > 0)
+    {
+      int Read = Stream.Read(Buffer, Offset, Count);
+      if (Read <= 0)
         throw new Exception("Stream read error");
+      Offset += Read;
+      Count -= Read;
+    }
   }
 
   public static void ReadBuffer(System.IO.Stream Stream, byte[] Buffer, int Count)

@@ -29,5 +29,20 @@ namespace Security.Tests.Core
 			W.Write(new byte[] { 0x21, 0 }, 0, 2);
 			Assert.Equal("Zoë!", W.Data);
 		}
+
+		/// <summary>A stream that hands out one byte a call, as a network stream may.</summary>
+		class OneByteReads : MemoryStream
+		{
+			public OneByteReads(byte[] Data) : base(Data) { }
+			public override int Read(byte[] Buffer, int Offset, int Count) { return base.Read(Buffer, Offset, System.Math.Min(Count, 1)); }
+		}
+
+		[Fact]
+		public void HelperReadsAStreamThatHandsOutFewerBytesACall()
+		{
+			byte[] Three = new byte[3];
+			TElNativeStreamHelper.ReadBuffer(new OneByteReads(new byte[] { 5, 6, 7 }), Three, 3);
+			Assert.Equal(new byte[] { 5, 6, 7 }, Three);
+		}
 	}
 }
