@@ -496,9 +496,9 @@ namespace SBPAdES {
 					throw new EElPDFAdvancedPublicKeySecurityHandlerError(721205, "TSP client component not found");
 				}
 				FTSPClient.HashAlgorithm = FHashAlgorithm;
-				// Copies the first Count bytes of Hash from index 0, ignoring StartIndex.
+				// Copies Count bytes of Hash starting at StartIndex.
 				SBUtils.__Global.SetLength(ref TsDigest, Count);
-				SBUtils.__Global.SBMove(Hash, 0, TsDigest, 0, (TsDigest != null) ? TsDigest.Length : 0);
+				SBUtils.__Global.SBMove(Hash, StartIndex, TsDigest, 0, (TsDigest != null) ? TsDigest.Length : 0);
 				res = FTSPClient.Timestamp(TsDigest, out serverResult, out failureInfo, out TsResult);
 				if (res != 0) {
 					throw new EElPDFAdvancedPublicKeySecurityHandlerError(721413, res, 

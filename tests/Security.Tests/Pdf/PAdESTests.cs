@@ -142,6 +142,23 @@ namespace Security.Tests.Pdf
 			Assert.Contains("id-smime-aa-timeStampToken", Cms("pades.pdf"));
 		}
 
+		[Fact]
+		public void DocumentTimestampCoversTheDigestFromItsStartIndex()
+		{
+			// the document's SHA-1 digest (the handler's default) behind five other bytes
+			byte[] digest = System.Security.Cryptography.SHA1.Create().ComputeHash(System.Text.Encoding.ASCII.GetBytes("document"));
+			byte[] buffer = new byte[5 + digest.Length];
+			System.Array.Copy(digest, 0, buffer, 5, digest.Length);
+			SBTSPServer.TElFileTSPServer tsa = TspTests.Authority();
+			using (var host = new LoopbackHttp(r => TspTests.Answer(tsa, r), "application/timestamp-reply"))
+			{
+				var h = new Handler { PAdESSignatureType = TSBPAdESSignatureType.pastDocumentTimestamp, TSPClient = new CmsTests.LoopbackTSPClient { Host = host } };
+				File.WriteAllBytes(Pki.FileName("doc-ts.der"), h.SignHash(buffer, 5, digest.Length));
+			}
+			string imprint = System.BitConverter.ToString(digest).Replace("-", "");
+			Assert.Contains("Verification: OK", Behind.Run("openssl", "ts -verify -token_in -in doc-ts.der -digest " + imprint + " -CAfile ca.pem -untrusted tsa.pem"));
+		}
+
 		/// <summary>The tree's OCSP responder's answer about the signer, read as the client reads it (ProcessReply up to its licence check).</summary>
 		internal static SBOCSPClient.TElOCSPResponse OcspAboutSigner()
 		{
