@@ -186,8 +186,9 @@ namespace RentaRel.VSTS
 
         {
 
-            // The double negation is true exactly when the action's own Token property is empty.
-            if (!string.IsNullOrEmpty(Properties["Token"]) == false) 
+            // The action's own Token is needed only with overrideCredentials; the double negation
+            // is true exactly when it is empty.
+            if (Properties.PropertyAsBoolean["overrideCredentials"] && !string.IsNullOrEmpty(Properties["Token"]) == false) 
 
             {
 

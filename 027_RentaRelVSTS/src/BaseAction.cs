@@ -104,8 +104,8 @@ namespace RentaRel.VSTS
 
     public override void Validate()
     {
-      // Only the action's own Token is checked, even when credentials come from the options.
-      if (string.IsNullOrEmpty(Properties.PropertyAsString["Token"]))
+      // The action's own Token is needed only when it overrides the credentials of the options.
+      if (Properties.PropertyAsBoolean["overrideCredentials"] && string.IsNullOrEmpty(Properties.PropertyAsString["Token"]))
         this.ValidateContext.SendValidationErrorMessage("Personal Access Token", "Property cannot be empty");
     }
   }

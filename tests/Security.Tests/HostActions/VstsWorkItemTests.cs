@@ -82,10 +82,11 @@ namespace Security.Tests.HostActions
 			Host.GetOptions("Other", "VSTS Work Items").SetText("Token", "");
 			Assert.False(Run(Query, "useDefaultServer=true", "Token=x", "workItemID=1"));
 			Assert.True(Logged("Error: Personal Access Token is required"));
-			Assert.False(Validate(Query));
+			Assert.False(Validate(Query, "overrideCredentials=true"));
 			Assert.True(Logged("Invalid Personal Access Token: Property cannot be empty"));
 
 			Host.GetOptions("Other", "VSTS Work Items").SetText("Token", "pat");
+			Assert.True(Validate(Query, "useDefaultServer=true"));
 			Assert.False(Run(Query, "useDefaultServer=true", "Token=x", "selectByWorkItemQuery=true", "queryString=WHERE [Priority] > 0", "queryFail=true", "queryFailType=3", "queryFailCount=3"));
 			Assert.True(Logged("Error: Error executing request : Failing as query has other than 3 results."));
 			Assert.False(Run(Create, "useDefaultServer=true", "Token=x", "projectName=Web Site", "workItemName=x", "workItemTypeName=Epic"));
