@@ -250,6 +250,12 @@ namespace RentaRel.VSTS
 
                 fieldsDictionary.Remove("System.ChangedDate");
 
+                // Read-only fields are dropped as well, since the service assigns them itself.
+                foreach (var readOnlyField in new[] { "System.Id", "System.Rev", "System.AuthorizedDate", "System.RevisedDate", "System.Watermark", "System.AuthorizedAs", "System.PersonId", "System.CreatedBy", "System.ChangedBy", "System.AreaId", "System.IterationId", "System.NodeName", "System.CommentCount", "System.BoardColumn", "System.BoardColumnDone", "System.BoardLane" })
+                {
+                    fieldsDictionary.Remove(readOnlyField);
+                }
+
 
                 foreach (var entry in fieldsDictionary)
                 {

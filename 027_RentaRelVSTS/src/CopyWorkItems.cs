@@ -178,6 +178,9 @@ namespace RentaRel.VSTS
         // we really shouldn't be copying the dates!!
         fieldsDictionary.Remove("System.CreatedDate");
         fieldsDictionary.Remove("System.ChangedDate");
+        // Read-only fields are dropped as well, since the service assigns them itself.
+        foreach (var readOnlyField in new[] { "System.Id", "System.Rev", "System.AuthorizedDate", "System.RevisedDate", "System.Watermark", "System.AuthorizedAs", "System.PersonId", "System.CreatedBy", "System.ChangedBy", "System.AreaId", "System.IterationId", "System.NodeName", "System.CommentCount", "System.BoardColumn", "System.BoardColumnDone", "System.BoardLane" })
+          fieldsDictionary.Remove(readOnlyField);
 
         foreach (var kv in fieldsDictionary)
         {
