@@ -136,9 +136,8 @@ namespace RentaRel.VSTS
                     string workItemTitle = fields.Value<string>("System.Title");
                     string workItemState = fields.Value<string>("System.State");
 
-					// Only one output mode runs per item: summary first, then details or specific
-					// fields. Formatted output is built only when none of the logging options is
-					// set, so with logWriteFormat plus any of them the variable is written empty.
+					// Only one logging mode runs per item: summary first, then details or specific
+					// fields. Formatted output is built separately whenever logWriteFormat is set.
 					if (logSummary)
 					{
 						SendMessage(workItemId + " (" + workItemState + ") : " + workItemTitle, MessageType.Diagnostic);
@@ -182,7 +181,7 @@ namespace RentaRel.VSTS
 						SendMessage("*".PadRight(30, '*'), MessageType.Diagnostic);
 						SendMessage("", MessageType.Diagnostic);
 					}
-					else 
+					if (logWriteFormat)
 					{
 						SendMessage("Id " + workItemId + " (" + workItemTitle + ")", MessageType.Diagnostic);
 						string FormattedField = outputFormat;
@@ -399,7 +398,7 @@ namespace RentaRel.VSTS
 			}
 
 			// Replace project name
-			queryString = queryString.Replace("@project", ProjectName);
+			queryString = queryString.Replace("'@project'", "@project").Replace("@project", "'" + ProjectName.Replace("'", "''") + "'");
 
             // char encode project name
             ProjectName = Uri.EscapeUriString(ProjectName);
@@ -422,13 +421,26 @@ namespace RentaRel.VSTS
             }
             dynamic oData = JsonConvert.DeserializeObject<dynamic>(responseString);
             var items = new List<int>();
-            if (oData.workItems.Count > 0)
+            if (oData.workItems != null && oData.workItems.Count > 0)
             {
                 foreach (var workItem in oData.workItems)
                 {
                     var idJson = workItem.id as JToken;
                     if (idJson != null)
                         items.Add(idJson.Value<int>());
+                }
+            }
+            else if (oData.workItemRelations != null)
+            {
+                foreach (var relation in oData.workItemRelations)
+                {
+                    var targetJson = relation.target as JToken;
+                    if (targetJson != null && targetJson.Type == JTokenType.Object)
+                    {
+                        int id = targetJson.Value<int>("id");
+                        if (!items.Contains(id))
+                            items.Add(id);
+                    }
                 }
             }
 

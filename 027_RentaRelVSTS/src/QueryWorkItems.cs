@@ -355,7 +355,7 @@ namespace RentaRel.VSTS
             dynamic wiql = JsonConvert.DeserializeObject(response);
             var ids = new List<int>();
 
-            if (wiql.workItems.Count > 0) {
+            if (wiql.workItems != null && wiql.workItems.Count > 0) {
                 foreach (var wiqlWorkItem in wiql.workItems)
                 {
                     // Only ids that arrive as JSON tokens are collected; others are skipped
@@ -363,6 +363,15 @@ namespace RentaRel.VSTS
                     if (wiqlWorkItem.id is Newtonsoft.Json.Linq.JToken t)
                         ids.Add(t.Value<int>());
 
+                }
+            }
+            else if (wiql.workItemRelations != null)
+            {
+                // A link query lists relations instead; each target item is taken once.
+                foreach (var relation in wiql.workItemRelations)
+                {
+                    if (relation.target is JObject target && !ids.Contains(target.Value<int>("id")))
+                        ids.Add(target.Value<int>("id"));
                 }
             }
             // The fail check runs before the details request, so a failing count stops the step
