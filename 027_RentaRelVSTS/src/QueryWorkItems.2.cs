@@ -379,13 +379,13 @@ namespace RentaRel.VSTS
                 if (queryString == null)
                     queryString = "";
 
-                // The checks are case-sensitive, so a lowercase "select" is treated as a missing
-                // SELECT. Text starting with FROM gets only the column list. Anything else is
-                // treated as a bare WHERE clause and gets "SELECT ... FROM WorkItems" in front.
-                if (queryString.Length < 6 || queryString.Substring(0, 6) != "SELECT")
+                // The checks ignore case. Text starting with FROM gets only the column list.
+                // Anything else is treated as a bare WHERE clause and gets "SELECT ... FROM
+                // WorkItems" in front.
+                if (queryString.Length < 6 || string.Compare(queryString.Substring(0, 6), "SELECT", StringComparison.OrdinalIgnoreCase) != 0)
                 {
                     // select wasn't specified, so it's the last option
-                    if (queryString.Length < 5 || queryString.Substring(0, 4) != "FROM")
+                    if (queryString.Length < 5 || string.Compare(queryString.Substring(0, 4), "FROM", StringComparison.OrdinalIgnoreCase) != 0)
                         queryString = "SELECT Id, State, Title FROM WorkItems " + queryString;
                     else
                         queryString = "SELECT Id, State, Title " + queryString;

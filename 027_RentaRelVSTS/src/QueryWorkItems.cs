@@ -123,9 +123,8 @@ namespace RentaRel.VSTS
                     string title = fields.Value<string>("System.Title");
                     string state = fields.Value<string>("System.State");
 
-                    // The output modes are exclusive, in this order: summary wins over details and
-                    // specific fields, and the format template is applied only when no logging
-                    // mode is chosen.
+                    // The logging modes are exclusive, in this order: summary wins over details and
+                    // specific fields; the format template is applied whenever it is chosen.
                     if (logSummary)
                         SendMessage(id.ToString() + " (" + state + ") : " + title, MessageType.mtNormal);
                     else if (logDetails || logSpecificFields)
@@ -169,7 +168,7 @@ namespace RentaRel.VSTS
                         SendMessage("", MessageType.mtNormal);
                     }
 
-                    else
+                    if (logWriteFormat)
                     {
                         SendMessage("Id " + id.ToString() + " (" + title + ")", MessageType.mtNormal);
                         string newString = format;
@@ -312,11 +311,11 @@ namespace RentaRel.VSTS
                 // Queries are made complete: text starting with SELECT is used as is, text
                 // starting with FROM gets a default column list, and anything else, including an
                 // empty query, is treated as a clause after a default SELECT and FROM.
-                if ((query.Length < 6) || (query.Substring(0, 6) != "SELECT"))
+                if ((query.Length < 6) || (String.Compare(query.Substring(0, 6), "SELECT", StringComparison.OrdinalIgnoreCase) != 0))
                 {
                     // The length test asks for five characters while only four are compared, so
                     // the bare text "FROM" falls through to the full default prefix.
-                    if ((query.Length < 5) || (query.Substring(0, 4) != "FROM"))
+                    if ((query.Length < 5) || (String.Compare(query.Substring(0, 4), "FROM", StringComparison.OrdinalIgnoreCase) != 0))
                         query = "SELECT Id, State, Title FROM WorkItems " + query;
                     else
                         query = "SELECT Id, State, Title " + query;
@@ -328,8 +327,9 @@ namespace RentaRel.VSTS
             }
 
             // The macro is replaced with the unescaped name before escaping, so the query text
-            // holds the readable project name and only the URL is escaped.
-            query = query.Replace("@project", project);
+            // holds the readable project name, quoted once whether or not the query quotes the
+            // macro, and only the URL is escaped.
+            query = query.Replace("'@project'", "@project").Replace("@project", "'" + project.Replace("'", "''") + "'");
 
             // Escape the project for the url
             project = Uri.EscapeUriString(project);

@@ -37,6 +37,9 @@ namespace Security.Tests.HostActions
 			Assert.True(Run(Query, "useDefaultServer=true", "Token=x", "selectByWorkItemQuery=true", "ProjectName=Web Site",
 				"queryString=WHERE [Team Project] = '@project' AND [State] <> 'Closed'", "logWriteFormat=true", "outputVariable=LIST", "outputFormat={Id}:{System.Title}:{Custom.Priority};"));
 			Assert.Equal("1:Crash on start:2;", Host.Variables["LIST"]);
+			Assert.True(Run(Query, "useDefaultServer=true", "Token=x", "selectByWorkItemQuery=true", "ProjectName=Web Site", "logSummary=true",
+				"queryString=select Id from WorkItems where [Team Project] = @project AND [State] <> 'Closed'", "logWriteFormat=true", "outputVariable=LIST", "outputFormat={Id};"));
+			Assert.Equal("1;", Host.Variables["LIST"]);
 
 			Assert.True(Run(Query, "useDefaultServer=true", "Token=x", "workItemID=2", "logSpecificFields=true", "logFieldNames=System.Id\r\nSystem.State"));
 			Assert.True(Logged("Information: System.Id=2"));
