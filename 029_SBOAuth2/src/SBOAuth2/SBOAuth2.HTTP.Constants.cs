@@ -241,6 +241,8 @@ internal static string GetQueryParam(string Query, string ParamName)
 		// "xcode=".
 		if ((Query[I - 1] == '&') || (Query[I - 1] == '?'))
 			break;
+
+		I++;
 	}
 	
 	I += TmpParamName != null ? TmpParamName.Length : 0;
@@ -356,6 +358,8 @@ internal static string GetHeaderParam(string Value, string ParamName)
 		
 		if ((Value[I - 1] == ' ') || (Value[I - 1] == ';'))
     		break;
+
+		I++;
 	}
 	
 	// Skips past "name=", so "charset=utf-8" yields "utf-8". The value runs to the next ';' or the

@@ -156,6 +156,18 @@ namespace Security.Tests.Http
 		}
 
 		[Fact]
+		public void ParametersAreFoundAfterALongerNameEndingInTheirs()
+		{
+			// A redirect such as "?session_state=a&state=b" holds the name looked for inside an
+			// earlier one.
+			var found = System.Threading.Tasks.Task.Run(() =>
+				SBOAuth2.__Global.GetQueryParam("session_state=a&state=b", "state") + " " +
+				SBOAuth2.__Global.GetHeaderParam("text/plain; xcharset=a; charset=utf-8", "charset"));
+			Assert.True(found.Wait(5000));
+			Assert.Equal("b utf-8", found.Result);
+		}
+
+		[Fact]
 		public void OAuth2ServerErrorIsRaisedWithItsCode()
 		{
 			int port = Loopback.FreePort();
