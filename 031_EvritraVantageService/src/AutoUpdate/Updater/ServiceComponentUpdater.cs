@@ -57,8 +57,8 @@ namespace Evritra.VantageService.AutoUpdate.Updater
         }
 
         /// <summary>
-        /// An exception inside the try is only logged, and the method still returns true.
-        /// installationPath may then be set while the copy is incomplete.
+        /// An exception inside the try is logged, installationPath is reset to null and the
+        /// method returns false.
         /// </summary>
         protected override bool ExtractPackages(out string installationPath)
         {
@@ -76,6 +76,7 @@ namespace Evritra.VantageService.AutoUpdate.Updater
             catch (Exception e)
             {
                 LogUtil.Logger.Warn("Exception during Extracting svc:" + e.Message);
+                installationPath = null;
             }
 
             // The staging folder is removed whatever the outcome above, except after an early
@@ -89,7 +90,7 @@ namespace Evritra.VantageService.AutoUpdate.Updater
                 LogUtil.Logger.Debug(e.Message);
             }
 
-            return true;
+            return installationPath != null;
         }
 
         protected override bool GenerateMaintainRecords()
