@@ -101,9 +101,11 @@ namespace Evritra.VantageService.ConfigService.Algorithm
                 return null;
             }
 
-            // A null chosenVersion throws in TryGetValue, and so does a component with no choices,
+            // A null chosenVersion gives null, and so does a component with no choices,
             // since GetVersionChoices then returns null.
-            return service.GetVersionChoices().TryGetValue(chosenVersion, out var versionChoive)
+            var serviceChoices = service.GetVersionChoices();
+            return chosenVersion != null && serviceChoices != null &&
+                   serviceChoices.TryGetValue(chosenVersion, out var versionChoive)
                 ? new UpdateComponent
                 {
                     Name = "Evritra Vantage Service",
@@ -126,7 +128,9 @@ namespace Evritra.VantageService.ConfigService.Algorithm
                 return null;
             }
 
-            return addin.GetVersionChoices().TryGetValue(chosenVersion, out var versionChoive)
+            var addinChoices = addin.GetVersionChoices();
+            return chosenVersion != null && addinChoices != null &&
+                   addinChoices.TryGetValue(chosenVersion, out var versionChoive)
                 ? new AddinManifest
                 {
                     Name = name,
@@ -195,7 +199,7 @@ namespace Evritra.VantageService.ConfigService.Algorithm
         private static bool IsValidChoice(string currentChoice, List<VersionChoice> validChoices)
         {
             var total = 100;
-            foreach (var validChoice in validChoices)
+            foreach (var validChoice in validChoices ?? new List<VersionChoice>())
             {
                 if (validChoice.Version == currentChoice)
                 {
