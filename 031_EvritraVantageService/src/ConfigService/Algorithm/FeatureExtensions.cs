@@ -93,7 +93,7 @@ namespace Evritra.VantageService.ConfigService.Algorithm
                 return !DiceBox.ShouldIUpdate(old.Percent, feature.Percent);
             }
 
-            if (feature.Percent < old.Percent)
+            if (feature.Percent < old.Percent || old.Percent >= 100)
             {
                 return false;
             }
