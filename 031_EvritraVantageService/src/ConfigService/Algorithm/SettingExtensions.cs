@@ -67,7 +67,7 @@ namespace Evritra.VantageService.ConfigService.Algorithm
                 }
 
                 var pickList = newVal[choiceKey].Choices;
-                if (!IsValidChoice(choices[choiceKey], pickList))
+                if (pickList != null && !IsValidChoice(choices[choiceKey], pickList))
                 {
                     toBeReroll.Add(choiceKey);
                 }
