@@ -94,7 +94,10 @@ namespace Evritra.VantageService.ContractHandler.Certhash
                 // null.
                 var etag = cachedInfo?.Cache.LastEtag;
                 var updateTime = cachedInfo?.Cache.LastUpdateTime;
-                res = _util.GetXmlStringOnline(url, ref etag, ref updateTime);
+                var downloaded = _util.GetXmlStringOnline(url, ref etag, ref updateTime);
+                if (downloaded != null)
+                    ValidateSignature(downloaded);
+                res = downloaded;
                 if (res != null)
                 {
                     var cacheContent = new CacheHashInfo
