@@ -23,7 +23,7 @@ namespace Evritra.VantageService.ContractHandler.Certhash
                 Task.WaitAny(timeout, task);
                 return new Response
                 {
-                    Payload = task.IsCompleted ? task.Result : null
+                    Payload = task.Status == TaskStatus.RanToCompletion ? task.Result : null
                 };
             }
             return null;
