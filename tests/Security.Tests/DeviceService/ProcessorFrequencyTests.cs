@@ -21,7 +21,7 @@ namespace Security.Tests.DeviceService
 		/// <summary>
 		/// One processor block: number, state count 2, then two hit counts with their percent.
 		/// </summary>
-		private static byte[] Distribution(uint hits0, byte percent0, uint hits1, byte percent1)
+		private static byte[] Distribution(ulong hits0, byte percent0, ulong hits1, byte percent1)
 		{
 			var count = Environment.ProcessorCount;
 			var header = 4 + 4 * count;
@@ -60,6 +60,8 @@ namespace Security.Tests.DeviceService
 			// 30 hits at 100 % and 10 at 50 %: 3500 / (100 * 40).
 			Assert.Equal(0.875, (double)fraction.Invoke(null, new object[] { cur, prev }), 6);
 			Assert.Equal(0.0, (double)fraction.Invoke(null, new object[] { prev, prev }));
+			// A counter passing 32 bits between two samples: 32 new hits, all at 100 %.
+			Assert.Equal(1.0, (double)fraction.Invoke(null, new object[] { parse(Distribution(0x100000010, 100, 50, 50)), parse(Distribution(0xFFFFFFF0, 100, 50, 50)) }), 6);
 		}
 	}
 }

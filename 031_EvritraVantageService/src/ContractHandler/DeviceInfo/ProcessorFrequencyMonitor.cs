@@ -223,14 +223,14 @@ namespace Evritra.VantageService.ContractHandler.DeviceInfo
             public const int Size = 16;
 
             /// <summary>
-            /// Only the low 4 bytes of the hit counter are copied; the percent frequency is the
+            /// All 8 bytes of the hit counter are copied; the percent frequency is the
             /// byte at offset 8.
             /// </summary>
             public HitCount(byte[] array)
             {
                 var numArray = new ulong[1];
                 
-                Buffer.BlockCopy(array, 0, numArray, 0, 4);
+                Buffer.BlockCopy(array, 0, numArray, 0, 8);
 
                 Hits = numArray[0];
 
