@@ -105,6 +105,29 @@ namespace Security.Tests.DeviceService
 		}
 
 		[Fact]
+		public void RebootDeletesOfTheServiceAreCancelledWithTheirTargets()
+		{
+			DeviceEnv.Ensure();
+			var key = @"SYSTEM\CurrentControlSet\Control\Session Manager";
+			using (var manager = Registry.LocalMachine.CreateSubKey(key))
+			{
+				var old = manager.GetValue("PendingFileRenameOperations");
+				// Source and target in pairs; an empty target deletes the source at reboot.
+				manager.SetValue("PendingFileRenameOperations", new[] { @"\??\C:\Program Files\Evritra\Vantage\old.dll", "", @"\??\C:\Temp\a.tmp", "" }, RegistryValueKind.MultiString);
+				try
+				{
+					typeof(Setup).GetMethod("CancelRebootDeleteForVantageService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(new Setup(), null);
+					Assert.Equal(new[] { @"\??\C:\Temp\a.tmp", "" }, (string[])Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + key, "PendingFileRenameOperations", null));
+				}
+				finally
+				{
+					if (old == null) manager.DeleteValue("PendingFileRenameOperations", false);
+					else manager.SetValue("PendingFileRenameOperations", old, RegistryValueKind.MultiString);
+				}
+			}
+		}
+
+		[Fact]
 		public void OsFactsNeedTheWindowsLockdownApi()
 		{
 			var error = Assert.Throws<TypeInitializationException>(() => OsInfo.OsVersion);

@@ -132,9 +132,11 @@ namespace Evritra.Vantage.ServiceSetup.Service
             {
                 var sessionManagerKey = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Session Manager";
                 var itemsToDelete = Registry.GetValue(sessionManagerKey, "PendingFileRenameOperations", null) as string[];
-                // Entries are filtered one at a time, so the source/target pairing of the value
-                // can shift.
-                var valueToSet = itemsToDelete?.Where(item => (!item.Contains("\\VantageService")) && (!item.Contains("\\Vantage"))).ToArray();
+                // Entries are filtered as source/target pairs, so the pairing of the value is kept.
+                var valueToSet = itemsToDelete?.Select((item, index) => new { item, pair = index / 2 })
+                    .GroupBy(x => x.pair)
+                    .Where(g => g.All(x => (!x.item.Contains("\\VantageService")) && (!x.item.Contains("\\Vantage"))))
+                    .SelectMany(g => g.Select(x => x.item)).ToArray();
 
                 if (valueToSet != null)
                 {
