@@ -13,5 +13,10 @@ namespace Evritra.Vantage.SetupUtility.Model
             // Names match ignoring case; Version is never compared. A null Name throws here.
             return other != null && Name.Equals(other.Name, StringComparison.InvariantCultureIgnoreCase);
         }
+
+        public override int GetHashCode()
+        {
+            return Name == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(Name);
+        }
     }
 }

@@ -204,6 +204,7 @@ namespace Security.Tests.DeviceService
 
 			Assert.True(new PluginEntity { Name = "Plugin", Version = new Version(1, 0) }.Equals(new PluginEntity { Name = "PLUGIN", Version = new Version(2, 0) }));
 			Assert.False(new PluginEntity { Name = "Plugin" }.Equals(null));
+			Assert.Single(new HashSet<PluginEntity> { new PluginEntity { Name = "Plugin" }, new PluginEntity { Name = "PLUGIN" } });
 		}
 	}
 }
