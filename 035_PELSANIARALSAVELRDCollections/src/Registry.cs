@@ -99,7 +99,7 @@ namespace PELSANIA.RALSAVEL.RD.Collections
         /// Keeps the record's Id and stamp, so the new object overwrites the same subkey under the
         /// same version check.
         /// </summary>
-        protected virtual void SetItem(int index, T item) { var r = items[index]; r.Data = item ?? throw new ArgumentNullException(); items[index].Save(); }
+        protected virtual void SetItem(int index, T item) { var r = items[index]; r.ReplaceData(item ?? throw new ArgumentNullException()); items[index].Save(); }
         public virtual void Load() {
             // Unsaved records and in-memory edits are dropped.
             ClearItems();
@@ -189,7 +189,7 @@ namespace PELSANIA.RALSAVEL.RD.Collections
         /// <summary>
         /// Flaga informuje czy dane wskazywane przez <see cref="Data"/> utworzone w klasie są odpowiedzialne za właściwą utylizację gdy wychodzi rekord poza pamięć. Jeżeli podawany jest obiekt wewnętrzny to nie czyścimy pamięci, bo już ktoś inny się tym zajmuje.
         /// </summary>
-        private readonly bool dataOwner;
+        private bool dataOwner;
         /// <summary>
         /// Ustawiana na True na czas ładowania danych z rejestru, aby zmiany właściwości nie powodowały zapisu.
         /// </summary>
@@ -276,6 +276,18 @@ namespace PELSANIA.RALSAVEL.RD.Collections
         /// Saves only the changed property, which also replaces the version stamp.
         /// </summary>
         private void DataPropertyChanged(object sender, PropertyChangedEventArgs e) { if(SaveOnPropertyChanged && !isLoading) Save(e.PropertyName); }
+
+        /// <summary>
+        /// Podmienia dane rekordu na obiekt należący do wywołującego.
+        /// </summary>
+        internal void ReplaceData(T data)
+        {
+            if (data == null) throw new ArgumentNullException();
+            if (Data is INotifyPropertyChanged o) o.PropertyChanged -= DataPropertyChanged;
+            Data = data;
+            dataOwner = false;
+            if (Data is INotifyPropertyChanged d) d.PropertyChanged += DataPropertyChanged;
+        }
         
         /// <summary>
         /// Ładuje dane z rejestru.
