@@ -218,7 +218,7 @@ namespace PELSANIA.RALSAVEL.RD.Collections
 
         private void ItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (RaiseListChangedEvents)
+            if (raiseItemChangedEvents)
             {
                 if (sender == null || e == null || string.IsNullOrEmpty(e.PropertyName))
                 {
@@ -262,7 +262,8 @@ namespace PELSANIA.RALSAVEL.RD.Collections
                         itemTypeProperties = TypeDescriptor.GetProperties(typeof(T));
                     PropertyDescriptor pd = itemTypeProperties.Find(e.PropertyName, true);
                     ListChangedEventArgs args = new ListChangedEventArgs(ListChangedType.ItemChanged, index, pd);
-                    OnListChanged(args);
+                    if (RaiseListChangedEvents)
+                        OnListChanged(args);
                 }
             }
         }
@@ -410,6 +411,8 @@ namespace PELSANIA.RALSAVEL.RD.Collections
             // The order is rebuilt from the item wrappers by the property's value on each item's
             // Data, and binders get a single Reset.
             SortProperty = property ?? throw new ArgumentNullException();
+            // A pending new row is committed first, since reordering would leave addNewPos stale.
+            EndNew(addNewPos);
             SortDirection = direction;
             IEnumerable<RegistryItem<T>> comparer = null;
             if (direction == ListSortDirection.Ascending)

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using Microsoft.Win32;
 using PELSANIA.RALSAVEL.RD.Collections;
 using Xunit;
@@ -11,6 +12,13 @@ namespace Security.Tests.Collections
 		public int Age { get; set; }
 		public decimal Amount { get; set; }
 		public DayOfWeek Day { get; set; }
+	}
+
+	public class NotifyingPerson : INotifyPropertyChanged
+	{
+		string name;
+		public string Name { get => name; set { name = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Name))); } }
+		public event PropertyChangedEventHandler PropertyChanged;
 	}
 
 	public class RegistryCollectionTests : IDisposable
@@ -44,6 +52,19 @@ namespace Security.Tests.Collections
 				var second = new RegistryCollection<Person>(key);
 				first.Save();
 				Assert.Throws<Exception>(() => second.Save());
+			}
+		}
+
+		[Fact]
+		public void EditIsSavedWhileListChangedEventsAreOff()
+		{
+			using (var key = Registry.CurrentUser.CreateSubKey(path))
+			{
+				var source = new RegistrySource<NotifyingPerson>(key);
+				source.Add(new NotifyingPerson { Name = "Ala" });
+				source.RaiseListChangedEvents = false;
+				source[0].Name = "Ola";
+				Assert.Equal("Ola", new RegistryCollection<NotifyingPerson>(key)[0].Name);
 			}
 		}
 	}
