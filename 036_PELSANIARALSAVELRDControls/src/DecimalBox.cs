@@ -342,7 +342,8 @@ namespace PELSANIA.RALSAVEL.RD.Controls
         {
             // Checks the stored value, not the live text, against the limits; the setters do not
             // clamp typed values, so this is where out-of-range input is stopped.
-            e.Cancel = !this.isParsed || this.value < this.Minimum || this.value > this.Maximum;
+            base.OnValidating(e);
+            e.Cancel |= !this.isParsed || this.value < this.Minimum || this.value > this.Maximum;
         }
 
         protected virtual void OnValueChanged(EventArgs e)

@@ -27,6 +27,21 @@ namespace Security.Tests.Controls
 		}
 
 		[Fact]
+		public void DecimalBoxRaisesValidatingForTheFormsOwnRule()
+		{
+			using (var form = new Form())
+			using (var box = new DecimalBox { Minimum = 0, Maximum = 100 })
+			{
+				form.Controls.Add(box);
+				box.Text = "60";
+				box.Validating += (s, e) => e.Cancel = box.Value > 50;
+				form.Show();
+				Assert.False(form.ValidateChildren());
+				form.Close();
+			}
+		}
+
+		[Fact]
 		public void ButtonNonSelectableNeverTakesFocus()
 		{
 			using (var form = new Form())
