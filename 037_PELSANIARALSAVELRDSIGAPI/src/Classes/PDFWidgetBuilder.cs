@@ -585,9 +585,9 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
             if (flags.HasFlag(System.Drawing.Imaging.ImageFlags.ColorSpaceGray)) return PDFColorSpaceType.Gray;
             if (flags.HasFlag(System.Drawing.Imaging.ImageFlags.ColorSpaceRgb)) return PDFColorSpaceType.RGB;
             if (flags.HasFlag(System.Drawing.Imaging.ImageFlags.ColorSpaceCmyk)) return PDFColorSpaceType.CMYK;
-            // A bitmap with none of the gray, RGB or CMYK flags also ends up as CMYK, the same as
-            // one flagged CMYK.
-            return PDFColorSpaceType.CMYK;
+            // A bitmap with none of the gray, RGB or CMYK flags is treated as RGB, matching the
+            // three-channel JPEG data it is saved as.
+            return PDFColorSpaceType.RGB;
         }
 
         /// <summary>
@@ -628,10 +628,10 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
             }
 
 
-            // One bit per pixel, rows packed back to back with no per-row padding. Size is
-            // Height*Width/8 rounded down plus one spare byte; e.g. 10x10 gives 100/8+1 = 13 bytes
-            // for 100 bits. The last byte may be only partly filled.
-            var bytes = new byte[bitmap.Height * bitmap.Width / 8 + 1];
+            // One bit per pixel, each row padded to a whole byte. Size is
+            // Height*((Width+7)/8); e.g. 10x10 gives 10*2 = 20 bytes.
+            // The last byte of each row may be only partly filled.
+            var bytes = new byte[bitmap.Height * ((bitmap.Width + 7) / 8)];
             // b is the bit position within the current byte, starting at the most significant bit
             // (7) and counting down to 0.
             byte b = 7;
@@ -655,6 +655,12 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
                         b = 7;
                         ++offset;
                     }
+                }
+                // Start every row on a fresh byte.
+                if (b != 7)
+                {
+                    b = 7;
+                    ++offset;
                 }
             }
 

@@ -37,6 +37,18 @@ namespace Security.Tests.SigApi
 			Assert.Equal(0, output.Length);
 		}
 
+		[Fact]
+		public void WidgetMaskRowsStartOnAByte()
+		{
+			using (var bitmap = new System.Drawing.Bitmap(10, 2))
+			{
+				// the first pixel of the second row is the transparent one
+				bitmap.SetPixel(0, 1, System.Drawing.Color.White);
+				var mask = PELSANIA.RALSAVEL.RD.SIG.API.Classes.PDFWidgetBuilder.CreateImageMask(bitmap, false, System.Drawing.Color.White);
+				Assert.Equal(new byte[] { 0, 0, 0x80, 0 }, mask.Data);
+			}
+		}
+
 		// J037.1 past the licence checks: the enveloped XAdES-BES signature that SignerCore makes
 		// is accepted by xmlsec1 and read back by 037's reader (signer, signing time); a changed
 		// document fails. The PAdES signature of a PDF, with its widget, is verified by pdfsig
