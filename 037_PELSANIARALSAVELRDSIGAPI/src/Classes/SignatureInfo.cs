@@ -274,7 +274,7 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Classes
         {
             // Qualifying properties are read before KeyInfo, so the trusted-profile data in them
             // takes priority over certificate data through Assign.
-            foreach (ObjectType obj in signature?.Object) // dla każdego obiektu w podpisie
+            foreach (ObjectType obj in signature?.Object ?? Enumerable.Empty<ObjectType>()) // dla każdego obiektu w podpisie
             {
                 if (obj?.Any != null)
                 {

@@ -49,6 +49,10 @@ namespace Security.Tests.SigApi
 				Assert.Equal(SubjectIdType.PESEL, signature.SubjectId.Type);
 				Assert.Equal("PL:44051401359", signature.IdFull);
 			}
+			// a plain XML signature, with no Object elements
+			string plain = xml.Substring(0, xml.IndexOf("<ds:Object>")) + "</ds:Signature></Deklaracja>";
+			using (var reader = new SignaturesReader(new MemoryStream(Encoding.UTF8.GetBytes(plain)), ContentType.Xml))
+				Assert.Equal("Jan Kowalski", Assert.Single(reader.Signatures).Subject);
 			Assert.Empty(new SignaturesReader(new MemoryStream(Encoding.UTF8.GetBytes("<a><b/></a>")), ContentType.Xml).Signatures);
 		}
 	}
