@@ -31,6 +31,8 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Extensions
                     result += "\\b";
                 else if (character == '\f')
                     result += "\\f";
+                else if (character == '\\')
+                    result += "\\\\";
                 else if (character == '(')
                     result += "\\(";
                 else if (character == ')')
