@@ -309,7 +309,9 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.QualifiedSignature
         {
             // The input is copied first because the PDF is opened and signed in place on
             // streamSigned. streamSigned must therefore be readable, writable and seekable.
-            // streamToSign is read from its current position.
+            // streamToSign is read from its first byte.
+            if (streamToSign.Position != 0)
+                streamToSign.Position = 0;
             streamToSign.CopyTo(streamSigned);
 
             // The document owns the activated security handlers and disposes them with itself.
