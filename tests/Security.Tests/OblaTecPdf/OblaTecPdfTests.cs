@@ -230,6 +230,8 @@ namespace Security.Tests.OblaTecPdf
 				var digest = Org.BouncyCastle.Asn1.X509.DigestInfo.GetInstance(digestInfo);
 				Assert.Equal("2.16.840.1.101.3.4.2.3", digest.AlgorithmID.Algorithm.Id);
 				Assert.Equal(hash, digest.GetDigest());
+				// PKCS#1's DigestInfo for SHA-512, NULL parameters included (RFC 8017, 9.2).
+				Assert.Equal("3051300d060960864801650304020305000440", BitConverter.ToString(digestInfo, 0, 19).Replace("-", "").ToLowerInvariant());
 				var rsa = new Org.BouncyCastle.Crypto.Encodings.Pkcs1Encoding(new Org.BouncyCastle.Crypto.Engines.RsaEngine());
 				rsa.Init(false, new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(d, "c.pem"))).GetPublicKey());
 				Assert.Equal(digestInfo, rsa.ProcessBlock(signature, 0, signature.Length));

@@ -50,7 +50,7 @@ namespace OblaTec.PDF
         private byte[] CreateDigestInfo(byte[] hash, string hashOid)
         {
             var oid = new DerObjectIdentifier(hashOid);
-            var algorithmId = new AlgorithmIdentifier(oid, null);
+            var algorithmId = new AlgorithmIdentifier(oid, DerNull.Instance);
             var digestInfo = new DigestInfo(algorithmId, hash);
 
             return digestInfo.GetDerEncoded();

@@ -648,7 +648,7 @@ public class PdfSigner : SignerBase
     }
     protected virtual byte[] CreateDigestInfo(byte[] hash, string hashOid)
     {
-        return new DigestInfo(new AlgorithmIdentifier(new DerObjectIdentifier(hashOid)), hash).GetDerEncoded();
+        return new DigestInfo(new AlgorithmIdentifier(new DerObjectIdentifier(hashOid), DerNull.Instance), hash).GetDerEncoded();
     }
 
     public void SetTimestampServer(string url)
