@@ -49,12 +49,11 @@ namespace OblaTec.PDF.SBB
         }
 
         /// <summary>
-        /// Every byte of the array becomes its own MemoryStream, so this overload does not take
-        /// whole PDFs.
+        /// The whole array is read as a single PDF through one MemoryStream.
         /// </summary>
         public byte[] Merge(params byte[] sources)
         {
-            return Merges(sources.Select(s => new MemoryStream(s)) as IEnumerable<Stream>);
+            return Merges(new Stream[] { new MemoryStream(sources) } as IEnumerable<Stream>);
         }
 
         public byte[] Merge(params Stream[] sources)
@@ -65,6 +64,7 @@ namespace OblaTec.PDF.SBB
         public byte[] Merges(IEnumerable<Stream> sources)
         {
             // An empty list returns null and leaves the base document unsaved.
+            sources = sources.ToList();
             if (!sources.Any())
             {
                 return null;
