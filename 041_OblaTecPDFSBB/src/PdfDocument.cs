@@ -275,7 +275,7 @@ namespace OblaTec.PDF.SBB
             if (createDirectory)
             {
                 var dir = Path.GetDirectoryName(path);
-                if (!Directory.Exists(dir))
+                if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                 {
                     Directory.CreateDirectory(dir);
                 }

@@ -275,7 +275,7 @@ namespace OblaTec.PDF.SBB
             if (createDirectory) //Check the flag
             {
                 //Create the directory.
-                if (!Directory.Exists(Path.GetDirectoryName(path)))
+                if (!string.IsNullOrEmpty(Path.GetDirectoryName(path)) && !Directory.Exists(Path.GetDirectoryName(path)))
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                 }

@@ -290,7 +290,7 @@ public class PdfSigner : SignerBase
     {
         var bytes = File.ReadAllBytes(inputPath);
         var signed = Sign(bytes, new Certificate() { PartitionNo = partitionNo, CertificateLabel = certLabel }, password, sapId);
-        if (!Directory.Exists(Path.GetDirectoryName(outputPath)))
+        if (!string.IsNullOrEmpty(Path.GetDirectoryName(outputPath)) && !Directory.Exists(Path.GetDirectoryName(outputPath)))
             Directory.CreateDirectory(Path.GetDirectoryName(outputPath));
         File.WriteAllBytes(outputPath, signed);
         return true;
