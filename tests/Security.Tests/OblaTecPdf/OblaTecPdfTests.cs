@@ -222,6 +222,8 @@ namespace Security.Tests.OblaTecPdf
 				byte[] subset = SbbSignatureExtensions.GlyphCaches.Value.Single(f => f.Key.StartsWith("DejaVuSans|")).Value;
 				Assert.Contains("glyf", Encoding.ASCII.GetString(subset, 12, 16 * subset[5]));
 				Assert.True(subset.Length < new FileInfo("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf").Length / 4);
+				// The text is shown by Unicode value (the CID), which ToUnicode maps back to the character.
+				Assert.Contains("<0053><0053><0053>", Encoding.ASCII.GetString(((TElPDFCompositeFont)sig.WidgetProps.FFontList[0]).ToUnicode));
 
 				// What the remote-sign callback sends: the SHA-512 DigestInfo, whose RSA signature from the service verifies.
 				byte[] hash = SHA512.Create().ComputeHash(Encoding.ASCII.GetBytes("byte ranges"));

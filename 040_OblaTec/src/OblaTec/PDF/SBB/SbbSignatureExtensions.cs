@@ -38,10 +38,11 @@ namespace OblaTec.PDF.SBB
         private const String PLACEHOLDER_BFRANGESIZE = "{bfrangesize}";
 
         /// <summary>
-        /// Index 1 is used twice: each entry maps a single glyph ID, e.g. glyph 0x0024 to U+0041
-        /// gives "&lt;0024&gt;&lt;0024&gt;&lt;0041&gt;".
+        /// Index 1 is used three times: the code shown is the CID, which is the Unicode value
+        /// (CIDToGIDMap takes it to the glyph), so each entry maps it to itself, e.g. U+0041
+        /// gives "&lt;0041&gt;&lt;0041&gt;&lt;0041&gt;".
         /// </summary>
-        private const String BFRANGE_FORMAT = "<{1}><{1}><{0}>";
+        private const String BFRANGE_FORMAT = "<{1}><{1}><{1}>";
         private const String GRYPT_TOSTRING_FORMAT = "x";
         #region TTF Caches
 
