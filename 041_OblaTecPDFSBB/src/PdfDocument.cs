@@ -36,8 +36,15 @@ namespace OblaTec.PDF.SBB
         /// Creates new instance of the <see cref="PdfDocument"/> from <paramref name="pdf"/> data as <see cref="byte"/> array
         /// </summary>
         /// <param name="pdf">PDF data as <see cref="byte"/> array</param>
-        public PdfDocument(byte[] pdf) : this(new MemoryStream(pdf))
+        public PdfDocument(byte[] pdf) : this(ToExpandableStream(pdf))
         {
+        }
+
+        private static MemoryStream ToExpandableStream(byte[] pdf)
+        {
+            var ms = new MemoryStream();
+            ms.Write(pdf, 0, pdf.Length);
+            return ms;
         }
 
 
@@ -154,11 +161,28 @@ namespace OblaTec.PDF.SBB
                     num = refCaches[elPDFRef.ObjNumber];
                 else
                 {
-                    // The copy is made before its number is recorded, so an object that refers
-                    // back to itself through a reference cycle recurses without end.
-                    TElPDFObject copyObj = MakeCopy(elPDFRef.Obj.Obj, pdf, refCaches);
-                    CreateIndirectObject(copyObj, ref num, ref gen);
-                    refCaches.Add(elPDFRef.ObjNumber, num);
+                    // A dictionary gets its number recorded before its entries are copied, so a
+                    // reference cycle back to it resolves from the cache.
+                    if (elPDFRef.Obj.Obj is TElPDFDictionary srcDict)
+                    {
+                        TElPDFDictionary newRefDict = new TElPDFDictionary(pdf);
+                        CreateIndirectObject(newRefDict, ref num, ref gen);
+                        refCaches.Add(elPDFRef.ObjNumber, num);
+
+                        for (int i = 0; i < srcDict.Count; i++)
+                        {
+                            var entryName = srcDict.get_Names(i);
+                            newRefDict.Add(entryName, MakeCopy(srcDict.GetItemByName(entryName), pdf, refCaches));
+                        }
+
+                        newRefDict.Render = true;
+                    }
+                    else
+                    {
+                        TElPDFObject copyObj = MakeCopy(elPDFRef.Obj.Obj, pdf, refCaches);
+                        CreateIndirectObject(copyObj, ref num, ref gen);
+                        refCaches.Add(elPDFRef.ObjNumber, num);
+                    }
                 }
 
                 // Both paths return a fresh reference; the new numbers come from
@@ -236,9 +260,14 @@ namespace OblaTec.PDF.SBB
         /// </summary>
         protected string GetProducer()
         {
-            // Throws if the Info dictionary has no Producer entry, because item is then null;
+            // Returns an empty string if the Info dictionary has no Producer entry;
             // AddXmpMetadata calls this for every PDF/A conversion.
             var item = GetDocumentInfoDictionary().GetItemByName("Producer");
+
+            if (item == null)
+            {
+                return string.Empty;
+            }
 
             return SBPDFCore.__Global.DecodeTextString(item.Data);
         }
@@ -455,7 +484,7 @@ namespace OblaTec.PDF.SBB
             xmpMeta.SetObjectName("xapmeta");
 
             // An XMPException makes the document be left without metadata, and the error is not
-            // reported; other exceptions, such as a missing Producer, still propagate.
+            // reported; other exceptions still propagate.
             try
             {
                 xmpMeta.SetPdfAConformanceLevel(pdfAConformanceLevel);

@@ -18,8 +18,9 @@ namespace OblaTec.PDF.SBB
         /// </summary>
         private readonly PdfDocument doc;
 
-        public PdfMerger(byte[] source) : this(new MemoryStream(source))
+        public PdfMerger(byte[] source)
         {
+            doc = new PdfDocument(source);
         }
 
         public PdfMerger(string source) : this(new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.Read))

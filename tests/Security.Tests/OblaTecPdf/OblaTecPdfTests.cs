@@ -181,6 +181,25 @@ namespace Security.Tests.OblaTecPdf
 			Assert.Contains("(Hello PDF) Tj", plain);
 		}
 
+		[Fact]
+		public void MergedPageWhoseAnnotationPointsBackToItIsCopied()
+		{
+			string d = PdfSigning.KeyPair();
+			var doc = Opened(PdfSamples.OnePage("First page"));
+			string content = "BT /F1 12 Tf 20 100 Td (Noted page) Tj ET";
+			var source = PdfSigning.Open(new MemoryStream(PdfSamples.Build("",
+				"<< /Type /Catalog /Pages 2 0 R >>",
+				"<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+				"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> /Annots [6 0 R] >>",
+				"<< /Length " + content.Length + " >>\nstream\n" + content + "\nendstream",
+				"<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
+				"<< /Type /Annot /Subtype /Text /Rect [10 10 30 30] /Contents (Note) /P 3 0 R >>")));
+			doc.AddPage(source.GetPageInfo(0), new System.Collections.Generic.Dictionary<int, int>());
+			File.WriteAllBytes(Path.Combine(d, "merged.pdf"), Saved(doc));
+			Assert.Equal("2", PdfSigning.Run(d, "qpdf", "--show-npages merged.pdf").Trim());
+			Assert.Contains("(Noted page) Tj", Plain(d, File.ReadAllBytes(Path.Combine(d, "merged.pdf"))));
+		}
+
 		static SigningService Service(string Dir)
 		{
 			var service = new SigningService();

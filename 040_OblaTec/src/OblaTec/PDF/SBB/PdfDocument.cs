@@ -40,9 +40,20 @@ namespace OblaTec.PDF.SBB
 
         }
 
-        public PdfDocument(byte[] pdf) : this(new MemoryStream(pdf))
+        /// <summary>
+        /// The bytes are copied into an expandable MemoryStream, since saving writes the larger
+        /// document back into it.
+        /// </summary>
+        public PdfDocument(byte[] pdf) : this(ToExpandableStream(pdf))
         {
 
+        }
+
+        private static MemoryStream ToExpandableStream(byte[] pdf)
+        {
+            var ms = new MemoryStream();
+            ms.Write(pdf, 0, pdf.Length);
+            return ms;
         }
 
         /// <summary>
@@ -152,11 +163,25 @@ namespace OblaTec.PDF.SBB
                 {
                     number = refCaches[refObj.ObjNumber];
                 }
+                else if (refObj.Obj.Obj is TElPDFDictionary refDict)
+                {
+                    // A dictionary gets its number cached before its entries are copied, so a
+                    // cycle back to it, such as an annotation's page, resolves from the cache.
+                    var d = new TElPDFDictionary(pdf);
+                    CreateIndirectObject(d, ref number, ref gen);
+                    refCaches.Add(refObj.ObjNumber, number);
+                    for (int i = 0; i < refDict.Count; i++)
+                    {
+                        var key = refDict[(long)i];
+                        d.Add(key, MakeCopy(refDict.GetItemByName(key), pdf, refCaches));
+                    }
+
+                    d.Render = true;
+                }
                 else
                 {
 
-                    // The target is copied before its own number is cached, so a cycle back to
-                    // this same object before it is cached would recurse again.
+                    // Other objects are copied before their own number is cached.
                     var item = MakeCopy(refObj.Obj.Obj, pdf, refCaches);
 
                     CreateIndirectObject(item, ref number, ref gen);

@@ -15,9 +15,8 @@ namespace OblaTec.PDF.SBB
         readonly PdfDocument doc;
 
         public PdfMerger(byte[] source)
-            : this(new MemoryStream(source))
         {
-
+            doc = new PdfDocument(source);
         }
 
         public PdfMerger(string source)
