@@ -69,7 +69,7 @@ namespace OblaTec.PDF.SBB
         /// <returns>Merged result as a <see cref="byte"/> array</returns>
         public byte[] Merge(params byte[] sources)
         {
-            return Merges(sources.Select(s => new MemoryStream(s)));
+            return Merges(new Stream[] { new MemoryStream(sources) });
         }
 
         /// <summary>
@@ -89,8 +89,8 @@ namespace OblaTec.PDF.SBB
         /// <returns>Merged result as a <see cref="byte"/> array</returns>
         public byte[] Merges(IEnumerable<Stream> sources)
         {
-            // Any() on a lazy sequence opens and discards one FileStream before the loop opens the
-            // same file again.
+            // A lazy sequence is enumerated once, so Any() and the loop share the same streams.
+            sources = sources.ToList();
             if (!sources.Any())
             {
                 return null;
