@@ -22,7 +22,7 @@ namespace OblaTec.PDF.SBB
         private const string PDF_FONT_SUBTYPE = "CIDFontType2";
         private const string PLACEHOLDER_BFRANGE = "{bfrange}";
         private const string PLACEHOLDER_BFRANGESIZE = "{bfrangesize}";
-        private const string BFRANGE_FORMAT = "<{1}><{1}><{0}>";
+        private const string BFRANGE_FORMAT = "<{1}><{1}><{1}>";
         private const string GRYPT_TOSTRING_FORMAT = "x";
 
         /// <summary>
@@ -274,8 +274,9 @@ end
             
             cidFont.CIDToGIDMapData = cidMap;
 
-            // Codes are zero-padded to four hex digits; e.g. glyph 0x24 for U+0041 becomes
-            // "<0024><0024><0041>".
+            // The code shown is the CID, which is the Unicode value (cidMap takes it to the glyph),
+            // so each entry maps it to itself, zero-padded to four hex digits: U+0041 becomes
+            // "<0041><0041><0041>".
             var toUnicode = ttfUnicodeTemplate.Value.Replace(PLACEHOLDER_BFRANGE, string.Join(Environment.NewLine, hexCMap.Select(s => string.Format(BFRANGE_FORMAT, s.Key.PadLeft(4, '0'), s.Value.PadLeft(4, '0')))));
 
             // The count must match the number of bfrange lines written above.
