@@ -28,9 +28,9 @@ internal partial struct SetOfByte {
 		                     aFirst.lq & ~aSecond.lq); }
 
 	public static bool operator >=(SetOfByte aFirst, SetOfByte aSecond) {
-		return (aFirst * aSecond) == aFirst; }
+		return (aFirst * aSecond) == aSecond; }
 
 	public static bool operator <=(SetOfByte aFirst, SetOfByte aSecond) {
-		return (aSecond * aFirst) == aSecond; } }
+		return (aSecond * aFirst) == aFirst; } }
 			
 }
