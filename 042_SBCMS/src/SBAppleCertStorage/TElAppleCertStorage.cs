@@ -1465,9 +1465,9 @@ namespace SBAppleCertStorage
 									var k = (tmpArray != null ? ((Array)tmpArray).Length : 0);
 									SBUtils.__Global.SetLength(ref FCertRefs, k + 1);
 									FCertRefs[k] = SBAppleCommon.__Global.SB_CFArrayGetValueAtIndex(results, J);
-									// The stored index is the position in the system search list,
+									// The stored index is the position among the loaded keychains,
 									// which matches FKeychains only when every path was read.
-									FKeychainIndexes.Add(I);
+									FKeychainIndexes.Add(index >= 0 ? 0 : I);
 								}
 							}
 
@@ -1723,9 +1723,10 @@ namespace SBAppleCertStorage
 								throw new EElCertStorageError(16, status, "Failed to get list of keychains due to Apple Security Framework error: " + SBAppleCommon.__Global.GetOSStatusString(status));
 							}
 							
-							// Only num bytes are copied back, but path keeps its 1024-byte length,
-							// so the converted string is based on the whole buffer.
+							// Only num bytes are copied back, and the zero padding of the 1024-byte
+							// buffer is trimmed before conversion.
 							Marshal.Copy(names, path, 0, (int)num);
+							path = SBUtils.__Global.TrimTrailingZeros(path);
 							str = SBStrUtils.__Global.UTF8ToStr(path);
 							Keychains.Add(str);
 						}
