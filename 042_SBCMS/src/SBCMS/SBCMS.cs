@@ -101,16 +101,19 @@ namespace SBCMS {
 					Tag = MainTag.GetField(MainTag.AddField(true))
 						as TElASN1ConstrainedTag;
 					FPolicyHash.SaveToTag(Tag);
-					// The qualifier SEQUENCE is always written, even when there are no qualifiers,
-					// so an empty policy still has three fields.
-					Tag = MainTag.GetField(MainTag.AddField(true))
-						as TElASN1ConstrainedTag;
-					Tag.TagId = SB_ASN1_SEQUENCE;
-					for (I = 0; I <= QualifierCount - 1; I++) 
+					// The qualifier SEQUENCE is written only when there are qualifiers,
+					// because the optional field must be omitted or non-empty.
+					if (QualifierCount > 0) 
 					{
-						SubTag = Tag.GetField(Tag.AddField(true)) 
+						Tag = MainTag.GetField(MainTag.AddField(true))
 							as TElASN1ConstrainedTag;
-						this[I].SaveToTag(SubTag);
+						Tag.TagId = SB_ASN1_SEQUENCE;
+						for (I = 0; I <= QualifierCount - 1; I++) 
+						{
+							SubTag = Tag.GetField(Tag.AddField(true)) 
+								as TElASN1ConstrainedTag;
+							this[I].SaveToTag(SubTag);
+						}
 					}
 					// The first call, with an empty buffer, reports the needed length in Size. The
 					// buffer is resized and the call repeated to fill it.
