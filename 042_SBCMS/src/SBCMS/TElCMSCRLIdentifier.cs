@@ -28,7 +28,7 @@ namespace SBCMS
 			this.FIssuer.LoadFromTag( Tag.GetField(0) as TElASN1ConstrainedTag, false );
 			this.FTime = SBUtils.__Global.UTCTimeToDateTime( SBUtils.__Global.StringOfBytes( (Tag.GetField(1) as TElASN1SimpleTag).Content ), false );
 
-			// A third field that is not an INTEGER is silently ignored, and the number stays at 0
+			// A third field that is not an INTEGER is silently ignored, and the number stays at -1
 			// from Clear.
 			if ( (Tag.Count == 3) && Tag.GetField(2).CheckType( 0x02, false ) )
 				this.FNumber = SBASN1Tree.__Global.ASN1ReadInteger( Tag.GetField(2) as TElASN1SimpleTag );
@@ -85,7 +85,7 @@ namespace SBCMS
 		{
 			this.FIssuer.Clear();
 			this.FTime = System.DateTime.FromOADate( 0 );
-			this.FNumber = 0;
+			this.FNumber = -1;
 		}
 
 		public SBRDN.TElRelativeDistinguishedName Issuer { get { return FIssuer; } }
