@@ -20,8 +20,8 @@ namespace SBCMS
 
 			this.FOCSPIdentifier.LoadFromTag( Tag.GetField(0) as TElASN1ConstrainedTag );
 
-			// The hash is loaded only if present and a SEQUENCE, otherwise it stays cleared, yet
-			// SaveToTag always writes it back.
+			// The hash is loaded only if present and a SEQUENCE, otherwise it stays cleared, and
+			// SaveToTag writes it back only when a hash value is set.
 			if ( (Tag.Count == 2) && Tag.GetField(1).CheckType( 0x30, true ) )
 				this.FOCSPHash.LoadFromTag( Tag.GetField(1) as TElASN1ConstrainedTag );
 
@@ -35,9 +35,12 @@ namespace SBCMS
 				Tag.GetField( Tag.AddField( true ) ) as TElASN1ConstrainedTag;
 			this.FOCSPIdentifier.SaveToTag( IDTag );
 
-			TElASN1ConstrainedTag HashTag = 
-				Tag.GetField( Tag.AddField( true ) ) as TElASN1ConstrainedTag;
-			this.FOCSPHash.SaveToTag( HashTag );
+			if ( (this.FOCSPHash.FHashValue != null) && (this.FOCSPHash.FHashValue.Length > 0) )
+			{
+				TElASN1ConstrainedTag HashTag = 
+					Tag.GetField( Tag.AddField( true ) ) as TElASN1ConstrainedTag;
+				this.FOCSPHash.SaveToTag( HashTag );
+			}
 		}
 
 		protected override void Dispose( bool Disposing )
