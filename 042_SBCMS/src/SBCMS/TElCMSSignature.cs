@@ -2574,7 +2574,7 @@ namespace SBCMS
 						break;
 					}
 					ChainCerts.Add(CurCert);
-					if (((4 & Options) == 4) && ((TimeTillCheck < CurCert.ValidFrom) || (TimeTillCheck > Cert.ValidTo)))
+					if (((4 & Options) == 4) && ((TimeTillCheck < CurCert.ValidFrom) || (TimeTillCheck > CurCert.ValidTo)))
 					{
 						Result = TSBCMSAdvancedSignatureValidity.casvCertificateExpired;
 						Terminate = true;
