@@ -189,7 +189,7 @@ namespace SBCryptoProvManager
 			// The default is re-read through the property, which takes the read lock and returns
 			// the first enabled built-in provider; if that provider is disabled or absent the
 			// default stays whatever the first registration set it to.
-			FDefaultProvider = BuiltInCryptoProvider;
+			FDefaultProvider = BuiltInCryptoProvider ?? FDefaultProvider;
 		}
 
 		public int RegisterCryptoProvider(SBCryptoProv.TElCustomCryptoProvider Prov)
