@@ -425,17 +425,14 @@ namespace SBCryptoProvPKCS11
 		{
 			bool result;
 			// Decrypt, sign and key decryption are claimed only for a key of this provider that is
-			// secret or has a token handle (FHandle non-zero). Verification is claimed for any RSA
-			// or DSA request, whatever the key.
+			// secret or has a token handle (FHandle non-zero). Verification is not claimed, as
+			// this provider does not implement it.
 			result = (
 				((Operation == OperationDecrypt) ||
 				(Operation == OperationSign) ||
 				(Operation == OperationDecryptKey))
 				&& (Key is TElPKCS11CryptoKey) &&
-				(Key.IsSecret || (Key as TElPKCS11CryptoKey).FHandle != 0))
-				||
-				((Operation == OperationVerify)
-				&& (Algorithm == AlgorithmRSA || Algorithm == AlgorithmDSA));
+				(Key.IsSecret || (Key as TElPKCS11CryptoKey).FHandle != 0));
 			return result;
 		}
 
