@@ -283,6 +283,7 @@ namespace SBPKCS10
 			if (FExtensions.Included != TBE_EKU_NONE)
 			{
 				SBUtils.__Global.SetLength(ref res, len + 1);
+				SBUtils.__Global.SetLength(ref setLst, 1);
 				WriteExtensionsAttribute(curAttr, setLst, res);
 			}
 			return SBASN1.__Global.WriteA0(res);
