@@ -787,9 +787,9 @@ public class TElPKCS11CertificateObject : TElPKCS11Object
 				this.FCertificateType = SBPKCS11Base.TElPKCS11CertificateType.pctVendorDefined;
 				break;
 		}
-		// Category is read from the same attribute as the type, so it ends up equal to the raw
-		// certificate-type value.
-		ReadIntAttribute(SBPKCS11Base.__Global.CKA_CERTIFICATE_TYPE, 0, out b);
+		// Category is read from the certificate-category attribute, and its raw value is cast to
+		// the enum.
+		ReadIntAttribute(0x87, 0, out b);
 		this.FCategory = (SBPKCS11Base.TElPKCS11CertificateCategory) (int) (b);
 		ReadBoolAttribute(SBPKCS11Base.__Global.CKA_TRUSTED, false, out this.FTrusted);
 		ReadDateAttribute(SBPKCS11Base.__Global.CKA_START_DATE, out this.FValidFrom);
