@@ -298,7 +298,8 @@ namespace SBPKCS11Manager
 		{
 			if (FOpened)
 			{
-				CloseSession();
+				if (FSession != null)
+					CloseSession();
 				SBPKCS11Base.__Global.ModuleList.UnloadModule(FModule);
 				FModule = null;
 				FOpened = false;

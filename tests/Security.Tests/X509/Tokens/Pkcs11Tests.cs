@@ -58,6 +58,19 @@ namespace Security.Tests.X509.Tokens
 		}
 
 		[Fact]
+		public void ManagerClosesWithoutASession()
+		{
+			int before = SBPKCS11Base.__Global.ModuleList.ModuleCount;
+			var mgr = new TElPKCS11Manager();
+			// What Open does after its licence check; no session is opened.
+			mgr.FModule = SBPKCS11Base.__Global.ModuleList.LoadModule(SoftHsmToken.Module, true);
+			mgr.FOpened = true;
+			mgr.Close();
+			Assert.False(mgr.FOpened);
+			Assert.Equal(before, SBPKCS11Base.__Global.ModuleList.ModuleCount);
+		}
+
+		[Fact]
 		public void ManagerAddsListsAndRemovesDataObjects()
 		{
 			var mgr = new TElPKCS11Manager();
