@@ -216,6 +216,7 @@ namespace SBSSHMath
 					{
 						if (((int) (dst[offset + z]) & 0xffffffff) != (uint) 0)
 							break;
+						dst[offset + z + 1] += (uint) 1;
 					}
 				}
 				offset++;
