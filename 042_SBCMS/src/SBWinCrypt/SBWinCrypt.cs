@@ -34,6 +34,7 @@ namespace SBWinCrypt
         public uint Data1;
         public ushort Data2;
         public ushort Data3;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
         public byte[] Data4;
     }
 
@@ -304,8 +305,8 @@ namespace SBWinCrypt
     internal delegate uint TSBNCryptCreatePersistedKey(
 	    IntPtr hProvider, 
         ref IntPtr phKey, 
-        string pszAlgId,                                      
-        string pszKeyName, 
+        [MarshalAs(UnmanagedType.LPWStr)] string pszAlgId,                                      
+        [MarshalAs(UnmanagedType.LPWStr)] string pszKeyName, 
         uint dwLegacyKeySpec, 
         uint dwFlags);
 
