@@ -82,7 +82,11 @@ namespace SBX509
 				if ((this.FX != null ? this.FX.Length : 0) > 0)
 					SBUtils.__Global.Move(( (Source as TElECEncryptionParameters).FX as System.Array), 0, (this.FX as System.Array), 0, this.FX != null ? this.FX.Length : 0);
 
-				// Base is not copied, so it keeps its previous value after Assign.
+				// Base is copied the same way as the other fields.
+				SBUtils.__Global.SetLength(ref this.FBase, (Source as TElECEncryptionParameters).FBase != null ? (Source as TElECEncryptionParameters).FBase.Length : 0);
+				if ((this.FBase != null ? this.FBase.Length : 0) > 0)
+					SBUtils.__Global.Move(( (Source as TElECEncryptionParameters).FBase as System.Array), 0, (this.FBase as System.Array), 0, this.FBase != null ? this.FBase.Length : 0);
+
 				SBUtils.__Global.SetLength(ref this.FY, (Source as TElECEncryptionParameters).FY != null ? (Source as TElECEncryptionParameters).FY.Length : 0);
 				if ((this.FY != null ? this.FY.Length : 0) > 0)
 					SBUtils.__Global.Move(( (Source as TElECEncryptionParameters).FY as System.Array), 0, (this.FY as System.Array), 0, this.FY != null ? this.FY.Length : 0);
