@@ -296,9 +296,14 @@ public class TElBoxCollaborations : SBUtils.TSBDisposableBase
 			SBUtils.__Global.FreeAndNil(ref TempObj);
 			FList = (System.Collections.ArrayList) (TempObj);
 		}
-		else if (FList == null)
+		else if (FList != null)
 		{
-			FList = new System.Collections.ArrayList();
+			// The source entries are not copied here; the list is left unloaded so that Count or
+			// the indexer fetch it on first use.
+			object TempObj;
+			TempObj = FList;
+			SBUtils.__Global.FreeAndNil(ref TempObj);
+			FList = (System.Collections.ArrayList) (TempObj);
 		}
 	}
 	
