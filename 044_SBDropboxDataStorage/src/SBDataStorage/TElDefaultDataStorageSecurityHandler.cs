@@ -121,6 +121,10 @@ namespace SBDataStorage {
 							// Each cached per-block digest is stored with the plain offset of its
 							// block: 0, FAuthBlockSize, 2 * FAuthBlockSize and so on, the same
 							// offsets ProcessAuthInfo rebuilds on load.
+							for (i = 0; i <= FAuthDigests.Count - 1; i++) {
+								(FAuthDigests[i] as TElDSDataBlockHash).Free();
+							}
+							FAuthDigests.Clear();
 							for (i = 0; i <= stop; i++) {
 								FAuthDigests.Add(new TElDSDataBlockHash(Offset, Writer.CachedDigests[i]));
 								Offset = Offset + FAuthBlockSize;
@@ -2196,6 +2200,7 @@ namespace SBDataStorage {
 			}
 			FCachedEncryptionKey = SBUtils.__Global.EmptyArray();
 			FCachedIV = SBUtils.__Global.EmptyArray();
+			FCachedMACKey = SBUtils.__Global.EmptyArray();
 		}
 
 		public override string GetDescription() {

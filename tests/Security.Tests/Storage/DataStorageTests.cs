@@ -82,6 +82,8 @@ namespace Security.Tests.Storage
 				H.AuthDigestLocation = Location;
 				TElFileDataStorage S = new TElFileDataStorage { Directory = Dir, Overwrite = true };
 				S.WriteObject("p", new MemoryStream(Text), H);
+				// written again through the same handler: the security info keeps only this write's digests
+				S.WriteObject("p", new MemoryStream(Text), H);
 				Assert.True(S.AcquireObject("p").Secured);
 
 				// the security info is read as Load reads it after TElPKCS7Message.LoadFromBuffer's licence check
