@@ -84,11 +84,12 @@ namespace SBDropboxDataStorage
 			FOwnerTeamName = "";
 			FParentSharedFolderID = "";
 			FPathLower = "";
+			FName = "";
 			FPermissions.Reset();
 		}
 
 		/// <summary>
-		/// This loader does not call Reset first. The URL, IDs, path and both team flags are always
+		/// This loader does not call Reset first. The URL, IDs, path, name and both team flags are always
 		/// overwritten, with missing keys becoming "" or false. Access level, the four policies,
 		/// invite time, owner team and permissions change only when their keys are present, so a
 		/// reused object keeps its earlier values for those.
@@ -160,6 +161,7 @@ namespace SBDropboxDataStorage
 			}
 			FParentSharedFolderID = Obj.GetStringValue("parent_shared_folder_id", "");
 			FPathLower = Obj.GetStringValue("path_lower", "");
+			FName = Obj.GetStringValue("name", "");
 			TElJsonArray tmpArr = Obj.GetArrayIfExists("permissions");
 			if (tmpArr != null)
 			{
