@@ -345,10 +345,11 @@ namespace SBDropboxDataStorage
           object Tmp = Dummy2;
           SBUtils.__Global.FreeAndNil(ref Tmp);
         }
-        else
+        else if (Dummy is TElDropboxDataStorageFile)
           DSSetSecMetadata(SecMetadata, Dummy, null);
       }
 
+      DSFinishOperation(TSBDataStorageOperation.dsoCopy);
       return Dummy;
     }
 
@@ -673,7 +674,7 @@ namespace SBDropboxDataStorage
             break;
           case TSBDropboxMetadataLocation.dmlMetadataDir:
             Result = "/" + FMetadataDirName;
-            if (SBStrUtils.__Global.StringStartsWith(Path, "/"))
+            if (!SBStrUtils.__Global.StringStartsWith(Path, "/"))
               Result += "/";
             Result += Path;
             if (FMetadataExtension != null && FMetadataExtension.Length > 0)
