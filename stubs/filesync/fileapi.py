@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the file-sync cloud's JSON API v2 (api and content hosts on one port), for
 044's TElDropboxDataStorage pointed at it by ServiceURL. Files live under a local folder;
-every call needs "Authorization: Bearer <token>". Revisions (content by rev), deleted
+every call needs "Authorization: Bearer <token>". Revisions (content and metadata by rev), deleted
 paths, shared folders, their invitees and shared links are kept in memory while it runs;
 batch and forced-async jobs finish at once and report "complete" when checked.
 
@@ -11,7 +11,7 @@ import hashlib, http.server, json, os, shutil, sys, time
 
 PORT, ROOT, TOKEN = int(sys.argv[1]), sys.argv[2], sys.argv[3]
 OWNER = "dbid:" + hashlib.sha1(TOKEN.encode()).hexdigest()[:20]
-REVS, DELETED, JOBS, SHARES, LINKS = {}, {}, {}, {}, {}
+REVS, REVMETA, DELETED, JOBS, SHARES, LINKS = {}, {}, {}, {}, {}, {}
 
 
 def local(path):
@@ -37,10 +37,11 @@ def metadata(path):
         data = f.read()
     digest = hashlib.sha256(data).hexdigest()
     REVS[digest[:16]] = data
-    return {".tag": "file", "name": name, "path_lower": display.lower(), "path_display": display,
+    REVMETA[digest[:16]] = {".tag": "file", "name": name, "path_lower": display.lower(), "path_display": display,
             "id": "id:" + hashlib.sha1(display.lower().encode()).hexdigest()[:16],
             "client_modified": iso(st.st_mtime), "server_modified": iso(st.st_mtime),
             "rev": digest[:16], "size": st.st_size, "content_hash": digest}
+    return REVMETA[digest[:16]]
 
 
 def job(result):
@@ -107,6 +108,11 @@ class Handler(http.server.BaseHTTPRequestHandler):
                     f.write(body)
                 return self.reply(200, metadata(arg["path"]))
             if op == "/2/files/download":
+                rev = arg["path"][4:] if arg["path"].startswith("rev:") else None
+                if rev is not None:
+                    if rev not in REVS:
+                        return self.error(409, "path")
+                    return self.reply(200, REVS[rev], "application/octet-stream", [("Dropbox-API-Result", json.dumps(REVMETA[rev]))])
                 full = local(arg["path"])
                 if not os.path.isfile(full):
                     return self.error(409, "path")

@@ -39,6 +39,12 @@ public partial class TElDropboxDataStorage : TElCustomDataStorage
             {
                 try
                 {
+                if (Rev != null && Rev.Length > 0)
+                {
+                    // The requested revision is read by its "rev:" identifier, as the object's own is.
+                    idToUse = SBStrUtils.__Global.StringStartsWith(Rev, "rev:") ? Rev : "rev:" + Rev;
+                    idTypeToUse = TSBDropboxDataStorageIdentifierType.ditRevision;
+                }
                 readParams = new TElDropboxObjectReadParams(idToUse, idTypeToUse, null, true);
                 DSReadObject(Strm, Obj, readParams, ref handler);
                 // DSReadObject may swap the handler. The object owns its handler, so the old one

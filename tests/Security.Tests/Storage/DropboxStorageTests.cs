@@ -85,6 +85,23 @@ namespace Security.Tests.Storage
 			Assert.Equal(Data, File.ReadAllBytes(Path.Combine(Root, "docs", "a.txt")));
 		}
 
+		// J044.4: a file object read at another revision than the one it holds gives that revision's content
+		[Fact]
+		public void File_is_read_at_the_requested_revision()
+		{
+			TElDropboxDataStorage S = Store("secret-token");
+			S.StartAuthorization();
+			S.WriteObject("/r.txt", new MemoryStream(Encoding.ASCII.GetBytes("first")), null);
+			TElDataStorageObjectList Objects = new TElDataStorageObjectList();
+			S.List("/", Objects);
+			string First = Assert.IsType<TElDropboxDataStorageFile>(Objects[0]).Revision;
+			File.WriteAllText(Path.Combine(Root, "r.txt"), "second");
+			S.List("/", Objects);
+			MemoryStream Got = new MemoryStream();
+			S.ReadObject(Assert.IsType<TElDropboxDataStorageFile>(Objects[0]), First, Got);
+			Assert.Equal("first", Encoding.ASCII.GetString(Got.ToArray()));
+		}
+
 		// J044.5: a folder shared (the forced-async job polled), a member invited and listed beside the owner,
 		// a shared link made for a file in it
 		[Fact]
