@@ -74,6 +74,8 @@ public class TElFileDataStorageObject : TElCustomDataStorageObject
 		base.Assign(Source);
 		FSize = ((TElFileDataStorageObject)Source).FSize;
 		FName = ((TElFileDataStorageObject)Source).FName;
+		FModificationTime = ((TElFileDataStorageObject)Source).FModificationTime;
+		FETag = ((TElFileDataStorageObject)Source).FETag == null ? null : (byte[])((TElFileDataStorageObject)Source).FETag.Clone();
 	}
 
 	public override TElCustomDataStorageObject Clone()
