@@ -113,7 +113,7 @@ namespace SBFileDataStorage {
 				} else {
 					VFile.Position = Offset;
 				}
-				Written = CntRead;
+				Written = 0;
 				for (;;) {
 					if (Count >= 0) {
 						BufLen = ((int)(SBUtils.__Global.Min((Count), ((long)((Buffer != null) ? Buffer.Length : 0)))));
@@ -125,6 +125,7 @@ namespace SBFileDataStorage {
 					if (Count >= 0) {
 						Count = (Count - SizeOfRead);
 					}
+					Written = (Written + SizeOfRead);
 					CntRead = (CntRead + SizeOfRead);
 					ReportProgress(ProgressFunc, SBDataStorage.TSBDataStorageOperation.dsoWrite, TotalCnt, CntRead);
 					// When Count is -1 it never reaches zero, so the loop ends only when Read

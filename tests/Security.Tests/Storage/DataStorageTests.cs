@@ -53,6 +53,9 @@ namespace Security.Tests.Storage
 				S.WriteObject("b", "short", null);
 				S.CopyObject("b", "c", null);
 				Assert.Equal("short", Encoding.ASCII.GetString(Read(S, "c")));
+				long Written = 0;
+				S.WriteBlock("b", new MemoryStream(Encoding.ASCII.GetBytes("HO")), null, 1, ref Written);
+				Assert.Equal((2, "sHOrt"), (Written, Encoding.ASCII.GetString(Read(S, "b"))));
 				TElDataStorageObjectList List = new TElDataStorageObjectList();
 				S.DSList(null, List);
 				Assert.Equal(new[] { "b", "c" }, Enumerable.Range(0, List.Count).Select(i => List[i].Name).OrderBy(n => n));
