@@ -417,10 +417,10 @@ public class TElGoogleBase64DecodingStream : System.IO.Stream, System.IDisposabl
         int l1;
         try 
         {
-            // Decoded output is never longer than the input, so a buffer the size of Count is
-            // enough. B64Decode sets l1 to the number of bytes it actually produced, which can be
-            // 0 when only part of a group has arrived.
-            l1 = Count;
+            // Partial groups carried from earlier writes can add to the output, so the buffer is
+            // Count plus the decoder's at most 4 carried bytes. B64Decode sets l1 to the number of
+            // bytes it actually produced, which can be 0 when only part of a group has arrived.
+            l1 = Count + 4;
             SBUtils.__Global.SetLength( ref bin, l1);
             if ( !SBPEM.__Global.B64Decode(ref FContext, Buffer, Offset, Count, ref bin, 0, ref l1) )
             {
