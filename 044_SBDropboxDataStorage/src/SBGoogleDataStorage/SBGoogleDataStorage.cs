@@ -539,8 +539,8 @@ namespace SBGoogleDataStorage
 		}
 
 		/// <summary>
-		/// Title is accepted but not passed on, so the read is made against this folder object
-		/// itself.
+		/// The child object with the given Title is acquired from this folder, read, and then
+		/// released.
 		/// </summary>
 		public void ReadObject(string Title, Stream Strm, string Format, TSBGoogleDataStorageEncoding Encoding)
 		{
@@ -549,7 +549,19 @@ namespace SBGoogleDataStorage
 				throw new EElGoogleDataStorageError("Object is not a folder");
 			}
 
-			GetStorage().ReadObject(this, Strm, Format, Encoding);
+			TElGoogleDataStorageObject Obj = GetStorage().AcquireObject(this, Title);
+			try
+			{
+				GetStorage().ReadObject(Obj, Strm, Format, Encoding);
+			}
+			finally
+			{
+				if (Obj != null)
+				{
+					TElCustomDataStorageObject tmpRefParam = Obj;
+					GetStorage().ReleaseObject(ref tmpRefParam);
+				}
+			}
 		}
 
 		/// <summary>
@@ -1181,17 +1193,21 @@ namespace SBGoogleDataStorage
 				Count -= CanRead;
 			}
 
-			// The amount is counted as fully read whether or not the source stream returned that
-			// many bytes. A short read from the source therefore leaves unfilled bytes in the
-			// buffer and moves the cursor past data that never arrived.
+			// Only the bytes the source stream actually returned are counted. After a short read
+			// from the source the call returns early, so the postfix is not served until the
+			// document region is complete.
 			if (Count > 0 && FWritten < PrefixLen + FDocLen)
 			{
 				CanRead = (int)(SBUtils.__Global.Min(PrefixLen + FDocLen - FWritten, Count));
-				FSourceStream.Read(Buffer, CurrPos, CanRead);
+				CanRead = FSourceStream.Read(Buffer, CurrPos, CanRead);
 				Result += CanRead;
 				FWritten += CanRead;
 				CurrPos += CanRead;
 				Count -= CanRead;
+				if (FWritten < PrefixLen + FDocLen)
+				{
+					return Result;
+				}
 			}
 
 			// The postfix offset is the cursor minus the prefix and document lengths. With prefix
