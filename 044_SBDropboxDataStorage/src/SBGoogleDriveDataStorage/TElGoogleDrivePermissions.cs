@@ -139,12 +139,16 @@ namespace SBGoogleDriveDataStorage
 
 		protected internal int GetCount()
 		{
-			// There is no lazy fetch here. FList is null until Refresh, Load or Assign has run.
+			// The list is fetched from the cloud on first access if Refresh, Load or Assign has not run.
+			if (FList == null)
+				Refresh();
 			return FList.Count;
 		}
 
 		protected internal TElGoogleDrivePermission GetItem(int Index)
 		{
+			if (FList == null)
+				Refresh();
 			return FList[Index] as TElGoogleDrivePermission;
 		}
 
@@ -184,6 +188,9 @@ namespace SBGoogleDriveDataStorage
 			}
 			else
 				SBUtils.__Global.SetLength(ref AddRoles, 0);
+
+			if (FList == null)
+				Refresh();
 
 			int Result = -1;
 			// The collection ETag from the last load goes with the insert.
