@@ -85,6 +85,7 @@ namespace SBGoogleDriveDataStorage
 				throw new EElGoogleDriveDataStorageError(129067,
 					"Unexpected object kind: {0}; expected: {1}", Kind, "drive#property");
 
+			FETag = Data.GetStringValue("etag", FETag);
 			FKey = Data.GetStringValue("key");
 			// The current visibility is passed as the fallback for the visibility string.
 			FVisibility = __Global.StrToVisibilityDef(Data.GetStringValue("visibility"), FVisibility);
