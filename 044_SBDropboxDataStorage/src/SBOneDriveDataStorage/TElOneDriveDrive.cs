@@ -201,12 +201,12 @@ namespace SBOneDriveDataStorage
             return FStorage;
         }
         /// <summary>
-        /// True for the root and for the app root, camera roll, documents and music folders cached
-        /// on this drive.
+        /// True for the root and for the app root, camera roll, documents, music and photos folders
+        /// cached on this drive.
         /// </summary>
         protected internal bool IsRetainedlFolder(TElOneDriveFolder Folder)
         {
-            return (Folder != null) && ((Folder == FRoot) || (Folder == FAppRoot) || (Folder == FCameraRoll) || (Folder == FDocuments) || (Folder == FMusic));
+            return (Folder != null) && ((Folder == FRoot) || (Folder == FAppRoot) || (Folder == FCameraRoll) || (Folder == FDocuments) || (Folder == FMusic) || (Folder == FPhotos));
         }
         
         /// <summary>
