@@ -117,9 +117,9 @@ public  partial class TElOneDriveDataStorageObjectV1 : TElCustomDataStorageObjec
 			{
 				Data.SetStringValue("description", Value);
 				GetStorage().SetObjectProperties(this, Data);
-				// The request body is applied locally with Update true, so only the description
-				// changes and the ID and name stay as they were.
-				Load(Data, true);
+				// Only the stored description is changed locally, so the other fields stay as
+				// they were.
+				FDescription = Value;
 			} finally
 			{
 				object Obj = Data;
