@@ -206,18 +206,21 @@ namespace SBWinAzureDataStorage {
 					}
 					
 					if (SBUtils.__Global.CompareStr(H, "Content-Range") == 0) {
+						int Space = SBStrUtils.__Global.StringIndexOf(V, ' ');
+						V = SBStrUtils.__Global.StringSubstring(V, Space + 1);
 						int Slash = SBStrUtils.__Global.StringIndexOf(V, '-');
 						S = SBStrUtils.__Global.StringSubstring(V, 0, Slash - 0);
-						long Min = SBStrUtils.__Global.StrToIntDef(S, -1);
+						long Min = SBStrUtils.__Global.StrToInt64Def(S, -1);
 						V = SBStrUtils.__Global.StringSubstring(V, Slash + 1, V.Length - Slash);
 						Slash = SBStrUtils.__Global.StringIndexOf(V, '/');
 						S = SBStrUtils.__Global.StringSubstring(V, 0, Slash - 0);
-						long Max = SBStrUtils.__Global.StrToIntDef(S, -1);
+						long Max = SBStrUtils.__Global.StrToInt64Def(S, -1);
 						V = SBStrUtils.__Global.StringSubstring(V, Slash + 1, V.Length - Slash);
 						
-						// Min is the text before the first '-', and Max is the text between that
-						// '-' and the following '/'. For "100-149/1000" this gives Read = 149 -
-						// 100 + 1 = 50. If a part does not parse, it becomes -1.
+						// After the unit ("bytes "), Min is the text before the first '-', and Max
+						// is the text between that '-' and the following '/'. For "bytes
+						// 100-149/1000" this gives Read = 149 - 100 + 1 = 50. If a part does not
+						// parse, it becomes -1.
 						Read = Max - Min + 1;
 					} else if (SBUtils.__Global.CompareStr(H, "Content-Type") == 0) {
 						ContentType = V;
@@ -349,8 +352,8 @@ namespace SBWinAzureDataStorage {
 			RequestData = "";
 			CustomHeaders = new SBStringList.TElStringList();
 			try {
-				// The copy source URL is built without a shared access signature.
-				CustomHeaders.Add("x-ms-copy-source: " + GetHTTPPrefix() + GetResourceURL(true, FAccountName, ContainerName, Name, null, "", false));
+				// The copy source URL carries the source shared access signature, if any.
+				CustomHeaders.Add("x-ms-copy-source: " + GetHTTPPrefix() + GetResourceURL(true, FAccountName, ContainerName, Name, null, SharedAccessSignature, false));
 				
 				if (!String.IsNullOrEmpty(LeaseID)) {
 					CustomHeaders.Add("x-ms-lease-id: " + LeaseID);
