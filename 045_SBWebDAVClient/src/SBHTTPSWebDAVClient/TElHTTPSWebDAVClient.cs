@@ -552,12 +552,13 @@ namespace SBHTTPSWebDAVClient
 		}
 
 		/// <summary>
-		/// This method does not clear the custom headers, so any left in FRequestParameters by an
+		/// This method clears the custom headers first, so none left in FRequestParameters by an
 		/// earlier call are sent with the ACL request. The ACL's contents are written by
 		/// NewAcl.SaveToXML under the DAV acl root.
 		/// </summary>
 		public int Acl(string URL, TElWebDAVACL NewAcl)
 		{
+			FRequestParameters.CustomHeaders.Clear();
 			MemoryStream stream = new MemoryStream();
 			object temp;
 			try
