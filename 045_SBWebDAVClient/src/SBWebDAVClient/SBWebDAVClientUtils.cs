@@ -298,7 +298,7 @@ namespace SBWebDAVClient
 
 		/// <summary>
 		/// Matched by local name only; the namespace is not checked, unlike TElWebDAVError and
-		/// TElWebDAVSupportedPrivilege. Every element child of the single privilege element adds
+		/// TElWebDAVSupportedPrivilege. Every element child of each privilege element adds
 		/// its bit, so Value is the OR of all granted privileges. Repeated loads keep OR-ing into
 		/// the existing value instead of resetting it.
 		/// </summary>
@@ -308,16 +308,20 @@ namespace SBWebDAVClient
 			{
 				throw new EElWebDAVError(178177, "Invalid XML structure");
 			}
-			TElXMLDOMElement child = SBWebDAVCommon.__Global.SingleChildElement(Element);
-            // Exactly one element child, named privilege, is required; any other shape throws.
-            if (child == null || !SBStrUtils.__Global.StringEquals(child.LocalName, "privilege"))
+			for (TElXMLDOMNode child = Element.FirstChild; child != null; child = child.NextSibling)
 			{
-				throw new EElWebDAVError(178177, "Invalid XML structure");
-			}
-			for (TElXMLDOMNode privilege = child.FirstChild; privilege != null; privilege = privilege.NextSibling)
-			{
-				if (privilege.NodeType == TSBXMLNodeType.Element)
-					FValue |= SBWebDAVCommon.__Global.StrToPrivilege(privilege.NamespaceURI, privilege.LocalName);
+				if (child.NodeType != TSBXMLNodeType.Element)
+					continue;
+				// Every element child must be named privilege; any other element throws.
+				if (!SBStrUtils.__Global.StringEquals(child.LocalName, "privilege"))
+				{
+					throw new EElWebDAVError(178177, "Invalid XML structure");
+				}
+				for (TElXMLDOMNode privilege = child.FirstChild; privilege != null; privilege = privilege.NextSibling)
+				{
+					if (privilege.NodeType == TSBXMLNodeType.Element)
+						FValue |= SBWebDAVCommon.__Global.StrToPrivilege(privilege.NamespaceURI, privilege.LocalName);
+				}
 			}
 		}
 

@@ -61,6 +61,18 @@ namespace Security.Tests.Storage
 			return new TElWebDAVClient { HTTPSWebDAVClient = Http, BaseURL = Base };
 		}
 
+		// J045: the current user's privileges, one privilege element each, as servers (047 too) write them
+		// (mended: only the first privilege element was read)
+		[Fact]
+		public void Privilege_set_reads_every_privilege_element()
+		{
+			SBXMLCore.TElXMLDOMDocument Doc = new SBXMLCore.TElXMLDOMDocument();
+			Doc.LoadFromStream(new MemoryStream(Encoding.UTF8.GetBytes("<D:current-user-privilege-set xmlns:D=\"DAV:\"><D:privilege><D:read/></D:privilege><D:privilege><D:write-content/></D:privilege></D:current-user-privilege-set>")));
+			TElWebDAVPrivilegeSet Set = new TElWebDAVPrivilegeSet();
+			Set.LoadFromXML(Doc.DocumentElement);
+			Assert.Equal(SBWebDAVCommon.__Global.wdpcRead | SBWebDAVCommon.__Global.wdpcWriteContent, Set.Value);
+		}
+
 		// J045.1: make a collection, list it, copy, move and rename in it, set and read a dead property, delete
 		[Fact]
 		public void Client_browses_and_manages_a_collection()
