@@ -701,6 +701,9 @@ public class TElDirInfo : TSBDisposableBase
 						Parent = null;
 						Name = Tag[1];
 						FirstInvoke = false;
+						FChildren.Clear();
+						while (FMap.Count > 0)
+							FMap.Remove(FMap.get_StringKeys(0));
 						CurrentDi = this;
 						TopLevel = null;
 					}

@@ -35,6 +35,17 @@ namespace Security.Tests.Storage
 			Assert.Equal("20260105T100000Z", Again.SectionByName("VEVENT").GetPropertyValue("DTSTART"));
 		}
 
+		// A card loaded again holds only the new content (mended: the old properties stayed, so VERSION came twice)
+		[Fact]
+		public void Card_loaded_again_holds_only_the_new_content()
+		{
+			TElVCard V = new TElVCard();
+			V.LoadFromString(Card);
+			V.LoadFromString("BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Bo\r\nEND:VCARD\r\n");
+			Assert.Equal("Bo", V.GetPropertyValue("FN"));
+			Assert.Equal("", V.GetPropertyValue("UID"));
+		}
+
 		[Fact]
 		public void Card_without_its_footer_is_refused()
 		{
