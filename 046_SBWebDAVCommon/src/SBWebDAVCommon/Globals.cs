@@ -227,10 +227,10 @@ namespace SBWebDAVCommon
                     && (SBStrUtils.__Global.TryStrToInt(shs, out hs)))
                 {
                     Result = SBUtils.__Global.SBEncodeDateTime(year, month, day, hh, hm, hs, 0);
-                    // A trailing 'Z' marks the value as UTC, and the parsed time is then passed
-                    // through LocalTimeToUTCTime. Without the 'Z', the value is returned exactly
-                    // as parsed.
-                    if (Value[Value.Length - 1] == 'Z')
+                    // A trailing 'Z' marks the value as UTC, and the value is then returned exactly
+                    // as parsed. Without the 'Z', the parsed time is treated as local and passed
+                    // through LocalTimeToUTCTime.
+                    if (Value[Value.Length - 1] != 'Z')
                         Result = SBUtils.__Global.LocalTimeToUTCTime(Result);
                 }
             }
