@@ -93,9 +93,12 @@ namespace SBWebDAVCommon
                         ((Nodes.get_NodeDefault(0)) is TElXMLDOMElement))
 #pragma warning restore
                     {
-                        // The "invert" element itself is used as the principal container, so the
-                        // href/all/... lookups below search its direct children.
+                        // The "principal" element wrapped by "invert" is used as the principal
+                        // container, so the href/all/... lookups below search its direct children.
                         NPrincipal = (Nodes.get_NodeDefault(0)) as TElXMLDOMElement;
+                        NChild1 = SBXMLUtils.__Global.FindChildElementByLocalName(NPrincipal, "principal");
+                        if (NChild1 != null)
+                            NPrincipal = NChild1;
                         FInvert = true;
                     }
                     else
@@ -568,6 +571,7 @@ namespace SBWebDAVCommon
             TElXMLDOMElement NRequired = SBXMLUtils.__Global.FindElementByName(Element, "required-principal", "DAV:");
             if (NRequired == null)
                 return;
+            TElXMLDOMElement NRequiredElem = NRequired;
             NRequired = SBWebDAVCommon.__Global.SingleChildElement(NRequired);
             // The namespace test applies to the restrictions element itself, not to the child that
             // names the principal.
@@ -592,10 +596,9 @@ namespace SBWebDAVCommon
                 try
                 {
                     NS.AddNamespace("D", "DAV:");
-                    // hrefs and properties are selected directly under the restrictions element,
-                    // not under "required-principal". An href found here wins, and properties are
-                    // then skipped.
-                    Nodes = Element.SelectNodes("D:href", NS);
+                    // hrefs and properties are selected under "required-principal". An href found
+                    // here wins, and properties are then skipped.
+                    Nodes = NRequiredElem.SelectNodes("D:href", NS);
                     if (Nodes.Count > 0)
                     {
                         FRequiredPrincipal = TSBPrincipalType.wptHref;
@@ -607,7 +610,7 @@ namespace SBWebDAVCommon
 
                     if (FRequiredPrincipal != TSBPrincipalType.wptNone)
                         return;
-                    Nodes = Element.SelectNodes("D:property", NS);
+                    Nodes = NRequiredElem.SelectNodes("D:property", NS);
                     if (Nodes.Count > 0)
                     {
                         FRequiredPrincipal = TSBPrincipalType.wptProperty;
@@ -616,19 +619,22 @@ namespace SBWebDAVCommon
                         int Last = Nodes.Count - 1;
                         for (int i = 0; i <= Last; i++)
                         {
-                            Property = new TElWebDAVPropertyInfo((Nodes.get_NodeDefault(i)).NamespaceURI,
-                                (Nodes.get_NodeDefault(i)).LocalName, "");
+                            TElXMLDOMElement PChild = SBWebDAVCommon.__Global.SingleChildElement((Nodes.get_NodeDefault(i)) as TElXMLDOMElement);
+                            if (PChild == null)
+                                throw new EElWebDAVError(178177, "Invalid XML structure");
+                            Property = new TElWebDAVPropertyInfo(PChild.NamespaceURI,
+                                PChild.LocalName, "");
                             FProperties.Add(Property);
                         }
 
                         // A single DAV owner or group property maps to the dedicated kind; any
                         // other set keeps wptProperty along with the full list.
-                        if ((Nodes.Count == 1) && SBStrUtils.__Global.StringEquals((Nodes.get_NodeDefault(0)).NamespaceURI, "DAV:"))
+                        if ((Nodes.Count == 1) && SBStrUtils.__Global.StringEquals(FProperties[0].NS, "DAV:"))
                         {
-                            if (SBStrUtils.__Global.StringEquals((Nodes.get_NodeDefault(0)).LocalName, "group"))
+                            if (SBStrUtils.__Global.StringEquals(FProperties[0].Name, "group"))
                                 FRequiredPrincipal = TSBPrincipalType.wptPropertyGroup;
                             else
-                                if (SBStrUtils.__Global.StringEquals((Nodes.get_NodeDefault(0)).LocalName, "owner"))
+                                if (SBStrUtils.__Global.StringEquals(FProperties[0].Name, "owner"))
                                     FRequiredPrincipal = TSBPrincipalType.wptPropertyOwner;
                         }
 

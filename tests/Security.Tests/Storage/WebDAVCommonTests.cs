@@ -40,6 +40,30 @@ namespace Security.Tests.Storage
 			Assert.Equal(178691, Assert.Throws<EElWebDAVError>(() => TElWebDAVLock.StringToTimeout("Second-x")).ErrorCode);
 		}
 
+		// J046.2: an inverted ACE and ACL restrictions with a required href load back from their own XML
+		// (mended: the principal was looked for under invert, the hrefs beside required-principal)
+		[Fact]
+		public void ACE_and_ACL_restrictions_load_back_from_their_own_XML()
+		{
+			TElWebDAVACE Ace = new TElWebDAVACE { PrincipalType = TSBPrincipalType.wptHref, Value = "/users/bob/", Invert = true, Grant = (short)SBWebDAVCommon.__Global.wdpcRead };
+			TElXMLDOMDocument Doc = Load("<D:ace xmlns:D=\"DAV:\"/>");
+			Ace.SaveToXML(Doc.DocumentElement);
+			TElWebDAVACE Again = new TElWebDAVACE();
+			Again.LoadFromXML(Load(Doc.DocumentElement.OuterXML).DocumentElement);
+			Assert.True(Again.Invert);
+			Assert.Equal(TSBPrincipalType.wptHref, Again.PrincipalType);
+			Assert.Equal("/users/bob/", Again.Value);
+
+			TElWebDAVACLRestrictions R = new TElWebDAVACLRestrictions { RequiredPrincipal = TSBPrincipalType.wptHref };
+			R.Hrefs.Add("/users/alice/");
+			Doc = Load("<D:acl-restrictions xmlns:D=\"DAV:\"/>");
+			R.SaveToXML(Doc.DocumentElement);
+			TElWebDAVACLRestrictions Loaded = new TElWebDAVACLRestrictions();
+			Loaded.LoadFromXML(Load(Doc.DocumentElement.OuterXML).DocumentElement);
+			Assert.Equal(TSBPrincipalType.wptHref, Loaded.RequiredPrincipal);
+			Assert.Equal("/users/alice/", Loaded.Hrefs[0]);
+		}
+
 		[Fact]
 		public void CardDAV_filter_reads_and_writes_its_XML()
 		{
