@@ -453,9 +453,9 @@ namespace SBWebDAVCommon{
 				for (aNode = Element.FirstChild; aNode != null; aNode = aNode.NextSibling)
 				if (aNode is TElXMLDOMElement) {
 					if (SBStrUtils.__Global.StringEquals(aNode.NamespaceURI, "urn:ietf:params:xml:ns:carddav")) {
-						// A text-match child is built as the base text-match type, not the CardDAV
-						// one, so it gets no default collation.
-						if (SBStrUtils.__Global.StringEquals(aNode.LocalName, "text-match")) aFilter = new TElWebDAVTextMatchFilter(this); 
+						// A text-match child is built as the CardDAV text-match type, so it gets the
+						// CardDAV default collation.
+						if (SBStrUtils.__Global.StringEquals(aNode.LocalName, "text-match")) aFilter = new TElCardDavTextMatchFilter(this); 
 						else if (SBStrUtils.__Global.StringEquals(aNode.LocalName, "param-filter")) aFilter = new TElCardDavParamFilter(this);
 						else return result;
 
@@ -724,6 +724,7 @@ namespace SBWebDAVCommon{
 			} else {
 				
 				aElement = SBXMLUtils.__Global.FindElementByName(Element, "text-match", "urn:ietf:params:xml:ns:carddav");
+				result = aElement == null;
 
 				if (aElement != null) {
 					// A previous FTextMatch is replaced here without being freed.
