@@ -788,8 +788,8 @@ namespace SBWebDAVServer
         {
           if (TmpNode is SBXMLCore.TElXMLDOMElement)
           {
-            // Any element child other than a CalDAV param-filter, including the time-range or
-            // text-match already read above, makes the whole load fail.
+            // Any element child other than a CalDAV param-filter, time-range or text-match makes
+            // the whole load fail.
             if (SBStrUtils.__Global.StringEquals(TmpNode.NamespaceURI, "urn:ietf:params:xml:ns:caldav") && SBStrUtils.__Global.StringEquals(TmpNode.LocalName, "param-filter"))
             {
               SubPFilter = new TElCalDavParamFilter(this);
@@ -799,7 +799,7 @@ namespace SBWebDAVServer
               }
               FSubFilters.Add(SubPFilter);
             }
-            else
+            else if (!(SBStrUtils.__Global.StringEquals(TmpNode.NamespaceURI, "urn:ietf:params:xml:ns:caldav") && (SBStrUtils.__Global.StringEquals(TmpNode.LocalName, "time-range") || SBStrUtils.__Global.StringEquals(TmpNode.LocalName, "text-match"))))
             {
               return result;
             }
