@@ -560,13 +560,13 @@ namespace SBWebDAVServer
 						do
 						{
 							Prop = PropList[i];
-							// Every FREEBUSY period must parse and overlap the range. The first
-							// period that fails to parse or does not overlap makes the whole
-							// component fail.
+							// Every FREEBUSY period must parse. The first period that fails to
+							// parse makes the whole component fail, and the first period that
+							// overlaps the range makes it match.
 							if (!ParseFreeBusyPeriod(Prop.Value, ref ProcessedStart, ref ProcessedEnd))
 								return Valid;
 							Valid = ((SBUtils.__Global.DateTimeCompare(TimeRange.Start, ProcessedEnd) < 0) && (SBUtils.__Global.DateTimeCompare(TimeRange.End_, ProcessedStart) > 0));
-							if (!Valid)
+							if (Valid)
 								return Valid;
 							i++;
 						}
@@ -664,9 +664,8 @@ namespace SBWebDAVServer
 				}
 				else
 				{
-					// A start-relative trigger is resolved only when the alarm also has a
-					// DURATION.
-					if (((SBStrUtils.__Global.StringEquals(Related, "START") && DTStartPresent) && AlarmDurationPresent))
+					// A start-relative trigger is resolved from the parent's DTSTART.
+					if ((SBStrUtils.__Global.StringEquals(Related, "START") && DTStartPresent))
 					{
 						Trigger = AddDuration(ComponentStart, TriggerNegative, TriggerWeeks, TriggerDays, TriggerHours, TriggerMinutes, TriggerSeconds);
 					}
@@ -692,9 +691,9 @@ namespace SBWebDAVServer
 					{
 						if (DuePresent)
 						{
-							// For a task, an end-relative trigger uses DUE directly. The trigger
-							// offset is not added in this case.
-							Trigger = Due;
+							// For a task, an end-relative trigger is measured from DUE. The trigger
+							// offset is added to it.
+							Trigger = AddDuration(Due, TriggerNegative, TriggerWeeks, TriggerDays, TriggerHours, TriggerMinutes, TriggerSeconds);
 						}
 						else if ((DTStartPresent && DurationPresent))
 						{
