@@ -79,7 +79,7 @@ namespace SBWebDAVServer
 
     /// <summary>
     /// All three collations forward to the same SBStrUtils helpers, so in this code they differ
-    /// only in the name they report.
+    /// only in the name they report, and in Compare, which is exact for the octet collation.
     /// </summary>
     public class TElWebDAVUnicodeCollation : TElWebDAVCollation 
 	{
@@ -174,7 +174,7 @@ namespace SBWebDAVServer
 
 		public override int Compare(String S1, String S2)
 		{
-			return SBStrUtils.__Global.CompareText(S1, S2);
+			return String.CompareOrdinal(S1, S2);
 		}
 		
 		public override bool StartsWith(String S, String SubS)
