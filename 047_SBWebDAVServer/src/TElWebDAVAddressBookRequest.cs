@@ -63,6 +63,8 @@ namespace SBWebDAVServer
             if (!result)
                 return result;
 
+            result = false;
+
             // Filter, limit and test are read only for addressbook-query; other reports go
             // straight to the property selection below.
             if (SBStrUtils.__Global.StringEquals(FReportName, "addressbook-query"))
