@@ -79,16 +79,16 @@ namespace SBWebDAVServer
                 _childElement = SBXMLUtils.__Global.FindChildElement(Element, "filter", "urn:ietf:params:xml:ns:caldav", "");
 
                 if (_childElement == null)
-                    return result;
+                    return false;
 
                 _propElement = SBXMLUtils.__Global.FindChildElement(_childElement, "comp-filter", "urn:ietf:params:xml:ns:caldav", "");
 
                 if (_propElement == null)
-                    return result;
+                    return false;
                 
                 FCompFilter = new TElCalDAVCompFilter(null);
                 if (!FCompFilter.LoadFromXML(_propElement))
-                    return result;
+                    return false;
 
 
                 // Timezone is optional; when present its text must parse as an iCalendar object.
@@ -121,7 +121,7 @@ namespace SBWebDAVServer
                             _obj = FTimezone;
                             SBUtils.__Global.FreeAndNil(ref _obj);
                             FTimezone = (TElVCalendar)_obj;
-                            return result;
+                            return false;
                         }
                     }
                     finally
@@ -161,7 +161,7 @@ namespace SBWebDAVServer
                 {
                     FComp = new TElWebDAVComp(null);
                     if (!FComp.LoadFromXML(_childElement))
-                        return result;
+                        return false;
                 }
 
                 _childElement = SBXMLUtils.__Global.FindChildElement(_calDataElement, "expand", "urn:ietf:params:xml:ns:caldav", "");
@@ -172,7 +172,7 @@ namespace SBWebDAVServer
                 {
                     FExpand = new TElWebDAVExpand();
                     if (!FExpand.LoadFromXML(_childElement))
-                        return result;
+                        return false;
                 }
                 else
                 {
@@ -182,7 +182,7 @@ namespace SBWebDAVServer
                     {
                         FLimitRecurrenceSet = new TElWebDAVLimitRecurrenceSet();
                         if (!FLimitRecurrenceSet.LoadFromXML(_childElement))
-                            return result;
+                            return false;
                     }
                 }
 
@@ -193,7 +193,7 @@ namespace SBWebDAVServer
                 {
                     FLimitFreebusySet = new TElWebDAVLimitFreeBusySet();
                     if (!FLimitFreebusySet.LoadFromXML(_childElement))
-                        return result;
+                        return false;
                 }
             }
             return true;
