@@ -143,10 +143,9 @@ namespace SBWebDAVServer {
         Val = true;
         break;
         case 'N':
-        // Checks the list's second and third characters, not the ones after position j, and fails
-        // only when a Not is already pending. Every other 'N' sets negation and skips two
-        // characters.
-        if (List[1] == 'o' && List[2] == 't' && Val != Result)
+        // Fails unless the characters at position j spell Not, or when a Not is already pending.
+        // Otherwise sets negation and skips the remaining two characters.
+        if (j + 2 > List.Length - 1 || List[j + 1] != 'o' || List[j + 2] != 't' || Val != Result)
     {
         return false;
         }
