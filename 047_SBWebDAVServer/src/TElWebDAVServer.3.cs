@@ -185,8 +185,7 @@ namespace SBWebDAVServer
                                 // that value equals the URL of the authenticated principal. So a
                                 // group-membership style property matches when it points back at
                                 // the caller.
-                                pmp.Read(principals.get_Strings(i), ref pmv);
-                                if (StringEquals(pmv, FPrincipal.URL))
+                                if (pmp.Read(principals.get_Strings(i), ref pmv) && StringEquals(pmv, FPrincipal.URL))
                                 {
                                     mr = BuildPropResponseWithPrivileges(reqDoc, principals.get_Strings(i), Privileges, sourceProps, unknownProps);
                                     child.AppendChild(mr);
@@ -801,7 +800,7 @@ namespace SBWebDAVServer
             else
             {
                 // If-Match turns the PUT into a conditional overwrite. The target must exist and
-                // have a readable etag equal to the value given.
+                // have a readable etag equal to the value given, or any etag for "*".
                 tmp = FCurrentRequest.IfMatch;
                 if ((tmp != null? tmp.Length : 0) > 0)
                 {
@@ -827,15 +826,20 @@ namespace SBWebDAVServer
                         // abc.
                         FCurrentRequest.IfMatch = StringSubstring(FCurrentRequest.IfMatch, 1, ((FCurrentRequest.IfMatch != null? FCurrentRequest.IfMatch.Length : 0)) - 2);
                     }
-                    if (!(StringEquals(FCurrentRequest.IfMatch, etag)))
+                    if (!StringEquals(FCurrentRequest.IfMatch, "*") && !(StringEquals(FCurrentRequest.IfMatch, etag)))
                     {
                         this.DoStatusCode(412);
                         return result;
                     }
-                    // Open mode 2 (used for ranged writes and for If-Match) opens the existing
-                    // file for rewriting. Mode 4 is used only after any old file has been deleted,
-                    // so a full upload never keeps bytes from the previous content.
-                    openMode = 2;
+                    // Open mode 2 (used for ranged writes) opens the existing file for rewriting.
+                    // Mode 4 is used only after any old file has been deleted, so a full upload
+                    // never keeps bytes from the previous content.
+                    if (this.FFSAdapter.FileExists(FPutURL) && this.FFSAdapter.FileDelete(FPutURL) != TSBFileSystemResult.fsrSuccess)
+                    {
+                        this.DoStatusCode(500);
+                        return result;
+                    }
+                    openMode = 4;
                 }
                 else
                 {

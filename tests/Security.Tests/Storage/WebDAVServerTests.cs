@@ -104,6 +104,12 @@ namespace Security.Tests.Storage
 			byte[] Data = Encoding.ASCII.GetBytes("served by the WebDAV server");
 			Assert.Equal(201, C.HTTPSWebDAVClient.Put(Base + "docs/a.txt", Data));
 			Assert.Equal(Data, File.ReadAllBytes(Path.Combine(Root, "docs", "a.txt")));
+			// A full PUT whose If-Match is the file's ETag replaces all of it (mended: the old trailing bytes stayed)
+			Assert.Equal(201, C.HTTPSWebDAVClient.Put(Base + "docs/m.txt", Data));
+			TElHTTPSWebDAVClient Conditional = new TElHTTPSWebDAVClient();
+			Conditional.RequestParameters.IfMatch = "\"" + C.ReadProperty(Base + "docs/m.txt", "getetag").Value + "\"";
+			Conditional.Put(Base + "docs/m.txt", Encoding.ASCII.GetBytes("short"));
+			Assert.Equal("short", File.ReadAllText(Path.Combine(Root, "docs", "m.txt")));
 
 			TElWebDAVObjectList Objects = new TElWebDAVObjectList();
 			C.List(Base + "docs/", Objects);
