@@ -658,9 +658,8 @@ namespace SBWebDAVServer
 			{
 				return Result;
 			}
-			// Digits build up in tmp until a unit letter consumes them. The letter 'T' is not
-			// listed, so any duration with a time part, such as "PT5M", hits the default branch
-			// and returns false.
+			// Digits build up in tmp until a unit letter consumes them. The letter 'T' only
+			// separates the date part from the time part, as in "PT5M".
 			for (i = 1; i <= s.Length - 1; i++)
 			{
 				j = (int)s[i];
@@ -674,6 +673,13 @@ namespace SBWebDAVServer
 					{
 						switch (j)
 						{
+							case 84:
+								/* T */
+								if (tmp.Length > 0)
+								{
+									return Result;
+								}
+								break;
 							case 87:
 								/* W */
 								Weeks = SBStrUtils.__Global.StrToInt(tmp);

@@ -293,6 +293,8 @@ namespace Security.Tests.Storage
 
 			var H = new TElHTTPSWebDAVClient { OutputStream = new MemoryStream() };
 			Assert.Equal(201, H.Put(Base + "work/meeting.ics", "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nBEGIN:VEVENT\r\nUID:m1\r\nDTSTART:20270105T090000Z\r\nDTEND:20270105T100000Z\r\nSUMMARY:Planning\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n"));
+			// An event given a DURATION with a time part instead of DTEND (mended: such a duration was refused)
+			Assert.Equal(201, H.Put(Base + "work/standup.ics", "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nBEGIN:VEVENT\r\nUID:s1\r\nDTSTART:20270301T090000Z\r\nDURATION:PT1H\r\nSUMMARY:Standup\r\nEND:VEVENT\r\nEND:VCALENDAR\r\n"));
 			string Report(string Body, int Status = 207)
 			{
 				H.OutputStream = new MemoryStream();
@@ -305,6 +307,7 @@ namespace Security.Tests.Storage
 			string Query(string From, string To) { return Report("<C:calendar-query xmlns:D=\"DAV:\" xmlns:C=\"urn:ietf:params:xml:ns:caldav\"><D:prop><D:getetag/><C:calendar-data/></D:prop><C:filter><C:comp-filter name=\"VCALENDAR\"><C:comp-filter name=\"VEVENT\">" + Range(From, To) + "</C:comp-filter></C:comp-filter></C:filter></C:calendar-query>"); }
 			Assert.Contains("SUMMARY:Planning", Query("20270101T000000Z", "20270201T000000Z"));
 			Assert.DoesNotContain("meeting.ics", Query("20270201T000000Z", "20270301T000000Z"));
+			Assert.Contains("SUMMARY:Standup", Query("20270301T093000Z", "20270301T120000Z"));
 			Assert.Contains("FREEBUSY:20270105T090000Z/20270105T100000Z", Report("<C:free-busy-query xmlns:C=\"urn:ietf:params:xml:ns:caldav\">" + Range("20270101T000000Z", "20270201T000000Z") + "</C:free-busy-query>", 200));
 			Assert.Null(Failure);
 		}
