@@ -648,11 +648,13 @@ public partial class TElWebDAVServer : SBUtils.TSBDisposableBase
 			{
 				e.DoStatusCode(507);
 				FRespXML = @"<?xml version=""1.0""?><error xmlns=""DAV:""><quota-not-exceeded/></error>";
+				e.SendResponse();
 				FSkipData = true;
 			}
 			else if ((Written != 0) || (c3 != Len))
 			{
 				e.DoStatusCode(500);
+				e.SendResponse();
 				FSkipData = true;
 			}
 			else
