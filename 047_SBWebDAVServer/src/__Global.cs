@@ -60,7 +60,7 @@ namespace SBWebDAVServer
 			{
 				long n = RequestParams.AcceptRanges.get_RangeStart(0);
 				long e = RequestParams.AcceptRanges.get_RangeEnd(0);
-				if (n == -2L && e == -2L || e > 0L && !(e < Len) || (n > 0L && !(e < Len)) || (n >= 0L && e >= 0L) && n > e)
+				if (n == -2L && e == -2L || e > 0L && !(e < Len) || (n > 0L && !(e < Len)) || (n >= 0L && !(n < Len)) || (n >= 0L && e >= 0L) && n > e)
 					Result = false;
 			}
 			return Result;
