@@ -208,7 +208,7 @@ namespace SBSimpleFTPS
                                             // A file is accepted when it matches any one of the
                                             // "|"-separated masks. An empty mask list accepts
                                             // none.
-                                            for (j = 0; j <= menu.Count - 1; j++)
+                                            for (j = 0; menu != null && j <= menu.Count - 1; j++)
                                             {
                                                 if (SBStrUtils.__Global.FilenameMatchesMask(Info.Name, menu.get_Strings(j), CaseSensitive))
                                                 {

@@ -194,7 +194,7 @@ namespace SBSimpleSftp
 									ExprMatchesFile = false;
 									// An empty mask list matches nothing, and the first matching
 									// mask ends the search.
-									for (j = 0; j <= Masks.Count - 1; j++)
+									for (j = 0; Masks != null && j <= Masks.Count - 1; j++)
 									{
 										if (SBStrUtils.__Global.FilenameMatchesMask(FileInfo.Name, Masks.get_Strings(j), CaseSensitive))
 										{
