@@ -369,11 +369,14 @@ namespace SBSimpleFTPS
 						}
 
 						// Progress is reported once more than 1000 ticks have passed since the
-						// last successful retry, with a total of 0.
+						// last successful retry or report, with a total of 0.
 						if (SBUtils.__Global.TickDiff(LastAccessTime, SBUtils.__Global.GetTickCount()) > 1000)
 						{
 							bool Cancel = false;
 							FOwner.DoProgress(FProgressDone, 0, ref Cancel);
+							LastAccessTime = SBUtils.__Global.GetTickCount();
+							if (Cancel)
+								throw new SBUtils.EElOperationCancelledError("Synchronous operation has been cancelled");
 						}
 
 						Thread.Sleep(0);
