@@ -816,7 +816,10 @@ namespace SBSimpleFTPS
 					}
 					else if (Mode == TSBFileTransferMode.ftmAppendToEnd)
 					{
-						startFrom = RestartFrom;
+						if (RestartFrom != -1)
+						{
+							startFrom = RestartFrom;
+						}
 						ready = true;
 					}
 					else if (Mode == TSBFileTransferMode.ftmResume)
