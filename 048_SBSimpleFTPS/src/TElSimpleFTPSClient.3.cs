@@ -872,10 +872,10 @@ namespace SBSimpleFTPS
             Result = true;
             if (this.ExtMFMTSupported)
             {
-                // The generalized timestamp goes before the file name, and both are passed through
-                // quoting together as one argument. Without MFMT support, false is returned and
+                // The generalized timestamp goes before the file name, and only the file name is
+                // passed through quoting. Without MFMT support, false is returned and
                 // nothing is sent.
-                SendCmd("MFMT " + QuoteParams(SBUtils.__Global.DateTimeToGeneralizedTime(NewDate) + " " + AFilename), __Global.MDTMAccCodes);
+                SendCmd("MFMT " + SBUtils.__Global.DateTimeToGeneralizedTime(NewDate) + " " + QuoteParams(AFilename), __Global.MDTMAccCodes);
             }
             else
             {
