@@ -690,7 +690,7 @@ namespace SBSimpleFTPS
 				// rejected PROT counts as clear data, and a mismatch with FEncryptDataChannel
 				// aborts the login.
 				if ((!r1 && !r2) && (Options & 4) == 4)
-					r2 = true;
+					r2 = FEncryptDataChannel;
 				else if (!r2)
 					r2 = false;
 				else
