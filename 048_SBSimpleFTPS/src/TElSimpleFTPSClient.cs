@@ -415,7 +415,11 @@ namespace SBSimpleFTPS
 				throw new EElFTPSError(Res, "Connection error %d", Res);
 		}
 		else
-			FDataSocket.Connect(self.TransferTimeout);
+		{
+			Res = FDataSocket.Connect(self.TransferTimeout);
+			if (Res != 0)
+				throw new EElFTPSError(Res, "Connection error %d", Res);
+		}
 
 		// FAsyncReply is zeroed before connecting, so a nonzero value here means the server sent a
 		// control reply while the data socket was connecting. If the socket is not connected or
