@@ -482,10 +482,10 @@ internal static bool ParseWindowsFileListEntry(String Entry, ref TSBFTPFileInfo 
   finally { Obj = SL2; FreeAndNil(ref Obj); SL2 = (TElStringList)Obj; }
 
   // Two-digit years pivot at 50: 21 becomes 2021 and 97 becomes 1997. A four-digit year such as
-  // 2021 would become 3921.
+  // 2021 is kept as it is.
   if (Year < 50)
     Year += 2000;
-  else
+  else if (Year < 100)
     Year += 1900;
   
   T.Delimiters = ":";

@@ -33,6 +33,16 @@ namespace Security.Tests.Ftp
 			File.Delete(F);
 		}
 
+		/// A Windows listing with a four-digit year keeps that year.
+		[Fact]
+		public void WindowsListingEntryKeepsAFullYear()
+		{
+			var Info = new TElFTPFileInfo();
+			new TElSimpleFTPSClient().ParseFileListEntry("03-14-2021  02:30PM                 1234 a b.txt", Info);
+			Assert.Equal(new System.DateTime(2021, 3, 14, 14, 30, 0), Info.FileDate);
+			Assert.Equal("a b.txt", Info.Name);
+		}
+
 		/// J048.1-3: logs in, makes a folder and goes into it, uploads, renames and downloads
 		/// (passive), and a missing folder is refused.
 		[Fact]
