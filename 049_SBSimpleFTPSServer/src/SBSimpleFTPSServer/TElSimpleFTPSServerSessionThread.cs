@@ -909,7 +909,7 @@ public class TElSimpleFTPSServerSessionThread : SBThreading.TElThread
 				Address = FPassiveModeAddress;
 			else
 				if (FDataListeningSocket.BoundAddress == "0.0.0.0")
-				Address = "127.0.0.1";
+				Address = FSocket.BoundAddress;
 			else
 				Address = FDataListeningSocket.BoundAddress;
 
