@@ -83,9 +83,9 @@ namespace SBOAuth2
 			{
 				TElJsonEntity VValue;
 				
-				// When a state was sent, the JSON reply must echo it as an equal string. This
-				// check comes before the error check, just as in the redirect path.
-				if (!SBStrUtils.__Global.StringIsEmpty(FState))
+				// When a state was sent and the JSON reply carries one, it must be an equal string.
+				// This check comes before the error check, just as in the redirect path.
+				if (!SBStrUtils.__Global.StringIsEmpty(FState) && (VJson.IndexOf("state") >= 0))
 				{
 					VIndex = VJson.IndexOf("state");
 					if (VIndex < 0)
@@ -324,12 +324,15 @@ namespace SBOAuth2
 
 			// Any non-empty refresh token means the reply is taken as the answer to a refresh
 			// request, whatever the grant type. It is cleared before parsing, so a refresh_token
-			// in the reply becomes the new value. Without one, the field stays empty after the
-			// call.
+			// in the reply becomes the new value. Without one, the previous value is restored
+			// after parsing.
 			if (!SBStrUtils.__Global.StringIsEmpty(FRefreshToken))
 			{
+				String VOldRefreshToken = FRefreshToken;
 				FRefreshToken = SBStrUtils.__Global.EmptyString;
 				ProcessJsonResponse(ResponseHeader, ResponseBody);
+				if (SBStrUtils.__Global.StringIsEmpty(FRefreshToken))
+					FRefreshToken = VOldRefreshToken;
 				FComplete = true;
 				Result = true;
 				return Result;
@@ -372,7 +375,7 @@ namespace SBOAuth2
 						}
 
 						// The state is sent to the token endpoint as well, and ProcessJsonResponse
-						// later expects it to be echoed back.
+						// later compares it when it is echoed back.
 						if (!SBStrUtils.__Global.StringIsEmpty(FState))
 							__Global.AddParam(Params, "state", SBEncoding.__Global.URLEncode(FState));
 

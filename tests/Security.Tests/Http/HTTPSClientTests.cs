@@ -138,8 +138,7 @@ namespace Security.Tests.Http
 				Assert.StartsWith("at", oauth.AccessToken);
 
 				string first = oauth.AccessToken;
-				// A refresh reply carries no state, and the client checks a set one against it.
-				oauth.State = "";
+				// A refresh reply carries no state; the state set for the redirect stays.
 				req = oauth.Refresh();
 				client.OutputStream = new MemoryStream();
 				Assert.Equal(200, client.Post(req.URL, req.Body));
