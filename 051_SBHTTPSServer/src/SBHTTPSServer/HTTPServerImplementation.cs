@@ -567,6 +567,8 @@ public class TElHTTPOAuth2CustomApplicationStorage : TSBDisposableBase {
 public class TElHTTPOAuth2MemoryApplicationStorage : TElHTTPOAuth2CustomApplicationStorage {
 	protected internal SBSharedResource.TElSharedResource FMtx;
 	protected internal ArrayList FInfos;
+	private int FOwnerThread = 0;
+	private int FLockDepth = 0;
 	
 	protected override int GetCount() {
 		Lock();
@@ -616,21 +618,29 @@ public class TElHTTPOAuth2MemoryApplicationStorage : TElHTTPOAuth2CustomApplicat
 	} // TElHTTPOAuth2MemoryApplicationStorage.Destroy
 	
 	public override void Lock() {
-		// FLocked is a single flag on the instance rather than per thread, so a nested Lock call
-		// from any thread skips WaitToWrite and the matching inner Unlock releases the shared
-		// resource early.
-		if (!FLocked) {
+		// A nested Lock call from the thread that already holds the lock only increases the
+		// depth; any other thread waits in WaitToWrite until the resource is released.
+		int CurThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+		if (FLocked && FOwnerThread == CurThread) {
+			FLockDepth++;
+		} else {
 			FMtx.WaitToWrite();
+			FOwnerThread = CurThread;
+			FLockDepth = 1;
 			FLocked = true;
 		} // if
 	} // TElHTTPOAuth2MemoryApplicationStorage.Lock
 	
 	public override void Unlock() {
-		// Unlock only calls Done when FLocked is set, so an extra Unlock without a matching Lock
-		// does nothing instead of releasing the shared resource twice.
-		if (FLocked) {
-			FLocked = false;
-			FMtx.Done();
+		// Unlock only calls Done when the owning thread leaves its outermost Lock, so an extra
+		// Unlock without a matching Lock does nothing instead of releasing the shared resource twice.
+		if (FLocked && FOwnerThread == System.Threading.Thread.CurrentThread.ManagedThreadId) {
+			FLockDepth--;
+			if (FLockDepth == 0) {
+				FOwnerThread = 0;
+				FLocked = false;
+				FMtx.Done();
+			} // if
 		} // if
 	} // TElHTTPOAuth2MemoryApplicationStorage.Unlock
 	
@@ -785,6 +795,8 @@ public class TElHTTPCustomSessionManager : TSBDisposableBase {
 public class TElHTTPMemorySessionManager : TElHTTPCustomSessionManager {
 	protected internal SBSharedResource.TElSharedResource FMtx;
 	protected internal ArrayList FSessions;
+	private int FOwnerThread = 0;
+	private int FLockDepth = 0;
 	
 	protected override int GetCount() {
 		Lock();
@@ -834,18 +846,27 @@ public class TElHTTPMemorySessionManager : TElHTTPCustomSessionManager {
 	} // TElHTTPMemorySessionManager.Destroy
 	
 	public override void Lock() {
-		// Same single-flag rule as the application storage: a second Lock while FLocked is set
-		// does not wait, and the first Unlock releases the resource for all callers.
-		if (!FLocked) {
+		// Same rule as the application storage: a nested Lock from the owning thread only
+		// increases the depth, and other threads wait until the resource is released.
+		int CurThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+		if (FLocked && FOwnerThread == CurThread) {
+			FLockDepth++;
+		} else {
 			FMtx.WaitToWrite();
+			FOwnerThread = CurThread;
+			FLockDepth = 1;
 			FLocked = true;
 		} // if
 	} // TElHTTPMemorySessionManager.Lock
 	
 	public override void Unlock() {
-		if (FLocked) {
-			FLocked = false;
-			FMtx.Done();
+		if (FLocked && FOwnerThread == System.Threading.Thread.CurrentThread.ManagedThreadId) {
+			FLockDepth--;
+			if (FLockDepth == 0) {
+				FOwnerThread = 0;
+				FLocked = false;
+				FMtx.Done();
+			} // if
 		} // if
 	} // TElHTTPMemorySessionManager.Unlock
 	

@@ -34,6 +34,18 @@ namespace Security.Tests.Http
 		}
 
 		[Fact]
+		public void LockedSessionManagerMakesOtherThreadsWait()
+		{
+			var m = new TElHTTPMemorySessionManager();
+			m.Lock();
+			var add = System.Threading.Tasks.Task.Run(() => m.Add(new TElHTTPSession()));
+			Assert.False(add.Wait(300));
+			m.Unlock();
+			Assert.True(add.Wait(5000));
+			Assert.Equal(1, m.Count);
+		}
+
+		[Fact]
 		public void SessionExpiresAfterItsTimeToLive()
 		{
 			var s = new TElHTTPSession();
