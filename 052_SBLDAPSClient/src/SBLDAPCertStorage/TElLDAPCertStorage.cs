@@ -141,12 +141,12 @@ namespace SBLDAPCertStorage
                             }
                         }
                     }
+                    FLoaded = true;
                 }
                 finally
                 {
-                    // FLoaded is set even when binding or searching failed. After a failure the
-                    // store stays empty until it is recreated.
-                    FLoaded = true;
+                    // FLoaded stays unset when binding or searching failed, so a later call
+                    // retries the load.
                     Obj = LDAPResponse;
                     SBUtils.__Global.FreeAndNil(ref Obj);
                     LDAPResponse = (TElLDAPResponse)Obj;
@@ -300,9 +300,11 @@ namespace SBLDAPCertStorage
                     FLDAPSClient.Add(FLDAPSClient.BaseDN, LDAPPartialAttributes);
                 }
 
-                // The caller's instance is stored itself, not a copy. FRebuildChains marks chains
+                // A copy of the caller's instance is stored. FRebuildChains marks chains
                 // built from the old contents as stale.
-                FCertificateList.Add(X509Certificate);
+                TElX509Certificate LCopy = new TElX509Certificate();
+                X509Certificate.Clone(LCopy, CopyPrivateKey);
+                FCertificateList.Add(LCopy);
                 FRebuildChains = true;
             }
             finally
