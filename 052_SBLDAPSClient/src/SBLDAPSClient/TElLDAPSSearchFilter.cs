@@ -94,11 +94,12 @@ namespace SBLDAPSClient
 			}
 			// A change of operator nests the current group inside a new one: "(&(a=1)(b=2)" plus
 			// an OR becomes "(|(&(a=1)(b=2))", and the next condition joins the outer group.
-			// FLastOperator is set only on the first call, so later calls compare against that
-			// first operator.
+			// FLastOperator is updated on each change, so later calls compare against the
+			// operator of the current outer group.
 			if ((FCount > 0) && (FLastOperator != LogicalOperator))
 			{
 				FFilter = "(" + GetLogOp(LogicalOperator) + FFilter + ")";
+				FLastOperator = LogicalOperator;
 			}
 
 			// Escaping happens before the value is placed, so a value such as "a*b" is matched

@@ -121,6 +121,8 @@ namespace Security.Tests.Ldap
 			f.AddCondition(TSBLDAPSLogicalOperator.loAnd, "mail", TSBLDAPSEquality.leAny);
 			f.AddCondition(TSBLDAPSLogicalOperator.loOr, "uid", TSBLDAPSEquality.leNotEqual, "x");
 			Assert.Equal("(|(&(cn=a\\2ab)(mail=*))(!(uid=x)))", f.ToString());
+			f.AddCondition(TSBLDAPSLogicalOperator.loAnd, "sn", TSBLDAPSEquality.leEqual, "y");
+			Assert.Equal("(&(|(&(cn=a\\2ab)(mail=*))(!(uid=x)))(sn=y))", f.ToString());
 		}
 
 		[Fact]
