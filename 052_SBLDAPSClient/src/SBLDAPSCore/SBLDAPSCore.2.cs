@@ -200,9 +200,6 @@ namespace SBLDAPSCore
                     SBASN1Tree.TElASN1ConstrainedTag Change = (SBASN1Tree.TElASN1ConstrainedTag)Changes.GetField(Changes.AddField(true));
                     Change.TagId = 48;
                     Attrs[i].Save(ref Change);
-                    // Save leaves the tag of the modification it adds after the operation unset;
-                    // a PartialAttribute is a sequence.
-                    Change.GetField(Change.Count - 1).TagId = 48;
                 }
             }
             catch (System.Exception E)

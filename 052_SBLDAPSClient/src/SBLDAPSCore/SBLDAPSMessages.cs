@@ -933,8 +933,9 @@ public class TElLDAPSearchMessage : TElLDAPMessage
 							SBASN1Tree.__Global.ASN1WriteInteger(Tag1, 2);
 							break;
 					}
-					// The new field's tag id is left as created; DoSave fills only its children.
+					// The new field is tagged as a sequence; DoSave fills its children.
 					Tag2 = (TElASN1ConstrainedTag)Tag.GetField(Tag.AddField(true));
+					Tag2.TagId = 48;
 					DoSave(ref Tag2);
 				}
 			}
