@@ -485,6 +485,8 @@ namespace SBLDAPSCore
 				else
 					Word = Word + s[I];
 			}
+			if (Word != "")
+				List.Add(Word);
 			Word = "";
 		}
 		
@@ -551,7 +553,7 @@ namespace SBLDAPSCore
 							PutFilterList(ref Field, group);
 						}
 					}
-				else if (s[Offset] == ')')
+				else
 					Offset++;
 				}
 			}

@@ -98,6 +98,11 @@ namespace Security.Tests.Ldap
 				Assert.Equal("ann.lee@example.com", entry.get_ByType("mail")[0].ToString());
 				Assert.Equal("Engineer", entry.get_ByType("title")[0].ToString());
 				Assert.Equal(0, ((TElLDAPResultMessage)found[1]).ResultCode);
+				// A substring filter keeps its final part: "*ee" matches Lee, "*xx" nothing.
+				Send(c, new TElLDAPSearchMessage(NextID(c), Slapd.Base, TSBLDAPScope.scSubTree, "(sn=*ee)", new string[0], false));
+				Assert.Equal(2, Receive(c).Count);
+				Send(c, new TElLDAPSearchMessage(NextID(c), Slapd.Base, TSBLDAPScope.scSubTree, "(sn=*xx)", new string[0], false));
+				Assert.Equal(1, Receive(c).Count);
 
 				Send(c, new TElLDAPModifyMessage(NextID(c), "cn=Nobody,ou=people," + Slapd.Base, new[] {
 					SBLDAPSCore.__Global.AttrFromString("mail", "x", TSBLDAPModifyOperation.moReplace) }));
