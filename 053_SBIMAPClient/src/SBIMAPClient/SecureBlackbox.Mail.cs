@@ -655,8 +655,6 @@ namespace SBIMAPClient {
 			FLoginDisabled = FCapabilities.IndexOf("LOGINDISABLED") >= 0;
 			FSASL_IR = FCapabilities.IndexOf("SASL-IR") >= 0;
 			UpdateSASLPriorities();
-			if (FLoginDisabled && (FState == TSBIMAPState.imapNotAuthenticated))
-				FState = TSBIMAPState.imapAuthenticated;
 		}
 		
 		protected internal void ParseListItem(SBIMAPUtils.TElIMAPParser Parser){
@@ -1061,8 +1059,10 @@ namespace SBIMAPClient {
 		
 		protected internal TElIMAPMailBoxState InternalBoxState(string Command, bool ChangeSelected, string MailBox, string Arguments){
 			TElIMAPMailBoxState ret;
-			if (ChangeSelected)
+			if (ChangeSelected){
+				FMailBoxState = new TElIMAPMailBoxState();
 				ret = FMailBoxState;
+			}
 			else
 				ret = new TElIMAPMailBoxState();
 			try{
@@ -1081,8 +1081,10 @@ namespace SBIMAPClient {
 				FCommandBoxState = FMailBoxState;
 			}
 			
-			if (ChangeSelected)
+			if (ChangeSelected){
+				FMailBox = MailBox;
 				FState = TSBIMAPState.imapSelected;
+			}
 			
 			return ret;
 		}

@@ -75,6 +75,7 @@ namespace Security.Tests.Mail
 
 				c.Append("INBOX", 0, new MemoryStream(Encoding.ASCII.GetBytes(Letter)));
 				Assert.Equal(1, c.SelectBox("INBOX").TotalMessages);
+				Assert.Equal("INBOX", c.MailBox);
 				var body = c.Fetch(1, 1, false, "BODY[]");
 				Assert.Equal(Letter, body[0]["BODY[]"].Value);
 
