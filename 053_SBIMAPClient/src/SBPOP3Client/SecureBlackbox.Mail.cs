@@ -919,6 +919,7 @@ namespace SBPOP3Client
          FExtUIDLSupported = true;
          FExtUSERSupported = true;
          FTimestamp = null;
+         FExtAPOPSupported = false;
          FBufferFirst = 0;
          FBufferLast = 0;
          FState = TSBPOP3State.popAuthorization;
