@@ -124,7 +124,7 @@ namespace SBMIMEStream
 		#region Seek
 		/// <summary>
 		/// Positions are not clamped here, so a seek can go negative or past fSize; soEnd moves
-		/// from the current position, not from the end.
+		/// from the end, given by fSize.
 		/// </summary>
 		public override Int64 Seek(Int64 Offset, TSeekOrigin Origin)
 		{
@@ -139,7 +139,7 @@ namespace SBMIMEStream
 					break;
 
 				case TSeekOrigin.soEnd:
-					fPosition += Offset;					
+					fPosition = fSize + Offset;
 					break;
 			}
 			return fPosition;

@@ -36,6 +36,8 @@ namespace Security.Tests.Core
 			Assert.Equal(100, N.Length);
 			Assert.Equal(10, N.Read(new byte[10], 0, 10)); // reads count too, past the end
 			Assert.Equal(110, N.Length);
+			N.Position = 0;
+			Assert.Equal(110, N.Seek(0, TSeekOrigin.soEnd));
 
 			MemoryStream Raw = new MemoryStream();
 			TElBinaryStream B = new TElBinaryStream(Raw, -1, 4);
