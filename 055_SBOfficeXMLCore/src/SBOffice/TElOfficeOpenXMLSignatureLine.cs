@@ -85,11 +85,18 @@ namespace SBOffice
 				StreamPart.Position = 0;
 				// The stream length is cast to int, so the image must stay below 2 GB.
 				SBUtils.__Global.SetLength(ref Result, (int)StreamPart.Length);
-				// A single Read must return the full length; a short read raises an error instead
+				// Reads repeat until the full length is read; an early end of stream raises an error instead
 				// of returning partial data.
-				if (StreamPart.Read(Result, 0, Result == null ? 0 : Result.Length) != (Result == null ? 0 : Result.Length))
+				int Total = Result == null ? 0 : Result.Length;
+				int Done = 0;
+				while (Done < Total)
 				{
-					throw new EElOfficeReadError(SB_OFFICE_READ_STREAM_FAILED, "Failed to read data");
+					int Count = StreamPart.Read(Result, Done, Total - Done);
+					if (Count <= 0)
+					{
+						throw new EElOfficeReadError(SB_OFFICE_READ_STREAM_FAILED, "Failed to read data");
+					}
+					Done += Count;
 				}
 			}
 			finally
