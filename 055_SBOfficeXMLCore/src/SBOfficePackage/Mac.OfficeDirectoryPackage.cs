@@ -239,6 +239,9 @@ int last = FStreamList.Count - 1; for (int i = 0; i <= last; i++){
 			// Truncates to the written length, since a reused temporary stream may hold longer
 			// data from earlier content.
 			FZipPackageStream.SetLength(FZipPackageStream.Position);
+		} catch (Exception) {
+			CloseZipPackageStream();
+			throw;
 		} finally {
 			object writerRef = zw;
 SBUtils.__Global.FreeAndNil(ref writerRef);

@@ -571,6 +571,11 @@ namespace SBOfficePackage {
                 ZipWriter.Compress(FZipPackageStream);
                 FZipPackageStream.SetLength(FZipPackageStream.Position);
             }
+            catch (Exception)
+            {
+                CloseZipPackageStream();
+                throw;
+            }
             finally
             {
                 object Freed = ZipWriter;
