@@ -252,6 +252,7 @@ namespace SBOfficePackage
 				try
 				{
 					Stream.Write(s, 0, s != null ? s.Length : 0);
+					Stream.SetLength(Stream.Position);
 				}
 				finally
 				{
