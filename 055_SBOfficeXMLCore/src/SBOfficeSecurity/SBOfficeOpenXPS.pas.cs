@@ -613,9 +613,9 @@ namespace SBOfficeSecurity
 
 		private bool u(string ContentType)
 		{
-			// Returns false for content types that may stay outside the document signature: print
+			// Returns true for content types that may stay outside the document signature: print
 			// tickets, discard control, core properties, signature origin and certificate parts.
-			return !((ContentType == "application/vnd.ms-printing.printticket+xml") || (ContentType == "application/vnd.ms-package.xps-discard-control+xml") || (ContentType == "application/vnd.openxmlformats-package.core-properties+xml") || (ContentType == "application/vnd.openxmlformats-package.digital-signature-origin") || (ContentType == "application/vnd.openxmlformats-package.digital-signature-certificate"));
+			return ((ContentType == "application/vnd.ms-printing.printticket+xml") || (ContentType == "application/vnd.ms-package.xps-discard-control+xml") || (ContentType == "application/vnd.openxmlformats-package.core-properties+xml") || (ContentType == "application/vnd.openxmlformats-package.digital-signature-origin") || (ContentType == "application/vnd.openxmlformats-package.digital-signature-certificate"));
 		}
 		
 		public new class MetaClass : TElOfficeOpenXMLBaseSignatureHandler.MetaClass
