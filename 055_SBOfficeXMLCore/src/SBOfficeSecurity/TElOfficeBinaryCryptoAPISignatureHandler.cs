@@ -110,10 +110,11 @@ namespace SBOfficeSecurity
 		
 		/// <summary>
 		/// Clearing the parameters while returning the state means a failed Sign still yields
-		/// whatever state was produced. Async mode itself stays on until Reset.
+		/// whatever state was produced. Async mode ends here too, so a later Sign signs locally.
 		/// </summary>
 		private TElDCAsyncState EndAsyncOperation()
 		{
+			FAsyncMode = false;
 			FAsyncPars = null;
 			return FAsyncState;
 		}

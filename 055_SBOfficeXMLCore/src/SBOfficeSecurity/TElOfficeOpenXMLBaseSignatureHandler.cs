@@ -103,6 +103,7 @@ namespace SBOfficeSecurity
 
 		protected TElDCAsyncState EndAsyncOperation()
 		{
+			FAsyncMode = false;
 			FAsyncPars = null;
 			return FAsyncState;
 		} // !!

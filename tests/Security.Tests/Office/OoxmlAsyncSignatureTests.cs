@@ -23,6 +23,14 @@ namespace Security.Tests.Office
 				SignLicensed(Cert, TSBOfficeOpenXMLEmbedCertificate.None);
 				return EndAsyncOperation();
 			}
+
+			/// InitiateAsyncSign as it ends when its Sign throws.
+			public void InitiateAndFail()
+			{
+				BeginAsyncOperation(null, SBUtils.__Global.EmptyArray());
+				try { SignLicensed((SBX509.TElX509Certificate)null, TSBOfficeOpenXMLEmbedCertificate.None); }
+				finally { EndAsyncOperation(); }
+			}
 		}
 
 		class RsaSignHandler : TElDCSignOperationHandler
@@ -72,6 +80,23 @@ namespace Security.Tests.Office
 			V = OoxmlSignatureTests.Reopen(Pkg, out Again);
 			V.CompleteAsyncSign(Answer, Cert, TSBOfficeOpenXMLEmbedCertificate.None);
 			V = OoxmlSignatureTests.Reopen(Again, out _);
+			Assert.Equal(TSBOfficeOpenXMLSignatureValidationStatus.Valid, V.ValidateLicensed(Cert));
+		}
+
+		// an async start that fails (nothing added yet) leaves the handler signing normally after
+		[Fact]
+		public void SignAfterAFailedAsyncStartMakesARealSignature()
+		{
+			XmlSec.XadesTests.CertKey(out var Cert, out _);
+			var Pkg = OfficePackageTests.MakeDocx();
+			Pkg.Load(false);
+			var H = new Handler();
+			OoxmlSignatureTests.Bind(Pkg, H);
+			Assert.Throws<EElOfficeSecurityError>(() => H.InitiateAndFail());
+			H.AddDocument();
+			H.SignLicensed(Cert, TSBOfficeOpenXMLEmbedCertificate.None);
+			Pkg.Flush();
+			var V = OoxmlSignatureTests.Reopen(Pkg, out _);
 			Assert.Equal(TSBOfficeOpenXMLSignatureValidationStatus.Valid, V.ValidateLicensed(Cert));
 		}
 	}
