@@ -328,10 +328,10 @@ public partial class TElPDFDocument : TSBControlBase
                                             sig_info.FCalculated = true;
                                             sig_info.FObject = sig;
                                             sig_info.FSignatureName = name;
-                                            // The full name is built from the signature
-                                            // dictionary, whereas the empty-field branch builds it
+                                            // The full name is built from the field
+                                            // dictionary, as the empty-field branch also builds it
                                             // from the field dictionary.
-                                            sig_info.FFullSignatureName = GetFullFieldName(sig as TElPDFDictionary, name);
+                                            sig_info.FFullSignatureName = GetFullFieldName(v as TElPDFDictionary, name);
 
                                             FSignatureEntries.Add(sig_info);
                                         }
