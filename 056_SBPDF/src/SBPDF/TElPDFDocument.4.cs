@@ -68,9 +68,9 @@ namespace SBPDF
                             if ((item is TElPDFRef && (item as TElPDFRef).Obj != null && Processed.
                                 IndexOf((item as TElPDFRef).Obj.Obj) < 0) || (!(item is TElPDFRef) && Processed.IndexOf(item) <
                                  0)) {
-                                // The recursive call comes after the || so that it still runs once
+                                // The recursive call comes before the || so that it still runs once
                                 // changed is already true.
-                                changed = changed || RemoveReferences(item, Processed, Removed);
+                                changed = RemoveReferences(item, Processed, Removed) || changed;
                             }
                         } catch (Exception ex) {
                             // Exceptions from one branch are passed to the default handler; only
