@@ -246,6 +246,8 @@ namespace SBPDF
 				AlgorithmDetails = AlgorithmDetails.Replace(")", "\\)");
 				SignerName = SignerName.Replace("(", "\\(");
 				SignerName = SignerName.Replace(")", "\\)");
+				if (SigName != null)
+					SigName = SigName.Replace("(", "\\(").Replace(")", "\\)");
 
 				// This reserves five text heights below the signer name, although the loop above
 				// emits at most four lines. With auto font size this gives 41 - 25 - 7 - 1 = 8 for
