@@ -409,7 +409,9 @@ namespace SBPDF
 				i = 0;
 				// A Pages node is replaced in place by its dictionary children, and i is not
 				// advanced, so those children are examined next. Leaves end up in reading order. A
-				// node with no Type is treated as Pages because of the default.
+				// node with no Type is treated as Pages because of the default. A Pages node met
+				// again after its expansion, such as one listing itself, is dropped without its kids.
+				ArrayList Expanded = new ArrayList();
 				while (i < Kids.Count)
 				{
 					PgObj = Kids[i] as TElPDFDictionary;
@@ -417,8 +419,9 @@ namespace SBPDF
 					if (SBUtils.__Global.CompareStr(Type, "Pages") == 0)
 					{
 						Obj = SBPDFCore.__Global.GetArrayObjectFromDictionary(PgObj, "Kids", false);
-						if (Obj is TElPDFArray)
+						if (Obj is TElPDFArray && Expanded.IndexOf(PgObj) < 0)
 						{
+							Expanded.Add(PgObj);
 							InsertPos = i + 1;
 							for (j = 0; j < (Obj as TElPDFArray).Count; j++)
 							{

@@ -841,7 +841,11 @@ namespace SBPDF
                         (item as TElPDFReal).IntValue = 0L;
                     }
                     else
-                        (item as TElPDFReal).IntValue = (item as TElPDFReal).IntValue & 4294967294L;
+                    {
+                        long fieldFlags = (item as TElPDFReal).IntValue & 4294967294L;
+                        item = new TElPDFReal(FDocument.FPDFFile);
+                        (item as TElPDFReal).IntValue = fieldFlags;
+                    }
                     HashObject(fieldHash, item, Stack, false);
 
                     item = Field.GetItemByName("F");
@@ -851,7 +855,11 @@ namespace SBPDF
                         (item as TElPDFReal).IntValue = 0L;
                     }
                     else
-                        (item as TElPDFReal).IntValue = (item as TElPDFReal).IntValue & 127L;
+                    {
+                        long annotFlags = (item as TElPDFReal).IntValue & 127L;
+                        item = new TElPDFReal(FDocument.FPDFFile);
+                        (item as TElPDFReal).IntValue = annotFlags;
+                    }
                     HashObject(fieldHash, item, Stack, false);
 
                     item = Field.GetItemByName("Lock");
@@ -1281,9 +1289,11 @@ namespace SBPDF
         {
             List.Add(Dict);
             bool expanded;
+            ArrayList expandedNodes = new ArrayList();
             // Each pass replaces the first Pages node with its kids in place and then restarts.
             // The loop ends when no Pages node is left, so document page order is kept. A Pages
-            // node that does not end, such as one pointing to itself, keeps the loop running.
+            // node met again after its expansion, such as one pointing to itself, is dropped
+            // without adding its kids again.
             do
             {
                 expanded = false;
@@ -1295,8 +1305,9 @@ namespace SBPDF
                         TElPDFObject kids = node.GetItemByName("Kids");
                         if (kids is TElPDFRef && (kids as TElPDFRef).Obj != null)
                             kids = (kids as TElPDFRef).Obj.Obj;
-                        if (kids is TElPDFArray)
+                        if (kids is TElPDFArray && expandedNodes.IndexOf(node) < 0)
                         {
+                            expandedNodes.Add(node);
                             int insertAt = i + 1;
                             int last = (int)((kids as TElPDFArray).Count - 1L);
                             for (int k = 0; k <= last; k++)
