@@ -1146,13 +1146,13 @@ namespace SBPDFCore
 						// When loading from the stream fails, the root reference's object is used
 						// only if the pair appears in fTouched, meaning it was added in memory
 						// rather than read from the file.
-						if ((TmpRef != null) && (TmpRef.Obj != null))
+						if ((TmpRef != null) && (TmpRef.fObj != null))
 						{
 							for ( TmpD = 0; TmpD < FFile.fTouched.Count; TmpD++ )
 							 if ((FFile.fTouched[TmpD] as TElPDFXrefEntry).ObjN == fObjN && (FFile.fTouched[TmpD] as TElPDFXrefEntry).GenN == fGenN)
 							{
 								TmpRef.fLoaded = true;
-								fObj = TmpRef.Obj;
+								fObj = TmpRef.fObj;
 								break;
 							}
 						}
