@@ -60,7 +60,10 @@ namespace SBPDFCore
             TElPDFComment self = this;
             TElPDFObject result = new TElPDFComment(FFile);
             self.CopyBaseProps(result);
-            ((TElPDFComment)result).Comment = self.Comment;
+            if (self.FData != null)
+                ((TElPDFComment)result).SetData(Copy(self.FData, 0, self.FData.Length));
+            else
+                ((TElPDFComment)result).Comment = self.Comment;
             return result;
         }
 
