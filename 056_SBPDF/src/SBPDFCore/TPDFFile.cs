@@ -828,7 +828,7 @@ namespace SBPDFCore
                     b[2] = (Byte)((j >> 16) & 0xff);
                     b[3] = (Byte)((j >> 8) & 0xff);
                     b[4] = (Byte)(j & 0xff);
-                    b[5] = 0;
+                    b[5] = (Byte)(ar[i] as TElPDFXrefEntry).GenN;
                 }
                 else if ((ar[i] as TElPDFXrefEntry).FEntryType == TPDFXrefEntryType.etObjStream)
                 {
