@@ -454,7 +454,7 @@ namespace SBPDFCore
             j = j - i;
             if (o.Dict != null) {
                 len = __Global.GetIntObjectFromDictionary(o.Dict, "Length", 0, false);
-                if ((len > j) && (len < dataLen - i)) {
+                if ((len > j) && (len <= dataLen - 9 - i)) {
                     j = len;
                 }
             }

@@ -135,7 +135,7 @@ namespace SBPDFCore
 				t = GetIntObjectFromDictionary(Dict, "Length", 0, false);
 				// A declared Length wins only when it is longer than the trimmed span and still
 				// ends before "endstream". Content ending in CR or LF then keeps those bytes.
-				if (t > n && t < (FData ?? Array.Empty<byte>()).Length - i)
+				if (t > n && t <= (FData ?? Array.Empty<byte>()).Length - 9 - i)
 				{
 					n = t;
 

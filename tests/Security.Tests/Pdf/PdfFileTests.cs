@@ -109,6 +109,17 @@ namespace Security.Tests.Pdf
 		}
 
 		[Fact]
+		public void AStreamLengthAFewBytesTooLongStopsBeforeEndstream()
+		{
+			var f = new TElPDFFile(new MemoryStream());
+			var s = new TElPDFStream(f);
+			s.Dict = new TElPDFDictionary(f);
+			__Global.AddIntObjectToDictionary(s.Dict, "Length", 10);
+			s.Data = Encoding.ASCII.GetBytes("stream\nq 1 0 0\nendstream");
+			Assert.Equal("q 1 0 0", Text(s.Stream));
+		}
+
+		[Fact]
 		public void RefusesFilesWithoutATrailer()
 		{
 			var f = new TElPDFFile(PdfSamples.Writable(Encoding.ASCII.GetBytes("%PDF-1.4\n1 0 obj\n<< >>\nendobj\n")));
