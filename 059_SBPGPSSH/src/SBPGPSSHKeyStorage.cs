@@ -273,8 +273,8 @@ namespace SBPGPSSH
 					{
 						TElSSHPGPKey K = Storage.get_Keys(i) as TElSSHPGPKey;
 						// Reading PGPPublicKey only for kfPGP keys; a key whose public part was
-						// never imported would make this throw.
-						int PKAlg = K.KeyFormat == TSBSSHKeyFormat.kfPGP ? K.PGPPublicKey.PublicKeyAlgorithm : 0;
+						// never imported gets 0 and is skipped.
+						int PKAlg = (K.KeyFormat == TSBSSHKeyFormat.kfPGP) && (K.PGPPublicKey != null) ? K.PGPPublicKey.PublicKeyAlgorithm : 0;
 						// RSA host keys accept all three PGP RSA variants; DSS needs PGP DSA. The
 						// first matching key wins.
 						if ((K.KeyFormat == TSBSSHKeyFormat.kfPGP) && (

@@ -54,6 +54,10 @@ namespace Security.Tests.Pgp
 			byte[] Blob = H.GetKeyBlob(Pub);
 			Assert.Equal("\0\0\0\u000cpgp-sign-rsa", Encoding.ASCII.GetString(Blob, 0, 16));
 			Assert.Empty(H.GetKeyBlob(new TElSSHKey()));
+			// a key holding only its secret half is passed over when the server looks for a host key
+			TElSSHPGPKey Sec = new TElSSHPGPKey();
+			Sec.Import(R.get_SecretKeys(0));
+			Assert.Equal(1, H.FindKeyByAlgorithm(Keys.Of(Sec, Wrap(R, 0)), HostKeyAlgorithmPGPRSA));
 		}
 
 		[Fact]
