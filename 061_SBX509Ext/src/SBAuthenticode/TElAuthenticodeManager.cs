@@ -524,6 +524,7 @@ namespace SBAuthenticode
 					}
 					catch (Exception E)
 					{
+						FSignatures.Remove(sg);
 						object tempLR7 = (sg);
 						SBUtils.__Global.FreeAndNil(ref tempLR7);
 						sg = (TElAuthenticodeSignature)tempLR7;
