@@ -959,13 +959,13 @@ namespace SBCMC
 				}
 				else
 				{
-					// The buffer is checked only against Size and written from offset 0, so
-					// StartIndex has no effect on where the bytes land. When the octet string does
+					// The buffer is checked only against Size and written from StartIndex, so
+					// the bytes land at the requested position. When the octet string does
 					// not fit, the method returns false and sets Size to the length that is
 					// needed.
 					Size = Length;
 					Result = true;
-					SBUtils.__Global.SBMove(buf, 0, Buffer, 0, Size);
+					SBUtils.__Global.SBMove(buf, 0, Buffer, StartIndex, Size);
 				}
 			}
 			finally
