@@ -204,8 +204,8 @@ namespace SBCMC
                         {
                             TElASN1ConstrainedTag item = (TElASN1ConstrainedTag)cur1.GetField(j);
                             // Each extension must be a sequence of identifier, critical flag and
-                            // octet-string value, in that order; the flag is required here, not
-                            // optional.
+                            // octet-string value, in that order; the flag may be left out, in
+                            // which case it is false.
                             if (!item.CheckType(0x30, true))
                                 throw new EElCertificateRequestError("Control attribute values is corrupted");
 
@@ -215,12 +215,18 @@ namespace SBCMC
                             byte[] oid = Id.Content;
                             try
                             {
-                                TElASN1SimpleTag Critical = (TElASN1SimpleTag)item.GetField(1);
-                                if (!Critical.CheckType(0x01, false))
-                                    throw new EElCertificateRequestError("Control attribute values is corrupted");
-                                bool critical = SBASN1Tree.__Global.ASN1ReadBoolean(Critical);
+                                bool critical = false;
+                                int valueIndex = 1;
+                                if (item.Count > 2)
+                                {
+                                    TElASN1SimpleTag Critical = (TElASN1SimpleTag)item.GetField(1);
+                                    if (!Critical.CheckType(0x01, false))
+                                        throw new EElCertificateRequestError("Control attribute values is corrupted");
+                                    critical = SBASN1Tree.__Global.ASN1ReadBoolean(Critical);
+                                    valueIndex = 2;
+                                }
 
-                                TElASN1SimpleTag Value = (TElASN1SimpleTag)item.GetField(2);
+                                TElASN1SimpleTag Value = (TElASN1SimpleTag)item.GetField(valueIndex);
                                 if (!Value.CheckType(0x04, false))
                                     throw new EElCertificateRequestError("Control attribute values is corrupted");
                                 byte[] value = Value.Content;
