@@ -241,6 +241,7 @@ namespace SBCMS
 			FPolicyLocalURI = "";
 			FDocSpecOID = SBUtils.__Global.EmptyArray();
 			FEncodedPolicyDocument = SBUtils.__Global.EmptyArray();
+			FRecalculateValue = true;
 		}
 		public byte[] DocSpecOID
 		{
@@ -289,6 +290,7 @@ namespace SBCMS
 			}
 			set {
 				FPolicyStoreType = value;
+				FRecalculateValue = true;
 			}
 		}
 	}
