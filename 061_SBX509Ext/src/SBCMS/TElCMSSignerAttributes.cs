@@ -77,7 +77,7 @@ protected internal override byte[] GetValue()
 						AttrCertTypeTag.TagId = (byte)(SB_ASN1_OBJECT);
 						AttrCertTypeTag.Content = FAttributeCertificateType;
 						TElASN1SimpleTag CertTag = (TElASN1SimpleTag)(AttrCertTag.GetField(AttrCertTag.AddField(false)));
-						CertTag.TagId = (byte)(SB_ASN1_OBJECT);
+						CertTag.WriteHeader = false;
 						CertTag.Content = FCertifiedAttributesBinary;
 					}
 				}
