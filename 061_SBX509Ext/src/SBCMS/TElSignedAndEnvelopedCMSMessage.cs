@@ -264,7 +264,7 @@ namespace SBCMS
 				{
 					Crypto.KeyMaterial = Certificate.KeyMaterial;
 					ek = CloneArray(Recipient.EncryptedKey);
-					kmat = Crypto.DecryptKey(ek, 0, ek != null ? ek.Length : 0, Msg.EnvelopedData.EncryptedContent.ContentEncryptionAlgorithm, Msg.EnvelopedData.EncryptedContent.ContentEncryptionAlgorithmParams);
+					kmat = Crypto.DecryptKey(ek, 0, ek != null ? ek.Length : 0, Msg.SignedAndEnvelopedData.EncryptedContent.ContentEncryptionAlgorithm, Msg.SignedAndEnvelopedData.EncryptedContent.ContentEncryptionAlgorithmParams);
 					// Key material that is not symmetric is turned into an exception so it goes
 					// through the same handler as other failures.
 					if (!(kmat is TElSymmetricKeyMaterial))
