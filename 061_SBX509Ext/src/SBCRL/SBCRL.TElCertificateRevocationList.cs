@@ -187,6 +187,9 @@ namespace SBCRL {
         // the extensions slot.
         if (Tag.GetField(i).IsConstrained && (Tag.GetField(i).TagId == TagSequence)) {
             result = this.ParseRevokedCertificates(((SBASN1Tree.TElASN1ConstrainedTag)(Tag.GetField(i))));
+            if (result != CRLErrOK) {
+                return result;
+            }
             i++;
         }
         
@@ -261,9 +264,10 @@ namespace SBCRL {
 
             F = new TElRevocationItem();
             if (localTag.Count == 3) {
-                // The entry-extension load result is stored in result, but the method still
-                // returns CRLErrOK after the loop.
-                result = F.Extensions.LoadFromTag(((SBASN1Tree.TElASN1ConstrainedTag)(localTag.GetField(2))));
+                // A primitive third field or a failed entry-extension load rejects the list.
+                if (!localTag.GetField(2).IsConstrained || (F.Extensions.LoadFromTag(((SBASN1Tree.TElASN1ConstrainedTag)(localTag.GetField(2)))) != CRLErrOK)) {
+                    return result;
+                }
             }
 
             F.SerialNumber = serial;
@@ -738,6 +742,10 @@ namespace SBCRL {
             return result;
         }
 
+        if (!tag.GetField(0).IsConstrained) {
+            return result;
+        }
+
         tag1 = (SBASN1Tree.TElASN1ConstrainedTag)(tag.GetField(0));
         // A CRL must be exactly three elements: TBS list, signature algorithm, signature bit
         // string.
@@ -912,8 +920,9 @@ namespace SBCRL {
         }
         
         // The first SaveToBuffer into an empty buffer only measures the total length in tbsLen.
-        SBUtils.__Global.SetLength(ref Buffer, 0);
-        tag.SaveToBuffer(ref Buffer, ref tbsLen);
+        byte[] probe = null;
+        SBUtils.__Global.SetLength(ref probe, 0);
+        tag.SaveToBuffer(ref probe, ref tbsLen);
         if ((tbsLen > Size) && (Size != -1)) {
             Size = tbsLen + 32;
             return CRLErrBufferTooSmall;
