@@ -37,9 +37,9 @@ namespace SBCRL
 			FNumber = 0;
 			int shift = 0;
 			int count = (tmp != null) ? tmp.Length : 0;
-			// Builds the number big-endian from the content bytes, so 01 00 gives 256; contents
-			// longer than 4 bytes shift the high bytes out of the int.
-			for (int i = count; i >= 1; i--)
+			// Builds the number big-endian from the content bytes, so 01 00 gives 256; of contents
+			// longer than 4 bytes only the low four are read.
+			for (int i = count; (i >= 1) && (shift < 32); i--)
 			{
 				FNumber |= tmp[i - 1] << shift;
 				shift += 8;

@@ -66,10 +66,10 @@ namespace SBCRL
 	
 	    I = (((Temp) != null) ? ((System.Array)Temp).Length : 0);
 		
-		while (I > 0)
+		while (I > 0 && J < 32)
 		{
-			// Bytes are read big-endian from the end; with more than four content bytes the higher
-			// ones shift out of range.
+			// Bytes are read big-endian from the end; with more than four content bytes only the
+			// low four are read.
 			FNumber |= (int)(((byte)(Temp[I - 1])) << J);
 			J += 8;
 			I--;
