@@ -185,12 +185,13 @@ public class TElCryptoCardManager : SBUtils.TSBComponentBase
 						do
 						{
 							s = r.get_Strings(i);
+							bool connected = false;
 							// The conditions run in order and stop at the first failure: only a
 							// reader with a card inserted, connected, answering the PIV
 							// application select and returning a CHUID becomes an entry.
 							if (SBSCWin.__Global.SCSuccess(SBSCWin.__Global.SCGetReaderStatus(ctx, r.get_Strings(i), ref state)) &&
 								SBSCWin.__Global.SCIsCardInserted(ref state) &&
-								SBSCWin.__Global.SCSuccess(SBSCWin.__Global.SCCardConnect(ctx, ref state, ref h)) &&
+								(connected = SBSCWin.__Global.SCSuccess(SBSCWin.__Global.SCCardConnect(ctx, ref state, ref h))) &&
 								SBSCWin.__Global.SCSuccess((uint)SBPIVKey.__Global.PivSelectDefaultApplication(h)) &&
 								SBSCWin.__Global.SCSuccess(SBPIVKey.__Global.PivGetCHUID(h, ref cardId)))
 							{
@@ -235,12 +236,14 @@ public class TElCryptoCardManager : SBUtils.TSBComponentBase
 								if (v.FCardHandle != h)
 									SBSCWin.__Global.SCCardDisconnect(h);
 
-								// The context is released after the loop only when some entry does
-								// not hold it; if a new reader took it, that reader releases it in
+								// The context is released after the loop only when no entry holds
+								// it; if a new reader took it, that reader releases it in
 								// its own Destroy.
-								if (v.FCardCtx != ctx)
+								if (v.FCardCtx == ctx)
 									newContext = true;
 							}
+							else if (connected)
+								SBSCWin.__Global.SCCardDisconnect(h);
 
 							i++;
 						} while (i != stop);
@@ -250,7 +253,7 @@ public class TElCryptoCardManager : SBUtils.TSBComponentBase
 				Object tmpStrList = r;
 				SBUtils.__Global.FreeAndNil(ref tmpStrList);
 				r = (SBStringList.TElStringList)tmpStrList;
-				if (newContext)
+				if (!newContext)
 					SBSCWin.__Global.SCReleaseContext(ctx);
 			}
 
