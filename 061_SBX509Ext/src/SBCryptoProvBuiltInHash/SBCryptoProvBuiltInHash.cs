@@ -67,6 +67,8 @@ namespace SBCryptoProvBuiltInHash
 		/// </summary>
 		private int FHMACBlockSize;
 
+		private byte[] FHMACKey;
+
 		#region Internal methods implementation
 
 		private void InitializeDigest()
@@ -157,13 +159,12 @@ namespace SBCryptoProvBuiltInHash
 							}
 						}
 					}
-					// The shortened key is written back to the key object so that FinalizeDigest
-					// builds the outer pad from the same bytes as the inner pad. It also means a
-					// later Reset finds the key short enough and does not hash it again.
-					FKeyMaterial.Value = SBUtils.__Global.CloneArray(buf);
+					// The shortened key is kept in FHMACKey so that FinalizeDigest
+					// builds the outer pad from the same bytes as the inner pad.
 				}
 				else
 					buf = SBUtils.__Global.CloneArray(FKeyMaterial.Value);
+				FHMACKey = buf;
 				SBUtils.__Global.SetLength(ref HMACBuf, FHMACBlockSize);
 				// Inner pad: the key XOR 0x36, repeated to the block size. Bytes past the end of
 				// the key keep 0x36, which is the same as zero-padding the key first.
@@ -301,12 +302,11 @@ namespace SBCryptoProvBuiltInHash
 			if (FUseHMAC)
 			{
 				SBUtils.__Global.SetLength(ref HMACBuf, FHMACBlockSize);
-				// Outer pad: the key XOR 0x5C, padded the same way. It is built from the key held
-				// at Finish time. The inner pad was built from the key held at construction or the
-				// last Reset.
+				// Outer pad: the key XOR 0x5C, padded the same way. It is built from the same key
+				// as the inner pad, taken at construction or the last Reset.
 				SBUtils.__Global.FillChar(HMACBuf, FHMACBlockSize, (byte)0x5C, 0);
-				for (I = 0; I <= ((FKeyMaterial.Value != null ? FKeyMaterial.Value.Length : 0) - 1); I++)
-					HMACBuf[I] = (byte)(HMACBuf[I] ^ FKeyMaterial.Value[I]);
+				for (I = 0; I <= ((FHMACKey != null ? FHMACKey.Length : 0) - 1); I++)
+					HMACBuf[I] = (byte)(HMACBuf[I] ^ FHMACKey[I]);
 			}
 
 			switch (FAlgorithm)
@@ -604,8 +604,7 @@ namespace SBCryptoProvBuiltInHash
 		public int Algorithm { get { return FAlgorithm; } }
 
 		/// <summary>
-		/// A new key takes effect for the inner pad only at the next Reset. Finish always uses the
-		/// current key for the outer pad.
+		/// A new key takes effect for both the inner and the outer pad only at the next Reset.
 		/// </summary>
 		public TElCustomCryptoKey KeyMaterial
 		{

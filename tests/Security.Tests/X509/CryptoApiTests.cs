@@ -29,6 +29,23 @@ namespace Security.Tests.X509
 			Assert.Equal("b0344c61d8db38535ca8afceaf0bf12b881dc200c9833da726e9376c2e32cff7", Hex(mac.Finish()));
 		}
 
+		[Fact]
+		public void HmacKeyLongerThanABlockServesTwoAlgorithms()
+		{
+			// RFC 4231, test case 6: the 131-byte key is hashed first, by each algorithm's own hash
+			byte[] raw = new byte[131];
+			for (int i = 0; i < raw.Length; i++) raw[i] = 0xaa;
+			var key = new TElHMACKeyMaterial(null);
+			key.Key = (byte[])raw.Clone();
+			byte[] msg = Encoding.ASCII.GetBytes("Test Using Larger Than Block-Size Key - Hash Key First");
+			var sha256 = new TElHashFunction(0x7303, key);
+			sha256.Update(msg, 0, msg.Length);
+			Assert.Equal(Hex(new HMACSHA256(raw).ComputeHash(msg)), Hex(sha256.Finish()));
+			var sha512 = new TElHashFunction(0x7305, key);
+			sha512.Update(msg, 0, msg.Length);
+			Assert.Equal(Hex(new HMACSHA512(raw).ComputeHash(msg)), Hex(sha512.Finish()));
+		}
+
 		static byte[] Run(TElSymmetricCrypto c, bool encrypt, byte[] input)
 		{
 			return Behind.Sized((buf, size) =>
