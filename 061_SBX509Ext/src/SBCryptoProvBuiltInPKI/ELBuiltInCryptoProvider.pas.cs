@@ -291,6 +291,7 @@ internal class TElBuiltInRSACryptoKey : SBCryptoProvBuiltIn.TElBuiltInCryptoKey
 		clone.FTrailerField = FTrailerField;
 		clone.FPublicKey = FPublicKey;
 		clone.FSecretKey = FSecretKey;
+		clone.FKeyFormat = FKeyFormat;
 		clone.RecalculatePublicKeyBlob(false);
 		return clone;
 	}
@@ -312,6 +313,7 @@ internal class TElBuiltInRSACryptoKey : SBCryptoProvBuiltIn.TElBuiltInCryptoKey
 		clone.FTrailerField = FTrailerField;
 		clone.FPublicKey = FPublicKey;
 		clone.FSecretKey = false;
+		clone.FKeyFormat = FKeyFormat;
 		clone.RecalculatePublicKeyBlob(false);
 		return clone;
 	}
