@@ -393,7 +393,8 @@ namespace SBCryptoProvBuiltInPKI
 				DecodeResult(FSpool, ref A, ref L1Len, ref B, ref L2Len);
 				SetLength(ref A, L1Len);
 				SetLength(ref B, L2Len);
-				DecodeResult(FSpool, ref A, ref L1Len, ref B, ref L2Len);
+				if (!DecodeResult(FSpool, ref A, ref L1Len, ref B, ref L2Len))
+					throw new EElBuiltInCryptoProviderError("Invalid input");
 				PointerToLInt(ref x1, A, L1Len);
 				PointerToLInt(ref x2, B, L2Len);
 				SBElgamal.__Global.Decrypt(p, g, x, x1, x2, k);
