@@ -76,11 +76,12 @@ namespace SBCryptoProvBuiltInSym
         }
 
 		/// <summary>
-		/// Unlike AES, this constructor does not set FBlockSize.
+		/// Like AES, this constructor sets FBlockSize to 16.
 		/// </summary>
 		public TElBuiltInSerpentSymmetricCrypto(int AlgID, [DefaultParameterValue(TSBBuiltInSymmetricCryptoMode.cmDefault)] TSBBuiltInSymmetricCryptoMode Mode)
 			: base(Mode)
         {
+            FBlockSize = 16;
             // Zero key size for the generic id; the real length is then taken from the key
             // material checks.
             if (AlgID == SB_ALGORITHM_CNT_SERPENT)
