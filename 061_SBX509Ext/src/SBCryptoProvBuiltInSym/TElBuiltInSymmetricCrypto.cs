@@ -417,15 +417,16 @@ public class TElBuiltInSymmetricCrypto
 				throw new EElSymmetricCryptoError("Invalid key material");
 			SBUtils.__Global.SetLength(ref TmpVector, FBlockSize);
 			// In CBC, each ciphertext block is XORed with the previous ciphertext after
-			// decryption. The input block is saved to FVector only after the output is written.
+			// decryption. The input block is saved to FVector before the output is written.
 			for (i = 0; i <= Blocks - 1; i++)
 			{
 				DecryptBlock(Buffer, (int)InIndex1, ref TmpVector, 0);
 				for (j = 0; j <= FBlockSize - 1; j++)
 				{
-					OutBuffer[OutIndex1 + j] = (byte)(FVector[j] ^ TmpVector[j]);
+					TmpVector[j] = (byte)(FVector[j] ^ TmpVector[j]);
 				}
 				SBUtils.__Global.Move(Buffer, (int)InIndex1, FVector, 0, FBlockSize);
+				SBUtils.__Global.Move(TmpVector, 0, OutBuffer, (int)OutIndex1, FBlockSize);
 				OutIndex1 += (uint)FBlockSize;
 				InIndex1 += (uint)FBlockSize;
 			}

@@ -72,6 +72,22 @@ namespace Security.Tests.X509
 		}
 
 		[Fact]
+		public void CbcDecryptsInPlace()
+		{
+			var rnd = new Random(5);
+			byte[] key = new byte[16], iv = new byte[16], plain = new byte[48];
+			rnd.NextBytes(key); rnd.NextBytes(iv); rnd.NextBytes(plain);
+			var aes = Aes.Create();
+			aes.Key = key; aes.IV = iv; aes.Mode = CipherMode.CBC; aes.Padding = PaddingMode.None;
+			byte[] data = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
+			var km = new TElSymmetricKeyMaterial(null) { Key = key, IV = iv };
+			var c = new TElSymmetricCrypto(SBConstants.__Global.SB_ALGORITHM_CNT_AES128, TSBSymmetricCryptoMode.cmCBC, null) { KeyMaterial = km, Padding = TSBSymmetricCipherPadding.cpNone };
+			int size = data.Length;
+			c.Decrypt(data, 0, data.Length, ref data, 0, ref size);
+			Assert.Equal(Hex(plain), Hex(SBUtils.__Global.CloneBuffer(data, 0, size)));
+		}
+
+		[Fact]
 		public void RabbitProducesTheReferenceKeystream()
 		{
 			// eSTREAM reference output for the all-zero key and no IV
