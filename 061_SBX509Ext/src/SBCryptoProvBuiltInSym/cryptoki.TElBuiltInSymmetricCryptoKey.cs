@@ -237,12 +237,13 @@ public class TElBuiltInSymmetricCryptoKey : TElBuiltInCryptoKey {
 	}
 	
 	public override SBCryptoProv.TElCustomCryptoKey Clone([DefaultParameterValue(null)] SBRDN.TElRelativeDistinguishedName Params) {
-		// The clone copies mode, IV and value but not FAlgorithm, which stays at 0.
+		// The clone copies mode, IV, value and FAlgorithm.
 		if (!(FCryptoProvider is TElBuiltInCryptoProvider)) throw new EElBuiltInCryptoProviderError("Unsupported crypto provider");
 		SBCryptoProv.TElCustomCryptoKey result = new TElBuiltInSymmetricCryptoKey(FCryptoProvider);
 		(result as TElBuiltInSymmetricCryptoKey).Mode = FMode;
 		(result as TElBuiltInSymmetricCryptoKey).IV = FIV;
 		(result as TElBuiltInSymmetricCryptoKey).Value = FValue;
+		(result as TElBuiltInSymmetricCryptoKey).FAlgorithm = FAlgorithm;
 		return result;
 	}
 	
