@@ -54,9 +54,10 @@ namespace SBCryptoProvCard
         protected internal void SetMechanismParameter(byte[] Data)
         {
             // Release the previous pin before replacing the buffer, so the old array can be moved
-            // or collected again. Freeing a handle that was never allocated throws, so this
-            // assumes an earlier allocation has been made.
-            FMechanismParameterPin.Free();
+            // or collected again. Freeing a handle that was never allocated throws, so only an
+            // allocated handle is freed.
+            if (FMechanismParameterPin.IsAllocated)
+                FMechanismParameterPin.Free();
             FMechanismParameter = SBUtils.__Global.CloneArray(Data, 0, (Data == null ? 0 : Data.Length));
             // The copy stays pinned until the next call, so a native mechanism structure can hold
             // its address across the card call. A null input still gets a pinned buffer, of length
@@ -256,6 +257,9 @@ namespace SBCryptoProvCard
             // A hash context is released only through its own provider, and only if it has one.
             if ((FHashContext != null) && (FHashContext.CryptoProvider != null))
                 FHashContext.CryptoProvider.ReleaseCryptoContext(ref FHashContext);
+
+            if (FMechanismParameterPin.IsAllocated)
+                FMechanismParameterPin.Free();
 
             base.Destroy();
         }
