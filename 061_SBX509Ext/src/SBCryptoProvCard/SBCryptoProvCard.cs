@@ -218,8 +218,8 @@ namespace SBCryptoProvCard
             if (Algorithm == SB_ALGORITHM_CNT_RSA)
             {
                 // check parameters
-                Result = Result && (GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM, null) == Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM, null))
-                    && (GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_KEYFORMAT, null) == Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_KEYFORMAT, null));
+                Result = Result && SBUtils.__Global.CompareContent(GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM, null), Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM, null))
+                    && SBUtils.__Global.CompareContent(GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_KEYFORMAT, null), Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_KEYFORMAT, null));
 
                 // check modulus
                 Value = Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_RSA_M, null);
@@ -320,8 +320,8 @@ namespace SBCryptoProvCard
 	        if (Algorithm == SB_ALGORITHM_CNT_RSA)
 	        {
 	            // check parameters
-	            Result = Result && (GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM, null) == Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM, null))
-	                && (GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_KEYFORMAT, null) == Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_KEYFORMAT, null));
+	            Result = Result && SBUtils.__Global.CompareContent(GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM, null), Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_MGF_ALGORITHM, null))
+	                && SBUtils.__Global.CompareContent(GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_KEYFORMAT, null), Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_KEYFORMAT, null));
 
 	            // check modulus
 	            Value = Source.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_RSA_M, null);
