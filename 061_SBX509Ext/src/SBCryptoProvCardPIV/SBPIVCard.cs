@@ -285,8 +285,8 @@ namespace SBCryptoProvCardPIV {
 					SBUtils.__Global.SetLength(ref FPublicKeyBlob, Size);
 					FX509CertObj.GetPublicKeyBlob(ref FPublicKeyBlob, ref Size);
 				}
-				RefreshPublicKeyValues();
 				FAlgorithm = FX509CertObj.KeyMaterial.Algorithm;
+				RefreshPublicKeyValues();
 			}
 		}
 
@@ -299,16 +299,19 @@ namespace SBCryptoProvCardPIV {
 			long CardHandle = (long)(FCryptoProvider as TElSmartCardCryptoProvider).CardHandle;
 			long KeyHandle = (long) FHandle;
 			SBPIVKey.__Global.PivGenerateRSAKeyPair((IntPtr) CardHandle, (uint) KeyHandle, ref M, ref E);
-			// The returned modulus and exponent are released rather than stored, so the key's
-			// public fields stay as Reset left them.
+			// The returned modulus and exponent are copied into the key's public fields before
+			// the buffers are released.
+			FRSAM = SBUtils.__Global.CloneArray(M);
+			FRSAE = SBUtils.__Global.CloneArray(E);
+			TrimParams();
 			SBUtils.__Global.ReleaseArray(ref M);
 			SBUtils.__Global.ReleaseArray(ref E);
 		}
 
 		[System.Security.SecurityCritical]  // auto-generated
 		protected internal void GenerateECDSA(int Bits, byte[] CurveOID, SBRDN.TElRelativeDistinguishedName Params) {
-			long AHandle = 0;
-			long KHandle = 0;
+			long AHandle = (long)(FCryptoProvider as TElSmartCardCryptoProvider).CardHandle;
+			long KHandle = (long) FHandle;
 			byte[] Q = null;
 			if (Bits == 256) {
 				SBPIVKey.__Global.PivGenerateECDSA256KeyPair((IntPtr) AHandle, (uint) KHandle, ref Q);
@@ -533,7 +536,9 @@ namespace SBCryptoProvCardPIV {
 			// value and empties FCurveOID.
 			Alg = FAlgorithm;
 			byte[] Curve = FCurveOID;
+			IntPtr KeyHandle = FHandle;
 			Reset();
+			FHandle = KeyHandle;
 			// Any other algorithm reaches this point already reset, with nothing generated.
 			switch (Alg) {
 				case 29697:
@@ -603,8 +608,10 @@ namespace SBCryptoProvCardPIV {
 			Key.FValue = SBUtils.__Global.CloneArray(FValue);
 			// A separate certificate instance is used so that destroying one key never frees the
 			// other's certificate.
-			Key.FX509CertObj = new SBX509.TElX509Certificate(null);
-			FX509CertObj.Clone(Key.FX509CertObj, true);
+			if (FX509CertObj != null) {
+				Key.FX509CertObj = new SBX509.TElX509Certificate(null);
+				FX509CertObj.Clone(Key.FX509CertObj, true);
+			}
 			return Result;
 		}
 
