@@ -236,8 +236,8 @@ namespace SBCryptoProvCardPIV
 					throw;
 				}
 			} else {
-				// The error is constructed but not thrown, so a missing certificate returns null.
-				new EElSmartCardCryptoProviderError(88119, "Object with the provided handle was not found");
+				// A missing certificate raises an error.
+				throw new EElSmartCardCryptoProviderError(88119, "Object with the provided handle was not found");
 			}
 			return result;
         }
@@ -265,8 +265,8 @@ namespace SBCryptoProvCardPIV
 					throw;
 				}
 			} else {
-				// The error is constructed but not thrown, so a missing certificate returns null.
-				new EElSmartCardCryptoProviderError(88119, "Object with the provided handle was not found");
+				// A missing certificate raises an error.
+				throw new EElSmartCardCryptoProviderError(88119, "Object with the provided handle was not found");
 			}
 			return result;
         }

@@ -111,6 +111,24 @@ namespace Security.Tests.X509.Tokens
 		}
 
 		[Fact]
+		public void KeyContainerRefusesASlotWithoutACertificate()
+		{
+			TElCryptoCardManager mgr = Manager();
+			var prov = new TElPIVCardCryptoProvider();
+			try
+			{
+				prov.SetProviderProp(SBCryptoProv.__Global.SB_PROVPROP_SC_HANDLE, SBCryptoProvUtils.__Global.GetBufferFromInt64((long)mgr[0].FCardHandle));
+				TElCustomCryptoKeyContainer kc = prov.OpenKeyContainer("", TSBKeyContainerAccessMode.acOpenExisting, false);
+				// This card holds a certificate in slot 9A only; slot 9C has none.
+				Assert.Equal(88119, Assert.Throws<EElSmartCardCryptoProviderError>(() => kc.AcquireKey(SBCryptoProvUtils.__Global.GetStringFromInt64(0x9C))).ErrorCode);
+			}
+			finally
+			{
+				mgr.Destroy();
+			}
+		}
+
+		[Fact]
 		public void CardCertificatesAreRefusedWithoutALicence()
 		{
 			TElCryptoCardManager mgr = Manager();
