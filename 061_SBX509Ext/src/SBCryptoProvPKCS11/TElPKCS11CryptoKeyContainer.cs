@@ -1424,9 +1424,10 @@ namespace SBCryptoProvPKCS11
 			L = new TElStringList();
 			try
 			{
-				// An empty ObjectType makes NonKeyObjectConditionFunc reject everything, so this
-				// list comes back empty.
-				ListObjects(L, EmptyArray(), "", null);
+				// An empty ObjectType makes NonKeyObjectConditionFunc reject everything, so each
+				// supported object type is listed on its own.
+				ListObjects(L, SB_OBJTYPE_X509CERTIFICATE, "", null);
+				ListObjects(L, SB_OBJTYPE_DATA, "", null);
 				int i;
 				TElCustomCryptoObject Obj;
 				for (i = 0; i <= L.Count - 1; i++)
