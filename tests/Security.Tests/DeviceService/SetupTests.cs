@@ -105,6 +105,29 @@ namespace Security.Tests.DeviceService
 		}
 
 		[Fact]
+		public void RebootDeletesOfTheServiceAreCancelledWithTheirTargets()
+		{
+			DeviceEnv.Ensure();
+			var key = @"SYSTEM\CurrentControlSet\Control\Session Manager";
+			using (var manager = Registry.LocalMachine.CreateSubKey(key))
+			{
+				var old = manager.GetValue("PendingFileRenameOperations");
+				// Source and target in pairs; an empty target deletes the source at reboot.
+				manager.SetValue("PendingFileRenameOperations", new[] { @"\??\C:\Program Files\Evritra\Vantage\old.dll", "", @"\??\C:\Temp\a.tmp", "" }, RegistryValueKind.MultiString);
+				try
+				{
+					typeof(Setup).GetMethod("CancelRebootDeleteForVantageService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(new Setup(), null);
+					Assert.Equal(new[] { @"\??\C:\Temp\a.tmp", "" }, (string[])Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + key, "PendingFileRenameOperations", null));
+				}
+				finally
+				{
+					if (old == null) manager.DeleteValue("PendingFileRenameOperations", false);
+					else manager.SetValue("PendingFileRenameOperations", old, RegistryValueKind.MultiString);
+				}
+			}
+		}
+
+		[Fact]
 		public void OsFactsNeedTheWindowsLockdownApi()
 		{
 			var error = Assert.Throws<TypeInitializationException>(() => OsInfo.OsVersion);
@@ -181,6 +204,7 @@ namespace Security.Tests.DeviceService
 
 			Assert.True(new PluginEntity { Name = "Plugin", Version = new Version(1, 0) }.Equals(new PluginEntity { Name = "PLUGIN", Version = new Version(2, 0) }));
 			Assert.False(new PluginEntity { Name = "Plugin" }.Equals(null));
+			Assert.Single(new HashSet<PluginEntity> { new PluginEntity { Name = "Plugin" }, new PluginEntity { Name = "PLUGIN" } });
 		}
 	}
 }

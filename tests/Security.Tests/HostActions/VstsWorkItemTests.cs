@@ -37,6 +37,9 @@ namespace Security.Tests.HostActions
 			Assert.True(Run(Query, "useDefaultServer=true", "Token=x", "selectByWorkItemQuery=true", "ProjectName=Web Site",
 				"queryString=WHERE [Team Project] = '@project' AND [State] <> 'Closed'", "logWriteFormat=true", "outputVariable=LIST", "outputFormat={Id}:{System.Title}:{Custom.Priority};"));
 			Assert.Equal("1:Crash on start:2;", Host.Variables["LIST"]);
+			Assert.True(Run(Query, "useDefaultServer=true", "Token=x", "selectByWorkItemQuery=true", "ProjectName=Web Site", "logSummary=true",
+				"queryString=select Id from WorkItems where [Team Project] = @project AND [State] <> 'Closed'", "logWriteFormat=true", "outputVariable=LIST", "outputFormat={Id};"));
+			Assert.Equal("1;", Host.Variables["LIST"]);
 
 			Assert.True(Run(Query, "useDefaultServer=true", "Token=x", "workItemID=2", "logSpecificFields=true", "logFieldNames=System.Id\r\nSystem.State"));
 			Assert.True(Logged("Information: System.Id=2"));
@@ -65,6 +68,15 @@ namespace Security.Tests.HostActions
 		}
 
 		[Fact]
+		public void AnItemOfTheSameTitleInAnotherProjectIsNotThisProjectsItem()
+		{
+			File.WriteAllText(InFolder("server.xml"), "<workItemServer token='pat'><project name='Web Site'><type name='Bug'/></project>" +
+				"<project name='Shop'><type name='Bug'/><item type='Bug' System.Title='Crash' System.State='Active'/></project></workItemServer>");
+			Assert.True(Run(Create, "useDefaultServer=true", "Token=x", "projectName=Web Site", "workItemName=Crash", "workItemTypeName=Bug", "FailIfExists=true"));
+			Assert.True(Logged("Success: Workitem with id : 2 created."));
+		}
+
+		[Fact]
 		public void ReportsServiceAndQueryFailures()
 		{
 			Assert.False(Run(Query, "overrideCredentials=true", "Token=wrong", "serverName=" + _service.Url, "workItemID=1"));
@@ -73,10 +85,11 @@ namespace Security.Tests.HostActions
 			Host.GetOptions("Other", "VSTS Work Items").SetText("Token", "");
 			Assert.False(Run(Query, "useDefaultServer=true", "Token=x", "workItemID=1"));
 			Assert.True(Logged("Error: Personal Access Token is required"));
-			Assert.False(Validate(Query));
+			Assert.False(Validate(Query, "overrideCredentials=true"));
 			Assert.True(Logged("Invalid Personal Access Token: Property cannot be empty"));
 
 			Host.GetOptions("Other", "VSTS Work Items").SetText("Token", "pat");
+			Assert.True(Validate(Query, "useDefaultServer=true"));
 			Assert.False(Run(Query, "useDefaultServer=true", "Token=x", "selectByWorkItemQuery=true", "queryString=WHERE [Priority] > 0", "queryFail=true", "queryFailType=3", "queryFailCount=3"));
 			Assert.True(Logged("Error: Error executing request : Failing as query has other than 3 results."));
 			Assert.False(Run(Create, "useDefaultServer=true", "Token=x", "projectName=Web Site", "workItemName=x", "workItemTypeName=Epic"));

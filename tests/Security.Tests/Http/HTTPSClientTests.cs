@@ -138,8 +138,7 @@ namespace Security.Tests.Http
 				Assert.StartsWith("at", oauth.AccessToken);
 
 				string first = oauth.AccessToken;
-				// A refresh reply carries no state, and the client checks a set one against it.
-				oauth.State = "";
+				// A refresh reply carries no state; the state set for the redirect stays.
 				req = oauth.Refresh();
 				client.OutputStream = new MemoryStream();
 				Assert.Equal(200, client.Post(req.URL, req.Body));
@@ -153,6 +152,18 @@ namespace Security.Tests.Http
 				Assert.Equal(200, client.Get(server.BaseURL + "/resource"));
 				Assert.Equal("resource of alice", Body(client.OutputStream));
 			}
+		}
+
+		[Fact]
+		public void ParametersAreFoundAfterALongerNameEndingInTheirs()
+		{
+			// A redirect such as "?session_state=a&state=b" holds the name looked for inside an
+			// earlier one.
+			var found = System.Threading.Tasks.Task.Run(() =>
+				SBOAuth2.__Global.GetQueryParam("session_state=a&state=b", "state") + " " +
+				SBOAuth2.__Global.GetHeaderParam("text/plain; xcharset=a; charset=utf-8", "charset"));
+			Assert.True(found.Wait(5000));
+			Assert.Equal("b utf-8", found.Result);
 		}
 
 		[Fact]

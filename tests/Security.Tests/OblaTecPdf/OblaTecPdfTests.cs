@@ -181,6 +181,25 @@ namespace Security.Tests.OblaTecPdf
 			Assert.Contains("(Hello PDF) Tj", plain);
 		}
 
+		[Fact]
+		public void MergedPageWhoseAnnotationPointsBackToItIsCopied()
+		{
+			string d = PdfSigning.KeyPair();
+			var doc = Opened(PdfSamples.OnePage("First page"));
+			string content = "BT /F1 12 Tf 20 100 Td (Noted page) Tj ET";
+			var source = PdfSigning.Open(new MemoryStream(PdfSamples.Build("",
+				"<< /Type /Catalog /Pages 2 0 R >>",
+				"<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+				"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] /Contents 4 0 R /Resources << /Font << /F1 5 0 R >> >> /Annots [6 0 R] >>",
+				"<< /Length " + content.Length + " >>\nstream\n" + content + "\nendstream",
+				"<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
+				"<< /Type /Annot /Subtype /Text /Rect [10 10 30 30] /Contents (Note) /P 3 0 R >>")));
+			doc.AddPage(source.GetPageInfo(0), new System.Collections.Generic.Dictionary<int, int>());
+			File.WriteAllBytes(Path.Combine(d, "merged.pdf"), Saved(doc));
+			Assert.Equal("2", PdfSigning.Run(d, "qpdf", "--show-npages merged.pdf").Trim());
+			Assert.Contains("(Noted page) Tj", Plain(d, File.ReadAllBytes(Path.Combine(d, "merged.pdf"))));
+		}
+
 		static SigningService Service(string Dir)
 		{
 			var service = new SigningService();
@@ -222,6 +241,8 @@ namespace Security.Tests.OblaTecPdf
 				byte[] subset = SbbSignatureExtensions.GlyphCaches.Value.Single(f => f.Key.StartsWith("DejaVuSans|")).Value;
 				Assert.Contains("glyf", Encoding.ASCII.GetString(subset, 12, 16 * subset[5]));
 				Assert.True(subset.Length < new FileInfo("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf").Length / 4);
+				// The text is shown by Unicode value (the CID), which ToUnicode maps back to the character.
+				Assert.Contains("<0053><0053><0053>", Encoding.ASCII.GetString(((TElPDFCompositeFont)sig.WidgetProps.FFontList[0]).ToUnicode));
 
 				// What the remote-sign callback sends: the SHA-512 DigestInfo, whose RSA signature from the service verifies.
 				byte[] hash = SHA512.Create().ComputeHash(Encoding.ASCII.GetBytes("byte ranges"));
@@ -230,6 +251,8 @@ namespace Security.Tests.OblaTecPdf
 				var digest = Org.BouncyCastle.Asn1.X509.DigestInfo.GetInstance(digestInfo);
 				Assert.Equal("2.16.840.1.101.3.4.2.3", digest.AlgorithmID.Algorithm.Id);
 				Assert.Equal(hash, digest.GetDigest());
+				// PKCS#1's DigestInfo for SHA-512, NULL parameters included (RFC 8017, 9.2).
+				Assert.Equal("3051300d060960864801650304020305000440", BitConverter.ToString(digestInfo, 0, 19).Replace("-", "").ToLowerInvariant());
 				var rsa = new Org.BouncyCastle.Crypto.Encodings.Pkcs1Encoding(new Org.BouncyCastle.Crypto.Engines.RsaEngine());
 				rsa.Init(false, new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(d, "c.pem"))).GetPublicKey());
 				Assert.Equal(digestInfo, rsa.ProcessBlock(signature, 0, signature.Length));

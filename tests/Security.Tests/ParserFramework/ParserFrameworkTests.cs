@@ -114,6 +114,8 @@ namespace Security.Tests.ParserFramework
 			Assert.False(new TextRange(0, 23).OverlapsWith(new TextRange(24, 30)));
 			Assert.True(range.Equals(new TextPositionRange(0, 0, 0, 10, 2, 5)));
 			Assert.Equal(2, range.Lines());
+			Assert.True(new TextRange(5).Contains(5));
+			Assert.False(new TextRange(5).Contains(3));
 		}
 
 		[Fact]
@@ -125,6 +127,20 @@ namespace Security.Tests.ParserFramework
 			Assert.True(reader.ReadReverseTo('a'));
 			Assert.Equal(0, reader.Offset);
 			Assert.False(reader.ReadTo('x'));
+		}
+
+		[Fact]
+		public void ReaderLooksForWhiteSpaceOnlyOnTheCurrentLine()
+		{
+			var reader = new RentaRel.ParserFramework.TextReader("a  \n b");
+			reader.Offset = 1;
+			Assert.True(reader.IsWhiteSpaceOnlyAfterOnLine());
+			Assert.False(reader.IsWhiteSpaceOnlyBeforeOnLine());
+			reader.Offset = 5;
+			Assert.True(reader.IsWhiteSpaceOnlyBeforeOnLine());
+			Assert.False(reader.IsWhiteSpaceOnlyAfterOnLine());
+			reader.Offset = 6;
+			Assert.True(reader.IsWhiteSpaceOnlyAfterOnLine());
 		}
 	}
 }

@@ -53,6 +53,9 @@ namespace Security.Tests.Storage
 				S.WriteObject("b", "short", null);
 				S.CopyObject("b", "c", null);
 				Assert.Equal("short", Encoding.ASCII.GetString(Read(S, "c")));
+				long Written = 0;
+				S.WriteBlock("b", new MemoryStream(Encoding.ASCII.GetBytes("HO")), null, 1, ref Written);
+				Assert.Equal((2, "sHOrt"), (Written, Encoding.ASCII.GetString(Read(S, "b"))));
 				TElDataStorageObjectList List = new TElDataStorageObjectList();
 				S.DSList(null, List);
 				Assert.Equal(new[] { "b", "c" }, Enumerable.Range(0, List.Count).Select(i => List[i].Name).OrderBy(n => n));
@@ -81,6 +84,8 @@ namespace Security.Tests.Storage
 				H.AuthInfoType = TSBDSDataAuthInfoType.aitExtended;
 				H.AuthDigestLocation = Location;
 				TElFileDataStorage S = new TElFileDataStorage { Directory = Dir, Overwrite = true };
+				S.WriteObject("p", new MemoryStream(Text), H);
+				// written again through the same handler: the security info keeps only this write's digests
 				S.WriteObject("p", new MemoryStream(Text), H);
 				Assert.True(S.AcquireObject("p").Secured);
 

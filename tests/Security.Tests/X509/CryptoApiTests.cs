@@ -29,6 +29,23 @@ namespace Security.Tests.X509
 			Assert.Equal("b0344c61d8db38535ca8afceaf0bf12b881dc200c9833da726e9376c2e32cff7", Hex(mac.Finish()));
 		}
 
+		[Fact]
+		public void HmacKeyLongerThanABlockServesTwoAlgorithms()
+		{
+			// RFC 4231, test case 6: the 131-byte key is hashed first, by each algorithm's own hash
+			byte[] raw = new byte[131];
+			for (int i = 0; i < raw.Length; i++) raw[i] = 0xaa;
+			var key = new TElHMACKeyMaterial(null);
+			key.Key = (byte[])raw.Clone();
+			byte[] msg = Encoding.ASCII.GetBytes("Test Using Larger Than Block-Size Key - Hash Key First");
+			var sha256 = new TElHashFunction(0x7303, key);
+			sha256.Update(msg, 0, msg.Length);
+			Assert.Equal(Hex(new HMACSHA256(raw).ComputeHash(msg)), Hex(sha256.Finish()));
+			var sha512 = new TElHashFunction(0x7305, key);
+			sha512.Update(msg, 0, msg.Length);
+			Assert.Equal(Hex(new HMACSHA512(raw).ComputeHash(msg)), Hex(sha512.Finish()));
+		}
+
 		static byte[] Run(TElSymmetricCrypto c, bool encrypt, byte[] input)
 		{
 			return Behind.Sized((buf, size) =>
@@ -52,6 +69,22 @@ namespace Security.Tests.X509
 			aes.Key = key; aes.IV = iv; aes.Mode = CipherMode.CBC; aes.Padding = PaddingMode.PKCS7;
 			Assert.Equal(Hex(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length)), Hex(enc));
 			Assert.Equal(Hex(plain), Hex(Run(c, false, enc)));
+		}
+
+		[Fact]
+		public void CbcDecryptsInPlace()
+		{
+			var rnd = new Random(5);
+			byte[] key = new byte[16], iv = new byte[16], plain = new byte[48];
+			rnd.NextBytes(key); rnd.NextBytes(iv); rnd.NextBytes(plain);
+			var aes = Aes.Create();
+			aes.Key = key; aes.IV = iv; aes.Mode = CipherMode.CBC; aes.Padding = PaddingMode.None;
+			byte[] data = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
+			var km = new TElSymmetricKeyMaterial(null) { Key = key, IV = iv };
+			var c = new TElSymmetricCrypto(SBConstants.__Global.SB_ALGORITHM_CNT_AES128, TSBSymmetricCryptoMode.cmCBC, null) { KeyMaterial = km, Padding = TSBSymmetricCipherPadding.cpNone };
+			int size = data.Length;
+			c.Decrypt(data, 0, data.Length, ref data, 0, ref size);
+			Assert.Equal(Hex(plain), Hex(SBUtils.__Global.CloneBuffer(data, 0, size)));
 		}
 
 		[Fact]

@@ -290,7 +290,7 @@ public class PdfSigner : SignerBase
     {
         var bytes = File.ReadAllBytes(inputPath);
         var signed = Sign(bytes, new Certificate() { PartitionNo = partitionNo, CertificateLabel = certLabel }, password, sapId);
-        if (!Directory.Exists(Path.GetDirectoryName(outputPath)))
+        if (!string.IsNullOrEmpty(Path.GetDirectoryName(outputPath)) && !Directory.Exists(Path.GetDirectoryName(outputPath)))
             Directory.CreateDirectory(Path.GetDirectoryName(outputPath));
         File.WriteAllBytes(outputPath, signed);
         return true;
@@ -648,7 +648,7 @@ public class PdfSigner : SignerBase
     }
     protected virtual byte[] CreateDigestInfo(byte[] hash, string hashOid)
     {
-        return new DigestInfo(new AlgorithmIdentifier(new DerObjectIdentifier(hashOid)), hash).GetDerEncoded();
+        return new DigestInfo(new AlgorithmIdentifier(new DerObjectIdentifier(hashOid), DerNull.Instance), hash).GetDerEncoded();
     }
 
     public void SetTimestampServer(string url)
