@@ -251,10 +251,6 @@ namespace CyviVio.Utils
         // https://docs.microsoft.com/en-us/windows/win32/api/powrprof/nf-powrprof-powerunregistersuspendresumenotification
         [DllImport("Powrprof.dll", SetLastError = true)]
         private static extern uint PowerUnregisterSuspendResumeNotification(
-          ref IntPtr registrationHandle);
-
-        [DllImport("Powrprof.dll", SetLastError = true)]
-        private static extern uint PowerUnregisterSuspendResumeNotification(
           IntPtr registrationHandle);
 
         private const int DEVICE_NOTIFY_CALLBACK = 2;

@@ -88,9 +88,6 @@ namespace SBOAuth2
 				if (!SBStrUtils.__Global.StringIsEmpty(FState) && (VJson.IndexOf("state") >= 0))
 				{
 					VIndex = VJson.IndexOf("state");
-					if (VIndex < 0)
-						throw new EElOAuth2Error(String.Format("Invalid OAuth response format: {0}", "Invalid state parameter value"), 14593, 0);
-
 					VValue = VJson.ValueAtIndex(VIndex);
 					if (!(VValue is TElJsonValue) || !((VValue as TElJsonValue).IsString))
 						throw new EElOAuth2Error(String.Format("Invalid OAuth response format: {0}", "Invalid state parameter value"), 14593, 0);
