@@ -696,6 +696,8 @@ namespace SBCryptoProvWin32
 				// Default is returned.
 				if (IsExportable)
 				{
+					if (((FPrivateKeyBlob != null) ? FPrivateKeyBlob.Length : 0) == 0)
+						LoadPrivateKeyFromWin32(false);
 					modLen = 0;
 					pExpLen = 0;
 					privExpLen = 0;
