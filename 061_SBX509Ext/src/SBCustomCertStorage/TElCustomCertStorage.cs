@@ -243,6 +243,10 @@ namespace SBCustomCertStorage {
         /// </summary>
         public virtual SBX509.TSBCertificateValidity Validate(SBX509.TElX509Certificate Certificate, ref int Reason, System.DateTime ValidityMoment) {
             SBUtils.__Global.CheckLicenseKey();
+            return ValidateChecked(Certificate, ref Reason, ValidityMoment);
+        }
+        /// <summary>What Validate does once the licence is checked.</summary>
+        internal SBX509.TSBCertificateValidity ValidateChecked(SBX509.TElX509Certificate Certificate, ref int Reason, System.DateTime ValidityMoment) {
             int i, Cnt;
             SBX509.TElX509Certificate Cert = default;
             double LVal;
@@ -298,7 +302,7 @@ namespace SBCustomCertStorage {
                             if (Certificate.ValidateWithCA(Cert)) {
                                 Reason = Reason & 65519;
                                 Reason = Reason & 65503;
-                                Result = SBX509.TSBCertificateValidity.cvOk;
+                                Result = ((Reason & 12) != 0) ? SBX509.TSBCertificateValidity.cvInvalid : SBX509.TSBCertificateValidity.cvOk;
                                 return Result;
                             } else {
                                 Reason = Reason | 16;
@@ -308,7 +312,7 @@ namespace SBCustomCertStorage {
                         } else if ((Certificate.CertificateSize == Cert.CertificateSize) && SBUtils.__Global.CompareMem(Certificate.CertificateBinary, Cert.CertificateBinary)) {
                             Reason = Reason & 65519;
                             Reason = Reason & 65503;
-                            Result = SBX509.TSBCertificateValidity.cvOk;
+                            Result = ((Reason & 12) != 0) ? SBX509.TSBCertificateValidity.cvInvalid : SBX509.TSBCertificateValidity.cvOk;
                             return Result;
                         }
                     }

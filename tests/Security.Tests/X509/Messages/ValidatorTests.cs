@@ -38,5 +38,15 @@ namespace Security.Tests.X509.Messages
 			Assert.Equal(TSBCertificateValidity.cvInvalid, Validate(V, Signer, DateTime.UtcNow, out Reason));
 			Assert.Equal(TElX509CertificateValidator.vrCRLNotVerified, Reason);
 		}
+
+		[Fact]
+		public void Storage_finds_the_issuer_and_still_reports_an_expired_certificate_invalid()
+		{
+			int Reason = 0;
+			SBCustomCertStorage.TElMemoryCertStorage S = CmsTests.Storage(Pki.Cert("ca", false));
+			Assert.Equal(TSBCertificateValidity.cvOk, S.ValidateChecked(Pki.Cert("signer", false), ref Reason, DateTime.UtcNow));
+			Assert.Equal(TSBCertificateValidity.cvInvalid, S.ValidateChecked(Pki.Cert("signer", false), ref Reason, DateTime.UtcNow.AddYears(2)));
+			Assert.Equal(SBX509.__Global.vrExpired, Reason);
+		}
 	}
 }
