@@ -201,10 +201,11 @@ public class TElFileCertStorage : TElCustomCertStorage {
     public override void Add(TElX509Certificate X509Certificate, bool CopyPrivateKey = true) {
         SBUtils.__Global.CheckLicenseKey();
         // The base class gets the caller's certificate, while the file list gets its own clone
-        // taken with its private key, so later changes to the caller's object are not written out.
+        // taken with its private key only when CopyPrivateKey is set, so later changes to the
+        // caller's object are not written out.
         base.Add(X509Certificate, CopyPrivateKey);
         TElX509Certificate Cert = new TElX509Certificate(null);
-        X509Certificate.Clone(Cert, true);
+        X509Certificate.Clone(Cert, CopyPrivateKey);
         FSharedResource.WaitToWrite();
         try {
             ((System.Collections.ArrayList)FCertificateList).Add(Cert);
