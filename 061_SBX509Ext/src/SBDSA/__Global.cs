@@ -526,9 +526,10 @@ public static bool GenerateEx(int PBits, int QBits, ref byte[] P, ref int PSize,
 							Jl.Length = SHAReset >> 2;
 							Jl.Digits[Jl.Length+1-1] = 0;
 						}	
-						SBUtils.__Global.LIntToPointer(Jl, ref Seed, 0, ref SHAReset);
+						int SeedLen = SHAReset;
+						SBUtils.__Global.LIntToPointer(Jl, ref Seed, 0, ref SeedLen);
 						SHA.Reset();						
-						SHA.Update(Seed, 0, SHAReset);
+						SHA.Update(Seed, 0, SeedLen);
 						SHABuffer = SHA.Finish();	
 						SBUtils.__Global.Move(SHABuffer, 0, PADBuffer, j * SHAReset, SHAReset);
         				j = j + 1;
