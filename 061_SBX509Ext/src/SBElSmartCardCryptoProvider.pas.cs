@@ -423,7 +423,8 @@ namespace
                 throw new EElSmartCardCryptoProviderError(88080, "Buffer too small");
               // The whole spool is decrypted a second time, now into the caller's buffer.
               // Plaintext never passes through a temporary array.
-              this.DecryptPKI(CrContext, CrContext.FSpool, 0, (CrContext.FSpool != null) ? CrContext.FSpool.Length : 0, ref Buffer, StartIndex, ref Size);
+              if (!this.DecryptPKI(CrContext, CrContext.FSpool, 0, (CrContext.FSpool != null) ? CrContext.FSpool.Length : 0, ref Buffer, StartIndex, ref Size))
+                throw new EElSmartCardCryptoProviderError(88094, "Decryption failed");
             }
           }
           break;
@@ -1073,8 +1074,8 @@ namespace
       object ProgressData = null)
     {
       TElCustomCryptoContext Result;
-      // This overload creates the context but never calls InternalDecryptInit, unlike the numeric
-      // overload.
+      // Like the numeric overload, this one calls InternalDecryptInit only for symmetric
+      // algorithms.
       if (this.IsOperationSupported(2, AlgOID, AlgParams, Mode, Key, Params))
       {
         Result = this.InternalCreateCryptoContext(AlgOID, AlgParams, Mode, Key, TSBSmartCardCryptoContextOperation.sccoDecrypt, this, Params);
@@ -1090,6 +1091,9 @@ namespace
             this.FLock.Done();
           }
         }
+        int Algorithm = SBConstants.__Global.GetAlgorithmByOID(AlgOID, false);
+        if (SBConstants.__Global.IsSymmetricKeyAlgorithm(Algorithm))
+          this.InternalDecryptInit((TElSmartCardCryptoContext)Result, Algorithm, Mode, Key, Params, ProgressFunc, ProgressData);
       }
       else
         throw new EElSmartCardCryptoProviderError(88067, "Unsupported operation");
@@ -1224,9 +1228,9 @@ namespace
         }
         try
         {
-          // This overload builds the context with Key, not pubKey, while InternalVerifyInit below
-          // receives pubKey.
-          Result = this.InternalCreateCryptoContext(AlgOID, AlgParams, 0, Key, TSBSmartCardCryptoContextOperation.sccoVerifyDetached, this, Params);
+          // This overload builds the context with pubKey, the same key InternalVerifyInit below
+          // receives.
+          Result = this.InternalCreateCryptoContext(AlgOID, AlgParams, 0, pubKey, TSBSmartCardCryptoContextOperation.sccoVerifyDetached, this, Params);
           (Result as TElSmartCardCryptoContext).FSignature = SBUtils.__Global.CloneArray(SigBuffer, SigStartIndex, SigSize);
           if (pubKey != Key)
           {
