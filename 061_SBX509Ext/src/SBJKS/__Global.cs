@@ -53,7 +53,7 @@ namespace SBJKS {
 	}
 
 	internal static int MilliSecondOfTheDay(DateTime ADate) {
-		return ADate.Millisecond;
+		return (int) ADate.TimeOfDay.TotalMilliseconds;
 	}
 
 	/// <summary>
