@@ -561,8 +561,8 @@ namespace SBJWCrypto
 	public partial class TElJWKey 
 	{
 		/// <summary>
-		/// A sign algorithm is derived even when the use is not signature. Only 256, 384 or 512
-		/// bits match an ES or HS choice; for example, P-521 has 521 bits and so stays unknown. RSA
+		/// A sign algorithm is derived even when the use is not signature. Only 256, 384 or 521
+		/// bits match an ES choice, and only 256, 384 or 512 bits match an HS choice. RSA
 		/// always falls back to RS256.
 		/// </summary>
 		public TSBJWSignAlgorithm GetSignAlgorithm() {
@@ -579,7 +579,7 @@ namespace SBJWCrypto
 							result = TSBJWSignAlgorithm.jwsalES256;
 						else if (FBits == 384 )
 							result = TSBJWSignAlgorithm.jwsalES384;
-						else if (FBits == 512 )
+						else if (FBits == 521 )
 							result = TSBJWSignAlgorithm.jwsalES512;
 						break;
 					case TSBJWKeyType.jwkOctetSequence:

@@ -44,6 +44,14 @@ namespace Security.Tests.X509.Tokens
 			}
 		}
 
+		[Fact]
+		public void GeneratedP521KeySignsWithES512()
+		{
+			var key = new TElJWKey(null);
+			key.Generate(TSBJWKeyType.jwkEllipticCurve, 521);
+			Assert.Equal(TSBJWSignAlgorithm.jwsalES512, key.GetSignAlgorithm());
+		}
+
 		// Made with another JOSE implementation: an octet key under "Thus from my lips, by yours,
 		// my sin is purged." with PBES2-HS512+A256KW and A256CBC-HS512.
 		const string ForeignJwe = "eyJhbGciOiJQQkVTMi1IUzUxMitBMjU2S1ciLCJlbmMiOiJBMjU2Q0JDLUhTNTEyIiwicDJjIjoyMDQ4LCJjdHkiOiJqd2sranNvbiIsInAycyI6IjJvZ0FWZWc4OUNuQnJ6UFBLRllDS1EifQ." +
