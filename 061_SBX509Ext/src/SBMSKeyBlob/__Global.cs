@@ -161,6 +161,10 @@ namespace SBMSKeyBlob
 			}
 			else if (D == 0x2200u)
 			{
+				if (BlobType != MS_PRIVATEKEYBLOB)
+				{
+					return SB_MSKEYBLOB_ERROR_NO_PRIVATE_KEY;
+				}
 				ParseDSSPUBKEY(Buffer, I, out N);
 				BufferLen -= 8;
 				I += 8;
@@ -170,6 +174,10 @@ namespace SBMSKeyBlob
 					return SB_MSKEYBLOB_ERROR_INVALID_FORMAT;
 				}
 				result = DSS2PrivateKey(Buffer, I, P, ref OutBuffer, ref OutSize);
+			}
+			else
+			{
+				result = SB_MSKEYBLOB_ERROR_UNSUPPORTED_ALGORITHM;
 			}
 			
 			return result;
@@ -578,6 +586,14 @@ namespace SBMSKeyBlob
 				Dest[Idx + i] = F_G[P_Pad - i - 1];
 			}
 			Idx += P_Pad;
+			if (P_Pad < LPrivateLen)
+			{
+				for (i = 0; i < LPrivateLen - P_Pad; i++)
+				{
+					Dest[Idx + i] = 0;
+				}
+				Idx += LPrivateLen - P_Pad;
+			}
 			for (i = LPrivateAllLen - 1; i >= 0; i--)
 			{
 				Dest[Idx + i] = F_Q[LPrivateAllLen - i - 1];
