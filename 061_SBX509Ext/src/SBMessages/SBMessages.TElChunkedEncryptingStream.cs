@@ -188,7 +188,7 @@ namespace SBMessages
 			while (w > 0)
 			{
 				// read from stream and encrypt
-				i = FSourceStream.Read(s, 0, s.Length);
+				i = FSourceStream.Read(s, 0, (int)SBUtils.__Global.Min((long)s.Length, FTotalIn - FRead));
 				FRead += i;
 				cancel = false;
 				if (FOnProgress != null)

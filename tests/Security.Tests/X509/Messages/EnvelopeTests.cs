@@ -57,5 +57,19 @@ namespace Security.Tests.X509.Messages
 			object[] Wrong = { Pki.Cert("tsa"), Find[1], null };
 			Assert.False((bool)Behind.Call(Dec, "DecryptKey", Wrong));
 		}
+
+		[Fact]
+		public void Encrypting_stream_takes_only_its_count_from_the_source()
+		{
+			byte[] Source = new byte[100], Key = new byte[16], IV = new byte[16];
+			for (int i = 0; i < Source.Length; i++)
+				Source[i] = (byte)i;
+			TElChunkedEncryptingStream S = new TElChunkedEncryptingStream(new MemoryStream(Source), SBConstants.__Global.SB_ALGORITHM_CNT_AES128, Key, IV, 20);
+			MemoryStream Out = new MemoryStream();
+			S.CopyTo(Out);
+			Assert.Equal(S.Length, Out.Length);
+			using (System.Security.Cryptography.Aes Aes = System.Security.Cryptography.Aes.Create())
+				Assert.Equal(SBUtils.__Global.CloneBuffer(Source, 0, 20), Aes.CreateDecryptor(Key, IV).TransformFinalBlock(Out.ToArray(), 0, (int)Out.Length));
+		}
 	}
 }
