@@ -101,12 +101,13 @@ namespace SBPKCS11Base
         public TElPKCS11Module LoadModule(string ModuleName, TSBPKCS11ProcAccess ProcAccess, bool TrySingleThreadedMode, bool AutoRefreshSlotInfo, bool PreserveSettingsIfExists, bool OnDemandMode, TElPKCS11NSSParams NSSParams, bool NoImplicitSlotInfoUpdates, int PlatformPointerSize, int PlatformLongIntSize, int PlatformAlignment, bool AutoDetectStructAlignment = false)
         {
             long HLib = 0;
-            TElPKCS11Module Result;
+            TElPKCS11Module Result = null;
             int I;
             uint Ex;
             TSBPKCS11ProcAccess procAccess;
             TElPKCS11SlotInfo Slot;
             int rv;
+            bool Added = false;
             byte[] parameters = null;
             byte[] parameters_buf = null;
             int Alignment = 0, PointerSize = 0, LongIntSize = 0;
@@ -342,6 +343,7 @@ namespace SBPKCS11Base
                 try
                 {
                     FList.Add(Result);
+                    Added = true;
                     // The notify callback delegate is pinned when the first module is added and
                     // freed when the last one is removed, so native code can call it while any
                     // module is loaded.
@@ -359,6 +361,20 @@ namespace SBPKCS11Base
                     Result.FinalModule();
 
                 return Result;
+            }
+            catch
+            {
+                if (!Added && (HLib != 0))
+                {
+                    if (Result != null)
+                    {
+                        Result.ReleaseSlots();
+                        __Global.C_Finalize(HLib, 0);
+                        Result.FInit = false;
+                    }
+                    __Global.UnloadExternalModule(HLib);
+                }
+                throw;
             }
             finally
             {
