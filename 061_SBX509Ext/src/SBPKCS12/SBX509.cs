@@ -270,8 +270,17 @@ namespace SBPKCS8
 			}
 			byte[] Buffer = null;
 			SBUtils.__Global.SetLength(ref Buffer, Count);
-			Stream.Read(Buffer, 0, Count);
-			return LoadFromBuffer(Buffer, 0, Count);
+			var Total = 0;
+			while (Total < Count)
+			{
+				var N = Stream.Read(Buffer, Total, Count - Total);
+				if (N <= 0)
+				{
+					break;
+				}
+				Total += N;
+			}
+			return LoadFromBuffer(Buffer, 0, Total);
 		}
 
 		public bool SaveToStream(Stream Stream)
