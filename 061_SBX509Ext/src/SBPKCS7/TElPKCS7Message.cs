@@ -256,7 +256,7 @@ public class TElPKCS7Message : IDisposable
         byte[] oid = null;
         TElASN1SimpleTag tag;
         int result;
-        if (!(Tag.IsConstrained && Tag.TagId == 48)) {
+        if ((Tag == null) || !(Tag.IsConstrained && Tag.TagId == 48)) {
             result = 7695;
             return result;
         }
@@ -375,7 +375,7 @@ public class TElPKCS7Message : IDisposable
     {
         TElASN1SimpleTag tag;
         int result;
-        if (!(Tag.IsConstrained && Tag.TagId == 48)) {
+        if ((Tag == null) || !(Tag.IsConstrained && Tag.TagId == 48)) {
             result = 7686;
             return result;
         }
@@ -419,7 +419,7 @@ public class TElPKCS7Message : IDisposable
     protected internal virtual int ProcessSignedEnvelopedData(TElASN1CustomTag Tag)
     {
         int result;
-        if (!(Tag.IsConstrained && (Tag.TagId == 48))) {
+        if ((Tag == null) || !(Tag.IsConstrained && (Tag.TagId == 48))) {
             result = 7706;
             return result;
         }
@@ -520,7 +520,7 @@ public class TElPKCS7Message : IDisposable
         
         int length;
         int result;
-        if (!(Tag.IsConstrained && Tag.TagId == 48)) {
+        if ((Tag == null) || !(Tag.IsConstrained && Tag.TagId == 48)) {
             result = 7702;
             return result;
         }
@@ -569,13 +569,15 @@ public class TElPKCS7Message : IDisposable
             return result;
         }
 
+        FDigestedData.FContent = Data;
+        FDigestedData.FDigest = ((Tag as TElASN1ConstrainedTag).GetField(3) as TElASN1SimpleTag).Content;
         return 0;
     }
 
     protected internal virtual int ProcessEncryptedData(TElASN1CustomTag Tag)
     {
         int result;
-        if (!(Tag.IsConstrained && Tag.TagId == 48)) {
+        if ((Tag == null) || !(Tag.IsConstrained && Tag.TagId == 48)) {
             result = 7704;
             return result;
         }
@@ -615,7 +617,7 @@ public class TElPKCS7Message : IDisposable
         // bound is checked again before GetField(i) is called.
         int i;
         int result;
-        if (!(Tag.IsConstrained && Tag.TagId == 48)) {
+        if ((Tag == null) || !(Tag.IsConstrained && Tag.TagId == 48)) {
             result = 7704;
             return result;
         }
@@ -746,6 +748,7 @@ public class TElPKCS7Message : IDisposable
         // The loop runs once per SET element. For Count = 0 the guard skips it, and for Count = 3
         // it runs i = 0, 1, 2. Each recipient is added to the list before it is parsed, so a
         // failure leaves a partly filled recipient in RecipientList.
+        RecipientList.Clear();
         int _stop = (Tag as TElASN1ConstrainedTag).Count - 1;
         i = 0;
         if (i <= _stop)
@@ -939,6 +942,7 @@ public class TElPKCS7Message : IDisposable
         }
 
         result = 0;
+        SignerList.Clear();
         int _stop = (Tag as TElASN1ConstrainedTag).Count - 1;
         i = 0;
         if (i <= _stop)
@@ -1332,7 +1336,7 @@ public class TElPKCS7Message : IDisposable
         Tag.UndefSize = FUseUndefSize;
         tag = (Tag.GetField(Tag.AddField(false)) as TElASN1SimpleTag);
         tag.TagId = 2;
-        tag.Content = SBUtils.__Global.GetByteArrayFromByte((byte)FSignedAndEnvelopedData.FVersion);
+        tag.Content = SBUtils.__Global.GetByteArrayFromByte((byte)FAuthenticatedData.FVersion);
         tag2 = (Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag);
         SaveRecipientInfos(tag2, FAuthenticatedData.FRecipientList);
         tag2 = (Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag);

@@ -58,11 +58,27 @@ namespace Security.Tests.X509
 			var signerInfo = msg.SignedData[0];
 			Assert.Equal(cert.SerialNumber, SBUtils.__Global.TrimParam(signerInfo.Issuer.SerialNumber));
 			Assert.True(signerInfo.AuthenticatedAttributes.Count >= 3);
+			// loaded again into the same message, the signer list holds that message's signer only
+			Assert.Equal(0, msg.LoadFromBufferChecked(File.ReadAllBytes(Path.Combine(d, "det.p7"))));
+			Assert.Equal(1, msg.SignedData.SignerCount);
 			// the signature over the signed attributes, checked with the certificate's key
 			var rsa = new SBPublicKeyCrypto.TElRSAPublicKeyCrypto { KeyMaterial = cert.KeyMaterial };
 			byte[] plain = signerInfo.AuthenticatedAttributesPlain;
 			Assert.Equal(SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess,
 				rsa.VerifyDetached(plain, 0, plain.Length, signerInfo.EncryptedDigest, 0, signerInfo.EncryptedDigest.Length));
+		}
+
+		[Fact]
+		public void DigestedDataFromOpenSslKeepsItsContentAndDigest()
+		{
+			string d = Behind.TempDir();
+			byte[] content = Encoding.ASCII.GetBytes("the digested content");
+			File.WriteAllBytes(Path.Combine(d, "data"), content);
+			Behind.OpenSsl(d, "cms -digest_create -binary -md sha256 -in data -outform DER -out dig.p7");
+			var msg = Load(File.ReadAllBytes(Path.Combine(d, "dig.p7")));
+			Assert.Equal(TSBPKCS7ContentType.ctDigestedData, msg.ContentType);
+			Assert.Equal(content, msg.DigestedData.Content);
+			Assert.Equal(System.Security.Cryptography.SHA256.Create().ComputeHash(content), msg.DigestedData.Digest);
 		}
 
 		[Fact]
