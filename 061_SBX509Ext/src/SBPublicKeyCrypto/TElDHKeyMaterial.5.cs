@@ -74,7 +74,12 @@ namespace SBPublicKeyCrypto
                 if ((Size == 0) || (Buffer == null))
                     Size = Len;
                 else if (Len <= Size)
-                    Tag.SaveToBuffer(ref Buffer, ref Size);
+                {
+                    Tmp = new byte[Len];
+                    Tag.SaveToBuffer(ref Tmp, ref Len);
+                    Array.Copy(Tmp, 0, Buffer, Index, Len);
+                    Size = Len;
+                }
                 else
                     throw new EElPublicKeyCryptoError("Output buffer is too small");
             }

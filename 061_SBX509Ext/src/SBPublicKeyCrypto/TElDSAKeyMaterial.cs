@@ -381,7 +381,12 @@ namespace SBPublicKeyCrypto
 				if (Size == 0 || Buffer == null)
 					Size = Len;
 				else if (Len <= Size)
-					AKeyTag.SaveToBuffer(ref Buffer, ref Size);
+				{
+					ATmpBuf = new byte[Len];
+					AKeyTag.SaveToBuffer(ref ATmpBuf, ref Len);
+					Array.Copy(ATmpBuf, 0, Buffer, Index, Len);
+					Size = Len;
+				}
 				else
 					throw new EElPublicKeyCryptoError("Output buffer is too small");
 			}
