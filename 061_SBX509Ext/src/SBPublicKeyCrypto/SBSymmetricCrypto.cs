@@ -190,15 +190,14 @@ namespace SBPublicKeyCrypto
 			// handler fires so the handler can read them.
 			FAsyncOperationSucceeded = (FWorkingThread as TElPublicKeyMaterialWorkingThread).Success;
 			FAsyncOperationError = (FWorkingThread as TElPublicKeyMaterialWorkingThread).ErrorMessage;
+			// The thread frees itself on terminate, so only the reference is dropped here.
+			FWorkingThread = null;
+			// Set before the handler fires, so a handler may call EndGenerate on this thread.
+			FAsyncOperationFinished = true;
 			if (FOnAsyncOperationFinished != null)
 			{
 				FOnAsyncOperationFinished(this, FAsyncOperationSucceeded);
 			}
-			// Set after the handler returns, so EndGenerate and CancelAsyncOperation keep waiting
-			// until the handler is done.
-			FAsyncOperationFinished = true;
-			// The thread frees itself on terminate, so only the reference is dropped here.
-			FWorkingThread = null;
 		}
 
 		protected internal virtual bool GetAsyncOperationFinished()

@@ -108,8 +108,8 @@ namespace SBPublicKeyCrypto {
 		/// </summary>
 		protected internal bool FBusy;
 		/// <summary>
-		/// The End methods and CancelAsyncOperation poll this flag. It is set last in
-		/// OnThreadTerminate, after the results are copied.
+		/// The End methods and CancelAsyncOperation poll this flag. It is set in
+		/// OnThreadTerminate after the results are copied, before the finished event fires.
 		/// </summary>
 		protected internal bool FAsyncOperationFinished;
 		protected internal TSBAsyncOperationFinishedEvent FOnAsyncOperationFinished;
@@ -179,13 +179,13 @@ namespace SBPublicKeyCrypto {
 			FAsyncOperationSucceeded = ((TElPublicKeyCryptoWorkingThread)(FWorkingThread)).Success;
 			FAsyncOperationError = ((TElPublicKeyCryptoWorkingThread)(FWorkingThread)).ErrorMessage;
 			FVerificationResult = ((TElPublicKeyCryptoWorkingThread)(FWorkingThread)).VerificationResult;
-			// The event fires before the finished flag is set. A handler that calls an End method
-			// on this thread would therefore wait forever in its polling loop.
-			if (FOnAsyncOperationFinished != null) FOnAsyncOperationFinished(this, FAsyncOperationSucceeded);
-			FAsyncOperationFinished = true;
 			// Dropping the reference ends cancellation for this run. After this,
 			// CancelAsyncOperation skips Terminate and only clears FBusy.
 			FWorkingThread= null;
+			// The finished flag is set before the event fires, so a handler may call an End
+			// method on this thread to collect the result.
+			FAsyncOperationFinished = true;
+			if (FOnAsyncOperationFinished != null) FOnAsyncOperationFinished(this, FAsyncOperationSucceeded);
 		}
 		
 		/// <summary>
@@ -456,6 +456,7 @@ namespace SBPublicKeyCrypto {
 					// Each read takes the smaller of the 4 KiB buffer and the bytes left. For
 					// example, with Count 5000 the reads are 4096 and then 904.
 					int i1 = InStream.Read(FBuffer, 0, (int)(SBUtils.__Global.Min((long)((FBuffer == null) ? (0) : FBuffer.Length), (long)Count)));
+					if (i1 <= 0) break;
 					if (FInputEncoding == TSBPublicKeyCryptoEncoding.pkeBase64) {
 						i = 0;
 						// Two-pass decode of one chunk: the decoded size is learned first, then
@@ -468,7 +469,7 @@ namespace SBPublicKeyCrypto {
 					}
 					else SignUpdate(FBuffer, 0, (int)(i1));
 					// Count is reduced by the bytes actually read. A Read that returns 0 before
-					// Count reaches 0 would leave this loop spinning.
+					// Count reaches 0 ends the loop early.
 					Count-= i1;
 				}
 				if (FInputEncoding == TSBPublicKeyCryptoEncoding.pkeBase64) {
@@ -521,6 +522,7 @@ namespace SBPublicKeyCrypto {
 			try {
 				while (Count > 0) {
 					int i1 = InStream.Read(FBuffer, 0, (int)(SBUtils.__Global.Min((long)((FBuffer == null) ? (0) : FBuffer.Length), (long)Count)));
+					if (i1 <= 0) break;
 					if ((!FInputIsHash)&&(FInputEncoding == TSBPublicKeyCryptoEncoding.pkeBase64)) {
 						i = 0;
 						SBPEM.__Global.B64Decode(ref FInB64Ctx, FBuffer, 0, (int)(i1), ref FInputSpool, 0, ref i);
@@ -571,6 +573,7 @@ namespace SBPublicKeyCrypto {
 			try {
 				while (Count > 0) {
 					int i1 = InStream.Read(FBuffer, 0, (int)(SBUtils.__Global.Min((long)((FBuffer == null) ? (0) : FBuffer.Length), (long)Count)));
+					if (i1 <= 0) break;
 					if (FInputEncoding == TSBPublicKeyCryptoEncoding.pkeBase64) {
 						i = 0;
 						SBPEM.__Global.B64Decode(ref FInB64Ctx, FBuffer, 0, (int)(i1), ref FInputSpool, 0, ref i);
@@ -616,8 +619,13 @@ namespace SBPublicKeyCrypto {
 			int i;
 			byte[] FBuffer= null;
 			SBUtils.__Global.SetLength(ref FBuffer, SigCount);
-			i = (int)(SigStream.Read(FBuffer, 0, SigCount));
-			DecodeInput(FBuffer, 0, (int)(SigCount));
+			i = 0;
+			while (i < SigCount) {
+				int i1 = (int)(SigStream.Read(FBuffer, i, SigCount - i));
+				if (i1 <= 0) break;
+				i += i1;
+			}
+			DecodeInput(FBuffer, 0, (int)(i));
 			// A fresh decoder for the data, needed because DecodeInput used the same context for
 			// the signature. As in signing, data flagged as a hash is not decoded.
 			if ((!FInputIsHash)&&(FInputEncoding == TSBPublicKeyCryptoEncoding.pkeBase64)) SBPEM.__Global.B64InitializeDecoding(ref FInB64Ctx);
@@ -630,6 +638,7 @@ namespace SBPublicKeyCrypto {
 			try {
 				while (InCount > 0) {
 					int i1 = (int)(InStream.Read(FBuffer, 0, (int)(SBUtils.__Global.Min((long)((FBuffer == null) ? (0) : FBuffer.Length), (long)InCount))));
+					if (i1 <= 0) break;
 					if ((!FInputIsHash)&&(FInputEncoding == TSBPublicKeyCryptoEncoding.pkeBase64)) {
 						i = 0;
 						SBPEM.__Global.B64Decode(ref FInB64Ctx, FBuffer, 0, (int)(i1), ref FInputSpool, 0, ref i);
