@@ -817,6 +817,12 @@ namespace SBPublicKeyCrypto
 					FOID = SBConstants.__Global.SB_OID_RSAOAEP;
 					FCryptoType = SBPublicKeyCrypto.TSBRSAPublicKeyCryptoType.rsapktOAEP;
 					break;
+				case RsaAlgorithm:
+					FSupportsSigning = true;
+					FSupportsEncryption = true;
+					FOID = SBConstants.__Global.SB_OID_RSAENCRYPTION;
+					FCryptoType = SBPublicKeyCrypto.TSBRSAPublicKeyCryptoType.rsapktPKCS1;
+					break;
 			}
 			if (SBUtils.__Global.CompareContent(FOID, SBUtils.__Global.EmptyBuffer))
 			{
