@@ -1624,10 +1624,13 @@ public static bool DecryptOAEP(byte[] InBuffer, int InStartIndex, int InSize, by
 		em = emByte;
 		PerformExponentiation(Blob, BlobStartIndex, BlobSize, InBuffer, InStartIndex, InSize, em, 0, ref emLen);
 		for (i = 0; (emLen > 0) && (emByte[i] == 0); i++, emLen--) ;
-		if (emLen > PublicModulusSize)
+		if (emLen > PublicModulusSize - 1)
 		{
 			return result;
 		}
+		// the masked seed may begin with zero bytes too: EM's k-1 bytes are the value zero-filled in front
+		em = emByte = SBUtils.__Global.SBConcatArrays(new byte[PublicModulusSize - 1 - emLen], SBUtils.__Global.CloneArray(emByte, i, emLen));
+		i = 0;
 		hash = new SBHashFunction.TElHashFunction(HashAlg, (SBCryptoProv.TElCustomCryptoProvider)null);
 		hash.Update(Salt, SaltStartIndex, SaltSize);
 		sHash = hash.Finish();
@@ -2065,8 +2068,10 @@ internal static bool SignRSASP1(byte[] EMessage, int EMessageSize, byte[] N, int
 				SBUtils.__Global.PointerToLInt(ref Expon, D, DSize);
 				SBMath.__Global.LModPower(M, Expon, Modulus, ref S);
 				buf = new byte[S.Length * 4];
+				n = buf.Length;
 				SBUtils.__Global.LIntToPointer(S, ref buf, ref n);
-				SBUtils.__Global.Move(buf as Array, n - size, Signature as Array, SignatureStart, size);
+				Array.Clear(Signature, SignatureStart, size);
+				SBUtils.__Global.Move(buf as Array, Math.Max(n - size, 0), Signature as Array, SignatureStart + Math.Max(size - n, 0), Math.Min(n, size));
 				SignatureSize = size;
 				result = true;
 			}

@@ -59,6 +59,10 @@ namespace Security.Tests.X509
 			Behind.OpenSsl(d, "x509 -in c.pem -pubkey -noout -out pub.pem");
 			Assert.Contains("Verified OK", Behind.OpenSsl(d, "dgst -sha256 -verify pub.pem -signature sig data"));
 			Assert.Equal(TSBPublicKeyVerificationResult.pkvrSuccess, rsa.VerifyDetached(data, 0, data.Length, sig, 0, sig.Length));
+			// RSA-PSS with the same key, checked by openssl
+			var pss = new TElRSAPublicKeyCrypto(SBConstants.__Global.SB_OID_RSAPSS) { KeyMaterial = cert.KeyMaterial, HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256 };
+			File.WriteAllBytes(Path.Combine(d, "pss"), SignDetached(pss, data));
+			Assert.Contains("Verified OK", Behind.OpenSsl(d, "dgst -sha256 -sigopt rsa_padding_mode:pss -sigopt rsa_pss_saltlen:32 -verify pub.pem -signature pss data"));
 			data[0] ^= 1;
 			Assert.Equal(TSBPublicKeyVerificationResult.pkvrInvalidSignature, rsa.VerifyDetached(data, 0, data.Length, sig, 0, sig.Length));
 		}
