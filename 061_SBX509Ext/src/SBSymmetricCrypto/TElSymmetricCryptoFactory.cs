@@ -29,10 +29,9 @@ namespace SBSymmetricCrypto {
 			else
 				F = SBCryptoProvDefault.__Global.DefaultCryptoProvider();
 			// Returns null instead of throwing when the provider does not support the OID in the
-			// requested mode. The support check uses the resolved provider, while the instance is
-			// built with a null provider argument.
+			// requested mode. The instance is built with the assigned provider, or none.
 			if (F.IsAlgorithmSupported(OID, SBUtils.__Global.EmptyBuffer, __Global.ConvertSymmetricCryptoMode(Mode)))
-				return new TElSymmetricCrypto(OID, Mode, (TElCustomCryptoProvider)(null));
+				return new TElSymmetricCrypto(OID, Mode, FCryptoProvider);
 			else
 				return null;
 		}
@@ -45,7 +44,7 @@ namespace SBSymmetricCrypto {
 				F = SBCryptoProvDefault.__Global.DefaultCryptoProvider();
 			// Returns null when the algorithm number is not supported in the requested mode.
 			if (F.IsAlgorithmSupported(Alg, __Global.ConvertSymmetricCryptoMode(Mode)))
-				return new TElSymmetricCrypto(Alg, Mode, (TElCustomCryptoProvider)(null));
+				return new TElSymmetricCrypto(Alg, Mode, FCryptoProvider);
 			else
 				return null;
 		}
