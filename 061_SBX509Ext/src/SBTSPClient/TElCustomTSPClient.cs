@@ -176,7 +176,7 @@ namespace SBTSPClient
 				// FailureInfo is optional; when the second field is constrained (a status text),
 				// the failure bits are read from the third field instead.
 				Tag1 = (PKIStatus.GetField(1) as TElASN1SimpleTag);
-				if (Tag1 != null && Tag1.IsConstrained)
+				if (PKIStatus.GetField(1) is TElASN1ConstrainedTag)
 					Tag1 = (PKIStatus.GetField(2) as TElASN1SimpleTag);
 				if (Tag1 != null && !Tag1.IsConstrained && Tag1.TagId == ASN1_BIT_STRING)
 					FailureInfo = ASN1ReadInteger(Tag1);

@@ -110,6 +110,13 @@ namespace Security.Tests.X509.Messages
 				Assert.Equal(BitConverter.GetBytes(Serial), SBUtils.__Global.TrimParam(Client.TSPInfo.SerialNumber));
 				// a token for other data doesn't match the request
 				Assert.Equal(0x14806, Behind.Call(Client, "MatchTSPRequirements", new byte[32]));
+				// a rejection with a status text before its failure bits reads the same bits as one without
+				object[] Plain = { new byte[] { 0x30, 0x09, 0x30, 0x07, 0x02, 0x01, 0x02, 0x03, 0x02, 0x07, 0x80 }, 0, 0, null };
+				object[] Texted = { new byte[] { 0x30, 0x0E, 0x30, 0x0C, 0x02, 0x01, 0x02, 0x30, 0x03, 0x0C, 0x01, 0x78, 0x03, 0x02, 0x07, 0x80 }, 0, 0, null };
+				Behind.Call(Client, "ProcessReply", Plain);
+				Behind.Call(Client, "ProcessReply", Texted);
+				Assert.NotEqual(0, Plain[2]);
+				Assert.Equal(Plain[2], Texted[2]);
 			}
 		}
 	}
