@@ -784,7 +784,7 @@ namespace SBU2FCommon
 				Size = EstimateStringSize(FName) + EstimateStringSize(FPassword) + EstimateStringSize(FChallenge) + 4 + KeyDataSize;
 				// The buffer is filled only when this comparison holds. Otherwise only Size is
 				// reported back and Buffer is left untouched.
-				if (Size < ((Buffer != null) ? ((System.Array)(Buffer)).Length : 0))
+				if (Size <= ((Buffer != null) ? ((System.Array)(Buffer)).Length : 0))
 				{
 					F = 0;
 					// The field order here must match SetData exactly: name, password, challenge,

@@ -26,12 +26,12 @@ namespace SBUsers
 		}
 
 		/// <summary>
-		/// Size always gets the length needed; the buffer is written only when it is larger.
+		/// Size always gets the length needed; the buffer is written only when it is large enough.
 		/// </summary>
 		public virtual void GetData(ref byte[] Buffer, ref int Size)
 		{
 			Size = EstimateStringSize(FName) + EstimateStringSize(FPassword);
-			if (Size < ((Buffer != null) ? Buffer.Length : 0))
+			if (Size <= ((Buffer != null) ? Buffer.Length : 0))
 			{
 				int F = 0;
 				WriteStr(ref Buffer, ref F, FName);
