@@ -130,9 +130,9 @@ namespace SBWinCertStorage {
 						}
 						++ps;
 					}
-					// The inner break only leaves the physical loop, so the outer loop needs this
-					// matching check to stop at the same pair.
-					if (ps == storeID)
+					// The inner break only leaves the physical loop, so the outer loop stops once
+					// the name has been set.
+					if (Result.StorageName.Length > 0)
 					    break;
 				}
 			}
@@ -539,8 +539,8 @@ namespace SBWinCertStorage {
 			PKInfo.dwFlags = Flags;
 			PKInfo.cProvParam = 0;
 			PKInfo.rgProvParam = System.IntPtr.Zero;
-			// The key is always recorded as an exchange key, whatever the algorithm.
-			PKInfo.dwKeySpec = (System.UInt32)KeySpecOptions.AT_KEYEXCHANGE;
+			// RSA keys are recorded as exchange keys; DSA keys are held as signature keys.
+			PKInfo.dwKeySpec = (alg == 2) ? (System.UInt32)KeySpecOptions.AT_SIGNATURE : (System.UInt32)KeySpecOptions.AT_KEYEXCHANGE;
 			PKInfoPtr = GCHandle.Alloc(PKInfo, GCHandleType.Pinned);
 			// Property 2 attaches the key provider info to the certificate context, so the store
 			// knows where the private key lives.
