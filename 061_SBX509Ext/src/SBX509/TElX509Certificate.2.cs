@@ -334,7 +334,10 @@ namespace SBX509
 		
 		protected internal bool GetPrivateKeyExtractable()
 		{
-			return FKeyMaterial.Exportable;
+			if (null != FKeyMaterial)
+				return FKeyMaterial.Exportable;
+			else
+				return false;
 		}
 		
 		protected internal bool GetPrivateKeyExists()
@@ -389,6 +392,7 @@ namespace SBX509
                 ((TElRSAKeyMaterial)(FKeyMaterial)).HashAlgorithm = ((TElRSAPSSSignParameters)(FtbsCertificate.FSubjectPublicKeyInfo.EncryptionParameters)).FHashAlgorithm;
             } else if (FtbsCertificate.FSubjectPublicKeyInfo.EncryptionParameters is TElRSAOAEPEncryptionParameters) {
                 FKeyMaterial = new TElRSAKeyMaterial(FCryptoProvider);
+                ((TElRSAKeyMaterial)(FKeyMaterial)).RawPublicKey = true;
                 ((TElRSAKeyMaterial)(FKeyMaterial)).LoadPublic(buf, 0, buf.Length);
                 ((TElRSAKeyMaterial)(FKeyMaterial)).HashAlgorithm = ((TElRSAOAEPEncryptionParameters)(FtbsCertificate.FSubjectPublicKeyInfo.EncryptionParameters)).FHashAlgorithm;
                 ((TElRSAKeyMaterial)(FKeyMaterial)).StrLabel = ((TElRSAOAEPEncryptionParameters)(FtbsCertificate.FSubjectPublicKeyInfo.EncryptionParameters)).FStrLabel;
