@@ -24,6 +24,7 @@ namespace SBX509Ext
         protected internal TElOtherName FOtherName;
         protected internal TElPermanentIdentifier FPermanentIdentifier;
         protected internal TSBGeneralName FNameType;
+        private bool FPermanentIdentifierParsed;
         /// <summary>
         /// True only when every string and byte field is null or zero-length and the directory name
         /// has no entries. The other-name and permanent-identifier fields are not looked at. It
@@ -201,16 +202,19 @@ namespace SBX509Ext
 
         /// <summary>
         /// Called after an other name is loaded. When its OID is the permanent identifier OID, the
-        /// value is decoded into FPermanentIdentifier and the type switches to
-        /// gnPermanentIdentifier. FOtherName keeps its OID and value, so both views stay filled.
+        /// value is decoded into FPermanentIdentifier and, if it has the expected shape, the type
+        /// switches to gnPermanentIdentifier. FOtherName keeps its OID and value, so both views
+        /// stay filled.
         /// </summary>
         protected internal void TryKnownOtherNames()
         {
             if (SBUtils.__Global.CompareContent(FOtherName.FOID, SBConstants.__Global.SB_CERT_OID_PERMANENT_IDENTIFIER))
             {
+                FPermanentIdentifierParsed = false;
                 ParsePermanentIdentifier(FOtherName.FValue, 0, ((FOtherName.FValue != null)
                     ? FOtherName.FValue.Length : 0));
-                FNameType = TSBGeneralName.gnPermanentIdentifier;
+                if (FPermanentIdentifierParsed)
+                    FNameType = TSBGeneralName.gnPermanentIdentifier;
             }
         }
 
@@ -252,6 +256,7 @@ namespace SBX509Ext
                         (byte)0x30, true))) return;
                     TElASN1ConstrainedTag Constr2;
                     Constr2 = Constr.GetField(0) as TElASN1ConstrainedTag;
+                    FPermanentIdentifierParsed = true;
                     int SB_p = 0;
                     // An empty SEQUENCE is allowed and sets neither field.
                     if (SB_p >= Constr2.Count) return;
