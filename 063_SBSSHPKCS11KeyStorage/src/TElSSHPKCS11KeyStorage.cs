@@ -505,8 +505,8 @@ namespace SBSSHPKCS11KeyStorage
 							return result;
 						}
 					}
-					// Matches by KeyID content across all sessions' contexts, so two objects with
-					// equal IDs in different sessions fold into the first context found.
+					// Matches by KeyID content among the contexts of the same session only, so
+					// objects with equal IDs in different sessions keep separate contexts.
 					int stop = Count - 1;
 					idx = 0;
 					if (idx <= stop)
@@ -514,7 +514,7 @@ namespace SBSSHPKCS11KeyStorage
 						stop++;
 						do
 						{
-							if (SBUtils.__Global.CompareContent(((TElPKCS11SSHKey) GetKeys(idx)).FKeyID, KeyID))
+							if (((TElPKCS11SSHKey) GetKeys(idx)).FSession == SessionInfo && SBUtils.__Global.CompareContent(((TElPKCS11SSHKey) GetKeys(idx)).FKeyID, KeyID))
 							{
 								Key = (TElPKCS11SSHKey) GetKeys(idx);
 								result = idx;

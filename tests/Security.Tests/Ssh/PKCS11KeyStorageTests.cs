@@ -91,6 +91,10 @@ namespace Security.Tests.Ssh
 				S.Remove(Index);
 				Assert.Equal(Objects, Session.ObjectCount);
 				Assert.Throws<EElSSHKeyStorageError>(() => S.Remove(5));
+				// A second session on the token lists the same key under a context of its own.
+				TElPKCS11SessionInfo Second = S.OpenSession(SoftHsmToken.SlotIndex(S.Module), false);
+				Assert.Equal(2, S.Count);
+				Assert.Same(Second, ((TElPKCS11SSHKey)S.get_Keys(1)).FSession);
 			}
 			finally
 			{
