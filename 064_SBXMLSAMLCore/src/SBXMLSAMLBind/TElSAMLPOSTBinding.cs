@@ -281,7 +281,7 @@ namespace SBXMLSAMLBind
 							FRelayState = formValBuilder.ToString();
 						}
 
-						if (((FRelayState == null) ? 0 : FRelayState.Length) > 0)
+						if (!isBody && ((FRelayState == null) ? 0 : FRelayState.Length) > 0)
 						{
 							FRelayState = __Global.DecodeParam(FRelayState);
 						}
@@ -291,6 +291,8 @@ namespace SBXMLSAMLBind
 				} 
 				while (tagIdx >= 0);
 				
+				Result = FBody;
+
 				SBUtils.__Global.ReleaseString(ref formString);
 			}
 

@@ -61,5 +61,17 @@ namespace Security.Tests.Saml
 			doc.AppendChild(read.SaveToXML(doc, null));
 			Assert.EndsWith("</samlp:LogoutResponse>", XmlDomTests.Save(doc).TrimEnd());
 		}
+
+		// J064.3: in server mode the POST binding reads an HTML form: the message is returned as
+		// it stands in the form, RelayState (before it, as in the default template) decoded once
+		[Fact]
+		public void PostFormIsReadInServerMode()
+		{
+			var binding = new TElSAMLPOSTBinding { Mode = TSBSAMLPOSTBindingMode.spmServer };
+			string form = "<form method=\"post\" action=\"https://sp.example/acs\"><input type=\"hidden\" name=\"RelayState\" value=\"a%2520b\"/><input type=\"hidden\" name=\"SAMLResponse\" value=\"PFJlc3BvbnNlLz4=\"/></form>";
+			Assert.Equal("PFJlc3BvbnNlLz4=", binding.LoadResponse(form));
+			Assert.Equal("https://sp.example/acs", binding.URL);
+			Assert.Equal("a%20b", binding.RelayState);
+		}
 	}
 }
