@@ -351,6 +351,7 @@ namespace SBXMLSAMLCommon
 	{
 		protected TElSharedResource FMtx;
 		protected ArrayList FSessions;
+		private int FLockOwner;
 
 		protected override int GetCount()
 		{
@@ -417,17 +418,19 @@ namespace SBXMLSAMLCommon
 
 		public override void Lock()
 		{
-			if (!FLocked)
+			if (FLockOwner != System.Threading.Thread.CurrentThread.ManagedThreadId)
 			{
 				FMtx.WaitToWrite();
+				FLockOwner = System.Threading.Thread.CurrentThread.ManagedThreadId;
 				FLocked = true;
 			}
 		}
 		
 		public override void Unlock()
 		{
-			if (FLocked)
+			if (FLocked && (FLockOwner == System.Threading.Thread.CurrentThread.ManagedThreadId))
 			{
+				FLockOwner = 0;
 				FLocked = false;
 				FMtx.Done();
 			}

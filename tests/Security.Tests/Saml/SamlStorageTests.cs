@@ -29,5 +29,19 @@ namespace Security.Tests.Saml
 			Assert.Equal("<Response/>", artifacts.Get(new byte[] { 0, 4, 1, 2 }));
 			Assert.Equal("", artifacts.Get(new byte[] { 0, 4, 1, 3 }));
 		}
+
+		// J064.4: while one thread holds the session manager's lock, another thread's Add waits
+		[Fact]
+		public void LockedSessionManagerMakesOtherThreadsWait()
+		{
+			var sessions = new TElMemorySessionManager();
+			sessions.Lock();
+			var add = new System.Threading.Thread(() => sessions.Add(new TElSAMLSession()));
+			add.Start();
+			Assert.False(add.Join(300));
+			sessions.Unlock();
+			Assert.True(add.Join(5000));
+			Assert.Equal(1, sessions.Count);
+		}
 	}
 }
