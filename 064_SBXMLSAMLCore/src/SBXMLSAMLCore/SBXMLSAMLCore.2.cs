@@ -477,13 +477,6 @@ namespace SBXMLSAMLCore
 		{
 			TElXMLDOMElement Element = __Global.CreateElementNS(Document, "urn:oasis:names:tc:SAML:2.0:assertion", "AuthnContext");			
 			TElXMLDOMElement Node;
-			int tmp4 = ((ArrayList)(FAuthenticatingAuthorities)).Count - 1;
-			for (int i = 0; i <= tmp4; i++)
-			{
-				Node = __Global.CreateElementNS(Document, "urn:oasis:names:tc:SAML:2.0:assertion", "AuthenticatingAuthority");
-				Node.TextContent = FAuthenticatingAuthorities.get_Strings(i);
-				((TElXMLDOMNode)(Element)).AppendChild(Node);
-			}
 			// The class reference is written only for sacV1, so setting AuthnContextClassRef has
 			// no effect on output while Choice is sacV2.
 			if (FChoice == TSBSAMLAuthnContextChoice.sacV1)
@@ -503,6 +496,13 @@ namespace SBXMLSAMLCore
 			{
 				Node = __Global.CreateElementNS(Document, "urn:oasis:names:tc:SAML:2.0:assertion", "AuthnContextDeclRef");
 				Node.TextContent = FAuthnContextDeclRef;
+				((TElXMLDOMNode)(Element)).AppendChild(Node);
+			}
+			int tmp4 = ((ArrayList)(FAuthenticatingAuthorities)).Count - 1;
+			for (int i = 0; i <= tmp4; i++)
+			{
+				Node = __Global.CreateElementNS(Document, "urn:oasis:names:tc:SAML:2.0:assertion", "AuthenticatingAuthority");
+				Node.TextContent = FAuthenticatingAuthorities.get_Strings(i);
 				((TElXMLDOMNode)(Element)).AppendChild(Node);
 			}
 			
@@ -598,6 +598,7 @@ namespace SBXMLSAMLCore
 			FAuthnContext = (TElSAMLAuthnContextElement)_tmp4;
 			
 			SBUtils.__Global.ReleaseString(ref FSessionIndex);
+			FSessionNotOnOrAfter = SBUtils.__Global.EmptyDateTime();
 		}
 		
 		public TElSAMLAuthnStatementElement() 
@@ -851,10 +852,10 @@ namespace SBXMLSAMLCore
 			// save round trip; the save side writes it back through InnerXML, so a value set by
 			// hand must be well-formed XML content.
 			FValue = Element.InnerXML;
-			// The xsi-style type is read from the XML Schema namespace URI given here; when the
+			// The xsi-style type is read from the XML Schema instance namespace URI given here; when the
 			// attribute is absent the content type ends up empty or null, and either case makes
 			// the save skip the attribute.
-			FContentType = Element.GetAttributeNS("http://www.w3.org/2001/XMLSchema", "type");
+			FContentType = Element.GetAttributeNS("http://www.w3.org/2001/XMLSchema-instance", "type");
 		}
 
 		public override TElXMLDOMElement SaveToXML(TElXMLDOMDocument Document, TElXMLCustomFormatter Formatter)
@@ -865,7 +866,7 @@ namespace SBXMLSAMLCore
 			// when the string has at least one character.
 			if ((FContentType != null ? FContentType.Length : 0) > 0)
 			{
-				Element.SetAttributeNS("http://www.w3.org/2001/XMLSchema", "type", FContentType);
+				Element.SetAttributeNS("http://www.w3.org/2001/XMLSchema-instance", "type", FContentType);
 			}
 			
 			return Element;
@@ -966,6 +967,11 @@ namespace SBXMLSAMLCore
 		{
 			return this.FValues.Count;
 		}
+
+		private static bool IsOwnAttribute(TElXMLDOMNode Attr)
+		{
+			return (Attr.NamespaceURI == null || Attr.NamespaceURI.Length == 0) && (Attr.NodeName == "Name" || Attr.NodeName == "NameFormat" || Attr.NodeName == "FriendlyName");
+		}
 		
 		public TElSAMLAttributeElement() 
     	{
@@ -1053,12 +1059,12 @@ namespace SBXMLSAMLCore
 			{
 				do
 				{
-					if (((TElXMLDOMNode)(Element)).Attributes.get_ItemDefault(i).NamespaceURI != "urn:oasis:names:tc:SAML:2.0:assertion")
+					if (((TElXMLDOMNode)(Element)).Attributes.get_ItemDefault(i).NamespaceURI != "urn:oasis:names:tc:SAML:2.0:assertion" && !IsOwnAttribute((TElXMLDOMNode)(((TElXMLDOMNode)(Element)).Attributes.get_ItemDefault(i))))
 					{
 						// Only attributes outside the SAML assertion namespace are kept, and each
 						// is cloned so the stored copy does not depend on the source element.
-						// Name, NameFormat and FriendlyName carry no namespace, so they also land
-						// here unless the node reports them under the assertion namespace.
+						// Name, NameFormat and FriendlyName without a namespace are read above
+						// and are not kept here.
 						FArbitraryAttributes.Add(((TElXMLDOMNode)(Element)).Attributes.get_ItemDefault(i).CloneNode(true));
 					}
 					i++;

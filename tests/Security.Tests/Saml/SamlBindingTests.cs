@@ -73,5 +73,20 @@ namespace Security.Tests.Saml
 			Assert.Equal("https://sp.example/acs", binding.URL);
 			Assert.Equal("a%20b", binding.RelayState);
 		}
+
+		// J064.1: a loaded Attribute keeps its value's xsi:type and is written back under a Name
+		// changed after the load
+		[Fact]
+		public void LoadedAttributeKeepsValueTypeAndTakesNewName()
+		{
+			var attr = new SBXMLSAMLCore.TElSAMLAttributeElement();
+			attr.LoadFromXML(XmlDomTests.Load("<saml:Attribute xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" Name=\"mail\"><saml:AttributeValue xsi:type=\"xs:string\">alice@example.test</saml:AttributeValue></saml:Attribute>").DocumentElement);
+			Assert.Equal("xs:string", attr[0].ContentType);
+			attr.Name = "email";
+			string xml = SamlSecurityTests.Save(attr);
+			Assert.Contains("Name=\"email\"", xml);
+			Assert.DoesNotContain("\"mail\"", xml);
+			Assert.Contains("xsi:type=\"xs:string\"", xml);
+		}
 	}
 }
