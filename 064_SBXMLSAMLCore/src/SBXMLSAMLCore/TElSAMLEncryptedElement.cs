@@ -78,6 +78,9 @@ namespace SBXMLSAMLCore
       if (FXMLElement == null)
         throw new EElSAMLError(725009, "Invalid XML element.");
 
+      if (!FDecrypted && FXMLElement.LocalName == FElementName)
+        return FXMLElement.CloneNode(true, Document) as TElXMLDOMElement;
+
       TElXMLDOMElement Result = __Global.CreateElementNS(Document, "urn:oasis:names:tc:SAML:2.0:assertion", FElementName);
       // A decrypted element is re-encrypted on save; without a handler the plain element is
       // appended under the wrapper as it stands.
