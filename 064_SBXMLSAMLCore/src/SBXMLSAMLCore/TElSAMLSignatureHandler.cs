@@ -247,13 +247,13 @@ namespace SBXMLSAMLCore
 							Result = FLicensed ? Verifier.ValidateReferencesLicensed() : Verifier.ValidateReferences();
 							if (!Result) return Result;
 						}
-						if (FValidateCertificate && (Verifier.KeyData != null) && (Verifier.KeyData is TElXMLKeyInfoX509Data))
+						if (FValidateCertificate && ((FCertificate != null) || ((Verifier.KeyData != null) && (Verifier.KeyData is TElXMLKeyInfoX509Data))))
 						{
 							TElX509CertificateValidator Validator = new TElX509CertificateValidator();
 							try
 							{
-								CheckedCert = (Verifier.KeyData as TElXMLKeyInfoX509Data).Certificate;
-								CheckedCertStorage = (Verifier.KeyData as TElXMLKeyInfoX509Data).CertStorage;
+								CheckedCert = (FCertificate != null) ? FCertificate : (Verifier.KeyData as TElXMLKeyInfoX509Data).Certificate;
+								CheckedCertStorage = (FCertificate != null) ? FCertStorage : (Verifier.KeyData as TElXMLKeyInfoX509Data).CertStorage;
 								IsValidatorFreeNeeded = true;
 								TElX509CertificateValidator NewValidator = Validator;
 								if (FOnValidatorPrepared != null)

@@ -91,5 +91,18 @@ namespace Security.Tests.Saml
 			unlicensed.Signed = true;
 			Assert.Throws<SBUtils.ESecureBlackboxError>(() => Save(unlicensed));
 		}
+
+		// J064.2: with ValidateCertificate the handler also checks the certificate it verifies
+		// with: a self-signed one that nothing trusts is refused, and taken once it is trusted
+		[Fact]
+		public void CertificateIsValidatedWhenAsked()
+		{
+			XadesTests.CertKey(out var cert, out _);
+			string signed = Signed(Assertion("alice"), cert);
+			var handler = new TElSAMLSignatureHandler { Certificate = cert, ValidateCertificate = true, FLicensed = true };
+			Assert.Throws<EElSAMLError>(() => new TElSAMLAssertionElement { Handler = handler }.LoadFromXML(Load(signed).DocumentElement));
+			handler.OnValidatorPrepared += (object s, ref SBCertValidator.TElX509CertificateValidator v, SBX509.TElX509Certificate c) => v.ImplicitlyTrustSelfSignedCertificates = true;
+			new TElSAMLAssertionElement { Handler = handler }.LoadFromXML(Load(signed).DocumentElement);
+		}
 	}
 }
