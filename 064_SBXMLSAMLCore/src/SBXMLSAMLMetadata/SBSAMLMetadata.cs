@@ -657,6 +657,7 @@ namespace SBXMLSAMLMetadata
 						// Nested groups are loaded by recursion, and each one is checked against
 						// its own signature, if it has one.
 						EntitiesDescriptorObj = new TElSAMLEntitiesDescriptorElement();
+						EntitiesDescriptorObj.FHandler = this.FHandler;
 						EntitiesDescriptorObj.LoadFromXML(nodeSet.get_NodeDefault(i) as TElXMLDOMElement);
 						this.FEntities.Add(EntitiesDescriptorObj);
 					}
