@@ -145,6 +145,7 @@ public class TElSAMLRoleDescriptorElement : TElSAMLElement {
       // one of them equals the SAML 2.0 protocol URI.
       if (E != null) {
         bool def = false;
+        FProtocolSupportEnumeration.Clear();
         string[] Values = SBStrUtils.__Global.StringSplit(((E as TElXMLDOMAttr)).Value, ' ', true);
         if (Values != null) {
           int i = 0;
@@ -558,9 +559,14 @@ public class TElSAMLAuthnAuthorityDescriptorElement : TElSAMLRoleDescriptorEleme
     public override TElXMLDOMElement SaveToXML(TElXMLDOMDocument Document, TElXMLCustomFormatter Formatter) {
       TElXMLDOMElement Result;
       TElXMLDOMElement E;
-      // The base element may already be signed at this point, since base.SaveToXML protects it
-      // before these children are appended.
-      Result = base.SaveToXML( Document, Formatter);
+      // Signing is held back in base.SaveToXML and done here, after these children are appended.
+      bool WasSigned = FSigned;
+      FSigned = false;
+      try {
+        Result = base.SaveToXML( Document, Formatter);
+      } finally {
+        FSigned = WasSigned;
+      }
 
       // Saving with no AuthnQueryService throws. The base element created above is then never
       // returned.
@@ -591,6 +597,10 @@ public class TElSAMLAuthnAuthorityDescriptorElement : TElSAMLRoleDescriptorEleme
           E.TextContent = FNameIDFormats.get_Strings(itmp);
           Result.AppendChild(E);
         }
+      }
+
+      if ((FSigned) && (FHandler != null) && (FHandler is TElSAMLSignatureHandler)) {
+        FHandler.Protect(Document, Result);
       }
 
       return Result;
