@@ -31,6 +31,7 @@ namespace SBXMLSAMLProtocol
 			SBUtils.__Global.FreeAndNil(ref Obj);
 			FNameID = (TElSAMLID)Obj;
 			SBUtils.__Global.ReleaseString(ref FReason);
+			FNotOnOrAfter = SBUtils.__Global.EmptyDateTime();
 			FSessionIndexes.Clear();
 		}
 
@@ -497,6 +498,12 @@ namespace SBXMLSAMLMetadata
 			SBUtils.__Global.FreeAndNil(ref Obj);
 			FSignature = (TElXMLSignature)Obj;
 			FSigned = false;
+			Obj = FAffiliationDescriptor;
+			SBUtils.__Global.FreeAndNil(ref Obj);
+			FAffiliationDescriptor = (TElSAMLAffiliationDescriptorElement)Obj;
+			Obj = FOrganization;
+			SBUtils.__Global.FreeAndNil(ref Obj);
+			FOrganization = (TElSAMLOrganizationElement)Obj;
 			SBXMLSAMLCore.__Global.FreeList(FExtensions);
 			SBXMLSAMLCore.__Global.FreeList(FDescriptors);
 			SBXMLSAMLCore.__Global.FreeList(FContactPersons);
