@@ -481,10 +481,10 @@ namespace SBXMLSAMLProtocol
 			Result.SetAttribute("ID", FID);
 			Result.SetAttribute("Version", FVersion);
 			Result.SetAttribute("IssueInstant", SBXMLSAMLCore.__Global.DateTimeToString(FIssueInstant));
-			// Optional attributes are omitted only when they equal EmptyString.
+			// Optional attributes are omitted when they equal EmptyString, Destination also when unset.
 			if (FInResponseTo != EmptyString)
 				Result.SetAttribute("InResponseTo", FInResponseTo);
-			if (FDestination != EmptyString)
+			if (!string.IsNullOrEmpty(FDestination))
 				Result.SetAttribute("Destination", FDestination);
 			if (FConsent != EmptyString)
 				Result.SetAttribute("Consent", FConsent);

@@ -274,8 +274,8 @@ namespace SBXMLSAMLProtocol
             // IssueInstant is always written, even when it was never set and still holds the
             // default DateTime.
             MainPart.SetAttribute("IssueInstant", SBXMLSAMLCore.__Global.DateTimeToString(this.FIssueInstant));
-            // Destination and Consent are left out when they equal the empty string.
-            if (this.FDestination != SBStrUtils.__Global.EmptyString)
+            // Destination is left out when it is unset or empty, Consent when it equals the empty string.
+            if (!string.IsNullOrEmpty(this.FDestination))
                 MainPart.SetAttribute("Destination", this.FDestination);
             if (this.FConsent != SBStrUtils.__Global.EmptyString)
                 MainPart.SetAttribute("Consent", this.FConsent);
