@@ -22,10 +22,12 @@ namespace SBXMLSAMLProtocol {
             SBUtils.__Global.FreeAndNil(ref Obj);
             FTerminate = (TElSAMLElement)Obj;
             SBUtils.__Global.ReleaseString(ref FNewID);
+            FNewID = SBStrUtils.__Global.EmptyString;
         }
 
         public TElSAMLManageNameIDRequestElement() {
             FElementName = "ManageNameIDRequest";
+            FNewID = SBStrUtils.__Global.EmptyString;
         }
         
         public override void  Destroy() {
