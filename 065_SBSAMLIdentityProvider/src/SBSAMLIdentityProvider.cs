@@ -582,9 +582,13 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
     {
       {System.Object __temp11 = FMetadata; SBUtils.__Global.FreeAndNil(ref __temp11); FMetadata = (TElSAMLMetadata) __temp11;}
       // On failure the metadata object is freed and the exception is rethrown, but settings
-      // already applied by ConfigureFromMetadata stay in place. The stream is not closed on this
-      // path or on success.
+      // already applied by ConfigureFromMetadata stay in place. The stream is closed on this
+      // path and on success.
       throw;
+    }
+    finally
+    {
+      MS.Close();
     }
   }
 

@@ -3158,6 +3158,10 @@ namespace SBSAMLServiceProvider
 				FMetadata = (TElSAMLMetadata)T;
 				throw;
 			}
+			finally
+			{
+				Strm.Close();
+			}
 		}
 		
 		public void SaveMetadata(Stream Strm)
