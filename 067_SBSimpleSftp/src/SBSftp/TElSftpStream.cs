@@ -96,6 +96,9 @@ namespace SBSftp
 		private void Cleanup()
 		{
 			bool Save;
+			if (FClosed)
+				return;
+			FClosed = true;
 			Save = FOwner.SynchronousMode;
 			FOwner.SynchronousMode = true;
 			try

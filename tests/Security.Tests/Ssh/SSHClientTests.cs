@@ -108,8 +108,12 @@ namespace Security.Tests.Ssh
 				using (var W = Sftp.OpenStream(Remote, 2 | 8 | 16))
 					W.Write(Data, 0, Data.Length);
 				Assert.Equal(Data, File.ReadAllBytes(Remote));
+				var Closed = Sftp.OpenStream(Remote, 1);
+				Closed.Close();
 				using (var R = Sftp.OpenStream(Remote, 1))
 				{
+					// disposing a closed stream closes nothing: R has the handle the server freed
+					Closed.Dispose();
 					Assert.Equal(Data.Length, R.Length);
 					R.Seek(50000, SeekOrigin.Begin);
 					byte[] B = new byte[10];
