@@ -414,7 +414,7 @@ namespace SBSimpleSftp
 
 		/// <summary>
 		/// Downloads one file to LocalFileName. FErrorCode is reset to 0 at entry and set to 120837
-		/// only when the file is skipped because of Skip or same-size rules. Callers read it after
+		/// only when the file is skipped because of Skip, same-size or new-name rules. Callers read it after
 		/// the call to tell "skipped" from "done".
 		/// </summary>
 		protected void InternalDownloadFile(string RemoteFileName, string LocalFileName, SBTypes.TSBFileTransferMode Mode, long RestartFrom, bool CalledWithinMultiFileOperation)
@@ -509,7 +509,7 @@ namespace SBSimpleSftp
 				{
 					// The handler is asked again until it returns an unused name, sets Overwrite,
 					// or returns "" to give up. Without a handler, an existing file means the
-					// download is silently dropped.
+					// download is skipped.
 					do
 					{
 						FOnFileNameChangeNeeded(this, ref TargetName, ref Overwrite);
@@ -525,6 +525,7 @@ namespace SBSimpleSftp
 				}
 				if (!NameAccepted)
 				{
+					FErrorCode = 120837;
 					return;
 				}
 			}

@@ -52,6 +52,9 @@ namespace Security.Tests.Ssh
 					Assert.Equal("small", File.ReadAllText(L + "/a.txt"));
 					Assert.Equal("deep", File.ReadAllText(L + "/sub/c.txt"));
 					Assert.False(File.Exists(L + "/b.log"));
+					// a move that downloads nothing (new-name mode, the local file there, no rename handler) keeps the original
+					C.DownloadFiles(R, "a.txt", L, TSBFileTransferMode.ftmSaveWithNewName, true, TSBCaseConversion.ccNone, false, TSBFileCopyMode.fcmMove);
+					Assert.True(File.Exists(R + "/a.txt"));
 					C.DownloadFiles(R, "expr:FileSize > 50 and FileName <> 'a.txt'", E, TSBFileTransferMode.ftmOverwrite, true, TSBCaseConversion.ccNone, false);
 					Assert.Equal(new[] { E + "/b.log" }, Directory.GetFiles(E));
 					C.UploadFile(L + "/sub/c.txt", R + "/up.txt", TSBFileTransferMode.ftmOverwrite);
