@@ -3072,7 +3072,7 @@ namespace SBSftpServer {
 					int num2 = StringToHandle(tElSftpCopyDataExtension.WriteHandle);
 					TSBSftpHandle tSBSftpHandle = this[num];
 					TSBSftpHandle tSBSftpHandle2 = this[num2];
-					if (num == -1 || num2 == -1 || tSBSftpHandle == null || tSBSftpHandle2 == null)
+					if (!IsValidHandle(num) || !IsValidHandle(num2) || tSBSftpHandle == null || tSBSftpHandle2 == null)
 					{
 						FErrorCode = 9;
 						FComment = "Invalid handle";
