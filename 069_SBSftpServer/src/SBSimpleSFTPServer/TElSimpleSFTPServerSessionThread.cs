@@ -76,7 +76,7 @@ namespace SBSimpleSFTPServer
             // the whole request.
             if (SBStrUtils.__Global.SBPos(',', Algs) >= 0) 
             {
-                Algs = SBStrUtils.__Global.StringSubstring(Algs, 0, SBStrUtils.__Global.SBPos(',', Algs) - 1);
+                Algs = SBStrUtils.__Global.StringSubstring(Algs, 0, SBStrUtils.__Global.SBPos(',', Algs));
             }
             
             if (Algs == "md5")
@@ -139,7 +139,7 @@ namespace SBSimpleSFTPServer
 				}
                 // This is the block count, rounded up. For example, Remaining 10000 with BlockSize
                 // 4096 gives (10000 + 4095) / 4096 = 3 blocks.
-                K = (int)((Remaining + BlockSize - 1) / BlockSize);
+                K = BlockSize == 0 ? 0 : (int)((Remaining + BlockSize - 1) / BlockSize);
 				Reply.HashAlgorithm = HashAlg;
 				Reply.Hashes.Clear();
 
@@ -915,7 +915,7 @@ namespace SBSimpleSFTPServer
 			if (!CheckReadOnly(ref ErrCode, ref ErrComment))
 			{
 				if (FSFTPServer.FOnSFTPCopyRemoteData != null)
-	                FSFTPServer.FOnSFTPCopyRemoteData(Sender, ReadFromData, ReadFromOffset, WriteToData, WriteToOffset, 
+	                FSFTPServer.FOnSFTPCopyRemoteData(this, ReadFromData, ReadFromOffset, WriteToData, WriteToOffset, 
 	                	DataLength, ref ErrCode, ref ErrComment);
 	            else
 	            {
