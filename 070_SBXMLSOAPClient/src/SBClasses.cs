@@ -1011,6 +1011,8 @@ namespace SBXMLSOAPClient
             {
                  ((TElXMLSOAPCustomParameter)(FItems[Index])).Free();
                  FItems.RemoveAt(Index);
+                 if (Index < FCustomParamsCount)
+                     FCustomParamsCount--;
             }
             else
                 throw new SBXMLSOAPCore.EElXMLSOAPError(724995, "Index out of bounds ({0}).", Index);
