@@ -139,7 +139,7 @@ namespace SBXMLSOAPClient
 			// A multipart reply holds the SOAP envelope as one part, so the processed output is
 			// extracted into a temporary stream, which the finally block frees. Otherwise the
 			// buffered FResponseStream is parsed directly and stays owned by the client.
-			bool IsMultipart = FHTTPClient.IsResponseMultipart;
+			bool IsMultipart = (FHTTPClient != null) && (FResponseStream != null) && (FHTTPClient.OutputStream == FResponseStream) && FHTTPClient.IsResponseMultipart;
             if (IsMultipart)
             {
                 ResponseStream = new MemoryStream();
@@ -260,6 +260,15 @@ namespace SBXMLSOAPClient
 		public void ProcessReply(int AHTTPStatusCode, Stream AResponseStream)
 		{
 			FHTTPStatusCode = AHTTPStatusCode;
+			ClearFaults();
+			FOperationResponseXMLElement = null;
+			object r = FResponseXMLDocument;
+			SBUtils.__Global.FreeAndNil(ref r);
+			FResponseXMLDocument = (TElXMLDOMDocument)r;
+			r = FResponseSOAPMessage;
+			SBUtils.__Global.FreeAndNil(ref r);
+			FResponseSOAPMessage = (TElXMLSOAPMessage)r;
+			FResponseRootParameter.Clear();
 			if (AResponseStream != null)
 			{
                 object o = FResponseStream;

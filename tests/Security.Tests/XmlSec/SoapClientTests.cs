@@ -89,6 +89,21 @@ namespace Security.Tests.XmlSec
 			}
 		}
 
+		// J070.3: replies fed in without an HTTP client, one after the other: a SOAP 1.2 fault whose
+		// detail is an application element, then a response that replaces it
+		[Fact]
+		public void RepliesFedInAreReadInTurn()
+		{
+			var client = new TElXMLSOAPClient { OperationName = "Add", OperationNamespaceURI = "urn:calc" };
+			client.ProcessReply(500, new MemoryStream(Encoding.UTF8.GetBytes("<e:Envelope xmlns:e=\"http://www.w3.org/2003/05/soap-envelope\"><e:Body><e:Fault><e:Code><e:Value>e:Sender</e:Value></e:Code>"
+				+ "<e:Reason><e:Text xml:lang=\"en\">bad input</e:Text></e:Reason><e:Detail><c:why xmlns:c=\"urn:calc\">b is missing</c:why></e:Detail></e:Fault></e:Body></e:Envelope>")));
+			Assert.Equal("bad input", client.FaultString);
+			client.ProcessReply(200, new MemoryStream(Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><c:AddResponse xmlns:c=\"urn:calc\"><sum>5</sum></c:AddResponse></s:Body></s:Envelope>")));
+			Assert.Equal(0, client.FaultCount);
+			Assert.Equal(1, client.ResponseParameterCount);
+			Assert.Equal("5", client.get_ResponseParameterValues(0));
+		}
+
 		// J070.2: the envelope and an attachment go out as multipart/related (RFC 2387), the envelope
 		// first and named as start; the peer finds the attachment by its Content-ID
 		[Fact]
