@@ -110,11 +110,9 @@ namespace SBXMLSOAPClient
 				tmpNode = SBXMLUtils.__Global.FindChildElement(Element, "Detail", FNamespaceURI, "");
 				if (tmpNode != null)
 				{
-					// Only the first Text child under Detail is read, so detail given in other
-					// child elements is not captured.
-					tmpNode2 = SBXMLUtils.__Global.FindChildElement(tmpNode, "Text", FNamespaceURI, "");
-					if (tmpNode2 != null)
-						FDetail = SBXMLUtils.__Global.GetTextFromXMLElement(tmpNode2);
+					// The whole text of the Detail element, its child elements' text included, is
+					// taken as one string, not its child structure.
+					FDetail = tmpNode.TextContent;
 				}
 			}
 			else

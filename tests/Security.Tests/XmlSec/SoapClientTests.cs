@@ -98,6 +98,7 @@ namespace Security.Tests.XmlSec
 			client.ProcessReply(500, new MemoryStream(Encoding.UTF8.GetBytes("<e:Envelope xmlns:e=\"http://www.w3.org/2003/05/soap-envelope\"><e:Body><e:Fault><e:Code><e:Value>e:Sender</e:Value></e:Code>"
 				+ "<e:Reason><e:Text xml:lang=\"en\">bad input</e:Text></e:Reason><e:Detail><c:why xmlns:c=\"urn:calc\">b is missing</c:why></e:Detail></e:Fault></e:Body></e:Envelope>")));
 			Assert.Equal("bad input", client.FaultString);
+			Assert.Equal("b is missing", client.get_Faults(0).Detail);
 			client.ProcessReply(200, new MemoryStream(Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><c:AddResponse xmlns:c=\"urn:calc\"><sum>5</sum></c:AddResponse></s:Body></s:Envelope>")));
 			Assert.Equal(0, client.FaultCount);
 			Assert.Equal(1, client.ResponseParameterCount);
