@@ -142,8 +142,8 @@ namespace SBSSHKeyStorage {
 			byte[] Tmp = null;
 			byte[] Ptr = null;
 			// Buf must be non-empty because Buf[0] is read. A zero byte is put in front whenever
-			// the first byte is nonzero, e.g. 80 01 becomes 00 00 00 03 00 80 01.
-			if (Buf[0] != 0)
+			// the first byte has its high bit set, e.g. 80 01 becomes 00 00 00 03 00 80 01.
+			if ((Buf[0] & 0x80) != 0)
 			{
 				SBUtils.__Global.SetLength(ref Ptr, ((Buf == null) ? 0 : Buf.Length) + 1);
 				Ptr[0] = 0;
@@ -541,6 +541,7 @@ namespace SBSSHKeyStorage {
 						i = E;
 						Obj.Encrypt(Blob, 0, E, ref __result, 0, ref i);
 						SBUtils.__Global.SBMove(Tmp, 8, TmpIV, 0, 8);
+						Obj.KeyMaterial.Key = TmpIV;
 						i = E;
 						Obj.Decrypt(__result, 0, E, ref Blob, 0, ref i);
 						SBUtils.__Global.SBMove(Tmp, 0, TmpIV, 0, 8);
