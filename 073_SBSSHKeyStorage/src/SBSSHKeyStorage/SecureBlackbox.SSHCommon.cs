@@ -155,10 +155,13 @@ namespace SBSSHKeyStorage {
 				// Clamps the final block so no more than the remaining output bytes are written.
 				amt = (int)(SBUtils.__Global.Min((long)amt, (long)outputBytes));
 
-				for (j = 0; j < amt; j++)
+				for (j = 0; j < amt; j++) {
+					if (j * stride + (i - 1) >= KeyLength)
+						break;
 					output[j * stride + (i - 1)] = sha2pass[j];
+				}
 
-				outputBytes -= amt;
+				outputBytes -= j;
 			}
 
 			SBUtils.__Global.ReleaseArray(ref sha2pass, true);
