@@ -144,11 +144,11 @@ namespace SBSSHTerm {
         }
 
         public static bool operator >=(TLEGAL_OPCODES aFirst, TLEGAL_OPCODES aSecond) {
-            return (((aFirst * aSecond) == aFirst));
+            return (((aFirst * aSecond) == aSecond));
         }
 
         public static bool operator <=(TLEGAL_OPCODES aFirst, TLEGAL_OPCODES aSecond) {
-            return ((aSecond * aFirst) == aSecond);
+            return ((aSecond * aFirst) == aFirst);
         }
 
         private const Int32 cArraySize = 2;
