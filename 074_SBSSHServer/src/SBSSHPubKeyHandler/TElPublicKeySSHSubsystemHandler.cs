@@ -147,7 +147,7 @@ namespace SBSSHPubKeyHandler
 			{
 				// Default server, built when the caller supplied none, so that the subsystem is
 				// always served.
-				SetServer(new TElSSHPublicKeyServer(null));
+				FServer = new TElSSHPublicKeyServer(null);
 			}
 
 			if (FServer != null)
@@ -175,14 +175,26 @@ namespace SBSSHPubKeyHandler
 		}
 
 		/// <summary>
-		/// Only replaces the reference. It does not rewire OnReceive or OnSend and does not open
-		/// the new server, so a server assigned after Initialize is not connected to the channel.
+		/// Unhooks and closes the previous server, then wires OnReceive and OnSend to the new
+		/// server and opens it, so that it is connected to the channel.
 		/// </summary>
 		protected void SetServer(TElSSHPublicKeyServer Value)
 		{
 			if (FServer != Value)
 			{
+				if (FServer != null)
+				{
+					FServer.OnReceive -= new TSBSSHPublicKeyReceiveEvent(PubKeyServerReceive);
+					FServer.OnSend -= new TSBSSHPublicKeySendEvent(PubKeyServerSend);
+					FServer.Close();
+				}
 				FServer = Value;
+				if (FServer != null)
+				{
+					FServer.OnReceive += new TSBSSHPublicKeyReceiveEvent(PubKeyServerReceive);
+					FServer.OnSend += new TSBSSHPublicKeySendEvent(PubKeyServerSend);
+					FServer.Open();
+				}
 			}
 		}
 
@@ -217,7 +229,7 @@ namespace SBSSHPubKeyHandler
 			// A null AServer keeps the server that Initialize already created. Otherwise this
 			// assignment replaces it, and it happens only after Initialize has run.
 			if (AServer != null)
-				FServer = AServer;
+				SetServer(AServer);
 		}
 
 
