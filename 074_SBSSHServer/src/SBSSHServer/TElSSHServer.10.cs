@@ -486,7 +486,7 @@ namespace SBSSHServer
 						ValBuf = SBSSHUtils.__Global.ReadBuffer(Signature, 0, Signature != null ? Signature.Length : 0);
 						if (!SBUtils.__Global.CompareContent(ValBuf, (TByteArrayConst)SBSSHConstants.__Global.SSH_DSS_ID)) ErrorPatternSignature();
 						ValBuf = SBSSHUtils.__Global.ReadBuffer(Signature, (ValBuf != null ? ValBuf.Length : 0) + 4, Signature != null ? Signature.Length : 0);
-						if ((ValBuf != null ? ValBuf.Length : 0) > ((FPeerCert.KeyMaterial as TElRSAKeyMaterial).PublicModulus != null ? (FPeerCert.KeyMaterial as TElRSAKeyMaterial).PublicModulus.Length : 0)) ErrorPatternSignature();
+						if ((ValBuf != null ? ValBuf.Length : 0) != 2 * 20) ErrorPatternSignature();
 						TBSBuf = SSH2PrepareUserauthSignature(true, ref Param, Username, ServiceName, PublicKeyAuth, AlgName, RawKeyBlob, ClientHostname, ClientUsername);
 						R = new byte[20];
 						S = new byte[20];
