@@ -80,7 +80,7 @@ namespace SBSimpleSSHServer
 					// The generated key is freed in the finally block right after it is added.
 					// This relies on the storage's Add keeping its own copy. If Add only held a
 					// reference, the stored key would be freed here.
-					Key.Generate(1, 1024);
+					Key.Generate(SBSSHKeyStorage.__Global.ALGORITHM_RSA, 2048);
 					this.FInternalKeyStorage.Add(Key);
 				}
 				finally
