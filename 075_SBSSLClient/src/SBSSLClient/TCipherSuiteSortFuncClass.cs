@@ -17,8 +17,8 @@ namespace SBSSLClient
 			R = Q.FSSLClass.get_CipherSuitePriorities((short)Q.FPublicIndex) - Z.FSSLClass.get_CipherSuitePriorities((short)Z.FPublicIndex);
 			if (R == 0)
 			{
-				// Reversed operand order: lower private-index priority sorts first.
-				R = Z.FSSLClass.get_CipherSuitePriorities((short)Z.FPrivateIndex) - Q.FSSLClass.get_CipherSuitePriorities((short)Q.FPrivateIndex);
+				// Lower private index sorts first.
+				R = (int)Z.FPrivateIndex - (int)Q.FPrivateIndex;
 			}
 			return R;
 		}
