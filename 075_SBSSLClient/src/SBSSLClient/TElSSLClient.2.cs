@@ -134,6 +134,7 @@ namespace SBSSLClient {
 
 				if (FClientCertStorage != null && FClientCertStorage.Count > 0) {
 					CopyClientCertificates();
+					SSL2SendClientCertificate();
 				}
 				else if (FOnCertificateNeededEx != null)
 				{
