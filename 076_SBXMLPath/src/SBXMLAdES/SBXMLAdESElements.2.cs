@@ -82,7 +82,7 @@ namespace SBXMLAdES
 				throw new EElXMLAdESError("Property not supported in specified XAdES version.");
 
 			if (FAttributeRevocationValues == null)
-				FAttributeRevocationValues = new TElXMLRevocationValues(FVersion, "AttributeRevocationValue");
+				FAttributeRevocationValues = new TElXMLRevocationValues(FVersion, "AttributeRevocationValues");
 			
 			// The getter creates and caches the block on first access, using the current version.
 			return FAttributeRevocationValues;
