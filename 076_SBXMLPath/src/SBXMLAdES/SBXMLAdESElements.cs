@@ -80,7 +80,7 @@ namespace SBXMLAdES
 			// Version 1 starts with the policy implied, so a fresh element saves an empty
 			// SignaturePolicyImplied child and no SignaturePolicyId. Any other version starts
 			// explicit, and Clear later sets implied back to true whatever the version.
-			FSignaturePolicyImplied = AVersion == 1;
+			SetSignaturePolicyImplied(AVersion == 1);
 		}
 
 		public override void Assign(TElXMLAdESElement Source)
