@@ -171,6 +171,8 @@ namespace SBXMLAdESIntf
                         result = 0;
                         return result;
                     }
+                    if (result != 0)
+                        return result;
                     // Version 1 promotes form 1 to form 4 once a timestamp is attached. Versions 2
                     // and 3 promote forms 2 and 3 instead, matching the form pairs that
                     // SetXAdESVersion keeps apart.
@@ -193,6 +195,8 @@ namespace SBXMLAdESIntf
                         result = 0;
                         return result;
                     }
+                    if (result != 0)
+                        return result;
                     U2_0 = FQualifyingProperties.UnsignedProperties.UnsignedSignatureProperties.XAdESForm;
                     if ((U2_0 == 2) || (U2_0 == 3))
                         FQualifyingProperties.UnsignedProperties.UnsignedSignatureProperties.XAdESForm = 4;
@@ -212,6 +216,8 @@ namespace SBXMLAdESIntf
                         result = 0;
                         return result;
                     }
+                    if (result != 0)
+                        return result;
                     U2_0 = FQualifyingProperties.UnsignedProperties.UnsignedSignatureProperties.XAdESForm;
                     if ((U2_0 == 2) || (U2_0 == 3))
                         FQualifyingProperties.UnsignedProperties.UnsignedSignatureProperties.XAdESForm = 4;
