@@ -359,10 +359,10 @@ namespace SBXMLAdESIntf
 					}
 					break;
 				case 3:
-					for (int i = 0; i < signatureTimestamps.Count; i++)
+					for (int i = 0; i < signatureTimestamps.Count && found < 0; i++)
 					{
 						if ((signatureTimestamps[i] as TElXMLGenericTimestamp).Includes.Count == 0)
-							found = 0;
+							found = i;
 					}
 					break;
 			}
