@@ -378,6 +378,7 @@ namespace SBXMLCore
 				{
 					TElXMLDOMNode result = o[i];
 					result.fParentNode = null;
+					RemoveAt(i);
 					return result;
 				}
 			}
@@ -450,6 +451,7 @@ namespace SBXMLCore
 				{
 					TElXMLDOMNode result = o[i];
 					result.fParentNode = null;
+					RemoveAt(i);
 					return result;
 				}
 			}
@@ -717,7 +719,7 @@ namespace SBXMLCore
 			{
 				throw new EXMLDOMIndexSize(725054, "CharacterData.InsertData");
 			}
-			fNodeValue = SBStrUtils.__Global.StringSubstring(fNodeValue, 0, ofs) + arg + SBStrUtils.__Global.StringSubstring(fNodeValue, ofs + 1);
+			fNodeValue = SBStrUtils.__Global.StringSubstring(fNodeValue, 0, ofs) + arg + SBStrUtils.__Global.StringSubstring(fNodeValue, ofs);
 		}
 
 		/// <summary>
@@ -730,7 +732,7 @@ namespace SBXMLCore
 			{
 				throw new EXMLDOMIndexSize(725054, "CharacterData.DeleteData");
 			}
-			fNodeValue = SBStrUtils.__Global.StringSubstring(fNodeValue, 0, ofs) + SBStrUtils.__Global.StringSubstring(fNodeValue, ofs + len + 1, o.Length);
+			fNodeValue = SBStrUtils.__Global.StringSubstring(fNodeValue, 0, ofs) + SBStrUtils.__Global.StringSubstring(fNodeValue, ofs + len, o.Length);
 		}
 
 		/// <summary>
@@ -1141,8 +1143,8 @@ namespace SBXMLCore
 		}
 
 		/// <summary>
-		/// Setting a value marks the attribute as specified and replaces only the first child with
-		/// one text node. Any later children stay in place.
+		/// Setting a value marks the attribute as specified and replaces all children with one
+		/// text node.
 		/// </summary>
 		protected internal override void SetNodeValue(string aValue)
 		{
@@ -1151,12 +1153,9 @@ namespace SBXMLCore
 			a.fNodeValue = aValue;
 			if (fFirstChild != null)
 			{
-				ReplaceChild(a, fFirstChild);
+				ClearChilds();
 			}
-			else
-			{
-				AppendChild(a);
-			}
+			AppendChild(a);
 		}
 
 		protected internal TElXMLDOMElement GetOwnerElement()

@@ -71,6 +71,22 @@ namespace Security.Tests.Xml
 			Assert.EndsWith("a&lt;b&amp;c&gt;d</r>", root.OuterXML);
 		}
 
+		// J076.1: character data edits touch only their range, a new value replaces a parsed one
+		// whole, and a removed attribute leaves the map
+		[Fact]
+		public void EditsKeepTheRest()
+		{
+			var root = Load("<r a='x&amp;y' b='1'/>").DocumentElement;
+			var text = root.OwnerDocument.CreateTextNode("abcdef");
+			text.InsertData(2, "XY");
+			text.DeleteData(1, 2);
+			Assert.Equal("aYcdef", text.Data);
+			root.SetAttribute("a", "z");
+			Assert.Equal("z", root.GetAttribute("a"));
+			root.Attributes.RemoveNamedItem("b");
+			Assert.Null(root.Attributes.GetNamedItem("b"));
+		}
+
 		[Fact]
 		public void CanonicalFormsFollowC14N()
 		{
