@@ -1092,7 +1092,7 @@ namespace SBXMLCore
 				{
 					// Entity references (DOM type 5) are turned back into characters. The five
 					// predefined names map to their characters, and a non-negative number is taken
-					// as a character code cut to 16 bits. Any other name is kept literally as
+					// as the character with that code. Any other name is kept literally as
 					// "&name;".
 					if (n.NodeType == 5)
 					{
@@ -1119,7 +1119,8 @@ namespace SBXMLCore
 						}
 						else if (SBStrUtils.__Global.StrToIntDef(aEntName, -1) >= 0)
 						{
-							dc = new string((char)(short)SBStrUtils.__Global.StrToInt(aEntName), 1);
+							int code = SBStrUtils.__Global.StrToInt(aEntName);
+							dc = ((code > 0xFFFF) && (code <= 0x10FFFF)) ? Char.ConvertFromUtf32(code) : new string((char)(short)code, 1);
 						}
 						else
 						{

@@ -349,9 +349,12 @@ public class TElXMLDOMEntityReference : TElXMLDOMNode
           }
           else
           {
-            // Any other code is written as a single character. The value goes through Int16, so
-            // codes above 32767 do not map directly to the character with that number.
-            str = new String((char)((Int16)Code), 1);
+            // Any other code is written as the character with that number. Codes above 65535 are
+            // written as a surrogate pair; the rest go through Int16 as a single character.
+            if ( Code > 0xFFFF && Code <= 0x10FFFF )
+              str = Char.ConvertFromUtf32(Code);
+            else
+              str = new String((char)((Int16)Code), 1);
 
           }
         }

@@ -1727,7 +1727,8 @@ namespace SBXMLCore
 						}
 						else if (SBStrUtils.__Global.StrToIntDef(List, -1) >= 0)
 						{
-							Var = (new char[] { (char)((short)SBStrUtils.__Global.StrToInt(List)) })[0].ToString();
+							int Code = SBStrUtils.__Global.StrToInt(List);
+							Var = ((Code > 0xFFFF) && (Code <= 0x10FFFF)) ? Char.ConvertFromUtf32(Code) : (new char[] { (char)((short)Code) })[0].ToString();
 						}
 						else
 						{

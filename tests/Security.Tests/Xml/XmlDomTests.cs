@@ -69,6 +69,9 @@ namespace Security.Tests.Xml
 			root.AppendChild(doc.CreateTextNode("a<b&c>d"));
 			Assert.Contains(" b=\"&lt;&amp;>&quot;\"", root.OuterXML);
 			Assert.EndsWith("a&lt;b&amp;c&gt;d</r>", root.OuterXML);
+			var wide = Load("<r b='&#x1F600;'>&#128512;</r>").DocumentElement;
+			Assert.Equal("\U0001F600\U0001F600", wide.GetAttribute("b") + wide.InnerText());
+			Assert.Equal("<r b=\"\U0001F600\">\U0001F600</r>", wide.GetOuterXMLCanonical(SBXMLDefs.__Global.cDOMMethodCanon));
 		}
 
 		// J076.1: character data edits touch only their range, a new value replaces a parsed one
