@@ -1168,7 +1168,7 @@ namespace SBXMLCore
 			// list.
 			if (aMethod == MethodExclCanon || aMethod == MethodExclCanonComments)
 			{
-				Result = GetOuterXMLCanonical(aMethod, "");
+				Result = GetOuterXMLCanonical(aMethod, "", ReferenceNode);
 				return Result;
 			}
 
