@@ -418,6 +418,7 @@ namespace SBXMLEnc
 		
 		public override void Clear()
 		{
+			base.Clear();
 			{
 				object __temp__obj = FEncryptedKey; SBUtils.__Global.FreeAndNil(ref __temp__obj); FEncryptedKey = __temp__obj as TElXMLEncryptedKey;
 			}
@@ -503,6 +504,7 @@ namespace SBXMLEnc
 								Result.AppendChild(KeyInfoElement);
 							}
 						}
+						KeyInfoElement = SBXMLSec.__Global.FindChildElementSig(Result, "KeyInfo");
 					}
 					
 					// add the encrypted key to the KeyInfo element.

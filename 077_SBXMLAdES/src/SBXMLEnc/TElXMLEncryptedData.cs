@@ -45,7 +45,8 @@ namespace SBXMLEnc
 
         public override void Clear()
         {
-            // Only the key is dropped here; the base state and the prefixes are kept.
+            // The base state is reset and the key dropped; the prefixes are kept.
+            base.Clear();
             SBUtils.__Global.FreeAndNil(ref FEncryptedKey);
         }
 
