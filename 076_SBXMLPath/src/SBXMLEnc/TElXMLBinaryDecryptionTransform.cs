@@ -99,7 +99,7 @@ namespace SBXMLEnc
 		{
 			ClearData();
 
-			throw new EElXMLTransformError(String.Format("Cann't apply {0} transform to binary data. ({1})", new object[] {"Binary Decryption"}));
+			throw new EElXMLTransformError(String.Format("Cann't apply {0} transform to binary data. ({1})", new object[] {"Binary Decryption", FTransformAlgorithmURI}));
 		}
 
 		public override short TransformData(TElXMLDOMNode Node,

@@ -282,7 +282,7 @@ namespace SBXMLEnc
 		{
 			ClearData();
 
-			throw new EElXMLTransformError(String.Format("Cann't apply {0} transform to binary data. ({1})", new object[] {"Decryption"}));
+			throw new EElXMLTransformError(String.Format("Cann't apply {0} transform to binary data. ({1})", new object[] {"Decryption", FTransformAlgorithmURI}));
 		}
 
 		public override short TransformData(TElXMLDOMNode Node,
