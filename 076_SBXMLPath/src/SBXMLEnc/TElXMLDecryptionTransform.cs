@@ -149,7 +149,7 @@ namespace SBXMLEnc
 						for (k = 0; k <= (Nst.Count - 1); k++)
 						{
 							DecryptedNode = DecryptXML(Nst[k] as TElXMLDOMElement);
-							if (Nst[k] == ClonedNs[j])
+							if (Nst[k] == Result[j])
 							{
 								if (Result.Length == 0)
 								{
