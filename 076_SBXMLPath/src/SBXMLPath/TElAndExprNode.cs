@@ -82,10 +82,10 @@ namespace SBXMLPath
                                 iBracketsDepth--;
                                 break;
                             case 'a':
-                                // The length check rejects "and" at the start; i < Length-2 alone
-                                // does not guarantee that i+3 exists, so an expression ending in
-                                // "and" has nothing after the keyword to test.
-                                if(i - iAndBegin + 1 > 2 && i < sQuery.Length-2 && sQuery[((i+1))] == 'n' && sQuery[((i+2))] == 'd' && iBracketsDepth == 0 &&
+                                // The length check rejects "and" at the start; i < Length-3
+                                // guarantees that i+3 exists, so an expression ending in
+                                // "and" is not split.
+                                if(i - iAndBegin + 1 > 2 && i < sQuery.Length-3 && sQuery[((i+1))] == 'n' && sQuery[((i+2))] == 'd' && iBracketsDepth == 0 &&
                                     (sQuery[((i-1))] == ' ' || sQuery[((i-1))] == ')') && 
                                     (sQuery[((i+3))] == ' ' || sQuery[((i+3))] == '(') && iBracketsCounter == 0)
                                 {

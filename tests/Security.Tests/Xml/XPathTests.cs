@@ -99,6 +99,8 @@ namespace Security.Tests.Xml
 			Assert.Equal("b1", Ids(root.SelectNodes("k:book[string(.) = 'Alpha']", map)));
 			// a boolean operand makes the comparison boolean
 			Assert.Equal("b1,b2,b3", Ids(root.SelectNodes("k:book[(@price > 100) = false()]", map)));
+			// an operand named "and" at the end, a quotient with a long fraction, a modulus below 1
+			Assert.Equal("b2", Ids(root.SelectNodes("k:book[@id = 'b2' or @id = and]", map)));
 		}
 	}
 }
