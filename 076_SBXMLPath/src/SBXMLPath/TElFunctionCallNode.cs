@@ -57,6 +57,7 @@ namespace SBXMLPath {
 	        // A colon right after the first name means that name was a prefix. The second name
 	        // read here is the local part.
 	        if (sQuery[0] == ':') {
+	            sQuery = __Global.XElCopy(sQuery, 1, __Global.ElLength(sQuery) - 1);
 	            Prefix = GetNCName(sQuery, ref sQuery);
 
     	        if (__Global.ElLength(Prefix) == 0)

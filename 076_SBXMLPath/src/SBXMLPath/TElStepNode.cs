@@ -374,9 +374,10 @@ namespace SBXMLPath
                                             {
                                                 // "p:local" keeps the prefix and local name
                                                 // separately; the prefix is resolved at evaluation
-                                                // time through FindNamespace.
+                                                // time through FindNamespace. Text left after the
+                                                // local name, as in the call "p:f()", is no node test.
                                                 p_name = GetNCName(__Global.XElCopy(tmpString2, 1, tmpString2.Length - 1), ref tmpString2);
-                                                if (p_name.Length > 0)
+                                                if (p_name.Length > 0 && tmpString2.Length == 0)
                                                 {
                                                     ((result) as TElStepNode).m_nNodeTestType = 1;
                                                     ((result) as TElStepNode).m_sNodeTestNamePrefix = nodeTestName;
