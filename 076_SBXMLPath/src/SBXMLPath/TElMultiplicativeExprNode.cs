@@ -199,7 +199,7 @@ public class TElMultiplicativeExprNode : TElXPathNode {
 			else if ((short)m_listChilds[i] == 3) {
 				// mod uses the integer parts of both operands, so 7.5 mod 2 evaluates as 7 % 2 =
 				// 1.
-				if (nNumber.GetReal() == 0)
+				if (nNumber.GetInteger() == 0)
 					Result.m_bIsNaN = true;
 				else
 					Result.SetReal(Result.GetInteger() % nNumber.GetInteger());

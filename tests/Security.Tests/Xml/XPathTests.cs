@@ -101,6 +101,8 @@ namespace Security.Tests.Xml
 			Assert.Equal("b1,b2,b3", Ids(root.SelectNodes("k:book[(@price > 100) = false()]", map)));
 			// an operand named "and" at the end, a quotient with a long fraction, a modulus below 1
 			Assert.Equal("b2", Ids(root.SelectNodes("k:book[@id = 'b2' or @id = and]", map)));
+			Assert.Equal("b3", Ids(root.SelectNodes("k:book[@price div 3 < 3]", map)));
+			Assert.Equal(0, root.SelectNodes("k:book[@price mod 0.5]", map).Count);
 		}
 	}
 }
