@@ -78,7 +78,7 @@ namespace SBXMLPath
 			{
 				// The fraction digits are read as an integer and divided by ten once per digit,
 				// e.g. "25" gives 25 / 100 = 0.25.
-				Result = SBStrUtils.__Global.StrToInt(this.m_sFraction);
+				Result = double.Parse(this.m_sFraction, System.Globalization.CultureInfo.InvariantCulture);
 				int stop1 = __Global.ElLength(this.m_sFraction) - 1;
 				
 				i = 0;
@@ -108,6 +108,7 @@ namespace SBXMLPath
 		
 		public void  SetReal(double Value)
 		{
+			this.m_bIsNaN = double.IsNaN(Value);
 			this.m_bIsNegatif = Value < 0.0;
 			if (this.m_bIsNegatif)
 			{

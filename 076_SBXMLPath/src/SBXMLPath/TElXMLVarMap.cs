@@ -111,8 +111,6 @@ namespace SBXMLPath
 		{
 			TElNumber o = new TElNumber();
 			o.SetReal(Value);
-			// Cleared after SetReal, which leaves the NaN flag untouched.
-			o.m_bIsNaN = false;
 			Add(VarName, o);
 		}
 		
