@@ -532,8 +532,9 @@ namespace SBXMLPath
                                                 ii++;
                                         }
                                         // After the namespace match, only nodes of type 1 are
-                                        // kept.
-                                        _this.ProcessType(1, rest_list);
+                                        // kept, except on the attribute and namespace axes.
+                                        if (m_nAxis != 3 /* attribute */ && m_nAxis != 9 /* namespace */)
+                                            _this.ProcessType(1, rest_list);
                                     }
                                     else 
                                     {

@@ -103,6 +103,8 @@ namespace Security.Tests.Xml
 			Assert.Equal("b2", Ids(root.SelectNodes("k:book[@id = 'b2' or @id = and]", map)));
 			Assert.Equal("b3", Ids(root.SelectNodes("k:book[@price div 3 < 3]", map)));
 			Assert.Equal(0, root.SelectNodes("k:book[@price mod 0.5]", map).Count);
+			// a prefixed wildcard on the attribute axis keeps the attributes of that namespace
+			Assert.Equal(1, XmlDomTests.Load("<c:a xmlns:c=\"urn:cat\" c:x=\"1\" y=\"2\"/>").DocumentElement.SelectNodes("@k:*", map).Count);
 		}
 	}
 }
