@@ -663,6 +663,8 @@ namespace SBXMLSec
 			// not omitted.
 			if ((FURI == null ? 0 : FURI.Length) == 0)
 				FHasURI = Element.GetAttributeNode("URI") != null;
+			else
+				FHasURI = true;
 			domElem = __Global.FindChildElementSig(Element, "Transforms");
 			if (domElem != null)
 				FTransformChain.LoadFromXML(domElem);
