@@ -132,13 +132,13 @@ namespace SBXMLSec
         public void ClearOID(byte[] OID)
         {
             FCompatibilityMode = TElXMLRDNCompatibilityMode.Custom;
-            // IndexOf relies on Equals, which compares array references and not byte contents.
-            // Only the same array instance will match here.
-            int Idx = FOIDs.IndexOf(OID);
+            // Bytes are compared by content, so any array holding the same OID matches here.
+            int Idx = FOIDs.Count - 1;
             while (Idx >= 0)
             {
-                RemoveAt(Idx);
-                Idx = FOIDs.IndexOf(OID);
+                if (CompareContent((byte[])FOIDs[Idx], OID))
+                    RemoveAt(Idx);
+                Idx--;
             }
         }
 
@@ -243,9 +243,9 @@ namespace SBXMLSec
 
             int J;
             // Removes later copies of the OID, so each OID keeps only its lowest position at or
-            // after Index. When Index is negative, this also removes the copy that was just
-            // appended, unless it is the only entry.
-            for (J = FOrders.Count - 1; J >= Index + 1; J--)
+            // after Index. When Index is negative, nothing is removed, so the copy that was just
+            // appended is kept.
+            for (J = FOrders.Count - 1; J >= (Index < 0 ? FOrders.Count : Index + 1); J--)
                 if (CompareContent((byte[])FOrders[J], OID))
                     FOrders.RemoveAt(J);
         }
