@@ -212,7 +212,7 @@ string Result = "";
 			throw new EElXMLError("");
 		
 		Result = Result.Replace("'", "");
-		Result = Result.Replace("\\\"", "");
+		Result = Result.Replace("\"", "");
 	}
 
 	return Result;
@@ -1094,7 +1094,7 @@ byte[] Value = default(byte[]);
 
         // A value ending in a backslash had its comma escaped, so the comma is put back and the
         // next chunk is appended to the same attribute before it is parsed.
-        if (R[R.Length - 1] == '\\')
+        if (R.Length > 0 && R[R.Length - 1] == '\\')
     		R = R + ",";
 	    else
 		    {
