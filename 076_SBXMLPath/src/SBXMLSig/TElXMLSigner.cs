@@ -301,7 +301,7 @@ namespace SBXMLSig{
 						Algorithm = "http://www.w3.org/2001/04/xmldsig-more#rsa-sha512";
 						break;
 					case 6:
-						Algorithm = "http://www.w3.org/2001/04/xmldsig-more/rsa-ripemd160";
+						Algorithm = "http://www.w3.org/2001/04/xmldsig-more#rsa-ripemd160";
 						break;
 					default:
 						throw new SBXMLDefs.EElXMLSecurityError("Signature method not supported.");
@@ -444,7 +444,8 @@ namespace SBXMLSig{
 					for (I = 0; I <= LastIndex; ++I){
 						R = FReferences[I];
 						try{
-							s = SBXMLSec.__Global.ExtractIdFromLocalURI(R.URI);
+							// A URI that is no local "#id" (a detached file or package part) names no element here.
+							s = (string.IsNullOrEmpty(R.URI) || R.URI[0] != '#') ? "" : SBXMLSec.__Global.ExtractIdFromLocalURI(R.URI);
 							if (s != "") Tmp = SBXMLSec.__Global.FindElementById(Root, s);
 							else Tmp = null;
 							// A reference is recomputed and rewritten when it has no digest yet,
@@ -464,6 +465,7 @@ namespace SBXMLSig{
 								}
 							}
 						}catch{
+							throw;
 						}
 					}
 				}

@@ -226,7 +226,8 @@ namespace SBXMLSig
 				FSignatureMethodType = 0;
 				FSignatureMethod = 5;
 			}
-			else if (tmpstr == "http://www.w3.org/2001/04/xmldsig-more/rsa-ripemd160")
+			// The form without '#' is the one that earlier signatures of TElXMLSigner carry.
+			else if (tmpstr == "http://www.w3.org/2001/04/xmldsig-more#rsa-ripemd160" || tmpstr == "http://www.w3.org/2001/04/xmldsig-more/rsa-ripemd160")
 			{
 				FSignatureMethodType = 0;
 				FSignatureMethod = 6;

@@ -120,6 +120,10 @@ namespace Security.Tests.XmlSec
 			Assert.Equal("OK", XmlSec1Verify(signed, pub));
 			Assert.True(Verify(signed, null));
 			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), null));
+			// RSA-RIPEMD160 names its method as RFC 4051 does
+			signed = Sign(key, SBXMLSec.__Global.xmtSig, SBXMLSec.__Global.xsmRSA_RIPEMD160);
+			Assert.Equal("OK", XmlSec1Verify(signed, pub));
+			Assert.True(Verify(signed, null));
 		}
 
 		/// xmlsec1 run in Dir with Args: what it writes, or "failed: " and its errors.
@@ -180,6 +184,18 @@ namespace Security.Tests.XmlSec
 			Assert.True(Verify(signed, HMACKey("secret")));
 			Assert.False(Verify(signed, HMACKey("other")));
 			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), HMACKey("secret")));
+		}
+
+		// a reference whose data can't be found fails the save instead of signing without its digest
+		[Fact]
+		public void SaveReportsAReferenceItCannotDigest()
+		{
+			var signer = new TElXMLSigner { SignatureType = SBXMLSec.__Global.xstEnveloped, SignatureMethodType = SBXMLSec.__Global.xmtMAC, MACMethod = 3, KeyData = HMACKey("secret") };
+			signer.References = new TElXMLReferenceList();
+			signer.References.Add(new TElXMLReference { URI = "#missing" });
+			signer.SignLicensed();
+			TElXMLDOMNode node = XmlDomTests.Load(Order).DocumentElement;
+			Assert.Throws<SBXMLDefs.EElXMLSecurityError>(() => signer.Save(ref node));
 		}
 
 		// J077.4: RSA-PSS parameters leave out a SaltLength equal to the digest size, and read that size back
