@@ -247,10 +247,11 @@ namespace SBXMLTransform
 					break;
 				
 				case 1:
-					// Method 1 followed by method 2 becomes method 2 with no prefix list.
+					// Method 1 followed by method 2 stays method 1 with no prefix list, since the
+					// comments are already removed.
 					if ((Transform as TElXMLC14NTransform).FCanonicalizationMethod == 2)
 					{
-						FCanonicalizationMethod = 2;
+						FCanonicalizationMethod = 1;
 						FInclNSPrefixList = "";
 						Result = true;
 					}

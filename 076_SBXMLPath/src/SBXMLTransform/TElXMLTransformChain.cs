@@ -39,6 +39,9 @@ namespace SBXMLTransform
 				if ((!(TSBTransformProperties.op_In(TSBTransformProperties.tpCanonicalization, ((TElXMLTransform)(FTransforms[i])).FTransformProperties)) || (Convert.ToBoolean(i >= FTransforms.Count - 1))))
 				{
 					C14NTransform = new TElXMLC14NTransform();
+					// Method 0 marks the merged transform as empty, so the first transform merged
+					// sets its method.
+					C14NTransform.FCanonicalizationMethod = 0;
 
 					bool Canon = false;
 

@@ -100,13 +100,14 @@ namespace SBXMLTransform
 					result = true;
 				}
 				break;
-				// Method 1 followed by 2 becomes 2, and only 6 followed by 7 becomes 7 further
-				// down. Any other pairing returns false and both transforms stay separate.
+				// Method 1 followed by 2 stays 1, and only 6 followed by 7 stays 6 further down,
+				// since the comments are already removed. Any other pairing returns false and both
+				// transforms stay separate.
 				case (short)(1):
 				{
 					if ((short)(((Transform as SBXMLTransform.TElXMLC14NTransform)).FCanonicalizationMethod) == 2)
 					{
-						FCanonicalizationMethod = 2;
+						FCanonicalizationMethod = 1;
 						FInclNSPrefixList = "";
 						result = true;
 					}
@@ -125,7 +126,7 @@ namespace SBXMLTransform
 				{
 					if ((short)(((Transform as SBXMLTransform.TElXMLC14NTransform)).FCanonicalizationMethod) == 7)
 					{
-						FCanonicalizationMethod = 7;
+						FCanonicalizationMethod = 6;
 						FInclNSPrefixList = "";
 						result = true;
 					}

@@ -43,6 +43,8 @@ namespace SBXMLTransform
 						// no JK transforms => this is the last transform in chain
 						// or one more transform follows
 						Buf = new SBXMLTransform.TElXMLC14NTransform();
+						// Method 0 marks Buf as empty, so the first transform merged sets its method.
+						Buf.FCanonicalizationMethod = 0;
 						JKTransform = false;
 						// If the closing transform has property 2 (only possible at the last
 						// index), it is included in the run. Otherwise the run stops just before

@@ -198,6 +198,16 @@ namespace Security.Tests.XmlSec
 			Assert.Throws<SBXMLDefs.EElXMLSecurityError>(() => signer.Save(ref node));
 		}
 
+		// C14N#WithComments after C14N keeps no comments, as the first step removed them
+		[Fact]
+		public void CanonicalizationStepsMergeWithoutTheRemovedComments()
+		{
+			var chain = new TElXMLTransformChain();
+			chain.AddCanonicalizationTransform(1);
+			chain.AddCanonicalizationTransform(2);
+			Assert.Equal("<a><b>x</b></a>", Encoding.UTF8.GetString(chain.TransformData(XmlDomTests.Load("<a><!--note--><b>x</b></a>").DocumentElement)));
+		}
+
 		// J077.4: RSA-PSS parameters leave out a SaltLength equal to the digest size, and read that size back
 		[Fact]
 		public void RSAPSSParametersKeepTheirSaltLength()
