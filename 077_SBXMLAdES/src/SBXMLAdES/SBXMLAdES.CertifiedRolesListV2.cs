@@ -161,6 +161,8 @@ namespace SBXMLAdES
 		public void Insert(int Index, TElXMLCertifiedRoleV2 ARole)
 		{
 			FCertifiedRoles.Insert(Index, ARole);
+			if (Index < FCerts.Count)
+				FCerts.Insert(Index, null);
 		}
 		
 		/// <summary>
@@ -173,6 +175,12 @@ namespace SBXMLAdES
 			{
 				((TSBDisposableBase)(FCertifiedRoles[Index] as TElXMLCertifiedRoleV2)).Free();
 				FCertifiedRoles.RemoveAt(Index);
+				if (Index < FCerts.Count)
+				{
+					if (FCerts[Index] != null)
+						(FCerts[Index] as TElX509Certificate).Free();
+					FCerts.RemoveAt(Index);
+				}
 			}
 			else
 				throw new EElXMLAdESError(724995, "Index out of bounds ({0}).", Index);

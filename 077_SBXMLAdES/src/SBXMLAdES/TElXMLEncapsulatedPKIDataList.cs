@@ -94,14 +94,14 @@ namespace SBXMLAdES
 			return result;
 		}
 
-		public void Insert(int Index, TElXMLEncapsulatedPKIData APKIData)
+		public virtual void Insert(int Index, TElXMLEncapsulatedPKIData APKIData)
 		{
 			// Insert does not check for null the way Add does, and the index is checked only by
 			// ArrayList.
 			FPKIDatas.Insert(Index, APKIData);
 		}
 
-		public void Delete(int Index)
+		public virtual void Delete(int Index)
 		{
 			if ((Index >= 0) && (Index < Count))
 			{

@@ -109,6 +109,27 @@ namespace SBXMLAdES
         }
 
         /// <summary>
+        /// The cache slots move with the entries, so a cached certificate stays with its entry.
+        /// </summary>
+        public override void Insert(int Index, TElXMLEncapsulatedPKIData APKIData)
+        {
+            base.Insert(Index, APKIData);
+            if (Index < FCerts.Count)
+                FCerts.Insert(Index, null);
+        }
+
+        public override void Delete(int Index)
+        {
+            base.Delete(Index);
+            if (Index < FCerts.Count)
+            {
+                if (FCerts[Index] != null)
+                    ((TElX509Certificate)FCerts[Index]).Free();
+                FCerts.RemoveAt(Index);
+            }
+        }
+
+        /// <summary>
         /// Certificates in the cache are owned by this list and are freed here. The null check
         /// covers the base constructor or Destroy calling Clear before FCerts exists.
         /// </summary>
