@@ -527,13 +527,13 @@ namespace SBXMLAdES
             {
                 if (Formatter != null)
                 {
-                    Formatter.AppendElement(RetNode, FSignaturePolicyId, Document);
+                    Formatter.AppendElement(RetNode, SignaturePolicyId, Document);
                 }
                 else
                 {
-                    // Reads the field directly; FSignaturePolicyId is expected to exist here,
-                    // which SetSignaturePolicyImplied and the property getter ensure.
-                    RetNode.AppendChild(FSignaturePolicyId.SaveToXML(Document));
+                    // Goes through the property, so an empty policy is created here if none
+                    // exists yet.
+                    RetNode.AppendChild(SignaturePolicyId.SaveToXML(Document));
                 }
             }
             else
