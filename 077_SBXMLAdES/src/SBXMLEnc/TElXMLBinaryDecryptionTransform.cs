@@ -58,14 +58,14 @@ namespace SBXMLEnc
 		}
 		
 		/// <summary>
-		/// The copy is a TElXMLDecryptionTransform, not this class, carrying the URI, key data,
+		/// The copy is a TElXMLBinaryDecryptionTransform, carrying the URI, key data,
 		/// callback and every exception entry.
 		/// </summary>
 		protected internal override TElXMLTransform Clone()
 		    {
 				TElXMLBinaryDecryptionTransform  _this = this;
 		        int i = 0;
-                TElXMLTransform  res = new TElXMLDecryptionTransform();
+                TElXMLTransform  res = new TElXMLBinaryDecryptionTransform();
                 res.TransformAlgorithmURI = FTransformAlgorithmURI;
 		        ((TElXMLCustomDecryptionTransform) res).FKeyData = FKeyData;
 		        ((TElXMLCustomDecryptionTransform) res).FOnKeyData = FOnKeyData;
