@@ -368,6 +368,8 @@ namespace SBXMLSec
 			// to the whole document. That is distinct from having no URI attribute at all.
 			if ((FURI == null  || FURI.Length == 0))
 				FHasURI = (Element.GetAttributeNode("URI") != null );
+			else
+				FHasURI = true;
 			TElXMLDOMElement Sub = __Global.FindChildElementSig(Element, "Transforms");
 			if (Sub != null )
 				FTransformChain.LoadFromXML(Sub);

@@ -173,6 +173,11 @@ namespace Security.Tests.XmlSec
 			Assert.Equal("OK", XmlSec1Verify(signed, pub));
 			Assert.True(Verify(signed, null));
 			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), null));
+			// its reference, loaded and written again, keeps its URI
+			var doc = XmlDomTests.Load(signed);
+			var reference = new TElXMLReference();
+			reference.LoadFromXML(SBXMLSec.__Global.FindChildElementSig(SBXMLSec.__Global.FindChildElementSig(doc.DocumentElement, "SignedInfo"), "Reference"));
+			Assert.Equal("#data", reference.SaveToXML(doc, null).get_AttribStrings("URI"));
 		}
 
 		// J076.3: an enveloped HMAC-SHA256 signature is made and checked; a changed document or key fails
