@@ -736,6 +736,7 @@ namespace SBXMLSec
 			if (Index < 0)
 			{
 				FOrders.Add(OID);
+				Index = FOrders.Count - 1;
 			}
 			else
 			{
