@@ -396,7 +396,7 @@ namespace SBXMLSig
 									ChildElement = (((TElXMLObject) Obj).DataList[i] as SBXMLCore.TElXMLDOMElement);
 									ChildNode = Node.FirstChild;
 									
-									while ((ChildNode != null) && (ChildNode.NodeValue != ChildElement.NodeName) && (ChildNode.NamespaceURI != ChildElement.NamespaceURI))
+									while ((ChildNode != null) && ((ChildNode.NodeName != ChildElement.NodeName) || (ChildNode.NamespaceURI != ChildElement.NamespaceURI)))
 										ChildNode = ChildNode.NextSibling;
 									if ((ChildNode == null) || !((ChildNode is SBXMLCore.TElXMLDOMElement)))
 									{

@@ -47,6 +47,10 @@ namespace Security.Tests.XmlSec
 			Assert.Equal(time, verifier.SigningTime);
 			Assert.Equal(1, verifier.CertIDCount);
 			Assert.False(XmlSignatureTests.Verify(signed.Replace("2026-12-01T10:30:00", "2026-12-02T10:30:00"), key, new TElXAdESVerifier()));
+			// a properties reference beside the properties in the same Object is read as such
+			string withReference = signed.Replace("</xades:QualifyingProperties>", "</xades:QualifyingProperties><xades:QualifyingPropertiesReference xmlns:xades=\"http://uri.etsi.org/01903/v1.3.2#\" URI=\"#other\"/>");
+			Assert.NotEqual(signed, withReference);
+			Assert.True(XmlSignatureTests.Verify(withReference, key, new TElXAdESVerifier()));
 		}
 
 		// J077.2: XAdES-T: the signature time-stamp of the tree's TSA (loopback HTTP) is added and
