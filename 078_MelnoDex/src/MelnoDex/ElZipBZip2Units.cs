@@ -73,9 +73,9 @@ namespace MelnoDex
         {
             if (Size > 0)
             {
-                // The CRC-32 is read from offset 0 while Compress is given Index, so the two agree
-                // only when Index is 0.
-                UpdateCRC32(Buffer, 0, Size);
+                // The CRC-32 is read from Index, the same offset Compress is given, so the two
+                // always agree.
+                UpdateCRC32(Buffer, Index, Size);
                 SBBzip2.__Global.Compress(ref FBZip2Ctx, Buffer, Index, (System.UInt32)Size, new SBBzip2.TSBBzip2OutputFunc(ComprOutput), null);
             }
         }
