@@ -85,8 +85,8 @@ namespace MelnoDex
                 }
                 else
                 {
-                    Header[10] = (System.Byte)(this.ProcessingEntry.CRC32 >> 24);
-                    Header[11] = (System.Byte)((this.ProcessingEntry.CRC32 >> 16) & 0xFFu);
+                    Header[10] = (System.Byte)((this.ProcessingEntry.CRC32 >> 16) & 0xFFu);
+                    Header[11] = (System.Byte)(this.ProcessingEntry.CRC32 >> 24);
                 }
 
                 // The header goes through the same key state as the data, so it must be encrypted
@@ -240,7 +240,7 @@ namespace MelnoDex
                     SBZipUtils.__Global.ZipInitializeEncryption(ref FCtx);
                     SBZipUtils.__Global.ZipUpdateKeys(ref FCtx, PasswordBytes, 0, PasswordBytes.Length);
                     SBZipUtils.__Global.ZipDecrypt(ref FCtx, FHeaderData, 0, 12, ref Header, 0);
-                    System.Byte Stored = this.ProcessingEntry.VersionToExtract >= 20u || (this.ProcessingEntry.Flags & 8u) != 0 ? Header[11] : Header[10];
+                    System.Byte Stored = Header[11];
                     if (FIgnorePasswordCheck || Stored == Check)
                     {
                         break;
