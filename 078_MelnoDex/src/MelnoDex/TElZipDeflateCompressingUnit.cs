@@ -40,7 +40,7 @@ namespace MelnoDex
             System.Byte[] OutBuffer = null;
             if (Size > 0)
             {
-                UpdateCRC32(Buffer, 0, Size);
+                UpdateCRC32(Buffer, Index, Size);
                 System.Byte[] InputCopy;
                 // The output buffer holds the input size plus 33280 bytes of slack, e.g. 1000
                 // input bytes get a 34280-byte buffer; OutSize comes back as the bytes actually
