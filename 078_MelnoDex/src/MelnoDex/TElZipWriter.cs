@@ -685,6 +685,10 @@ namespace MelnoDex
 			}
 
 			Size = FCompressionStream.Read(FBuffer, 0, Size);
+			if (Size == 0)
+			{
+				throw new EElZipError(124935, "No input for compression");
+			}
 
 			(FProcessingUnits[0] as TElZipProcessingUnit).ProcessBlock(FBuffer, 0, ref Size);
 
@@ -874,7 +878,7 @@ namespace MelnoDex
 							FOverallProcessed = FOverallProcessed + Entry.FileSize;
 						}
 
-						Entry.LocalHeaderOffset = (UInt64)OutputStreamPos;
+						Entry.LocalHeaderOffset = (UInt64)OutputStreamPos - FOutputStreamBeginOffset;
 						// The stream is seeked to the end of the copied bytes so the next write
 						// appends after them.
 						FOutputStream.Seek(OutputStreamPos + Count, SeekOrigin.Begin); // to update the output stream size
@@ -1754,8 +1758,8 @@ namespace MelnoDex
 			finally
 			{
 				// The masks are cleared only by the call that set them. Recursive calls see the
-				// mask, but EntryPath no longer holds a mask pattern, so they leave it in place.
-				if (IsFileMask(EntryPath))
+				// mask, but their Path holds no mask pattern, so they leave it in place.
+				if (IsFileMask(Path))
 				{
 					FFileMask = "";
 					FDirectoryMask = "";

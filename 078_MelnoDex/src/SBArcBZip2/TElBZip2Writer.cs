@@ -138,6 +138,10 @@ namespace SBArcBZip2
 			}
 
 			h = FCompressionStream.Read(FBuffer, 0, h);
+			if (h == 0)
+			{
+				throw new EElBZip2Error("No input for compression");
+			}
 			(((System.Collections.ArrayList) FProcessingUnits)[0] as TElBZip2CompressingUnit).ProcessBlock(
 				FBuffer, 0, ref h);
 			// Advances by the count returned from Read, which can be less than requested.

@@ -200,9 +200,13 @@ namespace SBArcGZip
 			}
 
 			// Read may return fewer bytes than asked for, so FProcessed advances by the count
-			// actually read. A stream shorter than FFileSize returns 0 at its end, and then the
-			// loop in InternalCompress never ends.
+			// actually read. A stream shorter than FFileSize returns 0 at its end, which ends the
+			// compression with an error.
 			count = FCompressionStream.Read(FBuffer, 0, count);
+			if (count == 0)
+			{
+				throw new EElGZipError("No input for compression");
+			}
 			(FProcessingUnits[0] as TElGZipCompressingUnit).ProcessBlock(FBuffer, 0, ref count);
 			FProcessed = (ulong)((long)FProcessed + count);
 			// A progress handler that sets cancel aborts by throwing. InternalCompress still

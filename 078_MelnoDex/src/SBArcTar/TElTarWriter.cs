@@ -238,6 +238,10 @@ namespace SBArcTar
 				Count = (int)(Entry.FileSize - FProcessed);
 			}
 			Count = FCompressionStream.Read(FBuffer, 0, Count);
+			if (Count == 0)
+			{
+				throw new SBTarUtils.EElTarError("No input for compression");
+			}
 			((TElTarProcessingUnit)(((System.Collections.ArrayList)FProcessingUnits)[0])).ProcessBlock(FBuffer, 0, ref Count);
 			FProcessed += (ulong)Count;
 			DoProgress(FProcessed, Entry.FileSize, ref Cancel);

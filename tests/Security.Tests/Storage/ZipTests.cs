@@ -180,6 +180,10 @@ namespace Security.Tests.Storage
 				Assert.Equal(Text, ZipHelpers.Extract(R, "in/sub/a.txt"));
 				Assert.Equal("new", Encoding.ASCII.GetString(ZipHelpers.Extract(R, "c.txt")));
 				Assert.Null(R.Directory.EntryWithPath("in/b.log"));
+
+				TElZipWriter M = ZipHelpers.NewZip();
+				M.Add(Path.Combine(Dir, "in", "*.log"));
+				Assert.NotNull(M.Add(Path.Combine(Dir, "in", "sub", "a.txt")));
 			}
 			finally
 			{
