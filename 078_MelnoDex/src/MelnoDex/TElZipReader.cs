@@ -221,11 +221,7 @@ namespace MelnoDex
 			FEncryptingCertificates = null;
 			FCentralDirHashFunction = null;
 			FCryptoProviderManager = null;
-			{
-				object ___fr10 = FFileSystemAdapter;
-				SBUtils.__Global.FreeAndNil(ref ___fr10);
-				FFileSystemAdapter = (SBCustomFSAdapter.TElCustomFileSystemAdapter)___fr10;
-			}
+			FFileSystemAdapter = null;
 
 			base.Destroy();
 		}

@@ -90,11 +90,9 @@ namespace SBArcBZip2
 			SBUtils.__Global.ReleaseArray(ref FBuffer);
 			SBUtils.__Global.ReleaseString(ref FExtractionPath);
 			
-			// The adapter assigned through FileSystemAdapter is freed here along with the default
-			// one.
-			TempObject = FFileSystemAdapter;
-			SBUtils.__Global.FreeAndNil(ref TempObject);
-			FFileSystemAdapter = (TElCustomFileSystemAdapter) TempObject;
+			// The adapter assigned through FileSystemAdapter belongs to the caller and is only
+			// released from this reader here.
+			FFileSystemAdapter = null;
 
 			FExtractionStream = null;
 			base.Destroy();
