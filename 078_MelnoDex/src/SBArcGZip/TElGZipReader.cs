@@ -619,11 +619,7 @@ namespace SBArcGZip
 			SBUtils.__Global.ReleaseString(ref FFilenamesCharset);
 			SBUtils.__Global.ReleaseArray(ref FBuffer);
 			SBUtils.__Global.ReleaseString(ref FExtractionPath);
-			{
-				object Temp = FFileSystemAdapter;
-				SBUtils.__Global.FreeAndNil(ref Temp);
-				FFileSystemAdapter = Temp as SBCustomFSAdapter.TElCustomFileSystemAdapter;
-			}
+			FFileSystemAdapter = null;
 			FExtractionStream = null;
 			base.Destroy();
 		}
