@@ -163,12 +163,13 @@ namespace SBArcGZip
 					header[header == null ? 0 : header.Length - 1] = 0;
 				}
 
-				// The 2-byte header CRC16 is taken from FAttributes as it stands. It is not
-				// computed over the header bytes built here.
+				// The 2-byte header CRC16 is the low half of the CRC32 computed over the header
+				// bytes built here.
 				if (FAttributes.HasCRC)
 				{
+					uint headerCrc = SBCRC.__Global.CRC32(header, 0, header == null ? 0 : header.Length);
 					SBUtils.__Global.SetLength(ref header, (header == null ? 0 : header.Length) + 2);
-					bytes = __Global.DecToBytes(FAttributes.CRC16, 2);
+					bytes = __Global.DecToBytes((long)(headerCrc & 0xFFFF), 2);
 					SBUtils.__Global.SBMove(bytes, 0, header, (header == null ? 0 : header.Length) - 2, 2);
 				}
 

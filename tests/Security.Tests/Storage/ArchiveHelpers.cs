@@ -55,13 +55,14 @@ namespace Security.Tests.Storage
 			return Out.ToArray();
 		}
 
-		public static byte[] WriteGZip(byte[] Data, string Name)
+		public static byte[] WriteGZip(byte[] Data, string Name, bool HeaderCRC = false)
 		{
 			TElGZipWriter W = new TElGZipWriter();
 			W.FNewArchive = true;
 			W.FOpened = true;
 			W.FAttributes = new TElGZipFileAttributes();
 			W.Add(new MemoryStream(Data), Name);
+			W.FAttributes.HasCRC = HeaderCRC;
 			MemoryStream Out = new MemoryStream();
 			W.FOutputStream = Out;
 			W.FBuffer = new byte[65536];

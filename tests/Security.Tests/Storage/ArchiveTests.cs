@@ -110,6 +110,8 @@ namespace Security.Tests.Storage
 				Z.CopyTo(Plain);
 				Assert.Equal(Text, Plain.ToArray());
 			}
+			using (GZipStream Z = new GZipStream(new MemoryStream(ArchiveHelpers.WriteGZip(Text, "a.txt", true)), CompressionMode.Decompress))
+				Z.CopyTo(new MemoryStream());
 
 			MemoryStream Sys = new MemoryStream();
 			using (GZipStream Z = new GZipStream(Sys, CompressionMode.Compress, true))
