@@ -447,8 +447,7 @@ namespace SBArcTar
 		public bool RemoveEntry(string APath)
 		{
             TElTarArchiveDirectoryEntry t = this;
-			t.RemoveEntry(APath, true);
-			return true;
+			return t.RemoveEntry(APath, true);
 		}
 
 		public bool RemoveEntry(string APath, bool CaseSensitive)
