@@ -1441,6 +1441,9 @@ namespace MelnoDex
 			}
 
 			Count = FWorkStream.Read(FBuffer, 0, Count);
+			if (Count == 0) {
+				throw new SBZipUtils.EElZipFatalError(124934, "Unexpected end of entry data");
+			}
 			try {
 				System.Int32 Size = Count;
 				((TElZipProcessingUnit)(((System.Collections.ArrayList)(FProcessingUnits))[0])).ProcessBlock(FBuffer, 0, ref Size);
@@ -1460,8 +1463,8 @@ namespace MelnoDex
 				throw;
 			}
 
-			// Progress advances by the number of bytes read, not the number requested. A short
-			// read (including 0 at end of stream) therefore keeps the caller's loop running.
+			// Progress advances by the number of bytes read, not the number requested; a read of 0
+			// (the archive ends inside the entry's data) has stopped above.
 			FProcessed += (System.UInt64)Count;
 			DoProgress(FProcessed, Entry.CompressedSize, ref Cancel);
 			if (Cancel) {

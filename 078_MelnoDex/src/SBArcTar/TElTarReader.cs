@@ -616,7 +616,10 @@ namespace SBArcTar
 							// does not stop it if a read returns 0 before then.
 							while (FProcessed < Entry.FileSize)
 							{
+								ulong ProcessedBefore = FProcessed;
 								InternalUpdateExtraction(Entry);
+								if (FProcessed == ProcessedBefore)
+									throw new EElTarFatalError("Unexpected end of entry data");
 							}
 
 							InternalFinishExtraction(Entry);
@@ -978,7 +981,7 @@ namespace SBArcTar
 			SBUtils.__Global.ReleaseString(ref FExtractionPath);
 			SBUtils.__Global.ReleaseString(ref FExtractionMask);
 			SBUtils.__Global.ReleaseString(ref FFilenamesCharset);
-			FreeAndNilObject(ref FFileSystemAdapter);
+			FFileSystemAdapter = null;
 			FExtractionStream = null;
 			base.Destroy();
 		}
@@ -1173,8 +1176,9 @@ namespace SBArcTar
 			FOverallProcessed = 0;
 			FOverallTotal = CalculateTotalExtractionSize(Entry);
 			MemoryStream MemoryStream = new MemoryStream();
-			// The memory stream is freed afterwards while Entry.ExtractionStream still refers to
-			// it.
+			// The entry's previous ExtractionStream is restored before the memory stream is
+			// freed.
+			Stream PreviousStream = Entry.ExtractionStream;
 			Entry.ExtractionStream = MemoryStream;
 			try
 			{
@@ -1188,6 +1192,7 @@ namespace SBArcTar
 			}
 			finally
 			{
+				Entry.ExtractionStream = PreviousStream;
 				FreeAndNilObject(ref MemoryStream);
 			}
 			return Result;
