@@ -2005,8 +2005,10 @@ namespace MelnoDex
 				InternalBeginCompression();
 				InternalUpdateCompression();
 			}
-			finally
+			catch
 			{
+				FCompressing = false;
+				throw;
 			}
 		}
 

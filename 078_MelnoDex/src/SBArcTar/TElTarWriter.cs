@@ -277,9 +277,12 @@ namespace SBArcTar
 				}
 				finally
 				{
-					object TmpTempStream = TempStream;
-					SBUtils.__Global.FreeAndNil(ref TmpTempStream);
-					TempStream = (Stream)TmpTempStream;
+					if (TempStream != FOutputTempStream)
+					{
+						object TmpTempStream = TempStream;
+						SBUtils.__Global.FreeAndNil(ref TmpTempStream);
+						TempStream = (Stream)TmpTempStream;
+					}
 				}
 			}
 			// When the output is the archive's own input stream, the tar image is also written to
@@ -971,7 +974,7 @@ namespace SBArcTar
 			{
 				// The masks set from a mask path are cleared on the way out, whether or not Add
 				// succeeded, so they do not filter later calls.
-				if (SBStrUtils.__Global.IsFileMask(ObjectName))
+				if (SBStrUtils.__Global.IsFileMask(Path))
 				{
 					FFileMask = "";
 					FDirectoryMask = "";
@@ -1248,8 +1251,10 @@ namespace SBArcTar
 				this.InternalBeginCompression();
 				this.InternalUpdateCompression();
 			}
-			finally
+			catch
 			{
+				FCompressing = false;
+				throw;
 			}
 		}
 		

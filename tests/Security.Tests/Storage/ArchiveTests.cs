@@ -161,6 +161,9 @@ namespace Security.Tests.Storage
 		public void Opening_an_archive_without_a_licence_key_is_refused()
 		{
 			Assert.Throws<EElLicenseError>(() => new TElTarReader().Open(new MemoryStream(new byte[1024])));
+			TElTarWriter W = ArchiveHelpers.NewTar();
+			Assert.Throws<EElLicenseError>(() => W.BeginCompression(new MemoryStream()));
+			Assert.Throws<EElLicenseError>(() => W.BeginCompression(new MemoryStream()));
 		}
 	}
 }
