@@ -19,25 +19,25 @@ namespace RentaRel.SFTP
 		internal static string IncludeTrailingSlash(string path)
 		{
 			// Backslash paths take a backslash and forward-slash paths take a forward slash; a
-			// path with neither takes the platform separator.
-			if (path.Contains(Path.DirectorySeparatorChar.ToString()))
+			// path with neither takes a forward slash.
+			if (path.Contains("\\"))
 			{
-				if (!path.EndsWith(Path.DirectorySeparatorChar.ToString()))
+				if (!path.EndsWith("\\"))
 				{
-					return path + Path.DirectorySeparatorChar;
+					return path + "\\";
 				}
 			}
-			else if (path.Contains(Path.AltDirectorySeparatorChar.ToString()))
+			else if (path.Contains("/"))
 			{
-				if (!path.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+				if (!path.EndsWith("/"))
 				{
-					return path + Path.AltDirectorySeparatorChar;
+					return path + "/";
 				}
 			}
 			else
 			{
-				// A bare name such as "data" becomes "data\\" on Windows.
-				return path + Path.DirectorySeparatorChar;
+				// A bare name such as "data" becomes "data/".
+				return path + "/";
 			}
 			// A path already ending in its separator comes back unchanged.
 			return path;
