@@ -378,6 +378,7 @@ namespace SBXMLCore
 				{
 					TElXMLDOMNode result = o[i];
 					result.fParentNode = null;
+					RemoveAt(i);
 					return result;
 				}
 			}
@@ -450,6 +451,7 @@ namespace SBXMLCore
 				{
 					TElXMLDOMNode result = o[i];
 					result.fParentNode = null;
+					RemoveAt(i);
 					return result;
 				}
 			}
@@ -717,7 +719,7 @@ namespace SBXMLCore
 			{
 				throw new EXMLDOMIndexSize(725054, "CharacterData.InsertData");
 			}
-			fNodeValue = SBStrUtils.__Global.StringSubstring(fNodeValue, 0, ofs) + arg + SBStrUtils.__Global.StringSubstring(fNodeValue, ofs + 1);
+			fNodeValue = SBStrUtils.__Global.StringSubstring(fNodeValue, 0, ofs) + arg + SBStrUtils.__Global.StringSubstring(fNodeValue, ofs);
 		}
 
 		/// <summary>
@@ -730,7 +732,7 @@ namespace SBXMLCore
 			{
 				throw new EXMLDOMIndexSize(725054, "CharacterData.DeleteData");
 			}
-			fNodeValue = SBStrUtils.__Global.StringSubstring(fNodeValue, 0, ofs) + SBStrUtils.__Global.StringSubstring(fNodeValue, ofs + len + 1, o.Length);
+			fNodeValue = SBStrUtils.__Global.StringSubstring(fNodeValue, 0, ofs) + SBStrUtils.__Global.StringSubstring(fNodeValue, ofs + len, o.Length);
 		}
 
 		/// <summary>
@@ -1090,7 +1092,7 @@ namespace SBXMLCore
 				{
 					// Entity references (DOM type 5) are turned back into characters. The five
 					// predefined names map to their characters, and a non-negative number is taken
-					// as a character code cut to 16 bits. Any other name is kept literally as
+					// as the character with that code. Any other name is kept literally as
 					// "&name;".
 					if (n.NodeType == 5)
 					{
@@ -1117,7 +1119,8 @@ namespace SBXMLCore
 						}
 						else if (SBStrUtils.__Global.StrToIntDef(aEntName, -1) >= 0)
 						{
-							dc = new string((char)(short)SBStrUtils.__Global.StrToInt(aEntName), 1);
+							int code = SBStrUtils.__Global.StrToInt(aEntName);
+							dc = ((code > 0xFFFF) && (code <= 0x10FFFF)) ? Char.ConvertFromUtf32(code) : new string((char)(short)code, 1);
 						}
 						else
 						{
@@ -1141,8 +1144,8 @@ namespace SBXMLCore
 		}
 
 		/// <summary>
-		/// Setting a value marks the attribute as specified and replaces only the first child with
-		/// one text node. Any later children stay in place.
+		/// Setting a value marks the attribute as specified and replaces all children with one
+		/// text node.
 		/// </summary>
 		protected internal override void SetNodeValue(string aValue)
 		{
@@ -1151,12 +1154,9 @@ namespace SBXMLCore
 			a.fNodeValue = aValue;
 			if (fFirstChild != null)
 			{
-				ReplaceChild(a, fFirstChild);
+				ClearChilds();
 			}
-			else
-			{
-				AppendChild(a);
-			}
+			AppendChild(a);
 		}
 
 		protected internal TElXMLDOMElement GetOwnerElement()

@@ -149,7 +149,7 @@ namespace SBXMLEnc
 						for (k = 0; k <= (Nst.Count - 1); k++)
 						{
 							DecryptedNode = DecryptXML(Nst[k] as TElXMLDOMElement);
-							if (Nst[k] == ClonedNs[j])
+							if (Nst[k] == Result[j])
 							{
 								if (Result.Length == 0)
 								{
@@ -282,7 +282,7 @@ namespace SBXMLEnc
 		{
 			ClearData();
 
-			throw new EElXMLTransformError(String.Format("Cann't apply {0} transform to binary data. ({1})", new object[] {"Decryption"}));
+			throw new EElXMLTransformError(String.Format("Cann't apply {0} transform to binary data. ({1})", new object[] {"Decryption", FTransformAlgorithmURI}));
 		}
 
 		public override short TransformData(TElXMLDOMNode Node,

@@ -163,12 +163,13 @@ namespace SBArcGZip
 					header[header == null ? 0 : header.Length - 1] = 0;
 				}
 
-				// The 2-byte header CRC16 is taken from FAttributes as it stands. It is not
-				// computed over the header bytes built here.
+				// The 2-byte header CRC16 is the low half of the CRC32 computed over the header
+				// bytes built here.
 				if (FAttributes.HasCRC)
 				{
+					uint headerCrc = SBCRC.__Global.CRC32(header, 0, header == null ? 0 : header.Length);
 					SBUtils.__Global.SetLength(ref header, (header == null ? 0 : header.Length) + 2);
-					bytes = __Global.DecToBytes(FAttributes.CRC16, 2);
+					bytes = __Global.DecToBytes((long)(headerCrc & 0xFFFF), 2);
 					SBUtils.__Global.SBMove(bytes, 0, header, (header == null ? 0 : header.Length) - 2, 2);
 				}
 
@@ -200,9 +201,13 @@ namespace SBArcGZip
 			}
 
 			// Read may return fewer bytes than asked for, so FProcessed advances by the count
-			// actually read. A stream shorter than FFileSize returns 0 at its end, and then the
-			// loop in InternalCompress never ends.
+			// actually read. A stream shorter than FFileSize returns 0 at its end, which ends the
+			// compression with an error.
 			count = FCompressionStream.Read(FBuffer, 0, count);
+			if (count == 0)
+			{
+				throw new EElGZipError("No input for compression");
+			}
 			(FProcessingUnits[0] as TElGZipCompressingUnit).ProcessBlock(FBuffer, 0, ref count);
 			FProcessed = (ulong)((long)FProcessed + count);
 			// A progress handler that sets cancel aborts by throwing. InternalCompress still

@@ -238,6 +238,10 @@ namespace SBArcTar
 				Count = (int)(Entry.FileSize - FProcessed);
 			}
 			Count = FCompressionStream.Read(FBuffer, 0, Count);
+			if (Count == 0)
+			{
+				throw new SBTarUtils.EElTarError("No input for compression");
+			}
 			((TElTarProcessingUnit)(((System.Collections.ArrayList)FProcessingUnits)[0])).ProcessBlock(FBuffer, 0, ref Count);
 			FProcessed += (ulong)Count;
 			DoProgress(FProcessed, Entry.FileSize, ref Cancel);
@@ -273,9 +277,12 @@ namespace SBArcTar
 				}
 				finally
 				{
-					object TmpTempStream = TempStream;
-					SBUtils.__Global.FreeAndNil(ref TmpTempStream);
-					TempStream = (Stream)TmpTempStream;
+					if (TempStream != FOutputTempStream)
+					{
+						object TmpTempStream = TempStream;
+						SBUtils.__Global.FreeAndNil(ref TmpTempStream);
+						TempStream = (Stream)TmpTempStream;
+					}
 				}
 			}
 			// When the output is the archive's own input stream, the tar image is also written to
@@ -967,7 +974,7 @@ namespace SBArcTar
 			{
 				// The masks set from a mask path are cleared on the way out, whether or not Add
 				// succeeded, so they do not filter later calls.
-				if (SBStrUtils.__Global.IsFileMask(ObjectName))
+				if (SBStrUtils.__Global.IsFileMask(Path))
 				{
 					FFileMask = "";
 					FDirectoryMask = "";
@@ -1244,8 +1251,10 @@ namespace SBArcTar
 				this.InternalBeginCompression();
 				this.InternalUpdateCompression();
 			}
-			finally
+			catch
 			{
+				FCompressing = false;
+				throw;
 			}
 		}
 		

@@ -61,5 +61,32 @@ namespace Security.Tests.Saml
 			doc.AppendChild(read.SaveToXML(doc, null));
 			Assert.EndsWith("</samlp:LogoutResponse>", XmlDomTests.Save(doc).TrimEnd());
 		}
+
+		// J064.3: in server mode the POST binding reads an HTML form: the message is returned as
+		// it stands in the form, RelayState (before it, as in the default template) decoded once
+		[Fact]
+		public void PostFormIsReadInServerMode()
+		{
+			var binding = new TElSAMLPOSTBinding { Mode = TSBSAMLPOSTBindingMode.spmServer };
+			string form = "<form method=\"post\" action=\"https://sp.example/acs\"><input type=\"hidden\" name=\"RelayState\" value=\"a%2520b\"/><input type=\"hidden\" name=\"SAMLResponse\" value=\"PFJlc3BvbnNlLz4=\"/></form>";
+			Assert.Equal("PFJlc3BvbnNlLz4=", binding.LoadResponse(form));
+			Assert.Equal("https://sp.example/acs", binding.URL);
+			Assert.Equal("a%20b", binding.RelayState);
+		}
+
+		// J064.1: a loaded Attribute keeps its value's xsi:type and is written back under a Name
+		// changed after the load
+		[Fact]
+		public void LoadedAttributeKeepsValueTypeAndTakesNewName()
+		{
+			var attr = new SBXMLSAMLCore.TElSAMLAttributeElement();
+			attr.LoadFromXML(XmlDomTests.Load("<saml:Attribute xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" Name=\"mail\"><saml:AttributeValue xsi:type=\"xs:string\">alice@example.test</saml:AttributeValue></saml:Attribute>").DocumentElement);
+			Assert.Equal("xs:string", attr[0].ContentType);
+			attr.Name = "email";
+			string xml = SamlSecurityTests.Save(attr);
+			Assert.Contains("Name=\"email\"", xml);
+			Assert.DoesNotContain("\"mail\"", xml);
+			Assert.Contains("xsi:type=\"xs:string\"", xml);
+		}
 	}
 }

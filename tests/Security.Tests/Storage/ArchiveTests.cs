@@ -110,6 +110,8 @@ namespace Security.Tests.Storage
 				Z.CopyTo(Plain);
 				Assert.Equal(Text, Plain.ToArray());
 			}
+			using (GZipStream Z = new GZipStream(new MemoryStream(ArchiveHelpers.WriteGZip(Text, "a.txt", true)), CompressionMode.Decompress))
+				Z.CopyTo(new MemoryStream());
 
 			MemoryStream Sys = new MemoryStream();
 			using (GZipStream Z = new GZipStream(Sys, CompressionMode.Compress, true))
@@ -159,6 +161,9 @@ namespace Security.Tests.Storage
 		public void Opening_an_archive_without_a_licence_key_is_refused()
 		{
 			Assert.Throws<EElLicenseError>(() => new TElTarReader().Open(new MemoryStream(new byte[1024])));
+			TElTarWriter W = ArchiveHelpers.NewTar();
+			Assert.Throws<EElLicenseError>(() => W.BeginCompression(new MemoryStream()));
+			Assert.Throws<EElLicenseError>(() => W.BeginCompression(new MemoryStream()));
 		}
 	}
 }

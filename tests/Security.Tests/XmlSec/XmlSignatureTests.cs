@@ -120,6 +120,10 @@ namespace Security.Tests.XmlSec
 			Assert.Equal("OK", XmlSec1Verify(signed, pub));
 			Assert.True(Verify(signed, null));
 			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), null));
+			// RSA-RIPEMD160 names its method as RFC 4051 does
+			signed = Sign(key, SBXMLSec.__Global.xmtSig, SBXMLSec.__Global.xsmRSA_RIPEMD160);
+			Assert.Equal("OK", XmlSec1Verify(signed, pub));
+			Assert.True(Verify(signed, null));
 		}
 
 		/// xmlsec1 run in Dir with Args: what it writes, or "failed: " and its errors.
@@ -169,6 +173,11 @@ namespace Security.Tests.XmlSec
 			Assert.Equal("OK", XmlSec1Verify(signed, pub));
 			Assert.True(Verify(signed, null));
 			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), null));
+			// its reference, loaded and written again, keeps its URI
+			var doc = XmlDomTests.Load(signed);
+			var reference = new TElXMLReference();
+			reference.LoadFromXML(SBXMLSec.__Global.FindChildElementSig(SBXMLSec.__Global.FindChildElementSig(doc.DocumentElement, "SignedInfo"), "Reference"));
+			Assert.Equal("#data", reference.SaveToXML(doc, null).get_AttribStrings("URI"));
 		}
 
 		// J076.3: an enveloped HMAC-SHA256 signature is made and checked; a changed document or key fails
@@ -180,6 +189,28 @@ namespace Security.Tests.XmlSec
 			Assert.True(Verify(signed, HMACKey("secret")));
 			Assert.False(Verify(signed, HMACKey("other")));
 			Assert.False(Verify(signed.Replace(">pen<", ">ink<"), HMACKey("secret")));
+		}
+
+		// a reference whose data can't be found fails the save instead of signing without its digest
+		[Fact]
+		public void SaveReportsAReferenceItCannotDigest()
+		{
+			var signer = new TElXMLSigner { SignatureType = SBXMLSec.__Global.xstEnveloped, SignatureMethodType = SBXMLSec.__Global.xmtMAC, MACMethod = 3, KeyData = HMACKey("secret") };
+			signer.References = new TElXMLReferenceList();
+			signer.References.Add(new TElXMLReference { URI = "#missing" });
+			signer.SignLicensed();
+			TElXMLDOMNode node = XmlDomTests.Load(Order).DocumentElement;
+			Assert.Throws<SBXMLDefs.EElXMLSecurityError>(() => signer.Save(ref node));
+		}
+
+		// C14N#WithComments after C14N keeps no comments, as the first step removed them
+		[Fact]
+		public void CanonicalizationStepsMergeWithoutTheRemovedComments()
+		{
+			var chain = new TElXMLTransformChain();
+			chain.AddCanonicalizationTransform(1);
+			chain.AddCanonicalizationTransform(2);
+			Assert.Equal("<a><b>x</b></a>", Encoding.UTF8.GetString(chain.TransformData(XmlDomTests.Load("<a><!--note--><b>x</b></a>").DocumentElement)));
 		}
 
 		// J077.4: RSA-PSS parameters leave out a SaltLength equal to the digest size, and read that size back
