@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using RentaRel.CustomActionApi.Interop;
 
 namespace RentaRel.SFTP

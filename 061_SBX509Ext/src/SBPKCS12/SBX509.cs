@@ -270,16 +270,7 @@ namespace SBPKCS8
 			}
 			byte[] Buffer = null;
 			SBUtils.__Global.SetLength(ref Buffer, Count);
-			var Total = 0;
-			while (Total < Count)
-			{
-				var N = Stream.Read(Buffer, Total, Count - Total);
-				if (N <= 0)
-				{
-					break;
-				}
-				Total += N;
-			}
+			var Total = SBStreams.__Global.StreamRead(Stream, ref Buffer, 0, Count);
 			return LoadFromBuffer(Buffer, 0, Total);
 		}
 

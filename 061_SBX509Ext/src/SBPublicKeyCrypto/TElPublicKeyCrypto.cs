@@ -619,12 +619,7 @@ namespace SBPublicKeyCrypto {
 			int i;
 			byte[] FBuffer= null;
 			SBUtils.__Global.SetLength(ref FBuffer, SigCount);
-			i = 0;
-			while (i < SigCount) {
-				int i1 = (int)(SigStream.Read(FBuffer, i, SigCount - i));
-				if (i1 <= 0) break;
-				i += i1;
-			}
+			i = SBStreams.__Global.StreamRead(SigStream, ref FBuffer, 0, SigCount);
 			DecodeInput(FBuffer, 0, (int)(i));
 			// A fresh decoder for the data, needed because DecodeInput used the same context for
 			// the signature. As in signing, data flagged as a hash is not decoded.

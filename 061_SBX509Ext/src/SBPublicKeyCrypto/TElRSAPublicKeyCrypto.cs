@@ -796,6 +796,7 @@ namespace SBPublicKeyCrypto
 				case 9:
 				case 10:
 				case 13:
+				case RsaAlgorithm:
 					FSupportsSigning = true;
 					FSupportsEncryption = true;
 					FOID = SBConstants.__Global.GetOIDByPKAlgorithm(Alg);
@@ -816,12 +817,6 @@ namespace SBPublicKeyCrypto
 					FSupportsEncryption = true;
 					FOID = SBConstants.__Global.SB_OID_RSAOAEP;
 					FCryptoType = SBPublicKeyCrypto.TSBRSAPublicKeyCryptoType.rsapktOAEP;
-					break;
-				case RsaAlgorithm:
-					FSupportsSigning = true;
-					FSupportsEncryption = true;
-					FOID = SBConstants.__Global.SB_OID_RSAENCRYPTION;
-					FCryptoType = SBPublicKeyCrypto.TSBRSAPublicKeyCryptoType.rsapktPKCS1;
 					break;
 			}
 			if (SBUtils.__Global.CompareContent(FOID, SBUtils.__Global.EmptyBuffer))

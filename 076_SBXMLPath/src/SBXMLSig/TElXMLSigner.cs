@@ -443,29 +443,25 @@ namespace SBXMLSig{
 					int LastIndex = FReferences.Count - 1;
 					for (I = 0; I <= LastIndex; ++I){
 						R = FReferences[I];
-						try{
-							// A URI that is no local "#id" (a detached file or package part) names no element here.
-							s = (string.IsNullOrEmpty(R.URI) || R.URI[0] != '#') ? "" : SBXMLSec.__Global.ExtractIdFromLocalURI(R.URI);
-							if (s != "") Tmp = SBXMLSec.__Global.FindElementById(Root, s);
-							else Tmp = null;
-							// A reference is recomputed and rewritten when it has no digest yet,
-							// or when its target element is inside the signature that was just
-							// built.
-							if ((R.DigestValue == null) || (R.DigestValue.Length == 0) || (Tmp != null)){
-								R.URINode = Tmp;
-								R.UpdateDigestValue(FCryptoProviderManager,null);
-								Tmp = R.XMLElement;
-								if (Formatter != null){
-									Formatter.Push(Root);
-									Formatter.Push(SignedInfo);
-									SignedInfo.ReplaceChild(Formatter.AppendElement(null,R, doc), Tmp);
-									Formatter.Clear();
-								}else{
-									SignedInfo.ReplaceChild(R.SaveToXML(doc), Tmp);
-								}
+						// A URI that is no local "#id" (a detached file or package part) names no element here.
+						s = (string.IsNullOrEmpty(R.URI) || R.URI[0] != '#') ? "" : SBXMLSec.__Global.ExtractIdFromLocalURI(R.URI);
+						if (s != "") Tmp = SBXMLSec.__Global.FindElementById(Root, s);
+						else Tmp = null;
+						// A reference is recomputed and rewritten when it has no digest yet,
+						// or when its target element is inside the signature that was just
+						// built.
+						if ((R.DigestValue == null) || (R.DigestValue.Length == 0) || (Tmp != null)){
+							R.URINode = Tmp;
+							R.UpdateDigestValue(FCryptoProviderManager,null);
+							Tmp = R.XMLElement;
+							if (Formatter != null){
+								Formatter.Push(Root);
+								Formatter.Push(SignedInfo);
+								SignedInfo.ReplaceChild(Formatter.AppendElement(null,R, doc), Tmp);
+								Formatter.Clear();
+							}else{
+								SignedInfo.ReplaceChild(R.SaveToXML(doc), Tmp);
 							}
-						}catch{
-							throw;
 						}
 					}
 				}
