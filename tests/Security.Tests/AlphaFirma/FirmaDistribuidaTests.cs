@@ -13,7 +13,7 @@ namespace Security.Tests.AlphaFirma
 {
 	/// <summary>
 	/// Part 001: its widget settings on a signature made past the document's licence checks
-	/// (issue 12's test helpers open, sign with openssl and close), the entries refusing without
+	/// (the PDF tests' helpers open, sign with openssl and close), the entries refusing without
 	/// a key, and the 1-bpp bitmap helper reading from its folder setting.
 	/// </summary>
 	public class FirmaDistribuidaTests

@@ -12,7 +12,7 @@ namespace Security.Tests.DC
 {
 	/// <summary>
 	/// J008.1 to J008.3: the CMS handlers of distributed signing (the server's Sign after its
-	/// licence check; the client's SignHash, which has none), over the test PKI of issue 4. The
+	/// licence check; the client's SignHash, which has none), over the certificate tests' PKI. The
 	/// messages keep their certificates in lists whose IndexOf and Add run after their checks.
 	/// </summary>
 	public class DCCMSHandlersTests

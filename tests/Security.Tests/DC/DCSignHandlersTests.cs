@@ -40,7 +40,7 @@ namespace Security.Tests.DC
 			Assert.True(cert.GetRSAPublicKey().VerifyHash(hash, pkcs1, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
 
 			// the request's parameters: a time-stamp from the tree's TSA (on loopback HTTP); the
-			// certificate stays out of the message (copying it in reads it past issue 4's licence
+			// certificate stays out of the message (copying it in reads it past the certificate's licence
 			// check), openssl gets it with -certfile
 			var pars = new SBDCDef.TElDCPKCS7SignParameters { IncludeCertsToSgnData = false, Timestamp = true };
 			var input = new TElRelativeDistinguishedName();

@@ -8,7 +8,7 @@ namespace Security.Tests.Pdf
 {
 	/// <summary>
 	/// J025.1 to J025.3: PAdES signatures made by the advanced handler (its SignHash and ValidateHash
-	/// after their licence checks), over the test PKI of issue 4 (signer, TSA and OCSP responder).
+	/// after their licence checks), over the certificate tests' PKI (signer, TSA and OCSP responder).
 	/// </summary>
 	public class PAdESTests
 	{

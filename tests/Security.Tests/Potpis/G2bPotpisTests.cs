@@ -10,7 +10,7 @@ using Xunit;
 namespace Security.Tests.Potpis
 {
 	/// <summary>
-	/// Part 032 as its scripting caller drives it, on issue 4's SoftHSM token: module, slots,
+	/// Part 032 as its scripting caller drives it, on the certificate tests' SoftHSM token: module, slots,
 	/// session, PIN and login, the certificate list; reading a token certificate and signing stay
 	/// behind the library's licence checks.
 	/// </summary>

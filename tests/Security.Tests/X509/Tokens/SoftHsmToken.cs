@@ -42,11 +42,11 @@ namespace Security.Tests.X509.Tokens
 			string conf = Path.Combine(FDir, "softhsm2.conf");
 			File.WriteAllText(conf, "directories.tokendir = " + Path.Combine(FDir, "tokens") + "\nobjectstore.backend = file\nlog.level = ERROR\n");
 			Environment.SetEnvironmentVariable("SOFTHSM2_CONF", conf);
-			Run("softhsm2-util", "--init-token --free --label issue4 --pin " + Pin + " --so-pin 5678");
+			Run("softhsm2-util", "--init-token --free --label test --pin " + Pin + " --so-pin 5678");
 			Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -subj /CN=Token -days 30");
 			Run("openssl", "pkcs8 -topk8 -nocrypt -in key.pem -out key8.pem");
 			Run("openssl", "x509 -in cert.pem -outform DER -out cert.der");
-			Run("softhsm2-util", "--import key8.pem --token issue4 --label key1 --id 01 --pin " + Pin);
+			Run("softhsm2-util", "--import key8.pem --token test --label key1 --id 01 --pin " + Pin);
 			CertDer = File.ReadAllBytes(Path.Combine(FDir, "cert.der"));
 			AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(FDir, true); } catch (Exception) { } };
 			FModule = module;
