@@ -280,9 +280,9 @@ namespace SBX509
                         // Without a second field, the DSA branch leaves EncParams null, so no
                         // FAlgorithm is recorded for a parameterless identifier.
                         EncParams = new TElDSAEncryptionParameters();
-                        ((TElDSAEncryptionParameters)EncParams).P = bd(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(0)).Content);
-                        ((TElDSAEncryptionParameters)EncParams).Q = bd(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(1)).Content);
-                        ((TElDSAEncryptionParameters)EncParams).G = bd(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(2)).Content);
+                        ((TElDSAEncryptionParameters)EncParams).P = StripLeadingZeroByte(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(0)).Content);
+                        ((TElDSAEncryptionParameters)EncParams).Q = StripLeadingZeroByte(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(1)).Content);
+                        ((TElDSAEncryptionParameters)EncParams).G = StripLeadingZeroByte(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(2)).Content);
                     }
                     else
                         if (Tag.Count != 1)
@@ -308,9 +308,9 @@ namespace SBX509
                         && ((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(2).CheckType(2, false)))
                         throw new SBX509Ext.EElCertificateException(SInvalidAlgorithmIdentifier);
                     EncParams = new TElDHEncryptionParameters();
-                    ((TElDHEncryptionParameters)EncParams).P = bd(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(0)).Content);
-                    ((TElDHEncryptionParameters)EncParams).G = bd(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(1)).Content);
-                    ((TElDHEncryptionParameters)EncParams).Q = bd(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(2)).Content);
+                    ((TElDHEncryptionParameters)EncParams).P = StripLeadingZeroByte(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(0)).Content);
+                    ((TElDHEncryptionParameters)EncParams).G = StripLeadingZeroByte(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(1)).Content);
+                    ((TElDHEncryptionParameters)EncParams).Q = StripLeadingZeroByte(((SBASN1Tree.TElASN1SimpleTag)((SBASN1Tree.TElASN1ConstrainedTag)Tag.GetField(1)).GetField(2)).Content);
                     break;
                 case 15:
                 case 16:
@@ -359,7 +359,7 @@ namespace SBX509
 		}
 
         // Private routines
-        private static byte[] bd(byte[] IntBuf)
+        private static byte[] StripLeadingZeroByte(byte[] IntBuf)
         {
             byte[] Result = null;
             // A single leading zero byte, as DER adds to keep an INTEGER positive, is stripped;
