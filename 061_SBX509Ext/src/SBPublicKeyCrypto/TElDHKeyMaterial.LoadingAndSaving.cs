@@ -38,10 +38,10 @@ namespace SBPublicKeyCrypto
         {
             // Each input slice is cloned before storing, so later changes to the caller's arrays
             // do not reach the key.
-            FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DH_P, SBUtils.__Global.CloneBuffer(P, PStartIndex, PSize));
-            FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DH_G, SBUtils.__Global.CloneBuffer(G, GStartIndex, GSize));
+            FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_P, SBUtils.__Global.CloneBuffer(P, PStartIndex, PSize));
+            FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_G, SBUtils.__Global.CloneBuffer(G, GStartIndex, GSize));
             // Stored as the peer's value, not as this side's own public component Y.
-            FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DH_PEER_Y, SBUtils.__Global.CloneBuffer(Y, YStartIndex, YSize));
+            FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_PEER_Y, SBUtils.__Global.CloneBuffer(Y, YStartIndex, YSize));
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace SBPublicKeyCrypto
         /// </summary>
         public void LoadPeerY(byte[] Y, int YStartIndex, int YSize)
         {
-            FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DH_PEER_Y, SBUtils.__Global.CloneBuffer(Y, YStartIndex, YSize));
+            FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_PEER_Y, SBUtils.__Global.CloneBuffer(Y, YStartIndex, YSize));
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace SBPublicKeyCrypto
             try
             {
                 Tag.TagId = 2;
-                Tag.Content = FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DH_Y, null);
+                Tag.Content = FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_Y, null);
                 Len = 0;
                 // First pass writes into a null buffer only to learn the encoded length.
                 Tag.SaveToBuffer(ref Tmp, ref Len);

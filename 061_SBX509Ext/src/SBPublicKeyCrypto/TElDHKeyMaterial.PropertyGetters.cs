@@ -33,23 +33,23 @@ namespace SBPublicKeyCrypto
         /// <summary>
         /// Prime.
         /// </summary>
-        protected internal byte[] GetP() { return FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DH_P, null); }
+        protected internal byte[] GetP() { return FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_P, null); }
         /// <summary>
         /// Generator.
         /// </summary>
-        protected internal byte[] GetG() { return FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DH_G, null); }
+        protected internal byte[] GetG() { return FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_G, null); }
         /// <summary>
         /// Private component.
         /// </summary>
-        protected internal byte[] GetX() { return FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DH_X, null); }
+        protected internal byte[] GetX() { return FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_X, null); }
         /// <summary>
         /// Public component.
         /// </summary>
-        protected internal byte[] GetY() { return FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DH_Y, null); }
+        protected internal byte[] GetY() { return FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_Y, null); }
         /// <summary>
         /// Peer's public component.
         /// </summary>
-        protected internal byte[] GetPeerY() { return FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DH_PEER_Y, null); }
+        protected internal byte[] GetPeerY() { return FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DH_PEER_Y, null); }
 
         /// <summary>
         /// Resets to an empty state.

@@ -52,18 +52,18 @@ namespace SBPublicKeyCrypto
 		protected internal int GetQBits()
 		{
 			return SBCryptoProvUtils.__Global.GetIntegerPropFromBuffer(
-				FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_QBITS, null), 0);
+				FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_QBITS, null), 0);
 		}
 
 		protected internal int GetHashAlgorithm()
 		{
-			return SBConstants.__Global.GetAlgorithmByOID(FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM, null), 
+			return SBConstants.__Global.GetAlgorithmByOID(FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM, null), 
 				false);
 		}
 
 		protected internal void SetHashAlgorithm(int Value)
 		{
-			FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM,
+			FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_HASH_ALGORITHM,
 				SBConstants.__Global.GetOIDByHashAlgorithm(Value));
 		}
 
@@ -87,39 +87,39 @@ namespace SBPublicKeyCrypto
 		{
 			if (FBusy)
 				return;
-			FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_STRICT_VALIDATION, 
+			FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_STRICT_VALIDATION, 
 				SBCryptoProvUtils.__Global.GetBufferFromBool(Value));
 		}
 
 		protected internal bool GetStrictKeyValidation()
 		{
 			return SBCryptoProvUtils.__Global.GetBoolFromBuffer(
-				FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_STRICT_VALIDATION, null), false);
+				FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_STRICT_VALIDATION, null), false);
 		}
 
 		protected internal byte[] GetP()
 		{
-			return FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_P, null);
+			return FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_P, null);
 		}
 
 		protected internal byte[] GetQ()
 		{
-			return FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_Q, null);
+			return FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_Q, null);
 		}
 
 		protected internal byte[] GetG()
 		{
-			return FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_G, null);
+			return FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_G, null);
 		}
 
 		protected internal byte[] GetX()
 		{
-			return FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_X, null);
+			return FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_X, null);
 		}
 
 		protected internal byte[] GetY()
 		{
-			return FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_Y, null);
+			return FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_Y, null);
 		}
 
 		protected internal override void InternalGenerate(int Bits)
@@ -172,7 +172,7 @@ namespace SBPublicKeyCrypto
 			// switched off.
 			FKey = FProvider.CreateKey(29698, 0, null);
 			FKeyFormat = TSBDSAKeyFormat.dsaFIPS;
-			FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_STRICT_VALIDATION, SBCryptoProvUtils.__Global.GetBufferFromBool(false));
+			FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_STRICT_VALIDATION, SBCryptoProvUtils.__Global.GetBufferFromBool(false));
 			FPassphrase = "";
 		}
 
@@ -373,7 +373,7 @@ namespace SBPublicKeyCrypto
 			try
 			{
 				AKeyTag.TagId = SBASN1.__Global.SB_ASN1_INTEGER;
-				byte[] ADSABuf = FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_Y, null);
+				byte[] ADSABuf = FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_Y, null);
 				AKeyTag.Content = ADSABuf;
 				int Len = 0;
 				AKeyTag.SaveToBuffer(ref ATmpBuf, ref Len);
@@ -401,26 +401,26 @@ namespace SBPublicKeyCrypto
 		public void ImportPublicKey(byte[] P, int PIndex, int PSize, byte[] Q, int QIndex, int QSize,
 			byte[] G, int GIndex, int GSize, byte[] Y, int YIndex, int YSize)
 		{
-			FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_P,
+			FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_P,
 				SBUtils.__Global.CloneBuffer(P, PIndex, PSize));
-			FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_Q, 
+			FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_Q, 
 				SBUtils.__Global.CloneBuffer(Q, QIndex, QSize));
-			FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_G,
+			FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_G,
 				SBUtils.__Global.CloneBuffer(G, GIndex, GSize));
-			FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_Y, 
+			FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_Y, 
 				SBUtils.__Global.CloneBuffer(Y, YIndex, YSize));
 			// X is cleared so that no private value from an earlier key is kept alongside the new
 			// public parameters.
-			FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_X, SBUtils.__Global.EmptyBuffer);
+			FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_X, SBUtils.__Global.EmptyBuffer);
 		}
 
 		public void ExportPublicKey(ref byte[] P, int PIndex, ref int PSize, ref byte[] Q, int QIndex, 
 			ref int QSize, ref byte[] G, int GIndex, ref int GSize, ref byte[] Y, int YIndex, ref int YSize)
 		{
-			byte[] ATmp1 = FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_P, null);
-			byte[] ATmp2 = FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_Q, null);
-			byte[] ATmp3 = FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_G, null);
-			byte[] ATmp4 = FKey.GetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_Y, null);
+			byte[] ATmp1 = FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_P, null);
+			byte[] ATmp2 = FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_Q, null);
+			byte[] ATmp3 = FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_G, null);
+			byte[] ATmp4 = FKey.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_Y, null);
 			// Only PSize is checked for a size query. A PSize of 0 makes all four sizes act as
 			// outputs and writes nothing.
 			if (PSize == 0)
@@ -641,7 +641,7 @@ namespace SBPublicKeyCrypto
 			{
 				return GetP();
 			}
-			set { FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_P, value); }
+			set { FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_P, value); }
 		}
 
 		public byte[] Q
@@ -650,7 +650,7 @@ namespace SBPublicKeyCrypto
 			{
 				return GetQ();
 			}
-			set { FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_Q, value); }
+			set { FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_Q, value); }
 		}
 
 		public byte[] G
@@ -659,7 +659,7 @@ namespace SBPublicKeyCrypto
 			{
 				return GetG();
 			}
-			set { FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_G, value); }
+			set { FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_G, value); }
 		}
 
 		public byte[] Y
@@ -668,7 +668,7 @@ namespace SBPublicKeyCrypto
 			{
 				return GetY();
 			}
-			set { FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_Y, value); }
+			set { FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_Y, value); }
 		}
 
 		public byte[] X
@@ -677,7 +677,7 @@ namespace SBPublicKeyCrypto
 			{
 				return GetX();
 			}
-			set { FKey.SetKeyProp((byte[])SBCryptoProv.__Global.SB_KEYPROP_DSA_X, value); }
+			set { FKey.SetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_DSA_X, value); }
 		}
 	}
 }
