@@ -53,7 +53,7 @@ namespace SBX509
 					{
 						// d grows by one slot per present field. For example, if only country and
 						// common name are set, d ends with two SETs.
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -67,7 +67,7 @@ namespace SBX509
 						b[1] = SBASN1.__Global.WritePrintableString(FNewIssuer.StateOrProvince);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -81,7 +81,7 @@ namespace SBX509
 						b[1] = SBASN1.__Global.WritePrintableString(FNewIssuer.Locality);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -95,7 +95,7 @@ namespace SBX509
 						b[1] = SBASN1.__Global.WritePrintableString(FNewIssuer.Organization);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -109,7 +109,7 @@ namespace SBX509
 						b[1] = SBASN1.__Global.WritePrintableString(FNewIssuer.OrganizationUnit);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -123,7 +123,7 @@ namespace SBX509
 						b[1] = SBASN1.__Global.WritePrintableString(FNewIssuer.CommonName);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -135,14 +135,14 @@ namespace SBX509
 					b[1] = SBASN1.__Global.WriteIA5String(FNewIssuer.EMailAddress);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
 				}
 				// When every field is null or empty, an exception is thrown rather than writing an
 				// empty issuer.
-				if (((d != null) ? (int)(((Array)d).Length) : 0) == 0)
+				if (((d != null) ? d.Length : 0) == 0)
 					throw new EElCertificateException("Issuer fields are empty");
 			}
 			else
@@ -179,7 +179,7 @@ namespace SBX509
 		public byte[] WriteSerialNumber()
 		{
 			byte[] content = FtbsCertificate.FSerialNumber;
-			if ((content != null ? ((Array) content).Length : 0) > 0)
+			if ((content != null ? content.Length : 0) > 0)
 				return SBASN1.__Global.WriteInteger(FtbsCertificate.FSerialNumber, 2);
 			else
 				return SBASN1.__Global.WriteInteger(0, 2);
@@ -205,7 +205,7 @@ namespace SBX509
 						b[1] = SBASN1.__Global.WritePrintableString(FNewSubject.Country);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -219,7 +219,7 @@ namespace SBX509
 						b[1] = SBASN1.__Global.WritePrintableString(FNewSubject.StateOrProvince);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -233,7 +233,7 @@ namespace SBX509
 						b[1] = SBASN1.__Global.WritePrintableString(FNewSubject.Locality);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -247,7 +247,7 @@ namespace SBX509
 						b[1] = SBASN1.__Global.WritePrintableString(FNewSubject.Organization);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -261,7 +261,7 @@ namespace SBX509
 						b[1] = SBASN1.__Global.WritePrintableString(FNewSubject.OrganizationUnit);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -275,7 +275,7 @@ namespace SBX509
 						b[1] = SBASN1.__Global.WritePrintableString(FNewSubject.CommonName);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -286,7 +286,7 @@ namespace SBX509
 					b[1] = SBASN1.__Global.WriteIA5String(FNewSubject.EMailAddress);
 					n[0] = SBASN1.__Global.WriteSequence(b);
 					{
-						r = ((d != null) ? (int)(((Array)d).Length) : 0);
+						r = ((d != null) ? d.Length : 0);
 						SBUtils.__Global.SetLength(ref d, r + 1);
 						d[r] = SBASN1.__Global.WriteSet(n);
 					}
@@ -294,7 +294,7 @@ namespace SBX509
 
 				// When every subject field is null or empty, an exception is thrown rather than
 				// writing an empty subject.
-				if (((d != null) ? (int)(((Array)d).Length) : 0) == 0)
+				if (((d != null) ? d.Length : 0) == 0)
 					throw new EElCertificateException("Subject fields are empty");
 			}
 			else
@@ -669,13 +669,13 @@ namespace SBX509
 				byte[] content = (Tag.GetField(1) as TElASN1SimpleTag).Content;
 				// The first BIT STRING content byte counts the unused bits. It must be present and
 				// zero, because the key is read as whole bytes.
-				if ((content != null ? ((Array) content).Length : 0) < 1 || content[0] != 0)
+				if ((content != null ? content.Length : 0) < 1 || content[0] != 0)
 					throw new EElCertificateException("Invalid certificate data");
 
 				// FRawData keeps the content with the leading zero byte, while the copy below
 				// drops it. For example, 271 content bytes give a 270-byte key blob.
 				FtbsCertificate.FSubjectPublicKeyInfo.FRawData = content;
-				content = SBUtils.__Global.CloneBuffer(content, 1, (content != null ? ((Array) content).Length : 0) - 1);
+				content = SBUtils.__Global.CloneBuffer(content, 1, (content != null ? content.Length : 0) - 1);
 				// An EC public key is the encoded point itself, not an ASN.1 structure.
 				if (FtbsCertificate.FSubjectPublicKeyInfo.FEncryptionParameters is TElECEncryptionParameters)
 				{
@@ -692,8 +692,8 @@ namespace SBX509
 					if (!subjectPublicKey.LoadFromBuffer(content) && FtbsCertificate.FSubjectPublicKeyInfo.FPublicKeyAlgorithm != 65535)
 						throw new EElCertificateException("Invalid certificate data");
 
-					SBUtils.__Global.SetLength(ref FPublicKeyBlob, (content != null ? ((Array)content).Length : 0));
-					SBUtils.__Global.Move(content, 0, FPublicKeyBlob, 0, FPublicKeyBlob != null ? ((Array)FPublicKeyBlob).Length : 0);
+					SBUtils.__Global.SetLength(ref FPublicKeyBlob, (content != null ? content.Length : 0));
+					SBUtils.__Global.Move(content, 0, FPublicKeyBlob, 0, FPublicKeyBlob != null ? FPublicKeyBlob.Length : 0);
 					if (FtbsCertificate.FSubjectPublicKeyInfo.FEncryptionParameters != null)
 						FtbsCertificate.FSubjectPublicKeyInfo.FEncryptionParameters.LoadPublicKey(subjectPublicKey);
 				}

@@ -22,7 +22,7 @@ public partial class TElX509Certificate : System.ComponentModel.Component {
         RSACrypto.InputIsHash = false;
         // Only the signed region of the encoded certificate, FCertificateOffset plus
         // FCertificateSize bytes of FPData, is verified. A null Signature is passed with length 0.
-        result = RSACrypto.VerifyDetached(FPData, FCertificateOffset, FCertificateSize, Signature, 0, (Signature != null) ? ((System.Array)Signature).Length : 0) == SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess;
+        result = RSACrypto.VerifyDetached(FPData, FCertificateOffset, FCertificateSize, Signature, 0, (Signature != null) ? Signature.Length : 0) == SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess;
       }
       finally
       {
@@ -68,7 +68,7 @@ public partial class TElX509Certificate : System.ComponentModel.Component {
         ((SBPublicKeyCrypto.TElRSAKeyMaterial)CACertificate.KeyMaterial).HashAlgorithm = HashAlgorithm;
         ((SBPublicKeyCrypto.TElRSAKeyMaterial)CACertificate.KeyMaterial).SaltSize = SaltSize;
         RSACrypto.InputIsHash = false;
-        result = RSACrypto.VerifyDetached(FPData, FCertificateOffset, FCertificateSize, Signature, 0, (Signature != null) ? ((System.Array)Signature).Length : 0) == SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess;
+        result = RSACrypto.VerifyDetached(FPData, FCertificateOffset, FCertificateSize, Signature, 0, (Signature != null) ? Signature.Length : 0) == SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess;
       }
       finally
       {
@@ -90,7 +90,7 @@ public partial class TElX509Certificate : System.ComponentModel.Component {
       {
         DSACrypto.KeyMaterial = CACertificate.KeyMaterial;
         DSACrypto.InputIsHash = false;
-        result = DSACrypto.VerifyDetached(FPData, FCertificateOffset, FCertificateSize, Signature, 0, (Signature != null) ? ((System.Array)Signature).Length : 0) == SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess;
+        result = DSACrypto.VerifyDetached(FPData, FCertificateOffset, FCertificateSize, Signature, 0, (Signature != null) ? Signature.Length : 0) == SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess;
       }
       finally
       {
@@ -109,7 +109,7 @@ public partial class TElX509Certificate : System.ComponentModel.Component {
       {
         ECDSACrypto.KeyMaterial = CACertificate.KeyMaterial;
         ECDSACrypto.InputIsHash = false;
-        result = ECDSACrypto.VerifyDetached(FPData, FCertificateOffset, FCertificateSize, Signature, 0, (Signature != null) ? ((System.Array)Signature).Length : 0) == SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess;
+        result = ECDSACrypto.VerifyDetached(FPData, FCertificateOffset, FCertificateSize, Signature, 0, (Signature != null) ? Signature.Length : 0) == SBPublicKeyCrypto.TSBPublicKeyVerificationResult.pkvrSuccess;
       }
       finally
       {
@@ -157,18 +157,18 @@ public partial class TElX509Certificate : System.ComponentModel.Component {
     System.Byte[] localS = null;
     // A signature value that cannot be parsed returns false and leaves the caller's sizes
     // unchanged.
-    if (!ParseDSSSignature(FSignatureValue, (FSignatureValue != null) ? ((System.Array)FSignatureValue).Length : 0, ref localR, ref localS))
+    if (!ParseDSSSignature(FSignatureValue, (FSignatureValue != null) ? FSignatureValue.Length : 0, ref localR, ref localS))
       return false;
-    if ((DSSSSize < ((localS != null) ? ((System.Array)localS).Length : 0)) || (DSSRSize < ((localR != null) ? ((System.Array)localR).Length : 0)))
+    if ((DSSSSize < ((localS != null) ? localS.Length : 0)) || (DSSRSize < ((localR != null) ? localR.Length : 0)))
     {
-      DSSSSize = (localS != null) ? ((System.Array)localS).Length : 0;
-      DSSRSize = (localR != null) ? ((System.Array)localR).Length : 0;
+      DSSSSize = (localS != null) ? localS.Length : 0;
+      DSSRSize = (localR != null) ? localR.Length : 0;
       return false;
     }
-    SBUtils.__Global.Move((localR as System.Array), 0, DSSR as System.Array, 0, (localR != null) ? ((System.Array)localR).Length : 0);
-    SBUtils.__Global.Move((localS as System.Array), 0, DSSS as System.Array, 0, (localS != null) ? ((System.Array)localS).Length : 0);
-    DSSSSize = (localS != null) ? ((System.Array)localS).Length : 0;
-    DSSRSize = (localR != null) ? ((System.Array)localR).Length : 0;
+    SBUtils.__Global.Move((localR as System.Array), 0, DSSR as System.Array, 0, (localR != null) ? localR.Length : 0);
+    SBUtils.__Global.Move((localS as System.Array), 0, DSSS as System.Array, 0, (localS != null) ? localS.Length : 0);
+    DSSSSize = (localS != null) ? localS.Length : 0;
+    DSSRSize = (localR != null) ? localR.Length : 0;
     return true;
   }
   
@@ -230,15 +230,15 @@ public partial class TElX509Certificate : System.ComponentModel.Component {
     bool result;
     // Size is always set to the blob length on return, so a false result tells the caller how
     // large Buffer must be.
-    if (((FPublicKeyBlob != null) ? ((System.Array)FPublicKeyBlob).Length : 0) > Size)
+    if (((FPublicKeyBlob != null) ? FPublicKeyBlob.Length : 0) > Size)
       result = false;
     else
     {
-      SBUtils.__Global.Move((FPublicKeyBlob as System.Array), 0, Buffer as System.Array, 0, (FPublicKeyBlob != null) ? ((System.Array)FPublicKeyBlob).Length : 0);
+      SBUtils.__Global.Move((FPublicKeyBlob as System.Array), 0, Buffer as System.Array, 0, (FPublicKeyBlob != null) ? FPublicKeyBlob.Length : 0);
       result = true;
     }
 
-    Size = (FPublicKeyBlob != null) ? ((System.Array)FPublicKeyBlob).Length : 0;
+    Size = (FPublicKeyBlob != null) ? FPublicKeyBlob.Length : 0;
     return result;
   }
 
@@ -335,7 +335,7 @@ public partial class TElX509Certificate : System.ComponentModel.Component {
         Verifier.Verify(Signature, ref targetBuffer, ref locSize);
         SBUtils.__Global.SetLength(ref targetBuffer, locSize);
         result = Verifier.Verify(Signature, ref targetBuffer, ref locSize) == 0;
-        result = (result && ((InBuffer != null) ? ((System.Array)InBuffer).Length : 0) == locSize) && SBUtils.__Global.CompareMem(InBuffer, targetBuffer);
+        result = (result && ((InBuffer != null) ? InBuffer.Length : 0) == locSize) && SBUtils.__Global.CompareMem(InBuffer, targetBuffer);
       }
     }
     finally
@@ -364,12 +364,12 @@ public partial class TElX509Certificate : System.ComponentModel.Component {
   public SBUtils.TMessageDigest128 GetHashMD5()
   {
     // Fingerprints hash the whole encoded certificate in FPData. A null FPData hashes zero bytes.
-    return SBMD.__Global.HashMD5(FPData, (uint)((FPData != null) ? ((System.Array)FPData).Length : 0));
+    return SBMD.__Global.HashMD5(FPData, (uint)((FPData != null) ? FPData.Length : 0));
   }
   
   public SBUtils.TMessageDigest160 GetHashSHA1()
   {
-    return SBSHA.__Global.HashSHA1(FPData, (uint)((FPData != null) ? ((System.Array)FPData).Length : 0));
+    return SBSHA.__Global.HashSHA1(FPData, (uint)((FPData != null) ? FPData.Length : 0));
   }
   
   public SBUtils.TMessageDigest160 GetKeyHashSHA1()
