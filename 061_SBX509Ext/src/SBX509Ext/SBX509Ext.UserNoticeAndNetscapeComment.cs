@@ -42,26 +42,21 @@ namespace SBX509Ext
 		/// </summary>
 		protected internal int GetNoticeNumbers(int Index)
 		{
-        	int tempVar = Index;
-            int[] tempVar2 = FNoticeNumbers;
-			if (tempVar >= ((tempVar2 != null) ? ((System.Array)tempVar2).Length : 0))
+			if (Index >= ((FNoticeNumbers != null) ? FNoticeNumbers.Length : 0))
 				throw new EElCertificateException("List index out of bounds");
 			return FNoticeNumbers[Index];
 		}
 
 		protected internal void SetNoticeNumbers(int Index, int Value)
 		{
-        	int tempVar = Index;
-            int[] tempVar2 = FNoticeNumbers;
-			if (tempVar >= ((tempVar2 != null) ? ((System.Array)tempVar2).Length : 0))
+			if (Index >= ((FNoticeNumbers != null) ? FNoticeNumbers.Length : 0))
 				throw new EElCertificateException("List index out of bounds");
 			FNoticeNumbers[Index] = Value;
 		}
 
 		protected internal int GetNoticeNumbersCount()
 		{
-        	int[] tempVar2 = FNoticeNumbers;
-			return (tempVar2 != null) ? ((System.Array)tempVar2).Length : 0;
+			return (FNoticeNumbers != null) ? FNoticeNumbers.Length : 0;
 		}
 
 		/// <summary>
