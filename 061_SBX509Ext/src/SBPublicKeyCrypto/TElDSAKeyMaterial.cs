@@ -315,15 +315,9 @@ namespace SBPublicKeyCrypto
 			if (PEMEncode)
 			{
 				ALen = 0;
-				string tempVarFPassphrase = FPassphrase;
-				int tempVar;
-				if (tempVarFPassphrase != null)
-					tempVar = tempVarFPassphrase.Length;
-				else
-					tempVar = 0;
 				// PEM encryption is turned on only for a non-empty passphrase, so a null
 				// passphrase and an empty one give the same unencrypted output.
-				FPEM = tempVar > 0;
+				FPEM = ((FPassphrase != null) ? FPassphrase.Length : 0) > 0;
 				SBPEM.__Global.Encode(ABuf, ref AKeyBlob, ref ALen, "DSA PRIVATE KEY", (FPEM),
 					FPassphrase);
 				// Calling with Size 0 is a length query: Size receives the required length and
