@@ -20,6 +20,6 @@ namespace SBIDEA
 	
 	internal static class TIDEABuffer
 	{
-		public static byte[] lh;
+		public static byte[] Value;
 	}
 }
