@@ -514,7 +514,7 @@ namespace SBOfficeSecurity
 						// content type is one the helper below excludes, such as print tickets or
 						// core properties. A part that is missing from the package fails the
 						// check.
-						if ((part == null) || (!u(part.ContentType)))
+						if ((part == null) || (!MayStayUnsigned(part.ContentType)))
 						{
 							result = false;
 							return result;
@@ -530,7 +530,7 @@ namespace SBOfficeSecurity
 					if (!signedPart.IsRelationshipPart && (parts.IndexOf(signedPart.URI) < 0))
 					{
 						part = FPackage.GetPart(signedPart.URI);
-						if ((part == null) || (!u(part.ContentType)))
+						if ((part == null) || (!MayStayUnsigned(part.ContentType)))
 						{
 							result = false;
 							return result;
@@ -611,7 +611,7 @@ namespace SBOfficeSecurity
 			}
 		}
 
-		private bool u(string ContentType)
+		private bool MayStayUnsigned(string ContentType)
 		{
 			// Returns true for content types that may stay outside the document signature: print
 			// tickets, discard control, core properties, signature origin and certificate parts.
