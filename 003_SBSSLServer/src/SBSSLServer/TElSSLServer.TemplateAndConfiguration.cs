@@ -11,10 +11,6 @@ namespace SBSSLServer
 
 	public partial class TElSSLServer
 	{
-		/// <summary>
-		/// Sets the protocol versions of a predefined configuration: TLS 1.0-1.2 by default and
-		/// comprehensive, TLS 1.2 alone highly secure, SSL 3.0 added for old peers.
-		/// </summary>
 		/// <summary>The template's settings, its certificates among them (servers made per connection from one template).</summary>
 		public override void AssignFromTemplate(SBSSLCommon.TElSSLClass Template)
 		{
@@ -26,6 +22,10 @@ namespace SBSSLServer
 			}
 		}
 
+		/// <summary>
+		/// Sets the protocol versions of a predefined configuration: TLS 1.0-1.2 by default and
+		/// comprehensive, TLS 1.2 alone highly secure, SSL 3.0 added for old peers.
+		/// </summary>
 		public void Configure(TSBServerSSLPredefinedConfiguration Configuration)
 		{
 			switch (Configuration)
