@@ -106,19 +106,19 @@ namespace SBCMS
 			{
 				int Index = FCustomUnsignedAttributes.Count;
 				FCustomUnsignedAttributes.Count = Index + 1;
-				FCustomUnsignedAttributes[Index] = (byte[])__Global.SB_OID_MIVAZO_PKI_CMS_ASYNCID;
-				FCustomUnsignedAttributes.get_Values(Index).Add(SBASN1Tree.__Global.FormatAttributeValue(4, Nonce));
-				return SBDCDef.__Global.DefaultDCRequestFactory().CreatePKCS1SignRequest("", Hash, DigestAlgorithm, (16 & SigningOptions) == 16, Data, Pars, ref OperationID);
+				FCustomUnsignedAttributes[Index] = __Global.SB_OID_MIVAZO_PKI_CMS_ASYNCID;
+				FCustomUnsignedAttributes.get_Values(Index).Add(SBASN1Tree.__Global.FormatAttributeValue(SBASN1.__Global.SB_ASN1_OCTETSTRING, Nonce));
+				return SBDCDef.__Global.DefaultDCRequestFactory().CreatePKCS1SignRequest("", Hash, DigestAlgorithm, (__Global.csoIncludeCertToMessage & SigningOptions) == __Global.csoIncludeCertToMessage, Data, Pars, ref OperationID);
 			}
 			TElDCPKCS7SignParameters SignPars = new TElDCPKCS7SignParameters();
 			try
 			{
 				SignPars.InsertMessageDigests = true;
-				SignPars.InsertSigningTime = (2 & SigningOptions) == 2;
-				SignPars.InsertContentType = (4 & SigningOptions) == 4;
-				SignPars.UseGeneralizedTimeFormat = (8 & SigningOptions) == 8;
-				SignPars.IncludeCertsToSgnData = (16 & SigningOptions) == 16;
-				SignPars.InsertSigningCertificateAttr = (32 & SigningOptions) == 32;
+				SignPars.InsertSigningTime = (__Global.csoInsertSigningTime & SigningOptions) == __Global.csoInsertSigningTime;
+				SignPars.InsertContentType = (__Global.csoInsertContentType & SigningOptions) == __Global.csoInsertContentType;
+				SignPars.UseGeneralizedTimeFormat = (__Global.csoUseGeneralizedTimeFormat & SigningOptions) == __Global.csoUseGeneralizedTimeFormat;
+				SignPars.IncludeCertsToSgnData = (__Global.csoIncludeCertToMessage & SigningOptions) == __Global.csoIncludeCertToMessage;
+				SignPars.InsertSigningCertificateAttr = (__Global.csoIncludeCertToAttributes & SigningOptions) == __Global.csoIncludeCertToAttributes;
 				SignPars.ForceSigningCertificateV2Usage = (128 & SigningOptions) == 128;
 				SignPars.SigningTime = SigningTime;
 				FCustomSignedAttributes.Copy(SignPars.CustomSignedAttributes);
@@ -143,7 +143,7 @@ namespace SBCMS
 			{
 				SBASN1Tree.TElASN1ConstrainedTag Seq;
 				if ((Buffer == null) || !Tag.LoadFromBuffer(Buffer, 0, Buffer.Length) || (Tag.Count != 1) || ((Seq = Tag.GetField(0) as SBASN1Tree.TElASN1ConstrainedTag) == null)
-					|| (Seq.Count != 2) || !Seq.GetField(0).CheckType(4, false) || !Seq.GetField(1).CheckType(4, false))
+					|| (Seq.Count != 2) || !Seq.GetField(0).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false) || !Seq.GetField(1).CheckType(SBASN1.__Global.SB_ASN1_OCTETSTRING, false))
 					throw new EElCMSError(131074, "Bad asynchronous data");
 				Nonce = SBUtils.__Global.CloneArray(((SBASN1Tree.TElASN1SimpleTag)Seq.GetField(0)).Content);
 				Data = SBUtils.__Global.CloneArray(((SBASN1Tree.TElASN1SimpleTag)Seq.GetField(1)).Content);
