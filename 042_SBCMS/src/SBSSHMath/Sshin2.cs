@@ -22,13 +22,13 @@ namespace SBSSHMath
 			int i;
 			{
 				int lastSlot = 15;
-				for (i = (int) 0; i <= lastSlot; i++)
+				for (i = 0; i <= lastSlot; i++)
 					SBMath.__Global.LCreate(out Ctx.bn[i]);
 			}
 			LMModPowerEx(X, E, M, Y, Ctx, null, null, false);
 			{
 				int lastSlot = 15;
-				for (i = (int) 0; i <= lastSlot; i++)
+				for (i = 0; i <= lastSlot; i++)
 					SBMath.__Global.LDestroy(ref Ctx.bn[i]);
 			}
 		}
@@ -39,7 +39,7 @@ namespace SBSSHMath
 			int i;
 			{
 				int lastSlot = 15;
-				for (i = (int) 0; i <= lastSlot; i++)
+				for (i = 0; i <= lastSlot; i++)
 					SBMath.__Global.LCreate(out Ctx.bn[i]);
 			}
 			try
@@ -55,7 +55,7 @@ namespace SBSSHMath
 			{
 				{
 					int lastSlot = 15;
-					for (i = (int) 0; i <= lastSlot; i++)
+					for (i = 0; i <= lastSlot; i++)
 						SBMath.__Global.LDestroy(ref Ctx.bn[i]);
 				}
 			}
@@ -63,7 +63,7 @@ namespace SBSSHMath
 
 		internal static void LCreateExp(TSBModExpContextMont MontCtx)
 		{
-			MontCtx.Ri = (int) 0;
+			MontCtx.Ri = 0;
 			SBMath.__Global.LCreate(out MontCtx.RR);
 			SBMath.__Global.LCreate(out MontCtx.N);
 			MontCtx.Ni = null;
@@ -87,12 +87,12 @@ namespace SBSSHMath
 			SBMath.__Global.LCreate(out b);
 			// Ri is the bit length of M rounded up to a whole number of 32-bit digits, e.g. 1000
 			// bits gives 1024, so R is 2^Ri.
-			MontCtx.Ri = ((int) ((SBMath.__Global.LBitCount(M) + (uint) 31) >> (int) 5) << (int) 5);
+			MontCtx.Ri = ((int) ((SBMath.__Global.LBitCount(M) + (uint) 31) >> 5) << 5);
 			// b is used only as a digit buffer here: it is overwritten with the low digit of M
 			// just below.
 			SBMath.__Global.LShlNum(b, c, 32);
 			low[0] = M.Digits[0];
-			low[1] = (uint) 0;
+			low[1] = 0;
 			b.Digits[0] = low[0];
 			b.Digits[1] = low[1];
 			b.Length = 1;
@@ -102,19 +102,19 @@ namespace SBSSHMath
 			if (SBMath.__Global.LNull(a))
 				return ;
 			SBMath.__Global.LShiftLeft(ref a, 1);
-			Ctx.bn[0].Digits[0] = (uint) 1;
+			Ctx.bn[0].Digits[0] = 1;
 			Ctx.bn[0].Length = 1;
 			SBMath.__Global.LSub(a, Ctx.bn[0], ref Ctx.bn[1]);
 			SBMath.__Global.LCopy(ref a, Ctx.bn[1]);
 			SBMath.__Global.LDiv(a, b, ref Ctx.bn[0], ref Ctx.bn[1]);
-			Ctx.bn[1].Digits[0] = (uint) 1;
+			Ctx.bn[1].Digits[0] = 1;
 			Ctx.bn[1].Length = 1;
 			SBMath.__Global.LAdd(Ctx.bn[0], Ctx.bn[1], ref a);
 			// N0 is the per-digit factor used by the reduction loop so that each step clears the
 			// lowest digit of the accumulator.
 			MontCtx.N0 = Ctx.bn[0].Digits[0];
 			SBMath.__Global.LDestroy(ref a);
-			Ctx.bn[0].Digits[0] = (uint) 1;
+			Ctx.bn[0].Digits[0] = 1;
 			Ctx.bn[0].Length = 1;
 			// RR is 2^(2*Ri) reduced modulo N, so multiplying by RR and then reducing once moves a
 			// value into Montgomery form.
@@ -177,7 +177,7 @@ namespace SBSSHMath
 		internal static bool LFromMont(SBMath.TLInt A, SBMath.TLInt Res, TSBModExpContextMont Mont, TSBModExpContext Ctx)
 		{
 			SBMath.TLInt n;
-			SBMath.TLInt r = Ctx.bn[(int) 0];
+			SBMath.TLInt r = Ctx.bn[0];
 			SBMath.__Global.LCopy(ref r, A);
 			n = Mont.N;
 			uint[] src;
@@ -185,7 +185,7 @@ namespace SBSSHMath
 			int offset;
 			uint w;
 			uint k;
-			int shiftDigits = Mont.Ri >> (int) 5;
+			int shiftDigits = Mont.Ri >> 5;
 			int n_digits;
 			int aLength;
 			int rLength;
@@ -193,13 +193,13 @@ namespace SBSSHMath
 			int z;
 			n_digits = n.Length;
 			aLength = n_digits + shiftDigits + 1;
-			src = (object) n.Digits as uint[];
-			dst = (object) r.Digits as uint[];
-			offset = (int) 0;
+			src = n.Digits;
+			dst = r.Digits;
+			offset = 0;
 			// Digits between the old length and aLength are zeroed so the reduction reads no stale
 			// words.
 			for (j = r.Length + 1; j <= aLength; j++)
-				r.Digits[j - 1] = (uint) 0;
+				r.Digits[j - 1] = 0;
 			r.Length = aLength;
 			w = Mont.N0;
 			for (j = 0; j <= n_digits - 1; j++)
@@ -211,12 +211,12 @@ namespace SBSSHMath
 				if (dst[offset + n_digits] < k)
 				{
 					z = n_digits + 1;
-					dst[offset + z] += (uint) 1;
+					dst[offset + z] += 1;
 					for(;; z++)
 					{
 						if (((int) (dst[offset + z]) & 0xffffffff) != (uint) 0)
 							break;
-						dst[offset + z + 1] += (uint) 1;
+						dst[offset + z + 1] += 1;
 					}
 				}
 				offset++;
@@ -229,8 +229,8 @@ namespace SBSSHMath
 					break;
 				r.Length = r.Length - 1;
 			}
-			src = (object) r.Digits as uint[];
-			dst = (object) Res.Digits as uint[];
+			src = r.Digits;
+			dst = Res.Digits;
 			z = shiftDigits;
 			rLength = r.Length - z;
 			for (j = 0; j <= rLength - 1; j++)
@@ -240,15 +240,15 @@ namespace SBSSHMath
 			// the output below N.
 			if (SBMath.__Global.LGreater(Res, Mont.N))
 			{
-				SBMath.__Global.LSub(Res, Mont.N, ref Ctx.bn[(int) 0]);
-				SBMath.__Global.LCopy(ref Res, Ctx.bn[(int) 0]);
+				SBMath.__Global.LSub(Res, Mont.N, ref Ctx.bn[0]);
+				SBMath.__Global.LCopy(ref Res, Ctx.bn[0]);
 			}
 			return true;
 		}
 		
 		internal static bool LMModMult(SBMath.TLInt A, SBMath.TLInt B, TSBModExpContextMont Mont, TSBModExpContext Ctx, SBMath.TLInt Res)
 		{
-			SBMath.TLInt r = Ctx.bn[(int) 0];
+			SBMath.TLInt r = Ctx.bn[0];
 			// Squaring is chosen when both operands are equal.
 			if (SBMath.__Global.LEqual(A, B))
 				SBMath.__Global.LMult(A, A, ref r);
@@ -275,25 +275,25 @@ namespace SBSSHMath
 			SBMath.TLInt r;
 			{
 				int lastSlot = 15;
-				for (i = (int) 0; i <= lastSlot; i++)
-					Am[i] = (SBMath.TLInt) (null);
+				for (i = 0; i <= lastSlot; i++)
+					Am[i] = null;
 			}
 			
 			// Montgomery reduction needs an odd modulus; an even M returns false and leaves R
 			// untouched.
-			if ((M.Digits[(int) 0] & 0x1) != 1)
+			if ((M.Digits[0] & 0x1) != 1)
 			{
 				result = false;
 				return result;
 			}
 			
-			n = Ctx.bn[(int) 15];
+			n = Ctx.bn[15];
 			P_bits = (int) SBMath.__Global.LBitCount(P);
 			// A zero exponent yields 1 without any modular work.
 			if (P_bits == 0)
 			{
-				R.Digits[(int) 0] = (uint) 1;
-				R.Length = (int) 1;
+				R.Digits[0] = 1;
+				R.Length = 1;
 				result = true;
 				return result;
 			}
@@ -303,20 +303,20 @@ namespace SBSSHMath
 			LCreateExp(MontCtx);
 			LInitializeExp(MontCtx, M, Ctx);
 			
-			SBMath.__Global.LCreate(out Am[(int) 0]);
+			SBMath.__Global.LCreate(out Am[0]);
 			if (SBMath.__Global.LGreater(A, M))
 			{
-				SBMath.__Global.LMod(A, M, ref Am[(int) 0]);
-				r = Am[(int) 0];
+				SBMath.__Global.LMod(A, M, ref Am[0]);
+				r = Am[0];
 			}
 			else
 			{
 				r = A;
 			}
-			LMModMult(r, MontCtx.RR, MontCtx, Ctx, Am[(int) 0]);
+			LMModMult(r, MontCtx.RR, MontCtx, Ctx, Am[0]);
 			// n holds A squared in Montgomery form; the table below steps by it to build the odd
 			// powers A, A^3, A^5 and so on.
-			LMModMult(Am[(int) 0], Am[(int) 0], MontCtx, Ctx, n);
+			LMModMult(Am[0], Am[0], MontCtx, Ctx, n);
 			if (SBMath.__Global.MathOperationCanceled(ProgressFunc, Data))
 			{
 				return result;
@@ -347,10 +347,10 @@ namespace SBSSHMath
 			
 			v = 1;
 			wend = P_bits - 1;
-			Ctx.bn[(int) 9].Digits[(int) 0] = (uint) 1;
-			Ctx.bn[(int) 9].Length = (int) 1;
+			Ctx.bn[9].Digits[0] = 1;
+			Ctx.bn[9].Length = 1;
 			// R starts as 1 in Montgomery form.
-			LMModMult(Ctx.bn[(int) 9], MontCtx.RR, MontCtx, Ctx, R);
+			LMModMult(Ctx.bn[9], MontCtx.RR, MontCtx, Ctx, R);
 			for(;;)
 			{
 				if (SBMath.__Global.MathOperationCanceled(ProgressFunc, Data))
@@ -364,8 +364,8 @@ namespace SBSSHMath
 					// are skipped.
 					if (v == 0)
 					{
-						LMModMult(R, R, MontCtx, Ctx, Ctx.bn[(int) 6]);
-						SBMath.__Global.LCopy(ref R, Ctx.bn[(int) 6]);
+						LMModMult(R, R, MontCtx, Ctx, Ctx.bn[6]);
+						SBMath.__Global.LCopy(ref R, Ctx.bn[6]);
 					}
 					
 					if (wend == 0)
@@ -401,15 +401,15 @@ namespace SBSSHMath
 						{
 							return result;
 						}
-						LMModMult(R, R, MontCtx, Ctx, Ctx.bn[(int) 7]);
-						SBMath.__Global.LCopy(ref R, Ctx.bn[(int) 7]);
+						LMModMult(R, R, MontCtx, Ctx, Ctx.bn[7]);
+						SBMath.__Global.LCopy(ref R, Ctx.bn[7]);
 					}
 				}
 				
 				// Am holds odd powers, so bits >> 1 indexes the power A^bits; for bits = 5 that is
 				// Am[2].
-				LMModMult(R, Am[bits >> 1], MontCtx, Ctx, Ctx.bn[(int) 7]);
-				SBMath.__Global.LCopy(ref R, Ctx.bn[(int) 7]);
+				LMModMult(R, Am[bits >> 1], MontCtx, Ctx, Ctx.bn[7]);
+				SBMath.__Global.LCopy(ref R, Ctx.bn[7]);
 				
 				wend -= wstart + 1;
 				v = 0;
@@ -418,13 +418,13 @@ namespace SBSSHMath
 			}
 			
 			// Converting back out of Montgomery form gives the ordinary result.
-			LFromMont(R, Ctx.bn[(int) 8], MontCtx, Ctx);
-			SBMath.__Global.LCopy(ref R, Ctx.bn[(int) 8]);
+			LFromMont(R, Ctx.bn[8], MontCtx, Ctx);
+			SBMath.__Global.LCopy(ref R, Ctx.bn[8]);
 			SBMath.__Global.LTrim(ref R);
 			LDestroyExp(MontCtx);
 			{
 				int lastSlot = 15;
-				for (i = (int) 0; i <= lastSlot; i++)
+				for (i = 0; i <= lastSlot; i++)
 				{
 					if (Am[i] != null)
 						SBMath.__Global.LDestroy(ref Am[i]);
