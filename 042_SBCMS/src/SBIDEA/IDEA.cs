@@ -13,8 +13,8 @@ namespace SBIDEA
 			// IDEA uses 52 16-bit subkeys for its rounds and output transformation.
 			ExpandedKey = new ushort[52];
 			// Vector and Tail each hold one 8-byte block.
-			Vector = (byte[]) (new byte[8]);
-			Tail = (byte[]) (new byte[8]);
+			Vector = new byte[8];
+			Tail = new byte[8];
 		}
 	}
 	
