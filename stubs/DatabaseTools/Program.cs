@@ -1,4 +1,4 @@
-// Stand-in for the database compare and documentation tools that part 026 runs (README, issue 5).
+// Stand-in for the database compare and documentation tools that part 026 runs.
 using System;
 using System.Collections.Generic;
 using System.IO;
