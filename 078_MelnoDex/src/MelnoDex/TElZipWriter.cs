@@ -554,7 +554,7 @@ namespace MelnoDex
 				{
 					SetLength(ref tmpStr, ind + 1);
 
-					tmpStr[ind] = (Byte)(fd[tmpInt & 0xF]);
+					tmpStr[ind] = (Byte)(HexDigits[tmpInt & 0xF]);
 					ind = ind +1;
 					tmpInt = tmpInt >> 4;
 				} while (tmpInt != 0 );
@@ -1306,7 +1306,7 @@ namespace MelnoDex
 			base.DoEntryRemoved(Entry);
 		}
 
-		private static readonly Byte[] fd = new Byte[]{0x30, 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, 0x41, 0x42, 0x43, 0x44, 0x45, 0x46};
+		private static readonly Byte[] HexDigits = new Byte[]{0x30, 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, 0x41, 0x42, 0x43, 0x44, 0x45, 0x46};
 
 		public class MetaClass : TElZipReader.MetaClass 
 		{
