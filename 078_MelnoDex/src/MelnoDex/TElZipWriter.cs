@@ -554,7 +554,7 @@ namespace MelnoDex
 				{
 					SetLength(ref tmpStr, ind + 1);
 
-					tmpStr[ind] = (Byte)(HexDigits[tmpInt & 0xF]);
+					tmpStr[ind] = HexDigits[tmpInt & 0xF];
 					ind = ind +1;
 					tmpInt = tmpInt >> 4;
 				} while (tmpInt != 0 );
