@@ -29,8 +29,7 @@ namespace Alpha.FirmaDistribuida
         public static Image byteArrayToImage(byte[] byteArrayIn)
         {
             var ms = new MemoryStream(byteArrayIn);
-            Image returnImage = Image.FromStream(ms);
-            return returnImage;
+            return Image.FromStream(ms);
         }
         private static void configurarFormatoFirma(TElPDFSignature pdfSign, Widget widget)
         {

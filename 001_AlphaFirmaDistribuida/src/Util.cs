@@ -45,8 +45,7 @@ namespace Alpha.FirmaDistribuida
             try
             {
                 var toEncodeAsBytes = System.Text.ASCIIEncoding.ASCII.GetBytes(toEncode);
-                var returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
-                return returnValue;
+                return System.Convert.ToBase64String(toEncodeAsBytes);
             }
             catch
             {

@@ -96,9 +96,7 @@ namespace RentaRel.MicrosoftDeployment
             // a field name take effect. The "Before" group keeps the leading type prefix such as
             // "8:" so only the text after it changes.
             Regex propValExp = new Regex($@"(?<Before>\s*\""{property}\""\s*=\s*\""\d{{0,2}}:)[^{Environment.NewLine}]*\""", RegexOptions.Multiline);
-            Match propValMatch = propValExp.Match(match);
-            string ret = propValExp.Replace(match, $@"${{Before}}{newValue}""");
-            return ret;
+            return propValExp.Replace(match, $@"${{Before}}{newValue}""");
         }
 
         public void Save()

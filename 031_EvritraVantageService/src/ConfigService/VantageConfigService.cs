@@ -90,8 +90,7 @@ namespace Evritra.VantageService.ConfigService
             }
 
             // The S-mode suffix picks a separate config file, e.g. ConsumerSMode.xml.
-            var configUrl = $"{CloudLinks.ConfigLocation}{type}{(WinRtUtil.IsSmode() ? "SMode" : null)}.xml";
-            return configUrl;
+            return $"{CloudLinks.ConfigLocation}{type}{(WinRtUtil.IsSmode() ? "SMode" : null)}.xml";
         }
 
         private void OnFilterDataSourceChanged()

@@ -474,8 +474,7 @@ namespace Evritra.Vantage.ServiceSetup.Service
                     {
                         // Quotes are trimmed from ImagePath. Any arguments after the path are
                         // kept, and a missing value throws, which is logged and gives null.
-                        string  path = regKey.GetValue("ImagePath").ToString().Trim('\"');
-                        return path;
+                        return regKey.GetValue("ImagePath").ToString().Trim('\"');
                     }
                 }
             }
