@@ -66,31 +66,31 @@ namespace SBUtils
 		/// <summary>
 		/// The class reference of ESecureBlackboxError; descendants' references derive from it.
 		/// </summary>
-		public class __nb0623e1de773afe03300b8ae : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class ESecureBlackboxErrorClass : SecureBlackbox.System.TClassReference
 		{
-			public static __nb0623e1de773afe03300b8ae __nb235c1e93c71e7796b98d39c = new __nb0623e1de773afe03300b8ae();
+			public static ESecureBlackboxErrorClass Instance = new ESecureBlackboxErrorClass();
 
-			public __nb0623e1de773afe03300b8ae()
+			public ESecureBlackboxErrorClass()
 			{
 				FInstanceTypeHandle = typeof(ESecureBlackboxError).TypeHandle;
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new ESecureBlackboxError();
 			}
 
-			public override object __n44d8890f883820620ec58307(string Message)
+			public override object CreateInstance(string Message)
 			{
 				return new ESecureBlackboxError(Message);
 			}
 
-			public virtual object __n44d8890f883820620ec58307(string Message, int Code, [Optional, DefaultParameterValue(0)] int Fake)
+			public virtual object CreateInstance(string Message, int Code, [Optional, DefaultParameterValue(0)] int Fake)
 			{
 				return new ESecureBlackboxError(Message, Code, Fake);
 			}
 
-			public override object __n44d8890f883820620ec58307(string Message, Exception InnerException)
+			public override object CreateInstance(string Message, Exception InnerException)
 			{
 				return new ESecureBlackboxError(Message, InnerException);
 			}

@@ -19,16 +19,16 @@ namespace SBCustomCrypto
 		/// </summary>
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class __n50bbc1b0be593e3822157901 : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class TElCustomCryptoClass : SecureBlackbox.System.TClassReference
 		{
-			public static __n50bbc1b0be593e3822157901 __nb235c1e93c71e7796b98d39c = new __n50bbc1b0be593e3822157901();
+			public static TElCustomCryptoClass Instance = new TElCustomCryptoClass();
 
-			public __n50bbc1b0be593e3822157901()
+			public TElCustomCryptoClass()
 			{
 				FInstanceTypeHandle = typeof(TElCustomCrypto).TypeHandle;
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElCustomCrypto();
 			}

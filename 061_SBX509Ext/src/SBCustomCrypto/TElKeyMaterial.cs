@@ -89,16 +89,16 @@ namespace SBCustomCrypto
 		/// </summary>
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class __nd2883281dae7b86262e35862 : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class TElKeyMaterialClass : SecureBlackbox.System.TClassReference
 		{
-			public static __nd2883281dae7b86262e35862 __nb235c1e93c71e7796b98d39c = new __nd2883281dae7b86262e35862();
+			public static TElKeyMaterialClass Instance = new TElKeyMaterialClass();
 
-			public __nd2883281dae7b86262e35862()
+			public TElKeyMaterialClass()
 			{
 				FInstanceTypeHandle = typeof(TElKeyMaterial).TypeHandle;
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElKeyMaterial();
 			}

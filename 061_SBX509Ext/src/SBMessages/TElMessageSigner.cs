@@ -294,7 +294,7 @@ namespace SBMessages
 		/// </summary>
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class cp : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class cp : SecureBlackbox.System.TClassReference
 		{
 			internal static new cp hz;
 
@@ -308,12 +308,12 @@ namespace SBMessages
 				hz = new TElMessageSigner.cp();
 			}
 
-			public virtual object __n44d8890f883820620ec58307(Component AOwner)
+			public virtual object CreateInstance(Component AOwner)
 			{
 				return new TElMessageSigner(AOwner);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElMessageSigner();
 			}
@@ -321,7 +321,7 @@ namespace SBMessages
 
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class cv : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class cv : SecureBlackbox.System.TClassReference
 		{
 			internal static new cv ir;
 
@@ -335,12 +335,12 @@ namespace SBMessages
 				ir = new TElMessageSigner.cv();
 			}
 
-			public virtual object __n44d8890f883820620ec58307(Component AOwner)
+			public virtual object CreateInstance(Component AOwner)
 			{
 				return new TElMessageSigner(AOwner);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElMessageSigner();
 			}

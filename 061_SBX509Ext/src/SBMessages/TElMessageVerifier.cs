@@ -237,7 +237,7 @@ namespace SBMessages
 		/// </summary>
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class cv : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class cv : SecureBlackbox.System.TClassReference
 		{
 			internal static new cv ig;
 
@@ -251,12 +251,12 @@ namespace SBMessages
 				ig = new TElMessageVerifier.cv();
 			}
 
-			public virtual object __n44d8890f883820620ec58307(Component AOwner)
+			public virtual object CreateInstance(Component AOwner)
 			{
 				return new TElMessageVerifier(AOwner);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElMessageVerifier();
 			}
@@ -264,7 +264,7 @@ namespace SBMessages
 
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class db : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class db : SecureBlackbox.System.TClassReference
 		{
 			internal static new db iy;
 
@@ -278,12 +278,12 @@ namespace SBMessages
 				iy = new TElMessageVerifier.db();
 			}
 
-			public virtual object __n44d8890f883820620ec58307(Component AOwner)
+			public virtual object CreateInstance(Component AOwner)
 			{
 				return new TElMessageVerifier(AOwner);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElMessageVerifier();
 			}

@@ -15,7 +15,7 @@ namespace SBPKCS5
         ///  Deployment information for EElPKCS5Error.
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dp : SecureBlackbox.System.__na21253d601aa31a4612b438b
+        public new partial class dp : SecureBlackbox.System.TClassReference
         {
             //  Default class constructor.
             public dp()
@@ -36,7 +36,7 @@ namespace SBPKCS5
             }
 
             //  Type register method.
-            public virtual object __n44d8890f883820620ec58307()
+            public virtual object CreateInstance()
             {
                 // Virtual here so each derived error's descriptor overrides it and returns its own
                 // exception type from the same call. The three overloads mirror the exception's
@@ -46,7 +46,7 @@ namespace SBPKCS5
                 
 
             ///  Tpye register helper   
-            public virtual object __n44d8890f883820620ec58307(string message)
+            public virtual object CreateInstance(string message)
             {
                 // The message is passed straight to the exception constructor.
                 return new EElPKCS5Error(message);
@@ -54,7 +54,7 @@ namespace SBPKCS5
                 
 
             ///  Tpye register helper   
-            public virtual object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public virtual object CreateInstance(string message, Exception innerException)
             {
                 // Both the message and the inner exception are passed through to the exception
                 // constructor.
@@ -95,21 +95,21 @@ namespace SBPKCS5
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new EElPKCS5InternalError();
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message)
+            public override object CreateInstance(string message)
             {
                 return new EElPKCS5InternalError(message);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public override object CreateInstance(string message, Exception innerException)
             {
                 return new EElPKCS5InternalError(message, innerException);
             }
@@ -144,21 +144,21 @@ namespace SBPKCS5
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new EElPKCS5InvalidParameterError();
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message)
+            public override object CreateInstance(string message)
             {
                 return new EElPKCS5InvalidParameterError(message);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public override object CreateInstance(string message, Exception innerException)
             {
                 return new EElPKCS5InvalidParameterError(message, innerException);
             }
@@ -193,21 +193,21 @@ namespace SBPKCS5
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new EElPKCS5InvalidPasswordError();
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message)
+            public override object CreateInstance(string message)
             {
                 return new EElPKCS5InvalidPasswordError(message);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public override object CreateInstance(string message, Exception innerException)
             {
                 return new EElPKCS5InvalidPasswordError(message, innerException);
             }
@@ -225,7 +225,7 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dt : TElKeyMaterial.__nd2883281dae7b86262e35862
+        public new partial class dt : TElKeyMaterial.TElKeyMaterialClass
         {
             //  Default class constructor.
             public dt()
@@ -234,7 +234,7 @@ namespace SBPublicKeyCrypto
                 FInstanceTypeHandle = typeof(TElPublicKeyMaterial).TypeHandle;
                 // FClassParent is taken from the key material base's descriptor, matching
                 // TElPublicKeyMaterial deriving from TElKeyMaterial.
-                FClassParent = TElKeyMaterial.__nd2883281dae7b86262e35862.__nb235c1e93c71e7796b98d39c;
+                FClassParent = TElKeyMaterial.TElKeyMaterialClass.Instance;
             }
 
             ///  Deployment static constructor.
@@ -245,7 +245,7 @@ namespace SBPublicKeyCrypto
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 // Only a parameterless overload is provided, so derived key material descriptors
                 // override just this one.
@@ -266,7 +266,7 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class du : ESecureBlackboxError.__nb0623e1de773afe03300b8ae
+        public new partial class du : ESecureBlackboxError.ESecureBlackboxErrorClass
         {
             //  Default class constructor.
             public du()
@@ -274,7 +274,7 @@ namespace SBPublicKeyCrypto
                 FInstanceTypeHandle = typeof(EElPublicKeyCryptoError).TypeHandle;
                 // FClassParent is taken from ESecureBlackboxError's descriptor, matching the
                 // exception's base class.
-                FClassParent = ESecureBlackboxError.__nb0623e1de773afe03300b8ae.__nb235c1e93c71e7796b98d39c;
+                FClassParent = ESecureBlackboxError.ESecureBlackboxErrorClass.Instance;
             }
 
             ///  Deployment static constructor.
@@ -285,14 +285,14 @@ namespace SBPublicKeyCrypto
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307(string Message)
+            public override object CreateInstance(string Message)
             {
                 return new EElPublicKeyCryptoError(Message);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string Message, int Code,  [DefaultParameterValue(0)] int  Fake)
+            public override object CreateInstance(string Message, int Code,  [DefaultParameterValue(0)] int  Fake)
             {
                 // Code and Fake are forwarded unchanged. The attribute only records 0 as Fake's
                 // default value.
@@ -301,14 +301,14 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new EElPublicKeyCryptoError();
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public override object CreateInstance(string message, Exception innerException)
             {
                 // The message and inner exception are forwarded unchanged.
                 return new EElPublicKeyCryptoError(message, innerException);
@@ -327,7 +327,7 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dv : TElCustomCrypto.__n50bbc1b0be593e3822157901
+        public new partial class dv : TElCustomCrypto.TElCustomCryptoClass
         {
             //  Default class constructor.
             public dv()
@@ -336,7 +336,7 @@ namespace SBPublicKeyCrypto
                 FInstanceTypeHandle = typeof(TElPublicKeyCrypto).TypeHandle;
                 // FClassParent is taken from TElCustomCrypto's descriptor, matching
                 // TElPublicKeyCrypto deriving from TElCustomCrypto.
-                FClassParent = TElCustomCrypto.__n50bbc1b0be593e3822157901.__nb235c1e93c71e7796b98d39c;
+                FClassParent = TElCustomCrypto.TElCustomCryptoClass.Instance;
             }
 
             ///  Deployment static constructor.
@@ -383,7 +383,7 @@ namespace SBPublicKeyCrypto
             }
 
             ///  Tpye register helper   
-            public virtual object __n44d8890f883820620ec58307([In] byte[] OID)
+            public virtual object CreateInstance([In] byte[] OID)
             {
                 // Virtual here so the RSA and DSA descriptors override it and construct their own
                 // engine from the same identifier.
@@ -392,7 +392,7 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public virtual object __n44d8890f883820620ec58307(int Alg)
+            public virtual object CreateInstance(int Alg)
             {
                 // Virtual for the same reason, taking an algorithm number instead of an
                 // identifier.
@@ -401,7 +401,7 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElPublicKeyCrypto();
             }
@@ -437,7 +437,7 @@ namespace SBPublicKeyCrypto
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElRSAKeyMaterial();
             }
@@ -506,7 +506,7 @@ namespace SBPublicKeyCrypto
 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307([In] byte[] OID)
+            public override object CreateInstance([In] byte[] OID)
             {
                 // Constructs the RSA engine from the identifier as given. This method does not
                 // call the identifier check above.
@@ -515,7 +515,7 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(int Alg)
+            public override object CreateInstance(int Alg)
             {
                 // Constructs the RSA engine from the number as given. This method does not call
                 // the range check above.
@@ -524,7 +524,7 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElRSAPublicKeyCrypto();
             }
@@ -559,7 +559,7 @@ namespace SBPublicKeyCrypto
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElDSAKeyMaterial();
             }
@@ -625,7 +625,7 @@ namespace SBPublicKeyCrypto
 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307([In] byte[] OID)
+            public override object CreateInstance([In] byte[] OID)
             {
                 // Constructs the DSA engine from the identifier as given, without calling the
                 // identifier check above.
@@ -634,7 +634,7 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(int Alg)
+            public override object CreateInstance(int Alg)
             {
                 // Constructs the DSA engine from the number as given, without calling the range
                 // check above.
@@ -643,7 +643,7 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElDSAPublicKeyCrypto();
             }
@@ -660,7 +660,7 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ea : SecureBlackbox.System.__na21253d601aa31a4612b438b
+        public new partial class ea : SecureBlackbox.System.TClassReference
         {
             //  Default class constructor.
             public ea()
@@ -678,7 +678,7 @@ namespace SBPublicKeyCrypto
             }
 
             //  Type register method.
-            public virtual object __n44d8890f883820620ec58307()
+            public virtual object CreateInstance()
             {
                 // Virtual here so a derived descriptor can override it. Only a parameterless
                 // overload is provided.
@@ -700,7 +700,7 @@ namespace SBOCSPCommon
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class eb : ESecureBlackboxError.__nb0623e1de773afe03300b8ae
+        public new partial class eb : ESecureBlackboxError.ESecureBlackboxErrorClass
         {
             //  Default class constructor.
             public eb()
@@ -708,7 +708,7 @@ namespace SBOCSPCommon
                 FInstanceTypeHandle = typeof(EOCSPParseError).TypeHandle;
                 // FClassParent is taken from ESecureBlackboxError's descriptor, like the other
                 // error types derived from ESecureBlackboxError.
-                FClassParent = ESecureBlackboxError.__nb0623e1de773afe03300b8ae.__nb235c1e93c71e7796b98d39c;
+                FClassParent = ESecureBlackboxError.ESecureBlackboxErrorClass.Instance;
             }
 
             ///  Deployment static constructor.
@@ -719,14 +719,14 @@ namespace SBOCSPCommon
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307(string Message)
+            public override object CreateInstance(string Message)
             {
                 return new EOCSPParseError(Message);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string Message, int Code,  [DefaultParameterValue(0)] int  Fake)
+            public override object CreateInstance(string Message, int Code,  [DefaultParameterValue(0)] int  Fake)
             {
                 // Code and Fake are forwarded unchanged. The attribute only records 0 as Fake's
                 // default value.
@@ -735,14 +735,14 @@ namespace SBOCSPCommon
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new EOCSPParseError();
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public override object CreateInstance(string message, Exception innerException)
             {
                 return new EOCSPParseError(message, innerException);
             }
@@ -760,7 +760,7 @@ namespace SBOCSPCommon
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ec : SecureBlackbox.System.__na21253d601aa31a4612b438b
+        public new partial class ec : SecureBlackbox.System.TClassReference
         {
             //  Default class constructor.
             public ec()
@@ -778,7 +778,7 @@ namespace SBOCSPCommon
             }
 
             //  Type register method.
-            public virtual object __n44d8890f883820620ec58307(Component Owner)
+            public virtual object CreateInstance(Component Owner)
             {
                 // Virtual together with the parameterless overload, so the client and server
                 // descriptors override both and return their own component.
@@ -787,7 +787,7 @@ namespace SBOCSPCommon
                 
 
             ///  Tpye register helper   
-            public virtual object __n44d8890f883820620ec58307()
+            public virtual object CreateInstance()
             {
                 return new TElOCSPClass();
             }
@@ -803,7 +803,7 @@ namespace SBOCSPCommon
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ed : ESecureBlackboxError.__nb0623e1de773afe03300b8ae
+        public new partial class ed : ESecureBlackboxError.ESecureBlackboxErrorClass
         {
             //  Default class constructor.
             public ed()
@@ -811,7 +811,7 @@ namespace SBOCSPCommon
                 FInstanceTypeHandle = typeof(EElOCSPError).TypeHandle;
                 // FClassParent is taken from ESecureBlackboxError's descriptor, matching the
                 // exception's base class.
-                FClassParent = ESecureBlackboxError.__nb0623e1de773afe03300b8ae.__nb235c1e93c71e7796b98d39c;
+                FClassParent = ESecureBlackboxError.ESecureBlackboxErrorClass.Instance;
             }
 
             ///  Deployment static constructor.
@@ -822,14 +822,14 @@ namespace SBOCSPCommon
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307(string Message)
+            public override object CreateInstance(string Message)
             {
                 return new EElOCSPError(Message);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string Message, int Code,  [DefaultParameterValue(0)] int  Fake)
+            public override object CreateInstance(string Message, int Code,  [DefaultParameterValue(0)] int  Fake)
             {
                 // Code and Fake are forwarded unchanged.
                 return new EElOCSPError(Message, Code,  Fake);
@@ -837,14 +837,14 @@ namespace SBOCSPCommon
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new EElOCSPError();
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public override object CreateInstance(string message, Exception innerException)
             {
                 return new EElOCSPError(message, innerException);
             }
@@ -882,14 +882,14 @@ namespace SBOCSPClient
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component Owner)
+            public override object CreateInstance(Component Owner)
             {
                 return new TElOCSPClient(Owner);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElOCSPClient();
             }
@@ -928,14 +928,14 @@ namespace SBOCSPClient
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component Owner)
+            public override object CreateInstance(Component Owner)
             {
                 return new TElFileOCSPClient(Owner);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElFileOCSPClient();
             }
@@ -970,14 +970,14 @@ namespace SBOCSPServer
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component Owner)
+            public override object CreateInstance(Component Owner)
             {
                 return new TElOCSPServer(Owner as SBUtils.TSBComponentBase);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElOCSPServer();
             }
@@ -1013,7 +1013,7 @@ namespace SBTSPServer
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 // Only a parameterless overload is provided for the server timestamp info.
                 return new TElServerTSPInfo();
@@ -1052,14 +1052,14 @@ namespace SBTSPServer
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component Owner)
+            public override object CreateInstance(Component Owner)
             {
                 return new TElCustomTSPServer(Owner as SBUtils.TSBComponentBase);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElCustomTSPServer();
             }
@@ -1095,7 +1095,7 @@ namespace SBTSPServer
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component Owner)
+            public override object CreateInstance(Component Owner)
             {
                 // Overrides the owner overload declared on the custom server's descriptor and
                 // returns the file-based server instead.
@@ -1104,7 +1104,7 @@ namespace SBTSPServer
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElFileTSPServer();
             }
@@ -1140,7 +1140,7 @@ namespace SBSMIMESignatures
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component AOwner)
+            public override object CreateInstance(Component AOwner)
             {
                 // The owner is passed straight to the signer's constructor.
                 return new TElSMIMEMessageSigner(AOwner);
@@ -1148,7 +1148,7 @@ namespace SBSMIMESignatures
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElSMIMEMessageSigner();
             }
@@ -1183,7 +1183,7 @@ namespace SBSMIMESignatures
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component AOwner)
+            public override object CreateInstance(Component AOwner)
             {
                 // The owner is passed straight to the verifier's constructor.
                 return new TElSMIMEMessageVerifier(AOwner);
@@ -1191,7 +1191,7 @@ namespace SBSMIMESignatures
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElSMIMEMessageVerifier();
             }

@@ -17,7 +17,7 @@ namespace SBPKCS7Utils
 	public partial class TElPKCS7Attributes : IDisposable
 	{
 		[System.CLSCompliantAttribute(false), ComVisible(false)]		
-public partial class TElPKCS7AttributesClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+public partial class TElPKCS7AttributesClass : SecureBlackbox.System.TClassReference
 		{
 			/// <summary>
 			/// Each class-reference object records the instance type it creates.
@@ -40,7 +40,7 @@ public partial class TElPKCS7AttributesClass : SecureBlackbox.System.__na21253d6
 			/// <summary>
 			/// Factory override: each call returns a new TElPKCS7Attributes.
 			/// </summary>
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElPKCS7Attributes();
 			}

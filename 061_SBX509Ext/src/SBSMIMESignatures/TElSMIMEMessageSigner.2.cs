@@ -24,8 +24,8 @@ namespace SBSMIMESignatures
 			/// <summary>
 			/// Owned and ownerless creation both return a new signer.
 			/// </summary>
-			public override object __n44d8890f883820620ec58307(System.ComponentModel.Component AOwner) => new TElSMIMEMessageSigner(AOwner);
-			public override object __n44d8890f883820620ec58307() => new TElSMIMEMessageSigner();
+			public override object CreateInstance(System.ComponentModel.Component AOwner) => new TElSMIMEMessageSigner(AOwner);
+			public override object CreateInstance() => new TElSMIMEMessageSigner();
 		}
 	}
 }

@@ -24,8 +24,8 @@ namespace SBSMIMESignatures
 			/// <summary>
 			/// Owned and ownerless creation both return a new verifier.
 			/// </summary>
-			public override object __n44d8890f883820620ec58307(System.ComponentModel.Component AOwner) => new TElSMIMEMessageVerifier(AOwner);
-			public override object __n44d8890f883820620ec58307() => new TElSMIMEMessageVerifier();
+			public override object CreateInstance(System.ComponentModel.Component AOwner) => new TElSMIMEMessageVerifier(AOwner);
+			public override object CreateInstance() => new TElSMIMEMessageVerifier();
 		}
 	}
 }

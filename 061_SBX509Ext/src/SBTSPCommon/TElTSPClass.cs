@@ -103,7 +103,7 @@ namespace SBTSPCommon
 		/// </summary>
 		[System.Runtime.InteropServices.ComVisible(false)]
 		[CLSCompliant(false)]
-		public class cy : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class cy : SecureBlackbox.System.TClassReference
 		{
 			internal static new cy iv;
 
@@ -118,12 +118,12 @@ namespace SBTSPCommon
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElTSPClass).TypeHandle);
 			}
 
-			public virtual object __n44d8890f883820620ec58307(System.ComponentModel.Component Owner)
+			public virtual object CreateInstance(System.ComponentModel.Component Owner)
 			{
 				return new TElTSPClass(Owner);
 			}
 
-			public virtual object __n44d8890f883820620ec58307()
+			public virtual object CreateInstance()
 			{
 				return new TElTSPClass();
 			}

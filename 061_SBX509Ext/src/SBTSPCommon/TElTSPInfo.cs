@@ -114,7 +114,7 @@ namespace SBTSPCommon
 		/// </summary>
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class da : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class da : SecureBlackbox.System.TClassReference
 		{
 			internal static new da ix;
 
@@ -129,7 +129,7 @@ namespace SBTSPCommon
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElTSPInfo).TypeHandle);
 			}
 
-			public virtual object __n44d8890f883820620ec58307()
+			public virtual object CreateInstance()
 			{
 				return new TElTSPInfo();
 			}

@@ -11,7 +11,7 @@ namespace SBX509Ext
 	public partial class EElCertificateException : System.Exception
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]		
-public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClassReference
 		{
 			/// <summary>
 			/// Ties this class-reference object to the exception type it creates.
@@ -35,17 +35,17 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			/// The three overloads mirror the exception's parameterless, message, and
 			/// message-plus-inner constructors; each call returns a new instance.
 			/// </summary>
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new EElCertificateException();
 			}
 
-			public override object __n44d8890f883820620ec58307(string message)
+			public override object CreateInstance(string message)
 			{
 				return new EElCertificateException(message);
 			}
 
-			public override object __n44d8890f883820620ec58307(string message, System.Exception innerException)
+			public override object CreateInstance(string message, System.Exception innerException)
 			{
 				return new EElCertificateException(message, innerException);
 			}
@@ -55,7 +55,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public partial class TElEDIPartyName : MarshalByRefObject
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElEDIPartyNameClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElEDIPartyNameClass : SecureBlackbox.System.TClassReference
 		{
 			public TElEDIPartyNameClass() : base()
 			{
@@ -72,7 +72,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElEDIPartyName).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElEDIPartyName();
 			}
@@ -82,7 +82,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public partial class TElOtherName : MarshalByRefObject
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElOtherNameClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElOtherNameClass : SecureBlackbox.System.TClassReference
 		{
 			public TElOtherNameClass() : base()
 			{
@@ -99,7 +99,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElOtherName).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElOtherName();
 			}
@@ -109,7 +109,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public partial class TElPermanentIdentifier : MarshalByRefObject
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElPermanentIdentifierClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElPermanentIdentifierClass : SecureBlackbox.System.TClassReference
 		{
 			public TElPermanentIdentifierClass() : base()
 			{
@@ -126,7 +126,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPermanentIdentifier).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElPermanentIdentifier();
 			}
@@ -136,7 +136,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public partial class TElGeneralName : MarshalByRefObject, IDisposable
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElGeneralNameClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElGeneralNameClass : SecureBlackbox.System.TClassReference
 		{
 			public TElGeneralNameClass() : base()
 			{
@@ -153,7 +153,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElGeneralName).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElGeneralName();
 			}
@@ -163,7 +163,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public partial class TElGeneralNames : MarshalByRefObject, IDisposable
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElGeneralNamesClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElGeneralNamesClass : SecureBlackbox.System.TClassReference
 		{
 			public TElGeneralNamesClass() : base()
 			{
@@ -180,7 +180,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElGeneralNames).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElGeneralNames();
 			}
@@ -190,7 +190,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public partial class TElCustomExtension : MarshalByRefObject
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElCustomExtensionClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElCustomExtensionClass : SecureBlackbox.System.TClassReference
 		{
 			/// <summary>
 			/// Base class reference for all extension types; subclasses point FClassParent at its
@@ -211,7 +211,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCustomExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElCustomExtension();
 			}
@@ -246,7 +246,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElAuthorityKeyIdentifierExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElAuthorityKeyIdentifierExtension();
 			}
@@ -277,7 +277,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSubjectKeyIdentifierExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElSubjectKeyIdentifierExtension();
 			}
@@ -304,7 +304,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElKeyUsageExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElKeyUsageExtension();
 			}
@@ -331,7 +331,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPrivateKeyUsagePeriodExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElPrivateKeyUsagePeriodExtension();
 			}
@@ -358,7 +358,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeCertTypeExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeCertTypeExtension();
 			}
@@ -390,7 +390,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeString).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeString();
 			}
@@ -419,7 +419,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeBaseURL).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeBaseURL();
 			}
@@ -446,7 +446,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeRevokeURL).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeRevokeURL();
 			}
@@ -473,7 +473,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeCARevokeURL).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeCARevokeURL();
 			}
@@ -500,7 +500,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeRenewalURL).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeRenewalURL();
 			}
@@ -527,7 +527,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeCAPolicy).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeCAPolicy();
 			}
@@ -554,7 +554,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeServerName).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeServerName();
 			}
@@ -581,7 +581,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeComment).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeComment();
 			}
@@ -611,7 +611,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCommonName).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElCommonName();
 			}
@@ -621,7 +621,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public  partial class TElUserNotice : MarshalByRefObject
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElUserNoticeClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElUserNoticeClass : SecureBlackbox.System.TClassReference
 		{
 			/// <summary>
 			/// Not an extension, so no FClassParent is set; only the instance type is recorded.
@@ -640,7 +640,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElUserNotice).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElUserNotice();
 			}
@@ -650,7 +650,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public  partial class TElSinglePolicyInformation : MarshalByRefObject, IDisposable
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElSinglePolicyInformationClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElSinglePolicyInformationClass : SecureBlackbox.System.TClassReference
 		{
 			public TElSinglePolicyInformationClass() : base()
 			{
@@ -667,7 +667,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSinglePolicyInformation).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElSinglePolicyInformation();
 			}
@@ -694,7 +694,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCertificatePoliciesExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElCertificatePoliciesExtension();
 			}
@@ -704,7 +704,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public  partial class TElPolicyMapping : MarshalByRefObject
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElPolicyMappingClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElPolicyMappingClass : SecureBlackbox.System.TClassReference
 		{
 			public TElPolicyMappingClass() : base()
 			{
@@ -721,7 +721,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPolicyMapping).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElPolicyMapping();
 			}
@@ -748,7 +748,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPolicyMappingsExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElPolicyMappingsExtension();
 			}
@@ -775,7 +775,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElAlternativeNameExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElAlternativeNameExtension();
 			}
@@ -802,7 +802,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElBasicConstraintsExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElBasicConstraintsExtension();
 			}
@@ -812,7 +812,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public  partial class TElNameConstraint : MarshalByRefObject, IDisposable
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElNameConstraintClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElNameConstraintClass : SecureBlackbox.System.TClassReference
 		{
 			public TElNameConstraintClass() : base()
 			{
@@ -829,7 +829,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNameConstraint).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNameConstraint();
 			}
@@ -859,7 +859,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			/// <summary>
 			/// Factory override: each call returns a new, separate extension instance.
 			/// </summary>
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNameConstraintsExtension();
 			}

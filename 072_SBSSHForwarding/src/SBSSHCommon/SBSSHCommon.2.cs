@@ -67,7 +67,7 @@ namespace SBSSHCommon {
 	public abstract partial class TElSSHTunnelConnection : System.IDisposable {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
-		public partial class MetaTElSSHTunnelConnection : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaTElSSHTunnelConnection : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// Stores the one helper instance in a static field, then runs the described type's
 			/// initializer.
@@ -85,7 +85,7 @@ namespace SBSSHCommon {
 	public partial class TElCustomSSHTunnel : System.ComponentModel.Component, System.IDisposable {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
-		public partial class MetaTElCustomSSHTunnel : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaTElCustomSSHTunnel : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// Later helpers read this static field as their parent link, so it must be assigned
 			/// here, in the static constructor.
@@ -101,7 +101,7 @@ namespace SBSSHCommon {
 	public partial class TElSSHTunnelList : System.ComponentModel.Component, System.IDisposable {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
-		public partial class MetaTElSSHTunnelList : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaTElSSHTunnelList : SecureBlackbox.System.TClassReference {
 			static MetaTElSSHTunnelList() { bw = new MetaTElSSHTunnelList(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHTunnelList).TypeHandle); }
 			public MetaTElSSHTunnelList() { FInstanceTypeHandle = typeof(TElSSHTunnelList).TypeHandle; }
 			public virtual object CreateInstance(System.ComponentModel.Component AOwner) { return new TElSSHTunnelList(AOwner); }
@@ -112,7 +112,7 @@ namespace SBSSHCommon {
 	public abstract partial class TElSSHClass : System.ComponentModel.Component, System.IDisposable {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
-		public partial class MetaTElSSHClass : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaTElSSHClass : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// Same pattern as the other helpers: a single instance per type, created when the
 			/// helper type is first touched.
@@ -131,7 +131,7 @@ namespace SBSSHCommon {
 	public partial class EElSSHException : System.Exception {
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
-		public partial class MetaEElSSHException : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaEElSSHException : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// The three overloads mirror the standard System.Exception constructors, so callers
 			/// can build the exception with or without a message and an inner exception.
@@ -248,7 +248,7 @@ namespace SBSSHCommon {
 	public partial class EElSSHSilentException : System.Exception {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
-		public partial class MetaEElSSHSilentException : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaEElSSHSilentException : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// Same construction overloads as the other exception helpers; only the type created
 			/// differs.

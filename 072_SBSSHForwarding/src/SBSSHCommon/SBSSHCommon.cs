@@ -310,17 +310,17 @@ namespace SBSSHPubKeyCommon
 		public void Free() => SecureBlackbox.System.TObjectHelper.Free(this);
 
 		[return: SecureBlackbox.System.TAliasType(typeof(SecureBlackbox.System.TClass))]
-		public SecureBlackbox.System.__na21253d601aa31a4612b438b ClassType() => SecureBlackbox.System.TObjectHelper.ClassType((object)this);
+		public SecureBlackbox.System.TClassReference ClassType() => SecureBlackbox.System.TObjectHelper.ClassType((object)this);
 		public static System.String ClassName(ap Self) => SecureBlackbox.System.TObjectHelper.ClassName(Self);
 
 		public static System.Boolean ClassNameIs(ap Self, [System.Runtime.InteropServices.In] System.String Name) => SecureBlackbox.System.TObjectHelper.ClassNameIs(Self, Name);
 
 		[return: SecureBlackbox.System.TAliasType(typeof(SecureBlackbox.System.TClass))]
-		public static SecureBlackbox.System.__na21253d601aa31a4612b438b ClassParent(ap Self) => SecureBlackbox.System.TObjectHelper.ClassParent(Self);
+		public static SecureBlackbox.System.TClassReference ClassParent(ap Self) => SecureBlackbox.System.TObjectHelper.ClassParent(Self);
 
 		public static System.Type ClassInfo(ap Self) => SecureBlackbox.System.TObjectHelper.ClassInfo(Self);
 
-		public static System.Boolean InheritsFrom(ap Self, SecureBlackbox.System.__na21253d601aa31a4612b438b AClass) => SecureBlackbox.System.TObjectHelper.InheritsFrom(Self, AClass);
+		public static System.Boolean InheritsFrom(ap Self, SecureBlackbox.System.TClassReference AClass) => SecureBlackbox.System.TObjectHelper.InheritsFrom(Self, AClass);
 
 		public static System.Reflection.MemberInfo MethodAddress(ap Self, [System.Runtime.InteropServices.In] System.String AName) => SecureBlackbox.System.TObjectHelper.MethodAddress(Self, AName);
 
@@ -340,17 +340,17 @@ namespace SBSSHPubKeyCommon
 		public void Free() => SecureBlackbox.System.TObjectHelper.Free(this);
 
 		[return: SecureBlackbox.System.TAliasType(typeof(SecureBlackbox.System.TClass))]
-		public SecureBlackbox.System.__na21253d601aa31a4612b438b ClassType() => SecureBlackbox.System.TObjectHelper.ClassType(this);
+		public SecureBlackbox.System.TClassReference ClassType() => SecureBlackbox.System.TObjectHelper.ClassType(this);
 		public static System.String ClassName(aq Self) => SecureBlackbox.System.TObjectHelper.ClassName(Self);
 
 		public static System.Boolean ClassNameIs(aq Self, [System.Runtime.InteropServices.In] System.String Name) => SecureBlackbox.System.TObjectHelper.ClassNameIs(Self, Name);
 
 		[return: SecureBlackbox.System.TAliasType(typeof(SecureBlackbox.System.TClass))]
-		public static SecureBlackbox.System.__na21253d601aa31a4612b438b ClassParent(aq Self) => SecureBlackbox.System.TObjectHelper.ClassParent(Self);
+		public static SecureBlackbox.System.TClassReference ClassParent(aq Self) => SecureBlackbox.System.TObjectHelper.ClassParent(Self);
 
 		public static Type ClassInfo(aq Self) => SecureBlackbox.System.TObjectHelper.ClassInfo(Self);
 
-		public static System.Boolean InheritsFrom(aq Self, SecureBlackbox.System.__na21253d601aa31a4612b438b AClass) => SecureBlackbox.System.TObjectHelper.InheritsFrom(Self, AClass);
+		public static System.Boolean InheritsFrom(aq Self, SecureBlackbox.System.TClassReference AClass) => SecureBlackbox.System.TObjectHelper.InheritsFrom(Self, AClass);
 
 		public static System.Reflection.MemberInfo MethodAddress(aq Self, [System.Runtime.InteropServices.In] System.String AName) => SecureBlackbox.System.TObjectHelper.MethodAddress(Self, AName);
 

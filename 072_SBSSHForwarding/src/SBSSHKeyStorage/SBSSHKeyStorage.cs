@@ -9,7 +9,7 @@ namespace SBSSHKeyStorage {
 	public partial class TElSSHKey : System.IDisposable {
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
-		public partial class MetaTElSSHKey : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaTElSSHKey : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// Only a parameterless overload exists, because TElSSHKey is not a component and takes
 			/// no owner.
@@ -24,7 +24,7 @@ namespace SBSSHKeyStorage {
 	public partial class TElSSHCustomKeyStorage : System.ComponentModel.Component, System.IDisposable {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
-		public partial class MetaTElSSHCustomKeyStorage : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaTElSSHCustomKeyStorage : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// This is the base helper for key storages. Its static field cb is what derived
 			/// storage helpers use as their parent link.

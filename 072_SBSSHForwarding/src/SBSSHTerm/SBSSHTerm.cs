@@ -17,7 +17,7 @@ namespace SBSSHTerm {
 
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
-		public partial class MetaTElTerminalInfo : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaTElTerminalInfo : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// Creates the helper instance once, then initializes TElTerminalInfo so it is ready
 			/// before any CreateInstance call.
@@ -32,7 +32,7 @@ namespace SBSSHTerm {
 	public partial class EElTerminalException : System.Exception {
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
-		public partial class MetaEElTerminalException : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaEElTerminalException : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// The exception helper follows the same one-instance pattern, with overloads matching
 			/// System.Exception.
@@ -48,7 +48,7 @@ namespace SBSSHTerm {
 	internal partial class TSBChangeNotification {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
-		protected internal partial class MetaTSBChangeNotification : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		protected internal partial class MetaTSBChangeNotification : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// The helper is protected internal inside an internal type, so it is reachable only
 			/// within this assembly.

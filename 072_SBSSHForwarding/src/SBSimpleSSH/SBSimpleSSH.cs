@@ -61,7 +61,7 @@ namespace SBSimpleSSH {
 
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
-		public partial class MetaTElSimpleSSHClient : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaTElSimpleSSHClient : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// Creates the single helper instance into a static field, then runs
 			/// TElSimpleSSHClient's own type initializer so the described type is ready before the

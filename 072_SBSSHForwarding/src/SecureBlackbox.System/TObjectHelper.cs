@@ -17,9 +17,9 @@ namespace SecureBlackbox.System
 				D.Dispose();
 		}
 
-		public static __na21253d601aa31a4612b438b ClassType(object Obj)
+		public static TClassReference ClassType(object Obj)
 		{
-			return new __na21253d601aa31a4612b438b(Obj.GetType());
+			return new TClassReference(Obj.GetType());
 		}
 
 		public static string ClassName(object Obj)
@@ -32,7 +32,7 @@ namespace SecureBlackbox.System
 			return string.Equals(Obj.GetType().Name, Name, StringComparison.OrdinalIgnoreCase);
 		}
 
-		public static __na21253d601aa31a4612b438b ClassParent(object Obj)
+		public static TClassReference ClassParent(object Obj)
 		{
 			return ClassType(Obj).ClassParent;
 		}
@@ -45,7 +45,7 @@ namespace SecureBlackbox.System
 		/// <summary>
 		/// True when Obj's class is AClass's class or descends from it.
 		/// </summary>
-		public static bool InheritsFrom(object Obj, __na21253d601aa31a4612b438b AClass)
+		public static bool InheritsFrom(object Obj, TClassReference AClass)
 		{
 			return AClass != null && AClass.InstanceType != null && AClass.InstanceType.IsAssignableFrom(Obj.GetType());
 		}

@@ -7,16 +7,16 @@ namespace SecureBlackbox.System
 	/// names a class (FInstanceTypeHandle) and its parent's reference, and creates instances.
 	/// Descendants override the creating method for the constructors their class has.
 	/// </summary>
-	public class __na21253d601aa31a4612b438b
+	public class TClassReference
 	{
 		protected RuntimeTypeHandle FInstanceTypeHandle;
-		protected __na21253d601aa31a4612b438b FClassParent;
+		protected TClassReference FClassParent;
 
-		public __na21253d601aa31a4612b438b()
+		public TClassReference()
 		{
 		}
 
-		internal __na21253d601aa31a4612b438b(Type T)
+		internal TClassReference(Type T)
 		{
 			FInstanceTypeHandle = T.TypeHandle;
 		}
@@ -29,12 +29,12 @@ namespace SecureBlackbox.System
 			get { return Type.GetTypeFromHandle(FInstanceTypeHandle); }
 		}
 
-		public __na21253d601aa31a4612b438b ClassParent
+		public TClassReference ClassParent
 		{
 			get
 			{
 				if (FClassParent == null && InstanceType != null && InstanceType.BaseType != null)
-					FClassParent = new __na21253d601aa31a4612b438b(InstanceType.BaseType);
+					FClassParent = new TClassReference(InstanceType.BaseType);
 				return FClassParent;
 			}
 		}
@@ -42,17 +42,17 @@ namespace SecureBlackbox.System
 		/// <summary>
 		/// A new instance through the class's parameterless constructor.
 		/// </summary>
-		public virtual object __n44d8890f883820620ec58307()
+		public virtual object CreateInstance()
 		{
 			return Activator.CreateInstance(InstanceType);
 		}
 
-		public virtual object __n44d8890f883820620ec58307(string Message)
+		public virtual object CreateInstance(string Message)
 		{
 			return Activator.CreateInstance(InstanceType, Message);
 		}
 
-		public virtual object __n44d8890f883820620ec58307(string Message, Exception InnerException)
+		public virtual object CreateInstance(string Message, Exception InnerException)
 		{
 			return Activator.CreateInstance(InstanceType, Message, InnerException);
 		}
