@@ -321,18 +321,18 @@ namespace SBMessages
 
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class cv : SecureBlackbox.System.TClassReference
+		public class TElMessageSignerClass : SecureBlackbox.System.TClassReference
 		{
-			internal static new cv ir;
+			internal static new TElMessageSignerClass Instance;
 
-			public cv()
+			public TElMessageSignerClass()
 			{
 				FInstanceTypeHandle = typeof(TElMessageSigner).TypeHandle;
 			}
 
-			static cv()
+			static TElMessageSignerClass()
 			{
-				ir = new TElMessageSigner.cv();
+				Instance = new TElMessageSigner.TElMessageSignerClass();
 			}
 
 			public virtual object CreateInstance(Component AOwner)

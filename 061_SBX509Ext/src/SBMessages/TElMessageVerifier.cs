@@ -264,18 +264,18 @@ namespace SBMessages
 
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class db : SecureBlackbox.System.TClassReference
+		public class TElMessageVerifierClass : SecureBlackbox.System.TClassReference
 		{
-			internal static new db iy;
+			internal static new TElMessageVerifierClass Instance;
 
-			public db()
+			public TElMessageVerifierClass()
 			{
 				FInstanceTypeHandle = typeof(TElMessageVerifier).TypeHandle;
 			}
 
-			static db()
+			static TElMessageVerifierClass()
 			{
-				iy = new TElMessageVerifier.db();
+				Instance = new TElMessageVerifier.TElMessageVerifierClass();
 			}
 
 			public virtual object CreateInstance(Component AOwner)

@@ -5,30 +5,30 @@ namespace SBPKCS5
 {
 	public partial class EElPKCS5Error
 	{
-		public partial class dp
+		public partial class EElPKCS5ErrorClass
 		{
-			public static dp jl;
+			public static EElPKCS5ErrorClass Instance;
 		}
 	}
 	public partial class EElPKCS5InternalError
 	{
-		public partial class dq
+		public partial class EElPKCS5InternalErrorClass
 		{
-			public static dq jm;
+			public static EElPKCS5InternalErrorClass Instance;
 		}
 	}
 	public partial class EElPKCS5InvalidParameterError
 	{
-		public partial class dr
+		public partial class EElPKCS5InvalidParameterErrorClass
 		{
-			public static dr jn;
+			public static EElPKCS5InvalidParameterErrorClass Instance;
 		}
 	}
 	public partial class EElPKCS5InvalidPasswordError
 	{
-		public partial class ds
+		public partial class EElPKCS5InvalidPasswordErrorClass
 		{
-			public static ds jo;
+			public static EElPKCS5InvalidPasswordErrorClass Instance;
 		}
 	}
 }
@@ -37,58 +37,58 @@ namespace SBPublicKeyCrypto
 {
 	public partial class TElPublicKeyMaterial
 	{
-		public partial class dt
+		public partial class TElPublicKeyMaterialClass
 		{
-			public static dt jp;
+			public static TElPublicKeyMaterialClass Instance;
 		}
 	}
 	public partial class EElPublicKeyCryptoError
 	{
-		public partial class du
+		public partial class EElPublicKeyCryptoErrorClass
 		{
-			public static du jq;
+			public static EElPublicKeyCryptoErrorClass Instance;
 		}
 	}
 	public partial class TElPublicKeyCrypto
 	{
-		public partial class dv
+		public partial class TElPublicKeyCryptoClass
 		{
-			public static dv jr;
+			public static TElPublicKeyCryptoClass Instance;
 		}
 	}
 	public partial class TElRSAKeyMaterial
 	{
-		public partial class dw
+		public partial class TElRSAKeyMaterialClass
 		{
-			public static dw js;
+			public static TElRSAKeyMaterialClass Instance;
 		}
 	}
 	public partial class TElRSAPublicKeyCrypto
 	{
-		public partial class dx
+		public partial class TElRSAPublicKeyCryptoClass
 		{
-			public static dx jt;
+			public static TElRSAPublicKeyCryptoClass Instance;
 		}
 	}
 	public partial class TElDSAKeyMaterial
 	{
-		public partial class dy
+		public partial class TElDSAKeyMaterialClass
 		{
-			public static dy ju;
+			public static TElDSAKeyMaterialClass Instance;
 		}
 	}
 	public partial class TElDSAPublicKeyCrypto
 	{
-		public partial class dz
+		public partial class TElDSAPublicKeyCryptoClass
 		{
-			public static dz jv;
+			public static TElDSAPublicKeyCryptoClass Instance;
 		}
 	}
 	public partial class TElPublicKeyCryptoFactory
 	{
-		public partial class ea
+		public partial class TElPublicKeyCryptoFactoryClass
 		{
-			public static ea jw;
+			public static TElPublicKeyCryptoFactoryClass Instance;
 		}
 	}
 }
@@ -97,23 +97,23 @@ namespace SBOCSPCommon
 {
 	public partial class EOCSPParseError
 	{
-		public partial class eb
+		public partial class EOCSPParseErrorClass
 		{
-			public static eb jx;
+			public static EOCSPParseErrorClass Instance;
 		}
 	}
 	public partial class TElOCSPClass
 	{
-		public partial class ec
+		public partial class TElOCSPClassClass
 		{
-			public static ec jy;
+			public static TElOCSPClassClass Instance;
 		}
 	}
 	public partial class EElOCSPError
 	{
-		public partial class ed
+		public partial class EElOCSPErrorClass
 		{
-			public static ed jz;
+			public static EElOCSPErrorClass Instance;
 		}
 	}
 }
@@ -122,16 +122,16 @@ namespace SBOCSPClient
 {
 	public partial class TElOCSPClient
 	{
-		public partial class ee
+		public partial class TElOCSPClientClass
 		{
-			public static ee ka;
+			public static TElOCSPClientClass Instance;
 		}
 	}
 	public partial class TElFileOCSPClient
 	{
-		public partial class ef
+		public partial class TElFileOCSPClientClass
 		{
-			public static ef kb;
+			public static TElFileOCSPClientClass Instance;
 		}
 	}
 }
@@ -140,9 +140,9 @@ namespace SBOCSPServer
 {
 	public partial class TElOCSPServer
 	{
-		public partial class eg
+		public partial class TElOCSPServerClass
 		{
-			public static eg kc;
+			public static TElOCSPServerClass Instance;
 		}
 	}
 }
@@ -151,23 +151,23 @@ namespace SBTSPServer
 {
 	public partial class TElServerTSPInfo
 	{
-		public partial class eh
+		public partial class TElServerTSPInfoClass
 		{
-			public static eh kd;
+			public static TElServerTSPInfoClass Instance;
 		}
 	}
 	public partial class TElCustomTSPServer
 	{
-		public partial class ei
+		public partial class TElCustomTSPServerClass
 		{
-			public static ei ke;
+			public static TElCustomTSPServerClass Instance;
 		}
 	}
 	public partial class TElFileTSPServer
 	{
-		public partial class ej
+		public partial class TElFileTSPServerClass
 		{
-			public static ej kf;
+			public static TElFileTSPServerClass Instance;
 		}
 	}
 }
@@ -176,16 +176,16 @@ namespace SBSMIMESignatures
 {
 	public partial class TElSMIMEMessageSigner
 	{
-		public partial class ek
+		public partial class TElSMIMEMessageSignerClass
 		{
-			public static ek kg;
+			public static TElSMIMEMessageSignerClass Instance;
 		}
 	}
 	public partial class TElSMIMEMessageVerifier
 	{
-		public partial class el
+		public partial class TElSMIMEMessageVerifierClass
 		{
-			public static el kh;
+			public static TElSMIMEMessageVerifierClass Instance;
 		}
 	}
 }

@@ -15,20 +15,20 @@ namespace SBPKCS5
         ///  Deployment information for EElPKCS5Error.
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dp : SecureBlackbox.System.TClassReference
+        public new partial class EElPKCS5ErrorClass : SecureBlackbox.System.TClassReference
         {
             //  Default class constructor.
-            public dp()
+            public EElPKCS5ErrorClass()
             {
                 // Root of this descriptor chain. Only the type handle is set and no FClassParent,
-                // whereas the descriptors of the three derived PKCS5 errors point back at jl.
+                // whereas the descriptors of the three derived PKCS5 errors point back at its Instance.
                 FInstanceTypeHandle = typeof(EElPKCS5Error).TypeHandle;
             }
 
             ///  Deployment static constructor.
-            static dp()
+            static EElPKCS5ErrorClass()
             {
-                jl = new EElPKCS5Error.dp();
+                Instance = new EElPKCS5Error.EElPKCS5ErrorClass();
                 // The shared instance is stored before the described type's static constructor is
                 // forced to run. RunClassConstructor runs that constructor at most once, so
                 // calling it again after it has already run has no further effect.
@@ -72,25 +72,25 @@ namespace SBPKCS5
         ///  Deployment information for EElPKCS5InternalError.
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dq : EElPKCS5Error.dp
+        public new partial class EElPKCS5InternalErrorClass : EElPKCS5Error.EElPKCS5ErrorClass
         {
             //  Default class constructor.
-            public dq()
+            public EElPKCS5InternalErrorClass()
             {
                 FInstanceTypeHandle = typeof(EElPKCS5InternalError).TypeHandle;
                 // Links this descriptor to the parent's shared instance, matching
                 // EElPKCS5InternalError deriving from EElPKCS5Error. The field is read when this
-                // constructor runs, so FClassParent holds whatever jl holds at that moment, null
-                // if it has not yet been stored.
-                FClassParent = EElPKCS5Error.dp.jl;
+                // constructor runs, so FClassParent holds whatever EElPKCS5ErrorClass.Instance holds
+                // at that moment, null if it has not yet been stored.
+                FClassParent = EElPKCS5Error.EElPKCS5ErrorClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dq()
+            static EElPKCS5InternalErrorClass()
             {
-                // Assigning jm runs the instance constructor above, so the FClassParent link is
+                // Assigning Instance runs the instance constructor above, so the FClassParent link is
                 // fixed as part of this static constructor.
-                jm = new EElPKCS5InternalError.dq();
+                Instance = new EElPKCS5InternalError.EElPKCS5InternalErrorClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElPKCS5InternalError).TypeHandle);
             }
 
@@ -125,21 +125,21 @@ namespace SBPKCS5
         ///  Deployment information for EElPKCS5InvalidParameterError.
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dr : EElPKCS5Error.dp
+        public new partial class EElPKCS5InvalidParameterErrorClass : EElPKCS5Error.EElPKCS5ErrorClass
         {
             //  Default class constructor.
-            public dr()
+            public EElPKCS5InvalidParameterErrorClass()
             {
                 FInstanceTypeHandle = typeof(EElPKCS5InvalidParameterError).TypeHandle;
                 // Points at the same parent instance as the internal-error descriptor; both errors
                 // derive directly from EElPKCS5Error.
-                FClassParent = EElPKCS5Error.dp.jl;
+                FClassParent = EElPKCS5Error.EElPKCS5ErrorClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dr()
+            static EElPKCS5InvalidParameterErrorClass()
             {
-                jn = new EElPKCS5InvalidParameterError.dr();
+                Instance = new EElPKCS5InvalidParameterError.EElPKCS5InvalidParameterErrorClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElPKCS5InvalidParameterError).TypeHandle);
             }
 
@@ -174,21 +174,21 @@ namespace SBPKCS5
         ///  Deployment information for EElPKCS5InvalidPasswordError.
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ds : EElPKCS5Error.dp
+        public new partial class EElPKCS5InvalidPasswordErrorClass : EElPKCS5Error.EElPKCS5ErrorClass
         {
             //  Default class constructor.
-            public ds()
+            public EElPKCS5InvalidPasswordErrorClass()
             {
                 FInstanceTypeHandle = typeof(EElPKCS5InvalidPasswordError).TypeHandle;
                 // Points at the same parent instance as the other two PKCS5 error descriptors,
                 // matching the shared base class.
-                FClassParent = EElPKCS5Error.dp.jl;
+                FClassParent = EElPKCS5Error.EElPKCS5ErrorClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ds()
+            static EElPKCS5InvalidPasswordErrorClass()
             {
-                jo = new EElPKCS5InvalidPasswordError.ds();
+                Instance = new EElPKCS5InvalidPasswordError.EElPKCS5InvalidPasswordErrorClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElPKCS5InvalidPasswordError).TypeHandle);
             }
 
@@ -225,10 +225,10 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dt : TElKeyMaterial.TElKeyMaterialClass
+        public new partial class TElPublicKeyMaterialClass : TElKeyMaterial.TElKeyMaterialClass
         {
             //  Default class constructor.
-            public dt()
+            public TElPublicKeyMaterialClass()
             {
                 // Matches the type the single factory method below constructs.
                 FInstanceTypeHandle = typeof(TElPublicKeyMaterial).TypeHandle;
@@ -238,9 +238,9 @@ namespace SBPublicKeyCrypto
             }
 
             ///  Deployment static constructor.
-            static dt()
+            static TElPublicKeyMaterialClass()
             {
-                jp = new TElPublicKeyMaterial.dt();
+                Instance = new TElPublicKeyMaterial.TElPublicKeyMaterialClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPublicKeyMaterial).TypeHandle);
             }
 
@@ -266,10 +266,10 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class du : ESecureBlackboxError.ESecureBlackboxErrorClass
+        public new partial class EElPublicKeyCryptoErrorClass : ESecureBlackboxError.ESecureBlackboxErrorClass
         {
             //  Default class constructor.
-            public du()
+            public EElPublicKeyCryptoErrorClass()
             {
                 FInstanceTypeHandle = typeof(EElPublicKeyCryptoError).TypeHandle;
                 // FClassParent is taken from ESecureBlackboxError's descriptor, matching the
@@ -278,9 +278,9 @@ namespace SBPublicKeyCrypto
             }
 
             ///  Deployment static constructor.
-            static du()
+            static EElPublicKeyCryptoErrorClass()
             {
-                jq = new EElPublicKeyCryptoError.du();
+                Instance = new EElPublicKeyCryptoError.EElPublicKeyCryptoErrorClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElPublicKeyCryptoError).TypeHandle);
             }
 
@@ -327,10 +327,10 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dv : TElCustomCrypto.TElCustomCryptoClass
+        public new partial class TElPublicKeyCryptoClass : TElCustomCrypto.TElCustomCryptoClass
         {
             //  Default class constructor.
-            public dv()
+            public TElPublicKeyCryptoClass()
             {
                 // Matches the type every factory overload below constructs.
                 FInstanceTypeHandle = typeof(TElPublicKeyCrypto).TypeHandle;
@@ -340,9 +340,9 @@ namespace SBPublicKeyCrypto
             }
 
             ///  Deployment static constructor.
-            static dv()
+            static TElPublicKeyCryptoClass()
             {
-                jr = new TElPublicKeyCrypto.dv();
+                Instance = new TElPublicKeyCrypto.TElPublicKeyCryptoClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPublicKeyCrypto).TypeHandle);
             }
 
@@ -418,21 +418,22 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dw : TElPublicKeyMaterial.dt
+        public new partial class TElRSAKeyMaterialClass : TElPublicKeyMaterial.TElPublicKeyMaterialClass
         {
             //  Default class constructor.
-            public dw()
+            public TElRSAKeyMaterialClass()
             {
                 FInstanceTypeHandle = typeof(TElRSAKeyMaterial).TypeHandle;
-                // Both key material descriptors, RSA here and DSA below, point at jp, matching
-                // their shared base class TElPublicKeyMaterial.
-                FClassParent = TElPublicKeyMaterial.dt.jp;
+                // Both key material descriptors, RSA here and DSA below, point at
+                // TElPublicKeyMaterialClass.Instance, matching their shared base class
+                // TElPublicKeyMaterial.
+                FClassParent = TElPublicKeyMaterial.TElPublicKeyMaterialClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dw()
+            static TElRSAKeyMaterialClass()
             {
-                js = new TElRSAKeyMaterial.dw();
+                Instance = new TElRSAKeyMaterial.TElRSAKeyMaterialClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElRSAKeyMaterial).TypeHandle);
             }
 
@@ -456,21 +457,21 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dx : TElPublicKeyCrypto.dv
+        public new partial class TElRSAPublicKeyCryptoClass : TElPublicKeyCrypto.TElPublicKeyCryptoClass
         {
             //  Default class constructor.
-            public dx()
+            public TElRSAPublicKeyCryptoClass()
             {
                 FInstanceTypeHandle = typeof(TElRSAPublicKeyCrypto).TypeHandle;
                 // Points at the base engine's shared instance, matching TElRSAPublicKeyCrypto
                 // deriving from TElPublicKeyCrypto.
-                FClassParent = TElPublicKeyCrypto.dv.jr;
+                FClassParent = TElPublicKeyCrypto.TElPublicKeyCryptoClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dx()
+            static TElRSAPublicKeyCryptoClass()
             {
-                jt = new TElRSAPublicKeyCrypto.dx();
+                Instance = new TElRSAPublicKeyCrypto.TElRSAPublicKeyCryptoClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElRSAPublicKeyCrypto).TypeHandle);
             }
 
@@ -541,20 +542,20 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dy : TElPublicKeyMaterial.dt
+        public new partial class TElDSAKeyMaterialClass : TElPublicKeyMaterial.TElPublicKeyMaterialClass
         {
             //  Default class constructor.
-            public dy()
+            public TElDSAKeyMaterialClass()
             {
                 FInstanceTypeHandle = typeof(TElDSAKeyMaterial).TypeHandle;
                 // Same parent instance as the RSA key material descriptor.
-                FClassParent = TElPublicKeyMaterial.dt.jp;
+                FClassParent = TElPublicKeyMaterial.TElPublicKeyMaterialClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dy()
+            static TElDSAKeyMaterialClass()
             {
-                ju = new TElDSAKeyMaterial.dy();
+                Instance = new TElDSAKeyMaterial.TElDSAKeyMaterialClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElDSAKeyMaterial).TypeHandle);
             }
 
@@ -578,21 +579,21 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dz : TElPublicKeyCrypto.dv
+        public new partial class TElDSAPublicKeyCryptoClass : TElPublicKeyCrypto.TElPublicKeyCryptoClass
         {
             //  Default class constructor.
-            public dz()
+            public TElDSAPublicKeyCryptoClass()
             {
                 FInstanceTypeHandle = typeof(TElDSAPublicKeyCrypto).TypeHandle;
                 // Same parent instance as the RSA engine's descriptor; both engines derive
                 // directly from TElPublicKeyCrypto.
-                FClassParent = TElPublicKeyCrypto.dv.jr;
+                FClassParent = TElPublicKeyCrypto.TElPublicKeyCryptoClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dz()
+            static TElDSAPublicKeyCryptoClass()
             {
-                jv = new TElDSAPublicKeyCrypto.dz();
+                Instance = new TElDSAPublicKeyCrypto.TElDSAPublicKeyCryptoClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElDSAPublicKeyCrypto).TypeHandle);
             }
 
@@ -660,10 +661,10 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ea : SecureBlackbox.System.TClassReference
+        public new partial class TElPublicKeyCryptoFactoryClass : SecureBlackbox.System.TClassReference
         {
             //  Default class constructor.
-            public ea()
+            public TElPublicKeyCryptoFactoryClass()
             {
                 // A root descriptor. Only the type handle is set, because
                 // TElPublicKeyCryptoFactory has no registered base class in this chain.
@@ -671,9 +672,9 @@ namespace SBPublicKeyCrypto
             }
 
             ///  Deployment static constructor.
-            static ea()
+            static TElPublicKeyCryptoFactoryClass()
             {
-                jw = new TElPublicKeyCryptoFactory.ea();
+                Instance = new TElPublicKeyCryptoFactory.TElPublicKeyCryptoFactoryClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPublicKeyCryptoFactory).TypeHandle);
             }
 
@@ -700,10 +701,10 @@ namespace SBOCSPCommon
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class eb : ESecureBlackboxError.ESecureBlackboxErrorClass
+        public new partial class EOCSPParseErrorClass : ESecureBlackboxError.ESecureBlackboxErrorClass
         {
             //  Default class constructor.
-            public eb()
+            public EOCSPParseErrorClass()
             {
                 FInstanceTypeHandle = typeof(EOCSPParseError).TypeHandle;
                 // FClassParent is taken from ESecureBlackboxError's descriptor, like the other
@@ -712,9 +713,9 @@ namespace SBOCSPCommon
             }
 
             ///  Deployment static constructor.
-            static eb()
+            static EOCSPParseErrorClass()
             {
-                jx = new EOCSPParseError.eb();
+                Instance = new EOCSPParseError.EOCSPParseErrorClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EOCSPParseError).TypeHandle);
             }
 
@@ -760,10 +761,10 @@ namespace SBOCSPCommon
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ec : SecureBlackbox.System.TClassReference
+        public new partial class TElOCSPClassClass : SecureBlackbox.System.TClassReference
         {
             //  Default class constructor.
-            public ec()
+            public TElOCSPClassClass()
             {
                 // A root descriptor. TElOCSPClass derives from Component, so no FClassParent is
                 // set.
@@ -771,9 +772,9 @@ namespace SBOCSPCommon
             }
 
             ///  Deployment static constructor.
-            static ec()
+            static TElOCSPClassClass()
             {
-                jy = new TElOCSPClass.ec();
+                Instance = new TElOCSPClass.TElOCSPClassClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElOCSPClass).TypeHandle);
             }
 
@@ -803,10 +804,10 @@ namespace SBOCSPCommon
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ed : ESecureBlackboxError.ESecureBlackboxErrorClass
+        public new partial class EElOCSPErrorClass : ESecureBlackboxError.ESecureBlackboxErrorClass
         {
             //  Default class constructor.
-            public ed()
+            public EElOCSPErrorClass()
             {
                 FInstanceTypeHandle = typeof(EElOCSPError).TypeHandle;
                 // FClassParent is taken from ESecureBlackboxError's descriptor, matching the
@@ -815,9 +816,9 @@ namespace SBOCSPCommon
             }
 
             ///  Deployment static constructor.
-            static ed()
+            static EElOCSPErrorClass()
             {
-                jz = new EElOCSPError.ed();
+                Instance = new EElOCSPError.EElOCSPErrorClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElOCSPError).TypeHandle);
             }
 
@@ -863,21 +864,21 @@ namespace SBOCSPClient
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ee : TElOCSPClass.ec
+        public new partial class TElOCSPClientClass : TElOCSPClass.TElOCSPClassClass
         {
             //  Default class constructor.
-            public ee()
+            public TElOCSPClientClass()
             {
                 FInstanceTypeHandle = typeof(TElOCSPClient).TypeHandle;
                 // Points at the shared instance of TElOCSPClass's descriptor, matching the class
                 // hierarchy.
-                FClassParent = TElOCSPClass.ec.jy;
+                FClassParent = TElOCSPClass.TElOCSPClassClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ee()
+            static TElOCSPClientClass()
             {
-                ka = new TElOCSPClient.ee();
+                Instance = new TElOCSPClient.TElOCSPClientClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElOCSPClient).TypeHandle);
             }
 
@@ -907,21 +908,21 @@ namespace SBOCSPClient
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ef : TElOCSPClient.ee
+        public new partial class TElFileOCSPClientClass : TElOCSPClient.TElOCSPClientClass
         {
             //  Default class constructor.
-            public ef()
+            public TElFileOCSPClientClass()
             {
                 FInstanceTypeHandle = typeof(TElFileOCSPClient).TypeHandle;
                 // The parent is the OCSP client's shared instance, one level below TElOCSPClass,
                 // because TElFileOCSPClient derives from TElOCSPClient.
-                FClassParent = TElOCSPClient.ee.ka;
+                FClassParent = TElOCSPClient.TElOCSPClientClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ef()
+            static TElFileOCSPClientClass()
             {
-                kb = new TElFileOCSPClient.ef();
+                Instance = new TElFileOCSPClient.TElFileOCSPClientClass();
                 // The type named here must match the FInstanceTypeHandle set in the instance
                 // constructor.
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElFileOCSPClient).TypeHandle);
@@ -951,21 +952,21 @@ namespace SBOCSPServer
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class eg : TElOCSPClass.ec
+        public new partial class TElOCSPServerClass : TElOCSPClass.TElOCSPClassClass
         {
             //  Default class constructor.
-            public eg()
+            public TElOCSPServerClass()
             {
                 FInstanceTypeHandle = typeof(TElOCSPServer).TypeHandle;
                 // The server descriptor links directly to TElOCSPClass's shared instance, as the
                 // client's does; the two are siblings.
-                FClassParent = TElOCSPClass.ec.jy;
+                FClassParent = TElOCSPClass.TElOCSPClassClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static eg()
+            static TElOCSPServerClass()
             {
-                kc = new TElOCSPServer.eg();
+                Instance = new TElOCSPServer.TElOCSPServerClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElOCSPServer).TypeHandle);
             }
 
@@ -994,21 +995,21 @@ namespace SBTSPServer
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class eh : TElTSPInfo.da
+        public new partial class TElServerTSPInfoClass : TElTSPInfo.TElTSPInfoClass
         {
             //  Default class constructor.
-            public eh()
+            public TElServerTSPInfoClass()
             {
                 FInstanceTypeHandle = typeof(TElServerTSPInfo).TypeHandle;
                 // FClassParent is taken from the TSP info base's descriptor, matching
                 // TElServerTSPInfo deriving from TElTSPInfo.
-                FClassParent = TElTSPInfo.da.ix;
+                FClassParent = TElTSPInfo.TElTSPInfoClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static eh()
+            static TElServerTSPInfoClass()
             {
-                kd = new TElServerTSPInfo.eh();
+                Instance = new TElServerTSPInfo.TElServerTSPInfoClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElServerTSPInfo).TypeHandle);
             }
 
@@ -1033,21 +1034,21 @@ namespace SBTSPServer
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ei : TElTSPClass.cy
+        public new partial class TElCustomTSPServerClass : TElTSPClass.TElTSPClassClass
         {
             //  Default class constructor.
-            public ei()
+            public TElCustomTSPServerClass()
             {
                 FInstanceTypeHandle = typeof(TElCustomTSPServer).TypeHandle;
                 // FClassParent is taken from the descriptor of TElTSPClass, which
                 // TElCustomTSPServer derives from.
-                FClassParent = TElTSPClass.cy.iv;
+                FClassParent = TElTSPClass.TElTSPClassClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ei()
+            static TElCustomTSPServerClass()
             {
-                ke = new TElCustomTSPServer.ei();
+                Instance = new TElCustomTSPServer.TElCustomTSPServerClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCustomTSPServer).TypeHandle);
             }
 
@@ -1076,21 +1077,21 @@ namespace SBTSPServer
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ej : TElCustomTSPServer.ei
+        public new partial class TElFileTSPServerClass : TElCustomTSPServer.TElCustomTSPServerClass
         {
             //  Default class constructor.
-            public ej()
+            public TElFileTSPServerClass()
             {
                 FInstanceTypeHandle = typeof(TElFileTSPServer).TypeHandle;
-                // The parent is the custom server's shared instance ke, which is stored in that
+                // The parent is the custom server's shared Instance, which is stored in that
                 // descriptor's static constructor.
-                FClassParent = TElCustomTSPServer.ei.ke;
+                FClassParent = TElCustomTSPServer.TElCustomTSPServerClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ej()
+            static TElFileTSPServerClass()
             {
-                kf = new TElFileTSPServer.ej();
+                Instance = new TElFileTSPServer.TElFileTSPServerClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElFileTSPServer).TypeHandle);
             }
 
@@ -1121,21 +1122,21 @@ namespace SBSMIMESignatures
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ek : TElMessageSigner.cv
+        public new partial class TElSMIMEMessageSignerClass : TElMessageSigner.TElMessageSignerClass
         {
             //  Default class constructor.
-            public ek()
+            public TElSMIMEMessageSignerClass()
             {
                 FInstanceTypeHandle = typeof(TElSMIMEMessageSigner).TypeHandle;
                 // FClassParent is taken from the descriptor of TElMessageSigner, which
                 // TElSMIMEMessageSigner derives from.
-                FClassParent = TElMessageSigner.cv.ir;
+                FClassParent = TElMessageSigner.TElMessageSignerClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ek()
+            static TElSMIMEMessageSignerClass()
             {
-                kg = new TElSMIMEMessageSigner.ek();
+                Instance = new TElSMIMEMessageSigner.TElSMIMEMessageSignerClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSMIMEMessageSigner).TypeHandle);
             }
 
@@ -1164,21 +1165,21 @@ namespace SBSMIMESignatures
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class el : TElMessageVerifier.db
+        public new partial class TElSMIMEMessageVerifierClass : TElMessageVerifier.TElMessageVerifierClass
         {
             //  Default class constructor.
-            public el()
+            public TElSMIMEMessageVerifierClass()
             {
                 FInstanceTypeHandle = typeof(TElSMIMEMessageVerifier).TypeHandle;
                 // FClassParent is taken from the descriptor of TElMessageVerifier, which
                 // TElSMIMEMessageVerifier derives from.
-                FClassParent = TElMessageVerifier.db.iy;
+                FClassParent = TElMessageVerifier.TElMessageVerifierClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static el()
+            static TElSMIMEMessageVerifierClass()
             {
-                kh = new TElSMIMEMessageVerifier.el();
+                Instance = new TElSMIMEMessageVerifier.TElSMIMEMessageVerifierClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSMIMEMessageVerifier).TypeHandle);
             }
 

@@ -103,18 +103,18 @@ namespace SBTSPCommon
 		/// </summary>
 		[System.Runtime.InteropServices.ComVisible(false)]
 		[CLSCompliant(false)]
-		public class cy : SecureBlackbox.System.TClassReference
+		public class TElTSPClassClass : SecureBlackbox.System.TClassReference
 		{
-			internal static new cy iv;
+			internal static new TElTSPClassClass Instance;
 
-			public cy()
+			public TElTSPClassClass()
 			{
 				FInstanceTypeHandle = typeof(TElTSPClass).TypeHandle;
 			}
 
-			static cy()
+			static TElTSPClassClass()
 			{
-				iv = new TElTSPClass.cy();
+				Instance = new TElTSPClass.TElTSPClassClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElTSPClass).TypeHandle);
 			}
 

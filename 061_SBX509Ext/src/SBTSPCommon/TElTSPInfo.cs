@@ -114,18 +114,18 @@ namespace SBTSPCommon
 		/// </summary>
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class da : SecureBlackbox.System.TClassReference
+		public class TElTSPInfoClass : SecureBlackbox.System.TClassReference
 		{
-			internal static new da ix;
+			internal static new TElTSPInfoClass Instance;
 
-			public da()
+			public TElTSPInfoClass()
 			{
 				FInstanceTypeHandle = typeof(TElTSPInfo).TypeHandle;
 			}
 
-			static da()
+			static TElTSPInfoClass()
 			{
-				ix = new TElTSPInfo.da();
+				Instance = new TElTSPInfo.TElTSPInfoClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElTSPInfo).TypeHandle);
 			}
 
