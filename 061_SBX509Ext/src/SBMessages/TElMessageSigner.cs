@@ -294,18 +294,18 @@ namespace SBMessages
 		/// </summary>
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class cp : SecureBlackbox.System.TClassReference
+		public class MetaTElMessageSigner : SecureBlackbox.System.TClassReference
 		{
-			internal static new cp hz;
+			internal static new MetaTElMessageSigner Instance;
 
-			public cp()
+			public MetaTElMessageSigner()
 			{
 				FInstanceTypeHandle = typeof(TElMessageSigner).TypeHandle;
 			}
 
-			static cp()
+			static MetaTElMessageSigner()
 			{
-				hz = new TElMessageSigner.cp();
+				Instance = new TElMessageSigner.MetaTElMessageSigner();
 			}
 
 			public virtual object CreateInstance(Component AOwner)

@@ -237,18 +237,18 @@ namespace SBMessages
 		/// </summary>
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class cv : SecureBlackbox.System.TClassReference
+		public class MetaTElMessageVerifier : SecureBlackbox.System.TClassReference
 		{
-			internal static new cv ig;
+			internal static new MetaTElMessageVerifier Instance;
 
-			public cv()
+			public MetaTElMessageVerifier()
 			{
 				FInstanceTypeHandle = typeof(TElMessageVerifier).TypeHandle;
 			}
 
-			static cv()
+			static MetaTElMessageVerifier()
 			{
-				ig = new TElMessageVerifier.cv();
+				Instance = new TElMessageVerifier.MetaTElMessageVerifier();
 			}
 
 			public virtual object CreateInstance(Component AOwner)

@@ -5,16 +5,16 @@ namespace SBSMIMESignatures
 {
 	public partial class TElSMIMEMessageVerifier
 	{
-		public partial class ed
+		public partial class MetaTElSMIMEMessageVerifier
 		{
-			public static ed jp;
+			public static MetaTElSMIMEMessageVerifier Instance;
 		}
 	}
 	public partial class TElSMIMEMessageSigner
 	{
-		public partial class ec
+		public partial class MetaTElSMIMEMessageSigner
 		{
-			public static ec jo;
+			public static MetaTElSMIMEMessageSigner Instance;
 		}
 	}
 }

@@ -4,21 +4,21 @@ namespace SBSMIMESignatures
 	{
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
-		public partial class ec : SBMessages.TElMessageSigner.cp
+		public partial class MetaTElSMIMEMessageSigner : SBMessages.TElMessageSigner.MetaTElMessageSigner
 		{
-			public ec() : base()
+			public MetaTElSMIMEMessageSigner() : base()
 			{
 				this.FInstanceTypeHandle = typeof(TElSMIMEMessageSigner).TypeHandle;
-				this.FClassParent = SBMessages.TElMessageSigner.cp.hz;
+				this.FClassParent = SBMessages.TElMessageSigner.MetaTElMessageSigner.Instance;
 			}
 			/// <summary>
 			/// Type initializer creates the one shared factory instance, then forces the signer's
 			/// own static constructor to run so its static state exists before the factory builds
 			/// any signer.
 			/// </summary>
-			static ec()
+			static MetaTElSMIMEMessageSigner()
 			{
-				jo = new TElSMIMEMessageSigner.ec();
+				Instance = new TElSMIMEMessageSigner.MetaTElSMIMEMessageSigner();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSMIMEMessageSigner).TypeHandle);
 			}
 			/// <summary>

@@ -4,21 +4,21 @@ namespace SBSMIMESignatures
 	{
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
-		public partial class ed : SBMessages.TElMessageVerifier.cv
+		public partial class MetaTElSMIMEMessageVerifier : SBMessages.TElMessageVerifier.MetaTElMessageVerifier
 		{
-			public ed() : base()
+			public MetaTElSMIMEMessageVerifier() : base()
 			{
 				this.FInstanceTypeHandle = typeof(TElSMIMEMessageVerifier).TypeHandle;
-				this.FClassParent = SBMessages.TElMessageVerifier.cv.ig;
+				this.FClassParent = SBMessages.TElMessageVerifier.MetaTElMessageVerifier.Instance;
 			}
 			/// <summary>
 			/// Type initializer creates the one shared factory instance, then forces the verifier's
 			/// own static constructor to run so its static state exists before the factory builds
 			/// any verifier.
 			/// </summary>
-			static ed()
+			static MetaTElSMIMEMessageVerifier()
 			{
-				jp = new TElSMIMEMessageVerifier.ed();
+				Instance = new TElSMIMEMessageVerifier.MetaTElSMIMEMessageVerifier();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSMIMEMessageVerifier).TypeHandle);
 			}
 			/// <summary>
