@@ -7,7 +7,7 @@ namespace SBPKCS7Utils
 	{
 		public partial class TElPKCS7AttributesClass
 		{
-			public static TElPKCS7AttributesClass ff;
+			public static TElPKCS7AttributesClass Instance;
 		}
 	}
 }

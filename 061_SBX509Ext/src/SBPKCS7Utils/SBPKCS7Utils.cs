@@ -28,12 +28,12 @@ public partial class TElPKCS7AttributesClass : SecureBlackbox.System.TClassRefer
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in ff, then makes sure
+			/// Creates the single class-reference object and stores it in Instance, then makes sure
 			/// TElPKCS7Attributes itself is initialized.
 			/// </summary>
 			static TElPKCS7AttributesClass()
 			{
-				ff = new TElPKCS7Attributes.TElPKCS7AttributesClass();
+				Instance = new TElPKCS7Attributes.TElPKCS7AttributesClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPKCS7Attributes).TypeHandle);
 			}
 

@@ -22,12 +22,12 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fg, then runs the
+			/// Creates the single class-reference object and stores it in Instance, then runs the
 			/// exception type's class constructor.
 			/// </summary>
 			static EElCertificateExceptionClass()
 			{
-				fg = new EElCertificateException.EElCertificateExceptionClass();
+				Instance = new EElCertificateException.EElCertificateExceptionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElCertificateException).TypeHandle);
 			}
 
@@ -63,12 +63,12 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fh, then initializes
+			/// Creates the single class-reference object and stores it in Instance, then initializes
 			/// TElEDIPartyName.
 			/// </summary>
 			static TElEDIPartyNameClass()
 			{
-				fh = new TElEDIPartyName.TElEDIPartyNameClass();
+				Instance = new TElEDIPartyName.TElEDIPartyNameClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElEDIPartyName).TypeHandle);
 			}
 
@@ -90,12 +90,12 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fi, then initializes
+			/// Creates the single class-reference object and stores it in Instance, then initializes
 			/// TElOtherName.
 			/// </summary>
 			static TElOtherNameClass()
 			{
-				fi = new TElOtherName.TElOtherNameClass();
+				Instance = new TElOtherName.TElOtherNameClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElOtherName).TypeHandle);
 			}
 
@@ -117,12 +117,12 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fj, then initializes
+			/// Creates the single class-reference object and stores it in Instance, then initializes
 			/// TElPermanentIdentifier.
 			/// </summary>
 			static TElPermanentIdentifierClass()
 			{
-				fj = new TElPermanentIdentifier.TElPermanentIdentifierClass();
+				Instance = new TElPermanentIdentifier.TElPermanentIdentifierClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPermanentIdentifier).TypeHandle);
 			}
 
@@ -144,12 +144,12 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fk, then initializes
+			/// Creates the single class-reference object and stores it in Instance, then initializes
 			/// TElGeneralName.
 			/// </summary>
 			static TElGeneralNameClass()
 			{
-				fk = new TElGeneralName.TElGeneralNameClass();
+				Instance = new TElGeneralName.TElGeneralNameClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElGeneralName).TypeHandle);
 			}
 
@@ -171,12 +171,12 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fl, then initializes
+			/// Creates the single class-reference object and stores it in Instance, then initializes
 			/// TElGeneralNames.
 			/// </summary>
 			static TElGeneralNamesClass()
 			{
-				fl = new TElGeneralNames.TElGeneralNamesClass();
+				Instance = new TElGeneralNames.TElGeneralNamesClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElGeneralNames).TypeHandle);
 			}
 
@@ -194,7 +194,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 		{
 			/// <summary>
 			/// Base class reference for all extension types; subclasses point FClassParent at its
-			/// singleton, fm.
+			/// singleton, Instance.
 			/// </summary>
 			public TElCustomExtensionClass() : base()
 			{
@@ -202,12 +202,12 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			}
 	
 			/// <summary>
-			/// fm must be set here before any subclass constructor reads it; reading fm from a
+			/// Instance must be set here before any subclass constructor reads it; reading it from a
 			/// subclass triggers this constructor first.
 			/// </summary>
 			static TElCustomExtensionClass()
 			{
-				fm = new TElCustomExtension.TElCustomExtensionClass();
+				Instance = new TElCustomExtension.TElCustomExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCustomExtension).TypeHandle);
 			}
 
@@ -231,18 +231,18 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElAuthorityKeyIdentifierExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElAuthorityKeyIdentifierExtension).TypeHandle;
-				// Reading fm runs TElCustomExtensionClass's static constructor if it has not run
+				// Reading Instance runs TElCustomExtensionClass's static constructor if it has not run
 				// yet, so the value is not null here.
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fn, then initializes the
+			/// Creates the single class-reference object and stores it in Instance, then initializes the
 			/// extension type.
 			/// </summary>
 			static TElAuthorityKeyIdentifierExtensionClass()
 			{
-				fn = new TElAuthorityKeyIdentifierExtension.TElAuthorityKeyIdentifierExtensionClass();
+				Instance = new TElAuthorityKeyIdentifierExtension.TElAuthorityKeyIdentifierExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElAuthorityKeyIdentifierExtension).TypeHandle);
 			}
 
@@ -260,20 +260,20 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 		{
 			/// <summary>
 			/// Same pattern as the other extensions: record the instance type, then link to the
-			/// parent singleton fm.
+			/// parent singleton TElCustomExtensionClass.Instance.
 			/// </summary>
 			public TElSubjectKeyIdentifierExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElSubjectKeyIdentifierExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fo.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElSubjectKeyIdentifierExtensionClass()
 			{
-				fo = new TElSubjectKeyIdentifierExtension.TElSubjectKeyIdentifierExtensionClass();
+				Instance = new TElSubjectKeyIdentifierExtension.TElSubjectKeyIdentifierExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSubjectKeyIdentifierExtension).TypeHandle);
 			}
 
@@ -292,15 +292,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElKeyUsageExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElKeyUsageExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fp.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElKeyUsageExtensionClass()
 			{
-				fp = new TElKeyUsageExtension.TElKeyUsageExtensionClass();
+				Instance = new TElKeyUsageExtension.TElKeyUsageExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElKeyUsageExtension).TypeHandle);
 			}
 
@@ -319,15 +319,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElPrivateKeyUsagePeriodExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElPrivateKeyUsagePeriodExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fq.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElPrivateKeyUsagePeriodExtensionClass()
 			{
-				fq = new TElPrivateKeyUsagePeriodExtension.TElPrivateKeyUsagePeriodExtensionClass();
+				Instance = new TElPrivateKeyUsagePeriodExtension.TElPrivateKeyUsagePeriodExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPrivateKeyUsagePeriodExtension).TypeHandle);
 			}
 
@@ -346,15 +346,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElNetscapeCertTypeExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeCertTypeExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fr.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeCertTypeExtensionClass()
 			{
-				fr = new TElNetscapeCertTypeExtension.TElNetscapeCertTypeExtensionClass();
+				Instance = new TElNetscapeCertTypeExtension.TElNetscapeCertTypeExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeCertTypeExtension).TypeHandle);
 			}
 
@@ -372,21 +372,21 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 		{
 			/// <summary>
 			/// Parent class reference for the string-valued extensions below; each of them points
-			/// FClassParent at fs rather than fm.
+			/// FClassParent at its Instance rather than at TElCustomExtensionClass.Instance.
 			/// </summary>
 			public TElNetscapeStringClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeString).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// fs must be assigned before any string-extension subclass reads it; each read
+			/// Instance must be assigned before any string-extension subclass reads it; each read
 			/// triggers this constructor first.
 			/// </summary>
 			static TElNetscapeStringClass()
 			{
-				fs = new TElNetscapeString.TElNetscapeStringClass();
+				Instance = new TElNetscapeString.TElNetscapeStringClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeString).TypeHandle);
 			}
 
@@ -405,17 +405,17 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElNetscapeBaseURLClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeBaseURL).TypeHandle;
-				// The parent is the string extension's singleton, which itself links to fm, giving
-				// a two-level chain.
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				// The parent is the string extension's singleton, which itself links to the custom
+				// extension's, giving a two-level chain.
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in ft.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeBaseURLClass()
 			{
-				ft = new TElNetscapeBaseURL.TElNetscapeBaseURLClass();
+				Instance = new TElNetscapeBaseURL.TElNetscapeBaseURLClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeBaseURL).TypeHandle);
 			}
 
@@ -434,15 +434,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElNetscapeRevokeURLClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeRevokeURL).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fu.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeRevokeURLClass()
 			{
-				fu = new TElNetscapeRevokeURL.TElNetscapeRevokeURLClass();
+				Instance = new TElNetscapeRevokeURL.TElNetscapeRevokeURLClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeRevokeURL).TypeHandle);
 			}
 
@@ -461,15 +461,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElNetscapeCARevokeURLClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeCARevokeURL).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fv.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeCARevokeURLClass()
 			{
-				fv = new TElNetscapeCARevokeURL.TElNetscapeCARevokeURLClass();
+				Instance = new TElNetscapeCARevokeURL.TElNetscapeCARevokeURLClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeCARevokeURL).TypeHandle);
 			}
 
@@ -488,15 +488,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElNetscapeRenewalURLClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeRenewalURL).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fw.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeRenewalURLClass()
 			{
-				fw = new TElNetscapeRenewalURL.TElNetscapeRenewalURLClass();
+				Instance = new TElNetscapeRenewalURL.TElNetscapeRenewalURLClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeRenewalURL).TypeHandle);
 			}
 
@@ -515,15 +515,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElNetscapeCAPolicyClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeCAPolicy).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fx.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeCAPolicyClass()
 			{
-				fx = new TElNetscapeCAPolicy.TElNetscapeCAPolicyClass();
+				Instance = new TElNetscapeCAPolicy.TElNetscapeCAPolicyClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeCAPolicy).TypeHandle);
 			}
 
@@ -542,15 +542,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElNetscapeServerNameClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeServerName).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fy.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeServerNameClass()
 			{
-				fy = new TElNetscapeServerName.TElNetscapeServerNameClass();
+				Instance = new TElNetscapeServerName.TElNetscapeServerNameClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeServerName).TypeHandle);
 			}
 
@@ -569,15 +569,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElNetscapeCommentClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeComment).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fz.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeCommentClass()
 			{
-				fz = new TElNetscapeComment.TElNetscapeCommentClass();
+				Instance = new TElNetscapeComment.TElNetscapeCommentClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeComment).TypeHandle);
 			}
 
@@ -594,20 +594,21 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 		public partial class TElCommonNameClass : TElNetscapeString.TElNetscapeStringClass
 		{
 			/// <summary>
-			/// TElCommonName derives from TElNetscapeString, so its parent link is fs, not fm.
+			/// TElCommonName derives from TElNetscapeString, so its parent link is
+			/// TElNetscapeStringClass.Instance, not TElCustomExtensionClass.Instance.
 			/// </summary>
 			public TElCommonNameClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElCommonName).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in ga.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElCommonNameClass()
 			{
-				ga = new TElCommonName.TElCommonNameClass();
+				Instance = new TElCommonName.TElCommonNameClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCommonName).TypeHandle);
 			}
 
@@ -632,11 +633,11 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gb.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElUserNoticeClass()
 			{
-				gb = new TElUserNotice.TElUserNoticeClass();
+				Instance = new TElUserNotice.TElUserNoticeClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElUserNotice).TypeHandle);
 			}
 
@@ -659,11 +660,11 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 		
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gc.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElSinglePolicyInformationClass()
 			{
-				gc = new TElSinglePolicyInformation.TElSinglePolicyInformationClass();
+				Instance = new TElSinglePolicyInformation.TElSinglePolicyInformationClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSinglePolicyInformation).TypeHandle);
 			}
 
@@ -682,15 +683,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElCertificatePoliciesExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElCertificatePoliciesExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gd.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElCertificatePoliciesExtensionClass()
 			{
-				gd = new TElCertificatePoliciesExtension.TElCertificatePoliciesExtensionClass();
+				Instance = new TElCertificatePoliciesExtension.TElCertificatePoliciesExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCertificatePoliciesExtension).TypeHandle);
 			}
 
@@ -712,12 +713,12 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in ge; this standalone item
+			/// Creates the single class-reference object and stores it in Instance; this standalone item
 			/// has no parent link.
 			/// </summary>
 			static TElPolicyMappingClass()
 			{
-				ge = new TElPolicyMapping.TElPolicyMappingClass();
+				Instance = new TElPolicyMapping.TElPolicyMappingClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPolicyMapping).TypeHandle);
 			}
 
@@ -736,15 +737,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElPolicyMappingsExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElPolicyMappingsExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gf.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElPolicyMappingsExtensionClass()
 			{
-				gf = new TElPolicyMappingsExtension.TElPolicyMappingsExtensionClass();
+				Instance = new TElPolicyMappingsExtension.TElPolicyMappingsExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPolicyMappingsExtension).TypeHandle);
 			}
 
@@ -763,15 +764,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElAlternativeNameExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElAlternativeNameExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gg.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElAlternativeNameExtensionClass()
 			{
-				gg = new TElAlternativeNameExtension.TElAlternativeNameExtensionClass();
+				Instance = new TElAlternativeNameExtension.TElAlternativeNameExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElAlternativeNameExtension).TypeHandle);
 			}
 
@@ -790,15 +791,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElBasicConstraintsExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElBasicConstraintsExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gh.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElBasicConstraintsExtensionClass()
 			{
-				gh = new TElBasicConstraintsExtension.TElBasicConstraintsExtensionClass();
+				Instance = new TElBasicConstraintsExtension.TElBasicConstraintsExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElBasicConstraintsExtension).TypeHandle);
 			}
 
@@ -820,12 +821,12 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gi; this standalone item
+			/// Creates the single class-reference object and stores it in Instance; this standalone item
 			/// has no parent link.
 			/// </summary>
 			static TElNameConstraintClass()
 			{
-				gi = new TElNameConstraint.TElNameConstraintClass();
+				Instance = new TElNameConstraint.TElNameConstraintClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNameConstraint).TypeHandle);
 			}
 
@@ -844,15 +845,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClass
 			public TElNameConstraintsExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNameConstraintsExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gj.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNameConstraintsExtensionClass()
 			{
-				gj = new TElNameConstraintsExtension.TElNameConstraintsExtensionClass();
+				Instance = new TElNameConstraintsExtension.TElNameConstraintsExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNameConstraintsExtension).TypeHandle);
 			}
 
