@@ -5,7 +5,7 @@ namespace SBSSHClient
 	{
 		public partial class MetaTElSSHClientTunnelList
 		{
-			internal static MetaTElSSHClientTunnelList cl;
+			internal static MetaTElSSHClientTunnelList Instance;
 		}
 	}
 
@@ -13,7 +13,7 @@ namespace SBSSHClient
 	{
 		public partial class MetaTElSSHClientTunnelConnection
 		{
-			internal static MetaTElSSHClientTunnelConnection cm;
+			internal static MetaTElSSHClientTunnelConnection Instance;
 		}
 	}
 
@@ -21,7 +21,7 @@ namespace SBSSHClient
 	{
 		public partial class MetaTElSSHClient
 		{
-			internal static MetaTElSSHClient cn;
+			internal static MetaTElSSHClient Instance;
 		}
 	}
 

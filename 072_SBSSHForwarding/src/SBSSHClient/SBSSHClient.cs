@@ -17,12 +17,12 @@ namespace SBSSHClient {
 			/// Runs once, when the helper type is first used, and initializes
 			/// TElSSHClientTunnelList.
 			/// </summary>
-			static MetaTElSSHClientTunnelList() { cl = new MetaTElSSHClientTunnelList(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHClientTunnelList).TypeHandle); }
+			static MetaTElSSHClientTunnelList() { Instance = new MetaTElSSHClientTunnelList(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHClientTunnelList).TypeHandle); }
 			/// <summary>
 			/// The parent link is the generic tunnel list helper, matching the base class of
 			/// TElSSHClientTunnelList.
 			/// </summary>
-			public MetaTElSSHClientTunnelList() { FInstanceTypeHandle = typeof(TElSSHClientTunnelList).TypeHandle; FClassParent = MetaTElSSHTunnelList.bw; }
+			public MetaTElSSHClientTunnelList() { FInstanceTypeHandle = typeof(TElSSHClientTunnelList).TypeHandle; FClassParent = MetaTElSSHTunnelList.Instance; }
 			public override object CreateInstance(System.ComponentModel.Component AOwner) { return new TElSSHClientTunnelList(AOwner); }
 			public override object CreateInstance() { return new TElSSHClientTunnelList(); }
 		}
@@ -32,12 +32,12 @@ namespace SBSSHClient {
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		public partial class MetaTElSSHClientTunnelConnection : SBSSHCommon.TElSSHTunnelConnection.MetaTElSSHTunnelConnection {
-			static MetaTElSSHClientTunnelConnection() { cm = new MetaTElSSHClientTunnelConnection(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHClientTunnelConnection).TypeHandle); }
+			static MetaTElSSHClientTunnelConnection() { Instance = new MetaTElSSHClientTunnelConnection(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHClientTunnelConnection).TypeHandle); }
 			/// <summary>
 			/// The parent is the tunnel connection helper. Only the parameterless overload exists,
 			/// just as in the parent.
 			/// </summary>
-			public MetaTElSSHClientTunnelConnection() { FInstanceTypeHandle = typeof(TElSSHClientTunnelConnection).TypeHandle; FClassParent = MetaTElSSHTunnelConnection.bu; }
+			public MetaTElSSHClientTunnelConnection() { FInstanceTypeHandle = typeof(TElSSHClientTunnelConnection).TypeHandle; FClassParent = MetaTElSSHTunnelConnection.Instance; }
 			public override object CreateInstance() { return new TElSSHClientTunnelConnection(); }
 		}
 	}
@@ -46,12 +46,12 @@ namespace SBSSHClient {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
 		public partial class MetaTElSSHClient : SBSSHCommon.TElSSHClass.MetaTElSSHClass {
-			static MetaTElSSHClient() { cn = new MetaTElSSHClient(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHClient).TypeHandle); }
+			static MetaTElSSHClient() { Instance = new MetaTElSSHClient(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHClient).TypeHandle); }
 			/// <summary>
 			/// The parent link is the TElSSHClass helper, which mirrors TElSSHClient deriving from
 			/// TElSSHClass.
 			/// </summary>
-			public MetaTElSSHClient() { FInstanceTypeHandle = typeof(TElSSHClient).TypeHandle; FClassParent = MetaTElSSHClass.bx; }
+			public MetaTElSSHClient() { FInstanceTypeHandle = typeof(TElSSHClient).TypeHandle; FClassParent = MetaTElSSHClass.Instance; }
 			/// <summary>
 			/// Overrides the parent overload that uses reflection with a direct construction of the
 			/// concrete client.

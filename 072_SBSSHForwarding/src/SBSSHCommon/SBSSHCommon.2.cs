@@ -72,7 +72,7 @@ namespace SBSSHCommon {
 			/// Stores the one helper instance in a static field, then runs the described type's
 			/// initializer.
 			/// </summary>
-			static MetaTElSSHTunnelConnection() { bu = new MetaTElSSHTunnelConnection(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHTunnelConnection).TypeHandle); }
+			static MetaTElSSHTunnelConnection() { Instance = new MetaTElSSHTunnelConnection(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHTunnelConnection).TypeHandle); }
 			public MetaTElSSHTunnelConnection() { FInstanceTypeHandle = typeof(TElSSHTunnelConnection).TypeHandle; }
 			/// <summary>
 			/// The true argument lets Activator use a non-public parameterless constructor.
@@ -90,7 +90,7 @@ namespace SBSSHCommon {
 			/// Later helpers read this static field as their parent link, so it must be assigned
 			/// here, in the static constructor.
 			/// </summary>
-			static MetaTElCustomSSHTunnel() { bv = new MetaTElCustomSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCustomSSHTunnel).TypeHandle); }
+			static MetaTElCustomSSHTunnel() { Instance = new MetaTElCustomSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCustomSSHTunnel).TypeHandle); }
 			public MetaTElCustomSSHTunnel() { FInstanceTypeHandle = typeof(TElCustomSSHTunnel).TypeHandle; }
 			public virtual object CreateInstance(System.ComponentModel.Component AOwner) { return new TElCustomSSHTunnel(AOwner); }
 			public virtual object CreateInstance() { return new TElCustomSSHTunnel(); }
@@ -102,7 +102,7 @@ namespace SBSSHCommon {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
 		public partial class MetaTElSSHTunnelList : SecureBlackbox.System.TClassReference {
-			static MetaTElSSHTunnelList() { bw = new MetaTElSSHTunnelList(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHTunnelList).TypeHandle); }
+			static MetaTElSSHTunnelList() { Instance = new MetaTElSSHTunnelList(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHTunnelList).TypeHandle); }
 			public MetaTElSSHTunnelList() { FInstanceTypeHandle = typeof(TElSSHTunnelList).TypeHandle; }
 			public virtual object CreateInstance(System.ComponentModel.Component AOwner) { return new TElSSHTunnelList(AOwner); }
 			public virtual object CreateInstance() { return new TElSSHTunnelList(); }
@@ -117,7 +117,7 @@ namespace SBSSHCommon {
 			/// Same pattern as the other helpers: a single instance per type, created when the
 			/// helper type is first touched.
 			/// </summary>
-			static MetaTElSSHClass() { bx = new MetaTElSSHClass(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHClass).TypeHandle); }
+			static MetaTElSSHClass() { Instance = new MetaTElSSHClass(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHClass).TypeHandle); }
 			public MetaTElSSHClass() { FInstanceTypeHandle = typeof(TElSSHClass).TypeHandle; }
 			/// <summary>
 			/// Passes AOwner through reflection as a one-element argument array, which selects the
@@ -136,7 +136,7 @@ namespace SBSSHCommon {
 			/// The three overloads mirror the standard System.Exception constructors, so callers
 			/// can build the exception with or without a message and an inner exception.
 			/// </summary>
-			static MetaEElSSHException() { ca = new MetaEElSSHException(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElSSHException).TypeHandle); }
+			static MetaEElSSHException() { Instance = new MetaEElSSHException(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElSSHException).TypeHandle); }
 			public MetaEElSSHException() { FInstanceTypeHandle = typeof(EElSSHException).TypeHandle; }
 			public virtual object CreateInstance() { return new EElSSHException(); }
 			public virtual object CreateInstance(string message) { return new EElSSHException(message); }
@@ -153,13 +153,13 @@ namespace SBSSHCommon {
 			/// The helper for each tunnel kind is created once and runs that tunnel type's
 			/// initializer.
 			/// </summary>
-			static MetaTElShellSSHTunnel() { cc = new MetaTElShellSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElShellSSHTunnel).TypeHandle); }
+			static MetaTElShellSSHTunnel() { Instance = new MetaTElShellSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElShellSSHTunnel).TypeHandle); }
 			/// <summary>
 			/// FClassParent links this helper to the base tunnel helper, giving a chain that
-			/// mirrors the class inheritance. Reading bv first runs the base helper's static
+			/// mirrors the class inheritance. Reading the base helper's Instance first runs its static
 			/// constructor, so the link is never left unassigned.
 			/// </summary>
-			public MetaTElShellSSHTunnel() { FInstanceTypeHandle = typeof(TElShellSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.bv; }
+			public MetaTElShellSSHTunnel() { FInstanceTypeHandle = typeof(TElShellSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.Instance; }
 			/// <summary>
 			/// Overrides the base helper, so code holding a base-typed helper reference still gets
 			/// this concrete tunnel type.
@@ -174,12 +174,12 @@ namespace SBSSHCommon {
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		public partial class MetaTElCommandSSHTunnel : TElCustomSSHTunnel.MetaTElCustomSSHTunnel {
-			static MetaTElCommandSSHTunnel() { cd = new MetaTElCommandSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCommandSSHTunnel).TypeHandle); }
+			static MetaTElCommandSSHTunnel() { Instance = new MetaTElCommandSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCommandSSHTunnel).TypeHandle); }
 			/// <summary>
 			/// Same parent link as the other tunnel kinds; every concrete tunnel helper points at
-			/// bv.
+			/// MetaTElCustomSSHTunnel.Instance.
 			/// </summary>
-			public MetaTElCommandSSHTunnel() { FInstanceTypeHandle = typeof(TElCommandSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.bv; }
+			public MetaTElCommandSSHTunnel() { FInstanceTypeHandle = typeof(TElCommandSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.Instance; }
 			public override object CreateInstance(System.ComponentModel.Component AOwner) { return new TElCommandSSHTunnel(AOwner); }
 			public override object CreateInstance() { return new TElCommandSSHTunnel(); }
 		}
@@ -190,8 +190,8 @@ namespace SBSSHCommon {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
 		public partial class MetaTElSubsystemSSHTunnel : TElCustomSSHTunnel.MetaTElCustomSSHTunnel {
-			static MetaTElSubsystemSSHTunnel() { ce = new MetaTElSubsystemSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSubsystemSSHTunnel).TypeHandle); }
-			public MetaTElSubsystemSSHTunnel() { FInstanceTypeHandle = typeof(TElSubsystemSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.bv; }
+			static MetaTElSubsystemSSHTunnel() { Instance = new MetaTElSubsystemSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSubsystemSSHTunnel).TypeHandle); }
+			public MetaTElSubsystemSSHTunnel() { FInstanceTypeHandle = typeof(TElSubsystemSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.Instance; }
 			public override object CreateInstance(System.ComponentModel.Component AOwner) { return new TElSubsystemSSHTunnel(AOwner); }
 			public override object CreateInstance() { return new TElSubsystemSSHTunnel(); }
 		}
@@ -202,8 +202,8 @@ namespace SBSSHCommon {
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		public partial class MetaTElRemotePortForwardSSHTunnel : TElCustomSSHTunnel.MetaTElCustomSSHTunnel {
-			static MetaTElRemotePortForwardSSHTunnel() { cf = new MetaTElRemotePortForwardSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElRemotePortForwardSSHTunnel).TypeHandle); }
-			public MetaTElRemotePortForwardSSHTunnel() { FInstanceTypeHandle = typeof(TElRemotePortForwardSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.bv; }
+			static MetaTElRemotePortForwardSSHTunnel() { Instance = new MetaTElRemotePortForwardSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElRemotePortForwardSSHTunnel).TypeHandle); }
+			public MetaTElRemotePortForwardSSHTunnel() { FInstanceTypeHandle = typeof(TElRemotePortForwardSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.Instance; }
 			public override object CreateInstance(System.ComponentModel.Component AOwner) { return new TElRemotePortForwardSSHTunnel(AOwner); }
 			public override object CreateInstance() { return new TElRemotePortForwardSSHTunnel(); }
 		}
@@ -214,8 +214,8 @@ namespace SBSSHCommon {
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		public partial class MetaTElLocalPortForwardSSHTunnel : TElCustomSSHTunnel.MetaTElCustomSSHTunnel {
-			static MetaTElLocalPortForwardSSHTunnel() { cg = new MetaTElLocalPortForwardSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElLocalPortForwardSSHTunnel).TypeHandle); }
-			public MetaTElLocalPortForwardSSHTunnel() { FInstanceTypeHandle = typeof(TElLocalPortForwardSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.bv; }
+			static MetaTElLocalPortForwardSSHTunnel() { Instance = new MetaTElLocalPortForwardSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElLocalPortForwardSSHTunnel).TypeHandle); }
+			public MetaTElLocalPortForwardSSHTunnel() { FInstanceTypeHandle = typeof(TElLocalPortForwardSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.Instance; }
 			public override object CreateInstance(System.ComponentModel.Component AOwner) { return new TElLocalPortForwardSSHTunnel(AOwner); }
 			public override object CreateInstance() { return new TElLocalPortForwardSSHTunnel(); }
 		}
@@ -226,8 +226,8 @@ namespace SBSSHCommon {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
 		public partial class MetaTElX11ForwardSSHTunnel : TElCustomSSHTunnel.MetaTElCustomSSHTunnel {
-			static MetaTElX11ForwardSSHTunnel() { ch = new MetaTElX11ForwardSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElX11ForwardSSHTunnel).TypeHandle); }
-			public MetaTElX11ForwardSSHTunnel() { FInstanceTypeHandle = typeof(TElX11ForwardSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.bv; }
+			static MetaTElX11ForwardSSHTunnel() { Instance = new MetaTElX11ForwardSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElX11ForwardSSHTunnel).TypeHandle); }
+			public MetaTElX11ForwardSSHTunnel() { FInstanceTypeHandle = typeof(TElX11ForwardSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.Instance; }
 			public override object CreateInstance(System.ComponentModel.Component AOwner) { return new TElX11ForwardSSHTunnel(AOwner); }
 			public override object CreateInstance() { return new TElX11ForwardSSHTunnel(); }
 		}
@@ -238,8 +238,8 @@ namespace SBSSHCommon {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
 		public partial class MetaTElAuthenticationAgentSSHTunnel : TElCustomSSHTunnel.MetaTElCustomSSHTunnel {
-			static MetaTElAuthenticationAgentSSHTunnel() { ci = new MetaTElAuthenticationAgentSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElAuthenticationAgentSSHTunnel).TypeHandle); }
-			public MetaTElAuthenticationAgentSSHTunnel() { FInstanceTypeHandle = typeof(TElAuthenticationAgentSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.bv; }
+			static MetaTElAuthenticationAgentSSHTunnel() { Instance = new MetaTElAuthenticationAgentSSHTunnel(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElAuthenticationAgentSSHTunnel).TypeHandle); }
+			public MetaTElAuthenticationAgentSSHTunnel() { FInstanceTypeHandle = typeof(TElAuthenticationAgentSSHTunnel).TypeHandle; FClassParent = MetaTElCustomSSHTunnel.Instance; }
 			public override object CreateInstance(System.ComponentModel.Component AOwner) { return new TElAuthenticationAgentSSHTunnel(AOwner); }
 			public override object CreateInstance() { return new TElAuthenticationAgentSSHTunnel(); }
 		}
@@ -253,7 +253,7 @@ namespace SBSSHCommon {
 			/// Same construction overloads as the other exception helpers; only the type created
 			/// differs.
 			/// </summary>
-			static MetaEElSSHSilentException() { cj = new MetaEElSSHSilentException(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElSSHSilentException).TypeHandle); }
+			static MetaEElSSHSilentException() { Instance = new MetaEElSSHSilentException(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElSSHSilentException).TypeHandle); }
 			public MetaEElSSHSilentException() { FInstanceTypeHandle = typeof(EElSSHSilentException).TypeHandle; }
 			public virtual object CreateInstance() { return new EElSSHSilentException(); }
 			public virtual object CreateInstance(string message) { return new EElSSHSilentException(message); }

@@ -5,7 +5,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaTElSSHTunnelConnection
 		{
-			internal static MetaTElSSHTunnelConnection bu;
+			internal static MetaTElSSHTunnelConnection Instance;
 		}
 	}
 
@@ -13,7 +13,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaTElCustomSSHTunnel
 		{
-			internal static MetaTElCustomSSHTunnel bv;
+			internal static MetaTElCustomSSHTunnel Instance;
 		}
 	}
 
@@ -21,7 +21,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaTElSSHTunnelList
 		{
-			internal static MetaTElSSHTunnelList bw;
+			internal static MetaTElSSHTunnelList Instance;
 		}
 	}
 
@@ -29,7 +29,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaTElSSHClass
 		{
-			internal static MetaTElSSHClass bx;
+			internal static MetaTElSSHClass Instance;
 		}
 	}
 
@@ -37,7 +37,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaEElSSHException
 		{
-			internal static MetaEElSSHException ca;
+			internal static MetaEElSSHException Instance;
 		}
 	}
 
@@ -45,7 +45,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaTElShellSSHTunnel
 		{
-			internal static MetaTElShellSSHTunnel cc;
+			internal static MetaTElShellSSHTunnel Instance;
 		}
 	}
 
@@ -53,7 +53,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaTElCommandSSHTunnel
 		{
-			internal static MetaTElCommandSSHTunnel cd;
+			internal static MetaTElCommandSSHTunnel Instance;
 		}
 	}
 
@@ -61,7 +61,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaTElSubsystemSSHTunnel
 		{
-			internal static MetaTElSubsystemSSHTunnel ce;
+			internal static MetaTElSubsystemSSHTunnel Instance;
 		}
 	}
 
@@ -69,7 +69,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaTElRemotePortForwardSSHTunnel
 		{
-			internal static MetaTElRemotePortForwardSSHTunnel cf;
+			internal static MetaTElRemotePortForwardSSHTunnel Instance;
 		}
 	}
 
@@ -77,7 +77,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaTElLocalPortForwardSSHTunnel
 		{
-			internal static MetaTElLocalPortForwardSSHTunnel cg;
+			internal static MetaTElLocalPortForwardSSHTunnel Instance;
 		}
 	}
 
@@ -85,7 +85,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaTElX11ForwardSSHTunnel
 		{
-			internal static MetaTElX11ForwardSSHTunnel ch;
+			internal static MetaTElX11ForwardSSHTunnel Instance;
 		}
 	}
 
@@ -93,7 +93,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaTElAuthenticationAgentSSHTunnel
 		{
-			internal static MetaTElAuthenticationAgentSSHTunnel ci;
+			internal static MetaTElAuthenticationAgentSSHTunnel Instance;
 		}
 	}
 
@@ -101,7 +101,7 @@ namespace SBSSHCommon
 	{
 		public partial class MetaEElSSHSilentException
 		{
-			internal static MetaEElSSHSilentException cj;
+			internal static MetaEElSSHSilentException Instance;
 		}
 	}
 

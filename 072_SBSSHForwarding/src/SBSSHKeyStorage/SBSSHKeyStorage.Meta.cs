@@ -5,7 +5,7 @@ namespace SBSSHKeyStorage
 	{
 		public partial class MetaTElSSHKey
 		{
-			internal static MetaTElSSHKey bz;
+			internal static MetaTElSSHKey Instance;
 		}
 	}
 
@@ -13,7 +13,7 @@ namespace SBSSHKeyStorage
 	{
 		public partial class MetaTElSSHCustomKeyStorage
 		{
-			internal static MetaTElSSHCustomKeyStorage cb;
+			internal static MetaTElSSHCustomKeyStorage Instance;
 		}
 	}
 
@@ -21,7 +21,7 @@ namespace SBSSHKeyStorage
 	{
 		public partial class MetaTElSSHMemoryKeyStorage
 		{
-			internal static MetaTElSSHMemoryKeyStorage ck;
+			internal static MetaTElSSHMemoryKeyStorage Instance;
 		}
 	}
 

@@ -14,7 +14,7 @@ namespace SBSSHKeyStorage {
 			/// Only a parameterless overload exists, because TElSSHKey is not a component and takes
 			/// no owner.
 			/// </summary>
-			static MetaTElSSHKey() { bz = new MetaTElSSHKey(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHKey).TypeHandle); }
+			static MetaTElSSHKey() { Instance = new MetaTElSSHKey(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHKey).TypeHandle); }
 			public MetaTElSSHKey() { FInstanceTypeHandle = typeof(TElSSHKey).TypeHandle; }
 			public virtual object CreateInstance() { return new TElSSHKey(); }
 		}
@@ -26,10 +26,10 @@ namespace SBSSHKeyStorage {
 		[System.CLSCompliantAttribute(false)]
 		public partial class MetaTElSSHCustomKeyStorage : SecureBlackbox.System.TClassReference {
 			/// <summary>
-			/// This is the base helper for key storages. Its static field cb is what derived
+			/// This is the base helper for key storages. Its static field Instance is what derived
 			/// storage helpers use as their parent link.
 			/// </summary>
-			static MetaTElSSHCustomKeyStorage() { cb = new MetaTElSSHCustomKeyStorage(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHCustomKeyStorage).TypeHandle); }
+			static MetaTElSSHCustomKeyStorage() { Instance = new MetaTElSSHCustomKeyStorage(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHCustomKeyStorage).TypeHandle); }
 			public MetaTElSSHCustomKeyStorage() { FInstanceTypeHandle = typeof(TElSSHCustomKeyStorage).TypeHandle; }
 			public virtual object CreateInstance(System.ComponentModel.Component AOwner) { return new TElSSHCustomKeyStorage(AOwner); }
 			public virtual object CreateInstance() { return new TElSSHCustomKeyStorage(); }
@@ -41,12 +41,12 @@ namespace SBSSHKeyStorage {
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		public partial class MetaTElSSHMemoryKeyStorage : TElSSHCustomKeyStorage.MetaTElSSHCustomKeyStorage {
-			static MetaTElSSHMemoryKeyStorage() { ck = new MetaTElSSHMemoryKeyStorage(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHMemoryKeyStorage).TypeHandle); }
+			static MetaTElSSHMemoryKeyStorage() { Instance = new MetaTElSSHMemoryKeyStorage(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSSHMemoryKeyStorage).TypeHandle); }
 			/// <summary>
 			/// Links to the custom storage helper, so the helper chain follows
 			/// TElSSHMemoryKeyStorage deriving from TElSSHCustomKeyStorage.
 			/// </summary>
-			public MetaTElSSHMemoryKeyStorage() { FInstanceTypeHandle = typeof(TElSSHMemoryKeyStorage).TypeHandle; FClassParent = MetaTElSSHCustomKeyStorage.cb; }
+			public MetaTElSSHMemoryKeyStorage() { FInstanceTypeHandle = typeof(TElSSHMemoryKeyStorage).TypeHandle; FClassParent = MetaTElSSHCustomKeyStorage.Instance; }
 			/// <summary>
 			/// Overrides both base overloads, so creation through a base reference yields a memory
 			/// storage.

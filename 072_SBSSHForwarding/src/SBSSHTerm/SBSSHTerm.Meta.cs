@@ -5,7 +5,7 @@ namespace SBSSHTerm
 	{
 		public partial class MetaTElTerminalInfo
 		{
-			internal static MetaTElTerminalInfo br;
+			internal static MetaTElTerminalInfo Instance;
 		}
 	}
 
@@ -13,7 +13,7 @@ namespace SBSSHTerm
 	{
 		public partial class MetaEElTerminalException
 		{
-			internal static MetaEElTerminalException bs;
+			internal static MetaEElTerminalException Instance;
 		}
 	}
 
@@ -21,7 +21,7 @@ namespace SBSSHTerm
 	{
 		protected internal partial class MetaTSBChangeNotification
 		{
-			internal static MetaTSBChangeNotification bt;
+			internal static MetaTSBChangeNotification Instance;
 		}
 	}
 

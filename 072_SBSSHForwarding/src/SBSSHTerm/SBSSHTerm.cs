@@ -22,7 +22,7 @@ namespace SBSSHTerm {
 			/// Creates the helper instance once, then initializes TElTerminalInfo so it is ready
 			/// before any CreateInstance call.
 			/// </summary>
-			static MetaTElTerminalInfo() { br = new MetaTElTerminalInfo(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElTerminalInfo).TypeHandle); }
+			static MetaTElTerminalInfo() { Instance = new MetaTElTerminalInfo(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElTerminalInfo).TypeHandle); }
 			public MetaTElTerminalInfo() { FInstanceTypeHandle = typeof(TElTerminalInfo).TypeHandle; }
 			public virtual object CreateInstance(System.ComponentModel.Component AOwner) { return new TElTerminalInfo(AOwner); }
 			public virtual object CreateInstance() { return new TElTerminalInfo(); }
@@ -37,7 +37,7 @@ namespace SBSSHTerm {
 			/// The exception helper follows the same one-instance pattern, with overloads matching
 			/// System.Exception.
 			/// </summary>
-			static MetaEElTerminalException() { bs = new MetaEElTerminalException(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElTerminalException).TypeHandle); }
+			static MetaEElTerminalException() { Instance = new MetaEElTerminalException(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElTerminalException).TypeHandle); }
 			public MetaEElTerminalException() { FInstanceTypeHandle = typeof(EElTerminalException).TypeHandle; }
 			public virtual object CreateInstance() { return new EElTerminalException(); }
 			public virtual object CreateInstance(string message) { return new EElTerminalException(message); }
@@ -53,7 +53,7 @@ namespace SBSSHTerm {
 			/// The helper is protected internal inside an internal type, so it is reachable only
 			/// within this assembly.
 			/// </summary>
-			static MetaTSBChangeNotification() { bt = new MetaTSBChangeNotification(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TSBChangeNotification).TypeHandle); }
+			static MetaTSBChangeNotification() { Instance = new MetaTSBChangeNotification(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TSBChangeNotification).TypeHandle); }
 			public MetaTSBChangeNotification() { FInstanceTypeHandle = typeof(TSBChangeNotification).TypeHandle; }
 			public virtual object CreateInstance() { return new TSBChangeNotification(); }
 		}

@@ -5,7 +5,7 @@ namespace SBSimpleSSH
 	{
 		public partial class MetaTElSimpleSSHClient
 		{
-			internal static MetaTElSimpleSSHClient co;
+			internal static MetaTElSimpleSSHClient Instance;
 		}
 	}
 

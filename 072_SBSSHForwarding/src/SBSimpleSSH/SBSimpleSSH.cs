@@ -67,7 +67,7 @@ namespace SBSimpleSSH {
 			/// TElSimpleSSHClient's own type initializer so the described type is ready before the
 			/// helper is used.
 			/// </summary>
-			static MetaTElSimpleSSHClient() { co = new MetaTElSimpleSSHClient(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSimpleSSHClient).TypeHandle); }
+			static MetaTElSimpleSSHClient() { Instance = new MetaTElSimpleSSHClient(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSimpleSSHClient).TypeHandle); }
 			/// <summary>
 			/// Records the type handle, which is how this helper identifies the type it creates.
 			/// </summary>
