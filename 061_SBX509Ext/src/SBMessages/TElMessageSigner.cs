@@ -294,26 +294,26 @@ namespace SBMessages
 		/// </summary>
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class cp : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class MetaTElMessageSigner : SecureBlackbox.System.TClassReference
 		{
-			internal static new cp hz;
+			internal static new MetaTElMessageSigner Instance;
 
-			public cp()
+			public MetaTElMessageSigner()
 			{
 				FInstanceTypeHandle = typeof(TElMessageSigner).TypeHandle;
 			}
 
-			static cp()
+			static MetaTElMessageSigner()
 			{
-				hz = new TElMessageSigner.cp();
+				Instance = new TElMessageSigner.MetaTElMessageSigner();
 			}
 
-			public virtual object __n44d8890f883820620ec58307(Component AOwner)
+			public virtual object CreateInstance(Component AOwner)
 			{
 				return new TElMessageSigner(AOwner);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElMessageSigner();
 			}
@@ -321,26 +321,26 @@ namespace SBMessages
 
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class cv : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class TElMessageSignerClass : SecureBlackbox.System.TClassReference
 		{
-			internal static new cv ir;
+			internal static new TElMessageSignerClass Instance;
 
-			public cv()
+			public TElMessageSignerClass()
 			{
 				FInstanceTypeHandle = typeof(TElMessageSigner).TypeHandle;
 			}
 
-			static cv()
+			static TElMessageSignerClass()
 			{
-				ir = new TElMessageSigner.cv();
+				Instance = new TElMessageSigner.TElMessageSignerClass();
 			}
 
-			public virtual object __n44d8890f883820620ec58307(Component AOwner)
+			public virtual object CreateInstance(Component AOwner)
 			{
 				return new TElMessageSigner(AOwner);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElMessageSigner();
 			}

@@ -237,26 +237,26 @@ namespace SBMessages
 		/// </summary>
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class cv : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class MetaTElMessageVerifier : SecureBlackbox.System.TClassReference
 		{
-			internal static new cv ig;
+			internal static new MetaTElMessageVerifier Instance;
 
-			public cv()
+			public MetaTElMessageVerifier()
 			{
 				FInstanceTypeHandle = typeof(TElMessageVerifier).TypeHandle;
 			}
 
-			static cv()
+			static MetaTElMessageVerifier()
 			{
-				ig = new TElMessageVerifier.cv();
+				Instance = new TElMessageVerifier.MetaTElMessageVerifier();
 			}
 
-			public virtual object __n44d8890f883820620ec58307(Component AOwner)
+			public virtual object CreateInstance(Component AOwner)
 			{
 				return new TElMessageVerifier(AOwner);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElMessageVerifier();
 			}
@@ -264,26 +264,26 @@ namespace SBMessages
 
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class db : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class TElMessageVerifierClass : SecureBlackbox.System.TClassReference
 		{
-			internal static new db iy;
+			internal static new TElMessageVerifierClass Instance;
 
-			public db()
+			public TElMessageVerifierClass()
 			{
 				FInstanceTypeHandle = typeof(TElMessageVerifier).TypeHandle;
 			}
 
-			static db()
+			static TElMessageVerifierClass()
 			{
-				iy = new TElMessageVerifier.db();
+				Instance = new TElMessageVerifier.TElMessageVerifierClass();
 			}
 
-			public virtual object __n44d8890f883820620ec58307(Component AOwner)
+			public virtual object CreateInstance(Component AOwner)
 			{
 				return new TElMessageVerifier(AOwner);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElMessageVerifier();
 			}

@@ -15,20 +15,20 @@ namespace SBPKCS5
         ///  Deployment information for EElPKCS5Error.
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dp : SecureBlackbox.System.__na21253d601aa31a4612b438b
+        public new partial class EElPKCS5ErrorClass : SecureBlackbox.System.TClassReference
         {
             //  Default class constructor.
-            public dp()
+            public EElPKCS5ErrorClass()
             {
                 // Root of this descriptor chain. Only the type handle is set and no FClassParent,
-                // whereas the descriptors of the three derived PKCS5 errors point back at jl.
+                // whereas the descriptors of the three derived PKCS5 errors point back at its Instance.
                 FInstanceTypeHandle = typeof(EElPKCS5Error).TypeHandle;
             }
 
             ///  Deployment static constructor.
-            static dp()
+            static EElPKCS5ErrorClass()
             {
-                jl = new EElPKCS5Error.dp();
+                Instance = new EElPKCS5Error.EElPKCS5ErrorClass();
                 // The shared instance is stored before the described type's static constructor is
                 // forced to run. RunClassConstructor runs that constructor at most once, so
                 // calling it again after it has already run has no further effect.
@@ -36,7 +36,7 @@ namespace SBPKCS5
             }
 
             //  Type register method.
-            public virtual object __n44d8890f883820620ec58307()
+            public virtual object CreateInstance()
             {
                 // Virtual here so each derived error's descriptor overrides it and returns its own
                 // exception type from the same call. The three overloads mirror the exception's
@@ -46,7 +46,7 @@ namespace SBPKCS5
                 
 
             ///  Tpye register helper   
-            public virtual object __n44d8890f883820620ec58307(string message)
+            public virtual object CreateInstance(string message)
             {
                 // The message is passed straight to the exception constructor.
                 return new EElPKCS5Error(message);
@@ -54,7 +54,7 @@ namespace SBPKCS5
                 
 
             ///  Tpye register helper   
-            public virtual object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public virtual object CreateInstance(string message, Exception innerException)
             {
                 // Both the message and the inner exception are passed through to the exception
                 // constructor.
@@ -72,44 +72,44 @@ namespace SBPKCS5
         ///  Deployment information for EElPKCS5InternalError.
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dq : EElPKCS5Error.dp
+        public new partial class EElPKCS5InternalErrorClass : EElPKCS5Error.EElPKCS5ErrorClass
         {
             //  Default class constructor.
-            public dq()
+            public EElPKCS5InternalErrorClass()
             {
                 FInstanceTypeHandle = typeof(EElPKCS5InternalError).TypeHandle;
                 // Links this descriptor to the parent's shared instance, matching
                 // EElPKCS5InternalError deriving from EElPKCS5Error. The field is read when this
-                // constructor runs, so FClassParent holds whatever jl holds at that moment, null
-                // if it has not yet been stored.
-                FClassParent = EElPKCS5Error.dp.jl;
+                // constructor runs, so FClassParent holds whatever EElPKCS5ErrorClass.Instance holds
+                // at that moment, null if it has not yet been stored.
+                FClassParent = EElPKCS5Error.EElPKCS5ErrorClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dq()
+            static EElPKCS5InternalErrorClass()
             {
-                // Assigning jm runs the instance constructor above, so the FClassParent link is
+                // Assigning Instance runs the instance constructor above, so the FClassParent link is
                 // fixed as part of this static constructor.
-                jm = new EElPKCS5InternalError.dq();
+                Instance = new EElPKCS5InternalError.EElPKCS5InternalErrorClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElPKCS5InternalError).TypeHandle);
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new EElPKCS5InternalError();
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message)
+            public override object CreateInstance(string message)
             {
                 return new EElPKCS5InternalError(message);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public override object CreateInstance(string message, Exception innerException)
             {
                 return new EElPKCS5InternalError(message, innerException);
             }
@@ -125,40 +125,40 @@ namespace SBPKCS5
         ///  Deployment information for EElPKCS5InvalidParameterError.
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dr : EElPKCS5Error.dp
+        public new partial class EElPKCS5InvalidParameterErrorClass : EElPKCS5Error.EElPKCS5ErrorClass
         {
             //  Default class constructor.
-            public dr()
+            public EElPKCS5InvalidParameterErrorClass()
             {
                 FInstanceTypeHandle = typeof(EElPKCS5InvalidParameterError).TypeHandle;
                 // Points at the same parent instance as the internal-error descriptor; both errors
                 // derive directly from EElPKCS5Error.
-                FClassParent = EElPKCS5Error.dp.jl;
+                FClassParent = EElPKCS5Error.EElPKCS5ErrorClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dr()
+            static EElPKCS5InvalidParameterErrorClass()
             {
-                jn = new EElPKCS5InvalidParameterError.dr();
+                Instance = new EElPKCS5InvalidParameterError.EElPKCS5InvalidParameterErrorClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElPKCS5InvalidParameterError).TypeHandle);
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new EElPKCS5InvalidParameterError();
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message)
+            public override object CreateInstance(string message)
             {
                 return new EElPKCS5InvalidParameterError(message);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public override object CreateInstance(string message, Exception innerException)
             {
                 return new EElPKCS5InvalidParameterError(message, innerException);
             }
@@ -174,40 +174,40 @@ namespace SBPKCS5
         ///  Deployment information for EElPKCS5InvalidPasswordError.
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ds : EElPKCS5Error.dp
+        public new partial class EElPKCS5InvalidPasswordErrorClass : EElPKCS5Error.EElPKCS5ErrorClass
         {
             //  Default class constructor.
-            public ds()
+            public EElPKCS5InvalidPasswordErrorClass()
             {
                 FInstanceTypeHandle = typeof(EElPKCS5InvalidPasswordError).TypeHandle;
                 // Points at the same parent instance as the other two PKCS5 error descriptors,
                 // matching the shared base class.
-                FClassParent = EElPKCS5Error.dp.jl;
+                FClassParent = EElPKCS5Error.EElPKCS5ErrorClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ds()
+            static EElPKCS5InvalidPasswordErrorClass()
             {
-                jo = new EElPKCS5InvalidPasswordError.ds();
+                Instance = new EElPKCS5InvalidPasswordError.EElPKCS5InvalidPasswordErrorClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElPKCS5InvalidPasswordError).TypeHandle);
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new EElPKCS5InvalidPasswordError();
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message)
+            public override object CreateInstance(string message)
             {
                 return new EElPKCS5InvalidPasswordError(message);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public override object CreateInstance(string message, Exception innerException)
             {
                 return new EElPKCS5InvalidPasswordError(message, innerException);
             }
@@ -225,27 +225,27 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dt : TElKeyMaterial.__nd2883281dae7b86262e35862
+        public new partial class TElPublicKeyMaterialClass : TElKeyMaterial.TElKeyMaterialClass
         {
             //  Default class constructor.
-            public dt()
+            public TElPublicKeyMaterialClass()
             {
                 // Matches the type the single factory method below constructs.
                 FInstanceTypeHandle = typeof(TElPublicKeyMaterial).TypeHandle;
                 // FClassParent is taken from the key material base's descriptor, matching
                 // TElPublicKeyMaterial deriving from TElKeyMaterial.
-                FClassParent = TElKeyMaterial.__nd2883281dae7b86262e35862.__nb235c1e93c71e7796b98d39c;
+                FClassParent = TElKeyMaterial.TElKeyMaterialClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dt()
+            static TElPublicKeyMaterialClass()
             {
-                jp = new TElPublicKeyMaterial.dt();
+                Instance = new TElPublicKeyMaterial.TElPublicKeyMaterialClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPublicKeyMaterial).TypeHandle);
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 // Only a parameterless overload is provided, so derived key material descriptors
                 // override just this one.
@@ -266,33 +266,33 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class du : ESecureBlackboxError.__nb0623e1de773afe03300b8ae
+        public new partial class EElPublicKeyCryptoErrorClass : ESecureBlackboxError.ESecureBlackboxErrorClass
         {
             //  Default class constructor.
-            public du()
+            public EElPublicKeyCryptoErrorClass()
             {
                 FInstanceTypeHandle = typeof(EElPublicKeyCryptoError).TypeHandle;
                 // FClassParent is taken from ESecureBlackboxError's descriptor, matching the
                 // exception's base class.
-                FClassParent = ESecureBlackboxError.__nb0623e1de773afe03300b8ae.__nb235c1e93c71e7796b98d39c;
+                FClassParent = ESecureBlackboxError.ESecureBlackboxErrorClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static du()
+            static EElPublicKeyCryptoErrorClass()
             {
-                jq = new EElPublicKeyCryptoError.du();
+                Instance = new EElPublicKeyCryptoError.EElPublicKeyCryptoErrorClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElPublicKeyCryptoError).TypeHandle);
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307(string Message)
+            public override object CreateInstance(string Message)
             {
                 return new EElPublicKeyCryptoError(Message);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string Message, int Code,  [DefaultParameterValue(0)] int  Fake)
+            public override object CreateInstance(string Message, int Code,  [DefaultParameterValue(0)] int  Fake)
             {
                 // Code and Fake are forwarded unchanged. The attribute only records 0 as Fake's
                 // default value.
@@ -301,14 +301,14 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new EElPublicKeyCryptoError();
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public override object CreateInstance(string message, Exception innerException)
             {
                 // The message and inner exception are forwarded unchanged.
                 return new EElPublicKeyCryptoError(message, innerException);
@@ -327,22 +327,22 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dv : TElCustomCrypto.__n50bbc1b0be593e3822157901
+        public new partial class TElPublicKeyCryptoClass : TElCustomCrypto.TElCustomCryptoClass
         {
             //  Default class constructor.
-            public dv()
+            public TElPublicKeyCryptoClass()
             {
                 // Matches the type every factory overload below constructs.
                 FInstanceTypeHandle = typeof(TElPublicKeyCrypto).TypeHandle;
                 // FClassParent is taken from TElCustomCrypto's descriptor, matching
                 // TElPublicKeyCrypto deriving from TElCustomCrypto.
-                FClassParent = TElCustomCrypto.__n50bbc1b0be593e3822157901.__nb235c1e93c71e7796b98d39c;
+                FClassParent = TElCustomCrypto.TElCustomCryptoClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dv()
+            static TElPublicKeyCryptoClass()
             {
-                jr = new TElPublicKeyCrypto.dv();
+                Instance = new TElPublicKeyCrypto.TElPublicKeyCryptoClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPublicKeyCrypto).TypeHandle);
             }
 
@@ -383,7 +383,7 @@ namespace SBPublicKeyCrypto
             }
 
             ///  Tpye register helper   
-            public virtual object __n44d8890f883820620ec58307([In] byte[] OID)
+            public virtual object CreateInstance([In] byte[] OID)
             {
                 // Virtual here so the RSA and DSA descriptors override it and construct their own
                 // engine from the same identifier.
@@ -392,7 +392,7 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public virtual object __n44d8890f883820620ec58307(int Alg)
+            public virtual object CreateInstance(int Alg)
             {
                 // Virtual for the same reason, taking an algorithm number instead of an
                 // identifier.
@@ -401,7 +401,7 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElPublicKeyCrypto();
             }
@@ -418,26 +418,27 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dw : TElPublicKeyMaterial.dt
+        public new partial class TElRSAKeyMaterialClass : TElPublicKeyMaterial.TElPublicKeyMaterialClass
         {
             //  Default class constructor.
-            public dw()
+            public TElRSAKeyMaterialClass()
             {
                 FInstanceTypeHandle = typeof(TElRSAKeyMaterial).TypeHandle;
-                // Both key material descriptors, RSA here and DSA below, point at jp, matching
-                // their shared base class TElPublicKeyMaterial.
-                FClassParent = TElPublicKeyMaterial.dt.jp;
+                // Both key material descriptors, RSA here and DSA below, point at
+                // TElPublicKeyMaterialClass.Instance, matching their shared base class
+                // TElPublicKeyMaterial.
+                FClassParent = TElPublicKeyMaterial.TElPublicKeyMaterialClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dw()
+            static TElRSAKeyMaterialClass()
             {
-                js = new TElRSAKeyMaterial.dw();
+                Instance = new TElRSAKeyMaterial.TElRSAKeyMaterialClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElRSAKeyMaterial).TypeHandle);
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElRSAKeyMaterial();
             }
@@ -456,21 +457,21 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dx : TElPublicKeyCrypto.dv
+        public new partial class TElRSAPublicKeyCryptoClass : TElPublicKeyCrypto.TElPublicKeyCryptoClass
         {
             //  Default class constructor.
-            public dx()
+            public TElRSAPublicKeyCryptoClass()
             {
                 FInstanceTypeHandle = typeof(TElRSAPublicKeyCrypto).TypeHandle;
                 // Points at the base engine's shared instance, matching TElRSAPublicKeyCrypto
                 // deriving from TElPublicKeyCrypto.
-                FClassParent = TElPublicKeyCrypto.dv.jr;
+                FClassParent = TElPublicKeyCrypto.TElPublicKeyCryptoClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dx()
+            static TElRSAPublicKeyCryptoClass()
             {
-                jt = new TElRSAPublicKeyCrypto.dx();
+                Instance = new TElRSAPublicKeyCrypto.TElRSAPublicKeyCryptoClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElRSAPublicKeyCrypto).TypeHandle);
             }
 
@@ -506,7 +507,7 @@ namespace SBPublicKeyCrypto
 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307([In] byte[] OID)
+            public override object CreateInstance([In] byte[] OID)
             {
                 // Constructs the RSA engine from the identifier as given. This method does not
                 // call the identifier check above.
@@ -515,7 +516,7 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(int Alg)
+            public override object CreateInstance(int Alg)
             {
                 // Constructs the RSA engine from the number as given. This method does not call
                 // the range check above.
@@ -524,7 +525,7 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElRSAPublicKeyCrypto();
             }
@@ -541,25 +542,25 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dy : TElPublicKeyMaterial.dt
+        public new partial class TElDSAKeyMaterialClass : TElPublicKeyMaterial.TElPublicKeyMaterialClass
         {
             //  Default class constructor.
-            public dy()
+            public TElDSAKeyMaterialClass()
             {
                 FInstanceTypeHandle = typeof(TElDSAKeyMaterial).TypeHandle;
                 // Same parent instance as the RSA key material descriptor.
-                FClassParent = TElPublicKeyMaterial.dt.jp;
+                FClassParent = TElPublicKeyMaterial.TElPublicKeyMaterialClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dy()
+            static TElDSAKeyMaterialClass()
             {
-                ju = new TElDSAKeyMaterial.dy();
+                Instance = new TElDSAKeyMaterial.TElDSAKeyMaterialClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElDSAKeyMaterial).TypeHandle);
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElDSAKeyMaterial();
             }
@@ -578,21 +579,21 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class dz : TElPublicKeyCrypto.dv
+        public new partial class TElDSAPublicKeyCryptoClass : TElPublicKeyCrypto.TElPublicKeyCryptoClass
         {
             //  Default class constructor.
-            public dz()
+            public TElDSAPublicKeyCryptoClass()
             {
                 FInstanceTypeHandle = typeof(TElDSAPublicKeyCrypto).TypeHandle;
                 // Same parent instance as the RSA engine's descriptor; both engines derive
                 // directly from TElPublicKeyCrypto.
-                FClassParent = TElPublicKeyCrypto.dv.jr;
+                FClassParent = TElPublicKeyCrypto.TElPublicKeyCryptoClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static dz()
+            static TElDSAPublicKeyCryptoClass()
             {
-                jv = new TElDSAPublicKeyCrypto.dz();
+                Instance = new TElDSAPublicKeyCrypto.TElDSAPublicKeyCryptoClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElDSAPublicKeyCrypto).TypeHandle);
             }
 
@@ -625,7 +626,7 @@ namespace SBPublicKeyCrypto
 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307([In] byte[] OID)
+            public override object CreateInstance([In] byte[] OID)
             {
                 // Constructs the DSA engine from the identifier as given, without calling the
                 // identifier check above.
@@ -634,7 +635,7 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(int Alg)
+            public override object CreateInstance(int Alg)
             {
                 // Constructs the DSA engine from the number as given, without calling the range
                 // check above.
@@ -643,7 +644,7 @@ namespace SBPublicKeyCrypto
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElDSAPublicKeyCrypto();
             }
@@ -660,10 +661,10 @@ namespace SBPublicKeyCrypto
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ea : SecureBlackbox.System.__na21253d601aa31a4612b438b
+        public new partial class TElPublicKeyCryptoFactoryClass : SecureBlackbox.System.TClassReference
         {
             //  Default class constructor.
-            public ea()
+            public TElPublicKeyCryptoFactoryClass()
             {
                 // A root descriptor. Only the type handle is set, because
                 // TElPublicKeyCryptoFactory has no registered base class in this chain.
@@ -671,14 +672,14 @@ namespace SBPublicKeyCrypto
             }
 
             ///  Deployment static constructor.
-            static ea()
+            static TElPublicKeyCryptoFactoryClass()
             {
-                jw = new TElPublicKeyCryptoFactory.ea();
+                Instance = new TElPublicKeyCryptoFactory.TElPublicKeyCryptoFactoryClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPublicKeyCryptoFactory).TypeHandle);
             }
 
             //  Type register method.
-            public virtual object __n44d8890f883820620ec58307()
+            public virtual object CreateInstance()
             {
                 // Virtual here so a derived descriptor can override it. Only a parameterless
                 // overload is provided.
@@ -700,33 +701,33 @@ namespace SBOCSPCommon
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class eb : ESecureBlackboxError.__nb0623e1de773afe03300b8ae
+        public new partial class EOCSPParseErrorClass : ESecureBlackboxError.ESecureBlackboxErrorClass
         {
             //  Default class constructor.
-            public eb()
+            public EOCSPParseErrorClass()
             {
                 FInstanceTypeHandle = typeof(EOCSPParseError).TypeHandle;
                 // FClassParent is taken from ESecureBlackboxError's descriptor, like the other
                 // error types derived from ESecureBlackboxError.
-                FClassParent = ESecureBlackboxError.__nb0623e1de773afe03300b8ae.__nb235c1e93c71e7796b98d39c;
+                FClassParent = ESecureBlackboxError.ESecureBlackboxErrorClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static eb()
+            static EOCSPParseErrorClass()
             {
-                jx = new EOCSPParseError.eb();
+                Instance = new EOCSPParseError.EOCSPParseErrorClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EOCSPParseError).TypeHandle);
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307(string Message)
+            public override object CreateInstance(string Message)
             {
                 return new EOCSPParseError(Message);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string Message, int Code,  [DefaultParameterValue(0)] int  Fake)
+            public override object CreateInstance(string Message, int Code,  [DefaultParameterValue(0)] int  Fake)
             {
                 // Code and Fake are forwarded unchanged. The attribute only records 0 as Fake's
                 // default value.
@@ -735,14 +736,14 @@ namespace SBOCSPCommon
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new EOCSPParseError();
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public override object CreateInstance(string message, Exception innerException)
             {
                 return new EOCSPParseError(message, innerException);
             }
@@ -760,10 +761,10 @@ namespace SBOCSPCommon
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ec : SecureBlackbox.System.__na21253d601aa31a4612b438b
+        public new partial class TElOCSPClassClass : SecureBlackbox.System.TClassReference
         {
             //  Default class constructor.
-            public ec()
+            public TElOCSPClassClass()
             {
                 // A root descriptor. TElOCSPClass derives from Component, so no FClassParent is
                 // set.
@@ -771,14 +772,14 @@ namespace SBOCSPCommon
             }
 
             ///  Deployment static constructor.
-            static ec()
+            static TElOCSPClassClass()
             {
-                jy = new TElOCSPClass.ec();
+                Instance = new TElOCSPClass.TElOCSPClassClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElOCSPClass).TypeHandle);
             }
 
             //  Type register method.
-            public virtual object __n44d8890f883820620ec58307(Component Owner)
+            public virtual object CreateInstance(Component Owner)
             {
                 // Virtual together with the parameterless overload, so the client and server
                 // descriptors override both and return their own component.
@@ -787,7 +788,7 @@ namespace SBOCSPCommon
                 
 
             ///  Tpye register helper   
-            public virtual object __n44d8890f883820620ec58307()
+            public virtual object CreateInstance()
             {
                 return new TElOCSPClass();
             }
@@ -803,33 +804,33 @@ namespace SBOCSPCommon
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ed : ESecureBlackboxError.__nb0623e1de773afe03300b8ae
+        public new partial class EElOCSPErrorClass : ESecureBlackboxError.ESecureBlackboxErrorClass
         {
             //  Default class constructor.
-            public ed()
+            public EElOCSPErrorClass()
             {
                 FInstanceTypeHandle = typeof(EElOCSPError).TypeHandle;
                 // FClassParent is taken from ESecureBlackboxError's descriptor, matching the
                 // exception's base class.
-                FClassParent = ESecureBlackboxError.__nb0623e1de773afe03300b8ae.__nb235c1e93c71e7796b98d39c;
+                FClassParent = ESecureBlackboxError.ESecureBlackboxErrorClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ed()
+            static EElOCSPErrorClass()
             {
-                jz = new EElOCSPError.ed();
+                Instance = new EElOCSPError.EElOCSPErrorClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElOCSPError).TypeHandle);
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307(string Message)
+            public override object CreateInstance(string Message)
             {
                 return new EElOCSPError(Message);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string Message, int Code,  [DefaultParameterValue(0)] int  Fake)
+            public override object CreateInstance(string Message, int Code,  [DefaultParameterValue(0)] int  Fake)
             {
                 // Code and Fake are forwarded unchanged.
                 return new EElOCSPError(Message, Code,  Fake);
@@ -837,14 +838,14 @@ namespace SBOCSPCommon
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new EElOCSPError();
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(string message, Exception innerException)
+            public override object CreateInstance(string message, Exception innerException)
             {
                 return new EElOCSPError(message, innerException);
             }
@@ -863,33 +864,33 @@ namespace SBOCSPClient
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ee : TElOCSPClass.ec
+        public new partial class TElOCSPClientClass : TElOCSPClass.TElOCSPClassClass
         {
             //  Default class constructor.
-            public ee()
+            public TElOCSPClientClass()
             {
                 FInstanceTypeHandle = typeof(TElOCSPClient).TypeHandle;
                 // Points at the shared instance of TElOCSPClass's descriptor, matching the class
                 // hierarchy.
-                FClassParent = TElOCSPClass.ec.jy;
+                FClassParent = TElOCSPClass.TElOCSPClassClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ee()
+            static TElOCSPClientClass()
             {
-                ka = new TElOCSPClient.ee();
+                Instance = new TElOCSPClient.TElOCSPClientClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElOCSPClient).TypeHandle);
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component Owner)
+            public override object CreateInstance(Component Owner)
             {
                 return new TElOCSPClient(Owner);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElOCSPClient();
             }
@@ -907,35 +908,35 @@ namespace SBOCSPClient
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ef : TElOCSPClient.ee
+        public new partial class TElFileOCSPClientClass : TElOCSPClient.TElOCSPClientClass
         {
             //  Default class constructor.
-            public ef()
+            public TElFileOCSPClientClass()
             {
                 FInstanceTypeHandle = typeof(TElFileOCSPClient).TypeHandle;
                 // The parent is the OCSP client's shared instance, one level below TElOCSPClass,
                 // because TElFileOCSPClient derives from TElOCSPClient.
-                FClassParent = TElOCSPClient.ee.ka;
+                FClassParent = TElOCSPClient.TElOCSPClientClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ef()
+            static TElFileOCSPClientClass()
             {
-                kb = new TElFileOCSPClient.ef();
+                Instance = new TElFileOCSPClient.TElFileOCSPClientClass();
                 // The type named here must match the FInstanceTypeHandle set in the instance
                 // constructor.
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElFileOCSPClient).TypeHandle);
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component Owner)
+            public override object CreateInstance(Component Owner)
             {
                 return new TElFileOCSPClient(Owner);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElFileOCSPClient();
             }
@@ -951,33 +952,33 @@ namespace SBOCSPServer
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class eg : TElOCSPClass.ec
+        public new partial class TElOCSPServerClass : TElOCSPClass.TElOCSPClassClass
         {
             //  Default class constructor.
-            public eg()
+            public TElOCSPServerClass()
             {
                 FInstanceTypeHandle = typeof(TElOCSPServer).TypeHandle;
                 // The server descriptor links directly to TElOCSPClass's shared instance, as the
                 // client's does; the two are siblings.
-                FClassParent = TElOCSPClass.ec.jy;
+                FClassParent = TElOCSPClass.TElOCSPClassClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static eg()
+            static TElOCSPServerClass()
             {
-                kc = new TElOCSPServer.eg();
+                Instance = new TElOCSPServer.TElOCSPServerClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElOCSPServer).TypeHandle);
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component Owner)
+            public override object CreateInstance(Component Owner)
             {
                 return new TElOCSPServer(Owner as SBUtils.TSBComponentBase);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElOCSPServer();
             }
@@ -994,26 +995,26 @@ namespace SBTSPServer
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class eh : TElTSPInfo.da
+        public new partial class TElServerTSPInfoClass : TElTSPInfo.TElTSPInfoClass
         {
             //  Default class constructor.
-            public eh()
+            public TElServerTSPInfoClass()
             {
                 FInstanceTypeHandle = typeof(TElServerTSPInfo).TypeHandle;
                 // FClassParent is taken from the TSP info base's descriptor, matching
                 // TElServerTSPInfo deriving from TElTSPInfo.
-                FClassParent = TElTSPInfo.da.ix;
+                FClassParent = TElTSPInfo.TElTSPInfoClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static eh()
+            static TElServerTSPInfoClass()
             {
-                kd = new TElServerTSPInfo.eh();
+                Instance = new TElServerTSPInfo.TElServerTSPInfoClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElServerTSPInfo).TypeHandle);
             }
 
             //  Type register method.
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 // Only a parameterless overload is provided for the server timestamp info.
                 return new TElServerTSPInfo();
@@ -1033,33 +1034,33 @@ namespace SBTSPServer
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ei : TElTSPClass.cy
+        public new partial class TElCustomTSPServerClass : TElTSPClass.TElTSPClassClass
         {
             //  Default class constructor.
-            public ei()
+            public TElCustomTSPServerClass()
             {
                 FInstanceTypeHandle = typeof(TElCustomTSPServer).TypeHandle;
                 // FClassParent is taken from the descriptor of TElTSPClass, which
                 // TElCustomTSPServer derives from.
-                FClassParent = TElTSPClass.cy.iv;
+                FClassParent = TElTSPClass.TElTSPClassClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ei()
+            static TElCustomTSPServerClass()
             {
-                ke = new TElCustomTSPServer.ei();
+                Instance = new TElCustomTSPServer.TElCustomTSPServerClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCustomTSPServer).TypeHandle);
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component Owner)
+            public override object CreateInstance(Component Owner)
             {
                 return new TElCustomTSPServer(Owner as SBUtils.TSBComponentBase);
             }
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElCustomTSPServer();
             }
@@ -1076,26 +1077,26 @@ namespace SBTSPServer
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ej : TElCustomTSPServer.ei
+        public new partial class TElFileTSPServerClass : TElCustomTSPServer.TElCustomTSPServerClass
         {
             //  Default class constructor.
-            public ej()
+            public TElFileTSPServerClass()
             {
                 FInstanceTypeHandle = typeof(TElFileTSPServer).TypeHandle;
-                // The parent is the custom server's shared instance ke, which is stored in that
+                // The parent is the custom server's shared Instance, which is stored in that
                 // descriptor's static constructor.
-                FClassParent = TElCustomTSPServer.ei.ke;
+                FClassParent = TElCustomTSPServer.TElCustomTSPServerClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ej()
+            static TElFileTSPServerClass()
             {
-                kf = new TElFileTSPServer.ej();
+                Instance = new TElFileTSPServer.TElFileTSPServerClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElFileTSPServer).TypeHandle);
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component Owner)
+            public override object CreateInstance(Component Owner)
             {
                 // Overrides the owner overload declared on the custom server's descriptor and
                 // returns the file-based server instead.
@@ -1104,7 +1105,7 @@ namespace SBTSPServer
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElFileTSPServer();
             }
@@ -1121,26 +1122,26 @@ namespace SBSMIMESignatures
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class ek : TElMessageSigner.cv
+        public new partial class TElSMIMEMessageSignerClass : TElMessageSigner.TElMessageSignerClass
         {
             //  Default class constructor.
-            public ek()
+            public TElSMIMEMessageSignerClass()
             {
                 FInstanceTypeHandle = typeof(TElSMIMEMessageSigner).TypeHandle;
                 // FClassParent is taken from the descriptor of TElMessageSigner, which
                 // TElSMIMEMessageSigner derives from.
-                FClassParent = TElMessageSigner.cv.ir;
+                FClassParent = TElMessageSigner.TElMessageSignerClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static ek()
+            static TElSMIMEMessageSignerClass()
             {
-                kg = new TElSMIMEMessageSigner.ek();
+                Instance = new TElSMIMEMessageSigner.TElSMIMEMessageSignerClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSMIMEMessageSigner).TypeHandle);
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component AOwner)
+            public override object CreateInstance(Component AOwner)
             {
                 // The owner is passed straight to the signer's constructor.
                 return new TElSMIMEMessageSigner(AOwner);
@@ -1148,7 +1149,7 @@ namespace SBSMIMESignatures
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElSMIMEMessageSigner();
             }
@@ -1164,26 +1165,26 @@ namespace SBSMIMESignatures
 
         [ComVisible(false)]
         [CLSCompliant(false)]
-        public new partial class el : TElMessageVerifier.db
+        public new partial class TElSMIMEMessageVerifierClass : TElMessageVerifier.TElMessageVerifierClass
         {
             //  Default class constructor.
-            public el()
+            public TElSMIMEMessageVerifierClass()
             {
                 FInstanceTypeHandle = typeof(TElSMIMEMessageVerifier).TypeHandle;
                 // FClassParent is taken from the descriptor of TElMessageVerifier, which
                 // TElSMIMEMessageVerifier derives from.
-                FClassParent = TElMessageVerifier.db.iy;
+                FClassParent = TElMessageVerifier.TElMessageVerifierClass.Instance;
             }
 
             ///  Deployment static constructor.
-            static el()
+            static TElSMIMEMessageVerifierClass()
             {
-                kh = new TElSMIMEMessageVerifier.el();
+                Instance = new TElSMIMEMessageVerifier.TElSMIMEMessageVerifierClass();
                 System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSMIMEMessageVerifier).TypeHandle);
             }
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307(Component AOwner)
+            public override object CreateInstance(Component AOwner)
             {
                 // The owner is passed straight to the verifier's constructor.
                 return new TElSMIMEMessageVerifier(AOwner);
@@ -1191,7 +1192,7 @@ namespace SBSMIMESignatures
                 
 
             ///  Tpye register helper   
-            public override object __n44d8890f883820620ec58307()
+            public override object CreateInstance()
             {
                 return new TElSMIMEMessageVerifier();
             }

@@ -103,27 +103,27 @@ namespace SBTSPCommon
 		/// </summary>
 		[System.Runtime.InteropServices.ComVisible(false)]
 		[CLSCompliant(false)]
-		public class cy : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class TElTSPClassClass : SecureBlackbox.System.TClassReference
 		{
-			internal static new cy iv;
+			internal static new TElTSPClassClass Instance;
 
-			public cy()
+			public TElTSPClassClass()
 			{
 				FInstanceTypeHandle = typeof(TElTSPClass).TypeHandle;
 			}
 
-			static cy()
+			static TElTSPClassClass()
 			{
-				iv = new TElTSPClass.cy();
+				Instance = new TElTSPClass.TElTSPClassClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElTSPClass).TypeHandle);
 			}
 
-			public virtual object __n44d8890f883820620ec58307(System.ComponentModel.Component Owner)
+			public virtual object CreateInstance(System.ComponentModel.Component Owner)
 			{
 				return new TElTSPClass(Owner);
 			}
 
-			public virtual object __n44d8890f883820620ec58307()
+			public virtual object CreateInstance()
 			{
 				return new TElTSPClass();
 			}

@@ -114,22 +114,22 @@ namespace SBTSPCommon
 		/// </summary>
 		[ComVisible(false)]
 		[CLSCompliant(false)]
-		public class da : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public class TElTSPInfoClass : SecureBlackbox.System.TClassReference
 		{
-			internal static new da ix;
+			internal static new TElTSPInfoClass Instance;
 
-			public da()
+			public TElTSPInfoClass()
 			{
 				FInstanceTypeHandle = typeof(TElTSPInfo).TypeHandle;
 			}
 
-			static da()
+			static TElTSPInfoClass()
 			{
-				ix = new TElTSPInfo.da();
+				Instance = new TElTSPInfo.TElTSPInfoClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElTSPInfo).TypeHandle);
 			}
 
-			public virtual object __n44d8890f883820620ec58307()
+			public virtual object CreateInstance()
 			{
 				return new TElTSPInfo();
 			}

@@ -11,7 +11,7 @@ namespace SBX509Ext
 	public partial class EElCertificateException : System.Exception
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]		
-public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+public partial class EElCertificateExceptionClass : SecureBlackbox.System.TClassReference
 		{
 			/// <summary>
 			/// Ties this class-reference object to the exception type it creates.
@@ -22,12 +22,12 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fg, then runs the
+			/// Creates the single class-reference object and stores it in Instance, then runs the
 			/// exception type's class constructor.
 			/// </summary>
 			static EElCertificateExceptionClass()
 			{
-				fg = new EElCertificateException.EElCertificateExceptionClass();
+				Instance = new EElCertificateException.EElCertificateExceptionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElCertificateException).TypeHandle);
 			}
 
@@ -35,17 +35,17 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			/// The three overloads mirror the exception's parameterless, message, and
 			/// message-plus-inner constructors; each call returns a new instance.
 			/// </summary>
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new EElCertificateException();
 			}
 
-			public override object __n44d8890f883820620ec58307(string message)
+			public override object CreateInstance(string message)
 			{
 				return new EElCertificateException(message);
 			}
 
-			public override object __n44d8890f883820620ec58307(string message, System.Exception innerException)
+			public override object CreateInstance(string message, System.Exception innerException)
 			{
 				return new EElCertificateException(message, innerException);
 			}
@@ -55,7 +55,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public partial class TElEDIPartyName : MarshalByRefObject
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElEDIPartyNameClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElEDIPartyNameClass : SecureBlackbox.System.TClassReference
 		{
 			public TElEDIPartyNameClass() : base()
 			{
@@ -63,16 +63,16 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fh, then initializes
+			/// Creates the single class-reference object and stores it in Instance, then initializes
 			/// TElEDIPartyName.
 			/// </summary>
 			static TElEDIPartyNameClass()
 			{
-				fh = new TElEDIPartyName.TElEDIPartyNameClass();
+				Instance = new TElEDIPartyName.TElEDIPartyNameClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElEDIPartyName).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElEDIPartyName();
 			}
@@ -82,7 +82,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public partial class TElOtherName : MarshalByRefObject
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElOtherNameClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElOtherNameClass : SecureBlackbox.System.TClassReference
 		{
 			public TElOtherNameClass() : base()
 			{
@@ -90,16 +90,16 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fi, then initializes
+			/// Creates the single class-reference object and stores it in Instance, then initializes
 			/// TElOtherName.
 			/// </summary>
 			static TElOtherNameClass()
 			{
-				fi = new TElOtherName.TElOtherNameClass();
+				Instance = new TElOtherName.TElOtherNameClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElOtherName).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElOtherName();
 			}
@@ -109,7 +109,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public partial class TElPermanentIdentifier : MarshalByRefObject
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElPermanentIdentifierClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElPermanentIdentifierClass : SecureBlackbox.System.TClassReference
 		{
 			public TElPermanentIdentifierClass() : base()
 			{
@@ -117,16 +117,16 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fj, then initializes
+			/// Creates the single class-reference object and stores it in Instance, then initializes
 			/// TElPermanentIdentifier.
 			/// </summary>
 			static TElPermanentIdentifierClass()
 			{
-				fj = new TElPermanentIdentifier.TElPermanentIdentifierClass();
+				Instance = new TElPermanentIdentifier.TElPermanentIdentifierClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPermanentIdentifier).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElPermanentIdentifier();
 			}
@@ -136,7 +136,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public partial class TElGeneralName : MarshalByRefObject, IDisposable
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElGeneralNameClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElGeneralNameClass : SecureBlackbox.System.TClassReference
 		{
 			public TElGeneralNameClass() : base()
 			{
@@ -144,16 +144,16 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fk, then initializes
+			/// Creates the single class-reference object and stores it in Instance, then initializes
 			/// TElGeneralName.
 			/// </summary>
 			static TElGeneralNameClass()
 			{
-				fk = new TElGeneralName.TElGeneralNameClass();
+				Instance = new TElGeneralName.TElGeneralNameClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElGeneralName).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElGeneralName();
 			}
@@ -163,7 +163,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public partial class TElGeneralNames : MarshalByRefObject, IDisposable
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElGeneralNamesClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElGeneralNamesClass : SecureBlackbox.System.TClassReference
 		{
 			public TElGeneralNamesClass() : base()
 			{
@@ -171,16 +171,16 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fl, then initializes
+			/// Creates the single class-reference object and stores it in Instance, then initializes
 			/// TElGeneralNames.
 			/// </summary>
 			static TElGeneralNamesClass()
 			{
-				fl = new TElGeneralNames.TElGeneralNamesClass();
+				Instance = new TElGeneralNames.TElGeneralNamesClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElGeneralNames).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElGeneralNames();
 			}
@@ -190,11 +190,11 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public partial class TElCustomExtension : MarshalByRefObject
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElCustomExtensionClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElCustomExtensionClass : SecureBlackbox.System.TClassReference
 		{
 			/// <summary>
 			/// Base class reference for all extension types; subclasses point FClassParent at its
-			/// singleton, fm.
+			/// singleton, Instance.
 			/// </summary>
 			public TElCustomExtensionClass() : base()
 			{
@@ -202,16 +202,16 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			}
 	
 			/// <summary>
-			/// fm must be set here before any subclass constructor reads it; reading fm from a
+			/// Instance must be set here before any subclass constructor reads it; reading it from a
 			/// subclass triggers this constructor first.
 			/// </summary>
 			static TElCustomExtensionClass()
 			{
-				fm = new TElCustomExtension.TElCustomExtensionClass();
+				Instance = new TElCustomExtension.TElCustomExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCustomExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElCustomExtension();
 			}
@@ -231,22 +231,22 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElAuthorityKeyIdentifierExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElAuthorityKeyIdentifierExtension).TypeHandle;
-				// Reading fm runs TElCustomExtensionClass's static constructor if it has not run
+				// Reading Instance runs TElCustomExtensionClass's static constructor if it has not run
 				// yet, so the value is not null here.
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fn, then initializes the
+			/// Creates the single class-reference object and stores it in Instance, then initializes the
 			/// extension type.
 			/// </summary>
 			static TElAuthorityKeyIdentifierExtensionClass()
 			{
-				fn = new TElAuthorityKeyIdentifierExtension.TElAuthorityKeyIdentifierExtensionClass();
+				Instance = new TElAuthorityKeyIdentifierExtension.TElAuthorityKeyIdentifierExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElAuthorityKeyIdentifierExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElAuthorityKeyIdentifierExtension();
 			}
@@ -260,24 +260,24 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 		{
 			/// <summary>
 			/// Same pattern as the other extensions: record the instance type, then link to the
-			/// parent singleton fm.
+			/// parent singleton TElCustomExtensionClass.Instance.
 			/// </summary>
 			public TElSubjectKeyIdentifierExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElSubjectKeyIdentifierExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fo.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElSubjectKeyIdentifierExtensionClass()
 			{
-				fo = new TElSubjectKeyIdentifierExtension.TElSubjectKeyIdentifierExtensionClass();
+				Instance = new TElSubjectKeyIdentifierExtension.TElSubjectKeyIdentifierExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSubjectKeyIdentifierExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElSubjectKeyIdentifierExtension();
 			}
@@ -292,19 +292,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElKeyUsageExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElKeyUsageExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fp.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElKeyUsageExtensionClass()
 			{
-				fp = new TElKeyUsageExtension.TElKeyUsageExtensionClass();
+				Instance = new TElKeyUsageExtension.TElKeyUsageExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElKeyUsageExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElKeyUsageExtension();
 			}
@@ -319,19 +319,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElPrivateKeyUsagePeriodExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElPrivateKeyUsagePeriodExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fq.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElPrivateKeyUsagePeriodExtensionClass()
 			{
-				fq = new TElPrivateKeyUsagePeriodExtension.TElPrivateKeyUsagePeriodExtensionClass();
+				Instance = new TElPrivateKeyUsagePeriodExtension.TElPrivateKeyUsagePeriodExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPrivateKeyUsagePeriodExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElPrivateKeyUsagePeriodExtension();
 			}
@@ -346,19 +346,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElNetscapeCertTypeExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeCertTypeExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fr.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeCertTypeExtensionClass()
 			{
-				fr = new TElNetscapeCertTypeExtension.TElNetscapeCertTypeExtensionClass();
+				Instance = new TElNetscapeCertTypeExtension.TElNetscapeCertTypeExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeCertTypeExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeCertTypeExtension();
 			}
@@ -372,25 +372,25 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 		{
 			/// <summary>
 			/// Parent class reference for the string-valued extensions below; each of them points
-			/// FClassParent at fs rather than fm.
+			/// FClassParent at its Instance rather than at TElCustomExtensionClass.Instance.
 			/// </summary>
 			public TElNetscapeStringClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeString).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// fs must be assigned before any string-extension subclass reads it; each read
+			/// Instance must be assigned before any string-extension subclass reads it; each read
 			/// triggers this constructor first.
 			/// </summary>
 			static TElNetscapeStringClass()
 			{
-				fs = new TElNetscapeString.TElNetscapeStringClass();
+				Instance = new TElNetscapeString.TElNetscapeStringClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeString).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeString();
 			}
@@ -405,21 +405,21 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElNetscapeBaseURLClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeBaseURL).TypeHandle;
-				// The parent is the string extension's singleton, which itself links to fm, giving
-				// a two-level chain.
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				// The parent is the string extension's singleton, which itself links to the custom
+				// extension's, giving a two-level chain.
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in ft.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeBaseURLClass()
 			{
-				ft = new TElNetscapeBaseURL.TElNetscapeBaseURLClass();
+				Instance = new TElNetscapeBaseURL.TElNetscapeBaseURLClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeBaseURL).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeBaseURL();
 			}
@@ -434,19 +434,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElNetscapeRevokeURLClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeRevokeURL).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fu.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeRevokeURLClass()
 			{
-				fu = new TElNetscapeRevokeURL.TElNetscapeRevokeURLClass();
+				Instance = new TElNetscapeRevokeURL.TElNetscapeRevokeURLClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeRevokeURL).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeRevokeURL();
 			}
@@ -461,19 +461,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElNetscapeCARevokeURLClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeCARevokeURL).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fv.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeCARevokeURLClass()
 			{
-				fv = new TElNetscapeCARevokeURL.TElNetscapeCARevokeURLClass();
+				Instance = new TElNetscapeCARevokeURL.TElNetscapeCARevokeURLClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeCARevokeURL).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeCARevokeURL();
 			}
@@ -488,19 +488,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElNetscapeRenewalURLClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeRenewalURL).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fw.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeRenewalURLClass()
 			{
-				fw = new TElNetscapeRenewalURL.TElNetscapeRenewalURLClass();
+				Instance = new TElNetscapeRenewalURL.TElNetscapeRenewalURLClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeRenewalURL).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeRenewalURL();
 			}
@@ -515,19 +515,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElNetscapeCAPolicyClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeCAPolicy).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fx.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeCAPolicyClass()
 			{
-				fx = new TElNetscapeCAPolicy.TElNetscapeCAPolicyClass();
+				Instance = new TElNetscapeCAPolicy.TElNetscapeCAPolicyClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeCAPolicy).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeCAPolicy();
 			}
@@ -542,19 +542,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElNetscapeServerNameClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeServerName).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fy.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeServerNameClass()
 			{
-				fy = new TElNetscapeServerName.TElNetscapeServerNameClass();
+				Instance = new TElNetscapeServerName.TElNetscapeServerNameClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeServerName).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeServerName();
 			}
@@ -569,19 +569,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElNetscapeCommentClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNetscapeComment).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in fz.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNetscapeCommentClass()
 			{
-				fz = new TElNetscapeComment.TElNetscapeCommentClass();
+				Instance = new TElNetscapeComment.TElNetscapeCommentClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNetscapeComment).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNetscapeComment();
 			}
@@ -594,24 +594,25 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 		public partial class TElCommonNameClass : TElNetscapeString.TElNetscapeStringClass
 		{
 			/// <summary>
-			/// TElCommonName derives from TElNetscapeString, so its parent link is fs, not fm.
+			/// TElCommonName derives from TElNetscapeString, so its parent link is
+			/// TElNetscapeStringClass.Instance, not TElCustomExtensionClass.Instance.
 			/// </summary>
 			public TElCommonNameClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElCommonName).TypeHandle;
-				FClassParent = TElNetscapeString.TElNetscapeStringClass.fs;
+				FClassParent = TElNetscapeString.TElNetscapeStringClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in ga.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElCommonNameClass()
 			{
-				ga = new TElCommonName.TElCommonNameClass();
+				Instance = new TElCommonName.TElCommonNameClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCommonName).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElCommonName();
 			}
@@ -621,7 +622,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public  partial class TElUserNotice : MarshalByRefObject
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElUserNoticeClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElUserNoticeClass : SecureBlackbox.System.TClassReference
 		{
 			/// <summary>
 			/// Not an extension, so no FClassParent is set; only the instance type is recorded.
@@ -632,15 +633,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gb.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElUserNoticeClass()
 			{
-				gb = new TElUserNotice.TElUserNoticeClass();
+				Instance = new TElUserNotice.TElUserNoticeClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElUserNotice).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElUserNotice();
 			}
@@ -650,7 +651,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public  partial class TElSinglePolicyInformation : MarshalByRefObject, IDisposable
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElSinglePolicyInformationClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElSinglePolicyInformationClass : SecureBlackbox.System.TClassReference
 		{
 			public TElSinglePolicyInformationClass() : base()
 			{
@@ -659,15 +660,15 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 		
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gc.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElSinglePolicyInformationClass()
 			{
-				gc = new TElSinglePolicyInformation.TElSinglePolicyInformationClass();
+				Instance = new TElSinglePolicyInformation.TElSinglePolicyInformationClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSinglePolicyInformation).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElSinglePolicyInformation();
 			}
@@ -682,19 +683,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElCertificatePoliciesExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElCertificatePoliciesExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gd.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElCertificatePoliciesExtensionClass()
 			{
-				gd = new TElCertificatePoliciesExtension.TElCertificatePoliciesExtensionClass();
+				Instance = new TElCertificatePoliciesExtension.TElCertificatePoliciesExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElCertificatePoliciesExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElCertificatePoliciesExtension();
 			}
@@ -704,7 +705,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public  partial class TElPolicyMapping : MarshalByRefObject
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElPolicyMappingClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElPolicyMappingClass : SecureBlackbox.System.TClassReference
 		{
 			public TElPolicyMappingClass() : base()
 			{
@@ -712,16 +713,16 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in ge; this standalone item
+			/// Creates the single class-reference object and stores it in Instance; this standalone item
 			/// has no parent link.
 			/// </summary>
 			static TElPolicyMappingClass()
 			{
-				ge = new TElPolicyMapping.TElPolicyMappingClass();
+				Instance = new TElPolicyMapping.TElPolicyMappingClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPolicyMapping).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElPolicyMapping();
 			}
@@ -736,19 +737,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElPolicyMappingsExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElPolicyMappingsExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gf.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElPolicyMappingsExtensionClass()
 			{
-				gf = new TElPolicyMappingsExtension.TElPolicyMappingsExtensionClass();
+				Instance = new TElPolicyMappingsExtension.TElPolicyMappingsExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElPolicyMappingsExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElPolicyMappingsExtension();
 			}
@@ -763,19 +764,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElAlternativeNameExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElAlternativeNameExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gg.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElAlternativeNameExtensionClass()
 			{
-				gg = new TElAlternativeNameExtension.TElAlternativeNameExtensionClass();
+				Instance = new TElAlternativeNameExtension.TElAlternativeNameExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElAlternativeNameExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElAlternativeNameExtension();
 			}
@@ -790,19 +791,19 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElBasicConstraintsExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElBasicConstraintsExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gh.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElBasicConstraintsExtensionClass()
 			{
-				gh = new TElBasicConstraintsExtension.TElBasicConstraintsExtensionClass();
+				Instance = new TElBasicConstraintsExtension.TElBasicConstraintsExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElBasicConstraintsExtension).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElBasicConstraintsExtension();
 			}
@@ -812,7 +813,7 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 	public  partial class TElNameConstraint : MarshalByRefObject, IDisposable
 	{
 		[System.Runtime.InteropServices.ComVisibleAttribute(false), System.CLSCompliantAttribute(false)]
-		public partial class TElNameConstraintClass : SecureBlackbox.System.__na21253d601aa31a4612b438b
+		public partial class TElNameConstraintClass : SecureBlackbox.System.TClassReference
 		{
 			public TElNameConstraintClass() : base()
 			{
@@ -820,16 +821,16 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gi; this standalone item
+			/// Creates the single class-reference object and stores it in Instance; this standalone item
 			/// has no parent link.
 			/// </summary>
 			static TElNameConstraintClass()
 			{
-				gi = new TElNameConstraint.TElNameConstraintClass();
+				Instance = new TElNameConstraint.TElNameConstraintClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNameConstraint).TypeHandle);
 			}
 
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNameConstraint();
 			}
@@ -844,22 +845,22 @@ public partial class EElCertificateExceptionClass : SecureBlackbox.System.__na21
 			public TElNameConstraintsExtensionClass() : base()
 			{
 				FInstanceTypeHandle = typeof(TElNameConstraintsExtension).TypeHandle;
-				FClassParent = TElCustomExtension.TElCustomExtensionClass.fm;
+				FClassParent = TElCustomExtension.TElCustomExtensionClass.Instance;
 			}
 	
 			/// <summary>
-			/// Creates the single class-reference object and stores it in gj.
+			/// Creates the single class-reference object and stores it in Instance.
 			/// </summary>
 			static TElNameConstraintsExtensionClass()
 			{
-				gj = new TElNameConstraintsExtension.TElNameConstraintsExtensionClass();
+				Instance = new TElNameConstraintsExtension.TElNameConstraintsExtensionClass();
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElNameConstraintsExtension).TypeHandle);
 			}
 
 			/// <summary>
 			/// Factory override: each call returns a new, separate extension instance.
 			/// </summary>
-			public override object __n44d8890f883820620ec58307()
+			public override object CreateInstance()
 			{
 				return new TElNameConstraintsExtension();
 			}

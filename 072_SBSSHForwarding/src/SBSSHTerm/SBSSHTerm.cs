@@ -17,12 +17,12 @@ namespace SBSSHTerm {
 
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
-		public partial class MetaTElTerminalInfo : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaTElTerminalInfo : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// Creates the helper instance once, then initializes TElTerminalInfo so it is ready
 			/// before any CreateInstance call.
 			/// </summary>
-			static MetaTElTerminalInfo() { br = new MetaTElTerminalInfo(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElTerminalInfo).TypeHandle); }
+			static MetaTElTerminalInfo() { Instance = new MetaTElTerminalInfo(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElTerminalInfo).TypeHandle); }
 			public MetaTElTerminalInfo() { FInstanceTypeHandle = typeof(TElTerminalInfo).TypeHandle; }
 			public virtual object CreateInstance(System.ComponentModel.Component AOwner) { return new TElTerminalInfo(AOwner); }
 			public virtual object CreateInstance() { return new TElTerminalInfo(); }
@@ -32,12 +32,12 @@ namespace SBSSHTerm {
 	public partial class EElTerminalException : System.Exception {
 		[System.CLSCompliantAttribute(false)]
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
-		public partial class MetaEElTerminalException : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaEElTerminalException : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// The exception helper follows the same one-instance pattern, with overloads matching
 			/// System.Exception.
 			/// </summary>
-			static MetaEElTerminalException() { bs = new MetaEElTerminalException(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElTerminalException).TypeHandle); }
+			static MetaEElTerminalException() { Instance = new MetaEElTerminalException(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EElTerminalException).TypeHandle); }
 			public MetaEElTerminalException() { FInstanceTypeHandle = typeof(EElTerminalException).TypeHandle; }
 			public virtual object CreateInstance() { return new EElTerminalException(); }
 			public virtual object CreateInstance(string message) { return new EElTerminalException(message); }
@@ -48,12 +48,12 @@ namespace SBSSHTerm {
 	internal partial class TSBChangeNotification {
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
-		protected internal partial class MetaTSBChangeNotification : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		protected internal partial class MetaTSBChangeNotification : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// The helper is protected internal inside an internal type, so it is reachable only
 			/// within this assembly.
 			/// </summary>
-			static MetaTSBChangeNotification() { bt = new MetaTSBChangeNotification(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TSBChangeNotification).TypeHandle); }
+			static MetaTSBChangeNotification() { Instance = new MetaTSBChangeNotification(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TSBChangeNotification).TypeHandle); }
 			public MetaTSBChangeNotification() { FInstanceTypeHandle = typeof(TSBChangeNotification).TypeHandle; }
 			public virtual object CreateInstance() { return new TSBChangeNotification(); }
 		}

@@ -61,13 +61,13 @@ namespace SBSimpleSSH {
 
 		[System.Runtime.InteropServices.ComVisibleAttribute(false)]
 		[System.CLSCompliantAttribute(false)]
-		public partial class MetaTElSimpleSSHClient : SecureBlackbox.System.__na21253d601aa31a4612b438b {
+		public partial class MetaTElSimpleSSHClient : SecureBlackbox.System.TClassReference {
 			/// <summary>
 			/// Creates the single helper instance into a static field, then runs
 			/// TElSimpleSSHClient's own type initializer so the described type is ready before the
 			/// helper is used.
 			/// </summary>
-			static MetaTElSimpleSSHClient() { co = new MetaTElSimpleSSHClient(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSimpleSSHClient).TypeHandle); }
+			static MetaTElSimpleSSHClient() { Instance = new MetaTElSimpleSSHClient(); System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TElSimpleSSHClient).TypeHandle); }
 			/// <summary>
 			/// Records the type handle, which is how this helper identifies the type it creates.
 			/// </summary>
