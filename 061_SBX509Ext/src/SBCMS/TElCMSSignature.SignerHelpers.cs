@@ -13,19 +13,19 @@ namespace SBCMS
 	public partial class TElCMSSignature : SBUtils.TSBDisposableBase
 	{
         /// <summary>
-        /// Picks the signer's signature algorithm identifier and parameters, then stores the
-        /// encrypted digest. The key type comes from Crypto when given; when Crypto is null it
-        /// comes from the normalized Alg constant.
-        /// </summary>
-        /// <summary>
         /// The hash-with-RSA signature OID for a digest algorithm.
         /// </summary>
-        private byte[] bf(int HashAlgorithm)
+        private byte[] GetRSASignatureOID(int HashAlgorithm)
         {
             return SBConstants.__Global.GetOIDBySigAlgorithm(SBConstants.__Global.GetSigAlgorithmByHashAlgorithm(0, HashAlgorithm));
         }
 
-        private void bg(int Alg, SBPublicKeyCrypto.TElPublicKeyCrypto Crypto, bool ForcePSS, SBX509.TElX509Certificate Cert, byte[] EncDigest)
+        /// <summary>
+        /// Picks the signer's signature algorithm identifier and parameters, then stores the
+        /// encrypted digest. The key type comes from Crypto when given; when Crypto is null it
+        /// comes from the normalized Alg constant.
+        /// </summary>
+        private void SetDigestEncryptionAlgorithm(int Alg, SBPublicKeyCrypto.TElPublicKeyCrypto Crypto, bool ForcePSS, SBX509.TElX509Certificate Cert, byte[] EncDigest)
 		{
             // Params are cleared first so only the PSS branch leaves any; DSA, elliptic-curve and
             // plain RSA get none, and neither does an Alg that matches no branch.
@@ -55,7 +55,7 @@ namespace SBCMS
                     if ((8192 & this.SigningOptions) == 8192)
                         FPKCS7Signer.DigestEncryptionAlgorithm = SBConstants.__Global.SB_OID_RSAENCRYPTION;
 					else
-                        FPKCS7Signer.DigestEncryptionAlgorithm = bf(this.DigestAlgorithm);
+                        FPKCS7Signer.DigestEncryptionAlgorithm = GetRSASignatureOID(this.DigestAlgorithm);
 				}
 			}
 			else if ((Crypto is SBPublicKeyCrypto.TElDSAPublicKeyCrypto) || ((Crypto == null) && AlgNorm == 29698))
@@ -68,7 +68,7 @@ namespace SBCMS
         /// <summary>
         /// Appends one attribute with a single value; OldCount returns the new attribute's index.
         /// </summary>
-        private void bh(byte[] OID, byte[] Value, ref int OldCount)
+        private void AddAuthenticatedAttribute(byte[] OID, byte[] Value, ref int OldCount)
 		{
             OldCount = FPKCS7Signer.AuthenticatedAttributes.Count;
             FPKCS7Signer.AuthenticatedAttributes.Count = OldCount + 1;
@@ -80,7 +80,7 @@ namespace SBCMS
         /// Appends one attribute holding every value in Values; an empty list adds the attribute
         /// with no values.
         /// </summary>
-        private void bi(byte[] OID, SBUtils.TElByteArrayList Values, ref int OldCount)
+        private void AddAuthenticatedAttributeValues(byte[] OID, SBUtils.TElByteArrayList Values, ref int OldCount)
 		{
             OldCount = FPKCS7Signer.AuthenticatedAttributes.Count;
             FPKCS7Signer.AuthenticatedAttributes.Count = OldCount + 1;
@@ -98,7 +98,7 @@ namespace SBCMS
             }
 		}
 
-        private void bj(ref int OldCount)
+        private void AddContentTypeAttribute(ref int OldCount)
 		{
             // Content type goes in only when option bit 4 is set; a null or empty FContentType
             // falls back to the PKCS#7 data identifier.
@@ -106,7 +106,7 @@ namespace SBCMS
 			{
                 byte[] b = FContentType != null ? FContentType : new byte[0];
                 byte[] ContVal = b.Length > 0 ? SBASN1.__Global.WriteOID(FContentType) : SBASN1.__Global.WriteOID(SBPKCS7.__Global.SB_OID_PKCS7_DATA);
-                this.bh(SBConstants.__Global.SB_OID_CONTENT_TYPE, ContVal, ref OldCount);
+                this.AddAuthenticatedAttribute(SBConstants.__Global.SB_OID_CONTENT_TYPE, ContVal, ref OldCount);
 			}
 		}
 
@@ -114,7 +114,7 @@ namespace SBCMS
         /// Looks up the signer's certificate in St by issuer and serial number, or by subject key
         /// identifier. Returns null when St is null or nothing matches.
         /// </summary>
-        private SBX509.TElX509Certificate bk(SBCustomCertStorage.TElCustomCertStorage St)
+        private SBX509.TElX509Certificate FindSignerCertificate(SBCustomCertStorage.TElCustomCertStorage St)
 		{
 			SBX509.TElX509Certificate Result;
 
