@@ -194,7 +194,7 @@ namespace SBCMS
 			}
 			// GOST R 34.10-2001 key transport: this tree holds no GOST key material, crypto or
 			// algorithm identifier (its certificates never carry algorithm 24), so these branches
-			// and the two GOST methods below stay out of the build (README, issue 4).
+			// and the two GOST methods below stay out of the build (README).
 #if SB_GOST_UNITS
 			if (Certificate.PublicKeyAlgorithm == 24)
 			{
