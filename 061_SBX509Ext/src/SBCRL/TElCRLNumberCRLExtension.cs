@@ -86,10 +86,10 @@ namespace SBCRL
 		SBUtils.__Global.SetLength(ref Result, 6);
 		Result[0] = 2; // INTEGER
 		Result[1] = 4; // length 4
-		Result[2] = (byte)((((int)FNumber) >> 24));
-		Result[3] = (byte)(((((int)FNumber) >> 16)) & 255);
-		Result[4] = (byte)(((((int)FNumber) >> 8)) & 255);
-		Result[5] = (byte)((((int)FNumber) & 255));
+		Result[2] = (byte)((FNumber >> 24));
+		Result[3] = (byte)(((FNumber >> 16)) & 255);
+		Result[4] = (byte)(((FNumber >> 8)) & 255);
+		Result[5] = (byte)((FNumber & 255));
 		return Result;
 	  }
 	  public TElCRLNumberCRLExtension()

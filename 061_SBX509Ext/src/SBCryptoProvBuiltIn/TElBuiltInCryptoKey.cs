@@ -35,7 +35,7 @@ namespace SBCryptoProvBuiltIn
 		public override void ChangeAlgorithm(int Algorithm) 
 		{ 
 			// Built-in keys have a fixed algorithm; every call throws.
-			throw (SBCryptoProv.EElCryptoProviderError)new SBCryptoProv.EElCryptoProviderError("The algorithm cannot be changed"); 
+			throw new SBCryptoProv.EElCryptoProviderError("The algorithm cannot be changed"); 
 		}
 		/// <summary>
 		/// Prepares the key for encryption or decryption.
@@ -43,14 +43,14 @@ namespace SBCryptoProvBuiltIn
 		public override void PrepareForEncryption(bool MultiUse = false) 
 		{ 
 			// Built-in keys need no preparation step and throw if one is asked for.
-			throw (EElBuiltInCryptoProviderError)new EElBuiltInCryptoProviderError("Unsupported operation"); 
+			throw new EElBuiltInCryptoProviderError("Unsupported operation"); 
 		}
 		/// <summary>
 		/// Prepares the key for signing or verification.
 		/// </summary>
 		public override void PrepareForSigning(bool MultiUse = false) 
 		{ 
-			throw (EElBuiltInCryptoProviderError)new EElBuiltInCryptoProviderError("Unsupported operation"); 
+			throw new EElBuiltInCryptoProviderError("Unsupported operation"); 
 		}
 		/// <summary>
 		/// Cancels the key preparation.

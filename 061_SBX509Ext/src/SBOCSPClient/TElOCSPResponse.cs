@@ -147,14 +147,14 @@ public partial class TElOCSPResponse: TSBDisposableBase
 			
 			if (TbsFieldCount >= tbs.Count)
 				throw new EElOCSPError("Invalid OCSP response");
-			if (tbs.GetField(TbsFieldCount).CheckType((byte) ((int)(byte) 0x80 | (int)(byte) 0x20), true))
+			if (tbs.GetField(TbsFieldCount).CheckType((byte) (0x80 | 0x20), true))
 				TbsFieldCount++;
 			if (TbsFieldCount >= tbs.Count)
 				throw new EElOCSPError("Invalid OCSP response");
 			
 			FResponderID.FName.Clear();
 			FResponderID.FSHA1KeyHash = SBUtils.__Global.EmptyBuffer;
-			if (tbs.GetField(TbsFieldCount).CheckType((byte)((int)(byte) 0x80 | (int)(byte) 0x20 | 1), true))
+			if (tbs.GetField(TbsFieldCount).CheckType((byte)(0x80 | 0x20 | 1), true))
 			{
 				TElASN1ConstrainedTag ResponderID = ((TElASN1ConstrainedTag)tbs.GetField(TbsFieldCount));
 				if ((ResponderID.Count == 1) && (ResponderID.GetField(0).CheckType((byte) 48, true)))
@@ -164,7 +164,7 @@ public partial class TElOCSPResponse: TSBDisposableBase
 				TbsFieldCount++;
 			}
 			else
-				if (tbs.GetField(TbsFieldCount).CheckType((byte)((int)(byte) 0x80 | (int)(byte) 0x20 | 2), true))
+				if (tbs.GetField(TbsFieldCount).CheckType((byte)(0x80 | 0x20 | 2), true))
 				{
 					TElASN1ConstrainedTag ResponderID = ((TElASN1ConstrainedTag)tbs.GetField(TbsFieldCount));
 					if ((ResponderID.Count == 1) && (ResponderID.GetField(0).CheckType((byte) 4, false)))
@@ -215,7 +215,7 @@ public partial class TElOCSPResponse: TSBDisposableBase
 			
 			TbsFieldCount++;
 			
-			if ((TbsFieldCount < tbs.Count) && (tbs.GetField(TbsFieldCount).CheckType(((byte)((int)(byte) 0x80 | (int)(byte) 0x20 | 1)), true)))
+			if ((TbsFieldCount < tbs.Count) && (tbs.GetField(TbsFieldCount).CheckType(((byte)(0x80 | 0x20 | 1)), true)))
 			{
 			}
 			
@@ -230,7 +230,7 @@ public partial class TElOCSPResponse: TSBDisposableBase
 			
 			FSig = ((TElASN1SimpleTag)(Body.GetField(2))).Content;
 			
-			if ((Body.Count > 3) && (Body.GetField(3).CheckType((byte)((int)(byte) 0x80 | (int)(byte) 0x20), true)))
+			if ((Body.Count > 3) && (Body.GetField(3).CheckType((byte)(0x80 | 0x20), true)))
 			{
 				TElASN1ConstrainedTag CertsTag = ((TElASN1ConstrainedTag)Body.GetField(3));
 				if ((CertsTag.Count == 1) && (CertsTag.GetField(0).CheckType((byte) 48, true)))
