@@ -386,8 +386,7 @@ namespace SBCRL {
     }
        
     private int GetCount() {
-        int result = FItems.Count;
-        return result;
+        return FItems.Count;
     }
 
     /// <summary>
@@ -997,8 +996,7 @@ namespace SBCRL {
         byte[] Binary = null;
         int Result = SBPEM.__Global.Decode(Buffer, ref Binary, Passphrase, ref Count, ref Headers);
         if (Result != 0) {
-            int result = Result;
-            return result;
+            return Result;
         }
         
         return LoadFromBuffer(Binary);

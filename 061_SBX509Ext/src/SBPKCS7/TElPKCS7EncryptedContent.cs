@@ -35,8 +35,7 @@ namespace SBPKCS7
 			TElASN1DataSource NewDataSource = new TElASN1DataSource();
 			DataSource.Clone(NewDataSource);
 
-			int Result = this.FEncryptedContentParts.Add(NewDataSource);
-			return Result;
+			return this.FEncryptedContentParts.Add(NewDataSource);
 		}
 
 		internal int AddContentPart(byte[] Value)
@@ -44,8 +43,7 @@ namespace SBPKCS7
 			TElASN1DataSource NewDataSource = new TElASN1DataSource();
 			NewDataSource.Init(Value);
 
-			int Result = this.FEncryptedContentParts.Add(NewDataSource);
-			return Result;
+			return this.FEncryptedContentParts.Add(NewDataSource);
 		}
 
 		internal void ClearContentParts()
@@ -55,14 +53,12 @@ namespace SBPKCS7
 
 		internal TElASN1DataSource GetEncryptedContentPart(int Index)
 		{
-			TElASN1DataSource Result = this.FEncryptedContentParts[Index] as TElASN1DataSource;
-			return Result;
+			return this.FEncryptedContentParts[Index] as TElASN1DataSource;
 		}
 
 		internal int GetEncryptedContentPartCount()
 		{
-			int Result = this.FEncryptedContentParts.Count;
-			return Result;
+			return this.FEncryptedContentParts.Count;
 		}
 
 		internal byte[] GetEncryptedContent()
@@ -71,7 +67,7 @@ namespace SBPKCS7
 			// With no parts, the result is the empty buffer.
 			for (int i = 0; i <= this.FEncryptedContentParts.Count - 1; i++)
 				Result = (byte[]) ((TBufferTypeConst) Result + (this.FEncryptedContentParts[i] as TElASN1DataSource).ToBuffer());
-			return (byte[]) Result;
+			return Result;
 		}
 
 		/// <summary>
@@ -101,10 +97,10 @@ namespace SBPKCS7
 		public byte[] ContentType
 		{
 			get {
-				return (byte[]) FContentType;
+				return FContentType;
 			}
 			set {
-				FContentType = ((byte[]) value);
+				FContentType = value;
 			}
 		}
 
@@ -131,8 +127,7 @@ namespace SBPKCS7
 		public byte[] EncryptedContent
 		{
 			get {
-				byte[] Result = GetEncryptedContent();
-				return Result;
+				return GetEncryptedContent();
 			}
 			set {
 				SetEncryptedContent(value);
@@ -143,24 +138,21 @@ namespace SBPKCS7
 		public TElASN1DataSource this[int Index]
 		{
 			get {
-				TElASN1DataSource Result = GetEncryptedContentPart(Index);
-				return Result;
+				return GetEncryptedContentPart(Index);
 			}
 		}
 
 		public int EncryptedContentPartCount
 		{
 			get {
-				int Result = GetEncryptedContentPartCount();
-				return Result;
+				return GetEncryptedContentPartCount();
 			}
 		}
 
 		public TElASN1DataSource DataSource
 		{
 			get {
-				TElASN1DataSource Result = GetDataSource();
-				return Result;
+				return GetDataSource();
 			}
 		}
 
