@@ -20,9 +20,9 @@ namespace SBCustomCertStorage
 			int i = (CheckCACertDates && Result == TSBCertificateValidity.cvOk) ? GetIssuerCertificate(Certificate) : -1;
 			System.DateTime Moment = ValidityMoment.ToOADate() == 0 ? System.DateTime.UtcNow : ValidityMoment;
 			if (i >= 0 && GetCertificates(i).ValidFrom > Moment)
-				Reason |= 4;
+				Reason |= SBX509.__Global.vrNotYetValid;
 			if (i >= 0 && GetCertificates(i).ValidTo < Moment)
-				Reason |= 8;
+				Reason |= SBX509.__Global.vrExpired;
 			return (Reason & 12) != 0 ? TSBCertificateValidity.cvInvalid : Result;
 		}
 	}
