@@ -102,7 +102,7 @@ namespace SBCMS
 		{
             // Content type goes in only when option bit 4 is set; a null or empty FContentType
             // falls back to the PKCS#7 data identifier.
-            if ((4 & this.SigningOptions) == 4)
+            if ((SBCMS.__Global.csoInsertContentType & this.SigningOptions) == SBCMS.__Global.csoInsertContentType)
 			{
                 byte[] b = FContentType != null ? FContentType : new byte[0];
                 byte[] ContVal = b.Length > 0 ? SBASN1.__Global.WriteOID(FContentType) : SBASN1.__Global.WriteOID(SBPKCS7.__Global.SB_OID_PKCS7_DATA);
@@ -124,9 +124,9 @@ namespace SBCMS
             var Lookup = new SBCustomCertStorage.TElCertificateLookup(null);
             try
             {
-                Lookup.Options = 2;
+                Lookup.Options = SBCustomCertStorage.__Global.loMatchAll;
                 if ((1024 & this.FSigningOptions) == 1024)
-                    Lookup.Options |= 4;
+                    Lookup.Options |= SBCustomCertStorage.TElCertificateLookup.loCompareRDNAsStrings;
                 if (FPKCS7Signer.Issuer.IssuerType == SBPKCS7.TSBPKCS7IssuerType.itIssuerAndSerialNumber)
                 {
                     Lookup.IssuerRDN.Assign(FPKCS7Signer.Issuer.Issuer);
@@ -135,7 +135,7 @@ namespace SBCMS
                 }
                 else
                 {
-                    Lookup.Criteria = 128;
+                    Lookup.Criteria = SBCustomCertStorage.__Global.lcSubjectKeyIdentifier;
                     Lookup.SubjectKeyIdentifier = FPKCS7Signer.Issuer.SubjectKeyIdentifier;
                 }
                 int Index = St.FindFirst(Lookup);
