@@ -22,7 +22,7 @@ namespace TalteNia
             // The cast to uint sends negative codes to very large word numbers, so they reach the
             // default case and throw instead of landing in a low case. The quotient picks the
             // field and aElement & 0x3F picks the bit within it. For example, 200 / 64 = 3 and 200
-            // & 63 = 8, so code 200 clears bit 8 of au. Code 65535 gives word 1023, bit 63.
+            // & 63 = 8, so code 200 clears bit 8 of Word3. Code 65535 gives word 1023, bit 63.
             switch ((uint)aElement / 64)
             {
                 // Each case number is the code divided by 64, and the field in that case holds
@@ -30,3076 +30,3076 @@ namespace TalteNia
                 // same case numbers with the same fields, or a code set through one method would
                 // be read or cleared through a different field.
                 case 0:
-                    aq = aq & ~(one << (aElement & 0x3F));
+                    Word0 = Word0 & ~(one << (aElement & 0x3F));
                     break;
                 case 1:
-                    ar = ar & ~(one << (aElement & 0x3F));
+                    Word1 = Word1 & ~(one << (aElement & 0x3F));
                     break;
                 case 2:
-                    at = at & ~(one << (aElement & 0x3F));
+                    Word2 = Word2 & ~(one << (aElement & 0x3F));
                     break;
                 case 3:
-                    au = au & ~(one << (aElement & 0x3F));
+                    Word3 = Word3 & ~(one << (aElement & 0x3F));
                     break;
                 case 4:
-                    av = av & ~(one << (aElement & 0x3F));
+                    Word4 = Word4 & ~(one << (aElement & 0x3F));
                     break;
                 case 5:
-                    aw = aw & ~(one << (aElement & 0x3F));
+                    Word5 = Word5 & ~(one << (aElement & 0x3F));
                     break;
                 case 6:
-                    ax = ax & ~(one << (aElement & 0x3F));
+                    Word6 = Word6 & ~(one << (aElement & 0x3F));
                     break;
                 case 7:
-                    ay = ay & ~(one << (aElement & 0x3F));
+                    Word7 = Word7 & ~(one << (aElement & 0x3F));
                     break;
                 case 8:
-                    az = az & ~(one << (aElement & 0x3F));
+                    Word8 = Word8 & ~(one << (aElement & 0x3F));
                     break;
                 case 9:
-                    ba = ba & ~(one << (aElement & 0x3F));
+                    Word9 = Word9 & ~(one << (aElement & 0x3F));
                     break;
                 case 10:
-                    bb = bb & ~(one << (aElement & 0x3F));
+                    Word10 = Word10 & ~(one << (aElement & 0x3F));
                     break;
                 case 11:
-                    bc = bc & ~(one << (aElement & 0x3F));
+                    Word11 = Word11 & ~(one << (aElement & 0x3F));
                     break;
                 case 12:
-                    bd = bd & ~(one << (aElement & 0x3F));
+                    Word12 = Word12 & ~(one << (aElement & 0x3F));
                     break;
                 case 13:
-                    be = be & ~(one << (aElement & 0x3F));
+                    Word13 = Word13 & ~(one << (aElement & 0x3F));
                     break;
                 case 14:
-                    bf = bf & ~(one << (aElement & 0x3F));
+                    Word14 = Word14 & ~(one << (aElement & 0x3F));
                     break;
                 case 15:
-                    bg = bg & ~(one << (aElement & 0x3F));
+                    Word15 = Word15 & ~(one << (aElement & 0x3F));
                     break;
                 case 16:
-                    bh = bh & ~(one << (aElement & 0x3F));
+                    Word16 = Word16 & ~(one << (aElement & 0x3F));
                     break;
                 case 17:
-                    bi = bi & ~(one << (aElement & 0x3F));
+                    Word17 = Word17 & ~(one << (aElement & 0x3F));
                     break;
                 case 18:
-                    bj = bj & ~(one << (aElement & 0x3F));
+                    Word18 = Word18 & ~(one << (aElement & 0x3F));
                     break;
                 case 19:
-                    bk = bk & ~(one << (aElement & 0x3F));
+                    Word19 = Word19 & ~(one << (aElement & 0x3F));
                     break;
                 case 20:
-                    bl = bl & ~(one << (aElement & 0x3F));
+                    Word20 = Word20 & ~(one << (aElement & 0x3F));
                     break;
                 case 21:
-                    bm = bm & ~(one << (aElement & 0x3F));
+                    Word21 = Word21 & ~(one << (aElement & 0x3F));
                     break;
                 case 22:
-                    bn = bn & ~(one << (aElement & 0x3F));
+                    Word22 = Word22 & ~(one << (aElement & 0x3F));
                     break;
                 case 23:
-                    bo = bo & ~(one << (aElement & 0x3F));
+                    Word23 = Word23 & ~(one << (aElement & 0x3F));
                     break;
                 case 24:
-                    bp = bp & ~(one << (aElement & 0x3F));
+                    Word24 = Word24 & ~(one << (aElement & 0x3F));
                     break;
                 case 25:
-                    bq = bq & ~(one << (aElement & 0x3F));
+                    Word25 = Word25 & ~(one << (aElement & 0x3F));
                     break;
                 case 26:
-                    br = br & ~(one << (aElement & 0x3F));
+                    Word26 = Word26 & ~(one << (aElement & 0x3F));
                     break;
                 case 27:
-                    bs = bs & ~(one << (aElement & 0x3F));
+                    Word27 = Word27 & ~(one << (aElement & 0x3F));
                     break;
                 case 28:
-                    bt = bt & ~(one << (aElement & 0x3F));
+                    Word28 = Word28 & ~(one << (aElement & 0x3F));
                     break;
                 case 29:
-                    bu = bu & ~(one << (aElement & 0x3F));
+                    Word29 = Word29 & ~(one << (aElement & 0x3F));
                     break;
                 case 30:
-                    bv = bv & ~(one << (aElement & 0x3F));
+                    Word30 = Word30 & ~(one << (aElement & 0x3F));
                     break;
                 case 31:
-                    bw = bw & ~(one << (aElement & 0x3F));
+                    Word31 = Word31 & ~(one << (aElement & 0x3F));
                     break;
                 case 32:
-                    bx = bx & ~(one << (aElement & 0x3F));
+                    Word32 = Word32 & ~(one << (aElement & 0x3F));
                     break;
                 case 33:
-                    bz = bz & ~(one << (aElement & 0x3F));
+                    Word33 = Word33 & ~(one << (aElement & 0x3F));
                     break;
                 case 34:
-                    ca = ca & ~(one << (aElement & 0x3F));
+                    Word34 = Word34 & ~(one << (aElement & 0x3F));
                     break;
                 case 35:
-                    cb = cb & ~(one << (aElement & 0x3F));
+                    Word35 = Word35 & ~(one << (aElement & 0x3F));
                     break;
                 case 36:
-                    cc = cc & ~(one << (aElement & 0x3F));
+                    Word36 = Word36 & ~(one << (aElement & 0x3F));
                     break;
                 case 37:
-                    cd = cd & ~(one << (aElement & 0x3F));
+                    Word37 = Word37 & ~(one << (aElement & 0x3F));
                     break;
                 case 38:
-                    ce = ce & ~(one << (aElement & 0x3F));
+                    Word38 = Word38 & ~(one << (aElement & 0x3F));
                     break;
                 case 39:
-                    cf = cf & ~(one << (aElement & 0x3F));
+                    Word39 = Word39 & ~(one << (aElement & 0x3F));
                     break;
                 case 40:
-                    cg = cg & ~(one << (aElement & 0x3F));
+                    Word40 = Word40 & ~(one << (aElement & 0x3F));
                     break;
                 case 41:
-                    ci = ci & ~(one << (aElement & 0x3F));
+                    Word41 = Word41 & ~(one << (aElement & 0x3F));
                     break;
                 case 42:
-                    cj = cj & ~(one << (aElement & 0x3F));
+                    Word42 = Word42 & ~(one << (aElement & 0x3F));
                     break;
                 case 43:
-                    ck = ck & ~(one << (aElement & 0x3F));
+                    Word43 = Word43 & ~(one << (aElement & 0x3F));
                     break;
                 case 44:
-                    cl = cl & ~(one << (aElement & 0x3F));
+                    Word44 = Word44 & ~(one << (aElement & 0x3F));
                     break;
                 case 45:
-                    cm = cm & ~(one << (aElement & 0x3F));
+                    Word45 = Word45 & ~(one << (aElement & 0x3F));
                     break;
                 case 46:
-                    cn = cn & ~(one << (aElement & 0x3F));
+                    Word46 = Word46 & ~(one << (aElement & 0x3F));
                     break;
                 case 47:
-                    co = co & ~(one << (aElement & 0x3F));
+                    Word47 = Word47 & ~(one << (aElement & 0x3F));
                     break;
                 case 48:
-                    cp = cp & ~(one << (aElement & 0x3F));
+                    Word48 = Word48 & ~(one << (aElement & 0x3F));
                     break;
                 case 49:
-                    cq = cq & ~(one << (aElement & 0x3F));
+                    Word49 = Word49 & ~(one << (aElement & 0x3F));
                     break;
                 case 50:
-                    cr = cr & ~(one << (aElement & 0x3F));
+                    Word50 = Word50 & ~(one << (aElement & 0x3F));
                     break;
                 case 51:
-                    cs = cs & ~(one << (aElement & 0x3F));
+                    Word51 = Word51 & ~(one << (aElement & 0x3F));
                     break;
                 case 52:
-                    ct = ct & ~(one << (aElement & 0x3F));
+                    Word52 = Word52 & ~(one << (aElement & 0x3F));
                     break;
                 case 53:
-                    cu = cu & ~(one << (aElement & 0x3F));
+                    Word53 = Word53 & ~(one << (aElement & 0x3F));
                     break;
                 case 54:
-                    cv = cv & ~(one << (aElement & 0x3F));
+                    Word54 = Word54 & ~(one << (aElement & 0x3F));
                     break;
                 case 55:
-                    cw = cw & ~(one << (aElement & 0x3F));
+                    Word55 = Word55 & ~(one << (aElement & 0x3F));
                     break;
                 case 56:
-                    cx = cx & ~(one << (aElement & 0x3F));
+                    Word56 = Word56 & ~(one << (aElement & 0x3F));
                     break;
                 case 57:
-                    cy = cy & ~(one << (aElement & 0x3F));
+                    Word57 = Word57 & ~(one << (aElement & 0x3F));
                     break;
                 case 58:
-                    cz = cz & ~(one << (aElement & 0x3F));
+                    Word58 = Word58 & ~(one << (aElement & 0x3F));
                     break;
                 case 59:
-                    da = da & ~(one << (aElement & 0x3F));
+                    Word59 = Word59 & ~(one << (aElement & 0x3F));
                     break;
                 case 60:
-                    db = db & ~(one << (aElement & 0x3F));
+                    Word60 = Word60 & ~(one << (aElement & 0x3F));
                     break;
                 case 61:
-                    dc = dc & ~(one << (aElement & 0x3F));
+                    Word61 = Word61 & ~(one << (aElement & 0x3F));
                     break;
                 case 62:
-                    dd = dd & ~(one << (aElement & 0x3F));
+                    Word62 = Word62 & ~(one << (aElement & 0x3F));
                     break;
                 case 63:
-                    de = de & ~(one << (aElement & 0x3F));
+                    Word63 = Word63 & ~(one << (aElement & 0x3F));
                     break;
                 case 64:
-                    df = df & ~(one << (aElement & 0x3F));
+                    Word64 = Word64 & ~(one << (aElement & 0x3F));
                     break;
                 case 65:
-                    dg = dg & ~(one << (aElement & 0x3F));
+                    Word65 = Word65 & ~(one << (aElement & 0x3F));
                     break;
                 case 66:
-                    dh = dh & ~(one << (aElement & 0x3F));
+                    Word66 = Word66 & ~(one << (aElement & 0x3F));
                     break;
                 case 67:
-                    di = di & ~(one << (aElement & 0x3F));
+                    Word67 = Word67 & ~(one << (aElement & 0x3F));
                     break;
                 case 68:
-                    dj = dj & ~(one << (aElement & 0x3F));
+                    Word68 = Word68 & ~(one << (aElement & 0x3F));
                     break;
                 case 69:
-                    dk = dk & ~(one << (aElement & 0x3F));
+                    Word69 = Word69 & ~(one << (aElement & 0x3F));
                     break;
                 case 70:
-                    dl = dl & ~(one << (aElement & 0x3F));
+                    Word70 = Word70 & ~(one << (aElement & 0x3F));
                     break;
                 case 71:
-                    dm = dm & ~(one << (aElement & 0x3F));
+                    Word71 = Word71 & ~(one << (aElement & 0x3F));
                     break;
                 case 72:
-                    dn = dn & ~(one << (aElement & 0x3F));
+                    Word72 = Word72 & ~(one << (aElement & 0x3F));
                     break;
                 case 73:
-                    dp = dp & ~(one << (aElement & 0x3F));
+                    Word73 = Word73 & ~(one << (aElement & 0x3F));
                     break;
                 case 74:
-                    dq = dq & ~(one << (aElement & 0x3F));
+                    Word74 = Word74 & ~(one << (aElement & 0x3F));
                     break;
                 case 75:
-                    dr = dr & ~(one << (aElement & 0x3F));
+                    Word75 = Word75 & ~(one << (aElement & 0x3F));
                     break;
                 case 76:
-                    ds = ds & ~(one << (aElement & 0x3F));
+                    Word76 = Word76 & ~(one << (aElement & 0x3F));
                     break;
                 case 77:
-                    dt = dt & ~(one << (aElement & 0x3F));
+                    Word77 = Word77 & ~(one << (aElement & 0x3F));
                     break;
                 case 78:
-                    du = du & ~(one << (aElement & 0x3F));
+                    Word78 = Word78 & ~(one << (aElement & 0x3F));
                     break;
                 case 79:
-                    dv = dv & ~(one << (aElement & 0x3F));
+                    Word79 = Word79 & ~(one << (aElement & 0x3F));
                     break;
                 case 80:
-                    dw = dw & ~(one << (aElement & 0x3F));
+                    Word80 = Word80 & ~(one << (aElement & 0x3F));
                     break;
                 case 81:
-                    dx = dx & ~(one << (aElement & 0x3F));
+                    Word81 = Word81 & ~(one << (aElement & 0x3F));
                     break;
                 case 82:
-                    dy = dy & ~(one << (aElement & 0x3F));
+                    Word82 = Word82 & ~(one << (aElement & 0x3F));
                     break;
                 case 83:
-                    dz = dz & ~(one << (aElement & 0x3F));
+                    Word83 = Word83 & ~(one << (aElement & 0x3F));
                     break;
                 case 84:
-                    ea = ea & ~(one << (aElement & 0x3F));
+                    Word84 = Word84 & ~(one << (aElement & 0x3F));
                     break;
                 case 85:
-                    eb = eb & ~(one << (aElement & 0x3F));
+                    Word85 = Word85 & ~(one << (aElement & 0x3F));
                     break;
                 case 86:
-                    ec = ec & ~(one << (aElement & 0x3F));
+                    Word86 = Word86 & ~(one << (aElement & 0x3F));
                     break;
                 case 87:
-                    ed = ed & ~(one << (aElement & 0x3F));
+                    Word87 = Word87 & ~(one << (aElement & 0x3F));
                     break;
                 case 88:
-                    ee = ee & ~(one << (aElement & 0x3F));
+                    Word88 = Word88 & ~(one << (aElement & 0x3F));
                     break;
                 case 89:
-                    ef = ef & ~(one << (aElement & 0x3F));
+                    Word89 = Word89 & ~(one << (aElement & 0x3F));
                     break;
                 case 90:
-                    eg = eg & ~(one << (aElement & 0x3F));
+                    Word90 = Word90 & ~(one << (aElement & 0x3F));
                     break;
                 case 91:
-                    eh = eh & ~(one << (aElement & 0x3F));
+                    Word91 = Word91 & ~(one << (aElement & 0x3F));
                     break;
                 case 92:
-                    ei = ei & ~(one << (aElement & 0x3F));
+                    Word92 = Word92 & ~(one << (aElement & 0x3F));
                     break;
                 case 93:
-                    ej = ej & ~(one << (aElement & 0x3F));
+                    Word93 = Word93 & ~(one << (aElement & 0x3F));
                     break;
                 case 94:
-                    ek = ek & ~(one << (aElement & 0x3F));
+                    Word94 = Word94 & ~(one << (aElement & 0x3F));
                     break;
                 case 95:
-                    el = el & ~(one << (aElement & 0x3F));
+                    Word95 = Word95 & ~(one << (aElement & 0x3F));
                     break;
                 case 96:
-                    em = em & ~(one << (aElement & 0x3F));
+                    Word96 = Word96 & ~(one << (aElement & 0x3F));
                     break;
                 case 97:
-                    en = en & ~(one << (aElement & 0x3F));
+                    Word97 = Word97 & ~(one << (aElement & 0x3F));
                     break;
                 case 98:
-                    eo = eo & ~(one << (aElement & 0x3F));
+                    Word98 = Word98 & ~(one << (aElement & 0x3F));
                     break;
                 case 99:
-                    ep = ep & ~(one << (aElement & 0x3F));
+                    Word99 = Word99 & ~(one << (aElement & 0x3F));
                     break;
                 case 100:
-                    eq = eq & ~(one << (aElement & 0x3F));
+                    Word100 = Word100 & ~(one << (aElement & 0x3F));
                     break;
                 case 101:
-                    er = er & ~(one << (aElement & 0x3F));
+                    Word101 = Word101 & ~(one << (aElement & 0x3F));
                     break;
                 case 102:
-                    es = es & ~(one << (aElement & 0x3F));
+                    Word102 = Word102 & ~(one << (aElement & 0x3F));
                     break;
                 case 103:
-                    et = et & ~(one << (aElement & 0x3F));
+                    Word103 = Word103 & ~(one << (aElement & 0x3F));
                     break;
                 case 104:
-                    eu = eu & ~(one << (aElement & 0x3F));
+                    Word104 = Word104 & ~(one << (aElement & 0x3F));
                     break;
                 case 105:
-                    ev = ev & ~(one << (aElement & 0x3F));
+                    Word105 = Word105 & ~(one << (aElement & 0x3F));
                     break;
                 case 106:
-                    ew = ew & ~(one << (aElement & 0x3F));
+                    Word106 = Word106 & ~(one << (aElement & 0x3F));
                     break;
                 case 107:
-                    ex = ex & ~(one << (aElement & 0x3F));
+                    Word107 = Word107 & ~(one << (aElement & 0x3F));
                     break;
                 case 108:
-                    ey = ey & ~(one << (aElement & 0x3F));
+                    Word108 = Word108 & ~(one << (aElement & 0x3F));
                     break;
                 case 109:
-                    ez = ez & ~(one << (aElement & 0x3F));
+                    Word109 = Word109 & ~(one << (aElement & 0x3F));
                     break;
                 case 110:
-                    fa = fa & ~(one << (aElement & 0x3F));
+                    Word110 = Word110 & ~(one << (aElement & 0x3F));
                     break;
                 case 111:
-                    fb = fb & ~(one << (aElement & 0x3F));
+                    Word111 = Word111 & ~(one << (aElement & 0x3F));
                     break;
                 case 112:
-                    fc = fc & ~(one << (aElement & 0x3F));
+                    Word112 = Word112 & ~(one << (aElement & 0x3F));
                     break;
                 case 113:
-                    fd = fd & ~(one << (aElement & 0x3F));
+                    Word113 = Word113 & ~(one << (aElement & 0x3F));
                     break;
                 case 114:
-                    fe = fe & ~(one << (aElement & 0x3F));
+                    Word114 = Word114 & ~(one << (aElement & 0x3F));
                     break;
                 case 115:
-                    ff = ff & ~(one << (aElement & 0x3F));
+                    Word115 = Word115 & ~(one << (aElement & 0x3F));
                     break;
                 case 116:
-                    fg = fg & ~(one << (aElement & 0x3F));
+                    Word116 = Word116 & ~(one << (aElement & 0x3F));
                     break;
                 case 117:
-                    fh = fh & ~(one << (aElement & 0x3F));
+                    Word117 = Word117 & ~(one << (aElement & 0x3F));
                     break;
                 case 118:
-                    fi = fi & ~(one << (aElement & 0x3F));
+                    Word118 = Word118 & ~(one << (aElement & 0x3F));
                     break;
                 case 119:
-                    fj = fj & ~(one << (aElement & 0x3F));
+                    Word119 = Word119 & ~(one << (aElement & 0x3F));
                     break;
                 case 120:
-                    fk = fk & ~(one << (aElement & 0x3F));
+                    Word120 = Word120 & ~(one << (aElement & 0x3F));
                     break;
                 case 121:
-                    fl = fl & ~(one << (aElement & 0x3F));
+                    Word121 = Word121 & ~(one << (aElement & 0x3F));
                     break;
                 case 122:
-                    fm = fm & ~(one << (aElement & 0x3F));
+                    Word122 = Word122 & ~(one << (aElement & 0x3F));
                     break;
                 case 123:
-                    fn = fn & ~(one << (aElement & 0x3F));
+                    Word123 = Word123 & ~(one << (aElement & 0x3F));
                     break;
                 case 124:
-                    fo = fo & ~(one << (aElement & 0x3F));
+                    Word124 = Word124 & ~(one << (aElement & 0x3F));
                     break;
                 case 125:
-                    fp = fp & ~(one << (aElement & 0x3F));
+                    Word125 = Word125 & ~(one << (aElement & 0x3F));
                     break;
                 case 126:
-                    fq = fq & ~(one << (aElement & 0x3F));
+                    Word126 = Word126 & ~(one << (aElement & 0x3F));
                     break;
                 case 127:
-                    fr = fr & ~(one << (aElement & 0x3F));
+                    Word127 = Word127 & ~(one << (aElement & 0x3F));
                     break;
                 case 128:
-                    fs = fs & ~(one << (aElement & 0x3F));
+                    Word128 = Word128 & ~(one << (aElement & 0x3F));
                     break;
                 case 129:
-                    ft = ft & ~(one << (aElement & 0x3F));
+                    Word129 = Word129 & ~(one << (aElement & 0x3F));
                     break;
                 case 130:
-                    fu = fu & ~(one << (aElement & 0x3F));
+                    Word130 = Word130 & ~(one << (aElement & 0x3F));
                     break;
                 case 131:
-                    fv = fv & ~(one << (aElement & 0x3F));
+                    Word131 = Word131 & ~(one << (aElement & 0x3F));
                     break;
                 case 132:
-                    fw = fw & ~(one << (aElement & 0x3F));
+                    Word132 = Word132 & ~(one << (aElement & 0x3F));
                     break;
                 case 133:
-                    fx = fx & ~(one << (aElement & 0x3F));
+                    Word133 = Word133 & ~(one << (aElement & 0x3F));
                     break;
                 case 134:
-                    fy = fy & ~(one << (aElement & 0x3F));
+                    Word134 = Word134 & ~(one << (aElement & 0x3F));
                     break;
                 case 135:
-                    fz = fz & ~(one << (aElement & 0x3F));
+                    Word135 = Word135 & ~(one << (aElement & 0x3F));
                     break;
                 case 136:
-                    ga = ga & ~(one << (aElement & 0x3F));
+                    Word136 = Word136 & ~(one << (aElement & 0x3F));
                     break;
                 case 137:
-                    gb = gb & ~(one << (aElement & 0x3F));
+                    Word137 = Word137 & ~(one << (aElement & 0x3F));
                     break;
                 case 138:
-                    gc = gc & ~(one << (aElement & 0x3F));
+                    Word138 = Word138 & ~(one << (aElement & 0x3F));
                     break;
                 case 139:
-                    gd = gd & ~(one << (aElement & 0x3F));
+                    Word139 = Word139 & ~(one << (aElement & 0x3F));
                     break;
                 case 140:
-                    ge = ge & ~(one << (aElement & 0x3F));
+                    Word140 = Word140 & ~(one << (aElement & 0x3F));
                     break;
                 case 141:
-                    gf = gf & ~(one << (aElement & 0x3F));
+                    Word141 = Word141 & ~(one << (aElement & 0x3F));
                     break;
                 case 142:
-                    gg = gg & ~(one << (aElement & 0x3F));
+                    Word142 = Word142 & ~(one << (aElement & 0x3F));
                     break;
                 case 143:
-                    gh = gh & ~(one << (aElement & 0x3F));
+                    Word143 = Word143 & ~(one << (aElement & 0x3F));
                     break;
                 case 144:
-                    gi = gi & ~(one << (aElement & 0x3F));
+                    Word144 = Word144 & ~(one << (aElement & 0x3F));
                     break;
                 case 145:
-                    gj = gj & ~(one << (aElement & 0x3F));
+                    Word145 = Word145 & ~(one << (aElement & 0x3F));
                     break;
                 case 146:
-                    gk = gk & ~(one << (aElement & 0x3F));
+                    Word146 = Word146 & ~(one << (aElement & 0x3F));
                     break;
                 case 147:
-                    gl = gl & ~(one << (aElement & 0x3F));
+                    Word147 = Word147 & ~(one << (aElement & 0x3F));
                     break;
                 case 148:
-                    gm = gm & ~(one << (aElement & 0x3F));
+                    Word148 = Word148 & ~(one << (aElement & 0x3F));
                     break;
                 case 149:
-                    gn = gn & ~(one << (aElement & 0x3F));
+                    Word149 = Word149 & ~(one << (aElement & 0x3F));
                     break;
                 case 150:
-                    go = go & ~(one << (aElement & 0x3F));
+                    Word150 = Word150 & ~(one << (aElement & 0x3F));
                     break;
                 case 151:
-                    gp = gp & ~(one << (aElement & 0x3F));
+                    Word151 = Word151 & ~(one << (aElement & 0x3F));
                     break;
                 case 152:
-                    gq = gq & ~(one << (aElement & 0x3F));
+                    Word152 = Word152 & ~(one << (aElement & 0x3F));
                     break;
                 case 153:
-                    gr = gr & ~(one << (aElement & 0x3F));
+                    Word153 = Word153 & ~(one << (aElement & 0x3F));
                     break;
                 case 154:
-                    gs = gs & ~(one << (aElement & 0x3F));
+                    Word154 = Word154 & ~(one << (aElement & 0x3F));
                     break;
                 case 155:
-                    gt = gt & ~(one << (aElement & 0x3F));
+                    Word155 = Word155 & ~(one << (aElement & 0x3F));
                     break;
                 case 156:
-                    gu = gu & ~(one << (aElement & 0x3F));
+                    Word156 = Word156 & ~(one << (aElement & 0x3F));
                     break;
                 case 157:
-                    gv = gv & ~(one << (aElement & 0x3F));
+                    Word157 = Word157 & ~(one << (aElement & 0x3F));
                     break;
                 case 158:
-                    gw = gw & ~(one << (aElement & 0x3F));
+                    Word158 = Word158 & ~(one << (aElement & 0x3F));
                     break;
                 case 159:
-                    gx = gx & ~(one << (aElement & 0x3F));
+                    Word159 = Word159 & ~(one << (aElement & 0x3F));
                     break;
                 case 160:
-                    gy = gy & ~(one << (aElement & 0x3F));
+                    Word160 = Word160 & ~(one << (aElement & 0x3F));
                     break;
                 case 161:
-                    gz = gz & ~(one << (aElement & 0x3F));
+                    Word161 = Word161 & ~(one << (aElement & 0x3F));
                     break;
                 case 162:
-                    ha = ha & ~(one << (aElement & 0x3F));
+                    Word162 = Word162 & ~(one << (aElement & 0x3F));
                     break;
                 case 163:
-                    hb = hb & ~(one << (aElement & 0x3F));
+                    Word163 = Word163 & ~(one << (aElement & 0x3F));
                     break;
                 case 164:
-                    hd = hd & ~(one << (aElement & 0x3F));
+                    Word164 = Word164 & ~(one << (aElement & 0x3F));
                     break;
                 case 165:
-                    he = he & ~(one << (aElement & 0x3F));
+                    Word165 = Word165 & ~(one << (aElement & 0x3F));
                     break;
                 case 166:
-                    hf = hf & ~(one << (aElement & 0x3F));
+                    Word166 = Word166 & ~(one << (aElement & 0x3F));
                     break;
                 case 167:
-                    hg = hg & ~(one << (aElement & 0x3F));
+                    Word167 = Word167 & ~(one << (aElement & 0x3F));
                     break;
                 case 168:
-                    hh = hh & ~(one << (aElement & 0x3F));
+                    Word168 = Word168 & ~(one << (aElement & 0x3F));
                     break;
                 case 169:
-                    hi = hi & ~(one << (aElement & 0x3F));
+                    Word169 = Word169 & ~(one << (aElement & 0x3F));
                     break;
                 case 170:
-                    hj = hj & ~(one << (aElement & 0x3F));
+                    Word170 = Word170 & ~(one << (aElement & 0x3F));
                     break;
                 case 171:
-                    hk = hk & ~(one << (aElement & 0x3F));
+                    Word171 = Word171 & ~(one << (aElement & 0x3F));
                     break;
                 case 172:
-                    hl = hl & ~(one << (aElement & 0x3F));
+                    Word172 = Word172 & ~(one << (aElement & 0x3F));
                     break;
                 case 173:
-                    hm = hm & ~(one << (aElement & 0x3F));
+                    Word173 = Word173 & ~(one << (aElement & 0x3F));
                     break;
                 case 174:
-                    hn = hn & ~(one << (aElement & 0x3F));
+                    Word174 = Word174 & ~(one << (aElement & 0x3F));
                     break;
                 case 175:
-                    ho = ho & ~(one << (aElement & 0x3F));
+                    Word175 = Word175 & ~(one << (aElement & 0x3F));
                     break;
                 case 176:
-                    hp = hp & ~(one << (aElement & 0x3F));
+                    Word176 = Word176 & ~(one << (aElement & 0x3F));
                     break;
                 case 177:
-                    hq = hq & ~(one << (aElement & 0x3F));
+                    Word177 = Word177 & ~(one << (aElement & 0x3F));
                     break;
                 case 178:
-                    hr = hr & ~(one << (aElement & 0x3F));
+                    Word178 = Word178 & ~(one << (aElement & 0x3F));
                     break;
                 case 179:
-                    hs = hs & ~(one << (aElement & 0x3F));
+                    Word179 = Word179 & ~(one << (aElement & 0x3F));
                     break;
                 case 180:
-                    ht = ht & ~(one << (aElement & 0x3F));
+                    Word180 = Word180 & ~(one << (aElement & 0x3F));
                     break;
                 case 181:
-                    hu = hu & ~(one << (aElement & 0x3F));
+                    Word181 = Word181 & ~(one << (aElement & 0x3F));
                     break;
                 case 182:
-                    hv = hv & ~(one << (aElement & 0x3F));
+                    Word182 = Word182 & ~(one << (aElement & 0x3F));
                     break;
                 case 183:
-                    hw = hw & ~(one << (aElement & 0x3F));
+                    Word183 = Word183 & ~(one << (aElement & 0x3F));
                     break;
                 case 184:
-                    hx = hx & ~(one << (aElement & 0x3F));
+                    Word184 = Word184 & ~(one << (aElement & 0x3F));
                     break;
                 case 185:
-                    hy = hy & ~(one << (aElement & 0x3F));
+                    Word185 = Word185 & ~(one << (aElement & 0x3F));
                     break;
                 case 186:
-                    hz = hz & ~(one << (aElement & 0x3F));
+                    Word186 = Word186 & ~(one << (aElement & 0x3F));
                     break;
                 case 187:
-                    ia = ia & ~(one << (aElement & 0x3F));
+                    Word187 = Word187 & ~(one << (aElement & 0x3F));
                     break;
                 case 188:
-                    ib = ib & ~(one << (aElement & 0x3F));
+                    Word188 = Word188 & ~(one << (aElement & 0x3F));
                     break;
                 case 189:
-                    ic = ic & ~(one << (aElement & 0x3F));
+                    Word189 = Word189 & ~(one << (aElement & 0x3F));
                     break;
                 case 190:
-                    id = id & ~(one << (aElement & 0x3F));
+                    Word190 = Word190 & ~(one << (aElement & 0x3F));
                     break;
                 case 191:
-                    ie = ie & ~(one << (aElement & 0x3F));
+                    Word191 = Word191 & ~(one << (aElement & 0x3F));
                     break;
                 case 192:
-                    ig = ig & ~(one << (aElement & 0x3F));
+                    Word192 = Word192 & ~(one << (aElement & 0x3F));
                     break;
                 case 193:
-                    ih = ih & ~(one << (aElement & 0x3F));
+                    Word193 = Word193 & ~(one << (aElement & 0x3F));
                     break;
                 case 194:
-                    ii = ii & ~(one << (aElement & 0x3F));
+                    Word194 = Word194 & ~(one << (aElement & 0x3F));
                     break;
                 case 195:
-                    ij = ij & ~(one << (aElement & 0x3F));
+                    Word195 = Word195 & ~(one << (aElement & 0x3F));
                     break;
                 case 196:
-                    ik = ik & ~(one << (aElement & 0x3F));
+                    Word196 = Word196 & ~(one << (aElement & 0x3F));
                     break;
                 case 197:
-                    il = il & ~(one << (aElement & 0x3F));
+                    Word197 = Word197 & ~(one << (aElement & 0x3F));
                     break;
                 case 198:
-                    im = im & ~(one << (aElement & 0x3F));
+                    Word198 = Word198 & ~(one << (aElement & 0x3F));
                     break;
                 case 199:
-                    io = io & ~(one << (aElement & 0x3F));
+                    Word199 = Word199 & ~(one << (aElement & 0x3F));
                     break;
                 case 200:
-                    ip = ip & ~(one << (aElement & 0x3F));
+                    Word200 = Word200 & ~(one << (aElement & 0x3F));
                     break;
                 case 201:
-                    iq = iq & ~(one << (aElement & 0x3F));
+                    Word201 = Word201 & ~(one << (aElement & 0x3F));
                     break;
                 case 202:
-                    ir = ir & ~(one << (aElement & 0x3F));
+                    Word202 = Word202 & ~(one << (aElement & 0x3F));
                     break;
                 case 203:
-                    it = it & ~(one << (aElement & 0x3F));
+                    Word203 = Word203 & ~(one << (aElement & 0x3F));
                     break;
                 case 204:
-                    iu = iu & ~(one << (aElement & 0x3F));
+                    Word204 = Word204 & ~(one << (aElement & 0x3F));
                     break;
                 case 205:
-                    iv = iv & ~(one << (aElement & 0x3F));
+                    Word205 = Word205 & ~(one << (aElement & 0x3F));
                     break;
                 case 206:
-                    iw = iw & ~(one << (aElement & 0x3F));
+                    Word206 = Word206 & ~(one << (aElement & 0x3F));
                     break;
                 case 207:
-                    ix = ix & ~(one << (aElement & 0x3F));
+                    Word207 = Word207 & ~(one << (aElement & 0x3F));
                     break;
                 case 208:
-                    iy = iy & ~(one << (aElement & 0x3F));
+                    Word208 = Word208 & ~(one << (aElement & 0x3F));
                     break;
                 case 209:
-                    iz = iz & ~(one << (aElement & 0x3F));
+                    Word209 = Word209 & ~(one << (aElement & 0x3F));
                     break;
                 case 210:
-                    ja = ja & ~(one << (aElement & 0x3F));
+                    Word210 = Word210 & ~(one << (aElement & 0x3F));
                     break;
                 case 211:
-                    jb = jb & ~(one << (aElement & 0x3F));
+                    Word211 = Word211 & ~(one << (aElement & 0x3F));
                     break;
                 case 212:
-                    jc = jc & ~(one << (aElement & 0x3F));
+                    Word212 = Word212 & ~(one << (aElement & 0x3F));
                     break;
                 case 213:
-                    jd = jd & ~(one << (aElement & 0x3F));
+                    Word213 = Word213 & ~(one << (aElement & 0x3F));
                     break;
                 case 214:
-                    je = je & ~(one << (aElement & 0x3F));
+                    Word214 = Word214 & ~(one << (aElement & 0x3F));
                     break;
                 case 215:
-                    jf = jf & ~(one << (aElement & 0x3F));
+                    Word215 = Word215 & ~(one << (aElement & 0x3F));
                     break;
                 case 216:
-                    jg = jg & ~(one << (aElement & 0x3F));
+                    Word216 = Word216 & ~(one << (aElement & 0x3F));
                     break;
                 case 217:
-                    jh = jh & ~(one << (aElement & 0x3F));
+                    Word217 = Word217 & ~(one << (aElement & 0x3F));
                     break;
                 case 218:
-                    ji = ji & ~(one << (aElement & 0x3F));
+                    Word218 = Word218 & ~(one << (aElement & 0x3F));
                     break;
                 case 219:
-                    jj = jj & ~(one << (aElement & 0x3F));
+                    Word219 = Word219 & ~(one << (aElement & 0x3F));
                     break;
                 case 220:
-                    jk = jk & ~(one << (aElement & 0x3F));
+                    Word220 = Word220 & ~(one << (aElement & 0x3F));
                     break;
                 case 221:
-                    jl = jl & ~(one << (aElement & 0x3F));
+                    Word221 = Word221 & ~(one << (aElement & 0x3F));
                     break;
                 case 222:
-                    jm = jm & ~(one << (aElement & 0x3F));
+                    Word222 = Word222 & ~(one << (aElement & 0x3F));
                     break;
                 case 223:
-                    jn = jn & ~(one << (aElement & 0x3F));
+                    Word223 = Word223 & ~(one << (aElement & 0x3F));
                     break;
                 case 224:
-                    jo = jo & ~(one << (aElement & 0x3F));
+                    Word224 = Word224 & ~(one << (aElement & 0x3F));
                     break;
                 case 225:
-                    jp = jp & ~(one << (aElement & 0x3F));
+                    Word225 = Word225 & ~(one << (aElement & 0x3F));
                     break;
                 case 226:
-                    jq = jq & ~(one << (aElement & 0x3F));
+                    Word226 = Word226 & ~(one << (aElement & 0x3F));
                     break;
                 case 227:
-                    jr = jr & ~(one << (aElement & 0x3F));
+                    Word227 = Word227 & ~(one << (aElement & 0x3F));
                     break;
                 case 228:
-                    js = js & ~(one << (aElement & 0x3F));
+                    Word228 = Word228 & ~(one << (aElement & 0x3F));
                     break;
                 case 229:
-                    jt = jt & ~(one << (aElement & 0x3F));
+                    Word229 = Word229 & ~(one << (aElement & 0x3F));
                     break;
                 case 230:
-                    ju = ju & ~(one << (aElement & 0x3F));
+                    Word230 = Word230 & ~(one << (aElement & 0x3F));
                     break;
                 case 231:
-                    jv = jv & ~(one << (aElement & 0x3F));
+                    Word231 = Word231 & ~(one << (aElement & 0x3F));
                     break;
                 case 232:
-                    jw = jw & ~(one << (aElement & 0x3F));
+                    Word232 = Word232 & ~(one << (aElement & 0x3F));
                     break;
                 case 233:
-                    jx = jx & ~(one << (aElement & 0x3F));
+                    Word233 = Word233 & ~(one << (aElement & 0x3F));
                     break;
                 case 234:
-                    jy = jy & ~(one << (aElement & 0x3F));
+                    Word234 = Word234 & ~(one << (aElement & 0x3F));
                     break;
                 case 235:
-                    jz = jz & ~(one << (aElement & 0x3F));
+                    Word235 = Word235 & ~(one << (aElement & 0x3F));
                     break;
                 case 236:
-                    ka = ka & ~(one << (aElement & 0x3F));
+                    Word236 = Word236 & ~(one << (aElement & 0x3F));
                     break;
                 case 237:
-                    kb = kb & ~(one << (aElement & 0x3F));
+                    Word237 = Word237 & ~(one << (aElement & 0x3F));
                     break;
                 case 238:
-                    kc = kc & ~(one << (aElement & 0x3F));
+                    Word238 = Word238 & ~(one << (aElement & 0x3F));
                     break;
                 case 239:
-                    kd = kd & ~(one << (aElement & 0x3F));
+                    Word239 = Word239 & ~(one << (aElement & 0x3F));
                     break;
                 case 240:
-                    ke = ke & ~(one << (aElement & 0x3F));
+                    Word240 = Word240 & ~(one << (aElement & 0x3F));
                     break;
                 case 241:
-                    kf = kf & ~(one << (aElement & 0x3F));
+                    Word241 = Word241 & ~(one << (aElement & 0x3F));
                     break;
                 case 242:
-                    kg = kg & ~(one << (aElement & 0x3F));
+                    Word242 = Word242 & ~(one << (aElement & 0x3F));
                     break;
                 case 243:
-                    kh = kh & ~(one << (aElement & 0x3F));
+                    Word243 = Word243 & ~(one << (aElement & 0x3F));
                     break;
                 case 244:
-                    ki = ki & ~(one << (aElement & 0x3F));
+                    Word244 = Word244 & ~(one << (aElement & 0x3F));
                     break;
                 case 245:
-                    kj = kj & ~(one << (aElement & 0x3F));
+                    Word245 = Word245 & ~(one << (aElement & 0x3F));
                     break;
                 case 246:
-                    kk = kk & ~(one << (aElement & 0x3F));
+                    Word246 = Word246 & ~(one << (aElement & 0x3F));
                     break;
                 case 247:
-                    kl = kl & ~(one << (aElement & 0x3F));
+                    Word247 = Word247 & ~(one << (aElement & 0x3F));
                     break;
                 case 248:
-                    km = km & ~(one << (aElement & 0x3F));
+                    Word248 = Word248 & ~(one << (aElement & 0x3F));
                     break;
                 case 249:
-                    kn = kn & ~(one << (aElement & 0x3F));
+                    Word249 = Word249 & ~(one << (aElement & 0x3F));
                     break;
                 case 250:
-                    ko = ko & ~(one << (aElement & 0x3F));
+                    Word250 = Word250 & ~(one << (aElement & 0x3F));
                     break;
                 case 251:
-                    kp = kp & ~(one << (aElement & 0x3F));
+                    Word251 = Word251 & ~(one << (aElement & 0x3F));
                     break;
                 case 252:
-                    kq = kq & ~(one << (aElement & 0x3F));
+                    Word252 = Word252 & ~(one << (aElement & 0x3F));
                     break;
                 case 253:
-                    kr = kr & ~(one << (aElement & 0x3F));
+                    Word253 = Word253 & ~(one << (aElement & 0x3F));
                     break;
                 case 254:
-                    ks = ks & ~(one << (aElement & 0x3F));
+                    Word254 = Word254 & ~(one << (aElement & 0x3F));
                     break;
                 case 255:
-                    kt = kt & ~(one << (aElement & 0x3F));
+                    Word255 = Word255 & ~(one << (aElement & 0x3F));
                     break;
                 case 256:
-                    ku = ku & ~(one << (aElement & 0x3F));
+                    Word256 = Word256 & ~(one << (aElement & 0x3F));
                     break;
                 case 257:
-                    kv = kv & ~(one << (aElement & 0x3F));
+                    Word257 = Word257 & ~(one << (aElement & 0x3F));
                     break;
                 case 258:
-                    kw = kw & ~(one << (aElement & 0x3F));
+                    Word258 = Word258 & ~(one << (aElement & 0x3F));
                     break;
                 case 259:
-                    kx = kx & ~(one << (aElement & 0x3F));
+                    Word259 = Word259 & ~(one << (aElement & 0x3F));
                     break;
                 case 260:
-                    ky = ky & ~(one << (aElement & 0x3F));
+                    Word260 = Word260 & ~(one << (aElement & 0x3F));
                     break;
                 case 261:
-                    kz = kz & ~(one << (aElement & 0x3F));
+                    Word261 = Word261 & ~(one << (aElement & 0x3F));
                     break;
                 case 262:
-                    la = la & ~(one << (aElement & 0x3F));
+                    Word262 = Word262 & ~(one << (aElement & 0x3F));
                     break;
                 case 263:
-                    lb = lb & ~(one << (aElement & 0x3F));
+                    Word263 = Word263 & ~(one << (aElement & 0x3F));
                     break;
                 case 264:
-                    lc = lc & ~(one << (aElement & 0x3F));
+                    Word264 = Word264 & ~(one << (aElement & 0x3F));
                     break;
                 case 265:
-                    ld = ld & ~(one << (aElement & 0x3F));
+                    Word265 = Word265 & ~(one << (aElement & 0x3F));
                     break;
                 case 266:
-                    le = le & ~(one << (aElement & 0x3F));
+                    Word266 = Word266 & ~(one << (aElement & 0x3F));
                     break;
                 case 267:
-                    lf = lf & ~(one << (aElement & 0x3F));
+                    Word267 = Word267 & ~(one << (aElement & 0x3F));
                     break;
                 case 268:
-                    lg = lg & ~(one << (aElement & 0x3F));
+                    Word268 = Word268 & ~(one << (aElement & 0x3F));
                     break;
                 case 269:
-                    lh = lh & ~(one << (aElement & 0x3F));
+                    Word269 = Word269 & ~(one << (aElement & 0x3F));
                     break;
                 case 270:
-                    li = li & ~(one << (aElement & 0x3F));
+                    Word270 = Word270 & ~(one << (aElement & 0x3F));
                     break;
                 case 271:
-                    lj = lj & ~(one << (aElement & 0x3F));
+                    Word271 = Word271 & ~(one << (aElement & 0x3F));
                     break;
                 case 272:
-                    lk = lk & ~(one << (aElement & 0x3F));
+                    Word272 = Word272 & ~(one << (aElement & 0x3F));
                     break;
                 case 273:
-                    ll = ll & ~(one << (aElement & 0x3F));
+                    Word273 = Word273 & ~(one << (aElement & 0x3F));
                     break;
                 case 274:
-                    lm = lm & ~(one << (aElement & 0x3F));
+                    Word274 = Word274 & ~(one << (aElement & 0x3F));
                     break;
                 case 275:
-                    ln = ln & ~(one << (aElement & 0x3F));
+                    Word275 = Word275 & ~(one << (aElement & 0x3F));
                     break;
                 case 276:
-                    lo = lo & ~(one << (aElement & 0x3F));
+                    Word276 = Word276 & ~(one << (aElement & 0x3F));
                     break;
                 case 277:
-                    lp = lp & ~(one << (aElement & 0x3F));
+                    Word277 = Word277 & ~(one << (aElement & 0x3F));
                     break;
                 case 278:
-                    lq = lq & ~(one << (aElement & 0x3F));
+                    Word278 = Word278 & ~(one << (aElement & 0x3F));
                     break;
                 case 279:
-                    lr = lr & ~(one << (aElement & 0x3F));
+                    Word279 = Word279 & ~(one << (aElement & 0x3F));
                     break;
                 case 280:
-                    ls = ls & ~(one << (aElement & 0x3F));
+                    Word280 = Word280 & ~(one << (aElement & 0x3F));
                     break;
                 case 281:
-                    lt = lt & ~(one << (aElement & 0x3F));
+                    Word281 = Word281 & ~(one << (aElement & 0x3F));
                     break;
                 case 282:
-                    lu = lu & ~(one << (aElement & 0x3F));
+                    Word282 = Word282 & ~(one << (aElement & 0x3F));
                     break;
                 case 283:
-                    lv = lv & ~(one << (aElement & 0x3F));
+                    Word283 = Word283 & ~(one << (aElement & 0x3F));
                     break;
                 case 284:
-                    lw = lw & ~(one << (aElement & 0x3F));
+                    Word284 = Word284 & ~(one << (aElement & 0x3F));
                     break;
                 case 285:
-                    lx = lx & ~(one << (aElement & 0x3F));
+                    Word285 = Word285 & ~(one << (aElement & 0x3F));
                     break;
                 case 286:
-                    ly = ly & ~(one << (aElement & 0x3F));
+                    Word286 = Word286 & ~(one << (aElement & 0x3F));
                     break;
                 case 287:
-                    lz = lz & ~(one << (aElement & 0x3F));
+                    Word287 = Word287 & ~(one << (aElement & 0x3F));
                     break;
                 case 288:
-                    ma = ma & ~(one << (aElement & 0x3F));
+                    Word288 = Word288 & ~(one << (aElement & 0x3F));
                     break;
                 case 289:
-                    mb = mb & ~(one << (aElement & 0x3F));
+                    Word289 = Word289 & ~(one << (aElement & 0x3F));
                     break;
                 case 290:
-                    mc = mc & ~(one << (aElement & 0x3F));
+                    Word290 = Word290 & ~(one << (aElement & 0x3F));
                     break;
                 case 291:
-                    md = md & ~(one << (aElement & 0x3F));
+                    Word291 = Word291 & ~(one << (aElement & 0x3F));
                     break;
                 case 292:
-                    me = me & ~(one << (aElement & 0x3F));
+                    Word292 = Word292 & ~(one << (aElement & 0x3F));
                     break;
                 case 293:
-                    mf = mf & ~(one << (aElement & 0x3F));
+                    Word293 = Word293 & ~(one << (aElement & 0x3F));
                     break;
                 case 294:
-                    mg = mg & ~(one << (aElement & 0x3F));
+                    Word294 = Word294 & ~(one << (aElement & 0x3F));
                     break;
                 case 295:
-                    mh = mh & ~(one << (aElement & 0x3F));
+                    Word295 = Word295 & ~(one << (aElement & 0x3F));
                     break;
                 case 296:
-                    mi = mi & ~(one << (aElement & 0x3F));
+                    Word296 = Word296 & ~(one << (aElement & 0x3F));
                     break;
                 case 297:
-                    mj = mj & ~(one << (aElement & 0x3F));
+                    Word297 = Word297 & ~(one << (aElement & 0x3F));
                     break;
                 case 298:
-                    mk = mk & ~(one << (aElement & 0x3F));
+                    Word298 = Word298 & ~(one << (aElement & 0x3F));
                     break;
                 case 299:
-                    ml = ml & ~(one << (aElement & 0x3F));
+                    Word299 = Word299 & ~(one << (aElement & 0x3F));
                     break;
                 case 300:
-                    mm = mm & ~(one << (aElement & 0x3F));
+                    Word300 = Word300 & ~(one << (aElement & 0x3F));
                     break;
                 case 301:
-                    mn = mn & ~(one << (aElement & 0x3F));
+                    Word301 = Word301 & ~(one << (aElement & 0x3F));
                     break;
                 case 302:
-                    mo = mo & ~(one << (aElement & 0x3F));
+                    Word302 = Word302 & ~(one << (aElement & 0x3F));
                     break;
                 case 303:
-                    mq = mq & ~(one << (aElement & 0x3F));
+                    Word303 = Word303 & ~(one << (aElement & 0x3F));
                     break;
                 case 304:
-                    mr = mr & ~(one << (aElement & 0x3F));
+                    Word304 = Word304 & ~(one << (aElement & 0x3F));
                     break;
                 case 305:
-                    ms = ms & ~(one << (aElement & 0x3F));
+                    Word305 = Word305 & ~(one << (aElement & 0x3F));
                     break;
                 case 306:
-                    mt = mt & ~(one << (aElement & 0x3F));
+                    Word306 = Word306 & ~(one << (aElement & 0x3F));
                     break;
                 case 307:
-                    mu = mu & ~(one << (aElement & 0x3F));
+                    Word307 = Word307 & ~(one << (aElement & 0x3F));
                     break;
                 case 308:
-                    mv = mv & ~(one << (aElement & 0x3F));
+                    Word308 = Word308 & ~(one << (aElement & 0x3F));
                     break;
                 case 309:
-                    mw = mw & ~(one << (aElement & 0x3F));
+                    Word309 = Word309 & ~(one << (aElement & 0x3F));
                     break;
                 case 310:
-                    mx = mx & ~(one << (aElement & 0x3F));
+                    Word310 = Word310 & ~(one << (aElement & 0x3F));
                     break;
                 case 311:
-                    my = my & ~(one << (aElement & 0x3F));
+                    Word311 = Word311 & ~(one << (aElement & 0x3F));
                     break;
                 case 312:
-                    mz = mz & ~(one << (aElement & 0x3F));
+                    Word312 = Word312 & ~(one << (aElement & 0x3F));
                     break;
                 case 313:
-                    na = na & ~(one << (aElement & 0x3F));
+                    Word313 = Word313 & ~(one << (aElement & 0x3F));
                     break;
                 case 314:
-                    nb = nb & ~(one << (aElement & 0x3F));
+                    Word314 = Word314 & ~(one << (aElement & 0x3F));
                     break;
                 case 315:
-                    nc = nc & ~(one << (aElement & 0x3F));
+                    Word315 = Word315 & ~(one << (aElement & 0x3F));
                     break;
                 case 316:
-                    nd = nd & ~(one << (aElement & 0x3F));
+                    Word316 = Word316 & ~(one << (aElement & 0x3F));
                     break;
                 case 317:
-                    ne = ne & ~(one << (aElement & 0x3F));
+                    Word317 = Word317 & ~(one << (aElement & 0x3F));
                     break;
                 case 318:
-                    nf = nf & ~(one << (aElement & 0x3F));
+                    Word318 = Word318 & ~(one << (aElement & 0x3F));
                     break;
                 case 319:
-                    ng = ng & ~(one << (aElement & 0x3F));
+                    Word319 = Word319 & ~(one << (aElement & 0x3F));
                     break;
                 case 320:
-                    nh = nh & ~(one << (aElement & 0x3F));
+                    Word320 = Word320 & ~(one << (aElement & 0x3F));
                     break;
                 case 321:
-                    ni = ni & ~(one << (aElement & 0x3F));
+                    Word321 = Word321 & ~(one << (aElement & 0x3F));
                     break;
                 case 322:
-                    nj = nj & ~(one << (aElement & 0x3F));
+                    Word322 = Word322 & ~(one << (aElement & 0x3F));
                     break;
                 case 323:
-                    nk = nk & ~(one << (aElement & 0x3F));
+                    Word323 = Word323 & ~(one << (aElement & 0x3F));
                     break;
                 case 324:
-                    nl = nl & ~(one << (aElement & 0x3F));
+                    Word324 = Word324 & ~(one << (aElement & 0x3F));
                     break;
                 case 325:
-                    nm = nm & ~(one << (aElement & 0x3F));
+                    Word325 = Word325 & ~(one << (aElement & 0x3F));
                     break;
                 case 326:
-                    nn = nn & ~(one << (aElement & 0x3F));
+                    Word326 = Word326 & ~(one << (aElement & 0x3F));
                     break;
                 case 327:
-                    no = no & ~(one << (aElement & 0x3F));
+                    Word327 = Word327 & ~(one << (aElement & 0x3F));
                     break;
                 case 328:
-                    np = np & ~(one << (aElement & 0x3F));
+                    Word328 = Word328 & ~(one << (aElement & 0x3F));
                     break;
                 case 329:
-                    nq = nq & ~(one << (aElement & 0x3F));
+                    Word329 = Word329 & ~(one << (aElement & 0x3F));
                     break;
                 case 330:
-                    nr = nr & ~(one << (aElement & 0x3F));
+                    Word330 = Word330 & ~(one << (aElement & 0x3F));
                     break;
                 case 331:
-                    ns = ns & ~(one << (aElement & 0x3F));
+                    Word331 = Word331 & ~(one << (aElement & 0x3F));
                     break;
                 case 332:
-                    nt = nt & ~(one << (aElement & 0x3F));
+                    Word332 = Word332 & ~(one << (aElement & 0x3F));
                     break;
                 case 333:
-                    nu = nu & ~(one << (aElement & 0x3F));
+                    Word333 = Word333 & ~(one << (aElement & 0x3F));
                     break;
                 case 334:
-                    nv = nv & ~(one << (aElement & 0x3F));
+                    Word334 = Word334 & ~(one << (aElement & 0x3F));
                     break;
                 case 335:
-                    nw = nw & ~(one << (aElement & 0x3F));
+                    Word335 = Word335 & ~(one << (aElement & 0x3F));
                     break;
                 case 336:
-                    nx = nx & ~(one << (aElement & 0x3F));
+                    Word336 = Word336 & ~(one << (aElement & 0x3F));
                     break;
                 case 337:
-                    ny = ny & ~(one << (aElement & 0x3F));
+                    Word337 = Word337 & ~(one << (aElement & 0x3F));
                     break;
                 case 338:
-                    nz = nz & ~(one << (aElement & 0x3F));
+                    Word338 = Word338 & ~(one << (aElement & 0x3F));
                     break;
                 case 339:
-                    oa = oa & ~(one << (aElement & 0x3F));
+                    Word339 = Word339 & ~(one << (aElement & 0x3F));
                     break;
                 case 340:
-                    ob = ob & ~(one << (aElement & 0x3F));
+                    Word340 = Word340 & ~(one << (aElement & 0x3F));
                     break;
                 case 341:
-                    oc = oc & ~(one << (aElement & 0x3F));
+                    Word341 = Word341 & ~(one << (aElement & 0x3F));
                     break;
                 case 342:
-                    od = od & ~(one << (aElement & 0x3F));
+                    Word342 = Word342 & ~(one << (aElement & 0x3F));
                     break;
                 case 343:
-                    oe = oe & ~(one << (aElement & 0x3F));
+                    Word343 = Word343 & ~(one << (aElement & 0x3F));
                     break;
                 case 344:
-                    of = of & ~(one << (aElement & 0x3F));
+                    Word344 = Word344 & ~(one << (aElement & 0x3F));
                     break;
                 case 345:
-                    og = og & ~(one << (aElement & 0x3F));
+                    Word345 = Word345 & ~(one << (aElement & 0x3F));
                     break;
                 case 346:
-                    oh = oh & ~(one << (aElement & 0x3F));
+                    Word346 = Word346 & ~(one << (aElement & 0x3F));
                     break;
                 case 347:
-                    oi = oi & ~(one << (aElement & 0x3F));
+                    Word347 = Word347 & ~(one << (aElement & 0x3F));
                     break;
                 case 348:
-                    oj = oj & ~(one << (aElement & 0x3F));
+                    Word348 = Word348 & ~(one << (aElement & 0x3F));
                     break;
                 case 349:
-                    ok = ok & ~(one << (aElement & 0x3F));
+                    Word349 = Word349 & ~(one << (aElement & 0x3F));
                     break;
                 case 350:
-                    ol = ol & ~(one << (aElement & 0x3F));
+                    Word350 = Word350 & ~(one << (aElement & 0x3F));
                     break;
                 case 351:
-                    om = om & ~(one << (aElement & 0x3F));
+                    Word351 = Word351 & ~(one << (aElement & 0x3F));
                     break;
                 case 352:
-                    oo = oo & ~(one << (aElement & 0x3F));
+                    Word352 = Word352 & ~(one << (aElement & 0x3F));
                     break;
                 case 353:
-                    op = op & ~(one << (aElement & 0x3F));
+                    Word353 = Word353 & ~(one << (aElement & 0x3F));
                     break;
                 case 354:
-                    oq = oq & ~(one << (aElement & 0x3F));
+                    Word354 = Word354 & ~(one << (aElement & 0x3F));
                     break;
                 case 355:
-                    os = os & ~(one << (aElement & 0x3F));
+                    Word355 = Word355 & ~(one << (aElement & 0x3F));
                     break;
                 case 356:
-                    ot = ot & ~(one << (aElement & 0x3F));
+                    Word356 = Word356 & ~(one << (aElement & 0x3F));
                     break;
                 case 357:
-                    ou = ou & ~(one << (aElement & 0x3F));
+                    Word357 = Word357 & ~(one << (aElement & 0x3F));
                     break;
                 case 358:
-                    ov = ov & ~(one << (aElement & 0x3F));
+                    Word358 = Word358 & ~(one << (aElement & 0x3F));
                     break;
                 case 359:
-                    ow = ow & ~(one << (aElement & 0x3F));
+                    Word359 = Word359 & ~(one << (aElement & 0x3F));
                     break;
                 case 360:
-                    ox = ox & ~(one << (aElement & 0x3F));
+                    Word360 = Word360 & ~(one << (aElement & 0x3F));
                     break;
                 case 361:
-                    oy = oy & ~(one << (aElement & 0x3F));
+                    Word361 = Word361 & ~(one << (aElement & 0x3F));
                     break;
                 case 362:
-                    oz = oz & ~(one << (aElement & 0x3F));
+                    Word362 = Word362 & ~(one << (aElement & 0x3F));
                     break;
                 case 363:
-                    pa = pa & ~(one << (aElement & 0x3F));
+                    Word363 = Word363 & ~(one << (aElement & 0x3F));
                     break;
                 case 364:
-                    pb = pb & ~(one << (aElement & 0x3F));
+                    Word364 = Word364 & ~(one << (aElement & 0x3F));
                     break;
                 case 365:
-                    pc = pc & ~(one << (aElement & 0x3F));
+                    Word365 = Word365 & ~(one << (aElement & 0x3F));
                     break;
                 case 366:
-                    pd = pd & ~(one << (aElement & 0x3F));
+                    Word366 = Word366 & ~(one << (aElement & 0x3F));
                     break;
                 case 367:
-                    pe = pe & ~(one << (aElement & 0x3F));
+                    Word367 = Word367 & ~(one << (aElement & 0x3F));
                     break;
                 case 368:
-                    pf = pf & ~(one << (aElement & 0x3F));
+                    Word368 = Word368 & ~(one << (aElement & 0x3F));
                     break;
                 case 369:
-                    pg = pg & ~(one << (aElement & 0x3F));
+                    Word369 = Word369 & ~(one << (aElement & 0x3F));
                     break;
                 case 370:
-                    ph = ph & ~(one << (aElement & 0x3F));
+                    Word370 = Word370 & ~(one << (aElement & 0x3F));
                     break;
                 case 371:
-                    pi = pi & ~(one << (aElement & 0x3F));
+                    Word371 = Word371 & ~(one << (aElement & 0x3F));
                     break;
                 case 372:
-                    pj = pj & ~(one << (aElement & 0x3F));
+                    Word372 = Word372 & ~(one << (aElement & 0x3F));
                     break;
                 case 373:
-                    pk = pk & ~(one << (aElement & 0x3F));
+                    Word373 = Word373 & ~(one << (aElement & 0x3F));
                     break;
                 case 374:
-                    pl = pl & ~(one << (aElement & 0x3F));
+                    Word374 = Word374 & ~(one << (aElement & 0x3F));
                     break;
                 case 375:
-                    pm = pm & ~(one << (aElement & 0x3F));
+                    Word375 = Word375 & ~(one << (aElement & 0x3F));
                     break;
                 case 376:
-                    pn = pn & ~(one << (aElement & 0x3F));
+                    Word376 = Word376 & ~(one << (aElement & 0x3F));
                     break;
                 case 377:
-                    po = po & ~(one << (aElement & 0x3F));
+                    Word377 = Word377 & ~(one << (aElement & 0x3F));
                     break;
                 case 378:
-                    pp = pp & ~(one << (aElement & 0x3F));
+                    Word378 = Word378 & ~(one << (aElement & 0x3F));
                     break;
                 case 379:
-                    pq = pq & ~(one << (aElement & 0x3F));
+                    Word379 = Word379 & ~(one << (aElement & 0x3F));
                     break;
                 case 380:
-                    pr = pr & ~(one << (aElement & 0x3F));
+                    Word380 = Word380 & ~(one << (aElement & 0x3F));
                     break;
                 case 381:
-                    ps = ps & ~(one << (aElement & 0x3F));
+                    Word381 = Word381 & ~(one << (aElement & 0x3F));
                     break;
                 case 382:
-                    pt = pt & ~(one << (aElement & 0x3F));
+                    Word382 = Word382 & ~(one << (aElement & 0x3F));
                     break;
                 case 383:
-                    pu = pu & ~(one << (aElement & 0x3F));
+                    Word383 = Word383 & ~(one << (aElement & 0x3F));
                     break;
                 case 384:
-                    pv = pv & ~(one << (aElement & 0x3F));
+                    Word384 = Word384 & ~(one << (aElement & 0x3F));
                     break;
                 case 385:
-                    pw = pw & ~(one << (aElement & 0x3F));
+                    Word385 = Word385 & ~(one << (aElement & 0x3F));
                     break;
                 case 386:
-                    px = px & ~(one << (aElement & 0x3F));
+                    Word386 = Word386 & ~(one << (aElement & 0x3F));
                     break;
                 case 387:
-                    py = py & ~(one << (aElement & 0x3F));
+                    Word387 = Word387 & ~(one << (aElement & 0x3F));
                     break;
                 case 388:
-                    pz = pz & ~(one << (aElement & 0x3F));
+                    Word388 = Word388 & ~(one << (aElement & 0x3F));
                     break;
                 case 389:
-                    qa = qa & ~(one << (aElement & 0x3F));
+                    Word389 = Word389 & ~(one << (aElement & 0x3F));
                     break;
                 case 390:
-                    qb = qb & ~(one << (aElement & 0x3F));
+                    Word390 = Word390 & ~(one << (aElement & 0x3F));
                     break;
                 case 391:
-                    qc = qc & ~(one << (aElement & 0x3F));
+                    Word391 = Word391 & ~(one << (aElement & 0x3F));
                     break;
                 case 392:
-                    qd = qd & ~(one << (aElement & 0x3F));
+                    Word392 = Word392 & ~(one << (aElement & 0x3F));
                     break;
                 case 393:
-                    qe = qe & ~(one << (aElement & 0x3F));
+                    Word393 = Word393 & ~(one << (aElement & 0x3F));
                     break;
                 case 394:
-                    qf = qf & ~(one << (aElement & 0x3F));
+                    Word394 = Word394 & ~(one << (aElement & 0x3F));
                     break;
                 case 395:
-                    qg = qg & ~(one << (aElement & 0x3F));
+                    Word395 = Word395 & ~(one << (aElement & 0x3F));
                     break;
                 case 396:
-                    qh = qh & ~(one << (aElement & 0x3F));
+                    Word396 = Word396 & ~(one << (aElement & 0x3F));
                     break;
                 case 397:
-                    qi = qi & ~(one << (aElement & 0x3F));
+                    Word397 = Word397 & ~(one << (aElement & 0x3F));
                     break;
                 case 398:
-                    qj = qj & ~(one << (aElement & 0x3F));
+                    Word398 = Word398 & ~(one << (aElement & 0x3F));
                     break;
                 case 399:
-                    qk = qk & ~(one << (aElement & 0x3F));
+                    Word399 = Word399 & ~(one << (aElement & 0x3F));
                     break;
                 case 400:
-                    ql = ql & ~(one << (aElement & 0x3F));
+                    Word400 = Word400 & ~(one << (aElement & 0x3F));
                     break;
                 case 401:
-                    qm = qm & ~(one << (aElement & 0x3F));
+                    Word401 = Word401 & ~(one << (aElement & 0x3F));
                     break;
                 case 402:
-                    qn = qn & ~(one << (aElement & 0x3F));
+                    Word402 = Word402 & ~(one << (aElement & 0x3F));
                     break;
                 case 403:
-                    qo = qo & ~(one << (aElement & 0x3F));
+                    Word403 = Word403 & ~(one << (aElement & 0x3F));
                     break;
                 case 404:
-                    qp = qp & ~(one << (aElement & 0x3F));
+                    Word404 = Word404 & ~(one << (aElement & 0x3F));
                     break;
                 case 405:
-                    qq = qq & ~(one << (aElement & 0x3F));
+                    Word405 = Word405 & ~(one << (aElement & 0x3F));
                     break;
                 case 406:
-                    qr = qr & ~(one << (aElement & 0x3F));
+                    Word406 = Word406 & ~(one << (aElement & 0x3F));
                     break;
                 case 407:
-                    qs = qs & ~(one << (aElement & 0x3F));
+                    Word407 = Word407 & ~(one << (aElement & 0x3F));
                     break;
                 case 408:
-                    qt = qt & ~(one << (aElement & 0x3F));
+                    Word408 = Word408 & ~(one << (aElement & 0x3F));
                     break;
                 case 409:
-                    qu = qu & ~(one << (aElement & 0x3F));
+                    Word409 = Word409 & ~(one << (aElement & 0x3F));
                     break;
                 case 410:
-                    qv = qv & ~(one << (aElement & 0x3F));
+                    Word410 = Word410 & ~(one << (aElement & 0x3F));
                     break;
                 case 411:
-                    qw = qw & ~(one << (aElement & 0x3F));
+                    Word411 = Word411 & ~(one << (aElement & 0x3F));
                     break;
                 case 412:
-                    qx = qx & ~(one << (aElement & 0x3F));
+                    Word412 = Word412 & ~(one << (aElement & 0x3F));
                     break;
                 case 413:
-                    qy = qy & ~(one << (aElement & 0x3F));
+                    Word413 = Word413 & ~(one << (aElement & 0x3F));
                     break;
                 case 414:
-                    qz = qz & ~(one << (aElement & 0x3F));
+                    Word414 = Word414 & ~(one << (aElement & 0x3F));
                     break;
                 case 415:
-                    ra = ra & ~(one << (aElement & 0x3F));
+                    Word415 = Word415 & ~(one << (aElement & 0x3F));
                     break;
                 case 416:
-                    rb = rb & ~(one << (aElement & 0x3F));
+                    Word416 = Word416 & ~(one << (aElement & 0x3F));
                     break;
                 case 417:
-                    rc = rc & ~(one << (aElement & 0x3F));
+                    Word417 = Word417 & ~(one << (aElement & 0x3F));
                     break;
                 case 418:
-                    rd = rd & ~(one << (aElement & 0x3F));
+                    Word418 = Word418 & ~(one << (aElement & 0x3F));
                     break;
                 case 419:
-                    re = re & ~(one << (aElement & 0x3F));
+                    Word419 = Word419 & ~(one << (aElement & 0x3F));
                     break;
                 case 420:
-                    rf = rf & ~(one << (aElement & 0x3F));
+                    Word420 = Word420 & ~(one << (aElement & 0x3F));
                     break;
                 case 421:
-                    rg = rg & ~(one << (aElement & 0x3F));
+                    Word421 = Word421 & ~(one << (aElement & 0x3F));
                     break;
                 case 422:
-                    rh = rh & ~(one << (aElement & 0x3F));
+                    Word422 = Word422 & ~(one << (aElement & 0x3F));
                     break;
                 case 423:
-                    ri = ri & ~(one << (aElement & 0x3F));
+                    Word423 = Word423 & ~(one << (aElement & 0x3F));
                     break;
                 case 424:
-                    rj = rj & ~(one << (aElement & 0x3F));
+                    Word424 = Word424 & ~(one << (aElement & 0x3F));
                     break;
                 case 425:
-                    rk = rk & ~(one << (aElement & 0x3F));
+                    Word425 = Word425 & ~(one << (aElement & 0x3F));
                     break;
                 case 426:
-                    rl = rl & ~(one << (aElement & 0x3F));
+                    Word426 = Word426 & ~(one << (aElement & 0x3F));
                     break;
                 case 427:
-                    rm = rm & ~(one << (aElement & 0x3F));
+                    Word427 = Word427 & ~(one << (aElement & 0x3F));
                     break;
                 case 428:
-                    rn = rn & ~(one << (aElement & 0x3F));
+                    Word428 = Word428 & ~(one << (aElement & 0x3F));
                     break;
                 case 429:
-                    ro = ro & ~(one << (aElement & 0x3F));
+                    Word429 = Word429 & ~(one << (aElement & 0x3F));
                     break;
                 case 430:
-                    rp = rp & ~(one << (aElement & 0x3F));
+                    Word430 = Word430 & ~(one << (aElement & 0x3F));
                     break;
                 case 431:
-                    rq = rq & ~(one << (aElement & 0x3F));
+                    Word431 = Word431 & ~(one << (aElement & 0x3F));
                     break;
                 case 432:
-                    rr = rr & ~(one << (aElement & 0x3F));
+                    Word432 = Word432 & ~(one << (aElement & 0x3F));
                     break;
                 case 433:
-                    rs = rs & ~(one << (aElement & 0x3F));
+                    Word433 = Word433 & ~(one << (aElement & 0x3F));
                     break;
                 case 434:
-                    rt = rt & ~(one << (aElement & 0x3F));
+                    Word434 = Word434 & ~(one << (aElement & 0x3F));
                     break;
                 case 435:
-                    ru = ru & ~(one << (aElement & 0x3F));
+                    Word435 = Word435 & ~(one << (aElement & 0x3F));
                     break;
                 case 436:
-                    rv = rv & ~(one << (aElement & 0x3F));
+                    Word436 = Word436 & ~(one << (aElement & 0x3F));
                     break;
                 case 437:
-                    rw = rw & ~(one << (aElement & 0x3F));
+                    Word437 = Word437 & ~(one << (aElement & 0x3F));
                     break;
                 case 438:
-                    rx = rx & ~(one << (aElement & 0x3F));
+                    Word438 = Word438 & ~(one << (aElement & 0x3F));
                     break;
                 case 439:
-                    ry = ry & ~(one << (aElement & 0x3F));
+                    Word439 = Word439 & ~(one << (aElement & 0x3F));
                     break;
                 case 440:
-                    rz = rz & ~(one << (aElement & 0x3F));
+                    Word440 = Word440 & ~(one << (aElement & 0x3F));
                     break;
                 case 441:
-                    sa = sa & ~(one << (aElement & 0x3F));
+                    Word441 = Word441 & ~(one << (aElement & 0x3F));
                     break;
                 case 442:
-                    sb = sb & ~(one << (aElement & 0x3F));
+                    Word442 = Word442 & ~(one << (aElement & 0x3F));
                     break;
                 case 443:
-                    sc = sc & ~(one << (aElement & 0x3F));
+                    Word443 = Word443 & ~(one << (aElement & 0x3F));
                     break;
                 case 444:
-                    sd = sd & ~(one << (aElement & 0x3F));
+                    Word444 = Word444 & ~(one << (aElement & 0x3F));
                     break;
                 case 445:
-                    se = se & ~(one << (aElement & 0x3F));
+                    Word445 = Word445 & ~(one << (aElement & 0x3F));
                     break;
                 case 446:
-                    sf = sf & ~(one << (aElement & 0x3F));
+                    Word446 = Word446 & ~(one << (aElement & 0x3F));
                     break;
                 case 447:
-                    sg = sg & ~(one << (aElement & 0x3F));
+                    Word447 = Word447 & ~(one << (aElement & 0x3F));
                     break;
                 case 448:
-                    sh = sh & ~(one << (aElement & 0x3F));
+                    Word448 = Word448 & ~(one << (aElement & 0x3F));
                     break;
                 case 449:
-                    si = si & ~(one << (aElement & 0x3F));
+                    Word449 = Word449 & ~(one << (aElement & 0x3F));
                     break;
                 case 450:
-                    sj = sj & ~(one << (aElement & 0x3F));
+                    Word450 = Word450 & ~(one << (aElement & 0x3F));
                     break;
                 case 451:
-                    sk = sk & ~(one << (aElement & 0x3F));
+                    Word451 = Word451 & ~(one << (aElement & 0x3F));
                     break;
                 case 452:
-                    sl = sl & ~(one << (aElement & 0x3F));
+                    Word452 = Word452 & ~(one << (aElement & 0x3F));
                     break;
                 case 453:
-                    sm = sm & ~(one << (aElement & 0x3F));
+                    Word453 = Word453 & ~(one << (aElement & 0x3F));
                     break;
                 case 454:
-                    sn = sn & ~(one << (aElement & 0x3F));
+                    Word454 = Word454 & ~(one << (aElement & 0x3F));
                     break;
                 case 455:
-                    so = so & ~(one << (aElement & 0x3F));
+                    Word455 = Word455 & ~(one << (aElement & 0x3F));
                     break;
                 case 456:
-                    sp = sp & ~(one << (aElement & 0x3F));
+                    Word456 = Word456 & ~(one << (aElement & 0x3F));
                     break;
                 case 457:
-                    sq = sq & ~(one << (aElement & 0x3F));
+                    Word457 = Word457 & ~(one << (aElement & 0x3F));
                     break;
                 case 458:
-                    sr = sr & ~(one << (aElement & 0x3F));
+                    Word458 = Word458 & ~(one << (aElement & 0x3F));
                     break;
                 case 459:
-                    ss = ss & ~(one << (aElement & 0x3F));
+                    Word459 = Word459 & ~(one << (aElement & 0x3F));
                     break;
                 case 460:
-                    st = st & ~(one << (aElement & 0x3F));
+                    Word460 = Word460 & ~(one << (aElement & 0x3F));
                     break;
                 case 461:
-                    su = su & ~(one << (aElement & 0x3F));
+                    Word461 = Word461 & ~(one << (aElement & 0x3F));
                     break;
                 case 462:
-                    sv = sv & ~(one << (aElement & 0x3F));
+                    Word462 = Word462 & ~(one << (aElement & 0x3F));
                     break;
                 case 463:
-                    sw = sw & ~(one << (aElement & 0x3F));
+                    Word463 = Word463 & ~(one << (aElement & 0x3F));
                     break;
                 case 464:
-                    sx = sx & ~(one << (aElement & 0x3F));
+                    Word464 = Word464 & ~(one << (aElement & 0x3F));
                     break;
                 case 465:
-                    sy = sy & ~(one << (aElement & 0x3F));
+                    Word465 = Word465 & ~(one << (aElement & 0x3F));
                     break;
                 case 466:
-                    sz = sz & ~(one << (aElement & 0x3F));
+                    Word466 = Word466 & ~(one << (aElement & 0x3F));
                     break;
                 case 467:
-                    ta = ta & ~(one << (aElement & 0x3F));
+                    Word467 = Word467 & ~(one << (aElement & 0x3F));
                     break;
                 case 468:
-                    tb = tb & ~(one << (aElement & 0x3F));
+                    Word468 = Word468 & ~(one << (aElement & 0x3F));
                     break;
                 case 469:
-                    tc = tc & ~(one << (aElement & 0x3F));
+                    Word469 = Word469 & ~(one << (aElement & 0x3F));
                     break;
                 case 470:
-                    td = td & ~(one << (aElement & 0x3F));
+                    Word470 = Word470 & ~(one << (aElement & 0x3F));
                     break;
                 case 471:
-                    te = te & ~(one << (aElement & 0x3F));
+                    Word471 = Word471 & ~(one << (aElement & 0x3F));
                     break;
                 case 472:
-                    tf = tf & ~(one << (aElement & 0x3F));
+                    Word472 = Word472 & ~(one << (aElement & 0x3F));
                     break;
                 case 473:
-                    tg = tg & ~(one << (aElement & 0x3F));
+                    Word473 = Word473 & ~(one << (aElement & 0x3F));
                     break;
                 case 474:
-                    th = th & ~(one << (aElement & 0x3F));
+                    Word474 = Word474 & ~(one << (aElement & 0x3F));
                     break;
                 case 475:
-                    ti = ti & ~(one << (aElement & 0x3F));
+                    Word475 = Word475 & ~(one << (aElement & 0x3F));
                     break;
                 case 476:
-                    tj = tj & ~(one << (aElement & 0x3F));
+                    Word476 = Word476 & ~(one << (aElement & 0x3F));
                     break;
                 case 477:
-                    tk = tk & ~(one << (aElement & 0x3F));
+                    Word477 = Word477 & ~(one << (aElement & 0x3F));
                     break;
                 case 478:
-                    tl = tl & ~(one << (aElement & 0x3F));
+                    Word478 = Word478 & ~(one << (aElement & 0x3F));
                     break;
                 case 479:
-                    tm = tm & ~(one << (aElement & 0x3F));
+                    Word479 = Word479 & ~(one << (aElement & 0x3F));
                     break;
                 case 480:
-                    tn = tn & ~(one << (aElement & 0x3F));
+                    Word480 = Word480 & ~(one << (aElement & 0x3F));
                     break;
                 case 481:
-                    to = to & ~(one << (aElement & 0x3F));
+                    Word481 = Word481 & ~(one << (aElement & 0x3F));
                     break;
                 case 482:
-                    tp = tp & ~(one << (aElement & 0x3F));
+                    Word482 = Word482 & ~(one << (aElement & 0x3F));
                     break;
                 case 483:
-                    tq = tq & ~(one << (aElement & 0x3F));
+                    Word483 = Word483 & ~(one << (aElement & 0x3F));
                     break;
                 case 484:
-                    tr = tr & ~(one << (aElement & 0x3F));
+                    Word484 = Word484 & ~(one << (aElement & 0x3F));
                     break;
                 case 485:
-                    ts = ts & ~(one << (aElement & 0x3F));
+                    Word485 = Word485 & ~(one << (aElement & 0x3F));
                     break;
                 case 486:
-                    tt = tt & ~(one << (aElement & 0x3F));
+                    Word486 = Word486 & ~(one << (aElement & 0x3F));
                     break;
                 case 487:
-                    tu = tu & ~(one << (aElement & 0x3F));
+                    Word487 = Word487 & ~(one << (aElement & 0x3F));
                     break;
                 case 488:
-                    tv = tv & ~(one << (aElement & 0x3F));
+                    Word488 = Word488 & ~(one << (aElement & 0x3F));
                     break;
                 case 489:
-                    tw = tw & ~(one << (aElement & 0x3F));
+                    Word489 = Word489 & ~(one << (aElement & 0x3F));
                     break;
                 case 490:
-                    tx = tx & ~(one << (aElement & 0x3F));
+                    Word490 = Word490 & ~(one << (aElement & 0x3F));
                     break;
                 case 491:
-                    ty = ty & ~(one << (aElement & 0x3F));
+                    Word491 = Word491 & ~(one << (aElement & 0x3F));
                     break;
                 case 492:
-                    tz = tz & ~(one << (aElement & 0x3F));
+                    Word492 = Word492 & ~(one << (aElement & 0x3F));
                     break;
                 case 493:
-                    ua = ua & ~(one << (aElement & 0x3F));
+                    Word493 = Word493 & ~(one << (aElement & 0x3F));
                     break;
                 case 494:
-                    ub = ub & ~(one << (aElement & 0x3F));
+                    Word494 = Word494 & ~(one << (aElement & 0x3F));
                     break;
                 case 495:
-                    uc = uc & ~(one << (aElement & 0x3F));
+                    Word495 = Word495 & ~(one << (aElement & 0x3F));
                     break;
                 case 496:
-                    ud = ud & ~(one << (aElement & 0x3F));
+                    Word496 = Word496 & ~(one << (aElement & 0x3F));
                     break;
                 case 497:
-                    ue = ue & ~(one << (aElement & 0x3F));
+                    Word497 = Word497 & ~(one << (aElement & 0x3F));
                     break;
                 case 498:
-                    uf = uf & ~(one << (aElement & 0x3F));
+                    Word498 = Word498 & ~(one << (aElement & 0x3F));
                     break;
                 case 499:
-                    ug = ug & ~(one << (aElement & 0x3F));
+                    Word499 = Word499 & ~(one << (aElement & 0x3F));
                     break;
                 case 500:
-                    uh = uh & ~(one << (aElement & 0x3F));
+                    Word500 = Word500 & ~(one << (aElement & 0x3F));
                     break;
                 case 501:
-                    ui = ui & ~(one << (aElement & 0x3F));
+                    Word501 = Word501 & ~(one << (aElement & 0x3F));
                     break;
                 case 502:
-                    uj = uj & ~(one << (aElement & 0x3F));
+                    Word502 = Word502 & ~(one << (aElement & 0x3F));
                     break;
                 case 503:
-                    uk = uk & ~(one << (aElement & 0x3F));
+                    Word503 = Word503 & ~(one << (aElement & 0x3F));
                     break;
                 case 504:
-                    ul = ul & ~(one << (aElement & 0x3F));
+                    Word504 = Word504 & ~(one << (aElement & 0x3F));
                     break;
                 case 505:
-                    um = um & ~(one << (aElement & 0x3F));
+                    Word505 = Word505 & ~(one << (aElement & 0x3F));
                     break;
                 case 506:
-                    un = un & ~(one << (aElement & 0x3F));
+                    Word506 = Word506 & ~(one << (aElement & 0x3F));
                     break;
                 case 507:
-                    uo = uo & ~(one << (aElement & 0x3F));
+                    Word507 = Word507 & ~(one << (aElement & 0x3F));
                     break;
                 case 508:
-                    up = up & ~(one << (aElement & 0x3F));
+                    Word508 = Word508 & ~(one << (aElement & 0x3F));
                     break;
                 case 509:
-                    uq = uq & ~(one << (aElement & 0x3F));
+                    Word509 = Word509 & ~(one << (aElement & 0x3F));
                     break;
                 case 510:
-                    ur = ur & ~(one << (aElement & 0x3F));
+                    Word510 = Word510 & ~(one << (aElement & 0x3F));
                     break;
                 case 511:
-                    us = us & ~(one << (aElement & 0x3F));
+                    Word511 = Word511 & ~(one << (aElement & 0x3F));
                     break;
                 case 512:
-                    ut = ut & ~(one << (aElement & 0x3F));
+                    Word512 = Word512 & ~(one << (aElement & 0x3F));
                     break;
                 case 513:
-                    uu = uu & ~(one << (aElement & 0x3F));
+                    Word513 = Word513 & ~(one << (aElement & 0x3F));
                     break;
                 case 514:
-                    uv = uv & ~(one << (aElement & 0x3F));
+                    Word514 = Word514 & ~(one << (aElement & 0x3F));
                     break;
                 case 515:
-                    uw = uw & ~(one << (aElement & 0x3F));
+                    Word515 = Word515 & ~(one << (aElement & 0x3F));
                     break;
                 case 516:
-                    ux = ux & ~(one << (aElement & 0x3F));
+                    Word516 = Word516 & ~(one << (aElement & 0x3F));
                     break;
                 case 517:
-                    uy = uy & ~(one << (aElement & 0x3F));
+                    Word517 = Word517 & ~(one << (aElement & 0x3F));
                     break;
                 case 518:
-                    uz = uz & ~(one << (aElement & 0x3F));
+                    Word518 = Word518 & ~(one << (aElement & 0x3F));
                     break;
                 case 519:
-                    va = va & ~(one << (aElement & 0x3F));
+                    Word519 = Word519 & ~(one << (aElement & 0x3F));
                     break;
                 case 520:
-                    vb = vb & ~(one << (aElement & 0x3F));
+                    Word520 = Word520 & ~(one << (aElement & 0x3F));
                     break;
                 case 521:
-                    vc = vc & ~(one << (aElement & 0x3F));
+                    Word521 = Word521 & ~(one << (aElement & 0x3F));
                     break;
                 case 522:
-                    vd = vd & ~(one << (aElement & 0x3F));
+                    Word522 = Word522 & ~(one << (aElement & 0x3F));
                     break;
                 case 523:
-                    ve = ve & ~(one << (aElement & 0x3F));
+                    Word523 = Word523 & ~(one << (aElement & 0x3F));
                     break;
                 case 524:
-                    vf = vf & ~(one << (aElement & 0x3F));
+                    Word524 = Word524 & ~(one << (aElement & 0x3F));
                     break;
                 case 525:
-                    vg = vg & ~(one << (aElement & 0x3F));
+                    Word525 = Word525 & ~(one << (aElement & 0x3F));
                     break;
                 case 526:
-                    vh = vh & ~(one << (aElement & 0x3F));
+                    Word526 = Word526 & ~(one << (aElement & 0x3F));
                     break;
                 case 527:
-                    vi = vi & ~(one << (aElement & 0x3F));
+                    Word527 = Word527 & ~(one << (aElement & 0x3F));
                     break;
                 case 528:
-                    vj = vj & ~(one << (aElement & 0x3F));
+                    Word528 = Word528 & ~(one << (aElement & 0x3F));
                     break;
                 case 529:
-                    vk = vk & ~(one << (aElement & 0x3F));
+                    Word529 = Word529 & ~(one << (aElement & 0x3F));
                     break;
                 case 530:
-                    vl = vl & ~(one << (aElement & 0x3F));
+                    Word530 = Word530 & ~(one << (aElement & 0x3F));
                     break;
                 case 531:
-                    vm = vm & ~(one << (aElement & 0x3F));
+                    Word531 = Word531 & ~(one << (aElement & 0x3F));
                     break;
                 case 532:
-                    vn = vn & ~(one << (aElement & 0x3F));
+                    Word532 = Word532 & ~(one << (aElement & 0x3F));
                     break;
                 case 533:
-                    vo = vo & ~(one << (aElement & 0x3F));
+                    Word533 = Word533 & ~(one << (aElement & 0x3F));
                     break;
                 case 534:
-                    vp = vp & ~(one << (aElement & 0x3F));
+                    Word534 = Word534 & ~(one << (aElement & 0x3F));
                     break;
                 case 535:
-                    vq = vq & ~(one << (aElement & 0x3F));
+                    Word535 = Word535 & ~(one << (aElement & 0x3F));
                     break;
                 case 536:
-                    vr = vr & ~(one << (aElement & 0x3F));
+                    Word536 = Word536 & ~(one << (aElement & 0x3F));
                     break;
                 case 537:
-                    vs = vs & ~(one << (aElement & 0x3F));
+                    Word537 = Word537 & ~(one << (aElement & 0x3F));
                     break;
                 case 538:
-                    vt = vt & ~(one << (aElement & 0x3F));
+                    Word538 = Word538 & ~(one << (aElement & 0x3F));
                     break;
                 case 539:
-                    vu = vu & ~(one << (aElement & 0x3F));
+                    Word539 = Word539 & ~(one << (aElement & 0x3F));
                     break;
                 case 540:
-                    vv = vv & ~(one << (aElement & 0x3F));
+                    Word540 = Word540 & ~(one << (aElement & 0x3F));
                     break;
                 case 541:
-                    vw = vw & ~(one << (aElement & 0x3F));
+                    Word541 = Word541 & ~(one << (aElement & 0x3F));
                     break;
                 case 542:
-                    vx = vx & ~(one << (aElement & 0x3F));
+                    Word542 = Word542 & ~(one << (aElement & 0x3F));
                     break;
                 case 543:
-                    vy = vy & ~(one << (aElement & 0x3F));
+                    Word543 = Word543 & ~(one << (aElement & 0x3F));
                     break;
                 case 544:
-                    vz = vz & ~(one << (aElement & 0x3F));
+                    Word544 = Word544 & ~(one << (aElement & 0x3F));
                     break;
                 case 545:
-                    wa = wa & ~(one << (aElement & 0x3F));
+                    Word545 = Word545 & ~(one << (aElement & 0x3F));
                     break;
                 case 546:
-                    wb = wb & ~(one << (aElement & 0x3F));
+                    Word546 = Word546 & ~(one << (aElement & 0x3F));
                     break;
                 case 547:
-                    wc = wc & ~(one << (aElement & 0x3F));
+                    Word547 = Word547 & ~(one << (aElement & 0x3F));
                     break;
                 case 548:
-                    wd = wd & ~(one << (aElement & 0x3F));
+                    Word548 = Word548 & ~(one << (aElement & 0x3F));
                     break;
                 case 549:
-                    we = we & ~(one << (aElement & 0x3F));
+                    Word549 = Word549 & ~(one << (aElement & 0x3F));
                     break;
                 case 550:
-                    wf = wf & ~(one << (aElement & 0x3F));
+                    Word550 = Word550 & ~(one << (aElement & 0x3F));
                     break;
                 case 551:
-                    wg = wg & ~(one << (aElement & 0x3F));
+                    Word551 = Word551 & ~(one << (aElement & 0x3F));
                     break;
                 case 552:
-                    wh = wh & ~(one << (aElement & 0x3F));
+                    Word552 = Word552 & ~(one << (aElement & 0x3F));
                     break;
                 case 553:
-                    wi = wi & ~(one << (aElement & 0x3F));
+                    Word553 = Word553 & ~(one << (aElement & 0x3F));
                     break;
                 case 554:
-                    wj = wj & ~(one << (aElement & 0x3F));
+                    Word554 = Word554 & ~(one << (aElement & 0x3F));
                     break;
                 case 555:
-                    wk = wk & ~(one << (aElement & 0x3F));
+                    Word555 = Word555 & ~(one << (aElement & 0x3F));
                     break;
                 case 556:
-                    wl = wl & ~(one << (aElement & 0x3F));
+                    Word556 = Word556 & ~(one << (aElement & 0x3F));
                     break;
                 case 557:
-                    wm = wm & ~(one << (aElement & 0x3F));
+                    Word557 = Word557 & ~(one << (aElement & 0x3F));
                     break;
                 case 558:
-                    wn = wn & ~(one << (aElement & 0x3F));
+                    Word558 = Word558 & ~(one << (aElement & 0x3F));
                     break;
                 case 559:
-                    wo = wo & ~(one << (aElement & 0x3F));
+                    Word559 = Word559 & ~(one << (aElement & 0x3F));
                     break;
                 case 560:
-                    wp = wp & ~(one << (aElement & 0x3F));
+                    Word560 = Word560 & ~(one << (aElement & 0x3F));
                     break;
                 case 561:
-                    wq = wq & ~(one << (aElement & 0x3F));
+                    Word561 = Word561 & ~(one << (aElement & 0x3F));
                     break;
                 case 562:
-                    wr = wr & ~(one << (aElement & 0x3F));
+                    Word562 = Word562 & ~(one << (aElement & 0x3F));
                     break;
                 case 563:
-                    ws = ws & ~(one << (aElement & 0x3F));
+                    Word563 = Word563 & ~(one << (aElement & 0x3F));
                     break;
                 case 564:
-                    wt = wt & ~(one << (aElement & 0x3F));
+                    Word564 = Word564 & ~(one << (aElement & 0x3F));
                     break;
                 case 565:
-                    wu = wu & ~(one << (aElement & 0x3F));
+                    Word565 = Word565 & ~(one << (aElement & 0x3F));
                     break;
                 case 566:
-                    wv = wv & ~(one << (aElement & 0x3F));
+                    Word566 = Word566 & ~(one << (aElement & 0x3F));
                     break;
                 case 567:
-                    ww = ww & ~(one << (aElement & 0x3F));
+                    Word567 = Word567 & ~(one << (aElement & 0x3F));
                     break;
                 case 568:
-                    wx = wx & ~(one << (aElement & 0x3F));
+                    Word568 = Word568 & ~(one << (aElement & 0x3F));
                     break;
                 case 569:
-                    wy = wy & ~(one << (aElement & 0x3F));
+                    Word569 = Word569 & ~(one << (aElement & 0x3F));
                     break;
                 case 570:
-                    wz = wz & ~(one << (aElement & 0x3F));
+                    Word570 = Word570 & ~(one << (aElement & 0x3F));
                     break;
                 case 571:
-                    xa = xa & ~(one << (aElement & 0x3F));
+                    Word571 = Word571 & ~(one << (aElement & 0x3F));
                     break;
                 case 572:
-                    xb = xb & ~(one << (aElement & 0x3F));
+                    Word572 = Word572 & ~(one << (aElement & 0x3F));
                     break;
                 case 573:
-                    xc = xc & ~(one << (aElement & 0x3F));
+                    Word573 = Word573 & ~(one << (aElement & 0x3F));
                     break;
                 case 574:
-                    xd = xd & ~(one << (aElement & 0x3F));
+                    Word574 = Word574 & ~(one << (aElement & 0x3F));
                     break;
                 case 575:
-                    xe = xe & ~(one << (aElement & 0x3F));
+                    Word575 = Word575 & ~(one << (aElement & 0x3F));
                     break;
                 case 576:
-                    xf = xf & ~(one << (aElement & 0x3F));
+                    Word576 = Word576 & ~(one << (aElement & 0x3F));
                     break;
                 case 577:
-                    xg = xg & ~(one << (aElement & 0x3F));
+                    Word577 = Word577 & ~(one << (aElement & 0x3F));
                     break;
                 case 578:
-                    xh = xh & ~(one << (aElement & 0x3F));
+                    Word578 = Word578 & ~(one << (aElement & 0x3F));
                     break;
                 case 579:
-                    xi = xi & ~(one << (aElement & 0x3F));
+                    Word579 = Word579 & ~(one << (aElement & 0x3F));
                     break;
                 case 580:
-                    xj = xj & ~(one << (aElement & 0x3F));
+                    Word580 = Word580 & ~(one << (aElement & 0x3F));
                     break;
                 case 581:
-                    xk = xk & ~(one << (aElement & 0x3F));
+                    Word581 = Word581 & ~(one << (aElement & 0x3F));
                     break;
                 case 582:
-                    xl = xl & ~(one << (aElement & 0x3F));
+                    Word582 = Word582 & ~(one << (aElement & 0x3F));
                     break;
                 case 583:
-                    xm = xm & ~(one << (aElement & 0x3F));
+                    Word583 = Word583 & ~(one << (aElement & 0x3F));
                     break;
                 case 584:
-                    xn = xn & ~(one << (aElement & 0x3F));
+                    Word584 = Word584 & ~(one << (aElement & 0x3F));
                     break;
                 case 585:
-                    xo = xo & ~(one << (aElement & 0x3F));
+                    Word585 = Word585 & ~(one << (aElement & 0x3F));
                     break;
                 case 586:
-                    xp = xp & ~(one << (aElement & 0x3F));
+                    Word586 = Word586 & ~(one << (aElement & 0x3F));
                     break;
                 case 587:
-                    xq = xq & ~(one << (aElement & 0x3F));
+                    Word587 = Word587 & ~(one << (aElement & 0x3F));
                     break;
                 case 588:
-                    xr = xr & ~(one << (aElement & 0x3F));
+                    Word588 = Word588 & ~(one << (aElement & 0x3F));
                     break;
                 case 589:
-                    xs = xs & ~(one << (aElement & 0x3F));
+                    Word589 = Word589 & ~(one << (aElement & 0x3F));
                     break;
                 case 590:
-                    xt = xt & ~(one << (aElement & 0x3F));
+                    Word590 = Word590 & ~(one << (aElement & 0x3F));
                     break;
                 case 591:
-                    xu = xu & ~(one << (aElement & 0x3F));
+                    Word591 = Word591 & ~(one << (aElement & 0x3F));
                     break;
                 case 592:
-                    xv = xv & ~(one << (aElement & 0x3F));
+                    Word592 = Word592 & ~(one << (aElement & 0x3F));
                     break;
                 case 593:
-                    xw = xw & ~(one << (aElement & 0x3F));
+                    Word593 = Word593 & ~(one << (aElement & 0x3F));
                     break;
                 case 594:
-                    xx = xx & ~(one << (aElement & 0x3F));
+                    Word594 = Word594 & ~(one << (aElement & 0x3F));
                     break;
                 case 595:
-                    xy = xy & ~(one << (aElement & 0x3F));
+                    Word595 = Word595 & ~(one << (aElement & 0x3F));
                     break;
                 case 596:
-                    xz = xz & ~(one << (aElement & 0x3F));
+                    Word596 = Word596 & ~(one << (aElement & 0x3F));
                     break;
                 case 597:
-                    ya = ya & ~(one << (aElement & 0x3F));
+                    Word597 = Word597 & ~(one << (aElement & 0x3F));
                     break;
                 case 598:
-                    yb = yb & ~(one << (aElement & 0x3F));
+                    Word598 = Word598 & ~(one << (aElement & 0x3F));
                     break;
                 case 599:
-                    yc = yc & ~(one << (aElement & 0x3F));
+                    Word599 = Word599 & ~(one << (aElement & 0x3F));
                     break;
                 case 600:
-                    yd = yd & ~(one << (aElement & 0x3F));
+                    Word600 = Word600 & ~(one << (aElement & 0x3F));
                     break;
                 case 601:
-                    ye = ye & ~(one << (aElement & 0x3F));
+                    Word601 = Word601 & ~(one << (aElement & 0x3F));
                     break;
                 case 602:
-                    yf = yf & ~(one << (aElement & 0x3F));
+                    Word602 = Word602 & ~(one << (aElement & 0x3F));
                     break;
                 case 603:
-                    yg = yg & ~(one << (aElement & 0x3F));
+                    Word603 = Word603 & ~(one << (aElement & 0x3F));
                     break;
                 case 604:
-                    yh = yh & ~(one << (aElement & 0x3F));
+                    Word604 = Word604 & ~(one << (aElement & 0x3F));
                     break;
                 case 605:
-                    yi = yi & ~(one << (aElement & 0x3F));
+                    Word605 = Word605 & ~(one << (aElement & 0x3F));
                     break;
                 case 606:
-                    yj = yj & ~(one << (aElement & 0x3F));
+                    Word606 = Word606 & ~(one << (aElement & 0x3F));
                     break;
                 case 607:
-                    yk = yk & ~(one << (aElement & 0x3F));
+                    Word607 = Word607 & ~(one << (aElement & 0x3F));
                     break;
                 case 608:
-                    yl = yl & ~(one << (aElement & 0x3F));
+                    Word608 = Word608 & ~(one << (aElement & 0x3F));
                     break;
                 case 609:
-                    ym = ym & ~(one << (aElement & 0x3F));
+                    Word609 = Word609 & ~(one << (aElement & 0x3F));
                     break;
                 case 610:
-                    yn = yn & ~(one << (aElement & 0x3F));
+                    Word610 = Word610 & ~(one << (aElement & 0x3F));
                     break;
                 case 611:
-                    yo = yo & ~(one << (aElement & 0x3F));
+                    Word611 = Word611 & ~(one << (aElement & 0x3F));
                     break;
                 case 612:
-                    yp = yp & ~(one << (aElement & 0x3F));
+                    Word612 = Word612 & ~(one << (aElement & 0x3F));
                     break;
                 case 613:
-                    yq = yq & ~(one << (aElement & 0x3F));
+                    Word613 = Word613 & ~(one << (aElement & 0x3F));
                     break;
                 case 614:
-                    yr = yr & ~(one << (aElement & 0x3F));
+                    Word614 = Word614 & ~(one << (aElement & 0x3F));
                     break;
                 case 615:
-                    ys = ys & ~(one << (aElement & 0x3F));
+                    Word615 = Word615 & ~(one << (aElement & 0x3F));
                     break;
                 case 616:
-                    yt = yt & ~(one << (aElement & 0x3F));
+                    Word616 = Word616 & ~(one << (aElement & 0x3F));
                     break;
                 case 617:
-                    yu = yu & ~(one << (aElement & 0x3F));
+                    Word617 = Word617 & ~(one << (aElement & 0x3F));
                     break;
                 case 618:
-                    yv = yv & ~(one << (aElement & 0x3F));
+                    Word618 = Word618 & ~(one << (aElement & 0x3F));
                     break;
                 case 619:
-                    yw = yw & ~(one << (aElement & 0x3F));
+                    Word619 = Word619 & ~(one << (aElement & 0x3F));
                     break;
                 case 620:
-                    yx = yx & ~(one << (aElement & 0x3F));
+                    Word620 = Word620 & ~(one << (aElement & 0x3F));
                     break;
                 case 621:
-                    yy = yy & ~(one << (aElement & 0x3F));
+                    Word621 = Word621 & ~(one << (aElement & 0x3F));
                     break;
                 case 622:
-                    yz = yz & ~(one << (aElement & 0x3F));
+                    Word622 = Word622 & ~(one << (aElement & 0x3F));
                     break;
                 case 623:
-                    za = za & ~(one << (aElement & 0x3F));
+                    Word623 = Word623 & ~(one << (aElement & 0x3F));
                     break;
                 case 624:
-                    zb = zb & ~(one << (aElement & 0x3F));
+                    Word624 = Word624 & ~(one << (aElement & 0x3F));
                     break;
                 case 625:
-                    zc = zc & ~(one << (aElement & 0x3F));
+                    Word625 = Word625 & ~(one << (aElement & 0x3F));
                     break;
                 case 626:
-                    zd = zd & ~(one << (aElement & 0x3F));
+                    Word626 = Word626 & ~(one << (aElement & 0x3F));
                     break;
                 case 627:
-                    ze = ze & ~(one << (aElement & 0x3F));
+                    Word627 = Word627 & ~(one << (aElement & 0x3F));
                     break;
                 case 628:
-                    zf = zf & ~(one << (aElement & 0x3F));
+                    Word628 = Word628 & ~(one << (aElement & 0x3F));
                     break;
                 case 629:
-                    zg = zg & ~(one << (aElement & 0x3F));
+                    Word629 = Word629 & ~(one << (aElement & 0x3F));
                     break;
                 case 630:
-                    zh = zh & ~(one << (aElement & 0x3F));
+                    Word630 = Word630 & ~(one << (aElement & 0x3F));
                     break;
                 case 631:
-                    zi = zi & ~(one << (aElement & 0x3F));
+                    Word631 = Word631 & ~(one << (aElement & 0x3F));
                     break;
                 case 632:
-                    zj = zj & ~(one << (aElement & 0x3F));
+                    Word632 = Word632 & ~(one << (aElement & 0x3F));
                     break;
                 case 633:
-                    zk = zk & ~(one << (aElement & 0x3F));
+                    Word633 = Word633 & ~(one << (aElement & 0x3F));
                     break;
                 case 634:
-                    zl = zl & ~(one << (aElement & 0x3F));
+                    Word634 = Word634 & ~(one << (aElement & 0x3F));
                     break;
                 case 635:
-                    zm = zm & ~(one << (aElement & 0x3F));
+                    Word635 = Word635 & ~(one << (aElement & 0x3F));
                     break;
                 case 636:
-                    zn = zn & ~(one << (aElement & 0x3F));
+                    Word636 = Word636 & ~(one << (aElement & 0x3F));
                     break;
                 case 637:
-                    zo = zo & ~(one << (aElement & 0x3F));
+                    Word637 = Word637 & ~(one << (aElement & 0x3F));
                     break;
                 case 638:
-                    zp = zp & ~(one << (aElement & 0x3F));
+                    Word638 = Word638 & ~(one << (aElement & 0x3F));
                     break;
                 case 639:
-                    zq = zq & ~(one << (aElement & 0x3F));
+                    Word639 = Word639 & ~(one << (aElement & 0x3F));
                     break;
                 case 640:
-                    zr = zr & ~(one << (aElement & 0x3F));
+                    Word640 = Word640 & ~(one << (aElement & 0x3F));
                     break;
                 case 641:
-                    zs = zs & ~(one << (aElement & 0x3F));
+                    Word641 = Word641 & ~(one << (aElement & 0x3F));
                     break;
                 case 642:
-                    zt = zt & ~(one << (aElement & 0x3F));
+                    Word642 = Word642 & ~(one << (aElement & 0x3F));
                     break;
                 case 643:
-                    zu = zu & ~(one << (aElement & 0x3F));
+                    Word643 = Word643 & ~(one << (aElement & 0x3F));
                     break;
                 case 644:
-                    zv = zv & ~(one << (aElement & 0x3F));
+                    Word644 = Word644 & ~(one << (aElement & 0x3F));
                     break;
                 case 645:
-                    zw = zw & ~(one << (aElement & 0x3F));
+                    Word645 = Word645 & ~(one << (aElement & 0x3F));
                     break;
                 case 646:
-                    zx = zx & ~(one << (aElement & 0x3F));
+                    Word646 = Word646 & ~(one << (aElement & 0x3F));
                     break;
                 case 647:
-                    zy = zy & ~(one << (aElement & 0x3F));
+                    Word647 = Word647 & ~(one << (aElement & 0x3F));
                     break;
                 case 648:
-                    zz = zz & ~(one << (aElement & 0x3F));
+                    Word648 = Word648 & ~(one << (aElement & 0x3F));
                     break;
                 case 649:
-                    aaa = aaa & ~(one << (aElement & 0x3F));
+                    Word649 = Word649 & ~(one << (aElement & 0x3F));
                     break;
                 case 650:
-                    aab = aab & ~(one << (aElement & 0x3F));
+                    Word650 = Word650 & ~(one << (aElement & 0x3F));
                     break;
                 case 651:
-                    aac = aac & ~(one << (aElement & 0x3F));
+                    Word651 = Word651 & ~(one << (aElement & 0x3F));
                     break;
                 case 652:
-                    aad = aad & ~(one << (aElement & 0x3F));
+                    Word652 = Word652 & ~(one << (aElement & 0x3F));
                     break;
                 case 653:
-                    aae = aae & ~(one << (aElement & 0x3F));
+                    Word653 = Word653 & ~(one << (aElement & 0x3F));
                     break;
                 case 654:
-                    aaf = aaf & ~(one << (aElement & 0x3F));
+                    Word654 = Word654 & ~(one << (aElement & 0x3F));
                     break;
                 case 655:
-                    aag = aag & ~(one << (aElement & 0x3F));
+                    Word655 = Word655 & ~(one << (aElement & 0x3F));
                     break;
                 case 656:
-                    aah = aah & ~(one << (aElement & 0x3F));
+                    Word656 = Word656 & ~(one << (aElement & 0x3F));
                     break;
                 case 657:
-                    aai = aai & ~(one << (aElement & 0x3F));
+                    Word657 = Word657 & ~(one << (aElement & 0x3F));
                     break;
                 case 658:
-                    aaj = aaj & ~(one << (aElement & 0x3F));
+                    Word658 = Word658 & ~(one << (aElement & 0x3F));
                     break;
                 case 659:
-                    aak = aak & ~(one << (aElement & 0x3F));
+                    Word659 = Word659 & ~(one << (aElement & 0x3F));
                     break;
                 case 660:
-                    aal = aal & ~(one << (aElement & 0x3F));
+                    Word660 = Word660 & ~(one << (aElement & 0x3F));
                     break;
                 case 661:
-                    aam = aam & ~(one << (aElement & 0x3F));
+                    Word661 = Word661 & ~(one << (aElement & 0x3F));
                     break;
                 case 662:
-                    aan = aan & ~(one << (aElement & 0x3F));
+                    Word662 = Word662 & ~(one << (aElement & 0x3F));
                     break;
                 case 663:
-                    aao = aao & ~(one << (aElement & 0x3F));
+                    Word663 = Word663 & ~(one << (aElement & 0x3F));
                     break;
                 case 664:
-                    aap = aap & ~(one << (aElement & 0x3F));
+                    Word664 = Word664 & ~(one << (aElement & 0x3F));
                     break;
                 case 665:
-                    aaq = aaq & ~(one << (aElement & 0x3F));
+                    Word665 = Word665 & ~(one << (aElement & 0x3F));
                     break;
                 case 666:
-                    aar = aar & ~(one << (aElement & 0x3F));
+                    Word666 = Word666 & ~(one << (aElement & 0x3F));
                     break;
                 case 667:
-                    aas = aas & ~(one << (aElement & 0x3F));
+                    Word667 = Word667 & ~(one << (aElement & 0x3F));
                     break;
                 case 668:
-                    aat = aat & ~(one << (aElement & 0x3F));
+                    Word668 = Word668 & ~(one << (aElement & 0x3F));
                     break;
                 case 669:
-                    aau = aau & ~(one << (aElement & 0x3F));
+                    Word669 = Word669 & ~(one << (aElement & 0x3F));
                     break;
                 case 670:
-                    aav = aav & ~(one << (aElement & 0x3F));
+                    Word670 = Word670 & ~(one << (aElement & 0x3F));
                     break;
                 case 671:
-                    aaw = aaw & ~(one << (aElement & 0x3F));
+                    Word671 = Word671 & ~(one << (aElement & 0x3F));
                     break;
                 case 672:
-                    aax = aax & ~(one << (aElement & 0x3F));
+                    Word672 = Word672 & ~(one << (aElement & 0x3F));
                     break;
                 case 673:
-                    aay = aay & ~(one << (aElement & 0x3F));
+                    Word673 = Word673 & ~(one << (aElement & 0x3F));
                     break;
                 case 674:
-                    aaz = aaz & ~(one << (aElement & 0x3F));
+                    Word674 = Word674 & ~(one << (aElement & 0x3F));
                     break;
                 case 675:
-                    aba = aba & ~(one << (aElement & 0x3F));
+                    Word675 = Word675 & ~(one << (aElement & 0x3F));
                     break;
                 case 676:
-                    abb = abb & ~(one << (aElement & 0x3F));
+                    Word676 = Word676 & ~(one << (aElement & 0x3F));
                     break;
                 case 677:
-                    abc = abc & ~(one << (aElement & 0x3F));
+                    Word677 = Word677 & ~(one << (aElement & 0x3F));
                     break;
                 case 678:
-                    abd = abd & ~(one << (aElement & 0x3F));
+                    Word678 = Word678 & ~(one << (aElement & 0x3F));
                     break;
                 case 679:
-                    abe = abe & ~(one << (aElement & 0x3F));
+                    Word679 = Word679 & ~(one << (aElement & 0x3F));
                     break;
                 case 680:
-                    abf = abf & ~(one << (aElement & 0x3F));
+                    Word680 = Word680 & ~(one << (aElement & 0x3F));
                     break;
                 case 681:
-                    abg = abg & ~(one << (aElement & 0x3F));
+                    Word681 = Word681 & ~(one << (aElement & 0x3F));
                     break;
                 case 682:
-                    abh = abh & ~(one << (aElement & 0x3F));
+                    Word682 = Word682 & ~(one << (aElement & 0x3F));
                     break;
                 case 683:
-                    abi = abi & ~(one << (aElement & 0x3F));
+                    Word683 = Word683 & ~(one << (aElement & 0x3F));
                     break;
                 case 684:
-                    abj = abj & ~(one << (aElement & 0x3F));
+                    Word684 = Word684 & ~(one << (aElement & 0x3F));
                     break;
                 case 685:
-                    abk = abk & ~(one << (aElement & 0x3F));
+                    Word685 = Word685 & ~(one << (aElement & 0x3F));
                     break;
                 case 686:
-                    abl = abl & ~(one << (aElement & 0x3F));
+                    Word686 = Word686 & ~(one << (aElement & 0x3F));
                     break;
                 case 687:
-                    abm = abm & ~(one << (aElement & 0x3F));
+                    Word687 = Word687 & ~(one << (aElement & 0x3F));
                     break;
                 case 688:
-                    abn = abn & ~(one << (aElement & 0x3F));
+                    Word688 = Word688 & ~(one << (aElement & 0x3F));
                     break;
                 case 689:
-                    abo = abo & ~(one << (aElement & 0x3F));
+                    Word689 = Word689 & ~(one << (aElement & 0x3F));
                     break;
                 case 690:
-                    abp = abp & ~(one << (aElement & 0x3F));
+                    Word690 = Word690 & ~(one << (aElement & 0x3F));
                     break;
                 case 691:
-                    abq = abq & ~(one << (aElement & 0x3F));
+                    Word691 = Word691 & ~(one << (aElement & 0x3F));
                     break;
                 case 692:
-                    abr = abr & ~(one << (aElement & 0x3F));
+                    Word692 = Word692 & ~(one << (aElement & 0x3F));
                     break;
                 case 693:
-                    pelsania = pelsania & ~(one << (aElement & 0x3F));
+                    Word693 = Word693 & ~(one << (aElement & 0x3F));
                     break;
                 case 694:
-                    abt = abt & ~(one << (aElement & 0x3F));
+                    Word694 = Word694 & ~(one << (aElement & 0x3F));
                     break;
                 case 695:
-                    abu = abu & ~(one << (aElement & 0x3F));
+                    Word695 = Word695 & ~(one << (aElement & 0x3F));
                     break;
                 case 696:
-                    abv = abv & ~(one << (aElement & 0x3F));
+                    Word696 = Word696 & ~(one << (aElement & 0x3F));
                     break;
                 case 697:
-                    abw = abw & ~(one << (aElement & 0x3F));
+                    Word697 = Word697 & ~(one << (aElement & 0x3F));
                     break;
                 case 698:
-                    abx = abx & ~(one << (aElement & 0x3F));
+                    Word698 = Word698 & ~(one << (aElement & 0x3F));
                     break;
                 case 699:
-                    aby = aby & ~(one << (aElement & 0x3F));
+                    Word699 = Word699 & ~(one << (aElement & 0x3F));
                     break;
                 case 700:
-                    abz = abz & ~(one << (aElement & 0x3F));
+                    Word700 = Word700 & ~(one << (aElement & 0x3F));
                     break;
                 case 701:
-                    aca = aca & ~(one << (aElement & 0x3F));
+                    Word701 = Word701 & ~(one << (aElement & 0x3F));
                     break;
                 case 702:
-                    acb = acb & ~(one << (aElement & 0x3F));
+                    Word702 = Word702 & ~(one << (aElement & 0x3F));
                     break;
                 case 703:
-                    acc = acc & ~(one << (aElement & 0x3F));
+                    Word703 = Word703 & ~(one << (aElement & 0x3F));
                     break;
                 case 704:
-                    acd = acd & ~(one << (aElement & 0x3F));
+                    Word704 = Word704 & ~(one << (aElement & 0x3F));
                     break;
                 case 705:
-                    ace = ace & ~(one << (aElement & 0x3F));
+                    Word705 = Word705 & ~(one << (aElement & 0x3F));
                     break;
                 case 706:
-                    acf = acf & ~(one << (aElement & 0x3F));
+                    Word706 = Word706 & ~(one << (aElement & 0x3F));
                     break;
                 case 707:
-                    acg = acg & ~(one << (aElement & 0x3F));
+                    Word707 = Word707 & ~(one << (aElement & 0x3F));
                     break;
                 case 708:
-                    ach = ach & ~(one << (aElement & 0x3F));
+                    Word708 = Word708 & ~(one << (aElement & 0x3F));
                     break;
                 case 709:
-                    aci = aci & ~(one << (aElement & 0x3F));
+                    Word709 = Word709 & ~(one << (aElement & 0x3F));
                     break;
                 case 710:
-                    acj = acj & ~(one << (aElement & 0x3F));
+                    Word710 = Word710 & ~(one << (aElement & 0x3F));
                     break;
                 case 711:
-                    ack = ack & ~(one << (aElement & 0x3F));
+                    Word711 = Word711 & ~(one << (aElement & 0x3F));
                     break;
                 case 712:
-                    acl = acl & ~(one << (aElement & 0x3F));
+                    Word712 = Word712 & ~(one << (aElement & 0x3F));
                     break;
                 case 713:
-                    acm = acm & ~(one << (aElement & 0x3F));
+                    Word713 = Word713 & ~(one << (aElement & 0x3F));
                     break;
                 case 714:
-                    acn = acn & ~(one << (aElement & 0x3F));
+                    Word714 = Word714 & ~(one << (aElement & 0x3F));
                     break;
                 case 715:
-                    aco = aco & ~(one << (aElement & 0x3F));
+                    Word715 = Word715 & ~(one << (aElement & 0x3F));
                     break;
                 case 716:
-                    acp = acp & ~(one << (aElement & 0x3F));
+                    Word716 = Word716 & ~(one << (aElement & 0x3F));
                     break;
                 case 717:
-                    acq = acq & ~(one << (aElement & 0x3F));
+                    Word717 = Word717 & ~(one << (aElement & 0x3F));
                     break;
                 case 718:
-                    acr = acr & ~(one << (aElement & 0x3F));
+                    Word718 = Word718 & ~(one << (aElement & 0x3F));
                     break;
                 case 719:
-                    acs = acs & ~(one << (aElement & 0x3F));
+                    Word719 = Word719 & ~(one << (aElement & 0x3F));
                     break;
                 case 720:
-                    act = act & ~(one << (aElement & 0x3F));
+                    Word720 = Word720 & ~(one << (aElement & 0x3F));
                     break;
                 case 721:
-                    acu = acu & ~(one << (aElement & 0x3F));
+                    Word721 = Word721 & ~(one << (aElement & 0x3F));
                     break;
                 case 722:
-                    acv = acv & ~(one << (aElement & 0x3F));
+                    Word722 = Word722 & ~(one << (aElement & 0x3F));
                     break;
                 case 723:
-                    acw = acw & ~(one << (aElement & 0x3F));
+                    Word723 = Word723 & ~(one << (aElement & 0x3F));
                     break;
                 case 724:
-                    acx = acx & ~(one << (aElement & 0x3F));
+                    Word724 = Word724 & ~(one << (aElement & 0x3F));
                     break;
                 case 725:
-                    acy = acy & ~(one << (aElement & 0x3F));
+                    Word725 = Word725 & ~(one << (aElement & 0x3F));
                     break;
                 case 726:
-                    acz = acz & ~(one << (aElement & 0x3F));
+                    Word726 = Word726 & ~(one << (aElement & 0x3F));
                     break;
                 case 727:
-                    ada = ada & ~(one << (aElement & 0x3F));
+                    Word727 = Word727 & ~(one << (aElement & 0x3F));
                     break;
                 case 728:
-                    adb = adb & ~(one << (aElement & 0x3F));
+                    Word728 = Word728 & ~(one << (aElement & 0x3F));
                     break;
                 case 729:
-                    adc = adc & ~(one << (aElement & 0x3F));
+                    Word729 = Word729 & ~(one << (aElement & 0x3F));
                     break;
                 case 730:
-                    ade = ade & ~(one << (aElement & 0x3F));
+                    Word730 = Word730 & ~(one << (aElement & 0x3F));
                     break;
                 case 731:
-                    adf = adf & ~(one << (aElement & 0x3F));
+                    Word731 = Word731 & ~(one << (aElement & 0x3F));
                     break;
                 case 732:
-                    adg = adg & ~(one << (aElement & 0x3F));
+                    Word732 = Word732 & ~(one << (aElement & 0x3F));
                     break;
                 case 733:
-                    adh = adh & ~(one << (aElement & 0x3F));
+                    Word733 = Word733 & ~(one << (aElement & 0x3F));
                     break;
                 case 734:
-                    adi = adi & ~(one << (aElement & 0x3F));
+                    Word734 = Word734 & ~(one << (aElement & 0x3F));
                     break;
                 case 735:
-                    adj = adj & ~(one << (aElement & 0x3F));
+                    Word735 = Word735 & ~(one << (aElement & 0x3F));
                     break;
                 case 736:
-                    adk = adk & ~(one << (aElement & 0x3F));
+                    Word736 = Word736 & ~(one << (aElement & 0x3F));
                     break;
                 case 737:
-                    adl = adl & ~(one << (aElement & 0x3F));
+                    Word737 = Word737 & ~(one << (aElement & 0x3F));
                     break;
                 case 738:
-                    adm = adm & ~(one << (aElement & 0x3F));
+                    Word738 = Word738 & ~(one << (aElement & 0x3F));
                     break;
                 case 739:
-                    adn = adn & ~(one << (aElement & 0x3F));
+                    Word739 = Word739 & ~(one << (aElement & 0x3F));
                     break;
                 case 740:
-                    ado = ado & ~(one << (aElement & 0x3F));
+                    Word740 = Word740 & ~(one << (aElement & 0x3F));
                     break;
                 case 741:
-                    adp = adp & ~(one << (aElement & 0x3F));
+                    Word741 = Word741 & ~(one << (aElement & 0x3F));
                     break;
                 case 742:
-                    adq = adq & ~(one << (aElement & 0x3F));
+                    Word742 = Word742 & ~(one << (aElement & 0x3F));
                     break;
                 case 743:
-                    adr = adr & ~(one << (aElement & 0x3F));
+                    Word743 = Word743 & ~(one << (aElement & 0x3F));
                     break;
                 case 744:
-                    ads = ads & ~(one << (aElement & 0x3F));
+                    Word744 = Word744 & ~(one << (aElement & 0x3F));
                     break;
                 case 745:
-                    adt = adt & ~(one << (aElement & 0x3F));
+                    Word745 = Word745 & ~(one << (aElement & 0x3F));
                     break;
                 case 746:
-                    adu = adu & ~(one << (aElement & 0x3F));
+                    Word746 = Word746 & ~(one << (aElement & 0x3F));
                     break;
                 case 747:
-                    adv = adv & ~(one << (aElement & 0x3F));
+                    Word747 = Word747 & ~(one << (aElement & 0x3F));
                     break;
                 case 748:
-                    adw = adw & ~(one << (aElement & 0x3F));
+                    Word748 = Word748 & ~(one << (aElement & 0x3F));
                     break;
                 case 749:
-                    adx = adx & ~(one << (aElement & 0x3F));
+                    Word749 = Word749 & ~(one << (aElement & 0x3F));
                     break;
                 case 750:
-                    ady = ady & ~(one << (aElement & 0x3F));
+                    Word750 = Word750 & ~(one << (aElement & 0x3F));
                     break;
                 case 751:
-                    adz = adz & ~(one << (aElement & 0x3F));
+                    Word751 = Word751 & ~(one << (aElement & 0x3F));
                     break;
                 case 752:
-                    aea = aea & ~(one << (aElement & 0x3F));
+                    Word752 = Word752 & ~(one << (aElement & 0x3F));
                     break;
                 case 753:
-                    aeb = aeb & ~(one << (aElement & 0x3F));
+                    Word753 = Word753 & ~(one << (aElement & 0x3F));
                     break;
                 case 754:
-                    aec = aec & ~(one << (aElement & 0x3F));
+                    Word754 = Word754 & ~(one << (aElement & 0x3F));
                     break;
                 case 755:
-                    aed = aed & ~(one << (aElement & 0x3F));
+                    Word755 = Word755 & ~(one << (aElement & 0x3F));
                     break;
                 case 756:
-                    aee = aee & ~(one << (aElement & 0x3F));
+                    Word756 = Word756 & ~(one << (aElement & 0x3F));
                     break;
                 case 757:
-                    aef = aef & ~(one << (aElement & 0x3F));
+                    Word757 = Word757 & ~(one << (aElement & 0x3F));
                     break;
                 case 758:
-                    aeg = aeg & ~(one << (aElement & 0x3F));
+                    Word758 = Word758 & ~(one << (aElement & 0x3F));
                     break;
                 case 759:
-                    aeh = aeh & ~(one << (aElement & 0x3F));
+                    Word759 = Word759 & ~(one << (aElement & 0x3F));
                     break;
                 case 760:
-                    aei = aei & ~(one << (aElement & 0x3F));
+                    Word760 = Word760 & ~(one << (aElement & 0x3F));
                     break;
                 case 761:
-                    aej = aej & ~(one << (aElement & 0x3F));
+                    Word761 = Word761 & ~(one << (aElement & 0x3F));
                     break;
                 case 762:
-                    aek = aek & ~(one << (aElement & 0x3F));
+                    Word762 = Word762 & ~(one << (aElement & 0x3F));
                     break;
                 case 763:
-                    ael = ael & ~(one << (aElement & 0x3F));
+                    Word763 = Word763 & ~(one << (aElement & 0x3F));
                     break;
                 case 764:
-                    aem = aem & ~(one << (aElement & 0x3F));
+                    Word764 = Word764 & ~(one << (aElement & 0x3F));
                     break;
                 case 765:
-                    aen = aen & ~(one << (aElement & 0x3F));
+                    Word765 = Word765 & ~(one << (aElement & 0x3F));
                     break;
                 case 766:
-                    aeo = aeo & ~(one << (aElement & 0x3F));
+                    Word766 = Word766 & ~(one << (aElement & 0x3F));
                     break;
                 case 767:
-                    aep = aep & ~(one << (aElement & 0x3F));
+                    Word767 = Word767 & ~(one << (aElement & 0x3F));
                     break;
                 case 768:
-                    aeq = aeq & ~(one << (aElement & 0x3F));
+                    Word768 = Word768 & ~(one << (aElement & 0x3F));
                     break;
                 case 769:
-                    aer = aer & ~(one << (aElement & 0x3F));
+                    Word769 = Word769 & ~(one << (aElement & 0x3F));
                     break;
                 case 770:
-                    aes = aes & ~(one << (aElement & 0x3F));
+                    Word770 = Word770 & ~(one << (aElement & 0x3F));
                     break;
                 case 771:
-                    aet = aet & ~(one << (aElement & 0x3F));
+                    Word771 = Word771 & ~(one << (aElement & 0x3F));
                     break;
                 case 772:
-                    aeu = aeu & ~(one << (aElement & 0x3F));
+                    Word772 = Word772 & ~(one << (aElement & 0x3F));
                     break;
                 case 773:
-                    aev = aev & ~(one << (aElement & 0x3F));
+                    Word773 = Word773 & ~(one << (aElement & 0x3F));
                     break;
                 case 774:
-                    aew = aew & ~(one << (aElement & 0x3F));
+                    Word774 = Word774 & ~(one << (aElement & 0x3F));
                     break;
                 case 775:
-                    aex = aex & ~(one << (aElement & 0x3F));
+                    Word775 = Word775 & ~(one << (aElement & 0x3F));
                     break;
                 case 776:
-                    aey = aey & ~(one << (aElement & 0x3F));
+                    Word776 = Word776 & ~(one << (aElement & 0x3F));
                     break;
                 case 777:
-                    aez = aez & ~(one << (aElement & 0x3F));
+                    Word777 = Word777 & ~(one << (aElement & 0x3F));
                     break;
                 case 778:
-                    afa = afa & ~(one << (aElement & 0x3F));
+                    Word778 = Word778 & ~(one << (aElement & 0x3F));
                     break;
                 case 779:
-                    afb = afb & ~(one << (aElement & 0x3F));
+                    Word779 = Word779 & ~(one << (aElement & 0x3F));
                     break;
                 case 780:
-                    afc = afc & ~(one << (aElement & 0x3F));
+                    Word780 = Word780 & ~(one << (aElement & 0x3F));
                     break;
                 case 781:
-                    afd = afd & ~(one << (aElement & 0x3F));
+                    Word781 = Word781 & ~(one << (aElement & 0x3F));
                     break;
                 case 782:
-                    afe = afe & ~(one << (aElement & 0x3F));
+                    Word782 = Word782 & ~(one << (aElement & 0x3F));
                     break;
                 case 783:
-                    aff = aff & ~(one << (aElement & 0x3F));
+                    Word783 = Word783 & ~(one << (aElement & 0x3F));
                     break;
                 case 784:
-                    afg = afg & ~(one << (aElement & 0x3F));
+                    Word784 = Word784 & ~(one << (aElement & 0x3F));
                     break;
                 case 785:
-                    afh = afh & ~(one << (aElement & 0x3F));
+                    Word785 = Word785 & ~(one << (aElement & 0x3F));
                     break;
                 case 786:
-                    afi = afi & ~(one << (aElement & 0x3F));
+                    Word786 = Word786 & ~(one << (aElement & 0x3F));
                     break;
                 case 787:
-                    afj = afj & ~(one << (aElement & 0x3F));
+                    Word787 = Word787 & ~(one << (aElement & 0x3F));
                     break;
                 case 788:
-                    afk = afk & ~(one << (aElement & 0x3F));
+                    Word788 = Word788 & ~(one << (aElement & 0x3F));
                     break;
                 case 789:
-                    afl = afl & ~(one << (aElement & 0x3F));
+                    Word789 = Word789 & ~(one << (aElement & 0x3F));
                     break;
                 case 790:
-                    afm = afm & ~(one << (aElement & 0x3F));
+                    Word790 = Word790 & ~(one << (aElement & 0x3F));
                     break;
                 case 791:
-                    afn = afn & ~(one << (aElement & 0x3F));
+                    Word791 = Word791 & ~(one << (aElement & 0x3F));
                     break;
                 case 792:
-                    afo = afo & ~(one << (aElement & 0x3F));
+                    Word792 = Word792 & ~(one << (aElement & 0x3F));
                     break;
                 case 793:
-                    afp = afp & ~(one << (aElement & 0x3F));
+                    Word793 = Word793 & ~(one << (aElement & 0x3F));
                     break;
                 case 794:
-                    afq = afq & ~(one << (aElement & 0x3F));
+                    Word794 = Word794 & ~(one << (aElement & 0x3F));
                     break;
                 case 795:
-                    afr = afr & ~(one << (aElement & 0x3F));
+                    Word795 = Word795 & ~(one << (aElement & 0x3F));
                     break;
                 case 796:
-                    afs = afs & ~(one << (aElement & 0x3F));
+                    Word796 = Word796 & ~(one << (aElement & 0x3F));
                     break;
                 case 797:
-                    aft = aft & ~(one << (aElement & 0x3F));
+                    Word797 = Word797 & ~(one << (aElement & 0x3F));
                     break;
                 case 798:
-                    afu = afu & ~(one << (aElement & 0x3F));
+                    Word798 = Word798 & ~(one << (aElement & 0x3F));
                     break;
                 case 799:
-                    afv = afv & ~(one << (aElement & 0x3F));
+                    Word799 = Word799 & ~(one << (aElement & 0x3F));
                     break;
                 case 800:
-                    afw = afw & ~(one << (aElement & 0x3F));
+                    Word800 = Word800 & ~(one << (aElement & 0x3F));
                     break;
                 case 801:
-                    afx = afx & ~(one << (aElement & 0x3F));
+                    Word801 = Word801 & ~(one << (aElement & 0x3F));
                     break;
                 case 802:
-                    afy = afy & ~(one << (aElement & 0x3F));
+                    Word802 = Word802 & ~(one << (aElement & 0x3F));
                     break;
                 case 803:
-                    afz = afz & ~(one << (aElement & 0x3F));
+                    Word803 = Word803 & ~(one << (aElement & 0x3F));
                     break;
                 case 804:
-                    aga = aga & ~(one << (aElement & 0x3F));
+                    Word804 = Word804 & ~(one << (aElement & 0x3F));
                     break;
                 case 805:
-                    agb = agb & ~(one << (aElement & 0x3F));
+                    Word805 = Word805 & ~(one << (aElement & 0x3F));
                     break;
                 case 806:
-                    agc = agc & ~(one << (aElement & 0x3F));
+                    Word806 = Word806 & ~(one << (aElement & 0x3F));
                     break;
                 case 807:
-                    agd = agd & ~(one << (aElement & 0x3F));
+                    Word807 = Word807 & ~(one << (aElement & 0x3F));
                     break;
                 case 808:
-                    age = age & ~(one << (aElement & 0x3F));
+                    Word808 = Word808 & ~(one << (aElement & 0x3F));
                     break;
                 case 809:
-                    agf = agf & ~(one << (aElement & 0x3F));
+                    Word809 = Word809 & ~(one << (aElement & 0x3F));
                     break;
                 case 810:
-                    agg = agg & ~(one << (aElement & 0x3F));
+                    Word810 = Word810 & ~(one << (aElement & 0x3F));
                     break;
                 case 811:
-                    agh = agh & ~(one << (aElement & 0x3F));
+                    Word811 = Word811 & ~(one << (aElement & 0x3F));
                     break;
                 case 812:
-                    agi = agi & ~(one << (aElement & 0x3F));
+                    Word812 = Word812 & ~(one << (aElement & 0x3F));
                     break;
                 case 813:
-                    agj = agj & ~(one << (aElement & 0x3F));
+                    Word813 = Word813 & ~(one << (aElement & 0x3F));
                     break;
                 case 814:
-                    agk = agk & ~(one << (aElement & 0x3F));
+                    Word814 = Word814 & ~(one << (aElement & 0x3F));
                     break;
                 case 815:
-                    agl = agl & ~(one << (aElement & 0x3F));
+                    Word815 = Word815 & ~(one << (aElement & 0x3F));
                     break;
                 case 816:
-                    agm = agm & ~(one << (aElement & 0x3F));
+                    Word816 = Word816 & ~(one << (aElement & 0x3F));
                     break;
                 case 817:
-                    agn = agn & ~(one << (aElement & 0x3F));
+                    Word817 = Word817 & ~(one << (aElement & 0x3F));
                     break;
                 case 818:
-                    ago = ago & ~(one << (aElement & 0x3F));
+                    Word818 = Word818 & ~(one << (aElement & 0x3F));
                     break;
                 case 819:
-                    agp = agp & ~(one << (aElement & 0x3F));
+                    Word819 = Word819 & ~(one << (aElement & 0x3F));
                     break;
                 case 820:
-                    agq = agq & ~(one << (aElement & 0x3F));
+                    Word820 = Word820 & ~(one << (aElement & 0x3F));
                     break;
                 case 821:
-                    agr = agr & ~(one << (aElement & 0x3F));
+                    Word821 = Word821 & ~(one << (aElement & 0x3F));
                     break;
                 case 822:
-                    ags = ags & ~(one << (aElement & 0x3F));
+                    Word822 = Word822 & ~(one << (aElement & 0x3F));
                     break;
                 case 823:
-                    agt = agt & ~(one << (aElement & 0x3F));
+                    Word823 = Word823 & ~(one << (aElement & 0x3F));
                     break;
                 case 824:
-                    agu = agu & ~(one << (aElement & 0x3F));
+                    Word824 = Word824 & ~(one << (aElement & 0x3F));
                     break;
                 case 825:
-                    agv = agv & ~(one << (aElement & 0x3F));
+                    Word825 = Word825 & ~(one << (aElement & 0x3F));
                     break;
                 case 826:
-                    agw = agw & ~(one << (aElement & 0x3F));
+                    Word826 = Word826 & ~(one << (aElement & 0x3F));
                     break;
                 case 827:
-                    agx = agx & ~(one << (aElement & 0x3F));
+                    Word827 = Word827 & ~(one << (aElement & 0x3F));
                     break;
                 case 828:
-                    agy = agy & ~(one << (aElement & 0x3F));
+                    Word828 = Word828 & ~(one << (aElement & 0x3F));
                     break;
                 case 829:
-                    agz = agz & ~(one << (aElement & 0x3F));
+                    Word829 = Word829 & ~(one << (aElement & 0x3F));
                     break;
                 case 830:
-                    aha = aha & ~(one << (aElement & 0x3F));
+                    Word830 = Word830 & ~(one << (aElement & 0x3F));
                     break;
                 case 831:
-                    ahb = ahb & ~(one << (aElement & 0x3F));
+                    Word831 = Word831 & ~(one << (aElement & 0x3F));
                     break;
                 case 832:
-                    ahc = ahc & ~(one << (aElement & 0x3F));
+                    Word832 = Word832 & ~(one << (aElement & 0x3F));
                     break;
                 case 833:
-                    ahd = ahd & ~(one << (aElement & 0x3F));
+                    Word833 = Word833 & ~(one << (aElement & 0x3F));
                     break;
                 case 834:
-                    ahe = ahe & ~(one << (aElement & 0x3F));
+                    Word834 = Word834 & ~(one << (aElement & 0x3F));
                     break;
                 case 835:
-                    ahf = ahf & ~(one << (aElement & 0x3F));
+                    Word835 = Word835 & ~(one << (aElement & 0x3F));
                     break;
                 case 836:
-                    ahg = ahg & ~(one << (aElement & 0x3F));
+                    Word836 = Word836 & ~(one << (aElement & 0x3F));
                     break;
                 case 837:
-                    ahh = ahh & ~(one << (aElement & 0x3F));
+                    Word837 = Word837 & ~(one << (aElement & 0x3F));
                     break;
                 case 838:
-                    ahi = ahi & ~(one << (aElement & 0x3F));
+                    Word838 = Word838 & ~(one << (aElement & 0x3F));
                     break;
                 case 839:
-                    ahj = ahj & ~(one << (aElement & 0x3F));
+                    Word839 = Word839 & ~(one << (aElement & 0x3F));
                     break;
                 case 840:
-                    ahk = ahk & ~(one << (aElement & 0x3F));
+                    Word840 = Word840 & ~(one << (aElement & 0x3F));
                     break;
                 case 841:
-                    ahl = ahl & ~(one << (aElement & 0x3F));
+                    Word841 = Word841 & ~(one << (aElement & 0x3F));
                     break;
                 case 842:
-                    ahm = ahm & ~(one << (aElement & 0x3F));
+                    Word842 = Word842 & ~(one << (aElement & 0x3F));
                     break;
                 case 843:
-                    ahn = ahn & ~(one << (aElement & 0x3F));
+                    Word843 = Word843 & ~(one << (aElement & 0x3F));
                     break;
                 case 844:
-                    aho = aho & ~(one << (aElement & 0x3F));
+                    Word844 = Word844 & ~(one << (aElement & 0x3F));
                     break;
                 case 845:
-                    ahp = ahp & ~(one << (aElement & 0x3F));
+                    Word845 = Word845 & ~(one << (aElement & 0x3F));
                     break;
                 case 846:
-                    ahq = ahq & ~(one << (aElement & 0x3F));
+                    Word846 = Word846 & ~(one << (aElement & 0x3F));
                     break;
                 case 847:
-                    ahr = ahr & ~(one << (aElement & 0x3F));
+                    Word847 = Word847 & ~(one << (aElement & 0x3F));
                     break;
                 case 848:
-                    ahs = ahs & ~(one << (aElement & 0x3F));
+                    Word848 = Word848 & ~(one << (aElement & 0x3F));
                     break;
                 case 849:
-                    aht = aht & ~(one << (aElement & 0x3F));
+                    Word849 = Word849 & ~(one << (aElement & 0x3F));
                     break;
                 case 850:
-                    ahu = ahu & ~(one << (aElement & 0x3F));
+                    Word850 = Word850 & ~(one << (aElement & 0x3F));
                     break;
                 case 851:
-                    ahv = ahv & ~(one << (aElement & 0x3F));
+                    Word851 = Word851 & ~(one << (aElement & 0x3F));
                     break;
                 case 852:
-                    ahw = ahw & ~(one << (aElement & 0x3F));
+                    Word852 = Word852 & ~(one << (aElement & 0x3F));
                     break;
                 case 853:
-                    ahx = ahx & ~(one << (aElement & 0x3F));
+                    Word853 = Word853 & ~(one << (aElement & 0x3F));
                     break;
                 case 854:
-                    ahy = ahy & ~(one << (aElement & 0x3F));
+                    Word854 = Word854 & ~(one << (aElement & 0x3F));
                     break;
                 case 855:
-                    ahz = ahz & ~(one << (aElement & 0x3F));
+                    Word855 = Word855 & ~(one << (aElement & 0x3F));
                     break;
                 case 856:
-                    aia = aia & ~(one << (aElement & 0x3F));
+                    Word856 = Word856 & ~(one << (aElement & 0x3F));
                     break;
                 case 857:
-                    aib = aib & ~(one << (aElement & 0x3F));
+                    Word857 = Word857 & ~(one << (aElement & 0x3F));
                     break;
                 case 858:
-                    aic = aic & ~(one << (aElement & 0x3F));
+                    Word858 = Word858 & ~(one << (aElement & 0x3F));
                     break;
                 case 859:
-                    aid = aid & ~(one << (aElement & 0x3F));
+                    Word859 = Word859 & ~(one << (aElement & 0x3F));
                     break;
                 case 860:
-                    aie = aie & ~(one << (aElement & 0x3F));
+                    Word860 = Word860 & ~(one << (aElement & 0x3F));
                     break;
                 case 861:
-                    aif = aif & ~(one << (aElement & 0x3F));
+                    Word861 = Word861 & ~(one << (aElement & 0x3F));
                     break;
                 case 862:
-                    aig = aig & ~(one << (aElement & 0x3F));
+                    Word862 = Word862 & ~(one << (aElement & 0x3F));
                     break;
                 case 863:
-                    aih = aih & ~(one << (aElement & 0x3F));
+                    Word863 = Word863 & ~(one << (aElement & 0x3F));
                     break;
                 case 864:
-                    aii = aii & ~(one << (aElement & 0x3F));
+                    Word864 = Word864 & ~(one << (aElement & 0x3F));
                     break;
                 case 865:
-                    aij = aij & ~(one << (aElement & 0x3F));
+                    Word865 = Word865 & ~(one << (aElement & 0x3F));
                     break;
                 case 866:
-                    aik = aik & ~(one << (aElement & 0x3F));
+                    Word866 = Word866 & ~(one << (aElement & 0x3F));
                     break;
                 case 867:
-                    ail = ail & ~(one << (aElement & 0x3F));
+                    Word867 = Word867 & ~(one << (aElement & 0x3F));
                     break;
                 case 868:
-                    aim = aim & ~(one << (aElement & 0x3F));
+                    Word868 = Word868 & ~(one << (aElement & 0x3F));
                     break;
                 case 869:
-                    ain = ain & ~(one << (aElement & 0x3F));
+                    Word869 = Word869 & ~(one << (aElement & 0x3F));
                     break;
                 case 870:
-                    aio = aio & ~(one << (aElement & 0x3F));
+                    Word870 = Word870 & ~(one << (aElement & 0x3F));
                     break;
                 case 871:
-                    aip = aip & ~(one << (aElement & 0x3F));
+                    Word871 = Word871 & ~(one << (aElement & 0x3F));
                     break;
                 case 872:
-                    aiq = aiq & ~(one << (aElement & 0x3F));
+                    Word872 = Word872 & ~(one << (aElement & 0x3F));
                     break;
                 case 873:
-                    air = air & ~(one << (aElement & 0x3F));
+                    Word873 = Word873 & ~(one << (aElement & 0x3F));
                     break;
                 case 874:
-                    ais = ais & ~(one << (aElement & 0x3F));
+                    Word874 = Word874 & ~(one << (aElement & 0x3F));
                     break;
                 case 875:
-                    ait = ait & ~(one << (aElement & 0x3F));
+                    Word875 = Word875 & ~(one << (aElement & 0x3F));
                     break;
                 case 876:
-                    aiu = aiu & ~(one << (aElement & 0x3F));
+                    Word876 = Word876 & ~(one << (aElement & 0x3F));
                     break;
                 case 877:
-                    aiv = aiv & ~(one << (aElement & 0x3F));
+                    Word877 = Word877 & ~(one << (aElement & 0x3F));
                     break;
                 case 878:
-                    aiw = aiw & ~(one << (aElement & 0x3F));
+                    Word878 = Word878 & ~(one << (aElement & 0x3F));
                     break;
                 case 879:
-                    aix = aix & ~(one << (aElement & 0x3F));
+                    Word879 = Word879 & ~(one << (aElement & 0x3F));
                     break;
                 case 880:
-                    aiy = aiy & ~(one << (aElement & 0x3F));
+                    Word880 = Word880 & ~(one << (aElement & 0x3F));
                     break;
                 case 881:
-                    aiz = aiz & ~(one << (aElement & 0x3F));
+                    Word881 = Word881 & ~(one << (aElement & 0x3F));
                     break;
                 case 882:
-                    aja = aja & ~(one << (aElement & 0x3F));
+                    Word882 = Word882 & ~(one << (aElement & 0x3F));
                     break;
                 case 883:
-                    ajb = ajb & ~(one << (aElement & 0x3F));
+                    Word883 = Word883 & ~(one << (aElement & 0x3F));
                     break;
                 case 884:
-                    ajc = ajc & ~(one << (aElement & 0x3F));
+                    Word884 = Word884 & ~(one << (aElement & 0x3F));
                     break;
                 case 885:
-                    ajd = ajd & ~(one << (aElement & 0x3F));
+                    Word885 = Word885 & ~(one << (aElement & 0x3F));
                     break;
                 case 886:
-                    aje = aje & ~(one << (aElement & 0x3F));
+                    Word886 = Word886 & ~(one << (aElement & 0x3F));
                     break;
                 case 887:
-                    ajf = ajf & ~(one << (aElement & 0x3F));
+                    Word887 = Word887 & ~(one << (aElement & 0x3F));
                     break;
                 case 888:
-                    ajg = ajg & ~(one << (aElement & 0x3F));
+                    Word888 = Word888 & ~(one << (aElement & 0x3F));
                     break;
                 case 889:
-                    ajh = ajh & ~(one << (aElement & 0x3F));
+                    Word889 = Word889 & ~(one << (aElement & 0x3F));
                     break;
                 case 890:
-                    aji = aji & ~(one << (aElement & 0x3F));
+                    Word890 = Word890 & ~(one << (aElement & 0x3F));
                     break;
                 case 891:
-                    ajj = ajj & ~(one << (aElement & 0x3F));
+                    Word891 = Word891 & ~(one << (aElement & 0x3F));
                     break;
                 case 892:
-                    ajk = ajk & ~(one << (aElement & 0x3F));
+                    Word892 = Word892 & ~(one << (aElement & 0x3F));
                     break;
                 case 893:
-                    ajl = ajl & ~(one << (aElement & 0x3F));
+                    Word893 = Word893 & ~(one << (aElement & 0x3F));
                     break;
                 case 894:
-                    ajm = ajm & ~(one << (aElement & 0x3F));
+                    Word894 = Word894 & ~(one << (aElement & 0x3F));
                     break;
                 case 895:
-                    ajn = ajn & ~(one << (aElement & 0x3F));
+                    Word895 = Word895 & ~(one << (aElement & 0x3F));
                     break;
                 case 896:
-                    ajo = ajo & ~(one << (aElement & 0x3F));
+                    Word896 = Word896 & ~(one << (aElement & 0x3F));
                     break;
                 case 897:
-                    ajp = ajp & ~(one << (aElement & 0x3F));
+                    Word897 = Word897 & ~(one << (aElement & 0x3F));
                     break;
                 case 898:
-                    ajq = ajq & ~(one << (aElement & 0x3F));
+                    Word898 = Word898 & ~(one << (aElement & 0x3F));
                     break;
                 case 899:
-                    ajr = ajr & ~(one << (aElement & 0x3F));
+                    Word899 = Word899 & ~(one << (aElement & 0x3F));
                     break;
                 case 900:
-                    ajs = ajs & ~(one << (aElement & 0x3F));
+                    Word900 = Word900 & ~(one << (aElement & 0x3F));
                     break;
                 case 901:
-                    ajt = ajt & ~(one << (aElement & 0x3F));
+                    Word901 = Word901 & ~(one << (aElement & 0x3F));
                     break;
                 case 902:
-                    aju = aju & ~(one << (aElement & 0x3F));
+                    Word902 = Word902 & ~(one << (aElement & 0x3F));
                     break;
                 case 903:
-                    ajv = ajv & ~(one << (aElement & 0x3F));
+                    Word903 = Word903 & ~(one << (aElement & 0x3F));
                     break;
                 case 904:
-                    ajw = ajw & ~(one << (aElement & 0x3F));
+                    Word904 = Word904 & ~(one << (aElement & 0x3F));
                     break;
                 case 905:
-                    ajx = ajx & ~(one << (aElement & 0x3F));
+                    Word905 = Word905 & ~(one << (aElement & 0x3F));
                     break;
                 case 906:
-                    ajy = ajy & ~(one << (aElement & 0x3F));
+                    Word906 = Word906 & ~(one << (aElement & 0x3F));
                     break;
                 case 907:
-                    ajz = ajz & ~(one << (aElement & 0x3F));
+                    Word907 = Word907 & ~(one << (aElement & 0x3F));
                     break;
                 case 908:
-                    aka = aka & ~(one << (aElement & 0x3F));
+                    Word908 = Word908 & ~(one << (aElement & 0x3F));
                     break;
                 case 909:
-                    akb = akb & ~(one << (aElement & 0x3F));
+                    Word909 = Word909 & ~(one << (aElement & 0x3F));
                     break;
                 case 910:
-                    akc = akc & ~(one << (aElement & 0x3F));
+                    Word910 = Word910 & ~(one << (aElement & 0x3F));
                     break;
                 case 911:
-                    akd = akd & ~(one << (aElement & 0x3F));
+                    Word911 = Word911 & ~(one << (aElement & 0x3F));
                     break;
                 case 912:
-                    ake = ake & ~(one << (aElement & 0x3F));
+                    Word912 = Word912 & ~(one << (aElement & 0x3F));
                     break;
                 case 913:
-                    akf = akf & ~(one << (aElement & 0x3F));
+                    Word913 = Word913 & ~(one << (aElement & 0x3F));
                     break;
                 case 914:
-                    akg = akg & ~(one << (aElement & 0x3F));
+                    Word914 = Word914 & ~(one << (aElement & 0x3F));
                     break;
                 case 915:
-                    akh = akh & ~(one << (aElement & 0x3F));
+                    Word915 = Word915 & ~(one << (aElement & 0x3F));
                     break;
                 case 916:
-                    aki = aki & ~(one << (aElement & 0x3F));
+                    Word916 = Word916 & ~(one << (aElement & 0x3F));
                     break;
                 case 917:
-                    akj = akj & ~(one << (aElement & 0x3F));
+                    Word917 = Word917 & ~(one << (aElement & 0x3F));
                     break;
                 case 918:
-                    akk = akk & ~(one << (aElement & 0x3F));
+                    Word918 = Word918 & ~(one << (aElement & 0x3F));
                     break;
                 case 919:
-                    akl = akl & ~(one << (aElement & 0x3F));
+                    Word919 = Word919 & ~(one << (aElement & 0x3F));
                     break;
                 case 920:
-                    akm = akm & ~(one << (aElement & 0x3F));
+                    Word920 = Word920 & ~(one << (aElement & 0x3F));
                     break;
                 case 921:
-                    akn = akn & ~(one << (aElement & 0x3F));
+                    Word921 = Word921 & ~(one << (aElement & 0x3F));
                     break;
                 case 922:
-                    ako = ako & ~(one << (aElement & 0x3F));
+                    Word922 = Word922 & ~(one << (aElement & 0x3F));
                     break;
                 case 923:
-                    akp = akp & ~(one << (aElement & 0x3F));
+                    Word923 = Word923 & ~(one << (aElement & 0x3F));
                     break;
                 case 924:
-                    akq = akq & ~(one << (aElement & 0x3F));
+                    Word924 = Word924 & ~(one << (aElement & 0x3F));
                     break;
                 case 925:
-                    akr = akr & ~(one << (aElement & 0x3F));
+                    Word925 = Word925 & ~(one << (aElement & 0x3F));
                     break;
                 case 926:
-                    aks = aks & ~(one << (aElement & 0x3F));
+                    Word926 = Word926 & ~(one << (aElement & 0x3F));
                     break;
                 case 927:
-                    akt = akt & ~(one << (aElement & 0x3F));
+                    Word927 = Word927 & ~(one << (aElement & 0x3F));
                     break;
                 case 928:
-                    aku = aku & ~(one << (aElement & 0x3F));
+                    Word928 = Word928 & ~(one << (aElement & 0x3F));
                     break;
                 case 929:
-                    akv = akv & ~(one << (aElement & 0x3F));
+                    Word929 = Word929 & ~(one << (aElement & 0x3F));
                     break;
                 case 930:
-                    akw = akw & ~(one << (aElement & 0x3F));
+                    Word930 = Word930 & ~(one << (aElement & 0x3F));
                     break;
                 case 931:
-                    akx = akx & ~(one << (aElement & 0x3F));
+                    Word931 = Word931 & ~(one << (aElement & 0x3F));
                     break;
                 case 932:
-                    aky = aky & ~(one << (aElement & 0x3F));
+                    Word932 = Word932 & ~(one << (aElement & 0x3F));
                     break;
                 case 933:
-                    akz = akz & ~(one << (aElement & 0x3F));
+                    Word933 = Word933 & ~(one << (aElement & 0x3F));
                     break;
                 case 934:
-                    ala = ala & ~(one << (aElement & 0x3F));
+                    Word934 = Word934 & ~(one << (aElement & 0x3F));
                     break;
                 case 935:
-                    alb = alb & ~(one << (aElement & 0x3F));
+                    Word935 = Word935 & ~(one << (aElement & 0x3F));
                     break;
                 case 936:
-                    alc = alc & ~(one << (aElement & 0x3F));
+                    Word936 = Word936 & ~(one << (aElement & 0x3F));
                     break;
                 case 937:
-                    ald = ald & ~(one << (aElement & 0x3F));
+                    Word937 = Word937 & ~(one << (aElement & 0x3F));
                     break;
                 case 938:
-                    ale = ale & ~(one << (aElement & 0x3F));
+                    Word938 = Word938 & ~(one << (aElement & 0x3F));
                     break;
                 case 939:
-                    alf = alf & ~(one << (aElement & 0x3F));
+                    Word939 = Word939 & ~(one << (aElement & 0x3F));
                     break;
                 case 940:
-                    alg = alg & ~(one << (aElement & 0x3F));
+                    Word940 = Word940 & ~(one << (aElement & 0x3F));
                     break;
                 case 941:
-                    alh = alh & ~(one << (aElement & 0x3F));
+                    Word941 = Word941 & ~(one << (aElement & 0x3F));
                     break;
                 case 942:
-                    ali = ali & ~(one << (aElement & 0x3F));
+                    Word942 = Word942 & ~(one << (aElement & 0x3F));
                     break;
                 case 943:
-                    alj = alj & ~(one << (aElement & 0x3F));
+                    Word943 = Word943 & ~(one << (aElement & 0x3F));
                     break;
                 case 944:
-                    alk = alk & ~(one << (aElement & 0x3F));
+                    Word944 = Word944 & ~(one << (aElement & 0x3F));
                     break;
                 case 945:
-                    all = all & ~(one << (aElement & 0x3F));
+                    Word945 = Word945 & ~(one << (aElement & 0x3F));
                     break;
                 case 946:
-                    alm = alm & ~(one << (aElement & 0x3F));
+                    Word946 = Word946 & ~(one << (aElement & 0x3F));
                     break;
                 case 947:
-                    aln = aln & ~(one << (aElement & 0x3F));
+                    Word947 = Word947 & ~(one << (aElement & 0x3F));
                     break;
                 case 948:
-                    alo = alo & ~(one << (aElement & 0x3F));
+                    Word948 = Word948 & ~(one << (aElement & 0x3F));
                     break;
                 case 949:
-                    alp = alp & ~(one << (aElement & 0x3F));
+                    Word949 = Word949 & ~(one << (aElement & 0x3F));
                     break;
                 case 950:
-                    alq = alq & ~(one << (aElement & 0x3F));
+                    Word950 = Word950 & ~(one << (aElement & 0x3F));
                     break;
                 case 951:
-                    alr = alr & ~(one << (aElement & 0x3F));
+                    Word951 = Word951 & ~(one << (aElement & 0x3F));
                     break;
                 case 952:
-                    als = als & ~(one << (aElement & 0x3F));
+                    Word952 = Word952 & ~(one << (aElement & 0x3F));
                     break;
                 case 953:
-                    alt = alt & ~(one << (aElement & 0x3F));
+                    Word953 = Word953 & ~(one << (aElement & 0x3F));
                     break;
                 case 954:
-                    alu = alu & ~(one << (aElement & 0x3F));
+                    Word954 = Word954 & ~(one << (aElement & 0x3F));
                     break;
                 case 955:
-                    alv = alv & ~(one << (aElement & 0x3F));
+                    Word955 = Word955 & ~(one << (aElement & 0x3F));
                     break;
                 case 956:
-                    alw = alw & ~(one << (aElement & 0x3F));
+                    Word956 = Word956 & ~(one << (aElement & 0x3F));
                     break;
                 case 957:
-                    alx = alx & ~(one << (aElement & 0x3F));
+                    Word957 = Word957 & ~(one << (aElement & 0x3F));
                     break;
                 case 958:
-                    aly = aly & ~(one << (aElement & 0x3F));
+                    Word958 = Word958 & ~(one << (aElement & 0x3F));
                     break;
                 case 959:
-                    alz = alz & ~(one << (aElement & 0x3F));
+                    Word959 = Word959 & ~(one << (aElement & 0x3F));
                     break;
                 case 960:
-                    ama = ama & ~(one << (aElement & 0x3F));
+                    Word960 = Word960 & ~(one << (aElement & 0x3F));
                     break;
                 case 961:
-                    amb = amb & ~(one << (aElement & 0x3F));
+                    Word961 = Word961 & ~(one << (aElement & 0x3F));
                     break;
                 case 962:
-                    amc = amc & ~(one << (aElement & 0x3F));
+                    Word962 = Word962 & ~(one << (aElement & 0x3F));
                     break;
                 case 963:
-                    amd = amd & ~(one << (aElement & 0x3F));
+                    Word963 = Word963 & ~(one << (aElement & 0x3F));
                     break;
                 case 964:
-                    ame = ame & ~(one << (aElement & 0x3F));
+                    Word964 = Word964 & ~(one << (aElement & 0x3F));
                     break;
                 case 965:
-                    amf = amf & ~(one << (aElement & 0x3F));
+                    Word965 = Word965 & ~(one << (aElement & 0x3F));
                     break;
                 case 966:
-                    amg = amg & ~(one << (aElement & 0x3F));
+                    Word966 = Word966 & ~(one << (aElement & 0x3F));
                     break;
                 case 967:
-                    amh = amh & ~(one << (aElement & 0x3F));
+                    Word967 = Word967 & ~(one << (aElement & 0x3F));
                     break;
                 case 968:
-                    ami = ami & ~(one << (aElement & 0x3F));
+                    Word968 = Word968 & ~(one << (aElement & 0x3F));
                     break;
                 case 969:
-                    amj = amj & ~(one << (aElement & 0x3F));
+                    Word969 = Word969 & ~(one << (aElement & 0x3F));
                     break;
                 case 970:
-                    amk = amk & ~(one << (aElement & 0x3F));
+                    Word970 = Word970 & ~(one << (aElement & 0x3F));
                     break;
                 case 971:
-                    aml = aml & ~(one << (aElement & 0x3F));
+                    Word971 = Word971 & ~(one << (aElement & 0x3F));
                     break;
                 case 972:
-                    amm = amm & ~(one << (aElement & 0x3F));
+                    Word972 = Word972 & ~(one << (aElement & 0x3F));
                     break;
                 case 973:
-                    amn = amn & ~(one << (aElement & 0x3F));
+                    Word973 = Word973 & ~(one << (aElement & 0x3F));
                     break;
                 case 974:
-                    amo = amo & ~(one << (aElement & 0x3F));
+                    Word974 = Word974 & ~(one << (aElement & 0x3F));
                     break;
                 case 975:
-                    amp = amp & ~(one << (aElement & 0x3F));
+                    Word975 = Word975 & ~(one << (aElement & 0x3F));
                     break;
                 case 976:
-                    amq = amq & ~(one << (aElement & 0x3F));
+                    Word976 = Word976 & ~(one << (aElement & 0x3F));
                     break;
                 case 977:
-                    amr = amr & ~(one << (aElement & 0x3F));
+                    Word977 = Word977 & ~(one << (aElement & 0x3F));
                     break;
                 case 978:
-                    ams = ams & ~(one << (aElement & 0x3F));
+                    Word978 = Word978 & ~(one << (aElement & 0x3F));
                     break;
                 case 979:
-                    amt = amt & ~(one << (aElement & 0x3F));
+                    Word979 = Word979 & ~(one << (aElement & 0x3F));
                     break;
                 case 980:
-                    amu = amu & ~(one << (aElement & 0x3F));
+                    Word980 = Word980 & ~(one << (aElement & 0x3F));
                     break;
                 case 981:
-                    amv = amv & ~(one << (aElement & 0x3F));
+                    Word981 = Word981 & ~(one << (aElement & 0x3F));
                     break;
                 case 982:
-                    amw = amw & ~(one << (aElement & 0x3F));
+                    Word982 = Word982 & ~(one << (aElement & 0x3F));
                     break;
                 case 983:
-                    amx = amx & ~(one << (aElement & 0x3F));
+                    Word983 = Word983 & ~(one << (aElement & 0x3F));
                     break;
                 case 984:
-                    amy = amy & ~(one << (aElement & 0x3F));
+                    Word984 = Word984 & ~(one << (aElement & 0x3F));
                     break;
                 case 985:
-                    amz = amz & ~(one << (aElement & 0x3F));
+                    Word985 = Word985 & ~(one << (aElement & 0x3F));
                     break;
                 case 986:
-                    ana = ana & ~(one << (aElement & 0x3F));
+                    Word986 = Word986 & ~(one << (aElement & 0x3F));
                     break;
                 case 987:
-                    anb = anb & ~(one << (aElement & 0x3F));
+                    Word987 = Word987 & ~(one << (aElement & 0x3F));
                     break;
                 case 988:
-                    anc = anc & ~(one << (aElement & 0x3F));
+                    Word988 = Word988 & ~(one << (aElement & 0x3F));
                     break;
                 case 989:
-                    ane = ane & ~(one << (aElement & 0x3F));
+                    Word989 = Word989 & ~(one << (aElement & 0x3F));
                     break;
                 case 990:
-                    anf = anf & ~(one << (aElement & 0x3F));
+                    Word990 = Word990 & ~(one << (aElement & 0x3F));
                     break;
                 case 991:
-                    ang = ang & ~(one << (aElement & 0x3F));
+                    Word991 = Word991 & ~(one << (aElement & 0x3F));
                     break;
                 case 992:
-                    anh = anh & ~(one << (aElement & 0x3F));
+                    Word992 = Word992 & ~(one << (aElement & 0x3F));
                     break;
                 case 993:
-                    ani = ani & ~(one << (aElement & 0x3F));
+                    Word993 = Word993 & ~(one << (aElement & 0x3F));
                     break;
                 case 994:
-                    anj = anj & ~(one << (aElement & 0x3F));
+                    Word994 = Word994 & ~(one << (aElement & 0x3F));
                     break;
                 case 995:
-                    ank = ank & ~(one << (aElement & 0x3F));
+                    Word995 = Word995 & ~(one << (aElement & 0x3F));
                     break;
                 case 996:
-                    anl = anl & ~(one << (aElement & 0x3F));
+                    Word996 = Word996 & ~(one << (aElement & 0x3F));
                     break;
                 case 997:
-                    anm = anm & ~(one << (aElement & 0x3F));
+                    Word997 = Word997 & ~(one << (aElement & 0x3F));
                     break;
                 case 998:
-                    ann = ann & ~(one << (aElement & 0x3F));
+                    Word998 = Word998 & ~(one << (aElement & 0x3F));
                     break;
                 case 999:
-                    ano = ano & ~(one << (aElement & 0x3F));
+                    Word999 = Word999 & ~(one << (aElement & 0x3F));
                     break;
                 case 1000:
-                    anp = anp & ~(one << (aElement & 0x3F));
+                    Word1000 = Word1000 & ~(one << (aElement & 0x3F));
                     break;
                 case 1001:
-                    anq = anq & ~(one << (aElement & 0x3F));
+                    Word1001 = Word1001 & ~(one << (aElement & 0x3F));
                     break;
                 case 1002:
-                    anr = anr & ~(one << (aElement & 0x3F));
+                    Word1002 = Word1002 & ~(one << (aElement & 0x3F));
                     break;
                 case 1003:
-                    ans = ans & ~(one << (aElement & 0x3F));
+                    Word1003 = Word1003 & ~(one << (aElement & 0x3F));
                     break;
                 case 1004:
-                    ant = ant & ~(one << (aElement & 0x3F));
+                    Word1004 = Word1004 & ~(one << (aElement & 0x3F));
                     break;
                 case 1005:
-                    anu = anu & ~(one << (aElement & 0x3F));
+                    Word1005 = Word1005 & ~(one << (aElement & 0x3F));
                     break;
                 case 1006:
-                    anv = anv & ~(one << (aElement & 0x3F));
+                    Word1006 = Word1006 & ~(one << (aElement & 0x3F));
                     break;
                 case 1007:
-                    anw = anw & ~(one << (aElement & 0x3F));
+                    Word1007 = Word1007 & ~(one << (aElement & 0x3F));
                     break;
                 case 1008:
-                    anx = anx & ~(one << (aElement & 0x3F));
+                    Word1008 = Word1008 & ~(one << (aElement & 0x3F));
                     break;
                 case 1009:
-                    any = any & ~(one << (aElement & 0x3F));
+                    Word1009 = Word1009 & ~(one << (aElement & 0x3F));
                     break;
                 case 1010:
-                    anz = anz & ~(one << (aElement & 0x3F));
+                    Word1010 = Word1010 & ~(one << (aElement & 0x3F));
                     break;
                 case 1011:
-                    aoa = aoa & ~(one << (aElement & 0x3F));
+                    Word1011 = Word1011 & ~(one << (aElement & 0x3F));
                     break;
                 case 1012:
-                    aob = aob & ~(one << (aElement & 0x3F));
+                    Word1012 = Word1012 & ~(one << (aElement & 0x3F));
                     break;
                 case 1013:
-                    aoc = aoc & ~(one << (aElement & 0x3F));
+                    Word1013 = Word1013 & ~(one << (aElement & 0x3F));
                     break;
                 case 1014:
-                    aod = aod & ~(one << (aElement & 0x3F));
+                    Word1014 = Word1014 & ~(one << (aElement & 0x3F));
                     break;
                 case 1015:
-                    aoe = aoe & ~(one << (aElement & 0x3F));
+                    Word1015 = Word1015 & ~(one << (aElement & 0x3F));
                     break;
                 case 1016:
-                    aof = aof & ~(one << (aElement & 0x3F));
+                    Word1016 = Word1016 & ~(one << (aElement & 0x3F));
                     break;
                 case 1017:
-                    aog = aog & ~(one << (aElement & 0x3F));
+                    Word1017 = Word1017 & ~(one << (aElement & 0x3F));
                     break;
                 case 1018:
-                    aoh = aoh & ~(one << (aElement & 0x3F));
+                    Word1018 = Word1018 & ~(one << (aElement & 0x3F));
                     break;
                 case 1019:
-                    aoi = aoi & ~(one << (aElement & 0x3F));
+                    Word1019 = Word1019 & ~(one << (aElement & 0x3F));
                     break;
                 case 1020:
-                    aoj = aoj & ~(one << (aElement & 0x3F));
+                    Word1020 = Word1020 & ~(one << (aElement & 0x3F));
                     break;
                 case 1021:
-                    aok = aok & ~(one << (aElement & 0x3F));
+                    Word1021 = Word1021 & ~(one << (aElement & 0x3F));
                     break;
                 case 1022:
-                    aol = aol & ~(one << (aElement & 0x3F));
+                    Word1022 = Word1022 & ~(one << (aElement & 0x3F));
                     break;
                 case 1023:
-                    aom = aom & ~(one << (aElement & 0x3F));
+                    Word1023 = Word1023 & ~(one << (aElement & 0x3F));
                     break;
                 // Reached for codes of 65536 or more and for every negative code, through the uint
                 // cast. For example, 65536 / 64 = 1024, which has no case.

@@ -30,3089 +30,3089 @@ namespace TalteNia
 				// Word 0 holds element values 0 to 63, which include the control characters,
 				// space, digits and most punctuation.
 				case (int)(0):
-					aq |= mask;
+					Word0 |= mask;
 					break;
 				// Word 1 holds element values 64 to 127, which include the ASCII letters; for
 				// example 'A' (65) is bit 1 and 'a' (97) is bit 33.
 				case (int)(1):
-					ar |= mask;
+					Word1 |= mask;
 					break;
 				// From here on, each case k holds element values 64*k to 64*k+63. The mapping from
 				// case number to field must stay one-to-one: if two cases OR into the same field,
 				// members of different words would alias, and a field reached by no case could
 				// never be set.
 				case (int)(2):
-					at |= mask;
+					Word2 |= mask;
 					break;
 				case (int)(3):
-					au |= mask;
+					Word3 |= mask;
 					break;
 				case (int)(4):
-					av |= mask;
+					Word4 |= mask;
 					break;
 				case (int)(5):
-					aw |= mask;
+					Word5 |= mask;
 					break;
 				case (int)(6):
-					ax |= mask;
+					Word6 |= mask;
 					break;
 				case (int)(7):
-					ay |= mask;
+					Word7 |= mask;
 					break;
 				case (int)(8):
-					az |= mask;
+					Word8 |= mask;
 					break;
 				case (int)(9):
-					ba |= mask;
+					Word9 |= mask;
 					break;
 				case (int)(10):
-					bb |= mask;
+					Word10 |= mask;
 					break;
 				case (int)(11):
-					bc |= mask;
+					Word11 |= mask;
 					break;
 				case (int)(12):
-					bd |= mask;
+					Word12 |= mask;
 					break;
 				case (int)(13):
-					be |= mask;
+					Word13 |= mask;
 					break;
 				case (int)(14):
-					bf |= mask;
+					Word14 |= mask;
 					break;
 				case (int)(15):
-					bg |= mask;
+					Word15 |= mask;
 					break;
 				case (int)(16):
-					bh |= mask;
+					Word16 |= mask;
 					break;
 				case (int)(17):
-					bi |= mask;
+					Word17 |= mask;
 					break;
 				case (int)(18):
-					bj |= mask;
+					Word18 |= mask;
 					break;
 				case (int)(19):
-					bk |= mask;
+					Word19 |= mask;
 					break;
 				case (int)(20):
-					bl |= mask;
+					Word20 |= mask;
 					break;
 				case (int)(21):
-					bm |= mask;
+					Word21 |= mask;
 					break;
 				case (int)(22):
-					bn |= mask;
+					Word22 |= mask;
 					break;
 				case (int)(23):
-					bo |= mask;
+					Word23 |= mask;
 					break;
 				case (int)(24):
-					bp |= mask;
+					Word24 |= mask;
 					break;
 				case (int)(25):
-					bq |= mask;
+					Word25 |= mask;
 					break;
 				case (int)(26):
-					br |= mask;
+					Word26 |= mask;
 					break;
 				case (int)(27):
-					bs |= mask;
+					Word27 |= mask;
 					break;
 				case (int)(28):
-					bt |= mask;
+					Word28 |= mask;
 					break;
 				case (int)(29):
-					bu |= mask;
+					Word29 |= mask;
 					break;
 				case (int)(30):
-					bv |= mask;
+					Word30 |= mask;
 					break;
 				case (int)(31):
-					bw |= mask;
+					Word31 |= mask;
 					break;
 				case (int)(32):
-					bx |= mask;
+					Word32 |= mask;
 					break;
 				case (int)(33):
-					bz |= mask;
+					Word33 |= mask;
 					break;
 				case (int)(34):
-					ca |= mask;
+					Word34 |= mask;
 					break;
 				case (int)(35):
-					cb |= mask;
+					Word35 |= mask;
 					break;
 				case (int)(36):
-					cc |= mask;
+					Word36 |= mask;
 					break;
 				case (int)(37):
-					cd |= mask;
+					Word37 |= mask;
 					break;
 				case (int)(38):
-					ce |= mask;
+					Word38 |= mask;
 					break;
 				case (int)(39):
-					cf |= mask;
+					Word39 |= mask;
 					break;
 				case (int)(40):
-					cg |= mask;
+					Word40 |= mask;
 					break;
 				case (int)(41):
-					ci |= mask;
+					Word41 |= mask;
 					break;
 				case (int)(42):
-					cj |= mask;
+					Word42 |= mask;
 					break;
 				case (int)(43):
-					ck |= mask;
+					Word43 |= mask;
 					break;
 				case (int)(44):
-					cl |= mask;
+					Word44 |= mask;
 					break;
 				case (int)(45):
-					cm |= mask;
+					Word45 |= mask;
 					break;
 				case (int)(46):
-					cn |= mask;
+					Word46 |= mask;
 					break;
 				case (int)(47):
-					co |= mask;
+					Word47 |= mask;
 					break;
 				case (int)(48):
-					cp |= mask;
+					Word48 |= mask;
 					break;
 				case (int)(49):
-					cq |= mask;
+					Word49 |= mask;
 					break;
 				case (int)(50):
-					cr |= mask;
+					Word50 |= mask;
 					break;
 				case (int)(51):
-					cs |= mask;
+					Word51 |= mask;
 					break;
 				case (int)(52):
-					ct |= mask;
+					Word52 |= mask;
 					break;
 				case (int)(53):
-					cu |= mask;
+					Word53 |= mask;
 					break;
 				case (int)(54):
-					cv |= mask;
+					Word54 |= mask;
 					break;
 				case (int)(55):
-					cw |= mask;
+					Word55 |= mask;
 					break;
 				case (int)(56):
-					cx |= mask;
+					Word56 |= mask;
 					break;
 				case (int)(57):
-					cy |= mask;
+					Word57 |= mask;
 					break;
 				case (int)(58):
-					cz |= mask;
+					Word58 |= mask;
 					break;
 				case (int)(59):
-					da |= mask;
+					Word59 |= mask;
 					break;
 				case (int)(60):
-					db |= mask;
+					Word60 |= mask;
 					break;
 				case (int)(61):
-					dc |= mask;
+					Word61 |= mask;
 					break;
 				case (int)(62):
-					dd |= mask;
+					Word62 |= mask;
 					break;
 				case (int)(63):
-					de |= mask;
+					Word63 |= mask;
 					break;
 				// Case 64 starts the range from 4096 upward. Every case still follows the same
 				// rule, with element values 64*k to 64*k+63.
 				case (int)(64):
-					df |= mask;
+					Word64 |= mask;
 					break;
 				case (int)(65):
-					dg |= mask;
+					Word65 |= mask;
 					break;
 				case (int)(66):
-					dh |= mask;
+					Word66 |= mask;
 					break;
 				case (int)(67):
-					di |= mask;
+					Word67 |= mask;
 					break;
 				case (int)(68):
-					dj |= mask;
+					Word68 |= mask;
 					break;
 				case (int)(69):
-					dk |= mask;
+					Word69 |= mask;
 					break;
 				case (int)(70):
-					dl |= mask;
+					Word70 |= mask;
 					break;
 				case (int)(71):
-					dm |= mask;
+					Word71 |= mask;
 					break;
 				case (int)(72):
-					dn |= mask;
+					Word72 |= mask;
 					break;
 				case (int)(73):
-					dp |= mask;
+					Word73 |= mask;
 					break;
 				case (int)(74):
-					dq |= mask;
+					Word74 |= mask;
 					break;
 				case (int)(75):
-					dr |= mask;
+					Word75 |= mask;
 					break;
 				case (int)(76):
-					ds |= mask;
+					Word76 |= mask;
 					break;
 				case (int)(77):
-					dt |= mask;
+					Word77 |= mask;
 					break;
 				case (int)(78):
-					du |= mask;
+					Word78 |= mask;
 					break;
 				case (int)(79):
-					dv |= mask;
+					Word79 |= mask;
 					break;
 				case (int)(80):
-					dw |= mask;
+					Word80 |= mask;
 					break;
 				case (int)(81):
-					dx |= mask;
+					Word81 |= mask;
 					break;
 				case (int)(82):
-					dy |= mask;
+					Word82 |= mask;
 					break;
 				case (int)(83):
-					dz |= mask;
+					Word83 |= mask;
 					break;
 				case (int)(84):
-					ea |= mask;
+					Word84 |= mask;
 					break;
 				case (int)(85):
-					eb |= mask;
+					Word85 |= mask;
 					break;
 				case (int)(86):
-					ec |= mask;
+					Word86 |= mask;
 					break;
 				case (int)(87):
-					ed |= mask;
+					Word87 |= mask;
 					break;
 				case (int)(88):
-					ee |= mask;
+					Word88 |= mask;
 					break;
 				case (int)(89):
-					ef |= mask;
+					Word89 |= mask;
 					break;
 				case (int)(90):
-					eg |= mask;
+					Word90 |= mask;
 					break;
 				case (int)(91):
-					eh |= mask;
+					Word91 |= mask;
 					break;
 				case (int)(92):
-					ei |= mask;
+					Word92 |= mask;
 					break;
 				case (int)(93):
-					ej |= mask;
+					Word93 |= mask;
 					break;
 				case (int)(94):
-					ek |= mask;
+					Word94 |= mask;
 					break;
 				case (int)(95):
-					el |= mask;
+					Word95 |= mask;
 					break;
 				case (int)(96):
-					em |= mask;
+					Word96 |= mask;
 					break;
 				case (int)(97):
-					en |= mask;
+					Word97 |= mask;
 					break;
 				case (int)(98):
-					eo |= mask;
+					Word98 |= mask;
 					break;
 				case (int)(99):
-					ep |= mask;
+					Word99 |= mask;
 					break;
 				case (int)(100):
-					eq |= mask;
+					Word100 |= mask;
 					break;
 				case (int)(101):
-					er |= mask;
+					Word101 |= mask;
 					break;
 				case (int)(102):
-					es |= mask;
+					Word102 |= mask;
 					break;
 				case (int)(103):
-					et |= mask;
+					Word103 |= mask;
 					break;
 				case (int)(104):
-					eu |= mask;
+					Word104 |= mask;
 					break;
 				case (int)(105):
-					ev |= mask;
+					Word105 |= mask;
 					break;
 				case (int)(106):
-					ew |= mask;
+					Word106 |= mask;
 					break;
 				case (int)(107):
-					ex |= mask;
+					Word107 |= mask;
 					break;
 				case (int)(108):
-					ey |= mask;
+					Word108 |= mask;
 					break;
 				case (int)(109):
-					ez |= mask;
+					Word109 |= mask;
 					break;
 				case (int)(110):
-					fa |= mask;
+					Word110 |= mask;
 					break;
 				case (int)(111):
-					fb |= mask;
+					Word111 |= mask;
 					break;
 				case (int)(112):
-					fc |= mask;
+					Word112 |= mask;
 					break;
 				case (int)(113):
-					fd |= mask;
+					Word113 |= mask;
 					break;
 				case (int)(114):
-					fe |= mask;
+					Word114 |= mask;
 					break;
 				case (int)(115):
-					ff |= mask;
+					Word115 |= mask;
 					break;
 				case (int)(116):
-					fg |= mask;
+					Word116 |= mask;
 					break;
 				case (int)(117):
-					fh |= mask;
+					Word117 |= mask;
 					break;
 				case (int)(118):
-					fi |= mask;
+					Word118 |= mask;
 					break;
 				case (int)(119):
-					fj |= mask;
+					Word119 |= mask;
 					break;
 				case (int)(120):
-					fk |= mask;
+					Word120 |= mask;
 					break;
 				case (int)(121):
-					fl |= mask;
+					Word121 |= mask;
 					break;
 				case (int)(122):
-					fm |= mask;
+					Word122 |= mask;
 					break;
 				case (int)(123):
-					fn |= mask;
+					Word123 |= mask;
 					break;
 				case (int)(124):
-					fo |= mask;
+					Word124 |= mask;
 					break;
 				case (int)(125):
-					fp |= mask;
+					Word125 |= mask;
 					break;
 				case (int)(126):
-					fq |= mask;
+					Word126 |= mask;
 					break;
 				case (int)(127):
-					fr |= mask;
+					Word127 |= mask;
 					break;
 				case (int)(128):
-					fs |= mask;
+					Word128 |= mask;
 					break;
 				case (int)(129):
-					ft |= mask;
+					Word129 |= mask;
 					break;
 				case (int)(130):
-					fu |= mask;
+					Word130 |= mask;
 					break;
 				case (int)(131):
-					fv |= mask;
+					Word131 |= mask;
 					break;
 				case (int)(132):
-					fw |= mask;
+					Word132 |= mask;
 					break;
 				case (int)(133):
-					fx |= mask;
+					Word133 |= mask;
 					break;
 				case (int)(134):
-					fy |= mask;
+					Word134 |= mask;
 					break;
 				case (int)(135):
-					fz |= mask;
+					Word135 |= mask;
 					break;
 				case (int)(136):
-					ga |= mask;
+					Word136 |= mask;
 					break;
 				case (int)(137):
-					gb |= mask;
+					Word137 |= mask;
 					break;
 				case (int)(138):
-					gc |= mask;
+					Word138 |= mask;
 					break;
 				case (int)(139):
-					gd |= mask;
+					Word139 |= mask;
 					break;
 				case (int)(140):
-					ge |= mask;
+					Word140 |= mask;
 					break;
 				case (int)(141):
-					gf |= mask;
+					Word141 |= mask;
 					break;
 				case (int)(142):
-					gg |= mask;
+					Word142 |= mask;
 					break;
 				case (int)(143):
-					gh |= mask;
+					Word143 |= mask;
 					break;
 				case (int)(144):
-					gi |= mask;
+					Word144 |= mask;
 					break;
 				case (int)(145):
-					gj |= mask;
+					Word145 |= mask;
 					break;
 				case (int)(146):
-					gk |= mask;
+					Word146 |= mask;
 					break;
 				case (int)(147):
-					gl |= mask;
+					Word147 |= mask;
 					break;
 				case (int)(148):
-					gm |= mask;
+					Word148 |= mask;
 					break;
 				case (int)(149):
-					gn |= mask;
+					Word149 |= mask;
 					break;
 				case (int)(150):
-					go |= mask;
+					Word150 |= mask;
 					break;
 				case (int)(151):
-					gp |= mask;
+					Word151 |= mask;
 					break;
 				case (int)(152):
-					gq |= mask;
+					Word152 |= mask;
 					break;
 				case (int)(153):
-					gr |= mask;
+					Word153 |= mask;
 					break;
 				case (int)(154):
-					gs |= mask;
+					Word154 |= mask;
 					break;
 				case (int)(155):
-					gt |= mask;
+					Word155 |= mask;
 					break;
 				case (int)(156):
-					gu |= mask;
+					Word156 |= mask;
 					break;
 				case (int)(157):
-					gv |= mask;
+					Word157 |= mask;
 					break;
 				case (int)(158):
-					gw |= mask;
+					Word158 |= mask;
 					break;
 				case (int)(159):
-					gx |= mask;
+					Word159 |= mask;
 					break;
 				case (int)(160):
-					gy |= mask;
+					Word160 |= mask;
 					break;
 				case (int)(161):
-					gz |= mask;
+					Word161 |= mask;
 					break;
 				case (int)(162):
-					ha |= mask;
+					Word162 |= mask;
 					break;
 				case (int)(163):
-					hb |= mask;
+					Word163 |= mask;
 					break;
 				case (int)(164):
-					hd |= mask;
+					Word164 |= mask;
 					break;
 				case (int)(165):
-					he |= mask;
+					Word165 |= mask;
 					break;
 				case (int)(166):
-					hf |= mask;
+					Word166 |= mask;
 					break;
 				case (int)(167):
-					hg |= mask;
+					Word167 |= mask;
 					break;
 				case (int)(168):
-					hh |= mask;
+					Word168 |= mask;
 					break;
 				case (int)(169):
-					hi |= mask;
+					Word169 |= mask;
 					break;
 				case (int)(170):
-					hj |= mask;
+					Word170 |= mask;
 					break;
 				case (int)(171):
-					hk |= mask;
+					Word171 |= mask;
 					break;
 				case (int)(172):
-					hl |= mask;
+					Word172 |= mask;
 					break;
 				case (int)(173):
-					hm |= mask;
+					Word173 |= mask;
 					break;
 				case (int)(174):
-					hn |= mask;
+					Word174 |= mask;
 					break;
 				case (int)(175):
-					ho |= mask;
+					Word175 |= mask;
 					break;
 				case (int)(176):
-					hp |= mask;
+					Word176 |= mask;
 					break;
 				case (int)(177):
-					hq |= mask;
+					Word177 |= mask;
 					break;
 				case (int)(178):
-					hr |= mask;
+					Word178 |= mask;
 					break;
 				case (int)(179):
-					hs |= mask;
+					Word179 |= mask;
 					break;
 				case (int)(180):
-					ht |= mask;
+					Word180 |= mask;
 					break;
 				case (int)(181):
-					hu |= mask;
+					Word181 |= mask;
 					break;
 				case (int)(182):
-					hv |= mask;
+					Word182 |= mask;
 					break;
 				case (int)(183):
-					hw |= mask;
+					Word183 |= mask;
 					break;
 				case (int)(184):
-					hx |= mask;
+					Word184 |= mask;
 					break;
 				case (int)(185):
-					hy |= mask;
+					Word185 |= mask;
 					break;
 				case (int)(186):
-					hz |= mask;
+					Word186 |= mask;
 					break;
 				case (int)(187):
-					ia |= mask;
+					Word187 |= mask;
 					break;
 				case (int)(188):
-					ib |= mask;
+					Word188 |= mask;
 					break;
 				case (int)(189):
-					ic |= mask;
+					Word189 |= mask;
 					break;
 				case (int)(190):
-					id |= mask;
+					Word190 |= mask;
 					break;
 				case (int)(191):
-					ie |= mask;
+					Word191 |= mask;
 					break;
 				case (int)(192):
-					ig |= mask;
+					Word192 |= mask;
 					break;
 				case (int)(193):
-					ih |= mask;
+					Word193 |= mask;
 					break;
 				case (int)(194):
-					ii |= mask;
+					Word194 |= mask;
 					break;
 				case (int)(195):
-					ij |= mask;
+					Word195 |= mask;
 					break;
 				case (int)(196):
-					ik |= mask;
+					Word196 |= mask;
 					break;
 				case (int)(197):
-					il |= mask;
+					Word197 |= mask;
 					break;
 				case (int)(198):
-					im |= mask;
+					Word198 |= mask;
 					break;
 				case (int)(199):
-					io |= mask;
+					Word199 |= mask;
 					break;
 				case (int)(200):
-					ip |= mask;
+					Word200 |= mask;
 					break;
 				case (int)(201):
-					iq |= mask;
+					Word201 |= mask;
 					break;
 				case (int)(202):
-					ir |= mask;
+					Word202 |= mask;
 					break;
 				case (int)(203):
-					it |= mask;
+					Word203 |= mask;
 					break;
 				case (int)(204):
-					iu |= mask;
+					Word204 |= mask;
 					break;
 				case (int)(205):
-					iv |= mask;
+					Word205 |= mask;
 					break;
 				case (int)(206):
-					iw |= mask;
+					Word206 |= mask;
 					break;
 				case (int)(207):
-					ix |= mask;
+					Word207 |= mask;
 					break;
 				case (int)(208):
-					iy |= mask;
+					Word208 |= mask;
 					break;
 				case (int)(209):
-					iz |= mask;
+					Word209 |= mask;
 					break;
 				case (int)(210):
-					ja |= mask;
+					Word210 |= mask;
 					break;
 				case (int)(211):
-					jb |= mask;
+					Word211 |= mask;
 					break;
 				case (int)(212):
-					jc |= mask;
+					Word212 |= mask;
 					break;
 				case (int)(213):
-					jd |= mask;
+					Word213 |= mask;
 					break;
 				case (int)(214):
-					je |= mask;
+					Word214 |= mask;
 					break;
 				case (int)(215):
-					jf |= mask;
+					Word215 |= mask;
 					break;
 				case (int)(216):
-					jg |= mask;
+					Word216 |= mask;
 					break;
 				case (int)(217):
-					jh |= mask;
+					Word217 |= mask;
 					break;
 				case (int)(218):
-					ji |= mask;
+					Word218 |= mask;
 					break;
 				case (int)(219):
-					jj |= mask;
+					Word219 |= mask;
 					break;
 				case (int)(220):
-					jk |= mask;
+					Word220 |= mask;
 					break;
 				case (int)(221):
-					jl |= mask;
+					Word221 |= mask;
 					break;
 				case (int)(222):
-					jm |= mask;
+					Word222 |= mask;
 					break;
 				case (int)(223):
-					jn |= mask;
+					Word223 |= mask;
 					break;
 				case (int)(224):
-					jo |= mask;
+					Word224 |= mask;
 					break;
 				case (int)(225):
-					jp |= mask;
+					Word225 |= mask;
 					break;
 				case (int)(226):
-					jq |= mask;
+					Word226 |= mask;
 					break;
 				case (int)(227):
-					jr |= mask;
+					Word227 |= mask;
 					break;
 				case (int)(228):
-					js |= mask;
+					Word228 |= mask;
 					break;
 				case (int)(229):
-					jt |= mask;
+					Word229 |= mask;
 					break;
 				case (int)(230):
-					ju |= mask;
+					Word230 |= mask;
 					break;
 				case (int)(231):
-					jv |= mask;
+					Word231 |= mask;
 					break;
 				case (int)(232):
-					jw |= mask;
+					Word232 |= mask;
 					break;
 				case (int)(233):
-					jx |= mask;
+					Word233 |= mask;
 					break;
 				case (int)(234):
-					jy |= mask;
+					Word234 |= mask;
 					break;
 				case (int)(235):
-					jz |= mask;
+					Word235 |= mask;
 					break;
 				case (int)(236):
-					ka |= mask;
+					Word236 |= mask;
 					break;
 				case (int)(237):
-					kb |= mask;
+					Word237 |= mask;
 					break;
 				case (int)(238):
-					kc |= mask;
+					Word238 |= mask;
 					break;
 				case (int)(239):
-					kd |= mask;
+					Word239 |= mask;
 					break;
 				case (int)(240):
-					ke |= mask;
+					Word240 |= mask;
 					break;
 				case (int)(241):
-					kf |= mask;
+					Word241 |= mask;
 					break;
 				case (int)(242):
-					kg |= mask;
+					Word242 |= mask;
 					break;
 				case (int)(243):
-					kh |= mask;
+					Word243 |= mask;
 					break;
 				case (int)(244):
-					ki |= mask;
+					Word244 |= mask;
 					break;
 				case (int)(245):
-					kj |= mask;
+					Word245 |= mask;
 					break;
 				case (int)(246):
-					kk |= mask;
+					Word246 |= mask;
 					break;
 				case (int)(247):
-					kl |= mask;
+					Word247 |= mask;
 					break;
 				case (int)(248):
-					km |= mask;
+					Word248 |= mask;
 					break;
 				case (int)(249):
-					kn |= mask;
+					Word249 |= mask;
 					break;
 				case (int)(250):
-					ko |= mask;
+					Word250 |= mask;
 					break;
 				case (int)(251):
-					kp |= mask;
+					Word251 |= mask;
 					break;
 				case (int)(252):
-					kq |= mask;
+					Word252 |= mask;
 					break;
 				case (int)(253):
-					kr |= mask;
+					Word253 |= mask;
 					break;
 				case (int)(254):
-					ks |= mask;
+					Word254 |= mask;
 					break;
 				case (int)(255):
-					kt |= mask;
+					Word255 |= mask;
 					break;
 				case (int)(256):
-					ku |= mask;
+					Word256 |= mask;
 					break;
 				case (int)(257):
-					kv |= mask;
+					Word257 |= mask;
 					break;
 				case (int)(258):
-					kw |= mask;
+					Word258 |= mask;
 					break;
 				case (int)(259):
-					kx |= mask;
+					Word259 |= mask;
 					break;
 				case (int)(260):
-					ky |= mask;
+					Word260 |= mask;
 					break;
 				case (int)(261):
-					kz |= mask;
+					Word261 |= mask;
 					break;
 				case (int)(262):
-					la |= mask;
+					Word262 |= mask;
 					break;
 				case (int)(263):
-					lb |= mask;
+					Word263 |= mask;
 					break;
 				case (int)(264):
-					lc |= mask;
+					Word264 |= mask;
 					break;
 				case (int)(265):
-					ld |= mask;
+					Word265 |= mask;
 					break;
 				case (int)(266):
-					le |= mask;
+					Word266 |= mask;
 					break;
 				case (int)(267):
-					lf |= mask;
+					Word267 |= mask;
 					break;
 				case (int)(268):
-					lg |= mask;
+					Word268 |= mask;
 					break;
 				case (int)(269):
-					lh |= mask;
+					Word269 |= mask;
 					break;
 				case (int)(270):
-					li |= mask;
+					Word270 |= mask;
 					break;
 				case (int)(271):
-					lj |= mask;
+					Word271 |= mask;
 					break;
 				case (int)(272):
-					lk |= mask;
+					Word272 |= mask;
 					break;
 				case (int)(273):
-					ll |= mask;
+					Word273 |= mask;
 					break;
 				case (int)(274):
-					lm |= mask;
+					Word274 |= mask;
 					break;
 				case (int)(275):
-					ln |= mask;
+					Word275 |= mask;
 					break;
 				case (int)(276):
-					lo |= mask;
+					Word276 |= mask;
 					break;
 				case (int)(277):
-					lp |= mask;
+					Word277 |= mask;
 					break;
 				case (int)(278):
-					lq |= mask;
+					Word278 |= mask;
 					break;
 				case (int)(279):
-					lr |= mask;
+					Word279 |= mask;
 					break;
 				case (int)(280):
-					ls |= mask;
+					Word280 |= mask;
 					break;
 				case (int)(281):
-					lt |= mask;
+					Word281 |= mask;
 					break;
 				case (int)(282):
-					lu |= mask;
+					Word282 |= mask;
 					break;
 				case (int)(283):
-					lv |= mask;
+					Word283 |= mask;
 					break;
 				case (int)(284):
-					lw |= mask;
+					Word284 |= mask;
 					break;
 				case (int)(285):
-					lx |= mask;
+					Word285 |= mask;
 					break;
 				case (int)(286):
-					ly |= mask;
+					Word286 |= mask;
 					break;
 				case (int)(287):
-					lz |= mask;
+					Word287 |= mask;
 					break;
 				case (int)(288):
-					ma |= mask;
+					Word288 |= mask;
 					break;
 				case (int)(289):
-					mb |= mask;
+					Word289 |= mask;
 					break;
 				case (int)(290):
-					mc |= mask;
+					Word290 |= mask;
 					break;
 				case (int)(291):
-					md |= mask;
+					Word291 |= mask;
 					break;
 				case (int)(292):
-					me |= mask;
+					Word292 |= mask;
 					break;
 				case (int)(293):
-					mf |= mask;
+					Word293 |= mask;
 					break;
 				case (int)(294):
-					mg |= mask;
+					Word294 |= mask;
 					break;
 				case (int)(295):
-					mh |= mask;
+					Word295 |= mask;
 					break;
 				case (int)(296):
-					mi |= mask;
+					Word296 |= mask;
 					break;
 				case (int)(297):
-					mj |= mask;
+					Word297 |= mask;
 					break;
 				case (int)(298):
-					mk |= mask;
+					Word298 |= mask;
 					break;
 				case (int)(299):
-					ml |= mask;
+					Word299 |= mask;
 					break;
 				case (int)(300):
-					mm |= mask;
+					Word300 |= mask;
 					break;
 				case (int)(301):
-					mn |= mask;
+					Word301 |= mask;
 					break;
 				case (int)(302):
-					mo |= mask;
+					Word302 |= mask;
 					break;
 				case (int)(303):
-					mq |= mask;
+					Word303 |= mask;
 					break;
 				case (int)(304):
-					mr |= mask;
+					Word304 |= mask;
 					break;
 				case (int)(305):
-					ms |= mask;
+					Word305 |= mask;
 					break;
 				case (int)(306):
-					mt |= mask;
+					Word306 |= mask;
 					break;
 				case (int)(307):
-					mu |= mask;
+					Word307 |= mask;
 					break;
 				case (int)(308):
-					mv |= mask;
+					Word308 |= mask;
 					break;
 				case (int)(309):
-					mw |= mask;
+					Word309 |= mask;
 					break;
 				case (int)(310):
-					mx |= mask;
+					Word310 |= mask;
 					break;
 				case (int)(311):
-					my |= mask;
+					Word311 |= mask;
 					break;
 				case (int)(312):
-					mz |= mask;
+					Word312 |= mask;
 					break;
 				case (int)(313):
-					na |= mask;
+					Word313 |= mask;
 					break;
 				case (int)(314):
-					nb |= mask;
+					Word314 |= mask;
 					break;
 				case (int)(315):
-					nc |= mask;
+					Word315 |= mask;
 					break;
 				case (int)(316):
-					nd |= mask;
+					Word316 |= mask;
 					break;
 				case (int)(317):
-					ne |= mask;
+					Word317 |= mask;
 					break;
 				case (int)(318):
-					nf |= mask;
+					Word318 |= mask;
 					break;
 				case (int)(319):
-					ng |= mask;
+					Word319 |= mask;
 					break;
 				case (int)(320):
-					nh |= mask;
+					Word320 |= mask;
 					break;
 				case (int)(321):
-					ni |= mask;
+					Word321 |= mask;
 					break;
 				case (int)(322):
-					nj |= mask;
+					Word322 |= mask;
 					break;
 				case (int)(323):
-					nk |= mask;
+					Word323 |= mask;
 					break;
 				case (int)(324):
-					nl |= mask;
+					Word324 |= mask;
 					break;
 				case (int)(325):
-					nm |= mask;
+					Word325 |= mask;
 					break;
 				case (int)(326):
-					nn |= mask;
+					Word326 |= mask;
 					break;
 				case (int)(327):
-					no |= mask;
+					Word327 |= mask;
 					break;
 				case (int)(328):
-					np |= mask;
+					Word328 |= mask;
 					break;
 				case (int)(329):
-					nq |= mask;
+					Word329 |= mask;
 					break;
 				case (int)(330):
-					nr |= mask;
+					Word330 |= mask;
 					break;
 				case (int)(331):
-					ns |= mask;
+					Word331 |= mask;
 					break;
 				case (int)(332):
-					nt |= mask;
+					Word332 |= mask;
 					break;
 				case (int)(333):
-					nu |= mask;
+					Word333 |= mask;
 					break;
 				case (int)(334):
-					nv |= mask;
+					Word334 |= mask;
 					break;
 				case (int)(335):
-					nw |= mask;
+					Word335 |= mask;
 					break;
 				case (int)(336):
-					nx |= mask;
+					Word336 |= mask;
 					break;
 				case (int)(337):
-					ny |= mask;
+					Word337 |= mask;
 					break;
 				case (int)(338):
-					nz |= mask;
+					Word338 |= mask;
 					break;
 				case (int)(339):
-					oa |= mask;
+					Word339 |= mask;
 					break;
 				case (int)(340):
-					ob |= mask;
+					Word340 |= mask;
 					break;
 				case (int)(341):
-					oc |= mask;
+					Word341 |= mask;
 					break;
 				case (int)(342):
-					od |= mask;
+					Word342 |= mask;
 					break;
 				case (int)(343):
-					oe |= mask;
+					Word343 |= mask;
 					break;
 				case (int)(344):
-					of |= mask;
+					Word344 |= mask;
 					break;
 				case (int)(345):
-					og |= mask;
+					Word345 |= mask;
 					break;
 				case (int)(346):
-					oh |= mask;
+					Word346 |= mask;
 					break;
 				case (int)(347):
-					oi |= mask;
+					Word347 |= mask;
 					break;
 				case (int)(348):
-					oj |= mask;
+					Word348 |= mask;
 					break;
 				case (int)(349):
-					ok |= mask;
+					Word349 |= mask;
 					break;
 				case (int)(350):
-					ol |= mask;
+					Word350 |= mask;
 					break;
 				case (int)(351):
-					om |= mask;
+					Word351 |= mask;
 					break;
 				case (int)(352):
-					oo |= mask;
+					Word352 |= mask;
 					break;
 				case (int)(353):
-					op |= mask;
+					Word353 |= mask;
 					break;
 				case (int)(354):
-					oq |= mask;
+					Word354 |= mask;
 					break;
 				case (int)(355):
-					os |= mask;
+					Word355 |= mask;
 					break;
 				case (int)(356):
-					ot |= mask;
+					Word356 |= mask;
 					break;
 				case (int)(357):
-					ou |= mask;
+					Word357 |= mask;
 					break;
 				case (int)(358):
-					ov |= mask;
+					Word358 |= mask;
 					break;
 				case (int)(359):
-					ow |= mask;
+					Word359 |= mask;
 					break;
 				case (int)(360):
-					ox |= mask;
+					Word360 |= mask;
 					break;
 				case (int)(361):
-					oy |= mask;
+					Word361 |= mask;
 					break;
 				case (int)(362):
-					oz |= mask;
+					Word362 |= mask;
 					break;
 				case (int)(363):
-					pa |= mask;
+					Word363 |= mask;
 					break;
 				case (int)(364):
-					pb |= mask;
+					Word364 |= mask;
 					break;
 				case (int)(365):
-					pc |= mask;
+					Word365 |= mask;
 					break;
 				case (int)(366):
-					pd |= mask;
+					Word366 |= mask;
 					break;
 				case (int)(367):
-					pe |= mask;
+					Word367 |= mask;
 					break;
 				case (int)(368):
-					pf |= mask;
+					Word368 |= mask;
 					break;
 				case (int)(369):
-					pg |= mask;
+					Word369 |= mask;
 					break;
 				case (int)(370):
-					ph |= mask;
+					Word370 |= mask;
 					break;
 				case (int)(371):
-					pi |= mask;
+					Word371 |= mask;
 					break;
 				case (int)(372):
-					pj |= mask;
+					Word372 |= mask;
 					break;
 				case (int)(373):
-					pk |= mask;
+					Word373 |= mask;
 					break;
 				case (int)(374):
-					pl |= mask;
+					Word374 |= mask;
 					break;
 				case (int)(375):
-					pm |= mask;
+					Word375 |= mask;
 					break;
 				case (int)(376):
-					pn |= mask;
+					Word376 |= mask;
 					break;
 				case (int)(377):
-					po |= mask;
+					Word377 |= mask;
 					break;
 				case (int)(378):
-					pp |= mask;
+					Word378 |= mask;
 					break;
 				case (int)(379):
-					pq |= mask;
+					Word379 |= mask;
 					break;
 				case (int)(380):
-					pr |= mask;
+					Word380 |= mask;
 					break;
 				case (int)(381):
-					ps |= mask;
+					Word381 |= mask;
 					break;
 				case (int)(382):
-					pt |= mask;
+					Word382 |= mask;
 					break;
 				case (int)(383):
-					pu |= mask;
+					Word383 |= mask;
 					break;
 				case (int)(384):
-					pv |= mask;
+					Word384 |= mask;
 					break;
 				case (int)(385):
-					pw |= mask;
+					Word385 |= mask;
 					break;
 				case (int)(386):
-					px |= mask;
+					Word386 |= mask;
 					break;
 				case (int)(387):
-					py |= mask;
+					Word387 |= mask;
 					break;
 				case (int)(388):
-					pz |= mask;
+					Word388 |= mask;
 					break;
 				case (int)(389):
-					qa |= mask;
+					Word389 |= mask;
 					break;
 				case (int)(390):
-					qb |= mask;
+					Word390 |= mask;
 					break;
 				case (int)(391):
-					qc |= mask;
+					Word391 |= mask;
 					break;
 				case (int)(392):
-					qd |= mask;
+					Word392 |= mask;
 					break;
 				case (int)(393):
-					qe |= mask;
+					Word393 |= mask;
 					break;
 				case (int)(394):
-					qf |= mask;
+					Word394 |= mask;
 					break;
 				case (int)(395):
-					qg |= mask;
+					Word395 |= mask;
 					break;
 				case (int)(396):
-					qh |= mask;
+					Word396 |= mask;
 					break;
 				case (int)(397):
-					qi |= mask;
+					Word397 |= mask;
 					break;
 				case (int)(398):
-					qj |= mask;
+					Word398 |= mask;
 					break;
 				case (int)(399):
-					qk |= mask;
+					Word399 |= mask;
 					break;
 				case (int)(400):
-					ql |= mask;
+					Word400 |= mask;
 					break;
 				case (int)(401):
-					qm |= mask;
+					Word401 |= mask;
 					break;
 				case (int)(402):
-					qn |= mask;
+					Word402 |= mask;
 					break;
 				case (int)(403):
-					qo |= mask;
+					Word403 |= mask;
 					break;
 				case (int)(404):
-					qp |= mask;
+					Word404 |= mask;
 					break;
 				case (int)(405):
-					qq |= mask;
+					Word405 |= mask;
 					break;
 				case (int)(406):
-					qr |= mask;
+					Word406 |= mask;
 					break;
 				case (int)(407):
-					qs |= mask;
+					Word407 |= mask;
 					break;
 				case (int)(408):
-					qt |= mask;
+					Word408 |= mask;
 					break;
 				case (int)(409):
-					qu |= mask;
+					Word409 |= mask;
 					break;
 				case (int)(410):
-					qv |= mask;
+					Word410 |= mask;
 					break;
 				case (int)(411):
-					qw |= mask;
+					Word411 |= mask;
 					break;
 				case (int)(412):
-					qx |= mask;
+					Word412 |= mask;
 					break;
 				case (int)(413):
-					qy |= mask;
+					Word413 |= mask;
 					break;
 				case (int)(414):
-					qz |= mask;
+					Word414 |= mask;
 					break;
 				case (int)(415):
-					ra |= mask;
+					Word415 |= mask;
 					break;
 				case (int)(416):
-					rb |= mask;
+					Word416 |= mask;
 					break;
 				case (int)(417):
-					rc |= mask;
+					Word417 |= mask;
 					break;
 				case (int)(418):
-					rd |= mask;
+					Word418 |= mask;
 					break;
 				case (int)(419):
-					re |= mask;
+					Word419 |= mask;
 					break;
 				case (int)(420):
-					rf |= mask;
+					Word420 |= mask;
 					break;
 				case (int)(421):
-					rg |= mask;
+					Word421 |= mask;
 					break;
 				case (int)(422):
-					rh |= mask;
+					Word422 |= mask;
 					break;
 				case (int)(423):
-					ri |= mask;
+					Word423 |= mask;
 					break;
 				case (int)(424):
-					rj |= mask;
+					Word424 |= mask;
 					break;
 				case (int)(425):
-					rk |= mask;
+					Word425 |= mask;
 					break;
 				case (int)(426):
-					rl |= mask;
+					Word426 |= mask;
 					break;
 				case (int)(427):
-					rm |= mask;
+					Word427 |= mask;
 					break;
 				case (int)(428):
-					rn |= mask;
+					Word428 |= mask;
 					break;
 				case (int)(429):
-					ro |= mask;
+					Word429 |= mask;
 					break;
 				case (int)(430):
-					rp |= mask;
+					Word430 |= mask;
 					break;
 				case (int)(431):
-					rq |= mask;
+					Word431 |= mask;
 					break;
 				case (int)(432):
-					rr |= mask;
+					Word432 |= mask;
 					break;
 				case (int)(433):
-					rs |= mask;
+					Word433 |= mask;
 					break;
 				case (int)(434):
-					rt |= mask;
+					Word434 |= mask;
 					break;
 				case (int)(435):
-					ru |= mask;
+					Word435 |= mask;
 					break;
 				case (int)(436):
-					rv |= mask;
+					Word436 |= mask;
 					break;
 				case (int)(437):
-					rw |= mask;
+					Word437 |= mask;
 					break;
 				case (int)(438):
-					rx |= mask;
+					Word438 |= mask;
 					break;
 				case (int)(439):
-					ry |= mask;
+					Word439 |= mask;
 					break;
 				case (int)(440):
-					rz |= mask;
+					Word440 |= mask;
 					break;
 				case (int)(441):
-					sa |= mask;
+					Word441 |= mask;
 					break;
 				case (int)(442):
-					sb |= mask;
+					Word442 |= mask;
 					break;
 				case (int)(443):
-					sc |= mask;
+					Word443 |= mask;
 					break;
 				case (int)(444):
-					sd |= mask;
+					Word444 |= mask;
 					break;
 				case (int)(445):
-					se |= mask;
+					Word445 |= mask;
 					break;
 				case (int)(446):
-					sf |= mask;
+					Word446 |= mask;
 					break;
 				case (int)(447):
-					sg |= mask;
+					Word447 |= mask;
 					break;
 				case (int)(448):
-					sh |= mask;
+					Word448 |= mask;
 					break;
 				case (int)(449):
-					si |= mask;
+					Word449 |= mask;
 					break;
 				case (int)(450):
-					sj |= mask;
+					Word450 |= mask;
 					break;
 				case (int)(451):
-					sk |= mask;
+					Word451 |= mask;
 					break;
 				case (int)(452):
-					sl |= mask;
+					Word452 |= mask;
 					break;
 				case (int)(453):
-					sm |= mask;
+					Word453 |= mask;
 					break;
 				case (int)(454):
-					sn |= mask;
+					Word454 |= mask;
 					break;
 				case (int)(455):
-					so |= mask;
+					Word455 |= mask;
 					break;
 				case (int)(456):
-					sp |= mask;
+					Word456 |= mask;
 					break;
 				case (int)(457):
-					sq |= mask;
+					Word457 |= mask;
 					break;
 				case (int)(458):
-					sr |= mask;
+					Word458 |= mask;
 					break;
 				case (int)(459):
-					ss |= mask;
+					Word459 |= mask;
 					break;
 				case (int)(460):
-					st |= mask;
+					Word460 |= mask;
 					break;
 				case (int)(461):
-					su |= mask;
+					Word461 |= mask;
 					break;
 				case (int)(462):
-					sv |= mask;
+					Word462 |= mask;
 					break;
 				case (int)(463):
-					sw |= mask;
+					Word463 |= mask;
 					break;
 				case (int)(464):
-					sx |= mask;
+					Word464 |= mask;
 					break;
 				case (int)(465):
-					sy |= mask;
+					Word465 |= mask;
 					break;
 				case (int)(466):
-					sz |= mask;
+					Word466 |= mask;
 					break;
 				case (int)(467):
-					ta |= mask;
+					Word467 |= mask;
 					break;
 				case (int)(468):
-					tb |= mask;
+					Word468 |= mask;
 					break;
 				case (int)(469):
-					tc |= mask;
+					Word469 |= mask;
 					break;
 				case (int)(470):
-					td |= mask;
+					Word470 |= mask;
 					break;
 				case (int)(471):
-					te |= mask;
+					Word471 |= mask;
 					break;
 				case (int)(472):
-					tf |= mask;
+					Word472 |= mask;
 					break;
 				case (int)(473):
-					tg |= mask;
+					Word473 |= mask;
 					break;
 				case (int)(474):
-					th |= mask;
+					Word474 |= mask;
 					break;
 				case (int)(475):
-					ti |= mask;
+					Word475 |= mask;
 					break;
 				case (int)(476):
-					tj |= mask;
+					Word476 |= mask;
 					break;
 				case (int)(477):
-					tk |= mask;
+					Word477 |= mask;
 					break;
 				case (int)(478):
-					tl |= mask;
+					Word478 |= mask;
 					break;
 				case (int)(479):
-					tm |= mask;
+					Word479 |= mask;
 					break;
 				case (int)(480):
-					tn |= mask;
+					Word480 |= mask;
 					break;
 				case (int)(481):
-					to |= mask;
+					Word481 |= mask;
 					break;
 				case (int)(482):
-					tp |= mask;
+					Word482 |= mask;
 					break;
 				case (int)(483):
-					tq |= mask;
+					Word483 |= mask;
 					break;
 				case (int)(484):
-					tr |= mask;
+					Word484 |= mask;
 					break;
 				case (int)(485):
-					ts |= mask;
+					Word485 |= mask;
 					break;
 				case (int)(486):
-					tt |= mask;
+					Word486 |= mask;
 					break;
 				case (int)(487):
-					tu |= mask;
+					Word487 |= mask;
 					break;
 				case (int)(488):
-					tv |= mask;
+					Word488 |= mask;
 					break;
 				case (int)(489):
-					tw |= mask;
+					Word489 |= mask;
 					break;
 				case (int)(490):
-					tx |= mask;
+					Word490 |= mask;
 					break;
 				case (int)(491):
-					ty |= mask;
+					Word491 |= mask;
 					break;
 				case (int)(492):
-					tz |= mask;
+					Word492 |= mask;
 					break;
 				case (int)(493):
-					ua |= mask;
+					Word493 |= mask;
 					break;
 				case (int)(494):
-					ub |= mask;
+					Word494 |= mask;
 					break;
 				case (int)(495):
-					uc |= mask;
+					Word495 |= mask;
 					break;
 				case (int)(496):
-					ud |= mask;
+					Word496 |= mask;
 					break;
 				case (int)(497):
-					ue |= mask;
+					Word497 |= mask;
 					break;
 				case (int)(498):
-					uf |= mask;
+					Word498 |= mask;
 					break;
 				case (int)(499):
-					ug |= mask;
+					Word499 |= mask;
 					break;
 				case (int)(500):
-					uh |= mask;
+					Word500 |= mask;
 					break;
 				case (int)(501):
-					ui |= mask;
+					Word501 |= mask;
 					break;
 				case (int)(502):
-					uj |= mask;
+					Word502 |= mask;
 					break;
 				case (int)(503):
-					uk |= mask;
+					Word503 |= mask;
 					break;
 				case (int)(504):
-					ul |= mask;
+					Word504 |= mask;
 					break;
 				case (int)(505):
-					um |= mask;
+					Word505 |= mask;
 					break;
 				case (int)(506):
-					un |= mask;
+					Word506 |= mask;
 					break;
 				case (int)(507):
-					uo |= mask;
+					Word507 |= mask;
 					break;
 				case (int)(508):
-					up |= mask;
+					Word508 |= mask;
 					break;
 				case (int)(509):
-					uq |= mask;
+					Word509 |= mask;
 					break;
 				case (int)(510):
-					ur |= mask;
+					Word510 |= mask;
 					break;
 				case (int)(511):
-					us |= mask;
+					Word511 |= mask;
 					break;
 				case (int)(512):
-					ut |= mask;
+					Word512 |= mask;
 					break;
 				case (int)(513):
-					uu |= mask;
+					Word513 |= mask;
 					break;
 				case (int)(514):
-					uv |= mask;
+					Word514 |= mask;
 					break;
 				case (int)(515):
-					uw |= mask;
+					Word515 |= mask;
 					break;
 				case (int)(516):
-					ux |= mask;
+					Word516 |= mask;
 					break;
 				case (int)(517):
-					uy |= mask;
+					Word517 |= mask;
 					break;
 				case (int)(518):
-					uz |= mask;
+					Word518 |= mask;
 					break;
 				case (int)(519):
-					va |= mask;
+					Word519 |= mask;
 					break;
 				case (int)(520):
-					vb |= mask;
+					Word520 |= mask;
 					break;
 				case (int)(521):
-					vc |= mask;
+					Word521 |= mask;
 					break;
 				case (int)(522):
-					vd |= mask;
+					Word522 |= mask;
 					break;
 				case (int)(523):
-					ve |= mask;
+					Word523 |= mask;
 					break;
 				case (int)(524):
-					vf |= mask;
+					Word524 |= mask;
 					break;
 				case (int)(525):
-					vg |= mask;
+					Word525 |= mask;
 					break;
 				case (int)(526):
-					vh |= mask;
+					Word526 |= mask;
 					break;
 				case (int)(527):
-					vi |= mask;
+					Word527 |= mask;
 					break;
 				case (int)(528):
-					vj |= mask;
+					Word528 |= mask;
 					break;
 				case (int)(529):
-					vk |= mask;
+					Word529 |= mask;
 					break;
 				case (int)(530):
-					vl |= mask;
+					Word530 |= mask;
 					break;
 				case (int)(531):
-					vm |= mask;
+					Word531 |= mask;
 					break;
 				case (int)(532):
-					vn |= mask;
+					Word532 |= mask;
 					break;
 				case (int)(533):
-					vo |= mask;
+					Word533 |= mask;
 					break;
 				case (int)(534):
-					vp |= mask;
+					Word534 |= mask;
 					break;
 				case (int)(535):
-					vq |= mask;
+					Word535 |= mask;
 					break;
 				case (int)(536):
-					vr |= mask;
+					Word536 |= mask;
 					break;
 				case (int)(537):
-					vs |= mask;
+					Word537 |= mask;
 					break;
 				case (int)(538):
-					vt |= mask;
+					Word538 |= mask;
 					break;
 				case (int)(539):
-					vu |= mask;
+					Word539 |= mask;
 					break;
 				case (int)(540):
-					vv |= mask;
+					Word540 |= mask;
 					break;
 				case (int)(541):
-					vw |= mask;
+					Word541 |= mask;
 					break;
 				case (int)(542):
-					vx |= mask;
+					Word542 |= mask;
 					break;
 				case (int)(543):
-					vy |= mask;
+					Word543 |= mask;
 					break;
 				case (int)(544):
-					vz |= mask;
+					Word544 |= mask;
 					break;
 				case (int)(545):
-					wa |= mask;
+					Word545 |= mask;
 					break;
 				case (int)(546):
-					wb |= mask;
+					Word546 |= mask;
 					break;
 				case (int)(547):
-					wc |= mask;
+					Word547 |= mask;
 					break;
 				case (int)(548):
-					wd |= mask;
+					Word548 |= mask;
 					break;
 				case (int)(549):
-					we |= mask;
+					Word549 |= mask;
 					break;
 				case (int)(550):
-					wf |= mask;
+					Word550 |= mask;
 					break;
 				case (int)(551):
-					wg |= mask;
+					Word551 |= mask;
 					break;
 				case (int)(552):
-					wh |= mask;
+					Word552 |= mask;
 					break;
 				case (int)(553):
-					wi |= mask;
+					Word553 |= mask;
 					break;
 				case (int)(554):
-					wj |= mask;
+					Word554 |= mask;
 					break;
 				case (int)(555):
-					wk |= mask;
+					Word555 |= mask;
 					break;
 				case (int)(556):
-					wl |= mask;
+					Word556 |= mask;
 					break;
 				case (int)(557):
-					wm |= mask;
+					Word557 |= mask;
 					break;
 				case (int)(558):
-					wn |= mask;
+					Word558 |= mask;
 					break;
 				case (int)(559):
-					wo |= mask;
+					Word559 |= mask;
 					break;
 				case (int)(560):
-					wp |= mask;
+					Word560 |= mask;
 					break;
 				case (int)(561):
-					wq |= mask;
+					Word561 |= mask;
 					break;
 				case (int)(562):
-					wr |= mask;
+					Word562 |= mask;
 					break;
 				case (int)(563):
-					ws |= mask;
+					Word563 |= mask;
 					break;
 				case (int)(564):
-					wt |= mask;
+					Word564 |= mask;
 					break;
 				case (int)(565):
-					wu |= mask;
+					Word565 |= mask;
 					break;
 				case (int)(566):
-					wv |= mask;
+					Word566 |= mask;
 					break;
 				case (int)(567):
-					ww |= mask;
+					Word567 |= mask;
 					break;
 				case (int)(568):
-					wx |= mask;
+					Word568 |= mask;
 					break;
 				case (int)(569):
-					wy |= mask;
+					Word569 |= mask;
 					break;
 				case (int)(570):
-					wz |= mask;
+					Word570 |= mask;
 					break;
 				case (int)(571):
-					xa |= mask;
+					Word571 |= mask;
 					break;
 				case (int)(572):
-					xb |= mask;
+					Word572 |= mask;
 					break;
 				case (int)(573):
-					xc |= mask;
+					Word573 |= mask;
 					break;
 				case (int)(574):
-					xd |= mask;
+					Word574 |= mask;
 					break;
 				case (int)(575):
-					xe |= mask;
+					Word575 |= mask;
 					break;
 				case (int)(576):
-					xf |= mask;
+					Word576 |= mask;
 					break;
 				case (int)(577):
-					xg |= mask;
+					Word577 |= mask;
 					break;
 				case (int)(578):
-					xh |= mask;
+					Word578 |= mask;
 					break;
 				case (int)(579):
-					xi |= mask;
+					Word579 |= mask;
 					break;
 				case (int)(580):
-					xj |= mask;
+					Word580 |= mask;
 					break;
 				case (int)(581):
-					xk |= mask;
+					Word581 |= mask;
 					break;
 				case (int)(582):
-					xl |= mask;
+					Word582 |= mask;
 					break;
 				case (int)(583):
-					xm |= mask;
+					Word583 |= mask;
 					break;
 				case (int)(584):
-					xn |= mask;
+					Word584 |= mask;
 					break;
 				case (int)(585):
-					xo |= mask;
+					Word585 |= mask;
 					break;
 				case (int)(586):
-					xp |= mask;
+					Word586 |= mask;
 					break;
 				case (int)(587):
-					xq |= mask;
+					Word587 |= mask;
 					break;
 				case (int)(588):
-					xr |= mask;
+					Word588 |= mask;
 					break;
 				case (int)(589):
-					xs |= mask;
+					Word589 |= mask;
 					break;
 				case (int)(590):
-					xt |= mask;
+					Word590 |= mask;
 					break;
 				case (int)(591):
-					xu |= mask;
+					Word591 |= mask;
 					break;
 				case (int)(592):
-					xv |= mask;
+					Word592 |= mask;
 					break;
 				case (int)(593):
-					xw |= mask;
+					Word593 |= mask;
 					break;
 				case (int)(594):
-					xx |= mask;
+					Word594 |= mask;
 					break;
 				case (int)(595):
-					xy |= mask;
+					Word595 |= mask;
 					break;
 				case (int)(596):
-					xz |= mask;
+					Word596 |= mask;
 					break;
 				case (int)(597):
-					ya |= mask;
+					Word597 |= mask;
 					break;
 				case (int)(598):
-					yb |= mask;
+					Word598 |= mask;
 					break;
 				case (int)(599):
-					yc |= mask;
+					Word599 |= mask;
 					break;
 				case (int)(600):
-					yd |= mask;
+					Word600 |= mask;
 					break;
 				case (int)(601):
-					ye |= mask;
+					Word601 |= mask;
 					break;
 				case (int)(602):
-					yf |= mask;
+					Word602 |= mask;
 					break;
 				case (int)(603):
-					yg |= mask;
+					Word603 |= mask;
 					break;
 				case (int)(604):
-					yh |= mask;
+					Word604 |= mask;
 					break;
 				case (int)(605):
-					yi |= mask;
+					Word605 |= mask;
 					break;
 				case (int)(606):
-					yj |= mask;
+					Word606 |= mask;
 					break;
 				case (int)(607):
-					yk |= mask;
+					Word607 |= mask;
 					break;
 				case (int)(608):
-					yl |= mask;
+					Word608 |= mask;
 					break;
 				case (int)(609):
-					ym |= mask;
+					Word609 |= mask;
 					break;
 				case (int)(610):
-					yn |= mask;
+					Word610 |= mask;
 					break;
 				case (int)(611):
-					yo |= mask;
+					Word611 |= mask;
 					break;
 				case (int)(612):
-					yp |= mask;
+					Word612 |= mask;
 					break;
 				case (int)(613):
-					yq |= mask;
+					Word613 |= mask;
 					break;
 				case (int)(614):
-					yr |= mask;
+					Word614 |= mask;
 					break;
 				case (int)(615):
-					ys |= mask;
+					Word615 |= mask;
 					break;
 				case (int)(616):
-					yt |= mask;
+					Word616 |= mask;
 					break;
 				case (int)(617):
-					yu |= mask;
+					Word617 |= mask;
 					break;
 				case (int)(618):
-					yv |= mask;
+					Word618 |= mask;
 					break;
 				case (int)(619):
-					yw |= mask;
+					Word619 |= mask;
 					break;
 				case (int)(620):
-					yx |= mask;
+					Word620 |= mask;
 					break;
 				case (int)(621):
-					yy |= mask;
+					Word621 |= mask;
 					break;
 				case (int)(622):
-					yz |= mask;
+					Word622 |= mask;
 					break;
 				case (int)(623):
-					za |= mask;
+					Word623 |= mask;
 					break;
 				case (int)(624):
-					zb |= mask;
+					Word624 |= mask;
 					break;
 				case (int)(625):
-					zc |= mask;
+					Word625 |= mask;
 					break;
 				case (int)(626):
-					zd |= mask;
+					Word626 |= mask;
 					break;
 				case (int)(627):
-					ze |= mask;
+					Word627 |= mask;
 					break;
 				case (int)(628):
-					zf |= mask;
+					Word628 |= mask;
 					break;
 				case (int)(629):
-					zg |= mask;
+					Word629 |= mask;
 					break;
 				case (int)(630):
-					zh |= mask;
+					Word630 |= mask;
 					break;
 				case (int)(631):
-					zi |= mask;
+					Word631 |= mask;
 					break;
 				case (int)(632):
-					zj |= mask;
+					Word632 |= mask;
 					break;
 				case (int)(633):
-					zk |= mask;
+					Word633 |= mask;
 					break;
 				case (int)(634):
-					zl |= mask;
+					Word634 |= mask;
 					break;
 				case (int)(635):
-					zm |= mask;
+					Word635 |= mask;
 					break;
 				case (int)(636):
-					zn |= mask;
+					Word636 |= mask;
 					break;
 				case (int)(637):
-					zo |= mask;
+					Word637 |= mask;
 					break;
 				case (int)(638):
-					zp |= mask;
+					Word638 |= mask;
 					break;
 				case (int)(639):
-					zq |= mask;
+					Word639 |= mask;
 					break;
 				case (int)(640):
-					zr |= mask;
+					Word640 |= mask;
 					break;
 				case (int)(641):
-					zs |= mask;
+					Word641 |= mask;
 					break;
 				case (int)(642):
-					zt |= mask;
+					Word642 |= mask;
 					break;
 				case (int)(643):
-					zu |= mask;
+					Word643 |= mask;
 					break;
 				case (int)(644):
-					zv |= mask;
+					Word644 |= mask;
 					break;
 				case (int)(645):
-					zw |= mask;
+					Word645 |= mask;
 					break;
 				case (int)(646):
-					zx |= mask;
+					Word646 |= mask;
 					break;
 				case (int)(647):
-					zy |= mask;
+					Word647 |= mask;
 					break;
 				case (int)(648):
-					zz |= mask;
+					Word648 |= mask;
 					break;
 				case (int)(649):
-					aaa |= mask;
+					Word649 |= mask;
 					break;
 				case (int)(650):
-					aab |= mask;
+					Word650 |= mask;
 					break;
 				case (int)(651):
-					aac |= mask;
+					Word651 |= mask;
 					break;
 				case (int)(652):
-					aad |= mask;
+					Word652 |= mask;
 					break;
 				case (int)(653):
-					aae |= mask;
+					Word653 |= mask;
 					break;
 				case (int)(654):
-					aaf |= mask;
+					Word654 |= mask;
 					break;
 				case (int)(655):
-					aag |= mask;
+					Word655 |= mask;
 					break;
 				case (int)(656):
-					aah |= mask;
+					Word656 |= mask;
 					break;
 				case (int)(657):
-					aai |= mask;
+					Word657 |= mask;
 					break;
 				case (int)(658):
-					aaj |= mask;
+					Word658 |= mask;
 					break;
 				case (int)(659):
-					aak |= mask;
+					Word659 |= mask;
 					break;
 				case (int)(660):
-					aal |= mask;
+					Word660 |= mask;
 					break;
 				case (int)(661):
-					aam |= mask;
+					Word661 |= mask;
 					break;
 				case (int)(662):
-					aan |= mask;
+					Word662 |= mask;
 					break;
 				case (int)(663):
-					aao |= mask;
+					Word663 |= mask;
 					break;
 				case (int)(664):
-					aap |= mask;
+					Word664 |= mask;
 					break;
 				case (int)(665):
-					aaq |= mask;
+					Word665 |= mask;
 					break;
 				case (int)(666):
-					aar |= mask;
+					Word666 |= mask;
 					break;
 				case (int)(667):
-					aas |= mask;
+					Word667 |= mask;
 					break;
 				case (int)(668):
-					aat |= mask;
+					Word668 |= mask;
 					break;
 				case (int)(669):
-					aau |= mask;
+					Word669 |= mask;
 					break;
 				case (int)(670):
-					aav |= mask;
+					Word670 |= mask;
 					break;
 				case (int)(671):
-					aaw |= mask;
+					Word671 |= mask;
 					break;
 				case (int)(672):
-					aax |= mask;
+					Word672 |= mask;
 					break;
 				case (int)(673):
-					aay |= mask;
+					Word673 |= mask;
 					break;
 				case (int)(674):
-					aaz |= mask;
+					Word674 |= mask;
 					break;
 				case (int)(675):
-					aba |= mask;
+					Word675 |= mask;
 					break;
 				case (int)(676):
-					abb |= mask;
+					Word676 |= mask;
 					break;
 				case (int)(677):
-					abc |= mask;
+					Word677 |= mask;
 					break;
 				case (int)(678):
-					abd |= mask;
+					Word678 |= mask;
 					break;
 				case (int)(679):
-					abe |= mask;
+					Word679 |= mask;
 					break;
 				case (int)(680):
-					abf |= mask;
+					Word680 |= mask;
 					break;
 				case (int)(681):
-					abg |= mask;
+					Word681 |= mask;
 					break;
 				case (int)(682):
-					abh |= mask;
+					Word682 |= mask;
 					break;
 				case (int)(683):
-					abi |= mask;
+					Word683 |= mask;
 					break;
 				case (int)(684):
-					abj |= mask;
+					Word684 |= mask;
 					break;
 				case (int)(685):
-					abk |= mask;
+					Word685 |= mask;
 					break;
 				case (int)(686):
-					abl |= mask;
+					Word686 |= mask;
 					break;
 				case (int)(687):
-					abm |= mask;
+					Word687 |= mask;
 					break;
 				case (int)(688):
-					abn |= mask;
+					Word688 |= mask;
 					break;
 				case (int)(689):
-					abo |= mask;
+					Word689 |= mask;
 					break;
 				case (int)(690):
-					abp |= mask;
+					Word690 |= mask;
 					break;
 				case (int)(691):
-					abq |= mask;
+					Word691 |= mask;
 					break;
 				case (int)(692):
-					abr |= mask;
+					Word692 |= mask;
 					break;
 				case (int)(693):
-					pelsania |= mask;
+					Word693 |= mask;
 					break;
 				case (int)(694):
-					abt |= mask;
+					Word694 |= mask;
 					break;
 				case (int)(695):
-					abu |= mask;
+					Word695 |= mask;
 					break;
 				case (int)(696):
-					abv |= mask;
+					Word696 |= mask;
 					break;
 				case (int)(697):
-					abw |= mask;
+					Word697 |= mask;
 					break;
 				case (int)(698):
-					abx |= mask;
+					Word698 |= mask;
 					break;
 				case (int)(699):
-					aby |= mask;
+					Word699 |= mask;
 					break;
 				case (int)(700):
-					abz |= mask;
+					Word700 |= mask;
 					break;
 				case (int)(701):
-					aca |= mask;
+					Word701 |= mask;
 					break;
 				case (int)(702):
-					acb |= mask;
+					Word702 |= mask;
 					break;
 				case (int)(703):
-					acc |= mask;
+					Word703 |= mask;
 					break;
 				case (int)(704):
-					acd |= mask;
+					Word704 |= mask;
 					break;
 				case (int)(705):
-					ace |= mask;
+					Word705 |= mask;
 					break;
 				case (int)(706):
-					acf |= mask;
+					Word706 |= mask;
 					break;
 				case (int)(707):
-					acg |= mask;
+					Word707 |= mask;
 					break;
 				case (int)(708):
-					ach |= mask;
+					Word708 |= mask;
 					break;
 				case (int)(709):
-					aci |= mask;
+					Word709 |= mask;
 					break;
 				case (int)(710):
-					acj |= mask;
+					Word710 |= mask;
 					break;
 				case (int)(711):
-					ack |= mask;
+					Word711 |= mask;
 					break;
 				case (int)(712):
-					acl |= mask;
+					Word712 |= mask;
 					break;
 				case (int)(713):
-					acm |= mask;
+					Word713 |= mask;
 					break;
 				case (int)(714):
-					acn |= mask;
+					Word714 |= mask;
 					break;
 				case (int)(715):
-					aco |= mask;
+					Word715 |= mask;
 					break;
 				case (int)(716):
-					acp |= mask;
+					Word716 |= mask;
 					break;
 				case (int)(717):
-					acq |= mask;
+					Word717 |= mask;
 					break;
 				case (int)(718):
-					acr |= mask;
+					Word718 |= mask;
 					break;
 				case (int)(719):
-					acs |= mask;
+					Word719 |= mask;
 					break;
 				case (int)(720):
-					act |= mask;
+					Word720 |= mask;
 					break;
 				case (int)(721):
-					acu |= mask;
+					Word721 |= mask;
 					break;
 				case (int)(722):
-					acv |= mask;
+					Word722 |= mask;
 					break;
 				case (int)(723):
-					acw |= mask;
+					Word723 |= mask;
 					break;
 				case (int)(724):
-					acx |= mask;
+					Word724 |= mask;
 					break;
 				case (int)(725):
-					acy |= mask;
+					Word725 |= mask;
 					break;
 				case (int)(726):
-					acz |= mask;
+					Word726 |= mask;
 					break;
 				case (int)(727):
-					ada |= mask;
+					Word727 |= mask;
 					break;
 				case (int)(728):
-					adb |= mask;
+					Word728 |= mask;
 					break;
 				case (int)(729):
-					adc |= mask;
+					Word729 |= mask;
 					break;
 				case (int)(730):
-					ade |= mask;
+					Word730 |= mask;
 					break;
 				case (int)(731):
-					adf |= mask;
+					Word731 |= mask;
 					break;
 				case (int)(732):
-					adg |= mask;
+					Word732 |= mask;
 					break;
 				case (int)(733):
-					adh |= mask;
+					Word733 |= mask;
 					break;
 				case (int)(734):
-					adi |= mask;
+					Word734 |= mask;
 					break;
 				case (int)(735):
-					adj |= mask;
+					Word735 |= mask;
 					break;
 				case (int)(736):
-					adk |= mask;
+					Word736 |= mask;
 					break;
 				case (int)(737):
-					adl |= mask;
+					Word737 |= mask;
 					break;
 				case (int)(738):
-					adm |= mask;
+					Word738 |= mask;
 					break;
 				case (int)(739):
-					adn |= mask;
+					Word739 |= mask;
 					break;
 				case (int)(740):
-					ado |= mask;
+					Word740 |= mask;
 					break;
 				case (int)(741):
-					adp |= mask;
+					Word741 |= mask;
 					break;
 				case (int)(742):
-					adq |= mask;
+					Word742 |= mask;
 					break;
 				case (int)(743):
-					adr |= mask;
+					Word743 |= mask;
 					break;
 				case (int)(744):
-					ads |= mask;
+					Word744 |= mask;
 					break;
 				case (int)(745):
-					adt |= mask;
+					Word745 |= mask;
 					break;
 				case (int)(746):
-					adu |= mask;
+					Word746 |= mask;
 					break;
 				case (int)(747):
-					adv |= mask;
+					Word747 |= mask;
 					break;
 				case (int)(748):
-					adw |= mask;
+					Word748 |= mask;
 					break;
 				case (int)(749):
-					adx |= mask;
+					Word749 |= mask;
 					break;
 				case (int)(750):
-					ady |= mask;
+					Word750 |= mask;
 					break;
 				case (int)(751):
-					adz |= mask;
+					Word751 |= mask;
 					break;
 				case (int)(752):
-					aea |= mask;
+					Word752 |= mask;
 					break;
 				case (int)(753):
-					aeb |= mask;
+					Word753 |= mask;
 					break;
 				case (int)(754):
-					aec |= mask;
+					Word754 |= mask;
 					break;
 				case (int)(755):
-					aed |= mask;
+					Word755 |= mask;
 					break;
 				case (int)(756):
-					aee |= mask;
+					Word756 |= mask;
 					break;
 				case (int)(757):
-					aef |= mask;
+					Word757 |= mask;
 					break;
 				case (int)(758):
-					aeg |= mask;
+					Word758 |= mask;
 					break;
 				case (int)(759):
-					aeh |= mask;
+					Word759 |= mask;
 					break;
 				case (int)(760):
-					aei |= mask;
+					Word760 |= mask;
 					break;
 				case (int)(761):
-					aej |= mask;
+					Word761 |= mask;
 					break;
 				case (int)(762):
-					aek |= mask;
+					Word762 |= mask;
 					break;
 				case (int)(763):
-					ael |= mask;
+					Word763 |= mask;
 					break;
 				case (int)(764):
-					aem |= mask;
+					Word764 |= mask;
 					break;
 				case (int)(765):
-					aen |= mask;
+					Word765 |= mask;
 					break;
 				case (int)(766):
-					aeo |= mask;
+					Word766 |= mask;
 					break;
 				case (int)(767):
-					aep |= mask;
+					Word767 |= mask;
 					break;
 				// Case 768 holds element values 49152 to 49215. Each word covers 64 consecutive
 				// codes whatever the field is called.
 				case (int)(768):
-					aeq |= mask;
+					Word768 |= mask;
 					break;
 				case (int)(769):
-					aer |= mask;
+					Word769 |= mask;
 					break;
 				case (int)(770):
-					aes |= mask;
+					Word770 |= mask;
 					break;
 				case (int)(771):
-					aet |= mask;
+					Word771 |= mask;
 					break;
 				case (int)(772):
-					aeu |= mask;
+					Word772 |= mask;
 					break;
 				case (int)(773):
-					aev |= mask;
+					Word773 |= mask;
 					break;
 				case (int)(774):
-					aew |= mask;
+					Word774 |= mask;
 					break;
 				case (int)(775):
-					aex |= mask;
+					Word775 |= mask;
 					break;
 				case (int)(776):
-					aey |= mask;
+					Word776 |= mask;
 					break;
 				case (int)(777):
-					aez |= mask;
+					Word777 |= mask;
 					break;
 				case (int)(778):
-					afa |= mask;
+					Word778 |= mask;
 					break;
 				case (int)(779):
-					afb |= mask;
+					Word779 |= mask;
 					break;
 				case (int)(780):
-					afc |= mask;
+					Word780 |= mask;
 					break;
 				case (int)(781):
-					afd |= mask;
+					Word781 |= mask;
 					break;
 				case (int)(782):
-					afe |= mask;
+					Word782 |= mask;
 					break;
 				case (int)(783):
-					aff |= mask;
+					Word783 |= mask;
 					break;
 				case (int)(784):
-					afg |= mask;
+					Word784 |= mask;
 					break;
 				case (int)(785):
-					afh |= mask;
+					Word785 |= mask;
 					break;
 				case (int)(786):
-					afi |= mask;
+					Word786 |= mask;
 					break;
 				case (int)(787):
-					afj |= mask;
+					Word787 |= mask;
 					break;
 				case (int)(788):
-					afk |= mask;
+					Word788 |= mask;
 					break;
 				case (int)(789):
-					afl |= mask;
+					Word789 |= mask;
 					break;
 				case (int)(790):
-					afm |= mask;
+					Word790 |= mask;
 					break;
 				case (int)(791):
-					afn |= mask;
+					Word791 |= mask;
 					break;
 				case (int)(792):
-					afo |= mask;
+					Word792 |= mask;
 					break;
 				case (int)(793):
-					afp |= mask;
+					Word793 |= mask;
 					break;
 				case (int)(794):
-					afq |= mask;
+					Word794 |= mask;
 					break;
 				case (int)(795):
-					afr |= mask;
+					Word795 |= mask;
 					break;
 				case (int)(796):
-					afs |= mask;
+					Word796 |= mask;
 					break;
 				case (int)(797):
-					aft |= mask;
+					Word797 |= mask;
 					break;
 				case (int)(798):
-					afu |= mask;
+					Word798 |= mask;
 					break;
 				case (int)(799):
-					afv |= mask;
+					Word799 |= mask;
 					break;
 				case (int)(800):
-					afw |= mask;
+					Word800 |= mask;
 					break;
 				case (int)(801):
-					afx |= mask;
+					Word801 |= mask;
 					break;
 				case (int)(802):
-					afy |= mask;
+					Word802 |= mask;
 					break;
 				case (int)(803):
-					afz |= mask;
+					Word803 |= mask;
 					break;
 				case (int)(804):
-					aga |= mask;
+					Word804 |= mask;
 					break;
 				case (int)(805):
-					agb |= mask;
+					Word805 |= mask;
 					break;
 				case (int)(806):
-					agc |= mask;
+					Word806 |= mask;
 					break;
 				case (int)(807):
-					agd |= mask;
+					Word807 |= mask;
 					break;
 				case (int)(808):
-					age |= mask;
+					Word808 |= mask;
 					break;
 				case (int)(809):
-					agf |= mask;
+					Word809 |= mask;
 					break;
 				case (int)(810):
-					agg |= mask;
+					Word810 |= mask;
 					break;
 				case (int)(811):
-					agh |= mask;
+					Word811 |= mask;
 					break;
 				case (int)(812):
-					agi |= mask;
+					Word812 |= mask;
 					break;
 				case (int)(813):
-					agj |= mask;
+					Word813 |= mask;
 					break;
 				case (int)(814):
-					agk |= mask;
+					Word814 |= mask;
 					break;
 				case (int)(815):
-					agl |= mask;
+					Word815 |= mask;
 					break;
 				case (int)(816):
-					agm |= mask;
+					Word816 |= mask;
 					break;
 				case (int)(817):
-					agn |= mask;
+					Word817 |= mask;
 					break;
 				case (int)(818):
-					ago |= mask;
+					Word818 |= mask;
 					break;
 				case (int)(819):
-					agp |= mask;
+					Word819 |= mask;
 					break;
 				case (int)(820):
-					agq |= mask;
+					Word820 |= mask;
 					break;
 				case (int)(821):
-					agr |= mask;
+					Word821 |= mask;
 					break;
 				case (int)(822):
-					ags |= mask;
+					Word822 |= mask;
 					break;
 				case (int)(823):
-					agt |= mask;
+					Word823 |= mask;
 					break;
 				case (int)(824):
-					agu |= mask;
+					Word824 |= mask;
 					break;
 				case (int)(825):
-					agv |= mask;
+					Word825 |= mask;
 					break;
 				case (int)(826):
-					agw |= mask;
+					Word826 |= mask;
 					break;
 				case (int)(827):
-					agx |= mask;
+					Word827 |= mask;
 					break;
 				case (int)(828):
-					agy |= mask;
+					Word828 |= mask;
 					break;
 				case (int)(829):
-					agz |= mask;
+					Word829 |= mask;
 					break;
 				case (int)(830):
-					aha |= mask;
+					Word830 |= mask;
 					break;
 				case (int)(831):
-					ahb |= mask;
+					Word831 |= mask;
 					break;
 				case (int)(832):
-					ahc |= mask;
+					Word832 |= mask;
 					break;
 				case (int)(833):
-					ahd |= mask;
+					Word833 |= mask;
 					break;
 				case (int)(834):
-					ahe |= mask;
+					Word834 |= mask;
 					break;
 				case (int)(835):
-					ahf |= mask;
+					Word835 |= mask;
 					break;
 				case (int)(836):
-					ahg |= mask;
+					Word836 |= mask;
 					break;
 				case (int)(837):
-					ahh |= mask;
+					Word837 |= mask;
 					break;
 				case (int)(838):
-					ahi |= mask;
+					Word838 |= mask;
 					break;
 				case (int)(839):
-					ahj |= mask;
+					Word839 |= mask;
 					break;
 				case (int)(840):
-					ahk |= mask;
+					Word840 |= mask;
 					break;
 				case (int)(841):
-					ahl |= mask;
+					Word841 |= mask;
 					break;
 				case (int)(842):
-					ahm |= mask;
+					Word842 |= mask;
 					break;
 				case (int)(843):
-					ahn |= mask;
+					Word843 |= mask;
 					break;
 				case (int)(844):
-					aho |= mask;
+					Word844 |= mask;
 					break;
 				case (int)(845):
-					ahp |= mask;
+					Word845 |= mask;
 					break;
 				case (int)(846):
-					ahq |= mask;
+					Word846 |= mask;
 					break;
 				case (int)(847):
-					ahr |= mask;
+					Word847 |= mask;
 					break;
 				case (int)(848):
-					ahs |= mask;
+					Word848 |= mask;
 					break;
 				case (int)(849):
-					aht |= mask;
+					Word849 |= mask;
 					break;
 				case (int)(850):
-					ahu |= mask;
+					Word850 |= mask;
 					break;
 				case (int)(851):
-					ahv |= mask;
+					Word851 |= mask;
 					break;
 				case (int)(852):
-					ahw |= mask;
+					Word852 |= mask;
 					break;
 				case (int)(853):
-					ahx |= mask;
+					Word853 |= mask;
 					break;
 				case (int)(854):
-					ahy |= mask;
+					Word854 |= mask;
 					break;
 				case (int)(855):
-					ahz |= mask;
+					Word855 |= mask;
 					break;
 				case (int)(856):
-					aia |= mask;
+					Word856 |= mask;
 					break;
 				case (int)(857):
-					aib |= mask;
+					Word857 |= mask;
 					break;
 				case (int)(858):
-					aic |= mask;
+					Word858 |= mask;
 					break;
 				case (int)(859):
-					aid |= mask;
+					Word859 |= mask;
 					break;
 				case (int)(860):
-					aie |= mask;
+					Word860 |= mask;
 					break;
 				case (int)(861):
-					aif |= mask;
+					Word861 |= mask;
 					break;
 				case (int)(862):
-					aig |= mask;
+					Word862 |= mask;
 					break;
 				case (int)(863):
-					aih |= mask;
+					Word863 |= mask;
 					break;
 				case (int)(864):
-					aii |= mask;
+					Word864 |= mask;
 					break;
 				case (int)(865):
-					aij |= mask;
+					Word865 |= mask;
 					break;
 				case (int)(866):
-					aik |= mask;
+					Word866 |= mask;
 					break;
 				case (int)(867):
-					ail |= mask;
+					Word867 |= mask;
 					break;
 				case (int)(868):
-					aim |= mask;
+					Word868 |= mask;
 					break;
 				case (int)(869):
-					ain |= mask;
+					Word869 |= mask;
 					break;
 				case (int)(870):
-					aio |= mask;
+					Word870 |= mask;
 					break;
 				case (int)(871):
-					aip |= mask;
+					Word871 |= mask;
 					break;
 				case (int)(872):
-					aiq |= mask;
+					Word872 |= mask;
 					break;
 				case (int)(873):
-					air |= mask;
+					Word873 |= mask;
 					break;
 				case (int)(874):
-					ais |= mask;
+					Word874 |= mask;
 					break;
 				case (int)(875):
-					ait |= mask;
+					Word875 |= mask;
 					break;
 				case (int)(876):
-					aiu |= mask;
+					Word876 |= mask;
 					break;
 				case (int)(877):
-					aiv |= mask;
+					Word877 |= mask;
 					break;
 				case (int)(878):
-					aiw |= mask;
+					Word878 |= mask;
 					break;
 				case (int)(879):
-					aix |= mask;
+					Word879 |= mask;
 					break;
 				case (int)(880):
-					aiy |= mask;
+					Word880 |= mask;
 					break;
 				case (int)(881):
-					aiz |= mask;
+					Word881 |= mask;
 					break;
 				case (int)(882):
-					aja |= mask;
+					Word882 |= mask;
 					break;
 				case (int)(883):
-					ajb |= mask;
+					Word883 |= mask;
 					break;
 				case (int)(884):
-					ajc |= mask;
+					Word884 |= mask;
 					break;
 				case (int)(885):
-					ajd |= mask;
+					Word885 |= mask;
 					break;
 				case (int)(886):
-					aje |= mask;
+					Word886 |= mask;
 					break;
 				case (int)(887):
-					ajf |= mask;
+					Word887 |= mask;
 					break;
 				case (int)(888):
-					ajg |= mask;
+					Word888 |= mask;
 					break;
 				case (int)(889):
-					ajh |= mask;
+					Word889 |= mask;
 					break;
 				case (int)(890):
-					aji |= mask;
+					Word890 |= mask;
 					break;
 				case (int)(891):
-					ajj |= mask;
+					Word891 |= mask;
 					break;
 				case (int)(892):
-					ajk |= mask;
+					Word892 |= mask;
 					break;
 				case (int)(893):
-					ajl |= mask;
+					Word893 |= mask;
 					break;
 				case (int)(894):
-					ajm |= mask;
+					Word894 |= mask;
 					break;
 				case (int)(895):
-					ajn |= mask;
+					Word895 |= mask;
 					break;
 				case (int)(896):
-					ajo |= mask;
+					Word896 |= mask;
 					break;
 				case (int)(897):
-					ajp |= mask;
+					Word897 |= mask;
 					break;
 				case (int)(898):
-					ajq |= mask;
+					Word898 |= mask;
 					break;
 				case (int)(899):
-					ajr |= mask;
+					Word899 |= mask;
 					break;
 				case (int)(900):
-					ajs |= mask;
+					Word900 |= mask;
 					break;
 				case (int)(901):
-					ajt |= mask;
+					Word901 |= mask;
 					break;
 				case (int)(902):
-					aju |= mask;
+					Word902 |= mask;
 					break;
 				case (int)(903):
-					ajv |= mask;
+					Word903 |= mask;
 					break;
 				case (int)(904):
-					ajw |= mask;
+					Word904 |= mask;
 					break;
 				case (int)(905):
-					ajx |= mask;
+					Word905 |= mask;
 					break;
 				case (int)(906):
-					ajy |= mask;
+					Word906 |= mask;
 					break;
 				case (int)(907):
-					ajz |= mask;
+					Word907 |= mask;
 					break;
 				case (int)(908):
-					aka |= mask;
+					Word908 |= mask;
 					break;
 				case (int)(909):
-					akb |= mask;
+					Word909 |= mask;
 					break;
 				case (int)(910):
-					akc |= mask;
+					Word910 |= mask;
 					break;
 				case (int)(911):
-					akd |= mask;
+					Word911 |= mask;
 					break;
 				case (int)(912):
-					ake |= mask;
+					Word912 |= mask;
 					break;
 				case (int)(913):
-					akf |= mask;
+					Word913 |= mask;
 					break;
 				case (int)(914):
-					akg |= mask;
+					Word914 |= mask;
 					break;
 				case (int)(915):
-					akh |= mask;
+					Word915 |= mask;
 					break;
 				case (int)(916):
-					aki |= mask;
+					Word916 |= mask;
 					break;
 				case (int)(917):
-					akj |= mask;
+					Word917 |= mask;
 					break;
 				case (int)(918):
-					akk |= mask;
+					Word918 |= mask;
 					break;
 				case (int)(919):
-					akl |= mask;
+					Word919 |= mask;
 					break;
 				case (int)(920):
-					akm |= mask;
+					Word920 |= mask;
 					break;
 				case (int)(921):
-					akn |= mask;
+					Word921 |= mask;
 					break;
 				case (int)(922):
-					ako |= mask;
+					Word922 |= mask;
 					break;
 				case (int)(923):
-					akp |= mask;
+					Word923 |= mask;
 					break;
 				case (int)(924):
-					akq |= mask;
+					Word924 |= mask;
 					break;
 				case (int)(925):
-					akr |= mask;
+					Word925 |= mask;
 					break;
 				case (int)(926):
-					aks |= mask;
+					Word926 |= mask;
 					break;
 				case (int)(927):
-					akt |= mask;
+					Word927 |= mask;
 					break;
 				case (int)(928):
-					aku |= mask;
+					Word928 |= mask;
 					break;
 				case (int)(929):
-					akv |= mask;
+					Word929 |= mask;
 					break;
 				case (int)(930):
-					akw |= mask;
+					Word930 |= mask;
 					break;
 				case (int)(931):
-					akx |= mask;
+					Word931 |= mask;
 					break;
 				case (int)(932):
-					aky |= mask;
+					Word932 |= mask;
 					break;
 				case (int)(933):
-					akz |= mask;
+					Word933 |= mask;
 					break;
 				case (int)(934):
-					ala |= mask;
+					Word934 |= mask;
 					break;
 				case (int)(935):
-					alb |= mask;
+					Word935 |= mask;
 					break;
 				case (int)(936):
-					alc |= mask;
+					Word936 |= mask;
 					break;
 				case (int)(937):
-					ald |= mask;
+					Word937 |= mask;
 					break;
 				case (int)(938):
-					ale |= mask;
+					Word938 |= mask;
 					break;
 				case (int)(939):
-					alf |= mask;
+					Word939 |= mask;
 					break;
 				case (int)(940):
-					alg |= mask;
+					Word940 |= mask;
 					break;
 				case (int)(941):
-					alh |= mask;
+					Word941 |= mask;
 					break;
 				case (int)(942):
-					ali |= mask;
+					Word942 |= mask;
 					break;
 				case (int)(943):
-					alj |= mask;
+					Word943 |= mask;
 					break;
 				case (int)(944):
-					alk |= mask;
+					Word944 |= mask;
 					break;
 				case (int)(945):
-					all |= mask;
+					Word945 |= mask;
 					break;
 				case (int)(946):
-					alm |= mask;
+					Word946 |= mask;
 					break;
 				case (int)(947):
-					aln |= mask;
+					Word947 |= mask;
 					break;
 				case (int)(948):
-					alo |= mask;
+					Word948 |= mask;
 					break;
 				case (int)(949):
-					alp |= mask;
+					Word949 |= mask;
 					break;
 				case (int)(950):
-					alq |= mask;
+					Word950 |= mask;
 					break;
 				case (int)(951):
-					alr |= mask;
+					Word951 |= mask;
 					break;
 				case (int)(952):
-					als |= mask;
+					Word952 |= mask;
 					break;
 				case (int)(953):
-					alt |= mask;
+					Word953 |= mask;
 					break;
 				case (int)(954):
-					alu |= mask;
+					Word954 |= mask;
 					break;
 				case (int)(955):
-					alv |= mask;
+					Word955 |= mask;
 					break;
 				case (int)(956):
-					alw |= mask;
+					Word956 |= mask;
 					break;
 				case (int)(957):
-					alx |= mask;
+					Word957 |= mask;
 					break;
 				case (int)(958):
-					aly |= mask;
+					Word958 |= mask;
 					break;
 				case (int)(959):
-					alz |= mask;
+					Word959 |= mask;
 					break;
 				case (int)(960):
-					ama |= mask;
+					Word960 |= mask;
 					break;
 				case (int)(961):
-					amb |= mask;
+					Word961 |= mask;
 					break;
 				case (int)(962):
-					amc |= mask;
+					Word962 |= mask;
 					break;
 				case (int)(963):
-					amd |= mask;
+					Word963 |= mask;
 					break;
 				case (int)(964):
-					ame |= mask;
+					Word964 |= mask;
 					break;
 				case (int)(965):
-					amf |= mask;
+					Word965 |= mask;
 					break;
 				case (int)(966):
-					amg |= mask;
+					Word966 |= mask;
 					break;
 				case (int)(967):
-					amh |= mask;
+					Word967 |= mask;
 					break;
 				case (int)(968):
-					ami |= mask;
+					Word968 |= mask;
 					break;
 				case (int)(969):
-					amj |= mask;
+					Word969 |= mask;
 					break;
 				case (int)(970):
-					amk |= mask;
+					Word970 |= mask;
 					break;
 				case (int)(971):
-					aml |= mask;
+					Word971 |= mask;
 					break;
 				case (int)(972):
-					amm |= mask;
+					Word972 |= mask;
 					break;
 				case (int)(973):
-					amn |= mask;
+					Word973 |= mask;
 					break;
 				case (int)(974):
-					amo |= mask;
+					Word974 |= mask;
 					break;
 				case (int)(975):
-					amp |= mask;
+					Word975 |= mask;
 					break;
 				case (int)(976):
-					amq |= mask;
+					Word976 |= mask;
 					break;
 				case (int)(977):
-					amr |= mask;
+					Word977 |= mask;
 					break;
 				case (int)(978):
-					ams |= mask;
+					Word978 |= mask;
 					break;
 				case (int)(979):
-					amt |= mask;
+					Word979 |= mask;
 					break;
 				case (int)(980):
-					amu |= mask;
+					Word980 |= mask;
 					break;
 				case (int)(981):
-					amv |= mask;
+					Word981 |= mask;
 					break;
 				case (int)(982):
-					amw |= mask;
+					Word982 |= mask;
 					break;
 				case (int)(983):
-					amx |= mask;
+					Word983 |= mask;
 					break;
 				case (int)(984):
-					amy |= mask;
+					Word984 |= mask;
 					break;
 				case (int)(985):
-					amz |= mask;
+					Word985 |= mask;
 					break;
 				case (int)(986):
-					ana |= mask;
+					Word986 |= mask;
 					break;
 				case (int)(987):
-					anb |= mask;
+					Word987 |= mask;
 					break;
 				case (int)(988):
-					anc |= mask;
+					Word988 |= mask;
 					break;
 				case (int)(989):
-					ane |= mask;
+					Word989 |= mask;
 					break;
 				case (int)(990):
-					anf |= mask;
+					Word990 |= mask;
 					break;
 				case (int)(991):
-					ang |= mask;
+					Word991 |= mask;
 					break;
 				case (int)(992):
-					anh |= mask;
+					Word992 |= mask;
 					break;
 				case (int)(993):
-					ani |= mask;
+					Word993 |= mask;
 					break;
 				case (int)(994):
-					anj |= mask;
+					Word994 |= mask;
 					break;
 				case (int)(995):
-					ank |= mask;
+					Word995 |= mask;
 					break;
 				case (int)(996):
-					anl |= mask;
+					Word996 |= mask;
 					break;
 				case (int)(997):
-					anm |= mask;
+					Word997 |= mask;
 					break;
 				case (int)(998):
-					ann |= mask;
+					Word998 |= mask;
 					break;
 				case (int)(999):
-					ano |= mask;
+					Word999 |= mask;
 					break;
 				case (int)(1000):
-					anp |= mask;
+					Word1000 |= mask;
 					break;
 				case (int)(1001):
-					anq |= mask;
+					Word1001 |= mask;
 					break;
 				case (int)(1002):
-					anr |= mask;
+					Word1002 |= mask;
 					break;
 				case (int)(1003):
-					ans |= mask;
+					Word1003 |= mask;
 					break;
 				case (int)(1004):
-					ant |= mask;
+					Word1004 |= mask;
 					break;
 				case (int)(1005):
-					anu |= mask;
+					Word1005 |= mask;
 					break;
 				case (int)(1006):
-					anv |= mask;
+					Word1006 |= mask;
 					break;
 				case (int)(1007):
-					anw |= mask;
+					Word1007 |= mask;
 					break;
 				case (int)(1008):
-					anx |= mask;
+					Word1008 |= mask;
 					break;
 				case (int)(1009):
-					any |= mask;
+					Word1009 |= mask;
 					break;
 				case (int)(1010):
-					anz |= mask;
+					Word1010 |= mask;
 					break;
 				case (int)(1011):
-					aoa |= mask;
+					Word1011 |= mask;
 					break;
 				case (int)(1012):
-					aob |= mask;
+					Word1012 |= mask;
 					break;
 				case (int)(1013):
-					aoc |= mask;
+					Word1013 |= mask;
 					break;
 				case (int)(1014):
-					aod |= mask;
+					Word1014 |= mask;
 					break;
 				case (int)(1015):
-					aoe |= mask;
+					Word1015 |= mask;
 					break;
 				case (int)(1016):
-					aof |= mask;
+					Word1016 |= mask;
 					break;
 				case (int)(1017):
-					aog |= mask;
+					Word1017 |= mask;
 					break;
 				case (int)(1018):
-					aoh |= mask;
+					Word1018 |= mask;
 					break;
 				case (int)(1019):
-					aoi |= mask;
+					Word1019 |= mask;
 					break;
 				case (int)(1020):
-					aoj |= mask;
+					Word1020 |= mask;
 					break;
 				case (int)(1021):
-					aok |= mask;
+					Word1021 |= mask;
 					break;
 				case (int)(1022):
-					aol |= mask;
+					Word1022 |= mask;
 					break;
 				// The last word covers element values 65472 to 65535. Case 1023 is the highest
 				// quotient a value within the char range can produce, so no valid element goes
 				// past this case.
 				case (int)(1023):
-					aom |= mask;
+					Word1023 |= mask;
 					break;
 				// Reached for any quotient above 1023, meaning an element of 65536 or more, or any
 				// negative element after the unsigned reinterpretation. No storage word has been
