@@ -15,7 +15,7 @@ namespace SBSAMLIdentityProvider
 		/// it at run time. A write affects all users at once, and nothing here synchronizes access
 		/// across threads.
 		/// </summary>
-		internal static int		c = 0;
+		internal static int		Value = 0;
     }
     /// <summary>
     /// Separate holder from the class above; its field is independent, and changing one never
@@ -28,7 +28,7 @@ namespace SBSAMLIdentityProvider
 		/// static int, reads and writes are unsynchronized, so concurrent updates from several
 		/// threads can overwrite one another.
 		/// </summary>
-		internal static int		d = 0;
+		internal static int		Value = 0;
     }
     /// <summary>
     /// Describes TSBSAMLBeforeHTTPSServerUseEvent delegate.

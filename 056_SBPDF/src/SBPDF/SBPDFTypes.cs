@@ -8,11 +8,11 @@ using static SBUtils.__Global;
 namespace SBPDF
 {
 	/// <summary>
-	/// Holds only the static value cx.
+	/// Holds only the static Value.
 	/// </summary>
 	internal static class TSBPDFEncryptionType
 	{
-		public static short cx;
+		public static short Value;
 	}
 
 #if KEPT_OUT_REPEAT // repeat of SBPDFCore.TSBPDFCallbackFunc, the copy built

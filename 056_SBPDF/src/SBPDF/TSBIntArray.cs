@@ -4,7 +4,7 @@ namespace SBPDF
 {
 	internal sealed class TSBIntArray
 	{
-		public static System.Int32[] dd;
+		public static System.Int32[] Value;
 
 		/// <summary>
 		/// Private constructor blocks instances; only the static array is used.
