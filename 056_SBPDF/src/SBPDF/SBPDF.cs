@@ -370,8 +370,8 @@ internal class TAnnotSortFunc : IComparer
         {
             d1 = X as TElPDFDictionary;
             d2 = Y as TElPDFDictionary;
-            pageInd1 = ad.df(d1);
-            pageInd2 = ad.df(d2);
+            pageInd1 = ad.GetTopFieldName(d1);
+            pageInd2 = ad.GetTopFieldName(d2);
             Result = SBUtils.__Global.CompareBuffers(pageInd1, pageInd2);
             if (Result == 0)
             {
@@ -403,7 +403,7 @@ internal class TAnnotSortFunc : IComparer
     }
 
 	private
-    Byte[] df(TElPDFDictionary Dict)
+    Byte[] GetTopFieldName(TElPDFDictionary Dict)
     {
         TElPDFObject o;
         TElPDFDictionary d = Dict;
