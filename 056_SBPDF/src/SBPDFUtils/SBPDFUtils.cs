@@ -166,10 +166,10 @@ public class __Global
 
 						StartIndex++;
 
-	                    Result[k] = (Byte)(Buffer[StartIndex] + dg(0, prevLine[0], 0));
+	                    Result[k] = (Byte)(Buffer[StartIndex] + PaethPredictor(0, prevLine[0], 0));
 
 	                    for (s = 1; s <= Cols - 1; s++)
-	                        Result[k + s] = (Byte)(Buffer[StartIndex + s] + dg(Result[k + s - 1], prevLine[s], prevLine[s - 1]));
+	                        Result[k + s] = (Byte)(Buffer[StartIndex + s] + PaethPredictor(Result[k + s - 1], prevLine[s], prevLine[s - 1]));
 
 	                    for (s = 0; s <= Cols - 1; s++)
 	                        prevLine[s] = Result[k + s];
@@ -193,7 +193,7 @@ public class __Global
 	    return Result;
 	}
 	static
-	Byte dg(Byte a, Byte b, Byte c)
+	Byte PaethPredictor(Byte a, Byte b, Byte c)
 	{
 	    Int32 p = a + b - c;
 
