@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Security.Tests.Core
 {
-	// J054.1: in-memory MIME streams and the null sink
+	// In-memory MIME streams and the null sink
 	public class MIMEStreamTests
 	{
 		[Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Security.Tests.Ldap
 {
-	/// J052.3, J052.4: the LDAP certificate storage and the CRL and CA-certificate retrievers.
+	/// The LDAP certificate storage and the CRL and CA-certificate retrievers.
 	public class LDAPRetrieverTests
 	{
 		[Fact]

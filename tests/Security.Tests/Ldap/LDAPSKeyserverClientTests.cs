@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Security.Tests.Ldap
 {
-	/// J057.1: the OpenPGP key-server client.
+	/// The OpenPGP key-server client.
 	public class LDAPSKeyserverClientTests
 	{
 		[Fact]

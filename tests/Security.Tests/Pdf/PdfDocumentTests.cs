@@ -10,8 +10,8 @@ namespace Security.Tests.Pdf
 	public class PdfDocumentTests
 	{
 		/// <summary>
-		/// J056.3: the handler's own PKCS#7 (SignHash after its licence check), time-stamped by the
-		/// tree's TSA and carrying the tree's CRL and OCSP answer; J056.4: read back by its
+		/// The handler's own PKCS#7 (SignHash after its licence check), time-stamped by the
+		/// tree's TSA and carrying the tree's CRL and OCSP answer; read back by its
 		/// validation (ValidateHash after its check).
 		/// </summary>
 		[Fact]
@@ -56,7 +56,7 @@ namespace Security.Tests.Pdf
 			Assert.Contains("1.2.840.113583.1.1.8", cms);
 			// appended as an incremental update: the original bytes stay as they were
 			Assert.Equal(original, new System.ArraySegment<byte>(signed, 0, original.Length));
-			// J056.4: ValidateHash's body checks the detached PKCS#7 over the SHA-256 of the signed
+			// ValidateHash's body checks the detached PKCS#7 over the SHA-256 of the signed
 			// ranges and reads the time-stamp and the revocation info back; a changed byte fails
 			Assert.Throws<SBUtils.EElLicenseError>(() => new TElPDFPublicKeySecurityHandler().ValidateHash(new byte[32], 0, 32));
 			der = PAdESTests.Contents(signed, out byte[] ranges);
@@ -102,7 +102,7 @@ namespace Security.Tests.Pdf
 			doc = PdfSigning.Open(new MemoryStream(File.ReadAllBytes(Path.Combine(d, "enc.pdf"))));
 			Assert.True(doc.Encrypted);
 			Assert.IsType<TElPDFPasswordSecurityHandler>(doc.EncryptionHandler);
-			// J056.2, a signed document: its signature is listed with the PKCS#7's certificate and digest
+			// A signed document: its signature is listed with the PKCS#7's certificate and digest
 			doc = PdfSigning.Open(new MemoryStream(PdfSigning.SignOnce(d, PdfSamples.OnePage())));
 			Assert.Equal(1, doc.SignatureCount);
 			Assert.Equal("Signer", doc.get_Signatures(0).AuthorName);
@@ -123,7 +123,7 @@ namespace Security.Tests.Pdf
 		}
 
 		/// <summary>
-		/// J056.5: password encryption against qpdf, and encryption for a certificate recipient: the
+		/// Password encryption against qpdf, and encryption for a certificate recipient: the
 		/// key's seed goes in a PKCS#7 envelope for the recipient, which openssl opens with the
 		/// recipient's key, and the document decrypts with that key (both after their licence checks).
 		/// </summary>
@@ -217,7 +217,7 @@ namespace Security.Tests.Pdf
 			Assert.Equal(2, report.Split(new[] { "Signature is Valid" }, System.StringSplitOptions.None).Length - 1);
 			Assert.Contains("adbe.pkcs7.sha1", report);
 			Assert.Contains("No syntax or stream encoding errors", PdfSigning.Run(d, "qpdf", "--check signed.pdf"));
-			// J056.4, the embedded branch (ValidateHash's body): the content must be the ranges' digest
+			// The embedded branch (ValidateHash's body): the content must be the ranges' digest
 			byte[] der = PAdESTests.Contents(stream.ToArray(), out byte[] ranges);
 			byte[] hash = System.Security.Cryptography.SHA1.Create().ComputeHash(ranges);
 			Assert.True(new TElPDFPublicKeySecurityHandler { FSignature = der }.ValidateHashPKCS7Detached(hash, 0, hash.Length, false));
@@ -276,7 +276,7 @@ namespace Security.Tests.Pdf
 			Assert.Contains("messageDigest", parsed);
 			Assert.Contains(System.BitConverter.ToString(sha.Hash).Replace("-", ""), parsed);
 
-			// J056.6, the second step from behind the check: the DC server signs the request's hash;
+			// The second step from behind the check: the DC server signs the request's hash;
 			// CompleteAsyncOperation's body writes the completed PKCS#7 into the reserved place
 			var xml = new MemoryStream();
 			state.SaveToStream(xml, SBDCXMLEnc.__Global.DCXMLEncoding());

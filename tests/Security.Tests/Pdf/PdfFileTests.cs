@@ -6,7 +6,7 @@ using Xunit;
 namespace Security.Tests.Pdf
 {
 	/// <summary>
-	/// J056.1: the object model, the parser and the writer of SBPDFCore.
+	/// The object model, the parser and the writer of SBPDFCore.
 	/// </summary>
 	public class PdfFileTests
 	{

@@ -53,7 +53,7 @@ namespace Security.Tests.Saml
 			return fields;
 		}
 
-		// J064.5: the HTTPS client with a SAML adapter follows web SSO by itself: the SP's page posts
+		// The HTTPS client with a SAML adapter follows web SSO by itself: the SP's page posts
 		// an AuthnRequest on to the IdP, the IdP's login form is answered with the credentials the
 		// challenge handler gives, and the IdP's SAMLResponse is posted on to the SP's ACS
 		[Fact]

@@ -12,7 +12,7 @@ namespace Security.Tests.Saml
 {
 	public class SamlBindingTests
 	{
-		// J064.1/J064.3: an authentication request saved to XML goes out through the Redirect
+		// An authentication request saved to XML goes out through the Redirect
 		// binding (raw deflate, base64, URL-encoded); an outside inflate reads it, and the binding
 		// and the request element read it back
 		[Fact]
@@ -51,7 +51,7 @@ namespace Security.Tests.Saml
 			Assert.Equal("https://sp.example", read.Issuer.Value);
 		}
 
-		// J064.1: a loaded response keeps its element name when it is written back
+		// A loaded response keeps its element name when it is written back
 		[Fact]
 		public void LoadedLogoutResponseIsWrittenBackUnderItsName()
 		{
@@ -62,7 +62,7 @@ namespace Security.Tests.Saml
 			Assert.EndsWith("</samlp:LogoutResponse>", XmlDomTests.Save(doc).TrimEnd());
 		}
 
-		// J064.3: in server mode the POST binding reads an HTML form: the message is returned as
+		// In server mode the POST binding reads an HTML form: the message is returned as
 		// it stands in the form, RelayState (before it, as in the default template) decoded once
 		[Fact]
 		public void PostFormIsReadInServerMode()
@@ -74,7 +74,7 @@ namespace Security.Tests.Saml
 			Assert.Equal("a%20b", binding.RelayState);
 		}
 
-		// J064.1: a loaded Attribute keeps its value's xsi:type and is written back under a Name
+		// A loaded Attribute keeps its value's xsi:type and is written back under a Name
 		// changed after the load
 		[Fact]
 		public void LoadedAttributeKeepsValueTypeAndTakesNewName()

@@ -9,7 +9,7 @@ using Xunit;
 namespace Security.Tests.Saml
 {
 	/// <summary>
-	/// J064.2: assertions signed and verified by TElSAMLSignatureHandler, encrypted and decrypted by
+	/// Assertions signed and verified by TElSAMLSignatureHandler, encrypted and decrypted by
 	/// TElSAMLEncryptionHandler, as the elements call them on save and load, past the XML signer's,
 	/// verifier's, encryptor's and decryptor's licence checks.
 	/// </summary>
@@ -53,7 +53,7 @@ namespace Security.Tests.Saml
 			return Regex.Replace(Xml, "<ds:KeyInfo>.*?</ds:KeyInfo>", "", RegexOptions.Singleline);
 		}
 
-		// J064.2: the IdP's signature over an assertion (enveloped, exclusive c14n, RSA-SHA1) is
+		// The IdP's signature over an assertion (enveloped, exclusive c14n, RSA-SHA1) is
 		// accepted by xmlsec1 and by the handler on load; a changed subject fails the load; an
 		// assertion encrypted for a certificate (AES-256, key sent by RSA) decrypts to the same
 		// subject; without a key the XML signer refuses
@@ -92,7 +92,7 @@ namespace Security.Tests.Saml
 			Assert.Throws<SBUtils.ESecureBlackboxError>(() => Save(unlicensed));
 		}
 
-		// J064.2: with ValidateCertificate the handler also checks the certificate it verifies
+		// With ValidateCertificate the handler also checks the certificate it verifies
 		// with: a self-signed one that nothing trusts is refused, and taken once it is trusted
 		[Fact]
 		public void CertificateIsValidatedWhenAsked()

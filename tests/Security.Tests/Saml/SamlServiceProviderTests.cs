@@ -75,7 +75,7 @@ namespace Security.Tests.Saml
 			return new TElSAMLPOSTBinding { URL = request.AssertionConsumerServiceURL, RelayState = binding.RelayState }.SaveResponse(outDoc);
 		}
 
-		// J066.1/J064.5/J064.2: a browser-like client (the HTTPS client with a SAML adapter) asks the
+		// A browser-like client (the HTTPS client with a SAML adapter) asks the
 		// SP for a protected resource; the SP redirects it to the IdP with an AuthnRequest, the IdP's
 		// signed Response is posted to the SP's ACS, and the SP checks it with the IdP's certificate,
 		// accepts it and supplies the resource

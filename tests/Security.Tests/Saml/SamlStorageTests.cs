@@ -5,7 +5,7 @@ namespace Security.Tests.Saml
 {
 	public class SamlStorageTests
 	{
-		// J064.4: sessions get fresh ids and an expiry, are found and removed by id; artifacts are
+		// Sessions get fresh ids and an expiry, are found and removed by id; artifacts are
 		// found by the handle's bytes, an unknown handle gives an empty body
 		[Fact]
 		public void SessionsAndArtifactsAreKeptAndFound()
@@ -30,7 +30,7 @@ namespace Security.Tests.Saml
 			Assert.Equal("", artifacts.Get(new byte[] { 0, 4, 1, 3 }));
 		}
 
-		// J064.4: while one thread holds the session manager's lock, another thread's Add waits
+		// While one thread holds the session manager's lock, another thread's Add waits
 		[Fact]
 		public void LockedSessionManagerMakesOtherThreadsWait()
 		{
