@@ -82,7 +82,6 @@ namespace SBPDFCore
 
         protected internal override void Refresh()
         {
-            TElPDFArray self = this;
             MemoryStream S;
             byte[] c = null;
             // While rendering is off, edits change the list but FData is left stale.
@@ -93,7 +92,7 @@ namespace SBPDFCore
                 S = new MemoryStream();
                 try
                 {
-                    self.WriteChildren(S);
+                    WriteChildren(S);
                     SetLength(ref c, (int)S.Length);
                     S.Position = 0;
                     ReadArr(S, c);
@@ -151,14 +150,13 @@ namespace SBPDFCore
 
         public override TElPDFObject CreateCopy()
         {
-            TElPDFArray self = this;
             Int64 i;
             TElPDFObject p, o;
             TElPDFObject result = new TElPDFArray(FFile);
-            self.CopyBaseProps(result);
-            for (i = 0; i <= self.Count - 1; i++)
+            CopyBaseProps(result);
+            for (i = 0; i <= Count - 1; i++)
             {
-                p = self[i];
+                p = this[i];
                 o = p.CreateCopy();
                 ((TElPDFArray)result).flist.AddObject("", o);
                 o.FParent = result;
@@ -208,7 +206,7 @@ namespace SBPDFCore
 
         public Int64 Count
         {
-            get { TElPDFArray self = this; return self.GetCount(); }
+            get { return GetCount(); }
         }
 
         public bool Render

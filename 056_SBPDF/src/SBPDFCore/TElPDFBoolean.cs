@@ -26,17 +26,16 @@ namespace SBPDFCore
 
         public override TElPDFObject CreateCopy()
         {
-            TElPDFBoolean self = this;
             TElPDFObject result = new TElPDFBoolean(FFile);
-            self.CopyBaseProps(result);
-            ((TElPDFBoolean)result).Bool = self.Bool;
+            CopyBaseProps(result);
+            ((TElPDFBoolean)result).Bool = Bool;
             return result;
         }
 
         public bool Bool
         {
-            get { TElPDFBoolean self = this; return self.rBool(); }
-            set { TElPDFBoolean self = this; self.wBool(value); }
+            get { return rBool(); }
+            set { wBool(value); }
         }
 
         public TElPDFBoolean(TElPDFFile Owner) : base(Owner)

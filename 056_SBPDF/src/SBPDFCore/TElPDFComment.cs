@@ -42,9 +42,8 @@ namespace SBPDFCore
 
         protected internal override void SetData(byte[] d)
         {
-            TElPDFComment self = this;
             base.SetData(d);
-            self.rCmt();
+            rCmt();
         }
 
         public TElPDFComment(TElPDFFile Owner)
@@ -57,20 +56,19 @@ namespace SBPDFCore
 
         public override TElPDFObject CreateCopy()
         {
-            TElPDFComment self = this;
             TElPDFObject result = new TElPDFComment(FFile);
-            self.CopyBaseProps(result);
-            if (self.FData != null)
-                ((TElPDFComment)result).SetData(Copy(self.FData, 0, self.FData.Length));
+            CopyBaseProps(result);
+            if (FData != null)
+                ((TElPDFComment)result).SetData(Copy(FData, 0, FData.Length));
             else
-                ((TElPDFComment)result).Comment = self.Comment;
+                ((TElPDFComment)result).Comment = Comment;
             return result;
         }
 
         public byte[] Comment
         {
-            get { TElPDFComment self = this; return self.rCmt(); }
-            set { TElPDFComment self = this; self.wCmt(value); }
+            get { return rCmt(); }
+            set { wCmt(value); }
         }
     }
 }

@@ -35,7 +35,7 @@ namespace SBPDFCore
         public byte[] Before
         {
             get { return sp_before; }
-            set { TElPDFCpxObj self = this; self.SetBefore(value); }
+            set { SetBefore(value); }
         }
     }
 }

@@ -74,24 +74,22 @@ namespace SBPDFCore
 
         protected internal override void SetData(byte[] d)
         {
-            TElPDFName self = this;
             base.SetData(d);
-            self.rName();
+            rName();
         }
 
         public override TElPDFObject CreateCopy()
         {
-            TElPDFName self = this;
             TElPDFObject result = new TElPDFName(FFile);
-            self.CopyBaseProps(result);
-            ((TElPDFName)result).Name = self.Name;
+            CopyBaseProps(result);
+            ((TElPDFName)result).Name = Name;
             return result;
         }
 
         public string Name
         {
-            get { TElPDFName self = this; return self.rName(); }
-            set { TElPDFName self = this; self.wName(value); }
+            get { return rName(); }
+            set { wName(value); }
         }
 
         public TElPDFName(TElPDFFile Owner)

@@ -10,10 +10,9 @@ namespace SBPDFCore
     {
         public override TElPDFObject CreateCopy()
         {
-            TElPDFNull self = this;
             // The copy belongs to the same owning file as the source object.
             TElPDFObject result = new TElPDFNull(FFile);
-            self.CopyBaseProps(result);
+            CopyBaseProps(result);
             return result;
         }
 

@@ -41,10 +41,9 @@ namespace SBPDFCore
 
         protected internal Int64 e2i()
         {
-            TElPDFReal self = this;
             // Rounds the real value instead of truncating it, so "2.7" gives 3 when CorrectRound
             // rounds to nearest.
-            return CorrectRound(self.RealValue);
+            return CorrectRound(RealValue);
         }
 
         protected internal void i2e(Int64 v)
@@ -133,32 +132,31 @@ namespace SBPDFCore
 
         public override TElPDFObject CreateCopy()
         {
-            TElPDFReal self = this;
             TElPDFObject result = new TElPDFReal(FFile);
-            self.CopyBaseProps(result);
+            CopyBaseProps(result);
             // Integers are copied through IntValue so that "5" is not rewritten in real form.
-            if (self.fIsInt())
-                ((TElPDFReal)result).IntValue = self.IntValue;
+            if (fIsInt())
+                ((TElPDFReal)result).IntValue = IntValue;
             else
-                ((TElPDFReal)result).RealValue = self.RealValue;
+                ((TElPDFReal)result).RealValue = RealValue;
             return result;
         }
 
         public double RealValue
         {
-            get { TElPDFReal self = this; return self.rReal(); }
-            set { TElPDFReal self = this; self.wReal(value); }
+            get { return rReal(); }
+            set { wReal(value); }
         }
 
         public Int64 IntValue
         {
-            get { TElPDFReal self = this; return self.e2i(); }
-            set { TElPDFReal self = this; self.i2e(value); }
+            get { return e2i(); }
+            set { i2e(value); }
         }
 
         public bool IsInt
         {
-            get { TElPDFReal self = this; return self.fIsInt(); }
+            get { return fIsInt(); }
         }
 
         public TElPDFReal(TElPDFFile Owner)

@@ -112,10 +112,9 @@ namespace SBPDFCore
 
         protected internal override void SetData(byte[] d)
         {
-            TElPDFString self = this;
             base.SetData(d);
             // Parses the new bytes immediately so that the parse state is known at once.
-            self.rStr();
+            rStr();
         }
 
         public TElPDFString(TElPDFFile Owner)
@@ -133,19 +132,18 @@ namespace SBPDFCore
 
         public override TElPDFObject CreateCopy()
         {
-            TElPDFString self = this;
             TElPDFObject result = new TElPDFString(FFile);
-            self.CopyBaseProps(result);
+            CopyBaseProps(result);
             ((TElPDFString)result).FEncoding = FEncoding;
             ((TElPDFString)result).FOrigStr = FOrigStr;
-            ((TElPDFString)result).Str = self.Str;
+            ((TElPDFString)result).Str = Str;
             return result;
         }
 
         public string Str
         {
-            get { TElPDFString self = this; return self.rStr(); }
-            set { TElPDFString self = this; self.wStr(value); }
+            get { return rStr(); }
+            set { wStr(value); }
         }
 
         public string OrigStr
