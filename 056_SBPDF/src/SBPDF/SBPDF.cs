@@ -324,13 +324,11 @@ internal class TSignatureSortFunc : IComparer
         TElPDFSignature s2;
         if (X == Y)
         {
-            Int32 TempInt0 = 0;
-            return TempInt0;
+            return 0;
         }
         s1 = X as TElPDFSignature;
         s2 = Y as TElPDFSignature;
-        Int32 TempInt1 = (Int32)(s1.PDFObject.OrigOffset - s2.PDFObject.OrigOffset);
-        return TempInt1;
+        return (Int32)(s1.PDFObject.OrigOffset - s2.PDFObject.OrigOffset);
     }
 }
 
@@ -341,8 +339,7 @@ internal class TBinaryStrCompare : IComparer
     {
         if ((X is String) == false || (Y is String) == false)
             throw new Exception("Operands are not strings");
-        Int32 TempInt0 = SBUtils.__Global.CompareArr(SBUtils.__Global.BytesOfString(X as String), SBUtils.__Global.BytesOfString(Y as String));
-        return TempInt0;
+        return SBUtils.__Global.CompareArr(SBUtils.__Global.BytesOfString(X as String), SBUtils.__Global.BytesOfString(Y as String));
     }
 }
 
@@ -351,7 +348,6 @@ internal class TAnnotSortFunc : IComparer
     public 
     Int32 Compare(Object X, Object Y)
     {
-        TAnnotSortFunc ad = this;
         TElPDFDictionary d1;
         TElPDFDictionary d2;
         Byte[] f1 = null;
@@ -370,8 +366,8 @@ internal class TAnnotSortFunc : IComparer
         {
             d1 = X as TElPDFDictionary;
             d2 = Y as TElPDFDictionary;
-            pageInd1 = ad.GetTopFieldName(d1);
-            pageInd2 = ad.GetTopFieldName(d2);
+            pageInd1 = GetTopFieldName(d1);
+            pageInd2 = GetTopFieldName(d2);
             Result = SBUtils.__Global.CompareBuffers(pageInd1, pageInd2);
             if (Result == 0)
             {
@@ -418,8 +414,7 @@ internal class TAnnotSortFunc : IComparer
         if (o is TElPDFString)
         {
             s = (o as TElPDFString).Str;
-            String TempStr0 = s;
-            if ((TempStr0 == null ? 0 : TempStr0.Length) > 0)
+            if ((s == null ? 0 : s.Length) > 0)
                 Result = SBUtils.__Global.BytesOfString(s);
         }
         o = d.GetItemByName("Parent");
