@@ -155,12 +155,11 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		protected internal void SetDLLName(string S)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			if (FDLLName != S)
 			{
 				if (FOpened)
 				{
-					Self.Close();
+					Close();
 				}
 				FDLLName = S;
 			}
@@ -177,16 +176,15 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		protected internal void SetMonitorSlotEvents(bool Value)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
-			if (Value != Self.GetMonitorSlotEvents())
+			if (Value != GetMonitorSlotEvents())
 			{
 				if (Value)
 				{
-					Self.SetSlotEventMonitoringMode(SBPKCS11Base.TSBPKCS11SlotEventMonitoringMode.smmNonblocking);
+					SetSlotEventMonitoringMode(SBPKCS11Base.TSBPKCS11SlotEventMonitoringMode.smmNonblocking);
 				}
 				else
 				{
-					Self.SetSlotEventMonitoringMode(SBPKCS11Base.TSBPKCS11SlotEventMonitoringMode.smmDisabled);
+					SetSlotEventMonitoringMode(SBPKCS11Base.TSBPKCS11SlotEventMonitoringMode.smmDisabled);
 				}
 			}
 		}
@@ -197,7 +195,6 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		protected internal void SetSlotEventMonitoringMode(SBPKCS11Base.TSBPKCS11SlotEventMonitoringMode Value)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			if (Value != FSlotEventMonitoringMode)
 			{
 				if (!FOpened)
@@ -206,7 +203,7 @@ namespace SBSSHPKCS11KeyStorage
 				}
 				else
 				{
-					Self.StartMonitoringThread(Value);
+					StartMonitoringThread(Value);
 					FSlotEventMonitoringMode = Value;
 				}
 			}
@@ -223,10 +220,9 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		protected internal void StartMonitoringThread(SBPKCS11Base.TSBPKCS11SlotEventMonitoringMode Mode)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			if (FMonitoringThread != null)
 			{
-				Self.StopMonitoringThread();
+				StopMonitoringThread();
 			}
 			if (Mode == SBPKCS11Base.TSBPKCS11SlotEventMonitoringMode.smmDisabled)
 			{
@@ -306,7 +302,6 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		protected internal void RefreshObjectList(int SessionIndex)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			if (!FOpened)
 			{
 				throw new SBSSHKeyStorage.EElSSHKeyStorageError(88104, "PKCS#11 storage is not opened");
@@ -318,7 +313,7 @@ namespace SBSSHPKCS11KeyStorage
 			SBPKCS11Base.TElPKCS11SessionInfo SI = (SBPKCS11Base.TElPKCS11SessionInfo) FSessionList[SessionIndex];
 			SI.ClearObjectInstances();
 			SI.RefreshObjectList();
-			Self.RefreshKeyContexts(SI);
+			RefreshKeyContexts(SI);
 		}
 
 		protected internal void RefreshKeyContexts(SBPKCS11Base.TElPKCS11SessionInfo SessionInfo)
@@ -327,7 +322,6 @@ namespace SBSSHPKCS11KeyStorage
 			// session's current objects, so stale handles from a refreshed list never survive. The
 			// removal loop only advances i when nothing is removed, because RemoveAt shifts later
 			// entries down.
-			TElSSHPKCS11KeyStorage Self = this;
 			int i = 0;
 			TElPKCS11SSHKey Key = default;
 			while (i < FKeyCtxList.Count)
@@ -361,7 +355,7 @@ namespace SBSSHPKCS11KeyStorage
 					{
 						try
 						{
-							Self.AddKeyContext(SessionInfo, SessionInfo[i]);
+							AddKeyContext(SessionInfo, SessionInfo[i]);
 						}
 						catch (Exception E)
 						{
@@ -654,7 +648,6 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		protected internal int AddAsymmetricKeyPair(int SessionIndex, SBCustomCrypto.TElKeyMaterial KeyMaterial, byte[] KeyLabel, byte[] KeyID, bool Exportable)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			SBCryptoProv.TElCPParameters CK = default;
 			byte[] P = null;
 			byte[] G = null;
@@ -686,7 +679,7 @@ namespace SBSSHPKCS11KeyStorage
 					CK.Add(SBCryptoProv.__Global.SB_KEYPROP_PKCS11_PRIVATE, SBCryptoProvUtils.__Global.GetBufferFromBool(true), 0);
 					// Whether a matching public object is created along with the private one
 					// follows OptionCreateCompanionPublicKey in PKCS11Options.
-					CK.Add(SBCryptoProv.__Global.SB_KEYPROP_PKCS11_CREATE_PUBLIC, SBCryptoProvUtils.__Global.GetBufferFromBool((OptionCreateCompanionPublicKey & Self.PKCS11Options) == OptionCreateCompanionPublicKey), 0);
+					CK.Add(SBCryptoProv.__Global.SB_KEYPROP_PKCS11_CREATE_PUBLIC, SBCryptoProvUtils.__Global.GetBufferFromBool((OptionCreateCompanionPublicKey & PKCS11Options) == OptionCreateCompanionPublicKey), 0);
 					// DH keys need their domain parameters passed separately so the token can
 					// build the key object.
 					if (KeyMaterial is SBPublicKeyCrypto.TElDHKeyMaterial)
@@ -716,13 +709,13 @@ namespace SBSSHPKCS11KeyStorage
 							// The private handle is registered first and the public one second;
 							// both map to the same context when they share a KeyID, so the
 							// returned index is normally the same.
-							result = Self.AddKeyContext(SessionInfo, SessionInfo.GetObjectByHandle((uint) Handle));
+							result = AddKeyContext(SessionInfo, SessionInfo.GetObjectByHandle((uint) Handle));
 						}
 						Buffer = IK.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_PKCS11_PUBKEY_HANDLE, SBUtils.__Global.EmptyArray());
 						Handle = SBCryptoProvUtils.__Global.GetIntegerPropFromBuffer(Buffer, 0);
 						if (Handle != 0)
 						{
-							result = Self.AddKeyContext(SessionInfo, SessionInfo.GetObjectByHandle((uint) Handle));
+							result = AddKeyContext(SessionInfo, SessionInfo.GetObjectByHandle((uint) Handle));
 						}
 					}
 					finally
@@ -755,7 +748,6 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		protected internal int AddAsymmetricPublicKey(int SessionIndex, SBCustomCrypto.TElKeyMaterial KeyMaterial, byte[] KeyLabel, byte[] KeyID, bool Exportable)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			SBCryptoProv.TElCPParameters CK = default;
 			byte[] P = null;
 			byte[] G = null;
@@ -802,13 +794,13 @@ namespace SBSSHPKCS11KeyStorage
 						Handle = SBCryptoProvUtils.__Global.GetIntegerPropFromBuffer(Buffer, 0);
 						if (Handle != 0)
 						{
-							result = Self.AddKeyContext(SessionInfo, SessionInfo.GetObjectByHandle((uint) Handle));
+							result = AddKeyContext(SessionInfo, SessionInfo.GetObjectByHandle((uint) Handle));
 						}
 						Buffer = IK.GetKeyProp(SBCryptoProv.__Global.SB_KEYPROP_PKCS11_PUBKEY_HANDLE, SBUtils.__Global.EmptyArray());
 						Handle = SBCryptoProvUtils.__Global.GetIntegerPropFromBuffer(Buffer, 0);
 						if (Handle != 0)
 						{
-							result = Self.AddKeyContext(SessionInfo, SessionInfo.GetObjectByHandle((uint) Handle));
+							result = AddKeyContext(SessionInfo, SessionInfo.GetObjectByHandle((uint) Handle));
 						}
 					}
 					finally
@@ -868,9 +860,8 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		public override void Destroy()
 		{
-			TElSSHPKCS11KeyStorage Self = this;
-			Self.StopMonitoringThread();
-			Self.Close();
+			StopMonitoringThread();
+			Close();
 			{
 				object localVar = FSessionList;
 				SBUtils.__Global.FreeAndNil(ref localVar);
@@ -907,7 +898,6 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		internal void OpenChecked()
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			if (FOpened)
 			{
 				return;
@@ -919,7 +909,7 @@ namespace SBSSHPKCS11KeyStorage
 			SBPKCS11Base.TSBPKCS11ProcAccess Access;
 			// OptionOSLockingOK selects application locking when the module is loaded; otherwise
 			// no locks are requested.
-			if ((Self.PKCS11Options & OptionOSLockingOK) == OptionOSLockingOK)
+			if ((PKCS11Options & OptionOSLockingOK) == OptionOSLockingOK)
 			{
 				Access = SBPKCS11Base.TSBPKCS11ProcAccess.paAppLocks;
 			}
@@ -927,28 +917,27 @@ namespace SBSSHPKCS11KeyStorage
 			{
 				Access = SBPKCS11Base.TSBPKCS11ProcAccess.paNoLocks;
 			}
-			FModule = SBPKCS11Base.__Global.ModuleList.LoadModule(FDLLName, Access, FTrySingleThreadedMode, (OptionReadOnlyFirst & Self.PKCS11Options) == OptionReadOnlyFirst, false, (OptionOSThread & Self.PKCS11Options) == OptionOSThread, FNSSParams, (OptionSubscribeNotification & Self.PKCS11Options) == OptionSubscribeNotification, FPlatformPointerSize, FPlatformLongIntSize, FPlatformAlignment, (OptionBlacklistDisabled & Self.PKCS11Options) == OptionBlacklistDisabled);
-			Self.GetSuitableCryptoProvider().SetProviderProp(SBCryptoProv.__Global.SB_PROVPROP_DLL_PATH, SBStrUtils.__Global.StrToUTF8(FDLLName));
+			FModule = SBPKCS11Base.__Global.ModuleList.LoadModule(FDLLName, Access, FTrySingleThreadedMode, (OptionReadOnlyFirst & PKCS11Options) == OptionReadOnlyFirst, false, (OptionOSThread & PKCS11Options) == OptionOSThread, FNSSParams, (OptionSubscribeNotification & PKCS11Options) == OptionSubscribeNotification, FPlatformPointerSize, FPlatformLongIntSize, FPlatformAlignment, (OptionBlacklistDisabled & PKCS11Options) == OptionBlacklistDisabled);
+			GetSuitableCryptoProvider().SetProviderProp(SBCryptoProv.__Global.SB_PROVPROP_DLL_PATH, SBStrUtils.__Global.StrToUTF8(FDLLName));
 			// Monitoring is started before FOpened is set; a failure here leaves the module loaded
 			// but the storage not marked open.
-			Self.StartMonitoringThread(FSlotEventMonitoringMode);
+			StartMonitoringThread(FSlotEventMonitoringMode);
 			FOpened = true;
 		}
 		
 		public void Close()
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			if (FOpened)
 			{
 				// The thread is stopped before sessions close so no slot event is handled against
 				// a closing session. Errors while closing sessions go to DefaultExceptionHandler
 				// and the module is unloaded anyway unless it rethrows.
-				Self.StopMonitoringThread();
+				StopMonitoringThread();
 				try
 				{
 					if (FSessionCount > 0)
 					{
-						Self.CloseAllSessions(null);
+						CloseAllSessions(null);
 					}
 				}
 				catch (Exception E)
@@ -966,7 +955,6 @@ namespace SBSSHPKCS11KeyStorage
 		
 		public SBPKCS11Base.TElPKCS11SessionInfo OpenSession(int SlotIndex, bool ReadOnly)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			if (!FOpened)
 			{
 				throw new SBSSHKeyStorage.EElSSHKeyStorageError(88104, "PKCS#11 storage is not opened");
@@ -980,14 +968,14 @@ namespace SBSSHPKCS11KeyStorage
 				Result.Slot.AddConsumer(FPKCS11Consumer);
 				// Each session gets its own provider clone bound to its session handle, so keys
 				// created through it land in that session.
-				Result.CryptoProvider = Self.GetSuitableCryptoProvider().Clone();
+				Result.CryptoProvider = GetSuitableCryptoProvider().Clone();
 				Result.CryptoProvider.SetProviderProp(SBCryptoProv.__Global.SB_PROVPROP_SESSION_HANDLE, SBCryptoProvUtils.__Global.GetBufferFromInt64(Result.Handle));
 			}
 			// If no session was opened, IndexOf gives -1 and RefreshObjectList throws, which
 			// DefaultExceptionHandler may swallow; the null result is then returned.
 			try
 			{
-				Self.RefreshObjectList(FSessionList.IndexOf(Result));
+				RefreshObjectList(FSessionList.IndexOf(Result));
 			}
 			catch (Exception E)
 			{
@@ -1001,7 +989,6 @@ namespace SBSSHPKCS11KeyStorage
 		
 		public void CloseSession(int SessionIndex)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			if (!FOpened)
 			{
 				throw new SBSSHKeyStorage.EElSSHKeyStorageError(88104, "PKCS#11 storage is not opened");
@@ -1018,7 +1005,7 @@ namespace SBSSHPKCS11KeyStorage
 				// fails.
 				SBPKCS11Base.TElPKCS11SessionInfo Session = (SBPKCS11Base.TElPKCS11SessionInfo) FSessionList[SessionIndex];
 				Session.Slot.RemoveConsumer(FPKCS11Consumer);
-				Self.ClearKeys(Session);
+				ClearKeys(Session);
 				FSessionList.Remove(Session);
 				try
 				{
@@ -1041,7 +1028,6 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		public void CloseAllSessions(SBPKCS11Base.TElPKCS11SlotInfo Slot)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			int SI = 0;
 			FSharedResource.WaitToWrite();
 			try
@@ -1064,7 +1050,7 @@ namespace SBSSHPKCS11KeyStorage
 									throw;
 								}
 							}
-							Self.CloseSession(SI);
+							CloseSession(SI);
 						}
 						catch (Exception E)
 						{
@@ -1092,8 +1078,7 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		public override void Add(SBSSHKeyStorage.TElSSHKey Key)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
-			Self.Add(0, Key, true, false, SBUtils.__Global.EmptyArray(), SBUtils.__Global.EmptyArray());
+			Add(0, Key, true, false, SBUtils.__Global.EmptyArray(), SBUtils.__Global.EmptyArray());
 		}
 		
 		/// <summary>
@@ -1116,7 +1101,6 @@ namespace SBSSHPKCS11KeyStorage
 		/// </summary>
 		internal void AddChecked(int SessionIndex, SBSSHKeyStorage.TElSSHKey Key, bool CopyPrivateKey, bool Exportable, byte[] ID, byte[] KeyLabel)
 		{
-			TElSSHPKCS11KeyStorage Self = this;
 			byte[] _KeyLabel = default;
 			byte[] _ID = default;
 			byte[] FPB = null;
@@ -1154,13 +1138,13 @@ namespace SBSSHPKCS11KeyStorage
 				// written.
 				if (CopyPrivateKey && Key.IsPrivate && Key.IsExtractable)
 				{
-					Self.AddAsymmetricKeyPair(SessionIndex, Key.KeyMaterial, _KeyLabel, _ID, Exportable);
+					AddAsymmetricKeyPair(SessionIndex, Key.KeyMaterial, _KeyLabel, _ID, Exportable);
 				}
 				else
 				{
-					if ((Self.PKCS11Options & OptionCreateCompanionPublicKey) == OptionCreateCompanionPublicKey)
+					if ((PKCS11Options & OptionCreateCompanionPublicKey) == OptionCreateCompanionPublicKey)
 					{
-						Self.AddAsymmetricPublicKey(SessionIndex, Key.KeyMaterial, _KeyLabel, _ID, Exportable);
+						AddAsymmetricPublicKey(SessionIndex, Key.KeyMaterial, _KeyLabel, _ID, Exportable);
 					}
 				}
 			}
@@ -1308,8 +1292,7 @@ namespace SBSSHPKCS11KeyStorage
 			get { return FDLLName; }
 			set
 			{
-				TElSSHPKCS11KeyStorage Self = this;
-				Self.SetDLLName(value);
+				SetDLLName(value);
 			}
 		}
 		
@@ -1323,13 +1306,11 @@ namespace SBSSHPKCS11KeyStorage
 		{
 			get
 			{
-				TElSSHPKCS11KeyStorage Self = this;
-				return Self.GetMonitorSlotEvents();
+				return GetMonitorSlotEvents();
 			}
 			set
 			{
-				TElSSHPKCS11KeyStorage Self = this;
-				Self.SetMonitorSlotEvents(value);
+				SetMonitorSlotEvents(value);
 			}
 		}
 		
@@ -1338,8 +1319,7 @@ namespace SBSSHPKCS11KeyStorage
 			get { return FSlotEventMonitoringMode; }
 			set
 			{
-				TElSSHPKCS11KeyStorage Self = this;
-				Self.SetSlotEventMonitoringMode(value);
+				SetSlotEventMonitoringMode(value);
 			}
 		}
 		
@@ -1360,8 +1340,7 @@ namespace SBSSHPKCS11KeyStorage
 			get { return FCryptoProvider; }
 			set
 			{
-				TElSSHPKCS11KeyStorage Self = this;
-				Self.SetCryptoProvider(value);
+				SetCryptoProvider(value);
 			}
 		}
 		
