@@ -74,11 +74,9 @@ namespace SBXMLSAMLCore
 		/// <summary> Destroy the object and release all used memory. </summary>
 		public override void  Destroy()
 		{
-			TElSAMLProxyRestrictionElement _prev = this;
-			
 			// Cleanup frees the audiences first and then the list itself is freed; reversing these
 			// would lose the references to the audiences.
-			_prev.Cleanup();
+			Cleanup();
 			
 			object _tmp1 = FAudienceList;
 			SBUtils.__Global.FreeAndNil(ref _tmp1);
@@ -90,9 +88,7 @@ namespace SBXMLSAMLCore
 		/// <summary> Clears the data in the object. </summary>
 		public override void  Clear()
 		{
-			TElSAMLProxyRestrictionElement _prev = this;
-			
-			_prev.Cleanup();
+			Cleanup();
 			
 			base.Clear();
 		}
@@ -202,8 +198,7 @@ namespace SBXMLSAMLCore
 		{
 			get
 			{
-				TElSAMLProxyRestrictionElement _prev = this;
-				return _prev.GetAudience(Index);
+				return GetAudience(Index);
 			}
 		}
 		
@@ -212,8 +207,7 @@ namespace SBXMLSAMLCore
 		{
 			get
 			{
-				TElSAMLProxyRestrictionElement _prev = this;
-				return _prev.GetAudienceCount();
+				return GetAudienceCount();
 			}
 		}
 	}
@@ -237,9 +231,7 @@ namespace SBXMLSAMLCore
 		/// <summary> Destroy the object and release all used memory. </summary>
 		public override void  Destroy()
 		{
-			TElSAMLSubjectLocalityElement _prev = this;
-			
-			_prev.Cleanup();
+			Cleanup();
 			
 			base.Destroy();
 		}
@@ -247,9 +239,7 @@ namespace SBXMLSAMLCore
 		/// <summary> Clears the data in the object. </summary>
 		public override void  Clear()
 		{
-			TElSAMLSubjectLocalityElement _prev = this;
-			
-			_prev.Cleanup();
+			Cleanup();
 			
 			base.Clear();
 		}
@@ -375,9 +365,7 @@ namespace SBXMLSAMLCore
 		/// <summary> Destroy the object and release all used memory. </summary>
 		public override void  Destroy()
 		{
-			TElSAMLAuthnContextElement _prev = this;
-			
-			_prev.Cleanup();
+			Cleanup();
 			
 			object _tmp2 = FAuthenticatingAuthorities;
 			SBUtils.__Global.FreeAndNil(ref _tmp2);
@@ -389,9 +377,7 @@ namespace SBXMLSAMLCore
 		/// <summary> Clears the data in the object. </summary>
 		public override void  Clear()
 		{
-			TElSAMLAuthnContextElement _prev = this;
-			
-			_prev.Cleanup();
+			Cleanup();
 			
 			base.Clear();
 		}
@@ -608,9 +594,7 @@ namespace SBXMLSAMLCore
 		/// <summary> Destroy the object and release all used memory. </summary>
 		public override void  Destroy()
 		{
-			TElSAMLAuthnStatementElement _prev = this;
-			
-			_prev.Cleanup();
+			Cleanup();
 			
 			base.Destroy();
 		}
@@ -618,9 +602,7 @@ namespace SBXMLSAMLCore
 		/// <summary> Clears the data in the object. </summary>
 		public override void  Clear()
 		{
-			TElSAMLAuthnStatementElement _prev = this;
-			
-			_prev.Cleanup();
+			Cleanup();
 			
 			base.Clear();
 		}
@@ -817,9 +799,7 @@ namespace SBXMLSAMLCore
 		/// <summary> Destroy the object and release all used memory. </summary>
 		public override void  Destroy()
 		{
-			TElSAMLAttributeValue _prev = this;
-			
-			_prev.Cleanup();
+			Cleanup();
 			
 			base.Destroy();
 		}
@@ -827,9 +807,7 @@ namespace SBXMLSAMLCore
 		/// <summary> Clears the data in the object. </summary>
 		public override void  Clear()
 		{
-			TElSAMLAttributeValue _prev = this;
-			
-			_prev.Cleanup();
+			Cleanup();
 			
 			base.Clear();
 		}
@@ -983,10 +961,8 @@ namespace SBXMLSAMLCore
 		/// <summary> Destroy the object and release all used memory. </summary>
 		public override void  Destroy()
 		{
-			TElSAMLAttributeElement _prev = this;
-			
 			// Cleanup empties both lists through FreeList before the lists themselves are freed.
-			_prev.Cleanup();
+			Cleanup();
 			
 			object _tmp5 = FValues;
 			SBUtils.__Global.FreeAndNil(ref _tmp5);
@@ -1002,9 +978,7 @@ namespace SBXMLSAMLCore
 		/// <summary> Clears the data in the object. </summary>
 		public override void  Clear()
 		{
-			TElSAMLAttributeElement _prev = this;
-			
-			_prev.Cleanup();
+			Cleanup();
 			
 			base.Clear();
 		}
@@ -1218,8 +1192,7 @@ namespace SBXMLSAMLCore
 		{
 			get
 			{
-				TElSAMLAttributeElement _prev = this;
-				return _prev.GetValue(Index);
+				return GetValue(Index);
 			}
 		}
 		
@@ -1228,16 +1201,14 @@ namespace SBXMLSAMLCore
 		{
 			get
 			{
-				TElSAMLAttributeElement _prev = this;
-				return _prev.GetValueCount();
+				return GetValueCount();
 			}
 		}
 
 		/// <summary> An array of TElXMLDOMAttr object meant to be processed by possibily more than one AttributeValue.</summary>
 		public TElXMLDOMAttr get_ArbitraryAttributes(int Index)
 		{
-			TElSAMLAttributeElement _prev = this;
-			return _prev.GetArbitraryAttribute(Index);
+			return GetArbitraryAttribute(Index);
 		}
 		
 		/// <summary> Total number of the TElXMLDOMAttr objects meant to be processed by possibily more than one AttributeValue. </summary>
@@ -1245,8 +1216,7 @@ namespace SBXMLSAMLCore
 		{
 			get
 			{
-				TElSAMLAttributeElement _prev = this;
-				return _prev.GetArbitraryAttributeCount();
+				return GetArbitraryAttributeCount();
 			}
 		}
 	}
@@ -1269,9 +1239,7 @@ namespace SBXMLSAMLCore
 		/// <summary> Destroy the object and release all used memory. </summary>
 		public override void  Destroy()
 		{
-			TElSAMLEncryptedAttributeElement _prev = this;
-			
-			_prev.Cleanup();
+			Cleanup();
 			
 			base.Destroy();
 		}
@@ -1279,9 +1247,7 @@ namespace SBXMLSAMLCore
 		/// <summary> Clears the data in the object. </summary>
 		public override void  Clear()
 		{
-			TElSAMLEncryptedAttributeElement _prev = this;
-			
-			_prev.Cleanup();
+			Cleanup();
 			
 			base.Clear();
 		}
