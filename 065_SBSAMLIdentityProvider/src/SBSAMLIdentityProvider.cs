@@ -159,8 +159,6 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
 
   protected void ConfigureFromMetadata()
   {
-    TElSAMLServiceProviderInfo __fenter = this;
-
     int J;
     int l;
     TElSAMLEntityDescriptorElement Eit = null;
@@ -179,7 +177,7 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
         throw new EElSAMLError("Multiple descriptors are stored in metadata file. Please assign OnChooseMetadataIDPDescriptor event handler to choose the one to use.");
       // The handler is asked about each entity in document order and the first one it marks done
       // wins; if it accepts none, Eit stays null and the next check throws.
-      __fenter.ChooseEntityDescriptor(this, FMetadata.RootElement as TElSAMLEntitiesDescriptorElement, ref Eit);
+      ChooseEntityDescriptor(this, FMetadata.RootElement as TElSAMLEntitiesDescriptorElement, ref Eit);
       if (Eit == null)
         throw new EElSAMLError("Multiple descriptors are stored in metadata file. Please assign OnChooseMetadataIDPDescriptor event handler to choose the one to use.");
     }
@@ -237,18 +235,18 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
         
         if (KDit.Use == TSBSAMLKeyUse.skuEncryption)
         {
-          __fenter.SetEncryptionCertificate(CertStor.get_Certificates(0));
+          SetEncryptionCertificate(CertStor.get_Certificates(0));
         }
         else
         if (KDit.Use == TSBSAMLKeyUse.skuSigning)
         {
-          __fenter.SetSigningCertificate(CertStor.get_Certificates(0));
+          SetSigningCertificate(CertStor.get_Certificates(0));
         }
         else
         if (KDit.Use == TSBSAMLKeyUse.skuNone)
         {
-          __fenter.SetEncryptionCertificate(CertStor.get_Certificates(0));
-          __fenter.SetSigningCertificate(CertStor.get_Certificates(0));
+          SetEncryptionCertificate(CertStor.get_Certificates(0));
+          SetSigningCertificate(CertStor.get_Certificates(0));
         }
         else
           throw new EElSAMLError("Metadata: wrong KeyDescriptor element");
@@ -521,8 +519,6 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
 
   public void LoadMetadata(string URI)
   {
-    TElSAMLServiceProviderInfo __fenter = this;
-
     string lURI;
     
     TElHTTPSClient Client;
@@ -576,7 +572,7 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
         (FMetadata.Handler as TElSAMLSignatureHandler).Certificate = FMetaSigningCertificate;
       }
       FMetadata.LoadFromStream(MS);
-      __fenter.ConfigureFromMetadata();
+      ConfigureFromMetadata();
     }
     catch(Exception)
     {
@@ -650,29 +646,25 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
   {
     get
     {
-      TElSAMLServiceProviderInfo __fenter = this;
-      return __fenter.GetAssertionConsumerService(Index);
+      return GetAssertionConsumerService(Index);
     }
   }
 
   public TElSAMLEndpoint get_SingleLogoutServices(int Index)
   {
-    TElSAMLServiceProviderInfo __fenter = this;
-    return __fenter.GetSingleLogoutService(Index);
+    return GetSingleLogoutService(Index);
   }
 
   public TElSAMLEndpoint get_ArtifactResolutionServices(int Index)
   {
-    TElSAMLServiceProviderInfo __fenter = this;
-    return __fenter.GetArtifactResolutionService(Index);
+    return GetArtifactResolutionService(Index);
   }
 
   public int AssertionConsumerServiceCount
   {
     get
     {
-      TElSAMLServiceProviderInfo __fenter = this;
-      return __fenter.GetAssertionConsumerServiceCount();
+      return GetAssertionConsumerServiceCount();
     }
   }
 
@@ -680,8 +672,7 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
   {
     get
     {
-      TElSAMLServiceProviderInfo __fenter = this;
-      return __fenter.GetSingleLogoutServiceCount();
+      return GetSingleLogoutServiceCount();
     }
   }
 
@@ -689,8 +680,7 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
   {
     get
     {
-      TElSAMLServiceProviderInfo __fenter = this;
-      return __fenter.GetArtifactResolutionServiceCount();
+      return GetArtifactResolutionServiceCount();
     }
   }
 
@@ -702,8 +692,7 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
     }
     set
     {
-      TElSAMLServiceProviderInfo __fenter = this;
-      __fenter.SetSigningCertificate(value);
+      SetSigningCertificate(value);
     }
   }
 
@@ -715,8 +704,7 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
     }
     set
     {
-      TElSAMLServiceProviderInfo __fenter = this;
-      __fenter.SetEncryptionCertificate(value);
+      SetEncryptionCertificate(value);
     }
   }
 
@@ -728,8 +716,7 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
     }
     set
     {
-      TElSAMLServiceProviderInfo __fenter = this;
-      __fenter.SetMetaSigningCertificate(value);
+      SetMetaSigningCertificate(value);
     }
   }
 
@@ -737,13 +724,11 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
   {
     get
     {
-      TElSAMLServiceProviderInfo __fenter = this;
-      return __fenter.GetSourceID();
+      return GetSourceID();
     }
     set
     {
-      TElSAMLServiceProviderInfo __fenter = this;
-      __fenter.SetSourceID(value);
+      SetSourceID(value);
     }
   }
 
@@ -777,8 +762,6 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
   /// </summary>
   private void ChooseEntityDescriptor(Object Sender, TElSAMLEntitiesDescriptorElement Root, ref TElSAMLEntityDescriptorElement Res)
   {
-    TElSAMLServiceProviderInfo __fenter = this;
-
     bool Done;
     int I;
     
@@ -797,7 +780,7 @@ public class TElSAMLServiceProviderInfo : TSBDisposableBase
       }
       else
       if (Root.Entities[I] is TElSAMLEntitiesDescriptorElement)
-        __fenter.ChooseEntityDescriptor(Sender, Root.Entities[I] as TElSAMLEntitiesDescriptorElement, ref Res);
+        ChooseEntityDescriptor(Sender, Root.Entities[I] as TElSAMLEntitiesDescriptorElement, ref Res);
       else
         throw new EElSAMLError("Metadata is incomplete");
     }
