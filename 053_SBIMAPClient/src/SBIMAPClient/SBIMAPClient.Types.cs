@@ -171,8 +171,7 @@ namespace SBIMAPClient
 
 		public TElIMAPMailBoxState()
 		{
-			TElIMAPMailBoxState self = this;
-			self.Clear();
+			Clear();
 		}
 
 		public void Clear()
@@ -375,8 +374,7 @@ namespace SBIMAPClient
 
 		public override void Destroy()
 		{
-			TElIMAPMailBoxesList self = this;
-			self.Clear();
+			Clear();
 			base.Destroy();
 		}
 
@@ -424,8 +422,7 @@ namespace SBIMAPClient
 		{
 			get
 			{
-				TElIMAPMailBoxesList self = this;
-				return self.GetCount();
+				return GetCount();
 			}
 		}
 	}
@@ -473,8 +470,7 @@ namespace SBIMAPClient
 
 		public TElIMAPFetchResponseItem(string AName, string AValue)
 		{
-			TElIMAPFetchResponseItem self = this;
-			self.SetData(AName, AValue);
+			SetData(AName, AValue);
 		}
 
 		public override void Destroy()
@@ -517,8 +513,7 @@ namespace SBIMAPClient
 		{
 			get
 			{
-				TElIMAPFetchResponseItem self = this;
-				return self.GetAsString();
+				return GetAsString();
 			}
 		}
 
@@ -526,8 +521,7 @@ namespace SBIMAPClient
 		{
 			get
 			{
-				TElIMAPFetchResponseItem self = this;
-				return self.GetAsDateTime();
+				return GetAsDateTime();
 			}
 		}
 
@@ -535,8 +529,7 @@ namespace SBIMAPClient
 		{
 			get
 			{
-				TElIMAPFetchResponseItem self = this;
-				return self.GetAsFlags();
+				return GetAsFlags();
 			}
 		}
 
@@ -544,8 +537,7 @@ namespace SBIMAPClient
 		{
 			get
 			{
-				TElIMAPFetchResponseItem self = this;
-				return self.GetAsNumber();
+				return GetAsNumber();
 			}
 		}
 
@@ -579,8 +571,7 @@ namespace SBIMAPClient
 
 		public override void Destroy()
 		{
-			TElIMAPFetchResponseLine self = this;
-			self.Clear();
+			Clear();
 			base.Destroy();
 		}
 
@@ -625,8 +616,7 @@ namespace SBIMAPClient
 		/// </summary>
 		public void CopyFrom(TElIMAPFetchResponseLine Source)
 		{
-			TElIMAPFetchResponseLine self = this;
-			self.Clear();
+			Clear();
 			FID = Source.ID;
 			int I;
 			TElIMAPFetchResponseItem Item;
@@ -634,7 +624,7 @@ namespace SBIMAPClient
 			for (I = 0; I <= stop; I++)
 			{
 				Item = Source.Get(I);
-				self.Add(new TElIMAPFetchResponseItem(Item.Name, Item.RawValue));
+				Add(new TElIMAPFetchResponseItem(Item.Name, Item.RawValue));
 			}
 		}
 
@@ -658,8 +648,7 @@ namespace SBIMAPClient
 		{
 			get
 			{
-				TElIMAPFetchResponseLine self = this;
-				return self.GetCount();
+				return GetCount();
 			}
 		}
 
@@ -677,8 +666,7 @@ namespace SBIMAPClient
 		{
 			get
 			{
-				TElIMAPFetchResponseLine self = this;
-				return self.GetByName(Name);
+				return GetByName(Name);
 			}
 		}
 
@@ -705,8 +693,7 @@ namespace SBIMAPClient
 
 		public override void Destroy()
 		{
-			TElIMAPFetchResponse self = this;
-			self.Clear();
+			Clear();
 			base.Destroy();
 		}
 
@@ -724,8 +711,7 @@ namespace SBIMAPClient
 
 		public void AddID(int ID)
 		{
-			TElIMAPFetchResponse self = this;
-			self.Add(new TElIMAPFetchResponseLine(ID));
+			Add(new TElIMAPFetchResponseLine(ID));
 		}
 
 		public TElIMAPFetchResponseLine Get(int Index)
@@ -738,10 +724,9 @@ namespace SBIMAPClient
 		/// </summary>
 		public TElIMAPFetchResponseLine GetByID(int ID)
 		{
-			TElIMAPFetchResponse self = this;
 			int I;
 			TElIMAPFetchResponseLine Result = null;
-			int stop = self.Count - 1;
+			int stop = Count - 1;
 			for (I = 0; I <= stop; I++)
 			{
 				if (FLines[I].FID == ID)
@@ -760,10 +745,9 @@ namespace SBIMAPClient
 		/// </summary>
 		public void Append(TElIMAPFetchResponse Source)
 		{
-			TElIMAPFetchResponse self = this;
 			if (FUID != Source.UID)
 			{
-				self.Clear();
+				Clear();
 				FUID = Source.UID;
 			}
 			int I;
@@ -772,11 +756,11 @@ namespace SBIMAPClient
 			for (I = 0; I <= stop; I++)
 			{
 				Client = Source[I];
-				Line = self.GetByID(Client.ID);
+				Line = GetByID(Client.ID);
 				if (Line == null)
 				{
 					Line = new TElIMAPFetchResponseLine(Client.ID);
-					self.Add(Line);
+					Add(Line);
 				}
 				Line.CopyFrom(Client);
 			}
@@ -802,8 +786,7 @@ namespace SBIMAPClient
 		{
 			get
 			{
-				TElIMAPFetchResponse self = this;
-				return self.GetCount();
+				return GetCount();
 			}
 		}
 
@@ -821,8 +804,7 @@ namespace SBIMAPClient
 		{
 			get
 			{
-				TElIMAPFetchResponse self = this;
-				return self.Get(Index);
+				return Get(Index);
 			}
 		}
 
@@ -860,8 +842,7 @@ namespace SBIMAPClient
 
 		public void CopyFrom(TElIMAPAppendResult Source)
 		{
-			TElIMAPAppendResult self = this;
-			self.Clear();
+			Clear();
 			FUIDValidity = Source.UIDValidity;
 			// Clear has already emptied FUIDs with a matching UID mode, so Append simply copies
 			// every line.
@@ -923,8 +904,7 @@ namespace SBIMAPClient
 
 		public void CopyFrom(TElIMAPCopyResult Source)
 		{
-			TElIMAPCopyResult self = this;
-			self.Clear();
+			Clear();
 			FUIDValidity = Source.UIDValidity;
 			FSrcUIDs.Append(Source.SourceUIDs);
 			FDstUIDs.Append(Source.DestinationUIDs);
