@@ -103,8 +103,7 @@ namespace SBMIMEStream
 		}
 		protected internal virtual long GetCapacity()
 		{
-			TElCustomMIMEStream __self = this;
-			return __self.Size;
+			return Size;
 		}
 		protected internal virtual void SetCapacity(long NewCapacity)
 		{
@@ -117,7 +116,6 @@ namespace SBMIMEStream
 		protected internal virtual long GetSize()
 		{
 			long p, Result;
-			TElCustomMIMEStream __self = this;
 			p = Seek(0L, TSeekOrigin.soCurrent);
 			Result = Seek(0L, TSeekOrigin.soEnd);
 			Seek(p, TSeekOrigin.soBeginning);
@@ -198,8 +196,7 @@ namespace SBMIMEStream
 			get
 			{
 				bool Result;
-				TElCustomMIMEStream __self = this;
-				Result = __self.Size > 0L && Position < __self.Size;
+				Result = Size > 0L && Position < Size;
 				return Result;
 			}
 		}
@@ -211,8 +208,7 @@ namespace SBMIMEStream
 			get
 			{
 				bool Result;
-				TElCustomMIMEStream __self = this;
-				Result = __self.Size > 0L;
+				Result = Size > 0L;
 				return Result;
 			}
 		}
@@ -243,8 +239,7 @@ namespace SBMIMEStream
 			get
 			{
 				long Result;
-				TElCustomMIMEStream __self = this;
-				Result = __self.Size;
+				Result = Size;
 				return Result;
 			}
 		}
@@ -265,8 +260,7 @@ namespace SBMIMEStream
 		/// </summary>
 		public override void SetLength(long Value)
 		{
-			TElCustomMIMEStream __self = this;
-			__self.Size = Value;
+			Size = Value;
 		}
 		public long Capacity
 		{
@@ -389,7 +383,6 @@ namespace SBMIMEStream
 		public virtual long _CopyTo(Stream DestStream, long Count = 0L)
 		{
 			long Result;
-			TElCustomMIMEStream __self = this;
 			byte[] buf = null;
 			long part;
 			long srcium, chunk, toSave, savedCount;
@@ -404,7 +397,7 @@ namespace SBMIMEStream
 				Position = 0;
 			}
 			Result = 0;
-			srcium = __self.Size;
+			srcium = Size;
 			part = Position;
 			if (srcium > 0)
 			{
