@@ -44,8 +44,6 @@ namespace SBPDFCore
 
         protected internal override void Refresh()
         {
-            TElPDFDictionary o = this;
-            
             System.IO.MemoryStream ms;
             int i;
             int j;
@@ -57,7 +55,7 @@ namespace SBPDFCore
                 ms = new System.IO.MemoryStream();
                 object msObj;
                 try {
-                    o.WriteChildren(ms, true);
+                    WriteChildren(ms, true);
                     SBUtils.__Global.SetLength(ref(tmps), (int)ms.Length);
                     ms.Position = 0L;
                     __Global.ReadArr(ms, tmps);
@@ -97,23 +95,21 @@ namespace SBPDFCore
 
         public override TElPDFObject CreateCopy()
         {
-            TElPDFDictionary o = this;
-            
             int i;
             TElPDFObject val;
             TElPDFObject copy;
             TElPDFObject Result = new TElPDFDictionary(FFile);
-            o.CopyBaseProps(Result);
-            int stop = (int)(o.Count - 1L);
+            CopyBaseProps(Result);
+            int stop = (int)(Count - 1L);
             i = 0;
             if (i <= stop)
             {
                 stop++;
                 do
                 {
-                    val = ((TElPDFArray)o)[i];
+                    val = ((TElPDFArray)this)[i];
                     copy = val.CreateCopy();
-                    ((object)Result as TElPDFDictionary).flist.AddObject(o[i], (object)copy);
+                    ((object)Result as TElPDFDictionary).flist.AddObject(this[i], (object)copy);
                     copy.FParent = Result;
                     i++;
                 }
@@ -140,9 +136,8 @@ namespace SBPDFCore
 
         public TElPDFObject GetItemByName(byte[] Name)
         {
-            TElPDFDictionary o = this;
             TElPDFObject Result;
-            Result = o.GetItemByName(SBUtils.__Global.StringOfBytes(Name));
+            Result = GetItemByName(SBUtils.__Global.StringOfBytes(Name));
             return Result;
         }
 
@@ -162,8 +157,7 @@ namespace SBPDFCore
 
         public void SetItemByName(byte[] Name, TElPDFObject Item)
         {
-            TElPDFDictionary o = this;
-            o.SetItemByName(SBUtils.__Global.StringOfBytes(Name), Item);
+            SetItemByName(SBUtils.__Global.StringOfBytes(Name), Item);
         }
 
         public void SetItemByName(string S, TElPDFObject Item)
@@ -183,10 +177,8 @@ namespace SBPDFCore
 
         public void AddString(string Name, string Data, SBPDFCore.TPDFStringEncoding Enc = SBPDFCore.TPDFStringEncoding.seBinary, bool Overwrite = true)
         {
-            TElPDFDictionary o = this;
-            
             TElPDFObject val;
-            val = o.GetItemByName(Name);
+            val = GetItemByName(Name);
             if ((!((object)val is TElPDFRef) ? false : ((object)val as TElPDFRef).Obj != null)) {
                 val = ((object)val as TElPDFRef).Obj.Obj;
             }
@@ -203,8 +195,7 @@ namespace SBPDFCore
 
         public void AddName(string Name, string Data, bool Overwrite = true)
         {
-            TElPDFDictionary o = this;
-            TElPDFObject val = o.GetItemByName(Name);
+            TElPDFObject val = GetItemByName(Name);
             if ((!((object)val is TElPDFRef) ? false : ((object)val as TElPDFRef).Obj != null)) {
                 val = ((object)val as TElPDFRef).Obj.Obj;
             }
@@ -220,8 +211,7 @@ namespace SBPDFCore
 
         public void AddInt(string Name, long Value, bool Overwrite = true)
         {
-            TElPDFDictionary o = this;
-            TElPDFObject val = o.GetItemByName(Name);
+            TElPDFObject val = GetItemByName(Name);
             if ((!((object)val is TElPDFRef) ? false : ((object)val as TElPDFRef).Obj != null)) {
                 val = ((object)val as TElPDFRef).Obj.Obj;
             }
@@ -237,9 +227,7 @@ namespace SBPDFCore
 
         public void AddBoolean(string Name, bool Value, bool Overwrite = true)
         {
-            TElPDFDictionary o = this;
-            
-            TElPDFObject val = o.GetItemByName(Name);
+            TElPDFObject val = GetItemByName(Name);
             if ((!((object)val is TElPDFRef) ? false : ((object)val as TElPDFRef).Obj != null)) {
                 val = ((object)val as TElPDFRef).Obj.Obj;
             }
@@ -255,8 +243,7 @@ namespace SBPDFCore
 
         public void AddReal(string Name, double Value, bool Overwrite = true)
         {
-            TElPDFDictionary o = this;
-            TElPDFObject val = o.GetItemByName(Name);
+            TElPDFObject val = GetItemByName(Name);
             if ((!((object)val is TElPDFRef) ? false : ((object)val as TElPDFRef).Obj != null)) {
                 val = ((object)val as TElPDFRef).Obj.Obj;
             }
@@ -272,11 +259,10 @@ namespace SBPDFCore
 
         public void AddRect(string Name, int X1, int Y1, int X2, int Y2, bool Overwrite = true)
         {
-            TElPDFDictionary o = this;
             TElPDFArray arr;
             int i;
             int j;
-            TElPDFObject val = o.GetItemByName(Name);
+            TElPDFObject val = GetItemByName(Name);
             if ((!((object)val is TElPDFRef) ? false : ((object)val as TElPDFRef).Obj != null)) {
                 val = ((object)val as TElPDFRef).Obj.Obj;
             }
@@ -323,8 +309,7 @@ namespace SBPDFCore
 
         public void RemoveItemByName(string S)
         {
-            TElPDFDictionary o = this;
-            TElPDFObject val = o.GetItemByName(S);
+            TElPDFObject val = GetItemByName(S);
             if (val != null) {
                 Remove(val);
             }
@@ -336,8 +321,7 @@ namespace SBPDFCore
 
             get {
                 string Result;
-                TElPDFDictionary o = this;
-                Result = o.getNames(Index);
+                Result = getNames(Index);
                 return Result;
             }
             
@@ -378,8 +362,6 @@ namespace SBPDFCore
 
         protected internal byte[] rStream()
         {
-            TElPDFStream o = this;
-            
             int i;
             int j;
             int len;
@@ -452,8 +434,8 @@ namespace SBPDFCore
                 j--;
             }
             j = j - i;
-            if (o.Dict != null) {
-                len = __Global.GetIntObjectFromDictionary(o.Dict, "Length", 0, false);
+            if (Dict != null) {
+                len = __Global.GetIntObjectFromDictionary(Dict, "Length", 0, false);
                 if ((len > j) && (len <= dataLen - 9 - i)) {
                     j = len;
                 }
@@ -471,7 +453,6 @@ namespace SBPDFCore
 
         protected internal void wStream(byte[] v)
         {
-            TElPDFStream o = this;
             if (FDecryptingStream) {
                 FOrigStream = v;
                 return;
@@ -489,10 +470,10 @@ namespace SBPDFCore
             __Global.AddB(ref(FData), ref(i), SBUtils.__Global.BytesOfString("endstream"));
             TElPDFObject tmp;
             int slen = vLen;
-            tmp = o.Dict.GetItemByName("Length");
+            tmp = Dict.GetItemByName("Length");
             if (tmp == null) {
                 tmp = new TElPDFReal(FFile);
-                o.Dict.SetItemByName("Length", tmp);
+                Dict.SetItemByName("Length", tmp);
             }
             else if ((tmp is TElPDFRef ? (tmp as TElPDFRef).Obj != null : false)) {
                 (tmp as TElPDFRef).Obj.XrefAdd();
@@ -502,15 +483,14 @@ namespace SBPDFCore
                 throw new EElPDFError(720899, "Invalid stream dictionary");
             }
             (tmp as TElPDFReal).IntValue = slen;
-            o.Dict.Render = true;
+            Dict.Render = true;
         }
 
         protected internal override void  SetData(byte[] d)
         {
-            TElPDFStream o = this;
             base.SetData(d);
             FStreamLoaded = true;
-            o.rStream();
+            rStream();
         }
 
         protected internal override byte[] GetData()
@@ -563,8 +543,6 @@ namespace SBPDFCore
 
         protected internal byte[] GetDecompressedStream()
         {
-            TElPDFStream o = this;
-            
             SBZlib.TZlibContext zc, tmpZC;
             tmpZC = default(SBZlib.TZlibContext);
             zc = tmpZC;
@@ -578,9 +556,9 @@ namespace SBPDFCore
                 Result = FDecompressed;
                 return Result;
             }
-            Algo = __Global.GetNameObjectFromDictionary(o.Dict, "Filter", "", false);
+            Algo = __Global.GetNameObjectFromDictionary(Dict, "Filter", "", false);
             if (string.IsNullOrEmpty(Algo)) {
-                Filter = o.Dict.GetItemByName("Filter");
+                Filter = Dict.GetItemByName("Filter");
                 if ((Filter is TElPDFRef ? (Filter as TElPDFRef).Obj != null : false)) {
                     Filter = (Filter as TElPDFRef).Obj.Obj;
                 }
@@ -591,7 +569,7 @@ namespace SBPDFCore
                     Algo = (Filter as TElPDFName).Name;
                 }
             }
-            Result = o.Stream;
+            Result = Stream;
             if (SBUtils.__Global.CompareStr(Algo, "FlateDecode") == 0) {
                 SBZlib.__Global.InitializeDecompressionEx(ref(zc), true);
                 try {
@@ -610,7 +588,7 @@ namespace SBPDFCore
                     }
                     throw new EElPDFError(720924, "Decompression error: {0}", E.Message);
                 }
-                DecodeParms = __Global.GetDictionaryObjectFromDictionary(o.Dict, "DecodeParms", false);
+                DecodeParms = __Global.GetDictionaryObjectFromDictionary(Dict, "DecodeParms", false);
                 cols = 0;
                 if (DecodeParms != null) {
                     pred = __Global.GetIntObjectFromDictionary(DecodeParms, "Predictor", 1, false);
@@ -721,7 +699,6 @@ namespace SBPDFCore
 
         public override void  Write(System.IO.Stream s, bool Assemble = true)
         {
-            TElPDFStream o = this;
             TElPDFObject l;
             byte[] bs = null;
             try {
@@ -736,10 +713,10 @@ namespace SBPDFCore
                         FDecryptingStream = false;
                         SBUtils.__Global.SetLength(ref(FOrigStream), 0);
                     }
-                    l = o.Dict.GetItemByName("Length");
+                    l = Dict.GetItemByName("Length");
                     if (l == null) {
                         l = new TElPDFReal(FFile);
-                        o.Dict.SetItemByName("Length", l);
+                        Dict.SetItemByName("Length", l);
                     }
                     else if ((l is TElPDFRef ? (l as TElPDFRef).Obj != null : false)) {
                         (l as TElPDFRef).Obj.XrefAdd();
@@ -749,9 +726,9 @@ namespace SBPDFCore
                         throw new EElPDFError(720899, "Invalid stream dictionary");
                     }
                     (l as TElPDFReal).IntValue = bs != null ? bs.Length : 0;
-                    o.Dict.Render = true;
+                    Dict.Render = true;
                 }
-                o.Dict.Write(s, Assemble);
+                Dict.Write(s, Assemble);
                 if (FStreamLoaded) {
                     base.Write(s, Assemble);
                 }
@@ -809,8 +786,7 @@ namespace SBPDFCore
         {
 
             set {
-                TElPDFStream o = this;
-                o.SetCR2(value);
+                SetCR2(value);
             }
             
         }
@@ -820,13 +796,11 @@ namespace SBPDFCore
 
             get {
                 byte[] Result;
-                TElPDFStream o = this;
-                Result = o.rStream();
+                Result = rStream();
                 return Result;
             }
             set {
-                TElPDFStream o = this;
-                o.wStream(value);
+                wStream(value);
             }
             
         }
@@ -836,8 +810,7 @@ namespace SBPDFCore
 
             get {
                 byte[] Result;
-                TElPDFStream o = this;
-                Result = o.GetDecompressedStream();
+                Result = GetDecompressedStream();
                 return Result;
             }
             
@@ -852,8 +825,7 @@ namespace SBPDFCore
                 return Result;
             }
             set {
-                TElPDFStream o = this;
-                o.SetDict(value);
+                SetDict(value);
             }
             
         }
@@ -863,13 +835,11 @@ namespace SBPDFCore
 
             get {
                 byte[] Result;
-                TElPDFStream o = this;
-                Result = o.GetOrigStream();
+                Result = GetOrigStream();
                 return Result;
             }
             set {
-                TElPDFStream o = this;
-                o.SetOrigStream(value);
+                SetOrigStream(value);
             }
             
         }
