@@ -73,15 +73,14 @@ namespace SBPDFSecurity {
 		protected internal Boolean RecipientCertificatePresent(SBCustomCertStorage.TElCustomCertStorage Storage) {
 		    // Returns false on a null storage; the break exits only the inner loop, so scanning
 		    // goes on with later recipient infos even after a match.
-		    TElPDFPublicKeyRecipientGroup me = this;
 		    Boolean result = false;
 		    Int32 ri;
 		    Int32 ci;
 		    if (Storage == null) {
 		        return result;
 		    }
-		    for (ri = 0; ri <= me.RecipientInfoCount - 1; ri++) {
-		        var r = me.get_RecipientInfos(ri);
+		    for (ri = 0; ri <= RecipientInfoCount - 1; ri++) {
+		        var r = get_RecipientInfos(ri);
 		        for (ci = 0; ci <= Storage.Count - 1; ci++) {
 		            var c = Storage.get_Certificates(ci);
 		            // A certificate matches a recipient info only when both the issuer and the
@@ -103,7 +102,6 @@ namespace SBPDFSecurity {
 		/// certificate holding a private key; returns false when none succeeds.
 		/// </summary>
 		protected internal Boolean DecryptSessionKey(SBCustomCertStorage.TElCustomCertStorage Storage) {
-		    TElPDFPublicKeyRecipientGroup me = this;
 			SBMessages.TElMessageDecryptor decr = null;
 			Byte[] msg = null;
 			Byte[] output = null;
@@ -116,8 +114,8 @@ namespace SBPDFSecurity {
 		        return result;
 		    }
 			try {
-				for (ri = 0; ri <= me.RecipientInfoCount - 1; ri++) {
-					var r = me.get_RecipientInfos(ri);
+				for (ri = 0; ri <= RecipientInfoCount - 1; ri++) {
+					var r = get_RecipientInfos(ri);
 					found = false;
 					for (ci = 0; ci <= Storage.Count - 1; ci++) {
 						var c = Storage.get_Certificates(ci);
@@ -152,7 +150,7 @@ namespace SBPDFSecurity {
 									// certificate is tried.
 									if (res == 0) {
 										SBUtils.__Global.SetLength(ref output, i);
-										result = me.ProcessDecryptedSessionKey(output, 0, i);
+										result = ProcessDecryptedSessionKey(output, 0, i);
 										found = true;
 										break;
 									}
@@ -212,7 +210,6 @@ namespace SBPDFSecurity {
 		/// no need to call manually.
 		/// </summary>
 		public TElPDFPublicKeyRecipientGroup() {
-		    TElPDFPublicKeyRecipientGroup me = this;
 			FMessage = null;
 			FParent = null;
 			FRecipientCerts = new ArrayList();
@@ -224,7 +221,7 @@ namespace SBPDFSecurity {
 			SBUtils.__Global.SetLength(ref FRecipientBlob, 0);
 			// The seed and blob start empty; the seed is filled only after a successful session
 			// key decryption.
-			me.GenerateSeed();
+			GenerateSeed();
 		}
 		
 		/// <summary>
@@ -242,7 +239,6 @@ namespace SBPDFSecurity {
 		/// Used internally.
 		/// </summary>
 		public override void Destroy() {
-		    TElPDFPublicKeyRecipientGroup me = this;
 			Object _FMessage;
 			if (FMessage != null) {
 				_FMessage = FMessage;
@@ -251,7 +247,7 @@ namespace SBPDFSecurity {
 			}
 			FParent = null;
 			// The certificates are freed before the list that holds them.
-			me.ClearRecipients();
+			ClearRecipients();
 			Object _FRecipientCerts = FRecipientCerts;
 			SBUtils.__Global.FreeAndNil(ref _FRecipientCerts);
 			FRecipientCerts = (ArrayList) _FRecipientCerts;
@@ -316,22 +312,19 @@ namespace SBPDFSecurity {
         [System.Runtime.CompilerServices.IndexerName("Recipients")] 
 		public SBX509.TElX509Certificate this[Int32 Index] {
 			get {
-			    TElPDFPublicKeyRecipientGroup me = this;
-				return me.GetRecipient(Index);
+				return GetRecipient(Index);
 			}
 		}
 		[System.Runtime.CompilerServices.SpecialName] 
 		public SBPKCS7Utils.TElPKCS7Issuer get_RecipientInfos(Int32 Index) {
-			TElPDFPublicKeyRecipientGroup me = this;
-			return me.GetRecipientInfo(Index);
+			return GetRecipientInfo(Index);
 		}
 		
 		// Summary:
 		//     Returns a number of recipient certificates in this group.
 		public Int32 RecipientCount {
 			get {
-			    TElPDFPublicKeyRecipientGroup me = this;
-				return me.GetRecipientCount();
+				return GetRecipientCount();
 			}
 		}
 		
@@ -339,8 +332,7 @@ namespace SBPDFSecurity {
 		//     Returns a number of recipient infos in this group.
 		public Int32 RecipientInfoCount {
 			get {
-			    TElPDFPublicKeyRecipientGroup me = this;
-				return me.GetRecipientInfoCount();
+				return GetRecipientInfoCount();
 			}
 		}
 
