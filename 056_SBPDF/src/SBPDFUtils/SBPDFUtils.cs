@@ -278,8 +278,7 @@ TElPDFPermissions
 	public
 	TElPDFPermissions()
 	{
-        TElPDFPermissions ad = this;
-        ad.DisableAll();
+        DisableAll();
 	}
 
         
@@ -298,48 +297,45 @@ TElPDFPermissions
 	public
 	virtual void  Load (UInt32 Value, Int32 Revision)
 	{
-        TElPDFPermissions ad = this;
-
 		if (Revision == 2)
 		{
-			ad.Modify = (Value & 0x00000008) == 0x00000008;
-			ad.Extract = (Value & 0x00000010) == 0x00000010;
-			ad.Annotations = (Value & 0x00000020) == 0x00000020;
-            ad.FillInForms = ad.Annotations;
-            ad.ExtractAcc = ad.Extract;
-            ad.Assemble = ad.Modify;
-			ad.LowQualityPrint = (Value & 0x00000004) == 0x00000004;
-			ad.HighQualityPrint = ad.LowQualityPrint;
+			Modify = (Value & 0x00000008) == 0x00000008;
+			Extract = (Value & 0x00000010) == 0x00000010;
+			Annotations = (Value & 0x00000020) == 0x00000020;
+            FillInForms = Annotations;
+            ExtractAcc = Extract;
+            Assemble = Modify;
+			LowQualityPrint = (Value & 0x00000004) == 0x00000004;
+			HighQualityPrint = LowQualityPrint;
 		}
 		else 
 		if (Revision >= 3)
 		{
-			ad.Modify = (Value & 0x00000008) == 0x00000008;
-			ad.Extract = (Value & 0x00000010) == 0x00000010;
-			ad.Annotations = (Value & 0x00000020) == 0x00000020;
-			ad.FillInForms = (Value & 0x00000100) == 0x00000100;
-			ad.ExtractAcc = (Value & 0x00000200) == 0x00000200;
-			ad.Assemble = (Value & 0x00000400) == 0x00000400;
-			ad.LowQualityPrint = (Value & 0x00000004) == 0x00000004;
-			ad.HighQualityPrint = (Value & 0x00000800) == 0x00000800;
+			Modify = (Value & 0x00000008) == 0x00000008;
+			Extract = (Value & 0x00000010) == 0x00000010;
+			Annotations = (Value & 0x00000020) == 0x00000020;
+			FillInForms = (Value & 0x00000100) == 0x00000100;
+			ExtractAcc = (Value & 0x00000200) == 0x00000200;
+			Assemble = (Value & 0x00000400) == 0x00000400;
+			LowQualityPrint = (Value & 0x00000004) == 0x00000004;
+			HighQualityPrint = (Value & 0x00000800) == 0x00000800;
 		}
 	}
 
 	public
 	virtual UInt32  Save (Int32 Revision, bool PubKeyHandler)
 	{
-	    TElPDFPermissions ad = this;
         UInt32 Result = 0xc0;
 
 	    if (Revision == 2)
 	    {
-	        if (ad.Modify || ad.Assemble)
+	        if (Modify || Assemble)
 	            Result |= 0x00000008;
-	        if (ad.Extract || ad.ExtractAcc)
+	        if (Extract || ExtractAcc)
 	            Result |= 0x00000010;
-	        if (ad.Annotations || ad.FillInForms)
+	        if (Annotations || FillInForms)
 	            Result |= 0x00000020;
-	        if (ad.LowQualityPrint || ad.HighQualityPrint)
+	        if (LowQualityPrint || HighQualityPrint)
 	            Result |= 0x00000004;
 	    }
 	    else 
@@ -349,25 +345,25 @@ TElPDFPermissions
 	        {
 	            Result |= 0x01000000;
 
-                if (ad.Modify) Result = Result | 0x00010000 | 0x20000000;
-	            if (ad.Extract) Result |= 0x10000000;
-                if (ad.Annotations) Result = Result | 0x00010000 | 0x20000000;
-                if (ad.FillInForms) Result |= 0x00010000;
-	            if (ad.ExtractAcc) Result |= 0x00020000;
-	            if (ad.Assemble) Result |= 0x00040000;
-	            if (ad.LowQualityPrint) Result |= 0x04000000;
-	            if (ad.HighQualityPrint) Result = Result | 0x00080000 | 0x04000000;
+                if (Modify) Result = Result | 0x00010000 | 0x20000000;
+	            if (Extract) Result |= 0x10000000;
+                if (Annotations) Result = Result | 0x00010000 | 0x20000000;
+                if (FillInForms) Result |= 0x00010000;
+	            if (ExtractAcc) Result |= 0x00020000;
+	            if (Assemble) Result |= 0x00040000;
+	            if (LowQualityPrint) Result |= 0x04000000;
+	            if (HighQualityPrint) Result = Result | 0x00080000 | 0x04000000;
 	        }
 	        else
 	        {
-	            if (ad.Modify) Result |= 0x00000008;
-	            if (ad.Extract) Result |= 0x00000010;
-	            if (ad.Annotations) Result |= 0x00000020;
-	            if (ad.FillInForms) Result |= 0x00000100;
-	            if (ad.ExtractAcc) Result |= 0x00000200;
-	            if (ad.Assemble) Result |= 0x00000400;
-	            if (ad.LowQualityPrint) Result |= 0x00000004;
-	            if (ad.HighQualityPrint) Result |= 0x00000800;
+	            if (Modify) Result |= 0x00000008;
+	            if (Extract) Result |= 0x00000010;
+	            if (Annotations) Result |= 0x00000020;
+	            if (FillInForms) Result |= 0x00000100;
+	            if (ExtractAcc) Result |= 0x00000200;
+	            if (Assemble) Result |= 0x00000400;
+	            if (LowQualityPrint) Result |= 0x00000004;
+	            if (HighQualityPrint) Result |= 0x00000800;
 
 	            Result |= 0xfffff000;
 	        }
@@ -379,15 +375,13 @@ TElPDFPermissions
 	public
 	void  DisableAll ()
 	{
-        TElPDFPermissions ad = this;
-        ad.SwitchAll(false);
+        SwitchAll(false);
 	}
 
 	public
 	void  EnableAll ()
 	{
-        TElPDFPermissions ad = this;
-        ad.SwitchAll(true);
+        SwitchAll(true);
 	}
 
 	public
