@@ -13,7 +13,6 @@ namespace SBPDF
 		#region Helper functions
 		protected internal void PreCalculateSignatures(bool IncrementalUpdate)
 		{
-			TElPDFDocument hh = this;
 			TElPDFObject acroform, fields, mdpRef, perms, sigLock;
 			int i, j, minPageIndex, minPageOffset, cropWidth, cropHeight;
 			TElPDFDictionary sigDictionary, sigValueDict;
@@ -77,8 +76,8 @@ namespace SBPDF
 							((TElPDFDictionary)root).RemoveItemByName("AcroForm");
 						}
 						acroform = new TElPDFDictionary(FPDFFile);
-						hh.CreateIndirectObject(acroform, ref annotIdxNum, ref annotIdxGen);
-						((TElPDFDictionary)root).Add(SBUtils.__Global.BytesOfString("AcroForm"), hh.CreateReference(annotIdxNum, annotIdxGen));
+						CreateIndirectObject(acroform, ref annotIdxNum, ref annotIdxGen);
+						((TElPDFDictionary)root).Add(SBUtils.__Global.BytesOfString("AcroForm"), CreateReference(annotIdxNum, annotIdxGen));
 						((TElPDFDictionary)root).Render = true;
 					}
 					else if (acroform is TElPDFRef && ((TElPDFRef)acroform).Obj != null && 
@@ -108,8 +107,8 @@ namespace SBPDF
 					if (fields == null)
 					{
 						fields = new TElPDFArray(FPDFFile);
-						hh.CreateIndirectObject(fields, ref annotIdxNum, ref annotIdxGen);
-						((TElPDFDictionary)acroform).Add(SBUtils.__Global.BytesOfString("Fields"), hh.CreateReference(annotIdxNum, annotIdxGen));
+						CreateIndirectObject(fields, ref annotIdxNum, ref annotIdxGen);
+						((TElPDFDictionary)acroform).Add(SBUtils.__Global.BytesOfString("Fields"), CreateReference(annotIdxNum, annotIdxGen));
 					}
 					else if (fields is TElPDFRef && ((TElPDFRef)fields).Obj != null && ((TElPDFRef)fields).Obj.Obj is TElPDFArray)
 					{
@@ -146,8 +145,8 @@ namespace SBPDF
 					}
 
 					// Bit 1 of AssemblyOptions controls hiding of background forms.
-					if ((hh.AssemblyOptions & 1) == 1)
-						hh.AddFormFlags((TElPDFDictionary)acroform, acroform);
+					if ((AssemblyOptions & 1) == 1)
+						AddFormFlags((TElPDFDictionary)acroform, acroform);
 				}
 				else
 				{
@@ -165,10 +164,10 @@ namespace SBPDF
 					{
 						sigDictionary = new TElPDFDictionary(FPDFFile);
 						sigDictionary.Render = true;
-						hh.CreateIndirectObject(sigDictionary, ref annotIdxNum, ref annotIdxGen);
-						((TElPDFArray)fields).Add(hh.CreateReference(annotIdxNum, annotIdxGen));
+						CreateIndirectObject(sigDictionary, ref annotIdxNum, ref annotIdxGen);
+						((TElPDFArray)fields).Add(CreateReference(annotIdxNum, annotIdxGen));
 						Array.Resize(ref refArr, refArr.Length + 1);
-						annotRef = hh.CreateReference(annotIdxNum, annotIdxGen);
+						annotRef = CreateReference(annotIdxNum, annotIdxGen);
 						refArr[refArr.Length - 1] = annotRef;
 						((TElPDFSignature)FSignatureEntries[i]).FObject = sigDictionary;
 					}
@@ -207,7 +206,7 @@ namespace SBPDF
 						SBPDFCore.__Global.AddNameObjectToDictionary(sigDictionary, "FT", "Sig");
 
 						if (((sig.FSignatureName == null) || (sig.FSignatureName.Length == 0)))
-							sigName = hh.GetNewFieldName();
+							sigName = GetNewFieldName();
 						else
 							sigName = sig.FSignatureName;
 
@@ -243,12 +242,12 @@ namespace SBPDF
 							if (sig.LockAction == TSBPDFLockAction.spmFull)
 							{
 								__Global.AddFieldMDPActionToDictionary((TElPDFDictionary)fieldLock, TSBPDFLockAction.spmExclude);
-								__Global.AddFieldMDPFieldsToDictionary(hh, (TElPDFDictionary)fieldLock, sig.FSignatureName);
+								__Global.AddFieldMDPFieldsToDictionary(this, (TElPDFDictionary)fieldLock, sig.FSignatureName);
 							}
 							else
 							{
 								__Global.AddFieldMDPActionToDictionary((TElPDFDictionary)fieldLock, sig.LockAction);
-								__Global.AddFieldMDPFieldsToDictionary(hh, (TElPDFDictionary)fieldLock, sig.LockFields);
+								__Global.AddFieldMDPFieldsToDictionary(this, (TElPDFDictionary)fieldLock, sig.LockFields);
 							}
 						}
 						else
@@ -264,14 +263,14 @@ namespace SBPDF
 					{
 						fieldLock = new TElPDFDictionary(FPDFFile);
 						__Global.AddFieldMDPActionToDictionary((TElPDFDictionary)fieldLock, sig.LockAction);
-						__Global.AddFieldMDPFieldsToDictionary(hh, (TElPDFDictionary)fieldLock, sig.LockFields);
-						SBPDFCore.__Global.AddIntObjectToDictionary((TElPDFDictionary)fieldLock, "P", hh.GetMDPPermissions(sig.LockAllowedChanges));
+						__Global.AddFieldMDPFieldsToDictionary(this, (TElPDFDictionary)fieldLock, sig.LockFields);
+						SBPDFCore.__Global.AddIntObjectToDictionary((TElPDFDictionary)fieldLock, "P", GetMDPPermissions(sig.LockAllowedChanges));
 					}
 					if (fieldLock != null)
 					{
 						SBPDFCore.__Global.AddNameObjectToDictionary((TElPDFDictionary)fieldLock, "Type", "SigFieldLock");
 						((TElPDFDictionary)fieldLock).Render = true;
-						hh.CreateIndirectObject((TElPDFObject)fieldLock, ref annotIdxNum, ref annotIdxGen);
+						CreateIndirectObject((TElPDFObject)fieldLock, ref annotIdxNum, ref annotIdxGen);
 						// Any earlier /Lock is removed so the field has only the new reference.
 						sigLock = ((TElPDFDictionary)sigDictionary).GetItemByName("Lock");
 						if (sigLock != null)
@@ -279,7 +278,7 @@ namespace SBPDF
 							((TElPDFDictionary)sigDictionary).Remove(sigLock);
 						}
 						
-						SBPDFCore.__Global.AddReferenceToDictionary((TElPDFDictionary)sigDictionary, "Lock", hh.CreateReference(annotIdxNum, annotIdxGen));						
+						SBPDFCore.__Global.AddReferenceToDictionary((TElPDFDictionary)sigDictionary, "Lock", CreateReference(annotIdxNum, annotIdxGen));						
 					}
 
 					// dinamically fix page number
@@ -287,16 +286,16 @@ namespace SBPDF
 					{
 						sig.Page = 0;
 					}
-					if (sig.Page >= hh.PageInfoCount)
+					if (sig.Page >= PageInfoCount)
 					{
-						sig.Page = hh.PageInfoCount - 1;
+						sig.Page = PageInfoCount - 1;
 					}
 					
-					if (sig.Page >= 0 && sig.Page < hh.PageInfoCount)
+					if (sig.Page >= 0 && sig.Page < PageInfoCount)
 					{
 						// From here acroform is reused to hold the page's indirect object, not the
 						// form dictionary; it is null when the page object is not indirect.
-						acroform = hh[sig.Page].FPageObj;
+						acroform = this[sig.Page].FPageObj;
 						acroform = acroform.Parent;
 						if (!(acroform is TElPDFIndirect))
 							acroform = null;
@@ -306,7 +305,7 @@ namespace SBPDF
 
 					// This call receives the page object (or null) in both arguments.
 					if (!sig.WidgetProps.ShowOnMoreThanOnePage() || sig.SignatureType == TSBPDFSignatureType.spDocMDP)
-						hh.HidePhysicalPage(acroform, acroform);
+						HidePhysicalPage(acroform, acroform);
 					
 					
 					// The widget is only built when a page object was found; a preserved field is
@@ -364,16 +363,16 @@ namespace SBPDF
 									
 								}
 								else
-									SBPDFCore.__Global.AddIntObjectToDictionary(dict, "F", (int)hh.GetWidgetFlags(sig.WidgetProps), true);
+									SBPDFCore.__Global.AddIntObjectToDictionary(dict, "F", (int)GetWidgetFlags(sig.WidgetProps), true);
 							}
 						}
 						else if (i == 0 || !sig.FPreserveFieldInfo)
 						{ 
-							SBPDFCore.__Global.AddIntObjectToDictionary(dict, "F", (int)hh.GetWidgetFlags(sig.WidgetProps), true);
+							SBPDFCore.__Global.AddIntObjectToDictionary(dict, "F", (int)GetWidgetFlags(sig.WidgetProps), true);
 						}
 
 						// raise page pointer
-						sigLock = hh.CreateReference(((TElPDFIndirect)acroform).ObjNumber,
+						sigLock = CreateReference(((TElPDFIndirect)acroform).ObjNumber,
 							((TElPDFIndirect)acroform).GenNumber);
 						SBPDFCore.__Global.AddReferenceToDictionary(dict, "P", (TElPDFRef)sigLock, true);
 
@@ -416,24 +415,24 @@ namespace SBPDF
 							}
 							if (sig.WidgetProps.AutoPos)
 							{
-								if (hh[sig.Page].CropBoxEmpty())
+								if (this[sig.Page].CropBoxEmpty())
 								{
 									// Auto position anchors the box 55 units from the right and 45
 									// from the top, clamped at 0. Example: a 612x792 page with an
 									// 86 box gives Rect 471,661,557,747.
-									minPageIndex = (int)Math.Max(0, hh[sig.Page].Width - cropWidth - 55);
-									minPageOffset = (int)Math.Max(0, hh[sig.Page].Height - cropHeight - 45);
-									x1 = (int)Math.Max(0, hh[sig.Page].Width - 55);
-									y1 = (int)Math.Max(0, hh[sig.Page].Height - 45);
+									minPageIndex = (int)Math.Max(0, this[sig.Page].Width - cropWidth - 55);
+									minPageOffset = (int)Math.Max(0, this[sig.Page].Height - cropHeight - 45);
+									x1 = (int)Math.Max(0, this[sig.Page].Width - 55);
+									y1 = (int)Math.Max(0, this[sig.Page].Height - 45);
 								}
 								else
 								{
 									// With a crop box the anchor is the rounded upper-right crop
 									// corner rather than the page size.
-									minPageIndex = (int)Math.Max(0, Math.Round(hh[sig.Page].CropURX) - cropWidth - 55);
-									minPageOffset = (int)Math.Max(0, Math.Round(hh[sig.Page].CropURY) - cropHeight - 45);
-									x1 = (int)Math.Max(0, (long)Math.Round(hh[sig.Page].CropURX) - 55);
-									y1 = (int)Math.Max(0, (long)Math.Round(hh[sig.Page].CropURY) - 45);
+									minPageIndex = (int)Math.Max(0, Math.Round(this[sig.Page].CropURX) - cropWidth - 55);
+									minPageOffset = (int)Math.Max(0, Math.Round(this[sig.Page].CropURY) - cropHeight - 45);
+									x1 = (int)Math.Max(0, (long)Math.Round(this[sig.Page].CropURX) - 55);
+									y1 = (int)Math.Max(0, (long)Math.Round(this[sig.Page].CropURY) - 45);
 								}
 							}
 							else
@@ -445,7 +444,7 @@ namespace SBPDF
 							}
 							// buffer is reused across appearance generation; its length and size
 							// are passed by reference so they can change.
-							hh.AddSimpleWidgetContent(sig, dict, cropWidth, cropHeight, ref bufferLength, buffer, ref bufferSize);
+							AddSimpleWidgetContent(sig, dict, cropWidth, cropHeight, ref bufferLength, buffer, ref bufferSize);
 
 							if (!sig.FPreserveFieldInfo)
 							{
@@ -461,7 +460,7 @@ namespace SBPDF
 						}
 						else
 						{
-							hh.AddBlankAppearance(dict);
+							AddBlankAppearance(dict);
 						}
 
 						//  get or create structure of annotations in the page
@@ -570,11 +569,11 @@ namespace SBPDF
 							{
 								absentPages.Add(((TElPDFRef)sigLock).Obj.Obj);
 							}
-							for (j = 0; j < hh.PageInfoCount; j++)
+							for (j = 0; j < PageInfoCount; j++)
 							{
 								if (sig.WidgetProps[j])
 								{
-									mdpRef = hh[j].FPageObj;
+									mdpRef = this[j].FPageObj;
 									mdpRef = mdpRef.Parent;
 									// The main page was handled above and is skipped.
 									if (mdpRef == acroform)
@@ -654,11 +653,11 @@ namespace SBPDF
 					{
 						sigValueDict = new TElPDFDictionary(FPDFFile);
 						sigValueDict.Render = true;
-						hh.FillSignatureDictionary(sig, sigValueDict);
-						hh.CreateIndirectObject(sigValueDict, ref annotIdxNum, ref annotIdxGen);
+						FillSignatureDictionary(sig, sigValueDict);
+						CreateIndirectObject(sigValueDict, ref annotIdxNum, ref annotIdxGen);
 						// annotIdxNum and annotIdxGen now refer to the value dictionary, which
 						// /Perms /DocMDP below points to.
-						sigDictionary.Add(SBUtils.__Global.BytesOfString("V"), hh.CreateReference(annotIdxNum, annotIdxGen));
+						sigDictionary.Add(SBUtils.__Global.BytesOfString("V"), CreateReference(annotIdxNum, annotIdxGen));
 
 						// Only approval signatures clear their byte ranges here.
 						if (sig.SignatureType == TSBPDFSignatureType.spApprovalSignature)
@@ -668,23 +667,23 @@ namespace SBPDF
 							perms = SBPDFCore.__Global.GetDictionaryObjectFromDictionary((TElPDFDictionary)root, "Perms", false);
 							if (perms != null) 
 							{
-								((TElPDFDictionary)perms).Add(SBUtils.__Global.BytesOfString("DocMDP"), hh.CreateReference(annotIdxNum, annotIdxGen));
+								((TElPDFDictionary)perms).Add(SBUtils.__Global.BytesOfString("DocMDP"), CreateReference(annotIdxNum, annotIdxGen));
 								((TElPDFDictionary)perms).Render = true;
 							}
 							else
 							{
 								perms = new TElPDFDictionary(FPDFFile);
 							
-								((TElPDFDictionary)perms).Add(SBUtils.__Global.BytesOfString("DocMDP"), hh.CreateReference(annotIdxNum, annotIdxGen));
+								((TElPDFDictionary)perms).Add(SBUtils.__Global.BytesOfString("DocMDP"), CreateReference(annotIdxNum, annotIdxGen));
 								((TElPDFDictionary)perms).Render = true;
 								((TElPDFDictionary)root).Add(SBUtils.__Global.BytesOfString("Perms"), perms);
 							}
 							// For a certification, every non-signature annotation on every page
 							// without a /NM name gets a GUID, and its object is marked for
 							// rewriting.
-							for (j = 0; j < hh.PageInfoCount; j++)
+							for (j = 0; j < PageInfoCount; j++)
 							{
-								mdpRef = hh[j].FPageObj.GetItemByName("Annots");
+								mdpRef = this[j].FPageObj.GetItemByName("Annots");
 								if (mdpRef is TElPDFRef && ((TElPDFRef)mdpRef).Obj != null)
 								{
 									mdpRef = ((TElPDFRef)mdpRef).Obj.Obj;
@@ -714,9 +713,9 @@ namespace SBPDF
 											// The new /NM string is passed through the encryption
 											// callback when the output is encrypted or the source
 											// was decrypted.
-											if (hh.FSignAndEncrypt || hh.FDecrypted)
+											if (FSignAndEncrypt || FDecrypted)
 											{
-												hh.EncryptCallback(annotsList);
+												EncryptCallback(annotsList);
 											}
 										}
 									}

@@ -86,8 +86,7 @@ public class TElPDFRequirement : TSBDisposableBase
 	{
 		get
 		{
-			TElPDFRequirement This = this;
-			return This.GetReqHandlerCount();
+			return GetReqHandlerCount();
 		}
 	}
 
@@ -96,8 +95,7 @@ public class TElPDFRequirement : TSBDisposableBase
 	{
 		get
 		{
-			TElPDFRequirement This = this;
-			return This.GetReqHandler(Index);
+			return GetReqHandler(Index);
 		}
 	}
 }
@@ -460,8 +458,7 @@ public class TElPDFFileAttachment : TSBDisposableBase
 		}
 		set
 		{
-			TElPDFFileAttachment This = this;
-			This.SetObjectName(value);
+			SetObjectName(value);
 		}
 	}
 
@@ -473,8 +470,7 @@ public class TElPDFFileAttachment : TSBDisposableBase
 		}
 		set
 		{
-			TElPDFFileAttachment This = this;
-			This.SetFilename(value);
+			SetFilename(value);
 		}
 	}
 
@@ -486,8 +482,7 @@ public class TElPDFFileAttachment : TSBDisposableBase
 		}
 		set
 		{
-			TElPDFFileAttachment This = this;
-			This.SetUnicodeFilename(value);
+			SetUnicodeFilename(value);
 		}
 	}
 
@@ -499,8 +494,7 @@ public class TElPDFFileAttachment : TSBDisposableBase
 		}
 		set
 		{
-			TElPDFFileAttachment This = this;
-			This.SetDescription(value);
+			SetDescription(value);
 		}
 	}
 
@@ -512,8 +506,7 @@ public class TElPDFFileAttachment : TSBDisposableBase
 		}
 		set
 		{
-			TElPDFFileAttachment This = this;
-			This.SetSubType(value);
+			SetSubType(value);
 		}
 	}
 
@@ -533,8 +526,7 @@ public class TElPDFFileAttachment : TSBDisposableBase
 		}
 		set
 		{
-			TElPDFFileAttachment This = this;
-			This.SetCreationDate(value);
+			SetCreationDate(value);
 		}
 	}
 
@@ -546,8 +538,7 @@ public class TElPDFFileAttachment : TSBDisposableBase
 		}
 		set
 		{
-			TElPDFFileAttachment This = this;
-			This.SetModificationDate(value);
+			SetModificationDate(value);
 		}
 	}
 
@@ -567,8 +558,7 @@ public class TElPDFFileAttachment : TSBDisposableBase
 		}
 		set
 		{
-			TElPDFFileAttachment This = this;
-			This.SetAssociatedFilePDFObject(value);
+			SetAssociatedFilePDFObject(value);
 		}
 	}
 
@@ -580,8 +570,7 @@ public class TElPDFFileAttachment : TSBDisposableBase
 		}
 		set
 		{
-			TElPDFFileAttachment This = this;
-			This.SetAssociatedFileRelationship(value);
+			SetAssociatedFileRelationship(value);
 		}
 	}
 
@@ -593,8 +582,7 @@ public class TElPDFFileAttachment : TSBDisposableBase
 		}
 		set
 		{
-			TElPDFFileAttachment This = this;
-			This.SetAssociatedFileRelationshipName(value);
+			SetAssociatedFileRelationshipName(value);
 		}
 	}
 }
@@ -651,9 +639,8 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 
 	public override void Destroy()
 	{
-		TElPDFPublicKeyRevocationInfo This = this;
-		This.ClearCRLs();
-		This.ClearOCSPResponses();
+		ClearCRLs();
+		ClearOCSPResponses();
 		object Temp = FCertificates;
 		FreeAndNil(ref Temp);
 		FCertificates = (TElMemoryCertStorage)Temp;
@@ -671,8 +658,7 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 
 	public void Assign(TElPDFPublicKeyRevocationInfo Source)
 	{
-		TElPDFPublicKeyRevocationInfo This = this;
-		This.Assign(Source, true);
+		Assign(Source, true);
 	}
 
 	/// <summary>
@@ -681,9 +667,8 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 	/// </summary>
 	public void Assign(TElPDFPublicKeyRevocationInfo Source, bool Clear)
 	{
-		TElPDFPublicKeyRevocationInfo This = this;
 		if (Clear)
-			This.Clear();
+			this.Clear();
 
 		Source.FCertificates.ExportTo(FCertificates);
 		int i, j, tmp0;
@@ -694,18 +679,18 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 			tmp0++;
 			do
 			{
-				j = This.AddCRL();
+				j = AddCRL();
 				try
 				{
 					// A CRL that fails to copy is removed again when the handler lets execution
 					// continue, so no half-filled entry stays in the list.
-					This[j].Assign((TElAbstractCRL)(Source.FCRLs[i] as TElAbstractCRL));
+					this[j].Assign((TElAbstractCRL)(Source.FCRLs[i] as TElAbstractCRL));
 				}
 				catch (Exception E)
 				{
 					if (DefaultExceptionHandler(E))
 						throw;
-					This.RemoveCRL(j);
+					RemoveCRL(j);
 				}
 				i++;
 			} while (i != tmp0);
@@ -717,10 +702,10 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 			tmp0++;
 			do
 			{
-				j = This.AddOCSPResponse();
+				j = AddOCSPResponse();
 				// The setter stores a copy of the array, so the two objects never share the same
 				// response bytes.
-				This.set_OCSPResponses(j, Source.get_OCSPResponses(i));
+				set_OCSPResponses(j, Source.get_OCSPResponses(i));
 				i++;
 			} while (i != tmp0);
 		}
@@ -767,7 +752,6 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 	/// </summary>
 	public bool ContainsCRL(TElAbstractCRL Crl)
 	{
-		TElPDFPublicKeyRevocationInfo This = this;
 		int i;
 		bool result = false;
 		int tmp0;
@@ -778,7 +762,7 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 			tmp0++;
 			do
 			{
-				if (This[i].SameCRL(Crl, true))
+				if (this[i].SameCRL(Crl, true))
 				{
 					result = true;
 					break;
@@ -829,8 +813,6 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 	/// </summary>
 	public bool ContainsOCSPResponse(byte[] Response)
 	{
-		TElPDFPublicKeyRevocationInfo This = this;
-
 		byte[] R;
 		int RLen;
 		int i;
@@ -842,14 +824,14 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 		{
 
 			int tmp0;
-			tmp0 = This.OCSPResponseCount - 1;
+			tmp0 = OCSPResponseCount - 1;
 			i = 0;
 			if (i <= tmp0)
 			{
 				tmp0++;
 				do
 				{
-					R = This.get_OCSPResponses(i);
+					R = get_OCSPResponses(i);
 					if (RLen == (R != null ? ((System.Array)R).Length : 0) && CompareMem(Response, 0, R, 0, RLen))
 					{
 						result = true;
@@ -869,10 +851,9 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 
 	public void Clear()
 	{
-		TElPDFPublicKeyRevocationInfo This = this;
 		FCertificates.Clear();
-		This.ClearCRLs();
-		This.ClearOCSPResponses();
+		ClearCRLs();
+		ClearOCSPResponses();
 		FOtherInfo.Clear();
 	}
 
@@ -888,8 +869,7 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 	{
 		get
 		{
-			TElPDFPublicKeyRevocationInfo This = this;
-			return This.GetCRL(Index);
+			return GetCRL(Index);
 		}
 	}
 
@@ -900,22 +880,19 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 
 	public byte[] get_OCSPResponses(int Index)
 	{
-		TElPDFPublicKeyRevocationInfo This = this;
-		return This.GetOCSPResponse(Index);
+		return GetOCSPResponse(Index);
 	}
 
 	public void set_OCSPResponses(int Index, byte[] value)
 	{
-		TElPDFPublicKeyRevocationInfo This = this;
-		This.SetOCSPResponse(Index, value);
+		SetOCSPResponse(Index, value);
 	}
 
 	public int CRLCount
 	{
 		get
 		{
-			TElPDFPublicKeyRevocationInfo This = this;
-			return This.GetCRLCount();
+			return GetCRLCount();
 		}
 	}
 
@@ -923,8 +900,7 @@ public class TElPDFPublicKeyRevocationInfo : TSBDisposableBase
 	{
 		get
 		{
-			TElPDFPublicKeyRevocationInfo This = this;
-			return This.GetOCSPResponseCount();
+			return GetOCSPResponseCount();
 		}
 	}
 

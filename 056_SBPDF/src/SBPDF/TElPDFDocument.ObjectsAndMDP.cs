@@ -14,7 +14,6 @@ namespace SBPDF
 		protected internal SBPDFCore.TElPDFIndirect CreateIndirectObject(SBPDFCore.TElPDFObject Obj, ref int ObjNum, ref int GenNum)
 		{
 			SBPDFCore.TElPDFIndirect Result = default(SBPDFCore.TElPDFIndirect);
-			TElPDFDocument self = this;
 			// Objects without trailing bytes get the file's own newline, so the serialized object
 			// ends with a line break before the next one starts.
 			if (Obj.After == null || Obj.After.Length == 0)
@@ -35,7 +34,7 @@ namespace SBPDF
 			// The xref table is sized one past the new highest number, so it must grow before
 			// FLastObjectNum is advanced; with FLastObjectNum at 7, the new object gets number 8
 			// and the count becomes 9.
-			self.SetObjectCount(FLastObjectNum + 2);
+			SetObjectCount(FLastObjectNum + 2);
 			FLastObjectNum++;
 			return Result;
 		}
@@ -112,7 +111,6 @@ namespace SBPDF
 		/// </summary>
 		protected internal void GetSignatureContentsObj(System.Collections.ArrayList List)
 		{
-			TElPDFDocument self = this;
 			SBPDFCore.TElPDFObject Obj = default(SBPDFCore.TElPDFObject);
 			SBPDFCore.TElPDFObject V = default(SBPDFCore.TElPDFObject);
 			SBPDFCore.TElPDFObject Root = default(SBPDFCore.TElPDFObject);
@@ -192,7 +190,7 @@ namespace SBPDF
 								// Nested field kids are expanded before the FT check, because
 								// signature fields may sit at any depth under the top-level
 								// fields.
-								self.ExpandFieldKids(Fields);
+								ExpandFieldKids(Fields);
 								for (i = 0; i <= Fields.Count - 1; i++)
 								{
 									Obj = Fields[i] as SBPDFCore.TElPDFObject;
@@ -456,10 +454,9 @@ namespace SBPDF
 		/// </summary>
 		protected internal void Reset()
 		{
-			TElPDFDocument self = this;
-			self.Close(false);
-			self.ClearSignatures();
-			self.ClearRemovedSignatures();
+			Close(false);
+			ClearSignatures();
+			ClearRemovedSignatures();
 			FLastObjectNum = 0;
 			FUsedSignatureNames.Clear();
 			FEncrypted = false;
@@ -469,11 +466,11 @@ namespace SBPDF
 			FOpened = false;
 			FSignatureUpdatePerformed = false;
 			FDocChangedBySecHandler = false;
-			self.ClearActivatedSecurityHandlers();
-			self.ClearDocumentRequirements();
-			self.ClearPageInfos();
-			self.ClearEmptySignatureFields();
-			self.ClearAttachedFiles();
+			ClearActivatedSecurityHandlers();
+			ClearDocumentRequirements();
+			ClearPageInfos();
+			ClearEmptySignatureFields();
+			ClearAttachedFiles();
 			FRemovedAttachedFiles.Clear();
 			FDSSRevocationInfo.Clear();
 		}
@@ -484,11 +481,10 @@ namespace SBPDF
 		/// </summary>
 		protected internal bool DocumentSupportsMDP()
 		{
-			TElPDFDocument self = this;
 			SBPDFCore.TElPDFDictionary DocCatalog = default(SBPDFCore.TElPDFDictionary);
 			SBPDFCore.TElPDFObject Item = default(SBPDFCore.TElPDFObject);
 			bool Result = true;
-			DocCatalog = self.GetDocumentCatalog();
+			DocCatalog = GetDocumentCatalog();
 			if (DocCatalog != null)
 			{
 				Item = DocCatalog.GetItemByName("Names");
@@ -527,7 +523,6 @@ namespace SBPDF
 		/// </summary>
 		protected internal void NormalizeDocumentForMDP()
 		{
-			TElPDFDocument self = this;
 			SBPDFCore.TElPDFDictionary Cat = default(SBPDFCore.TElPDFDictionary);
 			SBPDFCore.TElPDFDictionary PageObj = default(SBPDFCore.TElPDFDictionary);
 			SBPDFCore.TElPDFDictionary Dict = default(SBPDFCore.TElPDFDictionary);
@@ -544,9 +539,9 @@ namespace SBPDF
 			CommonReources = new System.Collections.ArrayList();
 			try
 			{
-				for (i = 0; i <= self.PageInfoCount - 1; i++)
+				for (i = 0; i <= PageInfoCount - 1; i++)
 				{
-					PageObj = self[i].FPageObj;
+					PageObj = this[i].FPageObj;
 					Resources = PageObj.GetItemByName("Resources");
 					// A page without its own Resources inherits them from the nearest ancestor in
 					// the Parent chain. The walk stops at the first ancestor that has them or at a
@@ -622,8 +617,8 @@ namespace SBPDF
 								// resources.
 								Dict = (SBPDFCore.TElPDFDictionary)(((SBPDFCore.TElPDFDictionary)(Item)).CreateCopy());
 								Dict.Render = true;
-								self.CreateIndirectObject(Dict, ref RefNum, ref RefGen);
-								((SBPDFCore.TElPDFDictionary)(AcroForm)).SetItemByName("DR", self.CreateReference(RefNum, RefGen));
+								CreateIndirectObject(Dict, ref RefNum, ref RefGen);
+								((SBPDFCore.TElPDFDictionary)(AcroForm)).SetItemByName("DR", CreateReference(RefNum, RefGen));
 							}
 						}
 					}
@@ -639,7 +634,7 @@ namespace SBPDF
 			}
 			if (FLegalContentAttestation.FInclude)
 			{
-				Cat = self.GetDocumentCatalog();
+				Cat = GetDocumentCatalog();
 				if (Cat != null)
 				{
 					Legal = SBPDFCore.__Global.GetDictionaryObjectFromDictionary(Cat, "Legal", false);
@@ -650,8 +645,8 @@ namespace SBPDF
 					{
 						Legal = new SBPDFCore.TElPDFDictionary(FPDFFile);
 						Legal.Render = true;
-						self.CreateIndirectObject(Legal, ref RefNum, ref RefGen);
-						Cat.SetItemByName("Legal", self.CreateReference(RefNum, RefGen));
+						CreateIndirectObject(Legal, ref RefNum, ref RefGen);
+						Cat.SetItemByName("Legal", CreateReference(RefNum, RefGen));
 					}
 					// A negative count means the entry is not written. Zero is written, stating
 					// that the document has none of that kind.
@@ -747,7 +742,6 @@ namespace SBPDF
 		/// </summary>
 		protected internal void ExtractRevocationInfoFromDSS(TElPDFPublicKeyRevocationInfo RevInfo)
 		{
-			TElPDFDocument self = this;
 			SBPDFCore.TElPDFDictionary Cat = default(SBPDFCore.TElPDFDictionary);
 			SBPDFCore.TElPDFDictionary DSS = default(SBPDFCore.TElPDFDictionary);
 			SBPDFCore.TElPDFArray Arr = default(SBPDFCore.TElPDFArray);
@@ -760,7 +754,7 @@ namespace SBPDF
 			try
 			{
 				RevInfo.Clear();
-				Cat = self.GetDocumentCatalog();
+				Cat = GetDocumentCatalog();
 				DSS = SBPDFCore.__Global.GetDictionaryObjectFromDictionary(Cat, "DSS", false);
 				if (DSS != null)
 				{
