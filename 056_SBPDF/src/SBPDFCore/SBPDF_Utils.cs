@@ -109,14 +109,14 @@ namespace SBPDFCore
                 {
                     val = ((TElPDFArray)this)[i];
                     copy = val.CreateCopy();
-                    ((object)Result as TElPDFDictionary).flist.AddObject(this[i], (object)copy);
+                    (Result as TElPDFDictionary).flist.AddObject(this[i], (object)copy);
                     copy.FParent = Result;
                     i++;
                 }
                 while (i != stop);
             }
-            ((object)Result as TElPDFDictionary).fRender = true;
-            ((object)Result as TElPDFDictionary).Refresh();
+            (Result as TElPDFDictionary).fRender = true;
+            (Result as TElPDFDictionary).Refresh();
             return Result;
         }
 
@@ -179,13 +179,13 @@ namespace SBPDFCore
         {
             TElPDFObject val;
             val = GetItemByName(Name);
-            if ((!((object)val is TElPDFRef) ? false : ((object)val as TElPDFRef).Obj != null)) {
-                val = ((object)val as TElPDFRef).Obj.Obj;
+            if ((!(val is TElPDFRef) ? false : (val as TElPDFRef).Obj != null)) {
+                val = (val as TElPDFRef).Obj.Obj;
             }
-            if ((((object)val is TElPDFString) ? Overwrite : false)) {
-                ((object)val as TElPDFString).Str = Data;
-                ((object)val as TElPDFString).Encoding = Enc;
-                ((object)val as TElPDFString).Refresh();
+            if (((val is TElPDFString) ? Overwrite : false)) {
+                (val as TElPDFString).Str = Data;
+                (val as TElPDFString).Encoding = Enc;
+                (val as TElPDFString).Refresh();
                 Refresh();
             }
             else {
@@ -196,12 +196,12 @@ namespace SBPDFCore
         public void AddName(string Name, string Data, bool Overwrite = true)
         {
             TElPDFObject val = GetItemByName(Name);
-            if ((!((object)val is TElPDFRef) ? false : ((object)val as TElPDFRef).Obj != null)) {
-                val = ((object)val as TElPDFRef).Obj.Obj;
+            if ((!(val is TElPDFRef) ? false : (val as TElPDFRef).Obj != null)) {
+                val = (val as TElPDFRef).Obj.Obj;
             }
-            if ((((object)val is TElPDFName) ? Overwrite : false)) {
-                ((object)val as TElPDFName).Name = Data;
-                ((object)val as TElPDFName).Refresh();
+            if (((val is TElPDFName) ? Overwrite : false)) {
+                (val as TElPDFName).Name = Data;
+                (val as TElPDFName).Refresh();
                 Refresh();
             }
             else {
@@ -212,12 +212,12 @@ namespace SBPDFCore
         public void AddInt(string Name, long Value, bool Overwrite = true)
         {
             TElPDFObject val = GetItemByName(Name);
-            if ((!((object)val is TElPDFRef) ? false : ((object)val as TElPDFRef).Obj != null)) {
-                val = ((object)val as TElPDFRef).Obj.Obj;
+            if ((!(val is TElPDFRef) ? false : (val as TElPDFRef).Obj != null)) {
+                val = (val as TElPDFRef).Obj.Obj;
             }
-            if ((((object)val is TElPDFReal) ? Overwrite : false)) {
-                ((object)val as TElPDFReal).IntValue = Value;
-                ((object)val as TElPDFReal).Refresh();
+            if (((val is TElPDFReal) ? Overwrite : false)) {
+                (val as TElPDFReal).IntValue = Value;
+                (val as TElPDFReal).Refresh();
                 Refresh();
             }
             else {
@@ -228,12 +228,12 @@ namespace SBPDFCore
         public void AddBoolean(string Name, bool Value, bool Overwrite = true)
         {
             TElPDFObject val = GetItemByName(Name);
-            if ((!((object)val is TElPDFRef) ? false : ((object)val as TElPDFRef).Obj != null)) {
-                val = ((object)val as TElPDFRef).Obj.Obj;
+            if ((!(val is TElPDFRef) ? false : (val as TElPDFRef).Obj != null)) {
+                val = (val as TElPDFRef).Obj.Obj;
             }
-            if ((((object)val is TElPDFBoolean) ? Overwrite : false)) {
-                ((object)val as TElPDFBoolean).Bool = Value;
-                ((object)val as TElPDFBoolean).Refresh();
+            if (((val is TElPDFBoolean) ? Overwrite : false)) {
+                (val as TElPDFBoolean).Bool = Value;
+                (val as TElPDFBoolean).Refresh();
                 Refresh();
             }
             else {
@@ -244,12 +244,12 @@ namespace SBPDFCore
         public void AddReal(string Name, double Value, bool Overwrite = true)
         {
             TElPDFObject val = GetItemByName(Name);
-            if ((!((object)val is TElPDFRef) ? false : ((object)val as TElPDFRef).Obj != null)) {
-                val = ((object)val as TElPDFRef).Obj.Obj;
+            if ((!(val is TElPDFRef) ? false : (val as TElPDFRef).Obj != null)) {
+                val = (val as TElPDFRef).Obj.Obj;
             }
-            if ((((object)val is TElPDFReal) ? Overwrite : false)) {
-                ((object)val as TElPDFReal).RealValue = Value;
-                ((object)val as TElPDFReal).Refresh();
+            if (((val is TElPDFReal) ? Overwrite : false)) {
+                (val as TElPDFReal).RealValue = Value;
+                (val as TElPDFReal).Refresh();
                 Refresh();
             }
             else {
@@ -263,12 +263,12 @@ namespace SBPDFCore
             int i;
             int j;
             TElPDFObject val = GetItemByName(Name);
-            if ((!((object)val is TElPDFRef) ? false : ((object)val as TElPDFRef).Obj != null)) {
-                val = ((object)val as TElPDFRef).Obj.Obj;
+            if ((!(val is TElPDFRef) ? false : (val as TElPDFRef).Obj != null)) {
+                val = (val as TElPDFRef).Obj.Obj;
             }
-            if ((((object)val is TElPDFArray) ? Overwrite : false)) {
-                arr = (object)val as TElPDFArray;
-                if ((!(!(!(arr.Count == 4L ? !((object)arr[0L] is TElPDFReal) : true) ? !((object)arr[1L] is TElPDFReal) : true) ? !((object)arr[2L] is TElPDFReal) : true) ? !((object)arr[3L] is TElPDFReal) : true)) {
+            if (((val is TElPDFArray) ? Overwrite : false)) {
+                arr = val as TElPDFArray;
+                if ((!(!(!(arr.Count == 4L ? !(arr[0L] is TElPDFReal) : true) ? !(arr[1L] is TElPDFReal) : true) ? !(arr[2L] is TElPDFReal) : true) ? !(arr[3L] is TElPDFReal) : true)) {
                     arr.Clear();
                     j = 3;
                     i = 0;
@@ -283,10 +283,10 @@ namespace SBPDFCore
                         while (i != j);
                     }
                 }
-                ((object)arr[0L] as TElPDFReal).IntValue = X1;
-                ((object)arr[1L] as TElPDFReal).IntValue = Y1;
-                ((object)arr[2L] as TElPDFReal).IntValue = X2;
-                ((object)arr[3L] as TElPDFReal).IntValue = Y2;
+                (arr[0L] as TElPDFReal).IntValue = X1;
+                (arr[1L] as TElPDFReal).IntValue = Y1;
+                (arr[2L] as TElPDFReal).IntValue = X2;
+                (arr[3L] as TElPDFReal).IntValue = Y2;
                 j = 3;
                 i = 0;
                 if (i <= j)
