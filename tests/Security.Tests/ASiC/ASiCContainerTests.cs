@@ -65,7 +65,7 @@ namespace Security.Tests.ASiC
 			return C;
 		}
 
-		// J043.2: an ASiC-E container with two data files and a XAdES signature is written, read
+		// An ASiC-E container with two data files and a XAdES signature is written, read
 		// back and verified; a changed data file or signing time breaks its reference
 		[Fact]
 		public void XAdES_ASiCE_container_is_signed_opened_and_verified()
@@ -104,7 +104,7 @@ namespace Security.Tests.ASiC
 			Assert.Equal(TSBASiCSignatureValidity.asvReferenceCorrupted, Changed.get_Signatures(0).Validity);
 		}
 
-		// J043.1: an ASiC-E container with a CAdES signature: signature001.p7s signs ASiCManifest001.xml
+		// An ASiC-E container with a CAdES signature: signature001.p7s signs ASiCManifest001.xml
 		// (the data files' digests) and openssl verifies it; its verification starts behind the CMS
 		// message's licence check
 		[Fact]

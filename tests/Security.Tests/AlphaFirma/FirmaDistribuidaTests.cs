@@ -93,7 +93,7 @@ namespace Security.Tests.AlphaFirma
 		}
 
 		/// <summary>
-		/// J001.2: sign from its start, the library's entries called past their checks. pdfsig lists the
+		/// Sign from its start, the library's entries called past their checks. pdfsig lists the
 		/// signature but can't check adbe.x509.rsa_sha1: its Contents (a DER OCTET STRING holding the
 		/// PKCS#1 signature over the SHA-1 of the signed ranges) is checked with BouncyCastle.
 		/// </summary>

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Security.Tests.Core
 {
-	// J068.1: the SFTP shared enums keep the values the clients and server exchange
+	// The SFTP shared enums keep the values the clients and server exchange
 	public class SftpCommonTests
 	{
 		[Fact]

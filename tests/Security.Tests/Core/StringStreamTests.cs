@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Security.Tests.Core
 {
-	// J024.1: the charset unit's in-memory string streams and stream helper
+	// The charset unit's in-memory string streams and stream helper
 	public class StringStreamTests
 	{
 		[Fact]

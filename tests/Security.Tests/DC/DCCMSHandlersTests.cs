@@ -11,7 +11,7 @@ using Xunit;
 namespace Security.Tests.DC
 {
 	/// <summary>
-	/// J008.1 to J008.3: the CMS handlers of distributed signing (the server's Sign after its
+	/// The CMS handlers of distributed signing (the server's Sign after its
 	/// licence check; the client's SignHash, which has none), over the certificate tests' PKI. The
 	/// messages keep their certificates in lists whose IndexOf and Add run after their checks.
 	/// </summary>
@@ -66,7 +66,7 @@ namespace Security.Tests.DC
 			// the server's validator opens the CMS, which reads it through the PKCS#7 loading check
 			var validator = new TElDCServerCMSRequestSignatureHandler();
 			Assert.Throws<SBUtils.EElLicenseError>(() => validator.ValidateSignature(signature, hash, SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, new SBStringList.TElStringList()));
-			// J008.2 from behind that check: the signature checks out over the hash, not over another
+			// From behind that check, the signature checks out over the hash, not over another
 			validator.OnCertificateValidate += (object s, SBX509.TElX509Certificate c, SBCustomCertStorage.TElMemoryCertStorage other, ref bool valid) => { valid = other.Count == 1; };
 			validator.ValidateSignatureChecked(signature, hash, SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, new SBStringList.TElStringList());
 			hash[0] ^= 1;

@@ -9,7 +9,7 @@ using Xunit;
 namespace Security.Tests.DC
 {
 	/// <summary>
-	/// J015.2: the DC server's own signing handlers sign a remote hash with a certificate of their
+	/// The DC server's own signing handlers sign a remote hash with a certificate of their
 	/// storage (Sign after its licence check): PKCS#1 over the hash, and a detached PKCS#7 whose
 	/// message digest is the hash, time-stamped by the tree's TSA; the signing certificate goes back
 	/// in Keys.

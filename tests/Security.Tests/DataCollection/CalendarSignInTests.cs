@@ -14,7 +14,7 @@ using Xunit;
 namespace Security.Tests.DataCollection
 {
 	/// <summary>
-	/// J006.3: calendar B signs in through the browser stand-in (stubs/Browser) on the calendar
+	/// Calendar B signs in through the browser stand-in (stubs/Browser) on the calendar
 	/// stand-in (stubs/CalendarServer), then scans its events on the timer.
 	/// </summary>
 	[Collection("DeviceService")]

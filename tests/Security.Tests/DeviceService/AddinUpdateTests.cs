@@ -9,7 +9,7 @@ using Xunit;
 namespace Security.Tests.DeviceService
 {
 	/// <summary>
-	/// J031.2 and J031.3: an add-in package downloaded from the cloud stand-in, its signature
+	/// An add-in package downloaded from the cloud stand-in, its signature
 	/// checked, unpacked and validated against its signed metadata.
 	/// </summary>
 	[Collection("DeviceService")]

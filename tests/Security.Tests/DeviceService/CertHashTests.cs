@@ -6,7 +6,7 @@ using Xunit;
 namespace Security.Tests.DeviceService
 {
 	/// <summary>
-	/// J031.4: the cert-hash list from memory, the file cache or the cloud stand-in, and its contract.
+	/// The cert-hash list from memory, the file cache or the cloud stand-in, and its contract.
 	/// </summary>
 	[Collection("DeviceService")]
 	public class CertHashTests

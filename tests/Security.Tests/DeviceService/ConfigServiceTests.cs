@@ -12,7 +12,7 @@ using Xunit;
 namespace Security.Tests.DeviceService
 {
 	/// <summary>
-	/// J031.1: the remote config, fetched from the cloud stand-in, filtered and rolled.
+	/// The remote config, fetched from the cloud stand-in, filtered and rolled.
 	/// </summary>
 	[Collection("DeviceService")]
 	public class ConfigServiceTests

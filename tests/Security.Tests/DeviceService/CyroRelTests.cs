@@ -12,7 +12,7 @@ using Xunit;
 namespace Security.Tests.DeviceService
 {
 	/// <summary>
-	/// J010.1 to J010.4: the service program, started as its service manager would start it.
+	/// The service program, started as its service manager would start it.
 	/// </summary>
 	[Collection("DeviceService")]
 	public class CyroRelTests

@@ -6,7 +6,7 @@ using Xunit;
 namespace Security.Tests.DeviceService
 {
 	/// <summary>
-	/// J022.1 to J022.3: the power and product utilities.
+	/// The power and product utilities.
 	/// </summary>
 	[Collection("DeviceService")]
 	public class CyviVioTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace Security.Tests.DeviceService
 {
 	/// <summary>
-	/// J031.5: CPU frequency sampling; the counters come from ntdll, the arithmetic is the monitor's.
+	/// CPU frequency sampling; the counters come from ntdll, the arithmetic is the monitor's.
 	/// </summary>
 	[Collection("DeviceService")]
 	public class ProcessorFrequencyTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace Security.Tests.DeviceService
 {
 	/// <summary>
-	/// J028.1: the restart program; with no service manager here its own catch ends the run.
+	/// The restart program; with no service manager here its own catch ends the run.
 	/// </summary>
 	[Collection("DeviceService")]
 	public class RestartServiceTests

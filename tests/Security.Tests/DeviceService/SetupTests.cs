@@ -13,7 +13,7 @@ using Xunit;
 namespace Security.Tests.DeviceService
 {
 	/// <summary>
-	/// J033.1 to J033.4 and J034.1: the service setup, its folder utilities and the
+	/// The service setup, its folder utilities and the
 	/// package-subscription models.
 	/// </summary>
 	[Collection("DeviceService")]

@@ -9,7 +9,7 @@ using Xunit;
 namespace Security.Tests.DeviceService
 {
 	/// <summary>
-	/// J018.1 to J018.3: the add-in found through MEF, as the host finds it, and its commands.
+	/// The add-in found through MEF, as the host finds it, and its commands.
 	/// </summary>
 	[Collection("DeviceService")]
 	public class ZenraRiaTests

@@ -23,7 +23,7 @@ namespace Security.Tests.Ftp
 			Assert.Throws<SBUtils.EElLicenseError>(() => new TElSimpleFTPSClient().Open());
 		}
 
-		/// J048.3: the local CRC32 is the standard one (its check value, top bit set, in 8 digits).
+		/// The local CRC32 is the standard one (its check value, top bit set, in 8 digits).
 		[Fact]
 		public void LocalChecksumIsTheStandardCrc32()
 		{
@@ -43,7 +43,7 @@ namespace Security.Tests.Ftp
 			Assert.Equal("a b.txt", Info.Name);
 		}
 
-		/// J048.1-3: logs in, makes a folder and goes into it, uploads, renames and downloads
+		/// Logs in, makes a folder and goes into it, uploads, renames and downloads
 		/// (passive), and a missing folder is refused.
 		[Fact]
 		public void LogsInBrowsesAndTransfers()

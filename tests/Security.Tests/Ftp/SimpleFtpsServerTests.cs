@@ -43,7 +43,7 @@ namespace Security.Tests.Ftp
 			Assert.Throws<SBUtils.EElLicenseError>(() => new TElFTPSServer(null).Open());
 		}
 
-		/// J049.1-2: a user of the list logs in, lists, uploads and downloads (passive data
+		/// A user of the list logs in, lists, uploads and downloads (passive data
 		/// connections), lists and downloads over active ones (PORT); curl fetches over an active
 		/// one too; a wrong password and a missing file are refused.
 		[Fact]
@@ -98,7 +98,7 @@ namespace Security.Tests.Ftp
 			}
 		}
 
-		/// J049.1: explicit FTPS (AUTH TLS, protected data channel) through the TLS server engine, curl the client.
+		/// Explicit FTPS (AUTH TLS, protected data channel) through the TLS server engine, curl the client.
 		[Fact]
 		public void ServesOverTls()
 		{

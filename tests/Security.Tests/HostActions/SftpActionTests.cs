@@ -59,7 +59,7 @@ namespace Security.Tests.HostActions
 					string remote = Server.Dir + "/remote", local = Sshd.Temp("sftp-actions");
 					Directory.CreateDirectory(remote);
 					File.WriteAllText(local + "/a.txt", "hello");
-					// J079.2; UploadMode 1 (Skip) leaves an existing file alone
+					// UploadMode 1 (Skip) leaves an existing file alone
 					Assert.True(Run(new SFTPUploadFile(), "ConnectionName=build", "TryReconnect=false", "SourceFile=" + local + "/a.txt", "DestinationFile=" + remote + "/a.txt", "UploadMode=0"));
 					Assert.Equal("hello", File.ReadAllText(remote + "/a.txt"));
 					File.WriteAllText(local + "/a.txt", "changed");
@@ -69,13 +69,13 @@ namespace Security.Tests.HostActions
 					File.WriteAllText(local + "/t.txt", "a\r\nb\n");
 					Assert.True(Run(new SFTPUploadFile(), "ConnectionName=build", "TryReconnect=false", "SourceFile=" + local + "/t.txt", "DestinationFile=" + Server.Dir + "/t.txt", "UploadMode=0", "AsciiMode=true"));
 					Assert.Equal("a\nb\n", File.ReadAllText(Server.Dir + "/t.txt"));
-					// J079.3
+					// rename and list
 					Assert.True(Run(new SFTPRenameFile(), "ConnectionName=build", "TryReconnect=false", "OldRemoteFile=" + remote + "/a.txt", "NewRemoteFile=" + remote + "/b.txt"));
 					Assert.True(File.Exists(remote + "/b.txt"));
 					Assert.True(Run(new SFTPListDirectory(), "ConnectionName=build", "TryReconnect=false", "RemotePath=" + remote, "RemoteMask=*.txt", "CaseSensitive=false",
 						"IncludeFiles=true", "IncludeDirectories=false", "SuppressParentDirectories=true", "LongFilenames=false", "LogListingToVariable=LIST"));
 					Assert.Equal("b.txt", ((string)Host.Variables["LIST"]).Trim());
-					// J079.4
+					// the home folder
 					Assert.True(Run(new SFTPGetHomeDirectory(), "ConnectionName=build", "TryReconnect=false", "Username=" + Server.User, "UseLongPath=false", "HomeDirPath=HOME"));
 					Assert.StartsWith("/", (string)Host.Variables["HOME"]);
 					// a directory's type and sticky bit, read from its permissions
@@ -85,7 +85,7 @@ namespace Security.Tests.HostActions
 					Assert.Equal(new object[] { true, true, SBSftpCommon.TSBSftpFileType.ftDirectory }, new[] { Host.Variables["DIR"], Host.Variables["STICKY"], Host.Variables["TYPE"] });
 					// a missing file fails the step with the library's reason
 					Assert.False(Run(new SFTPRenameFile(), "ConnectionName=build", "TryReconnect=false", "OldRemoteFile=" + remote + "/none", "NewRemoteFile=" + remote + "/c.txt"));
-					// J079.1
+					// the connection check and disconnect
 					Assert.True(Run(new SFTPCheckIfConnected(), "ConnectionName=build", "TryReconnect=false", "ReconnectIfNotConnected=false"));
 					Assert.True(Run(new SFTPDisconnect(), "ConnectionName=build", "TryReconnect=false"));
 					Assert.False(Run(new SFTPCheckIfConnected(), "ConnectionName=build", "TryReconnect=false", "ReconnectIfNotConnected=false"));

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Security.Tests.Http
 {
-	/// J029.2: the cookie jar.
+	/// The cookie jar.
 	public class CookieManagerTests
 	{
 		static TElStringList List(params string[] Lines)

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace Security.Tests.Http
 {
-	/// J051.2, J051.3 and the HTTP server (051) that parts 047, 065 and 066 run over.
+	/// The HTTP server (051) that parts 047, 065 and 066 run over.
 	public class HTTPSServerTests
 	{
 		/// <summary>

@@ -93,7 +93,7 @@ namespace Security.Tests.Office
 			return Ms.ToArray();
 		}
 
-		// J055.5: a .doc-style compound file is signed (CryptoAPI, RSA over SHA-1 of every stream
+		// A .doc-style compound file is signed (CryptoAPI, RSA over SHA-1 of every stream
 		// and storage), the signature read back verifies, olefile reads the signed file, and a
 		// changed stream fails
 		[Fact]

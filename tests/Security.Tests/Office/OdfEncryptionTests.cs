@@ -20,7 +20,7 @@ namespace Security.Tests.Office
 			return h;
 		}
 
-		// J055.4 (ODF): a part is encrypted as a manifest entry describes it (deflate, PBKDF2,
+		// ODF: a part is encrypted as a manifest entry describes it (deflate, PBKDF2,
 		// AES-256-CBC, SHA-256 1K checksum) and decrypted back; a wrong password is refused
 		[Fact]
 		public void EncryptDecryptPartByPassword()

@@ -41,7 +41,7 @@ namespace Security.Tests.Office
 			return H;
 		}
 
-		// J055.3: an ODF text document (package made here) is signed into
+		// An ODF text document (package made here) is signed into
 		// META-INF/documentsignatures.xml over its entries, xmlsec1 verifies that signature
 		// against the entries, the handler verifies it back, and a changed entry fails its digest
 		// (the certificate is named, not embedded: loading an embedded one refuses without a key)

@@ -111,7 +111,7 @@ namespace Security.Tests.Office
 			Assert.Throws<SBUtils.EElLicenseError>(() => new TElOfficeZipPackage().Open(new MemoryStream(new byte[22]), false, true));
 		}
 
-		// J055.1: a package is read, a part and a relationship to it are added, and both are read back
+		// A package is read, a part and a relationship to it are added, and both are read back
 		[Fact]
 		public void ReadAddPartAndRelationshipReadBack()
 		{

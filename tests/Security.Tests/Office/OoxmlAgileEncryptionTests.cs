@@ -42,7 +42,7 @@ namespace Security.Tests.Office
 			return null;
 		}
 
-		// J055.4 (OOXML agile encryption): a package is encrypted by password (AES-256, SHA-512,
+		// OOXML agile encryption: a package is encrypted by password (AES-256, SHA-512,
 		// 4096-byte segments, HMAC), msoffcrypto-tool decrypts it and checks its integrity, and a
 		// handler loaded from EncryptionInfo decrypts it back; a wrong password is refused
 		[Fact]

@@ -43,7 +43,7 @@ namespace Security.Tests.Office
 			}
 		}
 
-		// J055.6: the signature is prepared here, its SignedInfo hash signed by a DC server (015),
+		// The signature is prepared here, its SignedInfo hash signed by a DC server (015),
 		// and the answer completes the signature, which then verifies
 		[Fact]
 		public void DocxSignatureIsCompletedFromDCServerAnswer()

@@ -7,7 +7,7 @@ namespace Security.Tests.Office
 {
 	public class OoxmlEncryptionTests
 	{
-		// J055.4 (OOXML standard encryption): the package bytes are encrypted, the EncryptionInfo
+		// OOXML standard encryption: the package bytes are encrypted, the EncryptionInfo
 		// body is written and read back by another handler, which decrypts with the password;
 		// a wrong password is refused
 		[Fact]

@@ -35,7 +35,7 @@ namespace Security.Tests.Office
 			return H;
 		}
 
-		// J055.2: a .docx is signed (document parts, their relationships, core properties) with an
+		// A .docx is signed (document parts, their relationships, core properties) with an
 		// OOXML XML-DSig signature and verified back; a changed part fails its digest
 		[Fact]
 		public void DocxIsSignedAndVerifiedAndTamperingFails()

@@ -7,7 +7,7 @@ using Xunit;
 namespace Security.Tests.Pdf
 {
 	/// <summary>
-	/// J025.1 to J025.3: PAdES signatures made by the advanced handler (its SignHash and ValidateHash
+	/// PAdES signatures made by the advanced handler (its SignHash and ValidateHash
 	/// after their licence checks), over the certificate tests' PKI (signer, TSA and OCSP responder).
 	/// </summary>
 	public class PAdESTests
@@ -86,7 +86,7 @@ namespace Security.Tests.Pdf
 		}
 
 		/// <summary>
-		/// J025.2: the document's last signature (or Cms in its place) validated by a fresh handler as
+		/// The document's last signature (or Cms in its place) validated by a fresh handler as
 		/// the document's validation calls it (ValidateHash after its licence check), over the
 		/// SHA-1 of the signed ranges (the handler's default digest).
 		/// </summary>

@@ -12,8 +12,8 @@ using Xunit;
 namespace Security.Tests.Pgp
 {
 	/// <summary>
-	/// 059: gpg's keys wrapped as SSH keys (J059.1), and the auth handler signing and checking
-	/// as the SSH server and client ask it (J059.2), our client logging in to our server with an
+	/// 059: gpg's keys wrapped as SSH keys, and the auth handler signing and checking
+	/// as the SSH server and client ask it, our client logging in to our server with an
 	/// OpenPGP key.
 	/// </summary>
 	public class PGPSSHTests
@@ -103,7 +103,7 @@ namespace Security.Tests.Pgp
 			}
 		}
 		/// <summary>
-		/// J059.2: the client (072) checks the server's (074) OpenPGP host key (pgp-sign-rsa) and
+		/// The client (072) checks the server's (074) OpenPGP host key (pgp-sign-rsa) and
 		/// logs in with gpg's RSA key through their auth handlers and runs a command; the DSA key,
 		/// which the server doesn't take, is refused; a host key that OnKeyValidate refuses ends the
 		/// connection before authentication.

@@ -18,7 +18,7 @@ using static Security.Tests.Tls.TlsPeers;
 namespace Security.Tests.Pgp
 {
 	/// <summary>
-	/// J060.1 as far as the handlers go: the server's OpenPGP certificate-type handler picks the
+	/// OpenPGP in TLS as far as the handlers go: the server's OpenPGP certificate-type handler picks the
 	/// key for the suite's key exchange and sends it (or its fingerprint); the client's handler
 	/// validates what came and hands on its key material, which matches the server's secret key;
 	/// the TLS engine's client and server agree on the OpenPGP certificate type (RFC 6091) and

@@ -9,7 +9,7 @@ using Xunit;
 namespace Security.Tests.SigApi
 {
 	/// <summary>
-	/// Part 037, J037.2: authorizing data appended to a tax declaration (file form: the output sits
+	/// Part 037: authorizing data appended to a tax declaration (file form: the output sits
 	/// beside the input), then read back as the document's signature.
 	/// </summary>
 	public class AuthorizingDataTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace Security.Tests.SigApi
 {
 	/// <summary>
-	/// Part 037, J037.1: XAdES signing of an XML document and PAdES signing of a PDF with a .NET
+	/// Part 037: XAdES signing of an XML document and PAdES signing of a PDF with a .NET
 	/// certificate and its key. The certificate's loading, the XML signer and the PDF document and
 	/// handler sit behind the library's licence checks, which no key passes here: the signer runs
 	/// up to them and reports the refusal as a SigningException.
@@ -49,7 +49,7 @@ namespace Security.Tests.SigApi
 			}
 		}
 
-		// J037.1 past the licence checks: the enveloped XAdES-BES signature that SignerCore makes
+		// Signing past the licence checks: the enveloped XAdES-BES signature that SignerCore makes
 		// is accepted by xmlsec1 and read back by 037's reader (signer, signing time); a changed
 		// document fails. The PAdES signature of a PDF, with its widget, is verified by pdfsig
 		[Fact]
@@ -99,7 +99,7 @@ namespace Security.Tests.SigApi
 				Assert.InRange(signature.SigningTime.Value.ToUniversalTime(), before, DateTime.UtcNow.AddSeconds(1));
 			}
 
-			// J037.3's CMS branch: the PDF re-signed as ETSI.CAdES.detached by openssl with another
+			// CMS branch: the PDF re-signed as ETSI.CAdES.detached by openssl with another
 			// certificate; the reader takes signer and certificate from the PAdES handler's CMS
 			var latin = System.Text.Encoding.GetEncoding(28591);
 			string text = latin.GetString(output.ToArray()).Replace("/SubFilter /adbe.pkcs7.detached", "/SubFilter /ETSI.CAdES.detached");

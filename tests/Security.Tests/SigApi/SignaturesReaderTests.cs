@@ -10,7 +10,7 @@ using Xunit;
 namespace Security.Tests.SigApi
 {
 	/// <summary>
-	/// Part 037, J037.3: the signatures of an XML document are read into SignatureInfo: the signer
+	/// Part 037: the signatures of an XML document are read into SignatureInfo: the signer
 	/// from the certificate in KeyInfo (name and PESEL from its serial number), the signing time
 	/// from the XAdES qualifying properties.
 	/// </summary>

@@ -5,7 +5,7 @@ using Xunit;
 namespace Security.Tests.SigApi
 {
 	/// <summary>
-	/// Part 037, J037.4: the flat API as a native host calls it: parameters in as XML, a preset or
+	/// Part 037: the flat API as a native host calls it: parameters in as XML, a preset or
 	/// single settings by path, plain return codes, and the last error's text read back.
 	/// </summary>
 	public class UnmanagedApiTests

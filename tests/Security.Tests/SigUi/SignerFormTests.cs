@@ -12,8 +12,8 @@ using Xunit;
 namespace Security.Tests.SigUi
 {
 	/// <summary>
-	/// Part 038 under Xvfb: the qualified-signature dialog (J038.2) over a document that already has
-	/// a signature, and the list of that document's signatures (J038.5).
+	/// Part 038 under Xvfb: the qualified-signature dialog over a document that already has
+	/// a signature, and the list of that document's signatures.
 	/// </summary>
 	public class SignerFormTests
 	{

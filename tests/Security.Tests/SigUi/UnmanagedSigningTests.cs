@@ -11,7 +11,7 @@ using Unmanaged = PELSANIA.RALSAVEL.RD.SIG.UI.ExportAPI.Unmanaged;
 namespace Security.Tests.SigUi
 {
 	/// <summary>
-	/// J038.1 under Xvfb: a native host's calls into 038's flat API, through SignerHub to the dialogs.
+	/// Part 038 under Xvfb: a native host's calls into 038's flat API, through SignerHub to the dialogs.
 	/// </summary>
 	public class UnmanagedSigningTests
 	{

@@ -15,7 +15,7 @@ using Xunit;
 namespace Security.Tests.Smime
 {
 	/// <summary>
-	/// J062.1 and J062.2: CAdES signatures of the S/MIME CAdES handler, checked by openssl and by
+	/// CAdES signatures of the S/MIME CAdES handler, checked by openssl and by
 	/// the handler, with revocation data from the tree's OCSP responder on loopback.
 	/// </summary>
 	public class CAdESTests

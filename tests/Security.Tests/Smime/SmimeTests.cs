@@ -11,7 +11,7 @@ using Xunit;
 namespace Security.Tests.Smime
 {
 	/// <summary>
-	/// J030.1: S/MIME messages of TElSimpleSMIMEMessage and its part handler, on the test PKI of
+	/// S/MIME messages of TElSimpleSMIMEMessage and its part handler, on the test PKI of
 	/// the CMS tests (a CA and a signer made by openssl), read back by openssl.
 	/// </summary>
 	public class SmimeTests

@@ -41,7 +41,7 @@ namespace Security.Tests.Ssh
 			Assert.False(S.Opened);
 		}
 
-		/// J063.1: the token's key pair is listed as one private key; a key added goes to the token
+		/// The token's key pair is listed as one private key; a key added goes to the token
 		/// as a private and a public object and is listed; removing it deletes both objects.
 		[Fact]
 		public void ListsAddsAndRemovesTokenKeys()
@@ -105,7 +105,7 @@ namespace Security.Tests.Ssh
 			Assert.Throws<EElSSHKeyStorageError>(() => S.OpenSession(0, false));
 		}
 
-		/// J063.2: without blocking the thread polls the module for slot events every
+		/// Without blocking the thread polls the module for slot events every
 		/// SlotEventMonitoringDelay ms (SoftHSM has none: CKR_NO_EVENT) until it is stopped; blocking,
 		/// SoftHSM refuses the wait (CKR_FUNCTION_NOT_SUPPORTED) and the thread ends with that error.
 		/// An event is handed on with the module's slot of its ID; closing stops the thread.
@@ -148,7 +148,7 @@ namespace Security.Tests.Ssh
 			Assert.Null(S.FMonitoringThread);
 		}
 
-		/// J063.3: TElSSHClient logs in to OpenSSH with the token's key: the key stays on the
+		/// TElSSHClient logs in to OpenSSH with the token's key: the key stays on the
 		/// token, which signs the authentication request.
 		[Fact]
 		public void TokenKeySignsPublicKeyLogin()

@@ -19,7 +19,7 @@ namespace Security.Tests.Ssh
 			Assert.Throws<SBUtils.EElLicenseError>(() => new SBSimpleSSH.TElSimpleSSHClient().Open());
 		}
 
-		/// J072.1: a command's output and exit status through TElSSHClient, logged in with an
+		/// A command's output and exit status through TElSSHClient, logged in with an
 		/// ECDSA key.
 		[Fact]
 		public void CommandOverSSHClient()
@@ -46,7 +46,7 @@ namespace Security.Tests.Ssh
 			}
 		}
 
-		/// J072.1: TElSimpleSSHClient's blocking calls: standard input to a command, its output
+		/// TElSimpleSSHClient's blocking calls: standard input to a command, its output
 		/// and exit status.
 		[Fact]
 		public void SimpleClientPipesACommand()
@@ -90,7 +90,7 @@ namespace Security.Tests.Ssh
 			}
 		}
 
-		/// J067.2: TElSftpStream over a file of the server: write, seek, read, length.
+		/// TElSftpStream over a file of the server: write, seek, read, length.
 		[Fact]
 		public void SftpStreamReadsWritesAndSeeks()
 		{

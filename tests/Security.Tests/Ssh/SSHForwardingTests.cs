@@ -10,7 +10,7 @@ using Xunit;
 namespace Security.Tests.Ssh
 {
 	/// <summary>
-	/// J072.2: local, dynamic (SOCKS) and remote port forwarding through a test-owned OpenSSH
+	/// Local, dynamic (SOCKS) and remote port forwarding through a test-owned OpenSSH
 	/// server to an echo service on loopback.
 	/// </summary>
 	public class SSHForwardingTests

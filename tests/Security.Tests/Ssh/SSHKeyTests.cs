@@ -21,7 +21,7 @@ namespace Security.Tests.Ssh
 			Assert.Throws<SBUtils.EElLicenseError>(() => new TElSSHKey().Generate(0, 1024));
 		}
 
-		/// J073.1: the key of a key file, its public blob and its fingerprints as ssh-keygen
+		/// The key of a key file, its public blob and its fingerprints as ssh-keygen
 		/// prints them.
 		[Theory]
 		[InlineData("-t rsa -b 2048 -N \"\"")]
@@ -46,7 +46,7 @@ namespace Security.Tests.Ssh
 			Assert.Equal(K.Bits, Back.Bits);
 		}
 
-		/// J073.2: ssh-keygen's passphrase-protected key (openssh-key-v1, bcrypt and aes256-ctr)
+		/// Ssh-keygen's passphrase-protected key (openssh-key-v1, bcrypt and aes256-ctr)
 		/// read; saved again in every format under a passphrase and read back; OpenSSH reads the
 		/// OpenSSH and IETF ones.
 		[Theory]

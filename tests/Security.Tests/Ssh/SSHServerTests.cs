@@ -140,7 +140,7 @@ namespace Security.Tests.Ssh
 			Assert.Throws<SBUtils.EElLicenseError>(() => new TElSSHServer().Open());
 		}
 
-		/// J074.1: public-key (ECDSA, DSA) and password logins, a command's output and exit status.
+		/// Public-key (ECDSA, DSA) and password logins, a command's output and exit status.
 		[Fact]
 		public void CommandsOverOpenSSH()
 		{
@@ -164,7 +164,7 @@ namespace Security.Tests.Ssh
 			L.Stop();
 		}
 
-		/// J074.2: the socket server logs a user of its list in by password and runs a command in a session thread.
+		/// The socket server logs a user of its list in by password and runs a command in a session thread.
 		[Fact]
 		public void SimpleServerServesItsUsers()
 		{
@@ -186,7 +186,7 @@ namespace Security.Tests.Ssh
 			}
 		}
 
-		/// J074.3: ssh -L and ssh -R through the simple server: the session's TCP forwarding handlers
+		/// Ssh -L and ssh -R through the simple server: the session's TCP forwarding handlers
 		/// (client side: it connects to the target; server side: it takes the socket the session
 		/// accepted on the forwarded port) carry data both ways, the answer after the sender has
 		/// ended its half too; without AllowClientForwarding and AllowServerForwarding both are refused.
@@ -245,7 +245,7 @@ namespace Security.Tests.Ssh
 			}
 		}
 
-		/// J074.3: data that reaches a forwarding handler while its thread destroys it (its connect
+		/// Data that reaches a forwarding handler while its thread destroys it (its connect
 		/// failed) is dropped; before, the null reference ended the whole session.
 		[Fact]
 		public void DataForAnEndingHandlerIsDropped()
@@ -302,7 +302,7 @@ namespace Security.Tests.Ssh
 			return R[10] << 24 | R[11] << 16 | R[12] << 8 | R[13];
 		}
 
-		/// J074.4: the simple server's "publickey" subsystem (RFC 4819, version 2) over OpenSSH's
+		/// The simple server's "publickey" subsystem (RFC 4819, version 2) over OpenSSH's
 		/// ssh -s: a key is added, listed and removed through the host's events; removing it again
 		/// gets the host's "not found" and a blob that is no key is refused.
 		[Fact]
@@ -366,7 +366,7 @@ namespace Security.Tests.Ssh
 			}
 		}
 
-		/// J069.2: OpenSSH's sftp gets and puts files through the SFTP subsystem handler of the server engine.
+		/// OpenSSH's sftp gets and puts files through the SFTP subsystem handler of the server engine.
 		[Fact]
 		public void SftpSubsystemOverOpenSSH()
 		{

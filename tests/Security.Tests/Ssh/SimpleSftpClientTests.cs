@@ -31,7 +31,7 @@ namespace Security.Tests.Ssh
 			Assert.Throws<SBUtils.EElLicenseError>(() => new TElSimpleSFTPClient().Open());
 		}
 
-		/// J067.1: downloads by mask (recursive) and by expression, an upload, a missing file.
+		/// Downloads by mask (recursive) and by expression, an upload, a missing file.
 		[Fact]
 		public void DownloadsByMaskAndExpressionAndUploads()
 		{
@@ -68,7 +68,7 @@ namespace Security.Tests.Ssh
 			}
 		}
 
-		/// J079.1: what 079's SFTPConnect sets reaches the connection: zlib compression (1 MB of
+		/// What 079's SFTPConnect sets reaches the connection: zlib compression (1 MB of
 		/// zeros goes up in few bytes and comes back whole), a keep-alive each second while idle,
 		/// the version as the bit of Versions.
 		[Fact]
@@ -104,7 +104,7 @@ namespace Security.Tests.Ssh
 			}
 		}
 
-		/// J079.1: a Versions set without OpenSSH's 3 is refused; AuthAttempts 1 tries the password
+		/// A Versions set without OpenSSH's 3 is refused; AuthAttempts 1 tries the password
 		/// and keyboard-interactive once each (both through PAM here, refused; the server would
 		/// allow a third try, and the open waits SocketTimeout for the SFTP version).
 		[Fact]

@@ -35,7 +35,7 @@ namespace Security.Tests.Ssh
 			Assert.Throws<SBUtils.EElLicenseError>(() => new TElSFTPServer(null).Open());
 		}
 
-		/// J069.3: sftp logs in by password, lists, gets, puts, makes a folder and renames in the
+		/// Sftp logs in by password, lists, gets, puts, makes a folder and renames in the
 		/// user's BasePath; ".." reaches nothing outside it; a read-only server refuses the put.
 		[Fact]
 		public void ServesAUsersFolderToOpenSSH()
@@ -69,7 +69,7 @@ namespace Security.Tests.Ssh
 			}
 		}
 
-		/// J071.1 serving J069.3: a user whose BasePath is "/docs" in a container storage lists
+		/// The SFTP server over a container storage: a user whose BasePath is "/docs" lists
 		/// that folder and puts a new file into it.
 		[Fact]
 		public void ServesAStorageThroughTheContainerAdapter()

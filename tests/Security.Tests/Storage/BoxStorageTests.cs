@@ -40,7 +40,7 @@ namespace Security.Tests.Storage
 			return Got.ToArray();
 		}
 
-		// J044.7: sign in by refresh token, folder create, upload, list, download, delete to the
+		// Sign in by refresh token, folder create, upload, list, download, delete to the
 		// trash, restore, delete again and purge
 		[Fact]
 		public void Store_keeps_files_and_folders_through_the_trash()
@@ -84,7 +84,7 @@ namespace Security.Tests.Storage
 			Assert.Equal(0, Objects.Count);
 		}
 
-		// J044.7 sharing and accounts: a user created (with an e-mail alias), listed and deleted; a
+		// Sharing and accounts: a user created (with an e-mail alias), listed and deleted; a
 		// group with the user as member; the folder shared with both and listed back; a file's
 		// shared link created and read back; a comment and its reply
 		[Fact]

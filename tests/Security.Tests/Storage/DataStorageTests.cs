@@ -27,7 +27,7 @@ namespace Security.Tests.Storage
 			return M.ToArray();
 		}
 
-		// J044.2: a folder store keeps objects in files, with ETags guarding writes and reads
+		// A folder store keeps objects in files, with ETags guarding writes and reads
 		[Fact]
 		public void File_store_writes_reads_lists_copies_and_deletes_under_ETag_preconditions()
 		{
@@ -67,7 +67,7 @@ namespace Security.Tests.Storage
 				Directory.Delete(Dir, true);
 			}
 		}
-		// J044.1: an object written through the default security handler is protected on write
+		// An object written through the default security handler is protected on write
 		// (security info, per-block digests) and checked on read; the identity data cipher and
 		// plain key protection stand in for the certificate and key ciphers, which sit behind licence checks
 		[Theory]

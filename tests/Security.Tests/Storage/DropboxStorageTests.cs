@@ -37,7 +37,7 @@ namespace Security.Tests.Storage
 			return new TElDropboxDataStorage { HTTPClient = new SBHTTPSClient.TElHTTPSClient(), ServiceURL = URL, AccessToken = Token };
 		}
 
-		// J044.3, J044.4: a stored token is taken without the browser step; upload, list, search, download,
+		// A stored token is taken without the browser step; upload, list, search, download,
 		// folders, batch copy, rename, delete (then found among deleted names) and restore by revision
 		[Fact]
 		public void Store_uploads_lists_and_downloads_through_the_service()
@@ -85,7 +85,7 @@ namespace Security.Tests.Storage
 			Assert.Equal(Data, File.ReadAllBytes(Path.Combine(Root, "docs", "a.txt")));
 		}
 
-		// J044.4: a file object read at another revision than the one it holds gives that revision's content
+		// A file object read at another revision than the one it holds gives that revision's content
 		[Fact]
 		public void File_is_read_at_the_requested_revision()
 		{
@@ -102,7 +102,7 @@ namespace Security.Tests.Storage
 			Assert.Equal("first", Encoding.ASCII.GetString(Got.ToArray()));
 		}
 
-		// J044.5: a folder shared (the forced-async job polled), a member invited and listed beside the owner,
+		// A folder shared (the forced-async job polled), a member invited and listed beside the owner,
 		// a shared link made for a file in it
 		[Fact]
 		public void Folder_is_shared_with_a_member_and_a_link()

@@ -8,7 +8,7 @@ using Xunit;
 namespace Security.Tests.Storage
 {
 	/// <summary>
-	/// J044.10 (document feed): 044's TElGoogleDataStorageObject through the store written for it
+	/// Document feed: 044's TElGoogleDataStorageObject through the store written for it
 	/// (TElGoogleDataStorage), against the stand-in of the feed API (stubs/docfeed/feedapi.py).
 	/// </summary>
 	public class GoogleDocFeedStorageTests : IDisposable
@@ -34,7 +34,7 @@ namespace Security.Tests.Storage
 			return M.ToArray();
 		}
 
-		// J044.10: the object class writes, reads, appends, lists, copies, moves and deletes
+		// The object class writes, reads, appends, lists, copies, moves and deletes
 		[Fact]
 		public void Objects_write_read_list_copy_move_and_delete_documents()
 		{

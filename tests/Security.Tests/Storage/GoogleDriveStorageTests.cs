@@ -8,7 +8,7 @@ using Xunit;
 namespace Security.Tests.Storage
 {
 	/// <summary>
-	/// J044.9: the drive v2 store (044's TElGoogleDriveDataStorage and its objects) against the stand-in
+	/// The drive v2 store (044's TElGoogleDriveDataStorage and its objects) against the stand-in
 	/// of its REST API (stubs/gdrive/driveapi.py) on 127.0.0.1, its ServiceURL pointing there.
 	/// </summary>
 	public class GoogleDriveStorageTests : IDisposable
@@ -39,7 +39,7 @@ namespace Security.Tests.Storage
 			return Objects.Count;
 		}
 
-		// J044.9: folders and files through the objects, content up and down, trash, permissions
+		// Folders and files through the objects, content up and down, trash, permissions
 		[Fact]
 		public void Objects_create_write_read_trash_and_share_files()
 		{

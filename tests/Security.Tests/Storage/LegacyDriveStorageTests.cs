@@ -30,7 +30,7 @@ namespace Security.Tests.Storage
 			Directory.Delete(Root, true);
 		}
 
-		// J044.10: list the root, create a folder and a file, write, read, comment, rename, describe, delete through the objects
+		// List the root, create a folder and a file, write, read, comment, rename, describe, delete through the objects
 		[Fact]
 		public void Objects_list_write_read_comment_and_delete_through_the_service()
 		{

@@ -34,7 +34,7 @@ namespace Security.Tests.Storage
 			return new TElOneDriveDataStorage { HTTPClient = new SBHTTPSClient.TElHTTPSClient(), ServiceURL = URL, ClientID = "app" };
 		}
 
-		// J044.8: sign in with the code, list drives, browse, chunked upload, download
+		// Sign in with the code, list drives, browse, chunked upload, download
 		[Fact]
 		public void Signs_in_browses_and_moves_files_in_chunks()
 		{

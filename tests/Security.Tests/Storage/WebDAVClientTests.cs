@@ -73,7 +73,7 @@ namespace Security.Tests.Storage
 			Assert.Equal(SBWebDAVCommon.__Global.wdpcRead | SBWebDAVCommon.__Global.wdpcWriteContent, Set.Value);
 		}
 
-		// J045.1: make a collection, list it, copy, move and rename in it, set and read a dead property, delete
+		// Make a collection, list it, copy, move and rename in it, set and read a dead property, delete
 		[Fact]
 		public void Client_browses_and_manages_a_collection()
 		{
@@ -113,7 +113,7 @@ namespace Security.Tests.Storage
 			Assert.Throws<EElWebDAVClientError>(() => C.CopyObject(Base + "missing.txt", Base + "x.txt"));
 		}
 
-		// J045.3: a locked resource refuses a write without its token; the token's holder refreshes and unlocks it
+		// A locked resource refuses a write without its token; the token's holder refreshes and unlocks it
 		[Fact]
 		public void Locked_resource_takes_writes_only_with_its_token()
 		{
@@ -128,7 +128,7 @@ namespace Security.Tests.Storage
 			Assert.False(File.Exists(Path.Combine(Root, "l.txt")));
 		}
 
-		// J045.2: Upload and Download start behind the licence check; the transfer they make goes through the client's HTTP transport
+		// Upload and Download start behind the licence check; the transfer they make goes through the client's HTTP transport
 		[Fact]
 		public void Transfers_refuse_without_a_licence_key_and_move_data_through_the_transport()
 		{

@@ -15,7 +15,7 @@ namespace Security.Tests.Storage
 			return Doc;
 		}
 
-		// J046.2: a lock kept as XML the way the server's lock list keeps it comes back whole
+		// A lock kept as XML the way the server's lock list keeps it comes back whole
 		[Fact]
 		public void Lock_saved_as_XML_loads_back_with_its_scope_depth_owner_and_token()
 		{
@@ -40,7 +40,7 @@ namespace Security.Tests.Storage
 			Assert.Equal(178691, Assert.Throws<EElWebDAVError>(() => TElWebDAVLock.StringToTimeout("Second-x")).ErrorCode);
 		}
 
-		// J046.2: an inverted ACE and ACL restrictions with a required href load back from their own XML
+		// An inverted ACE and ACL restrictions with a required href load back from their own XML
 		// (mended: the principal was looked for under invert, the hrefs beside required-principal)
 		[Fact]
 		public void ACE_and_ACL_restrictions_load_back_from_their_own_XML()

@@ -93,7 +93,7 @@ namespace Security.Tests.Storage
 			return new TElWebDAVClient { HTTPSWebDAVClient = new TElHTTPSWebDAVClient(), BaseURL = Base };
 		}
 
-		// J047.1: MKCOL, PUT, PROPFIND (the client's List, DirectoryExists, FileExists), GET, COPY, DELETE of a folder served over WebDAV
+		// MKCOL, PUT, PROPFIND (the client's List, DirectoryExists, FileExists), GET, COPY, DELETE of a folder served over WebDAV
 		[Fact]
 		public void Server_serves_a_folder_to_the_WebDAV_client()
 		{
@@ -121,7 +121,7 @@ namespace Security.Tests.Storage
 			Assert.True(C.DirectoryExists(Base + "docs/"));
 			Assert.False(C.DirectoryExists(Base + "none/"));
 			Assert.False(C.FileExists(Base + "docs/none.txt"));
-			// J045.1: names that need escaping are found as any other, by OPTIONS and by HEAD (which 047 answers on a folder with 405)
+			// Names that need escaping are found as any other, by OPTIONS and by HEAD (which 047 answers on a folder with 405)
 			C.CreateCollection(Base + "docs/my docs/");
 			Assert.Equal(201, C.HTTPSWebDAVClient.Put(Base + "docs/my%20notes.txt", Data));
 			Assert.True(C.DirectoryExists(Base + "docs/my docs/"));
@@ -150,7 +150,7 @@ namespace Security.Tests.Storage
 			Assert.Null(Failure);
 		}
 
-		// J047.1: a lock in the memory lock list refuses a delete without its token until the holder unlocks
+		// A lock in the memory lock list refuses a delete without its token until the holder unlocks
 		[Fact]
 		public void Lock_keeps_others_out_until_unlocked()
 		{
@@ -172,7 +172,7 @@ namespace Security.Tests.Storage
 			Assert.Null(Failure);
 		}
 
-		// J047.2: principals of the in-memory backend listed by the client, an ACL set and read back
+		// Principals of the in-memory backend listed by the client, an ACL set and read back
 		// through the host's handlers, a custom dead property set and read, a custom live one read
 		[Fact]
 		public void ACL_principals_and_custom_properties()
@@ -243,7 +243,7 @@ namespace Security.Tests.Storage
 			Assert.Null(Failure);
 		}
 
-		// J047.3: an address book made by the client's extended MKCOL (the server's CreateAddressBook), a
+		// An address book made by the client's extended MKCOL (the server's CreateAddressBook), a
 		// vCard uploaded and found by an addressbook-query REPORT; a calendar made by the host's
 		// CreateCalendar, an event put and found by a calendar-query REPORT, and a free-busy-query
 		// answered by the host's handler

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Security.Tests.Storage
 {
-	/// <summary>J044.6: the blob store against its stand-in (stubs/blobstore), behind the licence check.</summary>
+	/// <summary>The blob store against its stand-in (stubs/blobstore), behind the licence check.</summary>
 	public class WinAzureStorageTests
 	{
 		const string Account = "devstoreaccount1";

@@ -17,7 +17,7 @@ using static Security.Tests.Tls.TlsPeers;
 
 namespace Security.Tests.Tls
 {
-	/// J003.1, J003.2, J014.1, J075.1, J075.2: the engine's client and server with each other and
+	/// The engine's client and server with each other and
 	/// with openssl; the record and handshake checks they rest on.
 	public class TlsTests
 	{

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Security.Tests.X509
 {
-	/// J061.1 and J061.8: certificates made by openssl read, checked and used for signing, and a
+	/// Certificates made by openssl read, checked and used for signing, and a
 	/// certificate generated here that openssl accepts.
 	public class CertificateTests
 	{

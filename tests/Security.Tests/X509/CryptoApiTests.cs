@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Security.Tests.X509
 {
-	/// J061.8 and J042.8: hashes, HMAC and symmetric ciphers through the crypto API and the
+	/// Hashes, HMAC and symmetric ciphers through the crypto API and the
 	/// built-in provider, and the provider registry.
 	public class CryptoApiTests
 	{

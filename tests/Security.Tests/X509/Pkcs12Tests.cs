@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Security.Tests.X509
 {
-	/// J061.1/J061.5: a PFX written here opens in openssl with its key; a wrong password is
+	/// A PFX written here opens in openssl with its key; a wrong password is
 	/// reported as such.
 	public class Pkcs12Tests
 	{

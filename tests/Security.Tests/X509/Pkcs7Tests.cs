@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Security.Tests.X509
 {
-	/// J061.4: PKCS#7 signed data made here checked by openssl, and openssl's checked here.
+	/// PKCS#7 signed data made here checked by openssl, and openssl's checked here.
 	public class Pkcs7Tests
 	{
 		const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;

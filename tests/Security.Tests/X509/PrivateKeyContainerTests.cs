@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Security.Tests.X509
 {
-	/// J061.5: encrypted PKCS#8 (PBES2) both ways with openssl, behind the licence check that
+	/// Encrypted PKCS#8 (PBES2) both ways with openssl, behind the licence check that
 	/// the public entry keeps; an MS private-key blob read and written as openssl writes it.
 	public class PrivateKeyContainerTests
 	{

@@ -15,7 +15,7 @@ namespace Security.Tests.Xml
 			return res;
 		}
 
-		// J076.2: a loaded document queried by XPath through SelectNodes
+		// A loaded document queried by XPath through SelectNodes
 		[Fact]
 		public void SelectNodesWithNamespacesAndPredicates()
 		{
@@ -36,7 +36,7 @@ namespace Security.Tests.Xml
 			Assert.Equal(0, root.SelectNodes("book", map).Count);
 		}
 
-		// J076.2: a variable reference ($name, $prefix:name) takes its value from the variable map
+		// A variable reference ($name, $prefix:name) takes its value from the variable map
 		[Fact]
 		public void VariablesTakeTheirValues()
 		{

@@ -22,7 +22,7 @@ namespace Security.Tests.Xml
 			return Encoding.UTF8.GetString(ms.ToArray());
 		}
 
-		// J076.1: a document is loaded, changed and saved, and the saved text loads again
+		// A document is loaded, changed and saved, and the saved text loads again
 		[Fact]
 		public void LoadChangeAndSave()
 		{
@@ -74,7 +74,7 @@ namespace Security.Tests.Xml
 			Assert.Equal("<r b=\"\U0001F600\">\U0001F600</r>", wide.GetOuterXMLCanonical(SBXMLDefs.__Global.cDOMMethodCanon));
 		}
 
-		// J076.1: character data edits touch only their range, a new value replaces a parsed one
+		// Character data edits touch only their range, a new value replaces a parsed one
 		// whole, and a removed attribute leaves the map
 		[Fact]
 		public void EditsKeepTheRest()

@@ -51,7 +51,7 @@ namespace Security.Tests.XmlSec
 			return client;
 		}
 
-		// J070.1/J070.3: typed parameters go out in a SOAP 1.1 envelope with the SOAPAction header;
+		// Typed parameters go out in a SOAP 1.1 envelope with the SOAPAction header;
 		// the operation's response parameters are read back
 		[Fact]
 		public void OperationIsCalledAndItsResponseRead()
@@ -72,7 +72,7 @@ namespace Security.Tests.XmlSec
 			}
 		}
 
-		// J070.3: a 500 reply is read as a SOAP fault
+		// A 500 reply is read as a SOAP fault
 		[Fact]
 		public void FaultReplyIsReadAsFault()
 		{
@@ -89,7 +89,7 @@ namespace Security.Tests.XmlSec
 			}
 		}
 
-		// J070.3: replies fed in without an HTTP client, one after the other: a SOAP 1.2 fault whose
+		// Replies fed in without an HTTP client, one after the other: a SOAP 1.2 fault whose
 		// detail is an application element, then a response that replaces it
 		[Fact]
 		public void RepliesFedInAreReadInTurn()
@@ -105,7 +105,7 @@ namespace Security.Tests.XmlSec
 			Assert.Equal("5", client.get_ResponseParameterValues(0));
 		}
 
-		// J070.2: the envelope and an attachment go out as multipart/related (RFC 2387), the envelope
+		// The envelope and an attachment go out as multipart/related (RFC 2387), the envelope
 		// first and named as start; the peer finds the attachment by its Content-ID
 		[Fact]
 		public void AttachmentTravelsWithTheEnvelope()

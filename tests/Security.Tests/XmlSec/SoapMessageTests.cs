@@ -8,7 +8,7 @@ namespace Security.Tests.XmlSec
 {
 	public class SoapMessageTests
 	{
-		// J077.3: an envelope built with header and body, written, read back as a message
+		// An envelope built with header and body, written, read back as a message
 		[Fact]
 		public void EnvelopeIsBuiltWrittenAndReadBack()
 		{
@@ -31,7 +31,7 @@ namespace Security.Tests.XmlSec
 			Assert.Equal("urn:calc", back.Envelope.Body[0].XMLElement.NamespaceURI);
 		}
 
-		// J077.3: a WS-Security header: tokens made empty and added with AddToken, then their
+		// A WS-Security header: tokens made empty and added with AddToken, then their
 		// children created and set; read back from the header block
 		[Fact]
 		public void SecurityHeaderCarriesItsTokens()

@@ -24,7 +24,7 @@ namespace Security.Tests.XmlSec
 			return key;
 		}
 
-		// J076.5/J076.6: a XAdES-BES signature (v1.3.2) names its signing time and certificate in
+		// A XAdES-BES signature (v1.3.2) names its signing time and certificate in
 		// signed properties; xmlsec1 checks it, and the XAdES verifier reads them back
 		[Fact]
 		public void XAdESBESSignatureIsMadeAndReadBack()
@@ -53,7 +53,7 @@ namespace Security.Tests.XmlSec
 			Assert.True(XmlSignatureTests.Verify(withReference, key, new TElXAdESVerifier()));
 		}
 
-		// J077.2: XAdES-T: the signature time-stamp of the tree's TSA (loopback HTTP) is added and
+		// XAdES-T: the signature time-stamp of the tree's TSA (loopback HTTP) is added and
 		// xmlsec1 checks the signature; the verifier's reading of the time-stamp starts behind the
 		// message verifier's licence check
 		[Fact]

@@ -59,7 +59,7 @@ namespace Security.Tests.XmlSec
 			return result;
 		}
 
-		// J076.4: an element encrypted with AES-256-CBC, its key sent by RSA-OAEP: xmlsec1 decrypts
+		// An element encrypted with AES-256-CBC, its key sent by RSA-OAEP: xmlsec1 decrypts
 		// it with the private key, and so does the decryptor
 		[Fact]
 		public void RSAOAEPKeyTransportDecryptsHereAndWithXmlSec1()
@@ -80,7 +80,7 @@ namespace Security.Tests.XmlSec
 			Assert.Equal(Item, element);
 		}
 
-		// J076.4: RSA-OAEP key transport decrypts every time: about one round in 256 has a masked
+		// RSA-OAEP key transport decrypts every time: about one round in 256 has a masked
 		// seed beginning with a zero byte (a decoded block shorter than k-1), which 1200 rounds meet
 		[Fact]
 		public void RSAOAEPKeyTransportDecryptsEveryRound()
@@ -91,7 +91,7 @@ namespace Security.Tests.XmlSec
 				Assert.Equal(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(EncryptItem(key, TSBXMLKeyEncrType.ketRSA, TSBXMLRSAKeyTransportMethod.rktmOAEP), key, out _));
 		}
 
-		// J076.4: AES key wrap: the right key-encryption key gives the element back, another fails
+		// AES key wrap: the right key-encryption key gives the element back, another fails
 		[Fact]
 		public void AESKeyWrapDecryptsOnlyWithTheRightKey()
 		{
@@ -104,7 +104,7 @@ namespace Security.Tests.XmlSec
 			Assert.NotEqual(SBXMLEnc.__Global.SB_XML_ENC_ERROR_OK, DecryptItem(encrypted, other, out element));
 		}
 
-		// J076.4: 3DES key wrap (RFC 3217): xmlsec1 decrypts ours with the key-encryption key; the
+		// 3DES key wrap (RFC 3217): xmlsec1 decrypts ours with the key-encryption key; the
 		// decryptor opens ours, and what xmlsec1 encrypts (random padding) with ours as template
 		[Fact]
 		public void TripleDESKeyWrapDecryptsHereAndWithXmlSec1()
@@ -125,7 +125,7 @@ namespace Security.Tests.XmlSec
 			Assert.Equal(Item, element);
 		}
 
-		// J077.4: a DerivedKey with a PBKDF2 method (XML Encryption 1.1) gives the PBKDF2-HMAC-SHA256
+		// A DerivedKey with a PBKDF2 method (XML Encryption 1.1) gives the PBKDF2-HMAC-SHA256
 		// key of "password" and "salt" in 4096 rounds (as Python's hashlib.pbkdf2_hmac gives it)
 		[Fact]
 		public void PBKDF2DerivedKeyIsDerived()

@@ -108,7 +108,7 @@ namespace Security.Tests.XmlSec
 			return p.ExitCode == 0 ? "OK" : p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
 		}
 
-		// J076.3: an enveloped RSA-SHA256 signature with the key value in KeyInfo: xmlsec1 accepts
+		// An enveloped RSA-SHA256 signature with the key value in KeyInfo: xmlsec1 accepts
 		// it, and the verifier checks it with the key it reads from KeyInfo
 		[Fact]
 		public void RSAEnvelopedSignatureVerifiesHereAndWithXmlSec1()
@@ -135,7 +135,7 @@ namespace Security.Tests.XmlSec
 			return p.ExitCode == 0 ? output : "failed: " + errors;
 		}
 
-		// J076.3: an enveloped DSA-SHA1 signature: xmlsec1 accepts it and the verifier checks it;
+		// An enveloped DSA-SHA1 signature: xmlsec1 accepts it and the verifier checks it;
 		// the verifier accepts xmlsec1's signature with the same key too
 		[Fact]
 		public void DSAEnvelopedSignatureVerifiesHereAndWithXmlSec1()
@@ -160,7 +160,7 @@ namespace Security.Tests.XmlSec
 			Assert.True(Verify(theirs, null));
 		}
 
-		// J076.3: an enveloping RSA-SHA256 signature holds the order in its Object: xmlsec1 and the
+		// An enveloping RSA-SHA256 signature holds the order in its Object: xmlsec1 and the
 		// verifier accept it; a changed order inside the signature fails
 		[Fact]
 		public void RSAEnvelopingSignatureVerifiesHereAndWithXmlSec1()
@@ -180,7 +180,7 @@ namespace Security.Tests.XmlSec
 			Assert.Equal("#data", reference.SaveToXML(doc, null).get_AttribStrings("URI"));
 		}
 
-		// J076.3: an enveloped HMAC-SHA256 signature is made and checked; a changed document or key fails
+		// An enveloped HMAC-SHA256 signature is made and checked; a changed document or key fails
 		[Fact]
 		public void HMACEnvelopedSignatureVerifies()
 		{
@@ -213,7 +213,7 @@ namespace Security.Tests.XmlSec
 			Assert.Equal("<a><b>x</b></a>", Encoding.UTF8.GetString(chain.TransformData(XmlDomTests.Load("<a><!--note--><b>x</b></a>").DocumentElement)));
 		}
 
-		// J077.4: RSA-PSS parameters leave out a SaltLength equal to the digest size, and read that size back
+		// RSA-PSS parameters leave out a SaltLength equal to the digest size, and read that size back
 		[Fact]
 		public void RSAPSSParametersKeepTheirSaltLength()
 		{

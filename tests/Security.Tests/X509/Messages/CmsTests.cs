@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Security.Tests.X509.Messages
 {
-	/// <summary>J042.1 to J042.3: CMS advanced signatures, signed, validated and timestamped.</summary>
+	/// <summary>CMS advanced signatures, signed, validated and timestamped.</summary>
 	public class CmsTests
 	{
 		static readonly byte[] Content = Encoding.ASCII.GetBytes("content signed by the CMS unit\n");

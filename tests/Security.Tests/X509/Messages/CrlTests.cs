@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Security.Tests.X509.Messages
 {
-	/// <summary>J061.3: revocation lists created, signed, read and checked (each entry starts behind its licence check).</summary>
+	/// <summary>Revocation lists created, signed, read and checked (each entry starts behind its licence check).</summary>
 	public class CrlTests
 	{
 		[Fact]

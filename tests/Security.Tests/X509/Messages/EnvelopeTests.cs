@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Security.Tests.X509.Messages
 {
-	/// <summary>J061.4: enveloped PKCS#7 messages, written by the encryptor and read by the decryptor's own steps, against openssl.</summary>
+	/// <summary>Enveloped PKCS#7 messages, written by the encryptor and read by the decryptor's own steps, against openssl.</summary>
 	public class EnvelopeTests
 	{
 		static readonly byte[] Secret = Encoding.ASCII.GetBytes("enveloped for the signer only\n");

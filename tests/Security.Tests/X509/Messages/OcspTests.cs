@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Security.Tests.X509.Messages
 {
-	/// <summary>J042.4 and J061.6: the tree's OCSP responder over a loopback HTTP host, asked by openssl and by the client.</summary>
+	/// <summary>The tree's OCSP responder over a loopback HTTP host, asked by openssl and by the client.</summary>
 	public class OcspTests
 	{
 		/// <summary>The responder, signing with the OCSP certificate: the TSA certificate is revoked, others are good.</summary>

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Security.Tests.X509.Messages
 {
-	/// <summary>J042.6: PKCS#10 requests, generated, saved and checked.</summary>
+	/// <summary>PKCS#10 requests, generated, saved and checked.</summary>
 	public class Pkcs10Tests
 	{
 		[Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Security.Tests.X509.Messages
 {
-	/// <summary>J042.5 and J061.7: the tree's time-stamping authority over streams and a loopback HTTP host, and the TSP client.</summary>
+	/// <summary>The tree's time-stamping authority over streams and a loopback HTTP host, and the TSP client.</summary>
 	public class TspTests
 	{
 		static int Serial;

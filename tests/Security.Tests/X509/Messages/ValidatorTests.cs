@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Security.Tests.X509.Messages
 {
-	/// <summary>The certificate validator that signature formats hand their chains to (J042.2).</summary>
+	/// <summary>The certificate validator that signature formats hand their chains to.</summary>
 	public class ValidatorTests
 	{
 		static TSBCertificateValidity Validate(TElX509CertificateValidator V, TElX509Certificate Cert, DateTime Moment, out int Reason, bool Complete = true)
