@@ -124,21 +124,21 @@ namespace SBWebDAVServer
 										{
 											if (isExpandRequest)
 											{
-												TElVCalendar hxtmp4;
+												TElVCalendar PassCalendar;
 												// The handler gets the pass index j and the total
 												// rcnt, and returns a calendar for that pass. That
 												// calendar is always freed below, even if
 												// SaveToString throws.
-												hxtmp4 = CalDAVOptions.FOnExpandCalendar(this, URL, ExpandCalendar, ((TElWebDAVCalendarRequest)(Param)).Expand, j, rcnt);
+												PassCalendar = CalDAVOptions.FOnExpandCalendar(this, URL, ExpandCalendar, ((TElWebDAVCalendarRequest)(Param)).Expand, j, rcnt);
 												try
 												{
-													TmpElem2.TextContent = (hxtmp4).SaveToString();
+													TmpElem2.TextContent = PassCalendar.SaveToString();
 												}
 												finally
 												{
-													object hxobj3 = hxtmp4;
+													object hxobj3 = PassCalendar;
 													SBUtils.__Global.FreeAndNil(ref hxobj3);
-													hxtmp4 = (TElVCalendar)(hxobj3);
+													PassCalendar = (TElVCalendar)(hxobj3);
 												}
 											}
 											else

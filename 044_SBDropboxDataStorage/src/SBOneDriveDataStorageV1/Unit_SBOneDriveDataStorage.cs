@@ -315,29 +315,29 @@ namespace SBOneDriveDataStorageV1
         /// </summary>
         internal static bool TryOneDriveStrToDateTime(string S, out DateTime DT)
         {
-            bool @as;
+            bool Result;
             if (SBStrUtils.__Global.StringIsEmpty(S))
             {
                 DT = SBUtils.__Global.EmptyDateTime();
-                @as = false;
-                return @as;
+                Result = false;
+                return Result;
             }
 
             try
             {
                 DT = SBUtils.__Global.ISO8601TimeToDateTime(S);
-                @as = true;
+                Result = true;
             }
-            catch (Exception bf)
+            catch (Exception E)
             {
-                if (SBUtils.__Global.DefaultExceptionHandler(bf))
+                if (SBUtils.__Global.DefaultExceptionHandler(E))
                     throw;
 
                 DT = SBUtils.__Global.EmptyDateTime();
-                @as = false;
+                Result = false;
             }
 
-            return @as;
+            return Result;
         }
 
         /// <summary>
@@ -346,17 +346,17 @@ namespace SBOneDriveDataStorageV1
         /// </summary>
         internal static string GetObjectClassName(object Obj)
         {
-            string @as;
+            string Result;
             if (Obj == null)
             {
-                @as = SEmpty;
+                Result = SEmpty;
             }
             else
             {
-                @as = Obj.GetType().FullName;
+                Result = Obj.GetType().FullName;
             }
 
-            return @as;
+            return Result;
         }
 
         /// <summary>

@@ -536,28 +536,28 @@ public partial class TElWinAzureDataStorage : TElCustomDataStorage
 		{
 			throw new EElWinAzureDataStorageError(129040, "Invalid container name");
 		}
-		char[] ai = "abcdefghijklmnopqrstuvwxyz0123456789".ToCharArray(), aj = new char[] { '-' };
-		// The first character must be in ai, the last must not be in aj, and every other character
-		// must be in ai or aj.
-		if (!self.CharInSet(Name[0], ai))
+		char[] LowerAlnum = "abcdefghijklmnopqrstuvwxyz0123456789".ToCharArray(), Hyphen = new char[] { '-' };
+		// The first character must be in LowerAlnum, the last must not be a hyphen, and every other
+		// character must be in LowerAlnum or a hyphen.
+		if (!self.CharInSet(Name[0], LowerAlnum))
 		{
 			throw new EElWinAzureDataStorageError(129040, "Invalid container name");
 		}
-		if (self.CharInSet(Name[len - 1], aj))
+		if (self.CharInSet(Name[len - 1], Hyphen))
 		{
 			throw new EElWinAzureDataStorageError(129040, "Invalid container name");
 		}
 		for (I = 1; I <= len - 1; I++)
 		{
-			if (!self.CharInSet(Name[I], ai) && !self.CharInSet(Name[I], aj))
+			if (!self.CharInSet(Name[I], LowerAlnum) && !self.CharInSet(Name[I], Hyphen))
 			{
 				throw new EElWinAzureDataStorageError(129040, "Invalid container name");
 			}
 		}
-		// No two adjacent characters may both be in aj.
+		// No two adjacent characters may both be hyphens.
 		for (I = 1; I <= len - 1 - 1; I++)
 		{
-			if (self.CharInSet(Name[I], aj) && self.CharInSet(Name[I + 1], aj))
+			if (self.CharInSet(Name[I], Hyphen) && self.CharInSet(Name[I + 1], Hyphen))
 			{
 				throw new EElWinAzureDataStorageError(129040, "Invalid container name");
 			}
