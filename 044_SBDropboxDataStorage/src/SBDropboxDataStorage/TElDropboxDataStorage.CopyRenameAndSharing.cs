@@ -556,7 +556,6 @@ public partial class TElDropboxDataStorage : TElCustomDataStorage
     {
         string job;
         uint sleepTicks;
-        bool sltmp;
 
         job = null;
         SharingRemoveFolderMember(SharedFolderID, User, LeaveACopy, ref job);
@@ -567,8 +566,7 @@ public partial class TElDropboxDataStorage : TElCustomDataStorage
             sleepTicks = GetTickCount();
             while (true)
             {
-                sltmp = SharingCheckRemoveMemberJobStatus(job);
-                if (sltmp)
+                if (SharingCheckRemoveMemberJobStatus(job))
                 {
                     break;
                 }
@@ -598,7 +596,6 @@ public partial class TElDropboxDataStorage : TElCustomDataStorage
     {
         string job;
         uint sleepTicks;
-        bool sltmp;
 
         job = null;
         SharingShareFolder(Path, UserPolicy, AclUpdatePolicy, SharedLinkPolicy, true, ref job, ref SharedFolderID);
@@ -609,8 +606,7 @@ public partial class TElDropboxDataStorage : TElCustomDataStorage
             {
                 // The shared folder ID may come from the first call or only from this status
                 // check, so it is passed by ref on every round.
-                sltmp = SharingCheckShareJobStatus(job, ref SharedFolderID);
-                if (sltmp)
+                if (SharingCheckShareJobStatus(job, ref SharedFolderID))
                 {
                     break;
                 }
@@ -626,7 +622,6 @@ public partial class TElDropboxDataStorage : TElCustomDataStorage
         string job;
         uint sleepTicks;
         string id;
-        bool sltmp;
 
         job = null;
         id = null;
@@ -638,8 +633,7 @@ public partial class TElDropboxDataStorage : TElCustomDataStorage
             {
                 // Unsharing is tracked with the same share job status check. The folder ID it
                 // returns is not needed here and goes into a throwaway variable.
-                sltmp = SharingCheckShareJobStatus(job, ref id);
-                if (sltmp)
+                if (SharingCheckShareJobStatus(job, ref id))
                 {
                     break;
                 }
@@ -670,7 +664,6 @@ public partial class TElDropboxDataStorage : TElCustomDataStorage
         string job;
         uint sleepTicks;
         string id;
-        bool sltmp;
 
         job = null;
         id = null;
@@ -680,8 +673,7 @@ public partial class TElDropboxDataStorage : TElCustomDataStorage
             sleepTicks = GetTickCount();
             while (true)
             {
-                sltmp = SharingCheckShareJobStatus(job, ref id);
-                if (sltmp)
+                if (SharingCheckShareJobStatus(job, ref id))
                 {
                     break;
                 }
