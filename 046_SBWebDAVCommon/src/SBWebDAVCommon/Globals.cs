@@ -248,9 +248,9 @@ namespace SBWebDAVCommon
             ushort month = (ushort)DT.Month;
             ushort day = (ushort)DT.Day;
 
-            string syear = SBStrUtils.__Global.IntToStr((int)year);
-            string smonth = SBStrUtils.__Global.IntToStr((int)month);
-            string sday = SBStrUtils.__Global.IntToStr((int)day);
+            string syear = SBStrUtils.__Global.IntToStr(year);
+            string smonth = SBStrUtils.__Global.IntToStr(month);
+            string sday = SBStrUtils.__Global.IntToStr(day);
 
             // Years are padded up to four digits, so year 7 becomes "0007". Month, day and the
             // time fields need at most one pad digit.
@@ -608,7 +608,7 @@ namespace SBWebDAVCommon
                 SBRandom.__Global.SBRndGenerate(ref b, Len);
                 int stop = Len - 1;
                 for (i = 0; i <= stop; i++)
-                    Result = Result + "0123456789ABCDEF"[((int)b[i] % 16) + 0];
+                    Result = Result + "0123456789ABCDEF"[(b[i] % 16) + 0];
             }
             finally
             {
@@ -812,7 +812,7 @@ namespace SBWebDAVCommon
                             || ((Sym == 95) || (Sym == 126)) || (Sym == 47))
                             Result = Result + System.Convert.ToChar(Sym);
                         else
-                            Result = Result + "%" + SBUtils.__Global.IntToHex((int)Sym, 2).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
+                            Result = Result + "%" + SBUtils.__Global.IntToHex(Sym, 2).ToUpper(System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
             }

@@ -427,12 +427,12 @@ namespace SBWebDAVCommon
     
         public void Add(SBWebDAVCommon.TElWebDAVPropertyInfo PropInfo)
         {
-            FList.Add((object)PropInfo);
+            FList.Add(PropInfo);
         }
     
         public void Remove(SBWebDAVCommon.TElWebDAVPropertyInfo PropInfo)
         {
-            FList.Remove((object)PropInfo);
+            FList.Remove(PropInfo);
         }
     
         public SBWebDAVCommon.TElWebDAVPropertyInfo Find(string NS, string Name)
@@ -941,7 +941,7 @@ namespace SBWebDAVCommon
             // The namespace prefix is taken from Base, so the generated elements match the prefix
             // used by the parent node. Base must belong to Doc.
             SBXMLCore.TElXMLDOMElement N = SBXMLUtils.__Global.ParseElementFromXMLString(result.ToXML(WithToken, Base.Prefix, EncodeURL, false), Doc);
-            Base.AppendChild((SBXMLCore.TElXMLDOMNode)N);
+            Base.AppendChild(N);
         }
     
         public bool LocksURL(string URL)
