@@ -52,7 +52,7 @@ namespace SBWebDAVServer
 					TElWebDAVACE ACE = ACL[i] as TElWebDAVACE;
 
 					AceElem = Doc.CreateElementNS("DAV:",
-						This.AppendPrefix("DAV:", "ace")) as TElXMLDOMElement;
+						This.AppendPrefix("DAV:", "ace"));
 					Element.AppendChild(AceElem);
 
 					// Every ACE needs a principal wrapper. An ACE with ptUnknown aborts the whole
@@ -65,13 +65,13 @@ namespace SBWebDAVServer
 						if (ACE.Invert)
 						{
 							Elem1 = Doc.CreateElementNS("DAV:",
-								This.AppendPrefix("DAV:", "invert")) as TElXMLDOMElement;
+								This.AppendPrefix("DAV:", "invert"));
 							AceElem.AppendChild(Elem1);
 						}
 						else
 						{
 							Elem1 = Doc.CreateElementNS("DAV:",
-								This.AppendPrefix("DAV:", "principal")) as TElXMLDOMElement;
+								This.AppendPrefix("DAV:", "principal"));
 							AceElem.AppendChild(Elem1);
 						}
 					}
@@ -84,47 +84,47 @@ namespace SBWebDAVServer
 					{
 						case TSBPrincipalType.wptAll:
 							Elem = Doc.CreateElementNS("DAV:",
-								This.AppendPrefix("DAV:", "all")) as TElXMLDOMElement;
+								This.AppendPrefix("DAV:", "all"));
 							Elem1.AppendChild(Elem);
 							break;
 						case TSBPrincipalType.wptAuthenticated:
 							Elem = Doc.CreateElementNS("DAV:",
-								This.AppendPrefix("DAV:", "authenticated")) as TElXMLDOMElement;
+								This.AppendPrefix("DAV:", "authenticated"));
 							Elem1.AppendChild(Elem);
 							break;
 						case TSBPrincipalType.wptUnauthenticated:
 							Elem = Doc.CreateElementNS("DAV:",
-								This.AppendPrefix("DAV:", "unauthenticated")) as TElXMLDOMElement;
+								This.AppendPrefix("DAV:", "unauthenticated"));
 							Elem1.AppendChild(Elem);
 							break;
 						case TSBPrincipalType.wptSelf:
 							Elem = Doc.CreateElementNS("DAV:",
-								This.AppendPrefix("DAV:", "self")) as TElXMLDOMElement;
+								This.AppendPrefix("DAV:", "self"));
 							Elem1.AppendChild(Elem);
 							break;
 						case TSBPrincipalType.wptPropertyOwner:
 							{
 								Elem = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", "property")) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", "property"));
 								Elem1.AppendChild(Elem);
 
 								// Owner-relative principal: the ACE applies to whoever is named by
 								// the resource's DAV:owner property.
 								TElXMLDOMElement Elem2 = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", "owner")) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", "owner"));
 								Elem.AppendChild(Elem2);
 								break;
 							}
 						case TSBPrincipalType.wptPropertyGroup:
 							{
 								Elem = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", "property")) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", "property"));
 								Elem1.AppendChild(Elem);
 
 								// Group-relative principal: the ACE applies to the members named
 								// by the resource's DAV:group property.
 								TElXMLDOMElement Elem2 = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", "group")) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", "group"));
 								Elem.AppendChild(Elem2);
 								break;
 							}
@@ -133,7 +133,7 @@ namespace SBWebDAVServer
 								// ACE.Value is written as an href text node, so it must hold a
 								// principal URL.
 								Elem = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", "href")) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", "href"));
 								Elem.TextContent = ACE.Value;
 								Elem1.AppendChild(Elem);
 								break;
@@ -141,13 +141,13 @@ namespace SBWebDAVServer
 						case TSBPrincipalType.wptProperty:
 							{
 								Elem = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", "property")) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", "property"));
 								Elem1.AppendChild(Elem);
 
 								// Here ACE.Value is used as the element's local name inside
 								// DAV:property, so it must be a valid XML name.
 								TElXMLDOMElement Elem2 = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", ACE.Value)) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", ACE.Value));
 								Elem.AppendChild(Elem2);
 								break;
 							}
@@ -158,14 +158,14 @@ namespace SBWebDAVServer
 					if (ACE._Inherited)
 					{
 						Elem = Doc.CreateElementNS("DAV:",
-							This.AppendPrefix("DAV:", "inherited")) as TElXMLDOMElement;
+							This.AppendPrefix("DAV:", "inherited"));
 						AceElem.AppendChild(Elem);
 					}
 
 					if (ACE._Protected)
 					{
 						Elem = Doc.CreateElementNS("DAV:",
-							This.AppendPrefix("DAV:", "protected")) as TElXMLDOMElement;
+							This.AppendPrefix("DAV:", "protected"));
 						AceElem.AppendChild(Elem);
 					}
 
@@ -174,7 +174,7 @@ namespace SBWebDAVServer
 					if ((Privs != null) && (Privs.Length > 0))
 					{
 						Elem = Doc.CreateElementNS("DAV:",
-							This.AppendPrefix("DAV:", "grant")) as TElXMLDOMElement;
+							This.AppendPrefix("DAV:", "grant"));
 						AceElem.AppendChild(Elem);
 					}
 
@@ -187,13 +187,13 @@ namespace SBWebDAVServer
 							if (!This.IsPrivilegeAbstract(Privs[j]))
 							{
 								TElXMLDOMElement Elem2 = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", "privilege")) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", "privilege"));
 								// Elem is the DAV:grant element created just above, because this
 								// loop only runs when the array has entries.
 								Elem.AppendChild(Elem2);
 
 								TElXMLDOMElement Elem3 = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", SBWebDAVCommon.__Global.PrivilegeToStr(Privs[j]))) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", SBWebDAVCommon.__Global.PrivilegeToStr(Privs[j])));
 								Elem2.AppendChild(Elem3);
 							}
 						}
@@ -205,7 +205,7 @@ namespace SBWebDAVServer
 					if ((Privs != null) && (Privs.Length > 0))
 					{
 						Elem = Doc.CreateElementNS("DAV:",
-						This.AppendPrefix("DAV:", "deny")) as TElXMLDOMElement;
+						This.AppendPrefix("DAV:", "deny"));
 						AceElem.AppendChild(Elem);
 					}
 
@@ -216,11 +216,11 @@ namespace SBWebDAVServer
 							if (!This.IsPrivilegeAbstract(Privs[j]))
 							{
 								TElXMLDOMElement Elem2 = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", "privilege")) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", "privilege"));
 								Elem.AppendChild(Elem2);
 
 								TElXMLDOMElement Elem3 = Doc.CreateElementNS("DAV:",
-									This.AppendPrefix("DAV:", SBWebDAVCommon.__Global.PrivilegeToStr(Privs[j]))) as TElXMLDOMElement;
+									This.AppendPrefix("DAV:", SBWebDAVCommon.__Global.PrivilegeToStr(Privs[j])));
 								Elem2.AppendChild(Elem3);
 							}
 						}
@@ -281,7 +281,7 @@ namespace SBWebDAVServer
 				for (int i = 0; i < HRefs.Count; i++)
 				{
 					Elem = Doc.CreateElementNS("DAV:",
-						This.AppendPrefix("DAV:", "href")) as TElXMLDOMElement;
+						This.AppendPrefix("DAV:", "href"));
 					Elem.TextContent = HRefs.get_Strings(i);
 					Element.AppendChild(Elem);
 				}
@@ -314,7 +314,7 @@ namespace SBWebDAVServer
 				for (int i = 0; i < HRefs.Count; i++)
 				{
 					Elem = Doc.CreateElementNS("DAV:",
-						This.AppendPrefix("DAV:", "href")) as TElXMLDOMElement;
+						This.AppendPrefix("DAV:", "href"));
 					Elem.TextContent = HRefs.get_Strings(i);
 					Element.AppendChild(Elem);
 				}
@@ -339,45 +339,45 @@ namespace SBWebDAVServer
 
 			// The four principal reports are always advertised.
 			Elem = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "acl-principal-prop-set")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "acl-principal-prop-set"));
 			Element.AppendChild(Elem);
 
 			Elem = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "principal-match")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "principal-match"));
 			Element.AppendChild(Elem);
 
 			Elem = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "principal-property-search")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "principal-property-search"));
 			Element.AppendChild(Elem);
 
 			Elem = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "principal-search-property-set")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "principal-search-property-set"));
 			Element.AppendChild(Elem);
 
 			// CardDAV and CalDAV reports are added only when the matching option is turned on.
 			if (This.CardDAVOptions.UseCardDAV)
 			{
 				Elem = Doc.CreateElementNS("urn:ietf:params:xml:ns:carddav",
-					This.AppendPrefix("urn:ietf:params:xml:ns:carddav", "addressbook-query")) as TElXMLDOMElement;
+					This.AppendPrefix("urn:ietf:params:xml:ns:carddav", "addressbook-query"));
 				Element.AppendChild(Elem);
 
 				Elem = Doc.CreateElementNS("urn:ietf:params:xml:ns:carddav",
-					This.AppendPrefix("urn:ietf:params:xml:ns:carddav", "addressbook-multiget")) as TElXMLDOMElement;
+					This.AppendPrefix("urn:ietf:params:xml:ns:carddav", "addressbook-multiget"));
 				Element.AppendChild(Elem);
 			}
 
 			if (This.CalDAVOptions.UseCalDAV)
 			{
 				Elem = Doc.CreateElementNS("urn:ietf:params:xml:ns:caldav",
-					This.AppendPrefix("urn:ietf:params:xml:ns:caldav", "calendar-query")) as TElXMLDOMElement;
+					This.AppendPrefix("urn:ietf:params:xml:ns:caldav", "calendar-query"));
 				Element.AppendChild(Elem);
 
 				Elem = Doc.CreateElementNS("urn:ietf:params:xml:ns:caldav",
-					This.AppendPrefix("urn:ietf:params:xml:ns:caldav", "calendar-multiget")) as TElXMLDOMElement;
+					This.AppendPrefix("urn:ietf:params:xml:ns:caldav", "calendar-multiget"));
 				Element.AppendChild(Elem);
 
 				Elem = Doc.CreateElementNS("urn:ietf:params:xml:ns:caldav",
-					This.AppendPrefix("urn:ietf:params:xml:ns:caldav", "free-busy-query")) as TElXMLDOMElement;
+					This.AppendPrefix("urn:ietf:params:xml:ns:caldav", "free-busy-query"));
 				Element.AppendChild(Elem);
 			}
 
@@ -397,13 +397,13 @@ namespace SBWebDAVServer
 			if (FPrincipal != null)
 			{
 				Elem = Doc.CreateElementNS("DAV:",
-						This.AppendPrefix("DAV:", "href")) as TElXMLDOMElement;
+						This.AppendPrefix("DAV:", "href"));
 				Elem.TextContent = FPrincipal.URL;
 			}
 			else
 			{
 				Elem = Doc.CreateElementNS("DAV:",
-					This.AppendPrefix("DAV:", "unauthenticated")) as TElXMLDOMElement;
+					This.AppendPrefix("DAV:", "unauthenticated"));
 			}
 			Element.AppendChild(Elem);
 
@@ -430,7 +430,7 @@ namespace SBWebDAVServer
 			for (int i = 0; i < Pr.AlternateURISet.Count; i++)
 			{
 				Elem = Doc.CreateElementNS("DAV:",
-						This.AppendPrefix("DAV:", "href")) as TElXMLDOMElement;
+						This.AppendPrefix("DAV:", "href"));
 				Elem.TextContent = Pr.AlternateURISet.get_Strings(i);
 				Element.AppendChild(Elem);
 			}
@@ -454,7 +454,7 @@ namespace SBWebDAVServer
 			if (Element != null)
 			{
 				TElXMLDOMElement Elem = Element.OwnerDocument.CreateElementNS("DAV:",
-					This.AppendPrefix("DAV:", "href")) as TElXMLDOMElement;
+					This.AppendPrefix("DAV:", "href"));
 				Elem.TextContent = Pr.URL;
 				Element.AppendChild(Elem);
 			}
@@ -489,7 +489,7 @@ namespace SBWebDAVServer
 				for (int i = 0; i < HRefs.Count; i++)
 				{
 					Elem = Doc.CreateElementNS("DAV:",
-							This.AppendPrefix("DAV:", "href")) as TElXMLDOMElement;
+							This.AppendPrefix("DAV:", "href"));
 					Elem.TextContent = HRefs.get_Strings(i);
 					Element.AppendChild(Elem);
 				}
@@ -526,7 +526,7 @@ namespace SBWebDAVServer
 				for (int i = 0; i < HRefs.Count; i++)
 				{
 					Elem = Doc.CreateElementNS("DAV:",
-						This.AppendPrefix("DAV:", "href")) as TElXMLDOMElement;
+						This.AppendPrefix("DAV:", "href"));
 					Elem.TextContent = HRefs.get_Strings(i);
 					Element.AppendChild(Elem);
 				}
@@ -550,43 +550,43 @@ namespace SBWebDAVServer
 
 			// Advertises two lock entries, exclusive write and shared write, in that order.
 			Elem = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "lockentry")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "lockentry"));
 			Element.AppendChild(Elem);
 
 			TElXMLDOMElement Elem1 = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "lockscope")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "lockscope"));
 			Elem.AppendChild(Elem1);
 
 			TElXMLDOMElement Elem2 = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "exclusive")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "exclusive"));
 			Elem1.AppendChild(Elem2);
 
 			Elem1 = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "locktype")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "locktype"));
 			Elem.AppendChild(Elem1);
 
 			Elem2 = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "write")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "write"));
 			Elem1.AppendChild(Elem2);
 
 			Elem = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "lockentry")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "lockentry"));
 			Element.AppendChild(Elem);
 
 			Elem1 = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "lockscope")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "lockscope"));
 			Elem.AppendChild(Elem1);
 
 			Elem2 = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "shared")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "shared"));
 			Elem1.AppendChild(Elem2);
 
 			Elem1 = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "locktype")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "locktype"));
 			Elem.AppendChild(Elem1);
 
 			Elem2 = Doc.CreateElementNS("DAV:",
-				This.AppendPrefix("DAV:", "write")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "write"));
 			Elem1.AppendChild(Elem2);
 
 			Success = true;
@@ -610,26 +610,26 @@ namespace SBWebDAVServer
 			if (FType == TSBFileType.ftDirectory)
 			{
 				Elem = Doc.CreateElementNS("DAV:",
-					This.AppendPrefix("DAV:", "collection")) as TElXMLDOMElement;
+					This.AppendPrefix("DAV:", "collection"));
 				Element.AppendChild(Elem);
 
 				if (AddressBook)
 				{
 					Elem = Doc.CreateElementNS("urn:ietf:params:xml:ns:carddav",
-						This.AppendPrefix("urn:ietf:params:xml:ns:carddav", "addressbook")) as TElXMLDOMElement;
+						This.AppendPrefix("urn:ietf:params:xml:ns:carddav", "addressbook"));
 					Element.AppendChild(Elem);
 				}
 				else if (Calendar)
 				{
 					Elem = Doc.CreateElementNS("urn:ietf:params:xml:ns:caldav",
-						This.AppendPrefix("urn:ietf:params:xml:ns:caldav", "calendar")) as TElXMLDOMElement;
+						This.AppendPrefix("urn:ietf:params:xml:ns:caldav", "calendar"));
 					Element.AppendChild(Elem);
 				}
 			}
 			else if (Principal)
 			{
 				Elem = Doc.CreateElementNS("DAV:",
-					This.AppendPrefix("DAV:", "principal")) as TElXMLDOMElement;
+					This.AppendPrefix("DAV:", "principal"));
 				Element.AppendChild(Elem);
 			}
 			
@@ -756,14 +756,14 @@ namespace SBWebDAVServer
 			TElXMLDOMElement Elem;
 
 			Elem = Doc.CreateElementNS("urn:ietf:params:xml:ns:carddav",
-				This.AppendPrefix("DAV:", "address-data-type")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "address-data-type"));
 			// Offers vCard 3.0 and 4.0 as two separate entries, both with content-type text/vcard.
 			Elem.SetAttributeNS("urn:ietf:params:xml:ns:carddav", "content-type", "text/vcard");
 			Elem.SetAttributeNS("urn:ietf:params:xml:ns:carddav", "version", "3.0");
 			Element.AppendChild(Elem);
 
 			Elem = Doc.CreateElementNS("urn:ietf:params:xml:ns:carddav",
-				This.AppendPrefix("DAV:", "address-data-type")) as TElXMLDOMElement;
+				This.AppendPrefix("DAV:", "address-data-type"));
 			Elem.SetAttributeNS("urn:ietf:params:xml:ns:carddav", "content-type", "text/vcard");
 			Elem.SetAttributeNS("urn:ietf:params:xml:ns:carddav", "version", "4.0");
 			Element.AppendChild(Elem);
@@ -823,7 +823,7 @@ namespace SBWebDAVServer
 				for (int i = 0; i < HRefs.Count; i++)
 				{
 					Elem = Doc.CreateElementNS("DAV:",
-						This.AppendPrefix("DAV:", "href")) as TElXMLDOMElement;
+						This.AppendPrefix("DAV:", "href"));
 					Elem.TextContent = HRefs.get_Strings(i);
 					Element.AppendChild(Elem);
 				}

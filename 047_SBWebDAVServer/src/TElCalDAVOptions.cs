@@ -96,7 +96,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVSetAsCalendarEvent OnSetAsCalendar 
     {
     add {
-        FOnSetAsCalendar += value as TSBWebDAVSetAsCalendarEvent;
+        FOnSetAsCalendar += value;
     }
     remove {
         FOnSetAsCalendar = FOnSetAsCalendar - value;
@@ -106,7 +106,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVCheckIfCalendarEvent OnCheckIfCalendar 
     {
     add {
-        FOnCheckIfCalendar += value as TSBWebDAVCheckIfCalendarEvent;
+        FOnCheckIfCalendar += value;
     }
     remove {
         FOnCheckIfCalendar = FOnCheckIfCalendar - value;
@@ -116,7 +116,7 @@ namespace SBWebDAVServer {
     public event TSBCheckUIDUniquenessEvent OnCheckUIDUniqueness 
     {
     add {
-        FOnCheckUIDUniqueness += value as TSBCheckUIDUniquenessEvent;
+        FOnCheckUIDUniqueness += value;
     }
     remove {
         FOnCheckUIDUniqueness = FOnCheckUIDUniqueness - value;
@@ -126,7 +126,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVExpandCalendarEvent OnExpandCalendar 
     {
     add {
-        FOnExpandCalendar += value as TSBWebDAVExpandCalendarEvent;
+        FOnExpandCalendar += value;
     }
     remove {
         FOnExpandCalendar = FOnExpandCalendar - value;
@@ -136,7 +136,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVCalculateFreeBusyEvent OnCalculateFreeBusy 
     {
     add {
-        FOnCalculateFreeBusy += value as TSBWebDAVCalculateFreeBusyEvent;
+        FOnCalculateFreeBusy += value;
     }
     remove {
         FOnCalculateFreeBusy = FOnCalculateFreeBusy - value;

@@ -82,7 +82,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVCheckIfAddressBookEvent OnCheckIfAddressBook 
     {
     add {
-        FOnCheckIfAddressBook += value as TSBWebDAVCheckIfAddressBookEvent;
+        FOnCheckIfAddressBook += value;
     }
     remove {
         FOnCheckIfAddressBook = FOnCheckIfAddressBook - value;
@@ -92,7 +92,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVSetAsAddressBookEvent OnSetAsAddressBook 
     {
     add {
-        FOnSetAsAddressBook += value as TSBWebDAVSetAsAddressBookEvent;
+        FOnSetAsAddressBook += value;
     }
     remove {
         FOnSetAsAddressBook = FOnSetAsAddressBook - value;
@@ -102,7 +102,7 @@ namespace SBWebDAVServer {
     public event TSBCheckUIDUniquenessEvent OnCheckUIDUniqueness 
     {
     add {
-        FOnCheckUIDUniqueness += value as TSBCheckUIDUniquenessEvent;
+        FOnCheckUIDUniqueness += value;
     }
     remove {
         FOnCheckUIDUniqueness = FOnCheckUIDUniqueness - value;

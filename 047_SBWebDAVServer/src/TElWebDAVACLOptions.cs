@@ -77,7 +77,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVReadPrivilegesEvent OnReadCurrentUserPrivileges 
     {
     add {
-        FOnReadCurrentUserPrivileges += value as TSBWebDAVReadPrivilegesEvent;
+        FOnReadCurrentUserPrivileges += value;
     }
     remove {
         FOnReadCurrentUserPrivileges = FOnReadCurrentUserPrivileges - value;
@@ -87,7 +87,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVReadSupportedPrivilegesEvent OnReadSupportedPrivileges 
     {
     add {
-        FOnReadSupportedPrivileges += value as TSBWebDAVReadSupportedPrivilegesEvent;
+        FOnReadSupportedPrivileges += value;
     }
     remove {
         FOnReadSupportedPrivileges = FOnReadSupportedPrivileges - value;
@@ -97,7 +97,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVReadOwnerEvent OnReadOwner 
     {
     add {
-        FOnReadOwner += value as TSBWebDAVReadOwnerEvent;
+        FOnReadOwner += value;
     }
     remove {
         FOnReadOwner = FOnReadOwner - value;
@@ -107,7 +107,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVGetPrivilegeDescriptionEvent OnGetPrivilegeDescription 
     {
     add {
-        FOnGetPrivilegeDescription += value as TSBWebDAVGetPrivilegeDescriptionEvent;
+        FOnGetPrivilegeDescription += value;
     }
     remove {
         FOnGetPrivilegeDescription = FOnGetPrivilegeDescription - value;
@@ -117,7 +117,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVGetACLRestrictionsEvent OnGetACLRestrictions 
     {
     add {
-        FOnGetACLRestrictions += value as TSBWebDAVGetACLRestrictionsEvent;
+        FOnGetACLRestrictions += value;
     }
     remove {
         FOnGetACLRestrictions = FOnGetACLRestrictions - value;
@@ -127,7 +127,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVGetACLEvent OnGetACL 
     {
     add {
-        FOnGetACL += value as TSBWebDAVGetACLEvent;
+        FOnGetACL += value;
     }
     remove {
         FOnGetACL = FOnGetACL - value;
@@ -137,7 +137,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVSetACLEvent OnSetACL 
     {
     add {
-        FOnSetACL += value as TSBWebDAVSetACLEvent;
+        FOnSetACL += value;
     }
     remove {
         FOnSetACL = FOnSetACL - value;
@@ -147,7 +147,7 @@ namespace SBWebDAVServer {
     public event TSBWebDAVGetURLSetEvent OnGetInheritedACLSet 
     {
     add {
-        FOnGetInheritedACLSet += value as TSBWebDAVGetURLSetEvent;
+        FOnGetInheritedACLSet += value;
     }
     remove {
         FOnGetInheritedACLSet = FOnGetInheritedACLSet - value;

@@ -108,7 +108,7 @@ namespace SBWebDAVServer
                 try {
                     _nsmap.AddNamespace("C", "urn:ietf:params:xml:ns:carddav");
 
-                    nodes = ((TElXMLDOMNode)filterElem).SelectNodes("C:prop-filter", _nsmap);
+                    nodes = filterElem.SelectNodes("C:prop-filter", _nsmap);
 
                     if (nodes != null)
                     {
@@ -120,7 +120,7 @@ namespace SBWebDAVServer
                             // A filter that fails to load is neither added to Filters nor freed.
                             _filter = new TElCardDavPropFilter(null);
 
-                            if (!_filter.LoadFromXML((TElXMLDOMElement)(nodes.get_NodeDefault(i) as TElXMLDOMElement)))
+                            if (!_filter.LoadFromXML(nodes.get_NodeDefault(i) as TElXMLDOMElement))
                                 return result;
                             FFilters.Add(_filter);
                         }
@@ -173,7 +173,7 @@ namespace SBWebDAVServer
                     try {
                         _nsmap1.AddNamespace("C", "urn:ietf:params:xml:ns:carddav");
 
-                        nodes = ((TElXMLDOMNode)_childElement).SelectNodes("C:prop", _nsmap1);
+                        nodes = _childElement.SelectNodes("C:prop", _nsmap1);
 
                         if (nodes != null)
                         {

@@ -115,7 +115,7 @@ namespace SBWebDAVServer
                 try {
                     _nsmap.AddNamespace("C", "urn:ietf:params:xml:ns:caldav");
 
-                    _nodes = ((TElXMLDOMNode)Element).SelectNodes("C:prop", _nsmap);
+                    _nodes = Element.SelectNodes("C:prop", _nsmap);
 
                     if (_nodes != null)
                     {
@@ -142,7 +142,7 @@ namespace SBWebDAVServer
                 try {
                     _nsmap.AddNamespace("C", "urn:ietf:params:xml:ns:caldav");
 
-                    _nodes = ((TElXMLDOMNode)Element).SelectNodes("C:comp", _nsmap);
+                    _nodes = Element.SelectNodes("C:comp", _nsmap);
 
                     if (_nodes != null)
                     {

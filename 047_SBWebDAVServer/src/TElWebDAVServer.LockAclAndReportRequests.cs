@@ -437,7 +437,7 @@ namespace SBWebDAVServer
 				finally
 				{
 					for (int i = 0, u = aces.Count - 1; i <= u; i++)
-						((aces [i] as TElWebDAVACE) as TSBDisposableBase).Free();
+						(aces [i] as TElWebDAVACE).Free();
 					object AcesObj = aces; SBUtils.__Global.FreeAndNil(ref AcesObj); aces = (ArrayList) AcesObj;
 				}
 			}

@@ -662,7 +662,7 @@ namespace SBWebDAVServer
 			// separates the date part from the time part, as in "PT5M".
 			for (i = 1; i <= s.Length - 1; i++)
 			{
-				j = (int)s[i];
+				j = s[i];
 				if (j >= 48 && j <= 57)
 				{
 					tmp += new string(s[i], 1);

@@ -849,7 +849,7 @@ namespace SBWebDAVServer
       // evaluating the rest.
       if (Filter.TimeRange != null)
       {
-        Result = EvaluateTimeRange(Section, (Filter.TimeRange as TElWebDAVTimeRangeBase));
+        Result = EvaluateTimeRange(Section, Filter.TimeRange);
         if (!Result)
           return Result;
       }
@@ -926,7 +926,7 @@ namespace SBWebDAVServer
       // with neither, the filter cannot be evaluated and an error is raised instead of a guessed
       // result.
       if (Filter.TimeRange != null)
-        Result = EvaluateTimeRange(PropList, (Filter.TimeRange as TElWebDAVTimeRangeBase));
+        Result = EvaluateTimeRange(PropList, Filter.TimeRange);
       else if (Filter.TextMatch != null)
         Result = EvaluateTextMatch(PropList, Filter.TextMatch);
       else

@@ -88,7 +88,7 @@ namespace SBWebDAVServer
                             // vfsei.Count - 1 gives the last index; when the list is empty ct is
                             // -1, so the guarded do-while below never runs and an empty directory
                             // yields an empty multistatus.
-                            ct = ((int)(vfsei.Count - 1));
+                            ct = vfsei.Count - 1;
                             i = 0;
                             if (i <= ct)
                             {
@@ -173,7 +173,7 @@ namespace SBWebDAVServer
                         }
                         child = reqDoc.CreateElementNS("DAV:", AppendPrefix("DAV:", "multistatus"));
                         reqDoc.AppendChild(child);
-                        ct = ((int)(principals.Count - 1));
+                        ct = principals.Count - 1;
                         i = 0;
                         if (i <= ct)
                         {
@@ -251,7 +251,7 @@ namespace SBWebDAVServer
                 TElXMLDOMElement p;
                 TElWebDAVProperty pr;
                 int i;
-                int ct = ((int)(FPropList.Count - 1));
+                int ct = FPropList.Count - 1;
                 i = 0;
                 if (i <= ct)
                 {
@@ -334,13 +334,13 @@ namespace SBWebDAVServer
                 try
                 {
                     ns.AddNamespace("D", "DAV:");
-                    rs = ((TElXMLDOMNode)(Base)).SelectNodes("D:property-search", ns);
+                    rs = Base.SelectNodes("D:property-search", ns);
                     if (rs.Count == 0)
                     {
                         this.DoStatusCode(400);
                         return;
                     }
-                    ct = ((int)(rs.Count - 1));
+                    ct = rs.Count - 1;
                     i = 0;
                     if (i <= ct)
                     {
@@ -399,7 +399,7 @@ namespace SBWebDAVServer
                         try
                         {
                             ACLOptions.PrincipalBackend.GetPrincipalCollectionSet(FCurrentRequest.URL, collSet);
-                            ct = ((int)(collSet.Count - 1));
+                            ct = collSet.Count - 1;
                             i = 0;
                             if (i <= ct)
                             {
@@ -423,7 +423,7 @@ namespace SBWebDAVServer
                     {
                         ACLOptions.PrincipalBackend.EnumPrincipals(FCurrentRequest.URL, principals);
                     }
-                    ct = ((int)(principals.Count - 1));
+                    ct = principals.Count - 1;
                     i = 0;
                     if (i <= ct)
                     {
@@ -432,7 +432,7 @@ namespace SBWebDAVServer
                         {
                             // Every test must pass, and the first failure ends the inner loop.
                             test = true;
-                            int ct2 = ((int)(testedProps.Count - 1));
+                            int ct2 = testedProps.Count - 1;
                             int j = 0;
                             if (j <= ct2)
                             {
@@ -489,7 +489,7 @@ namespace SBWebDAVServer
                             }
                             resp = reqDoc.CreateElementNS("DAV:", AppendPrefix("DAV:", "multistatus"));
                             reqDoc.AppendChild(resp);
-                            ct = ((int)(enumlist.Count - 1));
+                            ct = enumlist.Count - 1;
                             i = 0;
                             if (i <= ct)
                             {

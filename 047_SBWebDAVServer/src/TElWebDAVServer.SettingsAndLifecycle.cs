@@ -48,9 +48,9 @@ namespace SBWebDAVServer
             // it leaves is the one stored in the response.
             if (FOnStatusCode != null)
                 FOnStatusCode(this, ref n,
-                    (TElHTTPServerRequestParams)FCurrentRequest, (TElHTTPServerResponseParams)FCurrentResponse);
+                    FCurrentRequest, FCurrentResponse);
 
-            ((TElHTTPServerResponseParams)FCurrentResponse).StatusCode = n;
+            FCurrentResponse.StatusCode = n;
         }
 
 
@@ -60,7 +60,7 @@ namespace SBWebDAVServer
             // For PUT and POST the upload target is prepared before any body arrives. If that
             // fails, the error response goes out at once and FSkipData makes the incoming body
             // data be ignored.
-            if ((((TElHTTPServerRequestParams)FCurrentRequest).Method == TSBHTTPMethod.hmPut || ((TElHTTPServerRequestParams)FCurrentRequest).Method == TSBHTTPMethod.hmPost))
+            if ((FCurrentRequest.Method == TSBHTTPMethod.hmPut || FCurrentRequest.Method == TSBHTTPMethod.hmPost))
                 if (!InitProcessPutReq())
                 {
                     SendResponse();
@@ -71,7 +71,7 @@ namespace SBWebDAVServer
             // A request with no body (no positive Content-Length and not chunked) is handled and
             // answered here. Requests that have a body are completed later, when IntBodyReceived
             // runs.
-            if ((((TElHTTPCustomRequestParams)FCurrentRequest).ContentLength <= 0 && !((TElHTTPServerRequestParams)FCurrentRequest).Chunked))
+            if ((FCurrentRequest.ContentLength <= 0 && !FCurrentRequest.Chunked))
             {
                 ProcessRequest();
                 SendResponse();
@@ -84,7 +84,7 @@ namespace SBWebDAVServer
             byte[] buf;
             buf = null;
             // The caller gets a clone of the current response parameters, not the live object.
-            ResponseInfo = (TElHTTPServerResponseParams)(((TElHTTPServerResponseParams)FCurrentResponse).Clone() as TElHTTPServerResponseParams);
+            ResponseInfo = FCurrentResponse.Clone() as TElHTTPServerResponseParams;
             if (Strm.Length > 0)
             {
                 SetLength(ref buf, FSendBufferSize);
@@ -149,7 +149,7 @@ namespace SBWebDAVServer
             if ((ACLOptions.UseACL && ACLOptions.PrincipalBackend != null &&
                 ACLOptions.FOnReadCurrentUserPrivileges != null))
             {
-                ACLOptions.FOnReadCurrentUserPrivileges((Object)this, URL, FPrincipal, ref Privileges);
+                ACLOptions.FOnReadCurrentUserPrivileges(this, URL, FPrincipal, ref Privileges);
                 return true;
             }
             else
@@ -163,7 +163,7 @@ namespace SBWebDAVServer
             {
                 // With ACL enabled but no handler, every privilege is reported as supported.
                 if (ACLOptions.FOnReadSupportedPrivileges != null)
-                    ACLOptions.FOnReadSupportedPrivileges((Object)this, URL, FPrincipal, ref Privileges);
+                    ACLOptions.FOnReadSupportedPrivileges(this, URL, FPrincipal, ref Privileges);
                 else
                     Privileges = wdpAll;
 
@@ -205,7 +205,7 @@ namespace SBWebDAVServer
                 Description = "Any operation";
 
             if (ACLOptions.FOnGetPrivilegeDescription != null)
-                ACLOptions.FOnGetPrivilegeDescription((Object)this, Privilege, ref Description, ref Language);
+                ACLOptions.FOnGetPrivilegeDescription(this, Privilege, ref Description, ref Language);
         }
 
 
@@ -690,7 +690,7 @@ namespace SBWebDAVServer
                     // description is written.
                     if ((i == ((idx != null) ? idx.Length : 0) - 1 && CardDAVOptions.FOnSetAsAddressBook != null))
                     {
-                        CardDAVOptions.FOnSetAsAddressBook((object)this, SBWebDAVCommon.__Global.URLAddPostfixSlash(path),
+                        CardDAVOptions.FOnSetAsAddressBook(this, SBWebDAVCommon.__Global.URLAddPostfixSlash(path),
                             Owner, ref b);
                         if (!b)
                             throw new EElWebDAVError(178256, "Internal error");
@@ -736,7 +736,7 @@ namespace SBWebDAVServer
                     // written.
                     if ((i == ((idx != null) ? idx.Length : 0) - 1 && CalDAVOptions.FOnSetAsCalendar != null))
                     {
-                        CalDAVOptions.FOnSetAsCalendar((object)this, SBWebDAVCommon.__Global.URLAddPostfixSlash(path),
+                        CalDAVOptions.FOnSetAsCalendar(this, SBWebDAVCommon.__Global.URLAddPostfixSlash(path),
                             Owner, ref b);
                         if (!b)
                             throw new EElWebDAVError(178256, "Internal error");
@@ -776,7 +776,7 @@ namespace SBWebDAVServer
             // Otherwise the upload is refused before any file is opened.
             b = CardDAVOptions.AddressBookURLs.IndexOf(parent) >= 0;
             if ((!b && CardDAVOptions.FOnCheckIfAddressBook != null))
-                CardDAVOptions.FOnCheckIfAddressBook((object)this, parent, ref b);
+                CardDAVOptions.FOnCheckIfAddressBook(this, parent, ref b);
 
             ReleaseString(ref parent);
             if (!b)
@@ -830,7 +830,7 @@ namespace SBWebDAVServer
                 VCard.SaveToStream(strm);
                 // The stream is rewound after serialisation so the copy starts at the first byte.
                 strm.Position = 0;
-                PutVCard(URL, (Stream)strm);
+                PutVCard(URL, strm);
             }
             finally
             {
@@ -850,7 +850,7 @@ namespace SBWebDAVServer
             strm = new FileStream(FileName, FileMode.Open, FileAccess.Read, FileShare.Read);
             try
             {
-                PutVCard(URL, (Stream)strm);
+                PutVCard(URL, strm);
             }
             finally
             {

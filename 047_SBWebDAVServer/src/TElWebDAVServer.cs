@@ -286,7 +286,7 @@ namespace SBWebDAVServer
 				{
 					// The handle must start as null so FindClose gets a valid argument when
 					// FindFirst fails before assigning it.
-					I = (object) null;
+					I = null;
 					Result = FGlobalLockList.FindFirst(ref I, URL);
 				}
 				finally
@@ -492,7 +492,7 @@ namespace SBWebDAVServer
 			string SS;
 			try
 			{
-				if (FFSAdapter.FileOpen(FCurrentRequest.URL, (uint)(0x4), SBCustomFSAdapter.TSBFileShareMode.fsmNone, ref FP) != 0)
+				if (FFSAdapter.FileOpen(FCurrentRequest.URL, 0x4, SBCustomFSAdapter.TSBFileShareMode.fsmNone, ref FP) != 0)
 				{
 					return 500;
 				}
@@ -639,7 +639,7 @@ namespace SBWebDAVServer
 			int EC;
 			
 			if (FFSAdapter.FileOpen(URL, 
-				(uint)(0x1), 
+				0x1, 
 				SBCustomFSAdapter.TSBFileShareMode.fsmRead, 
 				ref FP) != 0)
 			{

@@ -636,7 +636,7 @@ public partial class TElWebDAVServer : SBUtils.TSBDisposableBase
 				}
 				// Each chunk is cut to the remaining limit. For example, with 100 bytes left and a
 				// 4096-byte buffer, Len is 100, the limit drops to 0 and the next part is skipped.
-				Len = (int)(SBUtils.__Global.Min((long)(FUploadLimit), (long)(Buffer != null ? Buffer.Length : 0)));
+				Len = (int)(SBUtils.__Global.Min(FUploadLimit, (Buffer != null ? Buffer.Length : 0)));
 				FUploadLimit = FUploadLimit - Len;
 			}
 

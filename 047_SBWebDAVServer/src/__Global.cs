@@ -350,8 +350,8 @@ namespace SBWebDAVServer
 
 		public static void Initialize()
 		{
-			wdpRead = (short)(wdpReadACL | wdpReadCurrUserPrivilegeSet | wdpCalReadFreeBusy);
-			wdpWrite = (short)(wdpWriteProps | wdpWriteContent | wdpWriteACL | wdpBind | wdpUnbind);
+			wdpRead = wdpReadACL | wdpReadCurrUserPrivilegeSet | wdpCalReadFreeBusy;
+			wdpWrite = wdpWriteProps | wdpWriteContent | wdpWriteACL | wdpBind | wdpUnbind;
 			wdpAll = (short)(wdpRead | wdpWrite | wdpUnlock);
 		}
 		
