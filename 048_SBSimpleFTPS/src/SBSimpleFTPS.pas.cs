@@ -219,7 +219,7 @@ namespace SBSimpleFTPS
       FZTextBufferLen = 0;
       if (FModeZ && FModeZSupported)
       {
-        SBZlib.__Global.InitializeCompressionEx(ref FZSendContext, (int)FZCompressionLevel);
+        SBZlib.__Global.InitializeCompressionEx(ref FZSendContext, FZCompressionLevel);
         SBZlib.__Global.InitializeDecompressionEx(ref FZReceiveContext);
         FZSendContextInitialized = true;
         FZReceiveContextInitialized = true;
@@ -245,7 +245,7 @@ namespace SBSimpleFTPS
         {
           // Scan for the first CR LF pair in the unconsumed part of the buffer; -1 means no
           // complete line has arrived yet.
-          m = IndexOfBytePair(FZTextBuffer, FZTextBufferLen, (byte)13, (byte)10);
+          m = IndexOfBytePair(FZTextBuffer, FZTextBufferLen, 13, 10);
           int L = FZTextBufferLen;
           // When option bit 8 is set, a partial line with no CR LF is also returned, so the caller
           // sees data as it arrives instead of waiting for a terminator.
@@ -598,7 +598,7 @@ namespace SBSimpleFTPS
     {
       // The decompressor can call this several times for one input chunk, so output is appended
       // rather than overwritten; the callers clear FZlibSpool first.
-      int n = FZlibSpool == null ? 0 : ((byte[])FZlibSpool).Length;
+      int n = FZlibSpool == null ? 0 : FZlibSpool.Length;
       SetLength(ref FZlibSpool, n + Size);
       SBMove(Buffer, 0, FZlibSpool, n, Size);
       return true;
@@ -787,7 +787,7 @@ namespace SBSimpleFTPS
         // Zero bytes on a blocking read means the server closed the control channel.
         if ((n == 0) && !(AllowZero))
           throw new EElFTPSError(114690, "Control channel transfer error %d", 114690);
-        int l = FInBuffer == null ? 0 : ((byte[])FInBuffer).Length;
+        int l = FInBuffer == null ? 0 : FInBuffer.Length;
         SetLength(ref FInBuffer, l + n);
         SBMove(buf, 0, FInBuffer, l, n);
       }

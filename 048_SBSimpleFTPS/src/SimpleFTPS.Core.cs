@@ -728,7 +728,7 @@ namespace SBSimpleFTPS
 			FProxySettings = new TElFTPProxySettings();
 			FSocketSettings = new SBSocket.TElSocketSettings(FSocket);
 
-			FClient = new TElSSLClient((System.ComponentModel.Component)null);
+			FClient = new TElSSLClient(null);
 			FClient.OnError += HandleSecureClientError;
 			
 			FClient.OnSend += HandleSecureClientSend;

@@ -141,7 +141,7 @@ namespace SBSimpleFTPS
 				// The base offset is the range start, plus the offset inside the part, plus the
 				// stream length before it was grown.
 				FBaseStream.Seek(FStartPos + FCurrOffset + FBaseSize, SeekOrigin.Begin);
-				Result = (int)Math.Min((long)Count, FSize - FCurrOffset);
+				Result = (int)Math.Min(Count, FSize - FCurrOffset);
 				Result = FBaseStream.Read(Buffer, Offset, Result);
 				FCurrOffset += Result;
 			}
@@ -160,7 +160,7 @@ namespace SBSimpleFTPS
 				FBaseStream.Seek(FStartPos + FCurrOffset + FBaseSize, SeekOrigin.Begin);
 				// Bytes past the end of the part are dropped without an error. For example,
 				// writing 100 bytes with 30 left writes only 30.
-				long ToRead = SBUtils.__Global.Min((long)Count, FSize - FCurrOffset);
+				long ToRead = SBUtils.__Global.Min(Count, FSize - FCurrOffset);
 				FBaseStream.Write(Buffer, Offset, (int)ToRead);
 				FCurrOffset += ToRead;
 			}

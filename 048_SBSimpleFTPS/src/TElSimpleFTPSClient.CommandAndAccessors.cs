@@ -52,7 +52,7 @@ namespace SBSimpleFTPS
 							{
 								if (!CheckReply(code, AcceptCodes))
 								{
-									throw new EElFTPSUnacceptedReplyError(115713, code, "Unaccepted server reply code %d", (int)(code));
+									throw new EElFTPSUnacceptedReplyError(115713, code, "Unaccepted server reply code %d", code);
 								}
 							}
 							// FAsyncReply is reset so that a nonzero value afterwards can only be
@@ -98,13 +98,13 @@ namespace SBSimpleFTPS
 							{
 								if (!CheckReply(code, IntermediateAcceptCodes))
 								{
-									throw new EElFTPSUnacceptedReplyError(115713, code, "Unaccepted server reply code %d", (int)(code));
+									throw new EElFTPSUnacceptedReplyError(115713, code, "Unaccepted server reply code %d", code);
 								}
 								code = GetReply(true);
 							}
 							if (!CheckReply(code, AcceptCodes))
 							{
-								throw new EElFTPSUnacceptedReplyError(115713, code, "Unaccepted server reply code %d", (int)(code));
+								throw new EElFTPSUnacceptedReplyError(115713, code, "Unaccepted server reply code %d", code);
 							}
 						}
 					}
@@ -117,13 +117,13 @@ namespace SBSimpleFTPS
 							code = GetReply(true);
 							if (!CheckReply(code, IntermediateAcceptCodes))
 							{
-								throw new EElFTPSUnacceptedReplyError(115713, code, "Unaccepted server reply code %d", (int)(code));
+								throw new EElFTPSUnacceptedReplyError(115713, code, "Unaccepted server reply code %d", code);
 							}
 						}
 						code = GetReply(true);
 						if (!CheckReply(code, AcceptCodes))
 						{
-							throw new EElFTPSUnacceptedReplyError(115713, code, "Unaccepted server reply code %d", (int)(code));
+							throw new EElFTPSUnacceptedReplyError(115713, code, "Unaccepted server reply code %d", code);
 						}
 					}
 				}
@@ -790,7 +790,7 @@ namespace SBSimpleFTPS
 
 			Exception exc;
 
-			startFrom = (long)0;
+			startFrom = 0;
 			ready = true;
 			/* Perform preliminary checks on file mode resuming.*/
 			if (!((Mode != TSBFileTransferMode.ftmSkip) && (Mode != TSBFileTransferMode.ftmAppendToEnd) && (Mode != TSBFileTransferMode.ftmResume)))

@@ -18,7 +18,7 @@ namespace SBSimpleFTPS
             SBStringList.TElStringList props = new SBStringList.TElStringList();
             try
             {
-                FileInfo.EntryFormat = ((byte)(3));
+                FileInfo.EntryFormat = 3;
                 FileInfo.RawData = Entry;
                 int curPos = 0;
                 int pos = curPos;
@@ -54,7 +54,7 @@ namespace SBSimpleFTPS
                 {
                     if (SBStrUtils.__Global.StringEquals(tmp, "dir"))
                     {
-                        FileInfo.FileType = ((byte)(1));
+                        FileInfo.FileType = 1;
                     }
                     else
                     {
@@ -64,28 +64,28 @@ namespace SBSimpleFTPS
                         {
                             if (SBStrUtils.__Global.StringEquals(FileInfo.FileName, ".."))
                             {
-                                FileInfo.FileType = ((byte)(1));
+                                FileInfo.FileType = 1;
                             }
                             else
                             {
-                                FileInfo.FileType = ((byte)(6));
+                                FileInfo.FileType = 6;
                             }
                         }
                         else
                         {
                             if (SBStrUtils.__Global.StringEquals(tmp, "cdir"))
                             {
-                                FileInfo.FileType = ((byte)(5));
+                                FileInfo.FileType = 5;
                             }
                             else
                             {
                                 if (SBStrUtils.__Global.StringEquals(tmp, "file"))
                                 {
-                                    FileInfo.FileType = ((byte)(2));
+                                    FileInfo.FileType = 2;
                                 }
                                 else
                                 {
-                                    FileInfo.FileType = ((byte)(0));
+                                    FileInfo.FileType = 0;
                                 }
                             }
                         }
@@ -155,7 +155,7 @@ namespace SBSimpleFTPS
             {
                 throw new EElFTPSError("The passed parameter is not a valid TElSimpleFTPSClient object");
             }
-            TmpSource = (TElSimpleFTPSClient)Source;
+            TmpSource = Source;
             this.FAuthCmd = TmpSource.FAuthCmd;
             this.FSSLMode = TmpSource.FSSLMode;
             this.FFTPBufferSize = TmpSource.FFTPBufferSize;
@@ -279,7 +279,7 @@ namespace SBSimpleFTPS
                     // A graceful close sends the TLS close and then keeps pumping incoming data
                     // until the peer's close arrives or an error is flagged. Options is set back
                     // to 0 in finally even if the close throws.
-                    this.FClient.Options = ((short)(1));
+                    this.FClient.Options = 1;
                     try
                     {
                         this.FClient.Close(false);
@@ -290,7 +290,7 @@ namespace SBSimpleFTPS
                     }
                     finally
                     {
-                        this.FClient.Options = ((short)(0));
+                        this.FClient.Options = 0;
                     }
                     // With option bit 1 set, there is a short pause and then a NOOP after the
                     // shutdown, so the first plaintext command is sent only after the server has
@@ -438,7 +438,7 @@ namespace SBSimpleFTPS
         {
             // A null list tells the transfer to pass the lines on some other way instead of
             // collecting them here.
-            ExecuteCommandWithDataTransfer("MLSD", __Global.ListAccCodes, __Global.TransAccCodes, (object)ResultList == (object)null, ResultList);
+            ExecuteCommandWithDataTransfer("MLSD", __Global.ListAccCodes, __Global.TransAccCodes, ResultList == null, ResultList);
         }
         
         public void MLSD(System.Collections.ArrayList ResultList)
@@ -490,12 +490,12 @@ namespace SBSimpleFTPS
         
         public void MLSD(string Path)
         {
-            MLSD(Path, (SBStringList.TElStringList)null);
+            MLSD(Path, null);
         }
         
         public void MLSD(string Path, SBStringList.TElStringList ResultList)
         {
-            ExecuteCommandWithDataTransfer("MLSD " + QuoteParams(Path), __Global.ListAccCodes, __Global.TransAccCodes, (object)ResultList == (object)null, ResultList);
+            ExecuteCommandWithDataTransfer("MLSD " + QuoteParams(Path), __Global.ListAccCodes, __Global.TransAccCodes, ResultList == null, ResultList);
         }
         
         public void MLSD(string Path, System.Collections.ArrayList ResultList)
@@ -661,7 +661,7 @@ namespace SBSimpleFTPS
                         SendCmd("TYPE I", __Global.OKAccCodes);
                         break;
                 }
-                r = (short)(SendCmd("SIZE " + QuoteParams(AFilename), __Global.SizeAccCodes));
+                r = SendCmd("SIZE " + QuoteParams(AFilename), __Global.SizeAccCodes);
                 if (r == 213)
                 {
                     // Besides the code and CR LF, the word "bytes" is removed for servers that
@@ -687,7 +687,7 @@ namespace SBSimpleFTPS
             {
                 if (this.ExtMLSTSupported)
                 {
-                    r = (short)(SendCmd("MLST " + QuoteParams(AFilename), __Global.MLSTAccCodes));
+                    r = SendCmd("MLST " + QuoteParams(AFilename), __Global.MLSTAccCodes);
                     if (r == 250)
                     {
                         l.Text = this.FLastGotString;
@@ -1070,7 +1070,7 @@ namespace SBSimpleFTPS
             {
                 cmd = "LIST";
             }
-            ExecuteCommandWithDataTransfer(cmd, __Global.ListAccCodes, __Global.TransAccCodes, (object)ResultList == (object)null, ResultList);
+            ExecuteCommandWithDataTransfer(cmd, __Global.ListAccCodes, __Global.TransAccCodes, ResultList == null, ResultList);
             SBUtils.__Global.ReleaseString(ref cmd);
         }
     }

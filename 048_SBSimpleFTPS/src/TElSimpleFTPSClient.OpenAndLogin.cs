@@ -35,7 +35,7 @@ namespace SBSimpleFTPS
 				// rethrow.
 				this.ExecuteCommandWithDataTransfer(cmd, SBSimpleFTPS.__Global.ListAccCodes, SBSimpleFTPS.__Global.TransAccCodes, false, lines);
 				bool accept;
-				for (int i = 0; i < ((System.Collections.ArrayList)lines).Count; i++)
+				for (int i = 0; i < lines.Count; i++)
 				{
 					try
 					{
@@ -132,7 +132,7 @@ namespace SBSimpleFTPS
 					try
 					{
 						this.ExecuteCommandWithDataTransfer(cmdString, SBSimpleFTPS.__Global.ListAccCodes, SBSimpleFTPS.__Global.TransAccCodes, false, files);
-						for (int i = 0; i < ((System.Collections.ArrayList)files).Count; i++)
+						for (int i = 0; i < files.Count; i++)
 						{
 							try
 							{
@@ -160,7 +160,7 @@ namespace SBSimpleFTPS
 										// The expression must evaluate to a boolean; any other
 										// result type makes this cast throw, and that is handled
 										// like a parse error.
-										r = (bool)(object)exprEval.ResultValue;
+										r = (bool)exprEval.ResultValue;
 									}
 									else if (!SBStrUtils.__Global.StringIsEmpty(maskRegex))
 										r = maskRegExpr.IsMatch(fileInfo.Name);
@@ -169,7 +169,7 @@ namespace SBSimpleFTPS
 										r = false;
 										// An empty wildcard list matches nothing, because r starts
 										// false.
-										for (int j = 0; j < ((System.Collections.ArrayList)filters).Count; j++)
+										for (int j = 0; j < filters.Count; j++)
 										{
 											if (SBStrUtils.__Global.FilenameMatchesMask(fileInfo.Name, filters.get_Strings(j), CaseSensitive))
 											{
@@ -307,7 +307,7 @@ namespace SBSimpleFTPS
 					try
 					{
 						this.ExecuteCommandWithDataTransfer(cmdString, SBSimpleFTPS.__Global.ListAccCodes, SBSimpleFTPS.__Global.TransAccCodes, false, files);
-						for (int i = 0; i < ((System.Collections.ArrayList)files).Count; i++)
+						for (int i = 0; i < files.Count; i++)
 						{
 							try
 							{
@@ -346,14 +346,14 @@ namespace SBSimpleFTPS
 										exprEval.Variables.Add("FileSize", fileInfo.Size);
 										exprEval.Variables.Add("FileCTime", fileInfo.FileDate);
 										exprEval.Variables.Add("FileMTime", fileInfo.FileDate);
-										r = (bool)(object)exprEval.ResultValue;
+										r = (bool)exprEval.ResultValue;
 									}
 									else if (!SBStrUtils.__Global.StringIsEmpty(maskRegex))
 										r = maskRegExpr.IsMatch(fileInfo.Name);
 									else
 									{
 										r = false;
-										for (int j = 0; j < ((System.Collections.ArrayList)filters).Count; j++)
+										for (int j = 0; j < filters.Count; j++)
 										{
 											if (SBStrUtils.__Global.FilenameMatchesMask(fileInfo.Name, filters.get_Strings(j), CaseSensitive))
 											{
@@ -564,7 +564,7 @@ namespace SBSimpleFTPS
 				reply = this.GetReply(true);
 			
 			if (reply != 220)
-				throw new EElFTPSUnacceptedReplyError(115713, (int)reply, "Unaccepted server reply code %d", (int)(reply));
+				throw new EElFTPSUnacceptedReplyError(115713, reply, "Unaccepted server reply code %d", reply);
 			
 			short tmpResult;
 			string sTime = this.LastReceivedReply;

@@ -62,7 +62,7 @@ namespace SBSimpleFTPS
     		// "FileSize > 100".
     		exprStr = SBStrUtils.__Global.StringSubstring(Mask, 5, Mask.Length - 5);
     		EE = new SBExprEval.TElBuiltinExpressionEvaluator();
-    		((SBExprEval.TElCustomExpressionEvaluator)EE).Expression = exprStr;
+    		EE.Expression = exprStr;
     	}
     	else if (SBStrUtils.__Global.StringStartsWith(Mask, "regex:", true))
     	{
@@ -170,7 +170,7 @@ namespace SBSimpleFTPS
 
     							// The expression must yield a boolean; any other result makes this
     							// cast throw and aborts the whole call.
-    							Matches = (bool)((SBExprEval.TElCustomExpressionEvaluator)EE).ResultValue;
+    							Matches = (bool)EE.ResultValue;
     						}
     						else if (!SBStrUtils.__Global.StringIsEmpty(RegExpr))
     							Matches = Regex.IsMatch(FI.Name);

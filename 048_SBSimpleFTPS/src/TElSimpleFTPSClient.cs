@@ -202,12 +202,12 @@ namespace SBSimpleFTPS
 
 	protected internal void AddOnCiphersNegotiated(SBUtils.TNotifyEvent Value)
 	{
-		((SBSSLCommon.TElSSLClass)FClient).OnCiphersNegotiated += Value;
+		FClient.OnCiphersNegotiated += Value;
 	}
 
 	protected internal void RemoveOnCiphersNegotiated(SBUtils.TNotifyEvent Value)
 	{
-		((SBSSLCommon.TElSSLClass)FClient).OnCiphersNegotiated -= Value;
+		FClient.OnCiphersNegotiated -= Value;
 	}
 
 	protected internal SBCustomFSAdapter.TElCustomFileSystemAdapter CurrentFSAdapter()
@@ -278,34 +278,34 @@ namespace SBSimpleFTPS
 		}
 
 		FDataClient = new SBSSLClient.TElSSLClient(null);
-		((SBSSLCommon.TElSSLClass)FDataClient).OnSend += new SBSSLCommon.TSBSendEvent(HandleSecureClientSendD);
-		((SBSSLCommon.TElSSLClass)FDataClient).OnReceive += new SBSSLCommon.TSBReceiveEvent(HandleSecureClientReceiveD);
-		((SBSSLCommon.TElSSLClass)FDataClient).OnData += new SBSSLCommon.TSBDataEvent(HandleSecureClientDataD);
-		((SBSSLCommon.TElSSLClass)FDataClient).OnOpenConnection += new SBSSLCommon.TSBOpenConnectionEvent(HandleSecureClientOpenConnectionD);
+		FDataClient.OnSend += new SBSSLCommon.TSBSendEvent(HandleSecureClientSendD);
+		FDataClient.OnReceive += new SBSSLCommon.TSBReceiveEvent(HandleSecureClientReceiveD);
+		FDataClient.OnData += new SBSSLCommon.TSBDataEvent(HandleSecureClientDataD);
+		FDataClient.OnOpenConnection += new SBSSLCommon.TSBOpenConnectionEvent(HandleSecureClientOpenConnectionD);
 		FDataClient.OnCloseConnection += new SBSSLCommon.TSBCloseConnectionEvent(HandleSecureClientCloseConnectionD);
-		((SBSSLCommon.TElSSLClass)FDataClient).OnCertificateValidate += new SBX509.TSBCertificateValidateEvent(HandleSecureClientCertificateValidateD);
+		FDataClient.OnCertificateValidate += new SBX509.TSBCertificateValidateEvent(HandleSecureClientCertificateValidateD);
 		FDataClient.OnCertificateNeededEx += new SBSSLClient.TSBCertificateNeededExEvent(HandleSecureClientCertificateNeededExD);
-		((SBSSLCommon.TElSSLClass)FDataClient).OnError += new SBSSLCommon.TSBErrorEvent(HandleSecureClientError);
+		FDataClient.OnError += new SBSSLCommon.TSBErrorEvent(HandleSecureClientError);
 		FDataClient.OnCertificateStatus += new SBSSLClient.TSBCertificateStatusEvent(DoCertificateStatus);
 		FDataClient.OnKeyNeeded += new SBSSLClient.TSBClientKeyNeededEvent(DoKeyNeeded);
-		((SBSSLCommon.TElSSLClass)FDataClient).OnExtensionsReceived += new SBSSLCommon.TSBExtensionsReceivedEvent(DoExtensionsReceived);
-		((SBSSLCommon.TElSSLClass)FDataClient).OnExtensionsPrepared += new SBSSLCommon.TSBExtensionsPreparedEvent(DoExtensionsPrepared);
+		FDataClient.OnExtensionsReceived += new SBSSLCommon.TSBExtensionsReceivedEvent(DoExtensionsReceived);
+		FDataClient.OnExtensionsPrepared += new SBSSLCommon.TSBExtensionsPreparedEvent(DoExtensionsPrepared);
 		FDataClient.OnRenegotiationRequest += new SBSSLCommon.TSBRenegotiationRequestEvent(DoRenegotiationRequest);
-		((SBSSLCommon.TElSSLClass)FDataClient).OnRemoteSign += new SBSSLCommon.TSBSSLRemoteSignEvent(DoRemoteSign);
+		FDataClient.OnRemoteSign += new SBSSLCommon.TSBSSLRemoteSignEvent(DoRemoteSign);
 
-		((SBSSLCommon.TElSSLClass)FDataClient).Versions = self.Versions;
-		((SBSSLCommon.TElSSLClass)FDataClient).RenegotiationAttackPreventionMode = ((SBSSLCommon.TElSSLClass)FClient).RenegotiationAttackPreventionMode;
+		FDataClient.Versions = self.Versions;
+		FDataClient.RenegotiationAttackPreventionMode = FClient.RenegotiationAttackPreventionMode;
 		// The loop bound 232 is inclusive, so 233 cipher suite slots are copied, each with its
 		// enabled flag and its priority, so the data channel negotiates with the same suite set as
 		// the control channel.
 		for (I = 0; I <= 232; I++)
 		{
-			((SBSSLCommon.TElSSLClass)FDataClient).set_CipherSuites(I, self[I]);
-			((SBSSLCommon.TElSSLClass)FDataClient).set_CipherSuitePriorities(I, self.get_CipherSuitePriorities(I));
+			FDataClient.set_CipherSuites(I, self[I]);
+			FDataClient.set_CipherSuitePriorities(I, self.get_CipherSuitePriorities(I));
 		}
 
 		FDataClient.ClientCertStorage = FClient.ClientCertStorage;
-		((SBSSLCommon.TElSSLClass)FDataClient).RemoteSigningParams.Assign(((SBSSLCommon.TElSSLClass)FClient).RemoteSigningParams);
+		FDataClient.RemoteSigningParams.Assign(FClient.RemoteSigningParams);
 
 		// These flags are reset before the handshake because the wait loop below reads them to
 		// detect failure; values left over from an earlier transfer would end it at once.
@@ -317,7 +317,7 @@ namespace SBSimpleFTPS
 		FDataClient.Enabled = self.UseSSL && FEncryptDataChannel;
 		// Session resumption is tried only when both channels are encrypted and the control
 		// session is already active; otherwise a full handshake is opened on the data channel.
-		if (FUseSSLSessionResumption && FDataClient.Enabled && FClient.Enabled && ((SBSSLCommon.TElSSLClass)FClient).Active)
+		if (FUseSSLSessionResumption && FDataClient.Enabled && FClient.Enabled && FClient.Active)
 		{
 			FDataClient.Join(FClient);
 			FDataClient.Resume();
@@ -330,7 +330,7 @@ namespace SBSimpleFTPS
 		// The handshake is pumped by hand: each pass polls the control socket without waiting,
 		// then waits up to 500 ms for data socket input. The loop stops once the session is
 		// active, on an error, or when the data peer closes.
-		while (!((SBSSLCommon.TElSSLClass)FDataClient).Active && !FErrorOccuredD && !FEODOccuredD)
+		while (!FDataClient.Active && !FErrorOccuredD && !FEODOccuredD)
 		{
 			// A TransferTimeout of zero or less disables the handshake deadline. With
 			// TransferTimeout = 30000 the loop gives up once 30000 ms have passed since Tm.
@@ -358,7 +358,7 @@ namespace SBSimpleFTPS
 		// Reaching here with an inactive session means a timeout, an error or an early close. A
 		// connected data socket is closed first, so the exception never leaves a half-open data
 		// channel.
-		if (!((SBSSLCommon.TElSSLClass)FDataClient).Active)
+		if (!FDataClient.Active)
 		{
 			if (FDataSocket.State == SocketStateConnected)
 				FDataSocket.Close(true);

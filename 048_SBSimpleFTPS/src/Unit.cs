@@ -253,7 +253,7 @@ internal static bool IsUnixPermissions(String Value)
 {
 	// Needs at least 10 characters: the type character followed by three rwx groups starting at
 	// offsets 1, 4 and 7.
-	return ((string)Value)?.Length >= 10 && IsUnixPermissionGroup(Value, 1) &&
+	return Value?.Length >= 10 && IsUnixPermissionGroup(Value, 1) &&
 		IsUnixPermissionGroup(Value, 4) &&
 		IsUnixPermissionGroup(Value, 7);
 }
@@ -287,7 +287,7 @@ internal static bool ParseUnixFileListEntry(String Entry, ref TSBFTPFileInfo Fil
   FileInfo.RawData = Entry;
   // The first character of the permissions field selects the entry type. Unrecognised characters
   // stay fetUnknown rather than failing the parse.
-  switch (((string)Entry)[0])
+  switch (Entry[0])
     {
       case 'd':
         FileInfo.FileType = fetDirectory;
@@ -500,7 +500,7 @@ internal static bool ParseWindowsFileListEntry(String Entry, ref TSBFTPFileInfo 
   
   // With more than two characters after the colon, the minute is the first two characters and the
   // third marks AM or PM. "02:30PM" gives 14:30 and "12:05AM" gives 00:05.
-  if (((string)S)?.Length > 2)
+  if (S?.Length > 2)
     {
       Min = (ushort)StrToIntDef(StringSubstring(SL2.get_Strings(1), 0, 2), 0);  
       if (SL2.get_Strings(1)[2] == 'P' && Hour < 12)
