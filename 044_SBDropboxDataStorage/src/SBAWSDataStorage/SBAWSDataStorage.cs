@@ -37,7 +37,7 @@ namespace SBAWSDataStorage
 			{
 				if (XmlNode.ChildNodes != null)
 				{
-					for (i = (int)0; i <= (int)(XmlNode.ChildNodes.Length - 1); i++)
+					for (i = 0; i <= XmlNode.ChildNodes.Length - 1; i++)
 					{
 						// Any child that is not text or an entity reference, such as a nested
 						// element, makes the result empty.
@@ -53,7 +53,7 @@ namespace SBAWSDataStorage
 
 				if (XmlNode.ChildNodes != null)
 				{
-					for (i = (int)0; i <= (int)(XmlNode.ChildNodes.Length - 1); i++)
+					for (i = 0; i <= XmlNode.ChildNodes.Length - 1; i++)
 					{
 						if ((XmlNode.ChildNodes[i] is SBXMLCore.TElXMLDOMText) || (XmlNode.ChildNodes[i] is SBXMLCore.TElXMLDOMEntityReference))
 						{
@@ -93,12 +93,12 @@ namespace SBAWSDataStorage
 				TillEnd = true;
 			}
 			BytesCopied = 0L;
-			Hash1Obj = (HashAlg1 != (int)(SBConstants.__Global.SB_ALGORITHM_UNKNOWN)) ? new SBHashFunction.TElHashFunction(HashAlg1, (SBCryptoProv.TElCustomCryptoProvider)null) : null;
+			Hash1Obj = (HashAlg1 != SBConstants.__Global.SB_ALGORITHM_UNKNOWN) ? new SBHashFunction.TElHashFunction(HashAlg1, (SBCryptoProv.TElCustomCryptoProvider)null) : null;
 			// Nested try blocks free each hash object even if the other one's creation or use
 			// fails.
 			try
 			{
-				Hash2Obj = (HashAlg2 != (int)(SBConstants.__Global.SB_ALGORITHM_UNKNOWN)) ? new SBHashFunction.TElHashFunction(HashAlg2, (SBCryptoProv.TElCustomCryptoProvider)null) : null;
+				Hash2Obj = (HashAlg2 != SBConstants.__Global.SB_ALGORITHM_UNKNOWN) ? new SBHashFunction.TElHashFunction(HashAlg2, (SBCryptoProv.TElCustomCryptoProvider)null) : null;
 				try
 				{
 					Pos = SrcStream.Position;

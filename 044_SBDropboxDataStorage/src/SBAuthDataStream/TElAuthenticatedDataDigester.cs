@@ -22,7 +22,7 @@ namespace SBAuthDataStream
 		/// <summary>The digest's length: HashSize, or the hash's own when HashSize is 0.</summary>
 		public int HashSize
 		{
-			get { return FHashSize > 0 ? FHashSize : (int)SBHashFunction.TElHashFunction.GetDigestSizeBits(FAlgorithm, null) / 8; }
+			get { return FHashSize > 0 ? FHashSize : SBHashFunction.TElHashFunction.GetDigestSizeBits(FAlgorithm, null) / 8; }
 		}
 
 		public byte[] Digest(long BlockIndex, byte[] Buffer, int Index, int Count)

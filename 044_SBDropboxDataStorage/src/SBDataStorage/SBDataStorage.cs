@@ -687,7 +687,7 @@ namespace SBDataStorage
 			FMessDecr = new TElMessageDecryptor();
 			try
 			{
-				FMessDecr.DecryptionOptions = (short)(1);
+				FMessDecr.DecryptionOptions = 1;
 				FMessDecr.CertStorage = FCertStorage;
 
 				int Length = (FEnvelopedData != null) ? FEnvelopedData.Length : 0;
@@ -772,7 +772,7 @@ namespace SBDataStorage
 			TElMessageDecryptor FMessDecr = new TElMessageDecryptor();
 			try
 			{
-				FMessDecr.DecryptionOptions = (short)(1);
+				FMessDecr.DecryptionOptions = 1;
 
 				int Length = (Buffer != null) ? Buffer.Length : 0;
 				SBUtils.__Global.SetLength(ref decrKey, Length);
@@ -820,7 +820,7 @@ namespace SBDataStorage
 			fMessEncr = new SBMessages.TElMessageEncryptor();
 			try
 			{
-				fMessEncr.EncryptionOptions = (short)(2);
+				fMessEncr.EncryptionOptions = 2;
 				fMessEncr.CertStorage = FCertStorage;
 				fMessEncr.Algorithm = FAlgorithm;
 				fMessEncr.BitsInKey = FBitsInKey;

@@ -922,11 +922,11 @@ namespace SBDataStorage
 			{
 				DSRawReadBlock(Offset, MaxSize, S, ref Out, Props.Obj, Props.Data, null);
 				Last = (Out < MaxSize) || (Out == 0);
-				Read = (int)Min(Out, (long)MaxSize);
+				Read = (int)Min(Out, MaxSize);
 				if (Read != 0)
 				{
 					S.Position = 0;
-					S.Read(Buffer, StartIndex, (int)Read);
+					S.Read(Buffer, StartIndex, Read);
 				}
 			}
 			finally

@@ -582,7 +582,7 @@ namespace SBDataStorage {
 						// Trailer layout: SEQUENCE { INTEGER 1, SEQUENCE { OID, content } }, where
 						// the OID is PKCS#7 data for a plain property list or signed data wrapping
 						// the same list. Any other shape returns quietly with no records.
-						if (TrailerProps.Count == 2 && TrailerProps.GetField(0).CheckType(2, false) && SBUtils.__Global.CompareContent(SBASN1Tree.TElASN1CustomTag.op_Implicit(TrailerProps.GetField(0)).Content, SBUtils.__Global.GetByteArrayFromByte((byte)(1))) && TrailerProps.GetField(1).CheckType(48, true)) {
+						if (TrailerProps.Count == 2 && TrailerProps.GetField(0).CheckType(2, false) && SBUtils.__Global.CompareContent(SBASN1Tree.TElASN1CustomTag.op_Implicit(TrailerProps.GetField(0)).Content, SBUtils.__Global.GetByteArrayFromByte(1)) && TrailerProps.GetField(1).CheckType(48, true)) {
 							TrailerProps = SBASN1Tree.TElASN1CustomTag.op_Implicit(TrailerProps.GetField(1));
 							if (TrailerProps.Count == 2 && TrailerProps.GetField(0).CheckType(6, false) && TrailerProps.GetField(1).CheckType(48, true)) {
 								if (SBUtils.__Global.CompareContent(SBASN1Tree.TElASN1CustomTag.op_Implicit(TrailerProps.GetField(0)).Content, SBPKCS7.__Global.SB_OID_PKCS7_DATA)) {
@@ -689,7 +689,7 @@ namespace SBDataStorage {
 				Container.TagId = 48;
 				Tag = SBASN1Tree.TElASN1CustomTag.op_Implicit(Container.GetField(Container.AddField(false)));
 				Tag.TagId = 2;
-				Tag.Content = SBUtils.__Global.GetByteArrayFromByte((byte)(1));
+				Tag.Content = SBUtils.__Global.GetByteArrayFromByte(1);
 				TrailerProps = SBASN1Tree.TElASN1CustomTag.op_Implicit(Container.GetField(Container.AddField(true)));
 				TrailerProps.TagId = 48;
 				Tag = SBASN1Tree.TElASN1CustomTag.op_Implicit(TrailerProps.GetField(TrailerProps.AddField(false)));
@@ -729,7 +729,7 @@ namespace SBDataStorage {
 			// Room for two digest records of digest size plus 64 bytes each, plus each signing
 			// certificate's size and 16, plus 1024 more when signing, plus ExtraTrailerSpace. A
 			// 32-byte digest and one 1200-byte certificate give 2 * 96 + 1216 + 1024 = 2432.
-			int result = 2 * ((int)(SBHashFunction.TElHashFunction.GetDigestSizeBits(FAuthDigestAlgInt, null) >> 3) + 64);
+			int result = 2 * ((SBHashFunction.TElHashFunction.GetDigestSizeBits(FAuthDigestAlgInt, null) >> 3) + 64);
 			if (FSigningCertificates != null) {
 				int stop = FSigningCertificates.Count - 1;
 				for (i = 0; i <= stop; i++) {

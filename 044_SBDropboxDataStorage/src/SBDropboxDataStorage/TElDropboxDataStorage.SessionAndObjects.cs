@@ -651,7 +651,7 @@ namespace SBDropboxDataStorage
         /// </summary>
         public TElDropboxDataStorageFileSystemObject CreateObject(string Path)
         {
-            return CreateObject(Path, (TElCustomDataStorageSecurityHandler) null);
+            return CreateObject(Path, null);
         }
 
         /// <summary>
@@ -665,7 +665,7 @@ namespace SBDropboxDataStorage
             }
             else
             {
-                return CreateObject(Path, (TElCustomDataStorageSecurityHandler) null);
+                return CreateObject(Path, null);
             }
         }
 
@@ -718,7 +718,7 @@ namespace SBDropboxDataStorage
         /// <param name="Path">Object path</param>
         public void DeleteObject(string Path)
         {
-            TElDropboxDataStorageFileSystemObject md = (TElDropboxDataStorageFileSystemObject)FilesDelete(Path);
+            TElDropboxDataStorageFileSystemObject md = FilesDelete(Path);
             FreeObject(ref md);
         }
 
@@ -786,7 +786,7 @@ namespace SBDropboxDataStorage
         /// <param name="Path">Object path</param>
         public void DeleteObjectPermanently(string Path)
         {
-            TElDropboxDataStorageFileSystemObject md = (TElDropboxDataStorageFileSystemObject)FilesPermanentlyDelete(Path);
+            TElDropboxDataStorageFileSystemObject md = FilesPermanentlyDelete(Path);
             FreeObject(ref md);
         }
 

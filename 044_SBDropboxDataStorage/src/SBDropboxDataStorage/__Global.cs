@@ -1325,7 +1325,7 @@ internal static string FormatWithHttp(int AHttpStatus, string AHttpMessage) {
 internal static string FormatWithJson(int HttpStatus, string HttpMessage, TElJsonEntity ErrorData) {
   string result;
 
-  if ((object)ErrorData == null)
+  if (ErrorData == null)
   {
     result = FormatWithHttp(HttpStatus, HttpMessage);
   }
@@ -1343,7 +1343,7 @@ internal static string FormatWithJson(int HttpStatus, string HttpMessage, TElJso
       // {"error_summary":"x/","error":{".tag":"path"}} give the usual first line with 409
       // "Conflict", then "Error code: path", then "Summary: x/", then an empty "Details:" line.
       TElJsonObject Obj = (ErrorData as TElJsonObject).GetObjectIfExists(CError);
-      if ((object)Obj != null)
+      if (Obj != null)
         ErrorTag = Obj.GetStringValue(CTag);
     }
 

@@ -24,7 +24,7 @@ namespace SBEncStream
 			FCipher = Factory.CreateInstance(Algorithm, TSBSymmetricCryptoMode.cmECB) ?? Factory.CreateInstance(Algorithm, TSBSymmetricCryptoMode.cmDefault);
 			if (FCipher == null)
 				throw new EElSymmetricCryptoError(string.Format("Unsupported algorithm {0}", Algorithm));
-			TElSymmetricKeyMaterial KeyMaterial = new TElSymmetricKeyMaterial((SBCryptoProv.TElCustomCryptoProvider)null);
+			TElSymmetricKeyMaterial KeyMaterial = new TElSymmetricKeyMaterial(null);
 			KeyMaterial.Key = Key;
 			FCipher.KeyMaterial = KeyMaterial;
 			FCipher.Padding = TSBSymmetricCipherPadding.cpNone;

@@ -102,10 +102,10 @@ namespace SBFileDataStorage {
 					// bytes before the block is written. The padding goes out in chunks of at most
 					// 64 KB from the cleared buffer and counts toward progress, so the callback
 					// can abort partway through it.
-					SBUtils.__Global.FillChar(Buffer, 0, ((byte)(SBUtils.__Global.Min((Offset - VFile.Length), ((long)((Buffer != null) ? Buffer.Length : 0))))), 0);
+					SBUtils.__Global.FillChar(Buffer, 0, ((byte)(SBUtils.__Global.Min((Offset - VFile.Length), ((Buffer != null) ? Buffer.Length : 0)))), 0);
 					VFile.Position = VFile.Length;
 					while (VFile.Position < Offset) {
-						B = ((int)(SBUtils.__Global.Min(((long)((Buffer != null) ? Buffer.Length : 0)), (Offset - VFile.Position))));
+						B = ((int)(SBUtils.__Global.Min(((Buffer != null) ? Buffer.Length : 0), (Offset - VFile.Position))));
 						VFile.Write(Buffer, 0, B);
 						CntRead = (CntRead + B);
 						ReportProgress(ProgressFunc, SBDataStorage.TSBDataStorageOperation.dsoWrite, TotalCnt, CntRead);
@@ -116,7 +116,7 @@ namespace SBFileDataStorage {
 				Written = 0;
 				for (;;) {
 					if (Count >= 0) {
-						BufLen = ((int)(SBUtils.__Global.Min((Count), ((long)((Buffer != null) ? Buffer.Length : 0)))));
+						BufLen = ((int)(SBUtils.__Global.Min((Count), ((Buffer != null) ? Buffer.Length : 0))));
 					} else {
 						BufLen = ((Buffer != null) ? Buffer.Length : 0);
 					}
@@ -236,7 +236,7 @@ namespace SBFileDataStorage {
 				ReportProgress(ProgressFunc, SBDataStorage.TSBDataStorageOperation.dsoWrite, TotalCnt, 0);
 				for (;;) {
 					if (Count >= 0) {
-						BufLen = ((int)(SBUtils.__Global.Min((Count), ((long)((Buffer != null) ? Buffer.Length : 0)))));
+						BufLen = ((int)(SBUtils.__Global.Min((Count), ((Buffer != null) ? Buffer.Length : 0))));
 					} else {
 						BufLen = ((Buffer != null) ? Buffer.Length : 0);
 					}
@@ -340,7 +340,7 @@ namespace SBFileDataStorage {
 				RealSize = ((int)(Size));
 				ReportProgress(ProgressFunc, SBDataStorage.TSBDataStorageOperation.dsoRead, Read, 0);
 				while (RealSize > 0) {
-					SizeOfRead = VFile.Read(Buffer, 0, ((int)(SBUtils.__Global.Min(((long)((Buffer != null) ? Buffer.Length : 0)), ((long)RealSize)))));
+					SizeOfRead = VFile.Read(Buffer, 0, ((int)(SBUtils.__Global.Min(((Buffer != null) ? Buffer.Length : 0), RealSize))));
 					Stream.Write(Buffer, 0, SizeOfRead);
 					RealSize = (RealSize - SizeOfRead);
 					ReportProgress(ProgressFunc, SBDataStorage.TSBDataStorageOperation.dsoRead, Read, (Read - RealSize));
@@ -797,7 +797,7 @@ namespace SBFileDataStorage {
 		/// DefaultExceptionHandler asks for a rethrow.
 		/// </summary>
 		protected internal long TryGetStreamSize(System.IO.Stream Stream) {
-			long Result = ((long)(-1));
+			long Result = -1;
 			try {
 				Result = Stream.Length;
 			} catch (System.Exception E) {

@@ -202,7 +202,7 @@ public class TElGoogleBase64EncodingStream : System.IO.Stream, System.IDisposabl
             {
                 if ( Count > 0 && FSpoolLen - FSpoolOffset > 0 )
                 {
-                    l2 = (int)SBUtils.__Global.Min(FSpoolLen - FSpoolOffset, (long)Count);
+                    l2 = (int)SBUtils.__Global.Min(FSpoolLen - FSpoolOffset, Count);
                     SBUtils.__Global.SBMove( FSpool, (int)FSpoolOffset, Buffer, l1, l2);
                     i1 = i1 + l2;
                     FWritten = FWritten + l2;

@@ -548,7 +548,7 @@ namespace SBGoogleDataStorage
 			bool Base64 = Params != null && Params.Encoding == TSBGoogleDataStorageEncoding.gdeBase64;
 			TElGoogleBase64DecodingStream Decoder = Base64 ? new TElGoogleBase64DecodingStream(Stream) : null;
 			DSStartOperation(TSBDataStorageOperation.dsoRead);
-			int Status = PerformRequest("GET", Url, "", null, "", Decoder != null ? (Stream)Decoder : Stream);
+			int Status = PerformRequest("GET", Url, "", null, "", Decoder != null ? Decoder : Stream);
 			if (Decoder != null)
 				((IDisposable)Decoder).Dispose();
 			CheckStatus(Status, 200);

@@ -410,7 +410,7 @@ namespace SBGoogleDriveDataStorage
         {
         	System.String result;
         	
-        	if (FParents != null && ((System.Array)FParents).Length == 1)
+        	if (FParents != null && FParents.Length == 1)
         		result = FParents[0];
         	else
         		result = SBStrUtils.__Global.EmptyString;

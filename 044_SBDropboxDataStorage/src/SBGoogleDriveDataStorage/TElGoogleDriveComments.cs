@@ -31,7 +31,7 @@ namespace SBGoogleDriveDataStorage
 
 			FList = new System.Collections.ArrayList();
 			for (int i = 0; i <= Source.FList.Count - 1; i++)
-				FList.Add((object)(Source.FList[i] as TElGoogleDriveComment).Clone());
+				FList.Add((Source.FList[i] as TElGoogleDriveComment).Clone());
 		}
 
 		protected internal void Clear() 
@@ -109,7 +109,7 @@ namespace SBGoogleDriveDataStorage
 						// If an item fails to load, only that comment is freed before the rethrow.
 						// Comments added from earlier items stay in the list.
 						Comment.Load(ItemVal, false);
-						FList.Add((object)Comment);
+						FList.Add(Comment);
 					}
 					catch (Exception)
 					{
@@ -181,7 +181,7 @@ namespace SBGoogleDriveDataStorage
 
 				// Result only comes back as the list index; any failure above propagates instead
 				// of returning -1.
-				Result = FList.Add((object)Comment);
+				Result = FList.Add(Comment);
 			}
 			finally
 			{

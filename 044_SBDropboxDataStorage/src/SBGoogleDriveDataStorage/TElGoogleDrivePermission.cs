@@ -272,7 +272,7 @@ namespace SBGoogleDriveDataStorage
 			GetStorage().PermissionDelete(FOwner.ID, FID, FETag);
 			// The permission is removed but not destroyed. The cleared owner makes later cloud
 			// calls throw.
-			FOwner.Permissions.FList.Remove((object)this);
+			FOwner.Permissions.FList.Remove(this);
 			FOwner = null;
 		}
 

@@ -38,7 +38,7 @@ namespace SBGoogleDriveDataStorage
 
 			FList = new System.Collections.ArrayList();
 			for (int i = 0; i <= Source.FList.Count - 1; i++)
-				FList.Add((object)(Source.FList[i] as TElGoogleDrivePermission).Clone());
+				FList.Add((Source.FList[i] as TElGoogleDrivePermission).Clone());
 		}
 
 		protected internal void Clear()
@@ -124,7 +124,7 @@ namespace SBGoogleDriveDataStorage
 						// If an item fails to load, only that permission is freed before the
 						// rethrow. Earlier items stay in the list.
 						Permission.Load(ItemVal, false);
-						FList.Add((object)Permission);
+						FList.Add(Permission);
 					}
 					catch (Exception)
 					{
@@ -214,7 +214,7 @@ namespace SBGoogleDriveDataStorage
 
 				// The new permission is appended locally without a refresh, and the collection
 				// ETag is not updated from the reply.
-				Result = FList.Add((object)Permission);
+				Result = FList.Add(Permission);
 			}
 			finally
 			{

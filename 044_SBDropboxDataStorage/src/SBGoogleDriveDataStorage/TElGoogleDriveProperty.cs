@@ -154,7 +154,7 @@ namespace SBGoogleDriveDataStorage
 			GetStorage().PropertyDelete(FOwner.ID, FKey, FVisibility, FETag);
 			// The property is removed but not destroyed. The cleared owner makes later cloud calls
 			// throw.
-			FOwner.FProperties.FList.Remove((object)this);
+			FOwner.FProperties.FList.Remove(this);
 			FOwner = null;
 		}
 

@@ -241,7 +241,7 @@ namespace SBGoogleDriveDataStorage
 			GetStorage().ReplyDelete(FOwner.Owner.ID, FOwner.ID, FID);
 			// The reply is removed from the list but not destroyed. Clearing FOwner makes
 			// GetStorage throw on any later cloud call.
-			FOwner.FReplies.FList.Remove((object)this);
+			FOwner.FReplies.FList.Remove(this);
 			FOwner = null;
 		}
 

@@ -136,7 +136,7 @@ namespace SBSkyDriveDataStorage
 			{
 				// Creates an item of this meta class's actual type for the given storage.
 				Object result = new TElSkyDriveTaggedObject(AStorage);
-				return (Object)(result);
+				return result;
 			}
 			static MetaClass()
 			{
@@ -407,7 +407,7 @@ namespace SBSkyDriveDataStorage
 			// Assign, so any field that Assign skips is also missing from the clone.
 			TElCustomDataStorageObject result = new TElSkyDriveFile(FStorage);
 			result.Assign(this);
-			return (TElCustomDataStorageObject)(result);
+			return result;
 		}
 
 		/// <summary> 
@@ -490,7 +490,7 @@ namespace SBSkyDriveDataStorage
 			public override Object @new(TElSkyDriveDataStorage AStorage)
 			{
 				Object result = new TElSkyDriveFile(AStorage);
-				return (Object)(result);
+				return result;
 			}
 			static MetaClass()
 			{
@@ -676,7 +676,7 @@ namespace SBSkyDriveDataStorage
 			public override Object @new(TElSkyDriveDataStorage AStorage)
 			{
 				Object result = new TElSkyDriveNotebook(AStorage);
-				return (Object)(result);
+				return result;
 			}
 			static MetaClass()
 			{
@@ -876,7 +876,7 @@ namespace SBSkyDriveDataStorage
 			// the original at every level.
 			TElCustomDataStorageObject result = new TElSkyDriveAudio(FStorage);
 			result.Assign(this);
-			return (TElCustomDataStorageObject)(result);
+			return result;
 		}
 
 		// [public] 
@@ -1014,7 +1014,7 @@ namespace SBSkyDriveDataStorage
 			public override Object @new(TElSkyDriveDataStorage AStorage)
 			{
 				Object result = new TElSkyDriveAudio(AStorage);
-				return (Object)(result);
+				return result;
 			}
 			static MetaClass()
 			{
@@ -1220,7 +1220,7 @@ namespace SBSkyDriveDataStorage
 			// the cloned photo carries its own copy of the tags.
 			TElCustomDataStorageObject result = new TElSkyDrivePhoto(FStorage);
 			result.Assign(this);
-			return (TElCustomDataStorageObject)(result);
+			return result;
 		}
 
 		// [public] 
@@ -1390,7 +1390,7 @@ namespace SBSkyDriveDataStorage
 			public override Object @new(TElSkyDriveDataStorage Storage)
 			{
 				Object result = new TElSkyDrivePhoto(Storage);
-				return (Object)(result);
+				return result;
 			}
 			static MetaClass()
 			{

@@ -543,7 +543,7 @@ namespace SBWinAzureDataStorage
 		/// <param name="SharedAccessSignature">SAS credentials.</param>
 		public void DeleteObject(string ContainerName, string Name, string SharedAccessSignature)
 		{
-			DeleteObject(ContainerName, Name, SharedAccessSignature, (TElStringList)null);
+			DeleteObject(ContainerName, Name, SharedAccessSignature, null);
 		}
 
 		/// <overloads>The DeleteObject methods marks object for ultimate deletion. </overloads>

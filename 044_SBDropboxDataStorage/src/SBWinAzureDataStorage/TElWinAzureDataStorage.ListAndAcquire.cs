@@ -65,7 +65,7 @@ namespace SBWinAzureDataStorage
 			if (Obj != null)
 			{
 				{
-					object __temp = (TElCustomDataStorageObject)(Obj);
+					object __temp = Obj;
 					SBUtils.__Global.FreeAndNil(ref __temp);
 					Obj = (TElCustomDataStorageObject)__temp;
 				}
@@ -89,7 +89,7 @@ namespace SBWinAzureDataStorage
 			{
 				if (Data == null)
 				{
-					ListContainers(Containers, (TElStringList)null);
+					ListContainers(Containers, null);
 				}
 				else if (Data is TElWinAzureObjectListParams)
 				{
@@ -139,7 +139,7 @@ namespace SBWinAzureDataStorage
 			finally
 			{
 				{
-					object __temp = (TElStringList)(Containers);
+					object __temp = Containers;
 					SBUtils.__Global.FreeAndNil(ref __temp);
 					Containers = (TElStringList)__temp;
 				}
@@ -182,7 +182,7 @@ namespace SBWinAzureDataStorage
 				finally
 				{
 					{
-						object __temp = (TElStringList)(localHeaders);
+						object __temp = localHeaders;
 						SBUtils.__Global.FreeAndNil(ref __temp);
 						localHeaders = (TElStringList)__temp;
 					}
@@ -222,7 +222,7 @@ namespace SBWinAzureDataStorage
 				finally
 				{
 					{
-						object __temp = (TElWinAzureObjectReadParams)(P);
+						object __temp = P;
 						SBUtils.__Global.FreeAndNil(ref __temp);
 						P = (TElWinAzureObjectReadParams)__temp;
 					}
@@ -414,7 +414,7 @@ namespace SBWinAzureDataStorage
 				finally
 				{
 					{
-						object __temp = (TElStringList)(L);
+						object __temp = L;
 						SBUtils.__Global.FreeAndNil(ref __temp);
 						L = (TElStringList)__temp;
 					}
@@ -506,7 +506,7 @@ namespace SBWinAzureDataStorage
 				finally
 				{
 					{
-						object __temp = (TElStringList)(L);
+						object __temp = L;
 						SBUtils.__Global.FreeAndNil(ref __temp);
 						L = (TElStringList)__temp;
 					}
@@ -651,12 +651,12 @@ namespace SBWinAzureDataStorage
 					if (Disposing)
 					{
 						{
-							object __temp = (MemoryStream)(FOutputStream);
+							object __temp = FOutputStream;
 							SBUtils.__Global.FreeAndNil(ref __temp);
 							FOutputStream = (MemoryStream)__temp;
 						}
 						{
-							object __temp = (TElStringList)(FAzHeaders);
+							object __temp = FAzHeaders;
 							SBUtils.__Global.FreeAndNil(ref __temp);
 							FAzHeaders = (TElStringList)__temp;
 						}
@@ -705,7 +705,7 @@ namespace SBWinAzureDataStorage
 			finally
 			{
 				{
-					object __temp = (TElWinAzureBaseParams)(P);
+					object __temp = P;
 					SBUtils.__Global.FreeAndNil(ref __temp);
 					P = (TElWinAzureBaseParams)__temp;
 				}
@@ -740,7 +740,7 @@ namespace SBWinAzureDataStorage
 			finally
 			{
 				{
-					object __temp = (TElWinAzureBaseParams)(P);
+					object __temp = P;
 					SBUtils.__Global.FreeAndNil(ref __temp);
 					P = (TElWinAzureBaseParams)__temp;
 				}
@@ -749,7 +749,7 @@ namespace SBWinAzureDataStorage
 
 		public void List(string ContainerName, TElDataStorageObjectList Objects)
 		{
-			List(ContainerName, Objects, (TElStringList)null);
+			List(ContainerName, Objects, null);
 		}
 
 		public void List(string ContainerName, TElDataStorageObjectList Objects, TElStringList Headers)
@@ -763,7 +763,7 @@ namespace SBWinAzureDataStorage
 			finally
 			{
 				{
-					object __temp = (TElWinAzureObjectListParams)(P);
+					object __temp = P;
 					SBUtils.__Global.FreeAndNil(ref __temp);
 					P = (TElWinAzureObjectListParams)__temp;
 				}
@@ -790,7 +790,7 @@ namespace SBWinAzureDataStorage
 			finally
 			{
 				{
-					object __temp = (TElWinAzureObjectListParams)(P);
+					object __temp = P;
 					SBUtils.__Global.FreeAndNil(ref __temp);
 					P = (TElWinAzureObjectListParams)__temp;
 				}
@@ -829,7 +829,7 @@ namespace SBWinAzureDataStorage
 			finally
 			{
 				{
-					object __temp = (TElWinAzureObjectListParams)(P);
+					object __temp = P;
 					SBUtils.__Global.FreeAndNil(ref __temp);
 					P = (TElWinAzureObjectListParams)__temp;
 				}
@@ -867,7 +867,7 @@ namespace SBWinAzureDataStorage
 			finally
 			{
 				{
-					object __temp = (TElDataStorageObjectList)(Objects);
+					object __temp = Objects;
 					SBUtils.__Global.FreeAndNil(ref __temp);
 					Objects = (TElDataStorageObjectList)__temp;
 				}
@@ -899,7 +899,7 @@ namespace SBWinAzureDataStorage
 			finally
 			{
 				{
-					object __temp = (TElDataStorageObjectList)(Objects);
+					object __temp = Objects;
 					SBUtils.__Global.FreeAndNil(ref __temp);
 					Objects = (TElDataStorageObjectList)__temp;
 				}
@@ -931,7 +931,7 @@ namespace SBWinAzureDataStorage
 			finally
 			{
 				{
-					object __temp = (TElDataStorageObjectList)(Objects);
+					object __temp = Objects;
 					SBUtils.__Global.FreeAndNil(ref __temp);
 					Objects = (TElDataStorageObjectList)__temp;
 				}

@@ -109,7 +109,7 @@ namespace SBWinAzureDataStorage
         /// </summary>
         protected internal void LoadFromXml(TElXMLDOMElement Elem)
         {
-            var This = this as TElWinAzureSingleAccessPolicy;
+            var This = this;
             if (SBUtils.__Global.CompareStr(Elem.LocalName, "SignedIdentifier") != 0)
                 throw new EElWinAzureDataStorageError(129035, "Unexpected message");
             This.Reset();
@@ -141,7 +141,7 @@ namespace SBWinAzureDataStorage
 
         public TElWinAzureSingleAccessPolicy() : base()
         {
-            var This = this as TElWinAzureSingleAccessPolicy;
+            var This = this;
             This.Reset();
         }
 
@@ -168,7 +168,7 @@ namespace SBWinAzureDataStorage
             if ((FID ?? "").Length == 0)
             {
                 SBUtils.__Global.SetLength(ref Rnd, 16);
-                SBRandom.__Global.SBRndGenerate(Rnd, 0, (Rnd != null) ? (Rnd.Length) : ((int)(0)));
+                SBRandom.__Global.SBRndGenerate(Rnd, 0, (Rnd != null) ? (Rnd.Length) : 0);
                 if (Rnd != null)
                     for (i = 0; i <= Rnd.Length - 1; i++)
                         FID += SBUtils.__Global.IntToHex(Rnd[i], 2);
@@ -224,7 +224,7 @@ namespace SBWinAzureDataStorage
 
         protected override void Dispose(bool Disposing)
         {
-            var This = this as TElWinAzureAccessPolicy;
+            var This = this;
             if (!FDisposed)
             {
                 try
@@ -289,13 +289,13 @@ namespace SBWinAzureDataStorage
 
         public void LoadFromXml(string Xml)
         {
-            var This = this as TElWinAzureAccessPolicy;
+            var This = this;
             // The parser reads from the stream's current position, so it is rewound after writing.
             MemoryStream S = new MemoryStream();
             try
             {
                 byte[] Source = SBStrUtils.__Global.StrToUTF8(Xml);
-                S.Write(Source, 0, (Source != null) ? (Source.Length) : ((int)(0)));
+                S.Write(Source, 0, (Source != null) ? (Source.Length) : 0);
                 S.Position = 0;
                 This.LoadFromXml(S);
             }
@@ -309,8 +309,8 @@ namespace SBWinAzureDataStorage
 
         public void LoadFromXml(Stream Stream)
         {
-            var This = this as TElWinAzureAccessPolicy;
-            TElXMLDOMDocument Doc = new TElXMLDOMDocument() as TElXMLDOMDocument;
+            var This = this;
+            TElXMLDOMDocument Doc = new TElXMLDOMDocument();
             try
             {
                 Doc.LoadFromStream(Stream, false, TElXMLDOMParserReadMode.rmAuto, "utf-8", false);
@@ -358,7 +358,7 @@ namespace SBWinAzureDataStorage
         /// </summary>
         public string SaveToXml()
         {
-            var This = this as TElWinAzureAccessPolicy;
+            var This = this;
             int i;
             string res = "<?xml version=\"1.0\" encoding=\"utf-8\"?><SignedIdentifiers>";
             for (i = 0; i <= This.Count - 1; i++)
@@ -384,10 +384,10 @@ namespace SBWinAzureDataStorage
         /// </summary>
         public void SaveToXml(Stream Stream)
         {
-            var This = this as TElWinAzureAccessPolicy;
+            var This = this;
             string s = This.SaveToXml();
             byte[] Src = SBStrUtils.__Global.StrToUTF8(s);
-            Stream.Write(Src, 0, (Src != null) ? (Src.Length) : ((int)(0)));
+            Stream.Write(Src, 0, (Src != null) ? (Src.Length) : 0);
         }
 
         [System.Runtime.CompilerServices.IndexerName("AccessPolicies")]
