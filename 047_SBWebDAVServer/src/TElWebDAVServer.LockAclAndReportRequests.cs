@@ -355,15 +355,15 @@ namespace SBWebDAVServer
 
 							if (restrictions.DenyBeforeGrant)
 							{
-								bool fg = false;
-								// fg becomes true at the first granting ACE. Any denying ACE after
+								bool GrantSeen = false;
+								// GrantSeen becomes true at the first granting ACE. Any denying ACE after
 								// that point breaks deny-before-grant. Denying ACEs before the
 								// first grant are allowed.
 								for (int i = 0, u = aces.Count - 1; i <= u; i++)
 								{
 									if ((aces [i] as TElWebDAVACE).Grant > 0)
-										fg = true;
-									else if (fg && (aces [i] as TElWebDAVACE).Deny > 0)
+										GrantSeen = true;
+									else if (GrantSeen && (aces [i] as TElWebDAVACE).Deny > 0)
 									{
 										DoStatusCode(403 /* sc403 */);
 										FRespXML = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:error xmlns:D=\"DAV:\"><D:deny-before-grant/></D:error>";
@@ -374,7 +374,7 @@ namespace SBWebDAVServer
 
 							if (restrictions.RequiredPrincipal != TSBPrincipalType.wptNone)
 							{
-								bool fg = false;
+								bool PrincipalFound = false;
 								for (int i = 0, u = aces.Count - 1; i <= u; i++)
 								{
 									if (restrictions.RequiredPrincipal == TSBPrincipalType.wptAll && (aces [i] as TElWebDAVACE).PrincipalType == TSBPrincipalType.wptAll ||
@@ -389,17 +389,17 @@ namespace SBWebDAVServer
 										restrictions.RequiredPrincipal == TSBPrincipalType.wptPropertyGroup &&
 										(aces [i] as TElWebDAVACE).PrincipalType == TSBPrincipalType.wptPropertyGroup)
 									{
-										fg = true;
+										PrincipalFound = true;
 										break							;
 									}
 									else if (restrictions.RequiredPrincipal == TSBPrincipalType.wptHref &&
 										(aces [i] as TElWebDAVACE).PrincipalType == TSBPrincipalType.wptHref && SBStrUtils.__Global.StringEquals((aces [i] as TElWebDAVACE).Value, restrictions.Hrefs.get_Strings(0)))
 									{
-										fg = true;
+										PrincipalFound = true;
 										break							;
 									}
 								}
-								if (!fg)
+								if (!PrincipalFound)
 								{
 									DoStatusCode(403 /* sc403 */);
 									FRespXML = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><D:error xmlns:D=\"DAV:\"><D:missing-required-principal/></D:error>";

@@ -817,8 +817,8 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
         System.String s;
         System.String s1;
         System.String remote;
-        System.Boolean du;
-        System.Boolean ffa;
+        System.Boolean Skip;
+        System.Boolean Cancel;
         bool Errored = false;
         System.Int32 Error = 0;
         System.String ErrorText = SBStrUtils.__Global.EmptyString;
@@ -837,15 +837,15 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
             TElStringList Dirs = new SBStringList.TElStringList();
             TElStringList CleanDirs = new SBStringList.TElStringList();
             try {
-                SBCustomFSAdapter.TElVFSEntryInformationList ffd;
-                System.Int32 EnumResult = fs.EnumDirectoryEntries(LocalPath, LocalMask, Recursive, out ffd);
+                SBCustomFSAdapter.TElVFSEntryInformationList EntryList;
+                System.Int32 EnumResult = fs.EnumDirectoryEntries(LocalPath, LocalMask, Recursive, out EntryList);
                 try {
                     if ((EnumResult != 0)) {
                         SBCustomFSAdapter.__Global.RaiseVFSAdapterError(EnumResult, LocalPath);
                     }
-                    for (System.Int32 i = 0, Last = ffd.Count - 1; i <= Last; i += 1) {
-                        if ((ffd[i].FileType == SBCustomFSAdapter.TSBFileType.ftDirectory)) {
-                            s = ffd[i].FullName;
+                    for (System.Int32 i = 0, Last = EntryList.Count - 1; i <= Last; i += 1) {
+                        if ((EntryList[i].FileType == SBCustomFSAdapter.TSBFileType.ftDirectory)) {
+                            s = EntryList[i].FullName;
                             // Directory names get a trailing separator so that the prefix test
                             // below matches only entries inside that directory, and "a" does not
                             // match "ab".
@@ -860,8 +860,8 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                     // qualify.
                     if ((!(this.CopyEmptyDirs))) {
                         for (System.Int32 i = 0, Last = Dirs.Count - 1; i <= Last; i += 1) {
-                            for (System.Int32 j = 0, LastEntry = ffd.Count - 1; j <= LastEntry; j += 1) {
-                                if ((SBStrUtils.__Global.StringIndexOf(ffd[j].FullName, Dirs.get_Strings(i)) == 0)) {
+                            for (System.Int32 j = 0, LastEntry = EntryList.Count - 1; j <= LastEntry; j += 1) {
+                                if ((SBStrUtils.__Global.StringIndexOf(EntryList[j].FullName, Dirs.get_Strings(i)) == 0)) {
                                     CleanDirs.Add(Dirs.get_Strings(i));
                                     break;
                                 }
@@ -897,22 +897,22 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                         if ((fs.PathSeparator != '/')) {
                             remote = SBStrUtils.__Global.StringReplace(remote, new System.String(fs.PathSeparator, 1), "/");
                         }
-                        du = false;
-                        ffa = false;
+                        Skip = false;
+                        Cancel = false;
                         if ((!(self.DirectoryExists(remote)))) {
-                            self.ConditionallyCreateRemoteDirectory(remote, ref du, ref ffa);
+                            self.ConditionallyCreateRemoteDirectory(remote, ref Skip, ref Cancel);
                         }
                         // The handler asked to cancel the whole operation.
-                        if ((ffa)) {
+                        if ((Cancel)) {
                             return;
                         }
                         // The handler chose to skip this directory. Its entries and its remaining
                         // subdirectories are dropped so that none of them is uploaded or created.
-                        if ((du)) {
+                        if ((Skip)) {
                             System.Int32 pp = 0;
-                            while (pp < ffd.Count) {
-                                if ((self.IsEntryInDirectory(ffd[pp], s1, fs))) {
-                                    ffd.Remove(pp);
+                            while (pp < EntryList.Count) {
+                                if ((self.IsEntryInDirectory(EntryList[pp], s1, fs))) {
+                                    EntryList.Remove(pp);
                                 } else {
                                     pp++;
                                 }
@@ -929,11 +929,11 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                             }
                         }
                     }
-                    for (System.Int32 i = 0, Last = ffd.Count - 1; i <= Last; i += 1) {
-                        if ((ffd[i].FileType == SBCustomFSAdapter.TSBFileType.ftDirectory)) {
+                    for (System.Int32 i = 0, Last = EntryList.Count - 1; i <= Last; i += 1) {
+                        if ((EntryList[i].FileType == SBCustomFSAdapter.TSBFileType.ftDirectory)) {
                             continue;
                         }
-                        s1 = ffd[i].FullName;
+                        s1 = EntryList[i].FullName;
                         if ((CaseConversion == TSBCaseConversion.ccLowerCase)) {
                             // File names are converted with the library helpers, while directory
                             // names above use invariant culture. Both change only the remote name;
@@ -955,15 +955,15 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                             remote = SBStrUtils.__Global.StringReplace(remote, new System.String(fs.PathSeparator, 1), "/");
                         }
                         try {
-                            du = false;
-                            ffa = false;
-                            // The handler can skip this file (du) or cancel the whole batch (ffa)
+                            Skip = false;
+                            Cancel = false;
+                            // The handler can skip this file or cancel the whole batch
                             // before the upload.
-                            self.DoFileOperation(TSBFtpFileOperation.ffoUploadFile, remote, LocalPath + new System.String(fs.PathSeparator, 1) + s1, ref du, ref ffa);
-                            if ((ffa)) {
+                            self.DoFileOperation(TSBFtpFileOperation.ffoUploadFile, remote, LocalPath + new System.String(fs.PathSeparator, 1) + s1, ref Skip, ref Cancel);
+                            if ((Cancel)) {
                                 return;
                             }
-                            if ((!(du))) {
+                            if ((!(Skip))) {
                                 bool Errored1 = false;
                                 try {
                                     self.InternalUploadFile(LocalPath + new System.String(fs.PathSeparator, 1) + s1, remote, Mode, -1, true);
@@ -990,7 +990,7 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                                         Error = -1;
                                     }
                                 }
-                                ffa = false;
+                                Cancel = false;
                                 // A file the upload skipped because its criteria were not met
                                 // counts as not transferred, so it is never deleted locally in
                                 // move or synchronize mode.
@@ -1008,11 +1008,11 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                                     }
                                 }
                                 if ((Errored1)) {
-                                    self.DoFileOperationResult(TSBFtpFileOperation.ffoUploadFile, remote, LocalPath + new System.String(fs.PathSeparator, 1) + s1, Error, ErrorText, ref ffa);
+                                    self.DoFileOperationResult(TSBFtpFileOperation.ffoUploadFile, remote, LocalPath + new System.String(fs.PathSeparator, 1) + s1, Error, ErrorText, ref Cancel);
                                 } else {
-                                    self.DoFileOperationResult(TSBFtpFileOperation.ffoUploadFile, remote, LocalPath + new System.String(fs.PathSeparator, 1) + s1, 0, "", ref ffa);
+                                    self.DoFileOperationResult(TSBFtpFileOperation.ffoUploadFile, remote, LocalPath + new System.String(fs.PathSeparator, 1) + s1, 0, "", ref Cancel);
                                 }
-                                if ((ffa)) {
+                                if ((Cancel)) {
                                     return;
                                 }
                             }
@@ -1025,7 +1025,7 @@ public partial class TElSimpleFTPSClient : TSBComponentBase {
                     }
                 }
                 finally {
-                    System.Object Entries = ffd;
+                    System.Object Entries = EntryList;
                     SBUtils.__Global.FreeAndNil(ref Entries);
                 }
                 // This runs only if the loop finished without a return. A cancelled batch keeps
