@@ -177,9 +177,6 @@ namespace SBSSHKeyStorage
 
 namespace SBSSHPubKeyCommon
 {
-	using ap = TElSSHPublicKeyAttributes;
-	using aq = TPubKeyAttr;
-
 	/// <summary>
 	/// Raised for public-key failures.
 	/// </summary>
@@ -311,20 +308,20 @@ namespace SBSSHPubKeyCommon
 
 		[return: SecureBlackbox.System.TAliasType(typeof(SecureBlackbox.System.TClass))]
 		public SecureBlackbox.System.__na21253d601aa31a4612b438b ClassType() => SecureBlackbox.System.TObjectHelper.ClassType((object)this);
-		public static System.String ClassName(ap Self) => SecureBlackbox.System.TObjectHelper.ClassName(Self);
+		public static System.String ClassName(TElSSHPublicKeyAttributes Self) => SecureBlackbox.System.TObjectHelper.ClassName(Self);
 
-		public static System.Boolean ClassNameIs(ap Self, [System.Runtime.InteropServices.In] System.String Name) => SecureBlackbox.System.TObjectHelper.ClassNameIs(Self, Name);
+		public static System.Boolean ClassNameIs(TElSSHPublicKeyAttributes Self, [System.Runtime.InteropServices.In] System.String Name) => SecureBlackbox.System.TObjectHelper.ClassNameIs(Self, Name);
 
 		[return: SecureBlackbox.System.TAliasType(typeof(SecureBlackbox.System.TClass))]
-		public static SecureBlackbox.System.__na21253d601aa31a4612b438b ClassParent(ap Self) => SecureBlackbox.System.TObjectHelper.ClassParent(Self);
+		public static SecureBlackbox.System.__na21253d601aa31a4612b438b ClassParent(TElSSHPublicKeyAttributes Self) => SecureBlackbox.System.TObjectHelper.ClassParent(Self);
 
-		public static System.Type ClassInfo(ap Self) => SecureBlackbox.System.TObjectHelper.ClassInfo(Self);
+		public static System.Type ClassInfo(TElSSHPublicKeyAttributes Self) => SecureBlackbox.System.TObjectHelper.ClassInfo(Self);
 
-		public static System.Boolean InheritsFrom(ap Self, SecureBlackbox.System.__na21253d601aa31a4612b438b AClass) => SecureBlackbox.System.TObjectHelper.InheritsFrom(Self, AClass);
+		public static System.Boolean InheritsFrom(TElSSHPublicKeyAttributes Self, SecureBlackbox.System.__na21253d601aa31a4612b438b AClass) => SecureBlackbox.System.TObjectHelper.InheritsFrom(Self, AClass);
 
-		public static System.Reflection.MemberInfo MethodAddress(ap Self, [System.Runtime.InteropServices.In] System.String AName) => SecureBlackbox.System.TObjectHelper.MethodAddress(Self, AName);
+		public static System.Reflection.MemberInfo MethodAddress(TElSSHPublicKeyAttributes Self, [System.Runtime.InteropServices.In] System.String AName) => SecureBlackbox.System.TObjectHelper.MethodAddress(Self, AName);
 
-		public static System.String MethodName(ap Self, System.Reflection.MemberInfo ACode) => SecureBlackbox.System.TObjectHelper.MethodName(Self, ACode);
+		public static System.String MethodName(TElSSHPublicKeyAttributes Self, System.Reflection.MemberInfo ACode) => SecureBlackbox.System.TObjectHelper.MethodName(Self, ACode);
 
 		public System.Object FieldAddress([System.Runtime.InteropServices.In] System.String AName) => SecureBlackbox.System.TObjectHelper.FieldAddress(this, AName);
 
@@ -341,20 +338,20 @@ namespace SBSSHPubKeyCommon
 
 		[return: SecureBlackbox.System.TAliasType(typeof(SecureBlackbox.System.TClass))]
 		public SecureBlackbox.System.__na21253d601aa31a4612b438b ClassType() => SecureBlackbox.System.TObjectHelper.ClassType(this);
-		public static System.String ClassName(aq Self) => SecureBlackbox.System.TObjectHelper.ClassName(Self);
+		public static System.String ClassName(TPubKeyAttr Self) => SecureBlackbox.System.TObjectHelper.ClassName(Self);
 
-		public static System.Boolean ClassNameIs(aq Self, [System.Runtime.InteropServices.In] System.String Name) => SecureBlackbox.System.TObjectHelper.ClassNameIs(Self, Name);
+		public static System.Boolean ClassNameIs(TPubKeyAttr Self, [System.Runtime.InteropServices.In] System.String Name) => SecureBlackbox.System.TObjectHelper.ClassNameIs(Self, Name);
 
 		[return: SecureBlackbox.System.TAliasType(typeof(SecureBlackbox.System.TClass))]
-		public static SecureBlackbox.System.__na21253d601aa31a4612b438b ClassParent(aq Self) => SecureBlackbox.System.TObjectHelper.ClassParent(Self);
+		public static SecureBlackbox.System.__na21253d601aa31a4612b438b ClassParent(TPubKeyAttr Self) => SecureBlackbox.System.TObjectHelper.ClassParent(Self);
 
-		public static Type ClassInfo(aq Self) => SecureBlackbox.System.TObjectHelper.ClassInfo(Self);
+		public static Type ClassInfo(TPubKeyAttr Self) => SecureBlackbox.System.TObjectHelper.ClassInfo(Self);
 
-		public static System.Boolean InheritsFrom(aq Self, SecureBlackbox.System.__na21253d601aa31a4612b438b AClass) => SecureBlackbox.System.TObjectHelper.InheritsFrom(Self, AClass);
+		public static System.Boolean InheritsFrom(TPubKeyAttr Self, SecureBlackbox.System.__na21253d601aa31a4612b438b AClass) => SecureBlackbox.System.TObjectHelper.InheritsFrom(Self, AClass);
 
-		public static System.Reflection.MemberInfo MethodAddress(aq Self, [System.Runtime.InteropServices.In] System.String AName) => SecureBlackbox.System.TObjectHelper.MethodAddress(Self, AName);
+		public static System.Reflection.MemberInfo MethodAddress(TPubKeyAttr Self, [System.Runtime.InteropServices.In] System.String AName) => SecureBlackbox.System.TObjectHelper.MethodAddress(Self, AName);
 
-		public static System.String MethodName(aq Self, System.Reflection.MemberInfo ACode) => SecureBlackbox.System.TObjectHelper.MethodName(Self, ACode);
+		public static System.String MethodName(TPubKeyAttr Self, System.Reflection.MemberInfo ACode) => SecureBlackbox.System.TObjectHelper.MethodName(Self, ACode);
 
 		public System.Object FieldAddress([System.Runtime.InteropServices.In] System.String AName) => SecureBlackbox.System.TObjectHelper.FieldAddress(this, AName);
 
