@@ -50,8 +50,8 @@ namespace SBSSHKeyStorage
 		/// <summary>
 		/// 4-byte big-endian counters 0 and 1, prefixed to the passphrase in PuTTYDeriveKey.
 		/// </summary>
-		internal static readonly byte[] cv = new byte[] { 0, 0, 0, 0 };
-		internal static readonly byte[] cw = new byte[] { 0, 0, 0, 1 };
+		internal static readonly byte[] PuTTYKeyCounter0 = new byte[] { 0, 0, 0, 0 };
+		internal static readonly byte[] PuTTYKeyCounter1 = new byte[] { 0, 0, 0, 1 };
 
 		static __Global()
 		{
@@ -147,7 +147,7 @@ namespace SBSSHKeyStorage
 		}
 
 		/// <summary>
-		/// Key is SHA-1(cv || passphrase) followed by SHA-1(cw || passphrase), 40 bytes cut to 32.
+		/// Key is SHA-1(PuTTYKeyCounter0 || passphrase) followed by SHA-1(PuTTYKeyCounter1 || passphrase), 40 bytes cut to 32.
 		/// Both counters are 4-byte big-endian 0 and 1.
 		/// </summary>
 		internal static byte[] PuTTYDeriveKey([In] string Passphrase)
@@ -156,12 +156,12 @@ namespace SBSSHKeyStorage
 			SBSHA.TSHA1Context Ctx = new SBSHA.TSHA1Context();
 			Ctx.Initialize();
 			SBSHA.Unit.InitializeSHA1(ref Ctx);
-			SBSHA.Unit.HashSHA1(ref Ctx, cv, 4);
+			SBSHA.Unit.HashSHA1(ref Ctx, PuTTYKeyCounter0, 4);
 			SBSHA.Unit.HashSHA1(ref Ctx, SBUtils.__Global.BytesOfString(Passphrase));
 			TMessageDigest160 Digest = SBSHA.Unit.FinalizeSHA1(ref Ctx);
 			result = SBUtils.__Global.DigestToBinary160(Digest);
 			SBSHA.Unit.InitializeSHA1(ref Ctx);
-			SBSHA.Unit.HashSHA1(ref Ctx, cw, 4);
+			SBSHA.Unit.HashSHA1(ref Ctx, PuTTYKeyCounter1, 4);
 			SBSHA.Unit.HashSHA1(ref Ctx, SBUtils.__Global.BytesOfString(Passphrase));
 			Digest = SBSHA.Unit.FinalizeSHA1(ref Ctx);
 			result = (byte[])((TBufferTypeConst)result + (TBufferTypeConst)SBUtils.__Global.DigestToBinary160(Digest));

@@ -477,7 +477,7 @@ namespace SBSSHKeyStorage {
 				Blob[2] = (byte)((Nonce >> 8) & 255);
 				Blob[3] = (byte)(Nonce & 255);
 				int k = 4;
-				Bits = (uint)this.bc(D);
+				Bits = (uint)this.BitCount(D);
 				// E counts the leading bytes to skip. For example, with DBits 130 and a 1024-bit
 				// value, 128 bytes are needed, so E is 2 and the last 128 bytes are copied.
 				E = DBits - (int)((Bits + 7) >> 3);
@@ -485,19 +485,19 @@ namespace SBSSHKeyStorage {
 				Blob[k + 1] = (byte)(Bits & 255);
 				SBUtils.__Global.SBMove(D, E, Blob, k + 2, DBits - E);
 				k += (2 + DBits - E);
-				Bits = (uint)this.bc(U);
+				Bits = (uint)this.BitCount(U);
 				E = UBits - (int)((Bits + 7) >> 3);
 				Blob[k] = (byte)((Bits >> 8) & 255);
 				Blob[k + 1] = (byte)(Bits & 255);
 				SBUtils.__Global.SBMove(U, E, Blob, k + 2, UBits - E);
 				k += (2 + UBits - E);
-				Bits = (uint)this.bc(Q);
+				Bits = (uint)this.BitCount(Q);
 				E = QBits - (int)((Bits + 7) >> 3);
 				Blob[k] = (byte)((Bits >> 8) & 255);
 				Blob[k + 1] = (byte)(Bits & 255);
 				SBUtils.__Global.SBMove(Q, E, Blob, k + 2, QBits - E);
 				k += (2 + QBits - E);
-				Bits = (uint)this.bc(P);
+				Bits = (uint)this.BitCount(P);
 				E = PBits - (int)((Bits + 7) >> 3);
 				Blob[k] = (byte)((Bits >> 8) & 255);
 				Blob[k + 1] = (byte)(Bits & 255);

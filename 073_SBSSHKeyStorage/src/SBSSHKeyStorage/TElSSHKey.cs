@@ -447,7 +447,7 @@ namespace SBSSHKeyStorage
 		/// <summary>
 		/// The number of significant bits of a big-endian number.
 		/// </summary>
-		private int bc(byte[] V)
+		private int BitCount(byte[] V)
 		{
 			V = TrimZeros(V);
 			if (Len(V) == 0)
@@ -467,7 +467,7 @@ namespace SBSSHKeyStorage
 			V = TrimZeros(V);
 			if (Len(V) == 1 && V[0] == 0)
 				V = SBUtils.__Global.EmptyArray();
-			return SBUtils.__Global.SBConcatArrays(SBUtils.__Global.GetBytes32((uint)bc(V)), V);
+			return SBUtils.__Global.SBConcatArrays(SBUtils.__Global.GetBytes32((uint)BitCount(V)), V);
 		}
 
 		static byte[] ReadIETFNumber(byte[] B, ref int Pos)
@@ -732,9 +732,9 @@ namespace SBSSHKeyStorage
 		protected internal int GetBits()
 		{
 			if (FAlgorithm == 0)
-				return bc(FRSAPublicModulus);
+				return BitCount(FRSAPublicModulus);
 			if (FAlgorithm == 1)
-				return bc(FDSSP);
+				return BitCount(FDSSP);
 			if (FAlgorithm == 2)
 				return FCurveID == 2 ? 521 : Len(FECCQX) * 8;
 			return 0;
