@@ -62,7 +62,7 @@ namespace SBSSHUtils
             // length.
             if (Size == 0)
             {
-                SBUtils.__Global.SetLength(ref result, (int) 2);
+                SBUtils.__Global.SetLength(ref result, 2);
                 result[0] = 0;
                 result[1] = 0;
             }
@@ -93,7 +93,7 @@ namespace SBSSHUtils
         public static byte[] WriteBoolean(bool B)
         {
             byte[] result = null;
-            SBUtils.__Global.SetLength(ref result, (int) 1);
+            SBUtils.__Global.SetLength(ref result, 1);
             if (B)
             {
                 result[0] = 1;

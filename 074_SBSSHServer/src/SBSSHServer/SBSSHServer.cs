@@ -111,12 +111,12 @@ namespace SBSSHServer
 			Max = int.MinValue;
 			if (Arr != null)
 			{
-				for (i = (int)0; i <= (int)(Arr.Length - (int)1); i++)
+				for (i = 0; i <= Arr.Length - 1; i++)
 				{
 					if ((i != PrevIdx) && (Arr[i] > Max) && (Arr[i] <= Limit))
 					{
 						Max = Arr[i];
-						result = (int)(i);
+						result = i;
 					}
 				}
 			}

@@ -428,7 +428,7 @@ namespace SBXMLSec
 			FLevel--;
 			
 			int i;
-			i = (FPath != null?FPath.Length:(int) 0) - 1;
+			i = (FPath != null?FPath.Length:0) - 1;
 			while ((i >= 0) && !(FPath[i] == '/'))
 			{
 				i--;

@@ -181,7 +181,7 @@ namespace SBXMLSec
 		public static byte[] ToCryptoBinary(byte[] Buf, bool KeepTrailingZero)
 		{
 			byte[] result = null;
-			int n = (int)0;
+			int n = 0;
 			int cnt = (int)((Buf != null) ? Buf.Length : 0);
 			while ((n < cnt) && (Buf[n] == 0x0)) n++;
 			// Nothing needs stripping when there are no leading zeros, or when there is exactly
@@ -326,7 +326,7 @@ namespace SBXMLSec
 		/// </summary>
 		public static int DigestMethodToHashAlgorithm(Int16 DigestMethod)
 		{
-			int result = (int)0;
+			int result = 0;
 			switch (DigestMethod)
 			{
 				case xdmMD5:
@@ -798,11 +798,11 @@ namespace SBXMLSec
 			string result = null;
 			string txt = null;
 			string s = null;
-			int i = (int) 0;
-			int j = (int) 0;
-			int k = (int) 0;
-			int l = (int) 0;
-			int cnt = (int) 0;
+			int i = 0;
+			int j = 0;
+			int k = 0;
+			int l = 0;
+			int cnt = 0;
 			int[] orders = null;
 			int[] indexes = null;
 			string s1 = "";
@@ -819,7 +819,7 @@ namespace SBXMLSec
 				k = int.MaxValue;
 				l = 0;
 				int stop = indexes.Length - 1;
-				for (i = (int) 0; i <= stop; i++)
+				for (i = 0; i <= stop; i++)
 				{
 					orders[i] = RDNDescriptorMapInt.GetOrder(RDN.get_OIDs(i));
 					if ((orders[i] >= 0) && (orders[i] < k))
@@ -843,7 +843,7 @@ namespace SBXMLSec
 				}
 				if (RDNDescriptorMapInt.ReverseOrder)
 				{
-					for (i = orders.Length - 1; i >= (int) 0; i--)
+					for (i = orders.Length - 1; i >= 0; i--)
 					{
 						if (orders[i] == -1)
 						{
@@ -879,7 +879,7 @@ namespace SBXMLSec
 						if (already_encoded)
 						{
 							s = SBRDN.__Global.GetRDNStringValue(RDN, indexes[i]);
-							int initSpaces = (int) 0;
+							int initSpaces = 0;
 							// l is reused here as the loop bound. This is only valid because the
 							// ordering pass that needed l as the highest order has already
 							// finished.
@@ -891,7 +891,7 @@ namespace SBXMLSec
 									break;
 								initSpaces++;
 							}
-							int endSpaces = (int) 0;
+							int endSpaces = 0;
 							l = s.Length - 1;
 							for (j = l; j >= 0; j--)
 							{
@@ -936,11 +936,11 @@ namespace SBXMLSec
 								// the needed size in cnt. The second call fills a buffer of that
 								// size. cnt is reused here, which is fine because the ordering
 								// pass no longer needs it.
-								cnt = (int) 0;
+								cnt = 0;
 								SBUtils.__Global.SetLength(ref val, 0);
-								tag.SaveToBuffer(ref val, (int) 0, ref cnt);
+								tag.SaveToBuffer(ref val, 0, ref cnt);
 								SBUtils.__Global.SetLength(ref val, cnt);
-								tag.SaveToBuffer(ref val, (int) 0, ref cnt);
+								tag.SaveToBuffer(ref val, 0, ref cnt);
 								SBUtils.__Global.SetLength(ref val, cnt);
 								s = "#" + SBUtils.__Global.BinaryToString(val);
 							}
@@ -998,9 +998,9 @@ namespace SBXMLSec
 			{
 				s = SBStrUtils.__Global.StringToLowerInvariant(SBStrUtils.__Global.StringTrim(Str));
 				if (SBStrUtils.__Global.StringStartsWith(s, (string) "urn:"))
-					s = SBStrUtils.__Global.StringRemove(s, (int) 0, 4);
+					s = SBStrUtils.__Global.StringRemove(s, 0, 4);
 				if (SBStrUtils.__Global.StringStartsWith(s, (string) "oid:") || SBStrUtils.__Global.StringStartsWith(s, (string) "oid."))
-					s = SBStrUtils.__Global.StringRemove(s, (int) 0, 4);
+					s = SBStrUtils.__Global.StringRemove(s, 0, 4);
 				result = SBStrUtils.__Global.StrToOID(s);
 			}
 			finally
@@ -1035,7 +1035,7 @@ namespace SBXMLSec
 		/// </summary>
 		internal static int URIToMaskGenerationFunction(string URI)
 		{
-			int result = (int) 0;
+			int result = 0;
 			if (SBStrUtils.__Global.StringEquals(URI, "http://www.w3.org/2007/05/xmldsig-more#MGF1"))
 				result = (int) DefaultMaskGenerationFunction;
 			else
@@ -1051,7 +1051,7 @@ namespace SBXMLSec
 			internal static byte[] HexToArray(string S)
 		{
 			byte[] result = null;
-			int resultSize = (int) 0;
+			int resultSize = 0;
 			SBUtils.__Global.SetLength(ref result, resultSize);
 			SBUtils.__Global.StringToBinary(S, ref result, ref resultSize);
 			SBUtils.__Global.SetLength(ref result, resultSize);
