@@ -813,7 +813,6 @@ namespace SBSSHServer
 			byte[] FBuf = null;
 
 			int D;
-			byte[] __Result;
 			SBUtils.__Global.SetLength(ref FBuf, 12);
 			if ((FServerIV != null) && ((FServerIV).Length >= 4))
 				SBUtils.__Global.SBMove(FServerIV, 0, FBuf, 0, 4);
@@ -840,8 +839,7 @@ namespace SBSSHServer
 			SBUtils.__Global.SwapUInt32(FServerCounterHigh, ref FBuf, ref D);
 			D = 8;
 			SBUtils.__Global.SwapUInt32(FServerCounterLow, ref FBuf, ref D);
-			__Result = FBuf;
-			return __Result;;
+			return FBuf;
 		}
 
 		/// <summary>
@@ -884,14 +882,12 @@ namespace SBSSHServer
 		{
 			int FInd;
 			byte[] FBuf = null;
-			byte[] __Result;
 			SBUtils.__Global.SetLength(ref FBuf, 12);
 			for (FInd = 0; FInd <= 7; FInd++)
 				FBuf[FInd] = 0;
 			FInd = 8;
 			SBUtils.__Global.SwapUInt32(FSSH2ServerSequenceNumber, ref FBuf, ref FInd);
-			__Result = FBuf;
-			return __Result;;
+			return FBuf;
 		}
 
 		/// <summary>
@@ -903,7 +899,6 @@ namespace SBSSHServer
 			byte[] FBuf = null;
 			
 			int D;
-			byte[] __Result;
 			SBUtils.__Global.SetLength(ref FBuf, 12);
 			if ((FClientIV != null) && ((FClientIV).Length >= 4))
 				SBUtils.__Global.SBMove(FClientIV, 0, FBuf, 0, 4);
@@ -928,8 +923,7 @@ namespace SBSSHServer
 			SBUtils.__Global.SwapUInt32(FClientCounterHigh, ref FBuf, ref D);
 			D = 8;
 			SBUtils.__Global.SwapUInt32(FClientCounterLow, ref FBuf, ref D);
-			__Result = FBuf;
-			return __Result;;
+			return FBuf;
 		}
 
 		/// <summary>
@@ -968,14 +962,12 @@ namespace SBSSHServer
 		{
 			int FInd;
 			byte[] FBuf = null;
-			byte[] __Result;
 			SBUtils.__Global.SetLength(ref FBuf, 12);
 			for (FInd = 0; FInd <= 7; FInd++)
 				FBuf[FInd] = 0;
 			FInd = 8;
 			SBUtils.__Global.SwapUInt32(FSSH2ClientSequenceNumber, ref FBuf, ref FInd);
-			__Result = FBuf;
-			return __Result;;
+			return FBuf;
 		}
 		
 		///<summary>
