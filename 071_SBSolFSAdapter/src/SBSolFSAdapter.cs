@@ -883,9 +883,7 @@ namespace SBSolFSAdapter
 		}
 		public override bool IsAccessible()
 		{
-			bool result;
-			result = FStorage != null && FStorage.Active;
-			return result;
+			return FStorage != null && FStorage.Active;
 		}
 		/// <summary>
 		/// Returns the name unchanged, without applying the base path.
