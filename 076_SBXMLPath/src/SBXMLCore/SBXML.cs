@@ -227,9 +227,7 @@ namespace SBXMLCore
 		[System.Runtime.CompilerServices.SpecialName]
 		public TElXMLDOMNode get_ItemDefault(int index)
 		{
-			TElXMLDOMNode result;
-			result = GetItem(index);
-			return result;
+			return GetItem(index);
 		}
 
 		/// <summary>
@@ -476,9 +474,7 @@ namespace SBXMLCore
 		[System.Runtime.CompilerServices.SpecialName]
 		public TElXMLDOMNode get_ItemDefault(int index)
 		{
-			TElXMLDOMNode result;
-			result = GetItem(index);
-			return result;
+			return GetItem(index);
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]

@@ -649,9 +649,7 @@ public abstract class TElXMLDOMNode : SBUtils.TSBDisposableBase
 
 	protected internal string GetOuterXML()
 	{
-		string result;
-		result = GetOuterXMLCanonical(0);
-		return result;
+		return GetOuterXMLCanonical(0);
 	}
 
 	protected internal virtual string GetNodeValue()
@@ -1017,9 +1015,7 @@ public abstract class TElXMLDOMNode : SBUtils.TSBDisposableBase
 
 	public TElXMLDOMNode CloneNode(bool Deep)
 	{
-		TElXMLDOMNode result;
-		result = CloneNode(Deep, fOwnerDocument);
-		return result;
+		return CloneNode(Deep, fOwnerDocument);
 	}
 
 	public virtual TElXMLDOMNode CloneNode(bool Deep, TElXMLDOMDocument aCloneOwner)

@@ -14,9 +14,7 @@ public class TElXMLNodeSet : SBUtils.TSBDisposableBase
 
 	protected int GetCount()
 	{
-		int result;
-		result = FNodes.Count;
-		return result;
+		return FNodes.Count;
 	}
 
 	protected TElXMLDOMNode GetNode(int Index)
