@@ -168,9 +168,7 @@ namespace SBXMLSec
 		/// </summary>
 		public static byte[] ToCryptoBinary(byte[] Buf)
 		{
-			byte[] result = null;
-			result = ToCryptoBinary(Buf, true);
-			return result;
+			return ToCryptoBinary(Buf, true);
 		}
 	
 		/// <summary>
@@ -205,23 +203,17 @@ namespace SBXMLSec
 
 		public static TElXMLDOMElement FindChildElementEnc(TElXMLDOMElement Element, string Name)
 		{
-			TElXMLDOMElement result = null;
-			result = SBXMLUtils.__Global.FindChildElement(Element, Name, "http://www.w3.org/2001/04/xmlenc#", "xenc");
-			return result;
+			return SBXMLUtils.__Global.FindChildElement(Element, Name, "http://www.w3.org/2001/04/xmlenc#", "xenc");
 		}
 	
 		public static TElXMLDOMElement FindChildElementSig(TElXMLDOMElement Element, string Name)
 		{
-			TElXMLDOMElement result = null;
-			result = SBXMLUtils.__Global.FindChildElement(Element, Name, "http://www.w3.org/2000/09/xmldsig#", "ds");
-			return result;
+			return SBXMLUtils.__Global.FindChildElement(Element, Name, "http://www.w3.org/2000/09/xmldsig#", "ds");
 		}
 	
 		public static TElXMLDOMElement FindChildElementXAdES(TElXMLDOMElement Element, string Name, string NamespaceURI)
 		{
-			TElXMLDOMElement result = null;
-			result = SBXMLUtils.__Global.FindChildElement(Element, Name, NamespaceURI, "");
-			return result;
+			return SBXMLUtils.__Global.FindChildElement(Element, Name, NamespaceURI, "");
 		}
 
 		/// <summary>
@@ -230,9 +222,7 @@ namespace SBXMLSec
 		/// </summary>
 		public static byte[] CalculateDigest(byte[] Buf, Int16 aMethod)
 		{
-			byte[] result = null;
-			result = CalculateDigest(Buf, aMethod, null, null);
-			return result;
+			return CalculateDigest(Buf, aMethod, null, null);
 		}
 	
 		public static byte[] CalculateDigest(byte[] Buf, Int16 aMethod, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov)
@@ -972,9 +962,7 @@ namespace SBXMLSec
 		
 		public static TElXMLDescriptorMap RDNDescriptorMap()
 		{
-			TElXMLDescriptorMap result = null;
-			result = RDNDescriptorMapInt;
-			return result;
+			return RDNDescriptorMapInt;
 		}
 		
 		// *** ticker and counter ***
@@ -1070,9 +1058,7 @@ namespace SBXMLSec
 		/// </summary>
 		internal static string ArrayToHex(byte[] Buf)
 		{
-			string result = null;
-			result = ((Buf != null) ? Buf.Length : 0) > 0 ? "00" + SBUtils.__Global.BinaryToString(Buf) : "";
-			return result;
+			return ((Buf != null) ? Buf.Length : 0) > 0 ? "00" + SBUtils.__Global.BinaryToString(Buf) : "";
 		}
 	}
 }

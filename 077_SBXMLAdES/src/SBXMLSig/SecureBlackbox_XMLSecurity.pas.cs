@@ -197,9 +197,7 @@ namespace SBXMLSig
 		/// </summary>
 		public bool IsEmpty()
 		{
-			bool result;
-			result = (FID == null || FID.Length == 0) && (FValue == null || FValue.Length == 0);
-			return result;
+			return (FID == null || FID.Length == 0) && (FValue == null || FValue.Length == 0);
 		}
 
 		/// <summary>

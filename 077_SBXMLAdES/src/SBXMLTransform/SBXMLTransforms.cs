@@ -609,9 +609,7 @@ bool stopFlag = SBUtils.__Global.DefaultExceptionHandler(E);
 		/// </summary>
 		protected internal override bool ConcatTransforms(SBXMLTransform.TElXMLTransform Transform, bool ReverseOrder)
 		{
-			bool result;
-			result = Transform is SBXMLTransform.TElXMLEnvelopedSignatureTransform;
-			return result;
+			return Transform is SBXMLTransform.TElXMLEnvelopedSignatureTransform;
 		}
 
 		public bool StrictMode

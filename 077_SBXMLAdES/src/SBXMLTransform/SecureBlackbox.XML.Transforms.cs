@@ -283,9 +283,7 @@ namespace SBXMLTransform
 		
 		protected int GetCount()
 		{
-			int result = 0;
-			result = FTransforms.Count;
-			return result;
+			return FTransforms.Count;
 		}
 		
 		protected SBXMLTransform.TElXMLTransform GetTransform(int Index)
@@ -372,16 +370,12 @@ namespace SBXMLTransform
 		
 		public int AddCanonicalizationTransform(short AMethod)
 		{
-			int result = 0;
-			result = FTransforms.Add(new SBXMLTransform.TElXMLC14NTransform(AMethod));
-			return result;
+			return FTransforms.Add(new SBXMLTransform.TElXMLC14NTransform(AMethod));
 		}
 		
 		public int AddEnvelopedSignatureTransform()
 		{
-			int result = 0;
-			result = FTransforms.Add(new SBXMLTransform.TElXMLEnvelopedSignatureTransform());
-			return result;
+			return FTransforms.Add(new SBXMLTransform.TElXMLEnvelopedSignatureTransform());
 		}
 		
 		/// <summary>
@@ -434,16 +428,12 @@ namespace SBXMLTransform
 		
 		public int IndexOf(SBXMLTransform.TElXMLTransform Transform)
 		{
-			int result = 0;
-			result = FTransforms.IndexOf(Transform);
-			return result;
+			return FTransforms.IndexOf(Transform);
 		}
 		
 		public bool IsEmpty()
 		{
-			bool result = false;
-			result = (FTransforms.Count == 0);
-			return result;
+			return (FTransforms.Count == 0);
 		}
 		
 		public override void LoadFromXML(SBXMLCore.TElXMLDOMElement Element)
@@ -540,9 +530,7 @@ namespace SBXMLTransform
 		{
 			get
 			{
-				int result = 0;
-				result = GetCount();
-				return result;
+				return GetCount();
 			}
 			
 		}
@@ -551,18 +539,14 @@ namespace SBXMLTransform
 		{
 			get
 			{
-				SBXMLTransform.TElXMLTransform result = null;
-				result = GetTransform(Index);
-				return result;
+				return GetTransform(Index);
 			}
 		}
 		
 		[System.Runtime.CompilerServices.SpecialName]
 		public SBXMLTransform.TElXMLTransform get_TransformsDefault(int Index)
 		{
-			SBXMLTransform.TElXMLTransform result = null;
-			result = GetTransform(Index);
-			return result;
+			return GetTransform(Index);
 		}
 		
 		/// <summary>
@@ -662,9 +646,7 @@ namespace SBXMLTransform
 			{
 				get
 				{
-					Type result = null;
-					result = typeof(TElXMLUnsupportedTransform);
-					return result;
+					return typeof(TElXMLUnsupportedTransform);
 				}
 				
 			}
@@ -699,9 +681,7 @@ namespace SBXMLTransform
 		
 		public static bool IsTransformAlgorithmSupported(string Algorithm)
 		{
-			bool result = false;
-			result = TElXMLUnsupportedTransform.MetaClass.fInstance.IsTransformAlgorithmSupported(Algorithm);
-			return result;
+			return TElXMLUnsupportedTransform.MetaClass.fInstance.IsTransformAlgorithmSupported(Algorithm);
 		}
 		
 		/// <summary>
@@ -730,9 +710,7 @@ namespace SBXMLTransform
 		
 		public override SBXMLTransform.TElXMLTransform.MetaClass GetMetaClass()
 		{
-			SBXMLTransform.TElXMLTransform.MetaClass result = null;
-			result = TElXMLUnsupportedTransform.MetaClass.fInstance;
-			return result;
+			return TElXMLUnsupportedTransform.MetaClass.fInstance;
 		}
 	}
 }

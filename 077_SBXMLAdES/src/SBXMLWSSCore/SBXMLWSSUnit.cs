@@ -51,9 +51,7 @@ public class TElXMLWSSESecurity : SBXMLWSSCore.TElXMLWSSEElement
 
 	protected internal int GetTokenCount() 
 {
-		int result = 0;
-		result = FTokens.Count;
-		return result;
+		return FTokens.Count;
 	}
 
 	public TElXMLWSSESecurity() : this("Security")
