@@ -358,7 +358,7 @@ namespace SBSftpCommon
 	public class TElSftpCheckFileReply : TElSftpExtendedReply
 	{
 		/// <summary>The check-file names of the hash algorithms (SB_ALGORITHM_DGST_*) and their digest sizes.</summary>
-		static readonly int[] Algorithms = { 28930, 28929, 28935, 28932, 28933, 28934 };
+		static readonly int[] Algorithms = { SBConstants.__Global.SB_ALGORITHM_DGST_MD5, SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, SBConstants.__Global.SB_ALGORITHM_DGST_SHA224, SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, SBConstants.__Global.SB_ALGORITHM_DGST_SHA384, SBConstants.__Global.SB_ALGORITHM_DGST_SHA512 };
 		static readonly string[] Names = { "md5", "sha1", "sha224", "sha256", "sha384", "sha512" };
 		static readonly int[] Sizes = { 16, 20, 28, 32, 48, 64 };
 

@@ -81,27 +81,27 @@ namespace SBSimpleSFTPServer
             
             if (Algs == "md5")
             {
-                HashAlg = 28930;
+                HashAlg = SBConstants.__Global.SB_ALGORITHM_DGST_MD5;
             }
             else if (Algs == "sha1")
             {
-                HashAlg = 28929;
+                HashAlg = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
             }
             else if (Algs == "sha224")
             {
-                HashAlg = 28935;
+                HashAlg = SBConstants.__Global.SB_ALGORITHM_DGST_SHA224;
             }
             else if (Algs == "sha256")
             {
-                HashAlg = 28932;
+                HashAlg = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
             }
             else if (Algs == "sha384")
             {
-                HashAlg = 28933;
+                HashAlg = SBConstants.__Global.SB_ALGORITHM_DGST_SHA384;
             }
             else if (Algs == "sha512")
             {
-                HashAlg = 28934;
+                HashAlg = SBConstants.__Global.SB_ALGORITHM_DGST_SHA512;
             }
             else
             {

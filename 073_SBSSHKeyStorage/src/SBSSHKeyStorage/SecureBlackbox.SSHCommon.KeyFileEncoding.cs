@@ -516,7 +516,7 @@ namespace SBSSHKeyStorage {
 				// With no passphrase the padded blob is returned unencrypted.
 				if (((Passphrase == null) ? 0 : Passphrase.Length) > 0)
 				{
-					SBHashFunction.TElHashFunction MDA = new SBHashFunction.TElHashFunction(28930, (SBCryptoProv.TElCustomCryptoProvider)null);
+					SBHashFunction.TElHashFunction MDA = new SBHashFunction.TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_MD5, (SBCryptoProv.TElCustomCryptoProvider)null);
 					Tmp = SBUtils.__Global.BytesOfString(Passphrase);
 					MDA.Update(Tmp);
 					Tmp = MDA.Finish();

@@ -127,7 +127,7 @@ namespace SBSSHServer
 		{
 			// Result is copied into a 128-bit digest, so the algorithm must yield at least 16
 			// bytes.
-			TElHashFunction Hash = new TElHashFunction(28930, (SBCryptoProv.TElCustomCryptoProvider)null);
+			TElHashFunction Hash = new TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_MD5, (SBCryptoProv.TElCustomCryptoProvider)null);
 			byte[] aDigest = null;
 			TMessageDigest128 result = default;
 			try

@@ -1057,7 +1057,7 @@ namespace SBSSHServer
 				// The two identifiers select the SHA-256 or the SHA-1 algorithm, as the summary
 				// above says. The hash object is always freed in finally, even when hashing
 				// throws.
-				hashFunction = new TElHashFunction((newSHA2Hash) ? 28932 : 28929, (SBCryptoProv.TElCPParameters)null, FCryptoProviderManager, (SBCryptoProv.TElCustomCryptoProvider)null);
+				hashFunction = new TElHashFunction((newSHA2Hash) ? SBConstants.__Global.SB_ALGORITHM_DGST_SHA256 : SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, (SBCryptoProv.TElCPParameters)null, FCryptoProviderManager, (SBCryptoProv.TElCustomCryptoProvider)null);
 				hashFunction.Update(Src, 0, Src.Length);
 				Result = hashFunction.Finish();
 			}

@@ -78,7 +78,7 @@ namespace SBSSHServer
                         (FKeyStorage.get_Keys(KeyIndex).Certificate.PublicKeyAlgorithm == 4))
                     )
                         // Dss
-                        HashAlg = 28929;
+                        HashAlg = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
                     else if (FKeyStorage.get_Keys(KeyIndex).Algorithm == 2)
                     {
                         // Curve IDs 1 and 8 share one hash value, 2, 9, 10 and 11 share another,
@@ -88,27 +88,27 @@ namespace SBSSHServer
                         {
                             case 1:
                             case 8:
-                                HashAlg = 28933;
+                                HashAlg = SBConstants.__Global.SB_ALGORITHM_DGST_SHA384;
                                 break;
 
                             case 2:
                             case 9:
                             case 10:
                             case 11:
-                                HashAlg = 28934;
+                                HashAlg = SBConstants.__Global.SB_ALGORITHM_DGST_SHA512;
                                 break;
 
                             default:
-                                HashAlg = 28932;
+                                HashAlg = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
                                 break;
                         }
                     }
                     else if ((FKeyStorage.get_Keys(KeyIndex).Algorithm == 0) && (!FAdditionalSettings.UseKexHashAlgorithmForInnerHash))
                     {
                         if (FPublicKeyAlgorithm == 23)
-                            HashAlg = 28932;
+                            HashAlg = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
                         else
-                            HashAlg = 28929;
+                            HashAlg = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
                     }
                     else
                     {
@@ -505,7 +505,7 @@ namespace SBSSHServer
             byte[][] Strings = null;
 
             // A fixed hash algorithm is used here, whatever the key-exchange hash is.
-            Hash = new TElHashFunction(28929, (TElCPParameters)null, FCryptoProviderManager, (TElCustomCryptoProvider)null);
+            Hash = new TElHashFunction(SBConstants.__Global.SB_ALGORITHM_DGST_SHA1, (TElCPParameters)null, FCryptoProviderManager, (TElCustomCryptoProvider)null);
             try
             {
                 // The session ID goes in as an SSH string: a 4-byte big-endian length, then the
