@@ -60,17 +60,17 @@ namespace SBXMLEnc
                 if ((KeyEncryptionType == 0) && (KeyTransportMethod == 1))
                 {
                     if (EncryptedData.EncryptedKey.EncryptionMethod.DigestMethod == "http://www.w3.org/2000/09/xmldsig#sha1")
-                        shashAlgCode = 28929;
+                        shashAlgCode = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
                     else if (EncryptedData.EncryptedKey.EncryptionMethod.DigestMethod == "http://www.w3.org/2001/04/xmldsig-more#md5")
-                        shashAlgCode = 28930;
+                        shashAlgCode = SBConstants.__Global.SB_ALGORITHM_DGST_MD5;
                     else if (EncryptedData.EncryptedKey.EncryptionMethod.DigestMethod == "http://www.w3.org/2001/04/xmldsig-more#sha224")
-                        shashAlgCode = 28935;
+                        shashAlgCode = SBConstants.__Global.SB_ALGORITHM_DGST_SHA224;
                     else if (EncryptedData.EncryptedKey.EncryptionMethod.DigestMethod == "http://www.w3.org/2001/04/xmlenc#sha256")
-                        shashAlgCode = 28932;
+                        shashAlgCode = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
                     else if (EncryptedData.EncryptedKey.EncryptionMethod.DigestMethod == "http://www.w3.org/2001/04/xmldsig-more#sha384")
-                        shashAlgCode = 28933;
+                        shashAlgCode = SBConstants.__Global.SB_ALGORITHM_DGST_SHA384;
                     else if (EncryptedData.EncryptedKey.EncryptionMethod.DigestMethod == "http://www.w3.org/2001/04/xmlenc#sha512")
-                        shashAlgCode = 28934;
+                        shashAlgCode = SBConstants.__Global.SB_ALGORITHM_DGST_SHA512;
                     else if (!string.IsNullOrEmpty(EncryptedData.EncryptedKey.EncryptionMethod.DigestMethod))
                         return 34053;
                 }

@@ -650,25 +650,25 @@ int Result = 0;
 	switch (DigestMethod)
 	{
 		case xdmMD5 : 
-			Result = 28930; // MD5
+			Result = SBConstants.__Global.SB_ALGORITHM_DGST_MD5;
 			break;
 		case xdmSHA1 : 
-			Result = 28929; // SHA-1
+			Result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
 			break;
 		case xdmSHA224 : 
-			Result = 28935; // SHA-224
+			Result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA224;
 			break;
 		case xdmSHA256 : 
-			Result = 28932; // SHA-256
+			Result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
 			break;
 		case xdmSHA384 : 
-			Result = 28933; // SHA-384
+			Result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA384;
 			break;
 		case xdmSHA512 : 
-			Result = 28934; // SHA-512
+			Result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA512;
 			break;
 		case xdmRIPEMD160 : 
-			Result = 28937; // RIPEMD-160
+			Result = SBConstants.__Global.SB_ALGORITHM_DGST_RIPEMD160;
 			break;
 		default:
 			throw new EElXMLSecurityError("Hash algorithm not supported.");

@@ -55,7 +55,7 @@ namespace SBXMLSig
 				crypto.InputEncoding = TSBPublicKeyCryptoEncoding.pkeBinary;
 				crypto.OutputEncoding = TSBPublicKeyCryptoEncoding.pkeBinary;
 				crypto.InputIsHash = true;
-				crypto.HashAlgorithm = 28929;
+				crypto.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
 				// XML-DSig gives R and S as two halves; the crypto takes them DER encoded
 				int half = (Sig == null) ? 0 : Sig.Length / 2, size = 0;
 				byte[] der = null;

@@ -464,7 +464,7 @@ namespace SBXMLSec
 
 			// The PRF is chosen from the PRF algorithm URI; any URI other than the four HMAC
 			// variants raises an error before any derivation happens.
-			PKCS5PBE = new SBPKCS5.TElPKCS5PBE(28677, 28932, true);
+			PKCS5PBE = new SBPKCS5.TElPKCS5PBE(SBConstants.__Global.SB_ALGORITHM_CNT_AES128, SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, true);
 			try
 			{
 				TempString = FPRFAlgorithm.Algorithm;

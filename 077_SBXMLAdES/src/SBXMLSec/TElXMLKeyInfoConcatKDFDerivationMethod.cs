@@ -186,28 +186,28 @@ namespace SBXMLSec
 			// value throws before any hashing is done.
 			if (FDigestMethod == "http://www.w3.org/2000/09/xmldsig#sha1")
 			{
-				HashId = 28929;
+				HashId = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
 				HashLen = 160;
 			}
 			else
 			{
 				if (FDigestMethod == "http://www.w3.org/2001/04/xmlenc#sha256")
 				{
-					HashId = 28932;
+					HashId = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
 					HashLen = 256;
 				}
 				else
 				{
 					if (FDigestMethod == "http://www.w3.org/2001/04/xmldsig-more#sha384")
 					{
-						HashId = 28933;
+						HashId = SBConstants.__Global.SB_ALGORITHM_DGST_SHA384;
 						HashLen = 384;
 					}
 					else
 					{
 						if (FDigestMethod == "http://www.w3.org/2001/04/xmlenc#sha512")
 						{
-							HashId = 28934;
+							HashId = SBConstants.__Global.SB_ALGORITHM_DGST_SHA512;
 							HashLen = 512;
 						}
 						else

@@ -321,37 +321,37 @@ namespace SBXMLSec
 			{
 				case xdmMD5:
 					{
-						result = 28930; // SB_CALGID_MD5;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_MD5;
 						break;
 					}
 				case
 					xdmSHA1: {
-						result = 28929; // SB_CALGID_SHA1;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
 						break;
 															}
 				case
 					xdmSHA224: {
-						result =  28935 /* SB_CALGID_SHA224 */;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA224;
 						break;
 															}
 				case xdmSHA256:
 					{
-						result = 28932 /* SB_CALGID_SHA256 */;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
 						break;
 					}
 				case xdmSHA384:
 					{
-						result = 28933 /* SB_CALGID_SHA384 */;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA384;
 						break;
 					}
 				case xdmSHA512:
 					{
-						result = 28934 /* SB_CALGID_SHA512 */;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA512;
 						break;
 					}
 				case xdmRIPEMD160:
 					{
-						result = 28937 /* SB_CALGID_RIPEMD160 */;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_RIPEMD160;
 						break;
 					}
 				case xdmGOST:
@@ -493,25 +493,25 @@ namespace SBXMLSec
 			Int16 result = (Int16)0;
 			switch (HashAlgorithm)
 			{
-				case (28929 /* SB_CALGID_SHA1 */):
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA1:
 					result = xdmSHA1;
 					break;
-				case 28930 /* SB_CALGID_MD5 */:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_MD5:
 					result = xdmMD5;
 					break;
-				case 28935 /* SB_CALGID_SHA224 */:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA224:
 					result = xdmSHA224;
 					break;
-				case 28932 /* SB_CALGID_SHA256 */:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA256:
 					result = xdmSHA256;
 					break;
-				case 28933 /* SB_CALGID_SHA384 */:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA384:
 					result = xdmSHA384;
 					break;
-				case 28934 /* SB_CALGID_SHA512 */:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA512:
 					result = xdmSHA512;
 					break;
-				case 28937 /* SB_CALGID_RIPEMD160 */:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_RIPEMD160:
 					result = xdmRIPEMD160;
 					break;
 				case 28940:
