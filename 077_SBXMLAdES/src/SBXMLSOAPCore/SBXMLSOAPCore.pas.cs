@@ -35,9 +35,9 @@ namespace SBXMLSOAPCore
 	
 	public class __Global : Object
 	{
-		public const short SOAP_v1_1 = (short) 1;
+		public const short SOAP_v1_1 = 1;
 		
-		public const short SOAP_v1_2 = (short) 2;
+		public const short SOAP_v1_2 = 2;
 		
 		public const string SSOAPUnsupportedOperation = "This operation is not supported";
 		

@@ -511,10 +511,10 @@ namespace SBXMLWSSCore
 	    /// <summary>
 	    /// Reference kinds, numbered from 0 upward. Their order is fixed and is not checked here.
 	    /// </summary>
-	    public const short wsrtNone = (short)0;
-	    public const short wsrtReference = (short)1;
-	    public const short wsrtKeyIdentifier = (short)2;
-	    public const short wsrtEmbeddedReference = (short)3;
+	    public const short wsrtNone = 0;
+	    public const short wsrtReference = 1;
+	    public const short wsrtKeyIdentifier = 2;
+	    public const short wsrtEmbeddedReference = 3;
 
 #region Constants declaration
 		internal const string SWSSNoHeaderBlockAvailable = "No header block available.";
