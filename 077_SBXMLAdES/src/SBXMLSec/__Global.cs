@@ -168,9 +168,7 @@ namespace SBXMLSec
 		/// </summary>
 		public static byte[] ToCryptoBinary(byte[] Buf)
 		{
-			byte[] result = null;
-			result = ToCryptoBinary(Buf, true);
-			return result;
+			return ToCryptoBinary(Buf, true);
 		}
 	
 		/// <summary>
@@ -181,7 +179,7 @@ namespace SBXMLSec
 		public static byte[] ToCryptoBinary(byte[] Buf, bool KeepTrailingZero)
 		{
 			byte[] result = null;
-			int n = (int)0;
+			int n = 0;
 			int cnt = (int)((Buf != null) ? Buf.Length : 0);
 			while ((n < cnt) && (Buf[n] == 0x0)) n++;
 			// Nothing needs stripping when there are no leading zeros, or when there is exactly
@@ -205,23 +203,17 @@ namespace SBXMLSec
 
 		public static TElXMLDOMElement FindChildElementEnc(TElXMLDOMElement Element, string Name)
 		{
-			TElXMLDOMElement result = null;
-			result = SBXMLUtils.__Global.FindChildElement(Element, Name, "http://www.w3.org/2001/04/xmlenc#", "xenc");
-			return result;
+			return SBXMLUtils.__Global.FindChildElement(Element, Name, "http://www.w3.org/2001/04/xmlenc#", "xenc");
 		}
 	
 		public static TElXMLDOMElement FindChildElementSig(TElXMLDOMElement Element, string Name)
 		{
-			TElXMLDOMElement result = null;
-			result = SBXMLUtils.__Global.FindChildElement(Element, Name, "http://www.w3.org/2000/09/xmldsig#", "ds");
-			return result;
+			return SBXMLUtils.__Global.FindChildElement(Element, Name, "http://www.w3.org/2000/09/xmldsig#", "ds");
 		}
 	
 		public static TElXMLDOMElement FindChildElementXAdES(TElXMLDOMElement Element, string Name, string NamespaceURI)
 		{
-			TElXMLDOMElement result = null;
-			result = SBXMLUtils.__Global.FindChildElement(Element, Name, NamespaceURI, "");
-			return result;
+			return SBXMLUtils.__Global.FindChildElement(Element, Name, NamespaceURI, "");
 		}
 
 		/// <summary>
@@ -230,9 +222,7 @@ namespace SBXMLSec
 		/// </summary>
 		public static byte[] CalculateDigest(byte[] Buf, Int16 aMethod)
 		{
-			byte[] result = null;
-			result = CalculateDigest(Buf, aMethod, null, null);
-			return result;
+			return CalculateDigest(Buf, aMethod, null, null);
 		}
 	
 		public static byte[] CalculateDigest(byte[] Buf, Int16 aMethod, TElCustomCryptoProviderManager Manager, TElCustomCryptoProvider Prov)
@@ -326,42 +316,42 @@ namespace SBXMLSec
 		/// </summary>
 		public static int DigestMethodToHashAlgorithm(Int16 DigestMethod)
 		{
-			int result = (int)0;
+			int result = 0;
 			switch (DigestMethod)
 			{
 				case xdmMD5:
 					{
-						result = 28930; // SB_CALGID_MD5;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_MD5;
 						break;
 					}
 				case
 					xdmSHA1: {
-						result = 28929; // SB_CALGID_SHA1;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA1;
 						break;
 															}
 				case
 					xdmSHA224: {
-						result =  28935 /* SB_CALGID_SHA224 */;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA224;
 						break;
 															}
 				case xdmSHA256:
 					{
-						result = 28932 /* SB_CALGID_SHA256 */;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
 						break;
 					}
 				case xdmSHA384:
 					{
-						result = 28933 /* SB_CALGID_SHA384 */;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA384;
 						break;
 					}
 				case xdmSHA512:
 					{
-						result = 28934 /* SB_CALGID_SHA512 */;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_SHA512;
 						break;
 					}
 				case xdmRIPEMD160:
 					{
-						result = 28937 /* SB_CALGID_RIPEMD160 */;
+						result = SBConstants.__Global.SB_ALGORITHM_DGST_RIPEMD160;
 						break;
 					}
 				case xdmGOST:
@@ -503,25 +493,25 @@ namespace SBXMLSec
 			Int16 result = (Int16)0;
 			switch (HashAlgorithm)
 			{
-				case (28929 /* SB_CALGID_SHA1 */):
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA1:
 					result = xdmSHA1;
 					break;
-				case 28930 /* SB_CALGID_MD5 */:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_MD5:
 					result = xdmMD5;
 					break;
-				case 28935 /* SB_CALGID_SHA224 */:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA224:
 					result = xdmSHA224;
 					break;
-				case 28932 /* SB_CALGID_SHA256 */:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA256:
 					result = xdmSHA256;
 					break;
-				case 28933 /* SB_CALGID_SHA384 */:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA384:
 					result = xdmSHA384;
 					break;
-				case 28934 /* SB_CALGID_SHA512 */:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_SHA512:
 					result = xdmSHA512;
 					break;
-				case 28937 /* SB_CALGID_RIPEMD160 */:
+				case SBConstants.__Global.SB_ALGORITHM_DGST_RIPEMD160:
 					result = xdmRIPEMD160;
 					break;
 				case 28940:
@@ -798,11 +788,11 @@ namespace SBXMLSec
 			string result = null;
 			string txt = null;
 			string s = null;
-			int i = (int) 0;
-			int j = (int) 0;
-			int k = (int) 0;
-			int l = (int) 0;
-			int cnt = (int) 0;
+			int i = 0;
+			int j = 0;
+			int k = 0;
+			int l = 0;
+			int cnt = 0;
 			int[] orders = null;
 			int[] indexes = null;
 			string s1 = "";
@@ -819,7 +809,7 @@ namespace SBXMLSec
 				k = int.MaxValue;
 				l = 0;
 				int stop = indexes.Length - 1;
-				for (i = (int) 0; i <= stop; i++)
+				for (i = 0; i <= stop; i++)
 				{
 					orders[i] = RDNDescriptorMapInt.GetOrder(RDN.get_OIDs(i));
 					if ((orders[i] >= 0) && (orders[i] < k))
@@ -843,7 +833,7 @@ namespace SBXMLSec
 				}
 				if (RDNDescriptorMapInt.ReverseOrder)
 				{
-					for (i = orders.Length - 1; i >= (int) 0; i--)
+					for (i = orders.Length - 1; i >= 0; i--)
 					{
 						if (orders[i] == -1)
 						{
@@ -879,7 +869,7 @@ namespace SBXMLSec
 						if (already_encoded)
 						{
 							s = SBRDN.__Global.GetRDNStringValue(RDN, indexes[i]);
-							int initSpaces = (int) 0;
+							int initSpaces = 0;
 							// l is reused here as the loop bound. This is only valid because the
 							// ordering pass that needed l as the highest order has already
 							// finished.
@@ -891,7 +881,7 @@ namespace SBXMLSec
 									break;
 								initSpaces++;
 							}
-							int endSpaces = (int) 0;
+							int endSpaces = 0;
 							l = s.Length - 1;
 							for (j = l; j >= 0; j--)
 							{
@@ -936,11 +926,11 @@ namespace SBXMLSec
 								// the needed size in cnt. The second call fills a buffer of that
 								// size. cnt is reused here, which is fine because the ordering
 								// pass no longer needs it.
-								cnt = (int) 0;
+								cnt = 0;
 								SBUtils.__Global.SetLength(ref val, 0);
-								tag.SaveToBuffer(ref val, (int) 0, ref cnt);
+								tag.SaveToBuffer(ref val, 0, ref cnt);
 								SBUtils.__Global.SetLength(ref val, cnt);
-								tag.SaveToBuffer(ref val, (int) 0, ref cnt);
+								tag.SaveToBuffer(ref val, 0, ref cnt);
 								SBUtils.__Global.SetLength(ref val, cnt);
 								s = "#" + SBUtils.__Global.BinaryToString(val);
 							}
@@ -972,9 +962,7 @@ namespace SBXMLSec
 		
 		public static TElXMLDescriptorMap RDNDescriptorMap()
 		{
-			TElXMLDescriptorMap result = null;
-			result = RDNDescriptorMapInt;
-			return result;
+			return RDNDescriptorMapInt;
 		}
 		
 		// *** ticker and counter ***
@@ -998,9 +986,9 @@ namespace SBXMLSec
 			{
 				s = SBStrUtils.__Global.StringToLowerInvariant(SBStrUtils.__Global.StringTrim(Str));
 				if (SBStrUtils.__Global.StringStartsWith(s, (string) "urn:"))
-					s = SBStrUtils.__Global.StringRemove(s, (int) 0, 4);
+					s = SBStrUtils.__Global.StringRemove(s, 0, 4);
 				if (SBStrUtils.__Global.StringStartsWith(s, (string) "oid:") || SBStrUtils.__Global.StringStartsWith(s, (string) "oid."))
-					s = SBStrUtils.__Global.StringRemove(s, (int) 0, 4);
+					s = SBStrUtils.__Global.StringRemove(s, 0, 4);
 				result = SBStrUtils.__Global.StrToOID(s);
 			}
 			finally
@@ -1035,7 +1023,7 @@ namespace SBXMLSec
 		/// </summary>
 		internal static int URIToMaskGenerationFunction(string URI)
 		{
-			int result = (int) 0;
+			int result = 0;
 			if (SBStrUtils.__Global.StringEquals(URI, "http://www.w3.org/2007/05/xmldsig-more#MGF1"))
 				result = (int) DefaultMaskGenerationFunction;
 			else
@@ -1051,7 +1039,7 @@ namespace SBXMLSec
 			internal static byte[] HexToArray(string S)
 		{
 			byte[] result = null;
-			int resultSize = (int) 0;
+			int resultSize = 0;
 			SBUtils.__Global.SetLength(ref result, resultSize);
 			SBUtils.__Global.StringToBinary(S, ref result, ref resultSize);
 			SBUtils.__Global.SetLength(ref result, resultSize);
@@ -1070,9 +1058,7 @@ namespace SBXMLSec
 		/// </summary>
 		internal static string ArrayToHex(byte[] Buf)
 		{
-			string result = null;
-			result = ((Buf != null) ? Buf.Length : 0) > 0 ? "00" + SBUtils.__Global.BinaryToString(Buf) : "";
-			return result;
+			return ((Buf != null) ? Buf.Length : 0) > 0 ? "00" + SBUtils.__Global.BinaryToString(Buf) : "";
 		}
 	}
 }
