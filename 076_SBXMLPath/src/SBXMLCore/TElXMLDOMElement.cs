@@ -534,7 +534,7 @@ namespace SBXMLCore
 							Attr = atts[i - 1] as TElXMLDOMAttr;
 							// A namespace declaration that w reports as redundant with what an
 							// ancestor already declares is left out of the output.
-							if (Attr.Prefix == "xmlns" && w(Attr.GetNodeName(), Attr.NodeValue))
+							if (Attr.Prefix == "xmlns" && IsRedundantNamespaceDeclaration(Attr.GetNodeName(), Attr.NodeValue))
 							{
 							}
 							else
@@ -1157,10 +1157,10 @@ namespace SBXMLCore
 		{
 			SBXMLCharsets.TElXMLStringCodec StrEnc;
 			TElXMLDOMNode Parent;
-			TElXMLDOMElement FooElem, FooElem2;
+			TElXMLDOMElement CloneElem, AncestorElem;
 			TElXMLDOMAttr CurrAttr;
-			System.Collections.ArrayList aa;
-			string fb, ba, bs;
+			System.Collections.ArrayList DefAttrs;
+			string XmlBase, XmlLang, XmlSpace;
 			string prefix = null;
 			string Result;
 
@@ -1196,7 +1196,7 @@ namespace SBXMLCore
 					// Makes the namespace declarations needed by this subtree explicit before any
 					// output; an exclusive clone already has its declarations set up by v and is
 					// left as it is.
-					r(this, true);
+					DeclareUnresolvedNamespaces(this, true);
 				}
 
 				if (aMethod == MethodNone || aMethod == MethodMinCanon || fExclCanon)
@@ -1259,13 +1259,13 @@ namespace SBXMLCore
 					// in-scope namespace declarations and xml:base/lang/space values of its
 					// ancestors are copied onto the clone, so the output stands alone outside its
 					// parent.
-					FooElem = CloneNode(true) as TElXMLDOMElement;
+					CloneElem = CloneNode(true) as TElXMLDOMElement;
 					// Prefix updating is suspended while inherited declarations are added one at a
 					// time, so partial declaration sets do not rewrite prefixes in the clone.
-					FooElem.fDisablePrefixUpdate = true;
-					fb = "";
-					ba = "";
-					bs = "";
+					CloneElem.fDisablePrefixUpdate = true;
+					XmlBase = "";
+					XmlLang = "";
+					XmlSpace = "";
 					try
 					{
 						Parent = ReferenceNode;
@@ -1275,40 +1275,40 @@ namespace SBXMLCore
 							{
 								break;
 							}
-							FooElem2 = Parent as TElXMLDOMElement;
-							r(FooElem2, false);
-							int tagn_head_end = FooElem2.fAttributes.Count - 1;
+							AncestorElem = Parent as TElXMLDOMElement;
+							DeclareUnresolvedNamespaces(AncestorElem, false);
+							int tagn_head_end = AncestorElem.fAttributes.Count - 1;
 							int tagn_loop = 0;
 							if (tagn_loop <= tagn_head_end)
 							{
 								tagn_head_end++;
 								do
 								{
-									CurrAttr = FooElem2.fAttributes.get_ItemDefault(tagn_loop) as TElXMLDOMAttr;
+									CurrAttr = AncestorElem.fAttributes.get_ItemDefault(tagn_loop) as TElXMLDOMAttr;
 									// Walking from the nearest ancestor outward, the first
 									// declaration found for a name wins because an existing
 									// attribute on the clone is never overwritten; this gives the
 									// innermost binding.
-									if (CurrAttr.Prefix == "xmlns" && FooElem.GetAttributeNode(CurrAttr.GetNodeName()) == null)
+									if (CurrAttr.Prefix == "xmlns" && CloneElem.GetAttributeNode(CurrAttr.GetNodeName()) == null)
 									{
-										FooElem.SetAttributeNS("", CurrAttr.GetNodeName(), CurrAttr.NodeValue);
+										CloneElem.SetAttributeNS("", CurrAttr.GetNodeName(), CurrAttr.NodeValue);
 									}
 									else if (CurrAttr.Prefix == "xml")
 									{
 										// Each xml: value is taken only while still empty, so the
 										// nearest ancestor that sets it decides the value that is
 										// inherited.
-										if (CurrAttr.LocalName == "base" && string.IsNullOrEmpty(fb))
+										if (CurrAttr.LocalName == "base" && string.IsNullOrEmpty(XmlBase))
 										{
-											fb = CurrAttr.NodeValue;
+											XmlBase = CurrAttr.NodeValue;
 										}
-										if (CurrAttr.LocalName == "lang" && string.IsNullOrEmpty(ba))
+										if (CurrAttr.LocalName == "lang" && string.IsNullOrEmpty(XmlLang))
 										{
-											ba = CurrAttr.NodeValue;
+											XmlLang = CurrAttr.NodeValue;
 										}
-										if (CurrAttr.LocalName == "space" && string.IsNullOrEmpty(bs))
+										if (CurrAttr.LocalName == "space" && string.IsNullOrEmpty(XmlSpace))
 										{
-											bs = CurrAttr.NodeValue;
+											XmlSpace = CurrAttr.NodeValue;
 										}
 									}
 									tagn_loop++;
@@ -1316,8 +1316,8 @@ namespace SBXMLCore
 							}
 							if (fOwnerDocument.DocumentType != null)
 							{
-								aa = fOwnerDocument.DocumentType.fDefAttrs;
-								int tagn_head_end1 = aa.Count - 1;
+								DefAttrs = fOwnerDocument.DocumentType.fDefAttrs;
+								int tagn_head_end1 = DefAttrs.Count - 1;
 								int tagn_loop1 = 0;
 								if (tagn_loop1 <= tagn_head_end1)
 								{
@@ -1328,29 +1328,29 @@ namespace SBXMLCore
 										// when neither the ancestor nor the clone already has
 										// them, so explicit attributes always win over declared
 										// defaults.
-										if (FooElem2.NodeName == (aa[tagn_loop1] as tRandomData2).s1
-												&& !FooElem2.HasAttribute((aa[tagn_loop1] as tRandomData2).s2)
-												&& !FooElem.HasAttribute((aa[tagn_loop1] as tRandomData2).s2))
+										if (AncestorElem.NodeName == (DefAttrs[tagn_loop1] as tRandomData2).s1
+												&& !AncestorElem.HasAttribute((DefAttrs[tagn_loop1] as tRandomData2).s2)
+												&& !CloneElem.HasAttribute((DefAttrs[tagn_loop1] as tRandomData2).s2))
 										{
-											prefix = __Global.XMLGetPrefix((aa[tagn_loop1] as tRandomData2).s2);
+											prefix = __Global.XMLGetPrefix((DefAttrs[tagn_loop1] as tRandomData2).s2);
 											if (prefix == "xmlns")
 											{
-												FooElem.SetAttributeNS("", (aa[tagn_loop1] as tRandomData2).s2, (aa[tagn_loop1] as tRandomData2).s3);
+												CloneElem.SetAttributeNS("", (DefAttrs[tagn_loop1] as tRandomData2).s2, (DefAttrs[tagn_loop1] as tRandomData2).s3);
 											}
 											else if (prefix == "xml")
 											{
-												prefix = __Global.XMLGetLocalName((aa[tagn_loop1] as tRandomData2).s2);
-												if (prefix == "base" && string.IsNullOrEmpty(fb))
+												prefix = __Global.XMLGetLocalName((DefAttrs[tagn_loop1] as tRandomData2).s2);
+												if (prefix == "base" && string.IsNullOrEmpty(XmlBase))
 												{
-													fb = (aa[tagn_loop1] as tRandomData2).s3;
+													XmlBase = (DefAttrs[tagn_loop1] as tRandomData2).s3;
 												}
-												if (prefix == "lang" && string.IsNullOrEmpty(ba))
+												if (prefix == "lang" && string.IsNullOrEmpty(XmlLang))
 												{
-													ba = (aa[tagn_loop1] as tRandomData2).s3;
+													XmlLang = (DefAttrs[tagn_loop1] as tRandomData2).s3;
 												}
-												if (prefix == "space" && string.IsNullOrEmpty(bs))
+												if (prefix == "space" && string.IsNullOrEmpty(XmlSpace))
 												{
-													bs = (aa[tagn_loop1] as tRandomData2).s3;
+													XmlSpace = (DefAttrs[tagn_loop1] as tRandomData2).s3;
 												}
 											}
 										}
@@ -1365,36 +1365,36 @@ namespace SBXMLCore
 						// The inherited xml: attributes are set only on the clone root
 						// (ProcessChilds is false) and only if the clone does not already carry
 						// its own value.
-						string __temp = fb;
+						string __temp = XmlBase;
 						if (((__temp != null) ? __temp.Length : 0) > 0)
 						{
-							t(FooElem, false, "xml:base", fb);
+							AddAttributeIfMissing(CloneElem, false, "xml:base", XmlBase);
 						}
-						__temp = ba;
+						__temp = XmlLang;
 						if (((__temp != null) ? __temp.Length : 0) > 0)
 						{
-							t(FooElem, false, "xml:lang", ba);
+							AddAttributeIfMissing(CloneElem, false, "xml:lang", XmlLang);
 						}
-						__temp = bs;
+						__temp = XmlSpace;
 						if (((__temp != null) ? __temp.Length : 0) > 0)
 						{
-							t(FooElem, false, "xml:space", bs);
+							AddAttributeIfMissing(CloneElem, false, "xml:space", XmlSpace);
 						}
 					}
 					finally
 					{
-						SBUtils.__Global.ReleaseString(ref fb);
-						SBUtils.__Global.ReleaseString(ref ba);
-						SBUtils.__Global.ReleaseString(ref bs);
+						SBUtils.__Global.ReleaseString(ref XmlBase);
+						SBUtils.__Global.ReleaseString(ref XmlLang);
+						SBUtils.__Global.ReleaseString(ref XmlSpace);
 						SBUtils.__Global.ReleaseString(ref prefix);
 					}
 
 					// Declarations are made explicit across the whole clone before prefix updating
 					// is switched back on, so UpdatePrefix can resolve every prefix from the
 					// declarations now present.
-					r(FooElem, true);
-					FooElem.fDisablePrefixUpdate = false;
-					FooElem.UpdatePrefix(true);
+					DeclareUnresolvedNamespaces(CloneElem, true);
+					CloneElem.fDisablePrefixUpdate = false;
+					CloneElem.UpdatePrefix(true);
 
 					Parent = null;
 					// When the reference is the document node, comments and processing
@@ -1424,10 +1424,10 @@ namespace SBXMLCore
 							Parent = Parent.NextSibling;
 						}
 					}
-					FooElem.InternalSaveToStream(aMethod);
-					object TempObject = FooElem;
+					CloneElem.InternalSaveToStream(aMethod);
+					object TempObject = CloneElem;
 					SBUtils.__Global.FreeAndNil(ref TempObject);
-					FooElem = (TElXMLDOMElement)TempObject;
+					CloneElem = (TElXMLDOMElement)TempObject;
 					while (true)
 					{
 						if (Parent == null)
@@ -1596,7 +1596,7 @@ namespace SBXMLCore
 				// Drops every xmlns declaration in the cloned subtree whose local name is not in
 				// the prefix list, so only the listed prefixes carry over before declarations are
 				// rebuilt.
-				u(Element, prefixes);
+				RemoveUnlistedNamespaceDeclarations(Element, prefixes);
 
 				if (ReferenceNode != null && ReferenceNode.NodeType == NodeTypeElement)
 				{
@@ -1639,7 +1639,7 @@ namespace SBXMLCore
 				// Marks the clone as exclusive and declares, per element, only the prefixes it
 				// actually uses; this has to run after the declarations are pruned and copied in,
 				// or it would see the wrong scope.
-				v(Element, prefixes);
+				DeclareUsedNamespacesExclusively(Element, prefixes);
 
 				try
 				{
@@ -2154,7 +2154,7 @@ namespace SBXMLCore
 		/// Adds a declaration wherever the element or an attribute prefix does not resolve to its
 		/// namespace in the current scope; it works recursively when ProcessChilds is set.
 		/// </summary>
-		private void r(TElXMLDOMElement Element, bool ProcessChilds)
+		private void DeclareUnresolvedNamespaces(TElXMLDOMElement Element, bool ProcessChilds)
 		{
 			TElXMLDOMNode Child;
 			string att_prefix = null;
@@ -2200,7 +2200,7 @@ namespace SBXMLCore
 					}
 					if (Child.NodeType == NodeTypeElement)
 					{
-						r(Child as TElXMLDOMElement, ProcessChilds);
+						DeclareUnresolvedNamespaces(Child as TElXMLDOMElement, ProcessChilds);
 					}
 					Child = Child.NextSibling;
 				}
@@ -2211,7 +2211,7 @@ namespace SBXMLCore
 		/// Sets FQName to Value on the element, and on descendants when ProcessChilds is set, but
 		/// never overwrites an existing attribute with that name.
 		/// </summary>
-		private void t(TElXMLDOMElement Element, bool ProcessChilds, string FQName, string Value)
+		private void AddAttributeIfMissing(TElXMLDOMElement Element, bool ProcessChilds, string FQName, string Value)
 		{
 			TElXMLDOMNode Child;
 
@@ -2231,14 +2231,14 @@ namespace SBXMLCore
 					}
 					if (Child.NodeType == NodeTypeElement)
 					{
-						t(Child as TElXMLDOMElement, ProcessChilds, FQName, Value);
+						AddAttributeIfMissing(Child as TElXMLDOMElement, ProcessChilds, FQName, Value);
 					}
 					Child = Child.NextSibling;
 				}
 			}
 		}
 
-		private void u(TElXMLDOMElement Element, string[] Prefixes)
+		private void RemoveUnlistedNamespaceDeclarations(TElXMLDOMElement Element, string[] Prefixes)
 		{
 			TElXMLDOMNode Child;
 			string Attr = null;
@@ -2301,7 +2301,7 @@ namespace SBXMLCore
 				}
 				if (Child.NodeType == NodeTypeElement)
 				{
-					u(Child as TElXMLDOMElement, Prefixes);
+					RemoveUnlistedNamespaceDeclarations(Child as TElXMLDOMElement, Prefixes);
 				}
 				Child = Child.NextSibling;
 			}
@@ -2312,7 +2312,7 @@ namespace SBXMLCore
 		/// are used and not already in the list; listed prefixes were dealt with by the caller.
 		/// Prefix updating stays off while the declarations are added.
 		/// </summary>
-		private void v(TElXMLDOMElement Element, string[] Prefixes)
+		private void DeclareUsedNamespacesExclusively(TElXMLDOMElement Element, string[] Prefixes)
 		{
 			TElXMLDOMNode Child;
 			string Attr = null;
@@ -2405,7 +2405,7 @@ namespace SBXMLCore
 				}
 				if (Child.NodeType == NodeTypeElement)
 				{
-					v(Child as TElXMLDOMElement, Prefixes);
+					DeclareUsedNamespacesExclusively(Child as TElXMLDOMElement, Prefixes);
 				}
 				Child = Child.NextSibling;
 
@@ -2413,12 +2413,12 @@ namespace SBXMLCore
 		}
 
 		/// <summary>
-		/// Reports whether a namespace declaration named ahs with value NSURI can be left out. The
+		/// Reports whether a namespace declaration named AttrName with value NSURI can be left out. The
 		/// nearest ancestor that declares the same name decides: redundant if it has the same
 		/// value. With no such ancestor, only an empty value outside exclusive mode counts as
 		/// redundant.
 		/// </summary>
-		private bool w(string ahs, string NSURI)
+		private bool IsRedundantNamespaceDeclaration(string AttrName, string NSURI)
 		{
 			TElXMLDOMElement CurrParent;
 			bool Result;
@@ -2441,9 +2441,9 @@ namespace SBXMLCore
 				{
 					break;
 				}
-				if (CurrParent.HasAttribute(ahs))
+				if (CurrParent.HasAttribute(AttrName))
 				{
-					Result = CurrParent.GetAttribute(ahs) == NSURI;
+					Result = CurrParent.GetAttribute(AttrName) == NSURI;
 					break;
 				}
 				CurrParent = CurrParent.ParentNode as TElXMLDOMElement;
