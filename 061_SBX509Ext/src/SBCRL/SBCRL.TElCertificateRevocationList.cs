@@ -23,7 +23,7 @@ namespace SBCRL {
 
     private const int KeyAlgorithmRSAPSS = 11;
 
-    private const int SigAlgorithmSHA1RSA = 3;
+    private const int SigAlgorithmSHA256RSA = 8;
 
     private const int SigAlgorithmSHA1DSA = 5;
 
@@ -418,6 +418,8 @@ namespace SBCRL {
         try
         {
             k.KeyMaterial = p;
+            // The digest is the one of the signature algorithm written into the list.
+            k.HashAlgorithm = SBConstants.__Global.GetHashAlgorithmBySigAlgorithm(SBConstants.__Global.GetSigAlgorithmByOID(FSignatureAlgCertList));
             
             // The RSA signer is told to use the algorithm prefix, and Validate sets the same flag
             // so that signing and verifying match.
@@ -854,14 +856,14 @@ namespace SBCRL {
         int tbsLen;
         byte[] aid;
 
-        // Signing needs the private key; only RSA, RSA-PSS and DSA keys are handled, using SHA-1
-        // for RSA and DSA.
+        // Signing needs the private key; only RSA, RSA-PSS and DSA keys are handled, using SHA-256
+        // for RSA and SHA-1 for DSA (the only DSA signature algorithm the library names).
         if (!Certificate.PrivateKeyExists) {
             return CRLErrNoPrivateKey;
         }
 
         if (Certificate.PublicKeyAlgorithm == KeyAlgorithmRSA) {
-            alg = SigAlgorithmSHA1RSA;
+            alg = SigAlgorithmSHA256RSA;
         }
         else if (Certificate.PublicKeyAlgorithm == KeyAlgorithmRSAPSS) {
             alg = SigAlgorithmRSAPSS;

@@ -37,6 +37,24 @@ namespace Security.Tests.X509.Messages
 		}
 
 		[Fact]
+		public void List_signed_with_an_RSA_key_names_SHA256_and_checks_out()
+		{
+			TElX509Certificate CA = Pki.Cert("ca");
+			TElCertificateRevocationList Crl = new TElCertificateRevocationList();
+			Crl.ThisUpdate = DateTime.UtcNow;
+			byte[] Der = null;
+			int Size = -1;
+			Assert.Equal(0, Crl.SaveSignedCRL(ref Der, ref Size, CA));
+			File.WriteAllBytes(Pki.FileName("sha256.crl"), SBUtils.__Global.CloneBuffer(Der, 0, Size));
+			string Text = Behind.Run("openssl", "crl -inform DER -in sha256.crl -CAfile ca.pem -noout -text");
+			Assert.Contains("verify OK", Text);
+			Assert.Contains("sha256WithRSAEncryption", Text);
+			TElCertificateRevocationList Read = new TElCertificateRevocationList();
+			Assert.Equal(0, Read.LoadCRL(Pki.Bytes("sha256.crl")));
+			Assert.Equal(0, Read.ValidateCRL(Pki.Cert("ca", false)));
+		}
+
+		[Fact]
 		public void List_made_by_openssl_is_read_and_its_signature_and_entries_checked()
 		{
 			File.WriteAllText(Pki.FileName("ca.cnf"), "[ca]\ndefault_ca=CA_default\n[CA_default]\ndatabase=index.txt\ncrlnumber=crlnumber\ndefault_md=sha256\ndefault_crl_days=7\n");
