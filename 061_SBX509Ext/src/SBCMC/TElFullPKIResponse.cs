@@ -279,6 +279,11 @@ namespace SBCMC
 							if (!Verified)
 								break;
 						}
+						else if (Msg[i].Validate() != SBPKICommon.TSBCMSSignatureValidity.csvValid)
+						{
+							Verified = false;
+							break;
+						}
 					}
 					if (!Verified)
 					{
