@@ -159,7 +159,7 @@ namespace SBXMLSAMLCore
 			Int32 UntrustedReason = 0;
 			
 			Boolean Result;
-			Boolean IsVerifierFreeNeeded, IsValidatorFreeNeeded;
+			Boolean IsVerifierFreeNeeded, IsValidatorFreeNeeded, KeyFromMessage;
 
 		  FVerificationResult = SBStrUtils.__Global.EmptyString;
 			TElXMLDOMNode SignedNode, CurrentNode;
@@ -209,8 +209,16 @@ namespace SBXMLSAMLCore
 					else
 					{
 						Verifier.Load(CurrentNode as TElXMLDOMElement);
+						// With no certificate or key given, the key is the one the message carries: it is
+						// taken from the message's X509Data only, and that certificate is validated below
+						KeyFromMessage = (FCertificate == null) && (Verifier.KeyData == null) && (Verifier.HMACKey == null);
+						for (int i = 0; KeyFromMessage && (Verifier.KeyData == null) && (i < Verifier.Signature.KeyInfo.Count); i++)
+							Verifier.KeyData = Verifier.Signature.KeyInfo[i] as TElXMLKeyInfoX509Data;
 						if (FCertificate == null)
+						{
 							Result = FLicensed ? Verifier.ValidateSignatureLicensed() : Verifier.ValidateSignature();
+							if (!Result || (KeyFromMessage && (Verifier.KeyData == null))) return false;
+						}
 						else
 						{
 							KeyInfo = new TElXMLKeyInfoX509Data(false);
@@ -247,7 +255,7 @@ namespace SBXMLSAMLCore
 							Result = FLicensed ? Verifier.ValidateReferencesLicensed() : Verifier.ValidateReferences();
 							if (!Result) return Result;
 						}
-						if (FValidateCertificate && ((FCertificate != null) || ((Verifier.KeyData != null) && (Verifier.KeyData is TElXMLKeyInfoX509Data))))
+						if ((FValidateCertificate || KeyFromMessage) && ((FCertificate != null) || ((Verifier.KeyData != null) && (Verifier.KeyData is TElXMLKeyInfoX509Data))))
 						{
 							TElX509CertificateValidator Validator = new TElX509CertificateValidator();
 							try
@@ -306,8 +314,9 @@ namespace SBXMLSAMLCore
 		/// </summary>
 		public String VerificationResult { get { return FVerificationResult; } }
 		/// <summary>
-		/// If this property is set to TRUE and the certificate from incoming signed message is not
-		/// trustworthy, the message will not be accepted as valid.
+		/// If this property is set to TRUE and the certificate the incoming signed message is checked
+		/// with is not trustworthy, the message will not be accepted as valid. With no Certificate set,
+		/// the certificate the message carries is always validated.
 		/// </summary>
 		public Boolean ValidateCertificate { get { return FValidateCertificate; } set { FValidateCertificate = value; } }
 		/// <summary>

@@ -104,5 +104,22 @@ namespace Security.Tests.Saml
 			handler.OnValidatorPrepared += (object s, ref SBCertValidator.TElX509CertificateValidator v, SBX509.TElX509Certificate c) => v.ImplicitlyTrustSelfSignedCertificates = true;
 			new TElSAMLAssertionElement { Handler = handler }.LoadFromXML(Load(signed).DocumentElement);
 		}
+
+		// With no certificate set, a signature made with the key that the message carries in
+		// its KeyInfo (a key value, no certificate to trust) is not taken
+		[Fact]
+		public void MessagesOwnKeyIsNotTakenWithoutACertificate()
+		{
+			var key = XmlSignatureTests.RSAKey(out _);
+			key.Update();
+			var signer = new TElSAMLSignatureHandler { FLicensed = true };
+			signer.OnSignerPrepared += (object s, ref SBXMLSig.TElXMLSigner Signer) => Signer.KeyData = key;
+			var assertion = Assertion("alice");
+			assertion.Handler = signer;
+			assertion.Signed = true;
+			string signed = Save(assertion);
+			Assert.Contains("RSAKeyValue", signed);
+			Assert.Throws<EElSAMLError>(() => new TElSAMLAssertionElement { Handler = new TElSAMLSignatureHandler { FLicensed = true } }.LoadFromXML(Load(signed).DocumentElement));
+		}
 	}
 }
