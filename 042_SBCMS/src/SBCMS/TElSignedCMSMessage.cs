@@ -338,7 +338,7 @@ namespace SBCMS
 		
 		protected internal virtual TElMemoryCRLStorage GetCRLs()
 		{
-			return FCRLs;
+			return FMessage.SignedData.CRLs;
 		}
 
 		protected internal virtual SBOCSPStorage.TElOCSPResponseStorage GetOCSPResponses()

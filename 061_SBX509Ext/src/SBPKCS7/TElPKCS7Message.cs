@@ -301,6 +301,7 @@ public class TElPKCS7Message : IDisposable
         // Old content parts are cleared first because ProcessContentInfo adds the parts it finds
         // to SignedData.
         SignedData.ClearContentParts();
+        FSignedData.FCRLs.Clear();
         if (!__Global.ProcessContentInfo(((Tag as TElASN1ConstrainedTag).GetField(2) as TElASN1ConstrainedTag), SignedData, ref oid)) 
         {
             result = 7695;
@@ -321,6 +322,7 @@ public class TElPKCS7Message : IDisposable
                 TElASN1ConstrainedTag).GetField(4).TagId == Convert.ToByte(161))) && ((Tag
                 as TElASN1ConstrainedTag).Count > 5)) == true)
             {
+                ProcessCRLs(((Tag as TElASN1ConstrainedTag).GetField(4) as TElASN1ConstrainedTag), FSignedData.FCRLs);
                 if (((Tag as TElASN1ConstrainedTag).GetField(5).IsConstrained) && ((Tag as
                     TElASN1ConstrainedTag).GetField(5).TagId == Convert.ToByte(49)))
                     result = ProcessSignerInfos((Tag as TElASN1ConstrainedTag).GetField(5), SignedData.FSignerList);
@@ -342,12 +344,12 @@ public class TElPKCS7Message : IDisposable
         }
         else
         {
-            // With no certificates, a [1] CRL field shifts signerInfos to index 4. CRL contents
-            // are not parsed here.
+            // With no certificates, a [1] CRL field shifts signerInfos to index 4.
             if (((((Tag as TElASN1ConstrainedTag).GetField(3).IsConstrained)
                 && ((Tag as TElASN1ConstrainedTag).GetField(3).TagId == Convert.ToByte(161))
                 ) && ((Tag as TElASN1ConstrainedTag).Count > 4)) == true)
             {
+                ProcessCRLs(((Tag as TElASN1ConstrainedTag).GetField(3) as TElASN1ConstrainedTag), FSignedData.FCRLs);
                 if (((Tag as TElASN1ConstrainedTag).GetField(4).IsConstrained) && ((Tag as
                     TElASN1ConstrainedTag).GetField(4).TagId == Convert.ToByte(49)))
                     result = ProcessSignerInfos((Tag as TElASN1ConstrainedTag).GetField(4), SignedData.FSignerList);
@@ -472,6 +474,7 @@ public class TElPKCS7Message : IDisposable
 
         // As in SignedData, [0] certificates and [1] CRLs are optional and move the signerInfos
         // SET further along.
+        FSignedAndEnvelopedData.FCRLs.Clear();
         if (((Tag as TElASN1ConstrainedTag).GetField(4).TagId == Convert.ToByte(160)) &&
             ((Tag as TElASN1ConstrainedTag).Count > 5))
         {
@@ -479,8 +482,12 @@ public class TElPKCS7Message : IDisposable
                 TElASN1ConstrainedTag), FSignedAndEnvelopedData.FCertStorage);
             if (((Tag as TElASN1ConstrainedTag).GetField(5).TagId == Convert.ToByte(161)) &&
                 ((Tag as TElASN1ConstrainedTag).Count > 6))
+            {
+                if ((Tag as TElASN1ConstrainedTag).GetField(5).IsConstrained)
+                    ProcessCRLs(((Tag as TElASN1ConstrainedTag).GetField(5) as TElASN1ConstrainedTag), FSignedAndEnvelopedData.FCRLs);
                 result = ProcessSignerInfos((Tag as TElASN1ConstrainedTag).GetField(6),
                     FSignedAndEnvelopedData.FSignerList);
+            }
             else if ((Tag as TElASN1ConstrainedTag).GetField(5).TagId == Convert.ToByte(49))
                 result = ProcessSignerInfos((Tag as TElASN1ConstrainedTag).GetField(5),
                     FSignedAndEnvelopedData.FSignerList);
@@ -499,6 +506,7 @@ public class TElPKCS7Message : IDisposable
                     result = 7706;
                     return result;
                 }
+                ProcessCRLs(((Tag as TElASN1ConstrainedTag).GetField(4) as TElASN1ConstrainedTag), FSignedAndEnvelopedData.FCRLs);
                 result = ProcessSignerInfos((Tag as TElASN1ConstrainedTag).GetField(5),
                     FSignedAndEnvelopedData.FSignerList);
             } else if ((Tag as TElASN1ConstrainedTag).GetField(4).TagId == Convert.ToByte(49))
@@ -924,6 +932,27 @@ public class TElPKCS7Message : IDisposable
         obj2 = cert; SBUtils.__Global.FreeAndNil(ref obj2); cert = obj2 as TElX509Certificate;
     }
 
+    /// <summary>
+    /// Reads the CRLs of a [1] crls field into Storage (what the load does past its licence check);
+    /// an entry that is no CRL is skipped.
+    /// </summary>
+    protected internal void ProcessCRLs(TElASN1ConstrainedTag Tag, SBCRLStorage.TElMemoryCRLStorage Storage)
+    {
+        int size;
+        byte[] crlValue = null;
+        SBCRL.TElCertificateRevocationList crl;
+        for (int i = 0; i < Tag.Count; i++)
+        {
+            size = 0;
+            Tag.GetField(i).SaveToBuffer(ref crlValue, ref size);
+            SBUtils.__Global.SetLength(ref crlValue, size);
+            Tag.GetField(i).SaveToBuffer(ref crlValue, ref size);
+            crl = new SBCRL.TElCertificateRevocationList((Component)null);
+            if (crl.LoadCRL(SBUtils.__Global.CloneArray(crlValue, 0, size)) == 0)
+                Storage.AddChecked(crl);
+        }
+    }
+
     protected internal int ProcessSignerInfos(TElASN1CustomTag Tag, ArrayList SignerList)
     {
         int i;
@@ -1159,6 +1188,12 @@ public class TElPKCS7Message : IDisposable
             SaveCertificates(FSignedData.FCertStorage, tag2);
             tag2.TagId = 160;
         }
+        if (FSignedData.FCRLs.Count > 0)
+        {
+            tag2 = (Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag);
+            SaveCRLs(FSignedData.FCRLs, tag2);
+            tag2.TagId = 161;
+        }
         tag2 = (Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag);
         SaveSignerInfos(tag2, FSignedData.FSignerList);
     }
@@ -1187,6 +1222,22 @@ public class TElPKCS7Message : IDisposable
                 tag.Content = value;
                 i++;
             } while (i != _stop);
+        }
+    }
+
+    /// <summary>
+    /// Writes each CRL of Storage as its complete encoding, as SaveCertificates writes certificates.
+    /// </summary>
+    protected internal void SaveCRLs(SBCRLStorage.TElMemoryCRLStorage Storage, TElASN1ConstrainedTag Tag)
+    {
+        TElASN1SimpleTag tag;
+        byte[] value;
+        for (int i = 0; i < Storage.Count; i++)
+        {
+            tag = (Tag.GetField(Tag.AddField(false)) as TElASN1SimpleTag);
+            tag.WriteHeader = false;
+            Storage[i].SaveToBuffer(out value);
+            tag.Content = value;
         }
     }
 
@@ -1321,6 +1372,12 @@ public class TElPKCS7Message : IDisposable
             tag3 = (Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag);
             tag3.TagId = 160;
             SaveCertificates(FSignedAndEnvelopedData.FCertStorage, tag3);
+        }
+        if (FSignedAndEnvelopedData.FCRLs.Count > 0)
+        {
+            tag3 = (Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag);
+            SaveCRLs(FSignedAndEnvelopedData.FCRLs, tag3);
+            tag3.TagId = 161;
         }
         tag3 = (Tag.GetField(Tag.AddField(true)) as TElASN1ConstrainedTag);
         SaveSignerInfos(tag3, FSignedAndEnvelopedData.FSignerList);

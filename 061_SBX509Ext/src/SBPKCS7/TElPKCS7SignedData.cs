@@ -17,7 +17,7 @@ using SBPEM;
 namespace SBPKCS7
 {
 	/// <summary>
-	/// Signed-data container: content parts, signers and certificates. Saving goes through FOwner,
+	/// Signed-data container: content parts, signers, certificates and CRLs. Saving goes through FOwner,
 	/// which must be set before SaveToBuffer or SaveToStream is called.
 	/// </summary>
 	public class TElPKCS7SignedData : IDisposable
@@ -27,6 +27,8 @@ namespace SBPKCS7
 		internal ArrayList FSignerList;
 		
 		internal TElMemoryCertStorage FCertStorage;
+
+		internal SBCRLStorage.TElMemoryCRLStorage FCRLs = new SBCRLStorage.TElMemoryCRLStorage();
 		
 		internal TElPKCS7Message FOwner;
 		
@@ -220,6 +222,11 @@ namespace SBPKCS7
 		public TElMemoryCertStorage Certificates 
 		{
 			get { return FCertStorage; }
+		}
+
+		public SBCRLStorage.TElMemoryCRLStorage CRLs 
+		{
+			get { return FCRLs; }
 		}
 
 		public byte[] Content 

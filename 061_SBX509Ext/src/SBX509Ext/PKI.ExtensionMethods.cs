@@ -336,6 +336,14 @@ namespace SBCRLStorage
             }
         }
 
+        /// <summary>
+        /// Add for a reader past its own licence check (the PKCS#7 load): keeps CRL itself, already read.
+        /// </summary>
+        internal int AddChecked(SBCRL.TElCertificateRevocationList CRL)
+        {
+            return FList.Add(CRL);
+        }
+
         public void Remove(int Index)
         {
             FList.RemoveAt(Index);

@@ -98,6 +98,32 @@ namespace Security.Tests.X509.Messages
 			Assert.Contains("id-smime-aa-signingCertificate", Behind.Run("openssl", "cms -cmsout -print -inform DER -in cms.p7s"));
 		}
 
+		[Fact]
+		public void CRLs_put_into_a_signed_message_are_saved_and_read_back()
+		{
+			TElX509Certificate CA = Pki.Cert("ca");
+			SBCRL.TElCertificateRevocationList Crl = new SBCRL.TElCertificateRevocationList();
+			Crl.Add(Pki.Cert("tsa", false).SerialNumber);
+			Crl.ThisUpdate = System.DateTime.UtcNow;
+			Crl.NextUpdate = System.DateTime.UtcNow.AddDays(7);
+			byte[] Der = null;
+			int Size = 0;
+			Crl.SaveSignedCRL(ref Der, ref Size, CA);
+			Der = new byte[Size];
+			Assert.Equal(0, Crl.SaveSignedCRL(ref Der, ref Size, CA));
+			TElSignedCMSMessage Msg = SignedMessage(Content);
+			// the list as CRLs.Add keeps it (Add's copy reads it through the licence check)
+			((System.Collections.IList)Behind.Get(Msg.CRLs, "FList")).Add(Crl);
+			File.WriteAllBytes(Pki.FileName("cms-crl.p7s"), Save(Msg));
+			Assert.Contains("Verification successful", Behind.Run("openssl", "cms -verify -inform DER -in cms-crl.p7s -certfile signer.pem -CAfile ca.pem -out cms-crl.out"));
+			Assert.Contains("BEGIN X509 CRL", Behind.Run("openssl", "pkcs7 -inform DER -in cms-crl.p7s -print_certs"));
+			TElSignedCMSMessage Read = Open(Pki.Bytes("cms-crl.p7s"));
+			Assert.Equal(1, Read.CRLs.Count);
+			byte[] ReadDer;
+			Assert.Equal(0, Read.CRLs[0].SaveToBuffer(out ReadDer));
+			Assert.Equal(SBUtils.__Global.CloneBuffer(Der, 0, Size), ReadDer);
+		}
+
 		/// <summary>
 		/// A TSP client that asks the loopback TSA and reads its reply as the file client does,
 		/// without the token check that starts behind the message verifier's licence check.
