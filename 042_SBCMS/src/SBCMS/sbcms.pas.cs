@@ -30,10 +30,10 @@ namespace SBCMS {
 			switch (FEncoding)
 			{
 				case TSBASN1DirectoryStringEncoding.dsePrintableString :
-					result = SBASN1.__Global.WritePrimitive(20, SBUtils.__Global.BytesOfString(FValue));
+					result = SBASN1.__Global.WritePrimitive(19, SBUtils.__Global.BytesOfString(FValue));
 					break;
 				case TSBASN1DirectoryStringEncoding.dseTeletexString :
-					result = SBASN1.__Global.WritePrimitive(19, SBUtils.__Global.BytesOfString(FValue));
+					result = SBASN1.__Global.WritePrimitive(20, SBUtils.__Global.BytesOfString(FValue));
 					break;
 				case TSBASN1DirectoryStringEncoding.dseUniversalString :
 					// Universal and BMP strings both take UTF-16 little-endian bytes from

@@ -124,6 +124,20 @@ namespace Security.Tests.X509.Messages
 			Assert.Equal(SBUtils.__Global.CloneBuffer(Der, 0, Size), ReadDer);
 		}
 
+		[Fact]
+		public void Signer_location_country_keeps_its_PrintableString_encoding()
+		{
+			TElCMSSignerLocation Location = new TElCMSSignerLocation();
+			Location.CountryName.Value = "DE";
+			byte[] Value = Location.GetValue();
+			File.WriteAllBytes(Pki.FileName("location.der"), Value);
+			Assert.Contains("PRINTABLESTRING", Behind.Run("openssl", "asn1parse -inform DER -in location.der"));
+			TElCMSSignerLocation Read = new TElCMSSignerLocation();
+			Read.SetValue(Value);
+			Assert.Equal(TSBASN1DirectoryStringEncoding.dsePrintableString, Read.CountryName.Encoding);
+			Assert.Equal("DE", Read.CountryName.Value);
+		}
+
 		/// <summary>
 		/// A TSP client that asks the loopback TSA and reads its reply as the file client does,
 		/// without the token check that starts behind the message verifier's licence check.
