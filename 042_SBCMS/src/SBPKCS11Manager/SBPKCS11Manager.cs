@@ -155,9 +155,10 @@ namespace SBPKCS11Base
 				tmp = GetAttribute(AttributeType);
 				if ((tmp != null) && (tmp.Length == 8))
 				{
-					year = tmp[3] << 24 | tmp[2] << 16 | tmp[1] << 8 | tmp[0];
-					month = (UInt16)(tmp[5] << 8 | tmp[4]);
-					day = (UInt16)(tmp[7] << 8 | tmp[6]);
+					// CK_DATE keeps the year, month and day as ASCII digits ("20240131").
+					year = (tmp[0] - 48) * 1000 + (tmp[1] - 48) * 100 + (tmp[2] - 48) * 10 + (tmp[3] - 48);
+					month = (UInt16)((tmp[4] - 48) * 10 + (tmp[5] - 48));
+					day = (UInt16)((tmp[6] - 48) * 10 + (tmp[7] - 48));
 					try
 					{
 						Value = new DateTime(year, month, day);

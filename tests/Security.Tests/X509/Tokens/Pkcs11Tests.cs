@@ -132,6 +132,36 @@ namespace Security.Tests.X509.Tokens
 		}
 
 		[Fact]
+		public void KeyObjectReadsItsStartAndEndDatesAsTheTokenKeepsThem()
+		{
+			TElPKCS11Module m = Load();
+			TElPKCS11SessionInfo s = m.OpenSessionEx(SoftHsmToken.SlotIndex(m), false, null, false);
+			TElPKCS11Object key = null;
+			try
+			{
+				s.Login(1, SoftHsmToken.Pin);
+				var attrs = new TElPKCS11AttributeList(m.PlatformAlignment, m.PlatformPointerSize, m.PlatformLongIntSize);
+				attrs.Add(SBPKCS11Base.__Global.CKA_KEY_TYPE, 0x10u); // CKK_GENERIC_SECRET
+				attrs.Add(SBPKCS11Base.__Global.CKA_VALUE, new byte[16]);
+				// CK_DATE: the year, month and day as ASCII digits
+				attrs.Add(SBPKCS11Base.__Global.CKA_START_DATE, Encoding.ASCII.GetBytes("20240131"));
+				attrs.Add(SBPKCS11Base.__Global.CKA_END_DATE, Encoding.ASCII.GetBytes("20251201"));
+				s.AddObject(TSBPKCS11ObjectType.otSecretKey, false, false, false, attrs, ref key);
+				var secret = Assert.IsType<TElPKCS11SecretKeyObject>(key);
+				Assert.Equal(new DateTime(2024, 1, 31), secret.ValidFrom);
+				Assert.Equal(new DateTime(2025, 12, 1), secret.ValidTo);
+			}
+			finally
+			{
+				if (key != null)
+					s.RemoveObject(key);
+				s.Logout();
+				m.CloseSession(s);
+				Unload(m);
+			}
+		}
+
+		[Fact]
 		public void KeyContainerKeepsObjectsAndSignsWithTheTokensKey()
 		{
 			var prov = new TElPKCS11CryptoProvider();
