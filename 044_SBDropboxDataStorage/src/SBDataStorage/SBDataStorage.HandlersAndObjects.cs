@@ -212,12 +212,12 @@ namespace SBDataStorage
 	  }
 
 	  /// <summary>
-	  /// Reset leaves FCachedKey and FEncryptionKey as they are; ClearCache is what drops a cached
-	  /// key.
+	  /// Reset drops the cached key with the container it came from; FEncryptionKey stays.
 	  /// </summary>
 	  public override void Reset()
 	  {
 		  SetLength(ref FEncryptedData, 0);
+		  SetLength(ref FCachedKey, 0);
 		  FAlgorithm = 28679;
 		  FBitsInKey = 256;
 		  FGenericKeys.Clear();

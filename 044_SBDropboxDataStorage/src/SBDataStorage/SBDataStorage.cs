@@ -867,6 +867,7 @@ namespace SBDataStorage
 			FBitsInKey = 256;
 
 			SBUtils.__Global.SetLength(ref FEnvelopedData, 0);
+			SBUtils.__Global.SetLength(ref FCachedKey, 0);
 			FUseOAEP = false; // BC-446 (default is actually false)
 		}
 
