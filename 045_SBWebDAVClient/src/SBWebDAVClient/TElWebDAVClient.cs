@@ -1189,7 +1189,7 @@ namespace SBWebDAVClient
 			{
 				throw new EElWebDAVClientError(178433, "Collection object or URL is expected as a parameter");
 			}
-			this.Upload(FilePath, Dest.FullURL, Dest.Locks, Errors);
+			this.Upload(FilePath, Dest.FullURL + Path.GetFileName(FilePath), Dest.Locks, Errors);
 		}
 
 		public void Upload(String FilePath, String DestURL, TElWebDAVLockList Locks=null, TElWebDAVErrorList Errors=null)
