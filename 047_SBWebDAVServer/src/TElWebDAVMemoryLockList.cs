@@ -185,16 +185,16 @@ public class TElWebDAVMemoryLockList : TElWebDAVCustomLockList
         DateTime Timestamp;
         TElWebDAVLock Lock;
         object obj;
-        // Cleanup runs before the write lock is taken.
+        Document = new TElXMLDOMDocument();
+        this.Enter(false);
+        try
+    {
+        // Cleanup runs under the write lock.
         if (Clear)
     {
         this.Cleanup();
         }
 
-        Document = new TElXMLDOMDocument();
-        this.Enter(false);
-        try
-    {
         Document.LoadFromStream(Stream);
         // The root must match both the local name and the namespace that SaveToStream writes, or
         // the load is rejected.
