@@ -32,17 +32,18 @@ namespace SBSimpleFTPS
 		protected internal System.Exception FError;
 
 		/// <summary>
-		/// Runs on the transfer thread when it finishes. The state set here ends the wait in
-		/// TerminateActiveChunks and the polling loop in Execute.
+		/// Runs on the transfer thread when it finishes. The state, set after the part and the
+		/// client are released, ends the wait in TerminateActiveChunks and the polling loop in
+		/// Execute.
 		/// </summary>
 		protected internal void HandleThreadTerminate(object Sender)
 		{
+			FStreamAccess.ReleasePart(FStream);
+			FOwner.DoInnerClientDestroyed(FClient);
 			if (((TElFTPSTransferThread)Sender).FSucceeded)
 				FState = TSBFTPSTransferChunkState.tcsSucceeded;
 			else
 				FState = TSBFTPSTransferChunkState.tcsFailed;
-			FStreamAccess.ReleasePart(FStream);
-			FOwner.DoInnerClientDestroyed(FClient);
 		}
 
 		/// <summary>
