@@ -34,11 +34,13 @@ namespace SBSimpleFTPS
 		/// <summary>
 		/// Runs on the transfer thread when it finishes. The state, set after the part and the
 		/// client are released, ends the wait in TerminateActiveChunks and the polling loop in
-		/// Execute.
+		/// Execute. A failed chunk keeps its part, as Execute retries the range into it; the stream
+		/// access frees that part at the end.
 		/// </summary>
 		protected internal void HandleThreadTerminate(object Sender)
 		{
-			FStreamAccess.ReleasePart(FStream);
+			if (((TElFTPSTransferThread)Sender).FSucceeded)
+				FStreamAccess.ReleasePart(FStream);
 			FOwner.DoInnerClientDestroyed(FClient);
 			if (((TElFTPSTransferThread)Sender).FSucceeded)
 				FState = TSBFTPSTransferChunkState.tcsSucceeded;
