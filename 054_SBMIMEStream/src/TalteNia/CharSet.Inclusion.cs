@@ -4,19 +4,19 @@ namespace TalteNia
 	internal partial struct CharSet
 	{
 		/// <summary>
-		/// True when the intersection of the two sets equals aFirst.
+		/// True when the intersection of the two sets equals aSecond.
 		/// </summary>
 		public static bool operator >= ( CharSet aFirst, CharSet aSecond )
 		{
-			return aFirst * aSecond == aFirst;
+			return aFirst * aSecond == aSecond;
 		}
 			
 		/// <summary>
-		/// True when the intersection of the two sets equals aSecond.
+		/// True when the intersection of the two sets equals aFirst.
 		/// </summary>
 		public static bool operator <= (CharSet aFirst, CharSet aSecond )
 		{
-			return aSecond * aFirst == aSecond;
+			return aSecond * aFirst == aFirst;
 		}
 	} // CharSet
 }

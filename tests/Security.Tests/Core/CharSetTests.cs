@@ -21,5 +21,18 @@ namespace Security.Tests.Core
 			Assert.True(A == B);
 			Assert.Throws<ArgumentOutOfRangeException>(() => A.Set(65536));
 		}
+
+		[Fact]
+		public void InclusionOperatorsTellSupersetAndSubset()
+		{
+			CharSet A = new CharSet(), B = new CharSet();
+			A.Set('a');
+			A.Set('b');
+			B.Set('a');
+			Assert.True(A >= B);
+			Assert.False(B >= A);
+			Assert.True(B <= A);
+			Assert.False(A <= B);
+		}
 	}
 }
