@@ -54,9 +54,9 @@ namespace SBFTPSCommon
             // Owner, group and other triplets come from bits 8-6, 5-3 and 2-0; each helper call
             // masks its own low three bits. E.g. 0x1ED (octal 755) gives "rwxr-xr-x".
             result = UnixPermissionFor3Bits(Permissions >> 6) + UnixPermissionFor3Bits(Permissions >> 3) + UnixPermissionFor3Bits(Permissions);
-            // Bit 9 (value 512, octal 1000) is read as the directory flag, giving a leading "d" or
-            // "-".
-            if ((int)(Permissions & (uint)512) != 0)
+            // The file type bits (mask octal 170000) give a leading "d" for a directory (octal
+            // 040000) and "-" otherwise; bit 9 is the sticky bit, not the type.
+            if ((int)(Permissions & (uint)0xF000) == 0x4000)
                 result = "d" + result;
             else
                 result = "-" + result;

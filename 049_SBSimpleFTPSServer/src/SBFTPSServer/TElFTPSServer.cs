@@ -158,7 +158,7 @@ public partial class TElFTPSServer : TSBControlBase
 			if (FileInfo.AttributeIncluded(32)) {
 				Result = SBFTPSCommon.__Global.UnixPermissionsToStringRwx((uint)FileInfo.UnixPermissions);
 			} else if (FileInfo.FileType == TSBFTPSServerFileType.fstDirectory) {
-				Result = SBFTPSCommon.__Global.UnixPermissionsToStringRwx(0x3FF);
+				Result = SBFTPSCommon.__Global.UnixPermissionsToStringRwx(0x41FF);
 			} else {
 				Result = SBFTPSCommon.__Global.UnixPermissionsToStringRwx(0x1FF);
 			}
