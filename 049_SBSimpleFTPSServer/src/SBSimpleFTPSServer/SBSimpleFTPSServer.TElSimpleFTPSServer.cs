@@ -157,12 +157,12 @@ namespace SBSimpleFTPSServer
 				{
 					// The lock is released before OnNewConnection fires and before the session is
 					// resumed. A handler that calls Stop or opens a session therefore cannot
-					// deadlock on the lock. These steps sit in finally, so they also run when
-					// setup throws. In that case Session may still be null.
+					// deadlock on the lock. Only the release sits in finally: when setup throws,
+					// the error goes on and no session is announced or started.
 					FSharedResource.Done();
-					this.DoNewConnection(Session);
-					Session.Resume();
 				}
+				this.DoNewConnection(Session);
+				Session.Resume();
 			}
 		}
 

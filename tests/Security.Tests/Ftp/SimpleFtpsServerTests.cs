@@ -120,6 +120,33 @@ namespace Security.Tests.Ftp
 			}
 		}
 
+		/// A session whose engine can't be made: the engine's error reaches the caller, not
+		/// a NullReferenceException from starting a session that was never made.
+		[Fact]
+		public void SessionSetupErrorReachesTheCaller()
+		{
+			var S = new FailingServer();
+			var Socket = new SBSocket.TElSocket();
+			bool Reject = false;
+			Assert.Throws<System.InvalidOperationException>(() => S.NewConnection(Socket, ref Reject));
+		}
+
+		class FailingServer : TElSimpleFTPSServer
+		{
+			public FailingServer() : base(null) { }
+			public void NewConnection(SBSocket.TElSocket Socket, ref bool Reject) => HandleListenerNewConnection(this, Socket, ref Reject);
+			protected internal override TElFTPSServer CreateServerObject() => throw new System.InvalidOperationException("no engine");
+		}
+
+		/// The LIST line's type comes from the mode's file type (a directory's stat mode
+		/// 040755), not from bit 9, which is the sticky bit (a sticky file 0101777).
+		[Fact]
+		public void ListModeTellsDirectoriesByFileType()
+		{
+			Assert.Equal("drwxr-xr-x", SBFTPSCommon.__Global.UnixPermissionsToStringRwx(0x41ED));
+			Assert.Equal("-rwxrwxrwx", SBFTPSCommon.__Global.UnixPermissionsToStringRwx(0x83FF));
+		}
+
 		static string Curl(string Args)
 		{
 			var P = Process.Start(new ProcessStartInfo("curl", Args) { UseShellExecute = false, RedirectStandardOutput = true });
