@@ -215,7 +215,7 @@ namespace Alpha.FirmaDistribuida
                 {
                     docPreSigned.Open(pdfPreSign);
                     handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
-                    handler.HashAlgorithm = 28929;
+                    handler.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
                     handler.CustomName = "Adobe.PPKMS";
                     TElPDFSignature signatureX = docPreSigned.Signatures[docPreSigned.AddSignature()];
                     signatureX.SignatureType = 1;
@@ -270,7 +270,7 @@ namespace Alpha.FirmaDistribuida
                     {
                         docPreSigned.Open(fileStreamPreSigned);
                         handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
-                        handler.HashAlgorithm = 28929;
+                        handler.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
                         handler.CustomName = "Adobe.PPKMS";
                         TElPDFSignature signatureX = docPreSigned.Signatures[docPreSigned.AddSignature()];
                         signatureX.SignatureType = 1;
@@ -331,7 +331,7 @@ namespace Alpha.FirmaDistribuida
                     {
                         docPreSigned.Open(fileStreamPreSigned);
                         handler.SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1;
-                        handler.HashAlgorithm = 28929;
+                        handler.HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256;
                         handler.CustomName = "Adobe.PPKMS";
                         TElPDFSignature signatureX = docPreSigned.Signatures[docPreSigned.AddSignature()];
                         signatureX.SignatureType = 1;

@@ -68,7 +68,7 @@ namespace Security.Tests.AlphaFirma
 		{
 			var stream = PdfSamples.Writable(PdfSamples.OnePage());
 			var doc = PdfSigning.Open(stream);
-			var handler = new TElPDFPublicKeySecurityHandler { SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1, HashAlgorithm = 28929, CustomName = "Adobe.PPKMS" };
+			var handler = new TElPDFPublicKeySecurityHandler { SignatureType = TSBPDFPublicKeySignatureType.pstPKCS7SHA1, HashAlgorithm = SBConstants.__Global.SB_ALGORITHM_DGST_SHA256, CustomName = "Adobe.PPKMS" };
 			TElPDFSignature sig = doc.Signatures[doc.AddSignature()];
 			sig.SignatureType = 1;
 			sig.Handler = handler;
@@ -95,7 +95,7 @@ namespace Security.Tests.AlphaFirma
 		/// <summary>
 		/// Sign from its start, the library's entries called past their checks. pdfsig lists the
 		/// signature but can't check adbe.x509.rsa_sha1: its Contents (a DER OCTET STRING holding the
-		/// PKCS#1 signature over the SHA-1 of the signed ranges) is checked with BouncyCastle.
+		/// PKCS#1 signature over the SHA-256 of the signed ranges) is checked with BouncyCastle.
 		/// </summary>
 		[Fact]
 		public void SignPastTheLicenceChecksWritesASignedCopy()
@@ -112,7 +112,7 @@ namespace Security.Tests.AlphaFirma
 			var range = System.Text.RegularExpressions.Regex.Match(System.Text.Encoding.ASCII.GetString(pdf), @"/ByteRange\s*\[\s*0\s+(\d+)\s+(\d+)").Groups;
 			int end = int.Parse(range[1].Value), start = int.Parse(range[2].Value);
 			var value = (Org.BouncyCastle.Asn1.Asn1OctetString)new Org.BouncyCastle.Asn1.Asn1InputStream(Org.BouncyCastle.Utilities.Encoders.Hex.Decode(System.Text.Encoding.ASCII.GetString(pdf, end + 1, start - end - 2))).ReadObject();
-			var verifier = Org.BouncyCastle.Security.SignerUtilities.GetSigner("SHA1withRSA");
+			var verifier = Org.BouncyCastle.Security.SignerUtilities.GetSigner("SHA256withRSA");
 			verifier.Init(false, new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(d, "c.pem"))).GetPublicKey());
 			verifier.BlockUpdate(pdf, 0, end);
 			verifier.BlockUpdate(pdf, start, pdf.Length - start);
