@@ -160,19 +160,25 @@ namespace solvetra {
         }
 
         private bool downloadSignedFile() {
+            string original = null;
             try {
                 WebOperations.waitForElement(driver, By.Id("signer-download-file"), "visible");
                 WebOperations.scrollToElement(driver, "signer-download-file");
-                // Usuwamy oryginał przed pobraniem podpisanego pliku
+                // Odkładamy oryginał na bok przed pobraniem podpisanego pliku
+                original = System.IO.Path.GetTempFileName();
+                System.IO.File.Copy(ParamsParser.filePath, original, true);
                 System.IO.File.Delete(ParamsParser.filePath);
 
                 Thread.Sleep(1000);
                 TryClick(By.Id("signer-download-file"), "Błąd pobrania podpisanego pliku");
 
                 FileOperations.WaitForFileDownload(ParamsParser.filePath);
+                System.IO.File.Delete(original);
             }
             catch (Exception e) {
                 new LogWriter(e + "{0} Exception caught.");
+                // Bez podpisanego pliku oryginał wraca na miejsce
+                if (original != null && !System.IO.File.Exists(ParamsParser.filePath)) System.IO.File.Move(original, ParamsParser.filePath);
                 return false;
             }
 

@@ -73,6 +73,23 @@ namespace Security.Tests.Portal
 		}
 
 		[Fact]
+		public void FileSignKeepsTheFileWhenTheSignedOneIsNotDownloaded()
+		{
+			using (var run = new PortalRun())
+			{
+				string file = run.Write("sign/umowa.txt", "Umowa najmu");
+				run.Start("FileSign", new Dictionary<string, object> { { "filePath", file } });
+				run.WaitFor(() => run.Log.Contains("File signed successfully"), "the signature");
+				// the portal goes away before the signed file is downloaded
+				run.Server.Dispose();
+				Assert.True(run.Program.WaitForExit(120000), "FileSign did not end");
+				Assert.Contains("Can't download file", run.Log);
+				Assert.NotEqual("OK", run.Result.Trim());
+				Assert.Equal("Umowa najmu", File.ReadAllText(file));
+			}
+		}
+
+		[Fact]
 		public void GeneralScriptureFilesTheLetterWithAttachmentsAndWaitsForTheUsersSignature()
 		{
 			using (var run = new PortalRun())
