@@ -31,12 +31,12 @@ namespace solvetra.Managers
                     // decoded before splitting.
                     if (allKeys != "null" && JsonConvert.DeserializeObject<string>(allKeys).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList().Contains("authorizationState")){
 
-                        // Loops with no delay or limit until the value is neither empty nor an
+                        // Polls every 500 ms, with no limit, until the value is neither empty nor an
                         // encoded "{}"; it only returns once the page has filled in the state.
                         do
                         {
                             authorizationState = await webView.ExecuteScriptAsync("sessionStorage.getItem('authorizationState')");
-
+                            await Task.Delay(500);
                         } while (string.IsNullOrEmpty(authorizationState) || authorizationState.Equals("\"{}\""));
                     }
 
