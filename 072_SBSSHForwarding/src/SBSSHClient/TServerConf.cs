@@ -186,17 +186,17 @@ namespace SBSSHClient {
 		}
 		
 		/// <summary>
-		/// True when every flag in aFirst is also in aSecond.
+		/// True when every flag in aSecond is also in aFirst.
 		/// </summary>
 		public static bool operator >= (TServerConf aFirst, TServerConf aSecond) { 
-			return (aFirst * aSecond == aFirst);
+			return (aFirst * aSecond == aSecond);
 		}
 		
 		/// <summary>
-		/// True when every flag in aSecond is also in aFirst.
+		/// True when every flag in aFirst is also in aSecond.
 		/// </summary>
 		public static bool operator <= (TServerConf aFirst, TServerConf aSecond) { 
-			return (aSecond * aFirst == aSecond);
+			return (aSecond * aFirst == aFirst);
 		}
 	}
 }

@@ -125,5 +125,18 @@ namespace Security.Tests.Ssh
 				C.Close(false);
 			}
 		}
+
+		[Fact]
+		public void ServerConfInclusionOperatorsTellSupersetAndSubset()
+		{
+			SBSSHClient.TServerConf A = new SBSSHClient.TServerConf(new ulong[4]), B = A;
+			A.Set(1);
+			A.Set(70);
+			B.Set(70);
+			Assert.True(A >= B);
+			Assert.False(B >= A);
+			Assert.True(B <= A);
+			Assert.False(A <= B);
+		}
 	}
 }
