@@ -948,7 +948,7 @@ public class TElPKCS7Message : IDisposable
             SBUtils.__Global.SetLength(ref crlValue, size);
             Tag.GetField(i).SaveToBuffer(ref crlValue, ref size);
             crl = new SBCRL.TElCertificateRevocationList((Component)null);
-            if (crl.LoadCRL(SBUtils.__Global.CloneArray(crlValue, 0, size)) == 0)
+            if (crl.LoadFromBufferChecked(crlValue, 0, size) == 0)
                 Storage.AddChecked(crl);
         }
     }
