@@ -28,11 +28,7 @@ namespace SBSolFSAdapter
 		: base(storage, fileName, createNew, readEnabled, writeEnabled, shareDenyRead, shareDenyWrite, encryption, password, compression, compressionLevel, pagesPerCluster)
 	{
 	}
-		/// <summary>
-		/// The default encryption here is etAES128, unlike the other overloads, which pass none or
-		/// use the base default.
-		/// </summary>
-		public TElSolFSFileStream(CBFS_Storage.SolFSStorage storage, string fileName, System.IO.FileMode mode, System.IO.FileAccess access, System.IO.FileShare share, CBFS_Storage.SolFSEncryption encryption = CBFS_Storage.SolFSEncryption.etAES128, string password = "", CBFS_Storage.SolFSCompression compression = CBFS_Storage.SolFSCompression.ctNone, int compressionLevel = 0, int pagesPerCluster = 0)
+		public TElSolFSFileStream(CBFS_Storage.SolFSStorage storage, string fileName, System.IO.FileMode mode, System.IO.FileAccess access, System.IO.FileShare share, CBFS_Storage.SolFSEncryption encryption = CBFS_Storage.SolFSEncryption.etNone, string password = "", CBFS_Storage.SolFSCompression compression = CBFS_Storage.SolFSCompression.ctNone, int compressionLevel = 0, int pagesPerCluster = 0)
 		: base(storage, fileName, mode, access, share, encryption, password, compression, compressionLevel, pagesPerCluster)
 	{
 	}
