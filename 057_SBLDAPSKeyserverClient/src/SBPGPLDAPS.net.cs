@@ -723,6 +723,7 @@ namespace SBLDAPSKeyserverClient
             string ObjectDN = null;
             byte[] KeyID = new byte[8];
 
+            FindBaseKeyspaceDN();
             try
             {
                 NeedAdd = false;
