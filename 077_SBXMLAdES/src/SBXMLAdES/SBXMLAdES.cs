@@ -125,10 +125,9 @@ namespace SBXMLAdES
             FailureInfo = 0;
             ReplyCMS = null;
             // The out values start at zero and null and keep them unless the base call sets them.
-            base.ProcessReply(Reply, out ServerResult, out FailureInfo, out ReplyCMS);
+            int result = base.ProcessReply(Reply, out ServerResult, out FailureInfo, out ReplyCMS);
 
-            // The result is always 0, whatever the reply holds.
-            int result = 0;
+            // The base call's result is passed on: non-zero for a reply that can't be decoded.
             return result;
         }
 

@@ -75,5 +75,14 @@ namespace Security.Tests.XmlSec
 				Assert.Throws<SBUtils.EElLicenseError>(() => XmlSignatureTests.Verify(signed, key, new TElXAdESVerifier()));
 			}
 		}
+
+		// a time-stamp reply that can't be read (here an empty one) is not handed on as a success
+		[Fact]
+		public void UnreadableTimestampReplyIsReportedAsFailed()
+		{
+			var client = new SBXMLAdES.TElFileTSPClientExt(null);
+			Assert.Equal(0x14805, client.ProcessReply(new byte[0], out int status, out int failure, out byte[] token));
+			Assert.Null(token);
+		}
 	}
 }
