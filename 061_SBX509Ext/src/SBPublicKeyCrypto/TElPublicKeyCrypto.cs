@@ -948,14 +948,14 @@ namespace SBPublicKeyCrypto {
 		}
 		
 		/// <summary>
-		/// Sizes output with the pkoSignDetached estimate, not a verify estimate.
+		/// Sizes output with the verify estimate, as BeginVerify does.
 		/// </summary>
 		public TSBPublicKeyVerificationResult Verify(byte[] InBuffer, int InIndex, int InSize, ref byte[] OutBuffer, int OutIndex, ref int OutSize) {
 			if (FBusy) throw new EElPublicKeyCryptoError("Async operation pending");
 			if (!SupportsSigning) throw new EElPublicKeyCryptoError("Unsupported operation");
 			if ((FKeyMaterial == null)||(!FKeyMaterial.PublicKey)) throw new EElPublicKeyCryptoError("Public key not found");
 			DecodeInput(InBuffer, InIndex, InSize);
-			int i= EstimateOutputSize(FInputSpool, 0, (FInputSpool == null) ? (0) : FInputSpool.Length, TSBPublicKeyOperation.pkoSignDetached);
+			int i= EstimateOutputSize(FInputSpool, 0, (FInputSpool == null) ? (0) : FInputSpool.Length, TSBPublicKeyOperation.pkoVerify);
 			if (FOutputEncoding == TSBPublicKeyCryptoEncoding.pkeBase64) i= (int)((2 + i) / 3 * 4);
 			TSBPublicKeyVerificationResult FResult;
 			if (i > OutSize) {
@@ -1252,8 +1252,7 @@ namespace SBPublicKeyCrypto {
 		}
 		
 		/// <summary>
-		/// Output is sized as a verify here, while the synchronous Verify uses the detached-sign
-		/// estimate.
+		/// Output is sized as a verify here, as in the synchronous Verify.
 		/// </summary>
 		public void BeginVerify(byte[] InBuffer, int InIndex, int InSize) {
 			if (FBusy) throw new EElPublicKeyCryptoError("Async operation pending");

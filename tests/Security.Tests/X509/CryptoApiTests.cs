@@ -88,6 +88,18 @@ namespace Security.Tests.X509
 		}
 
 		[Fact]
+		public void AttachedVerifyIsSizedAsAVerify()
+		{
+			// RSA PKCS#1 signs detached only: an attached Verify is refused as BeginVerify refuses it
+			var km = new SBPublicKeyCrypto.TElRSAKeyMaterial();
+			km.Generate(512);
+			var rsa = new SBPublicKeyCrypto.TElRSAPublicKeyCrypto { KeyMaterial = km };
+			byte[] data = new byte[20], sig = null;
+			int size = 0;
+			Assert.Throws<SBPublicKeyCrypto.EElPublicKeyCryptoError>(() => rsa.Verify(data, 0, data.Length, ref sig, 0, ref size));
+		}
+
+		[Fact]
 		public void RabbitProducesTheReferenceKeystream()
 		{
 			// eSTREAM reference output for the all-zero key and no IV
