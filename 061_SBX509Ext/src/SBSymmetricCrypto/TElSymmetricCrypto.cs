@@ -77,14 +77,14 @@ namespace SBSymmetricCrypto
 		}
 
 		/// <summary>
-		/// Once a context exists, the setting goes to the context and not to FPadding.
+		/// Once a context exists, the setting goes to the context as well as to FPadding, which
+		/// the next context starts from.
 		/// </summary>
 		internal void SetPadding(TSBSymmetricCipherPadding Value)
 		{
+			FPadding = Value;
 			if (FContext != null)
 				FContext.Padding = __Global.ConvertSymmetricCipherPadding(Value);
-			else
-				FPadding = Value;
 		}
 
 
@@ -273,7 +273,7 @@ namespace SBSymmetricCrypto
 				FContext = GetSuitableCryptoProvider().EncryptInit(FAlgID, __Global.ConvertSymmetricCryptoMode(FMode), FKeyMaterial.FKey, null, null, null);
 			else
 				FContext = GetSuitableCryptoProvider().EncryptInit(FAlgOID, SBUtils.__Global.EmptyBuffer, __Global.ConvertSymmetricCryptoMode(FMode), FKeyMaterial.FKey, null, null, null);
-			// Padding chosen before the context existed is copied into the new context.
+			// The padding last set is copied into the new context.
 			FContext.Padding = __Global.ConvertSymmetricCipherPadding(FPadding);
 		}
 

@@ -88,6 +88,20 @@ namespace Security.Tests.X509
 		}
 
 		[Fact]
+		public void PaddingSetAfterAnEncryptionHoldsForTheNext()
+		{
+			var rnd = new Random(7);
+			byte[] key = new byte[16], iv = new byte[16], plain = new byte[32];
+			rnd.NextBytes(key); rnd.NextBytes(iv); rnd.NextBytes(plain);
+			var c = new TElSymmetricCrypto(SBConstants.__Global.SB_ALGORITHM_CNT_AES128, TSBSymmetricCryptoMode.cmCBC, null) { KeyMaterial = new TElSymmetricKeyMaterial(null) { Key = key, IV = iv } };
+			Assert.Equal(48, Run(c, true, plain).Length);
+			c.Padding = TSBSymmetricCipherPadding.cpNone;
+			var aes = Aes.Create();
+			aes.Key = key; aes.IV = iv; aes.Mode = CipherMode.CBC; aes.Padding = PaddingMode.None;
+			Assert.Equal(Hex(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length)), Hex(Run(c, true, plain)));
+		}
+
+		[Fact]
 		public void AttachedVerifyIsSizedAsAVerify()
 		{
 			// RSA PKCS#1 signs detached only: an attached Verify is refused as BeginVerify refuses it
