@@ -649,7 +649,9 @@ namespace SBWinCertStorage {
 			else if (FStorageType == TSBStorageType.stLDAP)
 				hCertStore = OpenLDAPStore(StoreName, rights);
 			else if (StorageType == TSBStorageType.stMemory)
-				hCertStore = SBWinCrypt.__Global.CertOpenStore("Memory", 0, 0, 0, System.IntPtr.Zero);
+				// The storage's own memory store takes the certificate; a fresh one would be lost
+				// with its close.
+				hCertStore = (FSystemStoresCtx.Length > 0) ? FSystemStoresCtx[0] : System.IntPtr.Zero;
 			else
 				hCertStore = System.IntPtr.Zero;
 			if (hCertStore != System.IntPtr.Zero) {
@@ -666,7 +668,8 @@ namespace SBWinCertStorage {
 				}
 				if (err == (System.UInt32)0x0) {
 					LastError = System.Runtime.InteropServices.Marshal.GetLastWin32Error();
-					SBWinCrypt.__Global.CertCloseStore(hCertStore, 0);
+					if (StorageType != TSBStorageType.stMemory)
+						SBWinCrypt.__Global.CertCloseStore(hCertStore, 0);
 					if (LastError == -2146885627)
 						throw new EElDuplicateCertError("Certificate already exists", LastError, 0);
 					throw new EElCertStorageError("Failed to add certificate to Windows storage due to error ", LastError, 0);
@@ -686,16 +689,25 @@ namespace SBWinCertStorage {
 				}
 				finally {
 					// The added context and the store handle are released here; the certificate is
-					// seen again only after the reopen below.
-					SBWinCrypt.__Global.CertFreeCertificateContext(pCertContext);
-					SBWinCrypt.__Global.CertCloseStore(hCertStore, 0);
+					// seen again only after the reopen below. A memory store stays open and its new
+					// context joins the lists, as a reopen would make a new, empty memory store.
+					if (StorageType == TSBStorageType.stMemory) {
+						FCtxList.Add(pCertContext);
+						FStoreIndexes.Add(0);
+						FList.Add(null);
+					}
+					else {
+						SBWinCrypt.__Global.CertFreeCertificateContext(pCertContext);
+						SBWinCrypt.__Global.CertCloseStore(hCertStore, 0);
+					}
 				}
 			}
 			else
 				throw new ESecureBlackboxError("Failed to open storage");
 			// The whole storage is reopened so the new certificate appears in the list with its
-			// own index.
-			HandleStoresChange(FStores);
+			// own index; a memory storage has listed it above.
+			if (StorageType != TSBStorageType.stMemory)
+				HandleStoresChange(FStores);
 		}
 		
 		/// <summary>
