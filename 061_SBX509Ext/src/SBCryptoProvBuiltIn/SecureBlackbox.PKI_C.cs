@@ -523,16 +523,13 @@ namespace SBCryptoProvManager
 		{
 			SBCryptoProv.TElCustomCryptoProvider Result = null;
 
-			// When Manager is null this method returns null, and no default provider is
-			// substituted. When a manager is given but has no public key provider, the default
-			// provider is used.
+			// A null Manager or an unset public key provider both fall back to the default
+			// provider, as the other getters do.
 			if (Manager != null)
-			{
 				Result = Manager.PublicKeyCryptoProvider;
 
-				if (Result == null)
-					Result = SBCryptoProvDefault.__Global.DefaultCryptoProvider();
-			}
+			if (Result == null)
+				Result = SBCryptoProvDefault.__Global.DefaultCryptoProvider();
 
 			return Result;
 		}
