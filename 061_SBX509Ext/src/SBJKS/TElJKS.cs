@@ -836,8 +836,8 @@ namespace SBJKS
 				SBUtils.__Global.SetLength(ref tmp_buffer, offset + readed);
 				SBUtils.__Global.Move(TmpBuffer, 0, tmp_buffer, offset, res);
 				offset += readed;
-				readed = 0;
-				res = LoadCertFromBuffer(tmp_buffer, offset, ref readed, ref Cert);
+				Cert.LoadFromBuffer(TmpBuffer, 0, readed);
+				res = 0;
 			}
 			else
 				res = 6;
