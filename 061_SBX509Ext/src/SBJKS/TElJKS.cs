@@ -302,7 +302,7 @@ namespace SBJKS
 					SBPKCS8.TElPKCS8EncryptedPrivateKeyInfo Key = new SBPKCS8.TElPKCS8EncryptedPrivateKeyInfo();
 					Key.EncryptionAlgorithm = SBUtils.__Global.BytesOfString("");
 					Key.EncryptionAlgorithmParams = SBUtils.__Global.BytesOfString("\x0005\x0000");
-					SBUtils.__Global.Move(FEntries[i - 1].EncodedKey, 0, Key.EncryptedData, 0, KeyLength);
+					Key.EncryptedData = FEntries[i - 1].EncodedKey;
 					int KeyBufferSize = KeyLength * 2;
 					SBUtils.__Global.SetLength(ref Buffer, KeyBufferSize);
 					Key.SaveToBuffer(Buffer, 0, ref KeyBufferSize);
@@ -492,7 +492,7 @@ namespace SBJKS
 					SBPKCS8.TElPKCS8EncryptedPrivateKeyInfo Key = new SBPKCS8.TElPKCS8EncryptedPrivateKeyInfo();
 					Key.EncryptionAlgorithm = SBUtils.__Global.BytesOfString("");
 					Key.EncryptionAlgorithmParams = SBUtils.__Global.BytesOfString("\x0005\x0000");
-					SBUtils.__Global.Move(FEntries[i - 1].EncodedKey, 0, Key.EncryptedData, 0, KeyLength);
+					Key.EncryptedData = FEntries[i - 1].EncodedKey;
 					int Size = KeyLength * 2;
 					SBUtils.__Global.SetLength(ref pass, Size);
 					Key.SaveToBuffer(pass, 0, ref Size);

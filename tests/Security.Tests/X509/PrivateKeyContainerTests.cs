@@ -5,7 +5,8 @@ using Xunit;
 namespace Security.Tests.X509
 {
 	/// Encrypted PKCS#8 (PBES2) both ways with openssl, behind the licence check that
-	/// the public entry keeps; an MS private-key blob read and written as openssl writes it.
+	/// the public entry keeps; an MS private-key blob read and written as openssl writes it; a JKS
+	/// key entry's save going on to the PKCS#8 writer (which stops at its licence check).
 	public class PrivateKeyContainerTests
 	{
 		static byte[] RsaKey(string d)
@@ -56,6 +57,14 @@ namespace Security.Tests.X509
 			Assert.True(SBMSKeyBlob.__Global.WriteMSKeyBlob(rsa, ref written, ref size, SBMSKeyBlob.__Global.SB_KEY_BLOB_RSA));
 			System.Array.Resize(ref written, size);
 			Assert.Equal(blob, written);
+		}
+
+		[Fact]
+		public void JksKeyEntrySaveGoesOnToThePkcs8WriterAndItsCheck()
+		{
+			var jks = new SBJKS.TElJKS();
+			jks.AddPrivateKey("pw", new byte[] { 1, 2, 3, 4, 5 });
+			Assert.Throws<SBUtils.EElLicenseError>(() => jks.GetSaveBufferSize());
 		}
 	}
 }
