@@ -39,7 +39,7 @@ namespace SBPKCS7 {
 				Saved = (int)this.FStream.Position;
 				try {
 					this.FStream.Position = StartOffset + this.FOffset;
-					res = this.FStream.Read(Buffer, StartIndex, Count);
+					res = this.FStream.Read(Buffer, StartIndex, (int)SBUtils.__Global.Min((long)Count, (long)(this.FSize - StartOffset)));
 				}
 				finally
 				{
