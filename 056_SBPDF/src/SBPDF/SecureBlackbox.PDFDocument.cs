@@ -136,7 +136,7 @@ namespace SBPDF
             {
                 TElPDFObject kids;
                 TElPDFObject kid;
-                int i, index;
+                int i, index, n;
                 int last = F.Count - 1;
 
                 for (i = 0; i <= last; i++)
@@ -152,6 +152,7 @@ namespace SBPDF
                     if (kids is TElPDFArray)
                     {
                         last = (int) ((TElPDFArray) kids).Count - 1;
+                        n = 0;
 
                         for (i = 0; i <= last; i++)
                         {
@@ -160,14 +161,14 @@ namespace SBPDF
                                 kid = ((TElPDFRef) kid).Obj.Obj;
                             if (kid is TElPDFDictionary && F.IndexOf(kid) < 0)
                             {
-                                // A kid is inserted i+1 places after the item being processed, so
-                                // kids stay in array order right behind their parent. When that
-                                // position is past the end of pending, the kid is appended
-                                // instead.
-                                if ((i + 1) > (pending.Count - index))
+                                // The n-th kid inserted goes n places after the item being
+                                // processed, so kids stay in array order right behind their
+                                // parent. When that position is past the end of pending, the kid
+                                // is appended instead.
+                                if (++n > (pending.Count - index))
                                     pending.Add(kid);
                                 else
-                                    pending.Insert(i + 1 + index, kid);
+                                    pending.Insert(n + index, kid);
                             }
                         }
                     }
@@ -195,7 +196,7 @@ namespace SBPDF
             try
             {
                 TElPDFObject kids, kid;
-                int i;
+                int i, n;
                 int last = F.Count - 1;
 
                 for (i = 0; i <= last; i++)
@@ -210,6 +211,7 @@ namespace SBPDF
                     if (kids is TElPDFArray)
                     {
                         last = (int) ((TElPDFArray) kids).Count - 1;
+                        n = 0;
 
                         for (i = 0; i <= last; i++)
                         {
@@ -217,7 +219,7 @@ namespace SBPDF
                             if (kid is TElPDFRef && ((TElPDFRef) kid).Obj != null)
                                 kid = ((TElPDFRef) kid).Obj.Obj;
                             if (kid is TElPDFDictionary && F.IndexOf(kid) < 0)
-                                pending.Insert(i + 1, kid);
+                                pending.Insert(++n, kid);
                         }
                     }
                     F.Add(pending[0]);

@@ -60,6 +60,7 @@ namespace SBPDF
 			SBPDFCore.TElPDFObject KidObj = default(SBPDFCore.TElPDFObject);
 			int i = 0;
 			int j = 0;
+			int k = 0;
 			System.Collections.ArrayList Result = default(System.Collections.ArrayList);
 			if (RootObj is SBPDFCore.TElPDFRef && ((SBPDFCore.TElPDFRef)(RootObj)).Obj != null)
 				RootObj = ((SBPDFCore.TElPDFRef)(RootObj)).Obj.Obj;
@@ -77,6 +78,7 @@ namespace SBPDF
 						Item = ((SBPDFCore.TElPDFRef)(Item)).Obj.Obj;
 					if (Item is SBPDFCore.TElPDFArray)
 					{
+						k = i;
 						for (j = 0; j <= ((SBPDFCore.TElPDFArray)(Item)).Count - 1; j++)
 						{
 							KidObj = ((SBPDFCore.TElPDFArray)(Item))[j];
@@ -84,9 +86,10 @@ namespace SBPDF
 								KidObj = ((SBPDFCore.TElPDFRef)(KidObj)).Obj.Obj;
 							// IndexOf skips dictionaries already in the list, so a kid that
 							// appears twice or a cycle in the tree cannot make the loop run
-							// forever.
+							// forever. k counts only the kids inserted, so a skipped entry
+							// leaves no gap.
 							if (KidObj is SBPDFCore.TElPDFDictionary && Result.IndexOf(KidObj) < 0)
-								Result.Insert(i + j + 1, KidObj);
+								Result.Insert(++k, KidObj);
 						}
 					}
 					i++;

@@ -113,6 +113,22 @@ namespace Security.Tests.Pdf
 		}
 	
 
+		/// <summary>A field whose Kids begin with an entry that is no dictionary still lists the kid after it.</summary>
+		[Fact]
+		public void FieldKidsAfterASkippedEntryAreListed()
+		{
+			var doc = PdfSigning.Open(new MemoryStream(PdfSamples.Build("",
+				"<< /Type /Catalog /Pages 2 0 R /AcroForm << /Fields [4 0 R] >> >>",
+				"<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
+				"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 200] >>",
+				"<< /T (f) /Kids [null 5 0 R] >>",
+				"<< /FT /Sig /T (s) /Parent 4 0 R /Rect [0 0 0 0] >>")));
+			Assert.Equal(1, doc.EmptySignatureFieldCount);
+			var field = SBPDFCore.__Global.GetArrayObjectFromDictionary((SBPDFCore.TElPDFDictionary)doc.DocumentCatalog.GetItemByName("AcroForm"), "Fields", true)[0];
+			Assert.Equal(2, doc.ExpandKids(field).Count);
+		}
+	
+
 		/// <summary>The public-key handler whose encryption setup runs from behind its licence check.</summary>
 		class RecipientHandler : TElPDFPublicKeySecurityHandler
 		{
