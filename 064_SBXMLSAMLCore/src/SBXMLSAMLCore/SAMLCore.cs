@@ -127,8 +127,8 @@ namespace SBXMLSAMLCore
 		}
 
 		/// <summary>
-		/// Each chunk is decoded separately, so a multi-byte UTF-8 character split across a chunk
-		/// boundary is decoded in two halves.
+		/// Each chunk goes through one decoder, which keeps the bytes of a multi-byte UTF-8
+		/// character split across a chunk boundary until the rest of it is read.
 		/// </summary>
 		public static string StreamToStrUTF8(Stream Input)
 		{
@@ -136,6 +136,9 @@ namespace SBXMLSAMLCore
 			byte[] Bytes;
 			int N;
 			string Result = "";
+			System.Text.Decoder Decoder = System.Text.Encoding.UTF8.GetDecoder();
+			// up to 3 bytes held from the previous chunk come before this one's
+			char[] Chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(BUF_SZ + 3)];
 			
 			SBUtils.__Global.SetLength(ref Buf, BUF_SZ);
 			do
@@ -146,15 +149,16 @@ namespace SBXMLSAMLCore
 					if (N < (Buf != null ? ((System.Array)Buf).Length : 0))
 					{
 						Bytes = SBStrUtils.__Global.SBCopy(Buf, 0, N);
-						Result += SBStrUtils.__Global.UTF8ToStr(Bytes);
+						Result += new string(Chars, 0, Decoder.GetChars(Bytes, 0, N, Chars, 0));
 						SBUtils.__Global.ReleaseArray(ref Bytes);
 					}
 					else
 					{
-						Result += SBStrUtils.__Global.UTF8ToStr(Buf);
+						Result += new string(Chars, 0, Decoder.GetChars(Buf, 0, N, Chars, 0));
 					}
 				}
 			} while (N != 0);
+			Result += new string(Chars, 0, Decoder.GetChars(Buf, 0, 0, Chars, 0, true));
 			SBUtils.__Global.ReleaseArray(ref Buf);
 			
 			return Result;

@@ -88,5 +88,13 @@ namespace Security.Tests.Saml
 			Assert.DoesNotContain("\"mail\"", xml);
 			Assert.Contains("xsi:type=\"xs:string\"", xml);
 		}
+
+		// A UTF-8 character split across two reads of the stream is read whole
+		[Fact]
+		public void Utf8StreamKeepsACharacterSplitAcrossReads()
+		{
+			string text = new string('a', SBXMLSAMLCore.__Global.BUF_SZ - 1) + "\u00e9";
+			Assert.Equal(text, SBXMLSAMLCore.__Global.StreamToStrUTF8(new MemoryStream(Encoding.UTF8.GetBytes(text))));
+		}
 	}
 }
