@@ -334,16 +334,13 @@ namespace SBXMLSAMLProtocol
 				map = (TElXMLNamespaceMap)obj;
 			}
 
-			// Evidence is treated as required here. The actions are already loaded before this
-			// throws, so a failed load leaves them in the list.
+			// Evidence is optional (minOccurs 0 in the protocol schema).
 			TElXMLDOMElement EvidenceElement = SBXMLSAMLCore.__Global.FindChildElement(Element, "Evidence", "urn:oasis:names:tc:SAML:2.0:assertion");
 			if (EvidenceElement != null)
 			{
 				FEvidence = new TElSAMLEvidenceElement();
 				FEvidence.LoadFromXML(EvidenceElement);
 			}
-			else
-				throw new EElSAMLError("Missing required element");
 		}
 
 		public override TElXMLDOMElement SaveToXML(TElXMLDOMDocument Document, TElXMLCustomFormatter Formatter)
@@ -360,8 +357,7 @@ namespace SBXMLSAMLProtocol
 				result.AppendChild(action);
 			}
 
-			// Evidence is optional on save even though loading requires it, so a saved query
-			// without Evidence will not load back.
+			// Evidence is optional, on save as on load.
 			if (FEvidence != null)
 			{
 				action = FEvidence.SaveToXML(Document, Formatter);

@@ -96,5 +96,15 @@ namespace Security.Tests.Saml
 			string text = new string('a', SBXMLSAMLCore.__Global.BUF_SZ - 1) + "\u00e9";
 			Assert.Equal(text, SBXMLSAMLCore.__Global.StreamToStrUTF8(new MemoryStream(Encoding.UTF8.GetBytes(text))));
 		}
+
+		// An authorization decision query without the optional Evidence loads
+		[Fact]
+		public void AuthzDecisionQueryLoadsWithoutEvidence()
+		{
+			var q = new TElSAMLAuthzDecisionQueryElement();
+			q.LoadFromXML(XmlDomTests.Load("<samlp:AuthzDecisionQuery xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_q1\" Version=\"2.0\" IssueInstant=\"2026-12-14T09:00:00Z\" Resource=\"https://sp.example/doc\"><saml:Subject><saml:NameID>alice</saml:NameID></saml:Subject><saml:Action Namespace=\"urn:oasis:names:tc:SAML:1.0:action:rwedc\">Read</saml:Action></samlp:AuthzDecisionQuery>").DocumentElement);
+			Assert.Equal(1, q.ActionCount);
+			Assert.Null(q.Evidence);
+		}
 	}
 }
