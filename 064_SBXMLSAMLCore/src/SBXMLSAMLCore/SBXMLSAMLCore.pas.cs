@@ -601,15 +601,15 @@ namespace SBXMLSAMLCore
 			Result = __Global.CreateElementNS(Document, "urn:oasis:names:tc:SAML:2.0:assertion", "AuthzDecisionStatement");
 			Result.SetAttribute("Resource", FResource);
 			Result.SetAttribute("Decision", DecisionToStr(FDecision));
-			// Evidence is written before the Actions, regardless of their order in the loaded XML.
-			if (FEvidence != null)
-			{
-				El = FEvidence.SaveToXML(Document, Formatter);
-				Result.AppendChild(El);
-			}
 			for (int stop = FActions.Count - 1; i <= stop; i++)
 			{
 				El = (FActions[i] as TElSAMLActionElement).SaveToXML(Document, Formatter);
+				Result.AppendChild(El);
+			}
+			// Evidence is written after the Actions, as the schema's sequence has them.
+			if (FEvidence != null)
+			{
+				El = FEvidence.SaveToXML(Document, Formatter);
 				Result.AppendChild(El);
 			}
 			return Result;
