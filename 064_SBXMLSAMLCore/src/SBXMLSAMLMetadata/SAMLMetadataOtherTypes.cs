@@ -705,10 +705,8 @@ namespace SBXMLSAMLMetadata
 		}
 
 		/// <summary>
-		/// After the inherited children come single sign-on, assertion ID request and name ID
-		/// mapping services, then attribute profiles and attributes. Note that loading reads name
-		/// ID mapping before attribute profiles, while saving writes assertion ID request services
-		/// before name ID mapping.
+		/// After the inherited children come single sign-on, name ID mapping and assertion ID
+		/// request services, then attribute profiles and attributes, in the metadata schema's order.
 		/// </summary>
 		public override TElXMLDOMElement SaveToXML(TElXMLDOMDocument Document, TElXMLCustomFormatter Formatter)
 		{
@@ -742,20 +740,6 @@ namespace SBXMLSAMLMetadata
 				while (i != index2);
 			}
 
-			index2 = FAssertionIDRequestServices.Count - 1;
-			i = 0;
-			if (i <= index2)
-			{
-				index2++;
-				do
-				{
-					СurElement = ((TElSAMLAssertionIDRequestServiceElement)FAssertionIDRequestServices[i]).SaveToXML(Document);
-					Result.AppendChild(СurElement);
-					i++;
-				}
-				while (i != index2);
-			}
-
 			index2 = FNameIDMappingServices.Count - 1;
 			i = 0;
 			if (i <= index2)
@@ -764,6 +748,20 @@ namespace SBXMLSAMLMetadata
 				do
 				{
 					СurElement = ((TElSAMLNameIDMappingServiceElement)FNameIDMappingServices[i]).SaveToXML(Document);
+					Result.AppendChild(СurElement);
+					i++;
+				}
+				while (i != index2);
+			}
+
+			index2 = FAssertionIDRequestServices.Count - 1;
+			i = 0;
+			if (i <= index2)
+			{
+				index2++;
+				do
+				{
+					СurElement = ((TElSAMLAssertionIDRequestServiceElement)FAssertionIDRequestServices[i]).SaveToXML(Document);
 					Result.AppendChild(СurElement);
 					i++;
 				}
