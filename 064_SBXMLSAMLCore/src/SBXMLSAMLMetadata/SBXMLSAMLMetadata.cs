@@ -242,8 +242,8 @@ public class TElSAMLRoleDescriptorElement : TElSAMLElement {
     }
 
     /// <summary>
-    /// Children are written in a fixed order: Extensions, Organization, ContactPerson,
-    /// KeyDescriptor. Subclasses append their own children after these.
+    /// Children are written in the schema's order: Extensions, KeyDescriptor, Organization,
+    /// ContactPerson. Subclasses append their own children after these.
     /// </summary>
     public override TElXMLDOMElement SaveToXML(TElXMLDOMDocument Document, TElXMLCustomFormatter Formatter) {
       TElXMLDOMElement Result;
@@ -297,6 +297,12 @@ public class TElSAMLRoleDescriptorElement : TElSAMLElement {
         }
       }
 
+      int i2 = FKeyDescriptors.Count - 1;
+      for (int itmp = 0; itmp <= i2; itmp++) {
+        E = (FKeyDescriptors[itmp] as TElSAMLElement).SaveToXML(Document);
+        Result.AppendChild(E);
+      }
+
       // if there is Organization block, write it
       if (FOrganization != null) {
         E = FOrganization.SaveToXML(Document);
@@ -306,12 +312,6 @@ public class TElSAMLRoleDescriptorElement : TElSAMLElement {
       int i1 = FContactPersons.Count - 1;
       for (int itmp = 0; itmp <= i1; itmp++) {
         E = (FContactPersons[itmp] as TElSAMLElement).SaveToXML(Document);
-        Result.AppendChild(E);
-      }
-
-      int i2 = FKeyDescriptors.Count - 1;
-      for (int itmp = 0; itmp <= i2; itmp++) {
-        E = (FKeyDescriptors[itmp] as TElSAMLElement).SaveToXML(Document);
         Result.AppendChild(E);
       }
 

@@ -97,6 +97,25 @@ namespace Security.Tests.Saml
 			Assert.Equal(text, SBXMLSAMLCore.__Global.StreamToStrUTF8(new MemoryStream(Encoding.UTF8.GetBytes(text))));
 		}
 
+		// Elements are written in the SAML 2.0 schemas' order: Action before Evidence in an
+		// authorization decision statement; key descriptors before contacts, and the IdP's name
+		// ID mapping before its assertion ID request services in metadata
+		[Fact]
+		public void ElementsAreSavedInSchemaOrder()
+		{
+			var st = new SBXMLSAMLCore.TElSAMLAuthzDecisionStatementElement { Resource = "https://sp.example/doc" };
+			st[st.AddAction()]._Namespace = "urn:oasis:names:tc:SAML:1.0:action:rwedc";
+			st.Evidence = new SBXMLSAMLCore.TElSAMLEvidenceElement();
+			string xml = SamlSecurityTests.Save(st);
+			Assert.True(xml.IndexOf(":Action") < xml.IndexOf(":Evidence"), xml);
+
+			const string ep = " Binding=\"urn:oasis:names:tc:SAML:2.0:bindings:SOAP\" Location=\"https://idp.example/x\"/>";
+			var idp = new SBXMLSAMLMetadata.TElSAMLIDPSSODescriptorElement();
+			idp.LoadFromXML(XmlDomTests.Load("<md:IDPSSODescriptor xmlns:md=\"urn:oasis:names:tc:SAML:2.0:metadata\" protocolSupportEnumeration=\"urn:oasis:names:tc:SAML:2.0:protocol\"><md:KeyDescriptor/><md:ContactPerson contactType=\"technical\"/><md:SingleSignOnService" + ep + "<md:NameIDMappingService" + ep + "<md:AssertionIDRequestService" + ep + "</md:IDPSSODescriptor>").DocumentElement);
+			xml = SamlSecurityTests.Save(idp);
+			Assert.True(xml.IndexOf(":KeyDescriptor") < xml.IndexOf(":ContactPerson") && xml.IndexOf(":NameIDMappingService") < xml.IndexOf(":AssertionIDRequestService"), xml);
+		}
+
 		// An authorization decision query without the optional Evidence loads
 		[Fact]
 		public void AuthzDecisionQueryLoadsWithoutEvidence()
