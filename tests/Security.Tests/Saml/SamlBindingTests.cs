@@ -88,5 +88,42 @@ namespace Security.Tests.Saml
 			Assert.DoesNotContain("\"mail\"", xml);
 			Assert.Contains("xsi:type=\"xs:string\"", xml);
 		}
+
+		// A UTF-8 character split across two reads of the stream is read whole
+		[Fact]
+		public void Utf8StreamKeepsACharacterSplitAcrossReads()
+		{
+			string text = new string('a', SBXMLSAMLCore.__Global.BUF_SZ - 1) + "\u00e9";
+			Assert.Equal(text, SBXMLSAMLCore.__Global.StreamToStrUTF8(new MemoryStream(Encoding.UTF8.GetBytes(text))));
+		}
+
+		// Elements are written in the SAML 2.0 schemas' order: Action before Evidence in an
+		// authorization decision statement; key descriptors before contacts, and the IdP's name
+		// ID mapping before its assertion ID request services in metadata
+		[Fact]
+		public void ElementsAreSavedInSchemaOrder()
+		{
+			var st = new SBXMLSAMLCore.TElSAMLAuthzDecisionStatementElement { Resource = "https://sp.example/doc" };
+			st[st.AddAction()]._Namespace = "urn:oasis:names:tc:SAML:1.0:action:rwedc";
+			st.Evidence = new SBXMLSAMLCore.TElSAMLEvidenceElement();
+			string xml = SamlSecurityTests.Save(st);
+			Assert.True(xml.IndexOf(":Action") < xml.IndexOf(":Evidence"), xml);
+
+			const string ep = " Binding=\"urn:oasis:names:tc:SAML:2.0:bindings:SOAP\" Location=\"https://idp.example/x\"/>";
+			var idp = new SBXMLSAMLMetadata.TElSAMLIDPSSODescriptorElement();
+			idp.LoadFromXML(XmlDomTests.Load("<md:IDPSSODescriptor xmlns:md=\"urn:oasis:names:tc:SAML:2.0:metadata\" protocolSupportEnumeration=\"urn:oasis:names:tc:SAML:2.0:protocol\"><md:KeyDescriptor/><md:ContactPerson contactType=\"technical\"/><md:SingleSignOnService" + ep + "<md:NameIDMappingService" + ep + "<md:AssertionIDRequestService" + ep + "</md:IDPSSODescriptor>").DocumentElement);
+			xml = SamlSecurityTests.Save(idp);
+			Assert.True(xml.IndexOf(":KeyDescriptor") < xml.IndexOf(":ContactPerson") && xml.IndexOf(":NameIDMappingService") < xml.IndexOf(":AssertionIDRequestService"), xml);
+		}
+
+		// An authorization decision query without the optional Evidence loads
+		[Fact]
+		public void AuthzDecisionQueryLoadsWithoutEvidence()
+		{
+			var q = new TElSAMLAuthzDecisionQueryElement();
+			q.LoadFromXML(XmlDomTests.Load("<samlp:AuthzDecisionQuery xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_q1\" Version=\"2.0\" IssueInstant=\"2026-12-14T09:00:00Z\" Resource=\"https://sp.example/doc\"><saml:Subject><saml:NameID>alice</saml:NameID></saml:Subject><saml:Action Namespace=\"urn:oasis:names:tc:SAML:1.0:action:rwedc\">Read</saml:Action></samlp:AuthzDecisionQuery>").DocumentElement);
+			Assert.Equal(1, q.ActionCount);
+			Assert.Null(q.Evidence);
+		}
 	}
 }
