@@ -306,7 +306,7 @@ namespace SBSSLClient {
             if (scr == null) {
                DoError(73734, true, false);
                DoCloseConnection(TSBCloseReason.crError);
-               return result;
+               return false;
             }
 
             SetLength(ref aBuf, Len);

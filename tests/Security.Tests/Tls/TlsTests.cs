@@ -282,6 +282,18 @@ namespace Security.Tests.Tls
 			Assert.False(s.Active);
 		}
 
+		[Fact]
+		public void DtlsRecordOfAnEpochWithoutCipherIsNotTakenAsDecrypted()
+		{
+			var c = new TElSSLClient();
+			c.FUseDTLS = true;
+			c.FTLS1ServerEpoch = 1;
+			c.FTLS1LastPacketEpoch = 3;
+			byte[] plain = new byte[16];
+			int len = 16;
+			Assert.False(c.TLS1DecryptRecord(TSSL3ContentType.ctApplicationData, new byte[16], ref plain, ref len));
+		}
+
 		[Theory]
 		[InlineData(16, 16, ADH_AES128_SHA, ADH_AES128_GCM, TSBAlertDescription.adHandshakeFailure)]
 		[InlineData(4, 16, ADH_AES128_SHA, ADH_AES128_SHA, TSBAlertDescription.adProtocolVersion)]
