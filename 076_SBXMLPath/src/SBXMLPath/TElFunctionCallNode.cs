@@ -430,8 +430,8 @@ namespace SBXMLPath {
         else if (s == "starts-with") {
     		iType = 1;
             if (m_listChilds.Count > 1) {
-                strParam1 = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, List);
-		        strParam2 = ((TElXPathNode)m_listChilds[1]).GetResultString(Context, List);
+                strParam1 = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, InList);
+		        strParam2 = ((TElXPathNode)m_listChilds[1]).GetResultString(Context, InList);
 		        bBoolean = ci.starts_with_func(strParam1,strParam2);
                 FreeAndNil(ref strParam1);
                 FreeAndNil(ref strParam2);
@@ -444,8 +444,8 @@ namespace SBXMLPath {
         else if (s == "contains") {
     		iType = 1;
             if (m_listChilds.Count > 1) {
-                strParam1 = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, List);
-		        strParam2 = ((TElXPathNode)m_listChilds[1]).GetResultString(Context, List);
+                strParam1 = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, InList);
+		        strParam2 = ((TElXPathNode)m_listChilds[1]).GetResultString(Context, InList);
     		    bBoolean = ci.contains_func(strParam1,strParam2);
                 FreeAndNil(ref strParam1);
                 FreeAndNil(ref strParam2);
@@ -458,8 +458,8 @@ namespace SBXMLPath {
         else if (s == "substring-before") {
     		iType = 3;
             if (m_listChilds.Count > 1) {
-    		    strParam1 = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, List);
-    		    strParam2 = ((TElXPathNode)m_listChilds[1]).GetResultString(Context, List);
+    		    strParam1 = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, InList);
+    		    strParam2 = ((TElXPathNode)m_listChilds[1]).GetResultString(Context, InList);
     		    sString = ci.substring_before_func(strParam1,strParam2);
                 FreeAndNil(ref strParam1);
                 FreeAndNil(ref strParam2);
@@ -472,8 +472,8 @@ namespace SBXMLPath {
         else if (s == "substring-after") {
     		iType = 3;
             if (m_listChilds.Count > 1) {
-    		    strParam1 = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, List);
-		        strParam2 = ((TElXPathNode)m_listChilds[1]).GetResultString(Context, List);
+    		    strParam1 = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, InList);
+		        strParam2 = ((TElXPathNode)m_listChilds[1]).GetResultString(Context, InList);
     		    sString = ci.substring_after_func(strParam1,strParam2);
                 FreeAndNil(ref strParam1);
                 FreeAndNil(ref strParam2);
@@ -487,11 +487,11 @@ namespace SBXMLPath {
     		iType = 3;
             if (m_listChilds.Count > 1) {
     		    param2 = null;
-    		    strParam = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, List);
-                param = ((TElXPathNode)m_listChilds[1]).GetResultNumber(Context, List);
+    		    strParam = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, InList);
+                param = ((TElXPathNode)m_listChilds[1]).GetResultNumber(Context, InList);
 		        // The length argument is optional. param2 stays null when only start is given.
 		        if (m_listChilds.Count > 2) {
-		            param2 = ((TElXPathNode)m_listChilds[2]).GetResultNumber(Context, List);
+		            param2 = ((TElXPathNode)m_listChilds[2]).GetResultNumber(Context, InList);
   		        }
     		    sString = ci.substring_func(strParam, param, param2);
                 FreeAndNil(ref strParam);
@@ -507,7 +507,7 @@ namespace SBXMLPath {
     		iType = 2;
             // With no argument, the string value of the context node is measured.
             if (m_listChilds.Count > 0) {
-	            strParam = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, List);
+	            strParam = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, InList);
 	        }
 	        else {
 		        strParam = ci.string_func(Context);
@@ -518,7 +518,7 @@ namespace SBXMLPath {
         else if (s == "normalize-space") {
     		iType = 3;
             if (m_listChilds.Count > 0) {
-                strParam = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, List);
+                strParam = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, InList);
             }
             else {
 		        strParam = ci.string_func(Context);
@@ -530,9 +530,9 @@ namespace SBXMLPath {
     		iType = 3;
             // translate requires all three arguments.
             if (m_listChilds.Count > 2) {
-                strParam = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, List);
-		        strParam1 = ((TElXPathNode)m_listChilds[1]).GetResultString(Context, List);
-		        strParam2 = ((TElXPathNode)m_listChilds[2]).GetResultString(Context, List);
+                strParam = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, InList);
+		        strParam1 = ((TElXPathNode)m_listChilds[1]).GetResultString(Context, InList);
+		        strParam2 = ((TElXPathNode)m_listChilds[2]).GetResultString(Context, InList);
 		        sString = ci.translate_func(strParam,strParam1,strParam2);
                 FreeAndNil(ref strParam);
                 FreeAndNil(ref strParam1);
@@ -609,7 +609,7 @@ namespace SBXMLPath {
         else if (s == "lang") {
     		iType = 1;
             if (m_listChilds.Count > 0) {
-                strParam = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, List);
+                strParam = ((TElXPathNode)m_listChilds[0]).GetResultString(Context, InList);
                 bBoolean = ci.lang_func(Context, strParam);
                 FreeAndNil(ref strParam);
             }
@@ -679,7 +679,7 @@ namespace SBXMLPath {
         else if (s == "floor") {
     		iType = 2;
             if (m_listChilds.Count > 0) {
-		        param = ((TElXPathNode)m_listChilds[0]).GetResultNumber(Context, List);
+		        param = ((TElXPathNode)m_listChilds[0]).GetResultNumber(Context, InList);
     	        nNumber = ci.floor_func(param);
 	            FreeAndNil(ref param);
             }
@@ -691,7 +691,7 @@ namespace SBXMLPath {
         else if (s == "ceiling") {
     		iType = 2;
             if (m_listChilds.Count > 0) {
-		        param = ((TElXPathNode)m_listChilds[0]).GetResultNumber(Context, List);
+		        param = ((TElXPathNode)m_listChilds[0]).GetResultNumber(Context, InList);
     	        nNumber = ci.ceiling_func(param);
 	            FreeAndNil(ref param);
             }
@@ -703,7 +703,7 @@ namespace SBXMLPath {
         else if (s == "round") {
     		iType = 2;
             if (m_listChilds.Count > 0) {
-		        param = ((TElXPathNode)m_listChilds[0]).GetResultNumber(Context, List);
+		        param = ((TElXPathNode)m_listChilds[0]).GetResultNumber(Context, InList);
         	    nNumber = ci.round_func(param);
                 FreeAndNil(ref param);
             }

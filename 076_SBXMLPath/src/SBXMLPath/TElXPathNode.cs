@@ -1951,7 +1951,7 @@ namespace SBXMLPath
 				case TElXPathNode.NODE_EQUALITY_EXPR:
 				case TElXPathNode.NODE_RELATIONAL_EXPR:
 					iType = TElXPathNode.RESULT_BOOLEAN;
-					Boolean = CurrThis.GetResultBoolean(Context, List);
+					Boolean = CurrThis.GetResultBoolean(Context, InList);
 					break;
 				case TElXPathNode.NODE_ADDITIVE_EXPR:
 				case TElXPathNode.NODE_MULTIPLICATIVE_EXPR:

@@ -33,6 +33,9 @@ namespace Security.Tests.Xml
 			Assert.Equal("b3", Ids(root.SelectNodes("(//k:book)[@price < 20][2]/k:title/..", map)));
 			Assert.Equal("b1,b3", Ids(root.SelectNodes("//k:book[position() mod 2 = 1]", map)));
 			Assert.Equal("b3", Ids(root.SelectNodes("//k:book[last() - position() = 0]", map)));
+			// inside a comparison passed on as a value, and inside a string function's argument
+			Assert.Equal("b3", Ids(root.SelectNodes("k:book[concat(position() = last(), '') = 'true']", map)));
+			Assert.Equal("b2", Ids(root.SelectNodes("k:book[substring('xyz', position(), 1) = 'y']", map)));
 			Assert.Equal(0, root.SelectNodes("book", map).Count);
 		}
 
