@@ -57,7 +57,7 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Extensions
         public static void Assign(this TElPDFImage image, Bitmap bitmap)
         {
             image.ColorSpaceType = TSBPDFColorSpaceType.pcstRGB;
-            image.BitsPerComponent = 24;
+            image.BitsPerComponent = 8;
             image.ImageType = TSBPDFImageType.pitCustom;
             image.Width = bitmap.Width;
             image.Height = bitmap.Height;
@@ -89,7 +89,7 @@ namespace PELSANIA.RALSAVEL.RD.SIG.API.Extensions
         public static void Fill(this TElPDFImage image, Color borderColor, Color fillColor)
         {
             image.ColorSpaceType = TSBPDFColorSpaceType.pcstRGB;
-            image.BitsPerComponent = 24;
+            image.BitsPerComponent = 8;
             image.ImageType = TSBPDFImageType.pitCustom;
 
             // A zero width or height yields empty data.

@@ -49,6 +49,21 @@ namespace Security.Tests.SigApi
 			}
 		}
 
+		// A bitmap and a filled frame become packed RGB samples of 8 bits a component
+		[Fact]
+		public void WidgetImageSamplesAreEightBitsAComponent()
+		{
+			using (var bitmap = new System.Drawing.Bitmap(3, 2))
+			{
+				var image = new SBPDF.TElPDFImage();
+				var frame = new SBPDF.TElPDFImage { Width = 3, Height = 2 };
+				PELSANIA.RALSAVEL.RD.SIG.API.Extensions.SecureBlackBoxExtension.Assign(image, bitmap);
+				PELSANIA.RALSAVEL.RD.SIG.API.Extensions.SecureBlackBoxExtension.Fill(frame, System.Drawing.Color.Black, System.Drawing.Color.White);
+				Assert.Equal(3 * 2 * 3 * image.BitsPerComponent, image.Data.Length * 8);
+				Assert.Equal(3 * 2 * 3 * frame.BitsPerComponent, frame.Data.Length * 8);
+			}
+		}
+
 		// Signing past the licence checks: the enveloped XAdES-BES signature that SignerCore makes
 		// is accepted by xmlsec1 and read back by 037's reader (signer, signing time); a changed
 		// document fails. The PAdES signature of a PDF, with its widget, is verified by pdfsig
