@@ -1396,7 +1396,8 @@ namespace SBAppleCertStorage
 					// non-negative index loads only that position, and the loop breaks after it.
 					if ((index >= 0 && I == index) || index < 0)
 					{
-						keychainRef = SBAppleCommon.__Global.SB_CFArrayGetValueAtIndex(curKeychainRef, I);
+						// Retained: it is kept in FKeychainsRefs below, or released by the catch.
+						keychainRef = SBAppleCommon.__Global.SB_CFRetain(SBAppleCommon.__Global.SB_CFArrayGetValueAtIndex(curKeychainRef, I));
 						try
 						{
 							IntPtr status2 = default(IntPtr);
@@ -1471,6 +1472,11 @@ namespace SBAppleCertStorage
 								}
 							}
 
+							//adding keychain to list of open keychains, at the index stored above
+							tlen = (FKeychainsRefs != null ? ((Array)FKeychainsRefs).Length : 0);
+							SBUtils.__Global.SetLength(ref FKeychainsRefs, tlen + 1);
+							FKeychainsRefs[tlen] = keychainRef;
+
 							SBAppleCommon.__Global.FreeCF(arrayRef);
 							arrayRef = IntPtr.Zero;
 						}
@@ -1492,8 +1498,8 @@ namespace SBAppleCertStorage
 			}
 			finally
 			{
-				// curKeychainRef owns the keychain references. Nothing from it is stored in
-				// FKeychainsRefs, so those references stay unset after this method.
+				// curKeychainRef owns the keychain references. Those stored in FKeychainsRefs
+				// were retained, so they outlive it until ClearInfo releases them.
 				SBAppleCommon.__Global.FreeCF(curKeychainRef);
 			}
 

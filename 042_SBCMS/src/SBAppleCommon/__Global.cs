@@ -62,6 +62,7 @@ namespace SBAppleCommon
 		public static IntPtr SB_kSecImportExportAccess() { return Constant(true, "kSecImportExportAccess"); }
 
 		[DllImport(CF, EntryPoint = "CFRelease")] static extern void CFRelease(IntPtr Ref);
+		[DllImport(CF, EntryPoint = "CFRetain")] public static extern IntPtr SB_CFRetain(IntPtr Ref);
 		[DllImport(CF, EntryPoint = "CFArrayCreate")] public static extern IntPtr SB_CFArrayCreate(IntPtr Allocator, IntPtr Values, long Count, IntPtr CallBacks);
 		[DllImport(CF, EntryPoint = "CFArrayCreateMutable")] public static extern IntPtr SB_CFArrayCreateMutable(IntPtr Allocator, long Capacity, IntPtr CallBacks);
 		[DllImport(CF, EntryPoint = "CFArrayCreateMutableCopy")] public static extern IntPtr SB_CFArrayCreateMutableCopy(IntPtr Allocator, long Capacity, IntPtr Array);
