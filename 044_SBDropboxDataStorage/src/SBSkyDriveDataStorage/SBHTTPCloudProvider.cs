@@ -377,8 +377,8 @@ namespace SBSkyDriveDataStorage
 		public override void Assign(TElCustomDataStorageObject Source)
 		{
 			base.Assign(Source);
-			// Size and source are copied only when the source is also a file; the base class
-			// handles shared fields for any source.
+			// Size and source are copied when the source is also a file; the base class handles
+			// shared fields, size among them, for any source.
 			if (Source is TElSkyDriveFile)
 			{
 				FSize = (Source as TElSkyDriveFile).FSize;

@@ -539,6 +539,7 @@ namespace SBSkyDriveDataStorage
 				FLink = (Source as TElSkyDriveDataStorageObject).FLink;
 				FParentID = (Source as TElSkyDriveDataStorageObject).FParentID;
 				FSharedWith = (Source as TElSkyDriveDataStorageObject).FSharedWith;
+				FSize = (Source as TElSkyDriveDataStorageObject).FSize;
 				FType = (Source as TElSkyDriveDataStorageObject).FType;
 				FUpdatedTime = SBUtils.__Global.DateTimeClone((Source as TElSkyDriveDataStorageObject).FUpdatedTime);
 				FUploadLocation = (Source as TElSkyDriveDataStorageObject).FUploadLocation;

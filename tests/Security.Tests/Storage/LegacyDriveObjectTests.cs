@@ -38,6 +38,9 @@ namespace Security.Tests.Storage
 			TElSkyDrivePhoto C = Assert.IsType<TElSkyDrivePhoto>(P.Clone());
 			Assert.Equal(640, C.Width);
 			Assert.Equal("https://h/n.jpg", C.Images.Normal.Source);
+			TElSkyDriveDataStorageObject O = new TElSkyDriveDataStorageObject(S);
+			O.Load(Json(Photo));
+			Assert.Equal(1234, ((TElSkyDriveDataStorageObject)O.Clone()).Size);
 			Assert.IsType<TElSkyDriveAlbum>(S.CreateDataObject(Json("{\"id\":\"folder.2\",\"name\":\"Trip\",\"type\":\"album\",\"count\":3}")));
 			Assert.Null(S.CreateDataObject(Json("{\"id\":\"x.1\",\"type\":\"unknown\"}")));
 		}
