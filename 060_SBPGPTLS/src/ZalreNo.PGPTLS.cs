@@ -227,7 +227,7 @@ namespace SBPGPTLS
 			{
 				return result;
 			}
-			if (FKeyIndex >= FKeyring.SecretCount)
+			if (FKeyIndex < 0 || FKeyIndex >= FKeyring.SecretCount)
 			{
 				return result;
 			}
@@ -241,7 +241,7 @@ namespace SBPGPTLS
 			{
 				return result;
 			}
-			if (FKeyIndex >= FKeyring.PublicCount)
+			if (FKeyIndex < 0 || FKeyIndex >= FKeyring.PublicCount)
 			{
 				return result;
 			}
@@ -335,12 +335,12 @@ namespace SBPGPTLS
 
 		/// <summary>
 		/// Maps the current key's OpenPGP algorithm to a class code: RSA (1 to 3) becomes 0, DSA
-		/// (17) becomes 4, and every other algorithm becomes 6. An index past the end also gives 0.
+		/// (17) becomes 4, and every other algorithm becomes 6. An index outside the keys also gives 0.
 		/// </summary>
 		public override int GetPublicKeyAlgorithm()
 		{
 			int result = 0;
-			if (FKeyIndex >= FKeyring.PublicCount)
+			if (FKeyIndex < 0 || FKeyIndex >= FKeyring.PublicCount)
 			{
 				return result;
 			}

@@ -77,6 +77,8 @@ namespace Security.Tests.Pgp
 			Assert.Equal(Server.Keyring.PublicKeys[1].KeyFP(), FP);
 			// an exchange the OpenPGP suites don't have: no key
 			Assert.Equal(-1, Server.GetDataForRemote(0, TSBKeyExchangeAlgorithm.kaECDHE, ref FP, 1));
+			Assert.Null(Server.GetKeyMaterial());
+			Assert.Equal(0, Server.GetPublicKeySize());
 
 			TElSSLClientPGPCertificateTypeHandler Client = new TElSSLClientPGPCertificateTypeHandler { Keyring = Ring(false) };
 			Client.OnKeyValidate += (object Sender, TElPGPPublicKey Key, ref TSBPGPSignatureValidity Validity) => Validity = TSBPGPSignatureValidity.svValid;
