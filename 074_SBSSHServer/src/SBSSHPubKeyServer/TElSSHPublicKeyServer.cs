@@ -549,9 +549,9 @@ namespace SBSSHPubKeyServer
 				{
 					for (i = 0; i <= attrNames.Count - 1; i++)
 					{
-						// A bit is read only for i < Size - 1, so any name at index Size - 1 or
-						// later is reported as unsupported.
-						SendReply(SBUtils.__Global.SBConcatMultipleArrays(new [] {SBSSHUtils.__Global.WriteString(SBUtils.__Global.BytesOfString("attribute"), false), SBSSHUtils.__Global.WriteString(SBUtils.__Global.BytesOfString(attrNames.get_Strings(i)), false), SBSSHUtils.__Global.WriteBoolean((i < (attrsSupported.Size - 1)) ? attrsSupported.get_Bits(i) : false)}));
+						// A bit is read only for i < Size, so any name at index Size or later is
+						// reported as unsupported.
+						SendReply(SBUtils.__Global.SBConcatMultipleArrays(new [] {SBSSHUtils.__Global.WriteString(SBUtils.__Global.BytesOfString("attribute"), false), SBSSHUtils.__Global.WriteString(SBUtils.__Global.BytesOfString(attrNames.get_Strings(i)), false), SBSSHUtils.__Global.WriteBoolean((i < attrsSupported.Size) ? attrsSupported.get_Bits(i) : false)}));
 					}
 				}
 

@@ -304,7 +304,8 @@ namespace Security.Tests.Ssh
 
 		/// The simple server's "publickey" subsystem (RFC 4819, version 2) over OpenSSH's
 		/// ssh -s: a key is added, listed and removed through the host's events; removing it again
-		/// gets the host's "not found" and a blob that is no key is refused.
+		/// gets the host's "not found" and a blob that is no key is refused; the host's attributes
+		/// are listed with their flags.
 		[Fact]
 		public void PublicKeySubsystemAddsListsRemoves()
 		{
@@ -339,6 +340,12 @@ namespace Security.Tests.Ssh
 				if (!Stored.Remove(BlobOf(K)))
 					E = 4;
 			};
+			S.OnPubKeyListAttributes += (object o, SBStringList.TElStringList N, SBUtils.TElBits B, ref int E, ref string C) =>
+			{
+				N.Add("comment");
+				B.Size = 1;
+				B.set_Bits(0, true);
+			};
 			Key(D, "user", "ecdsa");
 			byte[] Algo = Field("ecdsa-sha2-nistp256"), Blob = Field(Convert.FromBase64String(File.ReadAllText(D + "/user.pub").Split(' ')[1]));
 			S.Active = true;
@@ -356,6 +363,8 @@ namespace Security.Tests.Ssh
 				Assert.Equal(0, Status(Ask(P, 6, Field("remove"), Algo, Blob)));
 				Assert.Equal(4, Status(Ask(P, Field("remove"), Algo, Blob)));
 				Assert.Equal(0, Status(Ask(P, Field("list"))));
+				Assert.Equal(Field("attribute").Concat(Field("comment")).Concat(new byte[] { 1 }), Ask(P, Field("listattributes")));
+				Assert.Equal(0, Status(Packet(P)));
 				Assert.Equal(5, Status(Ask(P, Field("add"), Algo, Field(new byte[] { 1, 2, 3 }), new byte[] { 0 }, U32(0))));
 				Assert.Empty(Stored);
 			}
