@@ -11,13 +11,15 @@ namespace Security.Tests.DeviceService
 	public class RestartServiceTests
 	{
 		[Fact]
-		public void RestartEndsCleanlyWithoutAServiceManager()
+		public void RestartReportsTheFailureWithoutAServiceManager()
 		{
 			var exe = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "RestartService.exe");
-			using (var process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false }))
+			using (var process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false, RedirectStandardError = true }))
 			{
+				var error = process.StandardError.ReadToEnd();
 				Assert.True(process.WaitForExit(30000));
-				Assert.Equal(0, process.ExitCode);
+				Assert.Equal(1, process.ExitCode);
+				Assert.NotEmpty(error.Trim());
 			}
 		}
 	}
