@@ -30,17 +30,23 @@ namespace RentaRel.ParserFramework
             }
         }
 
+        /// <summary>
+        /// Starts where the reader stands (e.g. moved by Parse(source, line, offset)) and on its
+        /// line; only the -1 of empty text becomes 0.
+        /// </summary>
         private void Reset()
         {
-            TextReader.Offset = 0;
+            TextReader.Offset = Math.Max(TextReader.Offset, 0);
+            int lineStartOffset = TextReader.Offset > 0
+                ? TextReader.Text.LastIndexOfAny(new[] { '\r', '\n' }, TextReader.Offset - 1) + 1 : 0;
             _state = new StackItem();
             _state.TokenIndex = 0;
-            _state.TokenStartOffset = 0;
-            _state.TokenEndOffset = 0;
-            _state.CurrentLine = 0;
-            _state.CurrentLineStartOffset = 0;
-            _state.TokenLine = 0;
-            _state.TokenLineStartOffset = 0;
+            _state.TokenStartOffset = TextReader.Offset;
+            _state.TokenEndOffset = TextReader.Offset;
+            _state.CurrentLine = TextReader.Line;
+            _state.CurrentLineStartOffset = lineStartOffset;
+            _state.TokenLine = TextReader.Line;
+            _state.TokenLineStartOffset = lineStartOffset;
         }
 
         protected BaseLexer(string text)

@@ -90,6 +90,15 @@ namespace Security.Tests.ParserFramework
 		}
 
 		[Fact]
+		public void ParseFromLineAndOffsetStartsThere()
+		{
+			var result = new SumParser().Parse(new RentaRel.ParserFramework.TextReader("1 +\n 2 + 3"), 1, 4);
+			Assert.Equal(2, result.AST.ChildNodeCount);
+			var first = result.AST.FindNode(5).TextPositionRange.StartPosition;
+			Assert.Equal(new[] { 5, 2, 1 }, new[] { first.Offset, first.Line, first.Character });   // Line shows one-based
+		}
+
+		[Fact]
 		public void BadInputLandsInErrorList()
 		{
 			var result = new SumParser().Parse("1 + + 2");
