@@ -1183,7 +1183,7 @@ namespace SBCryptoProvBuiltIn {
         public override void RandomGenerate(ref byte[] Buffer, int StartIndex, int Size) {
             this.FRandomAccess.WaitToWrite();
             try {
-                this.FRandom.Generate(ref Buffer, Size);
+                this.FRandom.Generate(Buffer, StartIndex, Size);
             }
             finally {
                 this.FRandomAccess.Done();
@@ -1204,7 +1204,7 @@ namespace SBCryptoProvBuiltIn {
                 Result = ((int)(BitConverter.ToUInt32(Buf, 0)));
                 if ((MaxValue != 0)) {
                     // Example: raw value 1000 with MaxValue 7 gives 1000 % 7 = 6.
-                    Result = (Result % MaxValue);
+                    Result = ((int)(((uint)Result) % ((uint)MaxValue)));
                 }
             }
             finally {

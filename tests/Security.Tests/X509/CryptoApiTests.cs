@@ -150,6 +150,19 @@ namespace Security.Tests.X509
 		}
 
 		[Fact]
+		public void BuiltInRandomFillsTheRangeAskedForAndKeepsUnderItsBound()
+		{
+			var p = SBCryptoProvBuiltIn.__Global.BuiltInCryptoProvider();
+			byte[] buf = { 9, 9, 9, 9, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 };
+			p.RandomGenerate(ref buf, 4, 16);
+			Assert.Equal(20, buf.Length);
+			Assert.Equal("09090909", Hex(buf).Substring(0, 8));
+			Assert.NotEqual(new string('0', 32), Hex(buf).Substring(8));
+			for (int i = 0; i < 64; i++)
+				Assert.InRange(p.RandomGenerate(7), 0, 6);
+		}
+
+		[Fact]
 		public void TheProviderRegistryHoldsTheBuiltInProviderAsDefault()
 		{
 			var m = new SBCryptoProvManager.TElCryptoProviderManager();
