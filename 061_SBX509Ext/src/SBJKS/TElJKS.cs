@@ -300,7 +300,7 @@ namespace SBJKS
 				{
 					size += 8;
 					SBPKCS8.TElPKCS8EncryptedPrivateKeyInfo Key = new SBPKCS8.TElPKCS8EncryptedPrivateKeyInfo();
-					Key.EncryptionAlgorithm = SBUtils.__Global.BytesOfString("");
+					Key.EncryptionAlgorithm = SBUtils.__Global.BytesOfString("\x002B\x0006\x0001\x0004\x0001\x002A\x0002\x0011\x0001\x0001");
 					Key.EncryptionAlgorithmParams = SBUtils.__Global.BytesOfString("\x0005\x0000");
 					Key.EncryptedData = FEntries[i - 1].EncodedKey;
 					int KeyBufferSize = KeyLength * 2;
@@ -384,7 +384,7 @@ namespace SBJKS
 				if (KeyLength != 0)
 				{
 					SBPKCS8.TElPKCS8EncryptedPrivateKeyInfo Key = new SBPKCS8.TElPKCS8EncryptedPrivateKeyInfo();
-					Key.EncryptionAlgorithm = SBUtils.__Global.BytesOfString("");
+					Key.EncryptionAlgorithm = SBUtils.__Global.BytesOfString("\x002B\x0006\x0001\x0004\x0001\x002A\x0002\x0011\x0001\x0001");
 					Key.EncryptionAlgorithmParams = SBUtils.__Global.BytesOfString("\x0005\x0000");
 					Key.EncryptedData = FEntries[i - 1].EncodedKey;
 					int Size = KeyLength * 2;
@@ -490,7 +490,7 @@ namespace SBJKS
 				if (KeyLength != 0)
 				{
 					SBPKCS8.TElPKCS8EncryptedPrivateKeyInfo Key = new SBPKCS8.TElPKCS8EncryptedPrivateKeyInfo();
-					Key.EncryptionAlgorithm = SBUtils.__Global.BytesOfString("");
+					Key.EncryptionAlgorithm = SBUtils.__Global.BytesOfString("\x002B\x0006\x0001\x0004\x0001\x002A\x0002\x0011\x0001\x0001");
 					Key.EncryptionAlgorithmParams = SBUtils.__Global.BytesOfString("\x0005\x0000");
 					Key.EncryptedData = FEntries[i - 1].EncodedKey;
 					int Size = KeyLength * 2;

@@ -104,14 +104,15 @@ namespace SBJKS {
 		int ConvLen = (ConvBuf != null) ? ConvBuf.Length : 0;
 		// Convert an UNICODE character to a BIG-ENDIAN format
 		byte[] res = new byte[ConvLen * 2];
-		// Each input byte becomes exactly two output bytes, so the result is twice the byte count.
+		// Each character becomes its 16-bit code unit, low byte first, so the result is twice the
+		// byte count (one byte per character).
 		for (i = 1; i <= ConvLen; i++) {
-			if (ConvBuf[i - 1] <= 127) {
+			if (St[i - 1] <= 127) {
 				res[(i - 1) * 2] = ConvBuf[i - 1];
 				res[((i - 1) * 2) + 1] = 0x00;
 			} else {
-				res[(i - 1) * 2] = (byte) (0xC0 | (ConvBuf[i - 1] >> 0x06 & 0x1F));
-				res[((i - 1) * 2) + 1] = (byte) (0x80 | (ConvBuf[i - 1] & 0x3F));
+				res[(i - 1) * 2] = (byte) St[i - 1];
+				res[((i - 1) * 2) + 1] = (byte) (St[i - 1] >> 8);
 			}
 		}
 		return res;

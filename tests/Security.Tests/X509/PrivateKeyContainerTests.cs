@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Text;
 using SBPKCS8;
 using Xunit;
 
@@ -6,7 +8,8 @@ namespace Security.Tests.X509
 {
 	/// Encrypted PKCS#8 (PBES2) both ways with openssl, behind the licence check that
 	/// the public entry keeps; an MS private-key blob read and written as openssl writes it; a JKS
-	/// key entry's save going on to the PKCS#8 writer (which stops at its licence check).
+	/// key entry's save going on to the PKCS#8 writer (which stops at its licence check), and a JKS
+	/// integrity digest over a non-ASCII password.
 	public class PrivateKeyContainerTests
 	{
 		static byte[] RsaKey(string d)
@@ -65,6 +68,17 @@ namespace Security.Tests.X509
 			var jks = new SBJKS.TElJKS();
 			jks.AddPrivateKey("pw", new byte[] { 1, 2, 3, 4, 5 });
 			Assert.Throws<SBUtils.EElLicenseError>(() => jks.GetSaveBufferSize());
+		}
+
+		[Fact]
+		public void JksIntegrityDigestTakesANonAsciiPasswordAsSixteenBitUnits()
+		{
+			string pw = "p\u00e4ss\u20ac";
+			byte[] body = { 0xFE, 0xED, 0xFE, 0xED, 0, 0, 0, 2, 0, 0, 0, 0 };
+			byte[] hashed = Encoding.BigEndianUnicode.GetBytes(pw).Concat(Encoding.ASCII.GetBytes("Mighty Aphrodite")).Concat(body).ToArray();
+			byte[] jks = body.Concat(System.Security.Cryptography.SHA1.Create().ComputeHash(hashed)).ToArray();
+			int pos = 0;
+			Assert.Equal(0, new SBJKS.TElJKS().LoadFromBuffer(jks, jks.Length, ref pos, pw));
 		}
 	}
 }
