@@ -502,6 +502,8 @@ namespace SBCustomCertStorage {
                                         }
                                     }
                                 }
+                                if (Cert != null)
+                                    Cert.LoadKeyFromBuffer(Key);
                             }
                             if (Cert != null)
                                 Add(Cert);
