@@ -636,6 +636,7 @@ namespace SBXMLPath
 				if (tmpNode.NodeType == ELNT_ESCAPE_TEXT)
 				{
 					i++;
+					continue;
 				}
 				else if ((tmpNode.NodeType != ELNT_TEXT) && (tmpNode.NodeType != ELNT_CDATA_SECTION) && (tmpNode.NodeType != ELNT_WHITESPACE))
 				{
@@ -666,8 +667,8 @@ namespace SBXMLPath
 					}
 					newBRNode.Add(tmpNode);
 				}
-				// Runs on every branch. Text nodes leave the list here once they are absorbed into
-				// a compound.
+				// Runs on every branch but the one that keeps a compound node. Text nodes leave the
+				// list here once they are absorbed into a compound.
 				List.RemoveAt(i);
 			}
 			// A run that reaches the end of the list is appended after the loop.
@@ -1935,6 +1936,7 @@ namespace SBXMLPath
 				case TElXPathNode.NODE_ABSOLUTE_LOCATION_PATH:
 				case TElXPathNode.NODE_RELATIVE_LOCATION_PATH:
 				case TElXPathNode.NODE_UNION_EXPR:
+				case TElXPathNode.NODE_PATH_EXPR:
 				case TElXPathNode.NODE_FILTER_EXPR:
 					iType = TElXPathNode.RESULT_ARRAYLIST;
 					// Path-like kinds run against a one-item list that holds just the context

@@ -37,6 +37,8 @@ namespace Security.Tests.Xml
 			Assert.Equal("b3", Ids(root.SelectNodes("k:book[concat(position() = last(), '') = 'true']", map)));
 			Assert.Equal("b2", Ids(root.SelectNodes("k:book[substring('xyz', position(), 1) = 'y']", map)));
 			Assert.Equal(0, root.SelectNodes("book", map).Count);
+			// a text() step over a text node already grouped by an earlier text() step keeps it
+			Assert.Equal(3, root.SelectNodes("//k:title/text()/self::text()", map).Count);
 		}
 
 		// A variable reference ($name, $prefix:name) takes its value from the variable map
@@ -83,6 +85,7 @@ namespace Security.Tests.Xml
 			Assert.Equal("b1,b2,b3", Ids(Query("$s[1]/k:book")));
 			Assert.Equal("b1,b2,b3", Ids(Query("k:book[count($s) = 1]")));
 			Assert.Equal("b1", Ids(Query("k:book[@id = $s/k:book[1]/@id]")));
+			Assert.Equal("b2", Ids(Query("k:book[k:title = string($s/k:book[2]/k:title)]")));
 		}
 
 		[Fact]
