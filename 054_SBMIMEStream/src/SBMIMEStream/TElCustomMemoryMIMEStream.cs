@@ -15,8 +15,8 @@ namespace SBMIMEStream
 		protected internal int fMemoryDelta;
 		
 		/// <summary>
-		/// The result is clamped to 0..fSize, so seeking never grows the stream. soEnd subtracts
-		/// the offset, so Seek(10, soEnd) on a 100-byte stream gives 90.
+		/// The result is clamped to 0..fSize, so seeking never grows the stream. soEnd adds the
+		/// offset to the end, so Seek(-10, soEnd) on a 100-byte stream gives 90.
 		/// </summary>
 		protected internal Int64 internalSeek(Int64 Offset, TSeekOrigin Origin)
 		{
@@ -30,7 +30,7 @@ namespace SBMIMEStream
 				case TSeekOrigin.soCurrent : Result = fPosition + Offset;
 					break;
 
-				default : Result = fSize - Offset;
+				default : Result = fSize + Offset;
 					break;
 			}
 			
@@ -164,8 +164,8 @@ namespace SBMIMEStream
         }
 
 		/// <summary>
-		/// Size and capacity move together here, unlike SetCapacity, and the position is kept on
-		/// the last byte, so a 10-byte stream leaves it at 9 at most.
+		/// Size and capacity move together here, unlike SetCapacity, and a position past the new
+		/// end is pulled back to it, so a 10-byte stream leaves it at 10 at most.
 		/// </summary>
 		protected internal void internalSetSize(Int64 NewSize)
 		{
@@ -177,8 +177,8 @@ namespace SBMIMEStream
 
 			if (fSize == 0)
 				fPosition = 0;
-			else if (fPosition > fSize - 1)
-				fPosition = fSize - 1;
+			else if (fPosition > fSize)
+				fPosition = fSize;
 		}
 		
 		protected internal override void SetSize(Int64 NewSize)

@@ -24,6 +24,7 @@ namespace Security.Tests.Core
 			MemoryStream Out = new MemoryStream();
 			Assert.Equal(12, M.SaveToStream(Out));
 			Assert.Equal("Subject: hi!", SBUtils.__Global.StringOfBytes(Out.ToArray()));
+			Assert.Equal(10, M.Seek(-2, SeekOrigin.End));
 
 			TWideStringMIMEStream W = new TWideStringMIMEStream();
 			W.WriteWString("é");
@@ -44,6 +45,20 @@ namespace Security.Tests.Core
 			Assert.Equal("binary", TElBinaryStream.GetEncodingName());
 			B.Write(SBUtils.__Global.BytesOfString("abcdef"), 0, 6);
 			Assert.Equal("abcd\r\nef", SBUtils.__Global.StringOfBytes(Raw.ToArray()));
+		}
+
+		[Fact]
+		public void TruncatingLeavesThePositionAtTheNewEndSoWritesAppend()
+		{
+			TElMemoryMIMEStream M = new TElMemoryMIMEStream();
+			M.Write(SBUtils.__Global.BytesOfString("abcdef"), 0, 6);
+			M.SetLength(3);
+			Assert.Equal(3, M.Position);
+			M.Write(SBUtils.__Global.BytesOfString("XY"), 0, 2);
+			MemoryStream Out = new MemoryStream();
+			M.Position = 0;
+			M.SaveToStream(Out);
+			Assert.Equal("abcXY", SBUtils.__Global.StringOfBytes(Out.ToArray()));
 		}
 	}
 }
