@@ -642,7 +642,7 @@ namespace SBPDF
 							}
 							SBUtils.__Global.SetLength(ref Arr2, DecodedSize);
 							SBUtils.__Global.SBMove(TempArray, 0, Arr2, 0, DecodedSize);
-							Offset = 0;
+							Offset = DecodedSize;
 							DecodedSize = 0;
 							SizeArray = SBUtils.__Global.EmptyArray();
 							Handler.EndDecode(ref SizeArray, 0, ref DecodedSize);

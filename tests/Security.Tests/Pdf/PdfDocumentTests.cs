@@ -113,6 +113,51 @@ namespace Security.Tests.Pdf
 		}
 	
 
+		/// <summary>A filter that passes its input through and adds "!" when it ends.</summary>
+		class TailFilter : TElPDFEncodingHandler
+		{
+			class Meta : MetaClass { public override object @new() { return new TailFilter(); } }
+			public override MetaClass GetMetaClass() { return new Meta(); }
+			public override string GetName() { return "TailFilter"; }
+			protected internal override bool DecodeBlock(byte[] InBuffer, int InStartIndex, int InCount, ref byte[] OutBuffer, int OutStartIndex, ref int OutCount)
+			{
+				OutCount = InCount;
+				if (OutBuffer.Length < OutStartIndex + InCount)
+					return false;
+				System.Array.Copy(InBuffer, InStartIndex, OutBuffer, OutStartIndex, InCount);
+				return true;
+			}
+			protected internal override bool EndDecode(ref byte[] OutBuffer, int OutStartIndex, ref int OutCount)
+			{
+				OutCount = 1;
+				if (OutBuffer.Length < OutStartIndex + 1)
+					return false;
+				OutBuffer[OutStartIndex] = (byte)'!';
+				return true;
+			}
+		}
+
+		[Fact]
+		public void FilterStackKeepsTheBodyBeforeWhatTheEndStepAdds()
+		{
+			var doc = new TElPDFDocument();
+			var s = SBPDFCore.__Global.CreateStream(doc.FPDFFile);
+			s.Stream = System.Text.Encoding.ASCII.GetBytes("body");
+			var filters = new SBStringList.TElStringList();
+			filters.Add("TailFilter");
+			filters.Add("TailFilter");
+			SBPDF.__Global.KnownEncodingHandlers.Add(new TailFilter());
+			try
+			{
+				doc.DecodeFilterStack(filters, s);
+			}
+			finally
+			{
+				SBPDF.__Global.KnownEncodingHandlers.RemoveAt(SBPDF.__Global.KnownEncodingHandlers.Count - 1);
+			}
+			Assert.Equal("body!!", System.Text.Encoding.ASCII.GetString(s.Stream));
+		}
+
 		/// <summary>A field whose Kids begin with an entry that is no dictionary still lists the kid after it.</summary>
 		[Fact]
 		public void FieldKidsAfterASkippedEntryAreListed()
