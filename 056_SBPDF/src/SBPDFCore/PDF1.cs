@@ -158,6 +158,8 @@ namespace SBPDFCore
 				FData = __Global.Str2Arr("true");
 			else
 				FData = __Global.Str2Arr("false");
+			if (FParent != null)
+				FParent.Refresh();
 		}
 
 		public TPDFBoolean(TPDFFile Owner) : base(Owner)
@@ -900,6 +902,8 @@ namespace SBPDFCore
 		protected internal void wName(string v)
 		{
 			FData = __Global.Str2Arr('/' + __Global.FormatName(v));
+			if (FParent != null)
+				FParent.Refresh();
 		}
 
 		protected internal override void setData(byte[] d) /*override*/

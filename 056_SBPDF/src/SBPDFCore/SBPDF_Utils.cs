@@ -458,6 +458,7 @@ namespace SBPDFCore
                 return;
             }
             FStreamLoaded = true;
+            SBUtils.__Global.SetLength(ref(FDecompressed), 0);
             int spLen = sp_before != null ? sp_before.Length : 0;
             int vLen = v != null ? v.Length : 0;
             int crLen = fCR2 != null ? fCR2.Length : 0;
@@ -490,6 +491,7 @@ namespace SBPDFCore
         {
             base.SetData(d);
             FStreamLoaded = true;
+            SBUtils.__Global.SetLength(ref(FDecompressed), 0);
             rStream();
         }
 
@@ -583,6 +585,7 @@ namespace SBPDFCore
                     }
                 }
                 catch (Exception E) {
+                    SBUtils.__Global.SetLength(ref(FDecompressed), 0);
                     if (SBUtils.__Global.DefaultExceptionHandler(E)) {
                         throw;
                     }
@@ -605,6 +608,7 @@ namespace SBPDFCore
                         FDecompressed = SBPDFUtils.__Global.DecodePNG(FDecompressed, 0, pngLen, cols);
                     }
                     else {
+                        SBUtils.__Global.SetLength(ref(FDecompressed), 0);
                         throw new EElPDFError(720927, "Unsupported predictor algorithm: {0}", pred);
                     }
                 }

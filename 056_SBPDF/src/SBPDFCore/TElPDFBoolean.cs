@@ -22,6 +22,7 @@ namespace SBPDFCore
         {
             // Looks up BooleanStrings by index, with 1 for true and 0 for false.
             FData = BytesOfString(BooleanStrings[v ? 1 : 0]);
+            if (FParent != null) FParent.Refresh();
         }
 
         public override TElPDFObject CreateCopy()

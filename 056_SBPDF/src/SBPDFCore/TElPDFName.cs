@@ -70,6 +70,7 @@ namespace SBPDFCore
         {
             // FormatName supplies the escaping, so the stored name can be read back by rName.
             FData = BytesOfString("/" + FormatName(v));
+            if (FParent != null) FParent.Refresh();
         }
 
         protected internal override void SetData(byte[] d)

@@ -102,6 +102,7 @@ namespace SBPDFCore
                 }
                 // Cuts the buffer to the ptr bytes actually written before storing it.
                 FData = NormB(ref buf, ptr);
+                if (FParent != null) FParent.Refresh();
             }
             finally
             {

@@ -242,6 +242,7 @@ namespace SBPDFCore
                 __Global.AddB(ref a, ref b, 0x29);
             }
             FData = __Global.NormB(ref a, b);
+            if (FParent != null) FParent.Refresh();
         }
 
         /// <summary>

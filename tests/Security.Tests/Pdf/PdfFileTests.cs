@@ -120,6 +120,53 @@ namespace Security.Tests.Pdf
 		}
 
 		[Fact]
+		public void DecompressedStreamFollowsNewDataAndFailsAgainAfterAFailure()
+		{
+			var f = new TElPDFFile(new MemoryStream());
+			var s = __Global.CreateStream(f);
+			s.Stream = Encoding.ASCII.GetBytes("first");
+			__Global.CompressStream(s, false);
+			Assert.Equal("first", Text(s.DecompressedStream));
+			var t = __Global.CreateStream(f);
+			t.Stream = Encoding.ASCII.GetBytes("second");
+			__Global.CompressStream(t, false);
+			s.Stream = t.Stream;
+			Assert.Equal("second", Text(s.DecompressedStream));
+			// a TIFF predictor is refused on every read, not only the first
+			var parms = new TElPDFDictionary(f);
+			__Global.AddIntObjectToDictionary(parms, "Predictor", 2);
+			t.Dict.SetItemByName("DecodeParms", parms);
+			Assert.ThrowsAny<EElPDFError>(() => t.DecompressedStream);
+			Assert.ThrowsAny<EElPDFError>(() => t.DecompressedStream);
+			// two whole stored blocks, then one whose LEN and NLEN disagree
+			var z = new MemoryStream();
+			z.Write(new byte[] { 0x78, 0x9C }, 0, 2);
+			for (int k = 0; k < 2; k++) { z.Write(new byte[] { 0, 0xFF, 0xFF, 0, 0 }, 0, 5); z.Write(new byte[65535], 0, 65535); }
+			z.Write(new byte[] { 1, 5, 0, 5, 0 }, 0, 5);
+			s.Stream = z.ToArray();
+			Assert.ThrowsAny<EElPDFError>(() => s.DecompressedStream);
+			Assert.ThrowsAny<EElPDFError>(() => s.DecompressedStream);
+		}
+
+		[Fact]
+		public void ValuesSetInsideARenderedArrayReachItsBytes()
+		{
+			var f = new TElPDFFile(new MemoryStream());
+			var arr = new TElPDFArray(f);
+			var str = new TElPDFString(f) { Str = "a" };
+			var name = new TElPDFName(f) { Name = "N" };
+			var flag = new TElPDFBoolean(f) { Bool = false };
+			arr.Add(str);
+			arr.Add(name);
+			arr.Add(flag);
+			arr.Render = true;
+			str.Str = "b";
+			name.Name = "M";
+			flag.Bool = true;
+			Assert.Equal(new[] { "[", "(b)", "/M", "true", "]" }, Text(arr.Data).Split(new[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries));
+		}
+
+		[Fact]
 		public void RefusesFilesWithoutATrailer()
 		{
 			var f = new TElPDFFile(PdfSamples.Writable(Encoding.ASCII.GetBytes("%PDF-1.4\n1 0 obj\n<< >>\nendobj\n")));
