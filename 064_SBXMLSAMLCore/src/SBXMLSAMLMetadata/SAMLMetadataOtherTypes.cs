@@ -63,12 +63,15 @@ namespace SBXMLSAMLMetadata
 		}
 
 		/// <summary>
-		/// Only the namespace attribute is written here, and the Formatter argument is not used.
+		/// The namespace attribute and the loaded location URI are written; the Formatter argument
+		/// is not used.
 		/// </summary>
 		public override TElXMLDOMElement SaveToXML(TElXMLDOMDocument Document, TElXMLCustomFormatter Formatter)
 		{
 			TElXMLDOMElement СurElement = SBXMLSAMLCore.__Global.CreateElementNS(Document, "urn:oasis:names:tc:SAML:2.0:metadata", "AdditionalMetadataLocation");
 			СurElement.SetAttribute("namespace", FNamespace);
+			if (FXMLElement != null)
+				СurElement.TextContent = FXMLElement.TextContent;
 
 			return СurElement;
 		}

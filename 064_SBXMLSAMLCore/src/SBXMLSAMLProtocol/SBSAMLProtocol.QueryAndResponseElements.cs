@@ -70,9 +70,9 @@ namespace SBXMLSAMLProtocol
 		{
 			TElXMLDOMElement result = base.SaveToXML(Document, Formatter);
 
-			// SessionIndex is written only when it differs from the empty string, so an empty
-			// value and an absent attribute save the same way.
-			if (FSessionIndex != SBStrUtils.__Global.EmptyString)
+			// SessionIndex is written only when it is set and not empty, so an empty value and an
+			// absent attribute save the same way.
+			if (!string.IsNullOrEmpty(FSessionIndex))
 				result.SetAttribute("SessionIndex", FSessionIndex);
 			
 			if (FRequestedAuthnContext != null)
@@ -639,11 +639,11 @@ namespace SBXMLSAMLProtocol
 		{
 			TElXMLDOMElement result = SBXMLSAMLCore.__Global.CreateElementNS(Document, "urn:oasis:names:tc:SAML:2.0:protocol", "NameIDPolicy");
 
-			// Format and SPNameQualifier are emitted only when not the empty string.
-			if (Format != SBStrUtils.__Global.EmptyString)
+			// Format and SPNameQualifier are emitted only when set and not empty.
+			if (!string.IsNullOrEmpty(FFormat))
 				result.SetAttribute("Format", FFormat);
 
-			if (FSPNameQualifier != SBStrUtils.__Global.EmptyString)
+			if (!string.IsNullOrEmpty(FSPNameQualifier))
 				result.SetAttribute("SPNameQualifier", FSPNameQualifier);
 			
 			// AllowCreate is written only when UseAllowCreate is set; setting AllowCreate alone
@@ -763,10 +763,10 @@ namespace SBXMLSAMLProtocol
 			// ProviderID is always written, even when empty, because the loader requires it.
 			result.SetAttribute("ProviderID", FProviderID);
 
-			if (FName != SBStrUtils.__Global.EmptyString)
+			if (!string.IsNullOrEmpty(FName))
 				result.SetAttribute("Name", FName);
 			
-			if (FLoc != SBStrUtils.__Global.EmptyString)
+			if (!string.IsNullOrEmpty(FLoc))
 				result.SetAttribute("Loc", FLoc);
 
 			return result;
@@ -912,19 +912,19 @@ namespace SBXMLSAMLProtocol
 
 			TElXMLDOMElement result = SBXMLSAMLCore.__Global.CreateElementNS(Document, "urn:oasis:names:tc:SAML:2.0:protocol", "IDPList");
 
-			// GetComplete is written before the entries, and only when it differs from the empty
-			// string.
-			if (FGetComplete != SBStrUtils.__Global.EmptyString)
-			{
-				TElXMLDOMElement GetCompleteEl = SBXMLSAMLCore.__Global.CreateElementNS(Document, "urn:oasis:names:tc:SAML:2.0:protocol", "GetComplete");
-				GetCompleteEl.TextContent = FGetComplete;
-				result.AppendChild(GetCompleteEl);
-			}
-
 			for (int i = 0; i < FIDPs.Count; i++)
 			{
 				entry = (FIDPs[i] as TElSAMLIDPEntryElement).SaveToXML(Document, Formatter);
 				result.AppendChild(entry);
+			}
+
+			// GetComplete is written after the entries, as the schema has it, and only when it is
+			// set and not empty.
+			if (!string.IsNullOrEmpty(FGetComplete))
+			{
+				TElXMLDOMElement GetCompleteEl = SBXMLSAMLCore.__Global.CreateElementNS(Document, "urn:oasis:names:tc:SAML:2.0:protocol", "GetComplete");
+				GetCompleteEl.TextContent = FGetComplete;
+				result.AppendChild(GetCompleteEl);
 			}
 
 			return result;

@@ -481,8 +481,9 @@ namespace SBXMLSAMLProtocol
 			Result.SetAttribute("ID", FID);
 			Result.SetAttribute("Version", FVersion);
 			Result.SetAttribute("IssueInstant", SBXMLSAMLCore.__Global.DateTimeToString(FIssueInstant));
-			// Optional attributes are omitted when they equal EmptyString, Destination also when unset.
-			if (FInResponseTo != EmptyString)
+			// Optional attributes are omitted when they equal EmptyString, InResponseTo and
+			// Destination also when unset.
+			if (!string.IsNullOrEmpty(FInResponseTo))
 				Result.SetAttribute("InResponseTo", FInResponseTo);
 			if (!string.IsNullOrEmpty(FDestination))
 				Result.SetAttribute("Destination", FDestination);
@@ -916,9 +917,9 @@ namespace SBXMLSAMLProtocol
 
 			FXMLElement = Element;
 
-			// Comparison is looked up by the protocol namespace. When it is absent, FComparison
-			// stays 0 and no attribute is written back.
-			Attr = Element.Attributes.GetNamedItemNS("urn:oasis:names:tc:SAML:2.0:protocol", "Comparison");
+			// Comparison is an unqualified attribute, as it is written on save. When it is absent,
+			// FComparison stays 0 and no attribute is written back.
+			Attr = Element.Attributes.GetNamedItem("Comparison");
 			if (Attr != null)
 				FComparison = StrToComparison((Attr as TElXMLDOMAttr).Value);
 

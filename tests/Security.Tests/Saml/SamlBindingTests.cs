@@ -60,6 +60,7 @@ namespace Security.Tests.Saml
 			var doc = new TElXMLDOMDocument();
 			doc.AppendChild(read.SaveToXML(doc, null));
 			Assert.EndsWith("</samlp:LogoutResponse>", XmlDomTests.Save(doc).TrimEnd());
+			Assert.DoesNotContain("InResponseTo", XmlDomTests.Save(doc));
 		}
 
 		// In server mode the POST binding reads an HTML form: the message is returned as
@@ -114,6 +115,47 @@ namespace Security.Tests.Saml
 			idp.LoadFromXML(XmlDomTests.Load("<md:IDPSSODescriptor xmlns:md=\"urn:oasis:names:tc:SAML:2.0:metadata\" protocolSupportEnumeration=\"urn:oasis:names:tc:SAML:2.0:protocol\"><md:KeyDescriptor/><md:ContactPerson contactType=\"technical\"/><md:SingleSignOnService" + ep + "<md:NameIDMappingService" + ep + "<md:AssertionIDRequestService" + ep + "</md:IDPSSODescriptor>").DocumentElement);
 			xml = SamlSecurityTests.Save(idp);
 			Assert.True(xml.IndexOf(":KeyDescriptor") < xml.IndexOf(":ContactPerson") && xml.IndexOf(":NameIDMappingService") < xml.IndexOf(":AssertionIDRequestService"), xml);
+
+			var list = new TElSAMLIDPListElement { GetComplete = "https://idp.example/list" };
+			list[list.AddIDPEntry()].ProviderID = "https://idp.example";
+			xml = SamlSecurityTests.Save(list);
+			Assert.True(xml.IndexOf(":IDPEntry") < xml.IndexOf(":GetComplete"), xml);
+		}
+
+		// A loaded additional metadata location is written back with its URI
+		[Fact]
+		public void AdditionalMetadataLocationKeepsItsUri()
+		{
+			var loc = new SBXMLSAMLMetadata.TElSAMLAdditionalMetadataLocationElement();
+			loc.LoadFromXML(XmlDomTests.Load("<md:AdditionalMetadataLocation xmlns:md=\"urn:oasis:names:tc:SAML:2.0:metadata\" namespace=\"urn:x\">https://sp.example/meta</md:AdditionalMetadataLocation>").DocumentElement);
+			Assert.Contains(">https://sp.example/meta</", SamlSecurityTests.Save(loc));
+		}
+
+		// A requested authentication context keeps its (unqualified) Comparison attribute
+		[Fact]
+		public void RequestedAuthnContextKeepsComparison()
+		{
+			var ctx = new TElSAMLRequestedAuthnContextElement();
+			ctx.LoadFromXML(XmlDomTests.Load("<samlp:RequestedAuthnContext xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" Comparison=\"minimum\"><saml:AuthnContextClassRef>urn:oasis:names:tc:SAML:2.0:ac:classes:Password</saml:AuthnContextClassRef></samlp:RequestedAuthnContext>").DocumentElement);
+			Assert.Equal(2, ctx.Comparison);
+		}
+
+		// Optional values left unset are not written as empty ones: GetComplete, an IdP
+		// entry's Name and Loc, a query's SessionIndex, a loaded name ID policy's Format
+		[Fact]
+		public void UnsetOptionalValuesAreLeftOut()
+		{
+			var list = new TElSAMLIDPListElement();
+			list[list.AddIDPEntry()].ProviderID = "https://idp.example";
+			string xml = SamlSecurityTests.Save(list);
+			Assert.DoesNotContain("GetComplete", xml);
+			Assert.DoesNotContain("=\"\"", xml);
+			var q = new TElSAMLAuthnQueryElement();
+			q.LoadFromXML(XmlDomTests.Load("<samlp:AuthnQuery xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_q1\" Version=\"2.0\" IssueInstant=\"2026-12-14T09:00:00Z\"><saml:Subject><saml:NameID>alice</saml:NameID></saml:Subject></samlp:AuthnQuery>").DocumentElement);
+			Assert.DoesNotContain("SessionIndex", SamlSecurityTests.Save(q));
+			var policy = new TElSAMLNameIDPolicyElement();
+			policy.LoadFromXML(XmlDomTests.Load("<samlp:NameIDPolicy xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" AllowCreate=\"true\"/>").DocumentElement);
+			Assert.DoesNotContain("Format", SamlSecurityTests.Save(policy));
 		}
 
 		// An authorization decision query without the optional Evidence loads
