@@ -663,6 +663,7 @@ namespace SBSolFSAdapter
 			{
 				FileAttrs = SearchRec.Attributes;
 				FileAttrs &= ~(64u | 128u | 256u | 512u);
+				FStorage.FindClose(SearchRec);
 			}
 			else
 			{

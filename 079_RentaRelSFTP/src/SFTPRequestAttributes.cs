@@ -207,7 +207,7 @@ namespace RentaRel.SFTP
 				case SFTPAttribute.StickyBit:
 					return 32;
 				case SFTPAttribute.TextHint:
-					return -32768;
+					return 32768;
 				case SFTPAttribute.UID:
 					return 8;
 				case SFTPAttribute.UntranslatedName:
@@ -231,9 +231,8 @@ namespace RentaRel.SFTP
 			{
 				case "allocation\u00A0size":
 					return SFTPAttribute.AllocationSize;
-				// "creation time" maps to the same attribute as "last attribute change time".
 				case "creation\u00A0time":
-					return SFTPAttribute.CATime;
+					return SFTPAttribute.CTime;
 				case "file\u00A0type":
 					return SFTPAttribute.FileType;
 				case "group\u00A0execute":

@@ -22,6 +22,11 @@ namespace Security.Tests.HostActions
 			public void Start() => InternalOpen();
 		}
 
+		class AttributeNames : SFTPRequestAttributes
+		{
+			public SFTPAttribute Of(string Name) => StringToSFTPAttribute(Name);
+		}
+
 		bool Run(ICustomAction Action, params string[] Properties)
 		{
 			var store = new PropertyStore();
@@ -83,6 +88,9 @@ namespace Security.Tests.HostActions
 					Assert.True(Run(new SFTPRequestAttributes(), "ConnectionName=build", "TryReconnect=false", "RemoteFile=" + remote, "FailOnVariableSetErrors=true",
 						"FailOnAttributeGetErrors=true", "AttributeVariablePairs=is\u00A0directory=DIR\nsticky\u00A0bit=STICKY\nfile\u00A0type=TYPE"));
 					Assert.Equal(new object[] { true, true, SBSftpCommon.TSBSftpFileType.ftDirectory }, new[] { Host.Variables["DIR"], Host.Variables["STICKY"], Host.Variables["TYPE"] });
+					// "creation time" names the creation time, and the text hint is present only by its own flag
+					Assert.Equal(SFTPAttribute.CTime, new AttributeNames().Of("creation\u00A0time"));
+					Assert.Equal(32768, typeof(SFTPRequestAttributes).GetMethod("AttributeIncludedBitMask", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { SFTPAttribute.TextHint }));
 					// a missing file fails the step with the library's reason
 					Assert.False(Run(new SFTPRenameFile(), "ConnectionName=build", "TryReconnect=false", "OldRemoteFile=" + remote + "/none", "NewRemoteFile=" + remote + "/c.txt"));
 					// the connection check and disconnect
