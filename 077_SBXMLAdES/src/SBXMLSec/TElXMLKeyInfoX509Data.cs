@@ -206,6 +206,13 @@ namespace SBXMLSec
 											}
 											// Certificates created here are owned by this object,
 											// so Destroy will free the certificate and the store.
+											// A certificate or store the caller set without
+											// ownership is dropped first, not freed or filled.
+											if (!FOwnResources)
+											{
+												FCertificate = null;
+												FCertStorage = null;
+											}
 											FOwnResources = true;
 											// The first certificate is kept alone in FCertificate.
 											// When a second one appears, both move into a memory

@@ -125,7 +125,7 @@ namespace SBXMLTransform
         
         /// <summary>
         /// Called at the start of each TransformData call so results from an earlier run never leak
-        /// into the next. This also releases the algorithm URI string.
+        /// into the next. The algorithm URI and the transform properties are kept.
         /// </summary>
         protected internal virtual void ClearData()
         {
@@ -144,8 +144,6 @@ namespace SBXMLTransform
             Tmp = FReferenceNodes;
             SBUtils.__Global.SetLength(ref Tmp, 0);
             FReferenceNodes = (SBXMLCore.TElXMLDOMNode[])Tmp;
-            SBUtils.__Global.ReleaseString(ref FTransformAlgorithmURI);
-            FTransformProperties = new SBUtils.TElSet(new object[]{});
         }
         
         protected internal virtual TElXMLTransform Clone()
@@ -176,12 +174,14 @@ namespace SBXMLTransform
         }
 
         /// <summary>
-        /// The loaded document is freed only here, not in ClearData, so it outlives repeated
-        /// transforms.
+        /// The loaded document, the algorithm URI and the properties are released only here, not in
+        /// ClearData, so they outlive repeated transforms.
         /// </summary>
         public override void Destroy()
         {
             ClearData();
+            SBUtils.__Global.ReleaseString(ref FTransformAlgorithmURI);
+            FTransformProperties = new SBUtils.TElSet(new object[]{});
             object Tmp;
             
             Tmp = FLoadedDocument;

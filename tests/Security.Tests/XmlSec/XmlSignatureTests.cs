@@ -211,6 +211,11 @@ namespace Security.Tests.XmlSec
 			chain.AddCanonicalizationTransform(1);
 			chain.AddCanonicalizationTransform(2);
 			Assert.Equal("<a><b>x</b></a>", Encoding.UTF8.GetString(chain.TransformData(XmlDomTests.Load("<a><!--note--><b>x</b></a>").DocumentElement)));
+			// a transform run on its own keeps its algorithm and its properties
+			var enveloped = new TElXMLEnvelopedSignatureTransform();
+			enveloped.TransformData(XmlDomTests.Load("<a><b>x</b></a>").DocumentElement, null);
+			Assert.Equal("http://www.w3.org/2000/09/xmldsig#enveloped-signature", enveloped.SaveToXML(new TElXMLDOMDocument(), null).get_AttribStrings("Algorithm"));
+			Assert.True(SBUtils.TElSet.op_In((object)(short)2, enveloped.FTransformProperties));
 		}
 
 		// RSA-PSS parameters leave out a SaltLength equal to the digest size, and read that size back
