@@ -500,7 +500,7 @@ namespace SBCookieMgr
 			if (Scheme.ToUpper(CultureInfo.InvariantCulture).Equals("HTTPS"))
 				SecureSession = true;
 
-			FDomainLock.WaitToRead();
+			FDomainLock.WaitToWrite();
 			try
 			{
 				Cookies = new System.Collections.ArrayList();

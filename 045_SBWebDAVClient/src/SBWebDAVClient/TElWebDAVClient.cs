@@ -1479,7 +1479,6 @@ namespace SBWebDAVClient
 				// Called through the base TElHTTPSClient overload that takes a content length. A
 				// ContentLength of -1 comes from the overload without a length.
 				var VAL = (this.FHTTPSWebDAVClient as TElHTTPSClient).Put(this.URLEncodeInt(DestURL), ContentLength);
-				this.FHTTPSWebDAVClient.OnDynamicDataNeeded -= this.FOnDynamicDataNeeded;
 				ST.Position = 0;
 				if (!__Global.HTTPSuccess(VAL))
 				{
@@ -1510,6 +1509,7 @@ namespace SBWebDAVClient
 				// Removes the If header added above, so the next request does not carry these lock
 				// tokens.
 				this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Clear();
+				this.FHTTPSWebDAVClient.OnDynamicDataNeeded -= this.FOnDynamicDataNeeded;
 				Object TempVar_1 = ST;
 				SBUtils.__Global.FreeAndNil(ref TempVar_1);
 				ST = (MemoryStream)(TempVar_1);
@@ -1565,7 +1565,6 @@ namespace SBWebDAVClient
 					this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Add("If: " + LKS);
 				}
 				var VAL = this.FHTTPSWebDAVClient.Get(this.URLEncodeInt(URL));
-				this.FHTTPSWebDAVClient.OnData -= this.FOnData;
 				if (!__Global.HTTPSuccess(VAL))
 				{
 					throw new EElWebDAVClientError(178441, VAL, "HTTP error", VAL);
@@ -1574,6 +1573,7 @@ namespace SBWebDAVClient
 			finally
 			{
 				this.FHTTPSWebDAVClient.RequestParameters.CustomHeaders.Clear();
+				this.FHTTPSWebDAVClient.OnData -= this.FOnData;
 				SBUtils.__Global.ReleaseString(ref LKS);
 			}
 		}

@@ -131,6 +131,7 @@ namespace SBOAuth2
 					// A JSON number is converted with rounding. A value outside the Int32 range
 					// throws from Convert, not as an OAuth error.
 					FExpiresIn = Convert.ToInt32((VValue as TElJsonValue).AsNumber);
+					FExpiresAt = SBUtils.__Global.DateTimeAddSeconds(SBUtils.__Global.DateTimeUtcNow(), FExpiresIn);
 				}
 
 				VIndex = VJson.IndexOf("refresh_token");
@@ -230,8 +231,10 @@ namespace SBOAuth2
 			FCode = SBEncoding.__Global.URLDecode(__Global.GetQueryParam(VParams, "code"));
 			FAccessToken = SBEncoding.__Global.URLDecode(__Global.GetQueryParam(VParams, "access_token"));
 			FTokenType = SBEncoding.__Global.URLDecode(__Global.GetQueryParam(VParams, "token_type"));
-			// A missing or non-numeric expires_in becomes 0.
+			// A missing or non-numeric expires_in becomes 0 and leaves ExpiresAt as it is.
 			FExpiresIn = SBStrUtils.__Global.StrToIntDef(__Global.GetQueryParam(VParams, "expires_in"), 0);
+			if (FExpiresIn > 0)
+				FExpiresAt = SBUtils.__Global.DateTimeAddSeconds(SBUtils.__Global.DateTimeUtcNow(), FExpiresIn);
 
 			// A refresh token or scope is overwritten only when the reply carries a non-empty
 			// value. The values already held are kept otherwise.
@@ -430,6 +433,7 @@ namespace SBOAuth2
 
 			FAccessToken = SBStrUtils.__Global.EmptyString;
 			FComplete = false;
+			FExpiresAt = SBUtils.__Global.DateTimeAddYears(SBUtils.__Global.DateTimeNow(), 1);
 			FExpiresIn = 0;
 			FTokenType = SBStrUtils.__Global.EmptyString;
 			Method = 2;
@@ -469,6 +473,7 @@ namespace SBOAuth2
 			FAccessToken = SBStrUtils.__Global.EmptyString;
 			FCode = SBStrUtils.__Global.EmptyString;
 			FComplete = false;
+			FExpiresAt = SBUtils.__Global.DateTimeAddYears(SBUtils.__Global.DateTimeNow(), 1);
 			FExpiresIn = 0;
 			FRefreshToken = SBStrUtils.__Global.EmptyString;
 			FTokenType = SBStrUtils.__Global.EmptyString;
@@ -596,7 +601,7 @@ namespace SBOAuth2
 			FClientSecret = SBStrUtils.__Global.EmptyString;
 			FCode = SBStrUtils.__Global.EmptyString;
 			FComplete = false;
-			// ExpiresAt starts one year from now. Nothing shown here changes it from a reply.
+			// ExpiresAt starts one year from now. A reply's expires_in sets it, in UTC.
 			FExpiresAt = SBUtils.__Global.DateTimeAddYears(SBUtils.__Global.DateTimeNow(), 1);
 			FExpiresIn = 0;
 			// The default grant is resource owner password.

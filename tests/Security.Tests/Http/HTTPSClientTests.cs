@@ -136,6 +136,8 @@ namespace Security.Tests.Http
 				Assert.Null(oauth.Process(client.ResponseHeaders, ((MemoryStream)client.OutputStream).ToArray()));
 				Assert.True(oauth.Complete);
 				Assert.StartsWith("at", oauth.AccessToken);
+				// The reply's expires_in of 3600 seconds sets ExpiresAt, in UTC as the storages compare it.
+				Assert.InRange(oauth.ExpiresAt, DateTime.UtcNow.AddSeconds(3500), DateTime.UtcNow.AddSeconds(3600));
 
 				string first = oauth.AccessToken;
 				// A refresh reply carries no state; the state set for the redirect stays.
