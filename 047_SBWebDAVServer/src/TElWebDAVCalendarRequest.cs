@@ -148,7 +148,7 @@ namespace SBWebDAVServer
             {
                 _propElement = SBXMLUtils.__Global.FindChildElement(Element, "propname", "DAV:", "");
                 if (_propElement == null)
-                    return result;
+                    return false;
             }
 
             _calDataElement = SBXMLUtils.__Global.FindChildElement(_propElement, "calendar-data", "urn:ietf:params:xml:ns:caldav", "");

@@ -924,9 +924,9 @@ namespace SBPOP3Client
          FBufferLast = 0;
          FState = TSBPOP3State.popAuthorization;
          System.Array.Clear(FBuffer, 0, FBuffer.Length);
-         // This also empties the list of enabled SASL mechanisms. Mechanisms must be enabled again
-         // before the next SASL login.
-         FSASLMechanismsList.Clear();
+         // The server's SASL mechanisms are known again only after the next CAPA; the mechanisms
+         // enabled on this client stay.
+         FExtSASLMechanisms = null;
       }
       /// <summary>
       /// <para>

@@ -171,6 +171,18 @@ namespace Security.Tests.Mail
 					c.Login();
 					Assert.Equal(0, c.GetMessageCount());
 					c.Close();
+					// SASL PLAIN enabled once serves a login after a reconnect too
+					c.set_Authorization((short)TSBPOP3AuthorizationKind.Authorization_SASL, true);
+					c["PLAIN"] = true;
+					for (int i = 0; i < 2; i++)
+					{
+						Connect(c, server.Pop3Port);
+						c.ReceiveLine();
+						c.InternalGetCapabilities(false);
+						c.Login();
+						Assert.Equal(0, c.GetMessageCount());
+						c.Close();
+					}
 				}
 			}
 		}

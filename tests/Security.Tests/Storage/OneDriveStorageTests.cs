@@ -60,6 +60,7 @@ namespace Security.Tests.Storage
 			F.Write(new MemoryStream(Data));
 			Assert.Equal(Data, File.ReadAllBytes(Path.Combine(Root, "docs", "big.bin")));
 			Assert.Equal(Data.Length, F.Size);
+			Assert.Equal(-1L, S.HTTPClient.RequestParameters.ContentRangeStart);
 
 			MemoryStream Got = new MemoryStream();
 			Assert.IsType<TElOneDriveFile>(Docs.AcquireObject("a.txt")).Read(Got);

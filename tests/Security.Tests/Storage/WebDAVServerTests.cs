@@ -308,6 +308,8 @@ namespace Security.Tests.Storage
 			Assert.Contains("SUMMARY:Planning", Query("20270101T000000Z", "20270201T000000Z"));
 			Assert.DoesNotContain("meeting.ics", Query("20270201T000000Z", "20270301T000000Z"));
 			Assert.Contains("SUMMARY:Standup", Query("20270301T093000Z", "20270301T120000Z"));
+			// A calendar-query with neither prop, propname nor allprop is refused
+			Report("<C:calendar-query xmlns:C=\"urn:ietf:params:xml:ns:caldav\"><C:filter><C:comp-filter name=\"VCALENDAR\"/></C:filter></C:calendar-query>", 400);
 			Assert.Contains("FREEBUSY:20270105T090000Z/20270105T100000Z", Report("<C:free-busy-query xmlns:C=\"urn:ietf:params:xml:ns:caldav\">" + Range("20270101T000000Z", "20270201T000000Z") + "</C:free-busy-query>", 200));
 			Assert.Null(Failure);
 		}
