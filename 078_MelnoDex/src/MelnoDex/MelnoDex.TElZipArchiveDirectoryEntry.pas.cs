@@ -1289,9 +1289,9 @@ namespace MelnoDex
 
 		public TElZipArchiveDirectoryEntry(TElBaseArchive Owner) : base(Owner)
 		{
-			// The owner must be a TElZipReader, so the parameterless constructor, which passes
-			// null, always throws.
-			if (!(Owner is TElZipReader))
+			// An owner, when given, must be a TElZipReader; the parameterless constructor passes
+			// null.
+			if (Owner != null && !(Owner is TElZipReader))
 				throw new EElZipFatalError(124929, "Invalid class owner");
 			FSignatures = new TSBDisposableObjectList();
 			FAttributes = new TElZipDosFileAttributes();

@@ -1222,7 +1222,7 @@ namespace MelnoDex
 				LzmaUnit.OutputEvent = new SBArcBase.TSBArcWriteEvent(ZipCentralDirectoryOutput);
 				LzmaUnit.ProcessingEntry = null;
 			}
-			else {
+			else if (CompressionMethod != 0) {
 				throw new SBZipUtils.EElZipFatalError(124933, "Compression algorithm is not supported");
 			}
 

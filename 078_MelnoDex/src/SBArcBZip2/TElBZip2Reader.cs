@@ -275,6 +275,7 @@ namespace SBArcBZip2
 		protected internal void InternalExtract()
 		{
 			int Action = 0;
+			long OutputStart = -1;
 			FEndExtract = false;
 			
 			// A check that already failed is not repeated.
@@ -295,6 +296,15 @@ namespace SBArcBZip2
 						//  Note: this can happen! (e.g. cannot create file on disk)
 						if (FEndExtract)
 							break;
+						// A stream that is not owned is kept across attempts, so a retry rewinds it
+						// to where the first attempt began writing.
+						if (!FOwnExtractionStream && (FExtractionStream != null) && FExtractionStream.CanSeek)
+						{
+							if (OutputStart < 0)
+								OutputStart = FExtractionStream.Position;
+							else
+								FExtractionStream.Position = OutputStart;
+						}
 						// The loop ends only when FProcessed reaches the length captured at Open,
 						// so the work stream must not change size between Open and Extract.
 						while (FProcessed < (ulong) FCompressedSize)

@@ -293,6 +293,7 @@ namespace SBArcGZip
 			Boolean TryAgain;
 			int UserAction = 0;
 			string TempMessage;
+			Int64 OutputStart = -1;
 
 			FEndExtract = false;
 			if (FCheckingArchive && FArchiveCheckFailed)
@@ -310,6 +311,19 @@ namespace SBArcGZip
 						if (FEndExtract)
 						{
 							break;
+						}
+						// A stream that is not owned is kept across attempts, so a retry rewinds it
+						// to where the first attempt began writing.
+						if (!FOwnExtractionStream && FExtractionStream != null && FExtractionStream.CanSeek)
+						{
+							if (OutputStart < 0)
+							{
+								OutputStart = FExtractionStream.Position;
+							}
+							else
+							{
+								FExtractionStream.Position = OutputStart;
+							}
 						}
 						while (FCompressedSize >= 0 && FProcessed < (UInt64)FCompressedSize)
 						{

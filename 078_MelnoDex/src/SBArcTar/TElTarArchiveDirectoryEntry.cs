@@ -305,7 +305,7 @@ namespace SBArcTar
         public TElTarArchiveDirectoryEntry(SBArcBase.TElBaseArchive Owner)
             : base(Owner)
         {
-            if (!(Owner is TElTarReader))
+            if (Owner != null && !(Owner is TElTarReader))
                 throw new EElTarFatalError("Invalid class owner");
             FExtractionPath = "";
             FExtractionStream = null;

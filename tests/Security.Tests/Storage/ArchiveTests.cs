@@ -98,6 +98,7 @@ namespace Security.Tests.Storage
 			Tar[0] ^= 0x20;
 			Assert.Throws<EElTarFatalError>(() => ArchiveHelpers.OpenTar(Tar, false));
 			Assert.Equal("A.txt", ArchiveHelpers.OpenTar(Tar, true).Directory[0].FileName);
+			Assert.Equal("", new TElTarArchiveDirectoryEntry().FileName);
 		}
 
 		[Fact]
@@ -135,11 +136,38 @@ namespace Security.Tests.Storage
 			TElGZipReader R = ArchiveHelpers.OpenGZip(Gz);
 			R.FExtractionStream = new MemoryStream();
 			Assert.Throws<EElGZipFatalError>(() => R.InternalExtract());
+			// Retrying after the CRC mismatch, then ignoring it, leaves the output written once.
+			TElGZipReader Retried = ArchiveHelpers.OpenGZip(Gz);
+			MemoryStream Once = new MemoryStream();
+			Retried.OnExtractionStreamNeeded += (object Sender, ref Stream S) => { S = Once; };
+			int Asked = 0;
+			Retried.OnUserActionNeeded += (object Sender, int ForEvent, string Description, ref int UserAction) => { UserAction = Asked++ == 0 ? 4099 : 4097; };
+			Retried.InternalExtract();
+			Assert.Equal(2, Asked);
+			Assert.Equal(Text, Once.ToArray());
 			TElGZipReader Check = ArchiveHelpers.OpenGZip(Gz);
 			Check.FCheckingArchive = true;
 			Check.FDiscardOutput = true;
 			Check.InternalExtract();
 			Assert.True(Check.FArchiveCheckFailed);
+		}
+
+		/// <summary>A memory stream whose first write keeps half of the data and then fails.</summary>
+		class FailingOnceStream : MemoryStream
+		{
+			public bool Failed;
+
+			public override void Write(byte[] Buffer, int Offset, int Count)
+			{
+				if (Failed)
+				{
+					base.Write(Buffer, Offset, Count);
+					return;
+				}
+				Failed = true;
+				base.Write(Buffer, Offset, Count / 2);
+				throw new IOException("Disk full");
+			}
 		}
 
 		[Fact]
@@ -155,6 +183,16 @@ namespace Security.Tests.Storage
 			R.FExtractionStream = Out;
 			R.InternalExtract();
 			Assert.Equal(Text, Out.ToArray());
+
+			// A write that fails midway, then a retry, rewrites the caller's stream from where it
+			// began.
+			FailingOnceStream Failing = new FailingOnceStream();
+			Failing.WriteByte(42);
+			R.FExtractionStream = Failing;
+			R.OnUserActionNeeded += (object Sender, int ForEvent, string Description, ref int UserAction) => { UserAction = 4099; };
+			R.InternalExtract();
+			Assert.True(Failing.Failed);
+			Assert.Equal(new byte[] { 42 }.Concat(Text).ToArray(), Failing.ToArray());
 		}
 
 		[Fact]

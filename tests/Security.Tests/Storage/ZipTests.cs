@@ -215,6 +215,25 @@ namespace Security.Tests.Storage
 			R = new TElZipReader();
 			R.Password = "wrong";
 			Assert.Equal("Invalid password", Assert.ThrowsAny<EElZipError>(() => ZipHelpers.OpenZip(Zip, R)).Message);
+
+			// An encrypted directory stored without compression opens through the decryptor alone.
+			W = ZipHelpers.NewZip();
+			W.CompressionAlgorithm = 0;
+			W.Encrypt = true;
+			W.StrongEncryption = true;
+			W.StrongEncryptionInfo.EncryptionAlgorithm = 0x660E;
+			W.StrongEncryptionInfo.KeyLength = 128;
+			W.DirectoryEncrypted = true;
+			W.Password = "cd-pass";
+			W.Add(Text, 0, Text.Length, "secret-name.txt");
+			Zip = ZipHelpers.WriteZip(W);
+			R = new TElZipReader();
+			R.Password = "cd-pass";
+			ZipHelpers.OpenZip(Zip, R);
+			Assert.True(R.DirectoryEncrypted);
+			Assert.False(R.DirectoryCompressed);
+			Assert.Equal(Text, ZipHelpers.Extract(R, "secret-name.txt"));
+			Assert.Equal("", new TElZipArchiveDirectoryEntry().FileName);
 		}
 		static byte[] Reversed(byte[] B)
 		{
