@@ -30,7 +30,7 @@ namespace SBPGPTLS
 		protected internal void FSetKeyIndex(int KeyIndex)
 		{
 			// Out-of-range indices are ignored without any error.
-			if (KeyIndex < FKeyring.PublicCount && KeyIndex >= 0)
+			if (FKeyring != null && KeyIndex < FKeyring.PublicCount && KeyIndex >= 0)
 			{
 				FKeyIndex = KeyIndex;
 			}
@@ -38,7 +38,7 @@ namespace SBPGPTLS
 
 		protected internal override int GetKeyCount()
 		{
-			return FKeyring.PublicCount;
+			return FKeyring != null ? FKeyring.PublicCount : 0;
 		}
 
 		protected internal void SetKeyring(TElPGPKeyring Value)
@@ -47,8 +47,12 @@ namespace SBPGPTLS
 			{
 				FKeyring = Value;
 				// The index is set only for a keyring that holds public keys. An empty keyring
-				// keeps the previous index.
-				if (FKeyring.PublicCount != 0)
+				// keeps the previous index; no keyring leaves no index.
+				if (FKeyring == null)
+				{
+					FKeyIndex = -1;
+				}
+				else if (FKeyring.PublicCount != 0)
 				{
 					FKeyIndex = 0;
 				}
@@ -86,7 +90,7 @@ namespace SBPGPTLS
 					SBUtils.__Global.SBMove(Data, 0, keyfp, 0, ((Data != null)?(Data).Length:0));
 					// The keyring is searched first, and OnKeyFind is asked only when this search
 					// finds nothing.
-					key = FKeyring.FindPublicKeyByFP(keyfp) as TElPGPPublicKey;
+					key = FKeyring != null ? FKeyring.FindPublicKeyByFP(keyfp) as TElPGPPublicKey : null;
 					if (key == null && FOnKeyFind != null)
 					{
 						FOnKeyFind(this, keyfp, ref key);
@@ -157,7 +161,7 @@ namespace SBPGPTLS
 			{
 				SBUtils.__Global.SetLength(ref fingerprint, ((Data != null)?(Data).Length:0));
 				SBUtils.__Global.SBMove(Data, 0, fingerprint, 0, ((Data != null)?(Data).Length:0));
-				key = FKeyring.FindPublicKeyByFP(fingerprint) as TElPGPPublicKey;
+				key = FKeyring != null ? FKeyring.FindPublicKeyByFP(fingerprint) as TElPGPPublicKey : null;
 				if (key != null)
 				{
 					KeyAlgorithm = key.PublicKeyAlgorithm;

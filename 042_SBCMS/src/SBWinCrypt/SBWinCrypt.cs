@@ -206,7 +206,7 @@ namespace SBWinCrypt
         public CRYPTOAPI_BLOB SerialNumber;
         public _FILETIME RevocationDate;
         public uint cExtension;
-        public CERT_EXTENSION rgExtension;
+        public IntPtr rgExtension;
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -217,9 +217,9 @@ namespace SBWinCrypt
         public _FILETIME ThisUpdate;
         public _FILETIME NextUpdate;
         public uint cCRLEntry;
-        public CRL_ENTRY rgCRLEntry;
+        public IntPtr rgCRLEntry;
         public uint cExtension;
-        public CERT_EXTENSION rgExtension;
+        public IntPtr rgExtension;
     }
 
     /// <summary>
@@ -230,7 +230,7 @@ namespace SBWinCrypt
         public uint dwCertEncodingType;
         public IntPtr pbCrlEncoded;
         public uint cbCrlEncoded;
-        public CRL_INFO pCrlInfo;
+        public IntPtr pCrlInfo;
         public IntPtr hCertStore;
     }
 
@@ -238,7 +238,7 @@ namespace SBWinCrypt
     public struct CTL_ENTRY {
         public CRYPTOAPI_BLOB SubjectIdentifier;
         public uint cAttribute;
-        public _CRYPT_ATTRIBUTE rgAttribute;
+        public IntPtr rgAttribute;
     }
 
     /// <summary>
@@ -260,9 +260,9 @@ namespace SBWinCrypt
         public _FILETIME NextUpdate;
         public CRYPT_ALGORITHM_IDENTIFIER SubjectAlgorithm;
         public uint cCTLEntry;
-        public CTL_ENTRY rgCTLEntry;
+        public IntPtr rgCTLEntry;
         public uint cExtension;
-        public CERT_EXTENSION rgExtension;
+        public IntPtr rgExtension;
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -270,7 +270,7 @@ namespace SBWinCrypt
         public uint dwMsgAndCertEncodingType;
         public IntPtr pbCtlEncoded;
         public uint cbCtlEncoded;
-        public CTL_INFO pCtlInfo;
+        public IntPtr pCtlInfo;
         public IntPtr hCertStore;
         public IntPtr hCryptMsg;
         public IntPtr pbCtlContent;

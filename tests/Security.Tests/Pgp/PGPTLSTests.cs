@@ -93,6 +93,14 @@ namespace Security.Tests.Pgp
 			Assert.False(Client.ValidateRemoteCert(Unknown, 0));
 			Client.OnKeyFind += (object Sender, byte[] KeyFP, ref TElPGPPublicKey Key) => Key = Server.Keyring.PublicKeys[0];
 			Assert.True(Client.ValidateRemoteCert(Unknown, 0));
+			// with the keyring taken away: no keys and no index, a fingerprint only through OnKeyFind
+			Client.Keyring = null;
+			Assert.Equal(0, Client.KeyCount);
+			Assert.Equal(0, Client.GetPublicKeyAlgorithm());
+			Assert.True(Client.ValidateRemoteCert(Unknown, 0));
+			Client.GetRemoteKeyMaterial(Server.Keyring.PublicKeys[1].KeyFP(), 0, ref PKType, ref KeyAlgorithm, ref Remote);
+			Assert.Equal(-1, PKType);
+			Assert.Null(Remote);
 		}
 		/// <summary>
 		/// The handlers with their own key as GetKeyMaterial gives it after the licence check (the
