@@ -117,6 +117,10 @@ namespace Security.Tests.AlphaFirma
 			verifier.BlockUpdate(pdf, 0, end);
 			verifier.BlockUpdate(pdf, start, pdf.Length - start);
 			Assert.True(verifier.VerifySignature(value.GetOctets()));
+			// the certificate without its key: the signing at close fails, so no copy comes out
+			var bare = X509.Behind.LoadCert(new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(d, "c.pem")).RawData);
+			Assert.Equal("Error al firmar el pdf.", Assert.Throws<Exception>(() => Certificados.signChecked(bare, Path.Combine(d, "in.pdf"), Path.Combine(d, "bare.pdf"), widget)).Message);
+			Assert.False(File.Exists(Path.Combine(d, "bare.pdf")));
 		}
 
 		[Fact]

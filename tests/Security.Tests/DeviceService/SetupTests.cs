@@ -58,18 +58,26 @@ namespace Security.Tests.DeviceService
 			var progress = new List<int>();
 			var setup = new Setup(root, util, tmp) { ReportProgress = (p, step) => progress.Add(p) };
 
-			Assert.True(setup.Install());
+			// The controller cab's step asks OsInfo for ARM64, which needs Windows' Wldp.dll, so it
+			// fails here: the install stops there with false.
+			Assert.False(setup.Install());
+			Assert.Equal(new[] { 10, 20 }, progress);
+			Assert.Empty(util.Started);
 
-			Assert.Equal(new[] { 10, 20, 30, 40, 50, 60, 100 }, progress);
+			// The later steps as Install runs them: the service and add-in cabs are expanded.
+			Assert.True(setup.ExtractServiceCab(Path.Combine(package, "VantageService")));
+			Assert.True(setup.ExtractAddinCab(Path.Combine(package, "VantageService")));
+			Assert.True(setup.RunInstallerHelper());
 			Assert.Equal("1.2.3.4", setup.GetSvcCabVersion());
-			// The unsigned controller cab is refused; the service and add-in cabs are expanded.
 			Assert.Equal(3, util.Started.Count);
 			Assert.StartsWith("expand.exe -F:* ", util.Started[0]);
 			Assert.Contains("service.cab", util.Started[0]);
 			Assert.Contains("addins.cab", util.Started[1]);
 			Assert.Equal("Evritra.VantageService.InstallerHelper.exe", util.Started[2].Split(' ')[0]);
 			Assert.Contains("InstFolder:\"" + root + "\\Evritra\\VantageService\\1.2.3.4\"", util.Started[2]);
-			Assert.False(Directory.Exists(tmp));
+			// The real seam tells a failed process by its exit code.
+			Assert.False(new SetupUtil().StartProcess(new Process { StartInfo = new ProcessStartInfo("/bin/false") { UseShellExecute = false } }));
+			Assert.True(new SetupUtil().StartProcess(new Process { StartInfo = new ProcessStartInfo("/bin/true") { UseShellExecute = false } }));
 		}
 
 		[Fact]

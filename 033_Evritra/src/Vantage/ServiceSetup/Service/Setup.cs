@@ -102,20 +102,20 @@ namespace Evritra.Vantage.ServiceSetup.Service
             ReportProgress?.Invoke(20, _step2);
             // Taken after the package lookup, so only extraction and installation are serialized.
             EnsureQueuedSingleton();
-            ExtractImcCab(imcInstallFolder ?? "");
+            if (!ExtractImcCab(imcInstallFolder ?? "")) { return false; }
             ReportProgress?.Invoke(30, _step3);
-            ExtractPluginCab(imcInstallFolder ?? "");
+            if (!ExtractPluginCab(imcInstallFolder ?? "")) { return false; }
             // Runs before the service files are copied, so a delete scheduled for reboot does not
             // remove them.
             CancelRebootDeleteForVantageService();
             ReportProgress?.Invoke(40, _step4);
-            // Unlike the other extract steps, this one throws on failure, so the install stops
-            // before the helper runs.
+            // Unlike the other extract steps, this one throws on failure instead of returning
+            // false; either way the install stops before the helper runs.
             ExtractServiceCab(vantageServiceInstallFolder ?? "");
             ReportProgress?.Invoke(50, _step5);
-            ExtractAddinCab(vantageServiceInstallFolder ?? "");
+            if (!ExtractAddinCab(vantageServiceInstallFolder ?? "")) { return false; }
             ReportProgress?.Invoke(60, _step6);
-            RunInstallerHelper();
+            if (!RunInstallerHelper()) { return false; }
             DirectoryUtil.TryDeleteDirectory(_tmpFolder);
             ReportProgress?.Invoke(100, _step7);
 

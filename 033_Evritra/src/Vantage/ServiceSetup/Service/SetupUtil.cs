@@ -39,15 +39,15 @@ namespace Evritra.Vantage.ServiceSetup.Service
 
 
         /// <summary>
-        /// Blocks until the process exits; returns true whatever the exit code is, so callers
-        /// cannot see expand or helper failures.
+        /// Blocks until the process exits; returns true only for exit code 0, so callers see
+        /// expand or helper failures.
         /// </summary>
         public bool StartProcess(Process process)
         {
             process.Start();
             process.WaitForExit();
             Logger.Trace(process.ExitCode.ToString());
-            return true;
+            return process.ExitCode == 0;
         }
 
         public bool CreateSecurityFolder(string path)
